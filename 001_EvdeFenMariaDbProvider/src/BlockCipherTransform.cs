@@ -1,0 +1,36 @@
+using System;
+
+namespace EvdeFen.MariaDb.Provider
+{
+    internal sealed class BlockCipherTransform : CipherTransformBase
+    {
+        private uint[] _subKeys = new uint[40];
+        private uint[] _keyTables = new uint[1024];
+        /// <summary>
+        /// Block size is 16 bytes, which is 128 bits.
+        /// </summary>
+        internal BlockCipherTransform(byte[] key, byte[] iv, System.Security.Cryptography.CipherMode cipherMode, System.Security.Cryptography.PaddingMode paddingMode, System.Int32 feedbackSize) : base(iv, 16, 16, cipherMode, paddingMode, feedbackSize)
+        {
+            // The key tables must be filled here, before any block is processed.
+            CipherCore.E(key, _subKeys, _keyTables);
+            czz = true;
+            daa = true;
+        }
+        protected override void ProcessBlock()
+        {
+            // CFB and OFB only ever run the block cipher forward to produce keystream, so they
+            // take the j routine in both directions; every other mode takes k.
+            bool isBlockMode = dag != System.Security.Cryptography.CipherMode.CFB && !(dag == System.Security.Cryptography.CipherMode.OFB);
+            if (!isBlockMode)
+            {
+                CipherCore.j(dae, _subKeys, _keyTables);
+            }
+            else
+            {
+                CipherCore.k(dae, _subKeys, _keyTables);
+            }
+        }
+
+    }
+
+}

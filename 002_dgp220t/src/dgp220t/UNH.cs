@@ -1,0 +1,122 @@
+using System.Data.CData.MongoDB;
+using ColumnInfo = EvdeFen.Sql.ColumnInfo;
+using SqlColumn = EvdeFen.Sql.SqlColumn;
+using SqlStatement = EvdeFen.Sql.SqlStatement;
+using TableInfo = EvdeFen.Sql.TableInfo;
+namespace dgp220t
+{
+	/// <summary>
+	/// Chooses a cursor reader for schema discovery and lists views through the server's collection
+	/// listing.
+	/// </summary>
+	internal sealed class UNH : ezb
+	{
+		private readonly ezb schemaReader;
+
+		public UNH( Ukx connection, string name ) : base(connection, name)
+		{
+			schemaReader = new ezi(o, l);
+		}
+
+		protected internal override ColumnInfo[] iy( string database, string table )
+		{
+			UtS source;
+			// A source that is already set is reused before any new one is made.
+			if (null != coj)
+			{
+				source = coj;
+			}
+			else if (-1 == base.Y.cqa)
+			{
+				source = new UNJ(o, database, table);
+			}
+			else
+			{
+				source = new UNm(o, database, table);
+			}
+			schemaReader.T(source);
+			ColumnInfo[] columns = schemaReader.iy(database, table);
+			return columns;
+		}
+
+		protected internal override ColumnInfo[] iE( string database, object query )
+		{
+			SqlStatement statement = (SqlStatement)query;
+			UtS source;
+			if (null != coj)
+			{
+				source = coj;
+			}
+			else if (-1 == base.Y.cqa)
+			{
+				source = new UNJ(o, database, statement.GetTableName(), statement.GetColumns());
+			}
+			else
+			{
+				source = new UNm(o, database, statement.GetTableName(), statement.GetColumns());
+			}
+			schemaReader.T(source);
+			ColumnInfo[] columns = schemaReader.iE(database, query);
+			return columns;
+		}
+
+		protected internal override TableInfo[] DK( string database )
+		{
+			UxA command;
+			// Servers older than 3.4 return an empty list, with no request sent.
+			if (base.Y.cqc.j < 3 || (base.Y.cqc.j == 3 && base.Y.cqc.X < 4))
+			{
+				return new TableInfo[0];
+			}
+			command = new UxA(database, dgp220t.UkV.cpr, base.Y.y);
+			if (base.Y.cqc.j <= 5 && (base.Y.cqc.j != 5 || base.Y.cqc.X < 3))
+			{
+				command.U = dgp220t.UkV.Q(base.Y.cqc.j);
+			}
+			else
+			{
+				command.U = dgp220t.UkV.A(base.Y.cqc.j, database);
+			}
+			// -1 is set on the command here in place of the default.
+			command.j = -1;
+			kiJ<string> views = new kiJ<string>();
+			UUz[] statusColumns = UUz.k("ok, code, errmsg, cursor.id", "ok, code, errmsg, cursor.id");
+			UUz firstBatch = UUz.g("cursor.firstBatch", "cursor.firstBatch");
+			UUz nextBatch = UUz.g("cursor.nextBatch", "cursor.nextBatch");
+			// The four leading empty names keep slots 0 to 3 for the status values, so name lands
+			// at 4 and type at 5.
+			UUz[] columns = UUz.k(",,,,name,type", ",,,,name,type");
+			Uxp firstReader = new UxH(base.Y, firstBatch, columns, statusColumns);
+			Uxp nextReader = new UxH(base.Y, nextBatch, columns, statusColumns);
+			// The status column count minus one is passed to the reader.
+			Uti results = new UtL(o, command, firstReader, nextReader, statusColumns.Length - 1);
+			while (results.DP())
+			{
+				// An error row is reported through the connection and the loop carries on to the
+				// next row.
+				if (!A(results, 0))
+				{
+					o.ih(dgp220t.UkF.n("Error code: [{0}] - \"{1}\".", results.Dx(1), results.Dx(2)), 0);
+				}
+				else
+				{
+					string type = (string)results.Dx(5);
+					// Only entries whose type matches "VIEW" are kept; other collection types are
+					// dropped.
+					if (bm.wQ("VIEW", type))
+					{
+						views.Add((string)results.Dx(4));
+					}
+				}
+			}
+			TableInfo[] tables = new TableInfo[views.Mx()];
+			for (int i = 0; i < tables.Length; i++)
+			{
+				string viewName = views.lb(i);
+				TableInfo table = new TableInfo(l, database, viewName, "VIEW", null, null, false, ezb.w);
+				tables[i] = table;
+			}
+			return tables;
+		}
+	}
+}

@@ -1,0 +1,113 @@
+using System.Data.CData.MongoDB;
+using SqlColumn = EvdeFen.Sql.SqlColumn;
+using SqlSelectStatement = EvdeFen.Sql.SqlSelectStatement;
+using SqlTable = EvdeFen.Sql.SqlTable;
+namespace dgp220t
+{
+	/// <summary>
+	/// Same cursor loop as the base, but with no LIMIT or OFFSET, and getMore only runs when a
+	/// firstBatch came back.
+	/// </summary>
+	internal sealed class UNJ : dgp220t.UNm
+	{
+		public UNJ( Ukx connection, string database, string collection ) : base(connection, database, collection)
+		{
+		}
+
+		public UNJ( Ukx connection, string database, string collection, EvdeFen.Sql.SqlCollection<SqlColumn> columns ) : base(connection, database, collection, columns)
+		{
+		}
+
+		protected internal override kiJ<eoL> Ky()
+		{
+			int requestId = J.d();
+			SqlSelectStatement statement = new SqlSelectStatement(null);
+			statement.SetColumns(v);
+			// The table has no database part here; the database only goes into the request.
+			statement.SetTable(new SqlTable(crj));
+			ezU writer = new dgp220t.ezV(null, this.b);
+			writer.Dt(statement);
+			byte[] request;
+			if (this.b.cqc.j <= 5 && (this.b.cqc.j != 5 || this.b.cqc.X < 3))
+			{
+				request = dgp220t.UkV.P(requestId, E, UkV.cpr, writer.Di(), writer.DN(), 0, -1, this.b.y);
+			}
+			else
+			{
+				request = dgp220t.UkV.R(requestId, writer.Di());
+			}
+			Uto response = Uto.X(1, J);
+			K.s(requestId, response);
+			J.X(request);
+			if (J.Y().cqf >= 3)
+			{
+				J.i(requestId, E, crj, this.b.y, 0, -1);
+			}
+			kiJ<eoL> documents = new kiJ<eoL>();
+			Uxt reply = Uxt.e(response, requestId);
+			eoG parser = new eoG(null);
+			U(response, parser);
+			K.R(reply.U().m());
+			eoL firstBatch = UUS.f(parser.Di().lb(0), dgp220t.UNm.o);
+			eoL cursorId = UUS.f(parser.Di().lb(0), dgp220t.UNm.W);
+			// Without a firstBatch no getMore is sent and the list comes back empty.
+			if (null != firstBatch)
+			{
+				dgp220t.UNm.L(firstBatch);
+				// Empty batches are skipped, so the list holds only non-empty batches.
+				if (firstBatch.B() > 0)
+				{
+					documents.R(firstBatch.m());
+				}
+				if (J.Y().cqf >= 3)
+				{
+					J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.cmz), 0L), firstBatch.B());
+				}
+				while (true)
+				{
+					long cursor = bm.wR(string.Concat(cursorId.cmz), 0L);
+					if (0L == cursor)
+					{
+						break;
+					}
+					requestId = J.d();
+					if (this.b.cqc.j <= 5 && (this.b.cqc.j != 5 || this.b.cqc.X < 3))
+					{
+						request = dgp220t.UkV.P(requestId, E, crj, cursor, this.b.y, this.b.cqd);
+					}
+					else
+					{
+						request = dgp220t.UkV.f(requestId, E, crj, cursor, this.b.y, this.b.cqd);
+					}
+					response = Uto.X(1, J);
+					K.s(requestId, response);
+					J.X(request);
+					if (J.Y().cqf >= 3)
+					{
+						J.a(requestId, E, crj, cursor, 0);
+					}
+					reply = Uxt.e(response, requestId);
+					parser = new eoG(null);
+					U(response, parser);
+					K.R(reply.U().m());
+					eoL nextBatch = UUS.f(parser.Di().lb(0), dgp220t.UNm.R);
+					cursorId = UUS.f(parser.Di().lb(0), dgp220t.UNm.W);
+					if (null == nextBatch)
+					{
+						break;
+					}
+					dgp220t.UNm.L(nextBatch);
+					if (nextBatch.B() > 0)
+					{
+						documents.R(nextBatch.m());
+					}
+					if (J.Y().cqf >= 3)
+					{
+						J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.cmz), 0L), nextBatch.B());
+					}
+				}
+			}
+			return documents;
+		}
+	}
+}

@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.Data.CData.MongoDB;
+namespace dgp220t
+{
+	using Dialect = EvdeFen.Sql.Dialect;
+	using SqlColumn = EvdeFen.Sql.SqlColumn;
+
+
+	/// <summary>
+	/// Streaming variant that walks the array path through nested objects and arrays and emits one
+	/// row per element it reaches.
+	/// </summary>
+	internal sealed class UNL : dgp220t.Utm, eoY
+	{
+		private readonly eoG parser;
+
+		private readonly UUz arrayPath;
+
+		private UUz[] parentColumns;
+
+		private UUz[] childColumns;
+
+		private eoL indexNode;
+
+		/// <summary>
+		/// Counts elements across the whole document, not per array, and is reset to 1 for each
+		/// document.
+		/// </summary>
+		private int nextIndex = 1;
+
+		private eoL currentDocument = null;
+
+		public UNL( Uet settings, UtW sink, UUz arrayPath, UUz[] childColumns, UUz[] parentColumns ) : base(settings, sink)
+		{
+			this.arrayPath = arrayPath;
+			this.parentColumns = parentColumns;
+			this.childColumns = childColumns;
+			parser = new eoG(this);
+		}
+
+		public override void hM( byte[] buffer, int offset, int count )
+		{
+			parser.B(buffer, offset, count);
+		}
+
+		public void Dl( string name )
+		{
+		}
+
+		public void DM( string name )
+		{
+			if (name != null)
+			{
+				return;
+			}
+			// A single index node is reused; each element gets it with that element's index
+			// written in just before.
+			if (indexNode == null)
+			{
+				indexNode = new eoL();
+				indexNode.n = 16;
+				indexNode.a = "_index";
+			}
+			int count = parser.Di().Mx();
+			currentDocument = parser.Di().lb(count - 1);
+			nextIndex = 1;
+			// The walk begins at the first path segment below the root.
+			Walk(currentDocument, arrayPath.N.lb(0));
+			currentDocument.g();
+			parser.Di().Remove(currentDocument);
+		}
+
+		private void Walk( eoL node, UUz path )
+		{
+			// Nameless nodes are array elements or the document root, so the same path segment is
+			// matched against their children.
+			if (node.a == null)
+			{
+				for (int i = 0; i < node.B(); i++)
+				{
+					eoL child = node.R(i);
+					Walk(child, path);
+				}
+				return;
+			}
+			if (node.a.Equals(path.cqz))
+			{
+				// On the last segment, each element of the matched node becomes one row.
+				if (path.x)
+				{
+					for (int i = 0; i < node.B(); i++)
+					{
+						eoL item = node.R(i);
+						object[] row = new object[childColumns.Length + parentColumns.Length];
+						for (int k = 0; k < parentColumns.Length; k++)
+						{
+							UUS.R(row, currentDocument, parentColumns[k], base.B.cpw, base.B.cqi, base.B.cqs);
+						}
+						indexNode.cmz = nextIndex++;
+						item.Y(indexNode);
+						// Non-object elements fill every child column by slot: "_index" columns
+						// get the index and all others get the element's value.
+						if (item.n != 3)
+						{
+							for (int k = 0; k < childColumns.Length; k++)
+							{
+								UUz column = childColumns[k];
+								UUz first = column.N.lb(0);
+								if (first.cqz.Equals("_index"))
+								{
+									row[column.cra] = indexNode.cmz;
+									continue;
+								}
+								row[column.cra] = item.cmz;
+							}
+						}
+						else
+						{
+							for (int k = 0; k < childColumns.Length; k++)
+							{
+								UUS.R(row, item, childColumns[k], base.B.cpw, base.B.cqi, base.B.cqs);
+							}
+						}
+						base.n.Dr(row);
+					}
+					return;
+				}
+				// Intermediate segments step into an object's fields directly, or into each
+				// element of an array of objects.
+				UUz childPath = path.N.lb(0);
+				if (node.n == 3)
+				{
+					for (int i = 0; i < node.B(); i++)
+					{
+						Walk(node.R(i), childPath);
+					}
+				}
+				else if (node.n == 4)
+				{
+					for (int i = 0; i < node.B(); i++)
+					{
+						eoL inner = node.R(i);
+						for (int k = 0; k < inner.B(); k++)
+						{
+							Walk(inner.R(k), childPath);
+						}
+					}
+				}
+			}
+		}
+
+		public void MS( int type, string name )
+		{
+		}
+
+		public void MG( string name, int type )
+		{
+		}
+
+		public void Di( long value )
+		{
+		}
+
+		public void DN( int value )
+		{
+		}
+
+		public void Db(decimal? value)
+		{
+		}
+
+		public void DP(double? value)
+		{
+		}
+
+		public void Dv(bool value)
+		{
+		}
+	}
+}

@@ -1,0 +1,109 @@
+using EvdeFen.Sql;
+
+namespace dgp220t
+{
+	/// <summary>
+	/// Forward-only result set over in-memory rows; it can't move back or jump to a row.
+	/// </summary>
+	internal sealed class UNe : IResultSet
+	{
+		private readonly UNU mResult;
+		public UNe(UNU rslt) : this(rslt, false)
+		{
+		}
+
+		private int mRowCount = 0;
+		private int mRowIndex = -1;
+		private bool mChangeReport = false;
+
+		public UNe(UNU rslt, bool changeReport)
+		{
+			mResult = rslt;
+			// The count is fixed when the set is built; rows added after that don't change it.
+			mRowCount = rslt.s.Mx();
+			mChangeReport = changeReport;
+		}
+
+		public static readonly string c = "index";
+		public static readonly string w = "code";
+		public static readonly string R = "errmsg";
+
+		public bool Previous()
+		{
+			bool bRet = false;
+			return bRet;
+		}
+
+		public bool Next()
+		{
+			bool bRet = mRowIndex + 1 < mResult.s.Mx();
+			if (bRet)
+			{
+				mRowIndex++;
+			}
+
+			return bRet;
+		}
+
+		public bool Absolute(int row)
+		{
+			bool bRet = false;
+			return bRet;
+		}
+
+		public void Close()
+		{
+		}
+
+		public ColumnInfo[] GetMetadata()
+		{
+			ColumnInfo[] cols = mResult.F;
+			return cols;
+		}
+
+		public object GetValue(int c)
+		{
+			ColumnInfo col = mResult.F[c];
+			object rc = GetValue(c, col.GetDataType());
+			return rc;
+		}
+
+		public object GetValue(int c, int vt)
+		{
+			eAG lst = mResult.s.lb(mRowIndex);
+			ColumnInfo col = mResult.F[c];
+			// Values are looked up by the column name as transformed by pd, then converted to the
+			// requested type.
+			string fld = bm.pd(col.GetColumnName());
+			string str = lst.va(fld);
+			object rc = WF.bdk.Et(str, vt, 255);
+			return rc;
+		}
+
+		public int GetColumnCount()
+		{
+			int rc = mResult.F.Length;
+			return rc;
+		}
+
+		public int GetRowsAffected()
+		{
+			// For change reports, -1 means the affected count is unknown.
+			int rc;
+			if (mChangeReport)
+			{
+				rc = -1;
+			}
+			else
+			{
+				rc = mRowCount;
+			}
+			return rc;
+		}
+
+		public void AddNextPageWatcher(INextPageWatcher watcher)
+		{
+		}
+	}
+
+}

@@ -1,0 +1,52 @@
+using System.Data.CData.MongoDB;
+namespace dgp220t
+{
+	using Dialect = EvdeFen.Sql.Dialect;
+	using SqlColumn = EvdeFen.Sql.SqlColumn;
+
+	/// <summary>
+	/// Flattens two levels: every element of an inner array inside each outer array element gives
+	/// one row.
+	/// </summary>
+	internal sealed class UNp : dgp220t.UNG
+	{
+		private UUz nestedPath;
+
+		private UUz[] itemColumns;
+
+		private UUz[] nestedColumns;
+
+		private object[] rowValues;
+
+		/// <summary>
+		/// The base gets no child columns, so its row buffer only holds document values.
+		/// </summary>
+		public UNp( Uet settings, UtW sink, UUz arrayPath, UUz nestedPath, UUz[] nestedColumns, UUz[] itemColumns, UUz[] documentColumns ) : base(settings, sink, arrayPath, new UUz[0], documentColumns)
+		{
+			this.nestedPath = nestedPath;
+			this.itemColumns = itemColumns;
+			this.nestedColumns = nestedColumns;
+			rowValues = new object[this.itemColumns.Length + this.nestedColumns.Length + documentColumns.Length];
+		}
+
+		/// <summary>
+		/// Outer item values are filled first, then the document values are copied over the front
+		/// of the same buffer.
+		/// </summary>
+		public override void r( eoL item, int index, UtW sink, UUz[] columns, object[] parentValues )
+		{
+			C(item, itemColumns, rowValues);
+			eLA.L(parentValues, 0, rowValues, 0, parentValues.Length);
+			eoL nested = dgp220t.UUS.f(item, nestedPath);
+			// An outer item without the inner array produces no rows.
+			if (null == nested)
+			{
+				return;
+			}
+			for (int i = 0; i < nested.B(); i++)
+			{
+				base.r(nested.R(i), i, sink, nestedColumns, rowValues);
+			}
+		}
+	}
+}

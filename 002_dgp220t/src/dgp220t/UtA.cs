@@ -1,0 +1,153 @@
+using System;
+using System.Security;
+using dkC.dkL;
+using dklsMK;
+using Cluster;
+using System.Data.CData.Sql;
+
+namespace dgp220t
+{
+	/// <summary>
+	/// Result set over a command reply where the cursor id is read from a column of the first
+	/// returned row.
+	/// </summary>
+	internal sealed class UtA : Utb, Uti
+	{
+		private readonly Ukx connection;
+
+		private readonly UxA query;
+
+		private readonly UxL pendingReplies;
+
+		private readonly Uxp parserFactory;
+
+		private readonly int cursorIdColumn;
+
+		private int rowIndex;
+
+		private UtC page;
+
+		private INextPageWatcher pageWatcher;
+
+		public UtA(Ukx connection, UxA query, Uxp parserFactory, int cursorIdColumn) : base(connection.Y())
+		{
+			this.cursorIdColumn = cursorIdColumn;
+			this.rowIndex = -1;
+			this.page = null;
+			this.connection = connection;
+			this.parserFactory = parserFactory;
+			this.query = query;
+			this.pendingReplies = connection.W();
+			this.SendQuery(query);
+		}
+
+		private void SendQuery(UxA request)
+		{
+			int requestId = this.connection.d();
+			byte[] message = UkV.P(requestId, this.query.o, UkV.cpr, request.U, request.Q, request.l, request.j, request.R);
+			Uto reply = Uto.X(request.f, this.connection);
+			this.pendingReplies.s(requestId, reply);
+			this.connection.X(message);
+			if (this.connection.Y().cqf >= 3)
+			{
+				this.connection.i(requestId, this.query.o, this.query.x, request.R, request.l, request.j);
+			}
+			Uxt header = Uxt.e(reply, requestId);
+			this.R(reply, header);
+			this.page = new UtC();
+			this.page.a = new Ukt();
+			this.page.R = requestId;
+			Utm parser = this.parserFactory.Dc(this.page.a);
+			this.hM(reply, parser, header);
+			// An empty reply is treated as a closed cursor, so no resume token follows.
+			if (this.page.a.Do() > 0)
+			{
+				this.page.n = (long)this.page.a.Du(0)[this.cursorIdColumn];
+			}
+			else
+			{
+				this.page.n = 0L;
+			}
+			this.pendingReplies.R(header.U().m());
+			if (this.connection.Y().cqf >= 3)
+			{
+				this.connection.Ec(header.U().g(), header.U().m(), this.page.n, this.page.a.Do());
+			}
+		}
+
+		public bool DP()
+		{
+			bool flag;
+			if (this.rowIndex + 1 < this.page.a.Do())
+			{
+				this.rowIndex++;
+				flag = true;
+			}
+			else
+			{
+				this.page.a.Dx();
+				// Any non-zero cursor id ends the page with a cursor-mode token; remaining is
+				// always 0 here.
+				if (this.page.n != 0L)
+				{
+					if (null == this.pageWatcher)
+					{
+						throw new xL("CursorPageResultSet", "NextPageWatcher is not specified.");
+					}
+					UtY utY = new UtY(this.page.n, 0, this.page.R);
+					utY.R(true);
+					try
+					{
+						this.pageWatcher.OnPageEnd(new PageInfo(utY.ToString()));
+					}
+					catch (Exception ex)
+					{
+						throw new xL("CursorPageResultSet", bm.dY(ex));
+					}
+				}
+				this.rowIndex = -1;
+				flag = false;
+			}
+			return flag;
+		}
+
+		public object Dx(int column)
+		{
+			return this.page.a.Du(this.rowIndex)[column];
+		}
+
+		public int Dv()
+		{
+			return this.page.a.Do();
+		}
+
+		public void Dt()
+		{
+			if (this.page != null)
+			{
+				this.page.a.Dx();
+				this.page = null;
+			}
+		}
+
+		public bool DD()
+		{
+			return false;
+		}
+
+		public bool Da(int column)
+		{
+			return false;
+		}
+
+		public bool DK()
+		{
+			return false;
+		}
+
+		public void U(INextPageWatcher watcher)
+		{
+			this.pageWatcher = watcher;
+		}
+	}
+}

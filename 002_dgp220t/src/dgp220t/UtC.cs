@@ -1,0 +1,18 @@
+using System.Security;
+
+namespace dgp220t
+{
+	/// <summary>
+	/// One page of cursor results: reply, parsed rows, request id and cursor id.
+	/// </summary>
+	internal sealed class UtC
+	{
+		public Uto t;
+
+		public UtW a;
+
+		public int R;
+
+		public long n;
+	}
+}

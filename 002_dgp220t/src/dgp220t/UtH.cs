@@ -1,0 +1,252 @@
+using dkC.dkL;
+using System.Data.CData.Sql;
+
+namespace dgp220t
+{
+	/// <summary>
+	/// Parser that maps document fields onto row columns by walking a column tree.
+	/// </summary>
+	internal sealed class UtH : Utm, eoY
+	{
+		private object[] row;
+
+		private object value;
+
+		private UUz column;
+
+		private readonly eLd columns;
+
+		private readonly ColumnStack columnStack;
+
+		private readonly eoJ reader;
+
+		private readonly UUz rootColumn;
+
+		private readonly Utd formatter;
+
+		private readonly epC jsonBuilder = new epC();
+
+		private bool capturing = false;
+
+		public UtH(Uet settings, UtW rows, UUz root, eod options) : base(settings, rows)
+		{
+			this.columnStack = new ColumnStack();
+			this.columns = root.R();
+			this.reader = new eoJ(this, options);
+			this.rootColumn = root;
+			this.formatter = new Utd(this.B.cpw, this.B.cqi, this.B.cqs);
+		}
+
+		public override void hM(byte[] buffer, int offset, int count)
+		{
+			this.reader.Y(buffer, offset, count);
+		}
+
+		public void MS(int type, string name)
+		{
+		}
+
+		public void Dl(string text)
+		{
+			this.value = text;
+			// Object ids are reformatted when the setting asks for it.
+			if (this.reader.B() == 7 && this.B.cqj == UeU.M)
+			{
+				this.value = Utd.d(Utd.F, text, true);
+			}
+			if (this.capturing)
+			{
+				this.formatter.Y(this.jsonBuilder, this.reader.B(), this.reader.U(), text, true);
+			}
+		}
+
+		public void DM(string name)
+		{
+			if (this.capturing)
+			{
+				if (this.reader.B() == 3)
+				{
+					this.jsonBuilder.tb("}");
+				}
+				else if (this.reader.B() == 4)
+				{
+					this.jsonBuilder.tb("]");
+				}
+			}
+			// Only columns marked to take values get written to the row; a captured object or
+			// array is stored as its JSON text.
+			if (this.column != null && this.column.x)
+			{
+				if (this.capturing && (this.reader.B() == 3 || this.reader.B() == 4))
+				{
+					this.row[this.column.cra] = this.jsonBuilder.ToString();
+					this.capturing = false;
+					// Capture ends when the marked container closes and the builder is cleared for
+					// the next one.
+					this.jsonBuilder.n(0);
+				}
+				else
+				{
+					this.row[this.column.cra] = this.value;
+				}
+			}
+			if (name != null)
+			{
+				int type = this.reader.B();
+				if (type == 3 || type == 4)
+				{
+					// Leaving a container restores its column and moves to its sibling; with no
+					// sibling the enclosing column is used.
+					this.column = this.columnStack.Pop();
+					if (this.column != null)
+					{
+						this.column = this.column.J;
+					}
+				}
+				else if (this.column != null)
+				{
+					this.column = this.column.J;
+				}
+				if (this.column == null)
+				{
+					this.column = this.columnStack.Peek();
+				}
+			}
+			else if (this.n != null)
+			{
+				// A null name marks the end of the top-level document, which completes the row.
+				this.n.Dr(this.row);
+			}
+		}
+
+		public void MG(string name, int type)
+		{
+			if (name == null)
+			{
+				// A new row is sized to the root's column count for each document.
+				this.row = new object[this.columns.p()];
+				this.column = this.rootColumn;
+				this.columnStack.Push(this.column);
+			}
+			else
+			{
+				if (this.column != null)
+				{
+					this.column = this.column.I(name);
+				}
+				if (type == 3 || type == 4)
+				{
+					this.columnStack.Push(this.column);
+					// A marked container is captured whole as JSON instead of being mapped field
+					// by field.
+					if (this.column != null && this.column.x)
+					{
+						this.capturing = true;
+						if (type == 3)
+						{
+							this.jsonBuilder.tb("{");
+						}
+						else
+						{
+							this.jsonBuilder.tb("[");
+						}
+						return;
+					}
+				}
+				if (this.capturing)
+				{
+					// While capturing, a comma is added before each member except the first.
+					if (!this.reader.Y())
+					{
+						this.jsonBuilder.tb(", ");
+					}
+					if (this.reader.m())
+					{
+						this.jsonBuilder.tb("\"").tb(name).tb("\"")
+							.tb(": ");
+					}
+					if (type == 3)
+					{
+						this.jsonBuilder.tb("{");
+					}
+					else if (type == 4)
+					{
+						this.jsonBuilder.tb("[");
+					}
+				}
+			}
+		}
+
+		public void Di(long number)
+		{
+			this.value = number;
+			if (this.capturing)
+			{
+				this.formatter.Y(this.jsonBuilder, this.reader.B(), this.reader.U(), this.value, true);
+			}
+		}
+
+		public void DN(int number)
+		{
+			this.value = number;
+			if (this.capturing)
+			{
+				this.formatter.Y(this.jsonBuilder, this.reader.B(), this.reader.U(), this.value, true);
+			}
+		}
+
+		public void Db(decimal? number)
+		{
+			this.value = number;
+			if (this.capturing)
+			{
+				this.formatter.Y(this.jsonBuilder, this.reader.B(), this.reader.U(), this.value, true);
+			}
+		}
+
+		public void DP(double? number)
+		{
+			this.value = number;
+			if (this.capturing)
+			{
+				this.formatter.Y(this.jsonBuilder, this.reader.B(), this.reader.U(), this.value, true);
+			}
+		}
+
+		public void Dv(bool flag)
+		{
+			this.value = flag;
+			if (this.capturing)
+			{
+				this.formatter.Y(this.jsonBuilder, this.reader.B(), this.reader.U(), this.value, true);
+			}
+		}
+
+		private sealed class ColumnStack
+		{
+			private epk<UUz> items;
+
+			public ColumnStack()
+			{
+				this.items = new epk<UUz>();
+			}
+
+			public UUz Peek()
+			{
+				UUz result = this.items.Y();
+				return result;
+			}
+
+			public UUz Pop()
+			{
+				UUz result = this.items.d();
+				return result;
+			}
+
+			public void Push(UUz item)
+			{
+				this.items.p(item);
+			}
+		}
+	}
+}

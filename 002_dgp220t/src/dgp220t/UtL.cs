@@ -1,0 +1,194 @@
+using System.Security;
+using dkC.dkL;
+using dklsMK;
+using Cluster;
+using System.Data.CData.Sql;
+
+namespace dgp220t
+{
+	/// <summary>
+	/// Result set that fetches further batches itself, with separate parsers for the first and
+	/// later batches.
+	/// </summary>
+	internal sealed class UtL : Utb, Uti
+	{
+		private readonly Ukx connection;
+
+		private readonly UxA query;
+
+		private readonly UxL pendingReplies;
+
+		private readonly Uxp firstBatchParserFactory;
+
+		private readonly Uxp nextBatchParserFactory;
+
+		private readonly int cursorIdColumn;
+
+		private readonly string collectionName;
+
+		private long cursorId;
+
+		private int rowIndex;
+
+		private UtW rows;
+
+		public UtL(Ukx connection, UxA query, Uxp firstBatchParserFactory, Uxp nextBatchParserFactory, int cursorIdColumn) : this(connection, query, query.x, firstBatchParserFactory, nextBatchParserFactory, cursorIdColumn)
+		{
+		}
+
+		public UtL(Ukx connection, UxA query, string collectionName, Uxp firstBatchParserFactory, Uxp nextBatchParserFactory, int cursorIdColumn) : base(connection.Y())
+		{
+			this.collectionName = collectionName;
+			this.cursorIdColumn = cursorIdColumn;
+			this.cursorId = -1L;
+			this.rowIndex = -1;
+			this.rows = null;
+			this.connection = connection;
+			this.firstBatchParserFactory = firstBatchParserFactory;
+			this.nextBatchParserFactory = nextBatchParserFactory;
+			this.query = query;
+			this.pendingReplies = connection.W();
+			this.SendQuery(query);
+		}
+
+		private void SendQuery(UxA request)
+		{
+			int requestId = this.connection.d();
+			byte[] message = null;
+			// Server versions up to 5.2 use the older message form; 5.3 and later use the newer
+			// one. The same test appears in FetchMore and both must match.
+			if (this.connection.Y().cqc.j <= 5 && (this.connection.Y().cqc.j != 5 || this.connection.Y().cqc.X < 3))
+			{
+				message = UkV.P(requestId, this.query.o, UkV.cpr, request.U, request.Q, request.l, request.j, request.R);
+			}
+			else
+			{
+				message = UkV.g(requestId, request);
+			}
+			Uto reply = Uto.X(request.f, this.connection);
+			this.pendingReplies.s(requestId, reply);
+			this.connection.X(message);
+			if (this.connection.Y().cqf >= 3)
+			{
+				this.connection.i(requestId, this.query.o, this.query.x, request.R, request.l, request.j);
+			}
+			Uxt header = Uxt.e(reply, requestId);
+			this.R(reply, header);
+			this.rows = new Ukt();
+			Utm parser = this.firstBatchParserFactory.Dc(this.rows);
+			this.hM(reply, parser, header);
+			if (this.rows.Do() > 0)
+			{
+				// The cursor id is taken from the first row's cursor column; an empty batch ends
+				// iteration.
+				this.cursorId = (long)this.rows.Du(0)[this.cursorIdColumn];
+			}
+			else
+			{
+				this.cursorId = 0L;
+			}
+			this.pendingReplies.R(header.U().m());
+			if (this.connection.Y().cqf >= 3)
+			{
+				this.connection.Ec(header.U().g(), header.U().m(), this.cursorId, this.rows.Do());
+			}
+		}
+
+		private void FetchMore(long cursor)
+		{
+			int requestId = this.connection.d();
+			byte[] message;
+			if (this.connection.Y().cqc.j <= 5 && (this.connection.Y().cqc.j != 5 || this.connection.Y().cqc.X < 3))
+			{
+				message = UkV.P(requestId, this.query.o, this.collectionName, cursor, this.connection.Y().y, this.connection.Y().cqd);
+			}
+			else
+			{
+				message = UkV.f(requestId, this.query.o, this.collectionName, cursor, this.connection.Y().y, this.connection.Y().cqd);
+			}
+			Uto reply = Uto.X(this.query.f, this.connection);
+			this.pendingReplies.s(requestId, reply);
+			this.connection.X(message);
+			if (this.connection.Y().cqf >= 3)
+			{
+				this.connection.a(requestId, this.query.o, this.query.x, cursor, 0);
+			}
+			UtW batch = new Ukt();
+			Utm parser = this.nextBatchParserFactory.Dc(batch);
+			Uxt header = Uxt.e(reply, requestId);
+			this.hM(reply, parser, header);
+			if (batch.Do() > 0)
+			{
+				this.cursorId = (long)batch.Du(0)[this.cursorIdColumn];
+			}
+			else
+			{
+				this.cursorId = 0L;
+			}
+			this.rows = batch;
+			// Resetting the index lets the recursive DP call start at the new batch's first row.
+			this.rowIndex = -1;
+			this.pendingReplies.R(header.U().m());
+			if (this.connection.Y().cqf >= 3)
+			{
+				this.connection.Ec(header.U().g(), header.U().m(), this.cursorId, this.rows.Do());
+			}
+		}
+
+		public bool DP()
+		{
+			bool result;
+			if (this.rowIndex + 1 < this.rows.Do())
+			{
+				this.rowIndex++;
+				result = true;
+			}
+			else if (this.cursorId != 0L)
+			{
+				// A later batch may itself be empty but carry an open cursor, so DP recurses until
+				// rows appear or the cursor is 0.
+				this.FetchMore(this.cursorId);
+				result = this.DP();
+			}
+			else
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		public object Dx(int column)
+		{
+			return this.rows.Du(this.rowIndex)[column];
+		}
+
+		public int Dv()
+		{
+			return this.rows.Do();
+		}
+
+		public void Dt()
+		{
+			if (this.rows != null)
+			{
+				this.rows.Dx();
+				this.rows = null;
+			}
+		}
+
+		public bool DD()
+		{
+			return false;
+		}
+
+		public bool Da(int column)
+		{
+			return false;
+		}
+
+		public bool DK()
+		{
+			return false;
+		}
+	}
+}

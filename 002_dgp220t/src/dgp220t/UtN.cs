@@ -1,0 +1,207 @@
+using System;
+using dkC.dkL;
+using System.Data.CData.Sql;
+using System.Security;
+using dklsMK;
+using Cluster;
+
+namespace dgp220t
+{
+	/// <summary>
+	/// Lists collection tables plus tables derived from array fields found by scanning documents;
+	/// array-derived names join path segments with the configured separator.
+	/// </summary>
+	internal sealed class UtN : Utx
+	{
+		private static kiJ<string> arrayTableColumns;
+        private static kiJ<string> nestedArrayTableColumns;
+
+        private kiJ<string> tableNames;
+
+        private UtS documentReader;
+
+        private epC pathBuilder = new epC();
+
+        static UtN()
+        {
+            arrayTableColumns = new kiJ<string>();
+            nestedArrayTableColumns = new kiJ<string>();
+
+            arrayTableColumns.Add("____INTERNAL_TYPE");
+            arrayTableColumns.Add("____RELATIONAL_DATAMODEL_ARRAY");
+
+            nestedArrayTableColumns.Add("____INTERNAL_TYPE");
+            nestedArrayTableColumns.Add("____RELATIONAL_DATAMODEL_ARRAY_OF_ARRAY");
+        }
+
+        /// <summary>
+        /// Array tables found in every collection are added after the plain collection tables; a
+        /// collection that fails to scan is logged and skipped, so one bad collection does not hide
+        /// the others.
+        /// </summary>
+        public override TableInfo[] Db()
+		{
+			kzL<string, string> arrayTables = new kzL<string, string>();
+			// The collection name list is loaded once and reused until it is empty.
+			if (tableNames == null || tableNames.Mx() == 0)
+			{
+				tableNames = U();
+			}
+			epk<string> path = new epk<string>();
+			for (int i = 0; i < tableNames.Mx(); i++)
+			{
+				string tableName = tableNames.lb(i);
+				UtS reader = null;
+				// When a reader was supplied, the same reader serves every collection in the loop.
+				if (documentReader != null)
+				{
+					reader = documentReader;
+				}
+				else
+				{
+					reader = new UkS(Y, J, tableName);
+				}
+				try
+				{
+					path.p(tableName);
+					this.ScanDocuments(arrayTables, reader, path);
+				}
+				catch (Exception ex)
+				{
+					Y.ih(bm.dY(ex), 0);
+				}
+				finally
+				{
+					// Popping in finally keeps the path balanced even when scanning throws.
+					path.d();
+				}
+			}
+			kiF tables = new kiF();
+			eLo<string> enumerator = tableNames.f();
+			try
+			{
+				while (enumerator.MoveNext())
+				{
+					string current = enumerator.get_Current();
+					tables.U(new TableInfo(cop, J, current, "TABLE", null, null, false, Utx.M));
+				}
+			}
+			finally
+			{
+				if (enumerator != null)
+				{
+					enumerator.Dispose();
+				}
+			}
+			eLq entries = bm.dX<string, string>(arrayTables);
+			while (entries.tv())
+			{
+				string key = (string)entries.tP();
+				string value = arrayTables.T(key);
+				// A "__" prefix marks an array whose parent is also an array, so it gets the
+				// array-of-array column set.
+				if (value.StartsWith("__"))
+				{
+					tables.U(new TableInfo(cop, J, key, "TABLE", null, null, false, nestedArrayTableColumns));
+				}
+				else
+				{
+					tables.U(new TableInfo(cop, J, key, "TABLE", null, null, false, arrayTableColumns));
+				}
+			}
+			TableInfo[] array = tables.B();
+			return array;
+		}
+
+		private void ScanDocuments(kzL<string, string> arrayTables, UtS reader, epk<string> path)
+		{
+			while (reader.Da())
+			{
+				eoL document = reader.Dr();
+				CollectArrayTables(document, arrayTables, path);
+			}
+		}
+
+		/// <summary>
+		/// Walks one document tree and records a table name for each non-empty array, keyed by its
+		/// full path.
+		/// </summary>
+		private void CollectArrayTables(eoL node, kzL<string, string> arrayTables, epk<string> path)
+		{
+			if (node.n == 4)
+			{
+				// Empty arrays give no table and are not descended into.
+				if (node.B() == 0)
+				{
+					return;
+				}
+				// The builder is shared across calls, so it must be cleared before each name is
+				// built.
+				pathBuilder.n(0);
+				for (int i = 0; i < path.O(); i++)
+				{
+					string segment = path.A(i);
+					if (pathBuilder.s() > 0)
+					{
+						pathBuilder.tb(Y.Y().cpx);
+					}
+					pathBuilder.tb(segment);
+				}
+				if (pathBuilder.s() > 0)
+				{
+					pathBuilder.tb(Y.Y().cpx);
+				}
+				pathBuilder.tb(node.a);
+				string tableName = pathBuilder.ToString();
+				// The first document that shows an array fixes whether it is recorded as nested;
+				// later documents do not change it.
+				if (!arrayTables.ContainsKey(tableName))
+				{
+					if (node.o.o != null && node.o.o.n == 4)
+					{
+						arrayTables.O(tableName, "__" + tableName);
+					}
+					else
+					{
+						arrayTables.O(tableName, tableName);
+					}
+				}
+				// Only the first element is inspected for nested arrays, so arrays appearing only
+				// in later elements are not found.
+				eoL firstElement = node.R(0);
+				for (int i = 0; i < firstElement.B(); i++)
+				{
+					eoL child = firstElement.R(i);
+					if (child.n == 4)
+					{
+						path.p(node.a);
+						this.CollectArrayTables(child, arrayTables, path);
+						path.d();
+					}
+				}
+			}
+			else
+			{
+				int count = node.B();
+				if (count == 0)
+				{
+					return;
+				}
+				// Unnamed nodes such as the document root add no path segment; push and pop must
+				// stay paired on the same condition.
+				if (node.a != null)
+				{
+					path.p(node.a);
+				}
+				for (int k = 0; k < count; k++)
+				{
+					this.CollectArrayTables(node.R(k), arrayTables, path);
+				}
+				if (node.a != null)
+				{
+					path.d();
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,236 @@
+using System;
+using System.Security;
+using dkC.dkL;
+using dklsMK;
+using Cluster;
+using System.Data.CData.Sql;
+
+namespace dgp220t
+{
+	/// <summary>
+	/// Result set that pages a query through a server cursor and hands a resume token to the page
+	/// watcher when a page ends.
+	/// </summary>
+	internal sealed class UtR : Utb, Uti
+	{
+		/// <summary>
+		/// -1 means no reply yet; 0 means the server has closed the cursor.
+		/// </summary>
+		private long cursorId;
+
+		private int rowIndex;
+
+		private UtC currentPage;
+
+		private readonly Ukx connection;
+
+		private readonly Uet settings;
+
+		private readonly UxL pendingReplies;
+
+		private readonly Uxp parserFactory;
+
+		private readonly UxA query;
+
+		/// <summary>
+		/// Rows still wanted when the query has a limit; 0 with a zero query limit means no limit.
+		/// </summary>
+		private int remaining;
+
+		private INextPageWatcher pageWatcher;
+
+        public UtR(Ukx connection, UxA query, Uxp parserFactory) : this(connection, query, parserFactory, null)
+        {
+        }
+
+        /// <summary>
+        /// Without a token the first query is sent; with one the cursor is resumed from the token's
+        /// id and remaining count.
+        /// </summary>
+        public UtR(Ukx connection, UxA query, Uxp parserFactory, UtY token) : base(connection.Y())
+        {
+            this.rowIndex = -1;
+            this.currentPage = null;
+            this.connection = connection;
+            this.query = query;
+            this.settings = connection.Y();
+            this.parserFactory = parserFactory;
+            this.pendingReplies = connection.W();
+            if (token == null)
+            {
+                this.cursorId = -1L;
+                this.remaining = query.j;
+                this.SendQuery(query.U, query.Q);
+                return;
+            }
+            UtY pageToken = token;
+            this.cursorId = pageToken.F;
+            this.remaining = pageToken.L;
+            this.FetchNextPage();
+        }
+
+        private void FetchNextPage()
+        {
+            if (this.cursorId != 0L && this.remaining >= 0)
+            {
+                int batchSize = this.settings.cqd;
+                // A positive remaining count caps the batch, e.g. remaining 30 and batch size 100
+                // asks for 30.
+                if (this.remaining > 0)
+                {
+                    batchSize = Math.Min(this.remaining, batchSize);
+                }
+                this.SendGetMore(this.connection.d(), this.cursorId, batchSize);
+                // ReadPage must follow SendGetMore because it parses the reply that call
+                // registered.
+                this.ReadPage(this.currentPage);
+            }
+        }
+
+        public void Y(INextPageWatcher watcher)
+        {
+            this.pageWatcher = watcher;
+        }
+
+		public bool DP()
+		{
+			bool flag;
+			if (this.rowIndex + 1 < this.currentPage.a.Do())
+			{
+				this.rowIndex++;
+				flag = true;
+			}
+			else
+			{
+				// The finished page's rows are released before the token is handed out.
+				this.currentPage.a.Dx();
+				// A token is issued only while the cursor is open and rows are still wanted or the
+				// query has no limit.
+				if (this.cursorId != 0L && (this.remaining > 0 || this.query.j == 0))
+				{
+					if (null == this.pageWatcher)
+					{
+						throw new xL("BsonPageResultSet", "NextPageWatcher is not specified.");
+					}
+					UtY tokenObj = new UtY(this.cursorId, this.remaining, this.currentPage.R);
+					try
+					{
+						this.pageWatcher.OnPageEnd(new PageInfo(tokenObj.ToString()));
+					}
+					catch (Exception ex)
+					{
+						throw new xL("BsonPageResultSet", bm.dY(ex));
+					}
+				}
+				this.rowIndex = -1;
+				flag = false;
+			}
+			return flag;
+		}
+
+		public object Dx(int column)
+		{
+			return this.currentPage.a.Du(this.rowIndex)[column];
+		}
+
+		public int Dv()
+		{
+			return this.currentPage.a.Do();
+		}
+
+		public void Dt()
+		{
+			if (this.currentPage != null)
+			{
+				this.currentPage.a.Dx();
+				this.currentPage = null;
+			}
+		}
+
+		public bool DD()
+		{
+			return false;
+		}
+
+		public bool Da(int column)
+		{
+			return false;
+		}
+
+		public bool DK()
+		{
+			return false;
+		}
+
+		private void SendQuery(byte[] selector, byte[] fields)
+		{
+			int requestId = this.connection.d();
+			byte[] message = UkV.l(requestId, this.query.o, this.query.x, selector, fields, this.query.l, this.query.j, this.query.R, this.query.s);
+			Uto reply = Uto.X(this.query.f, this.connection);
+			this.pendingReplies.s(requestId, reply);
+			this.connection.X(message);
+			if (this.connection.Y().cqf >= 3)
+			{
+				this.connection.i(requestId, this.query.o, this.query.x, this.query.R, this.query.l, this.query.j);
+			}
+			Uxt header = Uxt.e(reply, requestId);
+			this.R(reply, header);
+			// Remaining is only decremented for limited queries so that 0 keeps meaning unlimited.
+			if (this.query.j != 0)
+			{
+				this.remaining -= header.Dq();
+			}
+			UtC page = new UtC();
+			this.cursorId = header.DZ();
+			page.t = reply;
+			page.a = new Ukt();
+			page.R = requestId;
+			page.n = this.cursorId;
+			Utm parser = this.parserFactory.Dc(page.a);
+			this.currentPage = page;
+			this.hM(reply, parser, header);
+			// The reply is removed from the pending list only after it has been fully parsed.
+			this.pendingReplies.R(header.U().m());
+			if (this.connection.Y().cqf >= 3)
+			{
+				this.connection.Ec(header.U().g(), header.U().m(), header.DZ(), header.Dq());
+			}
+		}
+
+		private void SendGetMore(int requestId, long cursor, int batchSize)
+		{
+			byte[] message = UkV.Q(requestId, this.query.o, this.query.x, batchSize, cursor);
+			Uto reply = Uto.X(this.query.f, this.connection);
+			this.pendingReplies.s(requestId, reply);
+			this.connection.X(message);
+			if (this.connection.Y().cqf >= 3)
+			{
+				this.connection.a(requestId, this.query.o, this.query.x, cursor, batchSize);
+			}
+			UtC page = new UtC();
+			page.t = reply;
+			page.a = null;
+			page.R = requestId;
+			this.currentPage = page;
+		}
+
+		private void ReadPage(UtC page)
+		{
+			Uxt header = Uxt.e(page.t, page.R);
+			if (this.connection.Y().cqf >= 3)
+			{
+				this.connection.Ec(header.U().g(), header.U().m(), header.DZ(), header.Dq());
+			}
+			if (this.remaining != 0)
+			{
+				this.remaining -= header.Dq();
+			}
+			this.cursorId = header.DZ();
+			page.a = new Ukt();
+			page.n = this.cursorId;
+			Utm parser = this.parserFactory.Dc(page.a);
+			this.hM(page.t, parser, header);
+			this.pendingReplies.R(header.U().m());
+		}
+	}
+}

@@ -1,0 +1,20 @@
+namespace dgp220t
+{
+	/// <summary>
+	/// Base for reply parsers; each fills the shared row collection with parsed documents.
+	/// </summary>
+	internal abstract class Utm
+	{
+		protected internal readonly UtW n;
+
+		protected internal readonly Uet B;
+
+		public abstract void hM(byte[] buffer, int offset, int count);
+
+		protected internal Utm(Uet settings, UtW rows)
+		{
+			this.n = rows;
+			this.B = settings;
+		}
+	}
+}

@@ -1,0 +1,88 @@
+using System;
+using System.Security;
+using dkC.dkL;
+using System.Data.CData.Sql;
+
+namespace dgp220t
+{
+	/// <summary>
+	/// Collects delete statements into one command document and sends them as a single request.
+	/// </summary>
+	internal sealed class Utp : Ute, IBatchOperationMgr, eoF
+	{
+		public Utp(IDataConnection connection, Ukx session) : base(connection, session)
+		{
+		}
+
+		public void AddBatch(SqlParser parser)
+		{
+			this.AddBatch(parser, null);
+		}
+
+		public void AddBatch(SqlParser parser, QueryParameterCollection parameters)
+		{
+			// The first call opens the command document and its deletes array; later calls only
+			// append entries.
+			if (this.N == null)
+			{
+				this.Y = UUW.T(parser.GetDelete().GetTable(), this.y);
+				this.N = new eoW(this);
+				this.N.R();
+				this.N.U("delete", 2);
+				this.N.U(parser.GetDelete().GetTable().GetName());
+				this.N.T();
+				this.N.U("deletes", 4);
+				parser.GetDelete().Accept(new UUo(this.S, this.y.u, parser.GetDelete().GetTableName()));
+			}
+			// The running count serves as each entry's array key, so keys are 0, 1, 2 in order.
+			this.N.U(this.coo.ToString(), 3);
+			this.R(parser.GetDelete(), parameters);
+			this.N.U("limit", 1);
+			// The limit is 1 when the setting allows deleting a single match, otherwise 0 for all
+			// matches.
+			if (this.y.W)
+			{
+				this.N.U("1");
+			}
+			else
+			{
+				this.N.U("0");
+			}
+			this.N.T();
+			this.N.T();
+			this.coo++;
+		}
+
+        public int[] ExecuteBatch()
+        {
+            try
+            {
+                this.n.n(this.Y);
+            }
+            catch (xL)
+            {
+                throw UkF.R("executeQuery", "The database '{0}' doesn't exist.", new object[]
+                {
+                this.Y
+                });
+            }
+            // Closes the deletes array and the command document opened by the first AddBatch;
+            // calling this without any AddBatch fails on the null builder.
+            this.N.T();
+            this.N.d();
+            UxA uxA = new UxA(this.Y, UkV.cpr, this.y.y);
+            uxA.j = -1;
+            uxA.h = this.N;
+            uxA.Q = new byte[0];
+            Uxp handler = new Uxm(this.y, UUz.g("ok,n", "ok,n"));
+            UxY uxY = new UxY(this.n, uxA, handler);
+            uxY.DP();
+            uxY.Dt();
+            // Result counts are sized by the number of added statements.
+            this.B = new int[this.coo];
+            this.L = new Exception[this.coo];
+            UUL.m(this.B, this.L, null);
+            return this.B;
+        }
+	}
+}

@@ -1,0 +1,49 @@
+namespace dgp220t
+{
+	/// <summary>
+	/// Picks the stream type by the in-memory schema's flag; with no schema the second type is
+	/// always used.
+	/// </summary>
+	internal sealed class UxH : Uxp
+	{
+		private readonly UUz mQueryMeta;
+
+		private readonly UUz[] mProjects;
+
+		private readonly UUz[] mSubProjects;
+		private readonly UNY mSchema;
+
+		private UxH(Uet m, UNY memSchema, UUz qmd, UUz[] projects, UUz[] subprojects) : base()
+		{
+			this.mSchema = memSchema;
+			c = m;
+			mQueryMeta = qmd;
+			mProjects = projects;
+			this.mSubProjects = subprojects;
+		}
+
+		public UxH(Uet m, UUz qmd, UUz[] projects, UUz[] subprojects) : this(m, null, qmd, projects, subprojects)
+		{
+		}
+
+		public UxH(Uet m, UNY memSchema, UUz[] projects, UUz[] subprojects) : this(m, memSchema, memSchema.y, projects, subprojects)
+		{
+		}
+
+		internal override Utm Dc(UtW fromRS)
+		{
+			Utm stream;
+			if (!(this.mSchema == null || false == this.mSchema.j()))
+			{
+				stream = new UNL(c, fromRS, mQueryMeta, mProjects, this.mSubProjects);
+			}
+			else
+			{
+				stream = new UNG(c, fromRS, mQueryMeta, mProjects, this.mSubProjects);
+			}
+
+			return stream;
+		}
+	}
+
+}

@@ -1,0 +1,27 @@
+namespace dgp220t
+{
+	/// <summary>
+	/// Creates streams that read rows into a table using one query metadata object and a state
+	/// shared by all its streams.
+	/// </summary>
+	internal sealed class Uxm : Uxp
+	{
+		private readonly UUz mMeta;
+		private readonly eod mState;
+
+		protected internal Uxm(Uet m, UUz qmd)
+		{
+			c = m;
+			mMeta = qmd;
+			mState = new eod();
+		}
+
+		internal override Utm Dc(UtW fromRS)
+		{
+			Utm stream = new UtH(c, fromRS, mMeta, mState);
+			return stream;
+		}
+
+	}
+
+}

@@ -1,0 +1,11 @@
+namespace dgp220t
+{
+	/// <summary>
+	/// Factory that builds the stream filling a result table; every subclass sets c.
+	/// </summary>
+	internal abstract class Uxp
+	{
+		protected internal Uet c;
+		internal abstract Utm Dc(UtW fromRS);
+	}
+}

@@ -1,0 +1,29 @@
+namespace dgp220t {
+	using EvdeFen.Sql;
+	/// <summary>
+	/// Builds a count command using only the WHERE filter.
+	/// </summary>
+	internal sealed class ezA : ezU {
+		// Constructors
+
+		public ezA (IDataConnection connection, Uet statement) : base(connection, statement, new epC()) {
+		}
+
+		// Methods
+
+        protected internal override byte[] Di() {
+			eoW writer = new eoW(null);
+			writer.R();
+			writer.U("count", 2);
+			writer.U((object)p.GetName());
+			writer.T();
+			writer.U("query", 3);
+			R (writer, cof);
+			writer.T();
+			U(writer);
+			writer.d();
+			byte[] result = writer.j();
+			return result;
+		}
+	}
+}

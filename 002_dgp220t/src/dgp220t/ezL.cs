@@ -1,0 +1,87 @@
+namespace dgp220t {
+	using System;
+	using EvdeFen.Sql;
+	/// <summary>
+	/// Runs raw JSON filter and projection text. Input that is not Uxo, or text that fails to
+	/// parse, returns coh and is logged only when a logger exists.
+	/// </summary>
+	internal sealed class ezL : ezU {
+		// Fields
+
+		private UxV input;
+		private readonly Uke log;
+
+		// Constructors
+
+		public ezL (IDataConnection connection, Uet statement, Uke logger, UxV query) : base(connection, statement, new epC()) {
+			log = logger;
+			input = query;
+		}
+
+		// Methods
+
+        protected internal override byte[] Di() {
+			if ((input is Uxo) == false) {
+				return coh;
+			}
+			Uxo json = (Uxo)input;
+			eoL filter = null;
+			try {
+				filter = eoL.U (json.R());
+			} catch (Exception ex) {
+				if (null != log) {
+					String message = UkF.n("Unable to parse the json input, {0}, {1}.",json.R(), bm.dY(ex));
+					log.ih(message, 0);
+				}
+			}
+			if (null == filter) {
+				return coh;
+			}
+			eoW writer = new eoW(null);
+			writer.R();
+			// Servers from 5.3 up get a find command; older ones get the $query form.
+			if (O.cqc.j > 5 || (O.cqc.j == 5 && O.cqc.X >= 3)) {
+				writer.U("find", 2);
+				writer.U((object)((UxV)json).W().lb(0));
+				writer.T();
+				writer.U("filter", 3);
+				UtV converter = new UtV(writer);
+				converter.DS(filter);
+				writer.T();
+				U(writer);
+			} else {
+				writer.U("$query", 3);
+				UtV converter = new UtV(writer);
+				converter.DS(filter);
+				writer.T();
+				if (false == bm.pv (O.cpv)) {
+					V (writer, O.cpv);
+				}
+			}
+			writer.d();
+			return writer.j();
+		}
+
+        protected internal override byte[] DN() {
+			if ((input is Uxo) == false) {
+				return coh;
+			}
+			Uxo json = (Uxo)input;
+			eoL projection = null;
+			try {
+				projection = eoL.U (json.T());
+			} catch (Exception ex) {
+				if (null != log) {
+					String message = UkF.n("Unable to parse the json input, {0}, {1}.",json.R(), bm.dY(ex));
+					log.ih(message, 0);
+				}
+			}
+			if (null == projection) {
+				return coh;
+			}
+			UtV converter = new UtV();
+			converter.DS(projection);
+			return (byte[])converter.Du();
+		}
+	}
+}

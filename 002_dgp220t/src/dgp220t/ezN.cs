@@ -1,0 +1,66 @@
+using System;
+using EvdeFen.Sql;
+namespace dgp220t
+{
+	/// <summary>
+	/// <para>
+	/// A data structure for object id class in MongoDB driver.
+	/// </para>
+	/// </summary>
+	sealed class ezN
+	{
+		private string value;
+		private static string prefix = bm.UF("ObjectId(\"");
+
+		private ezN(string value){
+			this.value = value;
+		}
+
+		/// <summary>
+		/// Parse a string and then create an object by using it.
+		/// </summary>
+		public static ezN n(string text){
+			ezN ret = Y(text, UeU.NORMAL);
+			return ret;
+		}
+		
+		/// <summary>
+		/// Parse a string and then create an object by using it.
+		/// </summary>
+		public static ezN Y(string text, UeU mode)
+		{
+			string orgStr = bm.UF(text);
+			// A wrapped ObjectId("...") form is accepted in any mode when the inside holds exactly
+			// 24 characters.
+			if (orgStr.StartsWith(prefix) && orgStr.EndsWith("\")")) {
+				orgStr = epN.X(text, prefix.Length, orgStr.Length - 2);
+				if (orgStr.Length == 24) {
+					return new ezN(orgStr);
+				}
+			}
+			// A bare 24-character string is accepted only in NORMAL mode; anything else returns
+			// null.
+			if (mode == UeU.NORMAL && orgStr.Length == 24) {
+				return new ezN(orgStr);
+			}
+			return null;
+		}
+		
+		/// <summary>
+		/// Generate a string to be used with <tt>ObjectId</tt> class provided by a MongoDB driver.
+		/// </summary>
+		/// <returns>
+		///         the string to be used. </returns>
+		public string B(UeU mode)
+		{
+			bool b = UeU.ARRAY == mode;
+			// In ARRAY mode the value is passed through Utd.d with Utd.F; in other modes the bare
+			// value is returned.
+			if (b) {
+				return Utd.d(Utd.F, value, true);
+			} else {
+				return value;
+			}
+		}
+	}
+}

@@ -1,0 +1,416 @@
+using System;
+using EvdeFen.Sql;
+namespace dgp220t
+{
+	abstract class ezU : eoF
+	{
+		/// <summary>
+		/// The table of the statement
+		/// </summary>
+		protected internal SqlTable p = null;
+
+		/// <summary>
+		/// Connection to MongoDB 
+		/// </summary>
+		protected internal readonly IDataConnection q;
+
+		/// <summary>
+		/// Statement 
+		/// </summary>
+		protected internal SqlStatement v = null;
+
+		/// <summary>
+		/// Condition 
+		/// </summary>
+		protected internal SqlConditionNode cof = null;
+
+		/// <summary>
+		/// Connection properties 
+		/// </summary>
+		protected internal readonly Uet O;
+
+		protected internal readonly WF g;
+
+		protected internal readonly WF y;
+
+		protected internal bool u = false;
+
+		/// <summary>
+		/// The list of SqlColumn
+		/// </summary>
+		protected internal SqlCollection<SqlColumn> o = new SqlCollection<SqlColumn>();
+
+		protected internal int cog = -1;
+
+		protected internal int e = -1;
+
+		/// <summary>
+		/// Collected messages
+		/// </summary>
+		private readonly epC messages;
+
+		/// <summary>
+		/// Every statement shares this one array through Di and DN, so a change to its contents
+		/// reaches all of them.
+		/// </summary>
+		protected internal static byte[] coh = new byte[] { 5, 0, 0, 0, 0 };
+
+		/// <summary>
+		/// For query
+		/// </summary>
+		protected internal ezU(IDataConnection connection, Uet properties, epC messages)
+		{
+			q = connection;
+			O = properties;
+			bool b;
+			// Only a pR connection supplies its own g and y values; every other connection gets
+			// WF.bdk for both.
+			b = !(connection is pR);
+			if (b) {
+				g = WF.bdk;
+				y = WF.bdk;
+			}
+			else {
+				g = ((pR) connection).hh();
+				y = ((pR) connection).hw();
+			}
+			this.messages = messages;
+		}
+		
+		/// <summary>
+		/// Takes the table, the columns and the criteria of the statement.
+		/// </summary>
+		protected internal virtual void Dt(SqlStatement statement)
+		{
+			v = statement;
+			this.SetTable(statement.GetTable());
+			SetColumns(statement.GetColumns());
+			SetCriteria(statement.GetCriteria());
+		}
+		
+		/// <summary>
+		/// Read preference
+		/// </summary>
+		protected internal static void V(eoW writer, string mode)
+		{
+			writer.U("$readPreference", 3);
+			writer.U("mode", 2);
+			writer.U((object) mode);
+			writer.T(); // end of $readPreference
+			// This second close pairs with an element the caller opened before the call, so the
+			// caller must open exactly one.
+			writer.T();
+		}
+		
+		protected internal virtual byte[] Di()
+		{
+			byte[] flags = coh;
+			return flags;
+		}
+		
+		protected internal virtual byte[] DN()
+		{
+			byte[] flags = coh;
+			return flags;
+		}
+
+		/// <summary>
+		/// Writes the $db field.
+		/// </summary>
+		/// <param name="writer">
+		///            Buffer to write a message into </param>
+		protected internal void U(eoW writer)
+		{
+			bool b;
+			// Commands sent to servers older than 5.3 get no $db field, so the method returns
+			// before writing anything.
+			b = O.cqc.j <= 5 && (O.cqc.j != 5 || O.cqc.X < 3);
+			if (b) {
+				return;
+			}
+			writer.U("$db", 2);
+			// With no table or no schema on the table, the database from the connection properties
+			// is used.
+			b = p == null || p.GetSchema() == null;
+			if (b) {
+				writer.U((object) O.u);
+			}
+			else {
+				writer.U((object) p.GetSchema());
+			}
+			writer.T(); //end of $db
+		}
+
+		/// <summary>
+		/// Writes the filter for a single comparison.
+		/// </summary>
+		/// <param name="criteria">
+		///            the comparison to write </param>
+		protected internal virtual void MZ(eoW writer, SqlCriteria criteria)
+		{
+			SqlExpression left = criteria.GetLeft();
+			SqlExpression right = criteria.GetRight();
+			SqlColumn sqlColumn = (SqlColumn)left;
+			int type;
+			bool b;
+			if (right.IsEvaluatable()){
+				SqlValue evaluate = right.Evaluate();
+				type = evaluate.GetDataType();
+			}else{
+				// Right sides that cannot be evaluated, such as a column, take type 16 as a
+				// placeholder for the type lookup.
+				type = 16;
+			}
+			
+			b = left is SqlFormulaColumn;
+			if(b){
+				SqlFormulaColumn formula = (SqlFormulaColumn) left;
+				// A formula column with a registered parser writes its own filter and skips the
+				// ordinary comparison.
+				ezz parser = Utk.B(formula.GetColumnName(), formula.GetParameters());
+				if(parser != null){
+					parser.Do(writer);
+					return;
+				}
+			}
+			
+			string fullName;
+			if (sqlColumn.GetTable() != null){
+				fullName = UUW.T(sqlColumn.GetTable(), O);
+			}else{
+				fullName = UUW.T(p, O);
+			}			
+			string collection = sqlColumn.GetTable() != null ? sqlColumn.GetTable().GetName() : p.GetValidName();
+			int columnType = 2;
+			// Column metadata wins; without it the type is looked up from the collection through
+			// the connection.
+			if(sqlColumn.GetMetadata() != null){
+				columnType = UNi.k(sqlColumn.GetMetadata().GetInfo());
+			}else{
+				columnType = UNi.R(q, fullName, collection, sqlColumn.GetColumnName(), type);
+			}
+			
+			b = criteria.GetOperator() == ComparisonType.BIGGER || criteria.GetOperator() == ComparisonType.BIGGER_EQUAL || criteria.GetOperator() == ComparisonType.SMALLER || criteria.GetOperator() == ComparisonType.SMALLER_EQUAL;
+			if (b){
+				SqlValue value = right.Evaluate();
+				// An ordered comparison against the string "[]" is treated as an array comparison
+				// (type 4).
+				b = ((value.GetValueType() == SqlValueType.STRING) && bm.wQ("[]", value.GetValueAsString("")));
+				if (b){
+					columnType = 4;
+				}
+			}
+			
+			UUz fieldPath = UUz.e(sqlColumn.GetColumnName(), sqlColumn.GetColumnName(), ",", O.cpx[0]);
+			
+			// Type 7 is narrowed again from the actual value and the cqj mode before the filter is
+			// written.
+			b = columnType == 7;
+			if (b) {
+				SqlValue value = right.Evaluate();
+				columnType = UNi.X(columnType, value, O.cqj);
+			}
+			
+			UNi.K(UUz.B(fieldPath, "."), criteria.GetOperator(), right, columnType, writer, O);
+		}
+
+		/// <summary>
+		/// Generate the projected fields from a collection of columns
+		/// </summary>
+		/// <param name="columns">
+		///            the columns of the <see cref="SqlStatement">SqlStatement</see> </param>
+		/// <returns> list of fields which can be applied to the find command </returns>
+		protected internal virtual kiJ<ezx> DD(SqlCollection<SqlColumn> columns)
+		{
+			char key = O.cpx[0];
+			
+			kiJ<ezx> result = new kiJ<ezx>();			
+			for (int count = 0; count < columns.Size(); count++){
+				SqlColumn column = columns.Get(count);
+				string fullName = column.GetColumnName();
+				object[] temp = new object[]{fullName};
+				bool b;
+				// If the name cannot be split, the whole name is kept as a single field.
+				try{
+					temp = bm.ul(fullName, key, true);
+				}catch(System.Exception){}
+				
+				int field = 0;
+				
+				// The field index stops at the first int element, and stops after the first
+				// element unless O.h is set. For ["a","b",0] with O.h set, field ends at 1 and two
+				// fields are kept.
+				for (int ii = 0; ii < temp.Length; ii++){
+					b = temp[ii] is int;
+					if (b){
+						break;
+					}
+					field = ii;
+					
+					b = O.h;
+					if(!b){
+						break;
+					}
+				}
+				
+				// Servers from 4.4 on pass true to ezx.B, which merges paths that share a prefix;
+				// older servers pass false.
+				b = (O.cqc.j == 4 && O.cqc.X >= 4) || (O.cqc.j > 4);
+				if (b){
+					ezx.B(result, temp, field + 1, true);
+				}else{
+					ezx.B(result, temp, field + 1, false);
+				}
+			}
+			return result;
+		}
+
+		protected internal void s(eoL writer, SqlColumn column, SqlValue value)
+		{
+			string fullName = UUW.T(p, O);
+			int type;
+			bool b;
+			// Null values always get type 10, whatever the column metadata says.
+			b = value == SqlValue.GetNullValueInstance() || value.GetValueType() == SqlValueType.NULL;
+			if (b){
+				type = 10;
+			}else{
+				b = column.GetMetadata() != null;
+				if (b){
+					type = ezb.V(column.GetMetadata().GetInfo().GetDataType());
+				}else{
+					b = O.cqo != Uek.MULTIPLE;
+					if (!b) {
+						type = UNi.R(null, fullName, p.GetName(), column.GetColumnName(), value.GetDataType());
+						// With MULTIPLE mode, a string "_id" that parses as an object id is
+						// written as type 7.
+						b = bm.wQ("_id", column.GetColumnName()) && type == 2;
+						if (b) {
+							ezN instance = ezN.Y(value.GetValueAsString(""), O.cqj);
+							b = null != instance;
+							if (b) {
+								type = 7;
+							}
+						}
+					}else{
+						type = UNi.R(q, fullName, p.GetName(), column.GetColumnName(), value.GetDataType());
+					}
+				}
+			}
+			b = type == 7 && (O.cqo == Uek.SINGLE);
+			if (b) {
+				type = UNi.X(type, value, O.cqj);
+			}
+			UUz cur = UUz.e(column.GetColumnName(), column.GetColumnName(), ",", O.cpx[0]);
+			string str = UNi.Q(value, type, false);
+			UUF.R(cur, writer, type, str);
+		}
+
+		private void SetColumns(SqlCollection<SqlColumn> columns)
+		{
+			o = columns;
+		}
+
+		private void SetTable(SqlTable table){
+			p = table;
+		}
+		
+		private void SetCriteria(SqlConditionNode criteria){
+			cof = criteria;
+		}
+		
+		protected internal void R(eoW writer, SqlExpression expression)
+		{
+			bool c;
+			c = expression is SqlCriteria;
+			if (c) {
+				MZ(writer, (SqlCriteria) expression);
+				// A comparison is a leaf and writes its filter directly.
+				return;
+			}
+			c = expression is SqlCondition;
+			SqlCondition cnd;
+			string name;
+			if (c) {
+				cnd = (SqlCondition) expression;
+				name = UNi.I(cnd.GetLogicOp());
+				// Each AND or OR has exactly two sides, written as array elements "0" and "1". NOT
+				// is written as $nor with one element, which matches documents that do not match
+				// it.
+				writer.U(name, 4);
+				writer.U("0", 3);
+				R(writer, cnd.GetLeft());
+				writer.T(); // End
+				writer.U("1", 3);
+				R(writer, cnd.GetRight());
+				writer.T(); // End
+				writer.T(); // End
+				return;
+			}
+			c = expression is SqlConditionNot;
+			SqlConditionNot condNot;
+			if (c) {
+				condNot = (SqlConditionNot) expression;
+				writer.U("$nor", 4);
+				writer.U("0", 3);
+				R(writer, condNot.GetCondition());
+				writer.T(); // End
+				writer.T(); // End
+				return;
+			}
+		}
+		
+		protected internal void Ec(eoW writer, int w, bool journal, int timeout){
+			writer.U("writeConcern", 3);
+			writer.U("w", 16);
+			writer.U((object) w);
+			writer.T(); // end of w
+			writer.U("j", 8); // j is named journal
+			writer.U((object) journal);
+			writer.T(); // end of j
+			writer.U("wtimeout", 16);
+			writer.U((object) timeout);
+			writer.T(); // end of wtimeout
+			writer.T(); // end of writeConcern
+		}
+		
+		/// <param name="expressions">
+		///            target expressions </param>
+		protected internal void U(eoL writer, SqlColumn column, SqlExpression[] expressions)
+		{
+			bool b;
+			b = expressions.Length > 0;
+			if (b) {
+				// Each evaluatable element becomes a column named column + separator + index, for
+				// example "tags.0" when the separator is "."; elements that cannot be evaluated
+				// are skipped, but their index is still used up.
+				for (int count = 0; count < expressions.Length; count++) {
+					SqlExpression body = expressions[count];
+					b = !body.IsEvaluatable();
+					if (b){
+						continue;
+					}
+					SqlGeneralColumn element = new SqlGeneralColumn(column.GetColumnName() + O.cpx + count);
+					s(writer, element, body.Evaluate());
+				}
+			} else {
+				// An empty list writes an empty array (type 4).
+				UUz cur = UUz.e(column.GetColumnName(), column.GetColumnName(), ",", O.cpx[0]);
+				UUF.R(cur, writer, 4, new object[0]);
+			}
+		}
+		
+		/// <summary>
+		/// Add an error message to be transmitted.
+		/// </summary>
+		public void Mc(int code, string message)
+		{
+			// Messages after the first are separated by bm.w.
+			if (messages.s() > 0)
+			{
+				messages.tb(bm.w);
+			}
+			messages.tb("Error code " + code + ", " + message);
+		}
+	}
+}

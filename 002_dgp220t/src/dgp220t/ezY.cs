@@ -1,0 +1,110 @@
+namespace dgp220t {
+	using EvdeFen.Sql;
+	/// <summary>
+	/// Base for find commands: keeps ORDER BY, HAVING and GROUP BY, and writes the $query/$orderby
+	/// form.
+	/// </summary>
+	internal class ezY : ezU {
+		// Fields
+
+		protected internal SqlConditionNode M;
+		protected internal SqlCollection<SqlOrderSpec> g = new SqlCollection<SqlOrderSpec>();
+		protected internal SqlCollection<SqlExpression> K = new SqlCollection<SqlExpression>();
+
+		// Constructors
+
+		public ezY (IDataConnection connection, Uet statement, epC options) : base(connection, statement, options) {}
+
+		// Methods
+
+        private void SetOrderBy (SqlCollection<SqlOrderSpec> orderBy) {
+			g = orderBy;
+		}
+
+		private void SetHaving (SqlConditionNode having) {
+			M = having;
+		}
+
+		private void SetGroupBy (SqlCollection<SqlExpression> groupBy) {
+			K = groupBy;
+		}
+
+        protected internal override kiJ<ezx> DD (SqlCollection<SqlColumn> columns) {
+			if ((v is SqlQueryStatement)) {
+				// When UUW.R matches the cqy flag, the projection is built from an empty column
+				// set.
+				if (true == UUW.R ((SqlQueryStatement)v, UUW.cqy)) {
+					return base.DD (new SqlCollection<SqlColumn>());
+				}
+			}
+			return base.DD (columns);
+		}
+
+        protected internal override byte[] Di() {
+			eoW writer = new eoW(this);
+			writer.R();
+			//$query
+			writer.U("$query", 3);
+			R (writer, cof);
+			writer.T();
+			if (false == bm.pv (O.cpv)) {
+				V (writer, O.cpv);
+			}
+			//$orderby
+			writer.U("$orderby", 3);
+			iw (writer, g);
+			writer.T();
+			base.U(writer);
+			writer.d();
+			byte[] result = writer.j();
+			return result;
+		}
+
+        protected internal override byte[] DN() {
+			eoW writer = new eoW(null);
+			writer.R();
+			kiJ<ezx> fields = DD(o);
+			UNi.f(writer, fields);
+			writer.d();
+			byte[] result = writer.j();
+			return result;
+		}
+
+        protected internal override void Dt (SqlStatement statement) {
+			base.Dt (statement);
+			// The statement is assumed to be a select; any other kind throws on the cast.
+			SqlSelectStatement select = (SqlSelectStatement)v;
+			SetOrderBy (select.GetOrderBy ());
+			SetHaving (select.GetHavingClause ());
+			SetGroupBy (select.GetGroupBy ());
+			// Limit and offset use -1 for "not set", which the pipeline checks before adding $skip
+			// or $limit.
+			cog = select.GetLimit();
+			e = select.GetOffset();
+			u = select.IsDistinct();
+		}
+
+        protected internal virtual void iw (eoW writer, SqlCollection<SqlOrderSpec> orderBy) {
+			SqlCollectionEnum<SqlOrderSpec> orders = orderBy.GetEnumerator();
+			try {
+				while(orders.MoveNext()) { SqlOrderSpec order = orders.Current;
+					{
+					// The sort key is the dotted document path of the resolved column name.
+					UUz path = UUz.e (order.GetResolvedColumnName(), order.GetResolvedColumnName(), ",", O.cpx [0]);
+					writer.U(UUz.B(path,"."), 16);
+					if (order.GetOrder() == SortOrder.Asc) {
+						writer.U((object)"1");
+					} else {
+						writer.U((object)"-1");
+					}
+					writer.T();
+					}
+				}
+				} finally {
+				if (orders != null) {
+					orders.Dispose();
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,108 @@
+namespace dgp220t {
+	using System;
+	using EvdeFen.Sql;
+	/// <summary>
+	/// Builds an insert command, either from the row array or from the one VALUES row in the
+	/// statement.
+	/// </summary>
+	internal sealed class ezm : ezU {
+		// Fields
+
+		private readonly eAG[] rows;
+
+		// Constructors
+
+		protected internal ezm (IDataConnection connection, Uet statement, eAG[] insertRows, epC options) : base(connection, statement, options) {
+			rows = insertRows;
+		}
+
+		// Methods
+
+        protected internal override byte[] Di() {
+			eoW writer = new eoW(this);
+			writer.R();
+			writer.U("insert", 2);
+			writer.U((object)v.GetTableName());
+			writer.T();
+			writer.U("documents", 4);
+			// Each document key is its row index, so the documents form an array.
+			if (null != rows && rows.Length > 0) {
+				//multi-document insert
+				int rowIndex;
+				for (rowIndex = 0; rowIndex < rows.Length; rowIndex++) {
+					eoL document = new eoL();
+					document.a = String.Concat((object)rowIndex);
+					document.n = 3;
+					eAG row = rows[rowIndex];
+					EvdeFen.Sql.SqlCollectionEnum<SqlColumn> columns = o.GetEnumerator();
+					try {
+						while(columns.MoveNext()) { SqlColumn column = columns.Current;
+							{
+							String text = "";
+							try {
+								String alias = column.GetAlias();
+								// When the alias lookup throws, text stays empty and the column is
+								// stored as null.
+								text = row.va (alias);
+							} catch(Exception) {
+							}
+							SqlValue value;
+							// Null or empty text becomes a null value; anything else is sent as a
+							// string and converted by s.
+							if (false == UNi.s (text)) {
+								value = new SqlValue(SqlValueType.STRING, text);
+							} else {
+								value = SqlValue.GetNullValueInstance();
+							}
+							s(document, column, value);
+							}
+						}
+						} finally {
+						if (columns != null) {
+							columns.Dispose();
+						}
+					}
+					UNi.R (document, writer);
+				}
+			} else {
+				//single document insert and could contain formula/functions in the select fields
+				eoL document = new eoL();
+				document.a = "0";
+				document.n = 3;
+				int columnIndex;
+				for (columnIndex = 0; columnIndex < o.Size(); columnIndex++) {
+					SqlColumn column = o.Get(columnIndex);
+					SqlExpression valueExpr = column.GetValueExpr();
+					// Constant values are evaluated; function calls and value lists are passed to
+					// U as expressions.
+					if (valueExpr.IsEvaluatable()) {
+						SqlValue value = valueExpr.Evaluate();
+						s (document, column, value);
+					} else if (valueExpr is SqlFormulaColumn) {
+						U (document, column, ((SqlFormulaColumn)valueExpr).GetParameters().ToArray(typeof(SqlExpression)));
+					} else if (valueExpr is SqlExpressionList) {
+						U(document, column, ((SqlExpressionList)valueExpr).GetExprList());
+					}
+				}
+				UNi.R (document, writer);
+			}
+			writer.T();
+			// "ordered" is written as false only when O.cpy is set; otherwise the server default
+			// applies.
+			if (O.cpy) {
+				//ordered
+				writer.U("ordered", 8);
+				writer.U((object)"false");
+				writer.T();
+			}
+			if (O.cqp) {
+				//bypassDocumentValidation
+				Ec (writer, O.cqq, O.x, O.cqr);
+			}
+			U(writer);
+			writer.d();
+			byte[] result = writer.j();
+			return result;
+		}
+	}
+}

@@ -1,0 +1,410 @@
+namespace dgp220t {
+	using System;
+	using EvdeFen.Sql;
+	/// <summary>
+	/// Builds the aggregate command: WHERE, GROUP BY or DISTINCT, HAVING, ORDER BY, projection,
+	/// skip and limit become pipeline stages in that fixed order.
+	/// </summary>
+	internal sealed class ezp : ezY {
+		// Fields
+
+		private int matchStage;
+		/// <summary>
+		/// Finds a selected column named exactly "_id", so the projection knows whether to suppress
+		/// the grouping key.
+		/// </summary>
+		private readonly ezp.ColumnNameMatcher<SqlColumn> idMatcher = new ezp.ColumnNameMatcher<SqlColumn>("_id");
+
+		// Constructors
+
+
+		public ezp (IDataConnection connection, Uet statement, epC options) : base(connection, statement, options) {}
+
+		// Methods
+
+        protected internal override byte[] Di() {
+			eoW writer = new eoW(this);
+			writer.R();
+			//$aggregate
+			if (true == bm.pv(O.cpv)) {
+				WriteAggregate(writer);
+			} else {
+				WriteAggregate(writer);
+				V(writer, O.cpv);
+			}
+			base.U(writer);
+			writer.d();
+			byte[] result = writer.j();
+			return result;
+		}
+
+        private void WriteMatch(eoW writer, SqlExpression condition) {
+			writer.U("$match", 3);
+			base.R(writer, condition);
+			writer.T();
+		}
+
+        /// <summary>
+        /// Group results carry fields named "g" plus the select index, so HAVING criteria on a
+        /// selected column are renamed to that field; WHERE criteria keep the source names.
+        /// </summary>
+        protected internal override void MZ(eoW writer, SqlCriteria criteria) {
+			SqlExpression left = criteria.GetLeft();
+			if (left is SqlColumn) {
+				// matchStage is 2 while the WHERE stage is written, so source field names stay as
+				// they are there.
+				if (2 == matchStage) {
+					base.MZ(writer, criteria);
+					return;
+				}
+				SqlColumn selected;
+				selected = UNi.s (o, (SqlColumn)left);
+				if (null != selected) {
+					int index = o.IndexOf(selected);
+					// The third selected column (index 2) becomes "g2", the name used by the group
+					// stage.
+					SqlColumn groupedColumn = new SqlGeneralColumn(String.Concat( "g",(object)index ));
+					SqlColumnMeta meta;
+					if(selected.GetMetadata() != null) {
+						meta = selected.GetMetadata();
+					} else {
+						// With no metadata, the type comes from the compared value and the length
+						// defaults to 2000.
+						ColumnInfo info = new ColumnInfo(selected.GetColumnName(), criteria.GetRight().Evaluate().GetDataType(), 2000/*defaultstring length*/);
+						meta = new SqlColumnMeta(info);
+					}
+					groupedColumn.SetMetadata(meta);
+					SqlCriteria groupedCriteria = new SqlCriteria(groupedColumn, criteria.GetOperator(), criteria.GetRight());
+					base.MZ (writer, groupedCriteria);
+					return;
+				}
+			}
+
+			base.MZ (writer, criteria);
+		}
+
+        private void WriteProject(eoW writer, SqlCollection<SqlColumn> columns) {
+			writer.U("$project", 3);
+			SqlCollection<SqlColumn> idColumns = new SqlCollection<SqlColumn>();
+			SqlUtilities.FetchElement (columns, idColumns, idMatcher);
+			// When "_id" is not selected, the group key is hidden with a null value instead of
+			// leaking into the rows.
+			if (idColumns.Size() == 0) {
+				UNi.f(writer, "_id", (String)null);
+			}
+			for (int i = 0; i < columns.Size(); i++) {
+				SqlColumn column = columns.Get(i);
+				if (column is SqlFormulaColumn) {
+					SqlFormulaColumn formula = (SqlFormulaColumn)column;
+					SqlExpression parameter = formula.GetParameters().Get(0);//"count", etc., only expecting one here
+
+					if (true == bm.wQ("count_distinct",formula.GetColumnName())) {
+						//count distinct
+						UNi.H (writer, column.GetAlias(), String.Concat( "$g",(object)i ) );
+						continue;
+					}
+					if ( true == bm.wQ("count",formula.GetColumnName()) && !(parameter is SqlWildcardColumn)) {
+						bool grouped = false;
+						String parameterName = ((SqlColumn)parameter).GetColumnName();
+						foreach (SqlExpression groupItem in K) {
+							if ( (groupItem is SqlGeneralColumn) == false) {
+								continue;
+							}
+							SqlGeneralColumn groupColumn = (SqlGeneralColumn)groupItem;
+							if (true == bm.wQ(groupColumn.GetColumnName(), parameterName ) ) {
+								grouped = true;
+								break;
+							}
+						}
+						// A count of a column that is not grouped is written with UNi.H and the
+						// false flag; a count of a grouped column falls through to a plain
+						// mapping.
+						if (!grouped) {
+							//count of a column that is not in the group by
+							UNi.H (writer, false, column.GetAlias(), String.Concat( "$g",(object)i ) );
+							continue;
+						}
+					}
+				}
+				if (column.HasAlias()) {
+					UNi.f(writer, column.GetAlias(), String.Concat( "$g",(object)i));
+				} else {
+					// Without an alias, a dotted name such as "a.b" turns into the output field
+					// "a_b".
+					UUz path = UUz.e (column.GetAlias(), column.GetColumnName(), ",", O.cpx [0]);
+					UNi.f(writer, UUz.B (path, "_"), String.Concat( "$g",(object)i));
+				}
+			}
+			writer.T();
+		}
+
+        private void WriteGroup(eoW writer, SqlCollection<SqlExpression> groupBy) {
+			writer.U("$group", 3);
+			// With no grouping items, _id is written with type code 10, giving one group over
+			// every document.
+			if (groupBy.Size() == 0) {
+				writer.U("_id", 10);
+				writer.T();
+			} else {
+				writer.U("_id", 3);                          // _id
+				kzL<String,UUz> keys = new kzL<String,UUz>();
+				for (int i = 0; i < groupBy.Size();
+
+i++) {
+					SqlExpression item = groupBy.Get(i);
+					if ( (item is SqlGeneralColumn) == false) {
+						continue;
+					}
+					SqlGeneralColumn groupColumn = (SqlGeneralColumn)item;
+
+					SqlColumn column;
+					column = UNi.s(o, (SqlColumn)groupColumn);
+					if(null == column) {
+						column = groupColumn;
+					}
+						
+					UUz path = UUz.e (column.GetColumnName(), column.GetColumnName(), ",", O.cpx[0]);
+					String key;
+					if (column.HasAlias()) {
+						key = column.GetAlias();
+						// Group-key names cannot hold dots, so a dotted alias is joined with "_".
+						if (key.IndexOf( @"." ) > -1) {
+							UUz aliasPath = UUz.e (column.GetAlias(), column.GetAlias(), ",", O.cpx [0]);
+							key = UUz.B (aliasPath, "_");
+						}
+					} else {
+						key = UUz.B (path, "_");
+					}
+					// A grouping item that repeats an earlier key is skipped, so each _id field is
+					// written once.
+					if (keys.ContainsKey(key)) {
+						continue;
+					}
+					keys.O (key, path);
+
+					writer.U(key, 2);
+					writer.U((object)String.Concat( "$",UUz.B (path, @"." )));
+					writer.T();
+				}
+				writer.T();
+			}
+
+			// Every selected column becomes field "g<index>". Aggregates use their accumulator,
+			// and the rest keep the first value in the group.
+			for (
+				int i = 0; i < o.Size(); i++) {
+				SqlColumn column = o.Get(i);
+				String fieldName = String.Concat( "g",(object)i);
+
+				if (column is SqlFormulaColumn) {
+					SqlFormulaColumn formula = (SqlFormulaColumn)column;
+					String accumulator = UNi.Q (formula.GetColumnName());
+					SqlExpression parameter = formula.GetParameters().Get(0);//"count", etc., only expecting one here
+					// A formula whose first parameter is not a column gets no field.
+					if (!(parameter is SqlColumn)) {
+						continue;
+					}
+					String source = String.Concat(@"$", ((SqlColumn)parameter).GetColumnName());
+					if (true == bm.wQ("count",formula.GetColumnName())) {
+						// COUNT(*) and COUNT of a grouped column both sum 1 for each document.
+						if (parameter is SqlWildcardColumn) {
+							UNi.f(writer, fieldName, @"$sum", 16, "1");
+							continue;
+						}
+						bool grouped = false;
+						String parameterName = ((SqlColumn)parameter).GetColumnName();
+
+						foreach (SqlExpression groupItem in K) {
+							if ( (groupItem is SqlGeneralColumn) == false) {
+								continue;
+							}
+							SqlGeneralColumn groupColumn = (SqlGeneralColumn)groupItem;
+							if (true == bm.wQ(groupColumn.GetColumnName(), parameterName)) {
+								grouped = true;
+								break;
+							}
+						}
+						if (grouped) {
+							UNi.f(writer, fieldName, @"$sum", 16, "1");
+							continue;
+						}
+					}
+					UNi.R (writer, fieldName, accumulator, source);
+					continue;
+				}
+				String first = @"$first";
+				UUz columnPath = UUz.e (column.GetColumnName(), column.GetColumnName(), ",", O.cpx[0]);
+				String firstSource = String.Concat(@"$", UUz.B (columnPath, @"."));
+
+				UNi.R (writer, fieldName, first, firstSource);
+			}
+			writer.T();
+		}
+
+        private void WriteSort(eoW writer, SqlCollection<SqlOrderSpec> orderBy) {
+			writer.U("$sort", 3);
+			iw(writer, orderBy);
+			writer.T();
+		}
+
+        /// <summary>
+        /// ORDER BY on a selected column sorts by its group field "g&lt;index&gt;", because the
+        /// original names are gone after $group.
+        /// </summary>
+        protected internal override void iw (eoW writer, SqlCollection<SqlOrderSpec> orderBy) {
+			foreach (SqlOrderSpec order in orderBy) {
+				SqlColumn selected = UNi.s (o, (SqlColumn)order.GetExpr());
+				String fieldName = order.GetResolvedColumnName();
+				if (null != selected) {
+					int index = o.IndexOf(selected);
+					fieldName = String.Concat( "g",(object)index);
+				}
+				writer.U(fieldName, 16);
+				if (order.GetOrder() == SortOrder.Asc) {
+					writer.U((object)"1");
+				} else {
+					writer.U((object)"-1");
+				}
+				writer.T();
+			}
+		}
+        
+		private void WriteSkip(eoW writer, int offset) {
+			writer.U("$skip", 16);
+			writer.U((object)String.Concat( (object)offset));
+			writer.T();
+		}
+
+        private void WriteLimit(eoW writer, int limit) {
+			writer.U("$limit", 16);
+			writer.U((object)String.Concat( (object)limit));
+			writer.T();
+		}
+
+        private void WriteAggregate(eoW writer) {
+			writer.U("aggregate", 2);
+			writer.U((object)base.p.GetName());
+			writer.T();
+			writer.U("pipeline", 4);
+			WritePipeline(writer);
+			writer.T();
+			// Server version 3.5 or later, or any 4.x and up, gets an empty cursor document.
+			if (O.cqc.j == 3 && O.cqc.X >= 5 || O.cqc.j > 3) {
+				writer.U("cursor", 3);
+				writer.T();
+			}
+			if (O.i) {
+				writer.U("allowDiskUse", 8);
+				writer.U((object)true);
+				writer.T();
+			}
+		}
+
+        private void WritePipeline(eoW writer) {
+			// Stage keys are array indexes "0", "1" and so on, counted up only for the stages that
+			// are written.
+			int stageIndex = -1;
+			if (null != cof) {
+				//WHERE
+				matchStage = 2;
+				stageIndex++;
+				writer.U(String.Concat((object)stageIndex), 3);
+				WriteMatch(writer, cof);
+				writer.T();
+			}
+			// DISTINCT groups on every selected column plus any GROUP BY items.
+			if (true == u) {
+				stageIndex++;
+				SqlCollection<SqlExpression> items = new SqlCollection<SqlExpression>();
+				foreach (SqlColumn column in o) {
+					items.Add(column);
+				}
+				if (null != K) {
+					foreach (SqlExpression groupItem in K) {
+						items.Add(groupItem);
+					}
+				}
+
+				writer.U(String.Concat((object)stageIndex), 3);
+				WriteGroup (writer, items);
+				writer.T();
+			} else if (null != K) {
+				//GROUP BY
+				stageIndex++;
+				writer.U(String.Concat((object)stageIndex), 3);
+				WriteGroup (writer, K);
+				writer.T();
+			}
+			if (null != M) {
+				//HAVING
+				matchStage = 1;
+				stageIndex++;
+				writer.U(String.Concat((object)stageIndex), 3);
+				WriteMatch(writer, M);
+				writer.T();
+			}
+			if (null != g && g.Size () > 0) {
+				//ORDER BY
+				stageIndex++;
+				writer.U(String.Concat((object)stageIndex), 3);
+				WriteSort(writer, g);
+				writer.T();
+			}
+			// The projection comes after the sort, so the sort still sees the "g" fields.
+			if (null != o && o.Size() > 0) {
+				//select - project 
+				stageIndex++;
+				writer.U(String.Concat((object)stageIndex), 3);
+				WriteProject (writer, o);
+				writer.T();
+			}
+			if (e != -1) {
+				//offset
+				stageIndex++;
+				writer.U(String.Concat((object)stageIndex), 3);
+				WriteSkip (writer, e);
+				writer.T();
+			}
+			if (cog != -1) {
+				//limit
+				stageIndex++;
+				writer.U(String.Concat((object)stageIndex), 3);
+				WriteLimit (writer, cog);
+				writer.T();
+			}
+		}
+
+        protected internal override byte[] DN() {
+			byte[] result = coh;
+			return result;
+		}
+
+        // Nested Types
+
+		internal sealed class ColumnNameMatcher<T> : ISqlElementComparable<T> where T: SqlColumn {
+
+			// Fields
+
+			private readonly String columnName;
+
+			// Constructors
+
+			public ColumnNameMatcher (String name) {
+				columnName = name;
+			}
+
+			// Methods
+
+			public int CompareTo (T column) {
+				// Null and any other name compare as -1; only a name equal to columnName matches.
+				if (null == (object)column) {
+					return -1;
+				}
+				if (true == bm.wQ( columnName,column.GetColumnName() )) {
+					return 0;
+				}
+				return -1;
+			}
+		}
+	}
+}

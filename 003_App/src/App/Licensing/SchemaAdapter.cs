@@ -1,0 +1,34 @@
+using System.Data.Common;
+
+namespace App.Licensing {
+	internal class SchemaAdapter : ProviderBase {
+
+		private System.Data.CData.JSON.ISchemaDefinition schemaDefinition;
+
+		public SchemaAdapter(System.Data.CData.JSON.ISchemaDefinition _sd) {
+			schemaDefinition = _sd;
+		}
+
+		/// <summary>
+		/// With no schema definition the list is empty rather than null, while GetSchemaText
+		/// returns null.
+		/// </summary>
+		public ObjectList<string> GetSchemaList() {
+			if (schemaDefinition == null) {
+				return new ObjectList<string>();
+			} else {
+				// The cast throws if ListSchemas returns anything other than an
+				// ObjectList<string>.
+				return (ObjectList<string>)schemaDefinition.ListSchemas();
+			}
+		}
+
+		public string GetSchemaText(string schemaName) {
+			if (schemaDefinition == null) {
+				return null;
+			} else {
+				return schemaDefinition.GetSchema(schemaName);
+			}
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Data.Common;
+using System.ComponentModel;
+
+namespace System.Data.CData.JSON {
+	[System.Runtime.InteropServices.ComVisible(false)]
+	public class AboutJSONConnectionTypeEditor : App.Licensing.TypeEditorBase {
+
+		/// <summary>
+		/// Editing the "About" property delegates to the base editor's Th with selector 0.
+		/// </summary>
+		public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) {
+			return Th(0, context, provider, value);
+		}
+	}
+}

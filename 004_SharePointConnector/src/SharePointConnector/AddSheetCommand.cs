@@ -1,0 +1,47 @@
+using System;
+
+namespace SharePointConnector
+{
+  internal class AddSheetCommand : ExcelCommandBase2, ICommand
+  {
+    public String GetHelpText()
+    {
+      return "";
+    }
+
+    public void Execute(ActionContext context)
+    {
+      if (!ExcelCommandBase2.IsVersionSupported(context))
+      {
+        throw ExcelMessages.CreateException("CreateException", "This Excel file version is not supported.", System.Array.Empty<object>());
+      }
+
+      String file = context.zH("file");
+      var options = ExcelCommandBase2.BuildOptions(context);
+      options.ColumnStyle = true;
+      WorkbookSession2 session = null;
+
+      try
+      {
+        session = WorkbookSessions.Open(options, false);
+
+        if (StringUtil.Z(file))
+        {
+          session.Open();
+        }
+
+        ExcelHelper.RequireFile("sheet", context.RI());
+        // The given sheet, defaulting to "sheet1", is deleted, not added, before the save.
+        session.DeleteSheet(ExcelCommandBase2.GetOrDefault(context, "sheet", "sheet1"));
+        session.Save(false);
+      }
+      finally
+      {
+        if (session != null && !WorkbookSessions.IsCached(options.SheetName))
+        {
+          session.Close();
+        }
+      }
+    }
+  }
+}

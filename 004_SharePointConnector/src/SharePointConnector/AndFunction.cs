@@ -1,0 +1,66 @@
+namespace SharePointConnector
+{
+    /// <summary>
+    /// Combines all arguments with logical AND. Any value that is not boolean, in a range or given
+    /// directly, gives InvalidValue. The first error is returned.
+    /// </summary>
+    internal sealed class AndFunction : FunctionBase
+    {
+        public override object Evaluate(object[] args, bool convertText)
+        {
+            bool[] flag = new bool[1];
+            bool result = true;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] as RangeArgument == null)
+                {
+                    if (args[i] as ErrorValue != null)
+                    {
+                        return args[i];
+                    }
+                    if (!FormulaHelpers.TryConvertToBool(args[i], flag, convertText))
+                    {
+                        return ErrorValue.InvalidValue;
+                    }
+                    else
+                    {
+                        // Uses the non-short-circuit &, so later arguments are still scanned for
+                        // errors after a false value.
+                        result = result & flag[0];
+                    }
+                }
+                else
+                {
+                    foreach (object obj in (args[i] as RangeArgument).GetValues(true))
+                    {
+                        if (obj as ErrorValue != null)
+                        {
+                            return obj;
+                        }
+                        if (!FormulaHelpers.TryConvertToBool(obj, flag, convertText))
+                        {
+                            return ErrorValue.InvalidValue;
+                        }
+                        result = result & flag[0];
+                    }
+                }
+            }
+            return result;
+        }
+
+        public override int MaxArgs()
+        {
+            return 255;
+        }
+
+        public override int MinArgs()
+        {
+            return 1;
+        }
+
+        public override string GetSymbol()
+        {
+            return "AND";
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace SharePointConnector
+{
+    sealed class AuthorizationCodeFlow : AuthUrlProviderBase
+    {
+        /// <summary>
+        /// Copies the command's properties and runs the authorization with the Azure storage profile.
+        /// </summary>
+        /// <param name="context">Command whose OAuth 2.0 authorization to be completed.</param>
+        public override void Execute(ActionContext context)
+        {
+            ConnectionSettings dest = context.RE();
+            StringUtil.JF(context.RI(), dest, false);
+            this.T(context, new AzureStorageOAuthProfile(dest));
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+namespace SharePointConnector
+{
+    /// <summary>
+    /// Calls STS AssumeRole with a signed GET and maps the returned Credentials element to output
+    /// attributes.
+    /// </summary>
+    internal class AwsAssumeRole: ICommand
+    {
+        public string GetDescription() {
+            return "";
+        }
+        public void Execute(ConnectionContext a) {
+            HttpRequest request = new HttpRequest(a.RI(), DataTypeConverter.oL(a));
+            HttpCall call = new HttpCall(request);
+            JsonNodeBuilder settings = a.RE();
+            AttributeMatcher.JT(settings, AmazonErrorPaths.ErrorMessageXPaths, AmazonErrorPaths.ErrorCodeXPaths);
+            request.Kw(settings);
+            string text;
+            // When the given region has no key of its own, it is resolved to one before building
+            // the endpoint and signature.
+            if (AttributeMatcher.DT(AwsRegionMapper.ToRegionKey(a.zH("Region")))) {
+                text = AwsRegionMapper.ResolveRegion(a.zH("Region"));
+            } else {
+                text = a.zH("Region");
+            }
+            string text2 = a.zH("AwsExternalId");
+            // The session name defaults to an encoded name built from a generated suffix when none
+            // is supplied.
+            string text3 = AttributeMatcher.gB(a.zH("_role_session_name"), AttributeMatcher.Ny("EvdeFen_" + AttributeMatcher.K(), true));
+            // Query parameters are written in alphabetical order, the order used for the canonical
+            // query in signing; Duration defaults to 3600 seconds.
+            string text4 = "https://sts." + AwsRegionMapper.BuildEndpoint(text) + "/?Action=AssumeRole&DurationSeconds=" + ((!AttributeMatcher.DT(a.zH("Duration"))) ? AttributeMatcher.DS(a.zH("Duration")) : "3600") + ((!AttributeMatcher.DT(text2)) ? ("&ExternalId=" + AttributeMatcher.Ny(text2, true)) : "") + "&RoleArn=" + AttributeMatcher.Ny(a.zH("RoleArn"), true) + "&RoleSessionName=" + text3 + ((!AttributeMatcher.DT(a.zH("MfaSerial"))) ? ("&SerialNumber=" + AttributeMatcher.Ny(a.zH("MfaSerial"), true)) : "") + ((!AttributeMatcher.DT(a.zH("MfaToken"))) ? ("&TokenCode=" + AttributeMatcher.Ny(a.zH("MfaToken"), true)) : "") + "&Version=2011-06-15";
+            // The same timestamp is sent in x-amz-date and used in the signature, so both must
+            // come from this one value.
+            DateTimeValue2 date = DateTimeValue2.D();
+            request.K("x-amz-date", date.jSI("yyyyMMdd'T'HHmmssZ"));
+            string text5 = AwsRegionMapper.BuildAuthorizationHeader("sts", a.zH("AccessKey"), a.zH("SecretKey"), date, text, "GET", text4, "", request.yj());
+            request.s(text5);
+            request.mi(text4);
+            // The security token header is added after signing.
+            if (!AttributeMatcher.DT(a.zH("SecurityToken"))) {
+                request.K("x-amz-security-token", a.zH("SecurityToken"));
+            }
+            string response = new HttpResponseReader().D(call, "GET");
+            ResponseMapper mapper = new ResponseMapper(a);
+            mapper.w(false);
+            mapper.G(false);
+            mapper.D(new PropertyDictionary(), "/AssumeRoleResponse/AssumeRoleResult/Credentials", true);
+            mapper.o(response);
+            mapper.D();
+        }
+    }
+}

@@ -1,0 +1,498 @@
+using System;
+using System.IO;
+using EvdeFen.Sql;
+
+namespace SharePointConnector {
+  /// <summary>
+  /// AWS connection setting helper methods
+  /// </summary>
+  internal class AwsCredentialResolver
+  {
+
+   /// <summary>
+   /// Initialize a setting object based on connect properties
+   /// </summary>
+   /// <param name="settings">test setting </param>
+   /// <param name="connection">IDataConnection object connection info.</param>
+    public static void ApplyAwsAuthentication(ConnectionSettings settings, DataConnection connection) {
+      ComparisonFormatter.J(settings, connection);
+      ApplyAwsCredentials(settings, connection);
+    }
+    
+    /// <summary>
+    /// Initialize a setting object based on connect properties
+    /// </summary>
+    /// <param name="settings">destination setting object</param>
+    /// <param name="connection">IDataConnection instance. Could not be null</param>
+    public static void ApplyAwsCredentials(ConnectionSettings settings, DataConnection connection) {
+      string authScheme = connection.GetConnectionProperty("authscheme");
+      AwsConfigFileReader.ProfileSettings profile = LoadCredentialsProfile(connection);
+
+      foreach(string property in CredentialProperties) {
+        CopyProperty(connection, null, settings, "AWS" + property, property);
+        if(StringUtil.DT(settings.jlu(property))) {
+          CopyProperty(connection, profile, settings, property, property);
+        }
+      }
+
+      foreach(string property in ProfileProperties) {
+        CopyProperty(connection, profile, settings, property);
+      }
+
+      StringUtil.f(settings, new string[]{}, new string[]{ }, new string[]{"/json/__type",}, new string[]{"ExpiredTokenException",}, "CONTAINS");
+      AuthMode authMode = ProviderSettings.GetProviderType(connection);
+      bool useOriginalCredentials = StringUtil.gS(settings.jlu("UseOriginalCredentials"), false);
+      if(StringUtil.gh(authScheme, "AwsEC2Roles") || GetProfileBool(connection, profile, "UseEC2Roles", false)) {
+       bool hasSessionToken = !StringUtil.DT(connection.GetConnectionProperty("_sessiontoken"));
+
+        if (useOriginalCredentials || !hasSessionToken)
+        {
+          settings.cB("Ec2Credentials", "true");
+          ApplyEc2Credentials(connection, settings);
+        }
+      } else if(authMode == AuthMode.Okta || authMode == AuthMode.Adfs || authMode == AuthMode.AzureAd || authMode == AuthMode.PingFederate) {
+        if(!StringUtil.DT(GetProfileValue(connection, profile, "TemporaryTokenDuration"))) {
+          settings.cB("Duration", GetProfileValue(connection, profile, "TemporaryTokenDuration"));
+         }
+
+        settings.cB("RoleArn", settings.jlu("RoleARN"));
+        settings.cB("TemporaryCredentials", "true");
+        ApplySamlCredentials(connection, settings);
+      } else if(StringUtil.gh(authScheme, "AwsCognitoBasic") || StringUtil.gh(authScheme, "AwsCognitoSrp")) {
+        ApplyCognitoCredentials(connection);
+      } else {
+        if(StringUtil.DT(settings.jlu("AccessKey")) && !StringUtil.DT(connection.GetConnectionProperty("user"))) {
+          settings.cB("AccessKey", connection.GetConnectionProperty("user"));
+        }
+        else if(StringUtil.DT(settings.jlu("AccessKey"))) {
+          throw DynamoDbErrorMessages.CreateException("Connection Exception", "An Access Key must be specified.");
+        }
+
+        if(StringUtil.DT(settings.jlu("SecretKey")) && !StringUtil.DT(connection.GetConnectionProperty("password"))) {
+          settings.cB("SecretKey", connection.GetConnectionProperty("password"));
+        }
+        else if(StringUtil.DT(settings.jlu("SecretKey"))) {
+          throw DynamoDbErrorMessages.CreateException("Connection Exception", "A Secret Key must be specified.");
+        }
+
+        if(!StringUtil.DT(GetProfileValue(connection, profile, "SecurityToken"))) {
+          settings.cB("SecurityToken", GetProfileValue(connection, profile, "SecurityToken"));
+          settings.cB("TemporaryCredentials", "true");
+        }
+        else if(!StringUtil.DT(connection.GetConnectionProperty("AwsSessionToken")))
+        {
+          settings.cB("SecurityToken", GetProfileValue(connection, profile, "AwsSessionToken"));
+          settings.cB("TemporaryCredentials", "true");
+        }
+        else {
+          if(!StringUtil.DT(GetProfileValue(connection, profile, "MfaSerialNumber"))) {
+            settings.cB("MfaSerial", GetProfileValue(connection, profile, "MfaSerialNumber"));
+          }
+
+          if(!StringUtil.DT(GetProfileValue(connection, profile, "MfaToken"))) {
+            settings.cB("MfaToken", GetProfileValue(connection, profile, "MfaToken"));
+          }
+
+          if(!StringUtil.DT(GetProfileValue(connection, profile, "TemporaryTokenDuration"))) {
+            settings.cB("Duration", GetProfileValue(connection, profile, "TemporaryTokenDuration"));
+          }
+        }
+      }
+
+      if(!StringUtil.DT(connection.GetConnectionProperty("ServerSideEncryption"))) {
+        settings.cB("ServerSideEncryption", connection.GetConnectionProperty("ServerSideEncryption"));
+      }
+
+      if(!StringUtil.DT(connection.GetConnectionProperty("_role_session_name"))) {
+        settings.cB("_role_session_name", connection.GetConnectionProperty("_role_session_name"));
+      }
+
+      if(!useOriginalCredentials)
+      {
+        if (!StringUtil.DT(connection.GetConnectionProperty("_accesskey")))
+        {
+          settings.cB("AccessKey", connection.GetConnectionProperty("_accesskey"));
+        }
+
+        if (!StringUtil.DT(connection.GetConnectionProperty("_secretkey")))
+        {
+          settings.cB("SecretKey", connection.GetConnectionProperty("_secretkey"));
+        }
+
+        if (!StringUtil.DT(connection.GetConnectionProperty("_sessiontoken")))
+        {
+          settings.cB("SecurityToken", connection.GetConnectionProperty("_sessiontoken"));
+        }
+      }
+    }
+    
+    /// <summary>
+    /// Read credentials AWS credential file for the given connection properties
+    /// </summary>
+    /// <param name="connection">connection object</param>
+    /// <returns>key-value map containing configurations</returns>
+    public static AwsConfigFileReader.ProfileSettings LoadCredentialsProfile(DataConnection connection) {
+      String credentialsFile = connection.GetConnectionProperty("AWSCredentialsFile");
+      string authScheme = connection.GetConnectionProperty("authscheme");
+      if(StringUtil.DT(credentialsFile) && StringUtil.gh(authScheme, "AWSCredentialsFile")) {
+        credentialsFile = System.IO.Directory.GetParent(Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData)).FullName;
+        if(Environment.OSVersion.Version.Major >= 6) {
+          credentialsFile = System.IO.Directory.GetParent(credentialsFile).ToString();
+        }
+
+        if(!StringUtil.DT(credentialsFile)) {
+          if(credentialsFile.IndexOf("/") > -1) {
+            credentialsFile = credentialsFile + (credentialsFile.EndsWith("/") ? "" : "/") + ".aws/credentials";
+          }
+          else {
+            credentialsFile = credentialsFile + (credentialsFile.EndsWith(@"\") ? "" : @"\") + @".aws\credentials";
+          }
+        }
+      }
+
+      if(!StringUtil.DT(credentialsFile)) {
+        string profileName = StringUtil.gB(connection.GetConnectionProperty("AWSCredentialsFileProfile"), "default");
+        AwsConfigFileReader reader = new AwsConfigFileReader(credentialsFile);
+        if(reader.GetProfiles().ContainsKey(profileName)) {
+          return reader.GetProfiles().D(profileName);
+        }
+        else {
+          throw new ConnectorException("AmazonadoUtilsV2", "Couldn't find any configurations for profile [" + profileName + "].");
+        }
+      }
+
+      return null;
+    }
+    
+    /// <summary>
+    /// Get property from a dictionary. Property specified in AWS credentials file overrides value set by connection or argument overriden list.
+    /// </summary>
+    /// <param name="connection"></param>
+    /// <param name="config"></param>
+    /// <param name="property"></param>
+    /// <returns></returns>
+    private static string GetProfileValue(DataConnection connection, AwsConfigFileReader.ProfileSettings config, string property) {
+      if(config != null && config.GetValue(property) != null) {
+        return config.GetValue(property);
+      }
+      else {
+        return connection.GetConnectionProperty(property);
+      }
+   }
+
+    private static bool GetProfileBool(DataConnection connection, AwsConfigFileReader.ProfileSettings config, string property, bool defaultValue) {
+      if(config != null && config.GetValue(property) != null) {
+        return StringUtil.gS(config.GetValue(property), defaultValue);
+      }
+      else {
+        return connection.SN(property, defaultValue);
+      }
+    }
+
+    /// <summary>
+    /// Set property in a setting instance using values from dictionary.  
+    /// property specified in AWS credentials file overrides value set by connection or argument overriden list.
+    /// </summary>
+    /// <param name="connection"></param>
+    /// <param name="config"></param>
+    /// <param name="settings"></param>
+    /// <param name="prop"></param>
+    private static void CopyProperty(EvdeFen.Sql.IDataConnection connection, AwsConfigFileReader.ProfileSettings config, ConnectionSettings settings, string prop) {
+      CopyProperty(connection, config, settings, prop, prop);
+    }
+    
+    private static void CopyProperty(EvdeFen.Sql.IDataConnection connection, AwsConfigFileReader.ProfileSettings config, ConnectionSettings settings, string prop, string attr) {
+      if(config != null && !StringUtil.DT(config.GetValue(prop))) {
+        settings.cB(attr, config.GetValue(prop));
+        return;
+      }
+
+      if(!StringUtil.DT(connection.GetConnectionProperty(prop))) {
+        settings.cB(attr, connection.GetConnectionProperty(prop));
+      }
+     }
+
+    /// <summary>
+    /// Retrieve temporary credentials from EC2 credential endpoint
+    /// </summary>
+    /// <param name="connection"></param>
+    /// <param name="settings"></param>
+    private static void ApplyEc2Credentials(DataConnection connection, ConnectionSettings settings) {
+      if(IsCredentialExpired(connection)) {
+        lock(SyncRoot) {
+          if(IsCredentialExpired(connection)) {
+            string savedValue = settings.jlu("");
+
+            settings.cB("usehttpkeepalive", "false");
+            InstanceMetadataCredentials metadata = new InstanceMetadataCredentials(connection);
+            metadata.LoadCredentials(settings);
+            if(!StringUtil.DT(savedValue)) {
+              settings.cB("", savedValue);
+            }
+
+            if(!StringUtil.DT(metadata.GetToken())) {
+              connection.SetConnectionProperty("_accesskey", metadata.GetAccessKeyId());
+              connection.SetConnectionProperty("_secretkey", metadata.GetSecretKey());
+              connection.SetConnectionProperty("_sessiontoken", metadata.GetToken());
+              connection.SetConnectionProperty("_expires", metadata.GetExpiration());
+            }
+            else {
+              throw DynamoDbErrorMessages.CreateException("500", DynamoDbErrorMessages.FormatMessage("Unable to get Amazon EC2 credentials. Please make sure a Role is configured."));
+            }
+          }
+        }
+      }
+
+      settings.cB("AccessKey", connection.GetConnectionProperty("_accesskey"));
+      settings.cB("SecretKey", connection.GetConnectionProperty("_secretkey"));
+      settings.cB("SecurityToken", connection.GetConnectionProperty("_sessiontoken"));
+    }
+
+    public static bool NeedsTemporaryCredentials(DataConnection connection) {
+      string authScheme = StringUtil.gB(connection.GetConnectionProperty("authscheme"), "").ToLower();
+      if("awsrootkeys".Equals(authScheme) || "awsokta".Equals(authScheme) || "awsadfs".Equals(authScheme)) {
+        return false;
+      }
+      try {
+          if(ProviderSettings.GetProviderType(connection) != AuthMode.None) {
+          return false;
+        }
+      }
+      catch(ConnectorException) {
+      }
+
+      if(!StringUtil.DT(connection.GetConnectionProperty("MfaSerialNumber")) && !StringUtil.DT(connection.GetConnectionProperty("MfaToken"))) {
+        return true;
+      }
+      try {
+        AwsConfigFileReader.ProfileSettings profile = LoadCredentialsProfile(connection);
+        if(profile != null && !StringUtil.DT(profile.GetValue("RoleARN"))) {
+          return true;
+        }
+      }
+      catch(ConnectorException) {
+      }
+
+      return !StringUtil.DT(StringUtil.gB(connection.GetConnectionProperty("AWSRoleARN"), connection.GetConnectionProperty("RoleARN")));
+    }
+
+    public static void ApplyRoleCredentials(ActionContext context, DataConnection connection, ConnectionSettings settings) {
+      ConnectionSettings request = context.RE();
+      StringUtil.JF(settings, request, false);
+
+      string commandRole = StringUtil.gB(request.jlu("RoleARN"), request.jlu("AWSRoleARN"));
+      string connectionRole = StringUtil.gB(connection.GetConnectionProperty("RoleARN"), connection.GetConnectionProperty("AWSRoleARN"));
+      string roleArn = StringUtil.gB(commandRole, connectionRole);
+
+      /* Setting aws specific connection properties */
+      request.cB("RoleArn", roleArn);
+      /* Setting generalized connection properties */
+      request.cB("TemporaryCredentials", "true");
+      request.cB("encodingsensitiveattributes", "true");
+      request.cB("sensitiveresponseattributes", "AccessKeyId,SecretAccessKey,SessionToken");
+      
+      ICommand command = new AwsGetSessionToken();
+      if(!StringUtil.DT(roleArn)) {
+        command = new AwsAssumeRole();
+      }
+
+      ConnectionSettings[] results = context.cc(command, request);
+      if(results.Length > 0) {
+        string accessKey = results[0].jlu("accesskeyid");
+        string secretKey = results[0].jlu("secretaccesskey");
+        string sessionToken = results[0].jlu("sessiontoken");
+        string expiration = results[0].jlu("expiration");
+        connection.SetConnectionProperty("_accesskey", accessKey);
+        connection.SetConnectionProperty("_secretkey", secretKey);
+        connection.SetConnectionProperty("_sessiontoken", sessionToken);
+        connection.SetConnectionProperty("_expires", expiration);
+        if(!StringUtil.DT(expiration)) {
+          long expiresAt = DateParser.y(expiration, "").ja();
+          long now = DateParser.T().ja();
+          context.Ru().cB("credentialsexpiresin", Convert.ToString(expiresAt - now));
+        }
+        context.Ru().cB("credentialstoken", StringUtil.DX("_accesskey={0};_secretkey={1};_sessiontoken={2};_expires={3}", accessKey, secretKey, sessionToken, expiration));
+        context.RF();
+      }
+      else {
+        throw DynamoDbErrorMessages.CreateException("500", DynamoDbErrorMessages.FormatMessage("Unable to retrieve temporary credentials with Role: [{0}]."), roleArn);
+      }
+    }
+
+    /// <summary>
+    /// Retrieve temporary credentials using SAML API
+    /// </summary>
+    /// <param name="connection"></param>
+    /// <param name="settings"></param>
+    private static void ApplySamlCredentials(DataConnection connection, ConnectionSettings settings) {
+      if(IsCredentialExpired(connection)) {
+        ProviderSettings.LoadSsoProperties(connection, settings);
+        string samlResponse = null;
+        AuthMode authMode = ProviderSettings.GetProviderType(connection);
+        if(authMode == AuthMode.Okta) {
+          samlResponse = new OktaAuthenticator(connection).FormatValue(null);
+        }
+        else if(authMode == AuthMode.Adfs) {
+          samlResponse = new AdfsAuthenticator(connection, "urn:amazon:webservices").FormatValue(null);
+        }
+        else if(authMode == AuthMode.AzureAd) {
+          /* for OAuthv2 collection */
+          OAuthHelper.p(connection, settings, null, null);
+          samlResponse = StringUtil.gB(settings.jlu("Token"), settings.jlu("OAuthAccessToken"));
+        }
+        else if(authMode == AuthMode.PingFederate) {
+          samlResponse = new PingFederateAuthenticator(connection, connection.GetConnectionProperty("SSOExchangeUrl")).FormatValue(null);
+        }
+        if(!StringUtil.DT(samlResponse)) {
+          settings.cB("", samlResponse);
+          StsClientBase credentialsClient;
+
+          if(StringUtil.DT(settings.jlu("RoleARN")) || StringUtil.DT(settings.jlu("PrincipalARN"))) {
+            if(connection.GetLogger() != null) {
+              connection.GetLogger().Log(LogLevel.INFO, LogModules.j, "The AWSPrincipalARN or AWSRoleARN connection property is empty. Trying to extract them from the SAML response.");
+            }
+            ItemList<string[]> arns = ExtractRoleArns(StringUtil.yS(samlResponse));
+            if(arns.D() == 1) {
+              settings.cB("RoleARN", arns.T(0)[0]);
+              settings.cB("PrincipalARN", arns.T(0)[1]);
+            } else {
+              if(connection.GetLogger() != null) {
+                connection.GetLogger().Log(LogLevel.INFO, LogModules.j, "Found more than one RoleARN/PrincipalARN pair in the SAML response. Please set AWSPrincipalARN and AWSRoleARN manually.");
+              }
+              throw new ConnectorException("AmazonAdoUtilsV2", "Found more than one RoleARN/PrincipalARN pair in the SAML response. Please set AWSPrincipalARN and AWSRoleARN manually.");
+            }
+          }
+
+          if (connection.SN("UseLakeFormation",false))
+          {
+            credentialsClient = new LakeFormationSamlCredentials();
+          } else
+          {
+            credentialsClient = new AwsAssumeRoleWithSaml();
+          }
+          credentialsClient.RequestCredentials(connection, settings);
+
+          if(!StringUtil.DT(credentialsClient.GetSessionToken())) {
+            connection.SetConnectionProperty("_accesskey", credentialsClient.GetAccessKeyId());
+            connection.SetConnectionProperty("_secretkey", credentialsClient.GetSecretAccessKey());
+            connection.SetConnectionProperty("_sessiontoken", credentialsClient.GetSessionToken());
+            connection.SetConnectionProperty("_expires", credentialsClient.GetExpiration());
+          }
+          else {
+            throw DynamoDbErrorMessages.CreateException("500", DynamoDbErrorMessages.FormatMessage("Unable to retrieve temporary credentials with Role: [{0}]."), settings.jlu("RoleARN"));
+          }
+        }
+        else {
+          throw DynamoDbErrorMessages.CreateException("500", DynamoDbErrorMessages.FormatMessage("Unable to retrieve the SAML response from the {0} identity provider."), ProviderSettings.GetProviderName(authMode));
+        }
+      }
+
+      settings.cB("AccessKey", connection.GetConnectionProperty("_accesskey"));
+      settings.cB("SecretKey", connection.GetConnectionProperty("_secretkey"));
+      settings.cB("SecurityToken", connection.GetConnectionProperty("_sessiontoken"));
+    }
+
+    public static bool IsCredentialExpired(DataConnection connection) {
+      return IsExpired(connection, "yyyy-MM-dd'T'HH:mm:ssZ");
+    }
+
+    private static bool IsExpired(DataConnection connection, string format) {
+      if(StringUtil.DT(connection.GetConnectionProperty("_expires")))
+        return true;
+
+      DateParser expires = DateParser.y(connection.GetConnectionProperty("_expires"), format);
+      DateParser now = DateParser.T();
+      return expires.ja() - now.ja() < 120;
+    }
+
+    private static ItemList<string[]> ExtractRoleArns(String samlResponse) {
+      ItemList<string[]> arns = new ItemList<string[]>();
+      AttributeReader reader = new AttributeReader(null);
+      reader.gK(samlResponse);
+
+      string root = null;
+      string[] roots = { "/samlp:Response","/saml2p:Response"};
+
+      foreach(string candidate in roots) {
+        if(reader.gT(candidate)) {
+          root = candidate;
+          break;
+        }
+      }
+      if(StringUtil.DT(root)) {
+        throw new ConnectorException("AmazonAdoUtilsV2", "Getting Arn is failed. The XPath is not found.");
+      }
+      bool found = false;
+      reader.gy(root + "/Assertion/AttributeStatement");
+      int statementCount = reader.K();
+      int statement = 0;
+      for(; statement < statementCount; statement++) {
+        reader.gy(root + "/Assertion/AttributeStatement/[" + (statement + 1) + "]");
+        int attributeCount = reader.v();
+        for(int attribute = 0; attribute < attributeCount; attribute++) {
+          if(StringUtil.gh("Name", reader.K(attribute)) && StringUtil.gh("https://aws.amazon.com/SAML/Attributes/Role", reader.e(attribute))) {
+            found = true;
+            break;
+          }
+        }
+        if(found)
+          break;
+      }
+
+      if(!found) {
+        throw new ConnectorException("AmazonAdoUtilsV2", "Getting Arn failed. The Arn Attribute was not found.");
+      }
+
+      reader.gy(root + "/Assertion/AttributeStatement/[" + (statement + 1) + "]");
+      int valueCount = reader.K();
+      for(int value = 0; value < valueCount; value++) {
+        reader.gy(root + "/Assertion/AttributeStatement/[" + (statement + 1) + "]/[" + (value + 1) + "]");
+        string text = reader.h();
+        string[] parts = StringUtil.NZ(text, ",");
+        if(parts == null || parts.Length != 2) {
+          throw new ConnectorException("AmazonAdoUtilsV2", "Getting Arn failed. The Arn format is incorrect. arns:" + text);
+        }
+        string[] pair = null;
+        if(parts[0].Contains(":role") && parts[1].Contains(":saml-provider")) {
+          pair = parts;
+        }
+        else if(parts[1].Contains(":role") && parts[0].Contains(":saml-provider")) {
+          pair = new string[] { parts[1], parts[0] };
+        }
+        if(pair != null) {
+          arns.Add(pair);
+        }
+      }
+      return arns;
+    }
+
+    /// <summary>
+    /// Retrieve temporary credentials using Cognito API
+    /// </summary>
+    /// <param name="connection"></param>
+    private static void ApplyCognitoCredentials(DataConnection connection) {
+      if(IsExpired(connection, "UNIX")) {
+        lock(SyncRoot) {
+          if(IsExpired(connection, "UNIX")) {
+            CognitoAuthenticator cognito = new CognitoAuthenticator(connection);
+            cognito.FetchCredentials();
+            if(!StringUtil.DT(cognito.GetSessionToken())) {
+              connection.SetConnectionProperty("_accesskey", cognito.GetAccessKeyId());
+              connection.SetConnectionProperty("_secretkey", cognito.GetSecretKey());
+              connection.SetConnectionProperty("_sessiontoken", cognito.GetSessionToken());
+              connection.SetConnectionProperty("_expires", cognito.GetExpiration());
+            }
+            else {
+              throw DynamoDbErrorMessages.CreateException("500", DynamoDbErrorMessages.FormatMessage("Unable to retrieve the temporary AWS credentials from AWS Cognito."));
+            }
+          }
+        }
+      }
+    }
+  
+    private static string[] ProfileProperties = new string[]{"MfaSerialNumber", "MfaToken", "TemporaryTokenDuration", "AwsExternalId", "PageSize", "Timeout", "Location", "hidingrequest", "hidingresponse"};
+    private static string[] CredentialProperties = new string[]{"AccessKey", "SecretKey", "Region", "RoleARN", "PrincipalARN", "UseVirtualHosting"};
+    private static object SyncRoot = new object();
+
+  }
+}

@@ -1,0 +1,43 @@
+using System;
+namespace SharePointConnector
+{
+    /// <summary>
+    /// Calls STS GetSessionToken with a signed GET, optionally with an MFA device and code, and
+    /// maps the Credentials element to outputs.
+    /// </summary>
+    internal class AwsGetSessionToken: ICommand
+    {
+        public string GetDescription() {
+            return "";
+        }
+        public void Execute(ConnectionContext a) {
+            HttpRequest request = new HttpRequest(a.RI(), DataTypeConverter.oL(a));
+            HttpCall call = new HttpCall(request);
+            JsonNodeBuilder settings = a.RE();
+            AttributeMatcher.JT(settings, AmazonErrorPaths.ErrorMessageXPaths, AmazonErrorPaths.ErrorCodeXPaths);
+            request.Kw(settings);
+            string text;
+            if (AttributeMatcher.DT(AwsRegionMapper.ToRegionKey(a.zH("Region")))) {
+                text = AwsRegionMapper.ResolveRegion(a.zH("Region"));
+            } else {
+                text = a.zH("Region");
+            }
+            // Parameters follow alphabetical order for the canonical query; Duration defaults to
+            // 3600 seconds.
+            string text2 = "https://sts." + AwsRegionMapper.BuildEndpoint(text) + "/?Action=GetSessionToken&DurationSeconds=" + ((!AttributeMatcher.DT(a.zH("Duration"))) ? AttributeMatcher.DS(a.zH("Duration")) : "3600") + ((!AttributeMatcher.DT(a.zH("MfaSerial"))) ? ("&SerialNumber=" + AttributeMatcher.Ny(a.zH("MfaSerial"), true)) : "") + ((!AttributeMatcher.DT(a.zH("MfaToken"))) ? ("&TokenCode=" + AttributeMatcher.Ny(a.zH("MfaToken"), true)) : "") + "&Version=2011-06-15";
+            // The timestamp signs the request and goes in x-amz-date, so both use this one value.
+            DateTimeValue2 date = DateTimeValue2.D();
+            request.K("x-amz-date", date.jSI("yyyyMMdd'T'HHmmssZ"));
+            string text3 = AwsRegionMapper.BuildAuthorizationHeader("sts", a.zH("AccessKey"), a.zH("SecretKey"), date, text, "GET", text2, "", request.yj());
+            request.s(text3);
+            request.mi(text2);
+            string response = new HttpResponseReader().D(call, "GET");
+            ResponseMapper mapper = new ResponseMapper(a);
+            mapper.w(false);
+            mapper.G(false);
+            mapper.D(new PropertyDictionary(), "/GetSessionTokenResponse/GetSessionTokenResult/Credentials", true);
+            mapper.o(response);
+            mapper.D();
+        }
+    }
+}

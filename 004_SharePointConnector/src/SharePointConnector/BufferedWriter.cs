@@ -1,0 +1,62 @@
+namespace SharePointConnector
+{
+	internal class BufferedWriter: ResponseDialect, IResultHandler
+	{
+		public XmlStreamAggregate Writer;
+
+		public BufferedWriter() { }
+
+		public BufferedWriter(ActionContext context): base(context) { }
+
+		public override void SetContentType(string contentType)
+		{
+			Writer.SetXml(contentType);
+		}
+
+		public override void Initialize(ActionContext context)
+		{
+			Writer = new XmlStreamAggregate(context);
+			LoadSettings(context);
+		}
+
+		public override void RegisterObserver(object observer)
+		{
+			if (observer != null && observer is IResultHandler)
+			{
+				Writer.SetHandler((IResultHandler)observer);
+			}
+		}
+
+		public override void WriteRecords()
+		{
+			this.repeatPaths.L(this.subRepeatPaths);
+			Writer.SetAggregatePaths(aggregateMap);
+			Writer.SetPathMap(this.elementMap);
+			if (this.repeatPaths.uI() == 1)
+			{
+				Writer.Initialize(this.repeatPaths.Ic(0));
+				return;
+			}
+			Writer.ConfigurePaths(this.repeatPaths);
+		}
+
+		public override void WriteChars(char[] buffer, int offset, int count)
+		{
+			Writer.ParseText(new string(buffer, offset, count));
+		}
+
+		public override void Finish()
+		{
+			if (Writer != null)
+			{
+				Writer.CloseDocument();
+			}
+		}
+
+		public void Advance(ActionContext context)
+		{
+			resultCode++;
+			context.RF();
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using System;
+
+namespace SharePointConnector
+{
+  internal class CloseCommand : ExcelCommandBase2, ICommand
+  {
+    public String GetHelpText()
+    {
+      return "";
+    }
+
+    public void Execute(ActionContext context)
+    {
+      // The session is released before the connection, and that release is outside the try, so its
+      // errors are not wrapped.
+      WorkbookSessions.ReleaseSession(ExcelCommandBase2.BuildOptions(context));
+
+      try
+      {
+        if (context.zR("connection") != null)
+        {
+          var connection = (EvdeFen.Sql.IDataConnection)context.zR("connection");
+          // Only the user connection that the host holds is released; any failure becomes a
+          // ConnectorException.
+          ExcelCommandBase2.Host.Release(connection.GetConnectionProperty("_userconnection"));
+        }
+      }
+      catch (Exception e)
+      {
+        throw new ConnectorException("Close", StringUtil.fy(e));
+      }
+
+      context.cO("success", "true");
+      context.RF();
+    }
+  }
+}

@@ -1,0 +1,43 @@
+namespace SharePointConnector
+{
+    /// <summary>
+    /// Returns the column count of a range argument. Anything that is not a range gives
+    /// InvalidValue.
+    /// </summary>
+    internal sealed class ColumnsFunction : FunctionBase
+    {
+        public override bool IsRangeArgument(int i)
+        {
+            return true;
+        }
+
+        public override object Evaluate(object[] args, bool convertText)
+        {
+            if (!(args[0] as RangeArgument != null))
+            {
+                return ErrorValue.InvalidValue;
+            }
+            return (args[0] as RangeArgument).ColumnCount();
+        }
+
+        public override int MaxArgs()
+        {
+            return 1;
+        }
+
+        public override int MinArgs()
+        {
+            return 1;
+        }
+
+        public override string GetSymbol()
+        {
+            return "COLUMNS";
+        }
+
+        public override bool HasArguments()
+        {
+            return true;
+        }
+    }
+}

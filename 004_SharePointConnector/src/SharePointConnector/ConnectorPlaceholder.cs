@@ -1,0 +1,7 @@
+#nullable disable
+namespace SharePointConnector
+{
+  internal class ConnectorPlaceholder
+  {
+  }
+}

@@ -1,0 +1,129 @@
+using System;
+using System.Data;
+using EvdeFen.Sql;
+using SharePointConnector;
+
+namespace SharePointConnector
+{
+	/// <summary>
+	/// Creates one folder, or several in one batch call when ObjectPathsAggregate is set.
+	/// </summary>
+	internal class CreateFolderCommand : ICommand, IAuthOperation
+	{
+		public string GetOutputText()
+		{
+			return null;
+		}
+
+		public void Execute(ActionContext context)
+		{
+			this.context=context;
+			JsonBodyBuilder builder=new JsonBodyBuilder();
+			bool autorename=StringUtil.ToBool(context.GetAttribute("autorename"),false);
+			bool forceAsync=StringUtil.ToBool(context.GetAttribute("forceasync"),false);
+			string path=context.GetAttribute("path");
+			string aggregate=context.GetAttribute("ObjectPathsAggregate");
+			// isBatch also selects the endpoint in SendRequest, so it must be set before the body
+			// is built.
+			this.isBatch=!StringUtil.IsNullOrEmpty(aggregate);
+			if(this.isBatch)
+			{
+				builder.Set("/json/autorename",StringUtil.ToLower(StringUtil.BoolToString(autorename)));
+				builder.Set("/json/force_async",StringUtil.ToLower(StringUtil.BoolToString(forceAsync)));
+				// "#TEMP" is matched ignoring case here, unlike the copy, move and delete
+				// commands.
+				if(StringUtil.EndsWith(aggregate,"#TEMP",true))
+				{
+					DataConnection connection=(DataConnection)context.GetObject("connection");
+					TempTableReader reader;
+					try
+					{
+						reader=connection.GetTempTables().Open(new SqlTable(aggregate));
+					}
+					catch(System.Exception ex)
+					{
+						throw new ProviderException(ex);
+					}
+					if(reader.GetRowCount()>0)
+					{
+						int pathColumn = reader.GetOrdinal("path");
+						int index = 0;
+						while(reader.Read())
+						{
+							string folder=reader.GetString(pathColumn);
+							// Each path is quoted and placed at paths[i] in row order.
+							builder.Set("/json/paths["+index+"]",StringUtil.Quote(folder));
+							index++;
+						}
+					}
+				}
+				else
+				{
+					builder.Set("/json/paths",aggregate);
+				}
+				this.body=builder.ToString();
+			}
+			else
+			{
+				// The single-folder body is built by hand; the path is inserted without escaping.
+				this.body="{\n \"autorename\": "+StringUtil.ToLower(StringUtil.BoolToString(autorename))+",\n    \"path\": \""+path+"\"\n}";
+			}
+			this.SendRequest();
+		}
+
+		private void SendRequest()
+		{
+			DropboxRequest request=new DropboxRequest(this.context);
+			request.ApplySettings(this.body,this.isBatch? "https://api.dropboxapi.com/2/files/create_folder_batch" : "https://api.dropboxapi.com/2/files/create_folder_v2");
+			request.dialect.RegisterObserver(this);
+			request.ExecuteWithHandling("post");
+			if(request.transport.GetStatusCode()==200)
+			{
+				// Values left on the item are cleared so each output row carries only its Id.
+				this.context.GetItem().GetValues().Clear();
+				using(ItemEnumerator<string> enumerator=this.ids.Enumerate())
+				{
+					while(enumerator.MoveNext())
+					{
+						string id=enumerator.Current;
+						// Empty ids are skipped, so a batch that returns no metadata ids pushes no
+						// rows.
+						if(!StringUtil.IsNullOrEmpty(id))
+						{
+							this.context.SetOutput("Id",id);
+							this.context.PushRecord();
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Collects every field whose name ends in "metadata_id", which covers batch entries as
+		/// well as the single result.
+		/// </summary>
+		public void OnRequestContext(ActionContext context)
+		{
+			ConnectionSettings item=context.GetItem();
+			foreach(string name in item.GetNames())
+			{
+				if(StringUtil.EndsWith(name,"metadata_id",true))
+				{
+					this.ids.Add(item.Get(name));
+				}
+			}
+		}
+
+		public void OnRecordList(ItemList2<ConnectionSettings> records)
+		{
+		}
+
+		private ItemList2<string> ids=new ItemList2<string>();
+
+		private ActionContext context=null;
+
+		private bool isBatch=false;
+
+		private string body=null;
+	}
+}

@@ -1,0 +1,75 @@
+using System;
+
+namespace SharePointConnector {
+    internal class CreateUserOperation : ICommand, IFieldWriter {
+        
+        private ListServiceClient client;
+        private ActionContext context;
+        private bool succeeded = true;
+
+        public void ExecuteUserCreate(ActionContext context) {
+            this.context = context;
+            client = new ListServiceClient(this);
+            ActionHelper.D(context, client);
+            if (StringUtil.f()) {
+                StringUtil.yD(context, (string[]) null);
+                ((SharePointOnlineConnection) client).GetOptionValue("UsePlatformHTTPClient=true");
+            }
+            try {
+                client.o();
+                if (!StringUtil.DT(context.zH("name"))) {
+                    client.q(0, context.zH("name"));
+                }
+                if (!StringUtil.DT(context.zH("loginname"))) {
+                    client.gX(0, context.zH("loginname"));
+                }
+                if (!StringUtil.DT(context.zH("email"))) {
+                    client.gg(0, context.zH("email"));
+                }
+                if (!StringUtil.DT(context.zH("notes"))) {
+                    client.gd(0, context.zH("notes"));
+                }
+                client.s();
+            } catch (SoapException soapError) {
+                ActionHelper.D(context, client, soapError);
+                if (StringUtil.Ia(StringUtil.fy(soapError), "SoapServerException", true)) {
+                    succeeded = false;
+                }
+                ActionHelper.T(context, soapError);
+            } catch (ConnectorException error) {
+                ActionHelper.D(context, client, error);
+                throw;
+            }
+            if (succeeded) {
+                context.cO("@affectedrows", "1");
+                context.cO("name", client.e(0));
+                context.cO("loginname", client.p(0));
+                context.cO("email", client.U(0) ?? "");
+                context.cO("notes", client.Z(0) ?? "");
+                context.cO("groupname", context.zH("groupname") ?? "");
+                context.RF();
+            }
+            ActionHelper.y(context, client);
+        }
+
+        public string GetOperationSuffix() {
+            return "";
+        }
+        
+        public void WriteTextIndex(int index, string text) { }
+        
+        public void WriteText(string loginName, string name, string email, string notes, String message) { }
+        
+        public void WriteSizedText(string loginName, bool isDomainGroup, string name, String title, long id, string token) { }
+        
+        public void WriteFlaggedText(string loginName, String name, bool isDomainGroup, bool isSiteAdmin, String title, string email, string notes, string sid) { }
+
+        void ICommand.jlg(ActionContext context) {
+            ExecuteUserCreate(context);
+        }
+
+        string ICommand.zl() {
+            return GetOperationSuffix();
+        }
+    }
+}

@@ -1,0 +1,227 @@
+namespace SharePointConnector { using System.Collections.Generic;
+
+internal class CryptoHelper
+{
+	private static SslComponentDeltaTwo randomSource = new SslComponentDeltaTwo();
+
+	/// <summary>
+	/// The password is space-padded to exactly 16 characters; longer ones are rejected. For example
+	/// "abc" becomes "abc" followed by 13 spaces.
+	/// </summary>
+	public static string EncryptToString(string a, byte[] b)
+	{
+		if (a.Length > 16)
+		{
+			throw new System.Exception("The password of encrypt should be less than 16 bit.");
+		}
+		if (a.Length < 16)
+		{
+			a = CryptoHelper.PadRight(a, ' ', 16);
+		}
+		try
+		{
+			SslComponentHotel i = new SslComponentHotel();
+			byte[] e = AttributeMatcher.DW(a, "utf-8");
+			i.G(e, 0, e.Length);
+			i.s(1);
+			i.q(0);
+			i.L(b);
+			i.f();
+			return AttributeMatcher.yI(i.D());
+		}
+		catch (System.Exception e)
+		{
+			throw new System.Exception("Unable to decrypt value: " + e.Message);
+		}
+	}
+
+	public static byte[] ComputeSha256(byte[] a)
+	{
+		try
+		{
+			SslComponentJulietTwo c = new SslComponentJulietTwo();
+			c.L("SHA256");
+			c.q(a);
+			c.K(false);
+			c.D();
+			return c.J();
+		}
+		catch (System.Exception)
+		{
+			throw new System.Exception("Hash SHA256 data failed,");
+		}
+	}
+
+	/// <param name="a"> The key.
+	/// </param>
+	/// <param name="b"> The message to sign.
+	/// </param>
+	/// <returns>  Signed message. </returns>
+	public static string ComputeHmacString(string a, string b, string c)
+	{
+		// ISO-8859-1 maps each char below 256 to one byte, so the key and message bytes keep the
+		// char codes.
+		return CryptoHelper.ComputeHmac(AttributeMatcher.DW(a, "ISO-8859-1"), AttributeMatcher.DW(b, "ISO-8859-1"), c);
+	}
+
+	/// <param name="a"> The key.
+	/// </param>
+	/// <param name="b"> The message to sign.
+	/// </param>
+	/// <returns>  Signed message. </returns>
+	public static string ComputeHmac(byte[] a, byte[] b, string c)
+	{
+		string d = "";
+		try
+		{
+			// Any failure, including an unknown algorithm name, is reported as a missing
+			// cryptographic package; the cause is not kept.
+			d = AttributeMatcher.DU(CryptoHelper.ComputeHmacCore(c, CryptoHelper.NormalizeHmacKey(c, a), b));
+		}
+		catch (System.Exception e)
+		{
+			throw new ParseException("602", "Cryptographic packages not available, unable to compute HMAC");
+		}
+
+		return d;
+	}
+
+	public static byte[] DecryptToBytes(string a, string b)
+	{
+		if (a.Length > 16)
+		{
+			throw new System.Exception("The password of decrypt should be less than 16 bit.");
+		}
+		if (a.Length < 16)
+		{
+			a = CryptoHelper.PadRight(a, ' ', 16);
+		}
+		try
+		{
+			SslComponentHotel i = new SslComponentHotel();
+			i.s(1);
+			i.q(0);
+			i.U(a);
+			i.L(AttributeMatcher.yl(b));
+			i.y();
+			return i.D();
+		}
+		catch (System.Exception e)
+		{
+			throw new System.Exception("Unable to decrypt value: " + e.Message);
+		}
+	}
+
+	public static string PadRight(string a, char b, int c)
+	{
+		string d = a;
+		for (int e = a.Length; e < c; e++)
+		{
+			d += b.ToString();
+		}
+
+		return d;
+	}
+
+	/// <summary>Digests the data with the named hash algorithm. </summary>
+	public static byte[] ComputeDigest(string a, byte[] b)
+	{
+		try
+		{
+			SslComponentJulietTwo d = new SslComponentJulietTwo();
+			if (AttributeMatcher.gh(a, "SHA-1"))
+			{
+				a = "SHA1";
+			}
+			else if (AttributeMatcher.gh(a, "SHA-256"))
+			{
+				a = "SHA256";
+			}
+			else if (AttributeMatcher.gh(a, "SHA-384"))
+			{
+				a = "SHA384";
+			}
+			else if (AttributeMatcher.gh(a, "SHA-512"))
+			{
+				a = "SHA512";
+			}
+			d.K(false);
+			d.L(a);
+			d.q(b);
+			d.D();
+			return d.J();
+		}
+		catch (System.Exception e)
+		{
+			throw new ProviderException(e);
+		}
+	}
+
+	/// <summary>
+	/// HMAC per the standard construction with a 64-byte block: H((K xor opad) || H((K xor ipad) ||
+	/// m)). The key must already be 64 bytes from NormalizeHmacKey, so this fits hashes with
+	/// 64-byte blocks such as SHA-1 and SHA-256.
+	/// </summary>
+	internal static byte[] ComputeHmacCore(string a, byte[] b, byte[] c)
+	{
+		byte[] d = new byte[64];
+
+		for (int j = 0; j < 64; j++)
+		{
+			d[j] = (byte)(b[j] ^ 0x36);
+		}
+
+		byte[] e = new byte[64];
+		for (int k = 0; k < 64; k++)
+		{
+			e[k] = (byte)(b[k] ^ 0x5c);
+		}
+
+		SslComponentJulietTwo l = new SslComponentJulietTwo();
+
+		l.K(false);
+		l.L(a);
+
+		byte[] g = new byte[64 + c.Length];
+
+		ArrayUtil.p(d, 0, g, 0, 64);
+		ArrayUtil.p(c, 0, g, 64, c.Length);
+
+		l.q(g);
+		l.D();
+		byte[] h = l.J();
+
+		byte[] i = new byte[64 + h.Length];
+		ArrayUtil.p(e, 0, i, 0, 64);
+		ArrayUtil.p(h, 0, i, 64, h.Length);
+
+		l.q(i);
+		l.D();
+		return l.J();
+	}
+
+	/// <summary>
+	/// Keys longer than 64 bytes are hashed first; every key is then zero-padded to 64 bytes. For
+	/// example a 20-byte key gets 44 zero bytes.
+	/// </summary>
+	internal static byte[] NormalizeHmacKey(string a, byte[] b)
+	{
+		if (b.Length > 64)
+		{
+			SslComponentJulietTwo d = new SslComponentJulietTwo();
+			d.L(a);
+			d.q(b);
+			d.K(false);
+			d.D();
+			//digest;
+			b = d.J();
+		}
+
+		byte[] c = new byte[64];
+
+		ArrayUtil.p(b, 0, c, 0, System.Math.Min(64, b.Length));
+
+		return c;
+	}
+}
+}

@@ -1,0 +1,16 @@
+namespace SharePointConnector
+{
+	///<summary>
+	/// Handler class for the Auth URL phase of the Azure Data Lake OAuth.
+	///</summary>
+	internal class DataLakeAuthUrlProvider: AuthUrlProviderBase, ICommand
+	{
+		///<summary>
+		/// Method to execute the Auth URL phase.
+		///</summary>
+		public void ConfigureConnection(ActionContext context)
+		{
+			T(context, new DataLakeOAuthSettings("AuthURL"));
+		}
+	}
+}

@@ -1,0 +1,16 @@
+namespace SharePointConnector
+{
+	///<summary>
+	/// Handler class for the Access Token phase of the Azure Data Lake OAuth.
+	///</summary>
+	internal class DataLakeTokenProvider: GraphGetAction, ICommand
+	{
+		///<summary>
+		/// Method to execute the Access Token phase.
+		///</summary>
+		public void ConfigureConnection(ActionContext context)
+		{
+			p(context, new DataLakeOAuthSettings("AccessToken"));
+		}
+	}
+}

@@ -1,0 +1,121 @@
+using System;
+
+namespace SharePointConnector
+{
+  internal class DeleteRowsCommand : ExcelCommandBase2, ICommand
+  {
+    public String GetHelpText()
+    {
+      return "";
+    }
+
+    public void Execute(ActionContext context)
+    {
+      if (!ExcelCommandBase2.IsVersionSupported(context))
+      {
+        throw ExcelMessages.CreateException("DeleteRowException", "This Excel file version is not supported.", System.Array.Empty<object>());
+      }
+
+      String sheet = context.zH("sheet");
+
+      if (ExcelCommandBase2.IsStreamInput(context))
+      {
+        throw ExcelMessages.CreateException("DeleteRowException", "The stream data could not be modified", System.Array.Empty<object>());
+      }
+
+      if (StringUtil.DT(sheet))
+      {
+        throw ExcelMessages.CreateException("DeleteRowException", "You must specify a sheet", System.Array.Empty<object>());
+      }
+
+      var rowIds = new ObjectList();
+      ExcelHelper.RequireSheet("count", context);
+      // A missing or non-numeric count becomes -1 and is rejected.
+      int count = StringUtil.go(context.zH("count"), -1);
+
+      if (count <= 0)
+      {
+        throw ExcelMessages.CreateException("DeleteRowException", "The row count to delete from the document was not a positive integer.", System.Array.Empty<object>());
+      }
+
+      ExcelHelper.RequireColumns("rowid", context.RI());
+      int rowIdCount = context.zV("rowid");
+
+      if (rowIdCount != 0)
+      {
+        int rowId = -1;
+
+        for (int index = 0; index < rowIdCount; index++)
+        {
+          // Row ids are 1-based; a missing or bad value gives -1 and is rejected.
+          rowId = StringUtil.go(context.cd("RowId", index), -1);
+
+          if (rowId < 0)
+          {
+            throw ExcelMessages.CreateException("DeleteRowException", "The RowId [{0}] is invalid.", new object[] { rowId });
+          }
+
+          rowIds.Add(rowId);
+        }
+      }
+
+      bool recalculate = StringUtil.gS(context.zH("recalculate"), true);
+      var options = ExcelCommandBase2.BuildOptions(context);
+      WorkbookSession2 session = null;
+
+      try
+      {
+        session = WorkbookSessions.Open(options, false);
+        session.Open();
+        SheetHandle sheetHandle = ExcelCommandBase2.OpenSheet(session, sheet);
+        RangeCursor cursor = sheetHandle.GetCursor();
+
+        // With no row ids, every row in the sheet's bounds is deleted, and the count is not used.
+        if (rowIdCount == 0)
+        {
+          sheetHandle.Rewind();
+          cursor.DeleteRows(cursor.bounds.FirstRow, cursor.bounds.LastRow - cursor.bounds.FirstRow + 1);
+        }
+        else
+        {
+          // Each delete shifts the rows below it, so later ids point at rows after that shift.
+          foreach (var item in rowIds)
+          {
+            // Changes the 1-based id to the 0-based row index.
+            int row = ExcelCommandBase2.Decrement((int)item);
+            cursor.DeleteRows(row, count);
+            context.cO("RowId#", "" + item);
+          }
+        }
+
+        if (recalculate)
+        {
+          session.Recalculate();
+        }
+
+        String file = context.zH("file");
+
+        // Saves now only when CloseFile is true; otherwise the commit waits for the session.
+        if (StringUtil.gS(context.zH("CloseFile"), false))
+        {
+          session.Save(true);
+        }
+        else
+        {
+          session.SetCommitPending(true);
+        }
+
+        context.cO("file", file);
+        context.cO("sheet", sheetHandle.GetName());
+        context.cA("Updated workbook: " + file, "" + count + " rows deleted from " + sheetHandle.GetName());
+      }
+      finally
+      {
+        if (session != null && !WorkbookSessions.IsCached(options.SheetName))
+        {
+          session.Close();
+        }
+      }
+    }
+  }
+}

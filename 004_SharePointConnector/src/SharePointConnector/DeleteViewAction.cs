@@ -1,0 +1,39 @@
+namespace SharePointConnector
+{
+	using System;
+	internal class DeleteViewAction : ICommand, IValueSink
+	{
+		private ActionContext currentContext;
+		/// <summary>Execution</summary>
+		public void Run(ActionContext context)
+		{
+			this.currentContext = context;
+			ViewOperationRequest request;
+			request = new ViewOperationRequest(this);
+			ActionHelper.D(context, request);
+			if (StringUtil.f())
+			{
+				StringUtil.yD(context, null);
+				request.GetOptionValue("UsePlatformHTTPClient=true");
+			}
+			ActionHelper.h("viewid", context);
+			request.SetListName(context.zH("list"));
+			request.SetMethodName(context.zH("viewid"));
+			try
+			{
+				request.DeleteView();
+				ActionHelper.y(context, request);
+				context.cO("result", "true");
+				context.cA("Successfully deleted the view.", null);
+			}
+			catch (Exception e) { ActionHelper.D(context, request, e); ActionHelper.T(context, e); }
+		}
+		public string GetDescription()
+		{
+			string description = ""; return description;
+		}
+		public void SinkIndex(int index, string name) { }
+		public void SinkValue(string name, string title, string type, string url, bool isDefault) { }
+		public DeleteViewAction(){}
+	}
+}

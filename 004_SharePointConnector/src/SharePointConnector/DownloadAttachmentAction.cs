@@ -1,0 +1,60 @@
+namespace SharePointConnector
+{
+	using System;
+	internal class DownloadAttachmentAction : ICommand, IRecordInserter
+	{
+		private ActionContext currentContext;
+		/// <summary>Execution</summary>
+		public void Run(ActionContext context)
+		{
+			this.currentContext = context;
+			BatchServiceClient client;
+			client = new BatchServiceClient(this);
+			ActionHelper.D(context, client);
+			if (StringUtil.f())
+			{
+				throw ErrorMessages3.CreateException("SharePoint Exception", "This operation is not supported in the GAE platform.");
+			}
+			ActionHelper.h("remotefile", context);
+			string localFile = StringUtil.gB(context.zH("localfile"), "");
+			string remoteFile = context.zH("remotefile");
+			bool hasStream = context.zR("stream:filestream") != null;
+			if (!StringUtil.DT(localFile))
+			{
+				((DataConnection)context.zR("connection")).f(LogLevel.F, "DownloadAttachment");
+			}
+			try
+			{
+				client.SetUserName(localFile);
+				if (hasStream)
+				{
+					client.SetResponseStream((ByteBuffer3)context.zR("stream:filestream"));
+				}
+				client.SetParseResponse(false);
+
+				if (StringUtil.IC(remoteFile, "", true) || StringUtil.IC(remoteFile, "", true)) {
+					if (StringUtil.Ia(remoteFile, " ", false)) {
+						remoteFile = StringUtil.JL(remoteFile, " ", "%20");
+					}
+				}
+				client.K(remoteFile);
+				ActionHelper.y(context, client);
+				if (!hasStream && StringUtil.DT(localFile))
+				{
+					context.cO("filedata", StringUtil.yR(((SoapRequest)client).GetResponseBody()));
+				}
+				context.cO("Success", "true");
+				context.cA("Successfully download the document", null);
+			}
+			catch (Exception e) { ActionHelper.D(context, client, e); ActionHelper.T(context, e); }
+		}
+		public string GetDescription()
+		{
+			string description = ""; return description;
+		}
+		public void InsertRecord(string record) { }
+		public void InsertIndex(int index, string name) { }
+		public void InsertField(int index, string name, string value, string type) { }
+		public DownloadAttachmentAction(){}
+	}
+}

@@ -1,0 +1,78 @@
+namespace SharePointConnector
+{
+	using System;
+	internal class DownloadDocumentAction : ICommand, IBlobWriter
+	{
+		private ActionContext currentContext;
+		/// <summary>Execution</summary>
+		public void Run(ActionContext context)
+		{
+			currentContext = context;
+			SharePointDocumentClient client;
+			client = new SharePointDocumentClient(this);
+			ActionHelper.D(context, client);
+			if (StringUtil.f())
+			{
+				throw ErrorMessages3.CreateException("SharePoint Exception", "This operation is not supported in the GAE platform.");
+			}
+			ActionHelper.h("library", context);
+			string localFile = context.zH("localfile");
+			object downloadStream = context.zR("FileDownloadStream");
+			StringTriple document = ActionHelper.y(context.zH("siteurl"), context.zH("library"), context.zH("remotefile"));
+			bool hasStream = context.zR("FileDownloadStream") != null;
+			if (StringUtil.DT(document.Value))
+			{
+				// The remotefile is missing.
+				throw ErrorMessages3.CreateException("SharePoint Exception", "The remote file must be specified.");
+			}
+			if (!StringUtil.DT(localFile))
+			{
+				((DataConnection)context.zR("connection")).f(LogLevel.F, "DownloadDocument");
+			}
+			try
+			{
+				client.SetSoapAction(document.Name);
+				client.GetOptionValue(document.Key);
+				client.SetUserName(localFile);
+				client.ApplySiteRoot("DownloadDocument");
+				if (downloadStream is ContentStream)
+				{
+					client.SetResponseStream((ContentStream)downloadStream);
+				}
+				else
+				{
+					client.SetUserName(localFile);
+				}
+				if (!hasStream && StringUtil.DT(localFile))
+				{
+					client.SetParseResponse(false);
+				}
+				client.DownloadFile(document.Value);
+				ActionHelper.y(context, client);
+				if (!hasStream && StringUtil.DT(localFile))
+				{
+					context.cO("filedata", StringUtil.yR(((SoapRequest)client).GetResponseBody()));
+				}
+				context.cO("Success", "true");
+				context.cA("Successfully download the document from document library " + context.zH("library"), null);
+			}
+			catch (Exception e) { ActionHelper.D(context, client, e); ActionHelper.T(context, e); }
+		}
+		public string GetDescription()
+		{
+			string description = ""; return description;
+		}
+		public void WriteBlobEntry(string id, string name, string url, string type, string created, string modified, string author, bool isFolder) { }
+		public void WriteBlob(string name, string url, string type, long size, string created, string modified) { }
+		public void WriteBlobIndex(int index, string name, string value) { }
+		public void WriteBytes(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			try
+			{
+				accept[0] = CertificateValidator.ValidateConnectionCertificate(currentContext, certificate, accept[0]);
+			}
+			catch (Exception) { }
+		}
+		public DownloadDocumentAction(){}
+	}
+}

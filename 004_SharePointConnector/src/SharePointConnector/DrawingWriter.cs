@@ -1,0 +1,627 @@
+using System;
+
+namespace SharePointConnector
+{
+    internal class DrawingWriter : XmlTreeHandler
+    {
+        public DrawingWriter(Worksheet worksheet)
+        {
+            this.worksheet = worksheet;
+            this.charts = new ObjectList();
+            this.relationships = new RelationshipTable();
+            this.anchorNames = new ObjectList();
+            this.anchorXml = new ObjectList();
+            this.anchors = new ObjectList();
+            this.pendingNames = new ItemList<string>();
+        }
+
+        public void Reset()
+        {
+            this.charts.Clear();
+            this.relationships.GetCurrentRawText();
+            this.anchorNames.Clear();
+            this.anchorXml.Clear();
+            this.anchors.Clear();
+            this.pendingNames.Clear();
+        }
+
+        public bool HasContent()
+        {
+            return this.ChartCount() > 0 || this.anchors.o() > 0;
+        }
+
+        public int ChartCount()
+        {
+            return this.charts.o();
+        }
+
+        public ChartPart GetChart(int index)
+        {
+            return (ChartPart)this.charts.T(index);
+        }
+
+        public string GetCurrentRawText()
+        {
+            TextBuilder2 builder = new TextBuilder2();
+            builder.jFF(DrawingWriter.DrawingHeader());
+            for (int i = 0; i < this.anchorNames.o(); i++)
+            {
+                builder.jFF((string)this.anchorXml.T(i));
+            }
+            builder.jFF(DrawingWriter.DrawingFooter());
+            return builder.ToString();
+        }
+
+        public string BuildRelationshipsXml()
+        {
+            TextBuilder2 builder = new TextBuilder2();
+            builder.jFF("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>");
+            builder.jFF("<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">");
+            int num = this.charts.o();
+            for (int i = 0; i < num; i++)
+            {
+                ChartPart chart = (ChartPart)this.charts.T(i);
+                builder.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"{0}\" Target=\"../charts/{1}\" Type=\"{2}\"/>", new string[]
+                {
+                    chart.GetCurrentRawText(),
+                    chart.GetLabel(),
+                    "http://schemas.openxmlformats.org/officeDocument/2006/relationships/chart"
+                }));
+            }
+            num = this.relationships.GetCurrentText();
+            for (int j = 0; j < num; j++)
+            {
+                if (!StringUtil.DT(this.relationships.GetTargetAt(j, 10)))
+                {
+                    string text = this.relationships.GetIdAt(j);
+                    builder.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"{0}\" Target=\"{2}\" Type=\"{1}\"/>", new string[]
+                    {
+                        text,
+                        "http://schemas.openxmlformats.org/officeDocument/2006/relationships/image",
+                        this.relationships.GetTargetById(text)
+                    }));
+                }
+            }
+            builder.jFF("</Relationships>");
+            return builder.ToString();
+        }
+
+        public void LoadPackageParts(ZipArchiveWriter zip, string path)
+        {
+            this.relationships.Initialize(zip.CreateEntryWriter(path));
+            int num = this.relationships.GetCurrentText();
+            SheetEngine engine = this.worksheet.GetWorkbook().GetDefinedNames();
+            for (int i = 0; i < num; i++)
+            {
+                string text = this.relationships.GetTargetAt(i, 9);
+                if (!StringUtil.DT(text))
+                {
+                    text = "xl/charts" + StringSlicer.f(text, text.LastIndexOf("/"));
+                    if (zip.ContainsEntry(text))
+                    {
+                        ChartPart chart = new ChartPart(engine);
+                        chart.Initialize(zip.CreateEntryWriter(text));
+                        chart.SetLabel(StringSlicer.f(text, text.LastIndexOf("/") + 1));
+                        chart.SetReference(this.relationships.GetIdAt(i));
+                        this.charts.Add(chart);
+                    }
+                }
+                else
+                {
+                    string text2 = this.relationships.GetTargetAt(i, 10);
+                    if (!StringUtil.DT(text2))
+                    {
+                        text2 = "xl/media/" + StringSlicer.f(text2, text2.LastIndexOf("/") + 1);
+                        this.worksheet.GetWorkbook().GetExternalLinks().h(zip, text2);
+                    }
+                }
+            }
+        }
+
+        public void CopyAnchor(DrawingWriter target, CellRange2 targetRange, CellRange2 sourceRange)
+        {
+            DrawingWriter.AnchorReader source = this.FindAnchor(sourceRange);
+            if (source == null)
+            {
+                return;
+            }
+            DrawingWriter.AnchorReader copy = new DrawingWriter.AnchorReader();
+            copy.Load((string)this.anchorXml.T(source.AnchorIndex));
+            if (this != target)
+            {
+                string text = copy.GetEmbedId();
+                string text2 = this.relationships.GetTypeById(text);
+                string text3 = this.relationships.GetTargetById(text);
+                if (text2.Equals("http://schemas.openxmlformats.org/officeDocument/2006/relationships/image"))
+                {
+                    string text4 = null;
+                    for (int i = 0; i < target.relationships.GetCurrentText(); i++)
+                    {
+                        string text5 = target.relationships.GetIdAt(i);
+                        string text6 = target.relationships.GetTargetById(text5);
+                        if (text3.Equals(text6))
+                        {
+                            text4 = text5;
+                            break;
+                        }
+                    }
+                    if (text4 == null)
+                    {
+                        text4 = DrawingWriter.NextRelationshipId(target);
+                        target.relationships.Add(text4, text2, text3);
+                    }
+                    copy.SetEmbedId(text4);
+                }
+            }
+            string text7 = copy.BuildAnchorXml(source, targetRange);
+            copy.Load(text7);
+            string text8 = (string)this.anchorNames.T(source.AnchorIndex);
+            target.anchorNames.Add(text8);
+            target.anchorXml.Add(text7);
+            copy.AnchorIndex = target.anchorNames.o() - 1;
+            copy.Close();
+            target.anchors.Add(copy);
+        }
+
+        public bool HasAnchorAt(CellRange2 range)
+        {
+            return this.FindAnchor(range) != null;
+        }
+
+        protected internal override void OnStartElement(string text, string name, string qualifiedName, bool isEmpty)
+        {
+            if (name.Equals("twoCellAnchor") || name.Equals("oneCellAnchor") || name.Equals("absoluteAnchor"))
+            {
+                this.MarkPreserved();
+            }
+        }
+
+        protected internal override void OnEndElement(string text, string name, string qualifiedName, bool isEmpty)
+        {
+            if (name.Equals("twoCellAnchor") || name.Equals("oneCellAnchor") || name.Equals("absoluteAnchor"))
+            {
+                this.anchorNames.Add(name);
+                this.anchorXml.Add(this.GetCurrentText());
+                if (name.Equals("twoCellAnchor") || name.Equals("oneCellAnchor"))
+                {
+                    int num = this.anchorNames.o() - 1;
+                    DrawingWriter.AnchorReader anchor = new DrawingWriter.AnchorReader();
+                    anchor.Load((string)this.anchorXml.T(num));
+                    if (anchor.HasPicture())
+                    {
+                        anchor.AnchorIndex = num;
+                        anchor.Close();
+                        this.anchors.Add(anchor);
+                    }
+                }
+            }
+        }
+
+        private DrawingWriter.AnchorReader FindAnchor(CellRange2 range)
+        {
+            for (int i = 0; i < this.anchors.o(); i++)
+            {
+                DrawingWriter.AnchorReader anchor = (DrawingWriter.AnchorReader)this.anchors.T(i);
+                if (anchor.Covers(range))
+                {
+                    return anchor;
+                }
+            }
+            return null;
+        }
+
+        private static string DrawingHeader()
+        {
+            return "<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\n<xdr:wsDr xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" xmlns:xdr=\"http://schemas.openxmlformats.org/drawingml/2006/spreadsheetDrawing\">";
+        }
+
+        private static string DrawingFooter()
+        {
+            return "</xdr:wsDr>";
+        }
+
+        private static string NextRelationshipId(DrawingWriter drawing)
+        {
+            int num = -1;
+            for (int i = 0; i < drawing.relationships.GetCurrentText(); i++)
+            {
+                int value = int.Parse(drawing.relationships.GetIdAt(i).Replace("rId", ""));
+                if (value > num)
+                {
+                    num = value;
+                }
+            }
+            return "rId" + ++num;
+        }
+
+        private Worksheet worksheet;
+
+        private ObjectList charts;
+
+        private RelationshipTable relationships;
+
+        private ObjectList anchorNames;
+
+        private ObjectList anchorXml;
+
+        private ObjectList anchors;
+
+        private ItemList<string> pendingNames;
+
+        private sealed class AnchorReader : QueryHost
+        {
+            public AnchorReader()
+            {
+            }
+
+            public void Load(string xml)
+            {
+                this.elementPath = new ItemList<string>();
+                this.reader = new AttributeReader(this, new object());
+                this.reader.go("CacheContent=false");
+                this.reader.y(true);
+                this.reader.go("CheckPendingException=false");
+                this.reader.gK(DrawingWriter.DrawingHeader() + xml + DrawingWriter.DrawingFooter());
+            }
+
+            public void Close()
+            {
+                if (this.reader != null)
+                {
+                    this.reader.Dispose();
+                    this.reader = null;
+                }
+            }
+
+            public bool Covers(CellRange2 range)
+            {
+                if (range.IsSingleCell())
+                {
+                    return this.fromColumn == range.firstColumn && this.fromRow == range.firstRow;
+                }
+                return range.kind == 0 && this.fromColumn >= range.firstColumn && this.fromColumn <= range.lastColumn && this.fromRow >= range.firstRow && this.fromRow <= range.lastRow;
+            }
+
+            public string GetEmbedId()
+            {
+                if (this.reader == null || this.blipPath == null || !this.reader.gT(this.blipPath))
+                {
+                    return null;
+                }
+                this.reader.gy(this.blipPath);
+                this.attributes = new ItemList2<DrawingWriter.AttributeEntry>();
+                for (int i = 0; i < this.reader.v(); i++)
+                {
+                    string text = this.reader.J(i);
+                    string text2 = this.reader.K(i);
+                    string text3 = this.reader.h(i);
+                    string value = this.reader.e(i);
+                    this.attributes.Add(new DrawingWriter.AttributeEntry(text, text2, text3, value));
+                }
+                for (int j = 0; j < this.attributes.uI(); j++)
+                {
+                    DrawingWriter.AttributeEntry entry = this.attributes.Ic(j);
+                    if (entry.LocalName.Equals("embed"))
+                    {
+                        return entry.Value;
+                    }
+                }
+                return null;
+            }
+
+            public void SetEmbedId(string id)
+            {
+                if (this.reader == null || this.blipPath == null || !this.reader.gT(this.blipPath))
+                {
+                    return;
+                }
+                bool flag = false;
+                for (int i = 0; i < this.attributes.uI(); i++)
+                {
+                    DrawingWriter.AttributeEntry entry = this.attributes.Ic(i);
+                    if (entry.LocalName.Equals("embed"))
+                    {
+                        flag = true;
+                        entry.Prefix = "r";
+                        entry.LocalName = "embed";
+                        entry.NamespaceUri = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+                        entry.Value = id;
+                        break;
+                    }
+                }
+                if (!flag)
+                {
+                    this.attributes.Add(new DrawingWriter.AttributeEntry("r", "embed", "http://schemas.openxmlformats.org/officeDocument/2006/relationships", id));
+                }
+            }
+
+            public string BuildAnchorXml(DrawingWriter.AnchorReader source, CellRange2 target)
+            {
+                if (this.reader == null)
+                {
+                    return "";
+                }
+                TextBuilder2 builder = new TextBuilder2();
+                this.reader.gy("");
+                this.reader.gy(this.reader.q() + "/[1]");
+                string p = this.reader.r();
+                builder.jFF("<").jFF(p);
+                for (int i = 0; i < this.reader.x(); i++)
+                {
+                    string text = this.reader.f(i);
+                    if (!text.Equals("a") && !text.Equals("xdr"))
+                    {
+                        builder.jFF(" xmlns:").jFF(text).jFF("=\"").jFF(this.reader.o(i)).jFF("\"");
+                    }
+                }
+                for (int j = 0; j < this.reader.v(); j++)
+                {
+                    builder.jFF(" ");
+                    if (!StringUtil.DT(this.reader.J(j)))
+                    {
+                        builder.jFF(this.reader.J(j)).jFF(":");
+                    }
+                    builder.jFF(this.reader.K(j)).jFF("=\"").jFF(this.reader.e(j)).jFF("\"");
+                }
+                builder.jFF(">");
+                this.WriteChildren(builder, 1, source, target);
+                builder.jFF("</").jFF(p).jFF(">");
+                return builder.ToString();
+            }
+
+            public bool HasPicture()
+            {
+                return this.hasPicture;
+            }
+
+            public void OnText(string text)
+            {
+            }
+
+            public void OnEvdeFen(string text)
+            {
+            }
+
+            public void OnStartElement(string text, string name, string qualifiedName, bool isEmpty)
+            {
+                this.elementPath.Add(qualifiedName);
+                if (name.Equals("pic"))
+                {
+                    this.hasPicture = true;
+                }
+            }
+
+            public void OnEndElement(string text, string name, string qualifiedName, bool isEmpty)
+            {
+                try
+                {
+                    if (name.Equals("blip"))
+                    {
+                        this.blipPath = this.BuildPath();
+                    }
+                    if (name.Equals("col"))
+                    {
+                        string text2 = this.reader.C();
+                        if (text2.Equals("xdr:from"))
+                        {
+                            this.fromColumn = int.Parse(this.reader.h());
+                            this.fromColumnPath = this.BuildPath();
+                        }
+                        else if (text2.Equals("xdr:to"))
+                        {
+                            this.toColumn = int.Parse(this.reader.h());
+                            this.toColumnPath = this.BuildPath();
+                        }
+                    }
+                    else if (name.Equals("row"))
+                    {
+                        string text3 = this.reader.C();
+                        if (text3.Equals("xdr:from"))
+                        {
+                            this.fromRow = int.Parse(this.reader.h());
+                            this.fromRowPath = this.BuildPath();
+                        }
+                        else if (text3.Equals("xdr:to"))
+                        {
+                            this.toRow = int.Parse(this.reader.h());
+                            this.toRowPath = this.BuildPath();
+                        }
+                    }
+                }
+                finally
+                {
+                    this.elementPath.h(this.elementPath.D() - 1);
+                }
+            }
+
+            public void OnProcessingInstruction(string text)
+            {
+            }
+
+            public void OnEntityReference(int position, string text)
+            {
+            }
+
+            public void OnAttributeList(string text, string[] values)
+            {
+            }
+
+            public void OnEndDocument(string text)
+            {
+            }
+
+            public void OnSpecialText(string text)
+            {
+            }
+
+            public void OnEntityDeclaration(string text)
+            {
+            }
+
+            public void OnDocumentType(string text, string name)
+            {
+            }
+
+            public void OnComment(string text, string name)
+            {
+            }
+
+            private void WriteChildren(TextBuilder2 builder, int position, DrawingWriter.AnchorReader source, CellRange2 target)
+            {
+                string text = this.reader.q();
+                string text2 = text + "/[" + position + "]";
+                if (!this.reader.gT(text2))
+                {
+                    return;
+                }
+                this.reader.gy(text2);
+                string p = this.reader.r();
+                builder.jFF("<").jFF(p);
+                text2 = this.reader.q();
+                if (text2.Equals(this.blipPath) && this.attributes != null)
+                {
+                    for (int i = 0; i < this.attributes.uI(); i++)
+                    {
+                        builder.jFF(" ");
+                        DrawingWriter.AttributeEntry entry = this.attributes.Ic(i);
+                        if (!StringUtil.DT(entry.Prefix))
+                        {
+                            builder.jFF(entry.Prefix).jFF(":");
+                        }
+                        builder.jFF(entry.LocalName).jFF("=\"").jFF(entry.Value).jFF("\"");
+                    }
+                }
+                else
+                {
+                    for (int j = 0; j < this.reader.v(); j++)
+                    {
+                        builder.jFF(" ");
+                        if (!StringUtil.DT(this.reader.J(j)))
+                        {
+                            builder.jFF(this.reader.J(j)).jFF(":");
+                        }
+                        builder.jFF(this.reader.K(j)).jFF("=\"").jFF(this.reader.e(j)).jFF("\"");
+                    }
+                }
+                builder.jFF(">");
+                this.WriteNodeValue(builder, text2, source, target);
+                this.WriteChildren(builder, 1, source, target);
+                builder.jFF("</").jFF(p).jFF(">");
+                this.reader.gy(text);
+                this.WriteChildren(builder, position + 1, source, target);
+            }
+
+            private void WriteNodeValue(TextBuilder2 builder, string path, DrawingWriter.AnchorReader source, CellRange2 target)
+            {
+                if (path.Equals(source.fromColumnPath))
+                {
+                    int num = target.firstColumn - source.fromColumn;
+                    if (num != 0)
+                    {
+                        this.fromColumn = target.firstColumn;
+                        builder.jFF(target.firstColumn);
+                        return;
+                    }
+                    builder.jFF(this.fromColumn);
+                    return;
+                }
+                else if (path.Equals(source.fromRowPath))
+                {
+                    int num2 = target.firstRow - source.fromRow;
+                    if (num2 != 0)
+                    {
+                        this.fromRow = target.firstRow;
+                        builder.jFF(target.firstRow);
+                        return;
+                    }
+                    builder.jFF(this.fromRow);
+                    return;
+                }
+                else if (path.Equals(source.toColumnPath))
+                {
+                    int num = target.firstColumn - source.fromColumn;
+                    if (num != 0)
+                    {
+                        builder.jFF(this.toColumn + num);
+                        return;
+                    }
+                    builder.jFF(this.toColumn);
+                    return;
+                }
+                else if (path.Equals(source.toRowPath))
+                {
+                    int num2 = target.firstRow - source.fromRow;
+                    if (num2 != 0)
+                    {
+                        builder.jFF(this.toRow + num2);
+                        return;
+                    }
+                    builder.jFF(this.toRow);
+                    return;
+                }
+                else
+                {
+                    builder.jFF(this.reader.h());
+                    return;
+                }
+            }
+
+            private string BuildPath()
+            {
+                TextBuilder2 builder = new TextBuilder2();
+                for (int i = 0; i < this.elementPath.D(); i++)
+                {
+                    builder.jFF("/").jFF(this.elementPath.T(i));
+                }
+                return builder.ToString();
+            }
+
+            public int AnchorIndex;
+
+            private int fromColumn;
+
+            private int fromRow;
+
+            private int toColumn;
+
+            private int toRow;
+
+            private string fromColumnPath;
+
+            private string fromRowPath;
+
+            private string toColumnPath;
+
+            private string toRowPath;
+
+            private string blipPath;
+
+            private AttributeReader reader;
+
+            private bool hasPicture;
+
+            private ItemList2<DrawingWriter.AttributeEntry> attributes;
+
+            private ItemList<string> elementPath;
+        }
+
+        private sealed class AttributeEntry
+        {
+            public AttributeEntry(string prefix, string localName, string namespaceUri, string value)
+            {
+                this.Prefix = prefix;
+                this.LocalName = localName;
+                this.NamespaceUri = namespaceUri;
+                this.Value = value;
+            }
+
+            public string Prefix;
+
+            public string LocalName;
+
+            public string NamespaceUri;
+
+            public string Value;
+        }
+    }
+}

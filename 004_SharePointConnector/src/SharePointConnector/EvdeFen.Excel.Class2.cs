@@ -1,0 +1,227 @@
+namespace SharePointConnector {
+    using System;
+    
+    internal class OAuthTokenAction : ICommand, IAuthOperation {
+        
+        private bool useJwt;
+
+        public static void WriteTokenOutputs(ConnectionContext request, CodeChallengeSource OAuthInfo, bool useJwt) {
+            request.cO("OAuthAccessToken",
+                OAuthInfo.v());
+            string expSec = OAuthInfo.ua().G("expires_in").ToString();
+            request.cO("ExpiresIn", (expSec ?? ""));
+            if (!useJwt) {
+                request.cO("OAuthRefreshToken",
+                    OAuthInfo.ua().G("refresh_token").ToString());
+            }
+
+            // Indicate we're done
+            request.RF();
+        }
+
+        public CodeChallengeSource BuildTokenRequest(ConnectionContext request) {
+            CodeChallengeSource OAuthInfo = CodeChallengeSource.OZ(request);
+
+            request.RI();
+            OAuthInfo.L("2.0");
+
+            OAuthInfo.dL("authorization_code");
+            OAuthInfo.Jn("Box Authorization Successful!");
+            OAuthInfo.Jc("Box Authorization Failed!");
+            return OAuthInfo;
+        }
+
+        public void Execute(ConnectionContext request) {
+            JsonNodeBuilder reccordInfo = request.RE();
+            AttributeMatcher.JF(request.RI(), reccordInfo, false);
+
+            CodeChallengeSource OAuthInfo = this.BuildTokenRequest(request);
+            if (AttributeMatcher.gh(request.zH("ImpersonateUserMode"), "ADMIN")) {
+                OAuthInfo.ua().J("scope", "gcm");
+            }
+            // Enterprise App Auth enabled
+            this.useJwt = AttributeMatcher.gS(request.zH("oauth_use_jwt"), false);
+
+            // Enterprise App Auth setup
+            if (this.useJwt) {
+                OAuthInfo.Jp(true);
+                OAuthInfo.Jk(30);
+                OAuthInfo.p("https://api.box.com/oauth2/token");
+                OAuthInfo.Ja(request.zH("jwt_cert_store_type"));
+                OAuthInfo.Jr(request.zH("jwt_cert_subject"));
+                OAuthInfo.dm(true);
+                OAuthInfo.Jd(request.zH("client_id"));
+                OAuthInfo.JQ("https://api.box.com/oauth2/token");
+
+                PropertyDictionary jwtClaims = new PropertyDictionary();
+                PropertyDictionary jwtHdr = new PropertyDictionary();
+
+                jwtClaims.J(
+                    "box_sub_type",
+                    AttributeMatcher.gB(
+                        request.zH("OAuthJWTSubjectType"),
+                        ""));
+
+                jwtClaims.J(
+                    "jti",
+                    AttributeMatcher.K());
+
+                string pathName = AttributeMatcher.gB(
+                    request.zH("jwt_cert_store"),
+                    "");
+                if (AttributeMatcher.gS(request.zH("is_jwt_json"), false)) {
+                    JwtCertificateReader engine = new JwtCertificateReader(request, pathName);
+                    ValueMap<string, string> jsonMap = engine.ReadCredentials();
+                    OAuthInfo.b(jsonMap.D("clientId"));
+                    OAuthInfo.r(jsonMap.D("clientSecret"));
+                    OAuthInfo.Jh(jsonMap.D("privateKey"));
+                    OAuthInfo.Jb(jsonMap.D(""));
+                    OAuthInfo.JJ(jsonMap.D("enterpriseId"));
+                    OAuthInfo.Jd(jsonMap.D("clientId"));
+
+                    jwtHdr.J("kid",
+                        jsonMap.D("publicKeyId"));
+                } else {
+                    OAuthInfo.Jh(pathName);
+                    OAuthInfo.Jb(request.zH("jwt_cert_store_password"));
+                    OAuthInfo.JJ(request.zH("jwt_subject"));
+                    OAuthInfo.Jd(request.zH("client_id"));
+
+                    jwtHdr.J("kid", AttributeMatcher.gB(
+                        request.zH("OAuthJWTPublicKeyId"),
+                        ""));
+                }
+                OAuthInfo.JO(jwtClaims);
+                OAuthInfo.Jg(jwtHdr);
+                OAuthInfo.JL("RS256");
+
+                OAuthFlowHelper.o(
+                    OAuthInfo,
+                    request,
+                    true);
+            } else {
+                string inputAuthMode = AttributeMatcher.gB(
+                    request.zH("authmode"),
+                    "WEB").ToUpper();
+                if (!AttributeMatcher.DT(inputAuthMode) 
+                        && inputAuthMode.Equals("APP")) {
+                    OAuthFlowHelper.T(OAuthInfo,
+                        request,
+                        true,
+                        1);
+                }
+                else {
+                    OAuthFlowHelper.T(OAuthInfo,
+                        request,
+                        true,
+                        0);
+                }
+            }
+            WriteTokenOutputs(request, OAuthInfo, this.useJwt);
+        }
+        
+        public string GetLookupKey() {
+            return null;
+        }
+        
+        public void OnResponseBatch(ItemList<JsonNodeBuilder> rs) {
+        }
+        
+        public void OnResponseReceived(ConnectionContext request) {
+        }
+    }
+
+    internal class GetAuthorizeUrlAction : ICommand {
+
+        public void Execute(ConnectionContext request) {
+            CodeChallengeSource OAuthInfo = CodeChallengeSource.OZ(request);
+
+            request.cO("url",
+                BuildAuthorizeUrl(OAuthInfo, request));
+
+            // Indicate we're done
+            request.RF();
+        }
+
+        public String BuildAuthorizeUrl(CodeChallengeSource OAuthInfo, ConnectionContext request) {
+            JsonNodeBuilder record = request.RE();
+            AttributeMatcher.JF(
+                request.RI(),
+                record,
+                false);
+
+            OAuthInfo.L("2.0");
+            OAuthInfo.v(request.zH("authorize_url"));
+
+            if (AttributeMatcher.gh(request.zH("ImpersonateUserMode"), "ADMIN")) {
+                OAuthInfo.ua().J("scope", "gcm");
+            }
+            if (!AttributeMatcher.DT(request.zH("grant_type"))) {
+                OAuthInfo.ua().J("grant_type", request.zH("grant_type"));
+            }
+
+            return OAuthFlowHelper.T(
+                OAuthInfo,
+                request,
+                true);
+        }
+        
+        public string GetLookupKey() {
+            return null;
+        }
+    }
+    
+    internal class LockFileAction : ICommand {
+
+        public void Execute(ConnectionContext request) {
+            string fileId = request.zH("FileId");
+            if (AttributeMatcher.DT(fileId)) {
+                throw new ParseException("", "FileId is required.");
+            }
+
+            string expiresAt = request.zH("ExpiresAt");
+            bool preventDownload = AttributeMatcher.gS(request.zH("PreventDownload"), false);
+
+            JsonBodyBuilder request2 = new JsonBodyBuilder();
+            request2.h("/json/lock/type", "lock", JsonValueWriters<JsonConstants>.imo);
+            if (!AttributeMatcher.DT(expiresAt)) {
+                string expiresAt2 = DateTimeValue2.G(expiresAt).jjN().jSI(("yyyy-MM-dd\'T\'HH:mm:ssZ"));
+                request2.h("/json/lock/expires_at", expiresAt2, JsonValueWriters<JsonConstants>.imo);
+            }
+            request2.h("/json/lock/is_download_prevented", AttributeMatcher.Dy(preventDownload).ToLower(), JsonValueWriters<JsonConstants>.imp);
+
+            LockFileAction.SendLockRequest(request2.ToString(), request, fileId);
+        }
+
+        public static void SendLockRequest(string reqJson, ConnectionContext request, string fileId) {
+            string thisFileUrl = "https://api.box.com/2.0/files/" + fileId;
+
+            HttpRequest client = new HttpRequest(request.RI(), DataTypeConverter.oL(request));
+            client.f("application/json");
+            client.s(("Bearer " + request.zH("accesstoken")));
+            string asUserId = request.zH("AsUserId");
+            if (!AttributeMatcher.DT(asUserId)) {
+                client.K("As-User", asUserId);
+            }
+            client.mi(thisFileUrl);
+
+            HttpCall connection = new HttpCall(client);
+            try {
+                connection.n(reqJson);
+
+                connection.q();
+            } finally {
+                connection.o();
+            }
+            request.Ru().jlF("*");
+            request.Ru().cB("Success", "true");
+
+            // Indicate we're done
+            request.RF();
+        }
+        
+        public string GetLookupKey() {
+            return null;
+        }
+    }
+}

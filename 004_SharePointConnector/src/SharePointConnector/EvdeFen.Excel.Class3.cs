@@ -1,0 +1,140 @@
+namespace SharePointConnector {
+    using System;
+    
+    
+    internal class RefreshTokenAction : ICommand, IAuthOperation {
+
+        public void Execute(ConnectionContext request) {
+            string accessTokenUrl = request.zH("access_token_url");
+            string refreshToken = request.zH("refresh_token");
+            string clientId = request.zH("client_id");
+            string clientSecret = request.zH("client_secret");
+
+            string urlParams = "grant_type=refresh_token&refresh_token="
+                        + (refreshToken
+                            + ("&client_id="
+                            + (clientId
+                            + ("&client_secret=" + clientSecret))));
+
+            HttpRequest httpRequest = new HttpRequest(request.RI(), DataTypeConverter.oL(request));
+            httpRequest.TM().Add("client_id");
+            httpRequest.TM().Add("client_secret");
+            httpRequest.TM().Add("refresh_token");
+            httpRequest.TM().Add("code");
+            httpRequest.Ki(true);
+
+            if (!httpRequest.Ty().Contains("access_token")) {
+                httpRequest.Ty().Add("access_token");
+            }
+            if (!httpRequest.Ty().Contains("refresh_token")) {
+                httpRequest.Ty().Add("refresh_token");
+            }
+            httpRequest.KH(true);
+            httpRequest.f("application/json");
+
+            HttpCall httpRequestHandler = new HttpCall(httpRequest);
+            httpRequestHandler.n(urlParams);
+
+            httpRequest.mi(accessTokenUrl);
+            HttpClient httpResponseHandler = new HttpClient();
+            string RESULT = httpResponseHandler.D(httpRequestHandler, "POST");
+            ErrorHandler responseHandler = new ErrorHandler(request);
+            responseHandler.ga(this);
+            responseHandler.D(RESULT, "/json");
+        }
+        
+        public void CopyTokenOutputs(ConnectionContext request) {
+            JsonNodeBuilder result = request.Ru();
+            request.cO("OAuthAccessToken",
+                result.jlu("access_token"));
+            request.cO("OAuthRefreshToken",
+                result.jlu("refresh_token"));
+            string expSec = result.jlu("expires_in");
+            request.cO("ExpiresIn", (expSec ?? ""));
+            request.RF();
+        }
+        
+        public string GetLookupKey() {
+            return null;
+        }
+        
+        public void OnResponseBatch(ItemList<JsonNodeBuilder> rs) {
+        }
+    }
+
+    internal class BoxRequest {
+        
+        public static string[] ResponseMessagePaths = new string[] {
+                "/json/message",
+                "/json/context_info/errors/*/message"};
+        
+        public static string[] ResponseStatusPaths = new string[] {
+                "/json/status"};
+        
+        private ConnectionContext context;
+        
+        private JsonNodeBuilder record;
+        
+        private HttpClient response;
+
+        private int statusCode;
+        
+        private string requestBody = "";
+        
+        private string method = "";
+        
+        private string url = "";
+
+        public BoxRequest(ConnectionContext request) {
+            this.context = request;
+            this.record = request.RE();
+            AttributeMatcher.JF(this.context.RI(), record, false);
+            AttributeMatcher.JT(record, ResponseStatusPaths, ResponseMessagePaths);
+        }
+
+        public void Send() {
+            HttpRequest client = new HttpRequest(record, DataTypeConverter.oL(context));
+            client.s(("Bearer " + record.jlu("accesstoken")));
+            client.f("*/*");
+            client.K("Expect", "100-Continue");
+            client.K("Proxy-Connection", "Keep-Alive");
+            client.mi(url);
+
+            string asUserId = context.zH("AsUserId");
+            if (!AttributeMatcher.DT(asUserId)) {
+                client.K("As-User", asUserId);
+            }
+
+            response = new HttpClient();
+            HttpCall connection = new HttpCall(client);
+            connection.f(response);
+            connection.n(this.requestBody);
+            try {
+                connection.y(this.method);
+            } finally {
+                connection.o();
+            }
+            this.statusCode = connection.Z();
+        }
+
+        public string GetResponseBody() {
+            return response.T();
+        }
+
+        public void SetEndpoint(string path) {
+            this.url = "https://api.box.com/2.0/" + path;
+        }
+
+        public void SetMethod(string requestMethod) {
+            this.method = requestMethod;
+        }
+
+        public void SetRequestBody(string data) {
+            this.requestBody = data;
+        }
+
+        public int GetStatusCode() {
+            return this.statusCode;
+        }
+    }
+}

@@ -1,0 +1,545 @@
+using System;
+using System.Globalization;
+
+namespace SharePointConnector
+{
+  internal class ExcelCommandBase2
+  {
+    public static String[] Extensions = new[] { ".xlsx", ".xlsm" };
+    protected static SheetProviderCache Host = new SheetProviderCache();
+
+    protected static bool IsVersionSupported(ActionContext context)
+    {
+      // A cached handle or a stream input skips the file-extension check.
+      String handle = context.zH("handle");
+
+      if (!StringUtil.DT(handle) && WorkbookSessions.IsCached(handle))
+      {
+        return true;
+      }
+
+      if (ExcelCommandBase2.IsStreamInput(context))
+      {
+        return true;
+      }
+
+      var version = ExcelCommandBase2.GetOrDefault(context, "version", "AUTO");
+      var extension = StringUtil.U(context.zH("file"));
+
+      if (StringUtil.DT(extension))
+      {
+        throw ExcelMessages.CreateException("ExcelException", "You must specify an Excel file: Set the URI property to an .xlsx file or .xlsm file.", System.Array.Empty<object>());
+      }
+
+      // "2007" is always accepted; "AUTO" needs an .xlsx or .xlsm extension in any case; any other
+      // version gives false.
+      bool supported = version.CompareTo("2007") == 0;
+
+      if (!supported && version.CompareTo("AUTO") == 0)
+      {
+        supported = extension != null && System.Array.IndexOf<String>(ExcelCommandBase2.Extensions, extension.ToLower()) > -1;
+      }
+
+      return supported;
+    }
+
+    protected static bool IsStreamInput(ActionContext context)
+    {
+      return context.zR("file") is System.IO.Stream;
+    }
+
+    /// <summary>
+    /// Case-insensitive dedupe that changes the array in place: "Name","name","NAME" becomes
+    /// "Name","name1","NAME2".
+    /// </summary>
+    protected static String[] MakeHeadersUnique(String[] headers)
+    {
+      var seen = new SimpleMap<String, String>();
+
+      for (int index = 0; index < headers.Length; index++)
+      {
+        var header = headers[index];
+        var key = header.ToLower();
+        int suffix = 0;
+
+        while (seen.Contains(key))
+        {
+          // The suffix keeps rising until it is free, so a taken "a1" pushes a second "a" to "a2".
+          key = header.ToLower() + ++suffix;
+        }
+
+        if (suffix > 0)
+        {
+          header += suffix;
+        }
+
+        headers[index] = header;
+        seen.Store(header.ToLower(), "");
+      }
+
+      return headers;
+    }
+
+    protected static ConnectionOptions BuildOptions(ActionContext context)
+    {
+      var options = new ConnectionOptions();
+      ExcelCommandBase2.ApplyHeaderLocation(context, options);
+      ExcelCommandBase2.ApplyTypeDetection(context, options);
+      var file = context.zR("file");
+
+      // Stream input puts the stream in Tag and leaves the file name (NullValueText) null. Readers
+      // use IncludeCustomNames to tell the two apart.
+      if (file is System.IO.Stream)
+      {
+        options.IncludeCustomNames = true;
+        options.NullValueText = null;
+        options.Tag = file;
+      }
+      else
+      {
+        options.IncludeCustomNames = false;
+        options.NullValueText = context.zH("file");
+        options.Tag = null;
+      }
+
+      options.SheetName = context.zH("handle");
+      // The "CloseFile" setting defaults to true here but to false in DeleteRowsCommand.
+      options.IgnoreCalcErrors = StringUtil.gS(context.zH("CloseFile"), true);
+      options.FileName = ExcelCommandBase2.GetOrDefault(context, "logfile", "");
+      options.IsReadOnly = StringUtil.gS(context.zH("overwrite"), false);
+      options.EnableOleDb = false;
+      options.ShowEmptyRows = false;
+      var emptyValueMode = context.zH("emptyvaluemode");
+
+      // "readasnull" makes readers turn empty strings into null.
+      if (!StringUtil.DT(emptyValueMode) && emptyValueMode.ToLower().Equals("readasnull"))
+      {
+        options.EnableOleDb = true;
+      }
+
+      var nullValueMode = context.zH("nullvaluemode");
+
+      // "readasempty" makes readers turn null cells into empty strings.
+      if (!StringUtil.DT(nullValueMode) && nullValueMode.ToLower().Equals("readasempty"))
+      {
+        options.ShowEmptyRows = true;
+      }
+
+      options.RowScanEnabled = StringUtil.gS(context.zH("ignorecalcerror"), false);
+
+      options.ColumnStyle = false;
+
+      if (StringUtil.gS(context.zH("hascrosssheetreferences"), false))
+      {
+        options.ColumnStyle = true;
+      }
+
+      // The constant "Current" always resolves to the current culture, so the invariant fallback
+      // is never used here.
+      options.Culture = ExcelCommandBase2.ResolveCulture("Current", CultureInfo.InvariantCulture);
+      options.MetadataFile = context.zH("Dimension");
+      options.NullValues = StringUtil.DA(context.zH("NullValues"), ',');
+      return options;
+    }
+
+    protected static LookupTable<String, String> ParseNameValues(String text)
+    {
+      var values = new LookupTable<String, String>();
+
+      // An empty or null text gives an empty table.
+      if (StringUtil.DT(text))
+      {
+        return values;
+      }
+
+      var names = new ObjectList();
+      var settings = new ObjectList();
+      StringUtil.JV(text, names, settings);
+
+      for (int index = 0; index < names.o(); index++)
+      {
+        String name = StringUtil.Dl((String)names.T(index));
+        String value = (String)settings.T(index);
+
+        // A bare entry with no value is stored under the default key, holding the name as its
+        // value.
+        if (StringUtil.DT(value))
+        {
+          values.MI("default_property_key_name", name);
+        }
+        else
+        {
+          values.MI(name, value);
+        }
+      }
+
+      return values;
+    }
+
+    protected static ItemList<ColumnInfo3> ReadTable(ActionContext context, String sheet)
+    {
+      WorkbookSession2 session = null;
+
+      try
+      {
+        session = WorkbookSessions.CreateSession(ExcelCommandBase2.BuildOptions(context), false);
+        session.Open();
+        return ExcelCommandBase2.OpenSheet(session, sheet).GetColumns();
+      }
+      finally
+      {
+        if (session != null)
+        {
+          session.Close();
+        }
+      }
+    }
+
+    protected static String[] MapValues(String[] columns, String names, String values)
+    {
+      var result = new String[columns.Length];
+
+      if (!StringUtil.DT(names))
+      {
+        String[] nameParts = StringUtil.NZ(names, ";");
+        String[] valueParts = StringUtil.NZ(values, ";");
+
+        // A value count smaller than the name count throws IndexOutOfRange when the values are
+        // read.
+        if (nameParts == null)
+        {
+          return result;
+        }
+
+        for (int index = 0; index < nameParts.Length; index++)
+        {
+          String name = nameParts[index];
+
+          for (int column = 0; column < columns.Length; column++)
+          {
+            // First matching column wins; names with no matching column are skipped and leave
+            // null.
+            if (StringUtil.gh(name, columns[column]))
+            {
+              result[column] = valueParts[index];
+
+              break;
+            }
+          }
+        }
+      }
+
+      return result;
+    }
+
+    protected static int[] GetColumnIndexes(SheetHandle sheet, String[] names)
+    {
+      if (names == null)
+      {
+        return new int[0];
+      }
+
+      var columns = sheet.GetColumns();
+      var indexes = new int[names.Length];
+      bool found = false;
+
+      for (int index = 0; index < names.Length; index++)
+      {
+        found = false;
+
+        for (int column = 0; column < columns.D(); column++)
+        {
+          var info = columns.T(column);
+
+          if (StringUtil.gh(info.SheetColumnName, names[index]))
+          {
+            indexes[index] = info.ColumnIndex;
+            found = true;
+
+            break;
+          }
+        }
+
+        // Unmatched names fall back to a sheet lookup, except "RowId", which is left at 0.
+        if (!found && !StringUtil.gh("RowId", names[index]))
+        {
+          indexes[index] = sheet.IndexOfColumn(names[index]);
+        }
+      }
+
+      return indexes;
+    }
+
+    protected static String NewToken()
+    {
+      // Short hex token from a GUID hash; it is 32 bits, so two tokens can collide.
+      return System.Guid.NewGuid().GetHashCode().ToString("x");
+    }
+
+    protected static String[] ReadHeaders(ActionContext context, String name)
+    {
+      var settings = context.RI();
+      int count = settings.jlk(name);
+      var headers = new String[count];
+
+      for (int index = 0; index < count; index++)
+      {
+        var value = settings.cP(name, index);
+
+        // Entries equal to that sentinel object are left null in the result.
+        if (tqC.j != (object)value)
+        {
+          headers[index] = settings.cP(name, index);
+        }
+      }
+
+      return headers;
+    }
+
+    protected static String[] SplitSheetRef(WorkbookSession2 session, String name)
+    {
+      var sheet = name;
+      String range = "";
+      int position = -1;
+
+      // "Sheet#A1:B2" splits at the first '#'. Any other name is looked up as a named range like
+      // "'My Sheet'!$A$1".
+      if ((position = name.IndexOf('#')) > -1)
+      {
+        sheet = StringSlicer.f(name, 0, position);
+        range = StringSlicer.f(name, position + 1);
+      }
+      else
+      {
+        String reference = session.ResolveName(name);
+
+        if (!StringUtil.DT(reference))
+        {
+          position = reference.IndexOf("!");
+
+          // The '!' must come after the first character, and '$' signs are removed, giving "A1".
+          if (position > 0)
+          {
+            sheet = StringSlicer.f(reference, 0, position);
+            sheet = SheetUtils.UnquoteSheetName(sheet);
+            range = StringUtil.JL(StringSlicer.f(reference, position + 1), "$", "");
+          }
+        }
+      }
+
+      return new[] { sheet, range };
+    }
+
+    protected static SheetHandle OpenSheet(WorkbookSession2 session, String name)
+    {
+      var parts = ExcelCommandBase2.SplitSheetRef(session, name);
+      var sheetName = parts[0];
+      var sheet = session.GetSheet(sheetName);
+
+      if (!StringUtil.DT(parts[1]))
+      {
+        sheet.SetRange(parts[1]);
+      }
+
+      return sheet;
+    }
+
+    protected static int Increment(int value)
+    {
+      return value + 1;
+    }
+
+    protected static int Decrement(int value)
+    {
+      return value - 1;
+    }
+
+    protected void WriteRow(RangeCursor cursor, int row, int[] columns, String[] values, String[] types, bool allowFormulas)
+    {
+      cursor.SetRow(row);
+
+      for (int index = 0; index < columns.Length; index++)
+      {
+        if (columns[index] != -1)
+        {
+          cursor.SetColumn(columns[index]);
+
+          // The leading '=' is dropped before the formula is stored; formulas are used only when
+          // allowed.
+          if (values[index] != null && values[index].StartsWith("=") & allowFormulas)
+          {
+            cursor.SetCellFormula(values[index].Substring(1));
+          }
+          else
+          {
+            String type;
+
+            if (types != null && types.Length > index)
+            {
+              // Types are parsed as integers with 16 (string) as the fallback, then mapped to a
+              // cell type name.
+              type = ExcelCommandBase2.ToCellTypeName(StringUtil.go(types[index], 16));
+            }
+            else
+            {
+              type = "string";
+            }
+
+            cursor.SetCellType(type);
+            cursor.SetCellValue(values[index]);
+          }
+        }
+      }
+    }
+
+    protected static String GetOrDefault(ActionContext context, String name, String defaultValue)
+    {
+      var value = context.zH(name);
+
+      if (StringUtil.DT(value))
+      {
+        value = defaultValue;
+      }
+
+      return value;
+    }
+
+    private static void ApplyHeaderLocation(ActionContext context, ConnectionOptions options)
+    {
+      // Format "sheet=top;..." where a bare value is the default for every sheet. "top" and "left"
+      // mean a header; the "none" forms mean none.
+      var locations = ExcelCommandBase2.ParseNameValues(ExcelCommandBase2.GetOrDefault(context, "headerlocation", "NONE"));
+      IDataValueProvider keys = locations.f();
+      options.DimensionText = "vertical";
+      options.UseHeader = false;
+      options.TypeOverrides = new LookupTable<String, bool>();
+      options.HeaderNames = new LookupTable<String, String>();
+
+      while (keys.HasValue())
+      {
+        String key = StringUtil.DA((String)keys.GetValue());
+
+        if (locations.ContainsKey(key))
+        {
+          String location = locations.D(key).ToLower();
+          bool hasHeader = false;
+          var direction = "vertical";
+
+          if (location.CompareTo("top") == 0)
+          {
+            direction = "vertical";
+            hasHeader = true;
+          }
+          else if (location.CompareTo("none") == 0)
+          {
+            direction = "vertical";
+            hasHeader = false;
+          }
+          else if (location.CompareTo("left") == 0)
+          {
+            direction = "horizontal";
+            hasHeader = true;
+          }
+          else if (location.CompareTo("nonevertical") == 0)
+          {
+            direction = "horizontal";
+            hasHeader = false;
+          }
+
+          if (StringUtil.gh("default_property_key_name", key))
+          {
+            options.DimensionText = direction;
+            options.UseHeader = hasHeader;
+          }
+          else
+          {
+            // A per-sheet override; the sheet key is stored with its header flag and its
+            // direction.
+            options.TypeOverrides.MI(key, hasHeader);
+            options.HeaderNames.MI(key, direction);
+          }
+        }
+      }
+    }
+
+    private static void ApplyTypeDetection(ActionContext context, ConnectionOptions options)
+    {
+      // -1 means use the column format; 0 means no detection; a positive value is the row-scan
+      // depth.
+      options.SkipTop = -1;
+      String scheme = ExcelCommandBase2.GetOrDefault(context, "typedetectionscheme", "");
+
+      if (!StringUtil.DT(scheme))
+      {
+        if (StringUtil.gh(scheme, "none"))
+        {
+          options.SkipTop = 0;
+        }
+        else if (StringUtil.gh(scheme, "rowscan"))
+        {
+          // A missing or bad "rowScanDepth" gives -1, which is the same as column-format mode.
+          options.SkipTop = StringUtil.go(context.zH("rowScandepth"), -1);
+        }
+        else if (StringUtil.gh(scheme, "columnformat"))
+        {
+          options.SkipTop = -1;
+        }
+      }
+    }
+
+    private static CultureInfo ResolveCulture(String name, CultureInfo fallback)
+    {
+      if (!StringUtil.DT(name))
+      {
+        if (StringSlicer.o(name, "Current"))
+        {
+          return System.Globalization.CultureInfo.CurrentCulture;
+        }
+
+        if (name.ToLowerInvariant().Equals("invariant"))
+        {
+          return CultureInfo.InvariantCulture;
+        }
+
+        // Unknown culture names throw CultureNotFoundException.
+        return new System.Globalization.CultureInfo(name);
+      }
+
+      return fallback;
+    }
+
+    private static String ToCellTypeName(int code)
+    {
+      String name;
+
+      switch (code)
+      {
+        case 16:
+          name = "string";
+          break;
+        case 2:
+        case 7:
+        case 8:
+        case 10:
+        case 11:
+        case 12:
+        case 15:
+          name = "double";
+          break;
+        case 3:
+          name = "bool";
+          break;
+        case 5:
+        case 6:
+        case 17:
+          name = "datetime";
+          break;
+        default:
+          name = "string";
+          break;
+      }
+
+      return name;
+    }
+  }
+}

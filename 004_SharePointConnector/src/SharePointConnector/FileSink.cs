@@ -1,0 +1,54 @@
+using System;
+
+namespace SharePointConnector
+{
+	/// <summary>
+	/// Appends text to a file, creating the file in the constructor when o reports false.
+	/// </summary>
+	class FileSink : CalcContext
+	{
+		private System.String path;
+
+		public FileSink(System.String target)
+		{
+			path = target;
+
+			ConfigFile b = new ConfigFile(path);
+
+			if (!b.o())
+			{
+				try
+				{
+					b.p();
+				}
+				catch (System.IO.IOException e)
+				{
+					throw new EngineException(e);
+				}
+			}
+		}
+
+		public void Append(System.String text)
+		{
+			// An empty path or empty text writes nothing.
+			if (path == null || path.Length <= 0)
+				return ;
+
+			if (text == null || text.Length <= 0)
+				return ;
+
+			ConfigFile b = new ConfigFile(path);
+			try
+			{
+				// Opens in append mode, so each call adds to the end of the file.
+				FileStreamWriter c = new FileStreamWriter(b, true);
+				c.jEI(AttributeMatcher.fA(text));
+				c.jkk();
+			}
+			catch (System.Exception e)
+			{
+				throw new EngineException(e);
+			}
+		}
+	}
+}

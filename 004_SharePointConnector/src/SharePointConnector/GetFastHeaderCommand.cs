@@ -1,0 +1,80 @@
+namespace SharePointConnector {
+	using EvdeFen.Sql;
+
+	using System;
+
+
+	/// <summary>
+	/// Describes columns from a reader's first row instead of the full sheet parsing done by
+	/// GetHeaderCommand.
+	/// </summary>
+	internal class GetFastHeaderCommand: ExcelCommandBase2, ICommand {
+		public string GetCatalogName() {
+			return "";
+		}
+
+		public void Execute(ConnectionContext c) {
+			IDataConnection con = (IDataConnection) c.zR("connection");
+			SheetProvider provider;
+			try {
+				provider = ExcelCommandBase2.Host.D(con.GetConnectionProperty("_userconnection"), c);
+			} catch (Exception ex) {
+				throw new ParseException("FastGetHeader", AttributeMatcher.fy(ex));
+			}
+			ExcelHelper.RequireSheet("sheet", c);
+			string text = c.zH("sheet");
+			SheetReader2 rs = null;
+			bool useHeader = AttributeMatcher.gS(con.GetConnectionProperty("Header"), true);
+			string dimension = con.GetConnectionProperty("Dimension");
+			bool ignoreCalcErrors = AttributeMatcher.gS(con.GetConnectionProperty("ignorecalcerror"), false);
+			string queryId = (string) c.zR("queryid");
+			ColumnInfo4[] array;
+			object[] array2;
+			try {
+				ReadFlags flags = new ReadFlags() {
+					TrimValues = ignoreCalcErrors
+				};
+				rs = provider.GetOrCreateReader(queryId, text, -1, 0, dimension, flags);
+				rs.SeekStart();
+				rs.MoveNext();
+				array2 = rs.GetCurrentRow();
+				// The reader is reset even on failure, and any error from that reset is ignored.
+				array = rs.GetColumns();
+			} catch (Exception ex) {
+				throw new ParseException("FastGetHeader", AttributeMatcher.fy(ex));
+			} finally {
+				if (rs != null) {
+					try {
+						rs.Reset();
+					} catch (Exception) {
+					}
+				}
+			}
+			c.cO("ColumnName", "RowId");
+			c.cO("InternalColumnName", "RowId");
+			c.cO("DataTypeName", "int");
+			c.cO("IsKey", "true");
+			c.cO("IsReadOnly", "true");
+			c.cO("Description", "The auto generated primary key of the table");
+			c.RF();
+			// Index 0 of the reader's columns is skipped because the synthetic RowId already
+			// stands in for it.
+			int num = 1;
+			while (num < array.Length) {
+				ColumnInfo4 column = array[num];
+				if (useHeader) {
+					c.cO("ColumnName", string.Concat(array2[num]));
+				} else {
+					c.cO("ColumnName", column.Name);
+				}
+				c.cO("InternalColumnName", column.Name);
+				c.cO("DataTypeName", TicksOffset.y(column.GetWidth()));
+				c.cO("IsKey", "false");
+				c.cO("IsReadOnly", "false");
+				c.cO("Description", "The column is auto generated and mapped to a column in the worksheet");
+				c.RF();
+				num++;
+			}
+		}
+	}
+}

@@ -1,0 +1,71 @@
+namespace SharePointConnector {
+	/// <summary>
+	/// Describes a sheet's columns, preceded by a synthetic read-only RowId key column.
+	/// </summary>
+	internal class GetHeaderCommand: ExcelCommandBase2, ICommand {
+		public string GetCatalogName() {
+			return "";
+		}
+
+		public void Execute(ConnectionContext c) {
+			if (! ExcelCommandBase2.IsVersionSupported(c)) {
+				throw ExcelMessages.CreateException("GetHeaderException", "This Excel file version is not supported.");
+			}
+			string text = c.zH("sheet");
+			if (AttributeMatcher.DT(text)) {
+				throw ExcelMessages.CreateException("GetHeaderException", "You must specify a sheet");
+			}
+			ItemList<ColumnInfo3> columns = ExcelCommandBase2.ReadTable(c, text);
+			string[] array = new string[columns.D()];
+			string[] array2 = new string[columns.D()];
+			string[] array3 = new string[columns.D()];
+			string[] array4 = new string[0];
+			string value = c.zH("headernames");
+			if (! AttributeMatcher.DT(value)) {
+				array4 = AttributeMatcher.NZ(value, ",");
+			}
+			int num = 0;
+			while (num < columns.D()) {
+				ColumnInfo3 column = columns.T(num);
+				// Names from "headernames" override header text by position; a column with no name
+				// falls back to its sheet column reference.
+				if (num < array4.Length) {
+					array[num] = array4[num];
+				} else {
+					array[num] = column.HeaderText;
+				}
+				array2[num] = column.SheetColumnName;
+				if (AttributeMatcher.DT(array[num])) {
+					array[num] = array2[num];
+				}
+				array3[num] = column.DataType;
+				num++;
+			}
+			// RowId is put first before de-duplication so that no data column can take its name,
+			// and then it is removed again.
+			string[] array5 = new string[array.Length + 1];
+			array5[0] = "RowId";
+			ArrayUtil.p(array, 0, array5, 1, array.Length);
+			array5 = ExcelCommandBase2.MakeHeadersUnique(array5);
+			ArrayUtil.p(array5, 1, array, 0, array.Length);
+			c.cO("ColumnName", "RowId");
+			c.cO("InternalColumnName", "RowId");
+			c.cO("DataTypeName", "int");
+			c.cO("IsKey", "true");
+			c.cO("IsReadOnly", "true");
+			c.cO("Description", "The auto generated primary key of the table");
+			c.RF();
+			int i = 0;
+			while (i < array.Length) {
+				c.cO("ColumnName", array[i]);
+				c.cO("InternalColumnName", array2[i]);
+				c.cO("DataTypeName", array3[i]);
+				c.cO("IsKey", "false");
+				c.cO("IsReadOnly", "false");
+				c.cO("Description", "The column is auto generated and mapped to a column in the worksheet");
+				c.RF();
+				i++;
+			}
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace SharePointConnector
+{
+	/// <summary>
+	/// Placeholder dialect for the file system requests.
+	/// </summary>
+	internal class HdfsRequestContext : PlaceholderDialect
+	{
+		public HdfsRequestContext()
+		{
+		}
+	}
+}

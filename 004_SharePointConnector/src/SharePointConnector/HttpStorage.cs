@@ -1,0 +1,264 @@
+namespace SharePointConnector
+{
+	using System;
+	
+	internal class HttpStorage : IDocumentEditor, IStorage
+	{
+		private HttpCall call;
+		private readonly ConnectionSettings3 settings;
+		private readonly ResponseHandler handler;
+		
+		public HttpStorage(ConnectionSettings3 settings, ResponseHandler handler)
+		{
+			this.settings = settings;
+			this.handler = handler;
+		}
+		
+		public void OpenStream(RequestDescriptor node)
+		{
+			SendRequest(settings.GetStringOrDefault("method", "GET").ToUpper(), node.GetUri());
+		}
+		
+		public FilteredFileList ListChildren(RequestDescriptor node)
+		{
+			FilteredFileList list = ConnectionStringParser2.BuildFileFilter(settings);
+			
+			list.Add(new RequestDescriptor(settings.GetStorageType(), StoragePathHelper.GetRelativePath(node.GetUri()), "streamedtable", true));
+			
+			return list;
+		}
+		
+		public bool DeleteNode(RequestDescriptor node)
+		{
+			try {
+				SendRequest("DELETE", node.GetUri());
+				
+				return ConnectionStringParser2.IsSuccessStatusCode(call.Z());
+			} catch (Exception e) {
+				ConnectionStringParser2.LogException(settings.GetLogger(), e);
+				return false;
+			}
+		}
+		
+		public void Close()
+		{
+			if (handler != null) {
+				handler.Abort();
+			}
+			
+			if (call != null) {
+				call.D();
+			}
+		}
+		
+		public void CopyNode(RequestDescriptor source, RequestDescriptor target)
+		{
+			throw new ProviderException("The 'COPY' operation is not supported for this storage.");
+		}
+		
+		public void MoveNode(RequestDescriptor source, RequestDescriptor target)
+		{
+			throw new ProviderException("The 'MOVE' operation is not supported for this storage.");
+		}
+		
+		public void UploadNode(RequestDescriptor source, ByteSource2 content)
+		{
+			throw new ProviderException("The 'UPLOAD' operation is not supported for this storage.");
+		}
+		
+		public void Release()
+		{
+			if (handler != null) {
+				handler.Finish();
+			}
+			
+			if (call != null) {
+				call.o();
+			}
+		}
+		
+		public static StorageKind[] GetSupportedKinds()
+		{
+			return new StorageKind[] { StorageKind.Http, StorageKind.Https };
+		}
+		
+		private bool HasLocalReference(HttpRequest request)
+		{
+			if (! AttributeMatcher.DT(settings.GetProperty(""))) {
+				return true;
+			}
+			
+			if (! AttributeMatcher.DT(request.nM())) {
+				return true;
+			}
+			
+			if (! AttributeMatcher.DT(request.yZ())) {
+				return true;
+			}
+			
+			if ((!AttributeMatcher.DT(request.TT())) && (AttributeMatcher.Z(request.TT()))) {
+				return true;
+			}
+			
+			if ((!AttributeMatcher.DT(request.Tf())) && (AttributeMatcher.Z(request.Tf()))) {
+				return true;
+			}
+			
+			if (! AttributeMatcher.DT(request.nG())) {
+				return true;
+			}
+			
+			return false;
+		}
+		
+		private void SendRequest(string method, string url)
+		{
+			string body = null;
+			
+			string contentType = settings.GetProperty("contenttype");
+			
+			string version = settings.GetStringOrDefault("version", "Disabled");
+			string token = settings.GetProperty("token");
+			
+			string data = settings.GetProperty("data");
+			
+			bool encodePostData = AttributeMatcher.gS(settings.GetProperty("encodepostdata"), true);
+			
+			HttpRequest request = new HttpRequest(settings.GetProperties(), settings.GetLogger());
+			request.mD(10000000);
+			request.mi(url);
+			request.f(settings.GetStringOrDefault("accept", ""));
+			request.Kf(settings.GetIndexedProperty("errormsgxpath", 0));
+			
+			TextBuffer parameters = new TextBuffer();
+			
+			if (AttributeMatcher.DT(data)) {
+				if (! AttributeMatcher.DT(settings.GetProperty("customurlparams"))) {
+					parameters.jFF(settings.GetProperty("customurlparams"));
+				}
+				
+				if (settings.GetPropertyCount("paramname") > 0) {
+					int nameCount = settings.GetPropertyCount("paramname");
+					int valueCount = settings.GetPropertyCount("paramvalue");
+					
+					if (nameCount != valueCount) {
+						throw new ProviderException("Mismatch between paramname and paramvalue parameters.");
+					}
+					
+					for (int k = 0; k < nameCount; k++) {
+						string name = settings.GetIndexedProperty("paramname", k);
+						string value = settings.GetIndexedProperty("paramvalue", k);
+						
+						if (parameters.m() > 0) {
+							parameters.jFF("&");
+						}
+						
+						parameters.jFF(name);
+						parameters.jFF("=");
+						
+						if ((!AttributeMatcher.DT(version)) && (version.Equals("1.0"))) {
+							parameters.jFF(AttributeMatcher.DB(value));
+						} else {
+							parameters.jFF(AttributeMatcher.DS(value));
+						}
+					}
+				}
+			}
+			
+			if (method.Equals("GET") || method.Equals("DELETE")) {
+				if (parameters.m() > 0) {
+					if (url.IndexOf('?') > 0) {
+						url = url + "&" + parameters.ToString();
+					} else {
+						url = url + "?" + parameters.ToString();
+					}
+				}
+				
+				request.mi(url);
+				
+				if (method.Equals("GET") && (! AttributeMatcher.DT(data))) {
+					body = data;
+				}
+			} else if (method.Equals("POST") || method.Equals("PUT") || (method.Equals("PATCH"))) {
+				if (AttributeMatcher.DT(contentType)) {
+					contentType = "application/x-www-form-urlencoded";
+				}
+				
+				if (! AttributeMatcher.DT(data)) {
+					if (encodePostData && contentType.Equals("application/x-www-form-urlencoded")) {
+						if ((! AttributeMatcher.DT(version)) && (version.Equals("1.0"))) {
+							parameters.jFF(AttributeMatcher.DB(data));
+						} else {
+							parameters.jFF(AttributeMatcher.DS(data));
+						}
+					} else {
+						parameters.jFF(data);
+					}
+				}
+				
+				body = parameters.ToString();
+			}
+			
+			request.Kp(contentType);
+			
+			bool signedWithOAuth = false;
+			
+			if (! AttributeMatcher.DT(version)) {
+				if ((version.Equals("1.0")) || (version.Equals("2.0"))) {
+					if (! AttributeMatcher.DT(token)) {
+						CodeChallengeSource signer = CodeChallengeSource.OZ(settings.GetContext());
+						
+						signer.dZ(contentType);
+						signer.dp(AttributeMatcher.gB(settings.GetProperty("sign_method"), "HMAC-SHA1"));
+						signer.dZ(contentType);
+						
+						if (parameters.m() > 0) {
+							signer.dh(body);
+						}
+						
+						request.s(OAuthFlowHelper.y(signer, method, url));
+						
+						signedWithOAuth = true;
+					}
+				}
+			}
+			
+			if ((! signedWithOAuth) && !AttributeMatcher.DT(settings.GetProperty("AccessKey")) && !AttributeMatcher.DT(settings.GetProperty("SecretKey"))) {
+				if (body != null) {
+					AwsRegionMapper.SignRequest(request, settings.GetProperty("AccessKey"), settings.GetProperty("SecretKey"), url, method, body);
+				} else {
+					AwsRegionMapper.SignRequest(request, settings.GetProperty("AccessKey"), settings.GetProperty("SecretKey"), url, method, "");
+				}
+			}
+			
+			if ((! AttributeMatcher.DT(body)) && (body.StartsWith("file://")) || HasLocalReference(request)) {
+				settings.GetConnection().f(LogLevel.F, "ReadFromLocalFile");
+			}
+			
+			call = new HttpCall(request);
+			call.f(handler);
+			
+			if (! AttributeMatcher.DT(body)) {
+				call.n(body);
+			} else if ((request.a() != null) && request.a().Equals("multipartformdata") && (settings.GetPropertyCount("formvarname") > 0)) {
+				int nameCount = settings.GetPropertyCount("formvarname");
+				int valueCount = settings.GetPropertyCount("formvarvalue");
+				
+				if (nameCount != valueCount) {
+					throw new ProviderException("Mismatch between formvarname and formvarvalue parameters.");
+				}
+				
+				for (int k = 0; k < nameCount; k++) {
+					string name = settings.GetIndexedProperty("formvarname", k);
+					string value = settings.GetIndexedProperty("formvarvalue", k);
+					
+					call.D(name, value);
+				}
+			}
+			
+			call.y(method);
+		}
+		
+	}
+	
+}

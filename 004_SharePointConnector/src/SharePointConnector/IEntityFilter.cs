@@ -1,0 +1,10 @@
+namespace SharePointConnector
+{
+    /// <summary>
+    /// Tests whether a named entity in a config file passes the filter.
+    /// </summary>
+    internal interface IEntityFilter
+    {
+        bool MatchEntity(ConfigFile file, string name);
+    }
+}

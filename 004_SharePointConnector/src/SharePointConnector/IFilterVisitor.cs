@@ -1,0 +1,10 @@
+namespace SharePointConnector
+{
+    /// <summary>
+    /// Visits a filter together with its source.
+    /// </summary>
+    internal interface IFilterVisitor
+    {
+        void VisitFilter(CodeChallengeSource source, tyA filter);
+    }
+}

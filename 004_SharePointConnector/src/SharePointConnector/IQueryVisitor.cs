@@ -1,0 +1,10 @@
+namespace SharePointConnector
+{
+    /// <summary>
+    /// Visits a query.
+    /// </summary>
+    internal interface IQueryVisitor
+    {
+        void VisitQuery(tux query);
+    }
+}

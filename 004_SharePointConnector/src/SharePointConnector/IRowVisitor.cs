@@ -1,0 +1,10 @@
+namespace SharePointConnector
+{
+    /// <summary>
+    /// Visits one row through its context and property bag.
+    /// </summary>
+    internal interface IRowVisitor
+    {
+        void VisitRow(IContextBuilder context, PropertyBag properties);
+    }
+}

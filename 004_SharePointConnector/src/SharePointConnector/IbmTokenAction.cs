@@ -1,0 +1,44 @@
+using EvdeFen.Sql;
+
+#nullable disable
+namespace SharePointConnector
+{
+  internal class IbmTokenAction : ICommand
+  {
+    public void Execute(ConnectionContext context)
+    {
+        HttpRequest request = new HttpRequest(context.RI(), DataTypeConverter.oL(context));
+        request.mi("https://iam.bluemix.net/identity/token");
+        request.s("Basic " + AttributeMatcher.yR(""));
+        request.Kp("application/x-www-form-urlencoded");
+        request.Ki(true);
+        request.TM().Add("refresh_token");
+        request.KH(true);
+        request.Ty().Add("access_token");
+        request.Ty().Add("refresh_token");
+        request.yn().Add("/json/errorMessage");
+        request.yM().Add("/json/errorCode");
+        HttpCall call = new HttpCall(request);
+        if (AttributeMatcher.gS(context.zH("isRefreshToken"), false))
+          call.n("refresh_token=" + context.zH("oauthrefreshtoken") + "&grant_type=refresh_token");
+        else
+          call.n("apikey=" + context.zH("apikey") + "&grant_type=urn:ibm:params:oauth:grant-type:apikey");
+        string responseText = new HttpResponseReader().h(call);
+        ErrorHandler handler = new ErrorHandler(context);
+        handler.D((PropertyDictionary) null, "/json", true);
+        handler.a(responseText);
+        ItemList<JsonNodeBuilder> rows = handler.L();
+        if (rows.uI() <= 0)
+          return;
+        string accessToken = rows.Ic(0).jlu("access_token");
+        string refreshToken = rows.Ic(0).jlu("refresh_token");
+        string expiresIn = rows.Ic(0).jlu("expires_in");
+        context.cO("OAuthAccessToken", accessToken);
+        context.cO("OAuthRefreshToken", refreshToken);
+        context.cO("ExpiresIn", expiresIn);
+        context.RF();
+    }
+
+    public string GetDefaultValue() => null;
+  }
+}

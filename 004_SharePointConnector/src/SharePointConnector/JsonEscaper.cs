@@ -1,0 +1,29 @@
+using EvdeFen.Sql;
+using SharePointConnector;
+
+namespace SharePointConnector
+{
+	internal class JsonEscaper
+	{
+		public static string Escape(string text)
+		{
+			TextBuilder2 builder=new TextBuilder2();
+			for(int i = 0; i < text.Length; i = i + 1)
+			{
+				char ch=text[i];
+				// Quotes and backslashes fall within this range, so they are passed through
+				// unchanged.
+				if(ch>=' ' && ch<='~')
+				{
+					builder.Append(ch);
+				}
+				else
+				{
+					builder.Append("\\u");
+					builder.Append(string.Format("{0:x4}",(int)ch));
+				}
+			}
+			return builder.ToString();
+		}
+	}
+}

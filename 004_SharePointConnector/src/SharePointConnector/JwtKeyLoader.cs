@@ -1,0 +1,94 @@
+using System;
+using System.Data;
+using EvdeFen.Sql;
+using SharePointConnector;
+
+namespace SharePointConnector
+{
+	/// <summary>
+	/// Reads a service-account JSON key and hands its private key and client email to the code
+	/// challenge source.
+	/// </summary>
+	internal class JwtKeyLoader
+	{
+		public JwtKeyLoader(CodeChallengeSource source,string certificate,bool isRawCertificate)
+		{
+			codeSource=source;
+			this.certificate=certificate;
+			this.isRawCertificate=isRawCertificate;
+		}
+
+		public void LoadServiceAccountKey()
+		{
+			// Checked before anything else so a missing setting yields a clear message rather than
+			// a file or parse error.
+			if(StringUtil.IsNullOrEmpty(certificate))
+			{
+				throw GoogleAuthMessages.CreateException("GetOAuthAccessTokenException","The OAuthJWTCert must be specified.");
+			}
+			string json;
+			// When raw, the setting holds the JSON text itself; otherwise it is a file path to
+			// read.
+			if(this.isRawCertificate)
+			{
+				json=certificate;
+			}
+			else
+			{
+				try
+				{
+					json=StringUtil.ReadFile(certificate);
+				}
+				catch(System.Exception ex)
+				{
+					throw GoogleAuthMessages.CreateException(ex,"GetOAuthAccessTokenException","Could not open JWT certificate file: {0}",new object[]{StringUtil.GetMessage(ex)});
+				}
+			}
+			JsonReader reader=new JsonReader();
+			// Lenient parsing accepts key files that are not strictly valid JSON.
+			reader.SetLenient(true);
+			reader.SetInput(json);
+			try
+			{
+				reader.Parse();
+			}
+			catch(System.Exception ex)
+			{
+				throw GoogleAuthMessages.CreateException(ex,"GetOAuthAccessTokenException","Could not read JWT certificate file: {0}",new object[]{StringUtil.GetMessage(ex)});
+			}
+			// Path checks and the empty-value checks below share one message, so a missing field
+			// and a blank field look the same to the caller.
+			if(!reader.HasPath("/json/type")||!reader.HasPath("/json/private_key")||!reader.HasPath("/json/client_email"))
+			{
+				throw GoogleAuthMessages.CreateException("GetOAuthAccessTokenException","The JWT key file must contain a type, a private_key and a client_email.");
+			}
+			reader.Select("/json/type");
+			string type=StringUtil.ToText(reader.GetValue(),true);
+			reader.Select("/json/private_key");
+			string privateKey=StringUtil.ToText(reader.GetValue(),true);
+			reader.Select("/json/client_email");
+			string clientEmail=StringUtil.ToText(reader.GetValue(),true);
+			if(StringUtil.IsNullOrEmpty(type)||StringUtil.IsNullOrEmpty(privateKey)||StringUtil.IsNullOrEmpty(clientEmail))
+			{
+				throw GoogleAuthMessages.CreateException("GetOAuthAccessTokenException","The JWT key file must contain a type, a private_key and a client_email.");
+			}
+			// Only service-account keys are accepted; other key types fail with the type that was
+			// found.
+			if(!StringUtil.EqualsIgnoreCase(type,"service_account"))
+			{
+				throw GoogleAuthMessages.CreateException("GetOAuthAccessTokenException","Expected JWT key to be for a service account. Got a {0} key instead.",new object[]{type});
+			}
+			// Store type must be set before the store and subject, which are read as a PEM key
+			// blob and the account email.
+			this.codeSource.SetCertStoreType("PEMKEY_BLOB");
+			this.codeSource.SetCertStore(privateKey);
+			this.codeSource.SetCertSubject(clientEmail);
+		}
+
+		private CodeChallengeSource codeSource=null;
+
+		private string certificate=null;
+
+		private bool isRawCertificate=false;
+	}
+}

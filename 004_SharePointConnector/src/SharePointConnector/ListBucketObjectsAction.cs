@@ -1,0 +1,20 @@
+using EvdeFen.Sql;
+
+#nullable disable
+namespace SharePointConnector
+{
+  internal class ListBucketObjectsAction : ICommand
+  {
+    public string GetDefaultValue() => null;
+
+    public void Execute(ConnectionContext context)
+    {
+      JsonNodeBuilder settings = context.RE();
+      AttributeMatcher.JF(context.RI(), settings, false);
+      settings.cB("repeatelementxpath", "/ListBucketResult/Contents");
+      settings.cB("requesttype", "get");
+      settings.cB("defaultcontenttype", "xml");
+      context.cN(new RestRequestHandler(), settings);
+    }
+  }
+}

@@ -1,0 +1,37 @@
+using EvdeFen.Sql;
+
+#nullable disable
+namespace SharePointConnector
+{
+  internal class ListBucketsAction : ICommand, IConnectionCommand
+  {
+    private ConnectionContext context;
+
+      public string GetDefaultValue() => null;
+
+      public void Execute(ConnectionContext context)
+    {
+        this.context = context;
+        JsonNodeBuilder settings = context.RE();
+        AttributeMatcher.JF(context.RI(), settings, false);
+        string region = AttributeMatcher.gB(settings.jlu("Region"), "us-south");
+        settings.cB("requesttype", "get");
+        settings.cB("url", RegionEndpointResolver.BuildEndpointUrl(region, "", "", "?extended"));
+        settings.cB("defaultcontenttype", "xml");
+        settings.cB("repeatelementxpath", "/ListAllMyBucketsResult/Buckets/Bucket");
+        settings.cB("elementname#", "ownerid");
+        settings.cB("elementpath#", "/ListAllMyBucketsResult/Owner/ID");
+        settings.cB("elementname#", "ownerdisplayname");
+        settings.cB("elementpath#", "/ListAllMyBucketsResult/Owner/DisplayName");
+        context.FR(new RestRequestHandler(), settings, this);
+    }
+
+      public void ProcessResponse(JsonNodeBuilder row)
+    {
+        string locationConstraint = row.jlu("LocationConstraint");
+        if (locationConstraint != null)
+          this.context.cO("LocationConstraint", RegionEndpointResolver.ResolveHostName(locationConstraint));
+        this.context.RF();
+    }
+  }
+}

@@ -1,0 +1,33 @@
+namespace SharePointConnector
+{
+	internal class ListLoadAction : ICommand
+	{
+		/// <summary>Execution</summary>
+		public void Run(ActionContext context)
+		{
+			ListWebClient client;
+			client = new ListWebClient(this);
+			ActionHelper.D(context, client);
+			if (StringUtil.f())
+			{
+				StringUtil.yD(context, null);
+				client.GetOptionValue("UsePlatformHTTPClient=true");
+			}
+			ActionHelper.h("list", context);
+			try
+			{
+				client.D(context.zH("list"));
+			}
+			catch (SoapException e) { ActionHelper.D(context, client, e); ActionHelper.T(context, e); }
+			catch (ConnectorException e) { ActionHelper.D(context, client, e); throw; }
+			ActionHelper.y(context, client);
+			context.cO("Success", "true");
+			context.RF();
+		}
+		public string GetDescription()
+		{
+			string description = ""; return description;
+		}
+		public ListLoadAction(){}
+	}
+}

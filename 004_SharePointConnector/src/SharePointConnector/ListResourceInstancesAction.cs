@@ -1,0 +1,21 @@
+using EvdeFen.Sql;
+
+#nullable disable
+namespace SharePointConnector
+{
+  internal class ListResourceInstancesAction : ICommand
+  {
+    public string GetDefaultValue() => null;
+
+    public void Execute(ConnectionContext context)
+    {
+      JsonNodeBuilder settings = context.RE();
+      AttributeMatcher.JF(context.RI(), settings, false);
+      string url = "https://resource-controller.cloud.ibm.com" + (context.zH("rows@next") != null ? settings.jlu("rows@next") : "/v2/resource_instances");
+      settings.cB("url", url);
+      settings.cB("defaultcontenttype", "json");
+      settings.cB("requesttype", "get");
+      context.cN(new RestRequestHandler(), settings);
+    }
+  }
+}

@@ -1,0 +1,48 @@
+namespace SharePointConnector {
+	/// <summary>
+	/// Lists the sheets, and when "includecustomnames" is set, the named ranges as well, all
+	/// reported as tables.
+	/// </summary>
+	internal class ListSheetsCommand: ExcelCommandBase2, ICommand {
+		public string GetCatalogName() {
+			return "";
+		}
+
+		public void Execute(ConnectionContext c) {
+			if (! ExcelCommandBase2.IsVersionSupported(c)) {
+				throw ExcelMessages.CreateException("ListSheetsException", "This Excel file version is not supported.");
+			}
+			bool flag = AttributeMatcher.gS(c.zH("includecustomnames"), false);
+			ConnectionOptions options = ExcelCommandBase2.BuildOptions(c);
+			WorkbookSession2 session = null;
+			try {
+				session = WorkbookSessions.Open(options, false);
+				session.Open();
+				SheetInfo[] array = session.GetSheetInfos();
+				int num = 0;
+				while (num < array.Length) {
+					c.cO("sheet", array[num].SheetName);
+					c.cO("ishidden", array[num].IsHidden.ToString());
+					c.cO("TableType", "TABLE");
+					c.RF();
+					num++;
+				}
+				if (flag) {
+					ValueMap<string, string> names = session.GetNamedRanges();
+					IDataValueProvider keys = names.f();
+					while (keys.HasValue()) {
+						string text = (string) keys.GetValue();
+						c.cO("sheet", text);
+						c.cO("value", names.D(text));
+						c.cO("TableType", "TABLE");
+						c.RF();
+					}
+				}
+			} finally {
+				if (session != null && !WorkbookSessions.IsCached(options.SheetName)) {
+					session.Close();
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,33 @@
+using System;
+
+namespace SharePointConnector {
+    /// <summary>
+    /// Implementation of the LN function
+    /// </summary>
+    internal sealed class LnFunction : FunctionBase {
+        /// <summary>
+        /// Natural logarithm; zero gives negative infinity and negatives give NaN, which the helper
+        /// turns into an error value.
+        /// </summary>
+        public override object Evaluate(object[] args, bool strict) {
+            double[] value = new double[1];
+            if (!FormulaHelpers.TryConvertToDouble(args[0], value, strict)) {
+                return ErrorValue.InvalidValue;
+            }
+            return FormulaHelpers.ToValueOrError(Math.Log(value[0]));
+        }
+
+        public override int MaxArgs() {
+            return 1;
+        }
+
+        public override int MinArgs() {
+            return 1;
+        }
+        
+        public override string GetSymbol() {
+            return "LN";
+        }
+    }
+
+}

@@ -1,0 +1,1492 @@
+using System;
+using System.IO;
+
+namespace SharePointConnector
+{
+    internal class FilteredFileList : ItemList2<RequestDescriptor>
+    {
+        private readonly ItemList2<FilterRule> includeRules;
+        private readonly ItemList2<FilterRule> excludeRules;
+        private readonly bool applyFilters;
+
+        public FilteredFileList(ItemList2<FilterRule> includes, ItemList2<FilterRule> excludes, bool filter)
+        {
+            includeRules = includes;
+            excludeRules = excludes;
+            applyFilters = filter;
+        }
+
+        public override void Add(RequestDescriptor item)
+        {
+            if (applyFilters && item.IsCachingEnabled())
+            {
+                if (!Matches(item, excludeRules) && Matches(item, includeRules))
+                {
+                    base.Add(item);
+                    return;
+                }
+            }
+            else
+            {
+                base.Add(item);
+            }
+        }
+
+        public void AddAll(ItemList2<RequestDescriptor> items)
+        {
+            if (items.uI() > 0)
+            {
+                ItemEnumerator<RequestDescriptor> enumerator = items.v();
+                try
+                {
+                    while (enumerator.MoveNext())
+                    {
+                        RequestDescriptor item = enumerator.Current;
+                        Add(item);
+                    }
+                }
+                finally
+                {
+                    if (enumerator != null)
+                    {
+                        ((IDisposable)enumerator).Dispose();
+                    }
+                }
+            }
+        }
+
+        private bool Matches(RequestDescriptor item, ItemList2<FilterRule> rules)
+        {
+            if (rules == null || rules.uI() == 0)
+            {
+                return false;
+            }
+            bool dateMatches = true;
+            bool nameMatches = false;
+            bool hasNameRules = false;
+            ItemEnumerator<FilterRule> enumerator = rules.v();
+            try
+            {
+                FilterRule rule;
+                while (enumerator.MoveNext())
+                {
+                    rule = enumerator.Current;
+                    if (rule.isDateRule)
+                    {
+                        DateParser fileDate = null;
+                        if (rule.fieldName.StartsWith("CreatedDate") && item.GetCacheTime() != -1L)
+                        {
+                            fileDate = DateParser.h(item.GetCacheTime(), true);
+                        }
+                        else if (rule.fieldName.StartsWith("ModifiedDate") && item.GetContentLength() != -1L)
+                        {
+                            fileDate = DateParser.h(item.GetContentLength(), true);
+                        }
+                        if (fileDate != null)
+                        {
+                            EvdeFen.Sql.ComparisonType comparison = rule.comparison;
+                            DateParser ruleDate = (DateParser)rule.ruleValue;
+                            if (comparison == EvdeFen.Sql.ComparisonType.BIGGER_EQUAL)
+                            {
+                                dateMatches = fileDate.U(ruleDate) >= 0;
+                            }
+                            else if (comparison == EvdeFen.Sql.ComparisonType.BIGGER)
+                            {
+                                dateMatches = fileDate.U(ruleDate) == 1;
+                            }
+                            else if (comparison == EvdeFen.Sql.ComparisonType.SMALLER)
+                            {
+                                dateMatches = fileDate.U(ruleDate) < 0;
+                            }
+                            else if (comparison == EvdeFen.Sql.ComparisonType.SMALLER_EQUAL)
+                            {
+                                dateMatches = fileDate.U(ruleDate) <= 0;
+                            }
+                        }
+                        if (dateMatches)
+                        {
+                            continue;
+                        }
+                        return false;
+                    }
+                    hasNameRules = true;
+                    string pattern = (string)rule.ruleValue;
+                    if (!nameMatches)
+                    {
+                        if (StringUtil.gh(pattern, "NOEXT"))
+                        {
+                            nameMatches = item.GetFileName().IndexOf('.') == -1;
+                        }
+                        nameMatches |= StringUtil.yI(pattern, item.GetFileName());
+                        string extensionPattern = pattern;
+                        if (extensionPattern != null && extensionPattern.Length > 0)
+                        {
+                            char first = extensionPattern[0];
+                            if (first == '.')
+                            {
+                                extensionPattern = "*" + extensionPattern;
+                            }
+                            else if (first != '*')
+                            {
+                                extensionPattern = "*." + extensionPattern;
+                            }
+                        }
+                        nameMatches |= StringUtil.yI(extensionPattern, item.GetFileName());
+                    }
+                }
+            }
+            finally
+            {
+                if (enumerator != null)
+                {
+                    ((IDisposable)enumerator).Dispose();
+                }
+            }
+            return !hasNameRules | nameMatches;
+        }
+    }
+    internal class FilterRule
+    {
+        public bool isDateRule;
+        public object ruleValue;
+        public EvdeFen.Sql.ComparisonType comparison;
+        public string fieldName;
+
+        public FilterRule()
+        {
+        }
+    }
+    internal class RetryingRequestHandler : ReflectionStorageBase
+    {
+        private readonly ConnectionSettings3 settings;
+        private readonly DataConnection connection;
+        private readonly ResponseHandler responseHandler;
+        private int attempt;
+        private int delay;
+        private int maxAttempts;
+        private Exception firstError;
+        private readonly bool skipDelay;
+
+        public RetryingRequestHandler(IDocumentEditor editor, ConnectionSettings3 config, ResponseHandler handler) : base(editor)
+        {
+            settings = config;
+            connection = config.GetConnection();
+            responseHandler = handler;
+            skipDelay = ComparisonFormatter.uw(config.GetContext());
+        }
+
+        private void ResetRetryState()
+        {
+            this.attempt = 0;
+            if (connection != null)
+            {
+                delay = LyV.y(connection);
+                maxAttempts = LyV.r(connection);
+                return;
+            }
+            delay = 2000;
+            maxAttempts = 4;
+        }
+
+        public override object InvokeTarget(object target, params object[] args)
+        {
+            ResetRetryState();
+            do
+            {
+                HttpStatusException error;
+                long pending = responseHandler.FlushBytes();
+                try
+                {
+                    object result = base.InvokeTarget(target, args);
+                    firstError = null;
+                    return result;
+                }
+                catch (Exception ex)
+                {
+                    if (StringUtil.yB(ex, typeof(ExceptionBase)) != null)
+                    {
+                        throw ErrorMapper.ToServiceException(ex);
+                    }
+                    Exception inner = StringUtil.yB(ex, typeof(HttpStatusException));
+                    if (inner == null)
+                    {
+                        throw ErrorMapper.ToServiceException(ex);
+                    }
+                    error = ((HttpStatusException)inner);
+                    if (firstError == null)
+                    {
+                        firstError = error;
+                    }
+                    CheckFailFast(error);
+                    if (responseHandler.IsClosed)
+                    {
+                        throw error;
+                    }
+                    if (responseHandler.FlushBytes() > pending)
+                    {
+                        return InvokeTarget(target, args);
+                    }
+                }
+                this.attempt++;
+                if (this.IsExhausted())
+                {
+                    break;
+                }
+                if (error.w() > 0)
+                {
+                    delay = error.w();
+                }
+                if (!skipDelay)
+                {
+                    System.Threading.Thread.Sleep(delay);
+                }
+                if (error.w() < 0)
+                {
+                    delay *= 2;
+                }
+                if (connection != null)
+                {
+                    string message = LPD.D("Retrying the request attempt number [{0}] after finding error: {1}", new object[]{this.attempt, StringUtil.fy(error)});
+                    connection.jE(message, 2, "INFO", "Connec");
+                }
+            } while(!this.IsExhausted());
+            throw new ConnectorException("500", StringUtil.fy(firstError));
+        }
+
+        private bool IsExhausted()
+        {
+            return this.attempt >= maxAttempts;
+        }
+
+        private void CheckFailFast(HttpStatusException error)
+        {
+            string dataSource = ProviderInfo.DataSourceName;
+            ConnectionType storageType = settings.GetStorageType();
+            bool isFileFormat = StringUtil.Iw(new string[]{"CSV", "XML", "JSON"}, dataSource, true);
+            bool isDropBox = storageType == ConnectionType.DropBox;
+            bool hasData = responseHandler.FlushBytes() != 0;
+            if ((isFileFormat && !isDropBox) & hasData)
+            {
+                throw new ConnectorException("500", StringUtil.fy(error));
+            }
+            if (!isDropBox & hasData && responseHandler.GetOutputStream() != null)
+            {
+                throw error;
+            }
+        }
+    }
+    internal class S3Connection : HttpConnectionBase, ConnectionConfigurator.IFirewallSettings, ConnectionConfigurator.IProxySettings, ConnectionConfigurator.IOptionSink, ConnectionConfigurator.ISslSettings
+    {
+        private readonly EvdeFen.Sql.ILogger logger;
+        private readonly SslCertificateHandler certificateHandler;
+        private readonly ConnectionSettings3 settings;
+        private readonly ItemList2<string> sensitiveParams;
+        private IRequestListener listener;
+        public S3Connection(ConnectionSettings3 config) : this(config, false)
+        {
+        }
+
+        public S3Connection(ConnectionSettings3 config, bool applyEncryption)
+        {
+            settings = config;
+            logger = config.GetLogger();
+            certificateHandler = new SslCertificateHandler(this, config);
+            sensitiveParams = ConnectionConfigurator.GetSensitiveUrlParams(config);
+            this.ConfigureEndpoint(config);
+            string encryption = config.GetStringOrDefault("ServerSideEncryption", "");
+            this.AddOption("UserAgent=CData Data Provider Engine - www.dataprovider.example - Accepts: gzip");
+            this.AddOption("FollowRedirects=1");
+            this.AddOption("KeepAlive=" + StringUtil.Dy(StringUtil.gS(config.GetConnectionProperty("UseHTTPKeepAlive"), true)));
+            this.AddOption("SimpleUploadLimit=-1");
+            if (applyEncryption)
+            {
+                if (StringUtil.gh(encryption, "S3-Managed Keys"))
+                {
+                    this.AddOption("UseServerSideEncryption=true");
+                }
+                else if (StringUtil.gh(encryption, "Key Management Service Keys"))
+                {
+                    this.AddHeader("x-amz-server-side-encryption", "aws:kms");
+                    this.AddHeader("x-amz-server-side-encryption-aws-kms-key-id", config.GetConnectionProperty("SSEKey"));
+                    this.AddHeader("x-amz-server-side-encryption-aws-bucket-key-enabled", config.GetConnectionProperty("SSEEnableS3BucketKeys"));
+                    this.AddHeader("x-amz-server-side-encryption-context", config.GetConnectionProperty("SSEContext"));
+                }
+            }
+            ItemEnumerator<string> keys = config.GetPathKeys().v();
+            try
+            {
+                while (keys.MoveNext())
+                {
+                    string key = keys.Current;
+                    if (IsPassThroughProperty(key))
+                    {
+                        this.AddOption(key + "=" + config.GetPropertyOrDefault(key, ""));
+                    }
+                }
+            }
+            finally
+            {
+                if (keys != null)
+                {
+                    ((IDisposable)keys).Dispose();
+                }
+            }
+            this.ND(config.GetIntProperty("Timeout", 60));
+            this.y(config.GetProperty("AccessKey"));
+            gp(config.GetProperty("SecretKey"));
+            this.o(config.GetPathPart("BucketName"));
+            CopySetting("Region", "Region");
+            CopySetting("SecurityToken", "SessionToken");
+            CopySetting("UseVirtualHosting", "UseVirtualHosting");
+            if (StringUtil.f())
+            {
+                StringUtil.yD(config.GetContext(), (string[])null);
+                this.AddOption("UsePlatformHTTPClient=true");
+            }
+            if (!StringUtil.DT(config.GetProperty("EncryptionPassword")))
+            {
+                K(config.GetProperty("EncryptionPassword"));
+            }
+            S3RequestHelper.ApplyAccessPolicy(config.GetContext(), this);
+            ConnectionConfigurator.ApplySecurityOptions((ConnectionConfigurator.IOptionSink)this, config);
+            ConnectionConfigurator.ApplyProxy(this, config);
+            ConnectionConfigurator.ApplyFirewall(this, config);
+            ConnectionConfigurator.ApplySslSettings((ConnectionConfigurator.ISslSettings)this, config);
+        }
+
+        public void SetResponseHandler(object handler)
+        {
+            listener = ((IRequestListener)handler);
+            D((HttpHandlerBase)listener);
+        }
+
+        public override void WriteMessage(int level, string message, string data)
+        {
+            if (listener != null)
+            {
+                listener.WriteBlobIndex(level, message, data);
+                return;
+            }
+            ConnectionConfigurator.WriteSanitizedLog(settings, sensitiveParams, logger, level, message, data);
+        }
+
+        public override void WriteData(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+        {
+            certificateHandler.ValidateCertificate(certEncoded, certSubject, certIssuer, status, accept);
+        }
+
+        private void ConfigureEndpoint(ConnectionSettings3 config)
+        {
+            string url = StringUtil.gB(config.GetProperty("StorageBaseURL"), config.GetProperty("CustomURL"));
+            if (config.GetStorageType() == ConnectionType.Awsstorage)
+            {
+                gU(0);
+                if (!StringUtil.DT(url))
+                {
+                    this.AddOption("URL=" + url);
+                    return;
+                }
+            }
+            else
+            {
+                if (config.GetStorageType() == ConnectionType.S3compatiblestorage)
+                {
+                    gU(255);
+                    this.AddOption("URL=" + url);
+                    this.Ny(url.StartsWith("https://"));
+                    this.AddOption("AutoDetectSigningRegion=" + StringUtil.DT(config.GetConnectionProperty("region")));
+                    return;
+                }
+                if (config.GetStorageType() == ConnectionType.Digitalocean)
+                {
+                    gU(3);
+                    return;
+                }
+                if (config.GetStorageType() == ConnectionType.OracleObjectStorage)
+                {
+                    gU(8);
+                    this.AddOption("OracleNamespace=" + config.GetProperty("OracleNamespace"));
+                    return;
+                }
+                if (config.GetStorageType() == ConnectionType.OracleObjectStorageS3compatible)
+                {
+                    gU(7);
+                }
+            }
+        }
+
+        private void CopySetting(string name, string option)
+        {
+            string value = settings.GetProperty(name);
+            if (!StringUtil.DT(value))
+            {
+                this.AddOption(option + "=" + value);
+            }
+        }
+
+        private void AddHeader(string name, string value)
+        {
+            if (!StringUtil.DT(value))
+            {
+                TextBuilder2 headers = new TextBuilder2(e());
+                if (headers.m() > 0)
+                {
+                    headers.jFF("\r\n");
+                }
+                headers.jFF(name).jFF(": ").jFF(value);
+                gy(headers.ToString());
+            }
+        }
+
+        private bool IsPassThroughProperty(string name)
+        {
+            return !StringUtil.Iw(new string[]{"AccessKey", "SecretKey", "RemotePath", "User", "Password", "URL", "BucketName", "StorageBaseURL", "RemoteFile"}, name, true);
+        }
+    }
+    internal sealed class ChunkedUploader
+    {
+        private readonly ConnectionSettings3 settings;
+
+        public ChunkedUploader(ConnectionSettings3 config)
+        {
+            settings = config;
+        }
+
+        public void UploadChunked(string key, ContentStream source)
+        {
+            int chunkSizeMb = StringUtil.go(settings.GetProperty("ChunkSize"), StringUtil.go(settings.GetConnectionProperty("ChunkSize"), 10));
+            if (chunkSizeMb < 5)
+            {
+                throw new ConnectorException("S3ConcurrentUploadManager", "The ChunkSize should be at least 5 MB.");
+            }
+            int chunkSize = chunkSizeMb * 1024 * 1024;
+            S3Connection connection = new S3Connection(settings, true);
+            string uploadId = connection.NJ(key);
+            int partCount = 0;
+            PartJobListener listener = new PartJobListener();
+            ConcurrentTransferQueue queue = new ConcurrentTransferQueue(listener, StringUtil.go(settings.GetConnectionProperty("MaxThreads"), 5));
+            try
+            {
+                while (true)
+                {
+                    byte[] buffer = new byte[chunkSize];
+                    int read = 0;
+                    try
+                    {
+                        read = source.D(buffer, 0, chunkSize);
+                        if (read > 0)
+                        {
+                            if (read != chunkSize)
+                            {
+                                ByteBuilder builder = new ByteBuilder();
+                                builder.AppendRange(buffer, 0, read);
+                                buffer = builder.ToArray();
+                            }
+                            queue.n(new UploadPartJob(partCount = partCount + 1, key, uploadId, buffer, settings));
+                        }
+                        else
+                        {
+                            do
+                            {
+                                lock (SyncRoot)
+                                {
+                                    StringUtil.Dp(SyncRoot, 20);
+                                }
+                            } while(listener.GetCompletedCount() < partCount);
+                            if (listener.GetFirstError() != null)
+                            {
+                                throw new ConnectorException("S3ConcurrentUploadManager", StringUtil.fy(listener.GetFirstError()));
+                            }
+                            S3Connection completion = new S3Connection(settings);
+                            completion.D(key, uploadId);
+                            return;
+                        }
+                    }
+                    catch (IOException ex)
+                    {
+                        ConnectionStringParser2.LogException(settings.GetLogger(), ex);
+                        throw new ConnectorException("S3ConcurrentUploadManager", StringUtil.fy(ex));
+                    }
+                }
+            }
+            finally
+            {
+                queue.G();
+            }
+        }
+        private static object SyncRoot = new object();
+    }
+    internal sealed class UploadPartJob : IJob
+    {
+        private readonly int partNumber;
+        private readonly byte[] data;
+        private readonly string key;
+        private readonly string uploadId;
+        private readonly ConnectionSettings3 settings;
+
+        public UploadPartJob(int number, string objectKey, string id, byte[] bytes, ConnectionSettings3 config)
+        {
+            partNumber = number;
+            data = bytes;
+            key = objectKey;
+            this.uploadId = id;
+            settings = config;
+        }
+
+        public void Execute(JobContext context)
+        {
+            S3Connection connection = new S3Connection(settings);
+            try
+            {
+                connection.p(data);
+                connection.T(S3RequestHelper.GetContentType(key, settings.GetProperty("ExtensionMap")));
+                connection.s(key, partNumber, this.uploadId);
+            }
+            finally
+            {
+                connection.Dispose();
+            }
+        }
+
+        public string Describe()
+        {
+            return "S3UploadPartJob-" + partNumber;
+        }
+    }
+    internal sealed class PartJobListener : IJobListener
+    {
+        private Exception error;
+        private int completedCount;
+
+        public void OnJobQueued(JobContext context)
+        {
+        }
+
+        public void OnJobStarted(JobContext context)
+        {
+        }
+
+        public void OnJobCancelled(JobContext context)
+        {
+        }
+
+        public void OnJobRunning(JobContext context, IJob job)
+        {
+        }
+
+        public void OnJobCompleted(JobContext context, IJob job)
+        {
+            System.Threading.Interlocked.Increment(ref completedCount);
+        }
+
+        public void OnJobFailed(JobContext context, IJob job, Exception ex)
+        {
+            System.Threading.Interlocked.Increment(ref completedCount);
+            error = ex;
+        }
+
+        public Exception GetFirstError()
+        {
+            return error;
+        }
+
+        public int GetCompletedCount()
+        {
+            return completedCount;
+        }
+    }
+    internal class S3Storage2 : IDocumentEditor, IStorage
+    {
+        private readonly S3Connection connection;
+        private readonly ConnectionSettings3 settings;
+        private readonly ResponseHandler responseHandler;
+        public S3Storage2(ConnectionSettings3 config, ResponseHandler handler) : this(config, handler, false)
+        {
+        }
+
+        public S3Storage2(ConnectionSettings3 config, ResponseHandler handler, bool applyEncryption)
+        {
+            settings = config;
+            responseHandler = handler;
+            connection = new S3Connection(config, applyEncryption);
+        }
+
+        public void OpenStream(RequestDescriptor descriptor)
+        {
+            try
+            {
+                if (StringUtil.f())
+                {
+                    throw new ConnectorException("S3Storage", "The download operation is not supported for the GAE platform.");
+                }
+                if (!StringUtil.DT(settings.GetProperty("Range")))
+                {
+                    connection.gJ(settings.GetProperty("Range"));
+                }
+                connection.AddOption("TransferredDataLimit=10000000");
+                connection.AddOption("AllowTransferEventOnly=true");
+                connection.SetResponseHandler(responseHandler);
+                string uri = descriptor.GetUri();
+                if (uri != null)
+                {
+                    connection.NK(uri);
+                    return;
+                }
+            }
+            finally
+            {
+                connection.AddOption("AllowTransferEventOnly=false");
+            }
+        }
+
+        public FilteredFileList ListChildren(RequestDescriptor descriptor)
+        {
+            string prefix = descriptor.GetUri();
+            if (prefix.Length > 0 && !prefix.EndsWith("/"))
+            {
+                prefix = prefix + "/";
+            }
+            connection.U(prefix);
+            FilteredFileList files = ConnectionStringParser2.BuildFileFilter(settings);
+            do
+            {
+                connection.vf();
+            } while (!StringUtil.DT(connection.G()));
+            for (int index = 0; index < connection.r(); index++)
+            {
+                string name = connection.gD(index);
+                if (name.EndsWith("/"))
+                {
+                    name = StringSlicer.f(name, 0, name.Length - 1);
+                }
+                if (name.LastIndexOf('/') != -1)
+                {
+                    name = StringSlicer.f(name, name.LastIndexOf('/') + 1);
+                }
+                long modified = (!StringUtil.DT(connection.Z(index))) ? DateParser.G(connection.Z(index)).jv() : -1L;
+                files.Add(new RequestDescriptor(settings.GetStorageType(), connection.gD(index), name, !connection.gD(index).EndsWith("/"), modified));
+            }
+            return files;
+        }
+
+        public void Close()
+        {
+            if (responseHandler != null)
+            {
+                responseHandler.Abort();
+            }
+            connection.vP();
+        }
+
+        public bool DeleteNode(RequestDescriptor descriptor)
+        {
+            try
+            {
+                string uri = descriptor.GetUri();
+                if (uri != null)
+                {
+                    connection.NT(uri);
+                    return true;
+                }
+                return false;
+            }
+            catch (Exception ex)
+            {
+                ConnectionStringParser2.LogException(settings.GetLogger(), ex);
+                return false;
+            }
+        }
+
+        public void CopyNode(RequestDescriptor source, RequestDescriptor target)
+        {
+            connection.q(source.GetUri(), settings.GetProperty("Bucket"), target.GetUri());
+        }
+
+        public void MoveNode(RequestDescriptor source, RequestDescriptor target)
+        {
+            throw new ProviderException("The 'MOVE' operation is not supported for this storage.");
+        }
+
+        public void UploadNode(RequestDescriptor descriptor, ContentStream source)
+        {
+            int chunkSize = StringUtil.go(settings.GetProperty("ChunkSize"), StringUtil.go(settings.GetConnectionProperty("ChunkSize"), 5));
+            string path = descriptor.GetUri();
+            if (chunkSize == -1)
+            {
+                S3Connection upload = new S3Connection(settings, true);
+                upload.Nh(new BufferedStream((Stream)source));
+                upload.T(S3RequestHelper.GetContentType(path, settings.GetProperty("ExtensionMap")));
+                upload.No(path);
+                return;
+            }
+            new ChunkedUploader(settings).UploadChunked(path, source);
+        }
+
+        public void Release()
+        {
+            if (responseHandler != null)
+            {
+                responseHandler.Finish();
+            }
+            connection.Dispose();
+        }
+
+        public static ConnectionType[] SupportedTypes()
+        {
+            return new ConnectionType[]{ConnectionType.Digitalocean, ConnectionType.OracleObjectStorage, ConnectionType.S3compatiblestorage, ConnectionType.Awsstorage};
+        }
+    }
+    internal sealed class SftpConnection : SftpConnectionBase, ConnectionConfigurator.IDirectoryTransfer, ConnectionConfigurator.IFirewallSettings, ConnectionConfigurator.IOptionSink
+    {
+        private readonly string logFile;
+        public SftpConnection(ConnectionSettings3 config)
+        {
+            logFile = config.GetProperty("Logfile");
+            f(true);
+            this.o(config.GetPropertyOrDefault("host", ""));
+            K(int.Parse(config.GetPropertyOrDefault("port", "22")));
+            h(StringUtil.gB(StringUtil.gB(config.GetConnectionProperty("user"), config.GetConnectionProperty("SSHUser")), "anonymous"));
+            string authMode = config.GetConnectionProperty("SSHAuthMode");
+            if (!StringUtil.gh(authMode, "None"))
+            {
+                if (StringUtil.gh(authMode, "Public_Key") && !StringUtil.DT(config.GetConnectionProperty("SSHClientCert")))
+                {
+                    int certType = StringUtil.fl(config.GetConnectionProperty("SSHClientCertType"));
+                    if (certType == -1)
+                    {
+                        throw new ConnectorException("500", "The SSHClientCertType value '" + config.GetConnectionProperty("SSHClientCertType") + "' is invalid.");
+                    }
+                    string cert = config.GetConnectionProperty("SSHClientCert");
+                    if (StringUtil.Z(cert))
+                    {
+                        config.GetConnection().f(LogLevel.F, "ReadFromLocalFile");
+                    }
+                    string certPassword = StringUtil.gB(config.GetConnectionProperty("SSHClientCertPassword"), "");
+                    kk(certType, cert, certPassword, "*");
+                }
+                T(StringUtil.gB(StringUtil.gB(config.GetConnectionProperty("password"), config.GetConnectionProperty("SSHPassword")), "anonymous"));
+            }
+            J(StringUtil.go(config.GetConnectionProperty("Timeout"), 60));
+            this.AddOption("IgnoreEntries=.,..");
+            this.AddOption("FileTimeFormat=yyyy-MM-dd'T'HH:mm:sszzzz");
+            this.AddOption("LogSFTPFileData=true");
+            this.AddOption("MaskSensitive=true");
+            ConnectionConfigurator.ApplySecurityOptions((ConnectionConfigurator.IOptionSink)this, config);
+            ConnectionConfigurator.ApplyFirewall(this, config);
+        }
+
+        public void SetEventTarget(object target)
+        {
+            D((SftpFileInfo)target);
+        }
+
+        public string GetModifiedAt(int index)
+        {
+            return this.y(index);
+        }
+
+        public string GetCreatedAt(int index)
+        {
+            return null;
+        }
+
+        public void SetUploadSource(ContentStream source)
+        {
+            p((Stream)source);
+        }
+
+        public void SetDownloadTarget(ContentStream target)
+        {
+            U((Stream)target);
+        }
+
+        public override void WriteLog(int level, string message, string data)
+        {
+            if (!StringUtil.DT(logFile))
+            {
+                LogManager.p(logFile).f(ConnectionConfigurator.MapLogSeverity(level), message, "SFTP", null);
+            }
+        }
+
+        public override void SetResumeFlag(byte[] hostKey, string fingerprint, string keyAlgorithm, string certSubject, string certIssuer, string status, bool[] accept)
+        {
+            accept[0] = true;
+        }
+    }
+    internal sealed class SftpStorage : IDocumentEditor, IStorage
+    {
+        private readonly SftpConnection connection;
+        private readonly ConnectionSettings3 settings;
+        private readonly ResponseHandler responseHandler;
+
+        internal SftpStorage(ConnectionSettings3 config, ResponseHandler handler)
+        {
+            settings = config;
+            responseHandler = handler;
+            connection = new SftpConnection(config);
+        }
+
+        public void OpenStream(RequestDescriptor descriptor)
+        {
+            ConnectionConfigurator.UploadFile(connection, responseHandler, descriptor);
+        }
+
+        public FilteredFileList ListChildren(RequestDescriptor descriptor)
+        {
+            FilteredFileList files = ConnectionStringParser2.BuildFileFilter(settings);
+            try
+            {
+                files = ConnectionConfigurator.ListRemoteFiles((ConnectionConfigurator.IDirectoryTransfer)connection, settings, responseHandler, descriptor.GetUri());
+            }
+            catch (Exception ex)
+            {
+                if (!StringUtil.fy(ex).Contains("path does not exist"))
+                {
+                    throw new ProviderException(ex);
+                }
+            }
+            return files;
+        }
+
+        public void Close()
+        {
+            if (responseHandler != null)
+            {
+                responseHandler.Abort();
+            }
+            connection.ResetState();
+        }
+
+        public bool DeleteNode(RequestDescriptor descriptor)
+        {
+            try
+            {
+                connection.e(GetRemotePath(descriptor));
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ConnectionStringParser2.LogException(settings.GetLogger(), ex);
+                return false;
+            }
+        }
+
+        public void CopyNode(RequestDescriptor source, RequestDescriptor target)
+        {
+            throw new ProviderException("The 'COPY' operation is not supported for this storage.");
+        }
+
+        public void MoveNode(RequestDescriptor source, RequestDescriptor target)
+        {
+            throw new ProviderException("The 'MOVE' operation is not supported for this storage.");
+        }
+
+        public void UploadNode(RequestDescriptor descriptor, ContentStream source)
+        {
+            try
+            {
+                connection.SetRemoteFileName(GetRemotePath(descriptor));
+                connection.SetDownloadTarget(source);
+                connection.ResetTransfer();
+            }
+            catch (Exception ex)
+            {
+                ConnectionStringParser2.LogException(settings.GetLogger(), ex);
+                throw new ProviderException(StringUtil.fy(ex));
+            }
+        }
+
+        public void Release()
+        {
+            if (responseHandler != null)
+            {
+                responseHandler.Finish();
+            }
+            connection.Dispose();
+        }
+
+        public static ConnectionType[] SupportedTypes()
+        {
+            return new ConnectionType[]{ConnectionType.SFTP};
+        }
+        private string GetRemotePath(RequestDescriptor descriptor)
+        {
+            string path = descriptor.GetUri();
+            if (!StringUtil.DT(path) && !path.StartsWith("/"))
+            {
+                path = "/" + path;
+            }
+            return path;
+        }
+    }
+    internal class SharePointGraphStorage : IDocumentEditor, IStorage
+    {
+        private readonly ConnectionSettings3 settings;
+        private readonly ResponseHandler responseHandler;
+        private HttpCall httpCall;
+        private bool usesCustomDrive;
+
+        public SharePointGraphStorage(ConnectionSettings3 config, ResponseHandler handler)
+        {
+            this.settings = config;
+            responseHandler = handler;
+            if (this.settings != null)
+            {
+                StringUtil.JT(this.settings.GetProperties(), new string[]{"/json/error/message"}, new string[]{"/json/error/code"});
+                usesCustomDrive = StringUtil.gS((string)ComparisonFormatter.dn(this.settings.GetConnection().HK(), "SharepointBaseUrlPointsToCustomDrive"), false);
+            }
+        }
+
+        public void OpenStream(RequestDescriptor descriptor)
+        {
+            HttpRequest request = new HttpRequest(this.settings.GetProperties(), this.settings.GetLogger());
+            httpCall = new HttpCall(request);
+            request.s("Bearer " + this.settings.GetProperty("token"));
+            request.mD(10000000);
+            request.Kp("application/");
+            string baseUrl = GetBaseResourceUrl(descriptor.GetUri());
+            string path = new SharePointGraphStorage.PathSplitter(descriptor.GetUri(), usesCustomDrive).Split().GetRelativePath();
+            request.mi(baseUrl + BuildItemPath(path) + ":/content");
+            httpCall.f(responseHandler);
+            httpCall.L();
+        }
+
+        public FilteredFileList ListChildren(RequestDescriptor descriptor)
+        {
+            return ListChildren(descriptor.GetUri());
+        }
+
+        public void Close()
+        {
+            if (responseHandler != null)
+            {
+                responseHandler.Abort();
+            }
+            if (httpCall != null)
+            {
+                httpCall.D();
+            }
+        }
+
+        public bool DeleteNode(RequestDescriptor descriptor)
+        {
+            try
+            {
+                HttpRequest request = new HttpRequest(this.settings.GetProperties(), this.settings.GetLogger());
+                request.s("Bearer " + this.settings.GetProperty("token"));
+                string baseUrl = GetBaseResourceUrl(descriptor.GetUri());
+                string path = new SharePointGraphStorage.PathSplitter(descriptor.GetUri(), usesCustomDrive).Split().GetRelativePath();
+                request.mi(baseUrl + BuildItemPath(path));
+                httpCall = new HttpCall(request);
+                httpCall.x();
+                return ConnectionStringParser2.IsSuccessStatusCode(httpCall.Z());
+            }
+            catch (Exception ex)
+            {
+                ConnectionStringParser2.LogException(this.settings.GetLogger(), ex);
+                return false;
+            }
+        }
+
+        public void CopyNode(RequestDescriptor source, RequestDescriptor target)
+        {
+            throw new ProviderException("The 'COPY' operation is not supported for this storage.");
+        }
+
+        public void MoveNode(RequestDescriptor source, RequestDescriptor target)
+        {
+            throw new ProviderException("The 'MOVE' operation is not supported for this storage.");
+        }
+
+        public void UploadNode(RequestDescriptor descriptor, ContentStream source)
+        {
+            throw new ProviderException("The 'UPLOAD' operation is not supported for this storage.");
+        }
+
+        public void Release()
+        {
+            if (responseHandler != null)
+            {
+                responseHandler.Finish();
+            }
+            if (httpCall != null)
+            {
+                httpCall.o();
+            }
+        }
+
+        public FilteredFileList ListChildren(string path)
+        {
+            TextBuilder2 url = new TextBuilder2().jFF(GetBaseResourceUrl(path));
+            string relativePath = new SharePointGraphStorage.PathSplitter(path, usesCustomDrive).Split().GetRelativePath();
+            if (!StringUtil.DT(relativePath) && !IsDocumentsRoot(relativePath))
+            {
+                url.jFF(BuildItemPath(relativePath)).jFF(":/children");
+            }
+            else
+            {
+                url.jFF("root/children");
+            }
+            SharePointGraphStorage.ChildListCollector collector = new SharePointGraphStorage.ChildListCollector(path, this.settings);
+            string next = url.ToString();
+            while (!StringUtil.DT(next))
+            {
+                next = FetchPage(next, "/json/value", collector);
+            }
+            return collector.GetItems();
+        }
+
+        private bool IsDocumentsRoot(string path)
+        {
+            string[] parts = StringUtil.h(path, true, "/", true);
+            return parts.Length == 1 && StringUtil.gh(parts[0], "Documents");
+        }
+
+        private string BuildItemPath(string path)
+        {
+            TextBuilder2 builder = new TextBuilder2().jFF("root:");
+            string[] parts = StringUtil.NZ(path.ToLower(), "/");
+            for (int index = 0; index < parts.Length; index++)
+            {
+                if (!StringUtil.DT(parts[index]))
+                {
+                    if (index != 0 || !parts[0].Equals("documents"))
+                    {
+                        builder.jFF("/").jFF(StringUtil.DV(parts[index]));
+                    }
+                }
+            }
+            return builder.ToString();
+        }
+
+        private string GetBaseResourceUrl(string path)
+        {
+            ConfigStore store = this.settings.GetConnection().HK();
+            string baseUrl = (string)ConnectionHelper.GetSettingValue(store, "base_sp_resource_url");
+            if (!StringUtil.DT(baseUrl))
+            {
+                return baseUrl;
+            }
+            lock(store)
+            {
+                baseUrl = (string)ConnectionHelper.GetSetting(this.settings.GetContext(), "base_sp_resource_url");
+                if (!StringUtil.DT(baseUrl))
+                {
+                    return baseUrl;
+                }
+                string storageBaseUrl = this.settings.GetProperty("StorageBaseURL");
+                if (!StringUtil.DT(storageBaseUrl))
+                {
+                    string template = "https://graph.microsoft.com/v1.0/sites/{0}:/{1}";
+                    string host = StringUtil.Nf(storageBaseUrl, false);
+                    string sitePath = StringSlicer.f(storageBaseUrl, storageBaseUrl.IndexOf(host) + host.Length);
+                    if (sitePath.StartsWith("/"))
+                    {
+                        sitePath = StringSlicer.f(sitePath, 1);
+                    }
+                    string siteUrl = StringUtil.DX(template, new string[]{host, sitePath});
+                    SharePointGraphStorage.SiteIdReader siteReader = new SharePointGraphStorage.SiteIdReader();
+                    FetchPage(siteUrl, "/json/", siteReader);
+                    if (!StringUtil.DT(siteReader.GetSiteId()))
+                    {
+                        baseUrl = "https://graph.microsoft.com/v1.0/sites/" + siteReader.GetSiteId() + "/drives/";
+                    }
+                    else
+                    {
+                        throw new ConnectorException("500", "Internal error. Unable to find Site Id");
+                    }
+                    SharePointGraphStorage.DriveIdReader driveReader = new SharePointGraphStorage.DriveIdReader(new SharePointGraphStorage.PathSplitter(path, true).Split().GetSiteId());
+                    FetchPage(baseUrl, "/json/value", driveReader);
+                    if (!StringUtil.DT(driveReader.GetDriveId()))
+                    {
+                        usesCustomDrive = true;
+                        ComparisonFormatter.J(this.settings.GetConnection().HK(), "SharepointBaseUrlPointsToCustomDrive", (object)"true");
+                        baseUrl = baseUrl + driveReader.GetDriveId() + "/";
+                    }
+                    else
+                    {
+                        baseUrl = "https://graph.microsoft.com/v1.0/sites/" + siteReader.GetSiteId() + "/drive/";
+                    }
+                }
+                else
+                {
+                    baseUrl = "https://graph.microsoft.com/v1.0/drive/";
+                }
+                ConnectionHelper.SetSetting(this.settings.GetContext(), "base_sp_resource_url", baseUrl);
+                return baseUrl;
+            }
+        }
+
+        private string FetchPage(string url, string path, IResultHandler handler)
+        {
+            HttpRequest request = new HttpRequest(this.settings.GetProperties(), this.settings.GetLogger());
+            request.mi(url);
+            request.s("Bearer " + this.settings.GetProperties().jlu("token"));
+            request.f("application/json");
+            request.Kp("application/json");
+            string response = new HttpResponseReader().D(new HttpCall(request), "GET");
+            JsonStream stream = new JsonStream(this.settings.GetContext());
+            stream.SetTargetPath("/json/[@odata.nextLink]");
+            stream.SetAutoPaging(false);
+            stream.ReadPathInput(path);
+            stream.SetResultHandler(handler);
+            stream.ParseMarkup(response);
+            return stream.GetResult();
+        }
+
+        public static ConnectionType[] SupportedTypes()
+        {
+            return new ConnectionType[]{ConnectionType.OneDrive};
+        }
+        private sealed class PathSplitter
+        {
+            public string GetSiteId()
+            {
+                return siteId;
+            }
+
+            public string GetRelativePath()
+            {
+                return relativePath;
+            }
+            private string siteId = "";
+            private string relativePath = "";
+            private char separator = '/';
+            private readonly bool hasSitePrefix;
+            private readonly string path;
+
+            public PathSplitter(string fullPath, bool sitePrefix)
+            {
+                path = fullPath;
+                hasSitePrefix = sitePrefix;
+            }
+
+            public SharePointGraphStorage.PathSplitter Split()
+            {
+                if (hasSitePrefix)
+                {
+                    if (path.IndexOf(separator) != -1)
+                    {
+                        siteId = StringSlicer.f(path, 0, path.IndexOf(separator));
+                        relativePath = StringSlicer.f(path, path.IndexOf(separator) + 1);
+                    }
+                    else
+                    {
+                        siteId = path;
+                    }
+                }
+                else
+                {
+                    relativePath = path;
+                }
+                return this;
+            }
+        }
+
+        private sealed class ChildListCollector : IResultHandler
+        {
+            public FilteredFileList GetItems()
+            {
+                return items;
+            }
+            private readonly FilteredFileList items;
+            private string prefix = "";
+
+            public ChildListCollector(string path, ConnectionSettings3 config)
+            {
+                items = ConnectionStringParser2.BuildFileFilter(config);
+                if (!StringUtil.DT(path))
+                {
+                    this.prefix = path;
+                    if (!this.prefix.EndsWith("/"))
+                    {
+                        this.prefix += "/";
+                    }
+                }
+            }
+
+            public void CollectItem(ActionContext context)
+            {
+                ConnectionSettings row = context.Ru();
+                string name = row.jlu("name");
+                string fullPath = this.prefix + name;
+                row.jlu("size");
+                bool isFile = StringUtil.DT(row.jlu("folder.childCount"));
+                long modified = (!StringUtil.DT(row.jlu("lastmodifieddatetime"))) ? DateParser.G(row.jlu("lastmodifieddatetime")).jv() : -1L;
+                long created = (!StringUtil.DT(row.jlu("createdDateTime"))) ? DateParser.G(row.jlu("createdDateTime")).jv() : -1L;
+                items.Add(new RequestDescriptor(ConnectionType.OneDrive, fullPath, name, isFile, modified, created));
+            }
+        }
+
+        private sealed class SiteIdReader : IResultHandler
+        {
+            private string siteId;
+
+            public string GetSiteId()
+            {
+                return this.siteId;
+            }
+
+            public void ReadSiteId(ActionContext context)
+            {
+                this.siteId = context.Ru().jlu("id");
+            }
+        }
+
+        private sealed class DriveIdReader : IResultHandler
+        {
+            private string driveId;
+            private readonly string driveName;
+
+            public DriveIdReader(string name)
+            {
+                driveName = name;
+            }
+
+            public string GetDriveId()
+            {
+                return driveId;
+            }
+
+            public void ReadDrive(ActionContext context)
+            {
+                if (StringUtil.gh(context.Ru().jlu("name"), driveName))
+                {
+                    driveId = context.Ru().jlu("id");
+                }
+            }
+        }
+
+        public sealed class ItemGetAction : GraphGetAction
+        {
+            public override void Process(ActionContext context)
+            {
+                ConnectionSettings connectionSettings = context.RE();
+                StringUtil.JF(context.RI(), connectionSettings, false);
+                p(context, new SharePointGraphStorage.GraphAuthorizer(connectionSettings));
+            }
+        }
+
+        public sealed class ItemPostAction : AuthUrlProviderBase
+        {
+            public override void Process(ActionContext context)
+            {
+                ConnectionSettings connectionSettings = context.RE();
+                StringUtil.JF(context.RI(), connectionSettings, false);
+                T(context, new SharePointGraphStorage.GraphAuthorizer(connectionSettings));
+            }
+        }
+
+        private sealed class GraphAuthorizer : GraphAuthorizerBase
+        {
+            private readonly ConnectionSettings connectionSettings;
+
+            public GraphAuthorizer(ConnectionSettings settings)
+            {
+                this.connectionSettings = settings;
+            }
+
+            public override ConnectionSettings Authorize(ActionContext context)
+            {
+                ConnectionSettings result = T(context, this.connectionSettings);
+                result.cB("UseCDataCallback", "true");
+                return result;
+            }
+
+            public override string GetBaseUrl()
+            {
+                return "https://graph.microsoft.com/";
+            }
+
+            public override string GetClientId()
+            {
+                return "YOUR_CLIENT_ID";
+            }
+
+            public override string GetClientSecret()
+            {
+                return "YOUR_CLIENT_SECRET";
+            }
+        }
+    }
+    internal class SharePointSoapStorage : IDocumentEditor, IStorage
+    {
+        private readonly ConnectionSettings3 settings;
+        private readonly ResponseHandler responseHandler;
+        private readonly RemoteFolderSession session;
+        public SharePointSoapStorage(ConnectionSettings3 config, ResponseHandler handler)
+        {
+            settings = config;
+            responseHandler = handler;
+            session = new RemoteFolderSession(settings);
+            session.AddOption("AllowTransferEventOnly=true");
+            session.AddOption("TransferredDataLimit=10000000");
+            string user = settings.GetProperty("user");
+            string password = settings.GetProperty("password");
+            string siteUrl = settings.GetProperty("StorageBaseURL");
+            if (StringUtil.DT(siteUrl))
+            {
+                throw new ConnectorException("", "StorageBaseURL is required to connect to SharePoint SOAP service!");
+            }
+            bool useSso = StringUtil.gS(settings.GetProperty("UseSSO"), false);
+            string edition = StringUtil.gB(settings.GetProperty("sharepointedition"), "SharepointOnline");
+            string authScheme = StringUtil.gB(settings.GetConnectionProperty(""), "None").ToLower();
+            if (StringUtil.gh(edition, "SharepointOnPremise"))
+            {
+                if (authScheme.Equals("basic"))
+                {
+                    ((SharePointOnlineConnection)session).SetAuthMode(0);
+                }
+                else if (authScheme.Equals("digest"))
+                {
+                    ((SharePointOnlineConnection)session).SetAuthMode(1);
+                }
+                else if (authScheme.Equals("proprietary"))
+                {
+                    ((SharePointOnlineConnection)session).SetAuthMode(2);
+                }
+                else if (authScheme.Equals("none"))
+                {
+                    ((SharePointOnlineConnection)session).SetAuthMode(3);
+                }
+                else if (authScheme.Equals("ntlm"))
+                {
+                    ((SharePointOnlineConnection)session).SetAuthMode(4);
+                }
+                else if (authScheme.Equals("negotiate"))
+                {
+                    ((SharePointOnlineConnection)session).SetAuthMode(5);
+                    session.AddOption("AllowNTLMFallback=True");
+                    session.AddOption("PreAuthenticate=True");
+                    session.AddOption("RetryErrorCodes=415");
+                }
+                else if (authScheme.Equals("forms"))
+                {
+                    session.AddOption("FormBasedAuth=True");
+                }
+            }
+            else
+            {
+                ((SharePointOnlineConnection)session).SetAuthMode(7);
+            }
+            session.AddOption("UserAgent=CData Data Provider Engine - www.dataprovider.example - Accepts: gzip");
+            session.T(siteUrl);
+            session.SetEventTarget(handler);
+            if (useSso)
+            {
+                session.AddOption("SPOnlineSSO=true");
+                session.AddOption("FollowRedirects=1");
+            }
+            string cookies = settings.GetProperty("cookies");
+            if (!StringUtil.DT(cookies))
+            {
+                if (StringUtil.gh(edition, "SharepointOnPremise") & useSso)
+                {
+                    session.AddOption("httpcookies=" + cookies);
+                }
+                else
+                {
+                    session.AddOption("SPOnlineSecurityCookies=" + cookies);
+                }
+            }
+            else
+            {
+                session.y(user);
+                session.f(password);
+            }
+            ConnectionConfigurator.ApplySecurityOptions((ConnectionConfigurator.IOptionSink)session, config);
+            ConnectionConfigurator.ApplyProxy(session, config);
+            ConnectionConfigurator.ApplyFirewall(session, config);
+            ConnectionConfigurator.ApplySslSettings((ConnectionConfigurator.ISslSettings)session, config);
+        }
+
+        public void OpenStream(RequestDescriptor descriptor)
+        {
+            try
+            {
+                session.AddOption("AllowTransferEventOnly=true");
+                ConnectionConfigurator.UploadFile(session, responseHandler, descriptor);
+            }
+            finally
+            {
+                session.AddOption("AllowTransferEventOnly=false");
+            }
+        }
+
+        public FilteredFileList ListChildren(RequestDescriptor descriptor)
+        {
+            try
+            {
+                session.AddOption("StoreDocumentList=true");
+                session.AddOption("AllowTransferEventOnly=false");
+                return ConnectionConfigurator.ListRemoteFiles((ConnectionConfigurator.IDirectoryTransfer)session, settings, responseHandler, descriptor.GetUri());
+            }
+            finally
+            {
+                session.AddOption("StoreDocumentList=false");
+                session.AddOption("AllowTransferEventOnly=true");
+            }
+        }
+
+        public void Close()
+        {
+            if (responseHandler != null)
+            {
+                responseHandler.Abort();
+            }
+            session.ResetState();
+        }
+
+        public bool DeleteNode(RequestDescriptor descriptor)
+        {
+            try
+            {
+                string path = descriptor.GetUri();
+                if (!path.StartsWith("/"))
+                {
+                    path = "/" + path;
+                }
+                int separator = path.LastIndexOf("/");
+                string folder = StringSlicer.f(path, 0, separator);
+                string name = (separator + 1 == path.Length) ? "" : StringSlicer.f(path, separator + 1);
+                session.SetRemoteDirectory(folder);
+                session.ExportFile(name);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ConnectionStringParser2.LogException(settings.GetLogger(), ex);
+                return false;
+            }
+        }
+
+        public void CopyNode(RequestDescriptor source, RequestDescriptor target)
+        {
+            throw new ProviderException("The 'COPY' operation is not supported for this storage.");
+        }
+
+        public void MoveNode(RequestDescriptor source, RequestDescriptor target)
+        {
+            throw new ProviderException("The 'MOVE' operation is not supported for this storage.");
+        }
+
+        public void UploadNode(RequestDescriptor descriptor, ContentStream source)
+        {
+            throw new ProviderException("The 'UPLOAD' operation is not supported for this storage.");
+        }
+
+        public void Release()
+        {
+            if (responseHandler != null)
+            {
+                responseHandler.Finish();
+            }
+            session.Dispose();
+        }
+
+        public static ConnectionType[] SupportedTypes()
+        {
+            return new ConnectionType[]{ConnectionType.SharepointSoap};
+        }
+    }
+}

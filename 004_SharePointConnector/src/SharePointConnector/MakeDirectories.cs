@@ -1,0 +1,47 @@
+namespace SharePointConnector
+{
+	/// <summary>
+	/// Creates a directory at Path, with all needed parents, using an MKDIRS PUT. The server's
+	/// boolean reply is returned as Success.
+	/// </summary>
+	class MakeDirectories : ICommand, IConnectionCommand
+	{
+		/// <summary>
+		/// Request parameters
+		/// </summary>
+		private readonly HdfsRequestParams parameters = new HdfsRequestParams();
+
+		public void Execute(ConnectionContext context) 
+		{
+			// prepare the request
+			parameters.Load(context, HdfsOperationNames.WebHdfsOperation.MKDIRS);
+			string[] scx = new[]{"Permission", "user.name"};
+			string[] ssx = new[]{parameters.GetPermission(), parameters.GetUser()};
+			parameters.AddParams(scx, ssx);
+
+			// send the request
+			currentContext = context;
+			JsonNodeBuilder json = context.RE();
+			AttributeMatcher.JF(context.RI(), json, true);
+			HdfsRequest request = new HdfsRequest(context, true);
+			json.cB("url", parameters.BuildUrl());
+			json.cB("requesttype", "put");
+			currentContext.FR((ICommand)request, json, this);
+		}
+		public string GetDescription()
+		{
+			return "";
+		}
+		public void OnResponse(JsonNodeBuilder json)
+		{
+			// A missing "boolean" value in the reply is reported as "False".
+			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
+			// The output row is reset so that only the Success value is returned.
+			currentContext.Ru().jlA(new PropertyDictionary());
+			currentContext.cO("Success", done.ToString());
+			currentContext.RF();
+		}
+
+		private ConnectionContext currentContext;
+	}
+}

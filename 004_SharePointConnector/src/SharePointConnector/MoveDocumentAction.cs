@@ -1,0 +1,97 @@
+namespace SharePointConnector
+{
+	using System;
+	using System.IO;
+	internal class MoveDocumentAction : ICommand
+	{
+		/// <summary>Execution</summary>
+		public void Run(ActionContext context)
+		{
+			SharePointDocumentClient client;
+			client = new SharePointDocumentClient(this);
+			ActionHelper.D(context, client);
+			if (StringUtil.f()) throw ErrorMessages3.CreateException("SharePointException", "This operation is not supported in the GAE platform.");
+			ActionHelper.h("DocumentLibrary", context);
+			ActionHelper.h("NewDocumentLibrary", context);
+			try
+			{
+				string siteUrl = context.zH("siteurl");
+				string documentName = context.zH("documentname");
+				string newDocumentName = StringUtil.DT(context.zH("newdocumentname")) ? documentName : context.zH("newdocumentname");
+				StringTriple source = ActionHelper.y(siteUrl, context.zH("DocumentLibrary"), documentName);
+				StringTriple target = ActionHelper.y(siteUrl, context.zH("NewDocumentLibrary"), newDocumentName);
+				siteUrl = source.Name;
+				string targetSite = target.Name;
+				source.Name = siteUrl.EndsWith("/") ? siteUrl.Substring(0, siteUrl.Length - 1) : siteUrl;
+				target.Name = targetSite.EndsWith("/") ? targetSite.Substring(0, targetSite.Length - 1) : targetSite;
+				client.SetSoapAction(source.Name);
+				client.GetOptionValue(source.Key);
+				if (StringUtil.gh(source.Name, target.Name))
+				{
+					client.SetAttachmentsEnabled(true);
+					client.MoveDocument(source.Value, target.Key, target.Value);
+				}
+				else
+				{
+					string tempFile = StringUtil.h(MoveDocumentAction.GetTempFolder(), "EvdeFen.Temp" + Guid.NewGuid() + ".bak");
+					try
+					{
+						client.SetUserName(tempFile);
+						client.DownloadFile(source.Value);
+						client.SetSoapAction(target.Name);
+						client.GetOptionValue(target.Key);
+						client.SetDomain(target.Value);
+					}
+					catch (Exception copyError)
+					{
+						ActionHelper.D(context, client, copyError);
+						throw new ProviderException(copyError);
+					}
+					finally
+					{
+						PathSeparator tempEntry = new PathSeparator(tempFile);
+						if (tempEntry.o()) tempEntry.T();
+					}
+				}
+				ActionHelper.y(context, client);
+				try
+				{
+					// Metadata
+					StringTriple movedDocument = ActionHelper.y(siteUrl, context.zH("NewDocumentLibrary"), newDocumentName);
+					client.GetOptionValue(movedDocument.Key);
+					client.ClearPaths();
+					LookupTable<string, string> metadata = client.GetDocumentByLinkFilename(movedDocument.Value);
+					context.Ru().Rc().Clear();
+					context.Ru().jlF("*");
+					IDataValueProvider keys = metadata.f();
+					while (keys.HasValue())
+					{
+						string key = (string)keys.GetValue();
+						context.cO(key, metadata.D(key));
+					}
+				}
+				catch (Exception metadataError)
+				{
+					ActionHelper.D(context, client, metadataError);
+				}
+				ActionHelper.y(context, client);
+				context.cO("Success", "true");
+				context.RF();
+			}
+			catch (Exception error)
+			{
+				ActionHelper.D(context, client, error);
+				ActionHelper.T(context, error);
+			}
+		}
+		private static string GetTempFolder()
+		{
+			return Path.GetTempPath();
+		}
+		public string GetDescription()
+		{
+			string description = ""; return description;
+		}
+		public MoveDocumentAction(){}
+	}
+}

@@ -1,0 +1,24 @@
+namespace SharePointConnector {
+/// <summary>
+/// Binary "*"; the product passes through ToValueOrError.
+/// </summary>
+internal sealed class MultiplyOperator : FunctionToken {
+    public override object Invoke(object[] args, bool coerce) {
+        double[] left = new double[1];
+        double[] right = new double[1];
+        if (!FormulaHelpers.TryConvertToDouble(args[0], left, coerce)) {
+            return ErrorValue.InvalidValue;
+        }
+        if (!FormulaHelpers.TryConvertToDouble(args[1], right, coerce)) {
+            return ErrorValue.InvalidValue;
+        }
+        return FormulaHelpers.ToValueOrError(left[0] * right[0]);
+    }
+    public override string GetSymbol() {
+        return "*";
+    }
+    public override int GetPrecedence() {
+        return 3;
+    }
+}
+}

@@ -1,0 +1,118 @@
+namespace SharePointConnector {
+   using EvdeFen.Sql;
+   
+   
+   
+   internal class OAuthAuthorizer : ICommand {
+      
+      protected internal static string sharePointResourceId = "00000003-0000-0ff1-ce00-000000000000";
+      
+      protected internal static string authorizeUrlFormat = "https://accounts.accesscontrol.windows.net/{0}/tokens/OAuth/2";
+      
+      public static CodeChallengeSource CreateAuthorizationContext(ConnectionContext command) {
+         CodeChallengeSource http = CodeChallengeSource.OZ(command);
+         http.L("2.0");
+         http.v((command.zH("siteurl") 
+                        + "/_layouts/oauthauthorize.aspx"));
+         http.m(command.zH("CallbackUrl"));
+         http.Jn("SharePoint Authorization Successful!");
+         http.Jc("SharePoint Authorization Failed!");
+         http.J(command.zH("access_token_url"));
+         return http;
+      }
+      
+      public static void StoreAccessToken(ConnectionContext command, CodeChallengeSource http) {
+         command.cO("OAuthAccessToken", http.v());
+         command.cO("OAuthRefreshToken", ((string)http.ua().G("refresh_token")));
+         command.cO("ExpiresIn", ((string)http.ua().G("expires_in")));
+         command.RF();
+      }
+      
+      public string GetTitle() {
+         return "";
+      }
+      
+      public void Execute(ConnectionContext command) {
+         CodeChallengeSource http = OAuthAuthorizer.CreateAuthorizationContext(command);
+         string tenantId = OAuthAuthorizer.ExtractHostName(command.zH("siteURL"));
+         string clientRealm = OAuthAuthorizer.RetrieveRealm(command, command.zH("siteURL"));
+         if (AttributeMatcher.DT(tenantId)) {
+            throw new ParseException("SharePoint Exception", "Retrieving SharePoint host name failed.");
+         }
+         if (AttributeMatcher.DT(clientRealm)) {
+            throw new ParseException("SharePoint Exception", "Retrieving SharePoint realm failed.");
+         }
+         http.p(AttributeMatcher.DX(OAuthAuthorizer.authorizeUrlFormat, new string[] {
+                        clientRealm}));
+         PropertyDictionary additionalParams = new PropertyDictionary();
+         additionalParams.J("client_id", (command.zH("client_id") + ("@" 
+                              + clientRealm)));
+         additionalParams.J("resource", (OAuthAuthorizer.sharePointResourceId + ("/" 
+                              + (tenantId + ("@" 
+                              + clientRealm)))));
+         http.dr(additionalParams);
+         OAuthFlowHelper.T(http, command, true, 1);
+         OAuthAuthorizer.StoreAccessToken(command, http);
+      }
+      
+      protected internal static string ExtractHostName(string resourceUri) {
+         int i = resourceUri.IndexOf("//");
+         if ((i != -1)) {
+            int p = resourceUri.IndexOf(':', (i + 2));
+            int s = resourceUri.IndexOf('/', (i + 2));
+            if ((p == -1)) {
+               if ((s != -1)) {
+                  return StringHelper.f(resourceUri, (i + 2), s);
+               }
+               return StringHelper.f(resourceUri, (i + 2));
+            }
+            if (((s == -1) 
+                        || (p < s))) {
+               return StringHelper.f(resourceUri, (i + 2), p);
+            }
+            return StringHelper.f(resourceUri, (i + 2), s);
+         }
+         return null;
+      }
+      
+      protected internal static string RetrieveRealm(ConnectionContext command, string siteUrl) {
+         JsonNodeBuilder commonInfo = command.RE();
+         AttributeMatcher.JF(command.RI(), commonInfo, false);
+         HttpRequest http = new HttpRequest(commonInfo, DataTypeConverter.oL(command));
+         HttpCall headReq = new HttpCall(http);
+         try {
+            http.s("Bearer");
+            http.mi(siteUrl);
+            headReq.L();
+         }
+         catch (System.Exception ) {
+         }
+         PropertyDictionary headers = headReq.G();
+         IDataValueProvider headersKeys = headers.K();
+         string wwwAuthenticate = null;
+         string realm = null;
+         while (headersKeys.HasValue()) {
+            string key = ((string)(headersKeys.GetValue()));
+            if (AttributeMatcher.gh("www-authenticate", key)) {
+               wwwAuthenticate = ((string)(headers.G(key)));
+            }
+         }
+         if ((AttributeMatcher.DT(wwwAuthenticate) == false)) {
+            string[] parts = StringHelper.D(wwwAuthenticate, ",");
+            if (((parts != null) 
+                        && (0 < parts.Length))) {
+               for (int i = 0; (i < parts.Length); i++) {
+                  string part = parts[i];
+                  if (part.StartsWith("Bearer realm=")) {
+                     realm = StringHelper.f(part, 13);
+                     if (realm.StartsWith("\"")) {
+                        realm = StringHelper.f(realm, 1, (realm.Length - 1));
+                     }
+                  }
+               }
+            }
+         }
+         return realm;
+      }
+   }
+}

@@ -1,0 +1,229 @@
+using System;
+using EvdeFen.Sql;
+
+namespace SharePointConnector
+{
+    internal class OAuthCommand : ICommand, IConnectionCommand
+    {
+        private ConnectionContext context;
+
+        public void Complete(JsonNodeBuilder props)
+		{
+			OAuthHelper.m(props);
+			context.RF();
+		}
+
+		public string GetOperationName()
+		{
+			return "";
+		}
+
+		public void Run(ConnectionContext qc)
+		{
+			context = qc;
+			IDataConnection conn = (IDataConnection)context.zR("connection");
+			string uri = AttributeMatcher.gB(conn.GetConnectionProperty("DataSource"), AttributeMatcher.gB(conn.GetConnectionProperty("URI"), qc.zH("URI")));
+			StorageKind t = ConnectionTypeRegistry.ResolveType(AttributeMatcher.gB(qc.zH("ConnectionType"), conn.GetConnectionProperty("ConnectionType")));
+			ConnectionTypeRegistry.ValidateUriPrefix(t, uri);
+			if (t == StorageKind.EXUnknown)
+			{
+				t = ConnectionTypeRegistry.DetectConnectionType(uri, conn);
+			}
+			Authorize(t, conn, qc, this);
+		}
+
+		private static void Authorize(StorageKind bt, IDataConnection conn, ConnectionContext op, IConnectionCommand ua)
+		{
+			JsonNodeBuilder connectionProps = op.RE();
+			DataTypeConverter.J(connectionProps, conn);
+			AttributeMatcher.JF(op.RI(), connectionProps, false);
+			if (bt == StorageKind.EXAWS)
+			{
+				ConnectionAuthHelpers.ApplyProviderSettings(op, connectionProps);
+			}
+			else if (bt == StorageKind.EXAzureFilestorage)
+			{
+				ConnectionAuthHelpers.ApplyPrimaryRequest(op, connectionProps);
+			}
+			else if (bt == StorageKind.EXGCS)
+			{
+				ConnectionAuthHelpers.ApplyRKZSettings(op, connectionProps);
+			}
+			else if (bt == StorageKind.EXDropbox)
+			{
+				ConnectionAuthHelpers.ApplyDropboxConnection(op, connectionProps);
+			}
+			else if (bt == StorageKind.EXSharepointLiveTenant)
+			{
+				ConnectionAuthHelpers.ApplyOAuthFromConnection(connectionProps, op);
+			}
+			else if (bt == StorageKind.EXWasabi)
+			{
+				ConnectionAuthHelpers.ApplyOAuthSessionSettings(op, connectionProps);
+			}
+			else if (bt == StorageKind.EXAzureBlobDataLake || bt == StorageKind.EXAzureBlob)
+			{
+				ConnectionAuthHelpers.ApplyAzureDataLakeSettings(connectionProps, conn);
+			}
+			else if (bt == StorageKind.EXGoogleDrive)
+			{
+				ConnectionAuthHelpers.ApplyOAuthBasicSettings(connectionProps, conn);
+			}
+			else if (bt == StorageKind.EXGoogleCloud)
+			{
+				ConnectionAuthHelpers.ApplyRPASettings(op, connectionProps, conn);
+			}
+			else if (!AttributeMatcher.DT(conn.GetConnectionProperty("SSOProperties")))
+			{
+				ProviderSettings.LoadSsoProperties(conn, connectionProps);
+				AuthMode ssoType = ProviderSettings.GetProviderType(conn);
+				if (bt == StorageKind.EXSharepointREST && ssoType != AuthMode.THTTPHeaderWindowsIdentity)
+				{
+					bt = StorageKind.EXUnknown;
+				}
+			}
+			string operation = op.zH("operation");
+			bool bauth = AttributeMatcher.gh(operation, "GetOAuthAuthorizationURL");
+			if (bt == StorageKind.EXAWS)
+			{
+				if (bauth)
+				{
+					ConnectionAuthHelpers.RunRujRequest(op, connectionProps);
+				}
+				else if (!AttributeMatcher.DT(connectionProps.jlu("grant_type")) && connectionProps.jlu("grant_type").Equals("REFRESH"))
+				{
+					connectionProps.cB("refresh_token", connectionProps.jlu("oauthrefreshtoken"));
+					ConnectionAuthHelpers.RunRuBRequest(op, connectionProps);
+				}
+				else
+				{
+					ConnectionAuthHelpers.RunRvzRequest(op, connectionProps);
+				}
+			}
+			else if (bt == StorageKind.EXGCS || bt == StorageKind.EXAzureFilestorage)
+			{
+				PrepareOAuth(connectionProps);
+				ApplyGoogleDefaults(connectionProps);
+				if (bauth)
+				{
+					ConnectionAuthHelpers.RunRtuRequest(op, connectionProps, ua);
+				}
+				else
+				{
+					ConnectionAuthHelpers.RunRttRequest(op, connectionProps, ua);
+				}
+			}
+			else if (bt == StorageKind.EXDropbox)
+			{
+				if (bauth)
+				{
+					ConnectionAuthHelpers.RunRtFRequest(op, connectionProps, ua);
+				}
+				else if (AttributeMatcher.gh(operation, "RefreshOAuthAccessToken"))
+				{
+					ConnectionAuthHelpers.RunRVDRequest(op, connectionProps, ua);
+				}
+				else
+				{
+					ConnectionAuthHelpers.RunRtyRequest(op, connectionProps, ua);
+				}
+			}
+			else if (bt == StorageKind.EXSharepointLiveTenant)
+			{
+				if (bauth)
+				{
+					ConnectionAuthHelpers.RunXoRequest(op, connectionProps, ua);
+				}
+				else
+				{
+					ConnectionAuthHelpers.RunXcRequest(op, connectionProps, ua);
+				}
+			}
+			else if (bt == StorageKind.EXWasabi)
+			{
+				if (bauth)
+				{
+					ConnectionAuthHelpers.RunRPLRequest(op, connectionProps, ua);
+				}
+				else
+				{
+					ConnectionAuthHelpers.RunRPtRequest(op, connectionProps, ua);
+				}
+			}
+			else if (bt == StorageKind.EXAzureBlobDataLake || bt == StorageKind.EXAzureBlob)
+			{
+				if (bauth)
+				{
+					ConnectionAuthHelpers.RunRPKRequest(op, connectionProps, ua);
+				}
+				else
+				{
+					ConnectionAuthHelpers.RunRPuRequest(op, connectionProps, ua);
+				}
+			}
+			else if (bt == StorageKind.EXSharepointREST)
+			{
+				if (bauth)
+				{
+					ConnectionAuthHelpers.RunTyZRequest(op, connectionProps, ua);
+				}
+				else
+				{
+					ConnectionAuthHelpers.RunTyFRequest(op, connectionProps, ua);
+				}
+			}
+			else if (bt == StorageKind.EXGoogleDrive)
+			{
+				if (bauth)
+				{
+					ConnectionAuthHelpers.RunRMFRequest(op, connectionProps, ua);
+				}
+				else
+				{
+					ConnectionAuthHelpers.RunRMyRequest(op, connectionProps, ua);
+				}
+			}
+			else if (bt == StorageKind.EXGoogleCloud)
+			{
+				if (AttributeMatcher.gh(operation, "GetOAuthAccessToken"))
+				{
+					ConnectionAuthHelpers.RunRVuRequest(op, connectionProps, ua);
+				}
+			}
+			else
+			{
+				if (bauth)
+				{
+					op.cN(new OAuthUrlCommand(), connectionProps);
+					return;
+				}
+				if (!AttributeMatcher.DT(connectionProps.jlu("grant_type")) && connectionProps.jlu("grant_type").Equals("REFRESH"))
+				{
+					connectionProps.cB("GrantType", "REFRESH");
+				}
+				op.cN(new BasicAuthCommand(), connectionProps);
+			}
+		}
+
+		private static void ApplyGoogleDefaults(JsonNodeBuilder p)
+		{
+			if (AttributeMatcher.DT(p.jlu("authmode")))
+			{
+				p.cB("authmode", "WEB");
+			}
+			if (AttributeMatcher.DT(p.jlu("scope")))
+			{
+				p.cB("scope", "https://www.googleapis.com/auth/drive https://www.googleapis.com/auth/devstorage.full_control");
+			}
+			if (AttributeMatcher.DT(p.jlu("access_type")))
+			{
+				p.cB("access_type", "OFFLINE");
+			}
+		}
+
+		private static void PrepareOAuth(JsonNodeBuilder connectionProps)
+		{
+			OAuthHelper.b(connectionProps);
+		}
+    }
+}

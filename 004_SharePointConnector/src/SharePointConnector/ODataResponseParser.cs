@@ -1,0 +1,329 @@
+using System;
+
+namespace SharePointConnector {
+internal class ODataResponseParser {
+	private XmlStateReader stateStack;
+	private XmlParser xmlParser;
+	private string currentName;
+	private TextBuilder2 textBuffer;
+	private IRequestOperation operation;
+	private ResultEntry currentEntry;
+	private ResultEntry nestedEntry;
+	private ResultEntry resultEntry;
+	private bool singleEntry;
+	private string errorCode;
+	private string errorMessage;
+
+	public ODataResponseParser(IRequestOperation operation, bool singleEntry) {
+		this.singleEntry = singleEntry;
+		this.operation = operation;
+		CreateParser();
+		ResetState();
+	}
+
+	public void FeedChunk(string chunk) {
+		if (!StringUtil.DT(errorMessage)) {
+			throw new ConnectorException("", errorMessage);
+		}
+		xmlParser.G(chunk);
+		xmlParser.U();
+	}
+
+	public ConnectorException GetError() {
+		if (!StringUtil.DT(errorCode) || !StringUtil.DT(errorMessage)) {
+			return ErrorMessages3.CreateException(errorCode, errorMessage);
+		}
+		return null;
+	}
+
+	protected internal int ResolveNextState(int state, String name) {
+		int nextState = 0xff;
+		switch (state) {
+			case 0:
+				if (StringUtil.gh(name, "json")) {
+					nextState = 1;
+				}
+				break;
+			case 1:
+				if (StringUtil.gh(name, "error")) {
+					nextState = 18;
+				} else {
+					if (StringUtil.gh(name, "d")) {
+						nextState = 17;
+					}
+					if (singleEntry) {
+						nextState = 49;
+						currentEntry = new ResultEntry();
+					}
+				}
+				break;
+			case 17:
+				if (StringUtil.gh(name, "results")) {
+					nextState = 33;
+				}
+				break;
+			case 18:
+				if (StringUtil.gh(name, "message")) {
+					nextState = 34;
+				} else if (StringUtil.gh(name, "code")) {
+					nextState = 35;
+				}
+				break;
+			case 33:
+				currentEntry = new ResultEntry();
+				nextState = 49;
+				break;
+			case 34:
+				currentEntry = new ResultEntry();
+				nextState = 50;
+				break;
+			case 49:
+				if (StringUtil.gh(name, "__metadata")) {
+					nextState = 65;
+				} else {
+					nextState = 66;
+				}
+				break;
+			case 65:
+				nextState = 81;
+				break;
+			case 66:
+				if (StringUtil.gh(name, "__metadata")) {
+					nextState = 82;
+					if (nestedEntry == null) {
+						nestedEntry = new ResultEntry();
+					}
+				} else if (StringUtil.gh(name, "__deferred")) {
+					nextState = 84;
+					if (nestedEntry == null) {
+						nestedEntry = new ResultEntry();
+					}
+				} else if (StringUtil.gh(name, "results")) {
+					if (nestedEntry == null) {
+						nestedEntry = new ResultEntry();
+					}
+					nestedEntry.IsCollection = true;
+					nextState = 85;
+				} else {
+					nextState = 83;
+				}
+				break;
+			case 82:
+				nextState = 97;
+				break;
+			case 84:
+				nextState = 98;
+				break;
+			case 83:
+				nextState = 99;
+				break;
+			case 85:
+				nextState = 100;
+				break;
+			case 100:
+				if (resultEntry == null) {
+					resultEntry = new ResultEntry();
+				}
+				nextState = 113;
+				break;
+		}
+		return nextState;
+	}
+
+	protected internal void ApplyValue(int state, String name, String value) {
+		if (StringUtil.gh("null", value)) {
+			value = null;
+		} else {
+			value = StringUtil.Ne(value, true);
+		}
+		switch (state) {
+			case 1:
+				if (singleEntry) {
+					EmitEntry(currentEntry);
+					currentEntry = null;
+					nestedEntry = null;
+					break;
+				}
+				break;
+			case 35:
+				if (StringUtil.gh("code", name)) {
+					errorCode = value;
+				}
+				break;
+			case 50:
+				if (StringUtil.gh("value", name)) {
+					errorMessage = value;
+				}
+				break;
+			case 49:
+				if (!singleEntry) {
+					EmitEntry(currentEntry);
+					currentEntry = null;
+					nestedEntry = null;
+					resultEntry = null;
+				}
+				break;
+			case 81:
+				if (StringUtil.gh("id", name)) {
+					currentEntry.Id = value;
+					break;
+				}
+				if (StringUtil.gh("uri", name)) {
+					currentEntry.Uri = value;
+					break;
+				}
+				if (StringUtil.gh("type", name)) {
+					currentEntry.EntryType = value;
+				}
+				break;
+			case 66:
+				if (!name.StartsWith("_metadata")) {
+					currentEntry.Names.Add(name);
+					if (nestedEntry != null) {
+						currentEntry.Values.Add(nestedEntry);
+						nestedEntry = null;
+					} else {
+						currentEntry.Values.Add(value);
+					}
+				}
+				break;
+			case 83:
+				if (!name.StartsWith("_metadata")) {
+					nestedEntry.Names.Add(name);
+					nestedEntry.Values.Add(value);
+				}
+				break;
+			case 97:
+				if (StringUtil.gh("id", name)) {
+					nestedEntry.Id = value;
+					break;
+				}
+				if (StringUtil.gh("uri", name)) {
+					nestedEntry.MetadataUri = value;
+					break;
+				}
+				if (StringUtil.gh("type", name)) {
+					nestedEntry.EntryType = value;
+				}
+				break;
+			case 98:
+				if (StringUtil.gh("uri", name)) {
+					nestedEntry.MetadataUri = value;
+				}
+				break;
+			case 113:
+				resultEntry.Names.Add(name);
+				resultEntry.Values.Add(value);
+				break;
+			case 100:
+				if (resultEntry != null) {
+					nestedEntry.Names.Add("");
+					nestedEntry.Values.Add(resultEntry);
+					resultEntry = null;
+				}
+				break;
+		}
+	}
+
+	protected internal void OnStateChanged(int state, String name) {
+
+	}
+
+	protected internal void EmitEntry(ResultEntry entry) {
+		if (operation != null) {
+			operation.jjg(entry);
+		}
+	}
+
+	private void CreateParser() {
+		xmlParser = new XmlParser(new ParserHandler(this));
+	}
+
+	private void ResetState() {
+		this.stateStack = new XmlStateReader();
+		textBuffer = new TextBuilder2();
+		currentName = "";
+		errorMessage = "";
+	}
+
+	private sealed class ParserHandler : XmlHandlerBase, IJsonParserHandler {
+		private ODataResponseParser owner;
+
+		public ParserHandler(ODataResponseParser owner) {
+			this.owner = owner;
+		}
+
+		public void OnText(string text) {
+			owner.textBuffer.jFF(text);
+		}
+
+		public void OnEndElement(string name) {
+			try {
+				owner.ApplyValue((int) owner.stateStack.v(), name, owner.textBuffer.ToString());
+				owner.stateStack.J();
+			}
+			catch (ConnectorException parseError) {
+				if (StringUtil.DT(owner.errorMessage)) {
+					owner.errorMessage = StringUtil.DX("The XML could not be parsed: {0}", StringUtil.fy(parseError));
+				}
+			}
+			owner.textBuffer.p(0);
+		}
+
+		public void OnAttribute(int index, string qname) { }
+
+		public void OnComment(string text) { }
+
+		public void OnDoctype(string text) { }
+
+		public void OnStartDocument() { }
+
+		public void OnEndDocument() { }
+
+		public void OnStartElement(string name) {
+			try {
+				owner.currentName = name;
+				int state = owner.ResolveNextState(owner.stateStack.a() == 0 ? 0 : (int) owner.stateStack.v(), owner.currentName);
+				owner.OnStateChanged(state, owner.currentName);
+				owner.stateStack.G(state);
+			} catch (ConnectorException parseError) {
+				if (StringUtil.DT(owner.errorMessage)) {
+					owner.errorMessage = StringUtil.DX("The XML could not be parsed: {0}", StringUtil.fy(parseError));
+				}
+			}
+		}
+
+		void IJsonParserHandler.kg(string text) {
+			OnText(text);
+		}
+
+		void IJsonParserHandler.kR(string name) {
+			OnEndElement(name);
+		}
+
+		void IJsonParserHandler.WA(int index, string qname) {
+			OnAttribute(index, qname);
+		}
+
+		void IJsonParserHandler.El(string text) {
+			OnComment(text);
+		}
+
+		void IJsonParserHandler.Ej(string text) {
+			OnDoctype(text);
+		}
+
+		void IJsonParserHandler.FI() {
+			OnStartDocument();
+		}
+
+		void IJsonParserHandler.Fu() {
+			OnEndDocument();
+		}
+
+		void IJsonParserHandler.kz(string name) {
+			OnStartElement(name);
+		}
+	}
+}
+}

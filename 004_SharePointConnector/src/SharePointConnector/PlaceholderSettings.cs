@@ -1,0 +1,9 @@
+namespace SharePointConnector
+{
+	internal class PlaceholderSettings
+	{
+		public PlaceholderSettings()
+		{
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace SharePointConnector {
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	internal class ProviderHelper {
+	}
+}

@@ -1,0 +1,224 @@
+using System;
+using EvdeFen.Sql;
+
+namespace SharePointConnector
+{
+	///<summary>
+	/// Methods to set the connection properties supplied in the query <see cref="ActionContext"/> which pertain to the <see cref="ConnectionSettings"/>.
+	///</summary>
+	internal class RPC
+	{
+		///<summary>
+		/// Method to set the connection properties supplied in the query <see cref="ActionContext"/> which pertain to the <see cref="ConnectionSettings"/> in the request.
+		///</summary>
+		/// <param name="context">Parameter that represents the set of references for the tables described in the query.</param>
+		/// <param name="settings"> Parameter that provides the authentication metadata required for querying the data.</param>
+		/// <param name="connection">Parameter that represents the connection object from which the connection properties are maintained.</param>
+		public static void ApplySharePointSettings(ActionContext context, ConnectionSettings settings, DataConnection connection)
+		{
+			bool useSso;
+			bool hasPassword = false;
+			if (!StringUtil.DT(connection.GetConnectionProperty("url")))
+			{
+				settings.cB("siteurl", connection.GetConnectionProperty("url"));
+			}
+			else
+			{
+				throw ErrorMessages3.CreateException("SharePoint Exception", "The site URL cannot be empty.");
+			}
+			if (StringUtil.DT(settings.jlu("stsurl")) && !StringUtil.DT(connection.GetConnectionProperty("stsurl")))
+			{
+				settings.cB("stsurl", connection.GetConnectionProperty("stsurl"));
+			}
+			if (StringUtil.DT(settings.jlu("user")) && !StringUtil.DT(connection.GetConnectionProperty("user")))
+			{
+				settings.cB("user", connection.GetConnectionProperty("user"));
+			}
+			if (!StringUtil.DT(connection.GetConnectionProperty("ssodomain")))
+			{
+				settings.cB("ssodomain", connection.GetConnectionProperty("ssodomain"));
+			}
+			useSso = IsSsoScheme(connection);
+			settings.cB("UseSSO", StringUtil.Dy(useSso));
+			if (!StringUtil.DT(connection.GetConnectionProperty("authscheme")))
+			{
+				string authScheme = connection.GetConnectionProperty("authscheme").ToUpper();
+				if (authScheme.Equals("OAUTH"))
+				{
+					throw ErrorMessages3.CreateException("SharePoint Exception", "AuthScheme=OAuth is only supported on Sharepoint Online and when Schema=REST.");
+				}
+				if (authScheme.Equals("KERBEROSDELEGATION"))
+				{
+					authScheme = "PROPRIETARY";
+				}
+				settings.cB("authscheme", authScheme);
+			}
+			if (!StringUtil.DT(settings.jlu("password")))
+			{
+				hasPassword = true;
+			}
+			else if (!StringUtil.DT(connection.GetConnectionProperty("password")))
+			{
+				settings.cB("password", connection.GetConnectionProperty("password"));
+				hasPassword = true;
+			}
+			if (StringUtil.gh(settings.jlu(""), "NONE"))
+			{
+				settings.cB("authscheme", "NONE");
+			}
+			if (!StringUtil.DT(connection.GetConnectionProperty("kerberosspn")))
+			{
+				settings.cB("kerberosspn", connection.GetConnectionProperty("kerberosspn"));
+			}
+			if (!StringUtil.DT(connection.GetConnectionProperty("accesstoken")))
+			{
+				settings.cB("accesstoken", connection.GetConnectionProperty("accesstoken"));
+			}
+			if (!StringUtil.DT(connection.GetConnectionProperty("oauthclientid")))
+			{
+				settings.cB("client_id", connection.GetConnectionProperty("oauthclientid"));
+			}
+			if (!StringUtil.DT(connection.GetConnectionProperty("oauthclientsecret")))
+			{
+				settings.cB("client_secret", connection.GetConnectionProperty("oauthclientsecret"));
+			}
+			if (!StringUtil.DT(connection.GetConnectionProperty("CallbackUrl")))
+			{
+				settings.cB("CallbackUrl", connection.GetConnectionProperty("CallbackUrl"));
+			}
+			if (StringUtil.DT(connection.GetConnectionProperty("folderoption")))
+			{
+				settings.cB("folderoption", "RecursiveAll");
+			}
+			else
+			{
+				settings.cB("folderoption", connection.GetConnectionProperty("folderoption"));
+			}
+			if (!StringUtil.DT(connection.GetConnectionProperty("usentlmv1")))
+			{
+				if (StringUtil.gS(connection.GetConnectionProperty("usentlmv1"), false))
+				{
+					settings.cB("usentlmv2", "false");
+				}
+				else
+				{
+					settings.cB("usentlmv2", "true");
+				}
+			}
+			if (!StringUtil.DT(connection.GetConnectionProperty("usedisplaynames")))
+			{
+				settings.cB("usedisplaynames", connection.GetConnectionProperty("usedisplaynames"));
+			}
+			if (!StringUtil.DT(connection.GetConnectionProperty("_subsite")))
+			{
+				settings.cB("_subsite", connection.GetConnectionProperty("_subsite"));
+			}
+			ComparisonFormatter.J(settings, connection);
+			string userConnection = connection.GetConnectionProperty("_userconnection");
+			if (!StringUtil.DT(userConnection))
+			{
+				settings.cB("ConnectionId", userConnection);
+			}
+			if (!StringUtil.DT(connection.GetConnectionProperty("isofflinetestrequest")))
+			{
+				settings.cB("isofflinetestrequest", connection.GetConnectionProperty("isofflinetestrequest"));
+			}
+			if (!StringUtil.DT(connection.GetConnectionProperty("sharepointedition")))
+			{
+				string edition = connection.GetConnectionProperty("sharepointedition").ToLower();
+				edition = edition.Replace(" ", "");
+				settings.cB("edition", edition);
+				bool onPremiseSso = edition.Equals("sharepointonpremise") && (StringUtil.gh(connection.GetConnectionProperty("authscheme"), "ADFS") || StringUtil.gS(connection.GetConnectionProperty("usesso"), false));
+				if ((edition.Equals("sharepointonline") || edition.Equals("online")) || onPremiseSso)
+				{
+					if (StringUtil.DT(connection.GetConnectionProperty("authscheme")) || connection.GetConnectionProperty("authscheme").Equals("NTLM"))
+					{
+						settings.cB("authscheme", "BASIC");
+					}
+					if (StringUtil.DT(connection.GetConnectionProperty("authcookie")))
+					{
+						if (!useSso && (StringUtil.DT(connection.GetConnectionProperty("user")) || !hasPassword))
+						{
+							throw ErrorMessages3.CreateException("SharePoint Exception", "You must either set an auth cookie or specify a username and password to connect to SharePoint Online.");
+						}
+						settings.cB("SSOLoginUrl", connection.GetConnectionProperty("SSOLoginUrl"));
+						settings.cB("SSOProperties", connection.GetConnectionProperty("SSOProperties"));
+						PersistAuthCookie(context, settings, connection);
+					}
+				}
+			}
+		}
+
+		///<summary>
+		/// Method to obtain or reuse the persisted auth cookie.
+		///</summary>
+		///<param name="context">Parameter that represents the set of references for the tables described in the query.</param>
+		///<param name="settings">Parameter that provides the authentication metadata required for querying the data.</param>
+		///<param name="connection">Parameter that represents the connection object from which the connection properties are maintained.</param>
+		public static void PersistAuthCookie(ActionContext context, ConnectionSettings settings, DataConnection connection)
+		{
+			if (GetPersistMode(context).Equals("old"))
+			{
+				LoginCookieHandler handler = new LoginCookieHandler();
+				handler.Authenticate(context, settings);
+				try
+				{
+					settings.cB("cookies", handler.Cookie);
+					connection.SetConnectionProperty("_persist_authcookie", handler.Cookie);
+				}
+				catch (Exception)
+				{
+					throw ErrorMessages3.CreateException("SharePoint Exception", "Connection set property error, Property: {0} , Value: {1}", new object[]{"_persist_authcookie", handler.Cookie});
+				}
+				try
+				{
+					settings.cB("expires", handler.Expires);
+					connection.SetConnectionProperty("_persist_expires", handler.Expires);
+				}
+				catch (Exception)
+				{
+					throw ErrorMessages3.CreateException("SharePoint Exception", "Connection set property error, Property: {0} , Value: {1}", new object[]{"_persist_expires", handler.Expires});
+				}
+			}
+			else
+			{
+				settings.cB("cookies", connection.GetConnectionProperty("_persist_authcookie"));
+			}
+		}
+
+		///<summary>
+		/// Returns old or new according to the expiry of auth cookies.
+		///</summary>
+		///<param name="context">Parameter that represents the set of references for the tables described in the query.</param>
+		public static string GetPersistMode(ActionContext context)
+		{
+			DataConnection connection = (DataConnection)context.zR("connection");
+			string mode = "old";
+			if (!StringUtil.DT(connection.GetConnectionProperty("_persist_expires")))
+			{
+				long expires = long.Parse(connection.GetConnectionProperty("_persist_expires"));
+				long now = (long)System.TimeSpan.FromTicks(System.DateTime.UtcNow.Ticks - new System.DateTime(1970, 1, 1).Ticks).TotalMinutes;
+				long remaining = expires - now;
+				if (remaining > 30L)
+				{
+					mode = "new";
+				}
+				else
+				{
+					mode = "old";
+				}
+			}
+			return mode;
+		}
+
+		///<summary>
+		/// Method to determine the <see cref="Boolean"/> property UseSSO.
+		///</summary>
+		///<param name="connection">Parameter that represents the current connection.</param>
+		public static bool IsSsoScheme(EvdeFen.Sql.IDataConnection connection)
+		{
+			string authScheme = connection.GetConnectionProperty("authscheme");
+			return StringUtil.gh(authScheme, "ADFS") || StringUtil.gh(authScheme, "OneLogin") || StringUtil.gh(authScheme, "OKTA") || StringUtil.gh(authScheme, "PingFederate") || StringUtil.gS(connection.GetConnectionProperty("usesso"), false);
+		}
+	}
+}

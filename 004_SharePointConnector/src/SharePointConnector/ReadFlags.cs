@@ -1,0 +1,9 @@
+namespace SharePointConnector
+{
+    internal sealed class ReadFlags
+    {
+        public bool IncludeEmpty = true;
+        public bool TrimValues;
+        public bool ReadHeaders;
+    }
+}

@@ -1,0 +1,45 @@
+namespace SharePointConnector
+{
+	/// <summary>
+	/// Renames Path to Destination with a RENAME PUT. The server's boolean reply becomes Success.
+	/// </summary>
+	class RenameFile : ICommand, IConnectionCommand
+	{
+		/// <summary>
+		/// Request parameters
+		/// </summary>
+		private readonly HdfsRequestParams parameters = new HdfsRequestParams();
+
+        public void Execute(ConnectionContext context) 
+		{
+			// prepare the request
+			parameters.Load(context, HdfsOperationNames.WebHdfsOperation.RENAME);
+			string[] scx = new[]{"Destination", "user.name"};
+			string[] ssx = new[]{parameters.GetDestination(), parameters.GetUser()};
+			parameters.AddParams(scx, ssx);
+
+			// send the request
+			currentContext = context;
+			JsonNodeBuilder json = context.RE();
+			AttributeMatcher.JF(context.RI(), json, true);
+			HdfsRequest request = new HdfsRequest(context, true);
+			json.cB("url", parameters.BuildUrl());
+			json.cB("requesttype", "put");
+			currentContext.FR((ICommand)request, json, this);
+		}
+		public string GetDescription()
+		{
+			return "";
+		}
+		public void OnResponse(JsonNodeBuilder json)
+		{
+			// A missing or unreadable reply gives "False".
+			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
+			currentContext.Ru().jlA(new PropertyDictionary());
+			currentContext.cO("Success", done.ToString());
+			currentContext.RF();
+		}
+
+		private ConnectionContext currentContext;
+	}
+}

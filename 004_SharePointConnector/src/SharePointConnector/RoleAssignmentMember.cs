@@ -1,0 +1,71 @@
+namespace SharePointConnector {
+   using EvdeFen.Sql;
+   
+   
+   
+   internal class RoleAssignmentMember : ICommand, IRequestOperation {
+      
+      private ConnectionContext _command;
+      
+      public void Execute(ConnectionContext command) {
+         this._command = command;
+         ODataResponseParser handler = new ODataResponseParser(this, true);
+         SharePointClientBase commonSharePoint = new SharePointClientBase(command, handler);
+         commonSharePoint.Initialize();
+         string commandString = command.zH("memberdeferred");
+         if (AttributeMatcher.DT(commandString)) {
+            string listName = command.zH("listname");
+            string itemId = command.zH("itemid");
+            string principalId = command.zH("principalId");
+            if (AttributeMatcher.DT(listName)) {
+               throw ErrorMessages3.CreateException("SharePointException", "An list name must be specified.");
+            }
+            if (AttributeMatcher.DT(principalId)) {
+               throw ErrorMessages3.CreateException("SharePointException", "An RoleAssignment principal id must be specified.");
+            }
+            if (AttributeMatcher.DT(itemId)) {
+               commandString = AttributeMatcher.DX((commonSharePoint.GetWebApiUrl() 
+                              + "/lists/getbytitle(\'{0}\')/roleassignments/getbyprincipalid({1})/member"), commonSharePoint.EncodeUrlParts(new string[] {
+                              listName, 
+                              principalId}));
+            }
+            else {
+               commandString = AttributeMatcher.DX((commonSharePoint.GetWebApiUrl() 
+                              + "/lists/getbytitle(\'{0}\')/items(\'{1}\')/roleassignments/getbyprincipalid({2})/member"), commonSharePoint.EncodeUrlParts(new string[] {
+                              listName, 
+                              itemId, 
+                              principalId}));
+            }
+         }
+         commonSharePoint.ExecuteRequest(command, commandString, "GET", null);
+         if ((handler.GetError() != null)) {
+            throw handler.GetError();
+         }
+      }
+      
+      public string GetDescription() {
+         return "";
+      }
+      
+      public void ApplyMemberProperties(ResultEntry feed) {
+         for (int i = 0; (i < feed.Names.o()); i = (i + 1)) {
+            string key = ((string)(feed.Names.T(i)));
+            object val = feed.Values.T(i);
+            if (AttributeMatcher.gh("id", key)) {
+               this._command.cO("id", ((string)(val)));
+            }
+            else if (AttributeMatcher.gh("loginname", key)) {
+               this._command.cO("loginname", ((string)(val)));
+            }
+            else if (AttributeMatcher.gh("title", key)) {
+               this._command.cO("title", ((string)(val)));
+            }
+            else if (AttributeMatcher.gh("description", key)) {
+               this._command.cO("description", ((string)(val)));
+            }
+         }
+         this._command.cO("type", feed.EntryType);
+         this._command.RF();
+      }
+   }
+}

@@ -1,0 +1,9 @@
+namespace SharePointConnector
+{
+    using System.Data.Common;
+
+    /// <summary>
+    /// Raised before a row update runs.
+    /// </summary>
+    internal delegate void RowUpdatingHandler(object sender, RowUpdatingEventArgs e);
+}

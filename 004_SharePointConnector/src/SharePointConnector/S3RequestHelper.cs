@@ -1,0 +1,326 @@
+using System;
+using cla_zip;
+using EvdeFen.Sql;
+using rxo301;
+using rjE302;
+using rxo226;
+using rpG227;
+using gla228;
+using EvdeFen.SqlMigrationAPI;
+
+namespace SharePointConnector
+{
+	/*
+	 * This class configures S3 requests with the connection's settings
+	 * and logs the traffic of those requests.
+	 */
+	class S3RequestHelper
+	{
+		// Cached value indicating if the Secure Token Service Should be used
+		private static bool useManagedSecurityApi = false;
+
+		public static void ApplyConnectionSettings(ActionContext aConnection, HttpConnectionBase anAWSContext)
+		{
+			useManagedSecurityApi = ((DataConnection)aConnection.zR("connection")).SN("UseManagedSecurityAPI", false);
+
+			ApplyRequestOptions(aConnection.RI(), anAWSContext, useManagedSecurityApi);
+		}
+
+		public static void ApplyRequestOptions(ConnectionSettings aSettings, HttpConnectionBase anAWSContext, bool useManagedSecurityAPI)
+		{
+			//If the user has specified a security token, pass it as the session token.
+			if (aSettings.jlu("securitytoken") != null)
+			{
+				anAWSContext.RB("SessionToken=" + aSettings.jlu("securitytoken"));
+			}
+			//Always pass the accesskey and the secretkey
+			anAWSContext.gp(aSettings.jlu("secretkey"));
+			anAWSContext.y(aSettings.jlu("accesskey"));
+
+			//Compression is accepted on all requests / responses
+			anAWSContext.RB("UserAgent=EvdeFen Data Provider Engine - www.evdefen.com - Accepts: gzip");
+
+			string sul = aSettings.jlu("SimpleUploadLimit");
+			if (!StringUtil.DT(sul))
+			{
+				anAWSContext.RB("SimpleUploadLimit=" + sul);
+			}
+
+			string firewallHost = aSettings.jlu("firewall_server");
+
+			if (!StringUtil.DT(firewallHost))
+			{
+				anAWSContext.gP();
+				string firewallType = aSettings.jlu("firewall_type").ToLower();
+				if (firewallType.Equals("tunnel"))
+				{
+					anAWSContext.RO(1);
+				}
+				else if (firewallType.Equals("socks4"))
+				{
+					anAWSContext.RO(2);
+				}
+				else if (firewallType.Equals("socks5"))
+				{
+					anAWSContext.RO(3);
+				}
+				else
+				{
+					anAWSContext.RO(0);
+				}
+				if (anAWSContext.v() != 0)
+				{
+					if (!StringUtil.DT(firewallHost))
+					{
+						anAWSContext.RA(firewallHost);
+					}
+					string firewallPort = aSettings.jlu("firewall_port");
+					if (!StringUtil.DT(firewallPort))
+					{
+						anAWSContext.RX(ValueParser.C(firewallPort));
+					}
+					string firewallUser = aSettings.jlu("firewall_user");
+					if (!StringUtil.DT(firewallUser))
+					{
+						anAWSContext.Rc(firewallUser);
+					}
+					string firewallPassword = aSettings.jlu("firewall_password");
+					if (!StringUtil.DT(firewallPassword))
+					{
+						anAWSContext.RN(firewallPassword);
+					}
+				}
+			}
+
+			string proxyHost = aSettings.jlu("proxy_server");
+			if (!StringUtil.DT(proxyHost))
+			{
+				anAWSContext.K();
+
+				anAWSContext.gK(proxyHost);
+
+				string proxyPort = aSettings.jlu("proxy_port");
+				if (!StringUtil.DT(proxyPort))
+				{
+					anAWSContext.gT(ValueParser.C(proxyPort));
+				}
+				string proxyUser = aSettings.jlu("proxy_user");
+				if (!StringUtil.DT(proxyUser))
+				{
+					anAWSContext.RM(proxyUser);
+				}
+				string proxyExceptions = aSettings.jlu("proxy_exceptions");
+				if (!StringUtil.DT(proxyExceptions))
+				{
+					anAWSContext.RB("ProxyExceptionsList=" + proxyExceptions);
+				}
+
+				string proxyPassword = aSettings.jlu("proxy_password");
+				if (!StringUtil.DT(proxyPassword))
+				{
+					anAWSContext.RV(proxyPassword);
+				}
+				string proxyAuth = aSettings.jlu("proxy_auth");
+				if (!StringUtil.DT(proxyAuth))
+				{
+					anAWSContext.RB("ProxyAuthorization=" + proxyAuth);
+				}
+			}
+
+			bool useVirtualHosting = StringUtil.gS(aSettings.jlu("usevirtualhosting"), true);
+			anAWSContext.Nf(useVirtualHosting);
+
+			if (StringUtil.DT(aSettings.jlu("proxy_ssltype")))
+			{
+				anAWSContext.RH(3);
+			}
+
+			string sslServerCert = aSettings.jlu("sslcert");
+			if (StringUtil.DT(sslServerCert))
+			{
+				sslServerCert = aSettings.jlu("sslservercert");
+			}
+			if (!StringUtil.DT(sslServerCert))
+			{
+				if (sslServerCert.Equals("*"))
+				{
+					anAWSContext.RB("AcceptAnyServerCert=true");
+				}
+				else if (StringUtil.Z(sslServerCert))
+				{
+					anAWSContext.RY(sslServerCert);
+				}
+				else
+				{
+					anAWSContext.RY(StringUtil.fA(sslServerCert));
+				}
+			}
+
+			if (StringUtil.gS(aSettings.jlu("forcefipscompliance"), false))
+			{
+				anAWSContext.RB("UseFipsCompliantAPI=true");
+			}
+
+			string url = aSettings.jlu("localhost");
+			if (!StringUtil.DT(url))
+			{
+				anAWSContext.e(url);
+			}
+
+			int serviceProvider = StringUtil.go(aSettings.jlu("ServiceProvider"), 0);
+
+			if (serviceProvider != 0)
+			{
+				anAWSContext.gU(serviceProvider);
+			}
+
+			string region = aSettings.jlu("Region");
+			if (!StringUtil.DT(region))
+			{
+				anAWSContext.ge(region);
+			}
+
+			String c = aSettings.jlu("url");
+			if (serviceProvider == 255 /* HTTP */)
+			{
+				anAWSContext.RB("Url=" + c);
+			}
+
+			if (StringUtil.IC(c, "", true))
+			{
+				anAWSContext.Ny(false);
+			}
+
+			string ka = aSettings.jlu("UseHTTPKeepAlive");
+			if (StringUtil.gS(ka, false))
+			{
+				anAWSContext.RB("KeepAlive=True");
+			}
+
+			anAWSContext.J(StringUtil.go(aSettings.jlu("FollowRedirects"), 0));
+
+			if (useManagedSecurityAPI)
+			{
+				anAWSContext.RB("UseManagedSecurityAPI=true");
+			}
+			else
+			{
+				anAWSContext.RB("UseManagedSecurityAPI=false");
+			}
+		}
+
+		public static void ApplyAccessPolicy(ActionContext aConnection, HttpConnectionBase anAWSContext)
+		{
+			string acl = StringUtil.gB(aConnection.zH("AccessPolicy"), "");
+			acl = acl.ToLower();
+			if (acl.Equals("private"))
+			{
+				anAWSContext.f(0);
+			}
+			else if (acl.Equals("publicread"))
+			{
+				anAWSContext.f(1);
+			}
+			else if (acl.Equals("publicreadwrite"))
+			{
+				anAWSContext.f(2);
+			}
+			else if (acl.Equals("authenticatedread"))
+			{
+				anAWSContext.f(3);
+			}
+			else
+			{
+				anAWSContext.f(4);
+			}
+		}
+
+		public static string GetContentType(string aFileName, string aContentTypesString)
+		{
+			string extension = StringUtil.U(aFileName).ToUpper();
+			string contentType = "binary/octet-stream";
+			if (extension.Equals(".TXT"))
+			{
+				contentType = "text/plain";
+			}
+			else if (extension.Equals(".HTM") || extension.Equals(".HTML"))
+			{
+				contentType = "text/html";
+			}
+			else if (extension.Equals(".GIF"))
+			{
+				contentType = "image/gif";
+			}
+			else if (extension.Equals(".JPG") || extension.Equals(".JPEG"))
+			{
+				contentType = "image/jpeg";
+			}
+			else if (extension.Equals(".PNG"))
+			{
+				contentType = "image/png";
+			}
+			else if (extension.Equals(".CSV"))
+			{
+				contentType = "text/csv";
+			}
+			//preceed the list with wildcard (i.e., <ALL>, <UNKNOWN>)
+			//and specific (i.e. .TXT, .JPG) values and allow for user specification
+			//format would look like "<UNKNOWN>=text/csv,<ALL>=text/plain,.PNG=image/png,.HTML=image/jpeg(G),.JPG=image/jpeg(G),.JPEG=image/jpeg(G),.GIF=image/gif,.TXT=text/plain,.HTM=text/html,.HTML=text/html"
+			if (!StringUtil.DT(aContentTypesString))
+			{
+				foreach (string aString in StringUtil.In(aContentTypesString, false, ","))
+				{
+					string[] tokens = StringSlicer.D(aString, "=");
+					if (tokens.Length >= 2)
+					{
+						if (extension.Equals(tokens[0].ToUpper()) || tokens[0].Equals("*") || tokens[0].Equals(".*"))
+						{
+							contentType = tokens[1];
+						}
+					}
+				}
+			}
+			return contentType;
+		}
+
+		public static void LogBinary(ActionContext aConnection, int aSender, int aLevel, string aMessage, byte[] aBuffer)
+		{
+			try
+			{
+				if (StringUtil.DT(aConnection.zH("Logfile")))
+				{
+					return;
+				}
+				LogMessage(aConnection, aSender, aLevel, aMessage, StringUtil.fN(aBuffer));
+			}
+			catch (ConnectorException)
+			{
+			}
+		}
+
+		public static void LogMessage(ActionContext aConnection, int aSender, int aLevel, string aMessage, string aString)
+		{
+			try
+			{
+				string theLogFile = aConnection.zH("Logfile");
+				bool aHidingResponse = StringUtil.gS(aConnection.zH("hidingresponse"), false);
+				bool aHidingRequest = StringUtil.gS(aConnection.zH("hidingrequest"), false);
+
+				if (StringUtil.DT(theLogFile) || (aSender == 0 & aHidingRequest) || (aSender == 1 & aHidingResponse))
+				{
+					return;
+				}
+
+				LogManager aLog = LogManager.p(theLogFile);
+				if (aLog != null)
+				{
+					aLog.o(aLevel, "[" + aMessage + "]: " + aString);
+				}
+			}
+			catch (ConnectorException)
+			{
+			}
+		}
+
+	}
+}

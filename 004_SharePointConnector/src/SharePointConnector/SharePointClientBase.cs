@@ -1,0 +1,265 @@
+using System;
+using System.Net;
+
+namespace SharePointConnector {
+internal class SharePointClientBase : FileSource, IClientListener {
+	protected internal ActionContext context;
+	protected internal ODataResponseParser parser;
+	private string siteUrl;
+	private ByteBuilder responseBytes = new ByteBuilder();
+	private string user;
+	private string password;
+	private string ssoDomain;
+	private bool onlineEdition;
+	private bool useSso;
+    private ConnectorException pendingError;
+
+	public SharePointClientBase(ActionContext context, ODataResponseParser parser) {
+		this.parser = parser;
+		this.context = context;
+	}
+
+	public void Initialize() {
+		String siteUrlValue = context.zH("SiteURL");
+		if (StringUtil.DT(siteUrlValue)) {
+			throw ErrorMessages3.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
+		}
+		SetSiteUrl(siteUrlValue);
+		String userValue = context.zH("user");
+		if (StringUtil.DT(userValue)) {
+			throw ErrorMessages3.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
+		}
+		SetUserName(userValue);
+		String passwordValue = context.zH("password");
+		if (StringUtil.DT(passwordValue)) {
+			throw ErrorMessages3.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
+		}
+		SetPassword(passwordValue);
+		String domain = context.zH("SSODomain");
+		if (!StringUtil.DT(domain)) {
+			SetSsoDomain(domain);
+		}
+		String edition = context.zH("edition");
+		SetOnlineEdition(!StringUtil.DT(edition) && (edition.Equals("sharepointonline") || edition.Equals("online")));
+		SetUseSso(StringUtil.gS(context.zH("UseSSO"), false));
+	}
+
+	public void SetSiteUrl(string url) {
+		if (!StringUtil.DT(url) && url.EndsWith("/")) {
+			siteUrl = StringSlicer.f(url, 0, url.Length - 1);
+		} else {
+			siteUrl = url;
+		}
+	}
+
+	public void SetUserName(String value) {
+		user = value;
+	}
+
+	public void SetPassword(String value) {
+		password = value;
+	}
+
+	public void SetSsoDomain(String domain) {
+		ssoDomain = domain;
+	}
+
+	public void SetOnlineEdition(bool value) {
+		onlineEdition = value;
+	}
+
+	public void SetUseSso(bool value) {
+		useSso = value;
+	}
+
+	public String GetWebApiUrl() {
+		if (siteUrl.EndsWith("/")) {
+			return siteUrl + "_api/web";
+		}
+		return siteUrl + "/_api/web";
+	}
+
+	public void ExecuteRequest(ActionContext requestContext, String url, String method, String body) {
+		HttpCall call = new HttpCall(CreateRequest(requestContext, url));
+		call.f(this);
+		
+		try {
+			if (StringUtil.gh("GET", method)) {
+				call.y(method);
+			} else if (StringUtil.gh("POST", method)) {
+				call.n(body);
+				call.y("POST");
+			} else {
+				ErrorMessages3.CreateException("SharePoint Exception", "The " + method + " method is not supported.");
+			}
+		}
+		catch (ConnectorException error) {
+			if (call.Z() == 400) {
+				if (StringUtil.DT(error.J()) && pendingError != null) {
+					throw pendingError;
+				}
+				throw;
+			}
+		}
+		finally {
+			if (call != null) {
+				call.o();
+			}
+		}
+	}
+
+	public string[] EncodeUrlParts(string[] parts) {
+		if (parts == null) {
+			return parts;
+		}
+		for (int index = 0; index < parts.Length; index++) {
+			parts[index] = StringUtil.JL(StringUtil.DS(parts[index]), "+", "%20");
+		}
+		return parts;
+	}
+
+	private HttpRequest CreateRequest(ActionContext requestContext, String url) {
+		HttpRequest request = new HttpRequest(requestContext.RI(), ComparisonFormatter.oL(requestContext));
+        request.KR("SSLIncludeCertChain=True");
+		String authScheme = !StringUtil.DT(requestContext.zH("")) ? requestContext.zH("").ToLower() : "none";
+		if (authScheme.Equals("negotiate")) {
+			request.KR("AllowNTLMFallback=True");
+			request.KR("PreAuthenticate=True");
+			request.KR("RetryErrorCodes=415");
+		} else if (authScheme.Equals("forms")) {
+			request.KR("FormBasedAuth=True");
+		}
+		if (!StringUtil.DT(requestContext.zH("accesstoken"))) {
+            request.KR("Authorization=" + requestContext.zH("accesstoken"));
+		}
+		if (!StringUtil.DT(requestContext.zH("kerberostoken"))) {
+            request.KR("KerberosToken=" + requestContext.zH("kerberostoken"));
+		}
+		string spn = requestContext.zH("kerberosspn");
+		if (!StringUtil.DT(spn)) {
+            request.KR("KerberosSPN=\"" + spn + "\"");
+		}
+		String edition = requestContext.zH("edition");
+		if (!StringUtil.DT(edition)) {
+			if (edition.Equals("sharepointonline") || edition.Equals("online")) {
+				if (StringUtil.gS(requestContext.zH("usesso"), false)) {
+					request.KR("FollowRedirects=1");
+				}
+			}
+		}
+		String cookies = requestContext.zH("cookies");
+		if (!StringUtil.DT(cookies)) {
+			if (cookies.Equals("*")) {
+				cookies = GetCookies(requestContext.zH("siteurl"));
+			}
+			CookieParser cookieParser = CookieParser.T(cookies);
+			request.L(cookieParser.G(), cookieParser.o());
+		}
+		request.K("Accept", "application/json; odata=verbose");
+		request.mi(url);
+		return request;
+	}
+
+	private static string GetCookies(string url) {
+		if (StringUtil.DT(url)) {
+			return "";
+		}
+		return CookieHelper.s(url);
+	}
+
+	public void OnListOpened(int index, string name) { }
+
+	public void OnFieldReferenced(string name, int index, string value) { }
+
+	public void OnStringPart(int index, string text) { }
+
+	public void OnCodeReceived(int code) { }
+
+	public void OnHeaderReceived(int index, string header) { }
+
+	public void OnPropertySet(string name, string value) { }
+
+	public void OnRecordAdded(int index, string name, string value) { }
+
+	public void OnFlagsRead(string name, bool[] flags) { }
+
+	public void OnBinaryRead(byte[] data, string name, string type, string encoding, bool[] flags) { }
+
+	public void OnErrorReported(string message) { }
+
+	public void OnRequestSent(string method, string url, string headers, string encoding, string name, bool completed) { }
+
+	public void OnStatusChanged(int status) { }
+
+	public void OnValueRecorded(string key, int index, string value) { }
+
+	public void OnDataReceived(int kind, long offset, int length, byte[] data) {
+		if (kind == 1) {
+			try {
+				responseBytes.AppendBytes(data);
+				if (parser != null) {
+					parser.FeedChunk(responseBytes.ExtractCompleteText());
+				}
+			} catch (ConnectorException error) {
+                pendingError = error;
+			}
+		}
+	}
+
+	void IClientListener.XM(int index, string name) {
+		OnListOpened(index, name);
+	}
+
+	void IClientListener.FO(string name, int index, string value) {
+		OnFieldReferenced(name, index, value);
+	}
+
+	void IClientListener.XY(int index, string text) {
+		OnStringPart(index, text);
+	}
+
+	void IClientListener.Rk(int code) {
+		OnCodeReceived(code);
+	}
+
+	void IClientListener.Xc(int index, string header) {
+		OnHeaderReceived(index, header);
+	}
+
+	void IClientListener.Xt(string name, string value) {
+		OnPropertySet(name, value);
+	}
+
+	void IClientListener.FF(int index, string name, string value) {
+		OnRecordAdded(index, name, value);
+	}
+
+	void IClientListener.XP(string name, bool[] flags) {
+		OnFlagsRead(name, flags);
+	}
+
+	void IClientListener.WP(byte[] data, string name, string type, string encoding, bool[] flags) {
+		OnBinaryRead(data, name, type, encoding, flags);
+	}
+
+	void IClientListener.RF(string message) {
+		OnErrorReported(message);
+	}
+
+	void IClientListener.jP(string method, string url, string headers, string encoding, string name, bool completed) {
+		OnRequestSent(method, url, headers, encoding, name, completed);
+	}
+
+	void IClientListener.Rd(int status) {
+		OnStatusChanged(status);
+	}
+
+	void IClientListener.FA(string key, int index, string value) {
+		OnValueRecorded(key, index, value);
+	}
+
+	void IClientListener.uP(int kind, long offset, int length, byte[] data) {
+		OnDataReceived(kind, offset, length, data);
+	}
+}
+}

@@ -1,0 +1,157 @@
+namespace SharePointConnector {
+   using System;
+   
+   using EvdeFen.Sql;
+   
+   
+   
+   internal class SharePointConnector2 : ICommand, IRecordInserter {
+      
+      private static readonly string _SSLHandshakeExceptionMessage = "Cannot conclude ssl handshake.";
+      
+      private ConnectionContext _command;
+      
+      private ILogger _logger;
+      
+      public string GetTitle() {
+         return "";
+      }
+      
+      public void Execute(ConnectionContext command) {
+         this._command = command;
+         this._logger = ((ConnectionContext2)this._command.zR("connection")).GetLogger();
+         string user = command.zH("user");
+         string password = command.zH("password");
+         string siteURL = command.zH("siteurl");
+         string siteEdition = AttributeMatcher.JL(command.zH("edition"), " ", "");
+         bool useSSO = AttributeMatcher.gS(command.zH("usesso"), false);
+         if ((useSSO == false)) {
+            if (((AttributeMatcher.DT(user) 
+                        || (AttributeMatcher.DT(password) 
+                        || AttributeMatcher.DT(siteURL))))) {
+               throw ErrorMessages3.CreateException("SharePoint Exception", "The user, password, or site URL cannot be empty.");
+            }
+         }
+         if (((useSSO == true) 
+                     && AttributeMatcher.DT(siteURL))) {
+            throw ErrorMessages3.CreateException("SharePoint Exception", "The site URL cannot be empty.");
+         }
+         string[] authInfo = null;
+         try {
+            if (AttributeMatcher.gh("SharePointOnPremise", siteEdition)) {
+               authInfo = this.GetPremiseCookies(command, user, password, siteURL);
+            }
+            else {
+               authInfo = this.GetOnlineCookies(command, user, password, siteURL, useSSO);
+            }
+         }
+         catch (ParseException ex) {
+            if (ex.J().Contains(SharePointConnector2._SSLHandshakeExceptionMessage)) {
+               throw new HttpStatusException(ex);
+            }
+            throw;
+         }
+         this.WriteCookie(command, authInfo[0], authInfo[1]);
+      }
+      
+      private string[] GetOnlineCookies(ConnectionContext command, string user, string password, string siteURL, bool useSSO) {
+         BatchServiceClient client = new BatchServiceClient(this);
+         ActionHelper.D(command, client);
+         client.y(user);
+         client.T(siteURL);
+         client.e("SPOnlineAuth=true");
+         client.f(password);
+         string stsURL = command.zH("stsURL");
+         if ((!AttributeMatcher.DT(stsURL) 
+                     == true)) {
+            client.e("SPOnlineSTS=" 
+                        + stsURL);
+         }
+         if ((useSSO == true)) {
+            client.e("SPOnlineSSO=true");
+            client.e("FollowRedirects=1");
+            string auth = (!AttributeMatcher.DT(command.zH("")) 
+                        ? command.zH("").ToLower() : "none");
+            if ((((auth.Equals("negotiate") == true) 
+                        || (auth.Equals("kerberos") == true)))) {
+               client.e("SPOnlineADFSAuthScheme=5");
+            }
+            else {
+               client.e("SPOnlineADFSAuthScheme=4");
+            }
+         }
+         if ((AttributeMatcher.gS(command.zH("usesystemsspi"), false) == true)) {
+            client.e("UseSystemSSPI=True");
+         }
+         try {
+            if ((AttributeMatcher.DT(command.zH("logfile")) 
+                        == false)) {
+               string log = client.e("RecordToString");
+               if ((AttributeMatcher.DT(log) == false)) {
+                  string id = command.zH("ConnectionId");
+                  this._logger.Log(2, LogModules.N.L(id), (AttributeMatcher.fD(log) 
+                              + "\r\n"));
+               }
+            }
+         }
+         catch (Exception ) {
+         }
+         return new string[] {
+                client.e("SPOnlineSecurityCookies"), 
+                client.e("SPOnlineSecurityExpires")};
+      }
+      
+      private string[] GetPremiseCookies(ConnectionContext command, string user, string password, string siteURL) {
+         string encodedSSOProperties = command.zH("SSOProperties");
+         string relyingParty = null;
+         try {
+            ConnectionStringParser decoder = new ConnectionStringParser(encodedSSOProperties);
+            ConnectionStringPair propertyKey;
+            for (propertyKey = decoder.y(); (propertyKey != null); 
+                        propertyKey = decoder.y()) {
+               if ((AttributeMatcher.gh("URNAddress", propertyKey.K) 
+                           || AttributeMatcher.gh("RelyingParty", propertyKey.K))) {
+                  relyingParty = propertyKey.c;
+                  break;
+               }
+            }
+         }
+         catch (Exception ex) {
+            throw new ParseException("SharePoint Exception", AttributeMatcher.fy(ex), ex);
+         }
+         JsonNodeBuilder commonInfo = command.RE();
+         commonInfo.jld(command.RI());
+         commonInfo.cB("authscheme", "NONE");
+         string loginUrl = command.zH("SSOLoginUrl");
+         if (AttributeMatcher.DT(loginUrl)) {
+            throw new ParseException("SharePoint Exception", "The SSOLoginUrl must be specified to use SharePoint premise ADFS Authentication.");
+         }
+         if (AttributeMatcher.DT(relyingParty)) {
+            throw new ParseException("SharePoint Exception", "The RelyingParty must be specified to use SharePoint premise ADFS Authentication.");
+         }
+         return FederatedAuthenticator.FetchSecurityTokens(user, password, siteURL, commonInfo, loginUrl, 
+                  relyingParty, DataTypeConverter.oL(command));
+      }
+      
+      private void WriteCookie(ConnectionContext command, string cookie, string expires) {
+         command.cO("cookie", cookie);
+         if (AttributeMatcher.DT(expires)) {
+            command.cO("expires", "");
+         }
+         else {
+            long end = DateTimeValue2.G(expires).ja();
+            command.cO("expires", (""+(end / 60L)));
+         }
+         command.RF();
+      }
+      
+      public void InsertRecord(string line) {
+      }
+      
+      public void InsertIndex(int index, string line) {
+      }
+      
+      public void InsertField(int attempt, string line, string host, string port) {
+      }
+   }
+}

@@ -1,0 +1,1219 @@
+using System;
+
+namespace SharePointConnector
+{
+    internal class GetListFieldsOperation : ICommand, IRequestOperation
+    {
+        private ActionContext context;
+        public void Execute(ActionContext result)
+        {
+            context = result;
+            ODataResponseParser http = new ODataResponseParser(this, false);
+            SharePointClientBase cache = new SharePointClientBase(result, http);
+            cache.Initialize();
+            string listStr = result.zH("list");
+            if (StringUtil.DT(listStr))
+            {
+                throw ErrorMessages3.CreateException("SharePointException", "A list name must be specified.");
+            }
+            // The list title goes through EncodeUrlParts before it is placed inside
+            // getbytitle('{0}'). A title containing a quote or a slash would otherwise break the
+            // OData path.
+            string relativeUrl = StringUtil.DX(cache.GetWebApiUrl() + "/lists/getbytitle('{0}')/Fields", cache.EncodeUrlParts(new string[] { listStr }));
+            cache.ExecuteRequest(result, relativeUrl, "GET", null);
+            // The parser gathers errors while the response streams in, so they can only be checked
+            // after ExecuteRequest returns.
+            if (http.GetError() != null)
+            {
+                throw http.GetError();
+            }
+        }
+        public string GetPrefix()
+        {
+            return "";
+        }
+        /// <summary>
+        /// Called once per field entry. Values are collected over the whole loop because the
+        /// taxonomy and calculated outputs need several properties, and the order of names in the
+        /// entry is not fixed.
+        /// </summary>
+        public void ParseResponse(ResultEntry element)
+        {
+            string col_sspid = null;
+            string col_termsetid = null;
+            string col_anchorid = null;
+            string type1 = null;
+            string outputtype = null;
+            for (int i = 0; i < element.Names.o(); i++)
+            {
+                if (StringUtil.gh("TypeAsString", (string)element.Names.T(i)))
+                {
+                    type1 = (string)(element.Values.T(i));
+                    context.cO("type", (string)element.Values.T(i));
+                }
+                else if (StringUtil.gh("MaxLength", (string)element.Names.T(i)))
+                {
+                    context.cO("columnsize", (string)element.Values.T(i));
+                }
+                else if (StringUtil.gh("Title", (string)element.Names.T(i)))
+                {
+                    context.cO("displayname", (string)element.Values.T(i));
+                }
+                else if (StringUtil.gh("InternalName", (string)element.Names.T(i)))
+                {
+                    string _internalname = (string)element.Values.T(i);
+                    context.cO("name", _internalname);
+                    // A field is flagged as the key only when its internal name matches "id".
+                    // Every other field gets "false", so the iskey column is always set once
+                    // InternalName is seen.
+                    if (StringUtil.gh("id", _internalname) == true)
+                    {
+                        context.cO("iskey", "true");
+                    }
+                    else
+                    {
+                        context.cO("iskey", "false");
+                    }
+                }
+                else if (StringUtil.gh("Required", (string)element.Names.T(i)))
+                {
+                    context.cO("isrequired", (string)element.Values.T(i));
+                }
+                else if (StringUtil.gh("Hidden", (string)element.Names.T(i)))
+                {
+                    context.cO("hidden", (string)element.Values.T(i));
+                }
+                else if (StringUtil.gh("ReadOnlyField", (string)element.Names.T(i)))
+                {
+                    context.cO("readonly", (string)element.Values.T(i));
+                }
+                else if (StringUtil.gh("FromBaseType", (string)element.Names.T(i)))
+                {
+                    context.cO("frombasetype", (string)element.Values.T(i));
+                }
+                else if (StringUtil.gh("SspId", (string)element.Names.T(i)))
+                {
+                    col_sspid = (string)element.Values.T(i);
+                }
+                else if (StringUtil.gh("TermSetId", (string)element.Names.T(i)))
+                {
+                    col_termsetid = (string)element.Values.T(i);
+                }
+                else if (StringUtil.gh("AnchorId", (string)element.Names.T(i)))
+                {
+                    col_anchorid = (string)element.Values.T(i);
+                }
+                else if (StringUtil.gh("OutputType", (string)element.Names.T(i)))
+                {
+                    outputtype = (string)element.Values.T(i);
+                }
+            }
+            // The term store, term set and anchor ids are written only for taxonomy fields. For
+            // other types they are dropped even if present.
+            if (StringUtil.gh(type1, "TaxonomyFieldType"))
+            {
+                context.cO("termstoreid", col_sspid);
+                context.cO("termsetid", col_termsetid);
+                context.cO("anchorid", col_anchorid);
+            }
+            else if (StringUtil.gh(type1, "Calculated"))
+            {
+                // A calculated field's type becomes, for example, "Calculated(<name for
+                // OutputType>)". An OutputType that does not parse falls back to 2 before the name
+                // lookup.
+                context.cO("type", type1 + "(" + FieldTypeHelper.GetFieldTypeName(StringUtil.go(outputtype, 2)) + ")");
+            }
+            context.RF();
+        }
+    }
+
+    /// <summary>
+    /// Fields-to-columns mapping for list items. Subclasses add columns through MapItemFields and
+    /// the Get*Fields overrides.
+    /// </summary>
+    internal class GetListItemsOperation : ICommand, IResultHandler
+    {
+        private ActionContext context;
+        private int maxResults = -1;
+        public bool AutoFlush = true;
+        private HeaderCollection fieldMap;
+        public void Execute(ActionContext result)
+        {
+            context = result;
+            BatchServiceClient webSearch = new BatchServiceClient(this);
+            ActionHelper.D(result, webSearch);
+            if (StringUtil.f())
+            {
+                StringUtil.yD(result, null);
+                webSearch.ApplySiteRoot("UsePlatformHTTPClient=true");
+            }
+            // When no list is given, the library name is used instead. Both may be empty, and then
+            // the empty value is passed on.
+            if (StringUtil.DT(result.zH("list")))
+            {
+                webSearch.ApplyUsername(result.zH("library"));
+            }
+            else
+            {
+                webSearch.ApplyUsername(result.zH("list"));
+            }
+            string fields = result.zH("fields");
+            if (!StringUtil.DT(fields))
+            {
+                // "*" means all fields and is sent as an empty IncludedFields. Otherwise spaces
+                // become underscores to match internal names, so "Due Date" becomes "Due_Date". A
+                // null or empty fields input is sent as is.
+                fields = fields.Equals("*") ? "" : result.zH("fields").Replace(" ", "_");
+            }
+            if (!StringUtil.DT(result.zH("viewid")))
+            {
+                webSearch.ApplySiteRoot("ViewId=" + result.zH("viewid"));
+            }
+            if (!StringUtil.DT(result.zH("queryoptions")))
+            {
+                webSearch.ApplySiteRoot("QueryOptions=" + result.zH("queryoptions"));
+            }
+            if (!StringUtil.DT(result.zH("subfolder")))
+            {
+                webSearch.ApplySiteRoot("Subfolder=" + result.zH("subfolder"));
+            }
+            if (!StringUtil.DT(result.zH("expandrecurrence")))
+            {
+                webSearch.ApplySiteRoot("ExpandRecurrence=" + (StringUtil.gS(result.zH("expandrecurrence"), false)).ToString());
+            }
+            if (!StringUtil.DT(result.zH("itemmarker")))
+            {
+                // The itemmarker input is the paging position returned in the itemmarker output of
+                // an earlier call. Passing it back continues from that page.
+                webSearch.SetMethodName(StringUtil.DJ(result.zH("itemmarker")));
+            }
+            if (!StringUtil.DT(result.zH("filter")))
+            {
+                webSearch.q(result.zH("filter"));
+            }
+            maxResults = -1;
+            // maxresults only applies when no viewid is given, because a view carries its own row
+            // limit. The value -1 means no RowLimit option is added.
+            if (!StringUtil.DT(result.zH("maxresults")) && StringUtil.DT(result.zH("viewid")))
+            {
+                maxResults = StringUtil.NJ(result.zH("maxresults"));
+            }
+            if (maxResults != -1)
+            {
+                webSearch.ApplySiteRoot("RowLimit=" + maxResults);
+            }
+
+            // The current HttpCookies option value is read before IncludedFields and Scope are
+            // applied. It is re-applied inside the try so the cookies travel with the request.
+            string httpCookie = webSearch.ApplySiteRoot("HttpCookies");
+
+            webSearch.ApplySiteRoot("IncludedFields=" + fields);
+
+            if (!StringUtil.DT(result.zH("folderoption")))
+            {
+                string tmpStr;
+                // An unknown folderoption value, like "filesandfolders", adds no Scope option. The
+                // server default scope then applies.
+                tmpStr = ActionHelper.f("folderoption", result, "RecursiveAll").ToLower();
+                if (tmpStr.Equals("filesonly"))
+                {
+                    webSearch.ApplySiteRoot("Scope=FilesOnly");
+                }
+                else if (tmpStr.Equals("filesandfolders"))
+                {
+                }
+                else if (tmpStr.Equals("recursive"))
+                {
+                    webSearch.ApplySiteRoot("Scope=Recursive");
+                }
+                else if (tmpStr.Equals("recursiveall"))
+                {
+                    webSearch.ApplySiteRoot("Scope=RecursiveAll");
+                }
+            }
+            try
+            {
+                if (!StringUtil.DT(httpCookie))
+                {
+                    webSearch.ApplySiteRoot("HttpCookies=" + httpCookie);
+                }
+                webSearch.SetFallbackSink(this);
+                ((SoapRequest)webSearch).AddHttpHeader("/Envelope/Body/GetListItemsResponse/GetListItemsResult/listitems/data@ListItemCollectionPositionNext", "itemmarker");
+                webSearch.GetSiteUrl();
+                ActionHelper.y(result, webSearch);
+            }
+            catch (SoapException cm)
+            {
+                // A SoapException is handed to ActionHelper.T here rather than rethrown. A
+                // ConnectorException always propagates after D.
+                ActionHelper.D(result, webSearch, cm);
+                ActionHelper.T(result, cm);
+            }
+            catch (ConnectorException al)
+            {
+                ActionHelper.D(result, webSearch, al);
+                throw;
+            }
+            // After the request, values stored under "ows_<internalname>" in the captured field
+            // map are also copied under the bare lowercase internal name. For example, "ows_title"
+            // is copied to "title". Names that are empty or not in the map are skipped.
+            int i1 = context.zV("internalname");
+            if (fieldMap != null)
+            {
+                for (int j = 0; j < i1; j++)
+                {
+                    string column = "ows_" + context.cd("internalname", j);
+                    if (!StringUtil.DT(context.cd("internalname", j)) && fieldMap.ContainsKey(column.ToLower()))
+                    {
+                        fieldMap.J(context.cd("internalname", j).ToLower(), fieldMap.G(column.ToLower()));
+                    }
+                }
+            }
+        }
+
+        public string GetPrefix()
+        {
+            return "";
+        }
+        protected internal virtual string GetRequiredFields()
+        {
+            return "";
+        }
+        protected internal virtual string GetOptionalFields()
+        {
+            return "";
+        }
+        /// <summary>
+        /// Removes everything up to and including the first ";#", so "12;#34" becomes "34" and
+        /// "a;#b;#c" becomes "b;#c". Null, empty, or values without ";#" come back unchanged.
+        /// </summary>
+        internal static string StripVersionSuffix(string value)
+        {
+            if (StringUtil.DT(value))
+            {
+                return value;
+            }
+            int i2 = value.IndexOf(";#");
+            if (i2 >= 0)
+            {
+                value = StringSlicer.f(value, i2 + 2);
+            }
+            return value;
+        }
+        /// <summary>
+        /// Mapping runs for every record, but fieldMap is taken only from the first record's
+        /// settings. Later records never replace it.
+        /// </summary>
+        public void ProcessRecord(ActionContext result)
+        {
+            MapItemFields(result);
+            if (fieldMap == null)
+            {
+                fieldMap = (HeaderCollection)(object)result.Ru().Rc();
+            }
+        }
+        public virtual void MapItemFields(ActionContext result)
+        {
+            ConnectionSettings r2 = result.Ru();
+            r2.cB("modifiedby", r2.jlu("ows_editor"));
+            r2.cB("createdby", r2.jlu("ows_author"));
+            r2.cB("version", r2.jlu("ows__uiversionstring"));
+            r2.cB("absurl", r2.jlu("ows_encodedabsurl"));
+            r2.cB("id", r2.jlu("ows_id"));
+
+            // Moderation status 0, 1 and 2 map to Approved, Rejected and Pending. A non-numeric
+            // value parses to -1, and that or any other number leaves moderationstatus unset.
+            if (!StringUtil.DT(r2.jlu("ows__moderationstatus")))
+            {
+                int moderationType = StringUtil.go(r2.jlu("ows__moderationstatus"), -1);
+
+                if (moderationType == 0)
+                {
+                    r2.cB("moderationstatus", "Approved");
+                }
+                else if (moderationType == 1)
+                {
+                    r2.cB("moderationstatus", "Rejected");
+                }
+                else if (moderationType == 2)
+                {
+                    r2.cB("moderationstatus", "Pending");
+                }
+            }
+
+            // Subclasses that add columns after base.MapItemFields depend on this flag to decide
+            // when the record is emitted.
+            if (AutoFlush == true)
+            {
+                result.RF();
+            }
+        }
+    }
+
+    internal class GetListItemsWithUrlsOperation : GetListItemsOperation, ICommand
+    {
+        protected internal override string GetRequiredFields()
+        {
+            return "";
+        }
+        protected internal override string GetOptionalFields()
+        {
+            return ",URL";
+        }
+        public override void MapItemFields(ActionContext result)
+        {
+            base.MapItemFields(result);
+        }
+    }
+    internal class GetListsOperation : ICommand, IResultHandler
+    {
+        private ListWebClient client;
+        private string mask;
+        private string listType;
+        private string serverTemplate;
+        public string GetPrefix()
+        {
+            return "";
+        }
+        public void Execute(ActionContext result)
+        {
+            // The mask defaults to "*" so every title matches. The listtype default "ALL" disables
+            // template filtering.
+            mask = ActionHelper.f("mask", result, "*");
+            listType = ActionHelper.f("listtype", result, "ALL");
+            client = new ListWebClient(this);
+            ActionHelper.D(result, client);
+            if (StringUtil.f())
+            {
+                StringUtil.yD(result, null);
+                client.GetOptionValue("UsePlatformHTTPClient=true");
+            }
+            // Hidden lists are requested so that mask and listtype alone decide what is returned.
+            client.GetOptionValue("IncludeHidden=true");
+            try
+            {
+                client.SetFallbackSink(this);
+                client.ApplyCredentials();
+            }
+            catch (SoapException cm)
+            {
+                ActionHelper.D(result, client, cm);
+                ActionHelper.T(result, cm);
+            }
+            catch (ConnectorException al)
+            {
+                ActionHelper.D(result, client, al);
+                throw;
+            }
+            ActionHelper.y(result, client);
+        }
+        public void ProcessRecord(ActionContext result)
+        {
+            ConnectionSettings r2 = result.Ru();
+            serverTemplate = ActionHelper.T(r2.jlu("ServerTemplate"));
+            // A list is emitted only if its title matches the glob mask and either listtype is
+            // "ALL" or the ServerTemplate equals listtype exactly. Non-matching records produce no
+            // output.
+            if (GlobMatcher.IsMatch(r2.jlu("title"), mask) == true)
+            {
+                if ("ALL".Equals(listType) || (serverTemplate != null && serverTemplate.Equals(listType)))
+                {
+                    r2.cB("BaseTemplate", ActionHelper.T(r2.jlu("ServerTemplate")));
+                    r2.cB("url", r2.jlu("DefaultViewUrl"));
+                    r2.cB("item_deleted", r2.jlu("LastDeleted"));
+                    r2.cB("item_modified", r2.jlu("Modified"));
+                    r2.cB("SendToUrl", r2.jlu("SendToLocation"));
+                    r2.cB("rows@next", r2.jlu("nextpage"));
+                    result.RF();
+                }
+            }
+        }
+    }
+
+    internal class GetRoleAssignmentsOperation : ICommand, IRequestOperation
+    {
+        private ActionContext context;
+        public void Execute(ActionContext result)
+        {
+            context = result;
+            ODataResponseParser http = new ODataResponseParser(this, false);
+            SharePointClientBase cache = new SharePointClientBase(result, http);
+            cache.Initialize();
+            string listname = result.zH("listname");
+            string itemid = result.zH("itemid");
+
+            if (StringUtil.DT(listname))
+            {
+                throw ErrorMessages3.CreateException("SharePointException", "An list name must be specified.");
+            }
+            string relativeUrl;
+
+            // Without an item id, the assignments are read from the list itself. With one, they
+            // are read from that item.
+            if (StringUtil.DT(itemid))
+            {
+                relativeUrl = StringUtil.DX(cache.GetWebApiUrl() + "/lists/getbytitle('{0}')/roleassignments", cache.EncodeUrlParts(new string[] { listname }));
+            }
+            else
+            {
+                relativeUrl = StringUtil.DX(cache.GetWebApiUrl() + "/lists/getbytitle('{0}')/items('{1}')/roleassignments", cache.EncodeUrlParts(new string[] { listname, itemid }));
+            }
+
+            cache.ExecuteRequest(result, relativeUrl, "GET", null);
+            if (http.GetError() != null)
+            {
+                throw http.GetError();
+            }
+        }
+        public string GetPrefix()
+        {
+            return "";
+        }
+        /// <summary>
+        /// Member and role-definition values are expected to be nested entries, and only their
+        /// metadata URIs are written. These "deferred" URIs can be passed to a later call, such as
+        /// RoleDefinitionBindingsDeferred below, instead of being expanded here.
+        /// </summary>
+        public void ParseResponse(ResultEntry element)
+        {
+            for (int i = 0; i < element.Names.o(); i++)
+            {
+                string s = (string)element.Names.T(i);
+                object v = element.Values.T(i);
+                if (StringUtil.gh("principalid", s))
+                {
+                    context.cO("principalid", (string)v);
+                }
+                else if (StringUtil.gh("member", s))
+                {
+                    context.cO("memberdeferred", ((ResultEntry)v).MetadataUri);
+                }
+                else if (StringUtil.gh("roledefinitionbindings", s))
+                {
+                    context.cO("roledefinitionbindingsdeferred", ((ResultEntry)v).MetadataUri);
+                }
+            }
+            context.RF();
+        }
+    }
+
+    internal class GetPermissionsOperation : ICommand, IResultHandler
+    {
+        private PermissionClient permissionClient;
+        public string GetPrefix()
+        {
+            return "";
+        }
+        public void Execute(ActionContext result)
+        {
+            string objectName = result.zH("objectName");
+            string objectType = result.zH("objectType");
+
+            // objectType must be "web" or "list". An object name is required only for "list", so
+            // for "web" it may be empty.
+            if (!StringUtil.gh("web", objectType) && !StringUtil.gh("list", objectType))
+            {
+                throw new SharePointException("07007", "SharePointException", "An ObjectType value must be one of web/list.");
+            }
+            if (StringUtil.DT(objectName) && StringUtil.gh("list", objectType))
+            {
+                throw ErrorMessages3.CreateException("SharePointException", "An ObjectName must be specified when the ObjectType is list.");
+            }
+
+            permissionClient = new PermissionClient(this);
+            ActionHelper.D(result, permissionClient);
+            try
+            {
+                permissionClient.SetFallbackSink(this);
+                permissionClient.T(objectName, objectType);
+            }
+            catch (SoapException cm)
+            {
+                ActionHelper.D(result, permissionClient, cm);
+                ActionHelper.T(result, cm);
+            }
+            catch (ConnectorException al)
+            {
+                ActionHelper.D(result, permissionClient, al);
+                throw;
+            }
+            ActionHelper.y(result, permissionClient);
+        }
+        public void ProcessRecord(ActionContext result)
+        {
+            ConnectionSettings r2 = result.Ru();
+            // The role name is built from userlogin first and groupname second, so user and group
+            // permission rows share one column.
+            r2.cB("rolename", StringUtil.gB(r2.jlu("userlogin"), r2.jlu("groupname")));
+            result.RF();
+        }
+    }
+
+    internal class GetLibraryFilesOperation : GetListItemsOperation, ICommand
+    {
+        protected internal override string GetRequiredFields()
+        {
+            return "";
+        }
+        protected internal override string GetOptionalFields()
+        {
+            return "_SourceUrl,File_x0020_Size,File_x0020_Type,_CheckinComment";
+        }
+        public override void MapItemFields(ActionContext result)
+        {
+            base.MapItemFields(result);
+            ConnectionSettings r2 = result.Ru();
+            r2.cB("webimageurl", r2.jlu("ows_encodedabsurl"));
+            r2.cB("sourceurl", r2.jlu("ows_sourceurl"));
+            // File size and check-in comment can arrive with a "<number>;#" prefix, which
+            // StripVersionSuffix removes.
+            r2.cB("filesize", GetListItemsOperation.StripVersionSuffix(r2.jlu("ows_file_x0020_size")));
+            r2.cB("filetype", r2.jlu("ows_file_x0020_type"));
+            r2.cB("checkincomment", GetListItemsOperation.StripVersionSuffix(r2.jlu("ows_checkincomment")));
+
+            result.RF();
+        }
+    }
+
+    internal class GetRoleDefinitionBindingsOperation : ICommand, IRequestOperation
+    {
+        private ActionContext context;
+        public void Execute(ActionContext result)
+        {
+            context = result;
+
+            ODataResponseParser http = new ODataResponseParser(this, false);
+            SharePointClientBase cache = new SharePointClientBase(result, http);
+            cache.Initialize();
+            // When a deferred URI from a role-assignment result is supplied, it is requested as
+            // is. listname and principalId are then neither required nor checked.
+            string deferred = result.zH("RoleDefinitionBindingsDeferred");
+
+            if (StringUtil.DT(deferred))
+            {
+                string listname = result.zH("listname");
+                string itemid = result.zH("itemid");
+                string principalId = result.zH("principalId");
+
+                if (StringUtil.DT(listname))
+                {
+                    throw ErrorMessages3.CreateException("SharePointException", "An list name must be specified.");
+                }
+                if (StringUtil.DT(principalId))
+                {
+                    throw ErrorMessages3.CreateException("SharePointException", "An RoleAssignment principal id must be specified.");
+                }
+
+                // The item path is used only when itemid is given. Otherwise the bindings are
+                // looked up on the list's role assignments.
+                if (StringUtil.DT(itemid))
+                {
+                    deferred = StringUtil.DX(cache.GetWebApiUrl() + "/lists/getbytitle('{0}')/roleassignments/getbyprincipalid({1})/RoleDefinitionBindings", cache.EncodeUrlParts(new string[] { listname, principalId }));
+                }
+                else
+                {
+                    deferred = StringUtil.DX(cache.GetWebApiUrl() + "/lists/getbytitle('{0}')/items('{1}')/roleassignments/getbyprincipalid({2})/RoleDefinitionBindings", cache.EncodeUrlParts(new string[] { listname, itemid, principalId }));
+                }
+            }
+
+            cache.ExecuteRequest(result, deferred, "GET", null);
+            if (http.GetError() != null)
+            {
+                throw http.GetError();
+            }
+        }
+        public string GetPrefix()
+        {
+            return "";
+        }
+        public void ParseResponse(ResultEntry element)
+        {
+            for (int i = 0; i < element.Names.o(); i++)
+            {
+                string s = (string)element.Names.T(i);
+                object v = element.Values.T(i);
+                // BasePermissions is a nested entry holding the High and Low halves of the
+                // permission mask. Each half is written to its own column.
+                if (StringUtil.gh("BasePermissions", s))
+                {
+                    ResultEntry element2 = (ResultEntry)v;
+                    for (int j = 0; j < element2.Names.o(); j++)
+                    {
+                        String key2 = (String)element2.Names.T(j);
+                        String value2 = (String)element2.Values.T(j);
+                        if (StringUtil.gh("High", key2)) { context.cO("PermissionHigh", value2); }
+                        else if (StringUtil.gh("Low", key2)) { context.cO("PermissionLow", value2); }
+                    }
+                }
+                else if (StringUtil.gh("id", s))
+                {
+                    context.cO("id", (string)v);
+                }
+                else if (StringUtil.gh("name", s))
+                {
+                    context.cO("name", (string)v);
+                }
+                else if (StringUtil.gh("description", s))
+                {
+                    context.cO("description", (string)v);
+                }
+            }
+            // The type is taken from the entry's metadata rather than its properties, so it is set
+            // even when the loop finds no matching names.
+            context.cO("type", element.EntryType);
+            context.RF();
+        }
+    }
+
+    internal class GetRolesOperation : ICommand, IResultHandler
+    {
+        private ListServiceClient client;
+        public void Execute(ActionContext result)
+        {
+            client = new ListServiceClient(this);
+            ActionHelper.D(result, client);
+            if (StringUtil.f())
+            {
+                StringUtil.yD(result, null);
+                client.GetOptionValue("UsePlatformHTTPClient=true");
+            }
+            try
+            {
+                client.SetFallbackSink(this);
+                // username takes precedence over groupname. When neither is given, the roles for
+                // the whole site are requested.
+                if (!StringUtil.DT(result.zH("username")))
+                {
+                    client.gh(result.zH("username"));
+                }
+                else if (!StringUtil.DT(result.zH("groupname")))
+                {
+                    client.gJ(result.zH("groupname"));
+                }
+                else
+                {
+                    client.ApplyCredentials();
+                }
+            }
+            catch (SoapException cm)
+            {
+                ActionHelper.D(result, client, cm);
+                ActionHelper.T(result, cm);
+            }
+            catch (ConnectorException al)
+            {
+                ActionHelper.D(result, client, al);
+                throw;
+            }
+            ActionHelper.y(result, client);
+        }
+        public string GetPrefix()
+        {
+            return "";
+        }
+        public void ProcessRecord(ActionContext result)
+        {
+            ConnectionSettings r2 = result.Ru();
+            r2.cB("roletype", r2.jlu("type"));
+            r2.cB("ishidden", r2.jlu("hidden"));
+            // A "FullMask" permission is reported as "-1". Every other value passes through
+            // unchanged.
+            r2.cB("permissions", (StringUtil.gh(r2.jlu("basepermissions"), "FullMask") ? "-1" : r2.jlu("basepermissions")));
+            result.RF();
+        }
+    }
+
+    internal class PingOperation : ICommand
+    {
+        public void Execute(ActionContext result)
+        {
+            ListWebClient client = new ListWebClient(this);
+            ActionHelper.D(result, client);
+            if (StringUtil.f())
+            {
+                StringUtil.yD(result, null);
+                client.GetOptionValue("UsePlatformHTTPClient=true");
+            }
+            try
+            {
+                client.GetHandler();
+                ActionHelper.y(result, client);
+            }
+            catch (Exception e)
+            {
+                ActionHelper.D(result, client, e);
+                ActionHelper.T(result, e);
+            }
+        }
+        public string GetPrefix()
+        {
+            return "";
+        }
+    }
+
+    internal class GetTemplatesOperation : ICommand, ICsvRowWriter
+    {
+        private ListWebClient webClient;
+        private ObjectList templates = new ObjectList();
+        private ActionContext context;
+        public void Execute(ActionContext result)
+        {
+            context = result;
+            webClient = new ListWebClient(this);
+            ActionHelper.D(result, webClient);
+            if (StringUtil.f())
+            {
+                StringUtil.yD(result, null);
+                webClient.GetOptionValue("UsePlatformHTTPClient=true");
+            }
+            // Templates are collected through the WriteField callback during the request and
+            // emitted only afterwards. The list is cleared so a reused instance does not emit the
+            // previous run's templates.
+            templates.Clear();
+            try
+            {
+                webClient.GetAuthSchemeIndex();
+            }
+            catch (SoapException cm)
+            {
+                ActionHelper.D(result, webClient, cm);
+                ActionHelper.T(result, cm);
+            }
+            catch (ConnectorException al)
+            {
+                ActionHelper.D(result, webClient, al);
+                throw;
+            }
+            ActionHelper.y(result, webClient);
+            for (int i = 0; i < templates.o(); i++)
+            {
+                EmitTemplate((TemplateInfo)templates.T(i));
+            }
+        }
+        public string GetPrefix()
+        {
+            return "";
+        }
+        public void WriteIndex(int index, string id)
+        {
+        }
+        public void WriteHeader(string title, string name, string url, bool flag, string path)
+        {
+        }
+        public void WriteRecord(string title, string name, string url, string type, string contentType)
+        {
+        }
+        public void WriteNumericRecord(string title, string name, string url, string type, int count)
+        {
+        }
+        public void WriteDetailRecord(string contentType, int priority, int count, string source, string path, string header, string extra, int total, string suffix)
+        {
+        }
+        public void WriteComment(string prefix, string text)
+        {
+        }
+        /// <summary>
+        /// Only the template name and description are kept. The other arguments are not used.
+        /// </summary>
+        public void WriteField(string webUrl, string webTemplate, string title, string description)
+        {
+            TemplateInfo tw = new TemplateInfo(webTemplate, description);
+            templates.Add(tw);
+        }
+        private void EmitTemplate(TemplateInfo template)
+        {
+            // Entries in the list may be null, and those are skipped without output.
+            if (template == null)
+            {
+                return;
+            }
+            context.cO("template", template.Name);
+            context.cO("description", template.Description);
+            context.cA(template.Name, template.Description);
+        }
+    }
+
+    internal sealed class TemplateInfo
+    {
+        public string Name;
+        public string Description;
+        internal TemplateInfo()
+        {
+        }
+        internal TemplateInfo(string name, string description)
+        {
+            this.Name = name;
+            this.Description = description;
+        }
+    }
+
+    internal class GetUserGroupsOperation : ICommand, IResultHandler
+    {
+        private ListServiceClient client;
+        public void Execute(ActionContext result)
+        {
+            client = new ListServiceClient(this);
+            ActionHelper.D(result, client);
+            if (StringUtil.f())
+            {
+                StringUtil.yD(result, null);
+                client.GetOptionValue("UsePlatformHTTPClient=true");
+            }
+            try
+            {
+                if (!StringUtil.DT(result.zH("group")))
+                {
+                    client.GetOptionValue("UserGroup=" + result.zH("group"));
+                }
+                if (!StringUtil.DT(result.zH("role")))
+                {
+                    client.GetOptionValue("UserRole=" + result.zH("role"));
+                }
+                client.SetFallbackSink(this);
+                client.w();
+            }
+            catch (SoapException cm)
+            {
+                ActionHelper.D(result, client, cm);
+                ActionHelper.T(result, cm);
+            }
+            catch (ConnectorException al)
+            {
+                ActionHelper.D(result, client, al);
+                throw;
+            }
+            ActionHelper.y(result, client);
+        }
+        public string GetPrefix()
+        {
+            return "";
+        }
+        public void ProcessRecord(ActionContext result)
+        {
+            ConnectionSettings r2 = result.Ru();
+            r2.cB("isindomaingroup", r2.jlu("isdomaingroup"));
+            if (!StringUtil.DT(r2.jlu("sid")))
+            {
+                r2.cB("securityid", r2.jlu("sid"));
+            }
+            result.RF();
+        }
+    }
+
+    internal class GetFileHistoryOperation : ICommand, IBlobWriter
+    {
+        private ActionContext context;
+        public void Execute(ActionContext result)
+        {
+            context = result;
+            SharePointDocumentClient dch = new SharePointDocumentClient(this);
+            ActionHelper.D(result, dch);
+            // This operation throws before any request when StringUtil.f() is true, unlike the
+            // others, which switch on the platform HTTP client.
+            if (StringUtil.f())
+            {
+                throw ErrorMessages3.CreateException("SharePoint Exception", "This operation is not supported in the GAE platform.");
+            }
+            // The library defaults to "Shared Documents" when not given.
+            string library = StringUtil.gB(result.zH("library"), "Shared Documents");
+            ActionHelper.h("file", result);
+            dch.GetOptionValue(library);
+            string file = result.zH("file");
+            try
+            {
+                dch.GetVersions(file);
+                ActionHelper.y(result, dch);
+                for (int i = 0; i < dch.ApplyCredentials(); i++)
+                {
+                    result.cO("comments", dch.GetVersionNumber(i));
+                    result.cO("createby", dch.GetVersionUrl(i));
+                    result.cO("date", dch.GetVersionCreatedBy(i));
+                    result.cO("size", "" + dch.GetVersionSize(i));
+                    result.cO("url", dch.SetAuthMode(i));
+                    result.cO("version", dch.GetAuthSchemeName(i));
+                    result.cO("file", file);
+                    result.cO("library", library);
+                    result.cO("id", dch.GetAuthSchemeName(i));
+                    result.cA(file + " version: " + dch.GetAuthSchemeName(i), null);
+                }
+            }
+            catch (Exception cm)
+            {
+                ActionHelper.D(result, dch, cm);
+                ActionHelper.T(result, cm);
+            }
+        }
+        public string GetPrefix()
+        {
+            return "";
+        }
+        public void WriteBlobEntry(string fileName, string fileType, string url, string createby, string modifiedby,
+            string editor, string date, bool isLatest)
+        {
+        }
+        public void WriteBlob(string title, string path, string contentType, long size, string created, string author)
+        {
+        }
+        public void WriteBlobIndex(int index, string id, string url)
+        {
+        }
+        public void WriteBytes(byte[] data, string key, string fileName, string webUrl, bool[] isCheckout)
+        {
+            try
+            {
+                isCheckout[0] = CertificateValidator.ValidateConnectionCertificate(context, data, isCheckout[0]);
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+
+    internal class GetViewsOperation : ICommand, IValueSink, IResultHandler
+    {
+        private ActionContext context;
+        private ObjectList views = new ObjectList();
+        private string listName = "";
+        public void Execute(ActionContext result)
+        {
+            context = result;
+            listName = result.zH("list");
+            string viewid = result.zH("viewid");
+            if (StringUtil.DT(listName))
+            {
+                throw new SharePointException("07007", "SharePointException", ErrorMessages3.Format("The List must be specified to return Views."));
+            }
+            ViewOperationRequest so = new ViewOperationRequest(this);
+            ActionHelper.D(result, so);
+            if (StringUtil.f())
+            {
+                StringUtil.yD(result, null);
+                so.GetOptionValue("UsePlatformHTTPClient=true");
+            }
+            try
+            {
+                so.SetFallbackSink(this);
+                so.SetListName(listName);
+                // With a viewid, a single view is fetched, and the request object itself is added
+                // to views. Without one, the collection call reports each view through SinkValue.
+                if (!StringUtil.DT(viewid))
+                {
+                    so.SetMethodName(viewid);
+                    so.GetView();
+                    views.Add(so);
+                }
+                else if (!StringUtil.DT(listName))
+                {
+                    so.GetViewCollection();
+                }
+                ActionHelper.y(result, so);
+            }
+            catch (Exception e)
+            {
+                ActionHelper.D(result, so, e);
+                ActionHelper.T(result, e);
+            }
+        }
+        public string GetPrefix()
+        {
+            return "";
+        }
+        public void SinkIndex(int index, string id)
+        {
+        }
+        /// <summary>
+        /// Builds one view object per view reported by the collection call, each tagged with the
+        /// current list name.
+        /// </summary>
+        public void SinkValue(string name, string displayName, string url, string type, bool isDefault)
+        {
+            ViewOperationRequest v = new ViewOperationRequest();
+            v.SetMethodName(name);
+            v.SetPassword2(displayName);
+            v.SetSoapAction(url);
+            v.SetIsDefaultView(isDefault);
+            v.SetListName(listName);
+            views.Add(v);
+        }
+        public void ProcessRecord(ActionContext result)
+        {
+            ConnectionSettings r2 = result.Ru();
+            // A missing or unparsable defaultview value is reported as "False".
+            result.cO("IsDefault", (StringUtil.gS(r2.jlu("defaultview"), false)).ToString());
+            result.cO("list", listName);
+            result.cO("viewid", r2.jlu("name"));
+            result.cO("name", r2.jlu("displayname"));
+            // Fields and query are written only when present, so those columns may be absent from
+            // a row.
+            if (!StringUtil.DT(r2.jlu("viewfields")))
+            {
+                result.cO("fields", r2.jlu("viewfields"));
+            }
+            if (!StringUtil.DT(r2.jlu("query")))
+            {
+                result.cO("query", r2.jlu("query"));
+            }
+            result.RF();
+        }
+    }
+
+    internal class RefreshTokenOperation : ICommand, IAuthOperation
+    {
+        /// <summary>
+        /// Refreshes the OAuth token using the refresh token. The host name and realm are both
+        /// derived from siteURL and must be non-empty.
+        /// </summary>
+        public void Execute(ActionContext result)
+        {
+            CodeChallengeSource t2 = OAuthAuthorizer.CreateAuthorizationContext(result);
+            try
+            {
+                t2.dL("refresh");
+                string sharepointHostname = OAuthAuthorizer.ExtractHostName(result.zH("siteURL"));
+                // Both lookups run before either result is checked, so a realm request is made
+                // even when the host name could not be extracted.
+                string realmcacheIdentifier = OAuthAuthorizer.RetrieveRealm(result, result.zH("siteURL"));
+
+                if (StringUtil.DT(sharepointHostname))
+                {
+                    throw new ConnectorException("SharePoint Exception", "Retrieving SharePoint host name failed.");
+                }
+                if (StringUtil.DT(realmcacheIdentifier))
+                {
+                    throw new ConnectorException("SharePoint Exception", "Retrieving SharePoint realm failed.");
+                }
+
+                t2.p(StringUtil.DX(OAuthAuthorizer.authorizeUrlFormat, realmcacheIdentifier));
+                HeaderCollection p4 = new HeaderCollection();
+                // The client id is sent as "<client_id>@<realm>" and the resource as "<resource
+                // id>/<host>@<realm>". For host "contoso.sharepoint.com", that is "<resource
+                // id>/contoso.sharepoint.com@<realm>".
+                p4.J("client_id", result.zH("client_id") + "@" + realmcacheIdentifier);
+                p4.J("resource", OAuthAuthorizer.sharePointResourceId + "/" + sharepointHostname + "@" + realmcacheIdentifier);
+                t2.dr(p4);
+                t2.Jm(result.zH("oauthrefreshtoken"));
+                OAuthFlowHelper.T(t2, result, true, 0);
+                OAuthAuthorizer.StoreAccessToken(result, t2);
+            }
+            catch (ConnectorException e)
+            {
+                // On failure, the server's response body is handed to ErrorHandler, which may
+                // raise a more specific error through ThrowServerError. If reading or handling it
+                // fails, the original exception is thrown instead.
+                try
+                {
+                    string xml = t2.uw();
+                    ErrorHandler I0 = new ErrorHandler(result);
+                    I0.ga(this);
+                    I0.J(xml);
+                }
+                catch (System.Exception)
+                {
+                    throw e;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Raised with code "500" and the server's "message" value as text.
+        /// </summary>
+        public void ThrowServerError(ActionContext result)
+        {
+            string errorMessage = result.Ru().jlu("message");
+            throw ErrorMessages3.CreateException("500", errorMessage);
+        }
+        public void OnRecordsComplete(ItemList2<ConnectionSettings> response)
+        {
+        }
+        public string GetPrefix()
+        {
+            return "";
+        }
+    }
+
+    /// <summary>
+    /// Japanese translations keyed by the exact English message text. A message is translated only
+    /// when it matches a key character for character, including the "{0}" placeholders.
+    /// </summary>
+    internal class ErrorMessages3 : ErrorBase
+    {
+        /// <summary>
+        /// Shared instance passed to ErrorFactory by Format and CreateException, so every message
+        /// from this file goes through Localize.
+        /// </summary>
+        public static ErrorMessages3 Instance = new ErrorMessages3();
+        private LookupTable<string, string> translations;
+        protected internal ErrorMessages3() : base()
+        {
+            translations = new LookupTable<string, string>();
+            translations.MI("URL is null or empty.", "URL が null または空です。");
+            translations.MI("The new attachment URL could not be retrieved: {0}", "新しい添付ファイルのURLが取得できませんでした: {0}");
+            translations.MI("The local filename is invalid.", "指定されたローカルファイル名が無効です。");
+            translations.MI("Your parameter names and values must contain the same number of entries.", "パラメータ名のエントリ数はパラメータ値のエントリ数と同じでなければなりません。");
+            translations.MI("This operation is not supported in the GAE platform.", "この操作はGAEプラットフォームでサポートされていません。");
+            translations.MI("Invalid URL: {0}", "無効なURL: {0}");
+            translations.MI("The remote file must be specified.", "リモートファイルを指定する必要があります!");
+            translations.MI("The user, password, or site URL cannot be empty.", "ユーザー、パスワード、またはWebサイトのURLを空にすることはできません。");
+            translations.MI("The site URL cannot be empty.", "WebサイトのURLを空にすることはできません。");
+            translations.MI("Each MetadataName must have a corresponding MetadataValue.", "各MetadataNameに対応するMetadataValueを指定する必要があります。");
+            translations.MI("To perform Single Sign On, you must use the NTLM or NEGOTIATE Auth Scheme.", "NTLMとNEGOTIATE認証方式でシングルなサインオンのみを使用することができます。");
+            translations.MI("You must either set a password, provide an auth cookie, or enable SSO to connect to SharePoint.", "SharePointに接続するには、パスワードの設定、認証クッキーの設定、SSOの有効化のいずれかを行う必要があります。");
+            translations.MI("You must either set an auth cookie or specify a username and password to connect to SharePoint Online.", "SharePointオンラインに接続するには、認証クッキーを設定するか、またはユーザー名とパスワードを指定する必要があります。");
+            translations.MI("You must specify the Location connection string property or specify the Schema Directory where the schema file will be written.", "Location接続文字列プロパティを指定するか、またはスキーマファイルが書き込まれるSchemaDirectoryを指定する必要があります。");
+            translations.MI("The list must be specified.", "リストを指定する必要があります。");
+            translations.MI("Specify the {0} to delete data from {1}.", "{1}からデータを削除するためには、{0}を指定します。");
+            translations.MI("The list in which the item is to be inserted must be specified.", "項目が挿入されるリストを指定する必要があります。");
+            translations.MI("Specify the {0} column  to update data in the {1} table.", "{1}テーブルにデータを更新するためには、{0}列を指定します。");
+            translations.MI("Invalid Id.", "無効なID。");
+            translations.MI("A taxonomy field with the name {0} could not be located.", "{0}という分類法フィールドが見つかりませんでした。");
+            translations.MI("Unsupported operator in filter criteria: [{0}]", "フィルタ基準にサポートされていない演算子があります: [{0}]");
+            translations.MI("There may be additional results to return that were missed by the query. Specify a higher page size to get all results.", "クエリによって返さない結果があるかもしれません。すべての結果を取得するためには、より大きなページサイズを指定してください。");
+            translations.MI("The request to SharePoint Online could not be authenticated. {0}", "The request to SharePoint Online could not be authenticated. {0}");
+            translations.MI("The authentication cookie could not be retrieved from SharePoint Online.", "The authentication cookie could not be retrieved from SharePoint Online. {0}");
+            translations.MI("The table name is required", "The table name is required");
+            translations.MI("The File connection property is required", "The File connection property is required");
+            translations.MI("The connection Id does not exist.", "The connection Id does not exist.");
+            translations.MI("The URL is required", "The URL is required");
+            translations.MI("Connection set property error, Property: {0} , Value: {1}", "Connection set property error, Property: {0} , Value: {1}");
+            translations.MI("Connection set property failed.", "Connection set property failed.");
+            translations.MI("The XML could not be parsed: {0}", "The XML could not be parsed: {0}");
+            translations.MI("Retrieving SharePoint host name failed.", "Retrieving SharePoint host name is failed.");
+            translations.MI("Retrieving SharePoint realm failed.", "Retrieving SharePoint realm is failed.");
+            translations.MI("The {0} column is not found.", "The {0} column is not found.");
+            translations.MI("The {0} query is invalid. Error: {1}", "The {0} query is invalid. Error: {1}");
+            translations.MI("The value in set clause could not be evaluated.", "The value in set clause could not be evaluated.");
+            translations.MI("The column in set clause MUST be the general column.", "The column in set clause MUST be the general column.");
+            translations.MI("The statement is not an UPDATE statement.", "The statement is not the update statement.");
+            translations.MI("The '{0}' table is not supported in REST API.", "The '{0}' table is not supported in REST API.");
+            translations.MI("The batch operation is not supported for the '{0}' table.", "The batch operation does not support for the '{0}' table.");
+            translations.MI("Both a List and an ItemId must be specified to return Attachments.", "添付ファイルを返すには、ListとItemIdの両方を指定する必要があります。");
+            translations.MI("Both a List and an ColumnName must be specified to return GetValidTerms.", "Both a List and an ItemId must be specified to return GetValidTerms.");
+            translations.MI("The List must be specified to return Views.", "クエリで要求するビューの基になるリストを指定してください。");
+        }
+
+        public string Localize(string language, string message)
+        {
+            string localstr = message;
+            // Only the language equal to ErrorFactory.F is translated. Any other language, an
+            // unknown message or an empty translation returns the message unchanged.
+            if (language.Equals(ErrorFactory.F))
+            {
+                string lmstr = translations.D(message);
+                if (!StringUtil.DT(lmstr))
+                {
+                    localstr = lmstr;
+                }
+            }
+            return localstr;
+        }
+
+        public static string Format(string msg, params object[] args)
+        {
+            return ErrorFactory.D(Instance, msg, args);
+        }
+        public static ConnectorException CreateException(string code, string msg, params object[] args)
+        {
+            return ErrorFactory.D(Instance, code, msg, args);
+        }
+    }
+}

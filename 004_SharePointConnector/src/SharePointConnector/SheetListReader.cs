@@ -1,0 +1,64 @@
+namespace SharePointConnector {
+	using System;
+	using System.Collections.Generic;
+	using EvdeFen.Sql;
+
+	class SheetListReader : ExcelCommandBase2, ICommand {
+		private ActionContext context;
+		internal static int[] sheetIndices;
+		private object syncRoot = new object();
+
+		public string GetDescription() {
+			return "";
+		}
+
+		/// <summary>
+		/// Each sheet is emitted, followed by the table references, then the defined names when
+		/// includecustomnames is on. Every entry is reported as TABLE.
+		/// </summary>
+		public void Execute(ActionContext c) {
+			context = c;
+			SheetReader3 d = null;
+			try {
+				ExcelHelper.RequireSheet("MetadataFile", context);
+				bool e = StringUtil.gS(context.zH("includecustomnames"), false);
+				d = new SheetReader3(context.zH("MetadataFile"), true, e);
+				SheetInfo[] g = d.GetSheetInfos();
+				for (int h = 0; h < g.Length; h++) {
+					context.cO("sheet", g[h].SheetName);
+					context.cO("ishidden", StringUtil.Dy(g[h].IsHidden));
+					context.cO("TableType", "TABLE");
+					context.RF();
+					// The table references are emitted again for every sheet, so with several
+					// sheets they show up more than once.
+					LookupTable<string,string> k = d.GetTableRefs();
+					IDataValueProvider l = k.f();
+					while (l.HasValue()) {
+						string m = (string)l.GetValue();
+						context.cO("sheet", m);
+						context.cO("value", k.D(m));
+						context.cO("TableType", "TABLE");
+						context.RF();
+					}
+				}
+				if (e) {
+					LookupTable<string, string> p = d.GetDefinedNames();
+					IDataValueProvider v = p.f();
+					while (v.HasValue()) {
+						string z = (string)v.GetValue();
+						context.cO("sheet", z);
+						context.cO("value", p.D(z));
+						context.cO("TableType", "TABLE");
+						context.RF();
+					}
+				}
+			} catch (Exception aa) {
+				throw new ConnectorException("FastListSheets", "List sheets is failed", aa);
+			} finally {
+				if (d != null) {
+					d.CloseAll();
+				}
+			}
+		}
+	}
+}

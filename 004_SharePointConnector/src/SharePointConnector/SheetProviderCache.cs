@@ -1,0 +1,61 @@
+using EvdeFen.Sql;
+using System;
+using System.Runtime.CompilerServices;
+
+namespace SharePointConnector
+{
+    /// <summary>
+    /// The cache is static, so providers are shared by every instance across the process.
+    /// </summary>
+    internal sealed class SheetProviderCache
+    {
+        private static readonly ValueMap<string, SheetProvider> providers = new ValueMap<string, SheetProvider>();
+        public SheetProvider OpenFile(string key, ConnectionContext context)
+        {
+            if (providers.ContainsKey(key))
+            {
+                return providers.D(key);
+            }
+
+            SheetProvider provider;
+            object file = context.zR("file");
+            bool oleDbCompatible = AttributeMatcher.gS(((IDataConnection)context.zR("connection")).GetConnectionProperty("EnableOleDbCompatibility"), false);
+            if (file is System.IO.Stream)
+            {
+                provider = new StreamSheetProvider((ByteSource2)(System.IO.Stream)file, oleDbCompatible);
+            }
+            else
+            {
+                provider = new FileSheetProvider(context.zH("file"), oleDbCompatible);
+            }
+            providers.MI(key, provider);
+            return provider;
+        }
+        /// <summary>
+        /// An existing provider is reused only when it is file-based and uses the same path.
+        /// Otherwise it is replaced without being closed.
+        /// </summary>
+        public SheetProvider OpenPath(string key, bool oleDbCompatible, string path)
+        {
+            if (providers.ContainsKey(key))
+            {
+                SheetProvider existing = providers.D(key);
+                if (existing is FileSheetProvider && path.Equals(((FileSheetProvider)((object)existing)).GetFilePath()))
+                {
+                    return existing;
+                }
+            }
+            SheetProvider provider = new FileSheetProvider(path, oleDbCompatible);
+            providers.MI(key, provider);
+            return provider;
+        }
+        public void Release(string key)
+        {
+            if (!providers.ContainsKey(key))
+            {
+                return;
+            }
+            providers.L(key).Close();
+        }
+    }
+}

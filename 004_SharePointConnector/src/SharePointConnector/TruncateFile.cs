@@ -1,0 +1,47 @@
+namespace SharePointConnector
+{
+	/// <summary>
+	/// Truncates a file to NewLength with a TRUNCATE POST. The boolean answer comes back through
+	/// OnResponse.
+	/// </summary>
+	class TruncateFile : ICommand, IConnectionCommand
+	{
+		/// <summary>
+		/// Request parameters
+		/// </summary>
+		private readonly HdfsRequestParams parameters = new HdfsRequestParams();
+
+		public void Execute(ConnectionContext context) 
+		{
+			// prepare the request
+			parameters.Load(context, HdfsOperationNames.WebHdfsOperation.TRUNCATE);
+			string[] scx = new[]{"NewLength", "user.name"};
+			string[] ssx = new[]{parameters.GetNewLength(), parameters.GetUser()};
+			parameters.AddParams(scx, ssx);
+
+			// send the request
+			currentContext = context;
+			JsonNodeBuilder json = context.RE();
+			AttributeMatcher.JF(context.RI(), json, true);
+			HdfsRequest request = new HdfsRequest(context, true);
+			json.cB("url", parameters.BuildUrl());
+			json.cB("requesttype", "post");
+			currentContext.FR((ICommand)request, json, this);
+		}
+		public string GetDescription()
+		{
+			return "";
+		}
+		public void OnResponse(JsonNodeBuilder json)
+		{
+			// The value is false when the reply has no boolean.
+			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
+			// The output row is cleared so that only Success is returned.
+			currentContext.Ru().jlA(new PropertyDictionary());
+			currentContext.cO("Success", done.ToString());
+			currentContext.RF();
+		}
+
+		private ConnectionContext currentContext;
+	}
+}

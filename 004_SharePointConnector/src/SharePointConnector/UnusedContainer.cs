@@ -1,0 +1,12 @@
+namespace SharePointConnector
+{
+	/// <summary>
+	/// This class has no members.
+	/// </summary>
+	internal class UnusedContainer
+	{
+		public UnusedContainer()
+		{
+		}
+	}
+}

@@ -1,0 +1,109 @@
+namespace SharePointConnector {
+internal class UpdateColumnOperation : ICommand, IResultHandler {
+
+    internal ListWebClient listClient;
+    private bool columnFound;
+    private string columnName = "";
+    private string listName = "";
+    private bool findingList = true;
+    private bool listFound;
+    private bool findingColumn;
+
+    public void ExecuteColumnUpdate(ActionContext context) {
+        listClient = new ListWebClient(this);
+        ActionHelper.D(context, listClient);
+        listClient.SetFallbackSink(this);
+        listName = context.zH("list");
+        columnName = context.zH("ColumnName");
+        listClient.D();
+        if (!listFound) {
+            throw ErrorMessages3.CreateException("500", "The list {0} was not found.", listName);
+        }
+        findingList = false;
+        findingColumn = true;
+        listClient.f(listName);
+        if (!columnFound) {
+            throw ErrorMessages3.CreateException("500", "The {0} column is not found.", columnName);
+        }
+        findingColumn = false;
+        if (!StringUtil.DT(context.zH("DisplayName"))) {
+            listClient.p(0, context.zH("DisplayName"));
+        }
+        if (!StringUtil.DT(context.zH("DefaultValue"))) {
+            listClient.T(0, context.zH("DefaultValue"));
+        }
+        if (!StringUtil.DT(context.zH("ColumnType"))) {
+            listClient.D(0, ActionHelper.h(context.zH("ColumnType")));
+        }
+        if (!StringUtil.DT(context.zH("MaxLength"))) {
+            int maxLength = StringUtil.go(context.zH("MaxLength"), 2000);
+            listClient.x(0, maxLength);
+        }
+        if (!StringUtil.DT(context.zH("PrimaryKey"))) {
+            bool primaryKey = StringUtil.gS(context.zH("PrimaryKey"), false);
+            listClient.w(0, primaryKey);
+        }
+        if (!StringUtil.DT(context.zH("ReadOnly"))) {
+            bool readOnly = StringUtil.gS(context.zH("ReadOnly"), false);
+            listClient.s(0, readOnly);
+        }
+        if (!StringUtil.DT(context.zH("Required"))) {
+            bool required = StringUtil.gS(context.zH("Required"), false);
+            listClient.b(0, required);
+        }
+        listClient.r(0, 2);
+        listClient.AddPath("/Envelope/Body/UpdateListResponse/UpdateListResult/Results/UpdateFields");
+        try {
+            listClient.o(listName);
+        } catch (SoapException soapError) {
+            ActionHelper.D(context, listClient, soapError);
+            ActionHelper.T(context, soapError);
+        } catch (ConnectorException error) {
+            ActionHelper.D(context, listClient, error);
+            throw;
+        }
+        context.cO("Success", "true");
+        context.RF();
+    }
+    
+    public string GetOperationSuffix() {
+        return null;
+    }
+
+    public void BuildColumnUpdateResponse(ActionContext context) {
+        ConnectionSettings row = context.Ru();
+        if (findingList) {
+            if (!listFound && StringUtil.gh(listName, row.jlu("title"))) {
+                listFound = true;
+            }
+        }
+        else if (findingColumn) {
+            if (!columnFound && StringUtil.Ia(StringUtil.gB(row.jlu("colname"), row.jlu("displayname")), columnName, true)) {
+                columnFound = true;
+            }
+        } else {
+            columnFound = StringUtil.Ia(row.jlu("method.errortext"), "failed", true);
+            row.jlF("*");
+            row.jlA(new HeaderCollection());
+            if (columnFound) {
+                context.cO("Success", "false");
+            } else {
+                context.cO("Success", "true");
+            }
+            context.RF();
+        }
+    }
+
+    void ICommand.jlg(ActionContext context) {
+        ExecuteColumnUpdate(context);
+    }
+
+    string ICommand.zl() {
+        return GetOperationSuffix();
+    }
+
+    void IResultHandler.jjP(ActionContext context) {
+        BuildColumnUpdateResponse(context);
+    }
+}
+}

@@ -1,0 +1,90 @@
+namespace SharePointConnector {
+	/// <summary>
+	/// Updates a file's metadata with a PUT request that includes only the fields that were
+	/// supplied.
+	/// </summary>
+	internal class UpdateFile : ICommand, IAuthOperation {
+		private int statusCode;
+		private string newName;
+		private string description;
+		private string parentId;
+		private string canDownload;
+		private string tags;
+		private string[] tagList;
+		public void Execute(ConnectionContext context) {
+			string fileId = context.zH("FileID");
+			newName = context.zH("NewName");
+			parentId = context.zH("Parent");
+			description = context.zH("description");
+			canDownload = context.zH("CanDownload");
+			this.tags = context.zH("tags");
+			if (AttributeMatcher.DT(fileId)) {
+				throw SearchErrorFactory.CreateError("Box | UpdateResource", "Column {0} is required", new object[]{"FileID"});
+			}
+			// At least one updatable field must be present, otherwise the request would carry an
+			// empty body.
+			if (AttributeMatcher.DT(newName) && AttributeMatcher.DT(parentId) && AttributeMatcher.DT(description) && AttributeMatcher.DT(canDownload) && AttributeMatcher.DT(this.tags)) {
+				throw new ParseException("UpdateFile", "At least 1 parameter needs to be specified to execute this operation!");
+			}
+			if (!AttributeMatcher.DT(this.tags)) {
+				// Tags are given as a comma-separated string and are sent as an indexed array.
+				tagList = AttributeMatcher.NZ(this.tags, ",");
+			}
+			BoxRequest request = new BoxRequest(context);
+			request.SetMethod("PUT");
+			request.SetEndpoint("files/" + fileId);
+			request.SetRequestBody(BuildBody());
+			request.Send();
+			this.statusCode = request.GetStatusCode();
+			ErrorHandler errorHandler = new ErrorHandler(context);
+			errorHandler.ga(this);
+			errorHandler.J(request.GetResponseBody());
+		}
+		private string BuildBody() {
+			JsonBodyBuilder body = new JsonBodyBuilder();
+			if (!AttributeMatcher.DT(newName)) {
+				// Values are wrapped in quotes without escaping, so a value that contains a double
+				// quote will produce invalid JSON.
+				body.h("/json/name", "\"" + newName + "\"", JsonPatchOperation.A);
+			}
+			if (!AttributeMatcher.DT(description)) {
+				body.h("/json/description", "\"" + description + "\"", JsonPatchOperation.A);
+			}
+			if (!AttributeMatcher.DT(parentId)) {
+				body.h("/json/parent/id", "\"" + parentId + "\"", JsonPatchOperation.A);
+			}
+			if (!AttributeMatcher.DT(canDownload)) {
+				body.h("/json/permissions/can_download", "\"" + canDownload + "\"", JsonPatchOperation.A);
+			}
+			if (tagList != null && tagList.Length != 0) {
+				int index = 0;
+				foreach (string tag in tagList) {
+					// For example tags "a,b" become /json/tags[0]="a" and /json/tags[1]="b".
+					body.h(string.Concat((object)"/json/tags[", (object)index, (object)"]"), "\"" + tag + "\"", JsonPatchOperation.A);
+					index++;
+				}
+			}
+			return body.ToString();
+		}
+		public string GetRequestSuffix() {
+			return null;
+		}
+		public void FilterResponseFields(ConnectionContext context) {
+			// Output is produced only when the status is 200, keeping just id and adding Success.
+			if (this.statusCode == 200) {
+				string[] names = context.Ru().RN();
+				for (int i = 0; i < names.Length; i++) {
+					if (!AttributeMatcher.gh(names[i], "id")) {
+						context.Ru().jlF(names[i]);
+					}
+				}
+				context.cO("Success", "true");
+				context.RF();
+			}
+		}
+		public void PrepareRows(ItemList<JsonNodeBuilder> rows) {
+		}
+		public UpdateFile() {
+		}
+	}
+}

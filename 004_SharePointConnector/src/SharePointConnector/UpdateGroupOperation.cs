@@ -1,0 +1,77 @@
+using System;
+
+namespace SharePointConnector {
+internal class UpdateGroupOperation : ICommand, IResultHandler {
+    
+    private ListServiceClient client;
+    
+    public void ExecuteUpdateGroup(ActionContext context) {
+        client = new ListServiceClient();
+        ActionHelper.D(context, client);
+        if (StringUtil.f()) {
+            StringUtil.yD(context, (string[]) null);
+            ((SharePointOnlineConnection) client).GetOptionValue("UsePlatformHTTPClient=true");
+        }
+        try {
+            client.C();
+            if (!StringUtil.DT(context.zH("name"))) {
+                client.J(0, context.cd("name", 0));
+            }
+            if (!StringUtil.DT(context.zH("newname"))) {
+                client.a(0, context.cd("newname", 0));
+            }
+            if (!StringUtil.DT(context.zH("description"))) {
+                client.v(0, context.cd("description", 0));
+            }
+            if (!StringUtil.DT(context.zH("ownerlogin"))) {
+                client.K(0, context.cd("ownerlogin", 0));
+            }
+            if (!StringUtil.DT(context.zH("defaultlogin"))) {
+                client.C(0, context.cd("defaultlogin", 0));
+            }
+            if (!StringUtil.DT(context.zH("ownertype"))) {
+				if (context.cd("ownertype", 0).ToLower().Equals("user")) {
+                    client.T(0, 0);
+                } else {
+                    client.T(0, 1);
+                }
+            }
+            client.SetFallbackSink(this);
+            client.x();
+        } catch (SoapException soapError) {
+            ActionHelper.D(context, client, soapError);
+            ActionHelper.T(context, soapError);
+        } catch (ConnectorException error) {
+            ActionHelper.D(context, client, error);
+            throw;
+        }
+        ActionHelper.y(context, client);
+        return;
+    }
+
+    public string GetOperationSuffix() {
+        return "";
+
+    }
+    
+    public void BuildUpdateGroupResponse(ActionContext context) {
+        context.cO("name", client.f(0) ?? "");
+        if (StringUtil.DT(context.Ru().jlu(""))) {
+            context.cO("@affectedrows", "1");
+        }
+        context.RF();
+    }
+
+    void ICommand.jlg(ActionContext context) {
+        ExecuteUpdateGroup(context);
+    }
+
+    string ICommand.zl() {
+        return GetOperationSuffix();
+    }
+
+    void IResultHandler.jjP(ActionContext context) {
+        BuildUpdateGroupResponse(context);
+    }
+}
+}

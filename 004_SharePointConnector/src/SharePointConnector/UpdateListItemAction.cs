@@ -1,0 +1,112 @@
+namespace SharePointConnector
+{
+	internal class UpdateListItemAction : ICommand, IResultHandler
+	{
+		private ActionContext currentContext;
+		private int itemCount = -1;
+		/// <summary>Execution</summary>
+		public void Run(ActionContext context)
+		{
+			this.currentContext = context;
+			BatchServiceClient client;
+			client = new BatchServiceClient(this);
+			ActionHelper.D(context, client);
+			if (StringUtil.f())
+			{
+				StringUtil.yD(context, null);
+				client.e("UsePlatformHTTPClient=true");
+			}
+			ActionHelper.h("list", context);
+			ActionHelper.h("itemid", context);
+			try
+			{
+				client.h(context.zH("list"));
+				if (!StringUtil.DT(context.zH("continueonerror")))
+				{
+					client.e("ContinueOnError=" + context.zH("continueonerror"));
+				}
+				if (!StringUtil.DT(context.zH("itemcount")))
+				{
+					this.itemCount = StringUtil.NJ(context.zH("itemcount"));
+					for (int item = 0; item < this.itemCount; item++)
+					{
+						client.y();
+						client.f(item, context.zV("fieldname"));
+						for (int field = 0; field < client.C(item); field++)
+						{
+							client.o(item, field);
+							string fieldName = context.cd("fieldname", field);
+							client.T(item, fieldName);
+							if (context.RI().jlE("attr_" + fieldName).Length > 0)
+							{
+								fieldName = "attr_" + fieldName;
+							}
+							string fieldValue = context.cd(fieldName, item);
+							client.K(item, fieldValue);
+						}
+					}
+				}
+				else
+				{
+					client.y();
+					int item = client.f() - 1;
+					client.f(item, 1);
+					client.o(item, 0);
+					client.T(item, "ID");
+					client.K(item, context.zH("itemid"));
+					if (!StringUtil.DT(context.zH("fileref")))
+					{
+						client.f(item, 2);
+						client.o(item, 1);
+						client.T(item, "FileRef");
+						client.K(item, context.zH("fileref"));
+					}
+				}
+				client.SetFallbackSink(this);
+				client.AddPath("/soap:Envelope/soap:Body/UpdateListItemsResponse/UpdateListItemsResult/Results/Result");
+				client.K();
+			}
+			catch (SoapException e)
+			{
+				ActionHelper.D(context, client, e);
+				if (StringUtil.DT(context.zH("itemcount")) || e.GetErrorCode() != 909) ActionHelper.T(context, e);
+			}
+			catch (ConnectorException e) { ActionHelper.D(context, client, e); throw; }
+			ActionHelper.y(context, client);
+		}
+		public string GetDescription()
+		{
+			string description = ""; return description;
+		}
+		public void ResolveResult(ActionContext context)
+		{
+			ConnectionSettings result = context.Ru();
+			if (this.itemCount > -1)
+			{
+				if (StringUtil.DT(result.jlu("errortext")))
+				{
+					context.cO("Success", "true");
+				}
+				else
+				{
+					context.cO("Success", "false");
+					context.cO("ErrorMessage", result.jlu("errortext"));
+				}
+			}
+			else
+			{
+				if (!StringUtil.DT(result.jlu("errortext")))
+				{
+					throw new ConnectorException("400", result.jlu("errortext"));
+				}
+				else
+				{
+					context.cO("@affectedrows", "1");
+				}
+			}
+			context.cO("id", context.zH("itemid"));
+			context.RF();
+		}
+		public UpdateListItemAction(){}
+	}
+}

@@ -1,0 +1,103 @@
+using System;
+
+namespace SharePointConnector {
+/// <summary>
+/// Updates list items, either as one item built from name/value pairs or as "itemcount" items built
+/// from fieldname columns.
+/// </summary>
+internal class UpdateListItemsCommand : ICommand, ResultReceiver {
+int itemCount = -1;
+public void Execute(ConnectionContext context) {
+BatchServiceClient client = new BatchServiceClient((System.Object)this);
+ActionHelper.D(context, client);
+if(AttributeMatcher.f()) {
+AttributeMatcher.yD(context, (System.String[])null);
+client.e("UsePlatformHTTPClient=true");
+}
+ActionHelper.h("list", context);
+try {
+client.h(((System.String) context.zH("list")));
+if(!AttributeMatcher.DT(((System.String) context.zH("continueonerror")))) {
+client.e("ContinueOnError=" + ((System.String) context.zH("continueonerror")));
+}
+} catch(Exception ex) {
+ActionHelper.D(context, client, ex);
+throw new ProviderException(ex);
+}
+int nameCount = ((context.zV("name")));
+int valueCount = ((context.zV("value")));
+// Names and values pair by index, so unequal counts are rejected before any request is built.
+if(nameCount != valueCount) {
+throw ErrorMessages3.CreateException((System.String) "SharePoint Exception", (System.String) "Your parameter names and values must contain the same number of entries.");
+}
+try {
+if(!AttributeMatcher.DT(((System.String) context.zH("subfolder")))) {
+client.e("Subfolder=" + ((System.String) context.zH("subfolder")));
+}
+if(!AttributeMatcher.DT(((System.String) context.zH("itemcount")))) {
+// A non-numeric item count falls back to -1, which builds no items.
+itemCount = AttributeMatcher.go(((System.String) context.zH("itemcount")), -1);
+for(int item = 0; item < itemCount; item++) {
+client.y();
+client.f(item, context.zV("fieldname"));
+for(int field = 0; field < (client.C(item)); field++) {
+client.o(item, field);
+System.String fieldName = ((System.String) context.cd("fieldname", field));
+client.T(item, fieldName);
+// When an "attr_" prefixed input exists, it supplies the value in place of the plain field name.
+if((context.RI().jlE("attr_" + fieldName)).Length != 0) {
+fieldName = "attr_" + fieldName;
+}
+System.String value = ((System.String) ActionHelper.o(((System.String) context.cd(fieldName, item)), AttributeMatcher.gB(((System.String) context.cd("format", field)), (System.String) "String")));
+client.K(item, value);
+}
+}
+}else{
+client.y();
+int item = client.f() - 1;
+client.f(item, valueCount);
+for(int i = 0; i < valueCount; i++) {
+System.String value = ((System.String) ActionHelper.o(((System.String) context.cd("value", i)), ((System.String) context.cd("format", i))));
+client.o(item, i);
+client.T(item, ((System.String) context.cd("name", i)));
+client.K(item, value);
+}
+}
+client.e("ReturnItems=True");
+client.TV(this);
+client.o();
+} catch(SoapException ex) {
+ActionHelper.D(context, client, ex);
+// In item-count mode a 909 fault is tolerated so per-item errors can be reported in the rows.
+if(AttributeMatcher.DT(((System.String) context.zH("itemcount"))) || ex.T() != 909) {
+ActionHelper.T(context, ex);
+}
+} catch(ParseException ex) {
+ActionHelper.D(context, client, ex);
+throw;
+}
+ActionHelper.y(context, client);
+}
+public String GetResultText() {
+return "";
+}
+public void BuildResponse(ConnectionContext context) {
+JsonNodeBuilder item = context.Ru();
+context.cO((System.String) "id", ((System.String) item.jlu("ows_id")));
+// itemCount stays -1 in single-item mode, which picks the simpler response below.
+if(itemCount > -1) {
+if(AttributeMatcher.DT(((System.String) item.jlu("errortext")))) {
+context.cO((System.String) "Success", "true");
+}else{
+context.cO((System.String) "Success", "false");
+context.cO((System.String) "ErrorMessage", ((System.String) item.jlu("errortext")));
+}
+}else{
+context.cO((System.String) "title", ((System.String) item.jlu("ows_title")));
+context.cO((System.String) "@affectedrows", "1");
+context.cO((System.String) "result", "true");
+}
+context.RF();
+}
+}
+}

@@ -1,0 +1,60 @@
+using System;
+
+namespace SharePointConnector {
+internal class UpdateViewOperation : ICommand, IValueSink {
+    
+    private ActionContext context;
+    
+    public void ExecuteViewUpdate(ActionContext context) {
+        this.context = context;
+        ViewOperationRequest viewRequest = new ViewOperationRequest(this);
+        ActionHelper.D(context, viewRequest);
+        if (StringUtil.f()) {
+            StringUtil.yD(context, (string[]) null);
+            viewRequest.GetOptionValue("UsePlatformHTTPClient=true");
+        }
+        ActionHelper.h("viewid", context);
+        ActionHelper.h("type", context);
+        viewRequest.SetListName(context.zH("list"));
+        viewRequest.SetPassword2(context.zH("name"));
+        viewRequest.SetMethodName(context.zH("viewid"));
+        viewRequest.SetViewFields(context.zH("fields"));
+        viewRequest.SetIsDefaultView(StringUtil.gS(context.zH("isdefault"), false));
+        viewRequest.SetUsername(context.zH("query"));
+        viewRequest.SetSoapAction(context.zH("type"));
+        
+        try {
+            viewRequest.UpdateView();
+            ActionHelper.y(context, viewRequest);
+            context.cO("result", "true");
+            context.cO("viewid", viewRequest.GetUsername());
+            context.cO("name", viewRequest.GetAuthSchemeIndex());
+            context.cO("list", viewRequest.ApplyCredentials());
+            context.cO("fields", viewRequest.GetResponseBody());
+            context.cO("isdefault", "" + viewRequest.GetSiteUrl().ToString());
+            context.cO("query", viewRequest.GetHandler());
+            context.cO("type", viewRequest.GetEndpoint());
+            context.cA("Successfully updated the view.", null);
+        } catch (Exception error) {
+            ActionHelper.D(context, viewRequest, error);
+            ActionHelper.T(context, error);
+        }
+    }
+    
+    public string GetOperationSuffix() {
+        return "";
+    }
+    
+    public void SinkIndex(int index, string value) { }
+    
+    public void SinkValue(string name, String desc, String query, String fields, bool isDefault) { }
+
+    void ICommand.jlg(ActionContext context) {
+        ExecuteViewUpdate(context);
+    }
+
+    string ICommand.zl() {
+        return GetOperationSuffix();
+    }
+}
+}

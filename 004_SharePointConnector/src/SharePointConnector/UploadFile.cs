@@ -1,0 +1,129 @@
+namespace SharePointConnector {
+	/// <summary>
+	/// Uploads a new file to the Box upload host as a multipart request.
+	/// </summary>
+	internal class UploadFile : ICommand, IAuthOperation {
+		public void Execute(ConnectionContext context) {
+			ConnectionContext2 connection = (ConnectionContext2)context.zR("connection");
+			if (!AttributeMatcher.DT(context.zH("FilePath"))) {
+				connection.f(LogLevel.F, "UploadFile");
+			}
+			string url = "https://upload.box.com/api/2.0/files/content";
+			ErrorHandler errorHandler = new ErrorHandler(context);
+			errorHandler.ga(this);
+			UploadContent(context, url, false, errorHandler);
+		}
+		/// <summary>
+		/// This upload routine is shared by new uploads and new versions; isNewVersion switches
+		/// between validation rules and which attributes are sent.
+		/// </summary>
+		public static void UploadContent(ConnectionContext context, string url, bool isNewVersion, ErrorHandler errorHandler) {
+			JsonNodeBuilder input = context.RE();
+			AttributeMatcher.JF(context.RI(), input, false);
+			// A timeout of 0 is set so that large uploads are not cut short.
+			input.cB("timeout", "0");
+			string filePath = context.zH("FilePath");
+			ByteSource2 content = (ByteSource2)context.zR("stream:Content");
+			string fileName;
+			JsonXPathBuilder attributes = new JsonXPathBuilder();
+			DateTimeValue2 modifiedAt;
+			HttpRequest request;
+			string asUserId, hash, ifMatch;
+			HttpCall call;
+			ByteSource2 stream;
+			string response;
+			if (isNewVersion) {
+				// For a new version either source is enough, and a name is sent only when NewName
+				// is given.
+				if (AttributeMatcher.DT(filePath) && content == null) {
+					throw SearchErrorFactory.CreateError("Box | UploadFile", "FilePath or Content must be specified to upload file.", System.Array.Empty<object>());
+				}
+				fileName = AttributeMatcher.gB(context.zH("NewName"), "");
+				if (!AttributeMatcher.DT(fileName)) {
+					attributes.AddPath("/json/name", fileName, JsonPatchOperation.A);
+				}
+			} else {
+				fileName = AttributeMatcher.gB(context.zH("FileName"), "");
+				// Without a FilePath, both Content and FileName are required, since a stream has
+				// no name of its own.
+				if (AttributeMatcher.DT(filePath)) {
+					if (content == null || AttributeMatcher.DT(fileName)) {
+						throw new ParseException("500", "FilePath, or FileName and Content must be specified to upload file.");
+					}
+				}
+				if (AttributeMatcher.DT(fileName) && !AttributeMatcher.DT(filePath)) {
+					// When FileName is empty, the name is taken from the local path.
+					fileName = new ConfigFile(filePath).y();
+				}
+				// ParentId defaults to "0" when it is not supplied.
+				string parentId = AttributeMatcher.gB(context.zH("ParentId"), "0");
+				DateTimeValue2 createdAt = AttributeMatcher.IT(context.zH("CreatedAt"), null, null);
+				attributes.AddPath("/json/name", fileName, JsonPatchOperation.A);
+				attributes.AddPath("/json/parent/id", parentId, JsonPatchOperation.A);
+				if (createdAt != null) {
+					attributes.AddPath("/json/content_created_at", createdAt.T((string)null, true), JsonPatchOperation.A);
+				}
+			}
+			modifiedAt = AttributeMatcher.f(context.zH("ModifiedAt"), (DateTimeValue2)null, (string)null, true);
+			if (modifiedAt != null) {
+				attributes.AddPath("/json/content_modified_at", modifiedAt.T((string)null, true), JsonPatchOperation.A);
+			}
+			request = new HttpRequest(input, DataTypeConverter.oL(context));
+			request.mi(url);
+			request.s("Bearer " + input.jlu("accesstoken"));
+			request.f("*/*");
+			request.K("Expect", "100-Continue");
+			request.K("Timeout", "0");
+			request.K("Proxy-Connection", "Keep-Alive");
+			asUserId = context.zH("AsUserId");
+			if (!AttributeMatcher.DT(asUserId)) {
+				request.K("As-User", asUserId);
+			}
+			hash = context.zH("Hash");
+			if (!AttributeMatcher.DT(hash)) {
+				request.K("content-md5", hash);
+			}
+			ifMatch = context.zH("IfMatch");
+			// if-match is sent only for new versions, so the upload applies only when the current
+			// version matches.
+			if (isNewVersion && !AttributeMatcher.DT(ifMatch)) {
+				request.K("if-match", ifMatch);
+			}
+			call = new HttpCall(request);
+			call.D("attributes", attributes.ToString());
+			// A local FilePath takes precedence over the Content stream.
+			stream = AttributeMatcher.DT(filePath) ? content : (ByteSource2)FileSaver.o(context, filePath, 2);
+			call.q("file", fileName, AttributeMatcher.T(stream));
+			try {
+				HttpResponseReader reader = new HttpResponseReader();
+				response = reader.D(call, "upload");
+			} finally {
+				call.o();
+			}
+			// The output row is cleared before the fields are read from the first entry of the
+			// response.
+			context.Ru().jlF("*");
+			errorHandler.D(response, "/json/entries/");
+			context.cO("ID", errorHandler.L().Ic(0).jlu("id"));
+			context.cO("VersionID", errorHandler.L().Ic(0).jlu("file_version_id"));
+			context.cO("Etag", errorHandler.L().Ic(0).jlu("etag"));
+			context.cO("Hash", errorHandler.L().Ic(0).jlu("file_version_sha1"));
+			context.cO("Success", "true");
+			context.RF();
+		}
+		public void FilterResponseFields(ConnectionContext context) {
+			foreach (string name in context.Ru().RN()) {
+				if (!AttributeMatcher.gh(name, "id")) {
+					context.Ru().jlF(name);
+				}
+			}
+		}
+		public void PrepareRows(ItemList<JsonNodeBuilder> rows) {
+		}
+		public string GetRequestSuffix() {
+			return null;
+		}
+		public UploadFile() {
+		}
+	}
+}

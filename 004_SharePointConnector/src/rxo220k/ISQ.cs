@@ -1,0 +1,7 @@
+namespace rxo220k {
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    class ISQ{
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+
+using EvdeFen.Sql;
+namespace rxo220k {
+internal class ISR : IyS, IXl {
+private object lockObject = new object();
+private IDn request;
+public string FY() {
+return "";
+}
+/// <summary>
+/// Emits one row per sheet, and after each sheet every entry of Doc.o(); custom names follow once
+/// at the end when requested.
+/// </summary>
+public void FI(IDn req) {
+this.request = req;
+JRl Doc = null;
+try {
+Iyo.q("file", this.request);
+bool includeCustomNames = WnC.Ef(this.request.nO("includecustomnames"), false);
+Doc = new JRl(this.request.nO("file"), true, includeCustomNames);
+ISH[] Sheets = Doc.B();
+for (int Counter = 0; Counter < Sheets.Length; Counter++) {
+this.request.CO("sheet", Sheets[Counter].Q);
+this.request.CO("ishidden", WnC.mH(Sheets[Counter].j));
+this.request.CO("TableType", "TABLE");
+this.request.ns();
+// This inner list is emitted again after every sheet, so its entries repeat once per sheet.
+var names = Doc.o();
+var iter = names.x();
+while (iter.PmQ()) {
+var sheet = (String)iter.PmP();
+this.request.CO("sheet", sheet);
+this.request.CO("value", names.q(sheet));
+this.request.CO("TableType", "TABLE");
+this.request.ns();
+}
+}
+if (includeCustomNames) {
+var names = Doc.r();
+var iter = names.x();
+while (iter.PmQ()) {
+var name = (String)iter.PmP();
+this.request.CO("sheet", name);
+this.request.CO("value", names.q(name));
+this.request.CO("TableType", "TABLE");
+this.request.ns();
+}
+}
+}
+catch (Exception e) {
+throw new IDH("FastListSheets", "List sheets is failed", e);
+}
+finally {
+if (Doc != null) {
+// The document is closed even when listing fails.
+Doc.K();
+}
+}
+}
+}// class ISR
+}// namespace

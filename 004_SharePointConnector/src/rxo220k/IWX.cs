@@ -1,0 +1,45 @@
+namespace rxo220k
+{
+	/// <summary>
+	/// Forwards progress of gzip decompression to the tar archive.
+	/// </summary>
+	internal sealed class IWX : IaC, Ial
+	{
+		internal IaQ F;
+		public IWX(IaQ target)
+		{
+			F = target;
+		}
+
+		/// <summary>
+		/// Reports decompression progress.
+		/// </summary>
+		/// <param name="data"> data being processed</param>
+		/// <param name="name"> current file name</param>
+		/// <param name="processed"> amount of bytes processed</param>
+		/// <param name="percent"> progress value</param>
+		public void QY(byte[] data, string name, long processed, int percent)
+		{
+			if (F != null)
+			{
+				F.GO(processed, percent);
+			}
+		}
+
+		public void GY(string[] files, bool[] flags)
+		{
+		}
+
+		public void PX(string name, int index, int count, string path, bool[] skip)
+		{
+		}
+
+		public void GG(int index, bool[] flags)
+		{
+		}
+		public void RY(int index)
+		{
+		}
+	}
+
+}

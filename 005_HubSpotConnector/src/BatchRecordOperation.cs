@@ -1,0 +1,117 @@
+using System;
+
+namespace HubSpotConnector
+{
+    /// <summary>
+    /// RequestManager class for creating requests with multiple values to insert.
+    /// </summary>
+    internal class BatchRecordOperation : BatchConnectorBase
+    {
+        /// <summary>
+        /// Number of records in the batch just sent; InitializeBatch copies the response that many
+        /// times.
+        /// </summary>
+        private int pendingCount = 0;
+
+        /// <summary>
+        /// Prepares the request to create multiple values.
+        /// </summary>
+        public override void PrepareBatch()
+        {
+            EJ();
+            bool isAssociation = AssociationReader.IsAssociationTable(H);
+
+            // Association tables are posted as one request whose body is built from the statement
+            // after it is prepared.
+            if (isAssociation)
+            {
+                ((RestStatement)this.s).SetInsertMode(v.Vz("ExpandAssociations", false));
+                ((RestStatement)this.s).SetAssociationNames(ConnectorBase.j(m.Nz("customAssociationNameMaps")));
+                V = "post";
+            }
+
+            this.s.m();
+            E = this.s.k();
+
+            if (isAssociation)
+            {
+                A.y(((RestStatement)this.s).BuildRequestBody());
+            }
+        }
+
+        /// <summary>
+        /// Writes out the values for this request to the object that is used to send the request.
+        /// </summary>
+        /// <param name="repeatData">The values to create.</param>
+        public override void ExecuteBatch(IResultSet2 repeatData)
+        {
+            // Association tables are rejected here because they cannot be sent in batches.
+            if (AssociationReader.IsAssociationTable(H))
+            {
+                throw ErrorFactory.j("500", "Table [{0}] does not support batch operations.", new string[] { K });
+            }
+
+            EJ();
+
+            PayloadBuilder requestReader = new PayloadBuilder();
+            ((RestStatement)this.s).SetBatch(true);
+            this.s.m();
+            E = this.s.k();
+
+            V = "POST";
+            this.m.RE("url", E);
+            this.m.RE("requestType", V);
+
+            ResultSetReader reader = new ResultSetReader(repeatData, dga, (EvdeFen.Sql.IDataConnection)v);
+            ProcessRecords(repeatData, reader, requestReader);
+            dgb = null;
+        }
+
+        private void ProcessRecords(IResultSet2 results, ResultSetReader reader, PayloadBuilder d)
+        {
+            int count = 0;
+            while (results.YR())
+            {
+                // The record's slot inside the current batch runs 0 to 9.
+                this.b(d, results, reader, count % 10);
+
+                // Every tenth record sends a full batch; the remainder is sent when the last
+                // record is reached, so 23 records go out as 10, 10 and 3.
+                if (++count % 10 == 0)
+                {
+                    pendingCount = 10;
+                    Qs(d, this);
+                }
+                else if (count == results.Yd())
+                {
+                    // If the row total is a multiple of ten the first branch already sent the last
+                    // batch, so nothing is sent twice.
+                    pendingCount = count % 10;
+                    Qs(d, this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Marks a record returned by the server as successful and keeps it for the results.
+        /// </summary>
+        /// <param name="d">Result Object produced by the call.</param>
+        public override void OnRecordProcessed(IResponse d)
+        {
+            d.RE("Success", "true");
+            dgc.Add(d);
+        }
+
+        /// <summary>
+        /// Adds the given record once for each record of the current batch.
+        /// </summary>
+        /// <param name="d">Record to add.</param>
+        public override void InitializeBatch(IResponse d)
+        {
+            for (int i = 0; i < pendingCount; ++i)
+            {
+                this.S.Add(d);
+            }
+        }
+    }
+}

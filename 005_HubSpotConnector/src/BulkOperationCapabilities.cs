@@ -1,0 +1,33 @@
+namespace HubSpotConnector
+{
+    using EvdeFen.Sql;
+
+    internal class BulkOperationCapabilities : BulkCapabilitiesBase
+    {
+        #region ICustomizedCapabilities Implementation
+        /// <summary>
+        /// Returns custom capabilities.
+        /// </summary>
+        /// <param name="scope"></param>
+        /// <param name="providerName"></param>
+        /// <param name="tableName"></param>
+        /// <returns>An array of custom capabilities.</returns>
+        public string[] GetBulkOperations(string @scope, string @providerName, string @tableName)
+        {
+            // Standard and custom objects support bulk insert, delete and update.
+            if ((StringUtil.LV(@providerName, "HubspotV3") && (StringUtil.em(HubSpotApiHelpers.StandardObjectNames, @tableName, true) || StringUtil.ef(@tableName, "__c", true))))
+            {
+                return new string[] { "BULK_INSERT", "BULK_DELETE", "BULK_UPDATE"};
+            }
+            // EcommerceSettings supports bulk insert only.
+            if (StringUtil.LV(@providerName, "Hubspot") && StringUtil.LV(@tableName, "EcommerceSettings"))
+            {
+                return new string[] { "BULK_INSERT" };
+            }
+            // Any other table gets an empty array, which means no bulk operations.
+            return new string[0];
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,347 @@
+using System;
+using System.Linq;
+
+namespace HubSpotConnector
+{
+	/// <exclude />
+	internal class HubSpotApiHelpers
+	{
+		public static string[] SupportedPropertyTypes =
+			{
+				"string",
+				"number",
+				"date",
+				"enumeration",
+				"datetime"
+			};
+		public static string[] InputFieldTypes =
+			{
+				"textarea",
+				"text",
+				"date",
+				"file",
+				"number",
+				"select",
+				"radio",
+				"checkbox",
+				"booleancheckbox"
+			};
+		public static string[] StandardObjectNames =
+			{
+				"contacts",
+				"companies",
+				"tickets",
+				"deals",
+				"quotes",
+				"products",
+				"lineitems"
+			};
+
+		/// <summary>
+		/// A custom base URL leaves out "/crm/v3", so those endpoints must hold the full path after
+		/// the host.
+		/// </summary>
+		public static string GetBaseUrl(bool useCustomBaseUrl)
+		{
+			string baseUrl = useCustomBaseUrl ? "https://api.hubapi.com" : "https://api.hubapi.com/crm/v3";
+
+			return baseUrl;
+		}
+
+		public static string GetUpdateUrl(EvdeFen.Sql.TableInfo table, LookupTable<string, PropertyValue> parameters, bool useCustomBaseUrl)
+		{
+			string endpoint = table.GetExtraInfo("updateEndpoint");
+
+			string url = HubSpotApiHelpers.GetBaseUrl(useCustomBaseUrl) + RequestBuilder.x(parameters, new string[]
+				{
+					endpoint
+				}, true, false, false, true);
+			return url;
+		}
+
+		public static string GetEndpointUrl(EvdeFen.Sql.TableInfo table, LookupTable<string, PropertyValue> parameters, string operation, bool useCustomBaseUrl, bool keepPlaceholders)
+		{
+			string endpoint = table.GetExtraInfo(operation.ToLower() + "Endpoint");
+			string url;
+
+			bool isAssociation = AssociationReader.IsAssociationTable(table);
+			if (isAssociation)
+			{
+				if (!keepPlaceholders)
+				{
+					endpoint = StringUtil.eU(endpoint, "{fromObjectType}", table.GetExtraInfo("other:objectType"));
+					// Throws if the "type" parameter is missing, since S() is called on the lookup
+					// result.
+					endpoint = StringUtil.eU(endpoint, "{toObjectType}", parameters.i("type").S().ToLower());
+				}
+
+				url = HubSpotApiHelpers.GetBaseUrl(useCustomBaseUrl) + endpoint;
+			}
+			else
+			{
+				url = HubSpotApiHelpers.GetBaseUrl(useCustomBaseUrl) + RequestBuilder.b(parameters, new string[]
+							{
+								endpoint
+							}, true, false);
+			}
+
+			return url;
+		}
+
+		public static EvdeFen.Sql.ColumnInfo FindColumn(ColumnCollection columns, string tableName, string columnName)
+		{
+			for (int index = 0; index < columns.v(); index++)
+			{
+				EvdeFen.Sql.ColumnInfo column = ((IndexedColumns<EvdeFen.Sql.ColumnInfo>)columns).P(index);
+
+				// With a table name, a column must match both the alias (or have none) and the
+				// table name; with none, only the column name counts.
+				if (!StringUtil.pu(tableName))
+				{
+					bool aliasMatches = StringUtil.pu(column.GetTableAlias()) || TextHelper.i(tableName, column.GetTableAlias());
+					if (!aliasMatches)
+					{
+						continue;
+					}
+					bool tableMatches = TextHelper.i(tableName, column.GetTableName());
+					if (!tableMatches)
+					{
+						continue;
+					}
+				}
+
+				bool columnMatches = columnName != null && TextHelper.i(columnName, column.GetColumnName());
+				if (columnMatches)
+				{
+					return column;
+				}
+			}
+
+			// When nothing matches, falls back to a lookup by column name alone.
+			return columns.f(columnName);
+		}
+
+		public static void ApplyOAuthScopes(IConnectionSettings settings, HttpClientRequest request)
+		{
+			ConnectionSettings connection = (ConnectionSettings)settings.Nc("connection");
+
+			// Scope sources are tried in order: the RequiredScopes setting, then the
+			// OAuthRequiredScopes property with commas turned to spaces, then the built-in list.
+			string requiredScopes = settings.NN("RequiredScopes");
+			bool hasValue = !StringUtil.pu(requiredScopes);
+			if (!hasValue)
+			{
+				requiredScopes = StringUtil.eU(connection.GetConnectionProperty("OAuthRequiredScopes"), ",", " ");
+			}
+			hasValue = !StringUtil.pu(requiredScopes);
+			if (!hasValue)
+			{
+				requiredScopes = "crm.lists.read crm.lists.write crm.objects.companies.read crm.objects.companies.write crm.objects.contacts.read crm.objects.contacts.write crm.objects.deals.read crm.objects.deals.write crm.objects.owners.read crm.schemas.deals.read crm.schemas.deals.write crm.schemas.companies.read crm.schemas.companies.write crm.schemas.contacts.read crm.schemas.contacts.write";
+			}
+
+			string optionalScopes = settings.NN("OptionalScopes");
+			hasValue = !StringUtil.pu(optionalScopes);
+			if (!hasValue)
+			{
+				optionalScopes = StringUtil.eU(connection.GetConnectionProperty("OAuthOptionalScopes"), ",", " ");
+			}
+			hasValue = !StringUtil.pu(optionalScopes);
+			if (!hasValue)
+			{
+				optionalScopes = "content social automation files forms timeline e-commerce business-intelligence integration-sync tickets sales-email-read crm.objects.custom.read crm.schemas.custom.read crm.objects.feedback_submissions.read";
+			}
+
+			// OAuth expects space-separated scope lists.
+			request.eW().a("scope", requiredScopes);
+			request.eW().a("optional_scope", optionalScopes);
+		}
+
+		/// <summary>
+		/// The last two parameters are named objectId and associations, but GetBaseUrlLength passes
+		/// typeFilter and idFilter in those places.
+		/// </summary>
+		public static string BuildSelectUrl(RestStatement statement, EvdeFen.Sql.TableInfo table, LookupTable<string, PropertyValue> parameters, bool usePost, bool useCustomBaseUrl, int pageSize, string next, bool archived, EvdeFen.Sql.SqlStatement query, ColumnCollection columns, string id, bool expandAssociations, string objectId, string associations)
+		{
+			string baseUrl = HubSpotApiHelpers.GetBaseUrl(useCustomBaseUrl);
+			string url;
+
+			// A paging token that is already a full default-base URL is reused, with only limit
+			// and archived added when absent.
+			bool isFullUrl = StringUtil.eX(next, HubSpotApiHelpers.GetBaseUrl(false), true);
+			if (isFullUrl)
+			{
+				url = HubSpotApiHelpers.AppendPagingParameters(next, pageSize, archived);
+			}
+			else
+			{
+				if (!usePost)
+				{
+					bool isAssociationTypes = StringUtil.LV(table.GetTableName(), "AssociationsTypes");
+					if (isAssociationTypes)
+					{
+						// Both object types must be present and non-empty before the types URL is
+						// built.
+						bool hasObjectTypes = parameters.i("fromobjecttype") != null && parameters.i("toobjecttype") != null && !StringUtil.pu(parameters.i("fromobjecttype").S()) && !StringUtil.pu(parameters.i("toobjecttype").S());
+						if (!hasObjectTypes)
+						{
+							throw ErrorFactory.m("", "FromObjectType and ToObjectType must be specified to retrieve association types.");
+						}
+
+						url = baseUrl + "/associations/" + parameters.i("fromobjecttype").S() + "/" + parameters.i("toobjecttype").S() + "/types";
+					}
+					else
+					{
+						// The object type falls back to InternalTableName; if both are empty the
+						// GET endpoint from metadata is used.
+						string objectType = StringUtil.Lb(table.GetExtraInfo("other:objectType"), table.GetExtraInfo("InternalTableName"));
+						string endpoint = "/objects/" + objectType;
+
+						if (StringUtil.pu(objectType))
+						{
+							endpoint = table.GetExtraInfo("other:selectEndpointGet");
+						}
+						else
+						{
+							if (AssociationReader.IsAssociationTable(table))
+							{
+								endpoint = HubSpotApiHelpers.BuildAssociationEndpoint(statement, endpoint, table, expandAssociations, objectId, associations);
+							}
+						}
+
+						if (StringUtil.pu(endpoint))
+						{
+							throw ErrorFactory.j("", "The endpoint for the '{0}' table could not be determined. Please check the selected schema, and use the fully qualified name (including the schema) when specifying tables/views or if writing a query.", new string[]
+							{
+								table.GetTableName()
+							});
+						}
+
+						// A key value fetches a single object by appending its id.
+						if (!StringUtil.pu(id))
+						{
+							endpoint = endpoint + "/" + id;
+						}
+
+						url = baseUrl + HubSpotApiHelpers.BuildQueryString(endpoint, table, pageSize, next, archived, query, columns);
+					}
+				}
+				else
+				{
+					// POST searches use the metadata search endpoint, or
+					// "/objects/{InternalTableName}/search" when none is set.
+					string searchEndpoint = StringUtil.Lb(table.GetExtraInfo("other:selectEndpointPost"), "/objects/" + table.GetExtraInfo("InternalTableName") + "/search");
+					url = baseUrl + RequestBuilder.b(parameters, new string[]
+					{
+						searchEndpoint
+					}, true, false);
+				}
+			}
+
+			return url;
+		}
+
+		private static string BuildAssociationEndpoint(RestStatement statement, string endpoint, EvdeFen.Sql.TableInfo table, bool expandAssociations, string objectId, string associations)
+		{
+			string result;
+
+			// With an object id and either expansion on or association names given, the request
+			// asks for that object's associations and is marked aggregate.
+			bool listAll = StringUtil.pu(objectId) || !expandAssociations && StringUtil.pu(associations);
+			if (!listAll)
+			{
+				statement.SetIsAggregate(true);
+				result = endpoint + "/" + objectId + "/associations/" + StringUtil.Lb(associations, table.GetExtraInfo("other:associations"));
+			}
+			else
+			{
+				associations = StringUtil.Lb(associations, table.GetExtraInfo("other:associations"));
+
+				bool noAssociations = StringUtil.pu(associations);
+				// With no association names anywhere, the plain GET endpoint is used.
+				result = (noAssociations ? table.GetExtraInfo("other:selectEndpointGet") : (endpoint + "?associations=" + associations));
+			}
+
+			return result;
+		}
+
+		private static string AppendPagingParameters(string url, int pageSize, bool archived)
+		{
+			UrlBuilder builder = new UrlBuilder(url);
+			// "limit" is added with "?" or "&" as needed. "archived" always uses "&", on the view
+			// that a URL given here already has a query.
+			string separator = StringUtil.eX(url, "?", false) ? "&" : "?";
+
+			bool hasLimit = StringUtil.eX(url, "limit=", true);
+			if (!hasLimit)
+			{
+				builder.wJ(separator).wJ("limit=").wJ((object)pageSize);
+			}
+
+			bool hasArchived = StringUtil.eX(url, "archived=", true);
+			if (!hasArchived)
+			{
+				builder.wJ("&archived=").wJ(archived ? "true" : "false");
+			}
+
+			string result = builder.ToString();
+			return result;
+		}
+
+		private static string BuildQueryString(string endpoint, EvdeFen.Sql.TableInfo table, int pageSize, string next, bool archived, EvdeFen.Sql.SqlStatement query, ColumnCollection columns)
+		{
+			global::UrlBuilder builder = new global::UrlBuilder(endpoint);
+
+			builder.v("limit", "" + pageSize);
+
+			// The token "0" means the first page, so no "after" is sent.
+			bool isFirstPage = StringUtil.LV(next, "0");
+			if (!isFirstPage)
+			{
+				builder.v("after", next);
+			}
+
+			builder.v("archived", archived ? "true" : "false");
+
+			if (table != null)
+			{
+				bool supportsProjection = StringUtil.LH(table.GetExtraInfo("other:supportsProjection"), true);
+
+				// A projection is sent only when the table supports one and the query does not
+				// select "*".
+				bool skipProjection = query == null || !supportsProjection || query.GetColumnNames().Contains("*");
+				if (!skipProjection)
+				{
+					SchemaList<string> properties = new SchemaList<string>();
+
+					EvdeFen.Sql.SqlCollectionEnum<string> columnNames = query.GetColumnNames().GetEnumerator();
+					try
+					{
+						while (columnNames.MoveNext())
+						{
+							string columnName = columnNames.Current;
+							// The check is on the lowercased column name while the internal name
+							// is added, so duplicates are caught only where they match.
+							if (!properties.Contains(columnName.ToLower()))
+							{
+								properties.Add(columns.f(columnName).GetExtraInfo("other:internalname"));
+							}
+						}
+					}
+					finally
+					{
+						if (columnNames != null)
+						{
+							((System.IDisposable)columnNames).Dispose();
+						}
+					}
+
+					builder.v("properties", StringUtil.no(",", properties));
+				}
+			}
+
+
+			string result = builder.ToString();
+			return result;
+		}
+	}
+}

@@ -1,0 +1,153 @@
+namespace HubSpotConnector
+{
+	/// <summary>
+	/// This class is the default implementation for processing 'INSERT' queries in HubSpot.
+	/// </summary>
+	/// <exclude />
+	internal class HubSpotInsertCommand : InsertCommandBase
+	{
+		private bool isAssociationTable = false;
+		/// <summary>
+		/// Retrieve and update properties related to performing an INSERT.
+		/// </summary>
+		public override void PrepareInsert()
+		{
+			// EJ runs first, as the column set W used below depends on it.
+			this.EJ();
+
+			EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> columns = this.dga.GetInsert().GetColumns();
+			// An INSERT with no column list skips value mapping and the required-column check.
+			bool noColumns = columns.Size() <= 0;
+			if (!noColumns)
+			{
+				this.QV(columns, ((CommandContext)this).W);
+				this.CheckRequiredColumns(columns, ((CommandContext)this).W);
+			}
+
+			this.isAssociationTable = AssociationReader.IsAssociationTable(((CommandContext)this).H);
+			if (this.isAssociationTable)
+			{
+				((RestStatement)((CommandContext)this).s).SetInsertMode(this.v.Vz("ExpandAssociations", false));
+				((RestStatement)((CommandContext)this).s).SetAssociationNames(ConnectorBase.j(this.m.Nz("customAssociationNameMaps")));
+			}
+
+			((CommandContext)this).s.m();
+			this.E = ((CommandContext)this).s.k();
+
+			this.A.y(((RestStatement)((CommandContext)this).s).BuildRequestBody());
+			((CommandContext)this).j = this.isAssociationTable ? "/json/results" : "/json/";
+		}
+		/// <summary>
+		/// Executes the batch API calls.
+		/// </summary>
+		/// <exclude />
+		public override void ExecuteBatch(IResultSet2 batch)
+		{
+			ResultSetReader reader;
+			PayloadBuilder payload;
+
+			// Association tables reject batches outright, before any request is built.
+			bool supportsBatch = !AssociationReader.IsAssociationTable(((CommandContext)this).H);
+			if (!supportsBatch)
+			{
+				throw ErrorMessageCatalog.CreateError("500", "Table [{0}] does not support batch operations.", new string[]
+							{
+								this.K
+							});
+			}
+
+			reader = new ResultSetReader(batch, this.dga, (EvdeFen.Sql.IDataConnection)this.v);
+
+			bool isEmpty = batch.Yd() <= 0;
+			if (!isEmpty)
+			{
+				this.QV(reader.n, ((CommandContext)this).W);
+			}
+
+			payload = new PayloadBuilder();
+
+			((RestStatement)((CommandContext)this).s).SetBatch(true);
+			((CommandContext)this).s.m();
+
+			this.E = ((CommandContext)this).s.k();
+
+			this.V = "POST";
+			this.m.RE("url", this.E);
+			this.m.RE("requestType", this.V);
+
+			this.A.a("/json/results");
+
+			// Runs the batch through t; dgb is cleared afterward.
+			this.t(batch, reader, payload, this);
+
+			this.dgb = null;
+		}
+
+		public override void CollectRow(IResponse row)
+		{
+			// For association tables only the first response row is kept.
+			bool skip = this.isAssociationTable && this.dgc.RK() != 0;
+			if (!skip)
+			{
+				this.dgc.Add(row);
+			}
+		}
+
+		public override void SetRowResult(IResponse row)
+		{
+			row.RE("ErrorMessage", row.Nz("message"));
+			// A row is marked a success only when the response has no "message" field.
+			row.RE("Success", row.ws("message") == 0 ? "true" : "false");
+			row.RE("AffectedRows", "1");
+
+			this.b.Add((object)row);
+		}
+
+		/// <summary>
+		/// Throws one error listing every column marked other:insertRequired that the INSERT leaves
+		/// out; names are compared by LV.
+		/// </summary>
+		private void CheckRequiredColumns(EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> insertColumns, ColumnCollection columns)
+		{
+			UrlBuilder missing = new UrlBuilder();
+
+			for (int index = 0; index < columns.v(); index++)
+			{
+				EvdeFen.Sql.ColumnInfo column = columns.i(index);
+
+				bool required = StringUtil.LH(column.GetExtraInfo("other:insertRequired"), false);
+				if (required)
+				{
+					bool found = false;
+					for (int insertIndex = 0; insertIndex < insertColumns.Size(); insertIndex++)
+					{
+						EvdeFen.Sql.SqlColumn insertColumn = insertColumns.Get(insertIndex);
+						bool matches = StringUtil.LV(insertColumn.GetColumnName(), column.GetColumnName());
+						if (matches)
+						{
+							found = true;
+							break;
+						}
+					}
+
+					if (!found)
+					{
+						missing.wJ(column.GetColumnName()).wJ(", ");
+					}
+				}
+			}
+
+			bool hasMissing = missing.P() > 0;
+			if (hasMissing)
+			{
+				// Removes the trailing ", " left after the last name.
+				string names = TextHelper.v(missing.ToString(), 0, missing.ToString().Length - 2);
+				throw ErrorFactory.j("500", "The following columns are required when inserting into {0} table, but were not found: {1}.", new string[]
+				{
+					this.K,
+					names
+				});
+			}
+		}
+	}
+}

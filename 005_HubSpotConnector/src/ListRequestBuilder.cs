@@ -1,0 +1,987 @@
+using EvdeFen.Sql;
+using System;
+
+namespace HubSpotConnector
+{
+    internal class ListRequestBuilder : ConnectorBase, ConnectorBase2, IPageConsumer
+    {
+        private SchemaList<ColumnInfo> selectedColumns;
+        private FormParameters rowColumns;
+        private string dimensionColumn;
+        private bool isSummary;
+        private Qac pageProvider;
+        private string lastDealId;
+        private string lastCompanyId;
+        public void Build(IConnectionSettings settings)
+        {
+            j(settings);
+            this.t();
+            pageProvider = (Qac)settings.Nc("pageprovider");
+            if (E.GetStatementType() == StatementType.SELECT)
+            {
+                b();
+                if (!StringUtil.pu(settings.NN("rows@next")))
+                {
+                    dky.G(settings.NN("rows@next"));
+                }
+                dky.j(dkx);
+                bool showListMemberships = dks.Vz("ShowListMemberships", true);
+                dky.D(showListMemberships);
+                dky.n();
+                dkw = dky.e();
+                endpoint = dky.ss();
+                string contactPropertiesFile = dks.GetConnectionProperty("ContactPropertiesFile");
+                string dealPropertiesFile = dks.GetConnectionProperty("DealPropertiesFile");
+                string companyPropertiesFile = dks.GetConnectionProperty("CompanyPropertiesFile");
+                string ticketPropertiesFile = dks.GetConnectionProperty("TicketPropertiesFile");
+                if (!endpoint.Equals(EndpointCatalog.EndpointKind.None))
+                {
+                    if (IsIdOnlyQuery(endpoint, dkw, E.GetStatement()))
+                    {
+                        new ContactListReader().RunListQuery(endpoint, base.x, base.r, A, dky.sQ());
+                    }
+                    else
+                    {
+                        string pagingParam = EndpointCatalog.i(endpoint);
+                        AddFormSubmissionMode(A, dks, base.r, dky.D());
+                        string repeatElement = EndpointCatalog.k(endpoint);
+                        selectedColumns = dky.sX();
+                        if (TextHelper.i(A, "ContactPropertiesHistory") || TextHelper.i(A, "dealpropertieshistory") || TextHelper.i(A, "companypropertieshistory"))
+                        {
+                            AddPropertyHistoryElements(repeatElement);
+                            if (base.r.ws("propertyrepeatelement") == 0)
+                                return;
+                        }
+                        else
+                        {
+                            base.r.RE("repeatelement", repeatElement);
+                        }
+                        columns = ColumnMapper.e(settings, A);
+                        using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.L())
+                        {
+                            while (enumerator.MoveNext())
+                            {
+                                ColumnInfo column = enumerator.Current;
+                                string xpath = endpoint == EndpointCatalog.EndpointKind.CompanyContacts ? column.GetExtraInfo("other:alternativerelativexpath") : column.GetExtraInfo("other:relativexpath");
+                                if (StringUtil.LH(column.GetExtraInfo("other:isaggregate"), false))
+                                {
+                                    base.r.RE("aggregatexpaths#", repeatElement + xpath);
+                                    base.r.RE("aggregatenames#", column.GetColumnName());
+                                }
+                            }
+                        }
+                        if (StringUtil.LV(A, "DealStages"))
+                        {
+                            base.r.RE("paramnames#", "includeAssociations");
+                            base.r.RE("paramvalues#", "false");
+                            base.r.RE("paramnames#", "propertiesWithHistory");
+                            base.r.RE("paramvalues#", "dealstage");
+                            base.r.RE("paramnames#", "property");
+                            base.r.RE("paramvalues#", "dealstage");
+                        }
+                        else if (endpoint == EndpointCatalog.EndpointKind.Contacts || endpoint == EndpointCatalog.EndpointKind.RecentlyCreatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsById || endpoint == EndpointCatalog.EndpointKind.RecentlyUpdatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsByToken || endpoint == EndpointCatalog.EndpointKind.ContactsInList || endpoint == EndpointCatalog.EndpointKind.Deals || endpoint == EndpointCatalog.EndpointKind.Companies || endpoint == EndpointCatalog.EndpointKind.Products || endpoint == EndpointCatalog.EndpointKind.LineItems || endpoint == EndpointCatalog.EndpointKind.CompanyContacts || endpoint == EndpointCatalog.EndpointKind.RecentCompanies || endpoint == EndpointCatalog.EndpointKind.Quotes || endpoint == EndpointCatalog.EndpointKind.Calls || endpoint == EndpointCatalog.EndpointKind.DealsWithHistory || endpoint == EndpointCatalog.EndpointKind.Tickets || endpoint == EndpointCatalog.EndpointKind.RecentDeals || endpoint == EndpointCatalog.EndpointKind.DealSearch || endpoint == EndpointCatalog.EndpointKind.CompaniesWithHistory)
+                        {
+                            if (endpoint == EndpointCatalog.EndpointKind.Deals || endpoint == EndpointCatalog.EndpointKind.Tickets || endpoint == EndpointCatalog.EndpointKind.RecentDeals || endpoint == EndpointCatalog.EndpointKind.DealSearch)
+                            {
+                                base.r.RE("paramnames#", "includeAssociations");
+                                base.r.RE("paramvalues#", "true");
+                            }
+                            string propertyParam = "property";
+                            if (endpoint == EndpointCatalog.EndpointKind.Deals || endpoint == EndpointCatalog.EndpointKind.Companies || endpoint == EndpointCatalog.EndpointKind.Tickets || endpoint == EndpointCatalog.EndpointKind.RecentDeals || endpoint == EndpointCatalog.EndpointKind.DealSearch)
+                            {
+                                propertyParam = "properties";
+                            }
+                            else if (endpoint == EndpointCatalog.EndpointKind.DealsWithHistory || endpoint == EndpointCatalog.EndpointKind.CompaniesWithHistory)
+                            {
+                                propertyParam = "propertiesWithHistory";
+                            }
+                            if (dky.j())
+                            {
+                                base.r.RE("paramnames#", "showListMemberships");
+                                base.r.RE("paramvalues#", "true");
+                            }
+                            if (!StringUtil.pu(contactPropertiesFile) && (endpoint == EndpointCatalog.EndpointKind.Contacts || endpoint == EndpointCatalog.EndpointKind.RecentlyCreatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsById || endpoint == EndpointCatalog.EndpointKind.RecentlyUpdatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsByToken || endpoint == EndpointCatalog.EndpointKind.ContactsInList))
+                            {
+                                AddPropertiesFromFile(contactPropertiesFile, propertyParam);
+                            }
+                            else if (!StringUtil.pu(dealPropertiesFile) && endpoint == EndpointCatalog.EndpointKind.Deals)
+                            {
+                                AddPropertiesFromFile(dealPropertiesFile, propertyParam);
+                            }
+                            else if (!StringUtil.pu(companyPropertiesFile) && endpoint == EndpointCatalog.EndpointKind.Companies)
+                            {
+                                AddPropertiesFromFile(companyPropertiesFile, propertyParam);
+                            }
+                            else if (!StringUtil.pu(ticketPropertiesFile) && endpoint == EndpointCatalog.EndpointKind.Tickets)
+                            {
+                                AddPropertiesFromFile(ticketPropertiesFile, propertyParam);
+                            }
+                            else
+                            {
+                                if (endpoint == EndpointCatalog.EndpointKind.Products || endpoint == EndpointCatalog.EndpointKind.LineItems || endpoint == EndpointCatalog.EndpointKind.Quotes || endpoint == EndpointCatalog.EndpointKind.Calls)
+                                {
+                                    propertyParam = "properties";
+                                }
+                                UrlBuilder selectParams = new UrlBuilder();
+                                SchemaList<ColumnInfo> namedColumns = new SchemaList<ColumnInfo>();
+                                using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.L())
+                                {
+                                    while (enumerator.MoveNext())
+                                    {
+                                        ColumnInfo column = enumerator.Current;
+                                        if (!StringUtil.pu(column.GetExtraInfo("other:selectname")))
+                                        {
+                                            selectParams.wJ("&" + propertyParam + "=" + column.GetExtraInfo("other:selectname"));
+                                            namedColumns.Add(column);
+                                        }
+                                    }
+                                }
+                                if (selectParams.P() < maxUrlLength && selectedColumns.RK() <= maxSelectColumns)
+                                {
+                                    using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.L())
+                                    {
+                                        while (enumerator.MoveNext())
+                                        {
+                                            ColumnInfo column = enumerator.Current;
+                                            if (!StringUtil.pu(column.GetExtraInfo("other:selectname")))
+                                            {
+                                                base.r.RE("paramnames#", propertyParam);
+                                                base.r.RE("paramvalues#", column.GetExtraInfo("other:selectname"));
+                                            }
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    if (StringUtil.LV(A, "DealPropertiesHistory") || StringUtil.LV(A, "CompanyPropertiesHistory"))
+                                    {
+                                        QueueSplitRequests(settings, dkw, namedColumns, propertyParam);
+                                    }
+                                    else
+                                    {
+                                        new ContactListReader().RunWithSink(endpoint, base.x, base.r, A, dky.sQ(), sharedParams);
+                                    }
+                                    return;
+                                }
+                            }
+                        }
+                        else if (endpoint == EndpointCatalog.EndpointKind.RecentContacts || endpoint == EndpointCatalog.EndpointKind.ListContacts || endpoint == EndpointCatalog.EndpointKind.ContactProfiles)
+                        {
+                            base.r.RE("paramnames#", "showListMemberships");
+                            base.r.RE("paramvalues#", "true");
+                            foreach (ColumnInfo column in columns)
+                            {
+                                if (!StringUtil.pu(column.GetExtraInfo("other:staticxpath")))
+                                {
+                                    string staticXpath = column.GetExtraInfo("other:staticxpath");
+                                    if (endpoint == EndpointCatalog.EndpointKind.ContactProfiles && staticXpath.StartsWith("/json/contacts"))
+                                    {
+                                        staticXpath = "/json" + TextHelper.v(staticXpath, 14);
+                                    }
+                                    if (staticXpath.Contains("/properties"))
+                                    {
+                                        base.r.RE("paramnames#", "property");
+                                        base.r.RE("paramvalues#", TextHelper.v(staticXpath, staticXpath.IndexOf("/properties") + 12, staticXpath.LastIndexOf('/')));
+                                    }
+                                }
+                            }
+                            if (endpoint == EndpointCatalog.EndpointKind.ListContacts)
+                            {
+                                listId = base.x.NN("listid");
+                            }
+                        }
+                        else if (endpoint == EndpointCatalog.EndpointKind.ContactLists)
+                        {
+                            base.r.RE("paramnames#", "includeProperties");
+                            base.r.RE("paramvalues#", "true");
+                        }
+                        else if (endpoint == EndpointCatalog.EndpointKind.Analytics)
+                        {
+                            dkw = BuildAnalyticsUrl(E, dkw);
+                        }
+                        string extraUrlParameters = (string)dky.sm().f("ExtraUrlParameters");
+                        if (!StringUtil.pu(extraUrlParameters))
+                        {
+                            extraValues.L("ExtraUrlParameters", extraUrlParameters);
+                            string[] pairs = StringUtil.ng(extraUrlParameters, ',');
+                            foreach (string pair in pairs)
+                            {
+                                int separator = pair.IndexOf('=');
+                                if (separator == -1 || separator == pair.Length - 1 || separator == 0)
+                                {
+                                    throw ErrorMessageCatalog.CreateError("HubSpotSelect", "The input for ExtraUrlParameters is incorrect. The input '{0}' is not a valid name=value pair.", new object[] { pair });
+                                }
+                                string name = TextHelper.v(pair, 0, separator);
+                                string value = TextHelper.v(pair, separator + 1, pair.Length);
+                                base.r.RE("paramnames#", StringUtil.pN(name));
+                                base.r.RE("paramvalues#", StringUtil.pN(value));
+                            }
+                        }
+                        string pageValue = dky.L();
+                        if (dky.G() && E.GetSelect().GetLimit() > 0 && !StringUtil.LH(base.g.GetExtraInfo("other:childtable"), false))
+                        {
+                            rowLimit = E.GetSelect().GetLimit();
+                        }
+                        if (E.GetSelect().GetOffset() > 0 && pagingParam.Equals("offset"))
+                        {
+                            pageValue = "" + E.GetSelect().GetOffset();
+                        }
+                        if (!StringUtil.pu(settings.NN("rows@next")))
+                        {
+                            string[] nextParts = StringUtil.nR(settings.NN("rows@next"), "|");
+                            if (!StringUtil.LV(A, "dealpropertieshistory") && !StringUtil.LV(A, "companypropertieshistory"))
+                            {
+                                rowCount = StringUtil.pr(nextParts[0]);
+                            }
+                            pageValue = nextParts[1];
+                        }
+                        if (!StringUtil.pu(pageValue) && !StringUtil.pu(pagingParam))
+                        {
+                            base.r.RE("paramnames#", pagingParam);
+                            base.r.RE("paramvalues#", pageValue ?? "");
+                        }
+                        pageSize = EndpointCatalog.o(endpoint);
+                        if (pageSize >= 0)
+                        {
+                            base.r.RE("paramnames#", EndpointCatalog.W(endpoint));
+                            int requestSize = pageSize;
+                            if (!TextHelper.i(A, "DealAssociations"))
+                            {
+                                if (rowLimit > 0 && rowLimit < pageSize)
+                                {
+                                    requestSize = rowLimit;
+                                }
+                                else if (pageSize == 0)
+                                {
+                                    requestSize = 100;
+                                }
+                            }
+                            base.r.RE("paramvalues#", "" + requestSize);
+                        }
+                        if (endpoint == EndpointCatalog.EndpointKind.ContactsInList)
+                        {
+                            extraValues.L("listid", (string)dky.sm().f("listid"));
+                        }
+                        else if (endpoint == EndpointCatalog.EndpointKind.FormSubmissions)
+                        {
+                            extraValues.L("formguid", (string)dky.sm().f("formguid"));
+                        }
+                        else if (endpoint == EndpointCatalog.EndpointKind.FormFields)
+                        {
+                            extraValues.L("formguid", (string)dky.sm().f("formguid"));
+                        }
+                        else if (endpoint == EndpointCatalog.EndpointKind.CompanyContacts)
+                        {
+                            string companyIdKey = !StringUtil.pu((string)dky.sm().f("associated company id")) ? "associated company id" : "associatedcompanyid";
+                            extraValues.L(companyIdKey, (string)dky.sm().f(companyIdKey));
+                            base.r.RE("setUseSink", "true");
+                            base.r.RE("matchProperties", "true");
+                        }
+                        else if (endpoint == EndpointCatalog.EndpointKind.EmailSubscriptions)
+                        {
+                            extraValues.L("email", (string)dky.sm().f("email"));
+                        }
+                        else if (endpoint == EndpointCatalog.EndpointKind.ContactSearch)
+                        {
+                            extraValues.L("searchterms", (string)dky.sm().f("searchterms"));
+                        }
+                        else if (endpoint == EndpointCatalog.EndpointKind.Owners)
+                        {
+                            extraValues.L("includeinactive", StringUtil.Lb((string)dky.sm().f("includeinactive"), "false"));
+                        }
+                        else if (endpoint == EndpointCatalog.EndpointKind.CrmAssociations)
+                        {
+                            extraValues.L("DefinitionId", dky.sc().i("definitionid"));
+                            extraValues.L("FromObjectId", dky.sc().i("fromobjectid"));
+                        }
+                        base.r.RE("url", dkw);
+                        if (!StringUtil.pu(settings.NN("subrepeatpath")))
+                        {
+                            base.r.RE("subrepeatpath", repeatElement + settings.NN("subrepeatpath"));
+                        }
+                        string subRepeatPath = EndpointCatalog.U(endpoint);
+                        if (!StringUtil.pu(subRepeatPath))
+                        {
+                            base.r.RE("subrepeatpath", repeatElement + subRepeatPath);
+                        }
+                        if (StringUtil.LV(A, "FormSubmissions"))
+                        {
+                            base.r.RE("subrepeatpath", "/json/results");
+                        }
+                        if (TextHelper.i(A, "EcommerceSettings"))
+                        {
+                            base.r.uw("subrepeatpath", repeatElement + "/productSyncSettings/properties", 0);
+                            base.r.uw("subrepeatpath", repeatElement + "/lineItemSyncSettings/properties", 1);
+                            base.r.uw("subrepeatpath", repeatElement + "/dealSyncSettings/properties", 2);
+                            base.r.uw("subrepeatpath", repeatElement + "/contactSyncSettings/properties", 3);
+                        }
+                        if (endpoint == EndpointCatalog.EndpointKind.DealSearch)
+                        {
+                            base.r.RE("requesttype", "POST");
+                            base.r.RE("postdata", dky.sn());
+                        }
+                        settings.VA(new HubSpotPagedExecutor(), base.r, this, settings.NF());
+                        string previousToken = null;
+                        while (!StringUtil.pu(nextPageToken) && pageRowCount == 0)
+                        {
+                            if (nextPageToken.Equals(previousToken))
+                                break;
+                            previousToken = nextPageToken;
+                            bool replaced = false;
+                            for (int index = 0; index < base.r.ws("paramnames"); index++)
+                            {
+                                if (base.r.Rw("paramnames", index).Equals(pagingParam))
+                                {
+                                    base.r.uw("paramvalues", nextPageToken, index);
+                                    replaced = true;
+                                    break;
+                                }
+                            }
+                            if (!replaced)
+                            {
+                                base.r.RT("paramnames", pagingParam);
+                                base.r.RT("paramvalues", nextPageToken);
+                            }
+                            nextPageToken = null;
+                            settings.VA(new HubSpotPagedExecutor(), base.r, this, settings.NF());
+                        }
+                    }
+                }
+            }
+            else if (E.IsStoredProcedure())
+            {
+                base.r.RE("subrepeatpath", settings.NN("subrepeatpath"));
+                string tableName = settings.NN("tablename");
+                if (StringUtil.pu(tableName))
+                {
+                    throw ErrorMessageCatalog.CreateError("Select", "There is a problem with the stored procedure. Expected a table name to be specified but instead found none for stored procedure [{0}].", new object[] { E.GetOriginal() });
+                }
+                string repeatElement = "";
+                string url = "";
+                EndpointCatalog.EndpointKind kind = EndpointCatalog.EndpointKind.None;
+                if (TextHelper.i(tableName, "ContactStatistics"))
+                {
+                    kind = EndpointCatalog.EndpointKind.ContactStatistics;
+                    url = EndpointCatalog.C(kind);
+                }
+                if (kind == EndpointCatalog.EndpointKind.None)
+                {
+                    throw ErrorMessageCatalog.CreateError("Select", "Unable to execute the stored procedure {0}. There is a problem with the defined table name.", new object[] { E.GetOriginal() });
+                }
+                repeatElement = EndpointCatalog.k(kind);
+                base.r.RE("url", url);
+                base.r.RE("repeatelement", repeatElement);
+                IResponse[] results = settings.ud(new HubSpotPagedExecutor(), base.r, settings.NF());
+                if (kind == EndpointCatalog.EndpointKind.ContactStatistics && results.Length > 0)
+                {
+                    IResponse statistics = results[0];
+                    base.x.hJ("lastnewcontactat", this.n(statistics.Nz("lastnewcontactat")));
+                    base.x.hJ("contacts", statistics.Nz("contacts"));
+                    base.x.Nz();
+                }
+            }
+        }
+        private void QueueSplitRequests(IConnectionSettings settings, string baseUrl, SchemaList<ColumnInfo> namedColumns, string propertyParam)
+        {
+            string url = baseUrl;
+            if (!StringUtil.pu(dky.sp()))
+            {
+                string[] nextParts = StringUtil.nR(settings.NN("rows@next"), "|");
+                url = nextParts[0];
+                base.r.RE("paramnames#", "offset");
+                base.r.RE("paramvalues#", nextParts[1] ?? "");
+            }
+            else
+            {
+                string[] chunks = StringUtil.tJ(SplitSelectParameters(namedColumns, maxUrlLength, maxSelectColumns, propertyParam));
+                url += chunks[0];
+                for (int index = 1; index < chunks.Length; index++)
+                {
+                    pageProvider.VJ(baseUrl + chunks[index] + "| 0");
+                }
+            }
+            base.r.RE("url", url);
+            settings.VA(new HubSpotPagedExecutor(), base.r, this, settings.NF());
+        }
+        private void AddPropertyHistoryElements(string repeatElement)
+        {
+            ColumnCollection parentColumns;
+            TableInfo table = ColumnMapper.P(base.x, A, true);
+            parentColumns = ColumnMapper.Z(base.x, table.GetExtraInfo("other:parent"));
+            base.r.RE("setUseSink", "true");
+            base.r.RE("paramnames#", "propertyMode");
+            base.r.RE("paramvalues#", "value_and_history");
+            SchemaList<string> excludedColumns = dky.b();
+            SchemaList<string> includedColumns = dky.i();
+            foreach (ColumnInfo column in parentColumns.i())
+            {
+                string xpath = column.GetExtraInfo("other:relativexpath");
+                string selectName = column.GetExtraInfo("other:selectname");
+                string columnName = column.GetColumnName();
+                if (!StringUtil.pu(xpath) && xpath.StartsWith("/properties/"))
+                {
+                    if (excludedColumns.Contains(columnName) || (includedColumns.RK() > 0 && !includedColumns.Contains(columnName)))
+                        continue;
+                    if (!StringUtil.pu(selectName))
+                    {
+                        sharedParams.L(selectName, columnName);
+                    }
+                    xpath = repeatElement + StringUtil.eU(xpath, "/value", "/versions");
+                    selectedColumns.Add(column);
+                    base.r.RE("propertyrepeatelement#", xpath);
+                }
+            }
+            SchemaList<string> ids = dky.m();
+            using (ColumnEnumerator<string> enumerator = ids.L())
+            {
+                while (enumerator.MoveNext())
+                {
+                    string id = enumerator.Current;
+                    base.r.RE("idlist#", id);
+                }
+            }
+        }
+        public string GetDefaultString()
+        {
+            string value = "";
+            return value;
+        }
+        public static bool IsIdOnlyQuery(EndpointCatalog.EndpointKind kind, string url, SqlStatement statement)
+        {
+            bool result = false;
+            if (url.IndexOf('?') == -1 || url.IndexOf('?') == url.Length - 1)
+            {
+                if (kind == EndpointCatalog.EndpointKind.AllContacts && statement.GetColumns().Size() == 1 && (statement.GetColumns().Get(0) is SqlGeneralColumn) && StringUtil.LV(statement.GetColumns().Get(0).GetColumnName(), "id"))
+                {
+                    result = false;
+                }
+                else if (kind == EndpointCatalog.EndpointKind.AllContacts || kind == EndpointCatalog.EndpointKind.AllCompanies)
+                {
+                    result = true;
+                }
+            }
+            return result;
+        }
+        public static bool TryGetTotalWithinLimit(string query, ConnectionSettings connection)
+        {
+            try
+            {
+                IResponse[] results = ApiRequester.D(query, connection);
+                return StringUtil.Ln(results[0].Nz("totalcount"), 0) <= 10000;
+            }
+            catch (ConnectorException)
+            {
+            }
+            return false;
+        }
+        private void WriteDealAssociations(IResponse row)
+        {
+            string companyIds = row.Nz("associations_AssociatedCompanyIds");
+            string contactIds = row.Nz("associations_AssociatedVids");
+            string dealId = row.Nz("dealid");
+            bool hasMore = !StringUtil.pu(row.Nz("has-more")) && StringUtil.LH(row.Nz("has-more"), false);
+            if (!hasMore)
+            {
+                hasMore = !StringUtil.pu(row.Nz("hasMore")) && StringUtil.LH(row.Nz("hasMore"), false);
+            }
+            if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
+            {
+                if (!StringUtil.pu(row.Nz("offset")))
+                {
+                    nextPageToken = row.Nz("offset");
+                }
+            }
+            if (!StringUtil.pu(companyIds))
+            {
+                foreach (string companyId in StringUtil.nH(companyIds, true))
+                {
+                    base.x.hJ("dealid", dealId);
+                    base.x.hJ("AssociatedId", companyId);
+                    base.x.hJ("AssociationType", "COMPANY");
+                    if (rowCount < rowLimit || rowLimit <= 0)
+                    {
+                        rowCount++;
+                        pageRowCount++;
+                        if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
+                        {
+                            base.x.hJ("rows@next", string.Concat(rowCount, "|", row.Nz("offset")));
+                        }
+                        base.x.Nz();
+                    }
+                    else
+                    {
+                        nextPageToken = "";
+                    }
+                }
+            }
+            if (!StringUtil.pu(contactIds))
+            {
+                foreach (string contactId in StringUtil.nH(contactIds, true))
+                {
+                    base.x.hJ("dealid", dealId);
+                    base.x.hJ("AssociatedId", contactId);
+                    base.x.hJ("AssociationType", "CONTACT");
+                    if (rowCount < rowLimit || rowLimit <= 0)
+                    {
+                        rowCount++;
+                        pageRowCount++;
+                        if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
+                        {
+                            base.x.hJ("rows@next", string.Concat(rowCount, "|", row.Nz("offset")));
+                        }
+                        base.x.Nz();
+                    }
+                    else
+                    {
+                        nextPageToken = "";
+                    }
+                }
+            }
+        }
+        public void ProcessResultRow(IResponse row)
+        {
+            string childPagingRow = row.Nz("childpagingrow");
+            if (!StringUtil.pu(childPagingRow))
+            {
+                nextPageToken = childPagingRow;
+                return;
+            }
+            if (isFirstRow || endpoint == EndpointCatalog.EndpointKind.CompanyContacts)
+            {
+                rowColumns = (FormParameters)row.wh();
+                if (columns != null)
+                {
+                    foreach (ColumnInfo column in columns)
+                    {
+                        string xpath = column.GetExtraInfo("other:relativexpath");
+                        if (endpoint == EndpointCatalog.EndpointKind.CompanyContacts && !StringUtil.pu(xpath) && !xpath.StartsWith("/properties/"))
+                        {
+                            xpath = column.GetExtraInfo("other:alternativerelativexpath");
+                        }
+                        if (StringUtil.LH(column.GetExtraInfo("other:isaggregate"), false))
+                        {
+                            continue;
+                        }
+                        if (!StringUtil.pu(xpath))
+                        {
+                            string columnName = column.GetColumnName().ToLower();
+                            string pathKey = xpath.ToLower();
+                            pathKey = TextHelper.v(pathKey, 1);
+                            pathKey = pathKey.Replace("/", "_");
+                            if (!StringUtil.LV(columnName, pathKey) && rowColumns.ContainsKey(pathKey))
+                            {
+                                rowColumns.a(columnName, rowColumns.f(pathKey));
+                            }
+                        }
+                    }
+                }
+                isFirstRow = false;
+            }
+            if (TextHelper.i(A, "DealAssociations"))
+            {
+                WriteDealAssociations(row);
+                return;
+            }
+            if (TextHelper.i(A, "EcommerceSettings"))
+            {
+                P(row, base.x);
+                return;
+            }
+            if (TextHelper.i(A, "ContactPropertiesHistory") || TextHelper.i(A, "dealpropertieshistory"))
+            {
+                if (!StringUtil.pu(row.Nz("dealId")))
+                {
+                    lastDealId = row.Nz("dealId");
+                }
+                row.RE("dealId", lastDealId);
+                MergePropertyValue(row, sharedParams);
+            }
+            else if (TextHelper.i(A, "CompanyPropertiesHistory"))
+            {
+                if (!StringUtil.pu(row.Nz("companyId")))
+                {
+                    lastCompanyId = row.Nz("companyId");
+                }
+                row.RE("companyId", lastCompanyId);
+                MergePropertyValue(row, sharedParams);
+            }
+            base.x.Ng().wY(true);
+            base.x.Ng().wh(row.wR());
+            base.x.Ng().wX(row.wh());
+            if (StringUtil.LV(A, "Pages") && "0".Equals(row.Nz("DeletedAt")))
+            {
+                base.x.hJ("DeletedAt", null);
+            }
+            else if (StringUtil.LV(A, "EcommerceSyncErrors"))
+            {
+                string appId = (string)dky.sm().f("appid");
+                if (!StringUtil.pu(appId))
+                {
+                    base.x.hJ("AppId", appId);
+                }
+            }
+            else if (TextHelper.i(A, "CrmAssociations"))
+            {
+                WriteAssociationResults(row);
+                bool associationsHaveMore = StringUtil.LH(row.Nz("has-more"), false);
+                if (associationsHaveMore && (rowCount < rowLimit || rowLimit <= 0) && !StringUtil.pu(row.Nz("offset")))
+                {
+                    pageProvider.VJ(rowCount + "|" + row.Nz("offset"));
+                }
+                return;
+            }
+            if (endpoint == EndpointCatalog.EndpointKind.ListContacts)
+            {
+                string rowListId = base.x.Ng().Nz("listid");
+                if (!listId.Equals(rowListId))
+                    return;
+            }
+            if (StringUtil.LV(A, "Contacts") || StringUtil.LV(A, "ContactsInList"))
+            {
+                if (columns != null)
+                {
+                    foreach (ColumnInfo column in columns)
+                    {
+                        string columnKey = StringUtil.pi(column.GetColumnName());
+                        if (!StringUtil.pu(row.Nz(columnKey)) && !StringUtil.pu(column.GetExtraInfo("other:optionvalues")))
+                        {
+                            base.x.hJ(columnKey, this.S(row.Nz(columnKey), column, true));
+                        }
+                    }
+                }
+            }
+            if (dimensionColumn != null)
+            {
+                LookupTable<string, string> criteria = dky.sc();
+                string breakdown = row.Nz("breakdown");
+                base.x.hJ(dimensionColumn, breakdown);
+                if (isSummary)
+                {
+                    base.x.hJ("breakdowndate", breakdown);
+                }
+                base.x.hJ("FirstDrilldown", criteria.i(""));
+                base.x.hJ("SecondDrilldown", criteria.i("seconddrilldown"));
+            }
+            WriteExtraValues();
+            pageRowCount++;
+            rowCount++;
+            bool hasMore = StringUtil.LH(row.Nz("has-more"), false);
+            if (totalCount == 0 && !StringUtil.pu(row.Nz("total")))
+            {
+                totalCount = StringUtil.Ln(row.Nz("total"), 0);
+            }
+            if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
+            {
+                if (!StringUtil.pu(row.Nz("offset")))
+                {
+                    if (StringUtil.LV(A, "DealPropertiesHistory") || StringUtil.LV(A, "CompanyPropertiesHistory"))
+                    {
+                        pageProvider.VJ(base.r.Nz("url") + "|" + row.Nz("offset"));
+                    }
+                    else
+                    {
+                        base.x.hJ("rows@next", rowCount + "|" + row.Nz("offset"));
+                    }
+                }
+            }
+            else if (totalCount > 0)
+            {
+                if (pageSize == pageRowCount && (rowLimit <= 0 || rowLimit > rowCount))
+                {
+                    pageProvider.VJ(rowCount + "|" + (StringUtil.Ln(row.Nz("offset"), 0) + pageSize));
+                }
+            }
+            else
+            {
+                if (StringUtil.LV(A, "SocialMediaMessages") && endpoint == EndpointCatalog.EndpointKind.SocialMediaMessages && rowCount % EndpointCatalog.o(endpoint) == 0)
+                {
+                    int messagePageSize = EndpointCatalog.o(endpoint);
+                    int nextOffset = 100;
+                    if (!StringUtil.pu(base.x.NN("rows@next")))
+                    {
+                        nextOffset = StringUtil.pr(StringUtil.nR(base.x.NN("rows@next"), "|")[1]) + messagePageSize;
+                    }
+                    base.x.hJ("rows@next", messagePageSize + "|" + nextOffset);
+                }
+            }
+            if (StringUtil.LV(A, "FormSubmissions") && !StringUtil.pu(row.Nz("offset")))
+            {
+                base.x.hJ("rows@next", rowCount + "|" + row.Nz("offset"));
+            }
+            if (StringUtil.LV(A, "Tasks") && (rowCount == rowLimit || rowCount == EndpointCatalog.o(endpoint)))
+            {
+                base.x.hJ("rows@next", string.Concat(rowCount, "|", StringUtil.LR(row.Nz("eventDate"), 0L) + 1, "|false"));
+            }
+            if (StringUtil.LV(A, "DealPropertiesHistory") && StringUtil.LV(row.Nz("propertyname"), "DealID") && StringUtil.pu(row.Nz("timestamp")))
+                return;
+            if (rowCount > rowLimit && rowLimit > 0)
+                return;
+            base.x.Nz();
+        }
+        public static void MergePropertyValue(IResponse row, LookupTable<string, string> propertyNames)
+        {
+            FormParameters rowColumns = (FormParameters)row.wh();
+            ValueList values = (ValueList)row.wR();
+            if (rowColumns.ContainsKey("propertyname"))
+            {
+                int index = (int)rowColumns.f("propertyname");
+                if (values.U() > index)
+                {
+                    string propertyName = (string)values.a(index);
+                    if (!StringUtil.pu(propertyName) && propertyNames.ContainsKey(propertyName))
+                    {
+                        values.D(index, propertyNames.i(propertyName));
+                    }
+                }
+            }
+        }
+        private void AddPropertiesFromFile(string file, string propertyParam)
+        {
+            string content = ResourceLoader.W(base.x, file, 2);
+            string[] properties = StringUtil.ng(content, ',');
+            foreach (string property in properties)
+            {
+                base.r.RE("paramnames#", propertyParam);
+                base.r.RE("paramvalues#", StringUtil.pN(property));
+            }
+        }
+        public static void AddFormSubmissionMode(string table, ConnectionSettings connection, IResponse request, bool includeSubmissions)
+        {
+            if (!TextHelper.i(table, "Contacts") && !TextHelper.i(table, "ContactsInList"))
+            {
+                if (!TextHelper.i(table, "ContactFormSubmissions"))
+                    return;
+                string mode = connection.GetConnectionProperty("FormSubmissionMode");
+                if (StringUtil.pu(mode))
+                {
+                    mode = "all";
+                }
+                request.RE("paramnames#", "formSubmissionMode");
+                request.RE("paramvalues#", mode);
+            }
+            else
+            {
+                if (!includeSubmissions)
+                {
+                    request.RE("paramnames#", "formSubmissionMode");
+                    request.RE("paramvalues#", "none");
+                }
+                else
+                {
+                    string mode = connection.GetConnectionProperty("FormSubmissionMode");
+                    if (StringUtil.pu(mode))
+                    {
+                        mode = "newest";
+                    }
+                    request.RE("paramnames#", "formSubmissionMode");
+                    request.RE("paramvalues#", mode);
+                }
+            }
+        }
+        private SchemaList<string> SplitSelectParameters(SchemaList<ColumnInfo> namedColumns, int maxLength, int maxColumns, string propertyParam)
+        {
+            SchemaList<string> chunks = new SchemaList<string>();
+            string parameter = "";
+            UrlBuilder chunk = new UrlBuilder(urlPrefix);
+            int chunkColumns = 0;
+            for (int index = 0; index < namedColumns.RK(); index++)
+            {
+                ColumnInfo column = namedColumns.hB(index);
+                parameter = "&" + propertyParam + "=" + column.GetExtraInfo("other:selectname");
+                if (chunkColumns > maxColumns || (chunk + parameter).Length > maxLength)
+                {
+                    chunks.Add(chunk.ToString());
+                    chunk = new UrlBuilder(urlPrefix);
+                    chunkColumns = 1;
+                }
+                chunk.wJ(parameter);
+                chunkColumns++;
+            }
+            if (chunk.P() > 0)
+            {
+                chunks.Add(chunk.ToString());
+            }
+            return chunks;
+        }
+        private string BuildAnalyticsUrl(SqlParser parser, string url)
+        {
+            string dimension = "";
+            int dimensionIndex = -1;
+            ColumnCollection tableColumns = ColumnMapper.Z(base.x, A);
+            bool hasWildcard = false;
+            int dimensionCount = 0;
+            foreach (SqlColumn column in parser.GetSelect().GetColumns())
+            {
+                if (column is SqlWildcardColumn)
+                {
+                    hasWildcard = true;
+                    break;
+                }
+                else if (StringUtil.LH(tableColumns.MB(column.GetColumnName(), "other:isdimension"), false))
+                {
+                    if (dimensionCount++ > 0)
+                    {
+                        throw new ConnectorException("500", "You have to specify only one dimension.");
+                    }
+                    else
+                    {
+                        dimensionColumn = column.GetColumnName();
+                        dimension = tableColumns.MB(column.GetColumnName(), "other:dimensionname");
+                    }
+                }
+            }
+            string granularity = ColumnMapper.IW(parser.GetStatement().GetCriteria(), "granularity");
+            if (StringUtil.pu(granularity))
+            {
+                granularity = "total";
+            }
+            LookupTable<string, string> criteria = dky.sc();
+            SchemaList<string> criteriaNames = new SchemaList<string>();
+            IKeyEnumerator keys = criteria.n();
+            while (keys.wI())
+            {
+                criteriaNames.Add(keys.wc().ToString());
+            }
+            if (!StringUtil.LV(granularity, "total"))
+            {
+                isSummary = granularity.ToLower().StartsWith("summarize/");
+                base.r.RE("repeatelement", "/json/*");
+                base.r.RE("pushrepeatelementname", isSummary ? "breakdown" : "breakdowndate");
+            }
+            if (TextHelper.i(A, "AnalyticsContents") || TextHelper.i(A, "AnalyticsBreakdowns"))
+            {
+                if (TextHelper.i(A, "AnalyticsBreakdowns"))
+                {
+                    dimensionIndex = 1;
+                    if (dimensionCount != 0 && !hasWildcard)
+                    {
+                        dimension = "totals";
+                        dimensionColumn = "Totals";
+                    }
+                }
+                else
+                {
+                    dimensionIndex = 0;
+                    if (dimensionCount != 0 && !hasWildcard)
+                    {
+                        dimension = "standard-pages";
+                        dimensionColumn = "StandardPages";
+                    }
+                }
+            }
+            else if (TextHelper.i(A, "AnalyticsSessions"))
+            {
+                dimensionIndex = 2;
+                dimension = "sessions";
+                dimensionColumn = "Sessions";
+            }
+            else if (TextHelper.i(A, "AnalyticsEventCompletions"))
+            {
+                dimensionIndex = 3;
+                dimension = "event-completions";
+                dimensionColumn = "EventCompletions";
+            }
+            else if (TextHelper.i(A, "AnalyticsForms"))
+            {
+                dimensionIndex = 4;
+                dimension = "forms";
+                dimensionColumn = "Forms";
+            }
+            else if (TextHelper.i(A, "AnalyticsSocialAssists"))
+            {
+                dimensionIndex = 5;
+                dimension = "social-assists";
+                dimensionColumn = "SocialAssists";
+            }
+            if (StringUtil.pu(dimension))
+            {
+                throw new ConnectorException("500", "You have to specify the dimension.");
+            }
+            agX.t();
+            int granularityIndex = agX.i(granularity);
+            agX.H(dimensionIndex, dimension);
+            agX.H(dimensionIndex, granularityIndex, criteriaNames);
+            string analyticsUrl = StringUtil.ny(url, new string[] { dimension, granularity });
+            SqlCollection<SqlOrderSpec> orderBy = parser.GetSelect().GetOrderBy();
+            if (orderBy.Size() == 1)
+            {
+                base.r.RE("paramnames#", "sort");
+                SqlOrderSpec sortSpec = orderBy.Get(0);
+                base.r.RE("paramvalues#", tableColumns.MB(sortSpec.GetResolvedColumnName(), "other:relativexpath").Replace("/", ""));
+                base.r.RE("paramnames#", "sortDir");
+                base.r.RE("paramvalues#", sortSpec.GetOrder() == 0 ? "ASC" : "DESC");
+            }
+            string startDate = criteria.i("startdate");
+            string endDate = criteria.i("enddate");
+            bool noStartDate = StringUtil.pu(startDate);
+            bool noEndDate = StringUtil.pu(endDate);
+            DateTimeParser start = null;
+            if (noStartDate)
+            {
+                if (noEndDate)
+                {
+                    start = new DateTimeParser();
+                }
+                else
+                {
+                    start = DateTimeParser.n(endDate, false, true);
+                }
+                start.f(-1);
+                startDate = DateTimeParser.n(start.ToString(), false, true).VT("yyyyMMdd");
+                base.r.RE("paramnames#", "start");
+                base.r.RE("paramvalues#", startDate);
+            }
+            else
+            {
+                start = DateTimeParser.n(startDate, false, true);
+            }
+            if (noEndDate)
+            {
+                DateTimeParser end = DateTimeParser.n(start.ToString(), false, true);
+                end.f(1);
+                endDate = DateTimeParser.n(end.ToString(), true, true).VT("yyyyMMdd");
+                base.r.RE("paramnames#", "end");
+                base.r.RE("paramvalues#", endDate);
+            }
+            return analyticsUrl;
+        }
+        private void WriteAssociationResults(IResponse row)
+        {
+            if (row.Nz("results") != null)
+            {
+                string[] results = StringUtil.nR(row.Nz("results"), ",");
+                foreach (string result in results)
+                {
+                    base.x.hJ("results", result);
+                    base.x.hJ("ToObjectId", result);
+                    WriteExtraValues();
+                    base.x.Nz();
+                }
+            }
+        }
+        private void WriteExtraValues()
+        {
+            IKeyEnumerator keys = extraValues.n();
+            while (keys.wI())
+            {
+                string key = (string)keys.wc();
+                base.x.hJ(key, extraValues.i(key));
+            }
+        }
+        private LookupTable<string, string> extraValues = new LookupTable<string, string>();
+        private bool isFirstRow = true;
+        private int rowLimit = 0;
+        private int pageRowCount = 0;
+        private int rowCount = 0;
+        private int totalCount = 0;
+        private int pageSize = 0;
+        private string listId = "";
+        private string nextPageToken = "";
+        private EndpointCatalog.EndpointKind endpoint = EndpointCatalog.EndpointKind.None;
+        private ColumnInfo[] columns = null;
+        protected internal LookupTable<string, string> sharedParams = new LookupTable<string, string>();
+        private int maxUrlLength = 7500;
+        private int maxSelectColumns = 250;
+        private string urlPrefix = "";
+    }
+}

@@ -1,0 +1,29 @@
+namespace HubSpotConnector
+{
+    /// <summary>
+    /// Class for creating the URL for requests for getting the OAuth authorization URL.
+    /// </summary>
+    internal class OAuthAuthorizationUrlRequest : OAuthAuthorizationUrlBase
+    {
+        /// <summary>
+        /// Adds the parameters for requests for getting the OAuth authorization URL.
+        /// </summary>
+        /// <param name="c">Settings containing the configuration received by the processor.</param>
+        /// <param name="d">Current instance of the HttpClientRequest Class.</param>
+        public override void BuildAuthorizationParams(IConnectionSettings c, HttpClientRequest d)
+        {
+            FormParameters formParams = d.eW();
+
+            // Builds the same parameters as the token request: scopes, optional state, then
+            // redirect_uri.
+            HubSpotApiHelpers.ApplyOAuthScopes(c, d);
+
+            if (!StringUtil.pu(c.NN("State")))
+                formParams.a("state", c.NN("State"));
+
+            // The callback URL is skipped when IsEvdeFenOAuth is true, even when it is set.
+            if (!StringUtil.Lg(c.NN("IsEvdeFenOAuth"), false) && !StringUtil.pu(c.NN("CallbackUrl")))
+                formParams.a("redirect_uri", c.NN("CallbackUrl"));
+        }
+    }
+}

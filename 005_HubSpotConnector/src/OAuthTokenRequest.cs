@@ -1,0 +1,25 @@
+namespace HubSpotConnector
+{
+    internal class OAuthTokenRequest : OAuthTokenRequestBase
+    {
+        /// <summary>
+        /// Adds the parameters for requests for getting the OAuth Access Token.
+        /// </summary>
+        /// <param name="c">Settings containing the configuration received by the processor.</param>
+        /// <param name="d">Current instance of the HttpClientRequest Class.</param>
+        public override void BuildTokenParams(IConnectionSettings c, HttpClientRequest d)
+        {
+            FormParameters formParams = d.eW();
+
+            // Scopes are applied before state and redirect parameters are added.
+            HubSpotApiHelpers.ApplyOAuthScopes(c, d);
+
+            if (!StringUtil.pu(c.NN("State")))
+                formParams.a("state", c.NN("State"));
+
+            // redirect_uri is sent only when IsEvdeFenOAuth is false and a callback URL is given.
+            if (!StringUtil.Lg(c.NN("IsEvdeFenOAuth"), false) && !StringUtil.pu(c.NN("CallbackUrl")))
+                formParams.a("redirect_uri", c.NN("CallbackUrl"));
+        }
+    }
+}

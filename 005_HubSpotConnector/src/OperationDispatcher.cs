@@ -1,0 +1,79 @@
+namespace HubSpotConnector
+{
+    /// <summary>
+    /// RequestManager class for other procedures.
+    /// </summary>
+    internal class OperationDispatcher : ConnectorBase, ConnectorBase2
+    {
+        /// <summary>
+        /// Prepare the request for all other procedures.
+        /// </summary>
+        /// <param name="d">Settings containing the configuration for this request.</param>
+        public void Execute(IConnectionSettings d)
+        {
+            Ew(d);
+
+            string name = d.NN("operationName");
+
+            // Operation names not matched below fall through with no handler, and nothing is sent.
+            v.L(d.NN("constraintTypes"), name);
+
+            if (StringUtil.LV(name, "GetOAuthAccessToken"))
+            {
+                // OAuth GetOAuthAccessToken
+                d.hI(new OAuthTokenRequest(), m);
+            }
+            else if (StringUtil.LV(name, "GetOAuthAuthorizationURL"))
+            {
+                // Proceed GetOAuthAuthorizationURL
+                d.hI(new OAuthAuthorizationUrlRequest(), m);
+            }
+            else if (StringUtil.LV(name, "RefreshOAuthAccessToken"))
+            {
+                // Proceed RefreshOAuthAccessToken
+                d.hI(new StateCleanupFilter(), m);
+            }
+            else if (StringUtil.LV(name, "GetTotalCountForQuery"))
+            {
+                // Proceed to GetTotalCountForQuery
+                d.hI(new TotalCountOperation(), m);
+            }
+            else if (StringUtil.LV(name, "CreateSchema"))
+            {
+                // Proceed to CreateSchema
+                d.hI(new fl(), m);
+            }
+            else if (StringUtil.LV(name, "UploadFile"))
+            {
+                // Proceed to UploadFile
+                d.hI(new FileUploadHandler(), m);
+            }
+            else if (StringUtil.em(new string[] { "CreateCustomObject", "UpdateCustomObject", "DeleteCustomObject" }, name, true))
+            {
+                // Proceed to Manager Custom Objects
+                d.hI(new CustomObjectOperation(), m);
+            }
+            else if (StringUtil.em(new string[] { "CreateCustomProperty", "UpdateCustomProperty", "DeleteCustomProperty" }, name, true))
+            {
+                // Proceed to Manager Custom Properties
+                d.hI(new CustomPropertyOperation(), m);
+            }
+            else if (StringUtil.LV(name, "DeleteFile"))
+            {
+                // Proceed to delete files
+                d.hI(new FileGdprDeleteOperation(), m);
+            }
+        }
+
+        /// <summary>
+        /// Returns the callback state.
+        /// Not supported by this RequestManager.
+        /// </summary>
+        public string GetCallbackState()
+        {
+            string d = "";
+
+            return d;
+        }
+    }
+}

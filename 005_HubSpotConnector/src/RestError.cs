@@ -1,0 +1,8 @@
+using EvdeFen.Sql;
+
+namespace HubSpotConnector
+{
+	internal class RestError : ErrorFactory
+	{
+	}
+}

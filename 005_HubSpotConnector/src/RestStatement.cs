@@ -1,0 +1,1101 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using EvdeFen.Sql;
+
+namespace HubSpotConnector
+{
+    internal class RestStatement : RequestBuilder
+    {
+        private KeyValueStore<string, ColumnList<string>> columnsByTable = new KeyValueStore<string, ColumnList<string>>();
+
+        private ColumnList<ColumnList<EvdeFen.Sql.SqlCriteria>> filterGroups = new ColumnList<ColumnList<EvdeFen.Sql.SqlCriteria>>();
+
+        private int sortCount = 0;
+
+        private bool canPushdown;
+
+        private bool skipFilters;
+
+        private bool isBatch = false;
+
+        private bool filtersDisabled;
+
+        private EvdeFen.Sql.SqlOrderSpec orderSpec;
+
+        protected internal bool requiresPostFilter;
+
+        private string keyValue;
+
+        private bool allowWhere = true;
+
+        private bool insertMode;
+
+        private string idFilterValue;
+
+        private string typeFilterValue;
+
+        private EvdeFen.Sql.SqlCriteria idListCriteria;
+
+        private EvdeFen.Sql.SqlCriteria typeListCriteria;
+
+        private bool isMultiTable = false;
+
+        private ColumnList<EvdeFen.Sql.SqlCriteria> deferredCriteria = new ColumnList<EvdeFen.Sql.SqlCriteria>();
+
+        private FormParameters associationNames = new FormParameters();
+
+        private bool useRootSelectPath = false;
+
+        private bool isAggregate = false;
+
+        public override string GetRequestUrl()
+        {
+            string url = "";
+            bool useCustomBaseUrl = StringUtil.LH(dgg.GetExtraInfo("other:useCustomBaseURL"), false);
+            var check = !isBatch;
+            if (check)
+            {
+                check = base.f == EvdeFen.Sql.StatementType.UPDATE;
+                if (check)
+                {
+                    url = HubSpotApiHelpers.GetUpdateUrl(dgg, dgi, useCustomBaseUrl);
+                }
+                else
+                {
+                    check = base.f == EvdeFen.Sql.StatementType.SELECT;
+                    if (check)
+                    {
+                        ResolveAfterUrl();
+                        url = HubSpotApiHelpers.BuildSelectUrl(this, dgg, dgi, canPushdown, useCustomBaseUrl, dgk, base.M, skipFilters, dgf, dge, keyValue, insertMode, idFilterValue, typeFilterValue);
+                    }
+                    else
+                    {
+                        check = base.f == EvdeFen.Sql.StatementType.INSERT;
+                        if (check)
+                        {
+                            url = HubSpotApiHelpers.GetEndpointUrl(dgg, dgi, "insert", useCustomBaseUrl, insertMode);
+                        }
+                        else
+                        {
+                            check = base.f == EvdeFen.Sql.StatementType.DELETE;
+                            if (check)
+                            {
+                                url = HubSpotApiHelpers.GetEndpointUrl(dgg, dgi, "delete", useCustomBaseUrl, insertMode);
+                            }
+                            else
+                            {
+                                throw ErrorFactory.m("500", "Operation is not supported.");
+                            }
+                        }
+                    }
+                }
+            }
+            else
+            {
+                url = HubSpotApiHelpers.GetBaseUrl(useCustomBaseUrl) + dgg.GetExtraInfo("other:commonBatchEndpoint") + GetBatchAction();
+            }
+
+            return url;
+        }
+
+        public override void PrepareExecution()
+        {
+            U(true);
+            base.PrepareExecution();
+        }
+
+        public override void FormatParameter(PropertyValue value)
+        {
+            var str = value.S();
+            int dataType = value.j().GetDataType();
+            var skip = str == null || (dataType != 5 && dataType != 6);
+            if (!skip)
+            {
+                str = DateTimeParser.n(str, false, true)
+                          .VT("");
+            }
+            value.C(str);
+        }
+
+        public override void ApplyProjection(EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> cols)
+        {
+            var unsupported = !StringUtil.LH(dgg.GetExtraInfo("other:supportsProjection"), true);
+            if (!unsupported)
+            {
+                base.ApplyProjection(cols);
+            }
+        }
+
+        public override bool ApplyOrderSpec(EvdeFen.Sql.SqlOrderSpec order)
+        {
+            bool flag;
+            bool flag1 = (!canPushdown ? false : StringUtil.LH(dgg.GetExtraInfo("other:supportsSorting"), true));
+            if (flag1)
+            {
+                sortCount++;
+                bool flag2 = (sortCount > 1 ? true : false);
+                if (flag2)
+                {
+                    flag = false;
+                }
+                else
+                {
+                    orderSpec = (EvdeFen.Sql.SqlOrderSpec)order.Clone();
+                    flag = true;
+                }
+            }
+            else
+            {
+                flag = false;
+            }
+            return flag;
+        }
+
+        public override bool CanPushExpression(EvdeFen.Sql.SqlExpression expression)
+        {
+            bool flag = false;
+            return flag;
+        }
+
+        public override bool CanPushFormula(EvdeFen.Sql.SqlExpression expression)
+        {
+            bool flag = false;
+            return flag;
+        }
+
+        public override bool TryPushWhere(EvdeFen.Sql.SqlExpression expr, ColumnList<PropertyValue> urlParams, bool supportsUrlParams)
+        {
+            bool result = PushCriteria(expr, 0, !filtersDisabled && allowWhere, true, true);
+            bool flag = !isMultiTable;
+            if (!flag)
+            {
+                ResolveIdTypeFilters();
+            }
+            requiresPostFilter = (!StringUtil.pu(keyValue) && filterGroups.RK() == 1 && filterGroups.hB(0).RK() == 1);
+            canPushdown = ((canPushdown && result != false) && !requiresPostFilter);
+            bool value = (dgl.RK() == 0);
+            return value;
+        }
+
+        public bool PushCriteria(EvdeFen.Sql.SqlExpression expr, int replaceGroupIndex, bool canAddToUrl, bool mainGroup, bool ignoreMergingORConstraints)
+        {
+            bool result = false;
+            bool handled = false;
+            var isCondition = expr is EvdeFen.Sql.SqlCondition;
+            if (isCondition)
+            {
+                EvdeFen.Sql.SqlCondition sqlCondition = (EvdeFen.Sql.SqlCondition)expr;
+                EvdeFen.Sql.SqlLogicalOperator logicOp = sqlCondition.GetLogicOp();
+                bool flag2 = false;
+                var isOr = logicOp == EvdeFen.Sql.SqlLogicalOperator.Or;
+                if (isOr)
+                {
+                    bool flag3 = PushCriteria(sqlCondition.GetLeft(), filterGroups.RK(), canAddToUrl, mainGroup, false);
+                    bool flag4 = PushCriteria(sqlCondition.GetRight(), filterGroups.RK(), canAddToUrl, mainGroup, false);
+                    flag2 = (flag4 && flag3);
+                    if (ignoreMergingORConstraints)
+                    {
+                        EvdeFen.Sql.SqlExpression left = sqlCondition.GetLeft();
+                        int leftGroup = filterGroups.RK();
+                        bool flag5 = false;
+                        bool flag6 = false;
+                        if (flag2)
+                        {
+                            flag5 = canAddToUrl;
+                        }
+                        PushCriteria(left, leftGroup, flag5, false, true);
+                        EvdeFen.Sql.SqlExpression right = sqlCondition.GetRight();
+                        int rightGroup = filterGroups.RK();
+                        if (flag2)
+                        {
+                            flag6 = canAddToUrl;
+                        }
+                        PushCriteria(right, rightGroup, flag6, false, true);
+                    }
+                }
+                else
+                {
+                    var isAnd = logicOp == EvdeFen.Sql.SqlLogicalOperator.And;
+                    if (isAnd)
+                    {
+                        bool rightIsOr = (sqlCondition.GetRight() is EvdeFen.Sql.SqlCondition ? ((EvdeFen.Sql.SqlCondition)sqlCondition.GetRight()).GetLogicOp() == EvdeFen.Sql.SqlLogicalOperator.Or : false);
+                        bool leftIsOr = (sqlCondition.GetLeft() is EvdeFen.Sql.SqlCondition ? ((EvdeFen.Sql.SqlCondition)sqlCondition.GetLeft()).GetLogicOp() == EvdeFen.Sql.SqlLogicalOperator.Or : false);
+                        bool flag10 = PushCriteria(sqlCondition.GetLeft(), replaceGroupIndex, (leftIsOr ? false : canAddToUrl), mainGroup, ignoreMergingORConstraints);
+                        bool flag11 = PushCriteria(sqlCondition.GetRight(), replaceGroupIndex, (rightIsOr ? false : canAddToUrl), mainGroup, ignoreMergingORConstraints);
+                        flag2 = (flag11 || flag10);
+                    }
+                }
+                if (flag2)
+                {
+                    result = true;
+                    handled = true;
+                }
+            }
+            else
+            {
+                var isCriteria = expr is EvdeFen.Sql.SqlCriteria;
+                if (isCriteria)
+                {
+                    EvdeFen.Sql.SqlCriteria sqlCriteria = (EvdeFen.Sql.SqlCriteria)expr;
+                    var isFormula = sqlCriteria.GetLeft() is EvdeFen.Sql.SqlFormulaColumn;
+                    if (!isFormula)
+                    {
+                        EvdeFen.Sql.ComparisonType @operator = sqlCriteria.GetOperator();
+                        fc lhs = new fc();
+                        fc rhs = new fc();
+                        bool deferred = (base.f == EvdeFen.Sql.StatementType.SELECT && isMultiTable ? (@operator == EvdeFen.Sql.ComparisonType.EQUAL ? true : @operator == EvdeFen.Sql.ComparisonType.IN) : false);
+                        if (deferred)
+                        {
+                            deferredCriteria.Add(sqlCriteria);
+                            result = true;
+                            handled = true;
+                        }
+                        else
+                        {
+                            var pushable = (canAddToUrl && @operator != EvdeFen.Sql.ComparisonType.CUSTOM ? ColumnMapper.p(sqlCriteria, lhs, rhs, dge, @operator, "other:internalname") : false);
+                            if (pushable)
+                            {
+                                bool groupFull = !HasGroupCapacity(replaceGroupIndex) && mainGroup;
+                                if (groupFull)
+                                {
+                                    AddPostFilter(new gzR(expr, EvdeFen.Sql.OperationRank.Where), ignoreMergingORConstraints);
+                                    RegisterCriteriaColumns(sqlCriteria, ignoreMergingORConstraints);
+                                    result = false;
+                                }
+                                else
+                                {
+                                    bool pushed = i(@operator, lhs, rhs, false, sqlCriteria);
+                                    if (pushed)
+                                    {
+                                        if (mainGroup)
+                                        {
+                                            AddToFilterGroup(sqlCriteria, replaceGroupIndex);
+                                        }
+                                    }
+                                    else
+                                    {
+                                        RegisterCriteriaColumns(sqlCriteria, ignoreMergingORConstraints);
+                                    }
+                                    result = pushed;
+                                }
+                                handled = true;
+                            }
+                        }
+                    }
+                    if (!handled)
+                    {
+                        RegisterCriteriaColumns(sqlCriteria, ignoreMergingORConstraints);
+                    }
+                }
+            }
+            if (!handled)
+            {
+                AddPostFilter(new gzR(expr, EvdeFen.Sql.OperationRank.Where), ignoreMergingORConstraints);
+                result = false;
+            }
+            return result;
+        }
+
+        private void ResolveIdTypeFilters()
+        {
+            int idCount = 0;
+            int typeCount = 0;
+            EvdeFen.Sql.SqlCriteria idEquals = null;
+            EvdeFen.Sql.SqlCriteria typeEquals = null;
+            EvdeFen.Sql.SqlCriteria idList = null;
+            EvdeFen.Sql.SqlCriteria typeList = null;
+            bool flag;
+            ColumnEnumerator<EvdeFen.Sql.SqlCriteria> enumerator = deferredCriteria.L();
+            try
+            {
+                while (enumerator.MoveNext())
+                {
+                    EvdeFen.Sql.SqlCriteria current = enumerator.get_Current();
+                    fc lhs = new fc();
+                    EvdeFen.Sql.ComparisonType @operator = current.GetOperator();
+                    fc rhs = new fc();
+                    ColumnMapper.p(current, lhs, rhs, dge, @operator, "other:internalname");
+                    var isGeneralColumn = current.GetLeft() is EvdeFen.Sql.SqlGeneralColumn;
+                    if (isGeneralColumn)
+                    {
+                        EvdeFen.Sql.ColumnInfo column = dge.f(lhs.Xh().GetColumnName());
+                        var idByName = !insertMode && StringUtil.LV(column.GetColumnName(), "id");
+                        var idByPath = insertMode && StringUtil.LV(column.GetExtraInfo("other:insertXPath"), "/from/id");
+                        var isId = idByName || idByPath;
+                        if (isId)
+                        {
+                            var isList = (@operator == EvdeFen.Sql.ComparisonType.IN ? current.GetRight() is EvdeFen.Sql.SqlExpressionList : false);
+                            if (isList)
+                            {
+                                idList = current;
+                            }
+                            else
+                            {
+                                var isEqual = @operator == EvdeFen.Sql.ComparisonType.EQUAL;
+                                if (isEqual)
+                                {
+                                    idEquals = current;
+                                }
+                            }
+                            idCount++;
+                        }
+                        else
+                        {
+                            var isType = !insertMode && StringUtil.LV(column.GetColumnName(), "Type");
+                            if (isType)
+                            {
+                                var isList = (@operator == EvdeFen.Sql.ComparisonType.IN ? current.GetRight() is EvdeFen.Sql.SqlExpressionList : false);
+                                if (isList)
+                                {
+                                    typeList = current;
+                                }
+                                else
+                                {
+                                    var isEqual = @operator == EvdeFen.Sql.ComparisonType.EQUAL;
+                                    if (isEqual)
+                                    {
+                                        typeEquals = current;
+                                    }
+                                }
+                                typeCount++;
+                            }
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                flag = enumerator == null;
+                if (!flag)
+                {
+                    ((IDisposable)enumerator).Dispose();
+                }
+            }
+            bool flag1 = (idCount > 1 || typeCount > 1);
+            if (!flag1)
+            {
+                var notInsert = !insertMode;
+                if (notInsert)
+                {
+                    flag = typeEquals == null;
+                    if (!flag)
+                    {
+                        deferredCriteria.Remove(typeEquals);
+                        typeFilterValue = GetCriteriaValue(typeEquals);
+                    }
+                    flag = idEquals == null || typeEquals == null;
+                    if (!flag)
+                    {
+                        deferredCriteria.Remove(idEquals);
+                        idFilterValue = GetCriteriaValue(idEquals);
+                    }
+                    else
+                    {
+                        flag = idEquals == null || typeList == null;
+                        if (!flag)
+                        {
+                            deferredCriteria.Remove(idEquals);
+                            idFilterValue = GetCriteriaValue(idEquals);
+                            typeListCriteria = typeList;
+                        }
+                        else
+                        {
+                            flag = idList == null || typeEquals == null;
+                            if (!flag)
+                            {
+                                idListCriteria = idList;
+                            }
+                            else
+                            {
+                                flag = typeList == null;
+                                if (!flag)
+                                {
+                                    typeFilterValue = GetCriteriaValue(typeList);
+                                }
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    flag = idEquals == null;
+                    if (!flag)
+                    {
+                        deferredCriteria.Remove(idEquals);
+                        idFilterValue = GetCriteriaValue(idEquals);
+                    }
+                    else
+                    {
+                        flag = idList == null;
+                        if (!flag)
+                        {
+                            idListCriteria = idList;
+                        }
+                    }
+                }
+            }
+            enumerator = deferredCriteria.L();
+            try
+            {
+                while (enumerator.MoveNext())
+                {
+                    EvdeFen.Sql.SqlCriteria current1 = enumerator.get_Current();
+                    dgl.Add(new gzR(current1, EvdeFen.Sql.OperationRank.Where));
+                }
+            }
+            finally
+            {
+                flag = enumerator == null;
+                if (!flag)
+                {
+                    ((IDisposable)enumerator).Dispose();
+                }
+            }
+        }
+
+        private bool HasGroupCapacity(int groupIndex)
+        {
+            ColumnList<EvdeFen.Sql.SqlCriteria> group;
+            bool flag;
+            bool flag1 = groupIndex < filterGroups.RK();
+            if (!flag1)
+            {
+                flag = groupIndex <= 2;
+            }
+            else
+            {
+                group = filterGroups.hB(groupIndex);
+                flag = group.RK() < 3;
+            }
+            return flag;
+        }
+
+        private void AddToFilterGroup(EvdeFen.Sql.SqlCriteria criteria, int replaceGroupIndex)
+        {
+            ColumnList<EvdeFen.Sql.SqlCriteria> group;
+            bool flag = replaceGroupIndex < filterGroups.RK();
+            if (!flag)
+            {
+                group = new ColumnList<EvdeFen.Sql.SqlCriteria>();
+                group.Add(criteria);
+                filterGroups.Add(group);
+            }
+            else
+            {
+                group = filterGroups.hB(replaceGroupIndex);
+                group.Add(criteria);
+            }
+        }
+
+        public override bool TryPushComparison(EvdeFen.Sql.ComparisonType @operator, fc lhs, fc rhs, bool canAddToUrl)
+        {
+            bool value;
+            bool flag2;
+            bool flag3;
+            bool flag1 = ((base.f != EvdeFen.Sql.StatementType.UPDATE && base.f != EvdeFen.Sql.StatementType.DELETE && base.f != EvdeFen.Sql.StatementType.INSERT || !StringUtil.LH(lhs.buu.GetExtraInfo("other:isPathParameter"), false)) && (!StringUtil.LH(dgg.GetExtraInfo("other:supportsUrlParameters"), false) || !StringUtil.LH(lhs.Xh().GetExtraInfo("other:isURLParameter"), false)));
+            if (!flag1)
+            {
+                if (@operator == EvdeFen.Sql.ComparisonType.EQUAL)
+                {
+                    dgi.L(lhs.buu.GetColumnName().ToLower(), new PropertyValue(lhs.j, rhs.j, @operator, lhs.buu));
+                    flag3 = true;
+                }
+                else
+                {
+                    flag3 = false;
+                }
+                value = flag3;
+            }
+            else
+            {
+                bool flag4 = ((skipFilters || !StringUtil.LH(lhs.buu.GetExtraInfo("other:filterable"), false) ? false : !filtersDisabled));
+                if (!flag4)
+                {
+                    value = false;
+                }
+                else
+                {
+                    string str = StringUtil.Lb(lhs.buu.GetExtraInfo("other:supportedoperators"), null);
+                    string str1 = StringUtil.Lb(dgg.GetExtraInfo("other:supportedoperators"), null);
+                    var supported = ((!StringUtil.pu(str) && ColumnMapper.IC(str, @operator)) || (StringUtil.pu(str) && !StringUtil.pu(str1) && ColumnMapper.IC(str1, @operator)));
+                    var isKeyEquals = (lhs.buu.GetIsKey() ? @operator == EvdeFen.Sql.ComparisonType.EQUAL : false);
+                    if (supported)
+                    {
+                        dgi.L(lhs.buu.GetColumnName().ToLower(), new PropertyValue(lhs.j, rhs.j, @operator, lhs.buu));
+                    }
+                    if (isKeyEquals)
+                    {
+                        keyValue = rhs.j;
+                    }
+                    flag2 = supported;
+                    value = flag2;
+                }
+            }
+            return value;
+        }
+
+        private void RegisterCriteriaColumns(EvdeFen.Sql.SqlCriteria where, bool mainGroup)
+        {
+            bool flag = (!mainGroup ? false : true);
+            if (flag)
+            {
+                if (where.GetLeft() is EvdeFen.Sql.SqlColumn)
+                {
+                    RegisterColumn((EvdeFen.Sql.SqlColumn)where.GetLeft());
+                }
+                if (where.GetRight() is EvdeFen.Sql.SqlColumn)
+                {
+                    RegisterColumn((EvdeFen.Sql.SqlColumn)where.GetRight());
+                }
+            }
+        }
+
+        private void AddPostFilter(gzR sqlOp, bool mainGroup)
+        {
+            bool flag = (!mainGroup ? false : true);
+            if (flag)
+            {
+                dgl.Add(sqlOp);
+            }
+        }
+
+        protected internal string BuildRequestBody()
+        {
+            PayloadBuilder builder = new PayloadBuilder();
+            var isAssociation = AssociationReader.IsAssociationTable(dgg);
+            if (isAssociation)
+            {
+                var insert = insertMode;
+                if (insert)
+                {
+                    foreach (string colName in GetSortedKeys(dgi))
+                    {
+                        builder.k("/json/inputs[0]" + dgi.i(colName)
+                                                    .j()
+                                                    .GetExtraInfo("other:insertXPath"), dgi.i(colName).S(), JsonValueKinds<ValueKind>.W);
+                    }
+                    builder.k("/json/inputs[0]/type", dgg.GetExtraInfo("InternalTableName"), JsonValueKinds<ValueKind>.W);
+                }
+                else
+                {
+                    builder.k("/json/inputs[0]/from/id", dgi.i("id").S(), JsonValueKinds<ValueKind>.W);
+                    builder.k("/json/inputs[0]/to/id", dgi.i("associationid").S(), JsonValueKinds<ValueKind>.W);
+                    builder.k("/json/inputs[0]/type", GetAssociationType(dgg, dgi.i("type").S()), JsonValueKinds<ValueKind>.W);
+                }
+            }
+            else
+            {
+                var customAssociations = StringUtil.LV(dgh, "CustomObjectAssociations");
+                string insertXPath = dgg.GetExtraInfo("other:insertXPath");
+                string[] colNames = GetSortedKeys(dgi);
+                for (int i = 0; i < colNames.Length; i++)
+                {
+                    string colName = colNames[i];
+                    PropertyValue colValue = dgi.i(colName);
+                    ColumnInfo column = colValue.j();
+                    var isPathParameter = customAssociations && StringUtil.LH(column.GetExtraInfo("other:isPathParameter"), false);
+                    if (isPathParameter)
+                    {
+                        continue;
+                    }
+                    int dataType = column.GetDataType();
+                    string val = colValue.S();
+                    var isEmpty = StringUtil.pu(val);
+                    int valueKind;
+                    if (isEmpty)
+                    {
+                        val = "";
+                        valueKind = JsonValueKinds<ValueKind>.W;
+                    }
+                    else
+                    {
+                        bool flag = !(StringUtil.pu(column.GetExtraInfo("other:aggregate")));
+                        if (flag)
+                        {
+                            valueKind = JsonValueKinds<ValueKind>.H;
+                        }
+                        else
+                        {
+                            var isDate = dataType == 6 || dataType == 5 || dataType == 17;
+                            if (isDate)
+                            {
+                                val = DateTimeParser.i(val)
+                                          .tm() + "";
+                                valueKind = JsonValueKinds<ValueKind>.W;
+                            }
+                            else
+                            {
+                                valueKind = JsonValueKinds<ValueKind>.W;
+                            }
+                        }
+                    }
+                    string str = column.GetExtraInfo("other:internalname");
+                    var str1 = (customAssociations ? TextHelper.v(str, str.LastIndexOf(".") + 1) : StringUtil.eU(str, ".", "/"));
+                    builder.k(insertXPath + str1, val, valueKind);
+                }
+            }
+            string body = builder.ToString();
+            return body;
+        }
+
+        protected internal string BuildSelectBody(EvdeFen.Sql.SqlParser sqlCmd, bool requestIDColOnly)
+        {
+            PayloadBuilder builder = new PayloadBuilder();
+            WritePaging(builder, dgk, base.M);
+            WriteSort(builder, orderSpec);
+            WriteFilterGroups(builder, filterGroups);
+            WriteProperties(builder, sqlCmd.GetSelect().GetColumns(), requestIDColOnly);
+            string body = builder.ToString();
+            return body;
+        }
+
+        private void WritePaging(PayloadBuilder builder, int when, string after)
+        {
+            builder.k("/json/limit", when + "", JsonValueKinds<ValueKind>.J);
+            builder.k("/json/after", after ?? "", JsonValueKinds<ValueKind>.J);
+        }
+
+        private void WriteFilterGroups(PayloadBuilder builder, ColumnList<ColumnList<EvdeFen.Sql.SqlCriteria>> where)
+        {
+            for (int i = 0; i < where.RK() && where.hB(i) != null; i++)
+            {
+                ColumnList<EvdeFen.Sql.SqlCriteria> group = where.hB(i);
+                for (int j = 0; j < group.RK() && group.hB(j) != null; j++)
+                {
+                    WriteFilter(builder, group.hB(j), i, j);
+                }
+            }
+        }
+
+        private void WriteFilter(PayloadBuilder builder, EvdeFen.Sql.SqlCriteria criteria, int filterGroupIndex, int filterIndex)
+        {
+            string rightVal;
+            string leftName = criteria.GetResolvedLeftName();
+            if (!StringUtil.pu(leftName))
+            {
+                rightVal = ((EvdeFen.Sql.SqlValueExpression)criteria.GetRight()).GetParameterValueAsString();
+            }
+            else
+            {
+                leftName = criteria.GetResolvedRightName();
+                rightVal = ((EvdeFen.Sql.SqlValueExpression)criteria.GetLeft()).GetParameterValueAsString();
+            }
+            string str = GetOperatorName(criteria.GetOperator());
+            EvdeFen.Sql.ColumnInfo column = dge.f(leftName);
+            var value = (column.GetDataType() == 6 ? true : column.GetDataType() == 5 ? true : column.GetDataType() == 17);
+            if (value)
+            {
+                rightVal = DateTimeParser.i(rightVal)
+                              .tm() + "";
+            }
+            builder.k(string.Concat("/json/filterGroups[", filterGroupIndex, "]/filters[", filterIndex, "]/propertyName"), column.GetExtraInfo("other:internalname"), JsonValueKinds<ValueKind>.W);
+            builder.k(string.Concat("/json/filterGroups[", filterGroupIndex, "]/filters[", filterIndex, "]/operator"), str, JsonValueKinds<ValueKind>.W);
+            builder.k(string.Concat("/json/filterGroups[", filterGroupIndex, "]/filters[", filterIndex, "]/value"), rightVal, JsonValueKinds<ValueKind>.W);
+        }
+
+        private void WriteSort(PayloadBuilder builder, EvdeFen.Sql.SqlOrderSpec sort)
+        {
+            bool flag = sort == null;
+            if (!flag)
+            {
+                var value = (int)sort.GetOrder() == 0 ? "ASCENDING" : "DESCENDING";
+                EvdeFen.Sql.ColumnInfo column = dge.f(sort.GetResolvedColumnName());
+                builder.k("/json/sorts[0]", null, JsonValueKinds<ValueKind>.u);
+                builder.k("/json/sorts[0]/propertyName", column.GetExtraInfo("other:internalname"), JsonValueKinds<ValueKind>.W);
+                builder.k("/json/sorts[0]/direction", value, JsonValueKinds<ValueKind>.W);
+            }
+        }
+
+        private void WriteProperties(PayloadBuilder builder, EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> colls, bool requestIDColOnly)
+        {
+            var value = !requestIDColOnly;
+            if (!value)
+            {
+                builder.k("/json/properties[0]", "id", JsonValueKinds<ValueKind>.W);
+            }
+            else
+            {
+                ColumnList<string> added = new ColumnList<string>();
+                for (int i = 0; i < colls.Size(); i++)
+                {
+                    string columnName = colls.Get(i)
+                                              .GetColumnName();
+                    bool flag = added.Contains(columnName.ToLower());
+                    if (!flag)
+                    {
+                        EvdeFen.Sql.ColumnInfo column = dge.f(colls.Get(i)
+                                                                 .GetColumnName());
+                        builder.k("/json/properties[" + i + "]", column.GetExtraInfo("other:internalname"), JsonValueKinds<ValueKind>.W);
+                        added.Add(columnName.ToLower());
+                    }
+                }
+            }
+        }
+
+        private string GetAssociationType(EvdeFen.Sql.TableInfo tbl, string colName)
+        {
+            string str = tbl.GetExtraInfo("other:objectTypeSingular")
+                            .ToLower();
+            bool flag = !(StringUtil.pu(str));
+            if (!flag)
+            {
+                str = tbl.GetTableName()
+                         .ToLower();
+            }
+            string str1 = string.Concat(str, "_to_", colName.ToLower());
+            bool value = (associationNames == null ? false : associationNames.ContainsKey(str1));
+            if (value)
+            {
+                str1 = (string)associationNames.f(str1);
+            }
+            return str1;
+        }
+
+        private string GetOperatorName(EvdeFen.Sql.ComparisonType @operator)
+        {
+            string str;
+            var value = @operator == EvdeFen.Sql.ComparisonType.EQUAL;
+            if (value)
+            {
+                str = "EQ";
+            }
+            else
+            {
+                var value1 = @operator == EvdeFen.Sql.ComparisonType.NOT_EQUAL;
+                if (value1)
+                {
+                    str = "NEQ";
+                }
+                else
+                {
+                    var value2 = @operator == EvdeFen.Sql.ComparisonType.BIGGER;
+                    if (value2)
+                    {
+                        str = "GT";
+                    }
+                    else
+                    {
+                        var value3 = @operator == EvdeFen.Sql.ComparisonType.SMALLER;
+                        if (value3)
+                        {
+                            str = "LT";
+                        }
+                        else
+                        {
+                            var value4 = @operator == EvdeFen.Sql.ComparisonType.BIGGER_EQUAL;
+                            if (value4)
+                            {
+                                str = "GTE";
+                            }
+                            else
+                            {
+                                var value5 = @operator == EvdeFen.Sql.ComparisonType.SMALLER_EQUAL;
+                                if (value5)
+                                {
+                                    str = "LTE";
+                                }
+                                else
+                                {
+                                    str = "";
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            return str;
+        }
+
+        private string GetBatchAction()
+        {
+            string str;
+            var value = base.f == EvdeFen.Sql.StatementType.SELECT;
+            if (value)
+            {
+                str = "read";
+            }
+            else
+            {
+                var value1 = base.f == EvdeFen.Sql.StatementType.INSERT;
+                if (value1)
+                {
+                    str = "create";
+                }
+                else
+                {
+                    var value2 = base.f == EvdeFen.Sql.StatementType.UPDATE;
+                    if (value2)
+                    {
+                        str = "update";
+                    }
+                    else
+                    {
+                        var value3 = base.f == EvdeFen.Sql.StatementType.DELETE;
+                        if (value3)
+                        {
+                            str = "archive";
+                        }
+                        else
+                        {
+                            str = "";
+                        }
+                    }
+                }
+            }
+            return str;
+        }
+
+        private string[] GetSortedKeys(KeyValueStore<string, PropertyValue> colVals)
+        {
+            string[] strArray = new string[colVals.f()];
+            IKeyEnumerator keys = colVals.n();
+            int num = 0;
+            while (keys.wI())
+            {
+                string key = (string)keys.wc();
+                strArray[num++] = key;
+            }
+            string[] strArrays = StringUtil.tk(strArray);
+            return strArrays;
+        }
+
+        public override bool TryPushColumn(EvdeFen.Sql.SqlColumn column)
+        {
+            RegisterColumn(column);
+            bool value = true;
+            return value;
+        }
+
+        public void RegisterColumn(EvdeFen.Sql.SqlColumn column)
+        {
+            var notFormula = !(column is EvdeFen.Sql.SqlFormulaColumn);
+            if (notFormula)
+            {
+                string lower = column.GetColumnName()
+                                     .ToLower();
+                string str = StringUtil.Lb(column.GetTableName(), dgh)
+                               .ToLower();
+                var known = columnsByTable.ContainsKey(str);
+                if (known)
+                {
+                    ColumnList<string> columns = columnsByTable.i(str);
+                    var contains = columns.Contains(lower);
+                    if (!contains)
+                    {
+                        columns.Add(lower);
+                    }
+                }
+                else
+                {
+                    ColumnList<string> columns1 = new ColumnList<string>();
+                    columns1.Add(lower);
+                    columnsByTable.L(str, columns1);
+                }
+            }
+            else
+            {
+                RegisterFormulaColumns((EvdeFen.Sql.SqlFormulaColumn)column);
+            }
+        }
+
+        private void RegisterFormulaColumns(EvdeFen.Sql.SqlFormulaColumn formulaCol)
+        {
+            EvdeFen.Sql.SqlCollectionEnum<EvdeFen.Sql.SqlExpression> enumerator = formulaCol.GetParameters()
+                                       .GetEnumerator();
+            try
+            {
+                while (enumerator.MoveNext())
+                {
+                    EvdeFen.Sql.SqlExpression current = enumerator.Current;
+                    var notColumn = !(current is EvdeFen.Sql.SqlColumn);
+                    if (!notColumn)
+                    {
+                        EvdeFen.Sql.SqlColumn sqlColumn = (EvdeFen.Sql.SqlColumn)current;
+                        var notFormula = !(sqlColumn is EvdeFen.Sql.SqlFormulaColumn);
+                        if (notFormula)
+                        {
+                            RegisterColumn(sqlColumn);
+                        }
+                        else
+                        {
+                            RegisterFormulaColumns((EvdeFen.Sql.SqlFormulaColumn)sqlColumn);
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                if (enumerator != null)
+                {
+                    ((IDisposable)enumerator).Dispose();
+                }
+            }
+        }
+
+        protected internal KeyValueStore<object, ResultStatus> GetBindings()
+        {
+            KeyValueStore<object, ResultStatus> bindings = new KeyValueStore<object, ResultStatus>();
+            var value = AssociationReader.IsAssociationTable(dgg);
+            if (value)
+            {
+                bool flag = idListCriteria != null;
+                if (flag)
+                {
+                    bindings.L(idListCriteria, new ResultStatus(ResultStatus.Rp.Where, -1));
+                }
+                bool flag1 = typeListCriteria != null;
+                if (flag1)
+                {
+                    bindings.L(typeListCriteria, new ResultStatus(ResultStatus.Rp.Where, -1));
+                }
+            }
+            KeyValueStore<object, ResultStatus> result = bindings;
+            return result;
+        }
+
+        protected internal void SetBatch(bool batch)
+        {
+            isBatch = batch;
+        }
+
+        public bool GetCanPushdown()
+        {
+            bool value = canPushdown;
+            return value;
+        }
+
+        public void SetCanPushdown(bool z)
+        {
+            canPushdown = z;
+        }
+
+        protected internal string[] GetSelectPaths()
+        {
+            string[] strArray;
+            var value = useRootSelectPath;
+            if (value)
+            {
+                string[] rootPath = new string[] { "/json" };
+                strArray = rootPath;
+            }
+            else
+            {
+                strArray = StringUtil.nR(dgg.GetExtraInfo("other:selectXPaths"), ",");
+            }
+            string[] strArrays = strArray;
+            return strArrays;
+        }
+
+        public void SetSkipFilters(bool z)
+        {
+            skipFilters = z;
+        }
+
+        public void SetAssociationNames(FormParameters dz)
+        {
+            associationNames = dz;
+        }
+
+        public void SetInsertMode(bool z)
+        {
+            insertMode = z;
+        }
+
+        public string GetKeyValue()
+        {
+            string value = keyValue;
+            return value;
+        }
+
+        public bool GetRequiresPostFilter()
+        {
+            bool value = requiresPostFilter;
+            return value;
+        }
+
+        protected internal EvdeFen.Sql.TableInfo GetTable()
+        {
+            EvdeFen.Sql.TableInfo table = dgg;
+            return table;
+        }
+
+        public ColumnList<string> GetColumnsForTable(string colName)
+        {
+            colName = colName.ToLower();
+            bool value = columnsByTable.ContainsKey(colName);
+            ColumnList<string> columns;
+            if (value)
+            {
+                columns = columnsByTable.i(colName);
+            }
+            else
+            {
+                columns = null;
+            }
+            return columns;
+        }
+
+        public void SetFiltersDisabled(bool isRemaining)
+        {
+            filtersDisabled = isRemaining;
+        }
+
+        public void SetAllowWhere(bool enable)
+        {
+            allowWhere = enable;
+        }
+
+        private string GetCriteriaValue(EvdeFen.Sql.SqlCriteria criteria)
+        {
+            fc rhs = new fc();
+            ColumnMapper.p(criteria, new fc(), rhs, dge, EvdeFen.Sql.ComparisonType.IN, "other:internalname");
+            string str = (StringUtil.pu(rhs.j) ? StringUtil.no(",", rhs.S) : rhs.j);
+            return str;
+        }
+
+        private void ResolveAfterUrl()
+        {
+            var value = (!AssociationReader.IsAssociationTable(dgg) ? false : StringUtil.eX(base.M, HubSpotApiHelpers.GetBaseUrl(false), true));
+            if (value)
+            {
+                base.M = StringUtil.nR(base.M, "|")[0];
+                useRootSelectPath = true;
+            }
+        }
+
+        public void SetMultiTable(bool isAllSupported)
+        {
+            isMultiTable = isAllSupported;
+        }
+
+        protected internal bool GetIsInsertMode()
+        {
+            bool value = insertMode;
+            return value;
+        }
+
+        protected internal bool GetIsAggregate()
+        {
+            bool value = isAggregate;
+            return value;
+        }
+
+        protected internal void SetIsAggregate(bool oakAvailable)
+        {
+            isAggregate = oakAvailable;
+        }
+
+        protected internal string GetIdFilterValue()
+        {
+            string value = idFilterValue;
+            return value;
+        }
+
+        protected internal string GetTypeFilterValue()
+        {
+            string value = typeFilterValue;
+            return value;
+        }
+    }
+}

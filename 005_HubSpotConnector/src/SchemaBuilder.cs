@@ -1,0 +1,734 @@
+using System;
+namespace HubSpotConnector
+{
+	/// <summary>
+	/// A class that describes the way a HubspotConnection retrieves a meta data about a HubSpot account.
+	/// The methods in this class connect to a HubSpot account, and query it about the to retrieve the schemas.
+	/// </summary>
+	internal class SchemaBuilder : ConnectorBase, ConnectorBase2, IPageConsumer
+	{
+		private SchemaList<string> standardNames = new SchemaList<string>();
+		private SchemaList<string> registeredAssociations = new SchemaList<string>();
+		private FormParameters associationDefinitions = new FormParameters();
+		private FormParameters associationNameMap = new FormParameters();
+		private SchemaList<string[]> singularNames = new SchemaList<string[]>();
+		private string schemaName;
+		private string catalogName;
+		private bool useDisplayNames;
+		private bool useSimpleNames;
+		private FormParameters tables;
+		private bool expandAssociations;
+		/// <summary>
+		/// Creates a new list of all schemas which are supported by this driver.
+		/// </summary>
+		public FormParameters BuildObjectMap()
+		{
+			FormParameters v = new FormParameters();
+			v.a("contacts", new ObjectTableInfo("contacts", "contacts", "Contact", "0-1", new string[] { "companies", "tickets", "deals", "quotes", "tasks", "notes", "meetings", "emails", "calls" }, "static"));
+			v.a("companies", new ObjectTableInfo("companies", "companies", "Company", "0-2", new string[] { "contacts", "tickets", "deals", "quotes", "tasks", "notes", "meetings", "emails", "calls" }, "static"));
+			v.a("tickets", new ObjectTableInfo("tickets", "tickets", "Ticket", "0-5", new string[] { "contacts", "companies", "deals" }, "static"));
+			v.a("deals", new ObjectTableInfo("deals", "deals", "Deal", "0-3", new string[] { "contacts", "companies", "tickets", "quotes", "line_items", "tasks", "notes", "meetings", "emails", "calls" }, "static"));
+			v.a("quotes", new ObjectTableInfo("quotes", "quotes", "Quote", "0-14", new string[] { "contacts", "companies", "deals", "line_items" }, "static"));
+			v.a("products", new ObjectTableInfo("products", "products", "Product", "0-7", null, "static"));
+			v.a("line_items", new ObjectTableInfo("lineitems", "line_items", "Line_item", "0-8", new string[] { "deals", "quotes" }, "static"));
+			v.a("feedback_submissions", new ObjectTableInfo("feedbacksubmissions", "feedback_submissions", "FeedbackSubmission", "0-19", new string[] { "contacts", "tickets" }, "static"));
+			v.a("tasks", new ObjectTableInfo("tasks", "tasks", "Tasks", "0-27", null, "static", "EngagementsTasks"));
+			v.a("emails", new ObjectTableInfo("emails", "emails", "Email", "0-49", null, "static", "EngagementsEmails"));
+			v.a("meetings", new ObjectTableInfo("meetings", "meetings", "Meeting", "0-47", null, "static", "EngagementsMeetings"));
+			v.a("calls", new ObjectTableInfo("calls", "calls", "Call", "0-48", null, "static", "EngagementsCalls"));
+			v.a("notes", new ObjectTableInfo("notes", "notes", "Note", "0-46", null, "static", "EngagementsNotes"));
+			standardNames.f(StringUtil.tY(HubSpotApiHelpers.StandardObjectNames));
+			return v;
+		}
+		/// <summary>
+		/// This function creates the schemas which are specific to the connected HubSpot instance.
+		/// This ensures that the users will be able to access all of the custom tables they've created in the Hubspot site through HubSpot.
+		/// </summary>
+		public void LoadSchema(IConnectionSettings d)
+		{
+			bool includeCustomTables;
+			if (ColumnMapper.hO(d) == false)
+				return;
+			Ew(d);
+			schemaName = base.v.GetSchemaName();
+			catalogName = base.v.GetCatalogName();
+			useDisplayNames = base.v.Vz("UseDisplayNames", false);
+			useSimpleNames = base.v.Vz("UseSimpleNames", false);
+			includeCustomTables = base.v.Vz("IncludeCustomTables", true);
+			expandAssociations = base.v.Vz("ExpandAssociations", false);
+			tables = BuildObjectMap();
+			if (includeCustomTables)
+			{
+				RequestCustomObjects(d);
+				LinkAssociations();
+			}
+
+			BuildSingularNames();
+			//Init the tables
+			RegisterTables(tables, d);
+		}
+		private void BuildSingularNames()
+		{
+			string key;
+			ObjectTableInfo table;
+			string[] keys = StringUtil.f(this.tables, true);
+			for (int n = 0; n < keys.Length; n++)
+			{
+				key = keys[n];
+				table = (ObjectTableInfo)this.tables.f(key);
+				singularNames.Add(new string[] { (StringUtil.LV("line_items", table.ApiName) ? "line items" : table.ApiName), table.SingularName });
+			}
+		}
+		/// <summary>
+		/// Reads the given table definitions and registers a table for each of them, along with its association tables.
+		/// </summary>
+		private void RegisterTables(FormParameters definitions, IConnectionSettings d)
+		{
+			string[] keys = StringUtil.f(definitions, true);
+			string key, associatedKey, tableName, internalName;
+			string[] pairNames;
+			ObjectTableInfo table;
+			ObjectTableInfo associated;
+			int i = 0;
+			while (i < keys.Length)
+			{
+				key = keys[i];
+				table = (ObjectTableInfo)definitions.f(key);
+				table.ApplyNameFormatting(standardNames, useSimpleNames);
+
+				RegisterTable(d, StringUtil.Lb(table.ModuleName, table.PluralLabel), schemaName, catalogName, "/objects/" + table.ApiName, "/json/properties/", "/objects/" + table.ApiName + "/{Id}", "/objects/" + table.ApiName + "/{Id}", "/objects/" + table.ApiName + "/batch/", "/json/results, /json/results/properties", true, true, "=, !=, >, <, >=, <=", "Retrieve the available " + table.PluralLabel + " in HubSpot.", true, table.ObjectKind, "", table.SingularName, table.ApiName, "", true);
+				//Associations
+				if ((table.AssociatedNames.RK() > 0))
+				{
+					if (expandAssociations)
+					{
+						ColumnEnumerator<string> generator = table.AssociatedNames.L();
+						try
+						{
+							while (generator.MoveNext())
+							{
+								associatedKey = generator.Current;
+								associated = (ObjectTableInfo)tables.f(associatedKey);
+								associated.ApplyNameFormatting(standardNames, useSimpleNames);
+								pairNames = new string[] { table.SingularName.ToLower() + "_to_" + associated.SingularName.ToLower(), associated.SingularName.ToLower() + "_to_" + table.SingularName.ToLower()};
+								if (registeredAssociations.Contains(pairNames[0]) == false && registeredAssociations.Contains(pairNames[1]) == false)
+								{
+									registeredAssociations.Add(pairNames[0]);
+									tableName = StringUtil.eU(table.PluralLabel, "__c", "") + "To" + StringUtil.eU(associated.PluralLabel, "__c", "") + "Associations";
+									internalName = associationNameMap.ContainsKey(pairNames[0]) ? (string)associationNameMap.f(pairNames[0]) : pairNames[0];
+									WriteAssociationSettings(d, associatedKey);
+									RegisterTable(d, tableName, schemaName, catalogName, "/associations/" + table.ApiName + "/" + associated.ApiName + "/batch/create", "/json/", "", "/associations/" + table.ApiName + "/" + associated.ApiName + "/batch/archive", "", "/json, /json/results, /json/results/associations", false, false, "", "Retrieve the IDs of all the " + associated.PluralLabel + " objects associated to specific " + table.PluralLabel + " objects in HubSpot.", false, "associations", table.ApiName, table.SingularName, internalName, table.GetAssociationLabel() + "|" + associated.GetAssociationLabel(), false);
+								}
+							}
+						}
+						finally
+						{
+							if (!((generator == null)))
+							{
+								((IDisposable)generator).Dispose();
+							}
+						}
+					}
+					else
+					{
+						tableName = (table.IsCustom ? StringUtil.eU(table.PluralLabel, "__c", "") : StringUtil.eU(table.SingularName, "_", "")) + "Associations";
+						WriteAssociationSettings(d, table.JoinAssociationNames());
+						RegisterTable(d, tableName, schemaName, catalogName, "/associations/{fromObjectType}/{toObjectType}/batch/create", "/json/", "", "/associations/{fromObjectType}/{toObjectType}/batch/archive", "", "/json, /json/results, /json/results/associations", false, false, "", "Retrieve the IDs of all the objects associated to specific " + table.PluralLabel + " objects in HubSpot.", false, "associations", table.ApiName, table.SingularName, tableName, table.PluralLabel, false);
+					}
+				}
+				i++;
+			}
+		}
+		private void WriteAssociationSettings(IConnectionSettings d, string associations)
+		{
+			d.hJ("other:customAssociationNameMaps", ConnectorBase.C(associationNameMap));
+			d.hJ("other:objectTypeSingularMap", ConnectorBase.n(singularNames));
+			d.hJ("other:associations", associations);
+		}
+		private void RegisterTable(IConnectionSettings tblDef, string TableName, string BaseSchemaName, string BaseCatalogName, string InsertEndpoint, string InsertXPath, string UpdateEndpoint, string DeleteEndpoint, string BatchEndpoint, string SelectXPaths, bool SupportsFilters, bool SupportsSorting, string SupportedOperators, string Description, bool IsObjectsApiTable, string HubSpotTableType, string ObjectType, string ObjectTypeSingular, string InternalTableName, string AssociatedTable, bool SupportsProjection)
+		{
+			tblDef.hJ("TableName", TableName);
+			tblDef.hJ("BaseSchemaName", BaseSchemaName);
+			tblDef.hJ("BaseCatalogName", BaseCatalogName);
+			tblDef.hJ("other:insertEndpoint", InsertEndpoint);
+			tblDef.hJ("other:insertXPath", InsertXPath);
+			tblDef.hJ("other:updateEndpoint", UpdateEndpoint);
+			tblDef.hJ("other:deleteEndpoint", DeleteEndpoint);
+			tblDef.hJ("other:commonBatchEndpoint", BatchEndpoint);
+			tblDef.hJ("other:selectXPaths", SelectXPaths);
+			tblDef.hJ("other:supportsFilters", string.Concat(SupportsFilters));
+			tblDef.hJ("other:supportsSorting", string.Concat(SupportsSorting));
+			tblDef.hJ("other:isObjectsApiTable", string.Concat(IsObjectsApiTable));
+			tblDef.hJ("Description", Description);
+			tblDef.hJ("other:objectTypeSingular", ObjectTypeSingular);
+			tblDef.hJ("other:objectType", ObjectType);
+			tblDef.hJ("other:hubspottabletype", HubSpotTableType);
+			tblDef.hJ("InternalTableName", InternalTableName);
+			tblDef.hJ("TableType", "TABLE");
+			tblDef.hJ("other:associatedTable", AssociatedTable);
+			tblDef.hJ("other:supportedoperators", SupportedOperators);
+			tblDef.hJ("other:supportsProjection", string.Concat(SupportsProjection));
+
+			tblDef.Nz();
+		}
+		private void RequestCustomObjects(IConnectionSettings d)
+		{
+			// Get list of schemas
+			this.m.RE("repeatElementXpath", "/json/results");
+			this.m.RE("url", "https://api.hubapi.com/crm-object-schemas/v3/schemas");
+			this.m.RE("requesttype", "GET");
+
+			d.uQ(new RequestExecutor(), this.m, this);
+		}
+		public void AddCustomObject(IResponse row)
+		{
+			string tableName = (useDisplayNames == true ? row.Nz("labels.plural") : row.Nz("name")).ToLower();
+			string fqn = row.Nz("fullyQualifiedName");
+			tables.a(fqn, new ObjectTableInfo(tableName, fqn, fqn, row.Nz("objectTypeId"), null, "custom"));
+			//Gather association information
+			ReadAssociations(row);
+		}
+		private void ReadAssociations(IResponse row)
+		{
+			int i = 0;
+			while (!StringUtil.pu(row.Nz("associations." + i + ".name")))
+			{
+				string name = row.Nz("associations." + i + ".name");
+				if (!associationDefinitions.ContainsKey(name))
+				{
+					associationDefinitions.a(name, new string[] { row.Nz("associations." + i + ".fromobjecttypeid"), row.Nz("associations." + i + ".toobjecttypeid")});
+				}
+
+				i = i + 1;
+			}
+		}
+		/// <summary>
+		/// Links the associations read from the API to the tables they connect, matching the tables by their object type id.
+		/// </summary>
+		private void LinkAssociations()
+		{
+			string[] keys = StringUtil.f(associationDefinitions, true);
+			for (int v = 0, loopTo = keys.Length; v < loopTo; v++)
+			{
+				var key = keys[v];
+				string[] typeIds = (string[])associationDefinitions.f(key);
+				ObjectTableInfo[] pair = FindTables(typeIds[0], typeIds[1]);
+				if (pair == null)
+				{
+					continue;
+				}
+				ObjectTableInfo from = pair[0], to = pair[1];
+				if (StringUtil.LV(from.PluralLabel, to.PluralLabel))
+				{
+					from.AddAssociationName(from.ApiName);
+					associationNameMap.a((from.SingularName.ToLower() + "_to_" + from.SingularName.ToLower()), key);
+				}
+				else
+				{
+					to.AddAssociationName(from.ApiName);
+					from.AddAssociationName(to.ApiName);
+					associationNameMap.a((from.SingularName.ToLower() + "_to_" + to.SingularName.ToLower()), key);
+					associationNameMap.a((to.SingularName.ToLower() + "_to_" + from.SingularName.ToLower()), key);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Finds the tables with the given object type ids.
+		/// </summary>
+		private ObjectTableInfo[] FindTables(string fromTypeId, string toTypeId)
+		{
+			IKeyEnumerator e = tables.n();
+			ObjectTableInfo from = null, to = null;
+			while (e.wI())
+			{
+				var table = (ObjectTableInfo)tables.f(e.wc());
+				if (StringUtil.LV(table.ObjectTypeId, fromTypeId) == true)
+				{
+					from = table;
+				}
+
+				if (StringUtil.LV(table.ObjectTypeId, toTypeId) == true)
+				{
+					to = table;
+				}
+
+				if (from != null && to != null)
+				{
+					return new ObjectTableInfo[] { from, to};
+				}
+
+			}
+
+			return null;
+		}
+		public string GetDefaultName()
+		{
+			string functionReturnValue = null;
+			return functionReturnValue;
+		}
+	}
+	//Describes a HubSpot object: (label, api name, singular name, object type id, associations, kind)
+	internal sealed class ObjectTableInfo
+	{
+		public string PluralLabel, ApiName, SingularName, ObjectKind, ObjectTypeId, ModuleName;
+		public SchemaList<string> AssociatedNames = new SchemaList<string>();
+		private bool formatted = false;
+		public bool IsCustom;
+		internal ObjectTableInfo(string pluralLabel, string apiName, string singularName, string objectTypeId, string[] associations, string kind, string moduleName) : this(pluralLabel, apiName, singularName, objectTypeId, associations, kind)
+		{
+			ModuleName = moduleName;
+		}
+
+		internal ObjectTableInfo(string pluralLabel, string apiName, string singularName, string objectTypeId, string[] associations, string kind)
+		{
+			PluralLabel = pluralLabel;
+			ApiName = apiName;
+			this.SingularName = singularName;
+			ObjectTypeId = objectTypeId;
+			ObjectKind = kind;
+			IsCustom = StringUtil.LV(ObjectKind, "custom");
+			if (associations != null)
+			{
+				AssociatedNames = StringUtil.tY(associations);
+			}
+		}
+		public void AddAssociationName(string name)
+		{
+			AssociatedNames.Add(name);
+		}
+		public string JoinAssociationNames()
+		{
+			string joined = StringUtil.nb(",", StringUtil.tJ(AssociatedNames));
+			return joined;
+		}
+		public void ApplyNameFormatting(SchemaList<string> reservedNames, bool simplify)
+		{
+			if (!formatted)
+			{
+				if (IsCustom)
+				{
+					PluralLabel = StringUtil.G(reservedNames, simplify ? StringUtil.YY(PluralLabel) : PluralLabel, true);
+				}
+
+				PluralLabel = ConnectorBase.D(PluralLabel, true, IsCustom);
+				formatted = true;
+			}
+		}
+		public string GetAssociationLabel()
+		{
+			string label = StringUtil.Lb(this.ModuleName, this.PluralLabel);
+			return label;
+		}
+	}
+	internal class StateCleanupFilter : anP
+	{
+		public override void ClearStateProperty(IConnectionSettings settings, HttpClientRequest request)
+		{
+			request.eW().Remove("state");
+		}
+	}
+	/// <summary>
+	/// Reads the pages of a HubSpot object query.
+	/// </summary>
+	internal class PagedObjectQuery : gzc
+	{
+
+		private bool usesPost = false;
+		protected internal override void ApplyQueryOptions()
+		{
+			if ((this.h > 100))
+				this.h = this.I = 100;
+
+			if ((((CommandContext)this).s != null))
+			{
+				bool archived = v.Vz("Archived", false), objectsApiTable = StringUtil.LH(base.H.GetExtraInfo("other:isObjectsApiTable"), false);
+				isAssociationTable = AssociationReader.IsAssociationTable(base.H);
+				if (isAssociationTable == true)
+				{
+					((RestStatement)(object)((CommandContext)this).s).SetMultiTable(true);
+				}
+
+				((RestStatement)(object)((CommandContext)this).s).SetSkipFilters(archived);
+				((RestStatement)(object)((CommandContext)this).s).SetCanPushdown(objectsApiTable == true && archived == false && dga.GetStatement().GetCriteria() != null);
+				((RestStatement)(object)((CommandContext)this).s).SetInsertMode(v.Vz("ExpandAssociations", false));
+				if (StringUtil.LV(K, "AssociationsTypes"))
+				{
+					isAssociationTypes = true;
+				}
+
+			}
+
+			base.ApplyQueryOptions();
+		}
+		private bool isAssociationTable, isAssociationTypes;
+		public override void PrepareRequest()
+		{
+			RestStatement statement = (RestStatement)(object)((CommandContext)this).s;
+			E = statement.k();
+			((CommandContext)this).j = null;
+			//Restriction definition
+			AddSelectPaths(statement);
+			//Check if the definition requires POST
+			usesPost = statement.GetCanPushdown();
+			if (usesPost == true)
+			{
+				((CommandContext)this).V = "post";
+				string body = statement.BuildSelectBody(dga, false);
+				A.y(body);
+			}
+			else
+			{
+				if (StringUtil.LH(base.H.GetExtraInfo("other:supportsUrlParameters"), false))
+				{
+					AddUrlFilters();
+				}
+				else
+				{ //Define it as truely a GET request
+					((CommandContext)this).V = "get";
+				}
+			}
+
+			//Request for next page if there's more data
+			A.q("NextOffset", "/json/paging/next/after");
+			WaitForRequestSlot();
+			lastRequestTime = ClockSource.x();
+		}
+		private long lastRequestTime = 0L;
+		private void AddSelectPaths(RestStatement statement)
+		{
+			string[] parts;
+			if ((statement.GetIsAggregate() == true))
+			{
+				m.RE("generalAssociationsSelect", "true");
+				m.RE("generalAssociationsSelectID", statement.GetIdFilterValue());
+				parts = StringUtil.nR(base.H.GetExtraInfo("other:associatedTable"), "|");
+				m.RE("generalAssociationsSelectType", (parts.Length == 2 ? parts[1] : statement.GetTypeFilterValue()));
+				A.a("/json");
+			}
+			else
+			{
+				string[] paths = statement.GetSelectPaths();
+				for (int b = 0, loopTo = paths.Length; b < loopTo; b++)
+				{
+					A.a(paths[b]);
+				}
+
+				if (statement.GetRequiresPostFilter() == true)
+				{
+					A.a("/json");
+					A.a("/json/properties");
+				}
+
+			}
+
+		}
+		public static string ConvertPropertyValue(string value, int dataType)
+		{
+			if (dataType == 6)
+			{
+				return DateTimeParser.i(value).y("", true);
+			}
+
+			return value;
+		}
+		public override void AddColumnParameter(EvdeFen.Sql.ColumnInfo column)
+		{
+			A.q(column.GetColumnName(), StringUtil.Lb(column.GetExtraInfo("other:internalname"), ""));
+		}
+		private void AddUrlFilters()
+		{
+			//Filtering (usually specific properties) 
+
+			LookupTable<string, PropertyValue> filters = ((CommandContext)this).s.L();
+			IKeyEnumerator keys = filters.n();
+			while (keys.wI())
+			{
+				var filter = filters.i((string)(keys.wc()));
+				string internalPropName = filter.j().GetExtraInfo("other:internalname");
+				string filterVal = PagedObjectQuery.ConvertPropertyValue(filter.S(), ((CommandContext)this).W.f(filter.v()).GetDataType());
+				if (StringUtil.LV(internalPropName, "ObjectProperty"))
+				{
+					string[] vals = StringUtil.nR(filterVal, "=");
+					if (vals.Length != 2)
+					{
+						throw ErrorFactory.m("500", "Please specify the value of ObjectProperty column in the correct format : 'propertyName=propertyValue'");
+					}
+
+					E += (E.Contains("?") ? "&" : "?") + StringUtil.Yb((internalPropName + "." + vals[0])) + "=" + StringUtil.Yb(vals[1]);
+				}
+				else
+				{
+					E += (E.Contains("?") ? "&" : "?") + StringUtil.Yb(internalPropName) + "=" + StringUtil.Yb(filterVal);
+				}
+
+			}
+
+		}
+		public override void ProcessRecord(IResponse row)
+		{
+			if (s == null)
+				ColumnMapper.R((FormParameters)(object)row.wh(), ((CommandContext)this).W, dga.GetStatement(), V, "other:mirrortooutput");
+			ColumnMapper.k((FormParameters)(object)row.wh(), (ValueList)(object)row.wR(), V);
+			base.ProcessRecord(row);
+		}
+
+		public override void ReadPage(IResponse row)
+		{
+			//If the last page was not full, finish here
+			if (t != h || isAssociationTable == true)
+				return;
+			if (!usesPost)
+			{
+				T = row.Nz("NextOffset");
+				q.VJ(T);
+			}
+			else
+			{ //Delay in order not to exceed the allowed req/sec rate
+				long now = ClockSource.x();
+				if (now - lastRequestTime > 1000)
+				{
+					q.VJ(string.Concat(int.Parse(T) + I));
+					lastRequestTime = ClockSource.x();
+				}
+				else
+				{
+					var wait = 1000 - (now - lastRequestTime) + 50;
+					//Wait and retry            
+					try
+					{
+						System.Threading.Thread.Sleep((int)wait);
+						ReadPage(row);
+					}
+					catch (Exception)
+					{
+					}
+				}
+			}
+
+		}
+		/// <summary>
+		/// Waits so that requests are sent at least a second apart.
+		/// </summary>
+		private void WaitForRequestSlot()
+		{
+			string lastSent = v.GetConnectionProperty("_timeSentLastRequest");
+			if (!StringUtil.pu(lastSent))
+			{
+				long now = ClockSource.x(), sent = StringUtil.LR(lastSent, now - 1000L);
+				if (now - sent <= 1000)
+				{
+					//Wait and retry            
+					try
+					{
+						System.Threading.Thread.Sleep((int)(1000 - (now - sent) + 50));
+					}
+					catch (Exception)
+					{
+					}
+				}
+			}
+		}
+		public override void FinishRecord(IResponse row)
+		{
+			if (isAssociationTypes)
+				((CommandContext)this).T.hJ("type", StringUtil.nR(row.Nz("type"), "_to_")[1]);
+			((CommandContext)this).T.Nz();
+		}
+	}
+	internal class ConnectionTestRequest : gzu
+	{
+		public override void SetTestRequest()
+		{
+			V = "GET";
+			E = "https://api.hubapi.com/crm/v3/objects/contacts?limit=1&properties=id";
+		}
+	}
+	internal class BatchWriteRequest : gzo
+	{
+		public override void PrepareBatch()
+		{
+			EJ();
+			s.m();
+			((CommandContext)this).E = s.k();
+			A.y(((RestStatement)(object)s).BuildRequestBody());
+		}
+		public override void SendBatch(IResultSet2 batch)
+		{
+			PayloadBuilder payload = new PayloadBuilder();
+			((RestStatement)(object)s).SetBatch(true);
+			s.m();
+			((CommandContext)this).E = s.k();
+			V = "POST";
+			((CommandContext)this).j = "/json/results";
+			A.yW(((CommandContext)this).E);
+			A.n(V);
+			A.a("/json");
+			A.a(((CommandContext)this).j);
+			ResultSetReader reader = new ResultSetReader(batch, dga, (EvdeFen.Sql.IDataConnection)v);
+			t(batch, reader, payload, this);
+			dgb = null;
+		}
+		public override void CollectRecord(IResponse row)
+		{
+			row.RE("Success", "true");
+			dgc.Add(row);
+		}
+		public override void RecordResult(IResponse d)
+		{
+			d.RE("ErrorMessage", d.Nz("message"));
+			d.RE("Success", StringUtil.LV(d.Nz("status"), "complete") == true ? "true" : "false");
+			d.RE("AffectedRows", "1");
+			i.Add(d);
+		}
+	}
+	internal class FileUploadHandler : ConnectorBase, ConnectorBase2
+	{
+		public void ExecuteUpload(IConnectionSettings UnitOptions)
+		{
+			Ew(UnitOptions);
+			string location = UnitOptions.NN("fileLocation");
+			string content = UnitOptions.NN("encodedFileData");
+			gtg binaryStreamContent = (gtg)UnitOptions.Nc("stream:content");
+			string name = UnitOptions.NN("fileName");
+			if (!StringUtil.pu(location))
+			{
+				v.L(Ru.v, "UploadFile");
+			}
+			if (StringUtil.pu(UnitOptions.NN("access")) || (StringUtil.pu(location) && StringUtil.pu(content) && binaryStreamContent == null))
+			{
+				throw new ConnectorException("500", "FileLocation or EncodedFileData/Content and FileName, along with the Access level attribute are required when uploading a file.");
+			}
+
+			byte[] realContent;
+
+			if (StringUtil.pu(location))
+			{
+				if (StringUtil.pu(name))
+				{
+					throw new ConnectorException("500", "FileName is required when setting EncodedFileData or Content.");
+				}
+
+				if (!StringUtil.pu(content))
+				{
+					realContent = StringUtil.YL(content); //This was b64 encoded
+				}
+				else
+				{
+					realContent = StringUtil.q(binaryStreamContent); //From a stream, no need to deceode
+				}
+			}
+			else
+			{
+				if (StringUtil.pu(name))
+				{ //Set the name from the path if no name was set by the user
+					name = new gmt(location).q();
+				}
+
+				realContent = ResourceLoader.C(UnitOptions, location, 2);
+			}
+
+			//The file request is a multipart form upload
+			E = "https://api.hubapi.com" + (StringUtil.LV(GetSchemaSetting(), "HubSpotv3") ? "/files/v3/files" : "/filemanager/api/v3/files/upload");
+
+			UnitOptions.hg("opsettings", A);
+			dgb = new RequestExecutor(UnitOptions);
+			dgb.b(null, E);
+			AddFormFields(dgb.dhi, realContent, name, UnitOptions);
+			try
+			{
+				ReadUploadResult(dgb.Tl("upload"));
+			}
+
+			catch (ConnectorException e)
+			{
+				UnitOptions.hJ("Success", string.Concat(false));
+				UnitOptions.hJ("Reason", StringUtil.tr(e));
+			}
+			UnitOptions.Nz();
+		}
+		/// <summary>
+		/// Set the fields of our form
+		/// </summary>
+		private void AddFormFields(HttpRequestSender A, byte[] fileContent, string fileName, IConnectionSettings settings)
+		{
+			string fid = settings.NN("uploadfolderid"), fpath = settings.NN("uploadfolderpath");
+			string charsethunch = settings.NN("charsethunch");
+			//Either a folder ID or a folder path must be specified
+			if (!StringUtil.pu(fid))
+			{
+				A.i("folderId", fid);
+			}
+			else if (!StringUtil.pu(fpath))
+			{
+				A.i("folderPath", fpath);
+			}
+
+			if (!StringUtil.pu(charsethunch))
+			{
+				A.i("charsetHunch", charsethunch);
+			}
+
+			//Options
+			A.i("options", BuildOptionsJson(settings));
+			A.K("file", fileName, fileContent);
+		}
+		/// <summary>
+		/// Create the JSON string representing the "options"
+		/// </summary>
+		private string BuildOptionsJson(IConnectionSettings settings)
+		{
+			var json = new gu();
+			json.t(true);
+			//Required access rights
+			json.t("/json/access", settings.NN("access"));
+			//Overwrite flag
+			json.t("/json/overwrite", settings.NN("overwrite").ToLower());
+			//Optional TTL
+			if (!StringUtil.pu(settings.NN("timetolive")))
+			{
+				json.t("/json/ttl", settings.NN("timetolive"));
+			}
+
+			//Duplicate validation strategy is optional
+			if (!StringUtil.pu(settings.NN("duplicatevalidationstrategy")))
+			{
+				json.t("/json/duplicateValidationStrategy", settings.NN("duplicatevalidationstrategy"));
+			}
+
+			//Duplicate validation scope is optional
+			if (!StringUtil.pu(settings.NN("duplicatevalidationscope")))
+			{
+				json.t("/json/duplicateValidationScope", settings.NN("duplicatevalidationscope"));
+			}
+
+			string result = json.ToString();
+			return result;
+		}
+		private void ReadUploadResult(string response)
+		{
+			//Setting the file's ID to be readable if successful
+			string idPath = (StringUtil.LV("HubSpotV3", GetSchemaSetting()) ? "/json/id" : "/json/objects/[1]/id");
+			k reader = new k();
+			reader.q(response);
+			reader.m();
+			reader.a(idPath);
+			string fileid = StringUtil.nL(reader.N(), true);
+			T.hJ("FileId", fileid);
+			T.hJ("Success", string.Concat(!StringUtil.pu(fileid)));
+		}
+		/// <summary>
+		/// Gets the configured schema, used to choose the files API version.
+		/// </summary>
+		private string GetSchemaSetting()
+		{
+			var Schema = v.GetConnectionProperty("Schema");
+			return Schema;
+		}
+		public string GetDefaultName()
+		{
+			string functionReturnValue = null;
+			return functionReturnValue;
+		}
+	}
+}

@@ -1,0 +1,32 @@
+namespace HubSpotConnector
+{
+	/// <summary>
+	/// Provides logic for getting the total row count of a queried HubSpot table.
+	/// </summary>
+	internal class TotalCountReader : ConnectorBase, ConnectorBase2, IPageConsumer
+	{
+	    public string GetLabel() {
+	        return null;
+	    }
+
+	    /// <summary>
+	    /// Issues a single count=1 request and reads only the "total" element. The URL is taken
+	    /// from the first select column's value.
+	    /// </summary>
+	    public void PrepareTotalRequest(IConnectionSettings settings) {
+	    	j(settings);
+	    	string restUrl = this.E.GetStatement().GetColumns().Get(0).GetValueExpr().Evaluate().GetOriginalValue().ToString();
+	        this.r.RE("url", restUrl);
+	        this.r.RE("requesttype", "GET");
+	        this.r.RE("repeatelement", "/json/total");
+	        this.r.RE("paramnames#", "count");
+	        this.r.RE("paramvalues#", "1");
+	        settings.uQ((ConnectorBase2)new HubSpotPagedExecutor(), this.r, (IPageConsumer)this);
+	    }
+
+	    public void HandleTotalResponse(IResponse response) {
+	        x.hJ("totalCount", response.Nz("total"));
+		    x.Nz();
+	    }
+	}
+}
