@@ -18,7 +18,7 @@ namespace SharePointActions
         public void Execute(IDataProcedure proc)
         {
             this.proc = proc;
-            client = new UserGroupClient();
+            client = new UserGroupClient(this);
             SPHelper.LoadConnection(proc, client);
 
             if (Utils.IsUsingPlatformClient())

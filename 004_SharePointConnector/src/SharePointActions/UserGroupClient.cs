@@ -177,12 +177,23 @@ namespace SharePointActions
             }
         }
 
+        /// <summary>
+        /// Creates each role; the callback writes one row per role.
+        /// </summary>
         public void AddRoles()
         {
             foreach (Dictionary<string, string> role in roles)
             {
                 CallSoap("UserGroup.asmx", DirectoryNamespace, "AddRole", Element("roleName", Value(role, "Name"))
                     + Element("description", Value(role, "Description")) + Element("permissionMask", Utils.DefaultIfNull(Value(role, "Permissions"), "0")));
+                if (callback is IResultWriter && proc != null)
+                {
+                    foreach (KeyValuePair<string, string> field in role)
+                    {
+                        proc.GetOutputTable().Put(field.Key.ToLowerInvariant(), field.Value);
+                    }
+                    ((IResultWriter)callback).Write(proc);
+                }
             }
         }
 
