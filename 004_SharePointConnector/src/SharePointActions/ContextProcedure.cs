@@ -8,7 +8,7 @@ namespace SharePointActions
     /// and each output row goes out through the context's RF. The row being built is kept here
     /// until the action completes it or the action ends.
     /// </summary>
-    internal class ContextProcedure : IDataProcedure, IProcedureExecutor
+    internal class ContextProcedure : IDataProcedure, IProcedureExecutor, IFileService
     {
         private readonly ConnectionContext context;
         private ValueTable output = new ValueTable();
@@ -105,9 +105,18 @@ namespace SharePointActions
             context.cA(message, detail);
         }
 
+        /// <summary>
+        /// "file.service" is this procedure when the context holds none.
+        /// </summary>
         public object GetService(string name)
         {
-            return context.zg(name);
+            object service = context.zg(name);
+            return service == null && Utils.EqualsIgnoreCase(name, "file.service") ? this : service;
+        }
+
+        public string GetFileName(string path)
+        {
+            return AttributeMatcher.GetFileName(path);
         }
 
         /// <summary>
