@@ -636,7 +636,8 @@ namespace SharePointConnector
         }
 
         /// <summary>
-        /// The text at the first path that matches in a JSON reply ("/json/error/message", read
+        /// The text at the last path that matches (the paths go from the general to the specific, as
+        /// a SOAP fault's code, its text, then its detail) in a JSON reply ("/json/error/message", read
         /// through the framework's JSON-to-XML reader) or an XML reply ("/Error/Message"); "*"
         /// matches any element.
         /// </summary>
@@ -668,7 +669,7 @@ namespace SharePointConnector
             {
                 return null;
             }
-            for (int index = 0; index < paths.uI(); index++)
+            for (int index = paths.uI() - 1; index >= 0; index--)
             {
                 string path = paths.Ic(index);
                 if (json)
