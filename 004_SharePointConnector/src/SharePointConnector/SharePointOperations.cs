@@ -561,6 +561,8 @@ namespace SharePointConnector
         }
         public override void MapItemFields(ConnectionContext result)
         {
+            // The record is pushed below, once the columns of a file are added.
+            AutoFlush = false;
             base.MapItemFields(result);
             JsonNodeBuilder r2 = result.Ru();
             r2.cB("webimageurl", r2.jlu("ows_encodedabsurl"));
@@ -1099,7 +1101,7 @@ namespace SharePointConnector
             {
                 // On failure, the server's response body is handed to ErrorHandler, which may
                 // raise a more specific error through ThrowServerError. If reading or handling it
-                // fails, the original exception is thrown instead.
+                // fails, or it raises nothing, the original exception is thrown instead.
                 try
                 {
                     string xml = t2.uw();
@@ -1111,6 +1113,7 @@ namespace SharePointConnector
                 {
                     throw e;
                 }
+                throw;
             }
         }
 
