@@ -90,5 +90,35 @@ namespace Providers.Tests.SharePoint
             Assert.Equal("Apple", row.GetValue("ows_title"));
             Assert.Equal("1", row.GetValue("id"));
         }
+
+        [Fact]
+        public void AnUnknownListGivesTheMessageOfTheSitesFault()
+        {
+            ProviderException error = Assert.Throws<ProviderException>(() => site.Run(new GetListItemsOperation(), "list", "NoSuchList"));
+            Assert.Contains("List does not exist.", error.Message);
+        }
+
+        [Fact]
+        public void FilesOfALibraryAreOneRecordEach()
+        {
+            string library = "Lib" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            new ActionCall(site.Url).With("list", library).With("template", "Document Library").With("description", "docs").Run(new ClassCreateList());
+            string file = System.IO.Path.GetTempFileName();
+            new ActionCall(site.Url).With("library", library).With("file", file).With("name", "a.txt").Run(new ClassUploadDocument());
+            new ActionCall(site.Url).With("library", library).With("file", file).With("name", "b.txt").Run(new ClassUploadDocument());
+            ConnectionContext result = site.Run(new GetLibraryFilesOperation(), "library", library);
+            Assert.Equal(new[] { "a.txt", "b.txt" }, result.GetRecords().ConvertAll(r => r.GetValue("ows_FileLeafRef")));
+        }
+
+        [Fact]
+        public void RefreshingTheAddInTokenFailsWhenTheSiteGivesNoRealm()
+        {
+            JsonNodeBuilder input = new JsonNodeBuilder();
+            input.Put("siteURL", site.Url);
+            input.Put("client_id", "addin");
+            input.Put("oauthrefreshtoken", "r");
+            ConnectorException error = Assert.Throws<ConnectorException>(() => new RefreshTokenOperation().Execute(new ConnectionContext(input)));
+            Assert.Equal("Retrieving SharePoint realm failed.", error.Message);
+        }
     }
 }
