@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using EvdeFen.Sql;
 
 namespace App.Licensing
@@ -10,7 +11,8 @@ namespace App.Licensing
 	internal sealed class ColumnDiscoveryCommand
 	{
 		internal void Run(RequestContext context, ConnectionParameters parameters, ISchemaWriter writer) {
-			JsonDocumentReader.Table table = new JsonDocumentReader(parameters).Read()[0];
+			List<JsonDocumentReader.Table> tables = new JsonDocumentReader(parameters).Read();
+			JsonDocumentReader.Table table = tables.Find(t => PlatformFilter.EqualsIgnoreCase(t.Name, parameters.Get("table"))) ?? tables[0];
 			for (int i = 0; i < table.Infos.Length; i++) {
 				ColumnInfo info = table.Infos[i];
 				ConnectionParameters column = new ConnectionParameters();
