@@ -18,10 +18,13 @@ namespace App.Licensing
 		}
 
 		/// <summary>
-		/// The connection's Location with environment variables expanded, or null when not set.
+		/// The connection's Location with environment variables expanded, or null when not set;
+		/// a leading %APPDATA% is the user's application-data folder on every platform.
 		/// </summary>
 		public string GetDefaultSchemaLocation() {
 			string location = context.PJ("Location");
+			if (location != null && location.StartsWith("%APPDATA%", StringComparison.OrdinalIgnoreCase))
+				location = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + location.Substring(9).Replace('\\', System.IO.Path.DirectorySeparatorChar);
 			return PlatformFilter.IsNullOrEmpty(location) ? null : Environment.ExpandEnvironmentVariables(location);
 		}
 	}
