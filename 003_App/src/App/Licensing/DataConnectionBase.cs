@@ -147,10 +147,12 @@ namespace App.Licensing
 			} else if (PlatformFilter.EqualsIgnoreCase(collection, SchemaCollections.Columns)) {
 				AddColumns(t, "TABLE_CATALOG", typeof(string), "TABLE_SCHEMA", typeof(string), "TABLE_NAME", typeof(string), "COLUMN_NAME", typeof(string), "DATA_TYPE", typeof(string), "PROVIDER_TYPE", typeof(Type), "ORDINAL_POSITION", typeof(int), "IS_NULLABLE", typeof(string), "IS_KEY", typeof(bool), "DESCRIPTION", typeof(string));
 				foreach (TableInfo ti in da.GetTables(at(0), at(1), at(2), null)) {
+					int ordinal = 0;
 					foreach (ColumnInfo ci in da.GetColumns(ti.GetCatalogName(), ti.GetSchemaName(), ti.GetTableName())) {
+						ordinal++;
 						if (at(3) != null && !PlatformFilter.EqualsIgnoreCase(at(3), ci.GetColumnName()))
 							continue;
-						t.Rows.Add(ti.GetCatalogName(), ti.GetSchemaName(), ti.GetTableName(), ci.GetColumnName(), ci.GetDataTypeName(), SchemaInspector.ToClrType(ci.GetDataType()), t.Rows.Count + 1, ci.GetIsNullable() ? "YES" : "NO", ci.GetIsKey(), ci.GetDescription());
+						t.Rows.Add(ti.GetCatalogName(), ti.GetSchemaName(), ti.GetTableName(), ci.GetColumnName(), ci.GetDataTypeName(), SchemaInspector.ToClrType(ci.GetDataType()), ordinal, ci.GetIsNullable() ? "YES" : "NO", ci.GetIsKey(), ci.GetDescription());
 					}
 				}
 			} else if (PlatformFilter.EqualsIgnoreCase(collection, SchemaCollections.Procedures)) {
