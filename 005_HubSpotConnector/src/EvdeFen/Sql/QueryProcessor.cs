@@ -188,10 +188,11 @@ namespace EvdeFen.Sql{
 				SqlExpression argument = formula.GetParameters().Size() > 0 ? formula.GetParameters().Get(0) : null;
 				bool all = argument == null || argument is SqlWildcardColumn;
 				List<object> items = new List<object>();
+				HashSet<string> seen = new HashSet<string>();
 				foreach (object[] row in group) {
 					evaluator.SetRow(row, null);
 					object value = all ? (object)true : evaluator.ValueOf(argument);
-					if (value != null) {
+					if (value != null && (!formula.IsDistinct() || seen.Add(KeyOf(new object[] { value })))) {
 						items.Add(value);
 					}
 				}

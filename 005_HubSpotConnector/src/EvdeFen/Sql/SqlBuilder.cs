@@ -326,7 +326,7 @@ namespace EvdeFen.Sql{
 				if (name.StartsWith("fn ", StringComparison.OrdinalIgnoreCase)) {
 					return "{fn " + BuildExpression(new SqlFormulaColumn(name.Substring(3).Trim(), args)) + "}";
 				}
-				StringBuilder sql = new StringBuilder(name).Append("(");
+				StringBuilder sql = new StringBuilder(name).Append(formula.IsDistinct() ? "(DISTINCT " : "(");
 				for (int i = 0; i < formula.GetParameters().Size(); i++) {
 					sql.Append(i > 0 ? ", " : "").Append(BuildExpression(formula.GetParameters().Get(i)));
 				}

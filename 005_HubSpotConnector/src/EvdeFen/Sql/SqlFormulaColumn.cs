@@ -9,6 +9,7 @@ namespace EvdeFen.Sql{
 
 		private readonly SqlCollection<SqlExpression> _parameters;
 		private readonly object _overClause;
+		private bool _distinct;
 
 		public SqlFormulaColumn(string name, SqlCollection<SqlExpression> parameters) : this(name, null, parameters, false, null){
 		}
@@ -31,6 +32,12 @@ namespace EvdeFen.Sql{
 		public object GetOverClause(){
 			return _overClause;
 		}
+
+		/// <summary>
+		/// Whether the call takes only the distinct values of its argument, NAME(DISTINCT x).
+		/// </summary>
+		public bool IsDistinct(){ return _distinct; }
+		public void SetDistinct(bool distinct){ _distinct = distinct; }
 
 		/// <summary>
 		/// The call as SQL text, NAME(arg, ...).
@@ -58,6 +65,7 @@ namespace EvdeFen.Sql{
 			SqlFormulaColumn copy = new SqlFormulaColumn(_name, _alias, parameters, HasAlias(), _overClause);
 			copy._table = _table;
 			copy._metadata = _metadata;
+			copy._distinct = _distinct;
 			return copy;
 		}
 	}

@@ -666,11 +666,13 @@ namespace EvdeFen.Sql{
 			if (Peek() != null && Peek().Kind == TokenKind.Open && first.Kind == TokenKind.Keyword) {
 				Next();
 				SqlCollection<SqlExpression> arguments = new SqlCollection<SqlExpression>();
+				bool distinct = false;
 				if (!AcceptClose()) {
 					if (AcceptSymbol("*")) {
 						arguments.Add(new SqlWildcardColumn());
 					} else {
-						if (!AcceptWord("DISTINCT")) {
+						distinct = AcceptWord("DISTINCT");
+						if (!distinct) {
 							AcceptWord("ALL");
 						}
 						do {
@@ -679,7 +681,9 @@ namespace EvdeFen.Sql{
 					}
 					Expect(TokenKind.Close, ")");
 				}
-				return new SqlFormulaColumn(string.Join(".", parts.ToArray()), arguments);
+				SqlFormulaColumn formula = new SqlFormulaColumn(string.Join(".", parts.ToArray()), arguments);
+				formula.SetDistinct(distinct);
+				return formula;
 			}
 			string column = parts[parts.Count - 1];
 			if (parts.Count == 1) {
