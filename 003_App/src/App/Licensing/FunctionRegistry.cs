@@ -5,9 +5,10 @@ using EvdeFen.Sql;
 namespace App.Licensing
 {
 	/// <summary>
-	/// SQL functions registered by callers for all connections, by name (case ignored).
+	/// SQL functions registered by callers for all connections, by name (case ignored); the
+	/// sessions hand it to the SQL engine as their function resolver.
 	/// </summary>
-	internal static class FunctionRegistry
+	internal sealed class FunctionRegistry : IFunctionResolver
 	{
 		private static readonly Dictionary<string, IFunction> functions = new Dictionary<string, IFunction>(StringComparer.OrdinalIgnoreCase);
 
@@ -15,6 +16,25 @@ namespace App.Licensing
 			lock (functions) {
 				functions[function.GetName()] = function;
 			}
+		}
+
+		public IFunction Lookup(string name, int searchOption, string resolvesFunctionBehavior) {
+			IFunction function;
+			lock (functions) {
+				return name != null && functions.TryGetValue(name, out function) ? function : null;
+			}
+		}
+
+		public IFunction ResolveFunction(SqlFormulaColumn formula) {
+			return Lookup(formula.GetColumnName(), 0, null);
+		}
+
+		void IFunctionResolver.Register(IFunction function) {
+			Register(function);
+		}
+
+		public bool IsServerSideFunction(SqlTable table, SqlFormulaColumn formula) {
+			return false;
 		}
 	}
 }

@@ -6,9 +6,10 @@ namespace App.Licensing
 {
 	/// <summary>
 	/// The session behind a connection: its properties, its data access while open, its logger and
-	/// transaction state. The derived session decides which data access serves it.
+	/// transaction state. The derived session decides which data access serves it. To the SQL
+	/// engine it is the connection: its metadata is its data access's, its functions the registered ones.
 	/// </summary>
-	internal abstract class ProviderConnection
+	internal abstract class ProviderConnection : IDataConnection
 	{
 		private static int lastId;
 		private static TokenStoreWrapper tokenStoreFactory;
@@ -169,5 +170,22 @@ namespace App.Licensing
 		internal static void SetTokenStoreFactory(TokenStoreWrapper factory) {
 			tokenStoreFactory = factory;
 		}
+
+		string IDataConnection.GetCatalogName() { return GetCatalogName(); }
+		string IDataConnection.GetSchemaName() { return null; }
+		HubSpotConnector.SchemaList<string> IDataConnection.ListConnectionPropertyNames() { HubSpotConnector.SchemaList<string> names = new HubSpotConnector.SchemaList<string>(); names.AddRange(connectionProperties.Keys); return names; }
+		string IDataConnection.GetConnectionProperty(string name) { return GetConnectionProperty(name); }
+		void IDataConnection.SetConnectionProperty(string name, string value) { SetConnectionProperty(name, value); }
+		CatalogInfo[] IDataConnection.GetCatalogs() { return dataAccess.GetCatalogs(); }
+		SchemaInfo[] IDataConnection.GetSchemas(string catalog) { return dataAccess.GetSchemas(catalog); }
+		TableInfo[] IDataConnection.GetTables(string catalog, string schema, string table) { return dataAccess.GetTables(catalog, schema, table, null); }
+		TableInfo[] IDataConnection.GetViews(string catalog, string schema, string view) { return dataAccess.GetTables(catalog, schema, view, new string[] { "VIEW" }); }
+		ColumnInfo[] IDataConnection.GetColumns(string catalog, string schema, string table) { return dataAccess.GetColumns(catalog, schema, table); }
+		SpInfo[] IDataConnection.GetProcedures(string catalog, string schema, string procedure) { return dataAccess.GetProcedures(catalog, schema, procedure); }
+		SpParameterInfo[] IDataConnection.GetProcedureParameters(string catalog, string schema, string procedure) { return dataAccess.GetProcedureParameters(catalog, schema, procedure); }
+		object IDataConnection.GetDbOption(DbOptions option) { return GetOptions(option, null); }
+		void IDataConnection.RegisterFunction(IFunction function) { FunctionRegistry.Register(function); }
+		IFunctionResolver IDataConnection.GetFunctionResolver(SqlStatement statement) { return new FunctionRegistry(); }
+		ILogger IDataConnection.GetLogger() { return logger; }
 	}
 }

@@ -16,7 +16,7 @@ namespace App.Licensing
 		}
 
 		internal override IDataAccess CreateDataAccess() {
-			return new SqlDataAccess(null, new JsonDataAccess(this));
+			return new SqlDataAccess(this, new JsonDataAccess(this));
 		}
 	}
 }
