@@ -210,6 +210,82 @@ namespace Providers.Tests.Json
 		}
 
 		[Fact]
+		public void CreateSchemaDescribesTheTableNamedInTableName() {
+			string location = Path.Combine(fixture.Folder, "schema");
+			JSONConnection connection = fixture.Open("JSONPath='$.people;$.people.orders';Location=" + location);
+
+			JsonFixture.Execute(new JSONCommand("EXEC CreateSchema @TableName = 'orders'", connection)).Close();
+
+			string schema = File.ReadAllText(Path.Combine(location, "orders.rsd"));
+			Assert.Contains("name=\"sku\"", schema);
+			Assert.DoesNotContain("name=\"name\"", schema);
+		}
+
+		/// <summary>
+		/// The rows of the query, each row's values joined by '/'.
+		/// </summary>
+		private static List<string> Rows(JSONConnection connection, string sql) {
+			List<string> rows = new List<string>();
+			using (JSONDataReader reader = JsonFixture.Execute(new JSONCommand(sql, connection)))
+				while (reader.Read())
+					rows.Add(string.Join("/", Enumerable.Range(0, reader.FieldCount).Select(i => Convert.ToString(reader.GetValue(i)))));
+			return rows;
+		}
+
+		[Fact]
+		public void AScalarCountTakesAParameter() {
+			JSONCommand command = new JSONCommand("SELECT COUNT(*) FROM people WHERE age > @age", fixture.Open(""));
+			command.Parameters.Add(new JSONParameter("@age", 40));
+
+			using (JSONDataReader reader = JsonFixture.Execute(command)) {
+				Assert.True(reader.Read());
+				Assert.Equal(3, Convert.ToInt32(reader.GetValue(0)));
+			}
+		}
+
+		[Fact]
+		public void CountDistinctCountsEachValueOnce() {
+			Assert.Equal(new[] { "4/2" }, Rows(fixture.Open(""), "SELECT COUNT(active), COUNT(DISTINCT active) FROM people"));
+		}
+
+		[Fact]
+		public void GroupByComputesAnAggregatePerGroup() {
+			Assert.Equal(new[] { "False/1/41", "True/3/85" }, Rows(fixture.Open(""), "SELECT active, COUNT(*), MAX(age) FROM people GROUP BY active ORDER BY active"));
+		}
+
+		[Fact]
+		public void WhereTakesLikeInAndBetween() {
+			Assert.Equal(new[] { "Ada" }, Rows(fixture.Open(""), "SELECT name FROM people WHERE name LIKE '%a%' AND id IN (1, 3, 4) AND age BETWEEN 30 AND 80"));
+		}
+
+		[Fact]
+		public void JoinsTwoJsonPathTables() {
+			JSONConnection connection = fixture.Open("JSONPath='$.people;$.people.orders';DataModel=Relational");
+
+			Assert.Equal(new[] { "Ada/A1", "Ada/A2", "Alan/B1", "Edsger/D1" }, Rows(connection, "SELECT p.name, o.sku FROM people p JOIN orders o ON o.people_id = p.id ORDER BY o.sku"));
+		}
+
+		private sealed class Twice : EvdeFen.Sql.IFunction
+		{
+			public object Evaluate(EvdeFen.Sql.FunctionEvaluationContext ctx, object[] parameters) { return Convert.ToInt32(parameters[0]) * 2; }
+			public EvdeFen.Sql.IFunctionArg Prepare(EvdeFen.Sql.IFunctionArg[] args) { return null; }
+			public string GetName() { return "TWICE"; }
+			public int GetReturnDataType() { return (int)EvdeFen.Sql.DataType.INT; }
+			public int GetMaxArgs() { return 1; }
+			public int GetMinArgs() { return 1; }
+			public bool IsServerSideFunction() { return false; }
+			public bool IsAggregateFunction() { return false; }
+			public bool IsPreEvaluatable() { return false; }
+		}
+
+		[Fact]
+		public void ARegisteredFunctionIsEvaluatedByTheEngine() {
+			JSONConnection.RegisterFunction(new Twice());
+
+			Assert.Equal(new[] { "72" }, Rows(fixture.Open(""), "SELECT TWICE(age) FROM people WHERE id = 1"));
+		}
+
+		[Fact]
 		public void SyncCacheClearsTheCachedColumnsOfATable() {
 			string settings = "CacheMetadata=true;CacheLocation=" + fixture.Folder;
 			Assert.Equal(6, fixture.Open(settings).GetSchema("Columns", new[] { null, null, "people" }).Rows.Count);
