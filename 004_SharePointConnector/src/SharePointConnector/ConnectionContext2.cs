@@ -116,6 +116,9 @@ namespace SharePointConnector {
       bool wasOpen = open;
       open = false;
       if (wasOpen && dataAccess != null) dataAccess.Disconnect();
+      // The local copy of a remote workbook (ExcelCommandBase.DownloadFile) goes with the session.
+      string copy = (string) DataTypeConverter.dn(HK(), "TemporaryExcelFilePath");
+      if (!AttributeMatcher.DT(copy)) { File.Delete(copy); DataTypeConverter.J(HK(), "TemporaryExcelFilePath", null); }
     }
     public void TestConnection() {
       Open();

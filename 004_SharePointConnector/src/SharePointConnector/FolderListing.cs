@@ -37,7 +37,7 @@ namespace SharePointConnector
 				} else
 				{
                     json.h("/json/path", targetPath, JsonValueWriters<JsonConstants>.imo);
-                    json.h("/json/recursive", AttributeMatcher.Dy(includeSubFolders), JsonValueWriters<JsonConstants>.imp);
+                    json.h("/json/recursive", AttributeMatcher.Dy(includeSubFolders).ToLower(), JsonValueWriters<JsonConstants>.imp);
 				}
 				m.mi(url);
 				JsonStream stream = new JsonStream(session.GetContext());

@@ -127,6 +127,7 @@ namespace SharePointConnector
 
 						context.cO("authtoken", token);
 						context.cO("expires_in", expiresIn);
+						context.RF();
 						context.cA("Google authentication", null);
 						return;
 					}
@@ -237,6 +238,7 @@ namespace SharePointConnector
 				// extra parameters above.
 				context.cO("refresh_token", refreshToken2);
 			}
+			context.RF();
 
 			context.cA("Google authentication", null);
 		}

@@ -94,8 +94,8 @@ namespace SharePointConnector
             }
             if (!AttributeMatcher.gS(settings.jlu("proxy_auto"), false))
             {
-                proxyServer = settings.jlu("proxy_server");
-                proxyPort = AttributeMatcher.go(settings.jlu("proxy_port"), 0);
+                proxyServer = AttributeMatcher.gB(settings.jlu("proxy_server"), settings.jlu("ProxyServer"));
+                proxyPort = AttributeMatcher.go(AttributeMatcher.gB(settings.jlu("proxy_port"), settings.jlu("ProxyPort")), 0);
                 proxyUser = settings.jlu("proxy_user");
                 proxyPassword = settings.jlu("proxy_password");
                 proxySslType = settings.jlu("proxy_ssltype");

@@ -9,6 +9,16 @@ namespace SharePointConnector
 
         public void ReceiveRow(JsonNodeBuilder props)
 		{
+			// Google's token operation names its tokens authtoken, refresh_token and expires_in.
+			string[] names = { "OAuthAccessToken", "authtoken", "OAuthRefreshToken", "refresh_token", "ExpiresIn", "expires_in" };
+			for (int i = 0; i < names.Length; i += 2)
+			{
+				if (AttributeMatcher.DT(props.jlu(names[i])) && !AttributeMatcher.DT(props.jlu(names[i + 1])))
+				{
+					props.cB(names[i], props.jlu(names[i + 1]));
+					context.cO(names[i], props.jlu(names[i + 1]));
+				}
+			}
 			OAuthHelper.m(props);
 			context.RF();
 		}
@@ -36,7 +46,7 @@ namespace SharePointConnector
 		{
 			JsonNodeBuilder connectionProps = op.RE();
 			DataTypeConverter.J(connectionProps, conn);
-			AttributeMatcher.JF(op.RI(), connectionProps, false);
+			AttributeMatcher.JF(op.RI(), connectionProps, true);
 			if (bt == StorageKind.EXAWS)
 			{
 				ConnectionAuthHelpers.ApplyProviderSettings(op, connectionProps);
@@ -82,6 +92,8 @@ namespace SharePointConnector
 					bt = StorageKind.EXUnknown;
 				}
 			}
+			// The operation's inputs win over the connection's properties, which the sign-in setups above copy again.
+			AttributeMatcher.JF(op.RI(), connectionProps, true);
 			string operation = op.zH("operation");
 			bool bauth = AttributeMatcher.gh(operation, "GetOAuthAuthorizationURL");
 			if (bt == StorageKind.EXAWS)

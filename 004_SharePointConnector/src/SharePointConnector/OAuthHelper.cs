@@ -70,6 +70,7 @@ namespace SharePointConnector
             Alias(settings, "client_id", "OAuthClientId");
             Alias(settings, "client_secret", "OAuthClientSecret");
             Alias(settings, "callback_url", "CallbackURL");
+            Alias(settings, "redirect_uri", "CallbackURL");
             Alias(settings, "refreshToken", "OAuthRefreshToken");
         }
 

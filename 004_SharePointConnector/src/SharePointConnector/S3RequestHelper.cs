@@ -85,14 +85,14 @@ namespace SharePointConnector
 				}
 			}
 
-			string proxyHost = aSettings.jlu("proxy_server");
+			string proxyHost = AttributeMatcher.gB(aSettings.jlu("proxy_server"), aSettings.jlu("ProxyServer"));
 			if (!AttributeMatcher.DT(proxyHost))
 			{
 				anAWSContext.K();
 
 				anAWSContext.gK(proxyHost);
 
-				string proxyPort = aSettings.jlu("proxy_port");
+				string proxyPort = AttributeMatcher.gB(aSettings.jlu("proxy_port"), aSettings.jlu("ProxyPort"));
 				if (!AttributeMatcher.DT(proxyPort))
 				{
 					anAWSContext.gT(ValueParser.C(proxyPort));

@@ -157,7 +157,7 @@ throw new ParseException("ExecuteRequest", AttributeMatcher.GetMessage(outputErr
 }
 } else if (dialect.resultCode == 0 || dialect.resultCode == 1) {
 ErrorDetails details = new ErrorDetails(transport.GetStatusCode(), settings);
-details.SetIncludeBody(true);
+details.SetIncludeBody(transport.GetStatusCode() >= 400);
 details.SetBody(responseBuffer.ToArray());
 if (!AttributeMatcher.IsNullOrEmpty(context.GetString(""))) {
 responseBuffer.Reset();
