@@ -31,7 +31,7 @@ namespace Providers.Tests.Remote
             ConnectionContext2 session = new ConnectionContext2();
             JsonNodeBuilder connectionProperties = new JsonNodeBuilder();
             string[] properties = servers.Proxied("URI", uri, "OAuthClientId", RemoteServers.ClientId, "OAuthClientSecret", clientSecret,
-                "CallbackURL", "http://127.0.0.1:1/callback");
+                "CallbackURL", "http://127.0.0.1:1/callback", "OAuthVerifier", "", "OAuthRefreshToken", "");
             for (int index = 0; index + 1 < properties.Length; index += 2)
             {
                 session.SetConnectionProperty(properties[index], properties[index + 1]);
@@ -44,7 +44,7 @@ namespace Providers.Tests.Remote
             }
             ConnectionContext operation = new ConnectionContext(input);
             operation.SetObject("connection", session);
-            // As the statement layer gives an operation the connection's properties.
+            // As the statement layer gives an operation the connection's properties (a public connection's OAuthVerifier and OAuthRefreshToken empty).
             operation.SetConnProps(connectionProperties);
             new OAuthCommand().Execute(operation);
             return operation.GetRecords();
@@ -76,6 +76,16 @@ namespace Providers.Tests.Remote
             JsonNodeBuilder refreshed = Run(RemoteServers.ClientSecret, "operation", "RefreshOAuthAccessToken", "AuthMode", "WEB", "OAuthRefreshToken", tokens.jlu("OAuthRefreshToken"))[0];
             Assert.False(string.IsNullOrEmpty(refreshed.jlu("OAuthAccessToken")));
             Assert.NotEqual(tokens.jlu("OAuthAccessToken"), refreshed.jlu("OAuthAccessToken"));
+        }
+
+        [Fact]
+        public void GoogleSignInSendsTheCallbackAndGivesTheTokens()
+        {
+            string url = Run("gdrive://drivebooks/Book1.xlsx", RemoteServers.ClientSecret, new[] { "operation", "GetOAuthAuthorizationURL" })[0].jlu("url");
+            Assert.Contains("redirect_uri=" + Uri.EscapeDataString("http://127.0.0.1:1/callback"), url);
+            JsonNodeBuilder tokens = Run("gdrive://drivebooks/Book1.xlsx", RemoteServers.ClientSecret, new[] { "operation", "GetOAuthAccessToken", "AuthMode", "WEB", "OAuthVerifier", SignIn(url) })[0];
+            Assert.False(string.IsNullOrEmpty(tokens.jlu("OAuthAccessToken")));
+            Assert.False(string.IsNullOrEmpty(tokens.jlu("OAuthRefreshToken")));
         }
 
         [Fact]

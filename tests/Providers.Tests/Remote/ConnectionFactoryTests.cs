@@ -3,6 +3,8 @@ using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Collections.Generic;
+using Providers.Tests.Excel;
 using SharePointConnector;
 using Xunit;
 
@@ -10,8 +12,9 @@ namespace Providers.Tests.Remote
 {
     /// <summary>
     /// ConnectionFactory as ExcelCommandBase.DownloadFile drives it: the URI's back end writes the
-    /// workbook into the local file set as the active stream. Each source is one of the local
-    /// servers of RemoteServers.
+    /// workbook into the local file set as the active stream, or (Select) a SELECT on a session of
+    /// the URI lists the parent folder and reads the downloaded workbook. Each source is one of the
+    /// local servers of RemoteServers.
     /// </summary>
     public class ConnectionFactoryTests : IClassFixture<RemoteServers>
     {
@@ -63,6 +66,27 @@ namespace Providers.Tests.Remote
                 }
             }
             return File.ReadAllBytes(path);
+        }
+
+        private static readonly string[] Rows = { "apple|2", "pear|5" };
+
+        /// <summary>A workbook of two rows (sheet Orders) as the servers are given it.</summary>
+        private static byte[] Workbook()
+        {
+            return File.ReadAllBytes(XlsxFixture.Write(("Orders", new[] { new[] { "Item", "Qty" }, new[] { "apple", "2" }, new[] { "pear", "5" } })));
+        }
+
+        /// <summary>The rows a SELECT gives on a session of the URI: DownloadFile lists the parent folder and downloads the workbook.</summary>
+        internal static List<string> Select(string uri, params string[] properties)
+        {
+            ConnectionContext2 session = new DefaultConnectionHandle("test");
+            session.SetConnectionProperty("URI", uri);
+            for (int index = 0; index + 1 < properties.Length; index += 2)
+            {
+                session.SetConnectionProperty(properties[index], properties[index + 1]);
+            }
+            session.Open();
+            return ExcelStatementTests.Rows(session, "SELECT Item, Qty FROM Orders");
         }
 
         /// <summary>A client through the cloud stand-in's proxy.</summary>
@@ -119,10 +143,11 @@ namespace Providers.Tests.Remote
         }
 
         [Fact]
-        public void FtpUriIsDownloaded()
+        public void FtpUriIsQueried()
         {
-            byte[] content = Served("Ftp.xlsx");
-            Assert.Equal(content, Download("ftp://127.0.0.1:" + servers.FtpPort + "/Ftp.xlsx", "user", RemoteServers.FtpUser, "password", RemoteServers.FtpPassword));
+            byte[] content = Workbook();
+            File.WriteAllBytes(Path.Combine(servers.FilesFolder, "Ftp.xlsx"), content);
+            Assert.Equal(Rows, Select("ftp://127.0.0.1:" + servers.FtpPort + "/Ftp.xlsx", "user", RemoteServers.FtpUser, "password", RemoteServers.FtpPassword));
         }
 
         [Fact]
@@ -134,10 +159,11 @@ namespace Providers.Tests.Remote
         }
 
         [Fact]
-        public void SftpUriIsDownloadedWithAKeyLogin()
+        public void SftpUriIsQueried()
         {
-            byte[] content = Served("Sftp.xlsx");
-            Assert.Equal(content, Download("sftp://127.0.0.1:" + servers.SshPort + servers.FilesFolder + "/Sftp.xlsx", "user", "root",
+            byte[] content = Workbook();
+            File.WriteAllBytes(Path.Combine(servers.FilesFolder, "Sftp.xlsx"), content);
+            Assert.Equal(Rows, Select("sftp://127.0.0.1:" + servers.SshPort + servers.FilesFolder + "/Sftp.xlsx", "user", "root",
                 "SSHAuthMode", "Public_Key", "SSHClientCertType", "PEMKEY_FILE", "SSHClientCert", servers.SshKeyFile));
         }
 
@@ -151,12 +177,12 @@ namespace Providers.Tests.Remote
         }
 
         [Fact]
-        public void WebHdfsUriIsOpened()
+        public void WebHdfsUriIsQueried()
         {
-            byte[] content = Encoding.ASCII.GetBytes("PK\u0003\u0004 hdfs workbook " + Guid.NewGuid());
+            byte[] content = Workbook();
             WebClient client = new WebClient();
-            client.UploadData("http://127.0.0.1:" + servers.ProxyPort + "/webhdfs/v1/books/Hdfs.xlsx?op=CREATE", "PUT", content);
-            Assert.Equal(content, Download("webhdfs://127.0.0.1:" + servers.ProxyPort + "/books/Hdfs.xlsx"));
+            client.UploadData("http://127.0.0.1:" + servers.ProxyPort + "/webhdfs/v1/hdfsone/Hdfs.xlsx?op=CREATE", "PUT", content);
+            Assert.Equal(Rows, Select("webhdfs://127.0.0.1:" + servers.ProxyPort + "/hdfsone/Hdfs.xlsx"));
         }
 
         /// <summary>A token of the stand-in's client-credentials grant.</summary>
@@ -187,32 +213,32 @@ namespace Providers.Tests.Remote
         }
 
         [Fact]
-        public void DropboxUriIsDownloaded()
+        public void DropboxUriIsQueried()
         {
-            byte[] content = Encoding.ASCII.GetBytes("PK\u0003\u0004 dropbox workbook " + Guid.NewGuid());
+            byte[] content = Workbook();
             string token = Token();
             Seed("POST", "http://content.dropboxapi.com/2/files/upload", token, content, "Dropbox-API-Arg", "{\"path\":\"/books/Dropbox.xlsx\"}");
-            Assert.Equal(content, Download("dropbox://books/Dropbox.xlsx", Cloud(token)));
+            Assert.Equal(Rows, Select("dropbox://books/Dropbox.xlsx", Cloud(token)));
         }
 
         [Fact]
-        public void OneDriveUriIsDownloaded()
+        public void OneDriveUriIsQueried()
         {
-            byte[] content = Encoding.ASCII.GetBytes("PK\u0003\u0004 onedrive workbook " + Guid.NewGuid());
+            byte[] content = Workbook();
             string token = Token();
             Seed("PUT", "http://graph.microsoft.com/v1.0/me/drive/root:/books/OneDrive.xlsx:/content", token, content, null, null);
-            Assert.Equal(content, Download("onedrive://books/OneDrive.xlsx", Cloud(token)));
+            Assert.Equal(Rows, Select("onedrive://books/OneDrive.xlsx", Cloud(token)));
         }
 
         [Fact]
-        public void GoogleCloudStorageUriIsDownloaded()
+        public void GoogleCloudStorageUriIsQueried()
         {
-            byte[] content = Encoding.ASCII.GetBytes("PK\u0003\u0004 gcs workbook " + Guid.NewGuid());
+            byte[] content = Workbook();
             string token = Token();
             string session = Seed("POST", "http://storage.googleapis.com/upload/storage/v1/b/books/o?uploadType=resumable&name=Gcs.xlsx", token, new byte[0], null, null)
                 .ResponseHeaders["Location"];
             Seed("PUT", session.Replace("https://", "http://"), token, content, null, null);
-            Assert.Equal(content, Download("gs://books/Gcs.xlsx", servers.Proxied("OAuthAccessToken", token, "ProjectId", "books-project")));
+            Assert.Equal(Rows, Select("gs://books/Gcs.xlsx", servers.Proxied("OAuthAccessToken", token, "ProjectId", "books-project")));
         }
 
         /// <summary>A Shared Key signed PUT to Azurite, in the production-style URL the code uses (through the stand-in).</summary>
@@ -242,12 +268,12 @@ namespace Providers.Tests.Remote
         }
 
         [Fact]
-        public void AzureBlobUriIsDownloaded()
+        public void AzureBlobUriIsQueried()
         {
-            byte[] content = Encoding.ASCII.GetBytes("PK\u0003\u0004 blob workbook " + Guid.NewGuid());
+            byte[] content = Workbook();
             AzurePut("/books", "restype=container", new byte[0], null);
             AzurePut("/books/Blob.xlsx", null, content, "BlockBlob");
-            Assert.Equal(content, Download("azureblob://books/Blob.xlsx", Azure()));
+            Assert.Equal(Rows, Select("azureblob://books/Blob.xlsx", Azure()));
         }
 
         /// <summary>The string value of the JSON member name in text.</summary>
@@ -258,9 +284,9 @@ namespace Providers.Tests.Remote
         }
 
         [Fact]
-        public void GoogleDriveUriIsDownloaded()
+        public void GoogleDriveUriIsQueried()
         {
-            byte[] content = Encoding.ASCII.GetBytes("PK\u0003\u0004 drive workbook " + Guid.NewGuid());
+            byte[] content = Workbook();
             string token = Token();
             WebClient client = CloudClient(token);
             client.Headers[HttpRequestHeader.ContentType] = "application/json";
@@ -269,13 +295,13 @@ namespace Providers.Tests.Remote
             client.Headers[HttpRequestHeader.ContentType] = "multipart/related; boundary=b";
             client.UploadData("http://www.googleapis.com/upload/drive/v3/files?uploadType=multipart", "POST", Multipart("--b\r\nContent-Type: application/json\r\n\r\n{\"name\":\"Drive.xlsx\",\"parents\":[\"" + folder
                 + "\"]}\r\n--b\r\nContent-Type: application/octet-stream\r\n\r\n", content));
-            Assert.Equal(content, Download("gdrive://drivebooks/Drive.xlsx", Cloud(token)));
+            Assert.Equal(Rows, Select("gdrive://drivebooks/Drive.xlsx", Cloud(token)));
         }
 
         [Fact]
-        public void BoxUriIsDownloaded()
+        public void BoxUriIsQueried()
         {
-            byte[] content = Encoding.ASCII.GetBytes("PK\u0003\u0004 box workbook " + Guid.NewGuid());
+            byte[] content = Workbook();
             string token = Token();
             WebClient client = CloudClient(token);
             client.Headers[HttpRequestHeader.ContentType] = "application/json";
@@ -283,7 +309,7 @@ namespace Providers.Tests.Remote
             client.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=b";
             client.UploadData("http://upload.box.com/api/2.0/files/content", "POST", Multipart("--b\r\nContent-Disposition: form-data; name=\"attributes\"\r\n\r\n{\"name\":\"Box.xlsx\",\"parent\":{\"id\":\""
                 + folder + "\"}}\r\n--b\r\nContent-Disposition: form-data; name=\"file\"; filename=\"Box.xlsx\"\r\n\r\n", content));
-            Assert.Equal(content, Download("box://boxbooks/Box.xlsx", Cloud(token)));
+            Assert.Equal(Rows, Select("box://boxbooks/Box.xlsx", Cloud(token)));
         }
 
         [Theory]
@@ -303,28 +329,28 @@ namespace Providers.Tests.Remote
         }
 
         [Fact]
-        public void AzureFilesUriIsDownloaded()
+        public void AzureFilesUriIsQueried()
         {
-            byte[] content = Encoding.ASCII.GetBytes("PK\u0003\u0004 files workbook " + Guid.NewGuid());
+            byte[] content = Workbook();
             string token = Token();
             string host = "http://" + RemoteServers.AzureAccount + ".file.core.windows.net/fileshare";
             Seed("PUT", host + "?restype=share", token, new byte[0], null, null);
             Seed("PUT", host + "/Files.xlsx", token, new byte[0], "x-ms-content-length", content.Length.ToString());
             Seed("PUT", host + "/Files.xlsx?comp=range", token, content, "x-ms-range", "bytes=0-" + (content.Length - 1));
-            Assert.Equal(content, Download("azurefile://fileshare/Files.xlsx", Azure()));
+            Assert.Equal(Rows, Select("azurefile://fileshare/Files.xlsx", Azure()));
         }
 
         [Fact]
-        public void DataLakeUriIsDownloaded()
+        public void DataLakeUriIsQueried()
         {
-            byte[] content = Encoding.ASCII.GetBytes("PK\u0003\u0004 lake workbook " + Guid.NewGuid());
+            byte[] content = Workbook();
             string token = Token();
             string host = "http://" + RemoteServers.AzureAccount + ".dfs.core.windows.net/lakebooks";
             Seed("PUT", host + "?resource=filesystem", token, new byte[0], null, null);
             Seed("PUT", host + "/Lake.xlsx?resource=file", token, new byte[0], null, null);
             Seed("PATCH", host + "/Lake.xlsx?action=append&position=0", token, content, null, null);
             Seed("PATCH", host + "/Lake.xlsx?action=flush&position=" + content.Length, token, new byte[0], null, null);
-            Assert.Equal(content, Download("abfss://lakebooks/Lake.xlsx", Azure()));
+            Assert.Equal(Rows, Select("abfss://lakebooks/Lake.xlsx", Azure()));
         }
 
         [Fact]

@@ -80,10 +80,10 @@ namespace Providers.Tests.Remote
         /// <summary>The private key (OpenSSH PEM) that logs in as root on the SFTP server.</summary>
         public string SshKeyFile { get; private set; }
 
-        /// <summary>The properties and the settings that send the code's requests through the cloud stand-in, accepting its certificate.</summary>
+        /// <summary>The properties and the connection's ProxyServer/ProxyPort that send the code's requests through the cloud stand-in, accepting its certificate.</summary>
         public string[] Proxied(params string[] properties)
         {
-            return properties.Concat(new[] { "proxy_server", "127.0.0.1", "proxy_port", ProxyPort.ToString(), "SSLServerCert", "*" }).ToArray();
+            return properties.Concat(new[] { "ProxyServer", "127.0.0.1", "ProxyPort", ProxyPort.ToString(), "SSLServerCert", "*" }).ToArray();
         }
 
         /// <summary>Plays the browser: opens the URL (through the proxy, or directly) and reads the code from the redirect.</summary>

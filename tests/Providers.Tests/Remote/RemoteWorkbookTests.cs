@@ -57,6 +57,18 @@ namespace Providers.Tests.Remote
         }
 
         [Fact]
+        public void TheDownloadedCopyGoesWhenTheSessionCloses()
+        {
+            File.Copy(Workbook(), Path.Combine(servers.FilesFolder, "Closed.xlsx"), true);
+            ConnectionContext2 session = Open("http://127.0.0.1:" + servers.HttpPort + "/Closed.xlsx");
+            ExcelStatementTests.Rows(session, "SELECT Item FROM Orders");
+            string copy = (string) DataTypeConverter.dn(session.HK(), "TemporaryExcelFilePath");
+            Assert.True(File.Exists(copy));
+            session.Close();
+            Assert.False(File.Exists(copy));
+        }
+
+        [Fact]
         public void InsertIntoARemoteWorkbookIsRefused()
         {
             File.Copy(Workbook(), Path.Combine(servers.FilesFolder, "Refused.xlsx"), true);
