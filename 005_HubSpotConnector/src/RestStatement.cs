@@ -275,6 +275,7 @@ namespace HubSpotConnector
                                     }
                                     else
                                     {
+                                        AddPostFilter(new gzR(expr, EvdeFen.Sql.OperationRank.Where), ignoreMergingORConstraints);
                                         RegisterCriteriaColumns(sqlCriteria, ignoreMergingORConstraints);
                                     }
                                     result = pushed;
