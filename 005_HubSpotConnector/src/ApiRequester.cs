@@ -221,7 +221,8 @@ namespace HubSpotConnector
 
         public ForeignKeyInfo[] GetForeignKeys(string catalog, string schema, string table, int keyType) => new ForeignKeyInfo[0];
         public IndexInfo[] GetIndexes(string catalog, string schema, string table) => new IndexInfo[0];
-        public SpInfo[] GetProcedures(string catalog, string schema, string procedure) => new SpInfo[0];
+        public SpInfo[] GetProcedures(string catalog, string schema, string procedure) =>
+            OperationDispatcher.Procedures.Where(p => StringUtil.pu(procedure) || StringUtil.LV(p, procedure)).Select(p => new SpInfo(connection.GetCatalogName(), connection.GetSchemaName(), p, null)).ToArray();
         public SpParameterInfo[] GetProcedureParameters(string catalog, string schema, string procedure) => new SpParameterInfo[0];
         public IDataStatement CreateStatement(SQLQuery query) => new ApiStatement(connection, query);
         public PreparedResult PrepareQuery(IDataStatement statement) => null;

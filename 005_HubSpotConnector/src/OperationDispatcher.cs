@@ -5,6 +5,10 @@ namespace HubSpotConnector
     /// </summary>
     internal class OperationDispatcher : ConnectorBase, ConnectorBase2
     {
+        /// <summary>The procedures dispatched below (the Procedures schema collection).</summary>
+        internal static readonly string[] Procedures = { "GetOAuthAccessToken", "GetOAuthAuthorizationURL", "RefreshOAuthAccessToken", "GetTotalCountForQuery", "CreateSchema", "UploadFile",
+            "CreateCustomObject", "UpdateCustomObject", "DeleteCustomObject", "CreateCustomProperty", "UpdateCustomProperty", "DeleteCustomProperty", "DeleteFile" };
+
         /// <summary>
         /// Prepare the request for all other procedures.
         /// </summary>
@@ -15,7 +19,7 @@ namespace HubSpotConnector
 
             string name = d.NN("operationName");
 
-            // Operation names not matched below fall through with no handler, and nothing is sent.
+            // An operation name not matched below is not found, and nothing is sent.
             v.L(d.NN("constraintTypes"), name);
 
             if (StringUtil.LV(name, "GetOAuthAccessToken"))
@@ -62,6 +66,10 @@ namespace HubSpotConnector
             {
                 // Proceed to delete files
                 d.hI(new FileGdprDeleteOperation(), m);
+            }
+            else
+            {
+                throw new ConnectorException("404", "The procedure " + name + " was not found.");
             }
         }
 

@@ -68,6 +68,32 @@ namespace App.Licensing
 			base.Dispose(disposing);
 		}
 
+		/// <summary>
+		/// With no arguments, the Tables collection is returned rather than the MetaDataCollections
+		/// list.
+		/// </summary>
+		public override DataTable GetSchema() {
+			return GetSchema(SchemaCollections.Tables);
+		}
+
+		public override DataTable GetSchema(string collection) {
+			return GetSchema(collection, null);
+		}
+
+		/// <summary>
+		/// DbException passes through unchanged and other failures are translated. Null restrictions
+		/// are passed on as they are.
+		/// </summary>
+		public override DataTable GetSchema(string collection, string[] restrictions) {
+			try {
+				return GetSchemaTable(collection, restrictions);
+			} catch (DbException) {
+				throw;
+			} catch (Exception ex) {
+				throw ExceptionTranslator.Translate(ex);
+			}
+		}
+
 		private void RaiseLog(int level, string message) {
 			LogEventHandler handler = LogEvent;
 			if (handler != null)

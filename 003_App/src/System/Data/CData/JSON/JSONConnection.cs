@@ -541,30 +541,6 @@ namespace System.Data.CData.JSON {
     }
 
     /// <summary>
-    /// With no arguments, the Tables collection is returned rather than the MetaDataCollections
-    /// list.
-    /// </summary>
-    public override DataTable GetSchema() {
-      return GetSchema(SchemaCollections.Tables);
-    }
-    public override DataTable GetSchema(String collection) {
-      return GetSchema(collection, null);
-    }
-    /// <summary>
-    /// DbException passes through unchanged and other failures are translated. Null restrictions
-    /// are passed on as they are.
-    /// </summary>
-    public override DataTable GetSchema(String collection, String[] restrictions) {
-      try {
-        return GetSchemaTable(collection, restrictions);
-      }catch(System.Data.Common.DbException) {
-        throw;
-      }catch(Exception ex){
-        throw ExceptionTranslator.Translate(ex);
-      }
-    }
-
-    /// <summary>
     /// Parses the text and hands it to the shared config handler, returning that handler's result
     /// unchanged.
     /// </summary>
