@@ -683,7 +683,7 @@ namespace HubSpotConnector
 			//Required access rights
 			json.t("/json/access", settings.NN("access"));
 			//Overwrite flag
-			json.t("/json/overwrite", settings.NN("overwrite").ToLower());
+			json.t("/json/overwrite", settings.NN("overwrite")?.ToLower());
 			//Optional TTL
 			if (!StringUtil.pu(settings.NN("timetolive")))
 			{
@@ -718,11 +718,11 @@ namespace HubSpotConnector
 			T.hJ("Success", string.Concat(!StringUtil.pu(fileid)));
 		}
 		/// <summary>
-		/// Gets the configured schema, used to choose the files API version.
+		/// Gets the configured schema (HubSpotV3 when none is set, as for the data access), used to choose the files API version.
 		/// </summary>
 		private string GetSchemaSetting()
 		{
-			var Schema = v.GetConnectionProperty("Schema");
+			var Schema = StringUtil.Lb(v.GetConnectionProperty("Schema"), "HubSpotV3");
 			return Schema;
 		}
 		public string GetDefaultName()
