@@ -85,7 +85,7 @@ namespace System.Data.CData.HubSpot
             return statement.Execute(DeriveParameters());
         }
 
-        internal override SqlParser GetSqlParser(string text) => SqlParser.Parse(text);
+        internal override SqlParser GetSqlParser(string text) => new CommandBase(null, (int)CommandType, text).GetParsedQuery();
 
         internal override QueryParameterCollection DeriveParameters() => new QueryParameterCollection();
     }
