@@ -66,7 +66,15 @@ namespace HubSpotConnector
             if (body != null && body.Length > 0)
             {
                 request.ContentLength = body.Length;
-                using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
+                // Mono may abort the body's write when a bodiless answer (a 204) has already come and closed the
+                // connection: that answer is read below, and a write that really failed gives GetResponse's error.
+                try
+                {
+                    using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
+                }
+                catch (IOException)
+                {
+                }
             }
             // A bodiless DELETE (or POST) states its empty body: Mono's request stream races on one that doesn't.
             else if (request.Method != "GET") request.ContentLength = 0;
