@@ -2,7 +2,7 @@
 """Stand-in for the CRM's REST API (v3, and of the legacy API the companies and owners), which can't be had here.
 
 An HTTP server on 127.0.0.1 that answers the routes the connector in 005_HubSpotConnector calls:
-objects (list with `after` paging, get, search with filter groups and sorts, create, update,
+objects (list with `after` paging and the `associations=` of each record, get, search with filter groups and sorts, create, update,
 delete, batch create/update/archive), associations, properties, object schemas, file upload and
 GDPR delete, and the OAuth authorise and token endpoints. Everything it is sent is kept in memory
 and answered from. A fresh account has the standard objects with a few built-in properties and
@@ -213,9 +213,7 @@ class Handler(BaseHTTPRequestHandler):
             return self.search(m.group(1), body or {})
         m = re.fullmatch(r"/crm/v3/objects/([^/]+)/([^/]+)/associations/([^/]+)", path)
         if m and method == "GET":
-            found = [{"id": a[3], "type": a[4]} for a in acc.associations
-                     if a[0] == m.group(1) and a[1] == m.group(2) and a[2] == m.group(3)]
-            return 200, {"results": found}
+            return 200, {"results": self.linked(m.group(1), m.group(2), m.group(3))}
         m = re.fullmatch(r"/crm/v3/objects/([^/]+)(?:/([^/]+))?", path)
         if m:
             return self.objects_route(method, m.group(1), m.group(2), query, body)
@@ -311,6 +309,10 @@ class Handler(BaseHTTPRequestHandler):
         record["updatedAt"] = now()
         return record
 
+    def linked(self, from_type, from_id, to_type):
+        return [{"id": a[3], "type": a[4]} for a in self.account.associations
+                if a[0] == from_type and a[1] == from_id and a[2] == to_type]
+
     def objects_route(self, method, type_, rid, query, body):
         store = self.store(type_)
         wanted = ",".join(query.get("properties", [])).split(",") if query.get("properties") else None
@@ -321,6 +323,10 @@ class Handler(BaseHTTPRequestHandler):
             records = [r for r in store.values() if r["archived"] == archived]
             page = records[after:after + limit]
             result = {"results": [self.record_out(r, wanted) for r in page]}
+            for out in result["results"]:  # associations=<types>: the ids each record is associated with, by type
+                for to_type in ",".join(query.get("associations", [])).split(","):
+                    if to_type and self.linked(type_, out["id"], to_type):
+                        out.setdefault("associations", {})[to_type] = {"results": self.linked(type_, out["id"], to_type)}
             if after + limit < len(records):
                 result["paging"] = {"next": {"after": str(after + limit), "link": "?after=%d" % (after + limit)}}
             return 200, result
