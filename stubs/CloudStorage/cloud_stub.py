@@ -31,6 +31,8 @@ connection then sets SSLServerCert=*). Each request is routed by its host name:
     OPEN, LISTSTATUS, GETFILESTATUS, CREATE, MKDIRS, DELETE.
   - Azure Files (ACCOUNT.file.core.windows.net): create share, directory and file, put range,
     list directory, get file; requests need a SharedKey or bearer Authorization or a SAS (sig=).
+  - IBM Cloud Object Storage (*.cloud-object-storage.appdomain.cloud, S3 API in path style, with a
+    bearer token the stand-in issued): object upload and download, ListObjectsV2 with prefix.
   - --forward HOSTSUFFIX=PORT: requests for matching hosts are passed unchanged (same Host
     header, same path, so signed requests stay valid) to a real local server, e.g. s3rver for
     *.amazonaws.com / *.wasabisys.com / *.oraclecloud.com and Azurite for *.blob.core.windows.net.
@@ -205,6 +207,8 @@ class Handler(BaseHTTPRequestHandler):
             return self.box(route, parse_qs(parts.query))
         if host.endswith(".file.core.windows.net"):
             return self.azure_files(host.split(".")[0], route, parse_qs(parts.query))
+        if host.endswith(".cloud-object-storage.appdomain.cloud"):
+            return self.cos(route, parse_qs(parts.query))
         self.error(404, "not_found", "The stand-in does not serve %s%s." % (host, route))
 
     # ---- forwarding to a real local server
@@ -880,6 +884,32 @@ class Handler(BaseHTTPRequestHandler):
                 return self.reply(404, "<Error><Code>ResourceNotFound</Code><Message>The specified resource does not exist.</Message></Error>",
                                   "application/xml", {"x-ms-error-code": "ResourceNotFound"})
             return self.reply(200, entry["data"], "application/octet-stream")
+
+    # ---- IBM Cloud Object Storage, S3 API in path style with an IAM bearer token (object PUT and
+    #      GET, ListObjectsV2 with prefix and continuation-token); objects kept as Cloud Storage's
+    def cos(self, route, query):
+        if self.bearer() is None:
+            self.body()
+            return self.reply(403, "<Error><Code>AccessDenied</Code><Message>Access Denied</Message></Error>", "application/xml")
+        bucket, _, name = unquote(route).lstrip("/").partition("/")
+        with LOCK:
+            if self.command == "PUT":
+                self.put_object(bucket, name, self.body())
+                return self.reply(200, "", "text/plain")
+            objects = STATE.buckets.get(bucket)
+            entry = (objects or {}).get(name)
+            if objects is None or name and entry is None:
+                code = "NoSuchBucket" if objects is None else "NoSuchKey"
+                return self.reply(404, "<Error><Code>%s</Code><Message>%s/%s does not exist.</Message></Error>" % (code, bucket, name), "application/xml")
+            if name:
+                return self.reply(200, entry["data"], entry["type"])
+            names = sorted(n for n in objects if n.startswith((query.get("prefix") or [""])[0]))
+            start = int((query.get("continuation-token") or ["0"])[0])
+            contents = "".join("<Contents><Key>%s</Key><LastModified>%s</LastModified><Size>%d</Size></Contents>" % (
+                escape_xml(n), objects[n]["updated"], len(objects[n]["data"])) for n in names[start:start + 1000])
+            more = "<NextContinuationToken>%d</NextContinuationToken>" % (start + 1000) if start + 1000 < len(names) else ""
+            return self.reply(200, '<?xml version="1.0" encoding="UTF-8"?><ListBucketResult><Name>%s</Name><IsTruncated>%s</IsTruncated>%s%s</ListBucketResult>' % (
+                escape_xml(bucket), "true" if more else "false", contents, more), "application/xml")
 
     def azure_authorized(self):
         auth = self.headers.get("Authorization") or ""

@@ -30,7 +30,7 @@ namespace SharePointConnector
 		
 		public static StorageKind[] GetSupportedKinds()
 		{
-			return new StorageKind[] { StorageKind.AmazonS3 };
+			return new StorageKind[] { StorageKind.IBMOBJECTSTORAGE };
 		}
 		
 		public void OpenStream(RequestDescriptor node)

@@ -1213,7 +1213,8 @@ namespace SharePointConnector
 			StorageKind.AZUREFILE,
 			StorageKind.GOOGLECLOUDSTORAGE,
 			StorageKind.WEBHDFS,
-			StorageKind.WEBHDFSS
+			StorageKind.WEBHDFSS,
+			StorageKind.IBMOBJECTSTORAGE
 		};
 
 		private static volatile ConnectionFactory instance = null;
@@ -1429,7 +1430,7 @@ namespace SharePointConnector
 				pathParts.MI("ADLGen2Account", account);
 				pathParts.MI("ADLGen2Domain", AdlsUrlHelper.BuildEndpointUrl(uriText, account, environment));
 			}
-			else if (kind == StorageKind.AMAZONS3 || kind == StorageKind.GOOGLECLOUDSTORAGE || ConnectionTypeRegistry.ContainsKnownType(kind))
+			else if (kind == StorageKind.AMAZONS3 || kind == StorageKind.GOOGLECLOUDSTORAGE || kind == StorageKind.IBMOBJECTSTORAGE || ConnectionTypeRegistry.ContainsKnownType(kind))
 			{
 				string root = StoragePathHelper.GetRootPrefix(uriText);
 				string prefix = ConnectionTypeRegistry.UriPrefixOf(kind);

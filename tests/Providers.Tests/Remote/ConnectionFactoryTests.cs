@@ -323,6 +323,14 @@ namespace Providers.Tests.Remote
                 "OracleNamespace", "books-ns", "Region", "us-east-1")));
         }
 
+        [Fact]
+        public void IbmObjectStorageUriIsQueried()
+        {
+            string token = Token();
+            Seed("PUT", "http://s3.us-south.cloud-object-storage.appdomain.cloud/ibmbooks/Ibm.xlsx", token, Workbook(), null, null);
+            Assert.Equal(Rows, Select("ibmobjectstorage://ibmbooks/Ibm.xlsx", servers.Proxied("AuthScheme", "OAuth", "OAuthAccessToken", token, "Region", "us-south")));
+        }
+
         private string[] Azure()
         {
             return servers.Proxied("AzureStorageAccount", RemoteServers.AzureAccount, "AzureAccessKey", RemoteServers.AzureKey);
