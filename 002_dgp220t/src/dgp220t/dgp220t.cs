@@ -236,7 +236,7 @@ namespace dgp220t
 				while (eNum.MoveNext())
 				{
 					SqlColumn column = eNum.Current;
-					s(setItem, column, column.GetValueExpr().Evaluate());
+					s(setItem, column, column.GetValueExpr().Evaluate(), true);
 				}
 			}
 			finally

@@ -265,7 +265,11 @@ namespace dgp220t
 			return result;
 		}
 
-		protected internal void s(eoL writer, SqlColumn column, SqlValue value)
+		/// <summary>
+		/// Writes the column's value into the document, nested at the column's path, or under its
+		/// whole dotted name when <paramref name="dotted"/> is set (a $set of a nested field).
+		/// </summary>
+		protected internal void s(eoL writer, SqlColumn column, SqlValue value, bool dotted = false)
 		{
 			string fullName = UUW.T(p, O);
 			int type;
@@ -301,7 +305,7 @@ namespace dgp220t
 			if (b) {
 				type = UNi.X(type, value, O.cqj);
 			}
-			UUz cur = UUz.e(column.GetColumnName(), column.GetColumnName(), ",", O.cpx[0]);
+			UUz cur = UUz.e(column.GetColumnName(), column.GetColumnName(), ",", dotted ? '\0' : O.cpx[0]);
 			string str = UNi.Q(value, type, false);
 			UUF.R(cur, writer, type, str);
 		}

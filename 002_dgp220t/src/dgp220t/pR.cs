@@ -172,7 +172,7 @@ namespace dgp220t
 		public IResultSet Execute(string sql, QueryParameterCollection parameters)
 		{
 			string text = sql.Trim();
-			if (bm.ws(GetConnectionProperty("QueryPassthrough"), false) || text.StartsWith("db.", StringComparison.OrdinalIgnoreCase))
+			if (IsShell(text))
 			{
 				Uxd shell = new Uxd(text);
 				shell.V();
@@ -187,6 +187,11 @@ namespace dgp220t
 				return Keep((SqlInsertStatement)statement);
 			}
 			return Handler(statement, parameters ?? new QueryParameterCollection()).DG();
+		}
+
+		public bool IsShell(string sql)
+		{
+			return bm.ws(GetConnectionProperty("QueryPassthrough"), false) || sql.Trim().StartsWith("db.", StringComparison.OrdinalIgnoreCase);
 		}
 
 		/// <summary>

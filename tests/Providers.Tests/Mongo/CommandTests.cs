@@ -47,5 +47,17 @@ namespace Providers.Tests.Mongo
                 Assert.Equal("{\"_id\": 7, \"text\": \"hi\"}", mongo.Rows("EXEC GetDocument 'notes', 7")[0][0]);
             }
         }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("QueryPassthrough=True")]
+        public void ShellQueryThroughTheCommandReachesTheEngine(string setting)
+        {
+            using (MongoFixture mongo = new MongoFixture("6.0.0", setting.Split('=')))
+            {
+                List<object[]> rows = mongo.Read("db.items.find({price: {$gt: 2}})");
+                Assert.Equal(new[] { "ink", "pad", "ink" }, rows.Select(r => r[2]).ToArray());
+            }
+        }
     }
 }

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Data.CData.MongoDB;
+using System.Data.Common;
+using System.Linq;
 using dgp220t;
 using EvdeFen.Sql;
 using MongoDB.Bson;
@@ -16,6 +19,10 @@ namespace Providers.Tests.Mongo
         public readonly MongoStandIn Server;
 
         public readonly pR Connection;
+
+        private readonly string connectionString;
+
+        private MongoDBConnection caller;
 
         public MongoFixture(string version, params string[] settings) : this(new MongoStandIn(version), settings)
         {
@@ -37,6 +44,7 @@ namespace Providers.Tests.Mongo
             {
                 properties[settings[i]] = settings[i + 1];
             }
+            connectionString = string.Join(";", properties.Select(p => p.Key + "=" + p.Value));
             Connection = new pR(properties);
             Connection.Open();
         }
@@ -62,8 +70,44 @@ namespace Providers.Tests.Mongo
             return rows;
         }
 
+        /// <summary>
+        /// A statement run as a caller runs it: through MongoDBCommand on a MongoDBConnection of
+        /// the same settings, its session opened past the licence gate.
+        /// </summary>
+        public MongoDBCommand Command(string sql)
+        {
+            if (caller == null)
+            {
+                caller = new MongoDBConnection(connectionString);
+                caller.DataConnection.Open();
+            }
+            return new MongoDBCommand(sql, caller);
+        }
+
+        /// <summary>
+        /// The rows of a query run through MongoDBCommand.ExecuteReader.
+        /// </summary>
+        public List<object[]> Read(string sql)
+        {
+            List<object[]> rows = new List<object[]>();
+            using (DbDataReader reader = Command(sql).ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    object[] row = new object[reader.FieldCount];
+                    reader.GetValues(row);
+                    rows.Add(row);
+                }
+            }
+            return rows;
+        }
+
         public void Dispose()
         {
+            if (caller != null)
+            {
+                caller.Dispose();
+            }
             Connection.Close();
             Server.Dispose();
         }

@@ -138,5 +138,16 @@ namespace Providers.Tests.Mongo
                 Assert.Equal("[{ \"sku\" : \"p1\" }, { \"sku\" : \"p2\" }]", mongo.Server.Documents("shop", "orders")[0]["lines"].ToString());
             }
         }
+
+        [Fact]
+        public void UpdateOfANestedFieldKeepsItsSiblings()
+        {
+            using (MongoFixture mongo = new MongoFixture("6.0.0"))
+            {
+                mongo.Server.Insert("shop", "boxes", new BsonDocument { { "_id", 1 }, { "size", new BsonDocument { { "w", 2 }, { "h", 3 } } } });
+                Assert.Equal(1, mongo.Command("UPDATE boxes SET [size.h] = 9 WHERE _id = 1").ExecuteNonQuery());
+                Assert.Equal("{ \"w\" : 2, \"h\" : 9 }", mongo.Server.Documents("shop", "boxes")[0]["size"].ToString());
+            }
+        }
     }
 }

@@ -57,9 +57,13 @@ namespace System.Data.CData.MongoDB
 			return new JSONParameter();
 		}
 
+		/// <summary>
+		/// The parsed statement; a shell query is kept as its text, for the engine to read.
+		/// </summary>
 		internal override SqlParser GetSqlParser(string commandText)
 		{
-			return SqlParser.Parse(commandText);
+			dgp220t.pR engine = connection.DataConnection.getDataAccess() as dgp220t.pR;
+			return engine != null && engine.IsShell(commandText) ? new SqlParser(commandText, null, EvdeFen.Sql.StatementType.OTHER) : SqlParser.Parse(commandText);
 		}
 
 		/// <summary>
@@ -82,7 +86,12 @@ namespace System.Data.CData.MongoDB
 			{
 				throw new InvalidOperationException("The connection must be open.");
 			}
-			return connection.CreateStatement((int)CommandType, CommandText).Execute(DeriveParameters());
+			CommandBase statement = connection.CreateStatement((int)CommandType, CommandText);
+			if (CommandType != CommandType.StoredProcedure)
+			{
+				statement.SetParsedQuery(GetSqlParser(CommandText));
+			}
+			return statement.Execute(DeriveParameters());
 		}
 
 		protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
