@@ -39,11 +39,6 @@ namespace dgp220t
 			return columns;
 		}
 
-		protected internal override ColumnInfo[] iE(string database, object query)
-		{
-			return iy(database, ((SqlStatement)query).GetTableName());
-		}
-
 		/// <summary>
 		/// The elements of the array at the table's path.
 		/// </summary>

@@ -434,25 +434,26 @@ namespace dgp220t
 			addToSet.a = "$addToSet";
 			eoL target = new eoL();
 			// Every column is written inside one sub-document, named by source.f(), under
-			// $addToSet.
+			// $addToSet; a column named as the array itself (an array of plain values) is its
+			// element, added as it is.
 			target.a = source.f();
 			target.n = 3;
-			addToSet.Y(target);
 			SqlCollectionEnum<SqlColumn> eNum = columns.GetEnumerator();
 			try
 			{
 				while (eNum.MoveNext())
 				{
 					SqlColumn column = eNum.Current;
+					eoL into = bm.wQ(target.a, column.GetColumnName()) ? addToSet : target;
 					if (column.GetValueExpr() is SqlExpressionList)
 					{
 						// List values go through the list writer so that each element is handled
 						// on its own.
-						U(target, column, ((SqlExpressionList)(column.GetValueExpr())).GetExprList());
+						U(into, column, ((SqlExpressionList)(column.GetValueExpr())).GetExprList());
 					}
 					else
 					{
-						s(target, column, column.GetValueExpr().Evaluate());
+						s(into, column, column.GetValueExpr().Evaluate());
 					}
 				}
 			}
@@ -462,6 +463,10 @@ namespace dgp220t
 				{
 					((System.IDisposable) eNum).Dispose();
 				}
+			}
+			if (addToSet.B() == 0 || target.B() > 0)
+			{
+				addToSet.Y(target);
 			}
 			UNi.R(addToSet, writer);
 		}

@@ -149,5 +149,17 @@ namespace Providers.Tests.Mongo
                 Assert.Equal("{ \"w\" : 2, \"h\" : 9 }", mongo.Server.Documents("shop", "boxes")[0]["size"].ToString());
             }
         }
+
+        [Fact]
+        public void AnArrayTableOfPlainValuesSelectsItsColumnsAndTakesAnElement()
+        {
+            using (MongoFixture mongo = new MongoFixture("6.0.0", "DataModel", "RELATIONAL"))
+            {
+                mongo.Server.Insert("shop", "bags", new BsonDocument { { "_id", 1 }, { "tags", new BsonArray { "red" } } });
+                Assert.Equal(1, mongo.Command("INSERT INTO [bags.tags] (P_id, tags) VALUES (1, 'big')").ExecuteNonQuery());
+                Assert.Equal("[\"red\", \"big\"]", mongo.Server.Documents("shop", "bags")[0]["tags"].ToJson());
+                Assert.Equal(new[] { "1 red", "1 big" }, mongo.Read("SELECT P_id, tags FROM [bags.tags]").Select(r => r[0] + " " + r[1]).ToArray());
+            }
+        }
     }
 }
