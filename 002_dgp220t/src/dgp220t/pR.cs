@@ -180,13 +180,49 @@ namespace dgp220t
 				UeG handler = query.W().Mx() > 1 ? (UeG)new UeF(this, session, query) : new UeW(this, session, query);
 				return handler.DG();
 			}
-			SqlStatement statement = SqlParser.Parse(text).GetStatement();
+			SqlParser parsed = SqlParser.Parse(text);
+			SqlStatement statement = parsed.GetStatement();
 			Bind(statement, parameters ?? new QueryParameterCollection());
 			if (statement is SqlInsertStatement && statement.GetTableName().EndsWith("#TEMP", StringComparison.OrdinalIgnoreCase))
 			{
 				return Keep((SqlInsertStatement)statement);
 			}
+			if (parsed.GetUpsert() != null && parsed.GetUpsert().GetColumnNames().Contains("_id"))
+			{
+				return Upsert(parsed.GetUpsert(), parameters ?? new QueryParameterCollection());
+			}
 			return Handler(statement, parameters ?? new QueryParameterCollection()).DG();
+		}
+
+		/// <summary>
+		/// UPSERT INTO: an update of the document with the row's _id, setting the other columns,
+		/// that inserts the row when no document has that _id.
+		/// </summary>
+		private IResultSet Upsert(SqlInsertStatement insert, QueryParameterCollection parameters)
+		{
+			SqlUpdateStatement update = new SqlUpdateStatement(null);
+			update.SetTable(insert.GetTable());
+			foreach (SqlColumn column in insert.GetColumns())
+			{
+				if (column.GetColumnName() == "_id")
+				{
+					update.SetCriteria(new SqlCriteria(new SqlGeneralColumn("_id"), ComparisonType.EQUAL, column.GetValueExpr()));
+				}
+				else
+				{
+					update.GetColumns().Add(column);
+				}
+			}
+			bool upsert = settings.f;
+			settings.f = true;
+			try
+			{
+				return Handler(update, parameters).DG();
+			}
+			finally
+			{
+				settings.f = upsert;
+			}
 		}
 
 		public bool IsShell(string sql)

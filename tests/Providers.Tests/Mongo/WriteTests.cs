@@ -161,5 +161,17 @@ namespace Providers.Tests.Mongo
                 Assert.Equal(new[] { "1 red", "1 big" }, mongo.Read("SELECT P_id, tags FROM [bags.tags]").Select(r => r[0] + " " + r[1]).ToArray());
             }
         }
+
+        [Fact]
+        public void UpsertUpdatesAnExistingIdAndInsertsANewOne()
+        {
+            using (MongoFixture mongo = new MongoFixture("6.0.0"))
+            {
+                mongo.Server.Insert("shop", "bins", new BsonDocument { { "_id", 1 }, { "size", 2 } });
+                Assert.Equal(1, mongo.Command("UPSERT INTO bins (_id, size) VALUES (1, 5)").ExecuteNonQuery());
+                Assert.Equal(1, mongo.Command("UPSERT INTO bins (_id, size) VALUES (2, 7)").ExecuteNonQuery());
+                Assert.Equal("1:5 2:7", string.Join(" ", mongo.Server.Documents("shop", "bins").Select(d => d["_id"] + ":" + d["size"])));
+            }
+        }
     }
 }
