@@ -12,9 +12,13 @@ namespace MongoServer
     {
         private BsonDocument Run(string db, BsonDocument command, Conversation conversation)
         {
-            string name = command.GetElement(0).Name;
             try
             {
+                if (command.ElementCount == 0)
+                {
+                    throw new CommandException(9, "FailedToParse: the command document is empty");
+                }
+                string name = command.GetElement(0).Name;
                 Authorize(conversation, name);
                 BsonDocument reply = name == "saslStart" ? SaslStart(conversation, db, command)
                     : name == "saslContinue" ? SaslContinue(conversation, command) : Command(db, name, command);

@@ -854,10 +854,16 @@ internal sealed class UeL : UeG {
     protected internal override IResultSet DG() {
       // "LastResultInfo" is passed to the result store before the rows of the source table are
       // read.
-      resultStore.j("LastResultInfo");
       SqlInsertStatement insert = (SqlInsertStatement) this.b;
       string tableName = insert.GetSelect().GetTableName();
-      eAG[] records = resultStore.s(tableName);
+      if(!tableName.EndsWith("#TEMP", StringComparison.OrdinalIgnoreCase)) {
+        throw UkF.R(null, "INSERT INTO {0} ... SELECT reads only the rows kept in a temporary table (name#TEMP), not {1}.", insert.GetTableName(), tableName);
+      }
+      resultStore.j("LastResultInfo");
+      eAG[] records = Where(resultStore.s(tableName), insert.GetSelect().GetCriteria());
+      if(records.Length == 0) {
+        return new UNe(emptyResult);
+      }
 
       if(a.l) {
         bool hasId = false;
@@ -902,9 +908,37 @@ internal sealed class UeL : UeG {
       reader.Dt();
       UUL.C(resultStore, records, writeErrors);
 
+      // The rows written: all but the refused ones; an ordered insert stops at the first refusal.
+      int written = records.Length - writeErrors.Count;
+      if(!a.cpy && writeErrors.Count > 0) {
+        written = int.Parse(writeErrors[0].va(UNe.c));
+      }
+      for(int index = 0; index < written; ++ index) {
+        emptyResult.s.Add(kie.s());
+      }
       IResultSet reply = new UNe(emptyResult);
       IResultSet result = reply;
       return result;
+    }
+
+    // The kept rows that the SELECT's WHERE takes, their values read as text.
+    private eAG[] Where(eAG[] rows, SqlConditionNode condition) {
+      if(condition == null) {
+        return rows;
+      }
+      kiJ<eAG> taken = new kiJ<eAG>();
+      foreach(eAG row in rows) {
+        ColumnInfo[] columns = new ColumnInfo[row.ty().Count];
+        foreach(System.Collections.DictionaryEntry name in row.vZ()) {
+          columns[(int) name.Value] = new ColumnInfo((string) name.Key, 16, 0);
+        }
+        RowEvaluator evaluator = new RowEvaluator(columns, L, null);
+        evaluator.SetRow(row.ty().ToArray(), null);
+        if(evaluator.Test(condition)) {
+          taken.Add(row);
+        }
+      }
+      return taken.ToArray();
     }
   }
 }

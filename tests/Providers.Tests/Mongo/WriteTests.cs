@@ -173,5 +173,19 @@ namespace Providers.Tests.Mongo
                 Assert.Equal("1:5 2:7", string.Join(" ", mongo.Server.Documents("shop", "bins").Select(d => d["_id"] + ":" + d["size"])));
             }
         }
+
+        [Fact]
+        public void InsertSelectWritesTheKeptRowsItsWhereTakesAndRefusesACollection()
+        {
+            using (MongoFixture mongo = new MongoFixture("4.4.0"))
+            {
+                mongo.Command("INSERT INTO cups#TEMP (n, size) VALUES (7, 2)").ExecuteNonQuery();
+                mongo.Command("INSERT INTO cups#TEMP (n, size) VALUES (8, 3)").ExecuteNonQuery();
+                Assert.Equal(1, mongo.Command("INSERT INTO items (n) SELECT n FROM cups#TEMP WHERE size = 3").ExecuteNonQuery());
+                Assert.Equal("8", mongo.Server.Documents("shop", "items").Last()["n"].ToString());
+                xL error = Assert.Throws<xL>(() => mongo.Command("INSERT INTO pets (name) SELECT name FROM items").ExecuteNonQuery());
+                Assert.Contains("temporary table", error.Message);
+            }
+        }
     }
 }
