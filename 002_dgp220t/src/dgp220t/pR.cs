@@ -187,11 +187,15 @@ namespace dgp220t
 			{
 				return Keep((SqlInsertStatement)statement);
 			}
-			if (parsed.GetUpsert() != null && parsed.GetUpsert().GetColumnNames().Contains("_id"))
+			IResultSet result = parsed.GetUpsert() != null && parsed.GetUpsert().GetColumnNames().Contains("_id")
+				? Upsert(parsed.GetUpsert(), parameters ?? new QueryParameterCollection())
+				: Handler(statement, parameters ?? new QueryParameterCollection()).DG();
+			if (!(statement is SqlSelectStatement))
 			{
-				return Upsert(parsed.GetUpsert(), parameters ?? new QueryParameterCollection());
+				// A write may add fields or collections: their columns are sampled anew.
+				Reset();
 			}
-			return Handler(statement, parameters ?? new QueryParameterCollection()).DG();
+			return result;
 		}
 
 		/// <summary>
@@ -464,8 +468,8 @@ namespace dgp220t
 		}
 
 		/// <summary>
-		/// The columns sampled from a collection, or from the elements of an array table; kept for
-		/// the life of the connection.
+		/// The columns sampled from a collection, or from the elements of an array table; kept
+		/// until a statement other than a SELECT runs.
 		/// </summary>
 		public ColumnInfo[] GetColumns(string catalog, string schema, string table)
 		{

@@ -101,5 +101,16 @@ namespace Providers.Tests.Mongo
                 Assert.Equal("no such command: '$eval'", error.Message);
             }
         }
+
+        [Fact]
+        public void AFieldWrittenOnTheConnectionCanBeSelectedAfterwards()
+        {
+            using (MongoFixture mongo = new MongoFixture("6.0.0"))
+            {
+                Assert.Empty(mongo.Read("SELECT * FROM bins"));
+                mongo.Command("INSERT INTO bins (_id, size) VALUES (1, 4)").ExecuteNonQuery();
+                Assert.Equal(4, mongo.Read("SELECT size FROM bins")[0][0]);
+            }
+        }
     }
 }
