@@ -48,6 +48,18 @@ namespace dgp220t {
 				UtV converter = new UtV(writer);
 				converter.DS(filter);
 				writer.T();
+				// The projection goes in the command (DN, which logs text that fails to parse,
+				// serves the $query form).
+				eoL fields = null;
+				try {
+					fields = eoL.U (json.T());
+				} catch (Exception) {
+				}
+				if (null != fields && fields.B() > 0) {
+					writer.U("projection", 3);
+					new UtV(writer).DS(fields);
+					writer.T();
+				}
 				U(writer);
 			} else {
 				writer.U("$query", 3);

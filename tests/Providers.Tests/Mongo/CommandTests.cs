@@ -59,5 +59,16 @@ namespace Providers.Tests.Mongo
                 Assert.Equal(new[] { "ink", "pad", "ink" }, rows.Select(r => r[2]).ToArray());
             }
         }
+
+        [Fact]
+        public void JsonQueryProjectsTheFieldsOnTheFindCommand()
+        {
+            using (MongoFixture mongo = new MongoFixture("6.0.0"))
+            {
+                List<object[]> rows = mongo.Read("EXEC JsonQuery 'items', '{n: 1}', '{name: 1}'");
+                Assert.Equal("pen", rows.Single()[2]);
+                Assert.Equal(System.DBNull.Value, rows.Single()[3]);
+            }
+        }
     }
 }
