@@ -20,7 +20,10 @@ namespace MongoDriver
             schemaName = this.b.GetParameterList().Get(0).Evaluate().GetValueAsString("");
             collectionName = this.b.GetParameterList().Get(1).Evaluate().GetValueAsString("");
             filePath = this.b.GetParameterList().Get(2).Evaluate().GetValueAsString("");
-            tableType = this.b.GetParameterList().Get(3).Evaluate().GetValueAsString("");
+            if (this.b.GetParameterList().Size() > 3)
+            {
+                tableType = this.b.GetParameterList().Get(3).Evaluate().GetValueAsString("");
+            }
         }
 
         protected internal override EvdeFen.Sql.IResultSet DG()
@@ -74,6 +77,10 @@ namespace MongoDriver
                 }
 
                 columns = columnReader.iy(schemaName, collectionName);
+                if (columns.Length == 0 && !isView && L.GetTables(null, schemaName, collectionName).Length == 0)
+                {
+                    throw UkF.R(null, "The table '{0}' doesn't exist.", collectionName);
+                }
             }
 
             epC script = new epC();

@@ -45,5 +45,15 @@ namespace Providers.Tests.Mongo
             Assert.Contains("<attr name=\"price\" xs:type=\"double\"", script);
             Assert.Contains("<api:set attr=\"collection\" value=\"items\"/>", script);
         }
+
+        [Fact]
+        public void CreateSchemaOfAnUnknownTableNamesIt()
+        {
+            using (MongoFixture mongo = new MongoFixture("6.0.0"))
+            {
+                dgp220t.xL error = Assert.Throws<dgp220t.xL>(() => mongo.Command("EXEC CreateSchema @schema = 'shop', @table = 'nothing', @file = 'nothing.rsd'").ExecuteNonQuery());
+                Assert.Equal("The table 'nothing' doesn't exist.", error.Message);
+            }
+        }
     }
 }
