@@ -291,6 +291,16 @@ namespace dgp220t
 				{
 					return new Uep(this, session, select);
 				}
+				if (!UUW.f(select))
+				{
+					SqlSelectStatement fields = (SqlSelectStatement)select.Clone();
+					fields.SetColumns(MongoDriver.FunctionSelectExecutor.Fields(select.GetColumns(), new SqlCollection<SqlColumn>()));
+					if (fields.GetColumns().Size() == 0)
+					{
+						fields.GetColumns().Add(new SqlGeneralColumn("_id"));
+					}
+					return new MongoDriver.FunctionSelectExecutor(this, session, select, Handler(fields, parameters));
+				}
 				if (settings.cqh || settings.cqc.j > 5 || settings.cqc.j == 5 && settings.cqc.X >= 3)
 				{
 					return new MongoDriver.CursorSelectExecutor(this, session, select, parameters);

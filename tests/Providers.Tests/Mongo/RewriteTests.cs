@@ -53,5 +53,17 @@ namespace Providers.Tests.Mongo
                 Assert.Equal("shop", select.GetTable().GetSchema());
             }
         }
+
+        [Theory]
+        [InlineData("4.4.0")]
+        [InlineData("6.0.0")]
+        public void MappedFunctionsAreEvaluatedOnTheSelectedRow(string version)
+        {
+            using (MongoFixture mongo = new MongoFixture(version))
+            {
+                object[] row = mongo.Read("SELECT {fn LENGTH(name)}, {fn REPEAT(name, 2)}, UPPER(name) FROM items WHERE n = 3").Single();
+                Assert.Equal("3 padpad PAD", string.Join(" ", row));
+            }
+        }
     }
 }

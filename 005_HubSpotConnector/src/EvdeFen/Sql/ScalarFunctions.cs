@@ -17,7 +17,7 @@ namespace EvdeFen.Sql{
 				case "SUBSTRING": case "SUBSTR": case "TRIM": case "LTRIM": case "RTRIM": case "REPLACE": case "CONCAT":
 				case "LEFT": case "RIGHT": case "INSTR": case "COALESCE": case "IFNULL": case "ISNULL": case "NVL": case "NULLIF":
 				case "ABS": case "ROUND": case "FLOOR": case "CEILING": case "CEIL": case "NOW": case "GETDATE":
-				case "CURRENT_TIMESTAMP": case "CURRENT_DATE": case "YEAR": case "MONTH": case "DAY": case "CAST": case "CONVERT":
+				case "CURRENT_TIMESTAMP": case "CURRENT_DATE": case "YEAR": case "MONTH": case "DAY": case "CAST": case "CONVERT": case "REPLICATE":
 					return true;
 				default:
 					return false;
@@ -67,6 +67,8 @@ namespace EvdeFen.Sql{
 					return Text(args[0]).TrimStart();
 				case "RTRIM":
 					return Text(args[0]).TrimEnd();
+				case "REPLICATE":
+					return new StringBuilder().Insert(0, Text(args[0]), Math.Max(Int(args, 1, 0), 0)).ToString();
 				case "SUBSTRING": case "SUBSTR": {
 					string s = Text(args[0]);
 					int start = Math.Max(Int(args, 1, 1), 1) - 1;

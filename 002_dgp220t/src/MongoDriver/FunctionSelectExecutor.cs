@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.Linq;
+using dgp220t;
+using EvdeFen.Sql;
+
+namespace MongoDriver
+{
+    /// <summary>
+    /// A SELECT whose list holds scalar functions: the source handler fetches the fields they read
+    /// with the statement's WHERE, ORDER BY and LIMIT, and the functions are evaluated on each row.
+    /// </summary>
+    internal sealed class FunctionSelectExecutor : UeG
+    {
+        private static readonly OperationRank[] DoneBySource = { OperationRank.Where, OperationRank.OrderBy, OperationRank.Limit, OperationRank.Offset };
+
+        private readonly UeG source;
+
+        public FunctionSelectExecutor(IDataConnection connection, Ukx session, SqlStatement statement, UeG source)
+            : base(connection, session, statement, new QueryParameterCollection())
+        {
+            this.source = source;
+        }
+
+        protected internal override IResultSet DG()
+        {
+            return QueryProcessor.Execute((SqlQueryStatement)b, source.DG(), L, DoneBySource, null);
+        }
+
+        /// <summary>
+        /// The fields the expressions read, each once.
+        /// </summary>
+        public static SqlCollection<SqlColumn> Fields(IEnumerable<SqlExpression> expressions, SqlCollection<SqlColumn> fields)
+        {
+            foreach (SqlExpression expression in expressions)
+            {
+                if (expression is SqlFormulaColumn)
+                {
+                    Fields(((SqlFormulaColumn)expression).GetParameters(), fields);
+                }
+                else if (expression is SqlGeneralColumn && !fields.Any(field => field.GetColumnName() == ((SqlColumn)expression).GetColumnName()))
+                {
+                    fields.Add(new SqlGeneralColumn(((SqlColumn)expression).GetColumnName()));
+                }
+            }
+            return fields;
+        }
+    }
+}
