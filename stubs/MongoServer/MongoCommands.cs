@@ -14,10 +14,6 @@ namespace MongoServer
         {
             try
             {
-                if (command.ElementCount == 0)
-                {
-                    throw new CommandException(9, "FailedToParse: the command document is empty");
-                }
                 string name = command.GetElement(0).Name;
                 Authorize(conversation, name);
                 BsonDocument reply = name == "saslStart" ? SaslStart(conversation, db, command)
@@ -28,6 +24,11 @@ namespace MongoServer
             catch (CommandException ex)
             {
                 return new BsonDocument { { "ok", 0.0 }, { "errmsg", ex.Message }, { "code", ex.Code } };
+            }
+            catch (Exception ex)
+            {
+                // A malformed command (empty, or missing a part): a server answers FailedToParse.
+                return new BsonDocument { { "ok", 0.0 }, { "errmsg", "FailedToParse: " + ex.Message }, { "code", 9 } };
             }
         }
 
