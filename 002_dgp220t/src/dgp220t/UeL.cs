@@ -852,13 +852,13 @@ internal sealed class UeL : UeG {
     }
 
     protected internal override IResultSet DG() {
-      // "LastResultInfo" is passed to the result store before the rows of the source table are
-      // read.
       SqlInsertStatement insert = (SqlInsertStatement) this.b;
       string tableName = insert.GetSelect().GetTableName();
       if(!tableName.EndsWith("#TEMP", StringComparison.OrdinalIgnoreCase)) {
         throw UkF.R(null, "INSERT INTO {0} ... SELECT reads only the rows kept in a temporary table (name#TEMP), not {1}.", insert.GetTableName(), tableName);
       }
+      // "LastResultInfo" is passed to the result store before the rows of the source table are
+      // read.
       resultStore.j("LastResultInfo");
       eAG[] records = Where(resultStore.s(tableName), insert.GetSelect().GetCriteria());
       if(records.Length == 0) {

@@ -229,6 +229,10 @@ namespace dgp220t
 			}
 		}
 
+		/// <summary>
+		/// Whether the text is a shell query: one starting with "db.", or any when QueryPassthrough
+		/// is set.
+		/// </summary>
 		public bool IsShell(string sql)
 		{
 			return bm.ws(GetConnectionProperty("QueryPassthrough"), false) || sql.Trim().StartsWith("db.", StringComparison.OrdinalIgnoreCase);
@@ -512,7 +516,7 @@ namespace dgp220t
 
 		public void RegisterFunction(IFunction function)
 		{
-			throw new NotSupportedException("Functions are evaluated by the server.");
+			throw new NotSupportedException("Functions can't be registered: the engine evaluates its built-in ones.");
 		}
 
 		public IFunctionResolver GetFunctionResolver(SqlStatement statement)
