@@ -12,9 +12,9 @@ namespace MongoServer
     {
         private BsonDocument Run(string db, BsonDocument command, Conversation conversation)
         {
-            string name = command.GetElement(0).Name;
             try
             {
+                string name = command.GetElement(0).Name;
                 Authorize(conversation, name);
                 BsonDocument reply = name == "saslStart" ? SaslStart(conversation, db, command)
                     : name == "saslContinue" ? SaslContinue(conversation, command) : Command(db, name, command);
@@ -24,6 +24,11 @@ namespace MongoServer
             catch (CommandException ex)
             {
                 return new BsonDocument { { "ok", 0.0 }, { "errmsg", ex.Message }, { "code", ex.Code } };
+            }
+            catch (Exception ex)
+            {
+                // A malformed command (empty, or missing a part): a server answers FailedToParse.
+                return new BsonDocument { { "ok", 0.0 }, { "errmsg", "FailedToParse: " + ex.Message }, { "code", 9 } };
             }
         }
 

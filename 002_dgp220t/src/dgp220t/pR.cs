@@ -172,7 +172,7 @@ namespace dgp220t
 		public IResultSet Execute(string sql, QueryParameterCollection parameters)
 		{
 			string text = sql.Trim();
-			if (bm.ws(GetConnectionProperty("QueryPassthrough"), false) || text.StartsWith("db.", StringComparison.OrdinalIgnoreCase))
+			if (IsShell(text))
 			{
 				Uxd shell = new Uxd(text);
 				shell.V();
@@ -180,13 +180,62 @@ namespace dgp220t
 				UeG handler = query.W().Mx() > 1 ? (UeG)new UeF(this, session, query) : new UeW(this, session, query);
 				return handler.DG();
 			}
-			SqlStatement statement = SqlParser.Parse(text).GetStatement();
+			SqlParser parsed = SqlParser.Parse(text);
+			SqlStatement statement = parsed.GetStatement();
 			Bind(statement, parameters ?? new QueryParameterCollection());
 			if (statement is SqlInsertStatement && statement.GetTableName().EndsWith("#TEMP", StringComparison.OrdinalIgnoreCase))
 			{
 				return Keep((SqlInsertStatement)statement);
 			}
-			return Handler(statement, parameters ?? new QueryParameterCollection()).DG();
+			IResultSet result = parsed.GetUpsert() != null && parsed.GetUpsert().GetColumnNames().Contains("_id")
+				? Upsert(parsed.GetUpsert(), parameters ?? new QueryParameterCollection())
+				: Handler(statement, parameters ?? new QueryParameterCollection()).DG();
+			if (!(statement is SqlSelectStatement))
+			{
+				// A write may add fields or collections: their columns are sampled anew.
+				Reset();
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// UPSERT INTO: an update of the document with the row's _id, setting the other columns,
+		/// that inserts the row when no document has that _id.
+		/// </summary>
+		private IResultSet Upsert(SqlInsertStatement insert, QueryParameterCollection parameters)
+		{
+			SqlUpdateStatement update = new SqlUpdateStatement(null);
+			update.SetTable(insert.GetTable());
+			foreach (SqlColumn column in insert.GetColumns())
+			{
+				if (column.GetColumnName() == "_id")
+				{
+					update.SetCriteria(new SqlCriteria(new SqlGeneralColumn("_id"), ComparisonType.EQUAL, column.GetValueExpr()));
+				}
+				else
+				{
+					update.GetColumns().Add(column);
+				}
+			}
+			bool upsert = settings.f;
+			settings.f = true;
+			try
+			{
+				return Handler(update, parameters).DG();
+			}
+			finally
+			{
+				settings.f = upsert;
+			}
+		}
+
+		/// <summary>
+		/// Whether the text is a shell query: one starting with "db.", or any when QueryPassthrough
+		/// is set.
+		/// </summary>
+		public bool IsShell(string sql)
+		{
+			return bm.ws(GetConnectionProperty("QueryPassthrough"), false) || sql.Trim().StartsWith("db.", StringComparison.OrdinalIgnoreCase);
 		}
 
 		/// <summary>
@@ -245,6 +294,16 @@ namespace dgp220t
 				if (UUW.R(select, UUW.cqy))
 				{
 					return new Uep(this, session, select);
+				}
+				if (!UUW.f(select))
+				{
+					SqlSelectStatement fields = (SqlSelectStatement)select.Clone();
+					fields.SetColumns(MongoDriver.FunctionSelectExecutor.Fields(select.GetColumns(), new SqlCollection<SqlColumn>()));
+					if (fields.GetColumns().Size() == 0)
+					{
+						fields.GetColumns().Add(new SqlGeneralColumn("_id"));
+					}
+					return new MongoDriver.FunctionSelectExecutor(this, session, select, Handler(fields, parameters));
 				}
 				if (settings.cqh || settings.cqc.j > 5 || settings.cqc.j == 5 && settings.cqc.X >= 3)
 				{
@@ -423,8 +482,8 @@ namespace dgp220t
 		}
 
 		/// <summary>
-		/// The columns sampled from a collection, or from the elements of an array table; kept for
-		/// the life of the connection.
+		/// The columns sampled from a collection, or from the elements of an array table; kept
+		/// until a statement other than a SELECT runs.
 		/// </summary>
 		public ColumnInfo[] GetColumns(string catalog, string schema, string table)
 		{
@@ -457,7 +516,7 @@ namespace dgp220t
 
 		public void RegisterFunction(IFunction function)
 		{
-			throw new NotSupportedException("Functions are evaluated by the server.");
+			throw new NotSupportedException("Functions can't be registered: the engine evaluates its built-in ones.");
 		}
 
 		public IFunctionResolver GetFunctionResolver(SqlStatement statement)

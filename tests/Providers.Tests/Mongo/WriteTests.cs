@@ -138,5 +138,54 @@ namespace Providers.Tests.Mongo
                 Assert.Equal("[{ \"sku\" : \"p1\" }, { \"sku\" : \"p2\" }]", mongo.Server.Documents("shop", "orders")[0]["lines"].ToString());
             }
         }
+
+        [Fact]
+        public void UpdateOfANestedFieldKeepsItsSiblings()
+        {
+            using (MongoFixture mongo = new MongoFixture("6.0.0"))
+            {
+                mongo.Server.Insert("shop", "boxes", new BsonDocument { { "_id", 1 }, { "size", new BsonDocument { { "w", 2 }, { "h", 3 } } } });
+                Assert.Equal(1, mongo.Command("UPDATE boxes SET [size.h] = 9 WHERE _id = 1").ExecuteNonQuery());
+                Assert.Equal("{ \"w\" : 2, \"h\" : 9 }", mongo.Server.Documents("shop", "boxes")[0]["size"].ToString());
+            }
+        }
+
+        [Fact]
+        public void AnArrayTableOfPlainValuesSelectsItsColumnsAndTakesAnElement()
+        {
+            using (MongoFixture mongo = new MongoFixture("6.0.0", "DataModel", "RELATIONAL"))
+            {
+                mongo.Server.Insert("shop", "bags", new BsonDocument { { "_id", 1 }, { "tags", new BsonArray { "red" } } });
+                Assert.Equal(1, mongo.Command("INSERT INTO [bags.tags] (P_id, tags) VALUES (1, 'big')").ExecuteNonQuery());
+                Assert.Equal("[\"red\", \"big\"]", mongo.Server.Documents("shop", "bags")[0]["tags"].ToJson());
+                Assert.Equal(new[] { "1 red", "1 big" }, mongo.Read("SELECT P_id, tags FROM [bags.tags]").Select(r => r[0] + " " + r[1]).ToArray());
+            }
+        }
+
+        [Fact]
+        public void UpsertUpdatesAnExistingIdAndInsertsANewOne()
+        {
+            using (MongoFixture mongo = new MongoFixture("6.0.0"))
+            {
+                mongo.Server.Insert("shop", "bins", new BsonDocument { { "_id", 1 }, { "size", 2 } });
+                Assert.Equal(1, mongo.Command("UPSERT INTO bins (_id, size) VALUES (1, 5)").ExecuteNonQuery());
+                Assert.Equal(1, mongo.Command("UPSERT INTO bins (_id, size) VALUES (2, 7)").ExecuteNonQuery());
+                Assert.Equal("1:5 2:7", string.Join(" ", mongo.Server.Documents("shop", "bins").Select(d => d["_id"] + ":" + d["size"])));
+            }
+        }
+
+        [Fact]
+        public void InsertSelectWritesTheKeptRowsItsWhereTakesAndRefusesACollection()
+        {
+            using (MongoFixture mongo = new MongoFixture("4.4.0"))
+            {
+                mongo.Command("INSERT INTO cups#TEMP (n, size) VALUES (7, 2)").ExecuteNonQuery();
+                mongo.Command("INSERT INTO cups#TEMP (n, size) VALUES (8, 3)").ExecuteNonQuery();
+                Assert.Equal(1, mongo.Command("INSERT INTO items (n) SELECT n FROM cups#TEMP WHERE size = 3").ExecuteNonQuery());
+                Assert.Equal("8", mongo.Server.Documents("shop", "items").Last()["n"].ToString());
+                xL error = Assert.Throws<xL>(() => mongo.Command("INSERT INTO pets (name) SELECT name FROM items").ExecuteNonQuery());
+                Assert.Contains("temporary table", error.Message);
+            }
+        }
     }
 }
