@@ -108,17 +108,17 @@ namespace EvdeFen.Sql{
 		public SqlExecStatement GetExec(){ return _statement as SqlExecStatement; }
 
 		/// <summary>
-		/// Runs the engine's normalizations that option turns on: ResolveTableAlias points each
-		/// column qualified by a table's name or alias (or, with a single table, not qualified) at
-		/// that table of the FROM clause.
+		/// Runs the normalization steps that option turns on (NormalizationPipeline) on the
+		/// statement, in place. A step's error is collected and the next step goes on; no option
+		/// runs no step.
 		/// </summary>
 		public void Normalize(NormalizationOption option, IDataConnection connection){
 			Normalize(this, connection, null, option);
 		}
 
 		public static void Normalize(SqlParser parser, IDataConnection connection, IDataMetadata metadata, NormalizationOption option){
-			if (option != null && option.NormalizeResolveTableAlias() && parser.GetStatement() != null) {
-				new TableAliasResolver().Modify(parser);
+			if (option != null && parser.GetStatement() != null) {
+				new SharePointConnector.NormalizationPipeline(option, metadata, new List<Exception>()).Normalize(parser.GetStatement());
 			}
 		}
 

@@ -1,0 +1,51 @@
+namespace SharePointConnector
+{
+	using System;
+	using System.Threading;
+	using EvdeFen.Sql;
+
+	/// <summary>
+	/// Helpers of the normalization steps: K turns on printing the statement around each step,
+	/// s tells whether an error of a step stops the steps chained after it.
+	/// </summary>
+	internal static class NormalizationUtil
+	{
+		internal static bool K;
+
+		/// <summary>
+		/// True for the errors after which no step may go on (out of memory, a stack overflow, an
+		/// aborted thread); null and any other error let the chain go on.
+		/// </summary>
+		internal static bool s(Exception e)
+		{
+			return e is OutOfMemoryException || e is StackOverflowException || e is ThreadAbortException;
+		}
+
+		/// <summary>
+		/// The error a step that this build does not hold records.
+		/// </summary>
+		internal static NotSupportedException Missing(string step)
+		{
+			return new NotSupportedException("The normalization step " + step + " is not part of this build.");
+		}
+
+		/// <summary>
+		/// The value of a constant (not a parameter), or null when expr is none or NULL.
+		/// </summary>
+		internal static object Constant(SqlExpression expr)
+		{
+			SqlValueExpression value = expr as SqlValueExpression;
+			return value == null || value.IsParameter() ? null : value.Evaluate().GetOriginalValue();
+		}
+
+		/// <summary>
+		/// Whether a and b are constants of one value.
+		/// </summary>
+		internal static bool Same(SqlExpression a, SqlExpression b)
+		{
+			object left = Constant(a);
+			object right = Constant(b);
+			return left != null && right != null && SqlValueComparer.Order(left, right) == 0;
+		}
+	}
+}

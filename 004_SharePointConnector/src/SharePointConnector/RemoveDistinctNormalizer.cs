@@ -1,0 +1,26 @@
+namespace SharePointConnector
+{
+	using System;
+	using System.Collections.Generic;
+
+	/// <summary>
+	/// The step of RemoveDistinctIfColumnUnique. No file of the first commit holds what it rewrites, so it
+	/// records a NotSupportedException in the list of errors and leaves the statement as it is.
+	/// </summary>
+	internal sealed class RemoveDistinctNormalizer : Normalizer
+	{
+		public RemoveDistinctNormalizer(EvdeFen.Sql.IDataMetadata dmeta, IList<Exception> exceptions) : base(EvdeFen.Sql.NormalizationOptions.RemoveDistinctIfColumnUnique, dmeta, exceptions)
+		{
+		}
+
+		protected internal override void Process(EvdeFen.Sql.SqlStatement stmt)
+		{
+			E.Add(NormalizationUtil.Missing(K()));
+		}
+
+		protected internal override bool CanProcess(EvdeFen.Sql.SqlStatement stmt)
+		{
+			return y(stmt);
+		}
+	}
+}
