@@ -2,10 +2,11 @@ namespace SharePointConnector
 {
 	using System;
 	using System.Collections.Generic;
+	using EvdeFen.Sql;
 
 	/// <summary>
-	/// The visitor of CriteriaInJoin. No file of the first commit holds what it rewrites, so it
-	/// records a NotSupportedException in the list of errors and leaves the statement as it is.
+	/// The CriteriaInJoin step: a JOIN without ON becomes a comma join, so that it is not taken for
+	/// an inner join ("FROM A JOIN B JOIN C ON ..." becomes "FROM A, B JOIN C ON ...").
 	/// </summary>
 	internal sealed class JoinCriteriaVisitor : ChainedNormalizer
 	{
@@ -13,9 +14,19 @@ namespace SharePointConnector
 		{
 		}
 
-		public override void VisitStatement(EvdeFen.Sql.SqlStatement stmt, EvdeFen.Sql.IDataMetadata dmeta)
+		public override void VisitStatement(SqlStatement stmt, IDataMetadata dmeta)
 		{
-			throw NormalizationUtil.Missing(GetType().Name);
+			NormalizationUtil.EachSelect(stmt, select =>
+			{
+				for (SqlTable table = select.GetTable(); table != null && table.HasJoin(); table = table.GetJoin().GetTable())
+				{
+					SqlJoin join = table.GetJoin();
+					if (join.GetJoinType() == JoinType.INNER && join.GetCondition() == null)
+					{
+						table.SetJoin(new SqlJoin(JoinType.COMMA, join.GetTable(), null, join.IsEach(), false));
+					}
+				}
+			});
 		}
 	}
 }

@@ -2,20 +2,34 @@ namespace SharePointConnector
 {
 	using System;
 	using System.Collections.Generic;
+	using EvdeFen.Sql;
 
 	/// <summary>
-	/// The visitor of the implicit joins (ImplicitCommaJoin, ImplicitNaturalJoin, ImplicitCrossJoin, ImplicitInnerJoin): turns the tables of a comma-separated FROM into joins of the given type. No file of the first commit holds what it rewrites, so it
-	/// records a NotSupportedException in the list of errors and leaves the statement as it is.
+	/// The implicit-join steps: each comma of a FROM ("FROM A, B") becomes a join of the type given
+	/// (CROSS JOIN, NATURAL JOIN or INNER JOIN without ON); with COMMA the commas stay.
 	/// </summary>
 	internal sealed class JoinVisitor : ChainedNormalizer
 	{
-		public JoinVisitor(ChainedNormalizer n, IList<Exception> exceptions, EvdeFen.Sql.JoinType type) : base(n, exceptions)
+		private readonly JoinType type;
+
+		public JoinVisitor(ChainedNormalizer n, IList<Exception> exceptions, JoinType type) : base(n, exceptions)
 		{
+			this.type = type;
 		}
 
-		public override void VisitStatement(EvdeFen.Sql.SqlStatement stmt, EvdeFen.Sql.IDataMetadata dmeta)
+		public override void VisitStatement(SqlStatement stmt, IDataMetadata dmeta)
 		{
-			throw NormalizationUtil.Missing(GetType().Name);
+			NormalizationUtil.EachSelect(stmt, select =>
+			{
+				for (SqlTable table = select.GetTable(); table != null && table.HasJoin(); table = table.GetJoin().GetTable())
+				{
+					SqlJoin join = table.GetJoin();
+					if (join.GetJoinType() == JoinType.COMMA)
+					{
+						table.SetJoin(new SqlJoin(type, join.GetTable(), null, join.IsEach(), false));
+					}
+				}
+			});
 		}
 	}
 }

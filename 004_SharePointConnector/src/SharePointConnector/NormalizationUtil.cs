@@ -39,6 +39,34 @@ namespace SharePointConnector
 		}
 
 		/// <summary>
+		/// Runs action on the statement and each SELECT in it (nested queries, sub-queries, unions),
+		/// each before its parts are walked.
+		/// </summary>
+		internal static void EachSelect(SqlStatement stmt, Action<SqlSelectStatement> action)
+		{
+			new SelectWalker(action).Modify(new SqlParser(stmt));
+		}
+
+		private sealed class SelectWalker : SqlModifier
+		{
+			private readonly Action<SqlSelectStatement> action;
+
+			public SelectWalker(Action<SqlSelectStatement> action)
+			{
+				this.action = action;
+			}
+
+			protected override bool Modify(SqlStatement statement)
+			{
+				if (statement is SqlSelectStatement)
+				{
+					action((SqlSelectStatement)statement);
+				}
+				return base.Modify(statement);
+			}
+		}
+
+		/// <summary>
 		/// Whether a and b are constants of one value.
 		/// </summary>
 		internal static bool Same(SqlExpression a, SqlExpression b)

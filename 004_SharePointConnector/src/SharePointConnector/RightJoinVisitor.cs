@@ -2,10 +2,11 @@ namespace SharePointConnector
 {
 	using System;
 	using System.Collections.Generic;
+	using EvdeFen.Sql;
 
 	/// <summary>
-	/// The visitor of RightJoin. No file of the first commit holds what it rewrites, so it
-	/// records a NotSupportedException in the list of errors and leaves the statement as it is.
+	/// The RightJoin step: a FROM that starts with "A RIGHT JOIN B ON c" becomes "B LEFT JOIN A ON c",
+	/// the tables joined after B staying joined after A.
 	/// </summary>
 	internal sealed class RightJoinVisitor : ChainedNormalizer
 	{
@@ -13,9 +14,20 @@ namespace SharePointConnector
 		{
 		}
 
-		public override void VisitStatement(EvdeFen.Sql.SqlStatement stmt, EvdeFen.Sql.IDataMetadata dmeta)
+		public override void VisitStatement(SqlStatement stmt, IDataMetadata dmeta)
 		{
-			throw NormalizationUtil.Missing(GetType().Name);
+			NormalizationUtil.EachSelect(stmt, select =>
+			{
+				SqlTable left = select.GetTable();
+				SqlJoin join = left == null ? null : left.GetJoin();
+				if (join != null && join.GetJoinType() == JoinType.RIGHT)
+				{
+					SqlTable right = join.GetTable();
+					left.SetJoin(right.GetJoin());
+					right.SetJoin(new SqlJoin(JoinType.LEFT, left, join.GetCondition(), join.IsEach(), join.HasOuter()));
+					select.SetTable(right);
+				}
+			});
 		}
 	}
 }

@@ -21,6 +21,10 @@ namespace Providers.Tests.Sql
         [InlineData("ReplaceCaseWithNotIn", "SELECT C1 FROM A WHERE CASE WHEN A.C1 IN (1, 2) THEN 0 ELSE 1 END = 1", "SELECT C1 FROM A WHERE (A.C1 NOT IN (1, 2) OR A.C1 IS NULL)")]
         [InlineData("PredictTrue", "SELECT C1 FROM A WHERE 1 = 1 AND A.C2 = 3", "SELECT C1 FROM A WHERE A.C2 = 3")]
         [InlineData("ConstantColumn", "SELECT 'STR' c1, 0 c2, C5 FROM A", "SELECT 'STR', 0, C5 FROM A")]
+        [InlineData("RightJoin", "SELECT A.C1 FROM A RIGHT JOIN B ON A.C1 = B.C1 JOIN C ON C.C1 = B.C1", "SELECT A.C1 FROM B LEFT OUTER JOIN A ON A.C1 = B.C1 INNER JOIN C ON C.C1 = B.C1")]
+        [InlineData("ImplicitCrossJoin", "SELECT A.C1 FROM A, B", "SELECT A.C1 FROM A CROSS JOIN B")]
+        [InlineData("EquiInnerJoin", "SELECT A.C1 FROM A JOIN B ON A.C1 = B.C2 WHERE NOT (A.C3 > B.C3 + 10)", "SELECT A.C1 FROM A INNER JOIN B ON A.C1 = B.C2 WHERE NOT ((A.C3 > (B.C3 + 10) AND (A.C1 IS NOT NULL AND B.C2 IS NOT NULL)))")]
+        [InlineData("CriteriaWithSubQuery", "SELECT C1 FROM A WHERE ABS((SELECT MAX(C2) FROM B)) < 10", "SELECT C1 FROM A WHERE NVL(ABS((SELECT MAX(C2) FROM B)), 0) < 10")]
         [InlineData("MinimizeCriteria", "SELECT C1 FROM A WHERE A.C1 < 10 AND A.C1 > 10", "SELECT C1 FROM A WHERE NULL = NULL")]
         public void StepRewritesTheStatement(string option, string sql, string expected)
         {
@@ -43,7 +47,7 @@ namespace Providers.Tests.Sql
         {
             SqlStatement statement = SqlParser.Parse("SELECT C1 FROM A WHERE 10 < A.C1").GetStatement();
             List<Exception> errors = new List<Exception>();
-            new NormalizationPipeline(NormalizationOption.BuildNormalizationOption(new[] { "RightJoin", "Criteria" }), null, errors).Normalize(statement);
+            new NormalizationPipeline(NormalizationOption.BuildNormalizationOption(new[] { "Count_Distinct", "Criteria" }), null, errors).Normalize(statement);
             Assert.IsType<NotSupportedException>(Assert.Single(errors));
             Assert.Equal("SELECT C1 FROM A WHERE A.C1 > 10", statement.ToString());
         }
