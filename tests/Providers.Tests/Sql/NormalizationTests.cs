@@ -26,12 +26,13 @@ namespace Providers.Tests.Sql
         [InlineData("EquiInnerJoin", "SELECT A.C1 FROM A JOIN B ON A.C1 = B.C2 WHERE NOT (A.C3 > B.C3 + 10)", "SELECT A.C1 FROM A INNER JOIN B ON A.C1 = B.C2 WHERE NOT ((A.C3 > (B.C3 + 10) AND (A.C1 IS NOT NULL AND B.C2 IS NOT NULL)))")]
         [InlineData("CriteriaWithSubQuery", "SELECT C1 FROM A WHERE ABS((SELECT MAX(C2) FROM B)) < 10", "SELECT C1 FROM A WHERE NVL(ABS((SELECT MAX(C2) FROM B)), 0) < 10")]
         [InlineData("AppendNestedQueryTableName", "SELECT C2 FROM (SELECT C1, C2 FROM T) x, (SELECT C1 FROM U) y WHERE C1 = 1", "SELECT x.C2 FROM (SELECT C1, C2 FROM T) AS x, (SELECT C1 FROM U) AS y WHERE C1 = 1")]
+        [InlineData("FormulaAlias", "SELECT COUNT(C1), MAX(C2) AS m FROM A", "SELECT COUNT(C1) AS COUNT, MAX(C2) AS m FROM A")]
+        [InlineData("FixUniqueAlias", "SELECT C1 AS p, C2 AS p FROM A", "SELECT C1 AS p, C2 AS p1 FROM A")]
         [InlineData("MinimizeCriteria", "SELECT C1 FROM A WHERE A.C1 < 10 AND A.C1 > 10", "SELECT C1 FROM A WHERE NULL = NULL")]
         public void StepRewritesTheStatement(string option, string sql, string expected)
         {
             Assert.Equal(expected, Normalized(sql, option));
         }
-    
 
         [Fact]
         public void DefaultStepsTurnTheComparisonAndResolveTheAlias()
