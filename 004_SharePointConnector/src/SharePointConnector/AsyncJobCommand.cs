@@ -15,8 +15,8 @@ namespace SharePointConnector
 			request.dialect.RegisterObserver(this);
 			string response=request.ReadUtf8Text("post");
 			ErrorHandler handler=new ErrorHandler(context);
-			handler.SetReceiver(this);
-			handler.Parse(response,"/json");
+			handler.ga(this);
+			handler.D(response,"/json");
 			if(AttributeMatcher.EqualsIgnoreCase(this.status,"async_job_id") && !AttributeMatcher.IsNullOrEmpty(this.jobId))
 			{
 				// Polling makes at most 20 requests with no pause; the last status seen is kept
@@ -30,8 +30,8 @@ namespace SharePointConnector
 					request.settings.SetUrl("https://api.dropboxapi.com/2/sharing/check_job_status");
 					response=request.ReadUtf8Text("post");
 					ErrorHandler pollHandler=new ErrorHandler(context);
-					pollHandler.SetReceiver(this);
-					pollHandler.Parse(response,"/json");
+					pollHandler.ga(this);
+					pollHandler.D(response,"/json");
 					if(AttributeMatcher.EqualsIgnoreCase(this.status,"complete"))
 					{
 						break;

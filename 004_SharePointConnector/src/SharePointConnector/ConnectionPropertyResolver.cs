@@ -26,7 +26,7 @@ namespace SharePointConnector
 		/// ResourceHelper.F and a replacement is not empty. In every other case the message is
 		/// returned unchanged.
 		/// </summary>
-		public string ResolveProperty(string source, string message)
+		public string Localize(string source, string message)
 		{
 			string res = message;
 			if (source.Equals(ResourceHelper.F))

@@ -2,7 +2,7 @@ namespace SharePointConnector
 {
 	/// <summary>
 	/// Deletes a path by handing the request to the connection. The server's boolean answer comes
-	/// back through OnResponse.
+	/// back through ReceiveRow.
 	/// </summary>
 	class DeleteFile : ICommand, IConnectionCommand
 	{
@@ -22,7 +22,7 @@ namespace SharePointConnector
 			// send the request
 			JsonNodeBuilder json = context.RE();
 			AttributeMatcher.JF(context.RI(), json, true);
-			// The context is stored before FR is called because OnResponse uses it to write the
+			// The context is stored before FR is called because ReceiveRow uses it to write the
 			// result.
 			currentContext = context;
 			HdfsRequest request = new HdfsRequest(context, true);
@@ -36,7 +36,7 @@ namespace SharePointConnector
 		{
 			return "";
 		}
-		public void OnResponse(JsonNodeBuilder json)
+		public void ReceiveRow(JsonNodeBuilder json)
 		{
 			// A missing or unreadable "boolean" in the reply counts as false.
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);

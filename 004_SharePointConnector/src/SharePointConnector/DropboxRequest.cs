@@ -64,7 +64,7 @@ namespace SharePointConnector
 			// cursor and has_more are mapped so paging can continue.
 			elementDialect.elementMap.Add("/json/cursor","rows@next");
 			elementDialect.elementMap.Add("/json/has_more","hasMore");
-			elementDialect.elementWriter.SetMediaType("application/json");
+			elementDialect.elementWriter.p("application/json");
 			elementDialect.WriteRecords();
 			return elementDialect;
 		}

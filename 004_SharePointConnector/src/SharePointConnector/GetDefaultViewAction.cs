@@ -7,7 +7,7 @@ namespace SharePointConnector
 		private string defaultViewName;
 		private string viewColumns;
 		/// <summary>Execution</summary>
-		public void Run(ConnectionContext context)
+		public void Execute(ConnectionContext context)
 		{
 			this.currentContext = context;
 			this.request = new ViewOperationRequest(this);

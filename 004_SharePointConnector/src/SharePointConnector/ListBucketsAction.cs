@@ -26,7 +26,7 @@ namespace SharePointConnector
         context.FR(new RestRequestHandler(), settings, this);
     }
 
-      public void ProcessResponse(JsonNodeBuilder row)
+      public void ReceiveRow(JsonNodeBuilder row)
     {
         string locationConstraint = row.jlu("LocationConstraint");
         if (locationConstraint != null)

@@ -11,7 +11,7 @@ namespace SharePointConnector
 			translations = new LookupTable<string, string>();
 		}
 
-		public string Translate(string key, string text)
+		public string Localize(string key, string text)
 		{
 			string result = text;
 			// Only texts under the ResourceHelper.F key are translated. A missing or empty

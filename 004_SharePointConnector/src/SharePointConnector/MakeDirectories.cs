@@ -32,7 +32,7 @@ namespace SharePointConnector
 		{
 			return "";
 		}
-		public void OnResponse(JsonNodeBuilder json)
+		public void ReceiveRow(JsonNodeBuilder json)
 		{
 			// A missing "boolean" value in the reply is reported as "False".
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);

@@ -5,7 +5,7 @@ using SharePointConnector;
 namespace SharePointConnector
 {
 	/// <summary>
-	/// Messages for query and procedure errors; every translation is empty, so Translate always
+	/// Messages for query and procedure errors; every translation is empty, so Localize always
 	/// returns the English text.
 	/// </summary>
 	internal class QueryMessages : ErrorBase
@@ -18,7 +18,7 @@ namespace SharePointConnector
 			translations.Put("When specifying the {0} you should also specify a search term.", "");
 		}
 
-		public string Translate(string language,string text)
+		public string Localize(string language,string text)
 		{
 			string result=text;
 			if(language.Equals(ResourceHelper.LocalizedLanguage))

@@ -31,7 +31,7 @@ namespace SharePointConnector
 		{
 			return "";
 		}
-		public void OnResponse(JsonNodeBuilder json)
+		public void ReceiveRow(JsonNodeBuilder json)
 		{
 			// A missing or unreadable reply gives "False".
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);

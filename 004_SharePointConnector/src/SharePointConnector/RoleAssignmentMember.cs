@@ -47,7 +47,7 @@ namespace SharePointConnector {
          return "";
       }
       
-      public void ApplyMemberProperties(ResultEntry feed) {
+      public void ParseResponse(ResultEntry feed) {
          for (int i = 0; (i < feed.Names.o()); i = (i + 1)) {
             string key = ((string)(feed.Names.T(i)));
             object val = feed.Values.T(i);

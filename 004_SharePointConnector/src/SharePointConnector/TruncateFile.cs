@@ -2,7 +2,7 @@ namespace SharePointConnector
 {
 	/// <summary>
 	/// Truncates a file to NewLength with a TRUNCATE POST. The boolean answer comes back through
-	/// OnResponse.
+	/// ReceiveRow.
 	/// </summary>
 	class TruncateFile : ICommand, IConnectionCommand
 	{
@@ -32,7 +32,7 @@ namespace SharePointConnector
 		{
 			return "";
 		}
-		public void OnResponse(JsonNodeBuilder json)
+		public void ReceiveRow(JsonNodeBuilder json)
 		{
 			// The value is false when the reply has no boolean.
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);

@@ -49,11 +49,11 @@ internal class UpdateViewOperation : ICommand, IValueSink {
     
     public void SinkValue(string name, String desc, String query, String fields, bool isDefault) { }
 
-    void ICommand.jlg(ConnectionContext context) {
+    void ICommand.Execute(ConnectionContext context) {
         ExecuteViewUpdate(context);
     }
 
-    string ICommand.zl() {
+    string zl() {
         return GetOperationSuffix();
     }
 }
