@@ -325,7 +325,7 @@ namespace SharePointActions
 
         private static void PutAttributes(ValueTable row, XmlNode node)
         {
-            foreach (XmlAttribute attribute in node.Attributes)
+            foreach (System.Xml.XmlAttribute attribute in node.Attributes)
             {
                 if (attribute.Prefix != "xmlns" && attribute.Name != "xmlns")
                 {

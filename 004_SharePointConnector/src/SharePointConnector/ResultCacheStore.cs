@@ -71,7 +71,7 @@ namespace SharePointConnector {
       document.Load(path);
       foreach (XmlNode node in document.GetElementsByTagName("info", "http://apiscript.com/ns?v1")) {
         JsonNodeBuilder item = new JsonNodeBuilder();
-        foreach (XmlAttribute attribute in node.Attributes) {
+        foreach (System.Xml.XmlAttribute attribute in node.Attributes) {
           if (attribute.Prefix == "xmlns" || attribute.Name == "xmlns") continue;
           item.SetAttribute(attribute.Name, attribute.Value);
         }

@@ -163,13 +163,13 @@ namespace SharePointConnector
 
         private static string Name(XmlNode node)
         {
-            XmlAttribute item = node.Attributes == null ? null : node.Attributes["item"];
+            System.Xml.XmlAttribute item = node.Attributes == null ? null : node.Attributes["item"];
             return item != null ? item.Value : node.LocalName;
         }
 
         private static string Type(XmlNode node)
         {
-            XmlAttribute type = node.Attributes == null ? null : node.Attributes["type"];
+            System.Xml.XmlAttribute type = node.Attributes == null ? null : node.Attributes["type"];
             return type == null ? "string" : type.Value;
         }
 

@@ -81,19 +81,19 @@ namespace SharePointConnector {
     public string h(int index) { return current != null ? DomAttributes()[index].NamespaceURI : ""; }
     public string e(int index) { return current != null ? DomAttributes()[index].Value : attributes[index].Value; }
     private string AttributeName(int index) { return current != null ? DomAttributes()[index].Name : attributes[index].Key; }
-    private List<XmlAttribute> DomAttributes() {
-      List<XmlAttribute> list = new List<XmlAttribute>();
-      foreach (XmlAttribute a in current.Attributes) if (a.Name != "xmlns" && a.Prefix != "xmlns") list.Add(a);
+    private List<System.Xml.XmlAttribute> DomAttributes() {
+      List<System.Xml.XmlAttribute> list = new List<System.Xml.XmlAttribute>();
+      foreach (System.Xml.XmlAttribute a in current.Attributes) if (a.Name != "xmlns" && a.Prefix != "xmlns") list.Add(a);
       return list;
     }
-    private List<XmlAttribute> DomNamespaces() {
-      List<XmlAttribute> list = new List<XmlAttribute>();
-      foreach (XmlAttribute a in current.Attributes) if (a.Name == "xmlns" || a.Prefix == "xmlns") list.Add(a);
+    private List<System.Xml.XmlAttribute> DomNamespaces() {
+      List<System.Xml.XmlAttribute> list = new List<System.Xml.XmlAttribute>();
+      foreach (System.Xml.XmlAttribute a in current.Attributes) if (a.Name == "xmlns" || a.Prefix == "xmlns") list.Add(a);
       return list;
     }
     /// <summary>The namespaces declared on the current element: count, prefix and URI.</summary>
     public int x() { return current == null ? 0 : DomNamespaces().Count; }
-    public string f(int index) { XmlAttribute a = DomNamespaces()[index]; return a.Prefix == "xmlns" ? a.LocalName : ""; }
+    public string f(int index) { System.Xml.XmlAttribute a = DomNamespaces()[index]; return a.Prefix == "xmlns" ? a.LocalName : ""; }
     public string o(int index) { return DomNamespaces()[index].Value; }
     /// <summary>The qualified name of the current element.</summary>
     public string r() { return current == null ? "" : current.Name; }
