@@ -1,4 +1,5 @@
 using System;
+using EvdeFen.Sql;
 
 namespace SharePointConnector
 {

@@ -1,11 +1,12 @@
 namespace SharePointConnector
 {
 	using System;
+	using EvdeFen.Sql;
 	internal class DownloadDocumentAction : ICommand, IBlobWriter
 	{
 		private ConnectionContext currentContext;
 		/// <summary>Execution</summary>
-		public void Run(ConnectionContext context)
+		public void Execute(ConnectionContext context)
 		{
 			currentContext = context;
 			SharePointDocumentClient client;

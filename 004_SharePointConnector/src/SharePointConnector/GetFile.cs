@@ -1,3 +1,4 @@
+using EvdeFen.Sql;
 namespace SharePointConnector
 {
 	/// <summary>
