@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Data.Common;
 using EvdeFen.Sql;
-using CData.Data.CData.Excel;
-using CData.Xls.Xls;
-using CData.Xls;
 namespace rxo220k {
 	/// <summary>
 	/// Subclasses parse one change row. SetData must come before GetOperation, and GetOperation

@@ -1,6 +1,6 @@
 using System;
 namespace rxo220k {
-    class Iyl : IXz {
+    class Iyl : SharePointConnector.CloneableBase {
         private String version = "1.0";
         private String encoding = "utf-8";
         private bool standalone = true;

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data.Common;
 using EvdeFen.Sql;
-using CData.Data.CData.Excel;
-using CData.Xls.Xls;
-using CData.Xls;
 namespace rxo220k {
 	/// <summary>
 	/// Parses test_decoding lines. offset skips a fixed prefix before the operation keyword, and
@@ -141,7 +138,7 @@ namespace rxo220k {
 					}
 				}
 			} catch (System.Exception ex) {
-				throw new ProviderException("[TestDecoding]", "Failed to parse log data, raw value: " + this.data, ex);
+				throw new SharePointConnector.ProviderException("[TestDecoding]", "Failed to parse log data, raw value: " + this.data, ex);
 			}
 		}
 		private void Append(bool toName, char ch, StringBuilder name, StringBuilder value) {
