@@ -64,7 +64,7 @@ namespace SharePointConnector
 			AttributeMatcher.JF(context.Ru(), json, false);
 
 			// Clear the record currently stored with reader
-			context.Ru().jlN(new MessageList());
+			context.Ru().jlN(new ObjectList());
 
 			// Clear the output that is auto-created
 			context.Ru().jlA(new PropertyDictionary());

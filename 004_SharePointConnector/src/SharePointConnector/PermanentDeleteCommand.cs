@@ -54,7 +54,7 @@ namespace SharePointConnector
 				foreach(JsonNodeBuilder record in ConnectionHelper.QueryRecords("SELECT Path FROM DeletedResources WHERE Path='"+escapedPath+"'",this.connection))
 				{
 					// The result is matched again ignoring case before deleting.
-					if(AttributeMatcher.AreEqual(record.Get("path"),path,true))
+					if(AttributeMatcher.EqualsIgnoreCase(record.Get("path"),path))
 					{
 						found=true;
 						this.PermanentlyDelete(path,context);
