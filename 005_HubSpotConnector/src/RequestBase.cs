@@ -1,14 +1,19 @@
 using System;
 using System.Collections;
+using System.Linq;
 
 namespace HubSpotConnector
 {
     /// <summary>
     /// Sends the request its settings describe (url, requesttype, postdata) and hands each row of
-    /// the JSON answer on: the node at repeatelement (or repeatElementXpath, default /json) gives
-    /// one row per array item, one row for an object, and for a single value the row of the
-    /// object holding it. Nested names are joined with dots ("labels.plural",
-    /// "associations.0.name"). Errors and empty answers go to HandleError.
+    /// the JSON answer on: the node at repeatelement (or repeatElementXpath, default /json; of a
+    /// list of paths the first that is an array, else the first) gives one row per array item,
+    /// one row for an object, and for a single value the row of the object holding it; the paths
+    /// below it add their values to the row. Nested names are joined with dots ("labels.plural",
+    /// "associations.0.name"). A path below ending in /associations (the associations= of a list,
+    /// by object type) gives a row per associated object instead, as does the answer of a
+    /// generalAssociationsSelect; such a row holds AssociationId and Type (the object type).
+    /// Errors and empty answers go to HandleError.
     /// </summary>
     internal class RequestBase : ConnectorBase2
     {
@@ -87,7 +92,7 @@ namespace HubSpotConnector
         {
             object root = k.Parse(text);
             string[] paths = StringUtil.eJ(repeat, true, ',');
-            string path = paths.Length > 0 ? paths[0] : "/json";
+            string path = paths.FirstOrDefault(p => k.Select(root, p) is IList) ?? (paths.Length > 0 ? paths[0] : "/json");
             object node = k.Select(root, path);
             if (node == null || node is string || node is k.JsonLiteral)
             {
@@ -95,18 +100,39 @@ namespace HubSpotConnector
                 node = slash > 0 ? k.Select(root, path.Substring(0, slash)) : root;
             }
             IList items = node as IList ?? new object[] { node };
+            string links = paths.FirstOrDefault(p => p.StartsWith(path + "/") && p.EndsWith("/associations"));
+            if (StringUtil.LH(M.NN("generalAssociationsSelect"), false))
+            {
+                k.JsonObject record = new k.JsonObject();
+                record.Set("id", M.NN("generalAssociationsSelectID"));
+                foreach (object link in k.Select(root, "/json/results") as IList ?? new object[0]) WriteRow(root, record, paths, path, link, M.NN("generalAssociationsSelectType"));
+                return;
+            }
             foreach (object item in items)
             {
-                IResponse row = M.Ng();
-                Flatten(item, item is k.JsonObject ? "" : "value.", row);
-                for (int p = 1; p < paths.Length; p++)
-                {
-                    if (paths[p].StartsWith(path + "/")) Flatten(k.Select(item, paths[p].Substring(path.Length)), "", row);
-                }
-                for (int i = 0; i < M.Np("staticxpaths"); i++)
-                    row.RE(M.hB("staticnames", i), Text(k.Select(root, M.hB("staticxpaths", i))));
-                M.Nz();
+                if (links == null) WriteRow(root, item, paths, path, null, null);
+                else foreach (var type in k.Select(item, links.Substring(path.Length)) as k.JsonObject ?? new k.JsonObject())
+                    foreach (object link in k.Select(type.Value, "/results") as IList ?? new object[0]) WriteRow(root, item, paths, path, link, type.Key);
             }
+        }
+
+        /// <summary>Writes the item's row; an associated object (link) adds its AssociationId and Type (its object type).</summary>
+        private void WriteRow(object root, object item, string[] paths, string path, object link, string type)
+        {
+            IResponse row = M.Ng();
+            Flatten(item, item is k.JsonObject ? "" : "value.", row);
+            foreach (string nested in paths)
+            {
+                if (nested.StartsWith(path + "/")) Flatten(k.Select(item, nested.Substring(path.Length)), "", row);
+            }
+            if (link != null)
+            {
+                row.RE("AssociationId", Text(k.Select(link, "/id")));
+                row.RE("Type", type);
+            }
+            for (int i = 0; i < M.Np("staticxpaths"); i++)
+                row.RE(M.hB("staticnames", i), Text(k.Select(root, M.hB("staticxpaths", i))));
+            M.Nz();
         }
 
         private static void Flatten(object node, string name, IResponse row)

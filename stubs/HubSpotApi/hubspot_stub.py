@@ -3,7 +3,7 @@
 
 An HTTP server on 127.0.0.1 that answers the routes the connector in 005_HubSpotConnector calls:
 objects (list with `after` paging and the `associations=` of each record, get, search with filter groups and sorts, create, update,
-delete, batch create/update/archive), associations, properties, object schemas, file upload and
+delete, batch create/update/archive), associations (types named in the singular or plural), properties, object schemas, file upload and
 GDPR delete, and the OAuth authorise and token endpoints. Everything it is sent is kept in memory
 and answered from. A fresh account has the standard objects with a few built-in properties and
 no records. GET /_stub/state returns what it holds as JSON, for tests to look at.
@@ -40,6 +40,10 @@ BUILTIN = {
 }
 NOT_FOUND_AUTH = ("Authentication credentials not found. This API supports both API Key and OAuth 2.0 "
                   "authentication and you can find more details at https://developers.hubspot.com/docs/methods/auth/oauth-overview")
+
+
+def plural(type_):  # an object type named in the singular ("company"), as the API takes it, by its plural name
+    return next((n for n in BUILTIN if type_ in (n[:-1], n[:-3] + "y")), type_)
 
 
 def now():
@@ -311,7 +315,7 @@ class Handler(BaseHTTPRequestHandler):
 
     def linked(self, from_type, from_id, to_type):
         return [{"id": a[3], "type": a[4]} for a in self.account.associations
-                if a[0] == from_type and a[1] == from_id and a[2] == to_type]
+                if a[0] == plural(from_type) and a[1] == from_id and a[2] == plural(to_type)]
 
     def objects_route(self, method, type_, rid, query, body):
         store = self.store(type_)
@@ -389,7 +393,7 @@ class Handler(BaseHTTPRequestHandler):
     def associate(self, from_type, to_type, action, body):
         results = []
         for i in body.get("inputs") or []:
-            key = (from_type, str(i["from"]["id"]), to_type, str(i["to"]["id"]), i.get("type"))
+            key = (plural(from_type), str(i["from"]["id"]), plural(to_type), str(i["to"]["id"]), i.get("type"))
             if action == "create":
                 self.account.associations.append(key)
                 results.append({"from": {"id": key[1]}, "to": [{"id": key[3], "type": key[4]}]})

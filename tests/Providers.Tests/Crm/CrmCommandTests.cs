@@ -100,5 +100,18 @@ namespace Providers.Tests.Crm
             ConnectorException error = Assert.ThrowsAny<ConnectorException>(() => Rows("EXEC NoSuchProcedure @A = '1'"));
             Assert.Contains("NoSuchProcedure was not found", error.Message);
         }
+
+        [Fact]
+        public void StoredAssociationsAreSelectedBack()
+        {
+            string ann = api.Create("contacts", "{\"firstname\":\"Ann\"}"), acme = api.Create("companies", "{\"name\":\"Acme\"}"), deal = api.Create("deals", "{\"dealname\":\"Big\"}");
+            HubSpotCommand insert = Open().CreateCommand();
+            insert.CommandText = "INSERT INTO ContactAssociations (Id, AssociationId, Type) VALUES (" + ann + ", " + acme + ", 'company')";
+            insert.ExecuteNonQuery();
+            insert.CommandText = "INSERT INTO ContactAssociations (Id, AssociationId, Type) VALUES (" + ann + ", " + deal + ", 'deals')";
+            insert.ExecuteNonQuery();
+            Assert.Equal(new[] { acme + " companies", deal + " deals" }, Rows("SELECT AssociationId, Type FROM ContactAssociations WHERE Id = " + ann).Select(r => r[0] + " " + r[1]));
+            Assert.Equal(new object[] { long.Parse(ann), long.Parse(deal) }, Assert.Single(Rows("SELECT Id, AssociationId FROM ContactAssociations WHERE Id = " + ann + " AND Type = 'deals'")));
+        }
     }
 }
