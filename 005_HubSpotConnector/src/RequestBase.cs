@@ -12,7 +12,8 @@ namespace HubSpotConnector
     /// below it add their values to the row. Nested names are joined with dots ("labels.plural",
     /// "associations.0.name"). A path below ending in /associations (the associations= of a list,
     /// by object type) gives a row per associated object instead, as does the answer of a
-    /// generalAssociationsSelect; such a row holds AssociationId and Type (the object type).
+    /// generalAssociationsSelect; such a row holds AssociationId and Type (the object type), and the pair's
+    /// ids as from.id and to.id (the insert paths of the pair tables' columns).
     /// Errors and empty answers go to HandleError.
     /// </summary>
     internal class RequestBase : ConnectorBase2
@@ -116,7 +117,7 @@ namespace HubSpotConnector
             }
         }
 
-        /// <summary>Writes the item's row; an associated object (link) adds its AssociationId and Type (its object type).</summary>
+        /// <summary>Writes the item's row; an associated object (link) adds its AssociationId and Type (its object type), and from.id and to.id.</summary>
         private void WriteRow(object root, object item, string[] paths, string path, object link, string type)
         {
             IResponse row = M.Ng();
@@ -129,6 +130,8 @@ namespace HubSpotConnector
             {
                 row.RE("AssociationId", Text(k.Select(link, "/id")));
                 row.RE("Type", type);
+                row.RE("from.id", Text(k.Select(item, "/id")));
+                row.RE("to.id", Text(k.Select(link, "/id")));
             }
             for (int i = 0; i < M.Np("staticxpaths"); i++)
                 row.RE(M.hB("staticnames", i), Text(k.Select(root, M.hB("staticxpaths", i))));

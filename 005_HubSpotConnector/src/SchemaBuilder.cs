@@ -434,7 +434,7 @@ namespace HubSpotConnector
 		}
 		public override void AddColumnParameter(EvdeFen.Sql.ColumnInfo column)
 		{
-			A.q(column.GetColumnName(), StringUtil.Lb(column.GetExtraInfo("other:internalname"), ""));
+			A.q(column.GetColumnName(), StringUtil.Lb(column.GetExtraInfo("other:internalname"), StringUtil.Lb(column.GetExtraInfo("other:insertXPath"), "").Trim('/').Replace('/', '.')));
 		}
 		private void AddUrlFilters()
 		{

@@ -113,5 +113,17 @@ namespace Providers.Tests.Crm
             Assert.Equal(new[] { acme + " companies", deal + " deals" }, Rows("SELECT AssociationId, Type FROM ContactAssociations WHERE Id = " + ann).Select(r => r[0] + " " + r[1]));
             Assert.Equal(new object[] { long.Parse(ann), long.Parse(deal) }, Assert.Single(Rows("SELECT Id, AssociationId FROM ContactAssociations WHERE Id = " + ann + " AND Type = 'deals'")));
         }
+
+        [Fact]
+        public void StoredPairsAreSelectedBack()
+        {
+            string bob = api.Create("contacts", "{\"firstname\":\"Bob\"}"), deal = api.Create("deals", "{\"dealname\":\"Pair\"}");
+            HubSpotCommand insert = Open(";ExpandAssociations=true").CreateCommand();
+            insert.CommandText = "INSERT INTO ContactsToDealsAssociations (ContactsId, DealsId) VALUES (" + bob + ", " + deal + ")";
+            insert.ExecuteNonQuery();
+            object[] pair = { long.Parse(bob), long.Parse(deal) };
+            Assert.Contains(pair, Rows("SELECT ContactsId, DealsId FROM ContactsToDealsAssociations", ";ExpandAssociations=true"));
+            Assert.Equal(pair, Assert.Single(Rows("SELECT ContactsId, DealsId FROM ContactsToDealsAssociations WHERE ContactsId = " + bob, ";ExpandAssociations=true")));
+        }
     }
 }
