@@ -3,7 +3,7 @@ using System;
 namespace SharePointConnector
 {
     /// <summary>
-    /// Lists a table's columns by reading one row with header-only output.
+    /// Lists a table's columns through the header command.
     /// </summary>
     internal class ColumnListCommand : ExcelCommandBase, ICommand, IConnectionCommand
     {
@@ -21,7 +21,7 @@ namespace SharePointConnector
             Properties.Put("limit", "1");
 
             // find 1 records
-            ICommand processor = Selector.SelectCommand().CreateReadCommand();
+            ICommand processor = Selector.SelectCommand().CreateHeaderCommand();
             Context.ExecuteTransferProcedure(processor, Properties, this);
             Context.SetAttribute("BaseCatalogName",
                 Connection.GetCatalogName());

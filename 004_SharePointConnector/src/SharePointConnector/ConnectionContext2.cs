@@ -294,13 +294,18 @@ namespace SharePointConnector {
     public DataTable GetSchemaTable(string collection, string[] restrictions) {
       DataTable result = new DataTable(collection);
       string table = restrictions != null && restrictions.Length > 2 ? restrictions[2] : null;
-      if (AttributeMatcher.gh(collection, "Tables")) {
+      if (AttributeMatcher.gh(collection, MetaDataCollectionNames.MetaDataCollections)) {
+        foreach (string c in new[] { "CollectionName", "NumberOfRestrictions", "NumberOfIdentifierParts" }) result.Columns.Add(c);
+        result.Rows.Add(MetaDataCollectionNames.MetaDataCollections, 0, 0);
+        result.Rows.Add(MetaDataCollectionNames.Tables, 3, 3);
+        result.Rows.Add(MetaDataCollectionNames.Columns, 3, 4);
+      } else if (AttributeMatcher.gh(collection, "Tables")) {
         foreach (string c in new[] { "TABLE_CATALOG", "TABLE_SCHEMA", "TABLE_NAME", "TABLE_TYPE" }) result.Columns.Add(c);
         foreach (TableInfo t in GetTables(null, null, table)) result.Rows.Add(t.GetCatalogName(), t.GetSchemaName(), t.GetTableName(), t.GetTableType());
       } else if (AttributeMatcher.gh(collection, "Columns")) {
-        foreach (string c in new[] { "TABLE_CATALOG", "TABLE_SCHEMA", "TABLE_NAME", "COLUMN_NAME", "ORDINAL_POSITION" }) result.Columns.Add(c);
+        foreach (string c in new[] { "TABLE_CATALOG", "TABLE_SCHEMA", "TABLE_NAME", "COLUMN_NAME", "ORDINAL_POSITION", "DATA_TYPE" }) result.Columns.Add(c);
         foreach (TableInfo t in GetTables(null, null, table)) {
-          foreach (ColumnInfo c in GetColumns(null, null, t.GetTableName())) result.Rows.Add(c.GetCatalogName(), c.GetSchemaName(), c.GetTableName(), c.GetColumnName(), c.GetOrdinal() + 1);
+          foreach (ColumnInfo c in GetColumns(null, null, t.GetTableName())) result.Rows.Add(c.GetCatalogName(), c.GetSchemaName(), c.GetTableName(), c.GetColumnName(), c.GetOrdinal() + 1, ((DataType)c.GetDataType()).ToString().ToLowerInvariant());
         }
       } else {
         throw new ArgumentException("The collection " + collection + " is not supported.");

@@ -36,15 +36,11 @@ namespace SharePointConnector {
 
 			int ac = -1;
 			SqlParser af = (SqlParser)c.zR("query");
-			// LIMIT is applied only when there is no WHERE clause, since any filtering is done
-			// after these rows are produced.
-			if (af.GetSelect().GetCriteria() == null) {
-				ac = af.GetSelect().GetLimit();
-			}
-			if (af.GetSelect().GetOffset() != -1) {
-				// OFFSET is added to skipTop, and the combined count is used up on rows that pass
-				// the empty-row check.
-				ab += af.GetSelect().GetOffset();
+			SqlQueryStatement ag = af.GetSelect();
+			// LIMIT is applied only when there is no WHERE clause and no ORDER BY, since filtering and
+			// sorting are done after these rows are produced; the rows OFFSET skips there are read too.
+			if (ag.GetCriteria() == null && ag.GetOrderBy().Size() == 0 && ag.GetLimit() != -1) {
+				ac = ag.GetLimit() + Math.Max(ag.GetOffset(), 0);
 			}
 
 			string ak = (string)c.zR("queryid");

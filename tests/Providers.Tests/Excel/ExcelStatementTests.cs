@@ -82,6 +82,21 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void LimitAndOffsetApplyAfterTheOrder() {
+      var session = Session();
+      Run(session, "INSERT INTO Orders (Item, Qty) VALUES ('fig', '1')");
+      Assert.Equal(new[] { "apple", "fig" }, Rows(session, "SELECT Item FROM Orders ORDER BY Item LIMIT 2"));
+      Assert.Equal(new[] { "pear", "fig" }, Rows(session, "SELECT Item FROM Orders LIMIT 2 OFFSET 1"));
+    }
+
+    [Fact]
+    public void ListColumnsNamesTheSheetsColumns() {
+      string listed = string.Join(";", Rows(Session(), "EXEC ListColumns @TableName = 'Orders'"));
+      Assert.Contains("Item", listed);
+      Assert.Contains("Qty", listed);
+    }
+
+    [Fact]
     public void CreatedSheetIsListedAndDroppedSheetIsGone() {
       var session = Session();
       Run(session, "CREATE TABLE Stock (Sku VARCHAR(20), Amount INT)");
