@@ -165,7 +165,8 @@ namespace SharePointConnector {
 
             TextComposer element = (TextComposer) this.elements.T(this.elements.o() - 1);
 
-            element.SetFooter(this.xmlWriter.go("RawText"));
+            // An empty element ("<a/>") was all in its header: it has no end tag of its own.
+            element.SetFooter(empty ? "" : this.xmlWriter.go("RawText"));
             this.OnEndElement(uri, qName, localName, empty);
             // The element is popped after OnEndElement, so subclasses still see it as the current
             // element there.

@@ -97,6 +97,22 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void WorkbookWithADefinedNameIsSavedWholeAfterAChange() {
+      string path = XlsxFixture.Write("Fruit=Orders!$A$1:$B$2", ("Orders", new[] { new[] { "Item", "Qty" }, new[] { "apple", "2" } }), ("Stock", new[] { new[] { "Sku" }, new[] { "S-1" } }));
+      var session = new DefaultConnectionHandle("test");
+      session.SetConnectionProperty("ExcelFile", path);
+      session.SetConnectionProperty("BufferChanges", "false");
+      session.Open();
+      Run(session, "UPDATE Orders SET Qty = '3' WHERE Item = 'apple'");
+      session.Close();
+      var reopened = new DefaultConnectionHandle("test");
+      reopened.SetConnectionProperty("ExcelFile", path);
+      reopened.Open();
+      Assert.Equal(new[] { "Orders", "Stock" }, Array.ConvertAll(reopened.GetTables(null, null, null), t => t.GetTableName()));
+      Assert.Equal(new[] { "apple|3" }, Rows(reopened, "SELECT Item, Qty FROM Orders"));
+    }
+
+    [Fact]
     public void CreatedSheetIsListedAndDroppedSheetIsGone() {
       var session = Session();
       Run(session, "CREATE TABLE Stock (Sku VARCHAR(20), Amount INT)");

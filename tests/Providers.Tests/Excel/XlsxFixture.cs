@@ -9,7 +9,10 @@ namespace Providers.Tests.Excel {
   /// a number is a number, anything else a shared string; with a minimal styles part.
   /// </summary>
   internal static class XlsxFixture {
-    public static string Write(params (string name, string[][] rows)[] sheets) {
+    public static string Write(params (string name, string[][] rows)[] sheets) { return Write(null, sheets); }
+
+    /// <summary>The same with a defined name, "Name=Sheet!$A$1:$B$2" (none when null).</summary>
+    public static string Write(string definedName, params (string name, string[][] rows)[] sheets) {
       string path = Path.Combine(Path.GetTempPath(), "xl-" + Guid.NewGuid().ToString("N") + ".xlsx");
       var strings = new System.Collections.Generic.List<string>();
       using (var zip = new StoredZip(path)) {
@@ -61,7 +64,7 @@ namespace Providers.Tests.Excel {
         ss.Append("</sst>");
         Entry(zip, "[Content_Types].xml", ct.Append("</Types>").ToString());
         Entry(zip, "_rels/.rels", "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>");
-        Entry(zip, "xl/workbook.xml", wb.Append("</sheets></workbook>").ToString());
+        Entry(zip, "xl/workbook.xml", wb.Append("</sheets>" + (definedName == null ? "" : "<definedNames><definedName name=\"" + definedName.Replace("=", "\">") + "</definedName></definedNames>") + "</workbook>").ToString());
         Entry(zip, "xl/_rels/workbook.xml.rels", rels.ToString());
         Entry(zip, "xl/sharedStrings.xml", ss.ToString());
       }
