@@ -237,38 +237,24 @@ namespace SharePointConnector {
     }
     public TableInfo[] GetViews(string catalog, string schema, string view) { return new TableInfo[0]; }
     public ColumnInfo[] GetColumns(string catalog, string schema, string table) {
-      List<ColumnInfo> columns = new List<ColumnInfo>();
-      // A range ("Sheet#A1:B5", "Sheet!A1:B5") has the columns of its own first row.
+      // The columns the workbook's header command lists (ListColumns): a sheet, a range ("Sheet#A1:B5",
+      // "Sheet!A1:B5") or a defined name has the columns of its first row, typed by TypeDetectionScheme.
+      if (!open) Open();
+      // A range without a row ("Sheet#ZZ") has no header row, as the workbook model says.
       SheetReference range = SheetReference.Parse(table);
-      WorkbookSettingsBridge book = OpenWorkbook();
-      try {
-        for (int i = 0; i < book.GetOffset(); i++) {
-          book.SetLimit(i);
-          if (!AttributeMatcher.gh(range == null ? table : range.SheetName, book.GetFormat())) continue;
-          book.Configure("LoadSelectedSheet");
-          book.ResetFlag();
-          bool header = GetBoolProperty("Header", true);
-          // "ColumnCount" is the sheet's capacity; the used range ("RefDimension") bounds the header row.
-          CellRange2 used = new CellRange2(0, 0);
-          string dimension = book.Configure("RefDimension");
-          if (AttributeMatcher.DT(dimension)) continue;
-          CellRange2.ParseReference(dimension, used);
-          int headerRow = range == null ? 0 : range.Bounds.StartRow - 1;
-          int first = range == null ? 0 : range.Bounds.StartColumn - 1;
-          int last = range == null || range.Bounds.EndColumn == -1 ? used.lastColumn : range.Bounds.EndColumn - 1;
-          for (int c = first; c <= last; c++) {
-            book.SetRegion(headerRow, c, 1, 1);
-            string name = header ? book.GetRange() : SpreadsheetHelpers.ColumnIndexToName(c);
-            if (AttributeMatcher.DT(name)) continue;
-            // The column letter is the column's internal name, the name the sheet commands read and write it under.
-            columns.Add(new ColumnInfo(columns.Count, GetCatalogName(), GetSchemaName(), table, name, (int)DataType.VARCHAR, (int)DataType.VARCHAR, 255, 0, 0, false, false, false, true, false, false, false, null, null, new Hashtable { { "internalcolumnname", SpreadsheetHelpers.ColumnIndexToName(c) } }));
-          }
-          // Each row is addressed by its RowId, the last column.
-          columns.Add(new ColumnInfo(columns.Count, GetCatalogName(), GetSchemaName(), table, "RowId", (int)DataType.INT, (int)DataType.INT, 10, 0, 0, false, false, false, false, true, true, false, null, null, new Hashtable { { "internalcolumnname", "RowId" } }));
-        }
-      } finally {
-        book.Clear();
+      if (range != null && range.Bounds.StartRow < 1) throw new EngineException(511, "Row is out of range.");
+      JsonNodeBuilder input = new JsonNodeBuilder();
+      input.SetAttribute("TableName", table);
+      List<ColumnInfo> columns = new List<ColumnInfo>();
+      foreach (JsonNodeBuilder c in new CoreDataAccess(this, null).Run("MELMETRO.EXCELADOOPS.LISTCOLUMNS", input, null).GetRecords()) {
+        string name = c.jlu("ColumnName");
+        if (AttributeMatcher.gh(name, "RowId")) continue;
+        // The column letter is the column's internal name, the name the sheet commands read and write it under.
+        int type = TicksOffset.GetDataType(c.jlu("DataTypeName"));
+        columns.Add(new ColumnInfo(columns.Count, GetCatalogName(), GetSchemaName(), table, name, type, type, 255, 0, 0, false, false, false, true, false, false, false, null, null, new Hashtable { { "internalcolumnname", c.jlu("InternalColumnName") } }));
       }
+      // Each row is addressed by its RowId, the last column.
+      if (columns.Count > 0) columns.Add(new ColumnInfo(columns.Count, GetCatalogName(), GetSchemaName(), table, "RowId", (int)DataType.INT, (int)DataType.INT, 10, 0, 0, false, false, false, false, true, true, false, null, null, new Hashtable { { "internalcolumnname", "RowId" } }));
       return columns.ToArray();
     }
     public SpInfo[] GetProcedures(string catalog, string schema, string procedure) { return new SpInfo[0]; }

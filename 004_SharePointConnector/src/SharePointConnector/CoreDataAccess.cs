@@ -50,13 +50,15 @@ namespace SharePointConnector
             List<JsonNodeBuilder> records = context.GetRecords();
             SqlQueryStatement select = parser.GetStatement() as SqlQueryStatement;
             List<string> names = new List<string>();
+            ColumnInfo[] table = new ColumnInfo[0];
             if (select != null && parser.GetStatementType() == StatementType.SELECT && select.GetTable() != null)
             {
                 // The sheet commands name a row's values by the columns' internal names (letters, "rowid"):
                 // the rows take the table's column names, in the table's order.
-                records = Named(records, _connObj.GetColumns(null, null, select.GetTableName()), names);
+                table = _connObj.GetColumns(null, null, select.GetTableName());
+                records = Named(records, table, names);
             }
-            RowsResultSet rows = ToRows(records, parser.GetStatementType() == StatementType.SELECT ? -1 : Affected(records), names);
+            RowsResultSet rows = ToRows(records, parser.GetStatementType() == StatementType.SELECT ? -1 : Affected(records), names, table);
             return select != null && parser.GetStatementType() == StatementType.SELECT ? QueryProcessor.Execute(select, rows, _connObj) : rows;
         }
 
@@ -184,7 +186,7 @@ namespace SharePointConnector
         }
 
         /// <summary>Runs a registered operation on a new context and returns that context.</summary>
-        private ConnectionContext Run(string operation, JsonNodeBuilder input, SqlParser parser)
+        internal ConnectionContext Run(string operation, JsonNodeBuilder input, SqlParser parser)
         {
             Type type = FindOperation(operation);
             if (type == null)
@@ -267,8 +269,11 @@ namespace SharePointConnector
             return named;
         }
 
-        /// <summary>The records as rows; the columns are the names given, then those the records carry, in first-seen order.</summary>
-        private static RowsResultSet ToRows(List<JsonNodeBuilder> records, int rowsAffected, List<string> names)
+        /// <summary>
+        /// The records as rows; the columns are the names given, then those the records carry, in first-seen order.
+        /// A column of the table keeps its metadata (type, base table, key) and its values take its type.
+        /// </summary>
+        private static RowsResultSet ToRows(List<JsonNodeBuilder> records, int rowsAffected, List<string> names, ColumnInfo[] table)
         {
             foreach (JsonNodeBuilder record in records)
             {
@@ -280,13 +285,19 @@ namespace SharePointConnector
             ColumnInfo[] columns = new ColumnInfo[names.Count];
             for (int i = 0; i < columns.Length; i++)
             {
-                columns[i] = new ColumnInfo(i, null, null, names[i], null, (int)DataType.VARCHAR, 2000);
+                ColumnInfo known = Array.Find(table, c => string.Equals(c.GetColumnName(), names[i], StringComparison.OrdinalIgnoreCase));
+                columns[i] = known == null ? new ColumnInfo(i, null, null, names[i], null, (int)DataType.VARCHAR, 2000) : new ColumnInfo(i, known);
             }
             List<object[]> rows = new List<object[]>();
             foreach (JsonNodeBuilder record in records)
             {
                 object[] row = new object[names.Count];
-                for (int i = 0; i < row.Length; i++) row[i] = record.jlu(names[i]);
+                for (int i = 0; i < row.Length; i++)
+                {
+                    row[i] = record.jlu(names[i]);
+                    // A value that is not of its column's type (a text in a number column) stays as it is.
+                    try { row[i] = SqlValueComparer.ConvertTo(row[i], columns[i].GetDataType()); } catch (FormatException) { }
+                }
                 rows.Add(row);
             }
             return new RowsResultSet(columns, rows, rowsAffected);

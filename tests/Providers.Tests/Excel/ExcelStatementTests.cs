@@ -113,6 +113,32 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void DefinedNameReadsLikeTheRangeItNames() {
+      string path = XlsxFixture.Write("Fruit=Orders!$A$1:$B$2", ("Orders", new[] { new[] { "Item", "Qty" }, new[] { "apple", "2" }, new[] { "pear", "5" } }));
+      var session = new DefaultConnectionHandle("test");
+      session.SetConnectionProperty("ExcelFile", path);
+      session.Open();
+      Assert.Equal(new[] { "apple|2|2" }, Rows(session, "SELECT * FROM Fruit"));
+    }
+
+    [Fact]
+    public void RowScanTypesNumbersSoTheyOrderAsNumbers() {
+      string path = XlsxFixture.Write(("Stock", new[] { new[] { "Sku", "Amount" }, new[] { "S-1", "10" }, new[] { "S-2", "5" }, new[] { "S-3", "100" } }));
+      var session = new DefaultConnectionHandle("test");
+      session.SetConnectionProperty("ExcelFile", path);
+      session.SetConnectionProperty("TypeDetectionScheme", "RowScan");
+      session.Open();
+      Assert.Equal(new[] { "S-2", "S-1", "S-3" }, Rows(session, "SELECT Sku FROM Stock ORDER BY Amount"));
+    }
+
+    [Fact]
+    public void SelectedColumnsNameTheirTableAndTheRowIdKey() {
+      ColumnInfo[] columns = Run(Session(), "SELECT Item, RowId FROM Orders").GetMetadata();
+      Assert.Equal(new[] { "Orders", "Orders" }, Array.ConvertAll(columns, c => c.GetTableName()));
+      Assert.Equal(new[] { false, true }, Array.ConvertAll(columns, c => c.GetIsKey()));
+    }
+
+    [Fact]
     public void CreatedSheetIsListedAndDroppedSheetIsGone() {
       var session = Session();
       Run(session, "CREATE TABLE Stock (Sku VARCHAR(20), Amount INT)");
