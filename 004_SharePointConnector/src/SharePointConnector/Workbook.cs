@@ -578,12 +578,24 @@ namespace SharePointConnector {
 			// fileName and the Overwrite check are not used. The workbook part is rebuilt only
 			// when the engine holds named formulas.
 			if (!this.fullSaveMode) {
-				this.UpdatePackageInPlace();
-				if (this.engine.CountNamedFormulas() > 0) {
-					try {
-						this.archive.WriteEntry("xl/workbook.xml", AttributeMatcher.fA(this.workbookReader.BuildXml()));
-					} catch (System.Exception e) {
-						throw new EngineException(e);
+				// Another file than the one open gets a copy of it, rewritten in the same way.
+				System.Boolean copy = !AttributeMatcher.DT(fileName) && fileName != this.fileName;
+				if (copy) {
+					System.IO.File.Copy(this.fileName, fileName, true);
+					this.archive.SaveToFile(fileName);
+				}
+				try {
+					this.UpdatePackageInPlace();
+					if (this.engine.CountNamedFormulas() > 0) {
+						try {
+							this.archive.WriteEntry("xl/workbook.xml", AttributeMatcher.fA(this.workbookReader.BuildXml()));
+						} catch (System.Exception e) {
+							throw new EngineException(e);
+						}
+					}
+				} finally {
+					if (copy) {
+						this.archive.SaveToFile(this.fileName);
 					}
 				}
 			}

@@ -1,6 +1,6 @@
 namespace SharePointConnector {
 	/// <summary>
-	/// Process-wide cache of sessions keyed by handle, shared by every caller.
+	/// Process-wide cache of sessions keyed by handle, shared by every caller (one at a time, as SheetProviderCache).
 	/// </summary>
 	internal sealed class WorkbookSessions {
 		private static ValueMap<string, WorkbookSession2> sessions = new ValueMap<string, WorkbookSession2>();
@@ -9,6 +9,7 @@ namespace SharePointConnector {
 			return WorkbookSessions.OpenCached(options, alternateEngine, false);
 		}
 
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		public static WorkbookSession2 OpenCached(ConnectionOptions options, bool alternateEngine, bool reopen) {
 			if (options == null) {
 				throw new ParseException("ExcelException", "The ExcelOptions is null.");
@@ -37,10 +38,12 @@ namespace SharePointConnector {
 			return session;
 		}
 
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		public static bool IsCached(string handle) {
 			return ! AttributeMatcher.DT(handle) && WorkbookSessions.sessions.ContainsKey(handle);
 		}
 
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		public static void ReleaseSession(ConnectionOptions options) {
 			if (WorkbookSessions.IsCached(options.SheetName)) {
 				WorkbookSession2 session = WorkbookSessions.sessions.D(options.SheetName);

@@ -110,6 +110,7 @@ namespace Providers.Tests.Excel {
       reopened.Open();
       Assert.Equal(new[] { "Orders", "Stock" }, Array.ConvertAll(reopened.GetTables(null, null, null), t => t.GetTableName()));
       Assert.Equal(new[] { "apple|3" }, Rows(reopened, "SELECT Item, Qty FROM Orders"));
+      Assert.Equal(new[] { "apple|3|2" }, Rows(reopened, "SELECT * FROM Fruit"));
     }
 
     [Fact]
@@ -136,6 +137,31 @@ namespace Providers.Tests.Excel {
       ColumnInfo[] columns = Run(Session(), "SELECT Item, RowId FROM Orders").GetMetadata();
       Assert.Equal(new[] { "Orders", "Orders" }, Array.ConvertAll(columns, c => c.GetTableName()));
       Assert.Equal(new[] { false, true }, Array.ConvertAll(columns, c => c.GetIsKey()));
+    }
+
+    [Fact]
+    public void FormulasOfTheFileAreEvaluatedOnRead() {
+      string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item", "Qty", "Twice", "Running" }, new[] { "apple", "2", "=B2*2", "=SUM($B$2:B2)" }, new[] { "pear", "5", "=B3*2", "=SUM($B$2:B3)" } }));
+      var session = new DefaultConnectionHandle("test");
+      session.SetConnectionProperty("ExcelFile", path);
+      session.Open();
+      Assert.Equal(new[] { "apple|4|2", "pear|10|7" }, Rows(session, "SELECT Item, Twice, Running FROM Orders"));
+    }
+
+    [Fact]
+    public void BufferedChangesAreSeenByTheSameConnection() {
+      string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item", "Qty" }, new[] { "apple", "2" } }));
+      var session = new DefaultConnectionHandle("test");
+      session.SetConnectionProperty("ExcelFile", path);
+      session.Open();
+      Run(session, "INSERT INTO Orders (Item, Qty) VALUES ('plum', '7')");
+      Assert.Equal(new[] { "plum|7" }, Rows(session, "SELECT Item, Qty FROM Orders WHERE Item = 'plum'"));
+      Assert.Equal(1, Run(session, "UPDATE Orders SET Qty = '8' WHERE Item = 'plum'").GetRowsAffected());
+      session.Close();
+      var reopened = new DefaultConnectionHandle("test");
+      reopened.SetConnectionProperty("ExcelFile", path);
+      reopened.Open();
+      Assert.Equal(new[] { "apple|2", "plum|8" }, Rows(reopened, "SELECT Item, Qty FROM Orders"));
     }
 
     [Fact]
