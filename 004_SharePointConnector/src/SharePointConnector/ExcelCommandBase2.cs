@@ -43,6 +43,43 @@ namespace SharePointConnector
       return supported;
     }
 
+    /// <summary>
+    /// True when the rows are read from a copy (WriteCopy): with Recalculate (the default) the formulas are evaluated
+    /// on read, and with buffered changes the workbook open under the connection's handle holds changes the file
+    /// does not have yet.
+    /// </summary>
+    protected static bool ReadsCopy(ConnectionContext c) {
+      return AttributeMatcher.gS(c.zH("recalculate"), true) || WorkbookSessions.IsCached(c.zH("handle"));
+    }
+
+    /// <summary>Writes the workbook (the one open under the handle, else the file), recalculated when asked, to a temporary file.</summary>
+    protected static string WriteCopy(ConnectionContext c) {
+      ConnectionOptions options = BuildOptions(c);
+      WorkbookSession2 session = WorkbookSessions.Open(options, false);
+      string copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
+      try {
+        session.Open();
+        // The sheet read is loaded (and so recalculated) in the workbook.
+        SheetReference range = SheetReference.Parse(c.zH("sheet"));
+        OpenSheet(session, range == null ? c.zH("sheet") : range.SheetName).Rewind();
+        if (AttributeMatcher.gS(c.zH("recalculate"), true)) {
+          session.Recalculate();
+        }
+        string file = session.GetOptions().NullValueText;
+        session.GetOptions().NullValueText = copy;
+        try {
+          session.Save(true);
+        } finally {
+          session.GetOptions().NullValueText = file;
+        }
+      } finally {
+        if (!WorkbookSessions.IsCached(options.SheetName)) {
+          session.Close();
+        }
+      }
+      return copy;
+    }
+
     protected static bool IsStreamInput(ConnectionContext context)
     {
       return context.zR("file") is System.IO.Stream;

@@ -16,7 +16,12 @@ namespace SharePointConnector {
 			bool e = AttributeMatcher.gS(d.GetConnectionProperty("EnableOleDbCompatibility"), false);
 			string g = c.zH("MetadataFile");
 			SheetProvider h = null;
+			string copy = null;
 			try {
+				// The columns of the workbook itself are read from its recalculated copy, as FastGetReader reads its rows.
+				if (g == c.zH("file") && ReadsCopy(c)) {
+					copy = g = WriteCopy(c);
+				}
 				h = Host.OpenPath(d.GetConnectionProperty("_userconnection"), e, g);
 			}
 			catch (Exception @as) {
@@ -222,6 +227,9 @@ namespace SharePointConnector {
 						aj.Reset();
 					}
 					catch (Exception) { }
+				}
+				if (copy != null) {
+					System.IO.File.Delete(copy);
 				}
 			}
 		}

@@ -9,34 +9,6 @@ namespace SharePointConnector {
 			return "";
 		}
 
-		/// <summary>Writes the workbook (the one open under the handle, else the file), recalculated when asked, to a temporary file.</summary>
-		private static string WriteCopy(ConnectionContext c) {
-			ConnectionOptions options = BuildOptions(c);
-			WorkbookSession2 session = WorkbookSessions.Open(options, false);
-			string copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
-			try {
-				session.Open();
-				// The sheet read is loaded (and so recalculated) in the workbook.
-				SheetReference range = SheetReference.Parse(c.zH("sheet"));
-				OpenSheet(session, range == null ? c.zH("sheet") : range.SheetName).Rewind();
-				if (AttributeMatcher.gS(c.zH("recalculate"), true)) {
-					session.Recalculate();
-				}
-				string file = session.GetOptions().NullValueText;
-				session.GetOptions().NullValueText = copy;
-				try {
-					session.Save(true);
-				} finally {
-					session.GetOptions().NullValueText = file;
-				}
-			} finally {
-				if (!WorkbookSessions.IsCached(options.SheetName)) {
-					session.Close();
-				}
-			}
-			return copy;
-		}
-
 		public void Execute(ConnectionContext c) {
 			IDataConnection d = (IDataConnection)c.zR("connection");
 			bool e = AttributeMatcher.gS(d.GetConnectionProperty("EnableOleDbCompatibility"), false);
@@ -44,10 +16,8 @@ namespace SharePointConnector {
 			SheetProvider h = null;
 			string copy = null;
 			try {
-				// With Recalculate (the default) the formulas are evaluated on read, and with buffered changes the
-				// workbook open under the connection's handle holds changes the file does not have yet: the rows are
-				// then read from a copy that workbook writes.
-				if (AttributeMatcher.gS(c.zH("recalculate"), true) || WorkbookSessions.IsCached(c.zH("handle"))) {
+				// The rows are read from a recalculated copy of the open workbook when ReadsCopy says so.
+				if (ReadsCopy(c)) {
 					copy = g = WriteCopy(c);
 				}
 				h = Host.OpenPath(d.GetConnectionProperty("_userconnection"), e, g);

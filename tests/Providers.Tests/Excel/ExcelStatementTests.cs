@@ -124,12 +124,13 @@ namespace Providers.Tests.Excel {
 
     [Fact]
     public void RowScanTypesNumbersSoTheyOrderAsNumbers() {
-      string path = XlsxFixture.Write(("Stock", new[] { new[] { "Sku", "Amount" }, new[] { "S-1", "10" }, new[] { "S-2", "5" }, new[] { "S-3", "100" } }));
+      string path = XlsxFixture.Write(("Stock", new[] { new[] { "Sku", "Amount", "Twice" }, new[] { "S-1", "10", "=B2*2" }, new[] { "S-2", "5", "=B3*2" }, new[] { "S-3", "100", "=B4*2" } }));
       var session = new DefaultConnectionHandle("test");
       session.SetConnectionProperty("ExcelFile", path);
       session.SetConnectionProperty("TypeDetectionScheme", "RowScan");
       session.Open();
       Assert.Equal(new[] { "S-2", "S-1", "S-3" }, Rows(session, "SELECT Sku FROM Stock ORDER BY Amount"));
+      Assert.Equal((int)DataType.DOUBLE, session.GetColumns(null, null, "Stock")[2].GetDataType());
     }
 
     [Fact]
