@@ -49,12 +49,13 @@ namespace SharePointConnector
     /// does not have yet.
     /// </summary>
     protected static bool ReadsCopy(ConnectionContext c) {
-      return AttributeMatcher.gS(c.zH("recalculate"), true) || WorkbookSessions.IsCached(c.zH("handle"));
+      return !IsStreamInput(c) && (AttributeMatcher.gS(c.zH("recalculate"), true) || WorkbookSessions.IsCached(c.zH("handle")));
     }
 
     /// <summary>Writes the workbook (the one open under the handle, else the file), recalculated when asked, to a temporary file.</summary>
-    protected static string WriteCopy(ConnectionContext c) {
+    protected static string WriteCopy(ConnectionContext c, string file) {
       ConnectionOptions options = BuildOptions(c);
+      options.NullValueText = file;
       WorkbookSession2 session = WorkbookSessions.Open(options, false);
       string copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
       try {
@@ -65,12 +66,12 @@ namespace SharePointConnector
         if (AttributeMatcher.gS(c.zH("recalculate"), true)) {
           session.Recalculate();
         }
-        string file = session.GetOptions().NullValueText;
+        string opened = session.GetOptions().NullValueText;
         session.GetOptions().NullValueText = copy;
         try {
           session.Save(true);
         } finally {
-          session.GetOptions().NullValueText = file;
+          session.GetOptions().NullValueText = opened;
         }
       } finally {
         if (!WorkbookSessions.IsCached(options.SheetName)) {

@@ -20,7 +20,7 @@ namespace SharePointConnector {
 			try {
 				// The columns of the workbook itself are read from its recalculated copy, as FastGetReader reads its rows.
 				if (g == c.zH("file") && ReadsCopy(c)) {
-					copy = g = WriteCopy(c);
+					copy = g = WriteCopy(c, g);
 				}
 				h = Host.OpenPath(d.GetConnectionProperty("_userconnection"), e, g);
 			}

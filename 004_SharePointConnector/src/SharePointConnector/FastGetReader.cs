@@ -18,7 +18,7 @@ namespace SharePointConnector {
 			try {
 				// The rows are read from a recalculated copy of the open workbook when ReadsCopy says so.
 				if (ReadsCopy(c)) {
-					copy = g = WriteCopy(c);
+					copy = g = WriteCopy(c, g);
 				}
 				h = Host.OpenPath(d.GetConnectionProperty("_userconnection"), e, g);
 			}
