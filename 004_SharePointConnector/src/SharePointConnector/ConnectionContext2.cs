@@ -240,38 +240,24 @@ namespace SharePointConnector {
     }
     public TableInfo[] GetViews(string catalog, string schema, string view) { return new TableInfo[0]; }
     public ColumnInfo[] GetColumns(string catalog, string schema, string table) {
-      List<ColumnInfo> columns = new List<ColumnInfo>();
-      // A range ("Sheet#A1:B5", "Sheet!A1:B5") has the columns of its own first row.
+      // The columns the workbook's header command lists (ListColumns): a sheet, a range ("Sheet#A1:B5",
+      // "Sheet!A1:B5") or a defined name has the columns of its first row, typed by TypeDetectionScheme.
+      if (!open) Open();
+      // A range without a row ("Sheet#ZZ") has no header row, as the workbook model says.
       SheetReference range = SheetReference.Parse(table);
-      WorkbookSettingsBridge book = OpenWorkbook();
-      try {
-        for (int i = 0; i < book.GetOffset(); i++) {
-          book.SetLimit(i);
-          if (!AttributeMatcher.gh(range == null ? table : range.SheetName, book.GetFormat())) continue;
-          book.Configure("LoadSelectedSheet");
-          book.ResetFlag();
-          bool header = GetBoolProperty("Header", true);
-          // "ColumnCount" is the sheet's capacity; the used range ("RefDimension") bounds the header row.
-          CellRange2 used = new CellRange2(0, 0);
-          string dimension = book.Configure("RefDimension");
-          if (AttributeMatcher.DT(dimension)) continue;
-          CellRange2.ParseReference(dimension, used);
-          int headerRow = range == null ? 0 : range.Bounds.StartRow - 1;
-          int first = range == null ? 0 : range.Bounds.StartColumn - 1;
-          int last = range == null || range.Bounds.EndColumn == -1 ? used.lastColumn : range.Bounds.EndColumn - 1;
-          for (int c = first; c <= last; c++) {
-            book.SetRegion(headerRow, c, 1, 1);
-            string name = header ? book.GetRange() : SpreadsheetHelpers.ColumnIndexToName(c);
-            if (AttributeMatcher.DT(name)) continue;
-            // The column letter is the column's internal name, the name the sheet commands read and write it under.
-            columns.Add(new ColumnInfo(columns.Count, GetCatalogName(), GetSchemaName(), table, name, (int)DataType.VARCHAR, (int)DataType.VARCHAR, 255, 0, 0, false, false, false, true, false, false, false, null, null, new Hashtable { { "internalcolumnname", SpreadsheetHelpers.ColumnIndexToName(c) } }));
-          }
-          // Each row is addressed by its RowId, the last column.
-          columns.Add(new ColumnInfo(columns.Count, GetCatalogName(), GetSchemaName(), table, "RowId", (int)DataType.INT, (int)DataType.INT, 10, 0, 0, false, false, false, false, true, true, false, null, null, new Hashtable { { "internalcolumnname", "RowId" } }));
-        }
-      } finally {
-        book.Clear();
+      if (range != null && range.Bounds.StartRow < 1) throw new EngineException(511, "Row is out of range.");
+      JsonNodeBuilder input = new JsonNodeBuilder();
+      input.SetAttribute("TableName", table);
+      List<ColumnInfo> columns = new List<ColumnInfo>();
+      foreach (JsonNodeBuilder c in new CoreDataAccess(this, null).Run("MELMETRO.EXCELADOOPS.LISTCOLUMNS", input, null).GetRecords()) {
+        string name = c.jlu("ColumnName");
+        if (AttributeMatcher.gh(name, "RowId")) continue;
+        // The column letter is the column's internal name, the name the sheet commands read and write it under.
+        int type = TicksOffset.GetDataType(c.jlu("DataTypeName"));
+        columns.Add(new ColumnInfo(columns.Count, GetCatalogName(), GetSchemaName(), table, name, type, type, 255, 0, 0, false, false, false, true, false, false, false, null, null, new Hashtable { { "internalcolumnname", c.jlu("InternalColumnName") } }));
       }
+      // Each row is addressed by its RowId, the last column.
+      if (columns.Count > 0) columns.Add(new ColumnInfo(columns.Count, GetCatalogName(), GetSchemaName(), table, "RowId", (int)DataType.INT, (int)DataType.INT, 10, 0, 0, false, false, false, false, true, true, false, null, null, new Hashtable { { "internalcolumnname", "RowId" } }));
       return columns.ToArray();
     }
     public SpInfo[] GetProcedures(string catalog, string schema, string procedure) { return new SpInfo[0]; }
@@ -297,13 +283,18 @@ namespace SharePointConnector {
     public DataTable GetSchemaTable(string collection, string[] restrictions) {
       DataTable result = new DataTable(collection);
       string table = restrictions != null && restrictions.Length > 2 ? restrictions[2] : null;
-      if (AttributeMatcher.gh(collection, "Tables")) {
+      if (AttributeMatcher.gh(collection, MetaDataCollectionNames.MetaDataCollections)) {
+        foreach (string c in new[] { "CollectionName", "NumberOfRestrictions", "NumberOfIdentifierParts" }) result.Columns.Add(c);
+        result.Rows.Add(MetaDataCollectionNames.MetaDataCollections, 0, 0);
+        result.Rows.Add(MetaDataCollectionNames.Tables, 3, 3);
+        result.Rows.Add(MetaDataCollectionNames.Columns, 3, 4);
+      } else if (AttributeMatcher.gh(collection, "Tables")) {
         foreach (string c in new[] { "TABLE_CATALOG", "TABLE_SCHEMA", "TABLE_NAME", "TABLE_TYPE" }) result.Columns.Add(c);
         foreach (TableInfo t in GetTables(null, null, table)) result.Rows.Add(t.GetCatalogName(), t.GetSchemaName(), t.GetTableName(), t.GetTableType());
       } else if (AttributeMatcher.gh(collection, "Columns")) {
-        foreach (string c in new[] { "TABLE_CATALOG", "TABLE_SCHEMA", "TABLE_NAME", "COLUMN_NAME", "ORDINAL_POSITION" }) result.Columns.Add(c);
+        foreach (string c in new[] { "TABLE_CATALOG", "TABLE_SCHEMA", "TABLE_NAME", "COLUMN_NAME", "ORDINAL_POSITION", "DATA_TYPE" }) result.Columns.Add(c);
         foreach (TableInfo t in GetTables(null, null, table)) {
-          foreach (ColumnInfo c in GetColumns(null, null, t.GetTableName())) result.Rows.Add(c.GetCatalogName(), c.GetSchemaName(), c.GetTableName(), c.GetColumnName(), c.GetOrdinal() + 1);
+          foreach (ColumnInfo c in GetColumns(null, null, t.GetTableName())) result.Rows.Add(c.GetCatalogName(), c.GetSchemaName(), c.GetTableName(), c.GetColumnName(), c.GetOrdinal() + 1, ((DataType)c.GetDataType()).ToString().ToLowerInvariant());
         }
       } else {
         throw new ArgumentException("The collection " + collection + " is not supported.");

@@ -14,7 +14,12 @@ namespace SharePointConnector {
 			bool e = AttributeMatcher.gS(d.GetConnectionProperty("EnableOleDbCompatibility"), false);
 			string g = c.cd("file", AttributeMatcher.go(c.zH("CurrentFileIndex"), 0));
 			SheetProvider h = null;
+			string copy = null;
 			try {
+				// The rows are read from a recalculated copy of the open workbook when ReadsCopy says so.
+				if (ReadsCopy(c)) {
+					copy = g = WriteCopy(c, g);
+				}
 				h = Host.OpenPath(d.GetConnectionProperty("_userconnection"), e, g);
 			}
 			catch (Exception bb) {
@@ -36,15 +41,11 @@ namespace SharePointConnector {
 
 			int ac = -1;
 			SqlParser af = (SqlParser)c.zR("query");
-			// LIMIT is applied only when there is no WHERE clause, since any filtering is done
-			// after these rows are produced.
-			if (af.GetSelect().GetCriteria() == null) {
-				ac = af.GetSelect().GetLimit();
-			}
-			if (af.GetSelect().GetOffset() != -1) {
-				// OFFSET is added to skipTop, and the combined count is used up on rows that pass
-				// the empty-row check.
-				ab += af.GetSelect().GetOffset();
+			SqlQueryStatement ag = af.GetSelect();
+			// LIMIT is applied only when there is no WHERE clause and no ORDER BY, since filtering and
+			// sorting are done after these rows are produced; the rows OFFSET skips there are read too.
+			if (ag.GetCriteria() == null && ag.GetOrderBy().Size() == 0 && ag.GetLimit() != -1) {
+				ac = ag.GetLimit() + Math.Max(ag.GetOffset(), 0);
 			}
 
 			string ak = (string)c.zR("queryid");
@@ -157,6 +158,9 @@ namespace SharePointConnector {
 				c.RF();
 
 				aj.Reset();
+				if (copy != null) {
+					System.IO.File.Delete(copy);
+				}
 			}
 			catch (Exception bu) {
 				throw new ConnectorException("FastGet", AttributeMatcher.fy(bu));

@@ -578,12 +578,24 @@ namespace SharePointConnector {
 			// fileName and the Overwrite check are not used. The workbook part is rebuilt only
 			// when the engine holds named formulas.
 			if (!this.fullSaveMode) {
-				this.UpdatePackageInPlace();
-				if (this.engine.CountNamedFormulas() > 0) {
-					try {
-						this.archive.WriteEntry("xl/workbook.xml", AttributeMatcher.fA(this.workbookReader.BuildXml()));
-					} catch (System.Exception e) {
-						throw new EngineException(e);
+				// Another file than the one open gets a copy of it, rewritten in the same way.
+				System.Boolean copy = !AttributeMatcher.DT(fileName) && fileName != this.fileName;
+				if (copy) {
+					System.IO.File.Copy(this.fileName, fileName, true);
+					this.archive.SaveToFile(fileName);
+				}
+				try {
+					this.UpdatePackageInPlace();
+					if (this.engine.CountNamedFormulas() > 0) {
+						try {
+							this.archive.WriteEntry("xl/workbook.xml", AttributeMatcher.fA(this.workbookReader.BuildXml()));
+						} catch (System.Exception e) {
+							throw new EngineException(e);
+						}
+					}
+				} finally {
+					if (copy) {
+						this.archive.SaveToFile(this.fileName);
 					}
 				}
 			}
@@ -638,9 +650,9 @@ namespace SharePointConnector {
 				}
 				this.images.WriteImages(this.archive);
 				this.archive.AddEntry("xl/sharedStrings.xml", AttributeMatcher.fA(this.sharedStrings.GetText()));
-				// The built-in theme is written when theme.HasItems() is true; otherwise the
+				// The built-in theme is written when no theme content was loaded (the source had none); otherwise the
 				// loaded theme content is written back.
-				this.archive.AddEntry("xl/theme/theme1.xml", AttributeMatcher.fA((this.theme.HasItems() ? this.BuildDefaultThemeXml() : this.theme.Concatenate())));
+				this.archive.AddEntry("xl/theme/theme1.xml", AttributeMatcher.fA((AttributeMatcher.DT(this.theme.Concatenate()) ? this.BuildDefaultThemeXml() : this.theme.Concatenate())));
 				this.archive.AddEntry("xl/styles.xml", AttributeMatcher.fA(this.styles.BuildStyleSheetXml()));
 				this.archive.EndProgressEvents();
 			} catch (System.Exception exc) {
@@ -721,7 +733,7 @@ namespace SharePointConnector {
 			MessageList range = new MessageList();
 			MessageList sheetNum = new MessageList();
 			this.engine.CollectReferences(name, range, sheetNum, forUpdate, false);
-			if (!name.v()) {
+			if (name.v()) {
 				sb.jFF("<definedNames>");
 				{
 					System.Int32 ai = 0;

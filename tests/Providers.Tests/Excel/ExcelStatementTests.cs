@@ -82,6 +82,90 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void LimitAndOffsetApplyAfterTheOrder() {
+      var session = Session();
+      Run(session, "INSERT INTO Orders (Item, Qty) VALUES ('fig', '1')");
+      Assert.Equal(new[] { "apple", "fig" }, Rows(session, "SELECT Item FROM Orders ORDER BY Item LIMIT 2"));
+      Assert.Equal(new[] { "pear", "fig" }, Rows(session, "SELECT Item FROM Orders LIMIT 2 OFFSET 1"));
+    }
+
+    [Fact]
+    public void ListColumnsNamesTheSheetsColumns() {
+      string listed = string.Join(";", Rows(Session(), "EXEC ListColumns @TableName = 'Orders'"));
+      Assert.Contains("Item", listed);
+      Assert.Contains("Qty", listed);
+    }
+
+    [Fact]
+    public void WorkbookWithADefinedNameIsSavedWholeAfterAChange() {
+      string path = XlsxFixture.Write("Fruit=Orders!$A$1:$B$2", ("Orders", new[] { new[] { "Item", "Qty" }, new[] { "apple", "2" } }), ("Stock", new[] { new[] { "Sku" }, new[] { "S-1" } }));
+      var session = new DefaultConnectionHandle("test");
+      session.SetConnectionProperty("ExcelFile", path);
+      session.SetConnectionProperty("BufferChanges", "false");
+      session.Open();
+      Run(session, "UPDATE Orders SET Qty = '3' WHERE Item = 'apple'");
+      session.Close();
+      var reopened = new DefaultConnectionHandle("test");
+      reopened.SetConnectionProperty("ExcelFile", path);
+      reopened.Open();
+      Assert.Equal(new[] { "Orders", "Stock" }, Array.ConvertAll(reopened.GetTables(null, null, null), t => t.GetTableName()));
+      Assert.Equal(new[] { "apple|3" }, Rows(reopened, "SELECT Item, Qty FROM Orders"));
+      Assert.Equal(new[] { "apple|3|2" }, Rows(reopened, "SELECT * FROM Fruit"));
+    }
+
+    [Fact]
+    public void DefinedNameReadsLikeTheRangeItNames() {
+      string path = XlsxFixture.Write("Fruit=Orders!$A$1:$B$2", ("Orders", new[] { new[] { "Item", "Qty" }, new[] { "apple", "2" }, new[] { "pear", "5" } }));
+      var session = new DefaultConnectionHandle("test");
+      session.SetConnectionProperty("ExcelFile", path);
+      session.Open();
+      Assert.Equal(new[] { "apple|2|2" }, Rows(session, "SELECT * FROM Fruit"));
+    }
+
+    [Fact]
+    public void RowScanTypesNumbersSoTheyOrderAsNumbers() {
+      string path = XlsxFixture.Write(("Stock", new[] { new[] { "Sku", "Amount", "Twice" }, new[] { "S-1", "10", "=B2*2" }, new[] { "S-2", "5", "=B3*2" }, new[] { "S-3", "100", "=B4*2" } }));
+      var session = new DefaultConnectionHandle("test");
+      session.SetConnectionProperty("ExcelFile", path);
+      session.SetConnectionProperty("TypeDetectionScheme", "RowScan");
+      session.Open();
+      Assert.Equal(new[] { "S-2", "S-1", "S-3" }, Rows(session, "SELECT Sku FROM Stock ORDER BY Amount"));
+      Assert.Equal((int)DataType.DOUBLE, session.GetColumns(null, null, "Stock")[2].GetDataType());
+    }
+
+    [Fact]
+    public void SelectedColumnsNameTheirTableAndTheRowIdKey() {
+      ColumnInfo[] columns = Run(Session(), "SELECT Item, RowId FROM Orders").GetMetadata();
+      Assert.Equal(new[] { "Orders", "Orders" }, Array.ConvertAll(columns, c => c.GetTableName()));
+      Assert.Equal(new[] { false, true }, Array.ConvertAll(columns, c => c.GetIsKey()));
+    }
+
+    [Fact]
+    public void FormulasOfTheFileAreEvaluatedOnRead() {
+      string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item", "Qty", "Twice", "Running" }, new[] { "apple", "2", "=B2*2", "=SUM($B$2:B2)" }, new[] { "pear", "5", "=B3*2", "=SUM($B$2:B3)" } }));
+      var session = new DefaultConnectionHandle("test");
+      session.SetConnectionProperty("ExcelFile", path);
+      session.Open();
+      Assert.Equal(new[] { "apple|4|2", "pear|10|7" }, Rows(session, "SELECT Item, Twice, Running FROM Orders"));
+    }
+
+    [Fact]
+    public void BufferedChangesAreSeenByTheSameConnection() {
+      string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item", "Qty" }, new[] { "apple", "2" } }));
+      var session = new DefaultConnectionHandle("test");
+      session.SetConnectionProperty("ExcelFile", path);
+      session.Open();
+      Run(session, "INSERT INTO Orders (Item, Qty) VALUES ('plum', '7')");
+      Assert.Equal(new[] { "plum|7" }, Rows(session, "SELECT Item, Qty FROM Orders WHERE Item = 'plum'"));
+      Assert.Equal(1, Run(session, "UPDATE Orders SET Qty = '8' WHERE Item = 'plum'").GetRowsAffected());
+      session.Close();
+      var reopened = new DefaultConnectionHandle("test");
+      reopened.SetConnectionProperty("ExcelFile", path);
+      reopened.Open();
+      Assert.Equal(new[] { "apple|2", "plum|8" }, Rows(reopened, "SELECT Item, Qty FROM Orders"));
+    }
+
+    [Fact]
     public void CreatedSheetIsListedAndDroppedSheetIsGone() {
       var session = Session();
       Run(session, "CREATE TABLE Stock (Sku VARCHAR(20), Amount INT)");
