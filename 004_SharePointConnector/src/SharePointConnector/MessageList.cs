@@ -51,8 +51,8 @@ namespace SharePointConnector {
     public bool Remove(object item) { return items.Remove(item); }
     public bool Contains(object item) { return items.Contains(item); }
     public void Clear() { items.Clear(); }
-    /// <summary>True when the list holds items.</summary>
-    public bool v() { return items.Count > 0; }
+    /// <summary>True when the list is empty (its callers write a part only when !v()).</summary>
+    public bool v() { return items.Count == 0; }
 
     public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
   }

@@ -26,8 +26,8 @@ namespace SharePointConnector {
     public int o() { return items.Count; }
     public int Count { get { return items.Count; } }
     public void Clear() { items.Clear(); }
-    /// <summary>True when the list holds items.</summary>
-    public bool v() { return items.Count > 0; }
+    /// <summary>True when the list is empty (its callers write a part only when !v()).</summary>
+    public bool v() { return items.Count == 0; }
     public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
   }
 }

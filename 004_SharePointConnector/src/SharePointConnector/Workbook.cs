@@ -650,9 +650,9 @@ namespace SharePointConnector {
 				}
 				this.images.WriteImages(this.archive);
 				this.archive.AddEntry("xl/sharedStrings.xml", AttributeMatcher.fA(this.sharedStrings.GetText()));
-				// The built-in theme is written when no theme content was loaded (the source had none); otherwise the
+				// The built-in theme is written when theme.HasItems() is true; otherwise the
 				// loaded theme content is written back.
-				this.archive.AddEntry("xl/theme/theme1.xml", AttributeMatcher.fA((AttributeMatcher.DT(this.theme.Concatenate()) ? this.BuildDefaultThemeXml() : this.theme.Concatenate())));
+				this.archive.AddEntry("xl/theme/theme1.xml", AttributeMatcher.fA((this.theme.HasItems() ? this.BuildDefaultThemeXml() : this.theme.Concatenate())));
 				this.archive.AddEntry("xl/styles.xml", AttributeMatcher.fA(this.styles.BuildStyleSheetXml()));
 				this.archive.EndProgressEvents();
 			} catch (System.Exception exc) {
@@ -733,7 +733,7 @@ namespace SharePointConnector {
 			MessageList range = new MessageList();
 			MessageList sheetNum = new MessageList();
 			this.engine.CollectReferences(name, range, sheetNum, forUpdate, false);
-			if (name.v()) {
+			if (!name.v()) {
 				sb.jFF("<definedNames>");
 				{
 					System.Int32 ai = 0;
