@@ -22,10 +22,13 @@ namespace SharePointConnector
 		private sealed class Resolver : SqlModifier
 		{
 			private SqlCollection<SqlTable> _tables = new SqlCollection<SqlTable>();
+			private SqlStatement _statement;
 
 			protected override bool Modify(SqlStatement statement)
 			{
 				SqlCollection<SqlTable> outer = _tables;
+				SqlStatement outerStatement = _statement;
+				_statement = statement;
 				SqlSelectStatement select = statement as SqlSelectStatement;
 				_tables = select != null ? select.GetTables() : new SqlCollection<SqlTable>();
 				if (select == null && statement.GetTable() != null)
@@ -39,12 +42,14 @@ namespace SharePointConnector
 				finally
 				{
 					_tables = outer;
+					_statement = outerStatement;
 				}
 			}
 
 			protected override SqlColumn Visit(SqlColumn column)
 			{
-				if (column is SqlGeneralColumn || column is SqlWildcardColumn)
+				// An ORDER BY name that is a select-list alias names that column, not a table's.
+				if ((column is SqlGeneralColumn || column is SqlWildcardColumn) && !(_clause == CLAUSE_TYPE.ORDERBY && column.GetTable() == null && IsAlias(column.GetColumnName())))
 				{
 					SqlTable qualifier = column.GetTable();
 					SqlTable found = null;
@@ -61,6 +66,18 @@ namespace SharePointConnector
 					}
 				}
 				return base.Visit(column);
+			}
+
+			private bool IsAlias(string name)
+			{
+				foreach (SqlColumn selected in _statement.GetColumns())
+				{
+					if (selected.HasAlias() && Same(selected.GetAlias(), name))
+					{
+						return true;
+					}
+				}
+				return false;
 			}
 
 			private static bool Same(string a, string b)
