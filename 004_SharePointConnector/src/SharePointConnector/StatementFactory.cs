@@ -15,6 +15,8 @@ namespace SharePointConnector {
         if (commandType != 4) throw;
         parsed = new SqlParser(commandText, null, StatementType.SP);
       }
+      // The steps the session configures (ProviderSetup: DbOptions.NormalizationOptions); none set runs none.
+      SqlParser.Normalize(parsed, context, null, NormalizationOption.BuildNormalizationOption((string[])context.GetDbOption(DbOptions.NormalizationOptions)));
       AdoStatement statement;
       if (parsed.GetExec() != null) statement = new ExecStoredProcedureStatement();
       else if (commandType == 4 || parsed.GetCallable() != null) statement = new StoredProcedureStatement();
