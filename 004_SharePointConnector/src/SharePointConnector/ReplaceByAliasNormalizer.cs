@@ -2,10 +2,12 @@ namespace SharePointConnector
 {
 	using System;
 	using System.Collections.Generic;
+	using EvdeFen.Sql;
 
 	/// <summary>
-	/// The step of ReplaceByAliasInGroupBy and ReplaceByAliasInOrderBy. No file of the first commit holds what it rewrites, so it
-	/// records a NotSupportedException in the list of errors and leaves the statement as it is.
+	/// The step of ReplaceByAliasInGroupBy and ReplaceByAliasInOrderBy: an expression in GROUP BY
+	/// (or ORDER BY) that a select-list item with an alias stands for becomes that alias,
+	/// "SELECT A.C1 AS x FROM A ORDER BY A.C1" becomes "SELECT A.C1 AS x FROM A ORDER BY x".
 	/// </summary>
 	internal sealed class ReplaceByAliasNormalizer : Normalizer
 	{
@@ -15,12 +17,53 @@ namespace SharePointConnector
 
 		protected internal override void Process(EvdeFen.Sql.SqlStatement stmt)
 		{
-			E.Add(NormalizationUtil.Missing(K()));
+			try
+			{
+				NormalizationUtil.EachSelect(stmt, delegate(SqlSelectStatement select)
+				{
+					if (l == NormalizationOptions.ReplaceByAliasInGroupBy)
+					{
+						SqlCollection<SqlExpression> groupBy = select.GetGroupBy();
+						for (int i = 0; i < groupBy.Size(); i++)
+						{
+							groupBy.Set(i, Replace(select, groupBy.Get(i)));
+						}
+						return;
+					}
+					SqlCollection<SqlOrderSpec> orderBy = select.GetOrderBy();
+					for (int i = 0; i < orderBy.Size(); i++)
+					{
+						orderBy.Set(i, new SqlOrderSpec(Replace(select, orderBy.Get(i).GetExpr()), orderBy.Get(i).GetOrder()));
+					}
+				});
+			}
+			catch (Exception e)
+			{
+				E.Add(e);
+			}
 		}
 
 		protected internal override bool CanProcess(EvdeFen.Sql.SqlStatement stmt)
 		{
 			return y(stmt);
+		}
+
+		/// <summary>
+		/// The alias of the select-list item that stands for what expr stands for (by their SQL
+		/// text), or expr when no item with an alias does.
+		/// </summary>
+		private static SqlExpression Replace(SqlSelectStatement select, SqlExpression expr)
+		{
+			SqlBuilder builder = SqlBuilder.CreateBuilder();
+			string text = builder.BuildExpression(expr);
+			foreach (SqlColumn column in select.GetColumns())
+			{
+				if (column.HasAlias() && !(column is SqlWildcardColumn) && builder.BuildExpression(column) == text)
+				{
+					return new SqlGeneralColumn(column.GetAlias());
+				}
+			}
+			return expr;
 		}
 	}
 }
