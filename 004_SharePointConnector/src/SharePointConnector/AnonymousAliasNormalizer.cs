@@ -4,8 +4,10 @@ namespace SharePointConnector
 	using System.Collections.Generic;
 
 	/// <summary>
-	/// The step of AnonymousAlias. No file of the first commit holds what it rewrites, so it
-	/// records a NotSupportedException in the list of errors and leaves the statement as it is.
+	/// The step of AnonymousAlias. Both select-list items without an alias and nested queries without
+	/// one (FROM (SELECT ...)) are anonymous, and nothing says which of them get an alias, nor what
+	/// alias. No file of the first commit holds the rewrite, so it records a NotSupportedException in
+	/// the list of errors and leaves the statement as it is.
 	/// </summary>
 	internal sealed class AnonymousAliasNormalizer : Normalizer
 	{

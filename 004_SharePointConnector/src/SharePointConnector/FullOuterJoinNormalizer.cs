@@ -4,8 +4,10 @@ namespace SharePointConnector
 	using System.Collections.Generic;
 
 	/// <summary>
-	/// The step of FullOuterJoin. No file of the first commit holds what it rewrites, so it
-	/// records a NotSupportedException in the list of errors and leaves the statement as it is.
+	/// The step of FullOuterJoin. The name says which joins it takes but not what it turns them into (a
+	/// left join with a union of the unmatched right rows, or other joins), and the engine runs FULL
+	/// OUTER JOIN as it is. No file of the first commit holds the rewrite, so it records a
+	/// NotSupportedException in the list of errors and leaves the statement as it is.
 	/// </summary>
 	internal sealed class FullOuterJoinNormalizer : Normalizer
 	{

@@ -4,7 +4,9 @@ namespace SharePointConnector
 	using System.Collections.Generic;
 
 	/// <summary>
-	/// The step of FunctionSubstitute and CoreFunctionSubstitute. No file of the first commit holds what it rewrites, so it
+	/// The step of FunctionSubstitute and CoreFunctionSubstitute. The substitution tables it is given
+	/// (FunctionSubstitutions.k and .m) hold no entry, and nothing says whether an entry gives a
+	/// function name or a template for the call. No file of the first commit holds the rewrite, so it
 	/// records a NotSupportedException in the list of errors and leaves the statement as it is.
 	/// </summary>
 	internal sealed class FunctionSubstituteNormalizer : Normalizer

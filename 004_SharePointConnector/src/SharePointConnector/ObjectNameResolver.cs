@@ -4,8 +4,10 @@ namespace SharePointConnector
 	using System.Collections.Generic;
 
 	/// <summary>
-	/// The step of ResolveObjectNames. No file of the first commit holds what it rewrites, so it
-	/// records a NotSupportedException in the list of errors and leaves the statement as it is.
+	/// The step of ResolveObjectNames. Nothing says which names it resolves against the metadata
+	/// (tables, schemas, columns, their case) nor what it writes in their place. No file of the first
+	/// commit holds the rewrite, so it records a NotSupportedException in the list of errors and leaves
+	/// the statement as it is.
 	/// </summary>
 	internal sealed class ObjectNameResolver : Normalizer
 	{

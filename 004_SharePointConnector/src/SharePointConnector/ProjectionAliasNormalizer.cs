@@ -4,8 +4,10 @@ namespace SharePointConnector
 	using System.Collections.Generic;
 
 	/// <summary>
-	/// The step of ReplaceAliasInProjection. No file of the first commit holds what it rewrites, so it
-	/// records a NotSupportedException in the list of errors and leaves the statement as it is.
+	/// The step of ReplaceAliasInProjection. In standard SQL a select list names no alias of its own,
+	/// and nothing says which names the step replaces (a lateral alias, a nested query's column alias)
+	/// nor how an item keeps its name. No file of the first commit holds the rewrite, so it records a
+	/// NotSupportedException in the list of errors and leaves the statement as it is.
 	/// </summary>
 	internal sealed class ProjectionAliasNormalizer : Normalizer
 	{

@@ -4,8 +4,9 @@ namespace SharePointConnector
 	using System.Collections.Generic;
 
 	/// <summary>
-	/// The step of StrExprOrderBy. No file of the first commit holds what it rewrites, so it
-	/// records a NotSupportedException in the list of errors and leaves the statement as it is.
+	/// The step of StrExprOrderBy. The name says the step is about string expressions in ORDER BY but
+	/// not what it makes of them. No file of the first commit holds the rewrite, so it records a
+	/// NotSupportedException in the list of errors and leaves the statement as it is.
 	/// </summary>
 	internal sealed class StrExprOrderByNormalizer : Normalizer
 	{

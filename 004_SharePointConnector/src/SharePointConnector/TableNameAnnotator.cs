@@ -4,8 +4,11 @@ namespace SharePointConnector
 	using System.Collections.Generic;
 
 	/// <summary>
-	/// The step of AnnotateTableName. No file of the first commit holds what it rewrites, so it
-	/// records a NotSupportedException in the list of errors and leaves the statement as it is.
+	/// The step of AnnotateTableName, which the option ResolveSingleTableNames turns on.
+	/// ResolveTableAlias already points the unqualified columns of a single-table select at its table,
+	/// and nothing says what this step annotates beyond that. No file of the first commit holds the
+	/// rewrite, so it records a NotSupportedException in the list of errors and leaves the statement as
+	/// it is.
 	/// </summary>
 	internal sealed class TableNameAnnotator : Normalizer
 	{

@@ -4,8 +4,10 @@ namespace SharePointConnector
 	using System.Collections.Generic;
 
 	/// <summary>
-	/// The step of WrapSubExpr. No file of the first commit holds what it rewrites, so it
-	/// records a NotSupportedException in the list of errors and leaves the statement as it is.
+	/// The step of WrapSubExpr. The syntax tree has no node for parentheses (SqlBuilder writes every
+	/// operation and condition in them), so what a sub-expression is wrapped in is not said. No file of
+	/// the first commit holds the rewrite, so it records a NotSupportedException in the list of errors
+	/// and leaves the statement as it is.
 	/// </summary>
 	internal sealed class WrapSubExprNormalizer : Normalizer
 	{

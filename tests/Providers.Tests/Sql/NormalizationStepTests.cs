@@ -32,6 +32,7 @@ namespace Providers.Tests.Sql
         [InlineData("ExpandAsterisk", "SELECT A.*, 1 AS one FROM A", "SELECT A.Id, A.Name, 1 AS one FROM A")]
         [InlineData("RemoveDistinctIfColumnUnique", "SELECT DISTINCT Name, Id FROM A", "SELECT Name, Id FROM A")]
         [InlineData("RemoveDistinctIfColumnUnique", "SELECT DISTINCT Name FROM A", "SELECT DISTINCT Name FROM A")]
+        [InlineData("ConcatFlatten", "SELECT CONCAT(CONCAT(C1, '-'), CONCAT(C2, CONCAT(C3, C4))) AS n FROM A", "SELECT CONCAT(C1, '-', C2, C3, C4) AS n FROM A")]
         public void StepRewritesTheStatement(string option, string sql, string expected)
         {
             SqlParser parser = SqlParser.Parse(sql);
