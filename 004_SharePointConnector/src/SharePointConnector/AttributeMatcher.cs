@@ -109,6 +109,8 @@ namespace SharePointConnector {
     public static string DN(string name) { return ToLower(name); }
     public static string NormalizeName(string name) { return name == null ? null : ToLower(name.Trim()); }
     public static string NormalizePropertyName(string name) { return NormalizeName(name); }
+    public static string Normalize(string name) { return NormalizeName(name); }
+    public static string Quote(string s) { return "\"" + s + "\""; }
     public static string[] DA(string s, char separator) { return s == null ? new string[0] : s.Split(separator); }
 
     // ---- trimming / escaping

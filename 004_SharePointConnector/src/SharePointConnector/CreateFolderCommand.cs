@@ -80,8 +80,8 @@ namespace SharePointConnector
 			if(request.transport.GetStatusCode()==200)
 			{
 				// Values left on the item are cleared so each output row carries only its Id.
-				this.context.GetItem().GetValues().Clear();
-				using(ItemEnumerator<string> enumerator=this.ids.Enumerate())
+				this.context.GetItem().Remove("*");
+				using(ItemEnumerator<string> enumerator=this.ids.v())
 				{
 					while(enumerator.MoveNext())
 					{

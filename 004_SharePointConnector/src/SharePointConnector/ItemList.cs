@@ -21,6 +21,7 @@ namespace SharePointConnector {
     public void AddAll(IEnumerable<TItem> source) { foreach (TItem item in source) Add(item); }
     public void L(IEnumerable<TItem> source) { AddAll(source); }
     public void Insert(int index, TItem item) { items.Insert(index, item); }
+    public void s(TItem item, int index) { Insert(index, item); }
 
     public TItem this[int index] { get { return items[index]; } set { items[index] = value; } }
     public TItem Get(int index) { return items[index]; }

@@ -79,6 +79,7 @@ namespace SharePointConnector {
       list[index] = value;
     }
     /// <summary>Removes the attributes matching a pattern; "*" or null removes all.</summary>
+    public void Remove(string pattern) { jlF(pattern); }
     public void jlF(string pattern) {
       foreach (string n in jlE(pattern)) {
         values.Remove(n);

@@ -6,7 +6,7 @@ namespace SharePointConnector {
 		public void Execute(ConnectionContext context) {
 			ConnectionContext2 connection = (ConnectionContext2)context.zR("connection");
 			if (!AttributeMatcher.DT(context.zH("FilePath"))) {
-				connection.f(LogLevel.F, "UploadFile");
+				connection.f(EvdeFen.Sql.LogLevel.F, "UploadFile");
 			}
 			string url = "https://upload.box.com/api/2.0/files/content";
 			ErrorHandler errorHandler = new ErrorHandler(context);
@@ -57,14 +57,14 @@ namespace SharePointConnector {
 				}
 				// ParentId defaults to "0" when it is not supplied.
 				string parentId = AttributeMatcher.gB(context.zH("ParentId"), "0");
-				DateTimeValue2 createdAt = AttributeMatcher.IT(context.zH("CreatedAt"), null, null);
+				DateTimeValue2 createdAt = DateTimeValue2.y(context.zH("CreatedAt"), null);
 				attributes.AddPath("/json/name", fileName, JsonPatchOperation.A);
 				attributes.AddPath("/json/parent/id", parentId, JsonPatchOperation.A);
 				if (createdAt != null) {
 					attributes.AddPath("/json/content_created_at", createdAt.T((string)null, true), JsonPatchOperation.A);
 				}
 			}
-			modifiedAt = AttributeMatcher.f(context.zH("ModifiedAt"), (DateTimeValue2)null, (string)null, true);
+			modifiedAt = DateTimeValue2.y(context.zH("ModifiedAt"), null);
 			if (modifiedAt != null) {
 				attributes.AddPath("/json/content_modified_at", modifiedAt.T((string)null, true), JsonPatchOperation.A);
 			}

@@ -6,7 +6,7 @@ namespace SharePointConnector {
 		public void Execute(ConnectionContext context) {
 			ConnectionContext2 connection = (ConnectionContext2)context.zR("connection");
 			if (!AttributeMatcher.DT(context.zH("FilePath"))) {
-				connection.f(LogLevel.F, "UploadFileVersion");
+				connection.f(EvdeFen.Sql.LogLevel.F, "UploadFileVersion");
 			}
 			string fileId = context.zH("FileId");
 			if (AttributeMatcher.DT(fileId)) {
