@@ -173,6 +173,7 @@ namespace SharePointConnector {
     public static ColumnInfo[] kt(IDataConnection conn, string catalog, string schema, string table) { return conn.GetColumns(catalog, schema, table); }
     /// <summary>The columns of a table of the connection.</summary>
     public static ColumnInfo[] GetColumnInfos(ConnectionContext2 conn, string table) { return conn.GetColumns(null, null, table); }
+    public static ColumnInfo[] b(ConnectionContext context, string table) { return GetColumnInfos((ConnectionContext2)context.GetObject("connection"), table); }
     /// <summary>The session a context runs on (its "connection" object).</summary>
     public static object GetConnectionObject(ConnectionContext context) { return context.GetObject("connection"); }
     /// <summary>A value the session keeps in its store (null for anything but a session).</summary>
