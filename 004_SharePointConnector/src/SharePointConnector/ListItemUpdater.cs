@@ -51,10 +51,10 @@ namespace SharePointConnector {
          return null;
       }
       
-      public void ApplyUpdate(ResultEntry feed) {
+      public void ParseResponse(ResultEntry feed) {
          this._command.Ru().jlO(true);
          this._command.Ru().jlA(this._oDataValueTableIndexMap);
-         MessageList row = new MessageList();
+         ObjectList row = new ObjectList();
          row.D(this._oDataValueTableIndexMap.D());
          for (int i = 0; (i < feed.Names.o()); i = (i + 1)) {
             string key = FieldTypeHelper.DecodeXmlName((string)(feed.Names.T(i)));
@@ -65,7 +65,7 @@ namespace SharePointConnector {
          this._command.RF();
       }
       
-      private void SetValue(MessageList row, string key, object val) {
+      private void SetValue(ObjectList row, string key, object val) {
          int index = this.FindColumnIndex(key);
          if ((index != -1)) {
             if ((val is string)) {
@@ -89,7 +89,7 @@ namespace SharePointConnector {
          }
       }
       
-      private string FindPropertyValue(string key, MessageList properties, MessageList values) {
+      private string FindPropertyValue(string key, ObjectList properties, ObjectList values) {
          if ((((properties != null) 
                      && ((values != null) 
                      && (properties.o() == values.o()))))) {
@@ -130,7 +130,7 @@ namespace SharePointConnector {
          return index;
       }
       
-      private void AppendValue(MessageList row, int index, string val) {
+      private void AppendValue(ObjectList row, int index, string val) {
          string prevValue = ((string)(row.T(index)));
          if ((prevValue == null)) {
             row.f(index, val);
@@ -140,7 +140,7 @@ namespace SharePointConnector {
          }
       }
       
-      private void SetComplexValue(MessageList row, int index, string name, string type, ResultEntry value) {
+      private void SetComplexValue(ObjectList row, int index, string name, string type, ResultEntry value) {
          if (AttributeMatcher.gh("SP.ContentTypeId", type)) {
             this.AppendValue(row, index, this.FindPropertyValue("StringValue", value.Names, value.Values));
             return;

@@ -5,7 +5,7 @@ namespace SharePointConnector
 	internal class MoveDocumentAction : ICommand
 	{
 		/// <summary>Execution</summary>
-		public void Run(ConnectionContext context)
+		public void Execute(ConnectionContext context)
 		{
 			SharePointDocumentClient client;
 			client = new SharePointDocumentClient(this);
@@ -49,8 +49,8 @@ namespace SharePointConnector
 					}
 					finally
 					{
-						PathSeparator tempEntry = new PathSeparator(tempFile);
-						if (tempEntry.o()) tempEntry.T();
+						ConfigFile tempEntry = new ConfigFile(tempFile);
+						if (tempEntry.o()) AttributeMatcher.gp(tempFile);
 					}
 				}
 				ActionHelper.y(context, client);
@@ -60,8 +60,8 @@ namespace SharePointConnector
 					StringTriple movedDocument = ActionHelper.y(siteUrl, context.zH("NewDocumentLibrary"), newDocumentName);
 					client.GetOptionValue(movedDocument.Key);
 					client.ClearPaths();
-					LookupTable<string, string> metadata = client.GetDocumentByLinkFilename(movedDocument.Value);
-					context.Ru().Rc().Clear();
+					ValueMap<string, string> metadata = client.GetDocumentByLinkFilename(movedDocument.Value);
+					context.Ru().jlA(new PropertyDictionary());
 					context.Ru().jlF("*");
 					IDataValueProvider keys = metadata.f();
 					while (keys.HasValue())
