@@ -67,7 +67,7 @@ namespace SharePointConnector {
          return "";
       }
       
-      public void WriteOutputs(ConnectionContext command) {
+      public void jjP(ConnectionContext command) {
          JsonNodeBuilder row = command.Ru();
          row.cB("list", this._List);
          row.cB("ListDisplayName", this._ListDisplayName);

@@ -64,11 +64,11 @@ namespace SharePointConnector {
         
         public void WriteFlaggedText(string loginName, String name, bool isDomainGroup, bool isSiteAdmin, String title, string email, string notes, string sid) { }
 
-        void ICommand.jlg(ConnectionContext context) {
+        void ICommand.Execute(ConnectionContext context) {
             ExecuteUserCreate(context);
         }
 
-        string ICommand.zl() {
+        string zl() {
             return GetOperationSuffix();
         }
     }

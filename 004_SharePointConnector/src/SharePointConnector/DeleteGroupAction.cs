@@ -4,7 +4,7 @@ namespace SharePointConnector
 	{
 		private ListServiceClient client;
 		/// <summary>Execution</summary>
-		public void Run(ConnectionContext context)
+		public void Execute(ConnectionContext context)
 		{
 			this.client = new ListServiceClient();
 			ActionHelper.D(context, this.client);

@@ -3,7 +3,7 @@ namespace SharePointConnector
 	internal class EnsureFolderAction : ICommand
 	{
 		/// <summary>Execution</summary>
-		public void Run(ConnectionContext context)
+		public void Execute(ConnectionContext context)
 		{
 			BatchServiceClient client;
 			client = new BatchServiceClient(this);

@@ -9,7 +9,7 @@ namespace SharePointConnector
 		private ListWebClient listService;
 		private bool settingsRead;
 		/// <summary>Execution</summary>
-		public void Run(ConnectionContext context)
+		public void Execute(ConnectionContext context)
 		{
 			this.currentContext = context;
 			this.listService = new ListWebClient(this);
@@ -95,7 +95,7 @@ namespace SharePointConnector
 			}
 			return otherColumns;
 		}
-		public void ResolveResult(ConnectionContext context)
+		public void jjP(ConnectionContext context)
 		{
 			JsonNodeBuilder result = context.Ru();
 			if (!this.settingsRead)

@@ -3,7 +3,7 @@ namespace SharePointConnector
 	internal class ListLoadAction : ICommand
 	{
 		/// <summary>Execution</summary>
-		public void Run(ConnectionContext context)
+		public void Execute(ConnectionContext context)
 		{
 			ListWebClient client;
 			client = new ListWebClient(this);

@@ -72,11 +72,11 @@ internal class ListSettingsOperation : ICommand {
         return "";
     }
 
-    void ICommand.jlg(ConnectionContext context) {
+    void ICommand.Execute(ConnectionContext context) {
         ExecuteListSettingsUpdate(context);
     }
 
-    string ICommand.zl() {
+    string zl() {
         return GetOperationSuffix();
     }
 }

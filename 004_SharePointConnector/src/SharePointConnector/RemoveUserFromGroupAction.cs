@@ -5,7 +5,7 @@ namespace SharePointConnector
 		private ListServiceClient client;
 		private ConnectionContext currentContext;
 		/// <summary>Execution</summary>
-		public void Run(ConnectionContext context)
+		public void Execute(ConnectionContext context)
 		{
 			this.currentContext = context;
 			this.client = new ListServiceClient(this);

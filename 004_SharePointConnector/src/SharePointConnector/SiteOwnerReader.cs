@@ -39,7 +39,7 @@ namespace SharePointConnector {
          return "";
       }
       
-      public void WriteOwnerType(ConnectionContext listCommand) {
+      public void jjP(ConnectionContext listCommand) {
          JsonNodeBuilder row = listCommand.Ru();
          row.cB("ownertype", (AttributeMatcher.gS(row.jlu("ownerisuser"), false) 
                         ? "user" : "group"));

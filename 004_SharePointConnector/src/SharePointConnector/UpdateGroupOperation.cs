@@ -62,11 +62,11 @@ internal class UpdateGroupOperation : ICommand, ResultReceiver {
         context.RF();
     }
 
-    void ICommand.jlg(ConnectionContext context) {
+    void ICommand.Execute(ConnectionContext context) {
         ExecuteUpdateGroup(context);
     }
 
-    string ICommand.zl() {
+    string zl() {
         return GetOperationSuffix();
     }
 
