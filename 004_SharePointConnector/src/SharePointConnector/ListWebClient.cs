@@ -4,7 +4,8 @@ namespace SharePointConnector
     /// The site's lists and templates over SOAP: ApplyCredentials reads the list collection
     /// (Lists.asmx GetListCollection, one record per list to the fallback sink), GetHandler checks
     /// that the site answers, GetAuthSchemeIndex reads the site templates (Sites.asmx) and hands
-    /// each to the owner's WriteField when the owner is an ICsvRowWriter.
+    /// each to the owner's WriteField when the owner is an ICsvRowWriter; D deletes a list and y sets one of its
+    /// properties (Lists.asmx DeleteList, UpdateList).
     /// </summary>
     internal class ListWebClient : SharePointOnlineConnection
     {
@@ -24,6 +25,25 @@ namespace SharePointConnector
             base.ApplyCredentials();
             this.BuildSoapRequest("GetListCollection", this.resultPath);
             this.SendRequestWithPaths(this.ListsEndpoint.GetText(), this.resultPath.GetText() + "/Lists/*/");
+        }
+
+        /// <summary>Deletes a list (Lists.asmx DeleteList), as SPListsClient.DeleteList does.</summary>
+        public void D(string list)
+        {
+            base.ApplyCredentials();
+            this.BuildSoapRequest("DeleteList", this.resultPath);
+            this.AddHttpHeader("listName", list);
+            this.SetDomain(this.ListsEndpoint.GetText());
+        }
+
+        /// <summary>Sets one property of a list (Lists.asmx UpdateList), as SPListsClient.UpdateList does.</summary>
+        public void y(string list, string property, string value)
+        {
+            base.ApplyCredentials();
+            this.BuildSoapRequest("UpdateList", this.resultPath);
+            this.AddHttpHeader("listName", list);
+            this.SetProperty("listProperties", "<List " + property + "=\"" + AttributeMatcher.Dh(value) + "\" />");
+            this.SetDomain(this.ListsEndpoint.GetText());
         }
 
         public new void GetHandler()
