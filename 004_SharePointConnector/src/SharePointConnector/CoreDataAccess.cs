@@ -54,8 +54,8 @@ namespace SharePointConnector
             if (select != null && parser.GetStatementType() == StatementType.SELECT && select.GetTable() != null)
             {
                 // The sheet commands name a row's values by the columns' internal names (letters, "rowid"):
-                // the rows take the table's column names, in the table's order, under the table's alias (o.Qty in FROM Orders o).
-                table = Array.ConvertAll(_connObj.GetColumns(null, null, select.GetTableName()), c => (ColumnInfo)MetaInfo.CreateFrom(c.GetOrdinal(), null, select.GetTable().GetAlias(), null, null, c));
+                // the rows take the table's column names, in the table's order.
+                table = _connObj.GetColumns(null, null, select.GetTableName());
                 records = Named(records, table, names);
             }
             RowsResultSet rows = ToRows(records, parser.GetStatementType() == StatementType.SELECT ? -1 : Affected(records), names, table);

@@ -24,6 +24,9 @@ namespace EvdeFen.Sql{
 		public static RowsResultSet Execute(SqlQueryStatement query, IResultSet source, IDataConnection connection, ICollection<OperationRank> doneBySource, Func<SqlQueryStatement, List<object[]>> subQuery){
 			RowsResultSet rows = source as RowsResultSet ?? RowsResultSet.ReadAll(source);
 			ColumnInfo[] metadata = rows.GetMetadata();
+			// The rows of one table go by the alias the statement gives it (t.Name in FROM Tickets t), as ReadTable's of a join do.
+			SqlTable from = query.GetTable();
+			if (from != null && from.HasAlias() && !from.HasJoin()) metadata = Array.ConvertAll(metadata, c => (ColumnInfo)MetaInfo.CreateFrom(c.GetOrdinal(), null, from.GetAlias(), null, null, c));
 			ICollection<OperationRank> done = doneBySource ?? new OperationRank[0];
 			RowEvaluator evaluator = new RowEvaluator(metadata, connection, subQuery);
 
