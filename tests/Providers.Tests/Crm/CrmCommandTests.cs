@@ -58,6 +58,15 @@ namespace Providers.Tests.Crm
         }
 
         [Fact]
+        public void ConfiguredNormalizationSendsTheRewrittenConditionAndKeepsTheRows()
+        {
+            api.Create("tickets", "{\"subject\":\"Rewritten\",\"content\":\"kept\"}");
+            // NOT (a <> b) becomes t.subject = 'Rewritten', which the search takes; t names the table's rows.
+            Assert.Equal("kept", Assert.Single(Rows("SELECT t.content FROM Tickets t WHERE NOT ('Rewritten' <> t.subject)"))[0]);
+            Assert.Contains("\\\"propertyName\\\":\\\"subject\\\",\\\"operator\\\":\\\"EQ\\\",\\\"value\\\":\\\"Rewritten\\\"", api.State());
+        }
+
+        [Fact]
         public void GetSchemaListsTablesAndProcedures()
         {
             HubSpotConnection connection = Open();

@@ -69,6 +69,9 @@ namespace App.Licensing
 				} else {
 					parser = SqlParser.Parse(commandText);
 				}
+				// The steps the session's connection configures (DbOptions.NormalizationOptions); none set runs none.
+				IDataConnection configured = connection == null || !(connection.getDataAccess() is ISupportConnection) ? null : ((ISupportConnection)connection.getDataAccess()).GetConnection();
+				SqlParser.Normalize(parser, configured, null, configured == null ? null : NormalizationOption.BuildNormalizationOption(configured.GetDbOption(DbOptions.NormalizationOptions) as string[]));
 			}
 			return parser;
 		}
