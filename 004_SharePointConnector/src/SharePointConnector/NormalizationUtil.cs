@@ -47,6 +47,31 @@ namespace SharePointConnector
 			new SelectWalker(action).Modify(new SqlParser(stmt));
 		}
 
+		/// <summary>
+		/// Replaces each GROUP BY expression (groupBy true) or each ORDER BY expression of every SELECT in
+		/// the statement by what replace gives for it and its SELECT.
+		/// </summary>
+		internal static void ReplaceGroupOrOrder(SqlStatement stmt, bool groupBy, Func<SqlSelectStatement, SqlExpression, SqlExpression> replace)
+		{
+			EachSelect(stmt, delegate(SqlSelectStatement select)
+			{
+				if (groupBy)
+				{
+					SqlCollection<SqlExpression> group = select.GetGroupBy();
+					for (int i = 0; i < group.Size(); i++)
+					{
+						group.Set(i, replace(select, group.Get(i)));
+					}
+					return;
+				}
+				SqlCollection<SqlOrderSpec> orderBy = select.GetOrderBy();
+				for (int i = 0; i < orderBy.Size(); i++)
+				{
+					orderBy.Set(i, new SqlOrderSpec(replace(select, orderBy.Get(i).GetExpr()), orderBy.Get(i).GetOrder()));
+				}
+			});
+		}
+
 		private sealed class SelectWalker : SqlModifier
 		{
 			private readonly Action<SqlSelectStatement> action;

@@ -19,23 +19,7 @@ namespace SharePointConnector
 		{
 			try
 			{
-				NormalizationUtil.EachSelect(stmt, delegate(SqlSelectStatement select)
-				{
-					if (l == NormalizationOptions.ReplaceAliasInGroupBy)
-					{
-						SqlCollection<SqlExpression> groupBy = select.GetGroupBy();
-						for (int i = 0; i < groupBy.Size(); i++)
-						{
-							groupBy.Set(i, Replace(select, groupBy.Get(i)));
-						}
-						return;
-					}
-					SqlCollection<SqlOrderSpec> orderBy = select.GetOrderBy();
-					for (int i = 0; i < orderBy.Size(); i++)
-					{
-						orderBy.Set(i, new SqlOrderSpec(Replace(select, orderBy.Get(i).GetExpr()), orderBy.Get(i).GetOrder()));
-					}
-				});
+				NormalizationUtil.ReplaceGroupOrOrder(stmt, l == NormalizationOptions.ReplaceAliasInGroupBy, Replace);
 			}
 			catch (Exception e)
 			{
