@@ -16,6 +16,7 @@ namespace System.Data.CData.HubSpot
         private HubSpotConnection connection;
         private string commandText;
         private int timeout = 60;
+        private CommandBase statement;
 
         public HubSpotCommand(string commandText, HubSpotConnection connection)
         {
@@ -65,7 +66,7 @@ namespace System.Data.CData.HubSpot
         {
             IResultSet rs = Run();
             ColumnInfo[] columns = rs.GetMetadata();
-            DataTable table = new DataTable(GetSqlParser(commandText).GetAlias() ?? "Results");
+            DataTable table = new DataTable(statement.GetParsedQuery().GetAlias() ?? "Results");
             foreach (ColumnInfo column in columns) table.Columns.Add(column.GetColumnAlias() ?? column.GetColumnName(), typeof(object));
             while (rs.Next())
             {
@@ -80,7 +81,7 @@ namespace System.Data.CData.HubSpot
         private IResultSet Run()
         {
             if (connection == null || connection.State != ConnectionState.Open) throw new InvalidOperationException("The connection is not open.");
-            CommandBase statement = connection.CreateStatement((int)CommandType, commandText);
+            statement = connection.CreateStatement((int)CommandType, commandText);
             statement.SetCommandTimeout(timeout);
             return statement.Execute(DeriveParameters());
         }
