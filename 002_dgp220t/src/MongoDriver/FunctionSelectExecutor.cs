@@ -31,18 +31,31 @@ namespace MongoDriver
         /// </summary>
         public static SqlCollection<SqlColumn> Fields(IEnumerable<SqlExpression> expressions, SqlCollection<SqlColumn> fields)
         {
-            foreach (SqlExpression expression in expressions)
+            new FieldCollector(expressions, fields);
+            return fields;
+        }
+
+        private sealed class FieldCollector : SqlModifier
+        {
+            private readonly SqlCollection<SqlColumn> fields;
+
+            public FieldCollector(IEnumerable<SqlExpression> expressions, SqlCollection<SqlColumn> fields)
             {
-                if (expression is SqlFormulaColumn)
+                this.fields = fields;
+                foreach (SqlExpression expression in expressions)
                 {
-                    Fields(((SqlFormulaColumn)expression).GetParameters(), fields);
-                }
-                else if (expression is SqlGeneralColumn && !fields.Any(field => field.GetColumnName() == ((SqlColumn)expression).GetColumnName()))
-                {
-                    fields.Add(new SqlGeneralColumn(((SqlColumn)expression).GetColumnName()));
+                    Visit(expression);
                 }
             }
-            return fields;
+
+            protected override SqlColumn Visit(SqlColumn column)
+            {
+                if (column is SqlGeneralColumn && !fields.Any(field => field.GetColumnName() == column.GetColumnName()))
+                {
+                    fields.Add(new SqlGeneralColumn(column.GetColumnName()));
+                }
+                return base.Visit(column);
+            }
         }
     }
 }

@@ -61,8 +61,8 @@ namespace Providers.Tests.Mongo
         {
             using (MongoFixture mongo = new MongoFixture(version))
             {
-                object[] row = mongo.Read("SELECT {fn LENGTH(name)}, {fn REPEAT(name, 2)}, UPPER(name) FROM items WHERE n = 3").Single();
-                Assert.Equal("3 padpad PAD", string.Join(" ", row));
+                object[] row = mongo.Read("SELECT {fn LENGTH(name)}, {fn REPEAT(name, 2)}, UPPER(name), n * 2, CONCAT(name, n + 1) FROM items WHERE n = 3").Single();
+                Assert.Equal("3 padpad PAD 6 pad4", string.Join(" ", row));
             }
         }
     }
