@@ -17,9 +17,12 @@ namespace SharePointConnector {
 			string g = c.zH("MetadataFile");
 			SheetProvider h = null;
 			string copy = null;
+			string ab = GetOrDefault(c, "typedetectionscheme", "NONE");
 			try {
-				// The columns of the workbook itself are read from its recalculated copy, as FastGetReader reads its rows.
-				if (g == c.zH("file") && ReadsCopy(c)) {
+			try {
+				// The columns of the workbook itself are read from its recalculated copy, as FastGetReader reads its rows, when
+				// their types are scanned from the values or a buffered session holds changes; names and styles are the file's.
+				if (g == c.zH("file") && ReadsCopy(c) && (AttributeMatcher.gh(ab, "rowscan") || AttributeMatcher.gh(ab, "columnstyle") || WorkbookSessions.IsCached(c.zH("handle")))) {
 					copy = g = WriteCopy(c, g);
 				}
 				h = Host.OpenPath(d.GetConnectionProperty("_userconnection"), e, g);
@@ -38,7 +41,6 @@ namespace SharePointConnector {
 			bool v = false;
 			bool z = false;
 			bool aa = false;
-			string ab = GetOrDefault(c, "typedetectionscheme", "NONE");
 			int ac = AttributeMatcher.go(d.GetConnectionProperty("skipTop"), 0);
 			if (AttributeMatcher.gh(ab, "rowscan")) {
 				v = true;
@@ -228,6 +230,9 @@ namespace SharePointConnector {
 					}
 					catch (Exception) { }
 				}
+			}
+			}
+			finally {
 				if (copy != null) {
 					System.IO.File.Delete(copy);
 				}

@@ -16,6 +16,7 @@ namespace SharePointConnector {
 			SheetProvider h = null;
 			string copy = null;
 			try {
+			try {
 				// The rows are read from a recalculated copy of the open workbook when ReadsCopy says so.
 				if (ReadsCopy(c)) {
 					copy = g = WriteCopy(c, g);
@@ -158,12 +159,15 @@ namespace SharePointConnector {
 				c.RF();
 
 				aj.Reset();
-				if (copy != null) {
-					System.IO.File.Delete(copy);
-				}
 			}
 			catch (Exception bu) {
 				throw new ConnectorException("FastGet", AttributeMatcher.fy(bu));
+			}
+			}
+			finally {
+				if (copy != null) {
+					System.IO.File.Delete(copy);
+				}
 			}
 		}
 	}
