@@ -27,6 +27,8 @@ namespace SharePointConnector {
     private SchemaDefinitionBase schemaDefinition;
     private object logSink;
     private bool open;
+    /// <summary>The columns listed during the statement CoreDataAccess.ExecuteQuery runs, by table; null between statements.</summary>
+    internal Dictionary<string, ColumnInfo[]> statementColumns;
     private int isolationLevel;
     private Hashtable lastResult = new Hashtable();
     public int RowsLimit = -1;
@@ -243,6 +245,8 @@ namespace SharePointConnector {
       // The columns the workbook's header command lists (ListColumns): a sheet, a range ("Sheet#A1:B5",
       // "Sheet!A1:B5") or a defined name has the columns of its first row, typed by TypeDetectionScheme.
       if (!open) Open();
+      ColumnInfo[] listed;
+      if (statementColumns != null && statementColumns.TryGetValue("" + table, out listed)) return listed;
       // A range without a row ("Sheet#ZZ") has no header row, as the workbook model says.
       SheetReference range = SheetReference.Parse(table);
       if (range != null && range.Bounds.StartRow < 1) throw new EngineException(511, "Row is out of range.");
@@ -258,6 +262,7 @@ namespace SharePointConnector {
       }
       // Each row is addressed by its RowId, the last column.
       if (columns.Count > 0) columns.Add(new ColumnInfo(columns.Count, GetCatalogName(), GetSchemaName(), table, "RowId", (int)DataType.INT, (int)DataType.INT, 10, 0, 0, false, false, false, false, true, true, false, null, null, new Hashtable { { "internalcolumnname", "RowId" } }));
+      if (statementColumns != null) statementColumns["" + table] = columns.ToArray();
       return columns.ToArray();
     }
     public SpInfo[] GetProcedures(string catalog, string schema, string procedure) { return new SpInfo[0]; }
@@ -294,7 +299,7 @@ namespace SharePointConnector {
       } else if (AttributeMatcher.gh(collection, "Columns")) {
         foreach (string c in new[] { "TABLE_CATALOG", "TABLE_SCHEMA", "TABLE_NAME", "COLUMN_NAME", "ORDINAL_POSITION", "DATA_TYPE" }) result.Columns.Add(c);
         foreach (TableInfo t in GetTables(null, null, table)) {
-          foreach (ColumnInfo c in GetColumns(null, null, t.GetTableName())) result.Rows.Add(c.GetCatalogName(), c.GetSchemaName(), c.GetTableName(), c.GetColumnName(), c.GetOrdinal() + 1, ((DataType)c.GetDataType()).ToString().ToLowerInvariant());
+          foreach (ColumnInfo c in GetColumns(null, null, t.GetTableName())) result.Rows.Add(c.GetCatalogName(), c.GetSchemaName(), c.GetTableName(), c.GetColumnName(), c.GetOrdinal() + 1, c.GetDataTypeName().ToLowerInvariant());
         }
       } else {
         throw new ArgumentException("The collection " + collection + " is not supported.");

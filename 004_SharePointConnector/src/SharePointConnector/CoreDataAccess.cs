@@ -36,6 +36,9 @@ namespace SharePointConnector
         public override IResultSet ExecuteQuery(IDataStatement statement, QueryParameterCollection commandParameters, int behavior)
         {
             SqlParser parser = statement.GetQuery().GetQuery();
+            // The statement's layers (the command's properties, the select's columns, the rows' names) list its table's columns once.
+            Session.statementColumns = new Dictionary<string, ColumnInfo[]>();
+            try {
             // The operations read the statement's values: its parameter markers take the command's values first.
             if (parser.GetStatement() != null) QueryProcessor.BindParameters(parser.GetStatement(), commandParameters);
             SqlStatement changed = parser.GetStatement();
@@ -60,6 +63,9 @@ namespace SharePointConnector
             }
             RowsResultSet rows = ToRows(records, parser.GetStatementType() == StatementType.SELECT ? -1 : Affected(records), names, table);
             return select != null && parser.GetStatementType() == StatementType.SELECT ? QueryProcessor.Execute(select, rows, _connObj) : rows;
+            } finally {
+                Session.statementColumns = null;
+            }
         }
 
         /// <summary>
@@ -295,8 +301,11 @@ namespace SharePointConnector
                 for (int i = 0; i < row.Length; i++)
                 {
                     row[i] = record.jlu(names[i]);
-                    // A value that is not of its column's type (a text in a number column) stays as it is.
-                    try { row[i] = SqlValueComparer.ConvertTo(row[i], columns[i].GetDataType()); } catch (FormatException) { }
+                    // A value that is not of its column's type (a text in a number column, a number beyond a double) stays as it is:
+                    // a number is tested as Convert.ToDouble reads it, without an exception for each text cell.
+                    double number;
+                    if (columns[i].GetDataType() == (int)DataType.DOUBLE) row[i] = double.TryParse((string)row[i], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out number) ? number : row[i];
+                    else try { row[i] = SqlValueComparer.ConvertTo(row[i], columns[i].GetDataType()); } catch (FormatException) { }
                 }
                 rows.Add(row);
             }

@@ -134,6 +134,16 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void TextBeyondADoubleInANumberColumnKeepsItsText() {
+      string path = XlsxFixture.Write(("Stock", new[] { new[] { "Sku", "Amount" }, new[] { "S-1", "10" }, new[] { "S-2", "1e999" } }));
+      var session = new DefaultConnectionHandle("test");
+      session.SetConnectionProperty("ExcelFile", path);
+      session.SetConnectionProperty("TypeDetectionScheme", "RowScan");
+      session.Open();
+      Assert.Equal(new[] { "S-1|10", "S-2|1e999" }, Rows(session, "SELECT Sku, Amount FROM Stock"));
+    }
+
+    [Fact]
     public void SelectedColumnsNameTheirTableAndTheRowIdKey() {
       ColumnInfo[] columns = Run(Session(), "SELECT Item, RowId FROM Orders").GetMetadata();
       Assert.Equal(new[] { "Orders", "Orders" }, Array.ConvertAll(columns, c => c.GetTableName()));
