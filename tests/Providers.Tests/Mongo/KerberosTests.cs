@@ -98,6 +98,23 @@ namespace Providers.Tests.Mongo
             Assert.Equal("Kerberos authentication failed.", error.Message);
         }
 
+        [Fact]
+        public void AFailingFirstKdcOfTheRealmIsPassedForTheNext()
+        {
+            string config = Path.Combine(folder, "two-kdcs.conf");
+            File.WriteAllText(config, "[realms]\n TEST.LOCAL = {\n  kdc = 127.0.0.1:" + StandInProcess.FreePort() + "\n  kdc = 127.0.0.1:" + port + "\n }\n");
+            Environment.SetEnvironmentVariable("KRB5_CONFIG", config);
+            try
+            {
+                Dictionary<string, string> settings = new Dictionary<string, string> { { "User", "alice" }, { "Password", "secret" }, { "KerberosRealm", "TEST.LOCAL" }, { "KerberosSPN", "mongodb/localhost" } };
+                Assert.NotEmpty(new KerberosAuthenticator(new pR(settings)).Authenticate());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("KRB5_CONFIG", null);
+            }
+        }
+
         public void Dispose()
         {
             kdc.Kill();

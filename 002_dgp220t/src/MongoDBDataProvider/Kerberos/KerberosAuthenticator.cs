@@ -229,6 +229,8 @@ namespace MongoDBDataProvider.Kerberos
             // TCP/UDP handling below.
             KdcCursor kdcs = new KdcCursor(settings.GetKdcs());
             KdcCursor serviceKdcs = new KdcCursor(settings.GetServiceKdcs());
+            do
+            {
             try
             {
                 Login(kdcs, serviceKdcs);
@@ -244,8 +246,8 @@ namespace MongoDBDataProvider.Kerberos
                 string message = bm.dY(ex);
                 int code = ((xRS)ex).p();
                 // With TCP on, any code but 952 sets USETCP to False. With TCP off, a
-                // reply-too-big message sets it to True. Both cases end in the generic failure
-                // below.
+                // reply-too-big message sets it to True. Both cases try the next KDC, if any,
+                // before the generic failure below.
                 if (settings.UseTcp() && code != 952)
                 {
                     kerberos.U("USETCP=False");
@@ -256,8 +258,8 @@ namespace MongoDBDataProvider.Kerberos
                 }
                 else
                 {
-                    // Timeouts (code 201) and unknown hosts (code 11001) also end in the generic
-                    // failure. Every other xRS error is rethrown as is.
+                    // Timeouts (code 201) and unknown hosts (code 11001) also try the next KDC,
+                    // then the generic failure. Every other xRS error is rethrown as is.
                     bool timedOut = code == 201 && message.StartsWith("Timeout");
                     bool hostNotFound = code == 11001 && (message.StartsWith("System error") && message.EndsWith("No such host is known"));
                     if (!timedOut && !hostNotFound)
@@ -266,6 +268,7 @@ namespace MongoDBDataProvider.Kerberos
                     }
                 }
             }
+            } while (!succeeded && kdcs.HasNext());
             if (!succeeded)
             {
                 throw new xL("CoreException", "Kerberos authentication failed.");
@@ -275,7 +278,7 @@ namespace MongoDBDataProvider.Kerberos
 
         private void Login(KdcCursor kdcs, KdcCursor serviceKdcs)
         {
-            // Only the first realm KDC is used, and every service KDC is applied before
+            // Only the next realm KDC is used, and every service KDC is applied before
             // kerberos.I() runs.
             if (kdcs.HasNext())
             {
