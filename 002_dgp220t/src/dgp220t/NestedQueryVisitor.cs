@@ -44,7 +44,7 @@ namespace dgp220t
 				}
 			}
 			// Walks the join chain so that subqueries in every joined table are processed too.
-			while (table.HasJoin())
+			if (table.HasJoin())
 			{
 				SqlJoin join = table.GetJoin();
 				this.Visit(join.GetTable());
