@@ -594,7 +594,7 @@ internal sealed class UeL : UeG {
         // GetColumns, filter the columns.
         columns = columnReader.iE(U, view);
         SqlStatement select = UeS.g(columns, table);
-        cqu = new Uxm(a, UUz.m(select.GetColumns(), "."[0]));
+        cqu = new Uxm(a, UUz.m(select.GetColumns(), a.cpx[0]));
       }
 
       command.U = s.Di();
