@@ -113,6 +113,7 @@ namespace dgp220t
 			UtW batch = new Ukt();
 			Utm parser = this.nextBatchParserFactory.Dc(batch);
 			Uxt header = Uxt.e(reply, requestId);
+			this.R(reply, header);
 			this.hM(reply, parser, header);
 			if (batch.Do() > 0)
 			{

@@ -112,5 +112,18 @@ namespace Providers.Tests.Mongo
                 Assert.Equal(4, mongo.Read("SELECT size FROM bins")[0][0]);
             }
         }
+
+        [Fact]
+        public void AnExpiredServerCursorOfALaterBatchIsRaised()
+        {
+            using (MongoFixture mongo = new MongoFixture("6.0.0", "DataModel", "RELATIONAL"))
+            {
+                mongo.Server.Insert("shop", "bags", Enumerable.Range(1, 102).Select(i => new MongoDB.Bson.BsonDocument { { "_id", i }, { "tags", new MongoDB.Bson.BsonArray { "t" } } }).ToArray());
+                IResultSet result = mongo.Connection.Execute("SELECT P_id, tags FROM [bags.tags]", new QueryParameterCollection());
+                // The server drops its cursors, as it does when they time out.
+                ((System.Collections.IDictionary)typeof(MongoServer.MongoStandIn).GetField("cursors", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(mongo.Server)).Clear();
+                Assert.Contains("not found", Assert.Throws<dgp220t.xL>(() => { while (result.Next()) { } }).Message);
+            }
+        }
     }
 }
