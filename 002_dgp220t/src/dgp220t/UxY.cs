@@ -332,8 +332,8 @@ namespace dgp220t
 			}
 
 			mCursorId = serverResponse.DZ();
-			// Unlike the first query, a limit of exactly 0 still chains one more request here.
-			if (!(mCursorId == 0 || (cursorLimit < 0 && ((0 == mDocCommand.j) == false))))
+			// As with the first query, a used-up limit chains no further request here.
+			if (!(mCursorId == 0 || (cursorLimit <= 0 && ((0 == mDocCommand.j) == false))))
 			{
 				int GetBatchSize = mConfig.cqd;
 				if (cursorLimit > 0)
