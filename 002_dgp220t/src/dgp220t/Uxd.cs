@@ -51,7 +51,7 @@ namespace dgp220t
 				string p = this.mTokens.n();
 
 				// find arguments may contain dots, so tokens are joined again until one ends with
-				// ')'.
+				// ')' that closes every '(' joined so far.
 				if (p.StartsWith("find("))
 				{
 					joined.tb(p);
@@ -63,6 +63,11 @@ namespace dgp220t
 				else if (joined.s() > 0)
 				{
 					joined.tb(".").tb(p);
+					string text = joined.ToString();
+					if (p.EndsWith(")") && text.Split('(').Length == text.Split(')').Length)
+					{
+						break;
+					}
 				}
 				else
 				{
