@@ -217,7 +217,10 @@ namespace dgp220t
         }
         public void Kb()
         {
-            System.Threading.Monitor.PulseAll(client);
+            lock (client)
+            {
+                System.Threading.Monitor.PulseAll(client);
+            }
         }
         public void Kr(string host)
         {
@@ -533,6 +536,7 @@ namespace dgp220t
             if (!noChannel)
             {
                 sshClient.yR(channelId);
+                channelId = null;
             }
             sshClient.H();
         }
@@ -547,7 +551,10 @@ namespace dgp220t
         }
         public void Kb()
         {
-            System.Threading.Monitor.PulseAll(sshClient);
+            lock (sshClient)
+            {
+                System.Threading.Monitor.PulseAll(sshClient);
+            }
         }
         public void Kr(string value)
         {
