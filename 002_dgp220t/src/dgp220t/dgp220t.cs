@@ -384,7 +384,11 @@ namespace dgp220t
 							{
 								sqlValue = new SqlValue(SqlValueType.STRING, (System.String)(value));
 							}
-							map.T(field.GetColumnName()).UpdateValue(sqlValue);
+							SqlValueExpression mapped = map.T(field.GetColumnName());
+							if (mapped != null)
+							{
+								mapped.UpdateValue(sqlValue);
+							}
 						}
 					}
 					finally
@@ -670,6 +674,7 @@ namespace dgp220t
 
 		protected internal override void Dt(SqlStatement statement)
 		{
+			base.Dt(statement);
 			SqlCollection<SqlColumn> columns = new SqlCollection<SqlColumn>();
 			SqlGeneralColumn ID = new SqlGeneralColumn(source.L());
 			columns.Add(ID);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using EvdeFen.Sql;
+using MongoDB.Bson;
 using Xunit;
 
 namespace Providers.Tests.Mongo
@@ -26,6 +27,16 @@ namespace Providers.Tests.Mongo
                 List<object[]> rows = mongo.Rows("SELECT n FROM items WHERE name = @name ORDER BY n", new QueryParameter("@name", 16, "ink"));
                 Assert.Equal(new object[] { 2, 4 }, rows.Select(r => r[0]).ToArray());
                 Assert.Contains(mongo.Server.Received, d => d.Contains("find") && d.Contains("filter") && d["filter"].ToString() == "{ \"name\" : { \"$eq\" : \"ink\" } }");
+            }
+        }
+
+        [Fact]
+        public void ArrayTableSelectIsSortedByItsOrderBy()
+        {
+            using (MongoFixture mongo = new MongoFixture("6.0.0", "DataModel", "RELATIONAL"))
+            {
+                mongo.Server.Insert("shop", "bags", new BsonDocument { { "_id", 1 }, { "tags", new BsonArray { "a" } } }, new BsonDocument { { "_id", 2 }, { "tags", new BsonArray { "b" } } });
+                Assert.Equal(new[] { "2 b", "1 a" }, mongo.Rows("SELECT P_id, tags FROM [bags.tags] ORDER BY tags DESC").Select(r => r[0] + " " + r[1]).ToArray());
             }
         }
 
