@@ -191,7 +191,7 @@ namespace dgp220t
 			}
 			
 			b = criteria.GetOperator() == ComparisonType.BIGGER || criteria.GetOperator() == ComparisonType.BIGGER_EQUAL || criteria.GetOperator() == ComparisonType.SMALLER || criteria.GetOperator() == ComparisonType.SMALLER_EQUAL;
-			if (b){
+			if (b && right.IsEvaluatable()){
 				SqlValue value = right.Evaluate();
 				// An ordered comparison against the string "[]" is treated as an array comparison
 				// (type 4).
