@@ -51,9 +51,12 @@ namespace App.Licensing
 
                 // Table value functions are visited only when the table has a join.
                 EvdeFen.Sql.SqlTableValueFunction tvf = table.GetTableValueFunction();
-                foreach (EvdeFen.Sql.SqlExpression e in tvf.GetValues())
+                if (tvf != null)
                 {
-                    VisitExpression(c, e);
+                    foreach (EvdeFen.Sql.SqlExpression e in tvf.GetValues())
+                    {
+                        VisitExpression(c, e);
+                    }
                 }
             }
         }
