@@ -46,8 +46,8 @@ namespace System.Data.CData.JSON {
     private JSONParameterCollection parameters = new JSONParameterCollection();
 
     public JSONCommand( string commandText, JSONConnection connection, JSONTransaction transaction) {
-      // Parser cache keys ignore case under the current culture.
-      _sqlParsers = new Dictionary<String, global::EvdeFen.Sql.SqlParser>(StringComparer.CurrentCultureIgnoreCase);
+      // Parser cache keys are compared ordinally and are case-sensitive.
+      _sqlParsers = new Dictionary<String, global::EvdeFen.Sql.SqlParser>(StringComparer.Ordinal);
       this.Connection   = connection;
       this.CommandText  = commandText;
       this.Transaction  = transaction;
@@ -356,8 +356,8 @@ namespace System.Data.CData.JSON {
     internal override global::EvdeFen.Sql.SqlParser GetSqlParser(string commandText) {
       String sql = commandText;
       global::EvdeFen.Sql.SqlParser parser;
-      // Parsed SQL is cached per command text. The lookup ignores case under the current culture,
-      // so texts that differ only in letter case share one parser.
+      // Parsed SQL is cached per command text. The lookup is ordinal and case-sensitive,
+      // so texts that differ only in letter case get separate parsers.
       if (_sqlParsers.TryGetValue(sql, out parser)) {
         return parser;
       }
