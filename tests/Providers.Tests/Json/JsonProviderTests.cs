@@ -33,6 +33,15 @@ namespace Providers.Tests.Json
 		}
 
 		[Fact]
+		public void ClearedBuilderWritesNoOldSettings() {
+			JSONConnectionStringBuilder builder = new JSONConnectionStringBuilder();
+			builder.URI = fixture.File;
+			builder.Clear();
+
+			Assert.DoesNotContain("uri", builder.ConnectionString);
+		}
+
+		[Fact]
 		public void OpensAndClosesOnALocalFile() {
 			JSONConnection connection = fixture.Open("");
 			Assert.Equal(ConnectionState.Open, connection.State);

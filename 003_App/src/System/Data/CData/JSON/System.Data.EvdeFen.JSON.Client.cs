@@ -162,6 +162,7 @@ namespace System.Data.CData.JSON {
     /// the value must match its attribute.
     /// </summary>
     public override void Clear() {
+      base.Clear();
       _AccessKey = @"";
       _ApiKey = @"";
       _AuthKey = @"";
