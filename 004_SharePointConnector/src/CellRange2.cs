@@ -56,11 +56,11 @@ using System;namespace SharePointConnector{
                 {
                     range.kind = 1;
                 }
-                // A span over every column takes precedence and marks the range as covering whole
-                // rows.
+                // A span over every column marks the range as covering whole rows, or the whole
+                // sheet when it also spans every row.
                 if ((range.firstColumn == 0 && range.lastColumn == 16383) || (range.firstColumn == -1 && range.lastColumn == -1))
                 {
-                    range.kind = 2;
+                    range.kind = (range.kind == 1) ? 3 : 2;
                     return;
                 }
             }
