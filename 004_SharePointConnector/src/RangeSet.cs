@@ -63,7 +63,7 @@ using System.Collections;namespace SharePointConnector{
         }
         /// <summary>
         /// Widens a row or column range to full width, checks the bounds, then grows a plain range
-        /// in a single pass until it covers every stored range it overlaps.
+        /// until it covers every stored range it overlaps.
         /// </summary>
         public void NormalizeInto(CellRange2 source, CellRange2 target)
         {
@@ -97,6 +97,7 @@ using System.Collections;namespace SharePointConnector{
                     CellRange2 range = (CellRange2)this.ranges.o(i);
                     if (RangeSet.Overlaps(target, range))
                     {
+                        bool widened = !RangeSet.Contains(target, range);
                         if (target.firstRow > range.firstRow)
                         {
                             target.firstRow = range.firstRow;
@@ -115,6 +116,10 @@ using System.Collections;namespace SharePointConnector{
                         }
                         // The grown result takes the kind of the range it absorbed.
                         target.kind = range.kind;
+                        if (widened)
+                        {
+                            i = -1;
+                        }
                     }
                 }
             }
@@ -215,9 +220,9 @@ using System.Collections;namespace SharePointConnector{
             MessageList rowBounds = new MessageList();
             MessageList columnBounds = new MessageList();
             rowBounds.Add(range.firstRow);
-            rowBounds.Add(range.lastRow);
+            rowBounds.Add(range.lastRow + 1);
             columnBounds.Add(range.firstColumn);
-            columnBounds.Add(range.lastColumn);
+            columnBounds.Add(range.lastColumn + 1);
             for (int i = 0; i < contained.o(); i++)
             {
                 CellRange2 inner = (CellRange2)contained.T(i);
@@ -226,17 +231,17 @@ using System.Collections;namespace SharePointConnector{
                 {
                     rowBounds.Add(inner.firstRow);
                 }
-                if (!rowBounds.Contains(inner.lastRow))
+                if (!rowBounds.Contains(inner.lastRow + 1))
                 {
-                    rowBounds.Add(inner.lastRow);
+                    rowBounds.Add(inner.lastRow + 1);
                 }
                 if (!columnBounds.Contains(inner.firstColumn))
                 {
                     columnBounds.Add(inner.firstColumn);
                 }
-                if (!columnBounds.Contains(inner.lastColumn))
+                if (!columnBounds.Contains(inner.lastColumn + 1))
                 {
-                    columnBounds.Add(inner.lastColumn);
+                    columnBounds.Add(inner.lastColumn + 1);
                 }
             }
             this.SortAscending(rowBounds);
@@ -247,8 +252,8 @@ using System.Collections;namespace SharePointConnector{
                 {
                     CellRange2 cell = new CellRange2(0, 0, 0, 0);
                     cell.firstColumn = (int)columnBounds.T(k);
-                    // Each cell ends one before the next edge, so the last row and column of the
-                    // range are never part of any cell.
+                    // Each cell ends one before the next edge; the closing edges lie one past the
+                    // last row and column.
                     cell.lastColumn = (int)columnBounds.T(k + 1) - 1;
                     cell.firstRow = (int)rowBounds.T(n);
                     cell.lastRow = (int)rowBounds.T(n + 1) - 1;
