@@ -48,9 +48,9 @@ namespace SharePointActions
                 {
                     headers.Put("x-ms-version", "2018-03-28");
                 }
-                // A content length of -1 means unknown and is signed as an empty line. The content
-                // type is always signed empty.
-                request.SetAuthorization(Sign(accessKey, account, url, verb, contentLength == -1 ? "" : Utils.IntToString(contentLength), "", headers));
+                // A content length of -1 means unknown and, like zero, is signed as an empty line.
+                // The content type is always signed empty.
+                request.SetAuthorization(Sign(accessKey, account, url, verb, contentLength == -1 || contentLength == 0 ? "" : Utils.IntToString(contentLength), "", headers));
             }
             else if (!Utils.IsNullOrEmpty(signature))
             {
@@ -142,11 +142,20 @@ namespace SharePointActions
             // canonicalized headers
             if (headers != null)
             {
-                // Headers are written in the order the table's keys are returned, with each name
-                // and value added unchanged.
+                // Only "x-ms-" headers are written, with lowercased names, sorted by name.
+                List<NameValuePair> canonical = new List<NameValuePair>();
                 foreach (string key in Utils.GetKeys(headers))
                 {
-                    AppendHeader(builder, key, (string)headers.Get(key));
+                    string name = key.ToLowerInvariant();
+                    if (name.StartsWith("x-ms-", StringComparison.Ordinal))
+                    {
+                        canonical.Add(new NameValuePair(name, (string)headers.Get(key)));
+                    }
+                }
+                Utils.Sort<NameValuePair>(canonical, new NameComparer());
+                foreach (NameValuePair header in canonical)
+                {
+                    AppendHeader(builder, header.Name, header.Value);
                 }
             }
 

@@ -36,8 +36,8 @@ headers.J("x-ms-date", DateTimeValue2.D().jSI("ddd, dd MMM yyyy HH:mm:ss") + " G
 if(!(headers).ContainsKey("x-ms-version")) {
 headers.J("x-ms-version", "2018-03-28");
 }
-// A content length of -1 signs an empty length line rather than "-1".
-request.s(BuildSharedKeyAuthorization(accessKey, account, url, verb, (contentLength == -1 ? "" : AttributeMatcher.Df(contentLength)), "", headers));
+// A content length of -1 or 0 signs an empty length line rather than "-1" or "0".
+request.s(BuildSharedKeyAuthorization(accessKey, account, url, verb, (contentLength == -1 || contentLength == 0 ? "" : AttributeMatcher.Df(contentLength)), "", headers));
 }else if(AuthValidator.K(isAzureScheme, "AzureStorageSAS", authScheme, sharedAccessSignature)) {
 AuthValidator.q(sharedAccessSignature, "AzureSharedAccessSignature");
 // A leading "?" is stripped so the signature can be appended after either "?" or "&" without
@@ -109,8 +109,19 @@ AppendLine(buffer, ifNoneMatch);
 AppendLine(buffer, ifUnmodifiedSince);
 AppendLine(buffer, range);
 if(headers != null) {
+// Only "x-ms-" headers are signed, with lowercased names, sorted by name.
+ItemList<NameValuePair2> canonical = new ItemList<NameValuePair2>();
 foreach (String headerName in AttributeMatcher.gK(headers)) {
-AppendHeader(buffer, headerName, (String) headers.G(headerName));
+String name = headerName.ToLowerInvariant();
+if(name.StartsWith("x-ms-", StringComparison.Ordinal)) {
+canonical.Add(new NameValuePair2(name, (String) headers.G(headerName)));
+}
+}
+AttributeMatcher.DJ<NameValuePair2>(canonical, new AzureRequestSigner.QueryParamComparer());
+using(ItemEnumerator<NameValuePair2> canonicalHeaders = canonical.v()) {
+while(canonicalHeaders.MoveNext()) {
+AppendHeader(buffer, canonicalHeaders.Current.Name, canonicalHeaders.Current.Value);
+}
 }
 }
 String path = new UriParts(url).GetLocalPath();
