@@ -119,8 +119,8 @@ namespace SharePointActions
 
                     try
                     {
-                        // The lookup uses the "newlist" parameter rather than "newlibrary".
-                        SPUrlParser copyResult = SPHelper.SplitURL(siteURL, proc.GetParameterString("newlist"), newDocumentName);
+                        // The lookup uses the "newlibrary" parameter.
+                        SPUrlParser copyResult = SPHelper.SplitURL(siteURL, proc.GetParameterString("newlibrary"), newDocumentName);
 
                         httpClient.SetLibrary(copyResult.library);
                         httpClient.GetDocumentItem(copyResult.remotefile);

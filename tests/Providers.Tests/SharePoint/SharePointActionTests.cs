@@ -267,6 +267,19 @@ namespace Providers.Tests.SharePoint
         }
 
         [Fact]
+        public void CopyDocumentReturnsTheCopysIdFromTheNewLibraryParameter()
+        {
+            string name = Upload("Shared Documents", NewName("src") + ".txt", "to copy");
+            string library = CreateLibrary();
+            ActionCall proc = Call().With("library", "Shared Documents").With("newlibrary", library)
+                .With("documentname", name).With("newdocumentname", "copy.txt").With("ReturnID", "true");
+
+            ConnectionContext result = proc.Run(new ClassCopyDocument());
+
+            Assert.Equal("1", Output(result, 0, "ID"));
+        }
+
+        [Fact]
         public void CopyDocumentToALibraryGivenByItsUrlDownloadsAndUploadsTheFile()
         {
             string name = Upload("Shared Documents", NewName("far") + ".txt", "copied across");
