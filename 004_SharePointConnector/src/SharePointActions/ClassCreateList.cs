@@ -140,10 +140,11 @@ namespace SharePointActions
                 }
                 SPHelper.LogException(proc, sp, e);
                 SPHelper.WarnOrRaise(proc, e);
+                proc.SetParameter("result", "false");
+                return;
             }
 
-            // Also reached after a warned failure, so "result" can be "true" even when the list
-            // was rolled back.
+            // Reached only when every step succeeded.
             proc.SetParameter("result", "true");
             proc.LogInfo("Successfully created list " + proc.GetParameterString("list"), null);
         }

@@ -90,6 +90,8 @@ if(created) {
 }
 ActionHelper.D(context, client, ex);
 ActionHelper.T(context, ex);
+context.cO((System.String) "Success", "false");
+return;
 }
 context.cO((System.String) "Success", "true");
 context.cA((System.String) "Successfully created list " + ((System.String) context.zH((System.String) "list")), (System.String) null);

@@ -354,6 +354,17 @@ namespace Providers.Tests.SharePoint
         }
 
         [Fact]
+        public void CreateListThatFailsWithContinueOnErrorReportsFalse()
+        {
+            ActionCall proc = Call().With("list", CreateList(null)).With("template", "GenericList").With("description", "d")
+                .With("continueonerror", "true");
+
+            ConnectionContext result = proc.Run(new ClassCreateList());
+
+            Assert.Equal("false", Output(result, 0, "result"));
+        }
+
+        [Fact]
         public void NamesAndValuesMustPairUp()
         {
             EvdeFenSharePointException error = Assert.Throws<EvdeFenSharePointException>(
