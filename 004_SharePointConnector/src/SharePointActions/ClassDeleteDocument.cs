@@ -28,6 +28,7 @@ namespace SharePointActions
                 httpClient.Config("UsePlatformHTTPClient=true");
             }
 
+            bool deleted = false;
             try
             {
                 httpClient.SetLibrary(proc.GetParameterString("library"));
@@ -35,6 +36,7 @@ namespace SharePointActions
                 // Enables the client's non-table check before the delete.
                 httpClient.SetNonTableCheck(true);
                 httpClient.DeleteDocument(name);
+                deleted = true;
             }
             catch (System.Exception e)
             {
@@ -43,10 +45,10 @@ namespace SharePointActions
             }
 
             // Also runs after a warned failure, so the output always has one empty row with all
-            // columns and "result" set to "true".
+            // columns; "result" is "true" only when the delete succeeded.
             proc.GetOutputTable().SetRow(new PropertyDictionary());
             proc.GetOutputTable().SetColumns("*");
-            proc.SetParameter("result", "true");
+            proc.SetParameter("result", deleted ? "true" : "false");
             proc.ResultTableComplete();
         }
 

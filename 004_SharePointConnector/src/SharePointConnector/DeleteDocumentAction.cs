@@ -18,18 +18,20 @@ namespace SharePointConnector
 			}
 			ActionHelper.h("library", context);
 			StringTriple document = ActionHelper.y(context.zH("siteurl"), context.zH("library"), context.zH("path"));
+			bool deleted = false;
 			try
 			{
 				client.SetSoapAction(document.Name);
 				client.GetOptionValue(document.Key);
 				client.DeleteDocument(document.Value);
+				deleted = true;
 			}
 			catch (SoapException e) { ActionHelper.D(context, client, e); ActionHelper.T(context, e); }
 			catch (ConnectorException e) { ActionHelper.D(context, client, e); throw; }
 			ActionHelper.y(context, client);
-			context.cO("Success", "true");
+			context.cO("Success", deleted ? "true" : "false");
 			context.cO("rss:guid", context.zH("library") + "/" + context.zH("path"));
-			context.cA("Successfully deleted document (or folder) from the document library " + context.zH("library"), null);
+			if (deleted) context.cA("Successfully deleted document (or folder) from the document library " + context.zH("library"), null);
 		}
 		public string GetDescription()
 		{

@@ -14,19 +14,21 @@ if(AttributeMatcher.f()) {
 AttributeMatcher.yD(context, (System.String[])null);
 ((SharePointOnlineConnection)client).GetOptionValue("UsePlatformHTTPClient=true");
 }
+bool deleted = false;
 try {
 client.GetOptionValue((System.String) context.zH("library"));
 System.String name = ((System.String) context.zH("name"));
 client.TB(true);
 client.GetResponseValue(name);
+deleted = true;
 } catch(Exception ex) {
 ActionHelper.D(context, (SharePointOnlineConnection) client, ex);
 ActionHelper.T(context, ex);
 }
-// Success is reported even after the error handler, so this only holds when ActionHelper.T throws.
+// Also runs after a warned failure; "Success" is "true" only when the delete succeeded.
 context.Ru().jlA(new PropertyDictionary());
 context.Ru().jlF("*");
-context.cO((System.String) "Success", "true");
+context.cO((System.String) "Success", deleted ? "true" : "false");
 context.RF();
 }
 public String GetResultText() {

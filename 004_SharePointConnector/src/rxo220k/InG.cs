@@ -21,11 +21,13 @@ namespace rxo220k
 			avf.M("library", sh);
 			avK tz = avf.u(sh.nO("siteurl"), sh.nO("library"), sh.nO("path"));
 
+			bool deleted = false;
 			try
 			{
 				((avG)service).u(tz.g);
 				service.e(tz.e);
 				service.B(tz.u);
+				deleted = true;
 			}
 			catch (avI spe)
 			{
@@ -40,8 +42,8 @@ namespace rxo220k
 			avf.i(sh, service);
 
 			sh.CO("rss:guid", sh.nO("library") + "/" + sh.nO("path"));
-			sh.CO("result", "true");
-			sh.CX("Successfully deleted document (or folder) from the document library " + sh.nO("library"), null);
+			sh.CO("result", deleted ? "true" : "false");
+			if (deleted) sh.CX("Successfully deleted document (or folder) from the document library " + sh.nO("library"), null);
 		}
 
 		public string FY()

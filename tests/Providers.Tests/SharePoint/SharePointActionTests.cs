@@ -316,6 +316,16 @@ namespace Providers.Tests.SharePoint
             Assert.DoesNotContain(name, site.State());
         }
 
+        [Fact]
+        public void DeleteDocumentThatFailsWithContinueOnErrorReportsFalse()
+        {
+            ActionCall proc = Call().With("library", "Shared Documents").With("name", NewName("none") + ".txt").With("continueonerror", "true");
+
+            ConnectionContext result = proc.Run(new ClassDeleteDocument());
+
+            Assert.Equal("false", Output(result, 0, "result"));
+        }
+
         private string CreateLibrary()
         {
             string library = NewName("Lib");
