@@ -283,7 +283,7 @@ namespace SharePointConnector
                 {
                     if ( i + 2 < text.Length && text [ i + 1 ] == '"' )
                     {
-                        i += 2;
+                        i += 1;
                     }
                     else
                     {
@@ -2249,7 +2249,7 @@ namespace SharePointConnector
 
         /// <summary>
         /// Turns spreadsheet wildcards into a regex: '?' is one character, '*' any run, and '~*' or
-        /// '~?' a literal. Example: "a*b?" becomes "^a.*b.". Returns null when there is no
+        /// '~?' a literal. Example: "a*b?" becomes "^a.*b.\z". Returns null when there is no
         /// wildcard, so plain text goes to CompareTo.
         /// </summary>
         private Regex BuildRegex ( )
@@ -2319,6 +2319,11 @@ namespace SharePointConnector
 
             if ( hasWildcard )
             {
+                if ( anchored )
+                {
+                    expression.jFF ( "\\z" );
+                }
+
                 // Singleline lets '.' match newlines too, so '*' spans multi-line text.
                 return new Regex ( expression.ToString ( ) , RegexOptions.Singleline );
             }

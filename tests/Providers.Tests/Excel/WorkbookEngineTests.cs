@@ -103,5 +103,11 @@ namespace Providers.Tests.Excel {
       var book = Open(path, 0);
       Assert.Equal("#DIV/0!", Cell(book, 0, 1));
     }
+
+    [Fact]
+    public void CountIfWildcardMustMatchTheWholeText() {
+      string path = XlsxFixture.Write(("S", new[] { new[] { "ab", "=COUNTIF(A1:A2,\"a?\")" }, new[] { "abc" } }));
+      Assert.Equal("1", Cell(Open(path, 0), 0, 1));
+    }
   }
 }
