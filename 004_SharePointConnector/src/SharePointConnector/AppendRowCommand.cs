@@ -61,6 +61,9 @@ namespace SharePointConnector {
 					if (array.Length != array4.Length) {
 						throw ExcelMessages.CreateException("AppendException", "The cells and values must match.");
 					}
+					if (num != -1 && i > 0) {
+						cursor.InsertRows(num2, 1);
+					}
 					this.WriteRow(cursor, num2, array, array4, array2, allowFormula);
 					c.cO("RowId#", string.Concat(ExcelCommandBase2.Increment(num2)));
 					// Each value set is written to the next row, and its rowid is reported.

@@ -55,6 +55,15 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void RowsInsertedAtRowIdKeepTheRowsBelow() {
+      string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item" }, new[] { "apple" }, new[] { "pear" } }));
+      Run(new AppendRowCommand(), "file", path, "sheet", "Orders", "headerlocation", "top", "CloseFile", "true", "rowid", "2",
+          "cell#0", "A", "RowValueAttr#0", "v1", "RowValueAttr#1", "v2", "v1#0", "kiwi", "v2#0", "fig");
+      var records = Run(new SelectCommand(), "file", path, "sheet", "Orders", "headerlocation", "top");
+      Assert.Equal(new[] { "kiwi", "fig", "apple", "pear" }, records.ConvertAll(r => r.jlu("A")).ToArray());
+    }
+
+    [Fact]
     public void UpdatedCellIsSaved() {
       string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item", "Qty" }, new[] { "apple", "2" }, new[] { "pear", "3" } }));
       Run(new UpdateRowCommand(), "file", path, "sheet", "Orders", "headerlocation", "top", "CloseFile", "true",
