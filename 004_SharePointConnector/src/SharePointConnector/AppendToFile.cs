@@ -79,7 +79,7 @@ namespace SharePointConnector
 					throw new ParseException("", "File not found: " + parameters.GetFilePath());
 				}
 			}
-			else if (parameters.GetContentStream() != null)
+			else if (this.fileInputStream == null && parameters.GetContentStream() != null)
 			{
 				this.fileInputStream = parameters.GetContentStream();
 			}
@@ -115,13 +115,12 @@ namespace SharePointConnector
 						done = SendChunk(context, parameters, content);
 					}
 					// The stream is closed only when the loop ends normally. An IOException skips
-					// this close and is swallowed, and the result reported is that of the last
-					// chunk sent before the error.
+					// this close and the result is reported as not successful.
 					this.fileInputStream.jkk();
 				}
 				catch (System.IO.IOException)
 				{
-
+					done = false;
 				}
 			}
 			else
