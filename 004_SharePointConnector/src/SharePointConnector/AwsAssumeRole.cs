@@ -27,7 +27,7 @@ namespace SharePointConnector
             string text2 = a.zH("AwsExternalId");
             // The session name defaults to an encoded name built from a generated suffix when none
             // is supplied.
-            string text3 = AttributeMatcher.gB(a.zH("_role_session_name"), AttributeMatcher.Ny("EvdeFen_" + AttributeMatcher.K(), true));
+            string text3 = AttributeMatcher.gB((!AttributeMatcher.DT(a.zH("_role_session_name"))) ? AttributeMatcher.Ny(a.zH("_role_session_name"), true) : a.zH("_role_session_name"), AttributeMatcher.Ny("EvdeFen_" + AttributeMatcher.K(), true));
             // Query parameters are written in alphabetical order, the order used for the canonical
             // query in signing; Duration defaults to 3600 seconds.
             string text4 = "https://sts." + AwsRegionMapper.BuildEndpoint(text) + "/?Action=AssumeRole&DurationSeconds=" + ((!AttributeMatcher.DT(a.zH("Duration"))) ? AttributeMatcher.DS(a.zH("Duration")) : "3600") + ((!AttributeMatcher.DT(text2)) ? ("&ExternalId=" + AttributeMatcher.Ny(text2, true)) : "") + "&RoleArn=" + AttributeMatcher.Ny(a.zH("RoleArn"), true) + "&RoleSessionName=" + text3 + ((!AttributeMatcher.DT(a.zH("MfaSerial"))) ? ("&SerialNumber=" + AttributeMatcher.Ny(a.zH("MfaSerial"), true)) : "") + ((!AttributeMatcher.DT(a.zH("MfaToken"))) ? ("&TokenCode=" + AttributeMatcher.Ny(a.zH("MfaToken"), true)) : "") + "&Version=2011-06-15";
