@@ -364,7 +364,7 @@ namespace SharePointConnector
             }
             // A code that ToRegionKey cannot map becomes an empty string, which ResolveRegion then
             // rejects as an unknown region.
-            return ResolveRegion(region) + ".amazonaws." + AwsRegionMapper.RegionDomains.D(region);
+            return ResolveRegion(region) + ".amazonaws." + AwsRegionMapper.RegionDomains.D(region.ToLower());
         }
 
         /// <summary>
@@ -614,7 +614,9 @@ namespace SharePointConnector
                 // The host is split on dots after the scheme. "dynamodb.us-east-1.amazonaws.com"
                 // gives service "dynamodb" and region "us-east-1". With a ".com.cn" suffix,
                 // amazonaws is third from the end instead.
-                string[] parts = AttributeMatcher.NZ(StringHelper.f(url, offset), ".");
+                string hostPart = StringHelper.f(url, offset);
+                int hostEnd = hostPart.IndexOfAny(new char[] { '/', '?' });
+                string[] parts = AttributeMatcher.NZ(hostEnd == -1 ? hostPart : hostPart.Substring(0, hostEnd), ".");
                 if (parts.Length < 4)
                 {
                     throw new ParseException("AmazonUtils", "If access key and secret key are set, you must set URI to a valid AWS Service Endpoint. http(s)://<service name>.<region name>.amazonaws.com(/<endpoint>)");
