@@ -373,7 +373,7 @@ namespace SharePointConnector
 				ArrayUtil.p(this.buffer, this.bufferPosition, integral, 0, integralBytes);
 				byte[] fraction = new byte[fractionalBytes];
 				ArrayUtil.p(this.buffer, this.bufferPosition + integralBytes, fraction, 0, fractionalBytes);
-				if ((integral[0] & 128) == 0)
+				if ((this.buffer[this.bufferPosition] & 128) == 0)
 				{
 					negative = true;
 					for (int i = 0; i < integral.Length; i++)
@@ -385,7 +385,14 @@ namespace SharePointConnector
 						fraction[j] = (byte)(~(byte)((int)fraction[j] % 256));
 					}
 				}
-				integral[0] = (byte)((int)integral[0] & 127);
+				if (integral.Length > 0)
+				{
+					integral[0] = (byte)((int)integral[0] & 127);
+				}
+				else if (fraction.Length > 0)
+				{
+					fraction[0] = (byte)((int)fraction[0] & 127);
+				}
 				TextBuffer builder = new TextBuffer(negative ? "-" : "");
 				int digitCount = this.AppendDecimalDigits(builder, integral, precision - scale, true);
 				if (digitCount == 0)
@@ -657,7 +664,15 @@ namespace SharePointConnector
 					this.formatDescription = (FormatDescriptionEvent)binlogEvent;
 					if (this.startPosition > 4)
 					{
-						this.position = this.startPosition;
+						while (this.position < this.startPosition)
+						{
+							if (this.bufferPosition >= this.bufferLength)
+							{
+								this.FillBuffer();
+							}
+							this.Advance(Math.Min(this.startPosition - this.position, this.bufferLength - this.bufferPosition), false);
+						}
+						this.EnsureBufferSpace();
 					}
 				}
 				else if (this.eventType == 16)
@@ -1090,6 +1105,7 @@ namespace SharePointConnector
 			case 5:
 				return this.ReadDouble();
 			case 7:
+				return new TimestampValue(this.ReadInt32(), 0);
 			case 12:
 			{
 				int month = 0;
@@ -1098,35 +1114,19 @@ namespace SharePointConnector
 				int minute = 0;
 				int second = 0;
 				int microsecond = 0;
-				int length = this.ReadByte();
-				if (length == 0)
+				long packed = this.ReadInt64();
+				if (packed == 0L)
 				{
 					return DateTimeValue.Zero;
 				}
-				switch (length)
-				{
-				case 4:
-				case 7:
-				case 11:
-				{
-					int year = this.ReadUInt16();
-					month = this.ReadByte();
-					day = this.ReadByte();
-					if (length >= 7)
-					{
-						hour = this.ReadByte();
-						minute = this.ReadByte();
-						second = this.ReadByte();
-					}
-					if (length == 11)
-					{
-						microsecond = this.ReadInt32();
-					}
-					return new DateTimeValue(year, month, day, hour, minute, second, microsecond);
-				}
-				default:
-					throw new Exception("Invalid binary length for type " + columnType);
-				}
+				long datePart = packed / 1000000L;
+				long timePart = packed % 1000000L;
+				month = (int)(datePart % 10000L / 100L);
+				day = (int)(datePart % 100L);
+				hour = (int)(timePart / 10000L);
+				minute = (int)(timePart % 10000L / 100L);
+				second = (int)(timePart % 100L);
+				return new DateTimeValue((int)(datePart / 10000L), month, day, hour, minute, second, microsecond);
 			}
 			case 8:
 				return this.ReadInt64();
