@@ -112,9 +112,10 @@ namespace SharePointConnector
 			AppendByte(value);
 		}
 
-		public void Close()
+		public override void Close()
 		{
 			Flush();
+			base.Close();
 		}
 
 		public override void Flush()
