@@ -200,9 +200,8 @@ namespace SharePointConnector{
 			copy.SetCompact(this.compact);
 			if (this.Clear()) {
 				for (int i = 0; i<base.GetCount(); i++) {
-					// Children are added by reference, not copied, so the clone shares its
-					// component objects with the original.
-					copy.AddChild(this.GetAt(i));
+					// Children are copied, so the clone holds its own component objects.
+					copy.AddChild((CompositeElement) this.GetAt(i).Clone());
 				}
 			}
 			else {
