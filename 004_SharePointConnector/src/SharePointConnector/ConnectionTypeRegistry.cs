@@ -104,7 +104,8 @@ namespace SharePointConnector
 				return;
 			}
             
-			if (ConnectionTypeRegistry.DetectConnectionType(uri, null) != kind)
+			StorageKind detected = ConnectionTypeRegistry.DetectConnectionType(uri, null);
+			if (detected != kind && !(kind == StorageKind.S3_COMPATIBLE && detected == StorageKind.S3))
 			{
 				throw new ParseException("500", AttributeMatcher.Jw("URI for connection type {0} must start with the prefix: {1}", false, new object[]
 				{
