@@ -105,9 +105,9 @@ namespace SharePointConnector
 						fileInputStream = null;
 					}
 				}
-				catch (System.IO.IOException)
+				catch (System.IO.IOException e)
 				{
-
+					throw new ParseException("", "Unable to read content: " + e.Message);
 				}
 			}
 			else
