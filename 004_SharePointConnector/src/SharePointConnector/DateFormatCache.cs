@@ -45,8 +45,8 @@ namespace SharePointConnector {
                     return this.defaultFormats;
                 }
                 // The patterns use .NET custom date format syntax, where "z" is an hour offset and
-                // "EEE" is not a day-name specifier.
-                this.defaultFormats = new string[] { "yyyy-MM-dd", "yyyyMMdd", "MM/dd/yy", "MM/dd/yyyy", "MMM dd, yyyy", "MMM dd yyyy", "yyyy-MM-dd z", "yyyy/MM/dd", "yyyy/MM/dd z", "MM-dd-yy", "MM-dd-yyyy", "d-MMM-yy", "EEE, dd MMM yyyy", "EEE, dd MMM yy", "EEE, d MMM yyyy", "EEE, d MMM yy", "EEE dd MMM yyyy", "EEE, dd MMM yy", "EEE, dd MMM yyyy", "dd MMM yy", "dd MMM yyyy", "EEE MMM d", "dd.MM.yyyy" };
+                // "ddd" is the abbreviated day name.
+                this.defaultFormats = new string[] { "yyyy-MM-dd", "yyyyMMdd", "MM/dd/yy", "MM/dd/yyyy", "MMM dd, yyyy", "MMM dd yyyy", "yyyy-MM-dd z", "yyyy/MM/dd", "yyyy/MM/dd z", "MM-dd-yy", "MM-dd-yyyy", "d-MMM-yy", "ddd, dd MMM yyyy", "ddd, dd MMM yy", "ddd, d MMM yyyy", "ddd, d MMM yy", "ddd dd MMM yyyy", "ddd, dd MMM yy", "ddd, dd MMM yyyy", "dd MMM yy", "dd MMM yyyy", "ddd MMM d", "dd.MM.yyyy" };
             }
             return this.defaultFormats;
         }
