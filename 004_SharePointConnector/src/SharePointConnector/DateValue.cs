@@ -54,8 +54,11 @@ namespace SharePointConnector {
             
             // All specific format.
             if (!AttributeMatcher.DT(dateTimeFormat)) {
-                if ((parsedDateContainer = DateValue.ParseExact(value, dateTimeFormat, locale)) != null) {
-                    return parsedDateContainer;
+                try {
+                    if ((parsedDateContainer = DateValue.ParseExact(value, dateTimeFormat, locale)) != null) {
+                        return parsedDateContainer;
+                    }
+                } catch (ParseException) {
                 }
             }
 
