@@ -101,7 +101,7 @@ namespace SharePointConnector
 			DecodedRow row = new DecodedRow();
 			if (this.pending == null || this.pending.Count == 0)
 			{
-				if (this.innerResultSet.Next())
+				while ((this.pending == null || this.pending.Count == 0) && this.innerResultSet.Next())
 				{
 					// The xid and data ordinals of the stream are looked up by name once, on the
 					// first row read.
@@ -113,12 +113,12 @@ namespace SharePointConnector
 					}
 					string data = (string)this.innerResultSet.GetValue(this.dataOrdinal);
 					pending = this.changeParser.ParseChange(data);
-					// A stream row that decodes to no rows is skipped by recursing to the next
+					// A stream row that decodes to no rows is skipped by reading the next
 					// one.
 					if (pending.Count == 0)
 					{
 						// Handling filtered query, trying next
-						return this.Next();
+						continue;
 					}
 				}
 			}
@@ -373,7 +373,7 @@ namespace SharePointConnector
 				}
 			}
 
-			int end = i + 1;
+			int end = start > i ? start : i + 1;
 			return StringHelper.f(text, start, end);
 		}
 	}
