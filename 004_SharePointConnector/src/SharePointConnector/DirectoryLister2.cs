@@ -233,7 +233,7 @@ namespace SharePointConnector
 									archivePath = DirectoryLister2.ResolveEntryPath(tempFolder, entryName);
 									reader.SetExtractFolder(tempFolder);
 									reader.SelectEntry(entryName);
-									this.ListArchivePath(entryType, archivePath, segments, index + 1, results, entryUri, entryDepth);
+									this.ListArchivePath(entryType, archivePath, segments, (index < segments.Length) ? index : (index + 1), results, entryUri, entryDepth);
 								}
 								else if (!StringHelper.o(entryName, prefix.ToString()))
 								{
