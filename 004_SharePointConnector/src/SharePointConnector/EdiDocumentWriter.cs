@@ -1329,7 +1329,7 @@ namespace SharePointConnector
 					}
 					this.WriteToSink(dfg);
 					currentSegment = null;
-					if (GetEdiStandard() != 6)
+					if (GetEdiStandard() != 6 && GetEdiStandard() != 2)
 					{
 						WriteSuffix();
 					}
