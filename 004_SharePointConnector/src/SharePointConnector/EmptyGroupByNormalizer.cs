@@ -34,16 +34,16 @@ namespace SharePointConnector
 			new EmptyGroupByVisitor(null, E).Execute(stmt, k);
 		}
 
-		/// <summary> Returns true if the specified query statement has a group-by clause with exactly one element.
+		/// <summary> Returns true if the specified query statement has an empty group-by clause.
 		/// 
 		/// </summary>
 		/// <param name="stmt">
 		/// </param>
 		protected internal override bool CanProcess(EvdeFen.Sql.SqlStatement stmt)
 		{
-			// Only a GROUP BY with exactly one element is handed to the visitor; a null or longer
+			// Only an empty GROUP BY is handed to the visitor; a null or non-empty
 			// GROUP BY is skipped.
-			return y(stmt) && ((EvdeFen.Sql.SqlQueryStatement) stmt).GetGroupBy() != null && ((EvdeFen.Sql.SqlQueryStatement) stmt).GetGroupBy().Size() == 1;
+			return y(stmt) && ((EvdeFen.Sql.SqlQueryStatement) stmt).GetGroupBy() != null && ((EvdeFen.Sql.SqlQueryStatement) stmt).GetGroupBy().Size() == 0;
 		}
 	}
 }
