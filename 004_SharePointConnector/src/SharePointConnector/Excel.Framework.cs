@@ -4,13 +4,14 @@ namespace SharePointConnector {
 	/// </summary>
 	internal class CsvReader : ResponseDialect {
 		private CsvParser parser;
+		private RowSinkBase initialSink;
 		/// <summary>
-		/// The parser is still null when this constructor runs, so a non-null sink would throw
-		/// here; RegisterObserver after Initialize is the path that works.
+		/// The parser is still null when this constructor runs, so a non-null sink is kept
+		/// and applied once Initialize builds the parser.
 		/// </summary>
 		public CsvReader(ConnectionContext context, RowSinkBase sink) : base(context) {
 			if (sink != null) {
-				parser.SetSink(sink);
+				initialSink = sink;
 			}
 		}
 		public override void SetContentType(string contentType) {
@@ -33,6 +34,9 @@ namespace SharePointConnector {
 				parser.SetCommentsEnabled(ignoreComments);
 				parser.SetQuoteChar(quoteChar[0]);
 				parser.SetEscapeChar(escapeChar[0]);
+				if (initialSink != null) {
+					parser.SetSink(initialSink);
+				}
 			}
 		}
 		public override void RegisterObserver(object observer) {
