@@ -297,10 +297,10 @@ namespace SharePointConnector {
                   properties.SetAttribute("TypeDetectionScheme", typeDetectionScheme);
                }
 
-               // This overwrites RowScanDepth only when the property is empty, setting it to that
-               // empty value and replacing the depth chosen above.
+               // This overwrites RowScanDepth only when the property is set, replacing the depth
+               // chosen above with that value.
                rowScanDepthValue = Connection.GetConnectionProperty("RowScanDepth");
-               if (AttributeMatcher.IsNullOrEmpty(rowScanDepthValue)) {
+               if (!AttributeMatcher.IsNullOrEmpty(rowScanDepthValue)) {
                   properties.SetAttribute("RowScanDepth", rowScanDepthValue);
                }
 
