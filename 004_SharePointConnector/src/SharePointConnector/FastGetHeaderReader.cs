@@ -126,6 +126,9 @@ namespace SharePointConnector {
 				while (aj.MoveNext()) {
 					bj = false;
 					object[] bp = aj.GetCurrentRow();
+					if (bp == null) {
+						continue;
+					}
 					int bq = (int)bp[bc];
 					if (ao <= bq) {
 						if (am == -1 || am <= bq) {
