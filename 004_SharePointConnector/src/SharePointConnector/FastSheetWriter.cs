@@ -184,7 +184,8 @@ namespace SharePointConnector
                 // FlushRemainder emit the open and close tags instead.
                 if (result.IsSheetDataEmpty)
                 {
-                    skip = AttributeMatcher.DW("<sheetData/>", this.encodingName).Length;
+                    string tail = AttributeMatcher.gN(buffer, result.Offset, count - result.Offset, this.encodingName);
+                    skip = AttributeMatcher.DW(tail.Substring(0, tail.IndexOf('>') + 1), this.encodingName).Length;
                 }
                 this.remainder.Offset = result.Offset + skip;
                 this.remainder.Length = count - result.Offset - skip;
@@ -227,6 +228,11 @@ namespace SharePointConnector
         {
             if (this.GetScanState().IsSheetDataEmpty)
             {
+                if (this.GetScanState().NeedsSheetData)
+                {
+                    output.jEI(AttributeMatcher.DW("<sheetData>", this.encodingName));
+                    this.GetScanState().NeedsSheetData = false;
+                }
                 output.jEI(AttributeMatcher.DW("</sheetData>", this.encodingName));
             }
             output.e(this.remainder.Data, this.remainder.Offset, this.remainder.Length);

@@ -169,7 +169,8 @@ namespace rxo220k {
     tail.Buffer = buffer ;
     int skip = 0 ;
     if ( result.W ) {
-     skip = WnC.Wg ( "<sheetData/>" ,
+     string rest = WnC.p ( buffer , result.l , count - result.l , encoding ) ;
+     skip = WnC.Wg ( rest.Substring ( 0 , rest.IndexOf ( '>' ) + 1 ) ,
       encoding ).Length ;
     }
     tail.Offset = result.l + skip ;
@@ -209,6 +210,10 @@ namespace rxo220k {
   
   private void Finish ( JWl writer ) {
    if ( GetScanResult ().W ) {
+    if ( GetScanResult ().o ) {
+     writer.bI ( WnC.Wg ( "<sheetData>" , encoding ) ) ;
+     GetScanResult ().o = false ;
+    }
     writer.bI ( WnC.Wg ( "</sheetData>" , encoding ) ) ;
    }
    writer.J ( tail.Buffer , tail.Offset , tail.Count ) ;
