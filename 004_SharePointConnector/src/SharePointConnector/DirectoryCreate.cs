@@ -18,7 +18,9 @@ namespace SharePointConnector
                 throw new ParseException("file:MakeDir", FileHelper.GetMessage(ex));
             }
             string text2 = "";
-            if (ValueParser.b(a.zH("force"))) {
+            // An empty force takes the declared default of true.
+            string forceInput = a.zH("force");
+            if (string.IsNullOrEmpty(forceInput) || ValueParser.b(forceInput)) {
                 text2 += "f";
             }
             // This check runs after transcoding, so an empty path fails with this message, not at

@@ -21,9 +21,10 @@ namespace SharePointConnector
         public void Execute(ConnectionContext a) {
             this.context = a;
             this.isFile = false;
-            // The description declares a default of true for force, but an empty input is passed
-            // to ValueParser.b as it stands.
-            this.force = ValueParser.b(a.zH("force"));
+            // The description declares a default of true for force, so an empty input is taken
+            // as true.
+            string forceInput = a.zH("force");
+            this.force = string.IsNullOrEmpty(forceInput) || ValueParser.b(forceInput);
             this.recurse = ValueParser.b(a.zH("recurse"));
             string text;
             string path;
@@ -98,7 +99,7 @@ namespace SharePointConnector
             }
             try {
                 // Copying a wildcard or directory onto an existing file is refused.
-                if (service.GetConfigValue(path, "").Equals("file") && service.HasConfigValue(path, "")) {
+                if (service.HasConfigValue(path, "") && service.GetConfigValue(path, "").Equals("file")) {
                     FileHelper.Fail("The source specfied can be one or more files which cannot be copied to a single file.");
                 }
                 if (!service.HasConfigValue(path, "")) {

@@ -27,7 +27,10 @@ namespace SharePointConnector
             } catch (IOException ex2) {
                 throw new ParseException("file:create", FileHelper.GetMessage(ex2));
             }
-            this.force = ValueParser.b(a.zH("force"));
+            // The description declares a default of true for force, so an empty input is taken
+            // as true.
+            string forceInput = a.zH("force");
+            this.force = string.IsNullOrEmpty(forceInput) || ValueParser.b(forceInput);
             // The name part from the file service must be non-empty and not ".", so a path ending
             // in a separator is rejected.
             if (text2 == null || text2.Equals("") || text2.Equals(".")) {
