@@ -29,7 +29,7 @@ namespace SharePointConnector
 			}
 			if (pattern == "")
 			{
-				return new string(str[num], 1);
+				return num + 1;
 			}
 			// IndexOf(string, int) compares case-sensitively under the current culture.
 			int index = str.IndexOf(pattern, num);
