@@ -126,6 +126,7 @@ namespace SharePointConnector
             m_myListBind.Clear();
             m_myCoderOrder.Clear();
             m_myListUnpackSize.Clear();
+            m_myListEncStream.Clear();
         }
 
         /// <summary>
@@ -134,7 +135,7 @@ namespace SharePointConnector
         /// </summary>
         public void DecodeFolder(Folder p_folder, StreamInfoList p_packInfo, IByteSource p_headerStream, IOutSink mainOutStream)
         {
-            m_myListCoder.AddAll(p_folder.Coders);
+            setFolder(p_folder);
             PrepareCoders();
             setInputToCoder(p_folder, p_packInfo, p_headerStream);
             setMainOutput(mainOutStream);
