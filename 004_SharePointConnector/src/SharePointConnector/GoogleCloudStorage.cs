@@ -152,10 +152,11 @@ namespace SharePointConnector {
 			string rewriteToken = null;
 			bool done;
 			do {
+				string callUrl = url;
 				if (!AttributeMatcher.DT(rewriteToken)) {
-					url += "&rewriteToken=" + AttributeMatcher.DS(rewriteToken);
+					callUrl += "&rewriteToken=" + AttributeMatcher.DS(rewriteToken);
 				}
-				request.mi(url);
+				request.mi(callUrl);
 				string response = new HttpResponseReader().h(httpCall);
 				SslComponentPapaTwo reader = new SslComponentPapaTwo();
 				reader.L(true);
