@@ -47,8 +47,9 @@ namespace SharePointConnector {
 				} else {
 					// Any other value is taken as a folder id. Its driveId and ownedByMe fields
 					// decide the scope.
-					this.rootId = folderId;
+					this.rootId = null;
 					JsonNodeBuilder file = GetFile(folderId, "ownedByMe,driveId");
+					this.rootId = folderId;
 					driveId = file.jlu("driveId");
 					ownedByMe = AttributeMatcher.gV(file.jlu("ownedByMe"), true);
 				}
@@ -62,6 +63,7 @@ namespace SharePointConnector {
 				// alias. Naming one specific shared folder by id is rejected.
 				if (!ownedByMe) {
 					if (!this.rootId.Equals("SharedWithMe")) {
+						this.rootId = null;
 						throw new ParseException("500", "FolderId cannot be used with 'Shared with me' folders.");
 					}
 					scope = FolderScope.SharedWithMe;
@@ -106,7 +108,7 @@ namespace SharePointConnector {
 				// With IncludeItemsFromAllDrives, shared drives become children of the root, so a
 				// drive name can serve as the first path segment.
 				drives = allDrives ? this.ListSharedDrives(this.rootId) : new ItemList<GoogleDriveResources.FolderNode>();
-				driveId = AttributeMatcher.gB(driveId, FindDriveId(path, drives));
+				driveId = FindDriveId(path, drives);
 				// The SharedWithMe marker folder is always placed under the root. Paths starting
 				// with it then resolve, and a listing of the root shows it.
 				drives.Add(new GoogleDriveResources.FolderNode("SharedWithMe", "SharedWithMe", new string[] { this.rootId }));
@@ -436,7 +438,9 @@ namespace SharePointConnector {
 						}
 					}
 					node.SetParentIds(parents);
-					this.results.Add(node);
+					lock (this.results) {
+						this.results.Add(node);
+					}
 					values.jlF(null);
 				}
 				public string GetJobName() {
