@@ -110,8 +110,8 @@ namespace SharePointConnector {
 		}
 
 		/// <summary>
-		/// Reverses FormatReference; "R" references return the number after the "R" as written,
-		/// without subtracting one.
+		/// Reverses FormatReference; "R" references return the number after the "R" minus one,
+		/// giving the zero-based index.
 		/// </summary>
 		public int ParseReference(string reference) {
 			if (AttributeMatcher.DT(reference)) {
@@ -136,7 +136,7 @@ namespace SharePointConnector {
 			if (num2 == -1) {
 				throw ExcelMessages.CreateException("ExcelException", "Sheet is invalid: {0}", reference);
 			}
-			return num2;
+			return num2 - 1;
 		}
 	}
 }
