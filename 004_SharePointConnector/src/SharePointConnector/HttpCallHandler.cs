@@ -101,6 +101,7 @@ namespace SharePointConnector
 			catch (Exception ex)
 			{
 				NotifyException(ex);
+				return;
 			}
 			finally
 			{
