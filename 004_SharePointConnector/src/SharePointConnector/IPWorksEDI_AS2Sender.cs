@@ -54,6 +54,7 @@ namespace SharePointConnector
         public void Reset2()
         {
             Reset();
+            Array.Clear(hashTable, 0, (int)hashTableSize);
             // These steps start positions at 1, not 0, so the zeroed table entries read as empty.
             // The empty check is curMatch > matchMinPos, and matchMinPos is never negative.
             cyclicPos = 0;
