@@ -172,7 +172,7 @@ internal class IniFile
 			return c.ToString();
 		}
 
-		if (a.StartsWith("\"") && a.EndsWith("\"") || a.StartsWith("'") && a.EndsWith("'"))
+		if (a.Length > 1 && (a.StartsWith("\"") && a.EndsWith("\"") || a.StartsWith("'") && a.EndsWith("'")))
 		{
 			a = StringHelper.f(a, 1, a.Length - 1);
 		}

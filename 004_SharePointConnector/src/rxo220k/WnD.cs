@@ -101,7 +101,7 @@ JWR result = new JWR();
 if (value == null) {
 return result.ToString();
 }
-if (value.StartsWith("\"") && value.EndsWith("\"") || value.StartsWith("'") && value.EndsWith("'")) {
+if (value.Length > 1 && (value.StartsWith("\"") && value.EndsWith("\"") || value.StartsWith("'") && value.EndsWith("'"))) {
 value = JIt.o(value, 1, value.Length - 1);
 }
 for (int i = 0; i < value.Length; i++) {
