@@ -500,10 +500,6 @@ namespace SharePointConnector
                     {
                         WriteFraction(builder, value.Microsecond, precision);
                     }
-                    else
-                    {
-                        builder.jFF('\0');
-                    }
                 }
 
                 private static void WriteDateTimePart(TemporalValue value, TextBuffer builder)
@@ -654,9 +650,8 @@ namespace SharePointConnector
                     int integerLength = Math.Max(1, fixedPrecision != 0 ? fixedIntegerDigits : integerDigits);
                     int fractionDigits = value.fractionDigits;
                     int fractionLength = fixedPrecision != 0 ? fixedDecimals : fractionDigits;
-                    int length = value.isNegative
-                        ? 1
-                        : integerLength + (fractionDigits != 0 ? 1 : 0) + fractionLength;
+                    int length = (value.isNegative ? 1 : 0)
+                        + integerLength + (fractionDigits != 0 ? 1 : 0) + fractionLength;
                     int result = 0;
 
                     if (fixedPrecision != 0)
