@@ -11,9 +11,9 @@ namespace SharePointConnector
 			for(int i = 0; i < text.Length; i = i + 1)
 			{
 				char ch=text[i];
-				// Quotes and backslashes fall within this range, so they are passed through
-				// unchanged.
-				if(ch>=' ' && ch<='~')
+				// Quotes and backslashes fall within this range, so they are written as
+				// \u escapes like the characters outside it.
+				if(ch>=' ' && ch<='~' && ch!='"' && ch!='\\')
 				{
 					builder.Append(ch);
 				}
