@@ -471,7 +471,7 @@ namespace SharePointConnector {
           v = true;
         }
         elementState.D(t + "[nameElement]", (String)NameElementMap.G(t), c);
-        if (ElementMap.ContainsKey((Object)t)) {
+        if (ElementMap != null && ElementMap.ContainsKey((Object)t)) {
           elementState.D(t, (String)ElementMap.G(t), currentValue);
         }
         if (v) {

@@ -48,6 +48,23 @@ namespace Providers.Tests.Streams
         }
 
         [Fact]
+        public void WildcardNameMapWorksWithoutAnElementMap()
+        {
+            ConnectionContext context = new ConnectionContext(new JsonNodeBuilder());
+            JsonStream stream = new JsonStream(context);
+            stream.ReadPathInput("/json/%");
+            PropertyDictionary names = new PropertyDictionary();
+            names.J("/json/%/%", "Field");
+            stream.SetNameElementMap(names);
+            Feed(stream, "{\"a\":{\"x\":\"1\"},\"b\":{\"y\":\"2\"}}", 5);
+
+            List<JsonNodeBuilder> rows = context.GetRecords();
+            Assert.Equal(2, rows.Count);
+            Assert.Equal("x", rows[0].GetValue("Field"));
+            Assert.Equal("y", rows[1].GetValue("Field"));
+        }
+
+        [Fact]
         public void TargetPathValueIsTheResult()
         {
             JsonStream stream = new JsonStream(new ConnectionContext(new JsonNodeBuilder()));
