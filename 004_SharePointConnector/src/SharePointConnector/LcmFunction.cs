@@ -60,7 +60,7 @@ namespace SharePointConnector {
         #endregion
 
         /// <summary>
-        /// Uses a * b / gcd(a, b), so 4 and 6 give 24 / 2 = 12.
+        /// Uses a / gcd(a, b) * b, so 4 and 6 give 4 / 2 * 6 = 12.
         /// </summary>
         private int LeastCommonMultiple(int first, int second) {
             // Both zero is returned directly, since the divisor of 0 and 0 would be 0.
@@ -68,8 +68,8 @@ namespace SharePointConnector {
                 return 0;
             }
 
-            // The product is taken in int before dividing, so large inputs overflow int.
-            return first * second / MathHelper.GreatestCommonDivisor(first, second);
+            // Dividing before multiplying keeps the intermediate value no larger than the result.
+            return first / MathHelper.GreatestCommonDivisor(first, second) * second;
         }
 
     }
