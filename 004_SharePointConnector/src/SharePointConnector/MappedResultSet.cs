@@ -167,12 +167,12 @@ namespace SharePointConnector
     {
       // Binary reads are only offered for columns that map to an inner column whose cursor
       // supports them.
-      return this.columnMaps != null && this.columnMaps[column].InnerOrdinal > -1 && (this._innerRS is IBinaryColumnSource && ((IBinaryColumnSource) this._innerRS).CanReadBinary(column, dataType));
+      return this.columnMaps != null && this.columnMaps[column].InnerOrdinal > -1 && (this._innerRS is IBinaryColumnSource && ((IBinaryColumnSource) this._innerRS).CanReadBinary(this.columnMaps[column].InnerOrdinal, dataType));
     }
 
     public bool ReadBinary(int column, out byte[] buffer, out int offset, out int length, out Encoding encoding)
     {
-      return ((IBinaryColumnSource) this._innerRS).ReadBinary(column, out buffer, out offset, out length, out encoding);
+      return ((IBinaryColumnSource) this._innerRS).ReadBinary(this.columnMaps[column].InnerOrdinal, out buffer, out offset, out length, out encoding);
     }
 
     private void BuildColumns(Sql.SqlCollection<Sql.SqlColumn> columns)
@@ -429,7 +429,7 @@ namespace SharePointConnector
       string columnName = column is Sql.SqlGeneralColumn ? column.GetColumnName() : column.GetAlias();
       string alias = column.GetAlias();
       // When the column has neither name nor alias, the resolved metadata supplies both.
-      if (columnName == null && alias == null)
+      if (columnName == null && alias == null && columnInfo != null)
       {
         columnName = columnInfo.GetColumnName();
         alias = columnInfo.GetColumnAlias();
