@@ -153,7 +153,7 @@ namespace SharePointConnector
                 return 0;
             }
             int num2 = Math.Min(count, num);
-            this.Buffer.CopyTo(this.valueStart, destination, 0, num2);
+            this.Buffer.CopyTo(this.valueStart, destination, offset, num2);
             return num2;
         }
 
@@ -841,17 +841,13 @@ namespace SharePointConnector
                             this.valueEnd = this.position - 1;
                             this.CaptureAttributeName();
                             // A name ending in '>' has no value. This gives it an empty value
-                            // range, so the attribute is reported before the element starts.
+                            // range, so the attribute is reported before the tag closes.
                             this.valueEnd = this.position - 1;
                             this.EmitAttribute();
                             this.textStart = this.position;
                             if (this.Buffer[this.position - 2] == '/')
                             {
-                                this.HandleEmptyElement();
-                            }
-                            else
-                            {
-                                this.StartElement(false);
+                                this.EndElement(true);
                             }
                             this.state = 8;
                         }
@@ -884,11 +880,7 @@ namespace SharePointConnector
                             this.EmitAttribute();
                             if (this.Buffer[this.position - 2] == '/')
                             {
-                                this.HandleEmptyElement();
-                            }
-                            else
-                            {
-                                this.StartElement(false);
+                                this.EndElement(true);
                             }
                             this.state = 8;
                             break;
@@ -922,11 +914,7 @@ namespace SharePointConnector
                             this.EmitAttribute();
                             if (this.Buffer[this.position - 2] == '/')
                             {
-                                this.HandleEmptyElement();
-                            }
-                            else
-                            {
-                                this.StartElement(false);
+                                this.EndElement(true);
                             }
                             this.state = 8;
                         }
@@ -952,6 +940,12 @@ namespace SharePointConnector
                             bool isClose = ch == '>';
                             if (ch == '&')
                             {
+                                if (!this.hasPendingValue)
+                                {
+                                    this.hasPendingValue = true;
+                                    this.valueBuilder.K(0);
+                                }
+                                this.valueEnd = this.position - 1;
                                 this.state = 15;
                                 this.entityStart = this.position;
                                 break;
@@ -973,11 +967,7 @@ namespace SharePointConnector
                                     this.textStart = this.position;
                                     if (selfClosing)
                                     {
-                                        this.HandleEmptyElement();
-                                    }
-                                    else
-                                    {
-                                        this.StartElement(false);
+                                        this.EndElement(true);
                                     }
                                     this.state = 8;
                                 }
@@ -1088,6 +1078,7 @@ namespace SharePointConnector
                             if (ch != ';')
                             {
                                 this.position--;
+                                this.textStart = this.position;
                             }
                         }
                         break;
@@ -1108,10 +1099,9 @@ namespace SharePointConnector
                             if (ch != ';')
                             {
                                 this.position--;
-                                break;
                             }
-                            // After ';', literal collection restarts after the entity. A
-                            // pushed-back terminator leaves valueStart where it was.
+                            // Literal collection restarts after the entity, or at a pushed-back
+                            // terminator.
                             this.valueStart = this.position;
                         }
                         break;
@@ -1127,7 +1117,6 @@ namespace SharePointConnector
                             if (ch != ';')
                             {
                                 this.position--;
-                                break;
                             }
                             this.valueStart = this.position;
                         }
@@ -1144,7 +1133,6 @@ namespace SharePointConnector
                             if (ch != ';')
                             {
                                 this.position--;
-                                break;
                             }
                             this.valueStart = this.position;
                         }
