@@ -195,11 +195,27 @@ internal sealed class MllpStreamReceiver : SessionCore
 	{
 		base.CheckTimeout(elapsed);
 		// When the deadline passes, the partial block is dropped by going back to state 0. An open
-		// output file stays open here.
+		// output file is closed here.
 		if (GetTimeoutTicks() > 0 && ArrayCopier.D() > GetTimeoutTicks())
 		{
 			ReportError(671, "Receive Timeout. Server failed to send full data block; data received as part of the current incoming transfer may be invalid and will be ignored.");
 			state = 0;
+			timeoutTicks = -1;
+			pendingBytes.K();
+			if (outputFile != null)
+			{
+				try
+				{
+					outputFile.XA();
+				}
+				catch (System.Exception)
+				{
+				}
+				finally
+				{
+					outputFile = null;
+				}
+			}
 		}
 	}
 
