@@ -348,7 +348,7 @@ namespace SharePointConnector
 			  // 1970-01-01.
 			  long epochTicks = 621355968000000000L;
 			  long ticksPerMillisecond = 10000L;
-			  return new DateTimeValue2(epochTicks + timestamp.Seconds * 1000L * ticksPerMillisecond + timestamp.Microseconds * ticksPerMillisecond);
+			  return new DateTimeValue2(epochTicks + timestamp.Seconds * 1000L * ticksPerMillisecond + timestamp.Microseconds * (ticksPerMillisecond / 1000L));
 			}
 			return converter.GetValueAsRSBDateTime(value, null);
 		  }
