@@ -40,8 +40,8 @@ namespace SharePointConnector
 		/// </param>
 		public void Normalize(EvdeFen.Sql.SqlStatement root)
 		{
-			// Steps are appended on every call, so calling Normalize twice on one pipeline runs
-			// each enabled step twice as often.
+			// Steps are rebuilt on every call, so each enabled step runs once per call.
+			normalizers = new ItemList<Normalizer>();
 			checkOption(option);
 
 			// When this flag is set, the statement is printed before and after each step to show
