@@ -3,7 +3,7 @@ using System;
 namespace SharePointConnector
 {
 	/// <summary>
-	/// Constant numeric leaf; ToFormula uses Number.ToString, which follows the current culture.
+	/// Constant numeric leaf; ToFormula uses Number.ToString with the invariant culture.
 	/// </summary>
 	sealed class NumberNode : ExpressionNode
 	{
@@ -21,7 +21,7 @@ namespace SharePointConnector
 		
 		public override System.String ToFormula(int row, int column, int sheet)
 		{
-			return Number.ToString();
+			return Number.ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
         
 
