@@ -1552,7 +1552,7 @@ namespace SharePointConnector
     private void ProcessAuthChallenge()
     {
       int xgLen = PacketBuilder.D(packet[1], packet[2]);
-      byte[] xgChallenge = ByteArrayHelper.K(packet, 3, (7 + xgLen));
+      byte[] xgChallenge = ByteArrayHelper.K(packet, 3, xgLen);
 
       CmsMessage baReceiver = new CmsMessage(new OftpCmsAdapter(this), new object());
 
