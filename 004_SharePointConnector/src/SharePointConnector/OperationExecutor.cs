@@ -150,10 +150,11 @@ namespace SharePointConnector
                             columnName = thisColumn.GetExtraInfo("internalcolumnname");
                         }
 
-                        // A read-only match keeps isFound set but leaves the default data type, so
-                        // the cell is still written.
+                        // A read-only match clears isFound and leaves the default data type, so
+                        // the cell is not written.
                         if (thisColumn == null || thisColumn.GetIsReadonly())
                         {
+                            isFound = false;
                             break;
                         }
 
@@ -455,11 +456,12 @@ namespace SharePointConnector
                 }
             }
 
+            JsonNodeBuilder lastResult = JsonObjectFactory.Create();
+            lastResult.SetTabular(true);
+            lastResult.SetColumns(colTable);
             for (int i = 0; i < rows.Length; i++)
             {
                 JsonNodeBuilder row = rows[i];
-                JsonNodeBuilder lastResult = JsonObjectFactory.Create();
-                lastResult.SetTabular(true);
 
                 MessageList singleRow = new MessageList();
 
@@ -482,18 +484,17 @@ namespace SharePointConnector
                 singleRow.Add("");
                 singleRow.Add(rowId);
                 singleRow.Add("1");
-                lastResult.SetColumns(colTable);
                 lastResult.AddRow(singleRow);
-                try
-                {
-                    // LastResultInfo is set again for every row, so the last row's entry replaces
-                    // the earlier ones.
-                    connection.SetProperty("LastResultInfo", lastResult);
-                }
-                catch (Exception e)
-                {
-                    throw new ParseException("", ExceptionHelper.GetRootCauseMessage(e));
-                }
+            }
+
+            try
+            {
+                // LastResultInfo is set once, holding one entry for each row.
+                connection.SetProperty("LastResultInfo", lastResult);
+            }
+            catch (Exception e)
+            {
+                throw new ParseException("", ExceptionHelper.GetRootCauseMessage(e));
             }
         }
     }
