@@ -949,7 +949,7 @@ namespace SharePointConnector
         }
         void AddResult(IRow row, int index, bool fromAggregate)
         {
-            row.WI(index = index + 1);
+            row.WI(index);
             GetResults().Add(row);
             ConsumeRow(false, fromAggregate, true);
         }
