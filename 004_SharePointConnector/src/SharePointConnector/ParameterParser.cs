@@ -15,7 +15,7 @@ namespace SharePointConnector
          * */
         public void Parse(string text)
         {
-            // Kept only so Fail can quote the whole input in its error message.
+            // Kept so Fail can quote the whole input and quoted values can be copied as written.
             str = text;
             // Both collections are rebuilt on every call, so a second Parse discards what the
             // first one read.
@@ -27,7 +27,7 @@ namespace SharePointConnector
                 // A null name means the input is used up, which ends the loop through the break at
                 // the bottom.
                 var name = tokenizer.NextToken();
-                if (name != null)
+                if (!string.IsNullOrEmpty(name))
                 {
                     Expect(tokenizer, "=");
                     var value = ReadValue(tokenizer);
@@ -114,10 +114,11 @@ namespace SharePointConnector
                 var buffer = new TextBuffer();
                 // Drops the opening quote.
                 tokenizer.NextToken();
+                var start = tokenizer.GetPosition();
                 while (true)
                 {
-                    // Whitespace inside the quotes never reaches this loop, because the tokenizer
-                    // skips it. Any = ( or ) inside the quotes is taken as text.
+                    // The tokenizer skips whitespace, so the value is copied from the input as
+                    // written. Any = ( or ) inside the quotes is taken as text.
                     token = tokenizer.PeekToken();
                     if (AttributeMatcher.DT(token))
                     {
@@ -137,7 +138,7 @@ namespace SharePointConnector
 
                 // Consumes the closing quote that the peek above found.
                 tokenizer.NextToken();
-                return buffer.ToString();
+                return this.str.Substring(start, tokenizer.GetPosition() - 1 - start);
             }
         }
 

@@ -72,6 +72,7 @@ namespace rxo220k {
 			if (token.Equals("\"")) {
 				StringBuilder quoted = new StringBuilder();
 				tokenizer.Next();
+				int start = tokenizer.Position();
 				while (true) {
 					token = tokenizer.Peek();
 					// At the end of input Expect throws, so an unclosed quote is reported instead
@@ -81,10 +82,10 @@ namespace rxo220k {
 					}
 					if (token.Equals("\"")) {
 						tokenizer.Next();
-						return quoted.ToString();
+						return source.Substring(start, tokenizer.Position() - 1 - start);
 					}
-					// Whitespace inside quotes is dropped by the tokenizer, so "a b" comes back as
-					// "ab".
+					// The tokenizer skips whitespace, so the value is copied from the input as
+					// written.
 					tokenizer.Next();
 					quoted.Append(token);
 				}
