@@ -33,12 +33,13 @@ namespace SharePointConnector
 		
 		public override ExpressionNode WithOffset(int row, int column, int sheet)
 		{
-			// The result of WithOffset is thrown away, so the new node wraps the unchanged inner
+			// The new node wraps the offset inner
 			// node.
+			ExpressionNode shifted = inner;
 			if (inner != null)
-				inner.WithOffset(row, column, sheet);
+				shifted = inner.WithOffset(row, column, sheet);
 			
-			return new ParenthesesNode(inner, Context);
+			return new ParenthesesNode(shifted, Context);
 		}
 		
 		public override void Track(SheetEngine.Cell cell)
