@@ -34,7 +34,7 @@ namespace SharePointConnector
 			TextBuffer buffer = new TextBuffer();
 			int start = 0;
 			int end = text.Length;
-			while (text[start] == ' ')
+			while (start < end && text[start] == ' ')
 			{
 				start++;
 			}

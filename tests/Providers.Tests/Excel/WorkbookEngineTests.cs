@@ -109,5 +109,11 @@ namespace Providers.Tests.Excel {
       string path = XlsxFixture.Write(("S", new[] { new[] { "ab", "=COUNTIF(A1:A2,\"a?\")" }, new[] { "abc" } }));
       Assert.Equal("1", Cell(Open(path, 0), 0, 1));
     }
+
+    [Fact]
+    public void ProperOfOnlySpacesGivesTheSpaces() {
+      string path = XlsxFixture.Write(("S", new[] { new[] { "=PROPER(\"  \")", "=LEN(A1)" } }));
+      Assert.Equal("2", Cell(Open(path, 0), 0, 1));
+    }
   }
 }
