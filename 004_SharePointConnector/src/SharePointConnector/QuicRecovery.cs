@@ -97,16 +97,16 @@ namespace SharePointConnector
 
             first = newRange;
 
-            return false;
+            return true;
         }
 
         public CertificateList RemoveAckedRanges(long[] ackedRanges)
         {
             CertificateList removed = new CertificateList();
             PacketNumberRange current = first;
-            int index = 0;
+            int index = ackedRanges.Length - 2;
 
-            while ((current != null) & (index < ackedRanges.Length))
+            while ((current != null) & (index >= 0))
             {
                 long low = ackedRanges[index];
                 long high = ackedRanges[index + 1];
@@ -115,7 +115,7 @@ namespace SharePointConnector
                 {
                     if (high < current.Start)
                     {
-                        index += 2;
+                        index -= 2;
                     }
                     else if (high < current.End)
                     {
@@ -123,7 +123,7 @@ namespace SharePointConnector
                         removed.Add(high);
                         current.Start = high + 1;
 
-                        index += 2;
+                        index -= 2;
                     }
                     else
                     {
@@ -145,7 +145,7 @@ namespace SharePointConnector
                             removed.Add(current.Start);
                             removed.Add(high);
                             current.Start = high + 1;
-                            index += 2;
+                            index -= 2;
                         }
                         else
                         {
@@ -157,7 +157,7 @@ namespace SharePointConnector
 
                             this.InsertBefore(current, lowerPart);
 
-                            index += 2;
+                            index -= 2;
                         }
                     }
                     else
@@ -983,7 +983,7 @@ namespace SharePointConnector
             {
                 if (!AckQueued)
                 {
-                    if (AckAlarmTime == 0 || AckAlarmTime < now)
+                    if (AckAlarmTime == 0 || AckAlarmTime > now)
                     {
                         return null;
                     }
@@ -1885,7 +1885,7 @@ namespace SharePointConnector
             StreamId = buffer.ReadVarInt();
             Offset = HasOffset() ? buffer.ReadVarInt() : 0;
             DataLength = HasLength() ? (int)buffer.ReadVarInt() : -1;
-            if (DataLength > 0)
+            if (DataLength >= 0)
             {
                 data = buffer.gl(DataLength);
             }
