@@ -56,7 +56,7 @@ namespace SharePointConnector
 		public byte[] ReceiveFrame(StreamFrame frame)
 		{
 			this.active = true;
-			this.finReceived = frame.IsFin();
+			this.finReceived = this.finReceived || frame.IsFin();
 			long offset = frame.HasOffset() ? frame.Offset : 0L;
 			int result = this.reassembler.ReceiveSegment(offset, frame.data);
 			if (result == -1)
