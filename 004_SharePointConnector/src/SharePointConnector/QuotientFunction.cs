@@ -24,7 +24,11 @@ namespace SharePointConnector {
                 return ErrorValue.DivideByZero;
             }
 
-            return (int)(numerator / denominator);
+            double quotient = System.Math.Truncate(numerator / denominator);
+            if (quotient >= int.MinValue && quotient <= int.MaxValue) {
+                return (int)quotient;
+            }
+            return quotient;
         }
 
         public override int MaxArgs() {
