@@ -21,9 +21,9 @@ namespace SharePointConnector {
             if (high[0] < low[0]) {
                 return ErrorValue.InvalidNumber;
             }
-            // Random.Next leaves out its upper bound, so the high value itself is never returned;
+            // Both bounds are included in the result, computed in long to avoid overflow;
             // equal bounds give that bound.
-            return random.Next(low[0], high[0]);
+            return (int)(low[0] + (long)(random.NextDouble() * ((long)high[0] - low[0] + 1)));
         }
 
         public override int MaxArgs() {
