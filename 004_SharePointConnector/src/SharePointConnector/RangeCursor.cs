@@ -31,11 +31,12 @@ namespace SharePointConnector {
 		public abstract bool IsEmptyRange();
 
 		public virtual bool MoveNext() {
-			// At -1/-1 the cursor is not yet placed, so the first MoveNext starts from the
-			// top-left cell and then steps past it.
+			// At -1/-1 the cursor is not yet placed, so the first MoveNext places it on the
+			// top-left cell without stepping.
 			if (this.row == -1 && this.column == -1) {
 				this.row = this.bounds.FirstRow;
 				this.column = this.bounds.FirstColumn;
+				return this.bounds.Contains(this.row, this.column);
 			}
 			if (this.column >= this.bounds.LastColumn) {
 				this.column = this.bounds.FirstColumn;
