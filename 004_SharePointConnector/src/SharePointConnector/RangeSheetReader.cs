@@ -61,7 +61,11 @@ namespace SharePointConnector
         public override bool MoveNext()
         {
             this.rowsRead++;
-            if (this.rowLimit != -1 && this.rowsRead > this.rowLimit)
+            if (this.rowLimit != -1 && this.rowsRead + this.readOptions.Skip > this.rowLimit)
+            {
+                return false;
+            }
+            if (this.readOptions.MaxRows > 0 && this.rowsRead > this.readOptions.MaxRows)
             {
                 return false;
             }
