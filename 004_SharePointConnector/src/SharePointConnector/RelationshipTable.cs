@@ -146,11 +146,11 @@ namespace SharePointConnector
                 {
                     return 3;
                 }
-                if (a.Equals("schemas.openxmlformats.org/officeDocument/2006/relationships/styles"))
+                if (a.Equals("http://schemas.openxmlformats.org/officeDocument/2006/relationships/styles"))
                 {
                     return 1;
                 }
-                if (a.Equals("schemas.openxmlformats.org/officeDocument/2006/relationships/theme"))
+                if (a.Equals("http://schemas.openxmlformats.org/officeDocument/2006/relationships/theme"))
                 {
                     return 2;
                 }
