@@ -694,8 +694,8 @@ namespace SharePointConnector
                 row.kind = 2;
             }
 
-            // For deletes only the old-key values are used, placed by position: the first key
-            // value goes to slot 0, the second to slot 1, and so on.
+            // For deletes only the old-key values are used, each placed in the slot of the column
+            // named by the matching key name.
             if (row.kind == 2)
             {
                 int index;
@@ -708,7 +708,10 @@ namespace SharePointConnector
                 for (index = 0; index < keyValues.uI(); index++)
                 {
                     value = this.ConvertValue(keyValues.Ic(index), keyTypes.Ic(index));
-                    row.values[index] = value;
+                    if (columnIndex.ContainsKey(this.keyNames.Ic(index)))
+                    {
+                        row.values[columnIndex.D(this.keyNames.Ic(index))] = value;
+                    }
                 }
             }
             else
