@@ -117,12 +117,14 @@ namespace SharePointConnector {
 			else if (expression is SqlCriteria)
 			{
 				SqlCriteria criteria = (SqlCriteria)expression;
-				if (criteria.GetLeft() is SqlGeneralColumn && !AttributeMatcher.Iw(columns, ((SqlGeneralColumn)criteria.GetLeft()).GetColumnName(), true))
+				if (!(criteria.GetLeft() is SqlGeneralColumn && AttributeMatcher.Iw(columns, ((SqlGeneralColumn)criteria.GetLeft()).GetColumnName(), true))
+					&& !(criteria.GetRight() is SqlGeneralColumn && AttributeMatcher.Iw(columns, ((SqlGeneralColumn)criteria.GetRight()).GetColumnName(), true)))
 				{
 					return criteria;
 				}
+				return null;
 			}
-			return null;
+			return expression;
 		}
 
 		/// <summary>
@@ -440,7 +442,8 @@ namespace SharePointConnector {
 			{
 				if (expression is SqlConditionNot)
 				{
-					return this.CollectPolicyCriteria(((SqlConditionNot)expression).GetCondition(), table);
+					// A negated comparison does not fix a column's value, so nothing is recorded.
+					return false;
 				}
 				if (expression is SqlCriteria)
 				{
