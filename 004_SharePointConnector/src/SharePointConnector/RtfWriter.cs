@@ -61,7 +61,7 @@ namespace SharePointConnector
                 this.AppendText(fontTable, " " + fontName);
             }
             else {
-                this.AppendText(fontTable, " " + this.EscapeText(fontName, CharsetToCodePage(fontCharset)));
+                this.AppendText(fontTable, " " + this.EscapeText(fontName, fontCharset == -1 ? codePage : CharsetToCodePage(fontCharset)));
             }
             this.AppendText(fontTable, ";");
             this.CloseGroup(fontTable);
@@ -210,9 +210,9 @@ namespace SharePointConnector
             while (position <= length - 1) {
                 char ch = text[position];
                 position++;
-                if ((ch < ' ' && ch >= '\0') || (ch <= 255 && ch >= 128)) {
-                    // Characters 128 to 255 are written by their code value, not encoded through
-                    // the code page.
+                if ((ch < ' ' && ch >= '\0') || (ch <= 255 && ch >= 128 && textCodePage == 1252)) {
+                    // For code page 1252, characters 128 to 255 are written by their code value,
+                    // not encoded through the code page.
                     result.jFF("\\'" + this.ToHex((byte)ch));
                 }
                 else if (ch < 128 && ch >= ' ') {
@@ -230,7 +230,7 @@ namespace SharePointConnector
                     }
                 }
                 else if (textCodePage == 0) {
-                    result.jFF("\\u" + (int)ch);
+                    result.jFF("\\u" + (int)(short)ch + " ");
                 } else {
                     // Encoding.GetEncoding may throw for code pages the platform does not provide.
                     byte[] bytes = Encoding.GetEncoding(textCodePage).GetBytes(ch.ToString() ?? "");
