@@ -37,7 +37,7 @@ namespace SharePointConnector
                 if (this.folder.StartsWith("/")) {
                     this.folder = this.folder.Substring(1);
                 }
-                if (!this.folder.EndsWith("/")) {
+                if (this.folder.Length > 0 && !this.folder.EndsWith("/")) {
                     this.folder += "/";
                 }
             }
