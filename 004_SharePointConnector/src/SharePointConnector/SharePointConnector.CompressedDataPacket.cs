@@ -84,7 +84,7 @@ namespace SharePointConnector
 
         public override int GetPacketTag()
         {
-            return 1;
+            return 8;
         }
 
         /// <summary>
