@@ -644,7 +644,7 @@ namespace SharePointConnector {
 				digest = hash.Hash;
 				byte[] fileKey = ByteArrayHelper.K(DeriveKey(digest), 0, (bitLength / 8));
 				decryptor = algorithm.CreateDecryptor(fileKey, iv);
-				decryptor.TransformBlock(verificationData, 0, verificationData.Length, verificationData, 0);
+				algorithm.CreateDecryptor(fileKey, iv).TransformBlock(verificationData, 0, verificationData.Length, verificationData, 0);
 			}
 			catch (System.Exception) {
 				throw new CodecException(199, "Error creating keys.");
