@@ -767,7 +767,7 @@ namespace SharePointConnector {
         }
 
         public void MoveDocument(string sourceName, string targetFolder, string newName) {
-            MoveOrCopyDocument(sourceName, targetFolder, newName, true);
+            MoveOrCopyDocument(sourceName, targetFolder, newName, false);
         }
 
         /// <summary>
@@ -944,7 +944,7 @@ namespace SharePointConnector {
             else {
                 TextBuilder resolved = new TextBuilder();
                 ResolveLibraryName(targetFolder, resolved);
-                newUrl.Set(resolved.GetText());
+                newUrl.Set((resolved.GetLength()) == 0 ? targetFolder : resolved.GetText());
             }
             EscapeBrackets(newName, escapedTarget);
             newUrl.AppendText("/");
