@@ -119,6 +119,7 @@ namespace SharePointConnector {
             this.staleCells = new MessageList();
             this.sheets = new MessageList();
             this.names = new LookupTable<string, ExpressionNode>();
+            this.chartNames = new LookupTable<string, ExpressionNode>();
         }
 
         /// <summary>
@@ -1372,6 +1373,7 @@ namespace SharePointConnector {
                     if (!owner.continueOnError) {
                         // Parse errors are thrown unless errors are to be reported; when reported,
                         // parsed stays null and the cell formula is cleared.
+                        owner.showFormulas = previous;
                         throw new EngineException(508, AttributeMatcher.fy(ex));
                     }
 

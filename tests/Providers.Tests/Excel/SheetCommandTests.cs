@@ -64,6 +64,15 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void DeletedRowMovesTheFormulasBelowUp() {
+      string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item", "Qty" }, new[] { "apple", "2" }, new[] { "pear", "3" }, new[] { "total", "=B3*10" } }));
+      Run(new DeleteRowsCommand(), "file", path, "sheet", "Orders", "headerlocation", "top", "CloseFile", "true",
+          "rowid#0", "2", "count", "1");
+      var records = Run(new SelectCommand(), "file", path, "sheet", "Orders", "headerlocation", "top");
+      Assert.Equal("30", records[1].jlu("B"));
+    }
+
+    [Fact]
     public void UpdatedCellIsSaved() {
       string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item", "Qty" }, new[] { "apple", "2" }, new[] { "pear", "3" } }));
       Run(new UpdateRowCommand(), "file", path, "sheet", "Orders", "headerlocation", "top", "CloseFile", "true",
