@@ -39,6 +39,7 @@ namespace SharePointConnector {
 		public void SetRange(string range) {
 			this.range = range;
 			this.initialized = false;
+			this.columns = null;
 		}
 
 		public string GetRange() {
