@@ -56,9 +56,10 @@ namespace SharePointConnector
                 this.columnList.y(column, info);
                 return;
             }
-            for (int i = 0; i < column - this.columnList.uI(); i++)
+            int start = this.columnList.uI();
+            for (int i = 0; i < column - start; i++)
             {
-                ColumnInfo4 filler = new ColumnInfo4(this.columnList.uI() + i);
+                ColumnInfo4 filler = new ColumnInfo4(start + i);
                 this.columnList.Add(filler);
             }
             this.columnList.Add(info);
