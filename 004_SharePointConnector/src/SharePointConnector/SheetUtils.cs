@@ -187,11 +187,11 @@ namespace SharePointConnector
                         }
                         else
                         {
-                            if ("ydYD".IndexOf(c) >= 0 || SheetUtils.ContainsToken(token.Text, FormatTokenizer2.MeridiemMarkers))
+                            if ("ydYD".IndexOf(c) >= 0)
                             {
                                 hasDate = true;
                             }
-                            if ("hsHS".IndexOf(c) >= 0)
+                            if ("hsHS".IndexOf(c) >= 0 || SheetUtils.ContainsToken(token.Text, FormatTokenizer2.MeridiemMarkers))
                             {
                                 hasTime = true;
                             }
@@ -261,6 +261,7 @@ namespace SharePointConnector
             if (parts.Length != 0)
             {
                 start = SheetUtils.ParseCellRef(parts[0]);
+                end = start;
             }
             if (parts.Length > 1)
             {
