@@ -39,7 +39,9 @@ namespace SharePointConnector
 		public int Decode(byte[] data, int start, int count)
 		{
 			int position = start;
-			buffer.f(data, count);
+			byte[] input = new byte[count];
+			System.Array.Copy(data, start, input, 0, count);
+			buffer.f(input, count);
 			while (remaining > 0 && count > 0)
 			{
                 int available = buffer.o() - blockOffset;
