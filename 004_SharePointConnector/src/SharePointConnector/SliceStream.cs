@@ -45,14 +45,14 @@ namespace SharePointConnector
 
 		public override int Read(byte[] buffer, int offset, int count)
 		{
-			// Clamps the request to the window end; once nothing remains Read returns -1, not the
-			// 0 that Stream callers expect at end.
+			// Clamps the request to the window end; once nothing remains Read returns 0, as
+			// Stream callers expect at end.
 			if ((long)count > endPosition - position)
 			{
 				count = (int)(endPosition - position);
 				if (count == 0)
 				{
-					return -1;
+					return 0;
 				}
 			}
 			try
