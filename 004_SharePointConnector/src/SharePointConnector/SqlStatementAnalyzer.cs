@@ -406,6 +406,10 @@ namespace SharePointConnector
 					return;
 				}
 				SqlTable aliasedTable = GetTables().FindMatch(table.GetAlias());
+				if (aliasedTable == null)
+				{
+					throw ErrorFactory2.D("StatementAnalyze", "Unable to find the table '{0}'.", table.GetAlias());
+				}
 				ItemEnumerator<ColumnInfo> v = GetTableColumns(aliasedTable, true).v();
 				try
 				{
@@ -427,6 +431,10 @@ namespace SharePointConnector
 			if (column is SqlGeneralColumn)
 			{
 				SqlTable ownerTable = FindTable((column.GetTable() != null) ? column.GetTable().GetAlias() : null);
+				if (ownerTable == null)
+				{
+					throw ErrorFactory2.D("StatementAnalyze", "Unable to find the table for the column '{0}'.", column.GetColumnName());
+				}
 				ColumnInfo columnInfo = GetTableColumns(ownerTable, false).FindMatch(column.GetColumnName());
 				if (columnInfo == null)
 				{
@@ -689,6 +697,10 @@ namespace SharePointConnector
 				{
 					columnInfo2 = columns.FindMatch(((SqlGeneralColumn)columnList2[0]).GetColumnName());
 				}
+				if (columnInfo2 == null)
+				{
+					return;
+				}
 				SqlColumn valueColumn2 = pivot.GetValueColumn();
 				columns.Add(new ColumnInfo(-1, columnInfo2.GetCatalogName(), columnInfo2.GetSchemaName(), columnInfo2.GetTableName(), columnInfo2.GetTableAlias(), valueColumn2.GetColumnName(), valueColumn2.GetAlias(), columnInfo2.GetDataType(), -1, columnInfo2.GetColumnSize(), columnInfo2.GetPrecision(), columnInfo2.GetScale(), false, false, false, true, true, false, false, null, null, (Hashtable)null));
 				SqlColumn pivotColumn = pivot.GetPivotColumn();
@@ -710,10 +722,10 @@ namespace SharePointConnector
 			}
 			// Looks in this analyzer's tables first, then in the parent's. Returns null when there
 			// is no parent and no match.
-			for (SqlStatementAnalyzer analyzer = this; analyzer != null; analyzer = parent)
+			for (SqlStatementAnalyzer analyzer = this; analyzer != null; analyzer = analyzer.parent)
 			{
 				SqlTable sqlTable = analyzer.GetTables().FindMatch(alias);
-				if (sqlTable == null && parent != null)
+				if (sqlTable == null && analyzer.parent != null)
 				{
 					continue;
 				}
@@ -747,7 +759,8 @@ namespace SharePointConnector
 				connection = connection,
 				statement = statement,
 				columnCache = columnCache,
-				flags = flags
+				flags = flags,
+				parent = this
 			};
 		}
 	}
