@@ -666,7 +666,12 @@ namespace SharePointConnector
 		  if (qp != null)
 		  {
 			string _paramName = qp.GetName();
-			paramsByName.MI(_paramName.ToLower(), new SqlValueExpression(_paramName));
+			string _key = _paramName.ToLower();
+			if (_key.StartsWith("@"))
+			{
+			  _key = StringHelper.f(_key, 1);
+			}
+			paramsByName.MI(_key, new SqlValueExpression(_paramName));
 		  }
 		}
 		return BuildCallStatement(d, table, metadata, paramsByName);
