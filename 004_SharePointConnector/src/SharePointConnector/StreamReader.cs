@@ -57,7 +57,10 @@ namespace SharePointConnector
 						PendingBytes = null;
 					}
 					else
-						buf = read_buf;
+					{
+						buf = new byte[bytes];
+						System.Array.Copy(read_buf, 0, buf, 0, bytes);
+					}
 				}
 
 				if (buf != null && buf.Length > 0)
