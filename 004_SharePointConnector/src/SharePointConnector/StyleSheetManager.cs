@@ -1161,8 +1161,8 @@ namespace SharePointConnector
 		}
 
 		/// <summary>
-		/// Clears all the collected tables and the preserved cellStyles and extLst markup. The
-		/// colors, dxfs and tableStyles markup, the default format and the lookup caches are kept.
+		/// Clears all the collected tables, the lookup caches and the preserved cellStyles and
+		/// extLst markup. The colors, dxfs and tableStyles markup and the default format are kept.
 		/// </summary>
 		public void Reset()
 		{
@@ -1174,6 +1174,10 @@ namespace SharePointConnector
 			this.cellStyleFormats.Clear();
 			this.cellStylesXml = null;
 			this.extLstXml = null;
+			this.cachedFormatIndex = -1;
+			this.cachedFormat = null;
+			this.lastFormatIndex = -1;
+			this.lastAddedFormat = null;
 			StyleSheetManager.MaxFormatCount = 200;
 		}
 
@@ -1307,8 +1311,8 @@ namespace SharePointConnector
 
 		/// <summary>
 		/// Repeated requests for the same index return a clone of the cached result. The first time
-		/// a format is built, the cached object itself is returned, so a caller that changes it
-		/// also changes the cache.
+		/// a format is built, a clone is returned as well, so a caller that changes it does not
+		/// change the cache.
 		/// </summary>
 		public CellFormat2 GetCellFormat(int index)
 		{
@@ -1376,7 +1380,7 @@ namespace SharePointConnector
 				format.SetOutlineLevel(SpreadsheetHelpers.ParseVerticalAlign(cellFormat.VerticalAlign));
 				this.cachedFormatIndex = index;
 				this.cachedFormat = format;
-				return format;
+				return format.Clone();
 			}
 			catch (ParseException ex)
 			{
@@ -1450,7 +1454,7 @@ namespace SharePointConnector
 			}
 			// Remembered so that the next call with an equal format can return the same index
 			// without looking it up.
-			this.lastAddedFormat = format;
+			this.lastAddedFormat = format.Clone();
 			this.lastFormatIndex = this.cellFormats.GetOrAddCellFormat(cellFormat);
 			return this.lastFormatIndex;
 		}
