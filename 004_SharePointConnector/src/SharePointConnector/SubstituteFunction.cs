@@ -34,6 +34,10 @@ namespace SharePointConnector
 				return ErrorValue.InvalidValue;
 			}
 			occurrence = numArray[0];
+			if (occurrence < 1)
+			{
+				return ErrorValue.InvalidValue;
+			}
 			int num = 0;
 			// Walks to the n-th match. Fewer matches return the text unchanged, e.g.
 			// SUBSTITUTE("a-b-c","-","+",2) gives "a-b+c".

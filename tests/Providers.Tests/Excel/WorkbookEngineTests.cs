@@ -105,6 +105,12 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void SubstituteWithOccurrenceZeroIsValueError() {
+      string path = XlsxFixture.Write(("S", new[] { new[] { "a-b", "=SUBSTITUTE(A1,\"-\",\"+\",0)" } }));
+      Assert.Equal("#VALUE!", Cell(Open(path, 0), 0, 1));
+    }
+
+    [Fact]
     public void CountIfWildcardMustMatchTheWholeText() {
       string path = XlsxFixture.Write(("S", new[] { new[] { "ab", "=COUNTIF(A1:A2,\"a?\")" }, new[] { "abc" } }));
       Assert.Equal("1", Cell(Open(path, 0), 0, 1));
