@@ -38,9 +38,9 @@ namespace SharePointConnector
                 {
                     return ErrorValue.InvalidName;
                 }
-                // The sum range is resized to the criteria range's row span, keeping its own
-                // columns. This makes index n line up between the two value arrays.
-                sumRange = new CellRange(sumRange.SheetIndex(), cellRange.FirstRow(), sumRange.FirstColumn(), cellRange.LastRow(), sumRange.LastColumn());
+                // The sum range is resized to the criteria range's shape, anchored at its own
+                // top-left cell. This makes index n line up between the two value arrays.
+                sumRange = new CellRange(sumRange.SheetIndex(), sumRange.FirstRow(), sumRange.FirstColumn(), sumRange.FirstRow() + (cellRange.LastRow() - cellRange.FirstRow()), sumRange.FirstColumn() + (cellRange.LastColumn() - cellRange.FirstColumn()));
                 oArray1 = new CellGrid(sumRange, (args[2] as CellGrid).GetSheet()).ToValueArray(false);
             }
             Criteria2 criteria = CriteriaFactory.CreateCriteria(args[1], convertText);

@@ -111,6 +111,13 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void SumIfSumRangeIsAnchoredAtItsOwnFirstCell() {
+      string path = XlsxFixture.Write(("S", new[] {
+        new[] { "a", "1", "=SUMIF(A2:A3,\"a\",B1:B2)" }, new[] { "a", "2" }, new[] { "b", "4" } }));
+      Assert.Equal("1", Cell(Open(path, 0), 0, 2));
+    }
+
+    [Fact]
     public void CountIfWildcardMustMatchTheWholeText() {
       string path = XlsxFixture.Write(("S", new[] { new[] { "ab", "=COUNTIF(A1:A2,\"a?\")" }, new[] { "abc" } }));
       Assert.Equal("1", Cell(Open(path, 0), 0, 1));
