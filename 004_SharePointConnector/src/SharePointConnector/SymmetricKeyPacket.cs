@@ -33,6 +33,7 @@ namespace SharePointConnector
 
 		public byte GetAlgorithm()
 		{
+			this.i();
 			return this.algorithm;
 		}
 
