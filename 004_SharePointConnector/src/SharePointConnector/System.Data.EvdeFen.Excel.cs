@@ -135,13 +135,12 @@ namespace SharePointConnector {
     public void SetCipherAlgorithm(string algorithm) {
       algorithm = algorithm.ToUpper(CultureInfo.InvariantCulture);
       cipherAlgorithm = ByteArrayHelper.f(algorithm);
-      // The same RC2 identifier appears on all three RC2 branches, so a bare identifier always
-      // stops at this first branch and gets 40.
-      if (cipherAlgorithm.Equals("RC2CBC40") || cipherAlgorithm.Equals("1.2.840.113549.3.2")) {
+      // A bare RC2 identifier matches none of the RC2 branches, so it takes the 128 fallback below.
+      if (cipherAlgorithm.Equals("RC2CBC40")) {
         keyLength = 40;
-      } else if (cipherAlgorithm.Equals("RC2CBC64") || cipherAlgorithm.Equals("1.2.840.113549.3.2")) {
+      } else if (cipherAlgorithm.Equals("RC2CBC64")) {
         keyLength = 64;
-      } else if (cipherAlgorithm.Equals("RC2CBC128") || cipherAlgorithm.Equals("1.2.840.113549.3.2")) {
+      } else if (cipherAlgorithm.Equals("RC2CBC128")) {
         keyLength = 128;
       } else if (cipherAlgorithm.Equals("AESCBC128") || cipherAlgorithm.Equals("2.16.840.1.101.3.4.1.2")) {
         keyLength = 128;

@@ -36,6 +36,13 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void CommandTextsThatDifferInCaseAreParsedApart() {
+      var command = new System.Data.CData.Excel.ExcelCommand();
+      command.GetSqlParser("SELECT Item FROM Orders WHERE Item = 'apple'");
+      Assert.Contains("'APPLE'", command.GetSqlParser("SELECT Item FROM Orders WHERE Item = 'APPLE'").GetStatement().ToString());
+    }
+
+    [Fact]
     public void SelectFromASheetFiltersItsRows() {
       Assert.Equal(new[] { "pear|5" }, Rows(Session(), "SELECT Item, Qty FROM Orders WHERE Qty > 3"));
     }
