@@ -39,7 +39,7 @@ namespace SharePointConnector {
                 int numDigits = 0;
 
                 // Mark types as false as necessary
-                if (this.isInteger || this.isLong || this.isDouble || this.isBoolean || this.isCurrency) {
+                if (this.isInteger || this.isLong || this.isDouble || this.isBoolean || this.isCurrency || this.isDecimal) {
                     for (int i = 0; i < value.Length; i++) {
                         char ch = value[i];
 
@@ -96,7 +96,7 @@ namespace SharePointConnector {
                         }
                         
                         // Ignore since we've already set the type
-                        if (this.isCurrency || this.isInteger || this.isLong || this.isDouble)
+                        if (this.isCurrency || this.isInteger || this.isLong || this.isDouble || this.isDecimal)
                         {
                             // Check for 0-9
                             if (ch < '0' || ch > '9')
@@ -247,10 +247,10 @@ namespace SharePointConnector {
                 // limits of each type's number of digits.
                 if (this.isInteger)
                 {
-                    // Ten digits is the widest int value, plus one for a leading minus sign; at
+                    // Ten digits is the widest int value, with or without a leading minus sign; at
                     // exactly that width the value is parsed to catch overflow, such as
                     // 2147483648.
-                    int maxLength = value[0] == this.minusSign ? 11 : 10;
+                    int maxLength = 10;
                     if (numDigits == maxLength) {
                         int parsed;
                         this.isInteger = int.TryParse(value,
