@@ -43,12 +43,11 @@ namespace SharePointConnector {
 		private string BuildBody() {
 			JsonBodyBuilder body = new JsonBodyBuilder();
 			if (!AttributeMatcher.DT(newName)) {
-				// Values are wrapped in quotes without escaping, so a value that contains a double
-				// quote will produce invalid JSON.
-				body.h("/json/name", "\"" + newName + "\"", JsonPatchOperation.A);
+				// Values are wrapped in quotes, with backslashes and double quotes escaped.
+				body.h("/json/name", "\"" + EscapeJson(newName) + "\"", JsonPatchOperation.A);
 			}
 			if (!AttributeMatcher.DT(description)) {
-				body.h("/json/description", "\"" + description + "\"", JsonPatchOperation.A);
+				body.h("/json/description", "\"" + EscapeJson(description) + "\"", JsonPatchOperation.A);
 			}
 			if (!AttributeMatcher.DT(parentId)) {
 				body.h("/json/parent/id", "\"" + parentId + "\"", JsonPatchOperation.A);
@@ -60,11 +59,14 @@ namespace SharePointConnector {
 				int index = 0;
 				foreach (string tag in tagList) {
 					// For example tags "a,b" become /json/tags[0]="a" and /json/tags[1]="b".
-					body.h(string.Concat((object)"/json/tags[", (object)index, (object)"]"), "\"" + tag + "\"", JsonPatchOperation.A);
+					body.h(string.Concat((object)"/json/tags[", (object)index, (object)"]"), "\"" + EscapeJson(tag) + "\"", JsonPatchOperation.A);
 					index++;
 				}
 			}
 			return body.ToString();
+		}
+		private static string EscapeJson(string value) {
+			return value.Replace("\\", "\\\\").Replace("\"", "\\\"");
 		}
 		public string GetRequestSuffix() {
 			return null;
