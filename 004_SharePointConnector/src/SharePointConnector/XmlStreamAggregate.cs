@@ -166,7 +166,7 @@ namespace SharePointConnector
 						if (this.EndsWithIndex)
 						{
 							this.PathBuilder.p(this.PathSegments.GetCount(this.PathSegments.Depth() - 2));
-							string parentIndexedPath = base.ValueBuilder.ToString();
+							string parentIndexedPath = this.PathBuilder.ToString();
 							this.PathBuilder.i();
 							if (this.aggregatePaths.ContainsKey(parentIndexedPath) && (this.valueStack.q() || !this.valueStack.J(parentIndexedPath)))
 							{
