@@ -65,7 +65,7 @@ namespace SharePointConnector
 					if (i == array.Length - 1 && array[i].IndexOf('[') > 0)
 					{
 						int bracket = array[i].IndexOf('[');
-						path = path + "/" + StringHelper.f(str, num + 1, bracket);
+						path = path + "/" + StringHelper.f(str, str.IndexOf(':', 0, bracket) + 1, bracket);
 						string predicate = AttributeMatcher.Ie(StringHelper.f(str, bracket), "\\s+|&quot;", "");
 						path += predicate;
 					}
