@@ -832,9 +832,9 @@ namespace SharePointConnector
 					{
 						((ArchiveWriter) Archive).gt(true);
 					}
-					// The entry count is doubled as a rough bound for the 16-bit count limit. For
-					// example, 32,768 entries give 65,536, which is over 65,534.
-					if (hem.Count + hem.Count > 65534)
+					// Entries already in the archive plus the new ones are checked against the
+					// 16-bit count limit.
+					if (Archive.hnx + count > 65534)
 					{
 						((ArchiveWriter) Archive).gt(true);
 					}
