@@ -326,7 +326,7 @@ namespace SharePointConnector {
                 }
                 
                 
-                if(sslcert.StartsWith("-----BEGIN RSA PUBLIC KEY-----"))                              
+                if(sslcert.StartsWith("-----BEGIN RSA PUBLIC KEY-----") || sslcert.StartsWith("-----BEGIN CERTIFICATE-----"))                              
                 {                        
                     CertificateValidator.CertificateCollector collector2 = new CertificateValidator.CertificateCollector();
                     checker.p();
