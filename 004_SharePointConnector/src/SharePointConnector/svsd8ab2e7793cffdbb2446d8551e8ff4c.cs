@@ -110,8 +110,9 @@ namespace SharePointConnector {
 		/// </summary>
 		private int BinarySearch(object[] keys, LookupCriterion criterion) {
 			BinarySearchRange range = new BinarySearchRange(keys.Length - 1);
+			int middle;
 			while (true) {
-				int middle = range.Middle();
+				middle = range.Middle();
 				if (middle < 0) {
 					return range.GetLow() - 1;
 				}
@@ -145,7 +146,7 @@ namespace SharePointConnector {
 			// Once an equal key is found, scanning forward returns the last of a run of equal keys
 			// rather than whichever one the bisection landed on. For keys {1, 2, 2, 2, 5} and
 			// target 2, the first probe hits index 2 and the scan returns 3.
-			return LastMatchIndex(keys, criterion, range.Middle(), range.GetHigh());
+			return LastMatchIndex(keys, criterion, middle, range.GetHigh() + 1);
 		}
 
 		private int LinearSearch(object[] keys, LookupCriterion criterion) {
@@ -170,8 +171,8 @@ namespace SharePointConnector {
 				}
 			}
 
-			// With end at the inclusive upper bound of the search range, this never returns an
-			// index below start.
+			// With end one past the inclusive upper bound of the search range, this never returns
+			// an index below start.
 			return Math.Max(start, end - 1);
 		}
 
@@ -392,7 +393,7 @@ namespace SharePointConnector {
 						} else if (values[j] is string) {
 							callArgs[i + 1] += "\"" + values[j] + "\"";
 						} else {
-							callArgs[i + 1] += (string)values[j];
+							callArgs[i + 1] += FormulaHelpers.ToDisplayString(values[j]);
 						}
 
 						// A row separator goes after each full row except the last, and commas go
@@ -974,6 +975,8 @@ namespace SharePointConnector {
 			builtinFunctions.Set("COUNTA", CountAFunction);
 			builtinFunctions.Set("COUNTBLANK", CountBlankFunction);
 			builtinFunctions.Set("COUNTIF", CountIfFunction);
+			builtinFunctions.Set("STDEV", StdevFunction);
+			builtinFunctions.Set("STDEVP", StdevPFunction);
 			builtinFunctions.Set("VAR", VarFunction);
 			builtinFunctions.Set("VARP", VarpFunction);
 			builtinFunctions.Set("SUBTOTAL", SubtotalFunction);

@@ -73,6 +73,15 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void StdevFormulasAreEvaluated() {
+      string path = XlsxFixture.Write(("Orders", new[] { new[] { "Qty", "P", "S" }, new[] { "2" }, new[] { "4" } }));
+      Run(new AppendRowCommand(), "file", path, "sheet", "Orders", "headerlocation", "top", "CloseFile", "true",
+          "cell#0", "B", "cell#1", "C", "value#0", "=STDEVP(A2:A3)", "value#1", "=STDEV(A2:A3)*STDEV(A2:A3)");
+      var records = Run(new SelectCommand(), "file", path, "sheet", "Orders", "headerlocation", "top");
+      Assert.Equal(new[] { "1", "2" }, new[] { records[2].jlu("B"), records[2].jlu("C") });
+    }
+
+    [Fact]
     public void UpdatedCellIsSaved() {
       string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item", "Qty" }, new[] { "apple", "2" }, new[] { "pear", "3" } }));
       Run(new UpdateRowCommand(), "file", path, "sheet", "Orders", "headerlocation", "top", "CloseFile", "true",
