@@ -250,6 +250,10 @@ namespace System.Data.CData.Excel
 			InitializeBatch();
 			// GetTotalCount assumes every group but the last holds exactly batchSize rows, which
 			// AddParameters guarantees when batchSize is above zero.
+			if (_batchGroups == null)
+			{
+				_batchGroups = new BatchGroups(_batchSize);
+			}
 			int[] resultValue = new int[_batchGroups.GetTotalCount()];
 			Exception lastException = null;
 			try
