@@ -19,6 +19,15 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void PersistedKeyIsStoredAndReadAgain() {
+      var builder = new ExcelConnectionStringBuilder();
+      Assert.Null(builder["_persist_token"]);
+      builder["_persist_token"] = "abc";
+      Assert.Equal("abc", builder["_persist_token"]);
+      Assert.Equal("abc", builder["_persist_token"]);
+    }
+
+    [Fact]
     public void OpenTestAndCloseOnALocalWorkbook() {
       string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item" }, new[] { "apple" } }));
       using (var connection = new ExcelConnection("ExcelFile=" + path)) {

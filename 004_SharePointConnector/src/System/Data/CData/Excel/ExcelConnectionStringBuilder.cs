@@ -278,7 +278,7 @@ namespace System.Data.CData.Excel {
 				}
 				// Undocumented entries are written second and in list order, never in insertion
 				// order. Only keys present in the list are emitted; "_persist_" keys stored by
-				// TryGetValue are not written here.
+				// TrySetValue are not written here.
 				foreach (var key in ProviderUndocumentedPropertyList) {
 					var keyword = key.ToLowerInvariant();
 					if (UndocumentedProperties.ContainsKey(keyword)) {
@@ -2942,10 +2942,12 @@ namespace System.Data.CData.Excel {
 				}
 				return true;
 			}
-			// Keys with this prefix are accepted as known by this lookup. The value stored is
-			// Convert.ToString of the out value, which is null at this point.
+			// Keys with this prefix are accepted as known by this lookup. A stored value is
+			// returned when present, otherwise null.
 			if (key.StartsWith("_persist_")) {
-				UndocumentedProperties.Add(key, Convert.ToString(value));
+				if (UndocumentedProperties.ContainsKey(key)) {
+					value = UndocumentedProperties[key];
+				}
 				return true;
 			}
 			return false;
@@ -2979,6 +2981,10 @@ namespace System.Data.CData.Excel {
 				} else {
 					UndocumentedProperties.Add(key, Convert.ToString(value));
 				}
+				return true;
+			}
+			if (key.StartsWith("_persist_")) {
+				UndocumentedProperties[key] = Convert.ToString(value);
 				return true;
 			}
 			return false;
