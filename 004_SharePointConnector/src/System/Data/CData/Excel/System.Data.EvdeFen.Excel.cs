@@ -49,7 +49,7 @@ namespace System.Data.CData.Excel {
 		}
 		public ExcelCommand(string commandText, ExcelConnection connection, ExcelTransaction transaction)
 		{
-			_sqlParsers = new Dictionary<string, SqlParser>(StringComparer.CurrentCultureIgnoreCase);
+			_sqlParsers = new Dictionary<string, SqlParser>(StringComparer.Ordinal);
 			this.Connection = connection;
 			CommandText = commandText;
 			this.Transaction = transaction;
@@ -469,8 +469,8 @@ namespace System.Data.CData.Excel {
 			}
 		}
 		/// <summary>
-		/// Parsed statements are cached per command text, compared without regard to case under the
-		/// current culture. A null commandText throws from the dictionary.
+		/// Parsed statements are cached per command text, compared ordinally with case significant.
+		/// A null commandText throws from the dictionary.
 		/// </summary>
 		internal override SqlParser GetSqlParser(string commandText)
 		{
