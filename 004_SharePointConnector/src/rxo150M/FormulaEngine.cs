@@ -923,10 +923,10 @@ namespace rxo150M
                         if (flag)
                         {
                             RangeDependents.e(current);
-                            // Cells without a formula are queued as they are; cells with a formula
-                            // are only removed from the range index here and are re-registered
-                            // later when Adjust calls SetFormula.
-                            flag = !current.HasFormula();
+                            // Cells with a formula are queued so that Adjust rebases them; they are
+                            // removed from the range index here and are re-registered later when
+                            // Adjust calls SetFormula.
+                            flag = current.HasFormula();
                             if (flag)
                             {
                                 flag = cellsToAdjust.Contains(current);
@@ -1519,6 +1519,7 @@ namespace rxo150M
                         flag = engine.ThrowOnError;
                         if (!flag)
                         {
+                            engine.UseR1C1 = previousStyle;
                             throw new QSc(508, ex.V());
                         }
 
