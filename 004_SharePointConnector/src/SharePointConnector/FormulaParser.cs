@@ -523,7 +523,7 @@ namespace SharePointConnector
                 if (sheetName.Length <= 0) {
                     return null;
                 }
-                // The sheet name is unquoted only in A1 style; the R1C1 path passes it as is.
+                // The sheet name is unquoted, in A1 style as in the R1C1 path.
                 sheetName = FormulaHelpers.UnquoteSheetName(sheetName);
                 sheetIndex = engine.host.GetSheetId(sheetName);
                 if (sheetIndex == -1) {
@@ -688,12 +688,13 @@ namespace SharePointConnector
                 return null;
             }
             int sheetIndex = -1;
-            // Unlike the A1 path, no quote stripping is done on the sheet name.
+            // As in the A1 path, the sheet name is unquoted.
             if (sheetName != null)
             {
                 if (sheetName.Length <= 0) {
                     return null;
                 }
+                sheetName = FormulaHelpers.UnquoteSheetName(sheetName);
                 sheetIndex = engine.host.GetSheetId(sheetName);
                 if (sheetIndex == -1) {
                     return new ErrorNode(ErrorValue.InvalidReference, engine);

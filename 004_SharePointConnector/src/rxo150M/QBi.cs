@@ -429,7 +429,7 @@ namespace rxo150M {
         /// <summary>
         /// Converts R1C1 text. Bracketed numbers such as "R[-1]" are relative offsets taken as
         /// written. Plain numbers are absolute and one-based, and a bare "R" or "C" means an offset
-        /// of 0. Sheet names are not unquoted here, unlike the A1 path.
+        /// of 0. Quoted sheet names are unquoted, as in the A1 path.
         /// </summary>
         private QHe ParseR1C1Reference(string reference, bool allowPartial) {
             if (reference.Length <= 0) {
@@ -556,6 +556,9 @@ namespace rxo150M {
             if (sheetName != null) {
                 if (sheetName.Length <= 0) {
                     return null;
+                }
+                if (sheetName.StartsWith("'") && sheetName.EndsWith("'")) {
+                    sheetName = sheetName.Substring(1, sheetName.Length - 2);
                 }
                 if ((sheet = document.w.V(sheetName)) == -1) {
                     return new QHm(QYQ.o, document);

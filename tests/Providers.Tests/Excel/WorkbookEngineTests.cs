@@ -86,6 +86,17 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void R1C1ReferenceToQuotedSheetNameIsResolved() {
+      string path = XlsxFixture.Write(("My Data", new[] { new[] { "5" } }));
+      var book = Open(path, 0);
+      book.Configure("AutoRecalculate=true");
+      book.Configure("UseR1C1Reference=true");
+      book.SetRegion(0, 1, 1, 1);
+      book.SetTitle("'My Data'!R1C1*2");
+      Assert.Equal("10", Cell(book, 0, 1));
+    }
+
+    [Fact]
     public void MissingFileIsReportedAsLoadError() {
       var book = new WorkbookSettingsBridge(null, new object());
       var e = Assert.Throws<EngineException>(() => book.SetText(Path.Combine(Path.GetTempPath(), "missing-" + Guid.NewGuid().ToString("N") + ".xlsx")));
