@@ -251,7 +251,7 @@ internal class QUm : Ui, QL
 	parameters.vh("TypeDetectionScheme", schemeValue);
 	}
 	string depthValue = connection.vu("RowScanDepth");
-	if(Wo.sE(depthValue)) {
+	if(!Wo.sE(depthValue)) {
 	parameters.vh("RowScanDepth", depthValue);
 	}
 	}
