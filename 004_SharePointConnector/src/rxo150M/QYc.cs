@@ -610,7 +610,11 @@ namespace rxo150M
                         break;
                 }
             }
-            // Only the start is anchored, so "ab*" matches "abc" and "abcd", but without a
+            if (this.anchored)
+            {
+                builder.Lu("\\z");
+            }
+            // Both ends are anchored, so "ab*" matches "abc" and "abcd", but without a
             // wildcard a prefix such as "ab" against "abc" goes through CompareTo and does not
             // match.
             if ((hasWildcard != false))
@@ -1071,9 +1075,9 @@ namespace rxo150M
                                 // are stored zero-based from min-1 through max-1.
                                 int max = Math.Min(int.Parse(this.B.T("max")), 16384);
                                 int min = Math.Max(int.Parse(this.B.T("min")), 1);
-                                // A col element without a style attribute makes style null, so
-                                // Equals throws here.
-                                if ((style.Equals("") == false))
+                                // A col element without a style attribute makes style null, and
+                                // such a column keeps no style.
+                                if (((style != null) && (style.Equals("") == false)))
                                 {
                                     int styleIndex = int.Parse(style);
                                     for (
