@@ -92,6 +92,7 @@ namespace rxo150M
                     columnTypes[index] = Qim.od.String;
                 }
                 bool firstRow = true;
+                bool[] typed = new bool[columnCount];
                 // Column-format detection reads one row so the reader is positioned, then asks
                 // each column for its format.
                 if (scanDepth < 0)
@@ -109,16 +110,17 @@ namespace rxo150M
                     {
                         // A column already widened to String cannot narrow again, so later rows
                         // skip it.
-                        if (!firstRow && columnTypes[index] == Qim.od.String)
+                        if (typed[index] && columnTypes[index] == Qim.od.String)
                         {
                             continue;
                         }
                         if (!Wo.sE(reader.va(index)))
                         {
                             Qim.od cellType = reader.vw(index);
-                            if (firstRow)
+                            if (!typed[index])
                             {
                                 columnTypes[index] = cellType;
+                                typed[index] = true;
                             }
                             else if (columnTypes[index] != cellType)
                             {
