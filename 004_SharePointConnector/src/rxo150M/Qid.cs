@@ -44,7 +44,10 @@ namespace rxo150M
                         this.w = this.pendingCell.Row;
                     }
                     this.currentCells = new Qid.CellInfo[this.I];
-                    this.currentCells[this.pendingCell.Column - this.bfc.c] = this.pendingCell;
+                    if (this.w == this.pendingCell.Row)
+                    {
+                        this.currentCells[this.pendingCell.Column - this.bfc.c] = this.pendingCell;
+                    }
                 }
                 while (this.sheetReader.p())
                 {
