@@ -317,7 +317,7 @@ namespace SharePointConnector
             {
                 if (entry.IsFlag())
                 {
-                    this.workbook.IsActiveSheetVisible();
+                    return this.workbook.IsActiveSheetVisible() ? "true" : "false";
                 }
                 else
                 {

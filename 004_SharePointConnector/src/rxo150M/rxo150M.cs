@@ -220,10 +220,10 @@ namespace rxo150M{
 					workbook.z(request.U());
 				}
 			} else if (request.e("ReadNullAsEmpty")){
-				// Unlike its neighbours, ReadNullAsEmpty runs workbook.M() in read mode and
-				// returns "", so the current value is never handed back.
+				// ReadNullAsEmpty returns workbook.M() in read mode, so the current value is
+				// handed back.
 				if (request.G()){
-					workbook.M();
+					return workbook.M()?"true":"false";
 				} else {
 					workbook.l(request.p());
 				}
