@@ -170,7 +170,7 @@ namespace rxo220k
                     this.OnPrepare();
                     ApplyModifiers();
                     EvdeFen.Sql.SQLQuery query = new EvdeFen.Sql.SQLQuery(Parser, QueryType, null, null);
-                    DataStatement = access.CreateStatement(query);
+                    DataStatement = CreateDataStatement(access, query);
                     DataStatement.SetQueryParameters(this.GetParameters());
                     PreparedResult = access.PrepareQuery(DataStatement);
                 }
@@ -765,10 +765,10 @@ namespace rxo220k
             for (int index = 0; index < parameters.Size(); index++)
             {
                 EvdeFen.Sql.QueryParameter parameter = parameters.Get(index);
-                if (parameter != null)
+                if (parameter != null && parameter.GetName() != null)
                 {
                     // A leading "@" is ignored on both sides, so "@id" matches "id". Parameters
-                    // with a null name throw here.
+                    // with a null name are skipped here.
                     int nameOffset = name.StartsWith("@") ? 1 : 0;
                     string parameterName = parameter.GetName();
                     int parameterOffset = parameterName.StartsWith("@") ? 1 : 0;
