@@ -63,7 +63,7 @@ namespace rxo220k {
 			if (source == null) {
 				return false;
 			}
-			if (source.Next()) {
+			while (source.Next()) {
 				// The positions of xid and data are found from the source metadata once, on the
 				// first row, and reused after that.
 				if (xidIndex < 0 || this.dataIndex < 0) {
@@ -78,11 +78,11 @@ namespace rxo220k {
 				// Without key columns only inserts and updates can be reported, so deletes are
 				// skipped. Operation 3 (no change entry) is always skipped.
 				if (!hasKeys && operation != 0 && operation != 1) {
-					// Skipping works by recursion, so each skipped row adds one stack frame.
-					return this.Next();
+					// Skipping moves on to the next source row in the same loop.
+					continue;
 				}
 				if (operation == 3) {
-					return this.Next();
+					continue;
 				}
 				deleted = operation == 2;
 				if (values == null) {
@@ -93,7 +93,7 @@ namespace rxo220k {
 				decoder.FillValues(values);
 				// Rows that decode to no values, such as "(no-tuple-data)", are skipped.
 				if (values.Count == 0) {
-					return this.Next();
+					continue;
 				}
 				rowCount++;
 				return true;
@@ -303,7 +303,7 @@ namespace rxo220k {
 				}
 			}
 			int end = pos + 1;
-			return text.Substring(start, end - start);
+			return text.Substring(start, Math.Max(0, end - start));
 		}
 	}
 }
