@@ -88,7 +88,7 @@ namespace rxo220k
                 else
                 {
                     isTime = false;
-                    if (isInteger || isLong || isDouble || isBoolean || isCurrency)
+                    if (isInteger || isLong || isDouble || isBoolean || isCurrency || isDecimal)
                     {
                         for (i = 0; i < l; i++)
                         {
@@ -138,7 +138,7 @@ namespace rxo220k
                             // Any non-letter character rules out boolean, so digits such as "1" or
                             // "0" are never booleans.
                             isBoolean = false;
-                            if (isCurrency || isInteger || isLong || isDouble)
+                            if (isCurrency || isInteger || isLong || isDouble || isDecimal)
                             {
                                 if ((charText[i] < '0' || charText[i] > '9'))
                                 {
@@ -233,7 +233,7 @@ namespace rxo220k
 
                     // When decimal is allowed, full scientific notation such as "1.5e10" becomes
                     // decimal and clears the other numeric types. isDecimal is set only here or by
-                    // SetType, and nothing in Inspect resets it.
+                    // SetType, and a value with a non-exponent letter resets it.
                     if (allowDecimal && hasE && hasMantissa && hasExponent)
                     {
                         isDecimal = true;
@@ -447,7 +447,7 @@ namespace rxo220k
         // Назва колонки
         string columnName;
         // Культура та роздільники чисел
-        CultureInfo culture;
+        CultureInfo culture = CultureInfo.InvariantCulture;
         /// <summary>
         /// These are taken from the culture in SetCulture. If culture lookup fails they keep '\0',
         /// which no input character matches in practice.
