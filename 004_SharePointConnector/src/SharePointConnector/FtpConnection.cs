@@ -180,9 +180,8 @@ namespace SharePointConnector
 			try
 			{
 				string fullPath = file.GetUri ();
-				// Parent folders are created first; for a path with no slash, LastIndexOf returns
-				// -1 and the substring call gets a negative length.
-				this.CreateDirectories(StringHelper.f(fullPath, 0, fullPath.LastIndexOf ("/")));
+				// Parent folders are created first; a path with no slash has the root as parent.
+				this.CreateDirectories(StringHelper.f(fullPath, 0, Math.Max(0, fullPath.LastIndexOf ("/"))));
                 this.connection.zl(GetAbsolutePath(file));
 				this.connection.SetDownloadTarget(content);
 				this.connection.gz();

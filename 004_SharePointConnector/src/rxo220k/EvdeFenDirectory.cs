@@ -1052,7 +1052,7 @@ internal sealed class FtpSource : JJQ, WzU
 		{
 			string path = resource.g();
 			// Parent folders are created before the upload, since the server does not create them.
-			createDirectories(JIt.o(path, 0, path.LastIndexOf("/")));
+			createDirectories(JIt.o(path, 0, Math.Max(0, path.LastIndexOf("/"))));
 			ftp.kA(toRemotePath(resource));
 			ftp.zA(dataStream);
 			ftp.nX();
