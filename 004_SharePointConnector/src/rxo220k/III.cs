@@ -231,6 +231,7 @@ namespace rxo220k {
 			currentOutput = null;
 			inputBuffer = new IKH();
 			directoryStack = new ICC();
+			uploadQueue = null;
 		}
 
 		/// <summary>
@@ -584,8 +585,11 @@ namespace rxo220k {
 							try {
 								currentOutput.Ls();
 							}
-							catch(System.IO.IOException) {
-								/* Ignore */
+							catch(System.IO.IOException ex) {
+								if(base.c == null) {
+									base.c = new IKy(304, "Cannot write LocalFile: " + IKy.a(ex));
+									base.V.N(dhn, 304, base.c.B());
+								}
 							}
 							if(createdLocalFile) {
 								try {
@@ -785,8 +789,8 @@ namespace rxo220k {
 							try {
 								count = current.N.QW(buffer, 0, buffer.Length);
 							}
-							catch(System.Exception) {
-								/* Ignore */
+							catch(System.Exception ex) {
+								throw new IKy(ex);
 							}
 							// Each chunk of up to 1024 bytes is sent as soon as it is read. The
 							// transfer counts as complete once the bytes sent reach the size
