@@ -747,6 +747,8 @@ namespace rxo220k
 						{
 							int thech = sourceStream.LW();
 
+							if (thech == -1)
+								IIP.CompressedStreamEOF();
 							bsBuff = (bsBuff << 8) | (thech & 0xff);
 							bsLive += 8;
 						}
