@@ -78,12 +78,20 @@ namespace SharePointConnector
         }
         else
         {
-          // Each delete shifts the rows below it, so later ids point at rows after that shift.
+          // Each delete shifts the rows below it, so later ids are moved up by the rows already
+          // deleted above them.
+          var deletedRows = new System.Collections.Generic.List<int>();
           foreach (var item in rowIds)
           {
             // Changes the 1-based id to the 0-based row index.
             int row = ExcelCommandBase2.Decrement((int)item);
-            cursor.DeleteRows(row, count);
+            int shift = 0;
+            foreach (int deletedRow in deletedRows)
+            {
+              if (deletedRow < row) shift += Math.Min(count, row - deletedRow);
+            }
+            cursor.DeleteRows(row - shift, count);
+            deletedRows.Add(row);
             context.cO("RowId#", "" + item);
           }
         }

@@ -946,12 +946,23 @@ internal class IyG : IyS, IXl
       }
       else
       {
-        // Each listed row id deletes count rows starting at its 0-based index. Later ids are not
-        // shifted after earlier deletions.
+        // Each listed row id deletes count rows starting at its 0-based index. Later ids are
+        // shifted up by the rows already deleted above them.
+        Jlf deletedIndexes = new Jlf();
         foreach (object rowId in rowIds)
         {
           int rowIndex = IyS.u((int) rowId);
-          cells.IQ(rowIndex, count);
+          int shift = 0;
+          for (int d = 0; d < deletedIndexes.N(); d++)
+          {
+            int deletedIndex = (int) deletedIndexes.y(d);
+            if (deletedIndex < rowIndex)
+            {
+              shift += Math.Min(count, rowIndex - deletedIndex);
+            }
+          }
+          cells.IQ(rowIndex - shift, count);
+          deletedIndexes.Add(rowIndex);
           request.CO("RowId#", "" + rowId);
         }
       }

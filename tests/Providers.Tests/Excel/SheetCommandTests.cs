@@ -102,6 +102,16 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void DeletingTwoRowIdsRemovesThoseTwoRows() {
+      string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item" }, new[] { "apple" }, new[] { "pear" }, new[] { "kiwi" } }));
+      Run(new DeleteRowsCommand(), "file", path, "sheet", "Orders", "headerlocation", "top", "CloseFile", "true",
+          "rowid#0", "2", "rowid#1", "3", "count", "1");
+      var records = Run(new SelectCommand(), "file", path, "sheet", "Orders", "headerlocation", "top");
+      Assert.Single(records);
+      Assert.Equal("kiwi", records[0].jlu("A"));
+    }
+
+    [Fact]
     public void CreatedSheetHasItsHeaderRowAndDeletedSheetIsGone() {
       string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item" } }), ("Old", new[] { new[] { "x" } }));
       Run(new CreateCommand(), "file", path, "sheet", "Stock", "overwrite", "true", "columnnames", "Sku,Count");
