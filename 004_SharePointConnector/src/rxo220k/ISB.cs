@@ -43,7 +43,7 @@ namespace rxo220k {
                     // With a row id, a new row is inserted at that position and the values are
                     // written there.
                     row=IyS.u(rowId);
-                    range.Im(row,1);
+                    range.Im(row,System.Math.Max(1,IyS.a(input,"RowValueAttr").Length));
                 }
                 // Each value attribute writes one consecutive row, and every one must supply a
                 // value for each cell.
