@@ -131,7 +131,7 @@ namespace rxo220k {
             if(index==-1){
                 throw Iym.l("ExcelException", "Sheet is invalid: {0}", new object[]{name});
             }
-            return index;
+            return index-1;
         }
     }
 }
