@@ -34,6 +34,7 @@ namespace rxo220k {
             if(row==-1&column==-1){
                 row=X.v;
                 column=X.H;
+                return X.d(row,column);
             }
             if(column>=X.D){
                 column=X.H;
