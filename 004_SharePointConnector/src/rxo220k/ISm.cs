@@ -37,6 +37,7 @@ namespace rxo220k {
         public void J(string range){
             rangeText=range;
             loaded=false;
+            headers=null;
         }
 
         public string g(){
@@ -99,8 +100,8 @@ namespace rxo220k {
 
         /// <summary>
         /// Samples up to rowCount non-blank rows. A column whose cells disagree on type becomes
-        /// "string", and a column with no values also defaults to "string". When the sheet has no
-        /// header, the types start empty rather than from the header cells.
+        /// "string", and a column with no values also defaults to "string". When the sheet has a
+        /// header row, the types start empty rather than from the header cells.
         /// </summary>
         private string[] DetectTypes(JlH<ISa> columns,int rowCount,bool useHeaderTypes){
             string[] types=new string[columns.H()];
