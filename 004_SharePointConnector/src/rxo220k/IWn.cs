@@ -40,7 +40,9 @@ namespace rxo220k
 		public int l(byte[] data, int offset, int length)
 		{
 			int consumed = offset;
-			buffer.J(data, length);
+			byte[] chunk = new byte[length];
+			System.Array.Copy(data, offset, chunk, 0, length);
+			buffer.J(chunk, length);
 			while (pending > 0 && length > 0)
 			{
 				int available = buffer.p() - position;
