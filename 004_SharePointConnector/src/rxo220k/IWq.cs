@@ -637,7 +637,7 @@ namespace rxo220k
 					output.Qh(buffer, 0, bytesRead);
 				}
 
-				padding = 512 - ((padding + bytesRead) % 512);
+				padding = ((padding - bytesRead) % 512 + 512) % 512;
 
 				jG(0);
 			}
@@ -1002,7 +1002,7 @@ namespace rxo220k
 				((IWB) n.i(i)).M(V(header.A));
 				((IWB) n.i(i)).g(J(header.A));
 				((IWB) n.i(i)).J(header.N);
-				((IWB) n.i(i)).u(((IWB) n.i(i)).u());
+				((IWB) n.i(i)).u(header.N);
 				((IWB) n.i(i)).y(0);
 				((IWB) n.i(i)).qq(header.O);
 				((IWB) n.i(i)).qw(header.dlj);
