@@ -902,9 +902,9 @@ namespace rxo220k
 					{
 						((IJt) Q).RW(true);
 					}
-					// Forces ZIP64 once the file count is over 32,767. For example, 32,768 +
-					// 32,768 = 65,536, which exceeds 65,534.
-					if (base.n.c() + base.n.c() > 65534)
+					// Forces ZIP64 once the entries already in the archive plus the files being
+					// added exceed 65,534.
+					if (Q.n + addCount > 65534)
 					{
 						((IJt) Q).RW(true);
 					}
