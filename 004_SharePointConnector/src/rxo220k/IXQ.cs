@@ -365,10 +365,10 @@ namespace rxo220k
             {
                 p_SubmitData.CR("TypeDetectionScheme", Type);
             }
-            // This runs after the scheme block and only fires when RowScanDepth is empty, so it
-            // never overrides a depth already computed.
+            // This runs after the scheme block and only fires when RowScanDepth is set, so an
+            // empty value never replaces a depth already computed.
             string RowScan = Connection.GetConnectionProperty("RowScanDepth");
-            if (WnC.mU(RowScan))
+            if (!WnC.mU(RowScan))
             {
                 p_SubmitData.CR("RowScanDepth", RowScan);
             }
