@@ -154,6 +154,7 @@ namespace rxo220k
 
                             if (jg == null || jg.GetIsReadonly())
                             {
+                                existStatus = false;
                                 break;
                             }
                             coltype = jg.GetDataType();
