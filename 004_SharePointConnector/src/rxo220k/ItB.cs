@@ -176,8 +176,8 @@ namespace rxo220k
             if ((sqlExpression is EvdeFen.Sql.SqlCondition) && ((EvdeFen.Sql.SqlCondition)sqlExpression).GetLogicOp() == EvdeFen.Sql.SqlLogicalOperator.And)
             {
                 SqlCondition sqlCondition = (EvdeFen.Sql.SqlCondition)sqlExpression;
-                String expression = this.N(sqlCondition.GetLeft(), strings);
-                String expression2 = this.N(sqlCondition.GetRight(), strings);
+                String expression = this.x(sqlCondition.GetLeft(), strings, hashtable);
+                String expression2 = this.x(sqlCondition.GetRight(), strings, hashtable);
                 if (!WnC.mU(expression) && !WnC.mU(expression2))
                 {
                     stringBuilder.zj("(").zj(expression).zj(" ").zj(sqlCondition.GetLogicOp()).zj(" ").zj(expression2).zj(")");
@@ -513,7 +513,7 @@ namespace rxo220k
                     JIa<Dp> cacheInfoCollection = this.dwg.q(table.GetAlias());
                     // Swaps the joined table for a nested query under the same alias, so that
                     // references to it elsewhere still resolve.
-                    SqlParser sqlParser = EvdeFen.Sql.SqlParser.Parse("SELECT * FROM " + table.GetName() + " AS " + table.GetAlias());
+                    SqlParser sqlParser = EvdeFen.Sql.SqlParser.Parse("SELECT * FROM [" + table.GetName() + "] AS [" + table.GetAlias() + "]");
                     if (this.Q.Oh(EvdeFen.Sql.DbOptions.ExpandAsteriskColumn, false))
                     {
                         sqlParser = WfG.y(sqlParser, new WfX().IF(this.Q, sqlParser));
@@ -671,7 +671,7 @@ namespace rxo220k
                 // k, {3} column C, {4} the WHERE text in n or an empty string.
                 SqlParser sqlParser = EvdeFen.Sql.SqlParser.Parse(WnC.Wy(stringBuilder.ToString(), new String[]
                 {
-                    this.d,
+                    WnC.Es(this.d, this.V),
                     this.X.p,
                     this.X.k,
                     this.X.C,
