@@ -1034,11 +1034,11 @@ namespace rxo220k
                         }
                         break;
                     case '\r':
-                        // Reads past the '\r' without checking end, so a "\r\n" split across
-                        // chunks can index past the buffer. A pair in the same chunk flushes the
-                        // line.
-                        if (splitLines && s[position++] == '\n')
+                        // A following '\n' is consumed only when it lies before end. A pair in the
+                        // same chunk flushes the line.
+                        if (splitLines && position < end && s[position] == '\n')
                         {
+                            position++;
                             lastParsed = position - 1;
                             textEnd = position;
                             Flush(2);
@@ -1204,6 +1204,13 @@ namespace rxo220k
                 var isClose = c == '>';
                 if (c == '&')
                 {
+                    if (!valueHasEntities)
+                    {
+                        valueHasEntities = true;
+                        valueBuffer.H(0);
+                    }
+
+                    tokenEnd = position - 1;
                     state = 15;
                     entityStart = position;
                     return;
@@ -1342,6 +1349,7 @@ namespace rxo220k
             if (c != ';')
             {
                 position--;
+                textStart = position;
             }
         }
 
@@ -1369,6 +1377,7 @@ namespace rxo220k
             if (c != ';')
             {
                 position--;
+                tokenStart = position;
                 return;
             }
 
