@@ -61,8 +61,9 @@ namespace rxo220k
 					{
 						// Any other FolderId is treated as a file id, and its owner and
 						// shared-drive membership decide which listing mode applies.
-						rootFolderId = folderId;
+						rootFolderId = null;
 						IDt info = this.GetFileInfo(folderId, "ownedByMe,driveId");
+						rootFolderId = folderId;
 						this.driveId = info.nk("driveId");
 						ownedByMe = WnC.Ey(info.nk("ownedByMe"), true);
 					}
@@ -78,6 +79,7 @@ namespace rxo220k
 						// rejected.
 						if (!rootFolderId.Equals("SharedWithMe"))
 						{
+							rootFolderId = null;
 							throw new IDH("500", "FolderId cannot be used with 'Shared with me' folders.");
 						}
 						folderKind = JJI.rM.N;
@@ -137,9 +139,8 @@ namespace rxo220k
 					// pseudo-folders under the root in the default mode.
 					allDrives = WnC.Ef(storageContext.zb("IncludeItemsFromAllDrives"), false);
 					drives = (allDrives ? this.ListSharedDrives(rootFolderId) : new JIa<JJI.DriveItem>());
-					// A driveId that is already set wins; otherwise the first path segment is
-					// matched against the names of the shared drives.
-					this.driveId = WnC.Es(this.driveId, this.FindDriveId(path, drives));
+					// The first path segment is matched against the names of the shared drives.
+					this.driveId = this.FindDriveId(path, drives);
 					drives.Add(new JJI.DriveItem("SharedWithMe", "SharedWithMe", new string[]
 					{
 						rootFolderId
@@ -556,7 +557,10 @@ namespace rxo220k
 						}
 					}
 					item.SetParents(parents);
-					items.Add(item);
+					lock (items)
+					{
+						items.Add(item);
+					}
 					row.nU(null);
 				}
 				public string Es()
