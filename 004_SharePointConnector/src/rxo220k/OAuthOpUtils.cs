@@ -610,8 +610,8 @@ namespace rxo220k
         JKt op = (JKt) Parameters.y(i);
         if (op.e())
         {
-          // realm is left out of the signed string but is still written into the header.
-          if (!op.y().Equals("realm"))
+          // realm and oauth_signature are left out of the signed string but are still written into the header.
+          if (!op.y().Equals("realm") && !op.y().Equals("oauth_signature"))
           {
             eparms.Add(EncodeData(op.y(), OAuthVersion) + "=" + EncodeData(op.u(), OAuthVersion));
           }
@@ -676,14 +676,14 @@ namespace rxo220k
       AddParameter("oauth_version", GetVersion());
       AddParameter("oauth_signature_method", GetSignatureMethod());
       AddParameter("oauth_consumer_key", GetClientId());
-      AddParameter("oauth_timestamp", String.Concat(GetOAuthTimestamp()));
-      AddParameter("oauth_nonce", WnC.B());
+      SetCustomParameter("oauth_timestamp", String.Concat(GetOAuthTimestamp()));
+      SetCustomParameter("oauth_nonce", WnC.B());
       // The key is "secret&tokenSecret". An empty token secret leaves a key like "secret&".
       String encodedTokenSecret = WnC.Ed(WnC.mp(GetOAuthTokenSecret().Replace("+", "%2B")), true);
       // PLAINTEXT sends the key itself as the signature, with no hashing.
       if (OAuthSignatureMethod == OAUTH_SIGNATURE_METHOD_PLAINTEXT)
       {
-        AddParameter("oauth_signature", GetClientSecret() + "&" + encodedTokenSecret);
+        SetCustomParameter("oauth_signature", GetClientSecret() + "&" + encodedTokenSecret);
       }
       else
       {
@@ -693,7 +693,7 @@ namespace rxo220k
           byte[] transKey = WnC.vq(GetClientSecret() + "&" + encodedTokenSecret);
           try
           {
-            AddParameter("oauth_signature", WnC.Nq(SigUtils.ComputeHmac(HashAlgorithm.Create("SHA1"), SigUtils.PadKey(HashAlgorithm.Create("SHA1"), transKey), baseString)));
+            SetCustomParameter("oauth_signature", WnC.Nq(SigUtils.ComputeHmac(HashAlgorithm.Create("SHA1"), SigUtils.PadKey(HashAlgorithm.Create("SHA1"), transKey), baseString)));
           }
           catch (Exception)
           {
@@ -705,7 +705,7 @@ namespace rxo220k
           byte[] transKey = WnC.vq(GetClientSecret() + "&" + encodedTokenSecret);
           try
           {
-            AddParameter("oauth_signature", WnC.Nq(SigUtils.ComputeHmac(HashAlgorithm.Create("SHA-256"), SigUtils.PadKey(HashAlgorithm.Create("SHA-256"), transKey), baseString)));
+            SetCustomParameter("oauth_signature", WnC.Nq(SigUtils.ComputeHmac(HashAlgorithm.Create("SHA-256"), SigUtils.PadKey(HashAlgorithm.Create("SHA-256"), transKey), baseString)));
           }
           catch (Exception)
           {
