@@ -86,6 +86,12 @@ namespace rxo220k
 			{
 				return true;
 			}
+			// Rows still left on the current page start the next result set, which is left for
+			// NextResult.
+			if (this.currentPage != null && this.position < this.currentPage.XD())
+			{
+				return false;
+			}
 			// The current page has run out of rows, so this keeps pulling pages until one yields a
 			// data row. Empty pages are skipped.
 			while (true)
