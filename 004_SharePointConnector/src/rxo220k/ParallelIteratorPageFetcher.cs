@@ -18,6 +18,8 @@ namespace rxo220k
 
 		private int iteratorKey;
 
+		private System.Threading.Semaphore semaphore;
+
 		public ParallelIteratorPageFetcher(WPW context, IDn target, object source, Jlz inputs, EvdeFen.Sql.SQLQuery query, aEl listener) : base(context, target, source, inputs)
 		{
 			this.listener = listener;
@@ -32,9 +34,12 @@ namespace rxo220k
 
 		public override void Eh()
 		{
-			// This may block for up to 120 s. Eh must be followed by EL, because only EL releases
-			// the slot and the semaphore.
+			// This may block for up to 120 s. Eh must be followed by EL, because EL releases
+			// the slot and the semaphore unless Eh itself fails.
 			this.iteratorKey = ParallelIteratorPageFetcher.AcquireIterator((EvdeFen.Sql.IDataConnection)this.connection, this.queryId);
+			this.semaphore = ParallelIteratorPageFetcher.currentSemaphore;
+			try
+			{
 			WPa script = null;
 			Jlz scriptInputs = null;
 			if (this.source is string)
@@ -72,6 +77,13 @@ namespace rxo220k
 					this.pageProvider.p((aEW)this.listener);
 				}
 			}
+			}
+			catch
+			{
+				ParallelIteratorPageFetcher.currentSemaphore = this.semaphore;
+				ParallelIteratorPageFetcher.ReleaseIterator(this.connection, this.queryId, this.iteratorKey);
+				throw;
+			}
 		}
 
 		public override JIa<IDt> EL()
@@ -97,6 +109,7 @@ namespace rxo220k
 			{
 				// The release is in a finally block so that an error while draining pages cannot
 				// leak a semaphore count.
+				ParallelIteratorPageFetcher.currentSemaphore = this.semaphore;
 				ParallelIteratorPageFetcher.ReleaseIterator(this.connection, this.queryId, this.iteratorKey);
 			}
 			return result;
@@ -191,6 +204,7 @@ namespace rxo220k
 			{
 				throw WPy.B("rsb:iterator", "Failed to acquire iterator semaphore.", cause, new object[0]);
 			}
+			ParallelIteratorPageFetcher.currentSemaphore = semaphore;
 			return slots.Acquire();
 		}
 
@@ -213,8 +227,8 @@ namespace rxo220k
 					ParallelIteratorPageFetcher.iteratorSlots.q(text).Release(slot);
 				}
 			}
-			// If the semaphore was removed by a reset, the release is skipped.
-			if (semaphore != null)
+			// If the semaphore was removed or replaced by a reset, the release is skipped.
+			if (semaphore != null && semaphore == ParallelIteratorPageFetcher.currentSemaphore)
 			{
 				semaphore.Release(1);
 			}
@@ -244,7 +258,7 @@ namespace rxo220k
 				while (jlP2.PmQ())
 				{
 					string key = (string)jlP2.PmP();
-					if (key.StartsWith(text + ":"))
+					if (key == text)
 					{
 						ParallelIteratorPageFetcher.iteratorSlots.q(key).Reset();
 					}
@@ -279,5 +293,8 @@ namespace rxo220k
 		private static JIR<string, IteratorSlotTable> iteratorSlots = new JIR<string, IteratorSlotTable>();
 
 		private static JIR<string, System.Threading.Semaphore> semaphores = new JIR<string, System.Threading.Semaphore>();
+
+		[ThreadStatic]
+		private static System.Threading.Semaphore currentSemaphore;
 	}
 }
