@@ -52,7 +52,10 @@ namespace rxo220k {
 				for (int p = this.start; p < this.data.Length + 1; p++) {
 					char ch = p < this.data.Length ? this.data[p] : ' ';
 					if (ch == '\'') {
-						if (!inDoubleQuote) {
+						if (inSingleQuote && p + 1 < this.data.Length && this.data[p + 1] == '\'') {
+							this.Append(readingName, '\'', name, value);
+							p++;
+						} else if (!inDoubleQuote) {
 							inSingleQuote = !inSingleQuote;
 							// This records that the value was quoted, so the quoted text 'null'
 							// stays a string instead of becoming null.
