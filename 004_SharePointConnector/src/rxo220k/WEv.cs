@@ -247,6 +247,7 @@ namespace rxo220k
 				this.Log(5, WEv.LogSource, WnC.Wf("Failed to rollback transaction, error message: {0}", WnC.vp(ex)));
 				throw ex;
 			}
+			this.inTransaction = false;
 		}
 
 		/// <summary>

@@ -252,7 +252,7 @@ namespace App.Licensing
 		}
 
 		/// <summary>
-		/// A rollback never clears inTransaction.
+		/// A successful rollback clears inTransaction.
 		/// </summary>
 		public override void RollbackTransaction()
 		{
@@ -265,6 +265,7 @@ namespace App.Licensing
 				WriteLog(5, LogName, string.Format("Failed to rollback transaction, error message: {0}", PlatformFilter.vy(ex)));
 				throw ex;
 			}
+			inTransaction = false;
 		}
 
 		/// <summary>
