@@ -31,9 +31,9 @@ namespace rxo220k
 			Exception ex2 = ex;
 			while (ex2 != null && !(ex2 is aCf))
 			{
-				// The "actively refused" text is read from the outermost exception's message, not
-				// from the one being inspected.
-				if (ex2 is aCf || (ex2 is IQy && ex.Message.ToLower().Contains("actively refused")))
+				// The "actively refused" text is read from the message of the exception being
+				// inspected.
+				if (ex2 is aCf || (ex2 is IQy && ex2.Message.ToLower().Contains("actively refused")))
 				{
 					break;
 				}
