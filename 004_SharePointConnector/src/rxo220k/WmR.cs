@@ -234,7 +234,7 @@ namespace rxo220k
 			}
 			catch (global::System.Exception exception)
 			{
-				if (this.cluster.S(exception, this.inner))
+				if (this.cluster != null && this.cluster.S(exception, this.inner))
 				{
 					this.inner.Disconnect();
 					this.inner.Connect();
