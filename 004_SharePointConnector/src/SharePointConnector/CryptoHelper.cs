@@ -158,21 +158,22 @@ internal class CryptoHelper
 	}
 
 	/// <summary>
-	/// HMAC per the standard construction with a 64-byte block: H((K xor opad) || H((K xor ipad) ||
-	/// m)). The key must already be 64 bytes from NormalizeHmacKey, so this fits hashes with
-	/// 64-byte blocks such as SHA-1 and SHA-256.
+	/// HMAC per the standard construction with the hash's block size (64 bytes, or 128 for SHA-384
+	/// and SHA-512): H((K xor opad) || H((K xor ipad) || m)). The key must already be one block long
+	/// from NormalizeHmacKey.
 	/// </summary>
 	internal static byte[] ComputeHmacCore(string a, byte[] b, byte[] c)
 	{
-		byte[] d = new byte[64];
+		int n = CryptoHelper.GetBlockSize(a);
+		byte[] d = new byte[n];
 
-		for (int j = 0; j < 64; j++)
+		for (int j = 0; j < n; j++)
 		{
 			d[j] = (byte)(b[j] ^ 0x36);
 		}
 
-		byte[] e = new byte[64];
-		for (int k = 0; k < 64; k++)
+		byte[] e = new byte[n];
+		for (int k = 0; k < n; k++)
 		{
 			e[k] = (byte)(b[k] ^ 0x5c);
 		}
@@ -182,18 +183,18 @@ internal class CryptoHelper
 		l.K(false);
 		l.L(a);
 
-		byte[] g = new byte[64 + c.Length];
+		byte[] g = new byte[n + c.Length];
 
-		ArrayUtil.p(d, 0, g, 0, 64);
-		ArrayUtil.p(c, 0, g, 64, c.Length);
+		ArrayUtil.p(d, 0, g, 0, n);
+		ArrayUtil.p(c, 0, g, n, c.Length);
 
 		l.q(g);
 		l.D();
 		byte[] h = l.J();
 
-		byte[] i = new byte[64 + h.Length];
-		ArrayUtil.p(e, 0, i, 0, 64);
-		ArrayUtil.p(h, 0, i, 64, h.Length);
+		byte[] i = new byte[n + h.Length];
+		ArrayUtil.p(e, 0, i, 0, n);
+		ArrayUtil.p(h, 0, i, n, h.Length);
 
 		l.q(i);
 		l.D();
@@ -201,12 +202,14 @@ internal class CryptoHelper
 	}
 
 	/// <summary>
-	/// Keys longer than 64 bytes are hashed first; every key is then zero-padded to 64 bytes. For
-	/// example a 20-byte key gets 44 zero bytes.
+	/// Keys longer than one block (64 bytes, or 128 for SHA-384 and SHA-512) are hashed first; every
+	/// key is then zero-padded to one block. For example a 20-byte key gets 44 zero bytes with
+	/// SHA-256.
 	/// </summary>
 	internal static byte[] NormalizeHmacKey(string a, byte[] b)
 	{
-		if (b.Length > 64)
+		int n = CryptoHelper.GetBlockSize(a);
+		if (b.Length > n)
 		{
 			SslComponentJulietTwo d = new SslComponentJulietTwo();
 			d.L(a);
@@ -217,11 +220,20 @@ internal class CryptoHelper
 			b = d.J();
 		}
 
-		byte[] c = new byte[64];
+		byte[] c = new byte[n];
 
-		ArrayUtil.p(b, 0, c, 0, System.Math.Min(64, b.Length));
+		ArrayUtil.p(b, 0, c, 0, System.Math.Min(n, b.Length));
 
 		return c;
+	}
+
+	private static int GetBlockSize(string a)
+	{
+		if (AttributeMatcher.gh(a, "SHA384") || AttributeMatcher.gh(a, "SHA-384") || AttributeMatcher.gh(a, "SHA512") || AttributeMatcher.gh(a, "SHA-512"))
+		{
+			return 128;
+		}
+		return 64;
 	}
 }
 }

@@ -100,40 +100,43 @@ throw new WSG(ex);
 }
 }
 /// <summary>
-/// HMAC with a 64-byte block: inner pad XORs the key with 0x36, outer with 0x5C; key must already
-/// be 64 bytes, as K gives.
+/// HMAC with the digest's block size (64 bytes, or 128 for SHA-384/SHA-512): inner pad XORs the
+/// key with 0x36, outer with 0x5C; key must already be one block long, as K gives.
 /// </summary>
 internal static byte[] q(string algorithm, byte[] key, byte[] message) {
-byte[] innerPad = new byte[64];
+int n = BlockSize(algorithm);
+byte[] innerPad = new byte[n];
 byte[] outerPad, inner, innerHash, outer;
-for (int i = 0; i < 64; i++) {
+for (int i = 0; i < n; i++) {
 innerPad[i] = (byte)(key[i] ^ 54);
 }
-outerPad = new byte[64];
-for (int i = 0; i < 64; i++) {
+outerPad = new byte[n];
+for (int i = 0; i < n; i++) {
 outerPad[i] = (byte)(key[i] ^ 92);
 }
 IBW digest = new IBW();
 digest.t(false);
 digest.S(algorithm);
-inner = new byte[64 + message.Length];
-Jly.N(innerPad, 0, inner, 0, 64);
-Jly.N(message, 0, inner, 64, message.Length);
+inner = new byte[n + message.Length];
+Jly.N(innerPad, 0, inner, 0, n);
+Jly.N(message, 0, inner, n, message.Length);
 digest.N(inner);
 digest.p();
 innerHash = digest.N();
-outer = new byte[64 + innerHash.Length];
-Jly.N(outerPad, 0, outer, 0, 64);
-Jly.N(innerHash, 0, outer, 64, innerHash.Length);
+outer = new byte[n + innerHash.Length];
+Jly.N(outerPad, 0, outer, 0, n);
+Jly.N(innerHash, 0, outer, n, innerHash.Length);
 digest.N(outer);
 digest.p();
 return digest.N();
 }
 /// <summary>
-/// Keys over 64 bytes are hashed first; shorter ones are zero-padded to 64 bytes.
+/// Keys over one block (64 bytes, or 128 for SHA-384/SHA-512) are hashed first; shorter ones are
+/// zero-padded to one block.
 /// </summary>
 internal static byte[] K(string algorithm, byte[] key) {
-if (key.Length > 64) {
+int n = BlockSize(algorithm);
+if (key.Length > n) {
 IBW digest = new IBW();
 digest.S(algorithm);
 digest.N(key);
@@ -141,9 +144,15 @@ digest.t(false);
 digest.p();
 key = digest.N();
 }
-byte[] block = new byte[64];
-Jly.N(key, 0, block, 0, System.Math.Min(64, key.Length));
+byte[] block = new byte[n];
+Jly.N(key, 0, block, 0, System.Math.Min(n, key.Length));
 return block;
+}
+private static int BlockSize(string algorithm) {
+if (WnC.Ep(algorithm, "SHA384") || WnC.Ep(algorithm, "SHA-384") || WnC.Ep(algorithm, "SHA512") || WnC.Ep(algorithm, "SHA-512")) {
+return 128;
+}
+return 64;
 }
 public WnE() {
 }
