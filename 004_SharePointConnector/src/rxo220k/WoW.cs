@@ -52,12 +52,13 @@ namespace rxo220k
 				}
 				bool s = AdvanceApplies();
 				needsNextRow = !s;
-				if (needsNextRow)
+				while (needsNextRow)
 				{
 					s = FetchNextRow();
 					if (s)
 					{
-						AdvanceApplies();
+						s = AdvanceApplies();
+						needsNextRow = !s;
 					}
 				}
 				if (s)
@@ -224,7 +225,10 @@ namespace rxo220k
 					{
 						e.DL(false);
 						pending.g(e);
-						return AdvanceActive();
+						if (!AdvanceActive())
+						{
+							return false;
+						}
 					}
 					else
 					{
