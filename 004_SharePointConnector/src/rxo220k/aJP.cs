@@ -87,9 +87,10 @@ internal class aJP : WzH
         WzB page;
         while (true)
         {
+            bool done = finished;
             page = TakeReadyPage();
             // Once finished is set, a null page means the end of the data.
-            if (page != null || finished)
+            if (page != null || done)
             {
                 break;
             }
