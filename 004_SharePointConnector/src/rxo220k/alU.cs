@@ -287,6 +287,7 @@ namespace rxo220k
 				}
 				return array2;
 			}
+			bool flag3 = false;
 			lockObject = metaCache.OY("ROOT", null, null, null);
 			lock (lockObject)
 			{
@@ -329,6 +330,7 @@ namespace rxo220k
 					text = null;
 					text2 = null;
 					text3 = null;
+					flag3 = true;
 				}
 				array2 = this.source.GetTables(text, text2, text3, array);
 				lock (metaCache.OG("TABLE", catalog, schema, table))
@@ -341,6 +343,12 @@ namespace rxo220k
 					metaCache.PE(text, text2, text3, array, array2);
 					this.context.PX(WPX.u("Inserted table schema into MetaCache: Table: [{0}] TableType: [{1}] Success: {2} results", (table == null) ? "<NULL>" : table, (array == null) ? "<NULL>" : array[0], (array2 == null) ? 0 : array2.Length), 2, "META", "Schema");
 				}
+			}
+			// After a full-metadata fetch, the array holds every table. It is re-read from the
+			// cache by the caller's keys.
+			if (flag3)
+			{
+				array2 = metaCache.Qb(catalog, schema, table, array);
 			}
 			if (array != tableTypes)
 			{
