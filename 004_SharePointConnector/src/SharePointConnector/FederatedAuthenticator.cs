@@ -34,8 +34,8 @@ namespace SharePointConnector {
             envelope.jFF("\r\n        <u:Expires>").jFF(expires).jFF("</u:Expires>");
             envelope.jFF("\r\n      </u:Timestamp>");
             envelope.jFF("\r\n      <o:UsernameToken>");
-            envelope.jFF("\r\n        <o:Username>").jFF(userName).jFF("</o:Username>");
-            envelope.jFF("\r\n        <o:Password>").jFF(password).jFF("</o:Password>");
+            envelope.jFF("\r\n        <o:Username>").jFF(AttributeMatcher.Dh(userName)).jFF("</o:Username>");
+            envelope.jFF("\r\n        <o:Password>").jFF(AttributeMatcher.Dh(password)).jFF("</o:Password>");
             envelope.jFF("\r\n      </o:UsernameToken>");
             envelope.jFF("\r\n    </o:Security>");
             envelope.jFF("\r\n  </s:Header>");

@@ -635,7 +635,7 @@ namespace SharePointConnector {
 				aa.ReplaceFirst("PARAM_STSENDPOINT",StsEndpoint.GetText());
 				aa.ReplaceFirst("PARAM_CREATEDTIME",bm.GetText());
 				aa.ReplaceFirst("PARAM_EXPIREDTIME",bn.GetText());
-				aa.ReplaceFirst("PARAM_USERNAME",GetUsername());
+				aa.ReplaceFirst("PARAM_USERNAME",AttributeMatcher.Dh(GetUsername()));
 				aa.ReplaceFirst("PARAM_IDCRL_SERVICE_TARGET",af.GetText());
 				aa.ReplaceFirst("PARAM_IDCRL_POLICY",ac.GetText());
 				k.y(GetAuthSchemeName(0));
@@ -738,7 +738,7 @@ namespace SharePointConnector {
 				aa.AppendText("\r\n    </t:RequestSecurityToken>");
 				aa.AppendText("\r\n  </s:Body>");
 				aa.AppendText("\r\n</s:Envelope>");
-				aa.ReplaceFirst("USERNAME",bo.GetText());
+				aa.ReplaceFirst("USERNAME",AttributeMatcher.Dh(bo.GetText()));
 				aa.ReplaceFirst("TOURL",bp.GetText());
 				aa.ReplaceFirst("PARAM_CREATEDTIME",bq.GetText());
 				aa.ReplaceFirst("PARAM_EXPIREDTIME",br.GetText());

@@ -52,10 +52,10 @@ namespace rxo220k
             envelope.zj("\r\n        <u:Expires>").zj(expires).zj("</u:Expires>");
             envelope.zj("\r\n      </u:Timestamp>");
             envelope.zj("\r\n      <o:UsernameToken>");
-            // User, password, endpoint and appliesTo are concatenated without escaping, so a value
+            // Endpoint and appliesTo are concatenated without escaping, so a value
             // containing markup characters changes the envelope's XML.
-            envelope.zj("\r\n        <o:Username>").zj(user).zj("</o:Username>");
-            envelope.zj("\r\n        <o:Password>").zj(password).zj("</o:Password>");
+            envelope.zj("\r\n        <o:Username>").zj(System.Security.SecurityElement.Escape(user)).zj("</o:Username>");
+            envelope.zj("\r\n        <o:Password>").zj(System.Security.SecurityElement.Escape(password)).zj("</o:Password>");
             envelope.zj("\r\n      </o:UsernameToken>");
             envelope.zj("\r\n    </o:Security>");
             envelope.zj("\r\n  </s:Header>");
