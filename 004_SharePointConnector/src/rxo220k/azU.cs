@@ -74,9 +74,9 @@ namespace rxo220k
                 }
                 else
                 {
-                    // A short final read still passes the whole 4096-byte array; bytes past the
-                    // read length are left from earlier reads.
-                    data = chunk;
+                    // Only the bytes actually read are passed on.
+                    data = new byte[length];
+                    Jly.N(chunk, 0, data, 0, length);
                 }
             }
             if (data != null && data.Length != 0)
