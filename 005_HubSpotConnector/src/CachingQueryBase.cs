@@ -407,9 +407,10 @@ namespace HubSpotConnector
 					}
 					continue;
 				}
-				string alias = col.GetAlias();
-				// The column is matched by its alias, which is also used as its label.
-				string colName = col.GetAlias();
+				string alias = col.HasAlias() ? col.GetAlias() : col.GetColumnName();
+				// The column is matched by its alias, or by its name when it has none; that is also
+				// used as its label.
+				string colName = alias;
 				bool found = false;
 				for (int i = 0; i < pschema.v(); i++)
 				{
