@@ -159,11 +159,10 @@ namespace HubSpotConnector
 				}
 				
 				// This drops the 7-character "IdList=" prefix. An optional ";TimestampList=a,b"
-				// tail is split off, and 17 skips ";TimestampList" plus the '=' and the first
-				// character after it.
+				// tail is split off, and 15 skips ";TimestampList" plus the '='.
 				string funcCont = TextHelper.v(this.nextRows, 7);
 				if (funcCont.IndexOf(";TimestampList=")>0) {
-					string[] ts = StringUtil.eJ(TextHelper.v(funcCont, funcCont.IndexOf(";TimestampList")+17), true, ',');
+					string[] ts = StringUtil.eJ(TextHelper.v(funcCont, funcCont.IndexOf(";TimestampList")+15), true, ',');
 					this.timestamps = StringUtil.tY(ts);
 					funcCont = TextHelper.v(funcCont, 0, funcCont.IndexOf(";TimestampList"));
 				}
