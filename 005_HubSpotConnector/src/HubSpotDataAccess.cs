@@ -18,7 +18,9 @@ namespace HubSpotConnector
 			// An error found while resolving related tables is only stored, and it is raised here
 			// once the base query has returned.
 			if (pendingError != null) {
-				throw pendingError;
+				Exception error = pendingError;
+				pendingError = null;
+				throw error;
 			}
 			return resultSet;
 		}
