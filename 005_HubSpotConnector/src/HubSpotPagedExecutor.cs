@@ -245,6 +245,7 @@ namespace HubSpotConnector
             }
             catch (System.Exception e)
             {
+                @reporterr = false;
                 // ApiException is passed on as is, without being wrapped.
                 if ((e is ApiException))
                 {
