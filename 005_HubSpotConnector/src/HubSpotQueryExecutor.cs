@@ -366,7 +366,7 @@ namespace HubSpotConnector
 									break;
 								}
 
-								index = batchSize - 1;
+								index = batchSize;
 							}
 							else
 							{
