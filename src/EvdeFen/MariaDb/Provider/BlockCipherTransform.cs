@@ -12,22 +12,22 @@ namespace EvdeFen.MariaDb.Provider
         internal BlockCipherTransform(byte[] key, byte[] iv, System.Security.Cryptography.CipherMode cipherMode, System.Security.Cryptography.PaddingMode paddingMode, System.Int32 feedbackSize) : base(iv, 16, 16, cipherMode, paddingMode, feedbackSize)
         {
             // The key tables must be filled here, before any block is processed.
-            CipherCore.E(key, _subKeys, _keyTables);
+            CipherCore.ExpandKey(key, _subKeys, _keyTables);
             czz = true;
             daa = true;
         }
         protected override void ProcessBlock()
         {
             // CFB and OFB only ever run the block cipher forward to produce keystream, so they
-            // take the j routine in both directions; every other mode takes k to decrypt.
+            // take EncryptBlock in both directions; every other mode takes DecryptBlock to decrypt.
             bool isBlockMode = dag != System.Security.Cryptography.CipherMode.CFB && !(dag == System.Security.Cryptography.CipherMode.OFB);
             if (!isBlockMode || Encrypting)
             {
-                CipherCore.j(dae, _subKeys, _keyTables);
+                CipherCore.EncryptBlock(dae, _subKeys, _keyTables);
             }
             else
             {
-                CipherCore.k(dae, _subKeys, _keyTables);
+                CipherCore.DecryptBlock(dae, _subKeys, _keyTables);
             }
         }
 
