@@ -13,21 +13,21 @@ namespace EvdeFen.MariaDb.Provider
         {
             // The key tables must be filled here, before any block is processed.
             CipherCore.ExpandKey(key, _subKeys, _keyTables);
-            czz = true;
-            daa = true;
+            canReuseTransform = true;
+            canTransformMultipleBlocks = true;
         }
         protected override void ProcessBlock()
         {
             // CFB and OFB only ever run the block cipher forward to produce keystream, so they
             // take EncryptBlock in both directions; every other mode takes DecryptBlock to decrypt.
-            bool isBlockMode = dag != System.Security.Cryptography.CipherMode.CFB && !(dag == System.Security.Cryptography.CipherMode.OFB);
+            bool isBlockMode = cipherMode != System.Security.Cryptography.CipherMode.CFB && !(cipherMode == System.Security.Cryptography.CipherMode.OFB);
             if (!isBlockMode || Encrypting)
             {
-                CipherCore.EncryptBlock(dae, _subKeys, _keyTables);
+                CipherCore.EncryptBlock(block, _subKeys, _keyTables);
             }
             else
             {
-                CipherCore.DecryptBlock(dae, _subKeys, _keyTables);
+                CipherCore.DecryptBlock(block, _subKeys, _keyTables);
             }
         }
 

@@ -5,18 +5,18 @@ namespace EvdeFen.MariaDb.Provider
 
     /// <summary>
     /// A block-mode ICryptoTransform (ECB, CBC, CFB, OFB with padding) over a derived class's
-    /// ProcessBlock, which runs the block cipher on dae in place. Encrypting tells which way the
+    /// ProcessBlock, which runs the block cipher on the block field in place. Encrypting tells which way the
     /// transform goes; it decrypts unless told otherwise.
     /// </summary>
     internal abstract class CipherTransformBase : ICryptoTransform
     {
         /// <summary>CanReuseTransform.</summary>
-        protected bool czz;
+        protected bool canReuseTransform;
         /// <summary>CanTransformMultipleBlocks.</summary>
-        protected bool daa;
-        protected CipherMode dag;
+        protected bool canTransformMultipleBlocks;
+        protected CipherMode cipherMode;
         /// <summary>The block ProcessBlock works on.</summary>
-        protected byte[] dae;
+        protected byte[] block;
         internal bool Encrypting;
         private readonly int inputBlockSize;
         private readonly int outputBlockSize;
@@ -32,18 +32,18 @@ namespace EvdeFen.MariaDb.Provider
             this.inputBlockSize = inputBlockSize;
             this.outputBlockSize = outputBlockSize;
             this.padding = padding;
-            dag = mode;
+            cipherMode = mode;
             // CFB and OFB move feedbackSize bits a step; the other modes a whole block.
             segment = (mode == CipherMode.CFB || mode == CipherMode.OFB) ? feedbackSize / 8 : inputBlockSize;
             this.iv = (iv != null) ? (byte[])iv.Clone() : new byte[inputBlockSize];
             register = (byte[])this.iv.Clone();
-            dae = new byte[inputBlockSize];
+            block = new byte[inputBlockSize];
         }
 
         protected abstract void ProcessBlock();
 
-        public bool CanReuseTransform { get { return czz; } }
-        public bool CanTransformMultipleBlocks { get { return daa; } }
+        public bool CanReuseTransform { get { return canReuseTransform; } }
+        public bool CanTransformMultipleBlocks { get { return canTransformMultipleBlocks; } }
         public int InputBlockSize { get { return inputBlockSize; } }
         public int OutputBlockSize { get { return outputBlockSize; } }
 
@@ -83,35 +83,35 @@ namespace EvdeFen.MariaDb.Provider
             for (int done = 0; done + segment <= inputCount; done += segment)
             {
                 Array.Copy(input, inputOffset + done, part, 0, segment);
-                if (dag == CipherMode.ECB || dag == CipherMode.CBC)
+                if (cipherMode == CipherMode.ECB || cipherMode == CipherMode.CBC)
                 {
                     for (int i = 0; i < segment; i++)
                     {
-                        dae[i] = (byte)(part[i] ^ ((dag == CipherMode.CBC && Encrypting) ? register[i] : 0));
+                        block[i] = (byte)(part[i] ^ ((cipherMode == CipherMode.CBC && Encrypting) ? register[i] : 0));
                     }
                     ProcessBlock();
                     for (int i = 0; i < segment; i++)
                     {
-                        output[outputOffset + done + i] = (byte)(dae[i] ^ ((dag == CipherMode.CBC && !Encrypting) ? register[i] : 0));
+                        output[outputOffset + done + i] = (byte)(block[i] ^ ((cipherMode == CipherMode.CBC && !Encrypting) ? register[i] : 0));
                     }
-                    Array.Copy(Encrypting ? dae : part, register, segment);
+                    Array.Copy(Encrypting ? block : part, register, segment);
                 }
-                else if (dag == CipherMode.CFB || dag == CipherMode.OFB)
+                else if (cipherMode == CipherMode.CFB || cipherMode == CipherMode.OFB)
                 {
-                    Array.Copy(register, dae, register.Length);
+                    Array.Copy(register, block, register.Length);
                     ProcessBlock();
                     // The register moves on by one segment of cipher text (CFB) or of key stream (OFB).
                     Array.Copy(register, segment, register, 0, register.Length - segment);
                     for (int i = 0; i < segment; i++)
                     {
-                        byte outByte = (byte)(part[i] ^ dae[i]);
+                        byte outByte = (byte)(part[i] ^ block[i]);
                         output[outputOffset + done + i] = outByte;
-                        register[register.Length - segment + i] = (dag == CipherMode.OFB) ? dae[i] : (Encrypting ? outByte : part[i]);
+                        register[register.Length - segment + i] = (cipherMode == CipherMode.OFB) ? block[i] : (Encrypting ? outByte : part[i]);
                     }
                 }
                 else
                 {
-                    throw new CryptographicException("Unsupported cipher mode: " + dag + ".");
+                    throw new CryptographicException("Unsupported cipher mode: " + cipherMode + ".");
                 }
             }
             return inputCount / segment * segment;
