@@ -10,7 +10,7 @@ namespace EvdeFen.MariaDb.Provider
     {
         internal static readonly Dictionary<string, string> Values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-        public void Y(string setting)
+        public void Apply(string setting)
         {
             int equals = setting.IndexOf('=');
             string name = equals < 0 ? setting : setting.Substring(0, equals);

@@ -121,7 +121,7 @@ namespace EvdeFen.MariaDb.Provider
         }
         
         public static void EnableFipsMode() {
-            new ConfigurationSetter().Y("UseFIPSCompliantAPI=true");
+            new ConfigurationSetter().Apply("UseFIPSCompliantAPI=true");
         }
         
         /// <summary>
