@@ -42,10 +42,10 @@ namespace App.Licensing
             lock (q)
             {
                 ObjectList<RegistryEntry> found = new ObjectList<RegistryEntry>();
-                if (!PlatformFilter.fD(token))
+                if (!PlatformFilter.IsNullOrEmpty(token))
                 {
                     RegistryEntry entry = LookupEntry(token);
-                    if (entry != null && (connectionKey == null || PlatformFilter.Xc(entry.ConnectionKey, connectionKey)))
+                    if (entry != null && (connectionKey == null || PlatformFilter.EqualsIgnoreCase(entry.ConnectionKey, connectionKey)))
                     {
                         found.Add(entry.Clone());
                     }
@@ -56,11 +56,11 @@ namespace App.Licensing
                     while (keys.lo())
                     {
                         RegistryEntry entry = q.w((string) keys.ls());
-                        if (connectionKey != null && !PlatformFilter.Xc(connectionKey, entry.ConnectionKey))
+                        if (connectionKey != null && !PlatformFilter.EqualsIgnoreCase(connectionKey, entry.ConnectionKey))
                         {
                             continue;
                         }
-                        if (token != null && !PlatformFilter.Xc(token, entry.Token))
+                        if (token != null && !PlatformFilter.EqualsIgnoreCase(token, entry.Token))
                         {
                             continue;
                         }

@@ -37,10 +37,10 @@ namespace App.Licensing
 			}
 			catch (Exception innerException)
 			{
-				throw new DataException("", PlatformFilter.vy(innerException), innerException);
+				throw new DataException("", PlatformFilter.GetExceptionMessage(innerException), innerException);
 			}
 			// "ALL" and an empty cache type both clear all four cache tables.
-			if (PlatformFilter.Xc("ALL", cacheType) || PlatformFilter.fD(cacheType))
+			if (PlatformFilter.EqualsIgnoreCase("ALL", cacheType) || PlatformFilter.IsNullOrEmpty(cacheType))
 			{
 				DropCacheTable(dataAccess, "sys_tables");
 				DropCacheTable(dataAccess, "sys_sps");
@@ -48,22 +48,22 @@ namespace App.Licensing
 				DropCacheTable(dataAccess, "sys_spparams");
 				return;
 			}
-			if (PlatformFilter.Xc("TABLES", cacheType))
+			if (PlatformFilter.EqualsIgnoreCase("TABLES", cacheType))
 			{
 				DropCacheTable(dataAccess, "sys_tables");
 				return;
 			}
-			if (PlatformFilter.Xc("PROCEDURES", cacheType))
+			if (PlatformFilter.EqualsIgnoreCase("PROCEDURES", cacheType))
 			{
 				DropCacheTable(dataAccess, "sys_sps");
 				return;
 			}
-			if (PlatformFilter.Xc("TABLECOLUMNS", cacheType))
+			if (PlatformFilter.EqualsIgnoreCase("TABLECOLUMNS", cacheType))
 			{
 				// A blank name drops the whole column cache table, and a given name deletes only
 				// that table's rows.
 				string tableName = context.PJ("Name");
-				if (PlatformFilter.fD(tableName))
+				if (PlatformFilter.IsNullOrEmpty(tableName))
 				{
 					DropCacheTable(dataAccess, "sys_tablecolumns");
 				}
@@ -74,12 +74,12 @@ namespace App.Licensing
 				return;
 			}
 			// Unknown cache types fall through here and change nothing.
-			if (!PlatformFilter.Xc("PROCEDUREPARAMETERS", cacheType))
+			if (!PlatformFilter.EqualsIgnoreCase("PROCEDUREPARAMETERS", cacheType))
 			{
 				return;
 			}
 			string procedureName = context.PJ("Name");
-			if (PlatformFilter.fD(procedureName))
+			if (PlatformFilter.IsNullOrEmpty(procedureName))
 			{
 				DropCacheTable(dataAccess, "sys_spparams");
 			}
@@ -130,7 +130,7 @@ namespace App.Licensing
 				// the value is passed as parameter @p1.
 				query.Append("DELETE FROM [").Append(table)
 					.Append("]");
-				if (!PlatformFilter.fD(column) && !PlatformFilter.fD(value))
+				if (!PlatformFilter.IsNullOrEmpty(column) && !PlatformFilter.IsNullOrEmpty(value))
 				{
 					query.Append(" WHERE ").Append("[")
 						.Append(column)
@@ -159,7 +159,7 @@ namespace App.Licensing
 						connection.ll(),
 						table,
 						query.ToString(),
-						PlatformFilter.vy(ex2),
+						PlatformFilter.GetExceptionMessage(ex2),
 						"META",
 						"Cache "
 					}, "META", "Cache ");
@@ -232,7 +232,7 @@ namespace App.Licensing
 						connection.ll(),
 						table,
 						query.ToString(),
-						PlatformFilter.vy(ex2),
+						PlatformFilter.GetExceptionMessage(ex2),
 						"META",
 						"Cache "
 					}, "META", "Cache ");

@@ -56,7 +56,7 @@ namespace App.Licensing
 							// Statements from the failed node are closed and recreated from the
 							// same query through the wrapper. The new statement replaces p[0], so
 							// the retry runs on the switched channel.
-							if (PlatformFilter.Xc(name, "prepareQuery") || PlatformFilter.Xc(name, "executeQuery"))
+							if (PlatformFilter.EqualsIgnoreCase(name, "prepareQuery") || PlatformFilter.EqualsIgnoreCase(name, "executeQuery"))
 							{
 								if (!(p[0] is IDataStatement))
 								{
@@ -70,7 +70,7 @@ namespace App.Licensing
 								{
 									if (connection.GetLogger() != null)
 									{
-										connection.GetLogger().Log(3, ClusterDataAccess.LogName, string.Format("Failed to close current statement, error message: {0}", PlatformFilter.vy(ex3)));
+										connection.GetLogger().Log(3, ClusterDataAccess.LogName, string.Format("Failed to close current statement, error message: {0}", PlatformFilter.GetExceptionMessage(ex3)));
 									}
 								}
 								p[0] = owner.CreateStatement(((IDataStatement)p[0]).GetQuery());
@@ -192,7 +192,7 @@ namespace App.Licensing
 			}
 			catch (Exception ex)
 			{
-				WriteLog(1, LogName, string.Format("Failed to execute method disconnect, error message: {0}", PlatformFilter.vy(ex)));
+				WriteLog(1, LogName, string.Format("Failed to execute method disconnect, error message: {0}", PlatformFilter.GetExceptionMessage(ex)));
 				throw;
 			}
 			finally
@@ -241,7 +241,7 @@ namespace App.Licensing
 			}
 			catch (Exception ex)
 			{
-				WriteLog(5, LogName, string.Format("Failed to commit transaction, error message: {0}", PlatformFilter.vy(ex)));
+				WriteLog(5, LogName, string.Format("Failed to commit transaction, error message: {0}", PlatformFilter.GetExceptionMessage(ex)));
 				throw ex;
 			}
 			// The transaction flag clears only after a successful commit; a failed commit leaves
@@ -262,7 +262,7 @@ namespace App.Licensing
 			}
 			catch (Exception ex)
 			{
-				WriteLog(5, LogName, string.Format("Failed to rollback transaction, error message: {0}", PlatformFilter.vy(ex)));
+				WriteLog(5, LogName, string.Format("Failed to rollback transaction, error message: {0}", PlatformFilter.GetExceptionMessage(ex)));
 				throw ex;
 			}
 			inTransaction = false;
@@ -291,7 +291,7 @@ namespace App.Licensing
 					System.Exception innerException = clusterManager.f(ex2);
 					if (innerException != null)
 					{
-						WriteLog(1, LogName, string.Format("Switch successfully, but failed to update the transaction status, error message: {0}", PlatformFilter.vy(innerException)));
+						WriteLog(1, LogName, string.Format("Switch successfully, but failed to update the transaction status, error message: {0}", PlatformFilter.GetExceptionMessage(innerException)));
 						clusterManager.g(innerException, "onChannelSwitched");
 						continue;
 					}

@@ -155,7 +155,7 @@ namespace App.Licensing
                     VisitExpression(c, criteria.GetLeft());
                     // For the PREDICT TRUE operator the right-hand side is not visited, so none of
                     // its columns are collected.
-                    if (!PlatformFilter.Xc("PREDICT TRUE", criteria.GetCustomOp()))
+                    if (!PlatformFilter.EqualsIgnoreCase("PREDICT TRUE", criteria.GetCustomOp()))
                     {
                         VisitExpression(c, criteria.GetRight());
                     }

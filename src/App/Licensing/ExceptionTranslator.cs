@@ -14,7 +14,7 @@ namespace App.Licensing
 		public static Exception Translate(Exception ex) {
 			if (ex is DbException)
 				return ex;
-			return new DataException(500, PlatformFilter.vy(ex), ex);
+			return new DataException(500, PlatformFilter.GetExceptionMessage(ex), ex);
 		}
 
 		public static Exception Translate(int code, string message) {

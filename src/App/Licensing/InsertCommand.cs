@@ -58,7 +58,7 @@ namespace App.Licensing
             bdu = new EvdeFen.Sql.SqlTable(bdu.GetCatalog(), bdu.GetSchema(), tableName);
             // For the LastResultInfo table the metadata cache is refreshed first unless it already
             // holds that entry, so the column lookup below sees current columns.
-            if (PlatformFilter.Xc("LastResultInfo", tableName))
+            if (PlatformFilter.EqualsIgnoreCase("LastResultInfo", tableName))
             {
                 MetadataCache cache = J.Tb();
                 if (!cache.d("LastResultInfo"))
@@ -273,7 +273,7 @@ namespace App.Licensing
             }
             catch (System.Exception e)
             {
-                J.W(PlatformFilter.vy(e), 1, "META", "Cache ");
+                J.W(PlatformFilter.GetExceptionMessage(e), 1, "META", "Cache ");
             }
 
             return null;

@@ -40,6 +40,6 @@ namespace App.Licensing
 		public void Log(int logLevel, string code, byte[] message, int offset, int length, string module, string subModule) { Log(logLevel, code, Convert.ToBase64String(message, offset, length), module, subModule); }
 		public void Log(int logLevel, string code, string format, string[] args) { Log(logLevel, MessageFormatter.Format(format, args)); }
 		public void Log(int logLevel, string code, string format, string[] args, string module, string subModule) { Log(logLevel, code, MessageFormatter.Format(format, args), module, subModule); }
-		public void LogException(int verbosity, string code, Exception ex) { Log(verbosity, PlatformFilter.vy(ex)); }
+		public void LogException(int verbosity, string code, Exception ex) { Log(verbosity, PlatformFilter.GetExceptionMessage(ex)); }
 	}
 }

@@ -69,7 +69,7 @@ namespace App.Licensing
             {
                 try
                 {
-                    bool isPseudoColumn = PlatformFilter.Xd(info.GetExtraInfo("IsPseudoColumn"), false);
+                    bool isPseudoColumn = PlatformFilter.ToBoolean(info.GetExtraInfo("IsPseudoColumn"), false);
                     if (isPseudoColumn && !IsPseudoColumnSelected(tableName, columnName))
                     {
                         skip = true;
@@ -103,7 +103,7 @@ namespace App.Licensing
             // columns are allowed; missing[0] is how the caller gets the result.
             if (allowUnknownColumns)
             {
-                if (PlatformFilter.Xc(error.f(), "COLUMN_NOT_FOUND"))
+                if (PlatformFilter.EqualsIgnoreCase(error.f(), "COLUMN_NOT_FOUND"))
                 {
                     missing[0] = true;
                 }

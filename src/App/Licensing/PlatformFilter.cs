@@ -5,8 +5,7 @@ using System.Text;
 namespace App.Licensing
 {
 	/// <summary>
-	/// String and path helpers of the provider. Xc, fD, Xd and vy are the short names some callers
-	/// use for EqualsIgnoreCase, IsNullOrEmpty, ToBoolean and the exception message.
+	/// String and path helpers of the provider.
 	/// </summary>
 	internal static class PlatformFilter
 	{
@@ -14,16 +13,8 @@ namespace App.Licensing
 			return value == null || value.Length == 0;
 		}
 
-		public static bool fD(string value) {
-			return IsNullOrEmpty(value);
-		}
-
 		public static bool EqualsIgnoreCase(string a, string b) {
 			return String.Equals(a, b, StringComparison.OrdinalIgnoreCase);
-		}
-
-		public static bool Xc(string a, string b) {
-			return EqualsIgnoreCase(a, b);
 		}
 
 		/// <summary>
@@ -73,10 +64,6 @@ namespace App.Licensing
 				case "false": case "no": case "off": case "0": return false;
 			}
 			return defaultValue;
-		}
-
-		public static bool Xd(string value, bool defaultValue) {
-			return ToBoolean(value, defaultValue);
 		}
 
 		/// <summary>
@@ -131,7 +118,7 @@ namespace App.Licensing
 		/// <summary>
 		/// The message of an exception, or its type name when it has none.
 		/// </summary>
-		public static string vy(Exception ex) {
+		public static string GetExceptionMessage(Exception ex) {
 			if (ex == null)
 				return "";
 			return IsNullOrEmpty(ex.Message) ? ex.GetType().Name : ex.Message;
