@@ -185,13 +185,13 @@ namespace App.Licensing
                         // with the placeholder's name rather than inserting a partial row.
                         if (paramIndex >= q.Size())
                         {
-                            throw new DataException("CDataStatement", MessageFormatter.w("Unable to bind the parameter: {0}.", ((EvdeFen.Sql.SqlValueExpression)col.GetValueExpr()).GetParameterName()));
+                            throw new DataException("CDataStatement", MessageFormatter.FormatMessage("Unable to bind the parameter: {0}.", ((EvdeFen.Sql.SqlValueExpression)col.GetValueExpr()).GetParameterName()));
                         }
 
                         EvdeFen.Sql.QueryParameter param = q.Get(paramIndex++);
                         if (param == null)
                         {
-                            throw new DataException("CDataStatement", MessageFormatter.w("Unable to bind the parameter: {0}.", ((EvdeFen.Sql.SqlValueExpression)col.GetValueExpr()).GetParameterName()));
+                            throw new DataException("CDataStatement", MessageFormatter.FormatMessage("Unable to bind the parameter: {0}.", ((EvdeFen.Sql.SqlValueExpression)col.GetValueExpr()).GetParameterName()));
                         }
                         val = EvdeFen.Sql.SqlValue.GetValueAsString(param.GetOriginalValue(), null, J.TJ(), CultureInfo.CurrentCulture);
                     }

@@ -18,7 +18,7 @@ namespace App.Licensing
 			}
 		}
 
-		public static string w(string message, params object[] args) {
+		public static string FormatMessage(string message, params object[] args) {
 			return Format(message, args);
 		}
 	}

@@ -15,7 +15,7 @@ namespace System.Data.CData.JSON
         /// Returns rather than throws, so callers decide where to raise the error.
         /// </summary>
         private Exception InvalidKeyword(string keyword) {
-            return new ArgumentException(MessageFormatter.w("Keyword not supported: '{0}'", keyword));
+            return new ArgumentException(MessageFormatter.FormatMessage("Keyword not supported: '{0}'", keyword));
         }
 
         /// <summary>
