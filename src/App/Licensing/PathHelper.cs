@@ -7,7 +7,7 @@ namespace App.Licensing
 		/// <summary>
 		/// Whether two paths name the same file: case and the kind of slash are ignored.
 		/// </summary>
-		public static bool r(string a, string b) {
+		public static bool IsSamePath(string a, string b) {
 			if (a == null || b == null)
 				return false;
 			return String.Equals(a.Replace('\\', '/'), b.Replace('\\', '/'), StringComparison.OrdinalIgnoreCase);

@@ -60,7 +60,7 @@ namespace App.Licensing
         /// </summary>
         public bool Matches(string value)
         {
-            bool result = PathHelper.r(this.Alias, value) || PathHelper.r(Path, value) || PathHelper.r(value, GetFullPath());
+            bool result = PathHelper.IsSamePath(this.Alias, value) || PathHelper.IsSamePath(Path, value) || PathHelper.IsSamePath(value, GetFullPath());
 
             return (result);
         }
