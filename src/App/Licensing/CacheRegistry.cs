@@ -68,7 +68,7 @@ namespace App.Licensing
                     }
                 }
 
-                return found.y();
+                return found.ToArray();
             }
         }
 

@@ -6,9 +6,5 @@ namespace App.Licensing
 	{
 		public ObjectList() {
 		}
-
-		public T[] y() {
-			return ToArray();
-		}
 	}
 }
