@@ -33,7 +33,7 @@ namespace App.Licensing
 			{
 				// A failure to obtain data access is rethrown as a DataException that keeps the
 				// original as its inner exception.
-				dataAccess = connection.TJ(false);
+				dataAccess = connection.GetMetadataCache(false);
 			}
 			catch (Exception innerException)
 			{
@@ -143,7 +143,7 @@ namespace App.Licensing
 				{
 					logger.Log(3, "", "[{0}|Q-Id]\t[{2}|{3}] Cleared the cache table '{1}.'", new string[4]
 					{
-						connection.ll(),
+						connection.GetSessionId(),
 						table,
 						"META",
 						"Cache "
@@ -156,7 +156,7 @@ namespace App.Licensing
 				{
 					logger.Log(1, "", "[{0}|Q-Id]\t[{4}|{5}] Unable to delete rows from the cache table '{1}'. Query:'{2}', Error: '{3}'", new string[6]
 					{
-						connection.ll(),
+						connection.GetSessionId(),
 						table,
 						query.ToString(),
 						PlatformFilter.GetExceptionMessage(ex2),
@@ -216,7 +216,7 @@ namespace App.Licensing
 				{
 					logger.Log(3, "", "[{0}|Q-Id]\t[{2}|{3}] Dropped the cache table '{1}'.", new string[4]
 					{
-						connection.ll(),
+						connection.GetSessionId(),
 						table,
 						"META",
 						"Cache "
@@ -229,7 +229,7 @@ namespace App.Licensing
 				{
 					logger.Log(1, "", "[{0}|Q-Id]\t[{4}|{5}] Unable to drop the cache table '{1}'. Query:'{2}', Error: '{3}'", new string[6]
 					{
-						connection.ll(),
+						connection.GetSessionId(),
 						table,
 						query.ToString(),
 						PlatformFilter.GetExceptionMessage(ex2),

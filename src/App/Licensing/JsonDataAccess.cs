@@ -103,7 +103,7 @@ namespace App.Licensing
 			JsonDocumentReader.Table t = Find(table);
 			if (!PlatformFilter.ToBoolean(connection.GetConnectionProperty("CacheMetadata"), false))
 				return t.Infos;
-			MetadataCacheAccess cache = (MetadataCacheAccess)connection.TJ(true);
+			MetadataCacheAccess cache = (MetadataCacheAccess)connection.GetMetadataCache(true);
 			ColumnInfo[] cached = cache.GetCachedColumns(t.Name);
 			if (cached != null)
 				return cached;

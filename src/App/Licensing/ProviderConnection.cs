@@ -66,7 +66,7 @@ namespace App.Licensing
 		/// <summary>
 		/// The session's id, as log lines name it.
 		/// </summary>
-		internal string ll() {
+		internal string GetSessionId() {
 			return id;
 		}
 
@@ -109,7 +109,7 @@ namespace App.Licensing
 		/// The metadata cache of the session's CacheLocation; created when create is set, otherwise
 		/// null until some session created it.
 		/// </summary>
-		internal IDataAccess TJ(bool create) {
+		internal IDataAccess GetMetadataCache(bool create) {
 			return MetadataCacheAccess.For(GetConnectionProperty("CacheLocation"), create);
 		}
 
