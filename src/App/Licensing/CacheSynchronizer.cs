@@ -23,10 +23,10 @@ namespace App.Licensing
 
 		public void SynchronizeCache(RequestContext context)
 		{
-			string cacheType = context.PJ("CacheType");
+			string cacheType = context.GetInput("CacheType");
 			// Sets the connection and logger fields used by the helpers below, so they must be
 			// assigned before any drop or delete runs.
-			connection = (ProviderConnection)context.PK("connection");
+			connection = (ProviderConnection)context.GetObject("connection");
 			logger = connection.GetLogger();
 			IDataAccess dataAccess;
 			try
@@ -62,7 +62,7 @@ namespace App.Licensing
 			{
 				// A blank name drops the whole column cache table, and a given name deletes only
 				// that table's rows.
-				string tableName = context.PJ("Name");
+				string tableName = context.GetInput("Name");
 				if (PlatformFilter.IsNullOrEmpty(tableName))
 				{
 					DropCacheTable(dataAccess, "sys_tablecolumns");
@@ -78,7 +78,7 @@ namespace App.Licensing
 			{
 				return;
 			}
-			string procedureName = context.PJ("Name");
+			string procedureName = context.GetInput("Name");
 			if (PlatformFilter.IsNullOrEmpty(procedureName))
 			{
 				DropCacheTable(dataAccess, "sys_spparams");

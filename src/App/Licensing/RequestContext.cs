@@ -23,14 +23,14 @@ namespace App.Licensing
 		/// <summary>
 		/// An input value, or null.
 		/// </summary>
-		public string PJ(string name) {
+		public string GetInput(string name) {
 			return Inputs.Get(name);
 		}
 
 		/// <summary>
 		/// An object of the call: "connection" is the session; other names give the input value.
 		/// </summary>
-		public object PK(string name) {
+		public object GetObject(string name) {
 			if (PlatformFilter.EqualsIgnoreCase(name, "connection"))
 				return connection;
 			return Inputs.Get(name);

@@ -82,7 +82,7 @@ namespace App.Licensing
 		/// table is an error.
 		/// </summary>
 		public static TableInfo GetTableInfo(RequestContext context, string tableName, bool includeHidden) {
-			ProviderConnection connection = (ProviderConnection)context.PK("connection");
+			ProviderConnection connection = (ProviderConnection)context.GetObject("connection");
 			foreach (TableInfo t in connection.getDataAccess().GetTables(null, null, tableName, null)) {
 				if (includeHidden || !t.GetIsHidden())
 					return t;

@@ -22,7 +22,7 @@ namespace App.Licensing
 		/// a leading %APPDATA% is the user's application-data folder on every platform.
 		/// </summary>
 		public string GetDefaultSchemaLocation() {
-			string location = context.PJ("Location");
+			string location = context.GetInput("Location");
 			if (location != null && location.StartsWith("%APPDATA%", StringComparison.OrdinalIgnoreCase))
 				location = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + location.Substring(9).Replace('\\', System.IO.Path.DirectorySeparatorChar);
 			return PlatformFilter.IsNullOrEmpty(location) ? null : Environment.ExpandEnvironmentVariables(location);
