@@ -17,7 +17,7 @@ namespace App.Licensing
 		/// <summary>
 		/// Shows the About text of the edited component and returns the value unchanged.
 		/// </summary>
-		protected object Th(int selector, ITypeDescriptorContext context, IServiceProvider provider, object value) {
+		protected object ShowEditor(int selector, ITypeDescriptorContext context, IServiceProvider provider, object value) {
 			if (selector == 0) {
 				MessageBox.Show(Convert.ToString(value), ProductInfo.GetValue("Product"));
 			}

@@ -7,10 +7,10 @@ namespace System.Data.CData.JSON {
 	public class AboutJSONConnectionTypeEditor : App.Licensing.TypeEditorBase {
 
 		/// <summary>
-		/// Editing the "About" property delegates to the base editor's Th with selector 0.
+		/// Editing the "About" property delegates to the base editor's ShowEditor with selector 0.
 		/// </summary>
 		public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) {
-			return Th(0, context, provider, value);
+			return ShowEditor(0, context, provider, value);
 		}
 	}
 }
