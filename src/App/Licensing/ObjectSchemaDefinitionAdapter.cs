@@ -8,7 +8,7 @@ namespace App.Licensing
 	/// Adapts any object with ListSchemas() and GetSchema(string) methods, found by reflection, to a
 	/// schema source.
 	/// </summary>
-	internal sealed class ObjectSchemaDefinitionAdapter : ProviderBase
+	internal sealed class ObjectSchemaDefinitionAdapter : ISchemaSource
 	{
 		private readonly object definition;
 

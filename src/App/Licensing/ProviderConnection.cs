@@ -20,7 +20,7 @@ namespace App.Licensing
 		private readonly StatementFactory factory = new StatementFactory();
 		private IDataAccess dataAccess;
 		private ILogger logger;
-		private ProviderBase schemaDefinition;
+		private ISchemaSource schemaDefinition;
 		private bool inTransaction;
 		private int isolationLevel;
 
@@ -163,7 +163,7 @@ namespace App.Licensing
 			this.logger = logger;
 		}
 
-		internal void SetSchemaDefinition(ProviderBase definition) {
+		internal void SetSchemaDefinition(ISchemaSource definition) {
 			schemaDefinition = definition;
 		}
 

@@ -1,7 +1,7 @@
 using System.Data.Common;
 
 namespace App.Licensing {
-	internal class SchemaAdapter : ProviderBase {
+	internal class SchemaAdapter : ISchemaSource {
 
 		private System.Data.CData.JSON.ISchemaDefinition schemaDefinition;
 
