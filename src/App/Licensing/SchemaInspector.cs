@@ -12,7 +12,7 @@ namespace App.Licensing
 		/// <summary>
 		/// The statement takes the CommandBehavior flags as they are.
 		/// </summary>
-		public static int CommandBehaviorToSqlUtils(CommandBehavior behavior) {
+		public static int ToBehaviorFlags(CommandBehavior behavior) {
 			return (int)behavior;
 		}
 
@@ -40,7 +40,7 @@ namespace App.Licensing
 		/// <summary>
 		/// The DbType of a DataType code.
 		/// </summary>
-		public static DbType FromJavaTypeName(int dataType) {
+		public static DbType ToDbType(int dataType) {
 			switch ((DataType)dataType) {
 				case DataType.BINARY: return DbType.Binary;
 				case DataType.BIT: return DbType.Boolean;

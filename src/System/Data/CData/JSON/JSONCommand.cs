@@ -169,11 +169,11 @@ namespace System.Data.CData.JSON {
       // connection through OnDataReaderClosed.
       EventHandler handler = (behavior & CommandBehavior.CloseConnection) != 0 ? OnDataReaderClosed: null;
       try {
-        _adoStatement.SetCommandBehavior(SchemaInspector.CommandBehaviorToSqlUtils(behavior));
+        _adoStatement.SetCommandBehavior(SchemaInspector.ToBehaviorFlags(behavior));
         // The reader's result set name comes from the parser alias when a parser exists, and falls
         // back to the default name otherwise.
         string resultSetName = _adoStatement.GetSqlParser() == null ? ResultSetName.Default : _adoStatement.GetSqlParser().GetAlias();
-        r = new JSONDataReader(_adoStatement.Execute(DeriveParameters()), resultSetName, SchemaInspector.CommandBehaviorToSqlUtils(behavior));
+        r = new JSONDataReader(_adoStatement.Execute(DeriveParameters()), resultSetName, SchemaInspector.ToBehaviorFlags(behavior));
         // Procedure readers use an output offset of 1, and output parameters are filled in when
         // the reader fetches the SP result.
         if (_adoStatement.IsProcedure()) {
@@ -196,7 +196,7 @@ namespace System.Data.CData.JSON {
       VerifyConnectionPresentAndOpen();
       IResultSet rs = null;
       try {
-        _adoStatement.SetCommandBehavior(SchemaInspector.CommandBehaviorToSqlUtils(behavior));
+        _adoStatement.SetCommandBehavior(SchemaInspector.ToBehaviorFlags(behavior));
         rs = _adoStatement.Execute(DeriveParameters());
         if (rs != null) {
           // The affected-row count is read before any result set is walked, so walking multiple
@@ -408,7 +408,7 @@ namespace System.Data.CData.JSON {
             foreach(QueryParameter qp in parameterList) {
               // A name used several times in the query yields only one parameter.
               if (!parameters.Contains(qp.GetName())) {
-                JSONParameter p = new JSONParameter(qp.GetName(), qp.GetOriginalValue(), SchemaInspector.FromJavaTypeName(qp.GetDataType()));
+                JSONParameter p = new JSONParameter(qp.GetName(), qp.GetOriginalValue(), SchemaInspector.ToDbType(qp.GetDataType()));
                 parameters.Add(p);
               }
             }
@@ -651,7 +651,7 @@ namespace System.Data.CData.JSON {
               // Output values that are result sets are exposed as initialized readers, named after
               // the parameter.
               if (p.Value is IResultSet) {
-                JSONDataReader resultSetDataReader = new JSONDataReader((global::EvdeFen.Sql.IResultSet) p.Value, p.GetSqlName(), SchemaInspector.CommandBehaviorToSqlUtils(CommandBehavior.Default));
+                JSONDataReader resultSetDataReader = new JSONDataReader((global::EvdeFen.Sql.IResultSet) p.Value, p.GetSqlName(), SchemaInspector.ToBehaviorFlags(CommandBehavior.Default));
                 resultSetDataReader.Init();
                 p.Value = resultSetDataReader;
               }
