@@ -5,8 +5,8 @@ namespace App.Licensing {
 
 		private System.Data.CData.JSON.ISchemaDefinition schemaDefinition;
 
-		public SchemaAdapter(System.Data.CData.JSON.ISchemaDefinition _sd) {
-			schemaDefinition = _sd;
+		public SchemaAdapter(System.Data.CData.JSON.ISchemaDefinition definition) {
+			schemaDefinition = definition;
 		}
 
 		/// <summary>
