@@ -26,7 +26,7 @@ namespace System.Data.CData.JSON
 			// The getter returns the backing field rather than reading the connection-string
 			// dictionary, so the field and the key passed to SetValue must always be updated
 			// together. Every setter in this class writes the field first and then calls SetValue.
-			get { string value = _OAuthTokenTimestamp; return value; }
+			get { return _OAuthTokenTimestamp; }
 			// The key passed to SetValue is the spaced display name, "OAuth Token Timestamp", not
 			// the property name. Keep it identical to the DisplayName attribute so the grid label
 			// and the connection-string key stay the same text. The value is kept as a string of
@@ -44,7 +44,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string OAuthVerifier
 		{
-			get { string value = _OAuthVerifier; return value; }
+			get { return _OAuthVerifier; }
 			// The verifier is stored as given. An empty string matches the DefaultValue, so the
 			// grid does not show it as changed.
 			set { _OAuthVerifier = value; SetValue("OAuth Verifier", value); }
@@ -62,7 +62,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string OAuthVersion
 		{
-			get { string value = _OAuthVersion; return value; }
+			get { return _OAuthVersion; }
 			// CandidateValue limits the grid's drop-down to "Disabled", "1.0" and "2.0" through
 			// JSONConnectionStringBuilderConverter. The setter itself does not check the value, so
 			// code can still assign any string.
@@ -79,7 +79,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public bool Offline
 		{
-			get { bool value = _Offline; return value; }
+			get { return _Offline; }
 			// A bool is passed to SetValue as-is. Conversion to connection-string text is left to
 			// SetValue.
 			set { _Offline = value; SetValue("Offline", value); }
@@ -95,7 +95,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string OracleNamespace
 		{
-			get { string value = _OracleNamespace; return value; }
+			get { return _OracleNamespace; }
 			set { _OracleNamespace = value; SetValue("Oracle Namespace", value); }
 		}
 
@@ -109,7 +109,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string Other
 		{
-			get { string value = _Other; return value; }
+			get { return _Other; }
 			// This value sits under an empty Category, like several other properties here. The
 			// grid groups all of those properties together.
 			set { _Other = value; SetValue("Other", value); }
@@ -125,7 +125,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public int Pagesize
 		{
-			get { int value = _Pagesize; return value; }
+			get { return _Pagesize; }
 			// The setter does not check the range: zero or negative page sizes are stored
 			// unchanged. The DefaultValue of 1000 must stay an int literal so it matches the int
 			// property type. A string "1000" would never compare equal, and the grid would always
@@ -145,7 +145,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string Password
 		{
-			get { string value = _Password; return value; }
+			get { return _Password; }
 			// PasswordPropertyText masks the value in the grid only. The plain text is still held
 			// in the field and handed to SetValue.
 			set { _Password = value; SetValue("Password", value); }
@@ -161,7 +161,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string PathSeparator
 		{
-			get { string value = _PathSeparator; return value; }
+			get { return _PathSeparator; }
 			// The value is a string, so nothing here limits it to one character. The "_" default
 			// is a one-character string.
 			set { _PathSeparator = value; SetValue("Path Separator", value); }
@@ -177,7 +177,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public int PoolIdleTimeout
 		{
-			get { int value = _PoolIdleTimeout; return value; }
+			get { return _PoolIdleTimeout; }
 			// The pool settings are stored independently. Nothing here ensures that PoolMinSize
 			// does not exceed PoolMaxSize, or that timeouts are positive.
 			set { _PoolIdleTimeout = value; SetValue("Pool Idle Timeout", value); }
@@ -193,7 +193,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public int PoolMaxSize
 		{
-			get { int value = _PoolMaxSize; return value; }
+			get { return _PoolMaxSize; }
 			// The default of 100 pairs with a PoolMinSize default of 1. Any check between the two
 			// happens elsewhere.
 			set { _PoolMaxSize = value; SetValue("Pool Max Size", value); }
@@ -209,7 +209,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public int PoolMinSize
 		{
-			get { int value = _PoolMinSize; return value; }
+			get { return _PoolMinSize; }
 			// The default is 1, so the minimum and maximum do not conflict with their own
 			// defaults.
 			set { _PoolMinSize = value; SetValue("Pool Min Size", value); }
@@ -225,7 +225,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public int PoolWaitTime
 		{
-			get { int value = _PoolWaitTime; return value; }
+			get { return _PoolWaitTime; }
 			// This value is a count of seconds, as the description says. The default of 60 matches
 			// the PoolIdleTimeout default.
 			set { _PoolWaitTime = value; SetValue("Pool Wait Time", value); }
@@ -241,7 +241,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string ProjectId
 		{
-			get { string value = _ProjectId; return value; }
+			get { return _ProjectId; }
 			set { _ProjectId = value; SetValue("Project Id", value); }
 		}
 
@@ -257,7 +257,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string ProxyAuthScheme
 		{
-			get { string value = _ProxyAuthScheme; return value; }
+			get { return _ProxyAuthScheme; }
 			// The DefaultValue "BASIC" is one of the CandidateValue entries. Keep the two in step
 			// so that resetting the value in the grid lands on a listed choice.
 			set { _ProxyAuthScheme = value; SetValue("Proxy Auth Scheme", value); }
@@ -273,7 +273,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public bool ProxyAutoDetect
 		{
-			get { bool value = _ProxyAutoDetect; return value; }
+			get { return _ProxyAutoDetect; }
 			// Per the description, true takes precedence over ProxyServer, ProxyPort and the other
 			// proxy fields. Those fields can be set, but they only matter once this is false. The
 			// default is true.
@@ -290,7 +290,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string ProxyExceptions
 		{
-			get { string value = _ProxyExceptions; return value; }
+			get { return _ProxyExceptions; }
 			// This is a semicolon-separated list kept as one string. Entries are not split or
 			// trimmed here.
 			set { _ProxyExceptions = value; SetValue("Proxy Exceptions", value); }
@@ -307,7 +307,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string ProxyPassword
 		{
-			get { string value = _ProxyPassword; return value; }
+			get { return _ProxyPassword; }
 			// This value is masked in the grid, but stored in plain text in the same way as
 			// Password.
 			set { _ProxyPassword = value; SetValue("Proxy Password", value); }
@@ -323,7 +323,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public int ProxyPort
 		{
-			get { int value = _ProxyPort; return value; }
+			get { return _ProxyPort; }
 			// The default of 80 is an int literal that matches the int type. The setter does not
 			// check that the port is within the valid TCP range.
 			set { _ProxyPort = value; SetValue("Proxy Port", value); }
@@ -339,7 +339,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string ProxyServer
 		{
-			get { string value = _ProxyServer; return value; }
+			get { return _ProxyServer; }
 			set { _ProxyServer = value; SetValue("Proxy Server", value); }
 		}
 
@@ -355,7 +355,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string ProxySSLType
 		{
-			get { string value = _ProxySSLType; return value; }
+			get { return _ProxySSLType; }
 			// The CandidateValue list "AUTO,ALWAYS,NEVER,TUNNEL" drives the drop-down. The default
 			// "AUTO" is the first entry.
 			set { _ProxySSLType = value; SetValue("Proxy SSL Type", value); }
@@ -371,7 +371,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string ProxyUser
 		{
-			get { string value = _ProxyUser; return value; }
+			get { return _ProxyUser; }
 			set { _ProxyUser = value; SetValue("Proxy User", value); }
 		}
 
@@ -385,7 +385,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string PseudoColumns
 		{
-			get { string value = _PseudoColumns; return value; }
+			get { return _PseudoColumns; }
 			// The description speaks of including columns, yet the value is a free string with an
 			// empty default rather than a bool.
 			set { _PseudoColumns = value; SetValue("Pseudo Columns", value); }
@@ -403,7 +403,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string QualifyColumns
 		{
-			get { string value = _QualifyColumns; return value; }
+			get { return _QualifyColumns; }
 			// The choices are "None", "Parent" and "Full", and the default is "None".
 			set { _QualifyColumns = value; SetValue("Qualify Columns", value); }
 		}
@@ -418,7 +418,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public bool Readonly
 		{
-			get { bool value = _Readonly; return value; }
+			get { return _Readonly; }
 			// Only the flag is stored here. The enforcement of read-only access is done elsewhere.
 			set { _Readonly = value; SetValue("Readonly", value); }
 		}
@@ -433,7 +433,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string Region
 		{
-			get { string value = _Region; return value; }
+			get { return _Region; }
 			set { _Region = value; SetValue("Region", value); }
 		}
 
@@ -447,7 +447,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string RowScanDepth
 		{
-			get { string value = _RowScanDepth; return value; }
+			get { return _RowScanDepth; }
 			// This value is a string even though it holds a row count. Its DefaultValue is the
 			// string "100" to match the string type. Turning the property into an int would also
 			// require the DefaultValue to become an int, or the grid would show a mismatch.
@@ -479,7 +479,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string Scope
 		{
-			get { string value = _Scope; return value; }
+			get { return _Scope; }
 			set { _Scope = value; SetValue("Scope", value); }
 		}
 
@@ -493,7 +493,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SecretKey
 		{
-			get { string value = _SecretKey; return value; }
+			get { return _SecretKey; }
 			// The text "Your  account" in the description is shown to users as written.
 			set { _SecretKey = value; SetValue("Secret Key", value); }
 		}
@@ -511,7 +511,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SharePointEdition
 		{
-			get { string value = _SharePointEdition; return value; }
+			get { return _SharePointEdition; }
 			// MyBrowsable is placed here, on Password and on SSLMode, so visibility may differ
 			// from the other properties. The default "SharePointOnline" is the first candidate.
 			set { _SharePointEdition = value; SetValue("Share Point Edition", value); }
@@ -527,7 +527,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SimpleUploadLimit
 		{
-			get { string value = _SimpleUploadLimit; return value; }
+			get { return _SimpleUploadLimit; }
 			// The threshold is held as a string of bytes with an empty default. No number is
 			// parsed here.
 			set { _SimpleUploadLimit = value; SetValue("Simple Upload Limit", value); }
@@ -545,7 +545,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSHAuthMode
 		{
-			get { string value = _SSHAuthMode; return value; }
+			get { return _SSHAuthMode; }
 			// The default "Password" is one of "None", "Password" and "Public_Key". It pairs with
 			// SSHUser and SSHPassword.
 			set { _SSHAuthMode = value; SetValue("SSH Auth Mode", value); }
@@ -561,7 +561,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSHClientCert
 		{
-			get { string value = _SSHClientCert; return value; }
+			get { return _SSHClientCert; }
 			set { _SSHClientCert = value; SetValue("SSH Client Cert", value); }
 		}
 
@@ -576,7 +576,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSHClientCertPassword
 		{
-			get { string value = _SSHClientCertPassword; return value; }
+			get { return _SSHClientCertPassword; }
 			set { _SSHClientCertPassword = value; SetValue("SSH Client Cert Password", value); }
 		}
 
@@ -592,7 +592,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSHClientCertType
 		{
-			get { string value = _SSHClientCertType; return value; }
+			get { return _SSHClientCertType; }
 			// This candidate list differs from the SSLClientCertType list in both entries and
 			// order. For example, it includes P7BBLOB, PPKBLOB and XMLBLOB. The two lists should
 			// not be merged without care. The default is "PUBLIC_KEY_FILE".
@@ -610,7 +610,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSHPassword
 		{
-			get { string value = _SSHPassword; return value; }
+			get { return _SSHPassword; }
 			set { _SSHPassword = value; SetValue("SSH Password", value); }
 		}
 
@@ -624,7 +624,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSHUser
 		{
-			get { string value = _SSHUser; return value; }
+			get { return _SSHUser; }
 			set { _SSHUser = value; SetValue("SSH User", value); }
 		}
 
@@ -639,7 +639,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSLClientCert
 		{
-			get { string value = _SSLClientCert; return value; }
+			get { return _SSLClientCert; }
 			// MultilineStringEditor lets the grid accept pasted multi-line certificate text. Line
 			// breaks are kept in the stored string.
 			set { _SSLClientCert = value; SetValue("SSL Client Cert", value); }
@@ -656,7 +656,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSLClientCertPassword
 		{
-			get { string value = _SSLClientCertPassword; return value; }
+			get { return _SSLClientCertPassword; }
 			set { _SSLClientCertPassword = value; SetValue("SSL Client Cert Password", value); }
 		}
 
@@ -670,7 +670,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSLClientCertSubject
 		{
-			get { string value = _SSLClientCertSubject; return value; }
+			get { return _SSLClientCertSubject; }
 			// The default "*" is a one-character string, not an empty string. Resetting the value
 			// therefore yields "*".
 			set { _SSLClientCertSubject = value; SetValue("SSL Client Cert Subject", value); }
@@ -688,7 +688,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSLClientCertType
 		{
-			get { string value = _SSLClientCertType; return value; }
+			get { return _SSLClientCertType; }
 			// The default "USER" is the first candidate in this list, while SSHClientCertType
 			// defaults to "PUBLIC_KEY_FILE".
 			set { _SSLClientCertType = value; SetValue("SSL Client Cert Type", value); }
@@ -707,7 +707,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSLMode
 		{
-			get { string value = _SSLMode; return value; }
+			get { return _SSLMode; }
 			set { _SSLMode = value; SetValue("SSL Mode", value); }
 		}
 
@@ -722,7 +722,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSLServerCert
 		{
-			get { string value = _SSLServerCert; return value; }
+			get { return _SSLServerCert; }
 			// This is edited as multi-line text, like SSLClientCert.
 			set { _SSLServerCert = value; SetValue("SSL Server Cert", value); }
 		}
@@ -737,7 +737,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSOLoginURL
 		{
-			get { string value = _SSOLoginURL; return value; }
+			get { return _SSOLoginURL; }
 			set { _SSOLoginURL = value; SetValue("SSO Login URL", value); }
 		}
 
@@ -751,7 +751,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string SSOProperties
 		{
-			get { string value = _SSOProperties; return value; }
+			get { return _SSOProperties; }
 			// This is a semicolon-separated list kept as a single string. Entries are not parsed
 			// here.
 			set { _SSOProperties = value; SetValue("SSO Properties", value); }
@@ -767,7 +767,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string StorageBaseURL
 		{
-			get { string value = _StorageBaseURL; return value; }
+			get { return _StorageBaseURL; }
 			set { _StorageBaseURL = value; SetValue("Storage Base URL", value); }
 		}
 
@@ -781,7 +781,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string Tables
 		{
-			get { string value = _Tables; return value; }
+			get { return _Tables; }
 			// The description shows a comma-separated form such as "TableA,TableB,TableC". The
 			// string is stored unchanged.
 			set { _Tables = value; SetValue("Tables", value); }
@@ -797,7 +797,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public int Timeout
 		{
-			get { int value = _Timeout; return value; }
+			get { return _Timeout; }
 			// The value is in seconds, with a default of 60. The setter accepts zero and negative
 			// values.
 			set { _Timeout = value; SetValue("Timeout", value); }
@@ -815,7 +815,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string TypeDetectionScheme
 		{
-			get { string value = _TypeDetectionScheme; return value; }
+			get { return _TypeDetectionScheme; }
 			// The default "RowScan" relates to RowScanDepth, which sets how many rows are scanned.
 			// With "None", RowScanDepth is still stored.
 			set { _TypeDetectionScheme = value; SetValue("Type Detection Scheme", value); }
@@ -832,7 +832,7 @@ namespace System.Data.CData.JSON
 		[RefreshProperties(RefreshProperties.All)]
 		public string URI
 		{
-			get { string value = _URI; return value; }
+			get { return _URI; }
 			// FileSelector provides the grid editor for choosing a file. The value can still be
 			// typed directly, and any URI text is stored unchanged.
 			set { _URI = value; SetValue("URI", value); }

@@ -17,8 +17,7 @@ namespace System.Data.CData.JSON {
     public string FirewallType {
       // Returns the backing field, not the keyword table entry written by SetValue.
       get {
-        string val = _FirewallType;
-        return val;
+        return _FirewallType;
       }
       set {
         // The setter does not check the value against the CandidateValue list. Any string, null
@@ -41,8 +40,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("The user name to use to authenticate with a proxy-based firewall.")]
     public string FirewallUser {
       get {
-        string val = _FirewallUser;
-        return val;
+        return _FirewallUser;
       }
       set {
         // The field is written before SetValue, so the getter already returns the new value when
@@ -63,8 +61,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DefaultValue("")]
     public string FlattenArrays {
       get {
-        string val = _FlattenArrays;
-        return val;
+        return _FlattenArrays;
       }
       set {
         // Stored as text, not as a number. Nothing here checks that it parses as an element count.
@@ -84,8 +81,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("Set FlattenObjects to true to flatten object properties into columns of their own. Otherwise, objects nested in arrays are returned as strings of JSON.")]
     public bool FlattenObjects {
       get {
-        bool val = _FlattenObjects;
-        return val;
+        return _FlattenObjects;
       }
       set {
         // The bool goes to SetValue as a bool. Any conversion to connection string text happens
@@ -106,8 +102,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("The maximum number of rows that can result from a single flattened element.")]
     public int FlattenRowLimit {
       get {
-        int val = _FlattenRowLimit;
-        return val;
+        return _FlattenRowLimit;
       }
       set {
         // Nothing here rejects zero or negative values. The default is 250000 rows for one
@@ -130,8 +125,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("Indicates the user preference as to when schemas should be generated and saved.")]
     public string GenerateSchemaFiles {
       get {
-        string val = _GenerateSchemaFiles;
-        return val;
+        return _GenerateSchemaFiles;
       }
       set {
         // Accepts any string. Only Never, OnUse, OnStart and OnCreate appear as candidates.
@@ -151,8 +145,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("Indicates if you want to include Dropbox team files and folders.")]
     public bool IncludeDropboxTeamResources {
       get {
-        bool val = _IncludeDropboxTeamResources;
-        return val;
+        return _IncludeDropboxTeamResources;
       }
       set {
         _IncludeDropboxTeamResources = value;
@@ -171,8 +164,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DefaultValue("JSON,TXT")]
     public string IncludeFiles {
       get {
-        string val = _IncludeFiles;
-        return val;
+        return _IncludeFiles;
       }
       set {
         // The list is kept as one comma-separated string, for example "JSON,TXT". It is not split
@@ -195,8 +187,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("Set this property to initiate the process to obtain or refresh the OAuth access token when you connect.")]
     public string InitiateOAuth {
       get {
-        string val = _InitiateOAuth;
-        return val;
+        return _InitiateOAuth;
       }
       set {
         // OFF, GETANDREFRESH and REFRESH are offered as candidates, but other text is stored
@@ -219,8 +210,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("Specifies the format of the JSON document.")]
     public string JSONFormat {
       get {
-        string val = _JSONFormat;
-        return val;
+        return _JSONFormat;
       }
       set {
         // The value is kept as typed. Case is not normalized against JSON, JSONRows or LDJSON.
@@ -240,8 +230,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Category("Connection")]
     public string JSONPath {
       get {
-        string val = _JSONPath;
-        return val;
+        return _JSONPath;
       }
       set {
         // The path text is stored without being parsed. Syntax errors only surface wherever the
@@ -262,8 +251,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("The Kerberos Key Distribution Center (KDC) service used to authenticate the user.")]
     public string KerberosKDC {
       get {
-        string val = _KerberosKDC;
-        return val;
+        return _KerberosKDC;
       }
       set {
         // Each Kerberos setting is stored on its own. No setter here clears or checks the others.
@@ -283,8 +271,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Category("Kerberos")]
     public string KerberosKeytabFile {
       get {
-        string val = _KerberosKeytabFile;
-        return val;
+        return _KerberosKeytabFile;
       }
       set {
         // Only the file path is stored. The setter does not open the file or check that it exists.
@@ -304,8 +291,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Category("Kerberos")]
     public string KerberosRealm {
       get {
-        string val = _KerberosRealm;
-        return val;
+        return _KerberosRealm;
       }
       set {
         _KerberosRealm = value;
@@ -324,8 +310,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("The Kerberos KDC of the service.")]
     public string KerberosServiceKDC {
       get {
-        string val = _KerberosServiceKDC;
-        return val;
+        return _KerberosServiceKDC;
       }
       set {
         _KerberosServiceKDC = value;
@@ -344,8 +329,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.RefreshProperties(System.ComponentModel.RefreshProperties.All)]
     public string KerberosServiceRealm {
       get {
-        string val = _KerberosServiceRealm;
-        return val;
+        return _KerberosServiceRealm;
       }
       set {
         _KerberosServiceRealm = value;
@@ -364,8 +348,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Category("Kerberos")]
     public string KerberosSPN {
       get {
-        string val = _KerberosSPN;
-        return val;
+        return _KerberosSPN;
       }
       set {
         _KerberosSPN = value;
@@ -384,8 +367,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DisplayName("Kerberos Ticket Cache")]
     public string KerberosTicketCache {
       get {
-        string val = _KerberosTicketCache;
-        return val;
+        return _KerberosTicketCache;
       }
       set {
         _KerberosTicketCache = value;
@@ -405,8 +387,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Editor(typeof(FolderSelector), typeof(System.Drawing.Design.UITypeEditor))]
     public string Location {
       get {
-        string val = _Location;
-        return val;
+        return _Location;
       }
       set {
         // The default still holds %APPDATA% unexpanded. This setter stores whatever path text it
@@ -428,8 +409,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("A filepath which designates the name and location of the log file.")]
     public string Logfile {
       get {
-        string val = _Logfile;
-        return val;
+        return _Logfile;
       }
       set {
         // An empty string is the default. The setter does not create the file or check its folder.
@@ -449,8 +429,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.RefreshProperties(System.ComponentModel.RefreshProperties.All)]
     public string LogModules {
       get {
-        string val = _LogModules;
-        return val;
+        return _LogModules;
       }
       set {
         // Stored as one string. Module names are not split or checked here.
@@ -470,8 +449,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.RefreshProperties(System.ComponentModel.RefreshProperties.All)]
     public int MaxLogFileCount {
       get {
-        int val = _MaxLogFileCount;
-        return val;
+        return _MaxLogFileCount;
       }
       set {
         // Any int is accepted. The default is -1, and nothing here treats negatives specially.
@@ -491,8 +469,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("A string specifying the maximum size in bytes for a log file (for example, 10 MB).")]
     public string MaxLogFileSize {
       get {
-        string val = _MaxLogFileSize;
-        return val;
+        return _MaxLogFileSize;
       }
       set {
         // The size stays text such as "100MB". It is not turned into a byte count here.
@@ -512,8 +489,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DisplayName("Max Rows")]
     public int MaxRows {
       get {
-        int val = _MaxRows;
-        return val;
+        return _MaxRows;
       }
       set {
         // Any int is stored. The default is -1, and this setter does not enforce a lower bound.
@@ -533,8 +509,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("Used when aggregating multiple files into one table, this property specifies a specific file to read to determined the aggregated table schema.")]
     public string MetadataDiscoveryURI {
       get {
-        string val = _MetadataDiscoveryURI;
-        return val;
+        return _MetadataDiscoveryURI;
       }
       set {
         // Stored as text. The setter does not check that it is a well-formed URI.
@@ -555,8 +530,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DisplayName("MFA Serial Number")]
     public string MFASerialNumber {
       get {
-        string val = _MFASerialNumber;
-        return val;
+        return _MFASerialNumber;
       }
       set {
         // MyBrowsable is applied to this property and to MFAToken, but not to the other properties
@@ -578,8 +552,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DisplayName("MFA Token")]
     public string MFAToken {
       get {
-        string val = _MFAToken;
-        return val;
+        return _MFAToken;
       }
       set {
         // The token is written into the keyword table like any other value, so it is part of the
@@ -600,8 +573,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.RefreshProperties(System.ComponentModel.RefreshProperties.All)]
     public string OAuthAccessToken {
       get {
-        string val = _OAuthAccessToken;
-        return val;
+        return _OAuthAccessToken;
       }
       set {
         // Token values are stored in the keyword table like every other setting.
@@ -621,8 +593,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DisplayName("OAuth Access Token Secret")]
     public string OAuthAccessTokenSecret {
       get {
-        string val = _OAuthAccessTokenSecret;
-        return val;
+        return _OAuthAccessTokenSecret;
       }
       set {
         _OAuthAccessTokenSecret = value;
@@ -641,8 +612,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.RefreshProperties(System.ComponentModel.RefreshProperties.All)]
     public string OAuthAccessTokenURL {
       get {
-        string val = _OAuthAccessTokenURL;
-        return val;
+        return _OAuthAccessTokenURL;
       }
       set {
         _OAuthAccessTokenURL = value;
@@ -661,8 +631,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DefaultValue("")]
     public string OAuthAuthorizationURL {
       get {
-        string val = _OAuthAuthorizationURL;
-        return val;
+        return _OAuthAuthorizationURL;
       }
       set {
         _OAuthAuthorizationURL = value;
@@ -681,8 +650,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Category("OAuth")]
     public string OAuthClientId {
       get {
-        string val = _OAuthClientId;
-        return val;
+        return _OAuthClientId;
       }
       set {
         _OAuthClientId = value;
@@ -701,8 +669,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("The client secret assigned when you register your application with an OAuth authorization server.")]
     public string OAuthClientSecret {
       get {
-        string val = _OAuthClientSecret;
-        return val;
+        return _OAuthClientSecret;
       }
       set {
         _OAuthClientSecret = value;
@@ -721,8 +688,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DisplayName("OAuth Expires In")]
     public string OAuthExpiresIn {
       get {
-        string val = _OAuthExpiresIn;
-        return val;
+        return _OAuthExpiresIn;
       }
       set {
         // The lifetime in seconds is kept as a string, not an int. A value such as "3600" is not
@@ -745,8 +711,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DisplayName("OAuth Grant Type")]
     public string OAuthGrantType {
       get {
-        string val = _OAuthGrantType;
-        return val;
+        return _OAuthGrantType;
       }
       set {
         // CODE, CLIENT and PASSWORD are only editor candidates. The setter stores anything.
@@ -766,8 +731,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Category("OAuth")]
     public bool OAuthIncludeCallbackURL {
       get {
-        bool val = _OAuthIncludeCallbackURL;
-        return val;
+        return _OAuthIncludeCallbackURL;
       }
       set {
         _OAuthIncludeCallbackURL = value;
@@ -786,8 +750,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DisplayName("OAuth JWT Audience")]
     public string OAuthJWTAudience {
       get {
-        string val = _OAuthJWTAudience;
-        return val;
+        return _OAuthJWTAudience;
       }
       set {
         // The space-separated audience list is stored as one string.
@@ -808,8 +771,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.RefreshProperties(System.ComponentModel.RefreshProperties.All)]
     public string OAuthJWTCert {
       get {
-        string val = _OAuthJWTCert;
-        return val;
+        return _OAuthJWTCert;
       }
       set {
         // MultilineStringEditor allows multi-line text such as a blob. The text is stored
@@ -831,8 +793,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Category("JWT OAuth")]
     public string OAuthJWTCertPassword {
       get {
-        string val = _OAuthJWTCertPassword;
-        return val;
+        return _OAuthJWTCertPassword;
       }
       set {
         // PasswordPropertyText only masks the value in the property editor. SetValue still stores
@@ -853,8 +814,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("The subject of the OAuth JWT certificate.")]
     public string OAuthJWTCertSubject {
       get {
-        string val = _OAuthJWTCertSubject;
-        return val;
+        return _OAuthJWTCertSubject;
       }
       set {
         // The default subject is "*". This setter passes the value on without reading it.
@@ -876,8 +836,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DefaultValue("USER")]
     public string OAuthJWTCertType {
       get {
-        string val = _OAuthJWTCertType;
-        return val;
+        return _OAuthJWTCertType;
       }
       set {
         // The type is checked neither against the candidate list nor against the form of
@@ -898,8 +857,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.RefreshProperties(System.ComponentModel.RefreshProperties.All)]
     public string OAuthJWTIssuer {
       get {
-        string val = _OAuthJWTIssuer;
-        return val;
+        return _OAuthJWTIssuer;
       }
       set {
         _OAuthJWTIssuer = value;
@@ -918,8 +876,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Description("The user subject for which the application is requesting delegated access.")]
     public string OAuthJWTSubject {
       get {
-        string val = _OAuthJWTSubject;
-        return val;
+        return _OAuthJWTSubject;
       }
       set {
         _OAuthJWTSubject = value;
@@ -938,8 +895,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Category("JWT OAuth")]
     public int OAuthJWTValidityTime {
       get {
-        int val = _OAuthJWTValidityTime;
-        return val;
+        return _OAuthJWTValidityTime;
       }
       set {
         // Any int is accepted, including zero or negative values. The default 3600 seconds equals
@@ -960,8 +916,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Category("OAuth")]
     public string OAuthParams {
       get {
-        string val = _OAuthParams;
-        return val;
+        return _OAuthParams;
       }
       set {
         // The paramname=value pairs stay as one comma-separated string. They are not split here.
@@ -983,8 +938,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DisplayName("OAuth Password Grant Mode")]
     public string OAuthPasswordGrantMode {
       get {
-        string val = _OAuthPasswordGrantMode;
-        return val;
+        return _OAuthPasswordGrantMode;
       }
       set {
         // Post and Basic are the only candidates. The value is stored without a check.
@@ -1004,8 +958,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Category("OAuth")]
     public string OAuthRefreshToken {
       get {
-        string val = _OAuthRefreshToken;
-        return val;
+        return _OAuthRefreshToken;
       }
       set {
         _OAuthRefreshToken = value;
@@ -1024,8 +977,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Category("OAuth")]
     public string OAuthRefreshTokenURL {
       get {
-        string val = _OAuthRefreshTokenURL;
-        return val;
+        return _OAuthRefreshTokenURL;
       }
       set {
         _OAuthRefreshTokenURL = value;
@@ -1044,8 +996,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.DisplayName("OAuth Request Token URL")]
     public string OAuthRequestTokenURL {
       get {
-        string val = _OAuthRequestTokenURL;
-        return val;
+        return _OAuthRequestTokenURL;
       }
       set {
         _OAuthRequestTokenURL = value;
@@ -1066,8 +1017,7 @@ namespace System.Data.CData.JSON {
     [System.ComponentModel.Category("OAuth")]
     public string OAuthSettingsLocation {
       get {
-        string val = _OAuthSettingsLocation;
-        return val;
+        return _OAuthSettingsLocation;
       }
       set {
         _OAuthSettingsLocation = value;
