@@ -1,6 +1,5 @@
 using nsoftware.Sys.Internal.Public;
 using System;
-using System.Net;
 using System.Net.Sockets;
 
 namespace EvdeFen.MariaDb.Provider
@@ -11,10 +10,10 @@ namespace EvdeFen.MariaDb.Provider
         {
             // A zero traffic type with zero flags means no QoS was requested, so the native call
             // is skipped and the handle and flow id stay unchanged.
-            bool noQos = ((int) trafficType == 0 && flags == 0);
+            bool noQos = (trafficType == 0 && flags == 0);
             if (!noQos)
             {
-                NSSystem.UpdateQOS(socket, remoteSocket, (EndPoint) null, ref qosHandle, trafficType, ref flowId, flags);
+                NSSystem.UpdateQOS(socket, remoteSocket, null, ref qosHandle, trafficType, ref flowId, flags);
             }
         }
 
