@@ -11,10 +11,9 @@ namespace App.Licensing
     {
         public static ObjectList<EvdeFen.Sql.SqlColumn> CollectColumns(EvdeFen.Sql.SqlConditionNode criteria)
         {
-            ObjectList<EvdeFen.Sql.SqlColumn> vec = new ObjectList<EvdeFen.Sql.SqlColumn>();
-            VisitCondition(vec, criteria);
-            ObjectList<EvdeFen.Sql.SqlColumn> result = vec;
-            return result;
+            ObjectList<EvdeFen.Sql.SqlColumn> columns = new ObjectList<EvdeFen.Sql.SqlColumn>();
+            VisitCondition(columns, criteria);
+            return columns;
         }
 
         private static void AddColumn(ObjectList<EvdeFen.Sql.SqlColumn> c, EvdeFen.Sql.SqlColumn column)
