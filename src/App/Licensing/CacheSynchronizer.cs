@@ -17,8 +17,7 @@ namespace App.Licensing
 		public string GetBlankName()
 		{
 			// Always returns null.
-			string none = null;
-			return none;
+			return null;
 		}
 
 		public void SynchronizeCache(RequestContext context)

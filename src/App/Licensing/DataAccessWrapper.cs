@@ -75,8 +75,7 @@ namespace App.Licensing
 		/// </summary>
 		public IDataAccess GetNext()
 		{
-			IDataAccess next = innerAccess;
-			return next;
+			return innerAccess;
 		}
 
 		public int GetIsolationLevel()

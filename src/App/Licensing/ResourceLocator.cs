@@ -60,9 +60,7 @@ namespace App.Licensing
         /// </summary>
         public bool Matches(string value)
         {
-            bool result = PathHelper.IsSamePath(this.Alias, value) || PathHelper.IsSamePath(Path, value) || PathHelper.IsSamePath(value, GetFullPath());
-
-            return (result);
+            return PathHelper.IsSamePath(this.Alias, value) || PathHelper.IsSamePath(Path, value) || PathHelper.IsSamePath(value, GetFullPath());
         }
     }
 }

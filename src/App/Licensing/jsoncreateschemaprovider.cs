@@ -322,8 +322,7 @@ namespace App.Licensing {
         }
         index++;
       }
-      string result = EscapeAttribute(builder.ToString());
-      return result;
+      return EscapeAttribute(builder.ToString());
     }
 
     private string GetSchemaPath(string tableName) {
@@ -349,8 +348,7 @@ namespace App.Licensing {
     }
 
     public string GetDefaultName() {
-      string name = "";
-      return name;
+      return "";
     }
 
     private void ValidateParameters(ConnectionParameters parameters, bool ignoreJsonPath) {
@@ -441,8 +439,7 @@ namespace App.Licensing {
     }
 
     public string GetFallbackName() {
-      string name = "";
-      return name;
+      return "";
     }
   }
 }

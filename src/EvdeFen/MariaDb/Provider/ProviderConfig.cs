@@ -205,8 +205,7 @@ namespace EvdeFen.MariaDb.Provider
         /// Path left with %APPDATA% unexpanded; expanding it is up to the caller.
         /// </summary>
         private static string GetDefaultLocation() {
-            string location = "%APPDATA%\\CData\\MariaDB Data Provider\\Schema";
-            return location;
+            return "%APPDATA%\\CData\\MariaDB Data Provider\\Schema";
         }
     }
 }
