@@ -108,11 +108,10 @@ namespace System.Data.CData.JSON {
       }
     }
     protected override DbParameter CreateDbParameter() {
-      return (DbParameter) CreateParameter();
+      return CreateParameter();
     }
     public JSONParameter CreateParameter() {
-      JSONParameter param = new JSONParameter();
-      return param;
+      return new JSONParameter();
     }
     public override int ExecuteNonQuery() {
       return ExecuteNonQuery(CommandBehavior.Default);
@@ -158,8 +157,7 @@ namespace System.Data.CData.JSON {
     private static SessionConnection DEFAULT_CONNECTION = new SessionConnection(ProductInfo.NativeJSON);
     
     protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) {
-      DbDataReader r = ExecuteDataReader(behavior);
-      return r;
+      return ExecuteDataReader(behavior);
     }
 
     private JSONDataReader ExecuteDataReader(CommandBehavior behavior) {
@@ -251,8 +249,7 @@ namespace System.Data.CData.JSON {
       // instance.
       _nonQueryEvent = new NonQueryEventHandler(ExecuteNonQuery);
       
-      IAsyncResult result = _nonQueryEvent.BeginInvoke(behavior, callback, state);
-      return result;
+      return _nonQueryEvent.BeginInvoke(behavior, callback, state);
     }
       
 
@@ -292,8 +289,7 @@ namespace System.Data.CData.JSON {
         _pendingAsyncRequest = true;
       }
       _readerQueryEvent = new ReaderQueryEventHandler(ExecuteReader);
-      IAsyncResult result = _readerQueryEvent.BeginInvoke(behavior, callback, state);
-      return result;
+      return _readerQueryEvent.BeginInvoke(behavior, callback, state);
     }
     public JSONDataReader EndExecuteReader(IAsyncResult asyncResult) {
       lock (SyncObject) {

@@ -49,16 +49,14 @@ namespace System.Data.CData.JSON
         /// </summary>
         /// <returns>A new instance of <see cref="JSONConnection"/>.</returns>
         public override DbConnection CreateConnection() {
-            DbConnection connection = new JSONConnection();
-            return connection;
+            return new JSONConnection();
         }
         /// <summary>
         /// Creates a new instance of a  <see cref="JSONCommand"/> .
         /// </summary>
         /// <returns>A new instance of  <see cref="JSONCommand"/>.</returns>
         public override DbCommand CreateCommand() {
-            var command = new JSONCommand();
-            return command;
+            return new JSONCommand();
         }
         /// <summary>
         /// Creates a new instance of a  <see cref="JSONConnectionStringBuilder"/>.
@@ -66,8 +64,7 @@ namespace System.Data.CData.JSON
         /// <returns>A new instance of <see cref="JSONConnectionStringBuilder"/>.</returns>
         public override DbConnectionStringBuilder CreateConnectionStringBuilder()
         {
-            var connectionStringBuilder = new JSONConnectionStringBuilder();
-            return connectionStringBuilder;
+            return new JSONConnectionStringBuilder();
         }
         /// <summary>
         /// Creates a new instance of a  <see cref="JSONParameter" /> .
@@ -75,8 +72,7 @@ namespace System.Data.CData.JSON
         /// <returns>A new instance of  <see cref="JSONParameter"/>.</returns>
         public override DbParameter CreateParameter()
         {
-            var parameter = new JSONParameter();
-            return parameter;
+            return new JSONParameter();
         }
         /// <summary>
         /// Creates a new instance of a  <see cref="JSONDataAdapter" />.
@@ -84,8 +80,7 @@ namespace System.Data.CData.JSON
         /// <returns>A new instance of  <see cref="JSONDataAdapter"/>.</returns>
         public override DbDataAdapter CreateDataAdapter()
         {
-            var dataAdapter = new JSONDataAdapter();
-            return dataAdapter;
+            return new JSONDataAdapter();
         }
         /// <summary>
         /// Creates a new instance of a  <see cref="JSONCommandBuilder" />.
@@ -93,8 +88,7 @@ namespace System.Data.CData.JSON
         /// <returns>A new instance of  <see cref="JSONCommandBuilder" />.</returns>
         public override DbCommandBuilder CreateCommandBuilder()
         {
-            var commandBuilder = new JSONCommandBuilder();
-            return commandBuilder;
+            return new JSONCommandBuilder();
         }
         /// <summary>
         /// Data source enumeration is not supported.

@@ -27,8 +27,7 @@ namespace System.Data.CData.JSON {
       // Returns the backing field, not the keyword store, so the value read here is whatever the
       // setter or Clear last assigned.
       get {
-        var value = _URISeparator;
-        return value;
+        return _URISeparator;
       }
       set {
         _URISeparator = value;
@@ -47,8 +46,7 @@ namespace System.Data.CData.JSON {
     [Description(@"This property enables connection pooling.")]
     public bool UseConnectionPooling {
       get {
-        var value = _UseConnectionPooling;
-        return value;
+        return _UseConnectionPooling;
       }
       set {
         _UseConnectionPooling = value;
@@ -70,8 +68,7 @@ namespace System.Data.CData.JSON {
     [RefreshPropertiesAttribute(RefreshProperties.All)]
     public string User {
       get {
-        var value = _User;
-        return value;
+        return _User;
       }
       set {
         _User = value;
@@ -90,8 +87,7 @@ namespace System.Data.CData.JSON {
     [DefaultValue(true)]
     public bool UseVirtualHosting {
       get {
-        var value = _UseVirtualHosting;
-        return value;
+        return _UseVirtualHosting;
       }
       set {
         _UseVirtualHosting = value;
@@ -110,8 +106,7 @@ namespace System.Data.CData.JSON {
     [Category(@"Logging")]
     public string Verbosity {
       get {
-        var value = _Verbosity;
-        return value;
+        return _Verbosity;
       }
       set {
         _Verbosity = value;
@@ -130,8 +125,7 @@ namespace System.Data.CData.JSON {
     [Description(@"Restricts the views reported to a subset of the available tables. For example, Views=ViewA,ViewB,ViewC.")]
     public string Views {
       get {
-        var value = _Views;
-        return value;
+        return _Views;
       }
       set {
         _Views = value;
