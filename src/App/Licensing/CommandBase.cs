@@ -136,7 +136,7 @@ namespace App.Licensing
 				if (p == null)
 					continue;
 				object value = p.GetOriginalValue();
-				OwnerInfo date = value as OwnerInfo;
+				DateTimeParameter date = value as DateTimeParameter;
 				if (date != null)
 					value = date.GetKind() == 2 ? (object)date.Value.TimeOfDay : date.Value;
 				bound.Add(new QueryParameter(p.GetName(), p.GetDataType(), p.GetDirection(), value));

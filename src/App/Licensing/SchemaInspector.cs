@@ -33,7 +33,7 @@ namespace App.Licensing
 			if (type == typeof(byte[]) || type == typeof(BinaryValue)) return DbType.Binary;
 			if (type == typeof(TimeSpan)) return DbType.Time;
 			if (type == typeof(Guid)) return DbType.Guid;
-			if (type == typeof(OwnerInfo)) return DbType.DateTime;
+			if (type == typeof(DateTimeParameter)) return DbType.DateTime;
 			return DbType.Object;
 		}
 

@@ -491,27 +491,27 @@ namespace System.Data.CData.JSON {
               dt = dt.ToLocalTime();
             }
           }
-          o = new OwnerInfo(dt);
+          o = new DateTimeParameter(dt);
         } else if (dbParam.Value as TimeSpan? != null) {
           TimeSpan ts = (TimeSpan) dbParam.Value;
           // A TimeSpan carries no date, so it is shifted onto a fixed base date and marked as type
           // 2 (time).
           DateTime time = new DateTime(ts.Ticks + NameUtilities.TimeShiftTicks);
-          o = new OwnerInfo(time);
-          ((OwnerInfo)o).setType(2);
+          o = new DateTimeParameter(time);
+          ((DateTimeParameter)o).setType(2);
         } else if (dbParam.Value == null || dbParam.Value == DBNull.Value) {
             o = null;
         }
 
         // An explicit DbType of DateTime, Date or Time overrides the type code set above, so a
         // TimeSpan sent as DbType.DateTime becomes type 0.
-        if (o is OwnerInfo) {
+        if (o is DateTimeParameter) {
           if (DbType.DateTime == dbParam.DbType) {
-            ((OwnerInfo)o).setType(0);
+            ((DateTimeParameter)o).setType(0);
           } else if (DbType.Date == dbParam.DbType) {
-            ((OwnerInfo)o).setType(1);
+            ((DateTimeParameter)o).setType(1);
           } else if (DbType.Time == dbParam.DbType) {
-            ((OwnerInfo)o).setType(2);
+            ((DateTimeParameter)o).setType(2);
           }
         }
 

@@ -5,12 +5,12 @@ namespace App.Licensing
 	/// <summary>
 	/// A date/time parameter value with the kind the SQL side reads it as: 0 timestamp, 1 date, 2 time.
 	/// </summary>
-	internal sealed class OwnerInfo
+	internal sealed class DateTimeParameter
 	{
 		public readonly DateTime Value;
 		private int type;
 
-		public OwnerInfo(DateTime value) {
+		public DateTimeParameter(DateTime value) {
 			Value = value;
 		}
 
