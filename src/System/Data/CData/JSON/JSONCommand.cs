@@ -17,7 +17,7 @@ namespace System.Data.CData.JSON {
   [DesignerAttribute("System.Data.CData.JSON.JSONCommandDesigner, System.Data.CData.JSON.Designer, Version=22.0.0.40, Culture=neutral, PublicKeyToken=f57f3fbecba6b076")]
 	public class JSONCommand : ProviderCommandBase, IDbCommand, IDisposable, ICloneable {
 		#region 'private properties'
-		private JSONConnection providerjsonConnection;
+		private JSONConnection _connection;
 		private CommandBase _adoStatement;
 		private NonQueryEventHandler _nonQueryEvent;
 		private ReaderQueryEventHandler _readerQueryEvent;
@@ -73,8 +73,8 @@ namespace System.Data.CData.JSON {
     int _commandType    = 1;
 
 		public override string CommandText { get { return this._commandText;} set { _commandText = value;}}
-		protected override DbConnection DbConnection { get { return providerjsonConnection;} set{ providerjsonConnection = (JSONConnection) value;}}
-		public JSONConnection Connection { get { return providerjsonConnection;} set{ providerjsonConnection = value;}}
+		protected override DbConnection DbConnection { get { return _connection;} set{ _connection = (JSONConnection) value;}}
+		public JSONConnection Connection { get { return _connection;} set{ _connection = value;}}
     public override int CommandTimeout {
       get { return _commandTimeout;}
       set {
@@ -305,11 +305,11 @@ namespace System.Data.CData.JSON {
         return;
       }
       if (_adoStatement == null) {
-        _adoStatement = providerjsonConnection.CreateStatement(_commandType, _commandText);
+        _adoStatement = _connection.CreateStatement(_commandType, _commandText);
         _adoStatement.SetCommandTimeout(_commandTimeout);
       } else if(_commandText != null && !_commandText.Equals(_adoStatement.GetParsedQuery().GetOriginal())) {
         _adoStatement.Clean();
-        _adoStatement = providerjsonConnection.CreateStatement(_commandType, _commandText);
+        _adoStatement = _connection.CreateStatement(_commandType, _commandText);
         _adoStatement.SetCommandTimeout(_commandTimeout);
       }
       _adoStatement.Prepare();
