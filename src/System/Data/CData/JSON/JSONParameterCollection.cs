@@ -19,7 +19,7 @@ namespace System.Data.CData.JSON
         /// The collection is keyed by ParameterName. Adding a second parameter with the same
         /// non-null name throws ArgumentException and leaves the collection unchanged.
         /// </summary>
-        private sealed class MyCollection : KeyedCollection<string, JSONParameter> {
+        private sealed class ParametersByName : KeyedCollection<string, JSONParameter> {
         protected override string GetKeyForItem(JSONParameter item) {
             // The key is read when the item is inserted. Name lookups use that key, while
             // IndexOf(string) reads the current ParameterName.
@@ -27,7 +27,7 @@ namespace System.Data.CData.JSON
         }
         }
 
-        private KeyedCollection<string, JSONParameter> _parameters = new MyCollection();
+        private KeyedCollection<string, JSONParameter> _parameters = new ParametersByName();
 
         #region IList Members
 
