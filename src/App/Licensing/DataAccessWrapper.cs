@@ -23,41 +23,41 @@ namespace App.Licensing
 
 		private delegate void BeginTransactionDelegate();
 
-		private delegate void SetIsolationLevelDelegate(int f1);
+		private delegate void SetIsolationLevelDelegate(int level);
 
 		private delegate void RollbackTransactionDelegate();
 
-		private delegate void CancelQueryDelegate(IDataStatement f1);
+		private delegate void CancelQueryDelegate(IDataStatement statement);
 
 		private delegate CatalogInfo[] GetCatalogsDelegate();
 
-		private delegate SchemaInfo[] GetSchemasDelegate(string f1);
+		private delegate SchemaInfo[] GetSchemasDelegate(string catalog);
 
-		private delegate TableInfo[] GetTablesDelegate(string f1, string f2, string f3, string[] f4);
+		private delegate TableInfo[] GetTablesDelegate(string catalog, string schema, string table, string[] types);
 
-		private delegate ColumnInfo[] GetColumnsDelegate(string f1, string f2, string f3);
+		private delegate ColumnInfo[] GetColumnsDelegate(string catalog, string schema, string table);
 
-		private delegate PrimaryKeyInfo[] GetPrimaryKeysDelegate(string f1, string f2, string f3);
+		private delegate PrimaryKeyInfo[] GetPrimaryKeysDelegate(string catalog, string schema, string table);
 
-		private delegate ForeignKeyInfo[] GetForeignKeysDelegate(string f1, string f2, string f3, int f4);
+		private delegate ForeignKeyInfo[] GetForeignKeysDelegate(string catalog, string schema, string table, int keyType);
 
-		private delegate IndexInfo[] GetIndexesDelegate(string f1, string f2, string f3);
+		private delegate IndexInfo[] GetIndexesDelegate(string catalog, string schema, string table);
 
-		private delegate SpParameterInfo[] GetProcedureParametersDelegate(string f1, string f2, string f3);
+		private delegate SpParameterInfo[] GetProcedureParametersDelegate(string catalog, string schema, string procedure);
 
-		private delegate SpInfo[] GetProceduresDelegate(string f1, string f2, string f3);
+		private delegate SpInfo[] GetProceduresDelegate(string catalog, string schema, string procedure);
 
-		private delegate IDataStatement CreateStatementDelegate(SQLQuery f1);
+		private delegate IDataStatement CreateStatementDelegate(SQLQuery query);
 
-		private delegate PreparedResult PrepareQueryDelegate(IDataStatement f1);
+		private delegate PreparedResult PrepareQueryDelegate(IDataStatement statement);
 
-		private delegate IResultSet ExecuteQueryDelegate(IDataStatement f1, QueryParameterCollection f2, int f3);
+		private delegate IResultSet ExecuteQueryDelegate(IDataStatement statement, QueryParameterCollection commandParameters, int behavior);
 
 		private delegate void TestConnectionDelegate();
 
 		private delegate void ConnectDelegate();
 
-		private delegate void SetAutoCommitDelegate(bool f1);
+		private delegate void SetAutoCommitDelegate(bool commitOption);
 
 		protected internal IDataAccess innerAccess;
 
