@@ -105,7 +105,7 @@ namespace App.Licensing
 				throw new InvalidOperationException(MessageFormatter.Format("The connection string cannot be changed while the connection is open.", new object[0]));
 		}
 
-		internal ProviderConnection getSqlConnection() {
+		internal ProviderConnection GetProviderConnection() {
 			return dataConnectionObject;
 		}
 

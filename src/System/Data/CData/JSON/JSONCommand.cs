@@ -179,7 +179,7 @@ namespace System.Data.CData.JSON {
         }
         r.SetSpOutputResultFetchedHandler(OnSPOutputResultFetched);
         r.Closed += handler;
-        r.setLogger(Connection.getSqlConnection().getLogger());
+        r.setLogger(Connection.GetProviderConnection().getLogger());
         r.Init();
         return r;
       } catch (Exception e) {
@@ -320,7 +320,7 @@ namespace System.Data.CData.JSON {
 
     public List<global::EvdeFen.Sql.SQLWarning> GetWarnings() {
       List<global::EvdeFen.Sql.SQLWarning> warnings = new List<global::EvdeFen.Sql.SQLWarning>();
-      ProviderConnection sqlConn = Connection.getSqlConnection();
+      ProviderConnection sqlConn = Connection.GetProviderConnection();
       if (sqlConn != null) {
         IDataAccess dataAccess = sqlConn.getDataAccess();
         while(dataAccess != null) {
@@ -337,7 +337,7 @@ namespace System.Data.CData.JSON {
     }
 
     public void ClearWarnings() {
-      ProviderConnection sqlConn = Connection.getSqlConnection();
+      ProviderConnection sqlConn = Connection.GetProviderConnection();
       if (sqlConn != null) {
         IDataAccess dataAccess = sqlConn.getDataAccess();
         while(dataAccess != null) {
@@ -481,7 +481,7 @@ namespace System.Data.CData.JSON {
         if (dbParam.Value as DateTime? != null) {
           DateTime dt = (DateTime) dbParam.Value;
           if (this.Connection != null) {
-            bool useJavaCalendar = Connection.getSqlConnection().connectionProperties.useJavaCalendar;
+            bool useJavaCalendar = Connection.GetProviderConnection().connectionProperties.useJavaCalendar;
             // With useJavaCalendar set, non-UTC values are converted to UTC. Without it, UTC
             // values are converted to local time. Unspecified kinds are treated as local by
             // ToUniversalTime.
@@ -579,7 +579,7 @@ namespace System.Data.CData.JSON {
         throw ExceptionTranslator.NotInitialized(240);
       }
 
-      ProviderConnection connMgr = Connection.getSqlConnection();
+      ProviderConnection connMgr = Connection.GetProviderConnection();
       StatementFactory providerFactory;
       // When the connection is missing or closed, the statement is built against a shared static
       // session connection. The real connection is opened or initialized further down, depending
@@ -612,7 +612,7 @@ namespace System.Data.CData.JSON {
         }
         // After the real connection comes up, the statement is moved onto it and reprepared, so it
         // no longer points at the default connection.
-        _adoStatement.SetConnection(Connection.getSqlConnection());
+        _adoStatement.SetConnection(Connection.GetProviderConnection());
         _adoStatement.SetParsedQuery(_adoStatement.GetParsedQuery());
         _adoStatement.SetFetchDirection(_adoStatement.GetFetchDirection());
         _adoStatement.Reprepare();
@@ -661,7 +661,7 @@ namespace System.Data.CData.JSON {
       if (Connection == null) {
         return null;
       }
-      return (string)Connection.getSqlConnection().GetOptions(global::EvdeFen.Sql.DbOptions.SourceDatetimeStringFormat, null);
+      return (string)Connection.GetProviderConnection().GetOptions(global::EvdeFen.Sql.DbOptions.SourceDatetimeStringFormat, null);
     }
 
     #endregion

@@ -29,7 +29,7 @@ namespace System.Data.CData.JSON
 			if (!open)
 				throw new InvalidOperationException(MessageFormatter.Format("Transaction has already been committed or is not pending", new object[0]));
 			if (connection != null)
-				connection.getSqlConnection().CommitTransaction();
+				connection.GetProviderConnection().CommitTransaction();
 			open = false;
 		}
 
@@ -37,7 +37,7 @@ namespace System.Data.CData.JSON
 			if (!open)
 				throw new InvalidOperationException(MessageFormatter.Format("Transaction has already been committed or is not pending", new object[0]));
 			if (connection != null)
-				connection.getSqlConnection().RollbackTransaction();
+				connection.GetProviderConnection().RollbackTransaction();
 			open = false;
 		}
 
