@@ -153,7 +153,7 @@ namespace HubSpotConnector
 			{
 				string userViewSchemaName = base.b.GetConnectionProperty("UserViewsSchemaName");
 				// An empty setting falls back to the default schema name "UserViews".
-				if (StringUtil.pu(userViewSchemaName))
+				if (StringUtil.IsNullOrEmpty(userViewSchemaName))
 				{
 					userViewSchemaName = "UserViews";
 				}
@@ -319,11 +319,11 @@ namespace HubSpotConnector
 			bdf.cck = s.Ms("CacheTolerance", 600);
 
 			// Empty column settings are filled from the connection defaults in s.Mz().
-			if (bdf.ccj != null && StringUtil.pu(bdf.ccj.p))
+			if (bdf.ccj != null && StringUtil.IsNullOrEmpty(bdf.ccj.p))
 			{
 				bdf.ccj.p = s.Mz().i();
 			}
-			if (bdf.ccj != null && StringUtil.pu(bdf.ccj.chm))
+			if (bdf.ccj != null && StringUtil.IsNullOrEmpty(bdf.ccj.chm))
 			{
 				bdf.ccj.chm = s.Mz().m();
 			}
@@ -570,7 +570,7 @@ namespace HubSpotConnector
 
 			// Asterisk expansion applies only to a named, non-function table when
 			// ExpandAsteriskColumn is on.
-			var needModifiedForPseudoColumn = l != null && !StringUtil.pu(l.GetName()) && !l.IsFunctionValueTable() && s.Mu(DbOptions.ExpandAsteriskColumn, false) && !K.f();
+			var needModifiedForPseudoColumn = l != null && !StringUtil.IsNullOrEmpty(l.GetName()) && !l.IsFunctionValueTable() && s.Mu(DbOptions.ExpandAsteriskColumn, false) && !K.f();
 			if (needModifiedForPseudoColumn)
 			{
 				var newparser = En.f(q, this);

@@ -65,7 +65,7 @@ namespace HubSpotConnector
             {
                 ColumnInfo column = columns.i(i);
                 string field = StringUtil.Lb(column.GetExtraInfo(extraInfoName), column.GetExtraInfo("other:internalname"));
-                if (!StringUtil.pu(field) && names.ContainsKey(field) && !map.ContainsKey(field)) map.a(field, column.GetColumnName());
+                if (!StringUtil.IsNullOrEmpty(field) && names.ContainsKey(field) && !map.ContainsKey(field)) map.a(field, column.GetColumnName());
             }
         }
 
@@ -86,7 +86,7 @@ namespace HubSpotConnector
         {
             string wanted = d.NN("schemaname");
             IDataConnection connection = d.Nc("connection") as IDataConnection;
-            return StringUtil.pu(wanted) || connection == null || StringUtil.LV(wanted, connection.GetSchemaName());
+            return StringUtil.IsNullOrEmpty(wanted) || connection == null || StringUtil.LV(wanted, connection.GetSchemaName());
         }
 
         /// <summary>The table's metadata as the connection lists it; with required set a missing table is an error.</summary>

@@ -124,7 +124,7 @@ namespace HubSpotConnector
                 index++;
             }
             string text = body.ToString();
-            return StringUtil.pu(text) ? "[]" : text.Substring(text.IndexOf('['), text.LastIndexOf(']') - text.IndexOf('[') + 1);
+            return StringUtil.IsNullOrEmpty(text) ? "[]" : text.Substring(text.IndexOf('['), text.LastIndexOf(']') - text.IndexOf('[') + 1);
         }
 
         /// <summary>{"vids": [ids]} of a comma-separated id list.</summary>
@@ -204,7 +204,7 @@ namespace HubSpotConnector
         public static string P(IConnectionSettings d)
         {
             string name = StringUtil.Lb(d.NN("ObjectFullyQualifiedName"), d.NN("TableName"));
-            if (StringUtil.pu(name)) throw new ConnectorException("500", "ObjectFullyQualifiedName or TableName is required for this operation.");
+            if (StringUtil.IsNullOrEmpty(name)) throw new ConnectorException("500", "ObjectFullyQualifiedName or TableName is required for this operation.");
             return name;
         }
 
@@ -212,7 +212,7 @@ namespace HubSpotConnector
         public static string QM(IConnectionSettings d, string objectName)
         {
             string name = d.NN("PropertyName");
-            if (StringUtil.pu(name)) throw new ConnectorException("500", "PropertyName is required to change a property of " + objectName + ".");
+            if (StringUtil.IsNullOrEmpty(name)) throw new ConnectorException("500", "PropertyName is required to change a property of " + objectName + ".");
             return name;
         }
 

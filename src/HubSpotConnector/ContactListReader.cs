@@ -70,7 +70,7 @@ namespace HubSpotConnector
 				 		requestRow.RT("aggregatenames", columns[i].GetColumnName());
 				 	}
 				 } else {
-				 	bool relexistx =  StringUtil.pu(columns[i].GetExtraInfo("other:relativexpath"));
+				 	bool relexistx =  StringUtil.IsNullOrEmpty(columns[i].GetExtraInfo("other:relativexpath"));
 				 	if (!relexistx)  {
 				 		string alias = columns[i].GetExtraInfo("other:relativexpath").ToLower();
             			alias = TextHelper.v(alias, 1);
@@ -108,7 +108,7 @@ namespace HubSpotConnector
 				// gives the ids 1 and 2.
 				string limitstr = TextHelper.v(restUrl, restUrl.IndexOf('?') + 1).Replace("&", "");
 				this.idList = StringUtil.tY(StringUtil.ey(limitstr, true, "vid="));
-			} else if (StringUtil.pu(this.nextRows)) {
+			} else if (StringUtil.IsNullOrEmpty(this.nextRows)) {
 
 	       		EndpointCatalog.EndpointKind engine = EndpointCatalog.G(tableKind);
 				string engineType = EndpointCatalog.k(engine);
@@ -118,7 +118,7 @@ namespace HubSpotConnector
 				request.RE("repeatelement", engineType);
 				this.paramIndex = request.ws("paramnames");
 				this.limitParamName = EndpointCatalog.W(engine);
-				bool unavail = StringUtil.pu(this.limitParamName);
+				bool unavail = StringUtil.IsNullOrEmpty(this.limitParamName);
 				if (!unavail) {
 					this.pageSize = EndpointCatalog.o(engine);
 				 	// When the LIMIT is smaller than the endpoint's page size, a single page is
@@ -175,7 +175,7 @@ namespace HubSpotConnector
 			request.wM("paramnames");
 			request.wM("paramvalues");
 			
-			bool isauthed = !StringUtil.pu(iDataConnection.GetConnectionProperty("oauthaccesstoken"));
+			bool isauthed = !StringUtil.IsNullOrEmpty(iDataConnection.GetConnectionProperty("oauthaccesstoken"));
 			if (!isauthed) {
 				throw ErrorMessageCatalog.CreateError("Delete", "All queries against HubSpot must be authenticated. Please consult the help for information on how to authenticate to HubSpot.", new object[0]);
 			}
@@ -195,7 +195,7 @@ namespace HubSpotConnector
 			
 			// A non-empty offset resumes a paged listing directly from the endpoint URL. Without
 			// one, the remaining ids are loaded in batches until a response sets a resume token.
-			bool isOff = StringUtil.pu(cont);
+			bool isOff = StringUtil.IsNullOrEmpty(cont);
 			if (!isOff) {
 				isContinuation = true;
 				request.RE("paramnames", this.offsetParamName);
@@ -225,7 +225,7 @@ namespace HubSpotConnector
 					} catch (Exception e) {
 						throw new ConnectorException2(e);
 					}
-					leftover = StringUtil.pu(nextToken);
+					leftover = StringUtil.IsNullOrEmpty(nextToken);
 				}
 			}
 		}
@@ -262,7 +262,7 @@ namespace HubSpotConnector
 			for (int i = 0; i < array.Length; i++) {
 		    	ci = array[i];
 		    	string rel = ci.GetExtraInfo("other:relativexpath");
-        		bool relexist = StringUtil.pu(rel);
+        		bool relexist = StringUtil.IsNullOrEmpty(rel);
         		if (!relexist) {
         	    	request.uw("staticnames", ci.GetColumnName(), num);
 		    		request.uw("staticxpaths", prefix + rel, num++);
@@ -368,11 +368,11 @@ namespace HubSpotConnector
 				// next query resumes after the consumed ids.
 				bool flag4 = !hasMore && !this.isContinuation; 
 				if (!flag4) {
-					bool flag5 = StringUtil.pu(this.nextRows);
+					bool flag5 = StringUtil.IsNullOrEmpty(this.nextRows);
 					if (flag5) {
 						this.nextRows = "IdList=" + JoinFrom(1, idList);
 					}
-					if (hasMore && !StringUtil.pu(response.Nz(offsetParamName))) {
+					if (hasMore && !StringUtil.IsNullOrEmpty(response.Nz(offsetParamName))) {
 						this.nextToken = "NextPage=" + response.Nz(offsetParamName) + ";" + this.nextRows;
 					} else {
 						this.nextToken = this.nextRows;
@@ -391,7 +391,7 @@ namespace HubSpotConnector
 				}
 			}
 
-			bool flag7 = !StringUtil.pu(this.nextToken);
+			bool flag7 = !StringUtil.IsNullOrEmpty(this.nextToken);
 			if (flag7) {
 				context.hJ("rows@next", this.nextToken);
 			}
@@ -479,7 +479,7 @@ namespace HubSpotConnector
 		        string hasm = "";
 		        if (rows.Length > 0) {
 			        hasm = rows[rows.Length-1].Nz("has-more");
-			        bool isnull = StringUtil.pu(hasm);
+			        bool isnull = StringUtil.IsNullOrEmpty(hasm);
 			        if (isnull) {
 			        	hasm = rows[rows.Length-1].Nz("hasmore");
 			        }
@@ -487,12 +487,12 @@ namespace HubSpotConnector
 		        
 		        // Paging ends on an empty page, a missing or false has-more flag, or once the
 		        // LIMIT has been reached.
-		        bool flag3 = rows.Length == 0 || StringUtil.pu(hasm) || TextHelper.i(hasm, "false") || (this.limit > 0 && this.rowCount >= this.limit);
+		        bool flag3 = rows.Length == 0 || StringUtil.IsNullOrEmpty(hasm) || TextHelper.i(hasm, "false") || (this.limit > 0 && this.rowCount >= this.limit);
 		        if (flag3) {
 		            this.hasMoreIds = false;
 		        } else {
 		            string off = rows[rows.Length-1].Nz("offset");
-		            bool flag4 = StringUtil.pu(off);
+		            bool flag4 = StringUtil.IsNullOrEmpty(off);
 		            if (!flag4) {
 		            	request.uw("paramnames", this.offsetParamName, this.paramIndex);
 		            	request.uw("paramvalues", off, this.paramIndex);
@@ -517,7 +517,7 @@ namespace HubSpotConnector
 		        if (flag6) {
 		            request.RE("url", BuildByIdUrl(engineKind, idList));
 		            string property = EndpointCatalog.W(engineKind);
-		            bool flag7 = StringUtil.pu(property);
+		            bool flag7 = StringUtil.IsNullOrEmpty(property);
 		            if (!flag7) {
 		                int num = EndpointCatalog.o(engineKind);
 		                request.uw("paramnames", property, 0);

@@ -76,7 +76,7 @@ namespace HubSpotConnector
             string postData = r.ToString();
             // An update with no fields to change is reported as a failure without sending any
             // request.
-            if (isUpdate && StringUtil.pu(postData))
+            if (isUpdate && StringUtil.IsNullOrEmpty(postData))
             {
                 d.hJ("Success", "false");
                 d.Nz();
@@ -138,7 +138,7 @@ namespace HubSpotConnector
                 ConnectorBase.q(f, m, aq);
                 // Empty rows are skipped, so indexes in the JSON can have gaps where rows were
                 // blank.
-                if (StringUtil.pu(m.Rw(f, aq)))
+                if (StringUtil.IsNullOrEmpty(m.Rw(f, aq)))
                 {
                     continue;
                 }
@@ -152,7 +152,7 @@ namespace HubSpotConnector
                         // produces entries at indexes 0 and 2.
                         string ax = StringUtil.Yt(@as);
 
-                        if (!StringUtil.pu(ax))
+                        if (!StringUtil.IsNullOrEmpty(ax))
                         {
                             r.k("/json" + StringUtil.ny(d, new string[] { aq.ToString(), ar.ToString() }), y ? ax.ToLower() : ax, ParamSource<ValueKind>.W);
                         }
@@ -193,7 +193,7 @@ namespace HubSpotConnector
                     f.RE("ObjectLabel", d.Nz("labels.plural"));
                     // Success for create and update is true only when the response names the
                     // object.
-                    f.RE("Success", "" + !StringUtil.pu(d.Nz("name")));
+                    f.RE("Success", "" + !StringUtil.IsNullOrEmpty(d.Nz("name")));
                 }
                 else
                 {

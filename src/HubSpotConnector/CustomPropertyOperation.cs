@@ -68,7 +68,7 @@ namespace HubSpotConnector
 
             string postData = f.ToString();
             // An update with nothing to change returns Success false without a request.
-            if (isUpdate && StringUtil.pu(postData))
+            if (isUpdate && StringUtil.IsNullOrEmpty(postData))
             {
                 d.hJ("Success", "false");
                 d.Nz();
@@ -79,7 +79,7 @@ namespace HubSpotConnector
                 m.RE("repeatelement", "/json/total");
                 // The property segment is appended only when w is non-empty, so create posts to
                 // the object's property collection.
-                m.RE("url", HubSpotApiHelpers.GetBaseUrl(false) + "/properties/" + r + (StringUtil.pu(w) ? "" : "/" + w));
+                m.RE("url", HubSpotApiHelpers.GetBaseUrl(false) + "/properties/" + r + (StringUtil.IsNullOrEmpty(w) ? "" : "/" + w));
 
                 if (isUpdate || isCreate)
                 {
@@ -127,7 +127,7 @@ namespace HubSpotConnector
             for (int aq = 0; aq < m.ws(f); aq++)
             {
                 ConnectorBase.q(f, m, aq);
-                if (!StringUtil.pu(m.Rw(f, aq)))
+                if (!StringUtil.IsNullOrEmpty(m.Rw(f, aq)))
                 {
                     r.k("/json" + StringUtil.nd(d, aq.ToString()), y ? m.Rw(f, aq).ToLower() : m.Rw(f, aq), ParamSource<ValueKind>.W);
                 }
@@ -159,7 +159,7 @@ namespace HubSpotConnector
                     f.RE("PropertyName", d.Nz("name"));
                     f.RE("PropertyLabel", d.Nz("label"));
                     // Success is true only when the response carries a property name.
-                    f.RE("Success", "" + !StringUtil.pu(d.Nz("name")));
+                    f.RE("Success", "" + !StringUtil.IsNullOrEmpty(d.Nz("name")));
                 }
                 else
                 {

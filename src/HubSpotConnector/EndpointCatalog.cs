@@ -100,7 +100,7 @@ namespace HubSpotConnector
             return Rows[(int)EndpointKind.None];
         }
 
-        private static string Url(string path) => StringUtil.pu(path) ? "" : Host + path;
+        private static string Url(string path) => StringUtil.IsNullOrEmpty(path) ? "" : Host + path;
 
         /// <summary>The URL the kind is read from.</summary>
         public static string C(EndpointKind kind) => Url((string)Row(kind)[1]);

@@ -81,7 +81,7 @@ namespace HubSpotConnector
             if ((providerName.Equals(yv.t)))
             {
                 string @newMessage = this.messages.i(message);
-                if ((!StringUtil.pu(newMessage)))
+                if ((!StringUtil.IsNullOrEmpty(newMessage)))
                 {
                     @errMessage = newMessage;
                 }

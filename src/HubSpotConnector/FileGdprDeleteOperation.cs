@@ -20,7 +20,7 @@ namespace HubSpotConnector
 
             string fileId = d.NN("fileId");
             // An empty file id is rejected before any request is built.
-            if (StringUtil.pu(fileId))
+            if (StringUtil.IsNullOrEmpty(fileId))
             {
                 throw new ConnectorException("500", "FileId is required to delete a file.");
             }

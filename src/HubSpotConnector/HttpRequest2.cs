@@ -29,7 +29,7 @@ namespace HubSpotConnector
         public void Th()
         {
             string token = Property("OAuthAccessToken");
-            if (!StringUtil.pu(token)) H.x("Authorization: Bearer " + token);
+            if (!StringUtil.IsNullOrEmpty(token)) H.x("Authorization: Bearer " + token);
         }
 
         private string Property(string name) => (settings.Nc("connection") as EvdeFen.Sql.IDataConnection)?.GetConnectionProperty(name);
@@ -38,7 +38,7 @@ namespace HubSpotConnector
         internal string Rebase(string url)
         {
             string baseUrl = Property("URL");
-            if (StringUtil.pu(baseUrl)) return url;
+            if (StringUtil.IsNullOrEmpty(baseUrl)) return url;
             Uri target = new Uri(baseUrl);
             UriBuilder builder = new UriBuilder(new Uri(url)) { Scheme = target.Scheme, Host = target.Host, Port = target.Port };
             return builder.Uri.AbsoluteUri;
@@ -53,7 +53,7 @@ namespace HubSpotConnector
             request.Method = method.ToUpperInvariant();
             request.KeepAlive = keepAlive;
             string proxy = Property("ProxyServer");
-            if (!StringUtil.pu(proxy)) request.Proxy = new WebProxy(proxy, StringUtil.Ln(Property("ProxyPort"), 80));
+            if (!StringUtil.IsNullOrEmpty(proxy)) request.Proxy = new WebProxy(proxy, StringUtil.Ln(Property("ProxyPort"), 80));
             foreach (string line in H)
             {
                 int colon = line.IndexOf(':');

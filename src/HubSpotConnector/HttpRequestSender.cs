@@ -76,7 +76,7 @@ namespace HubSpotConnector
         {
             EvdeFen.Sql.IDataConnection connection = request.Options.Connection;
             string url = request.Url, baseUrl = connection == null ? null : connection.GetConnectionProperty("URL");
-            if (!StringUtil.pu(baseUrl))
+            if (!StringUtil.IsNullOrEmpty(baseUrl))
             {
                 Uri target = new Uri(baseUrl);
                 url = new UriBuilder(new Uri(url)) { Scheme = target.Scheme, Host = target.Host, Port = target.Port }.Uri.AbsoluteUri;
@@ -84,8 +84,8 @@ namespace HubSpotConnector
             HttpWebRequest web = (HttpWebRequest)WebRequest.Create(url);
             web.Method = method;
             web.KeepAlive = false;
-            if (!StringUtil.pu(request.Authorization)) web.Headers["Authorization"] = request.Authorization;
-            if (!StringUtil.pu(postData))
+            if (!StringUtil.IsNullOrEmpty(request.Authorization)) web.Headers["Authorization"] = request.Authorization;
+            if (!StringUtil.IsNullOrEmpty(postData))
             {
                 byte[] bytes = Encoding.UTF8.GetBytes(postData);
                 web.ContentType = StringUtil.Lb(request.ContentType, "application/json");

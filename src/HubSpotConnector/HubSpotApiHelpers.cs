@@ -96,9 +96,9 @@ namespace HubSpotConnector
 
 				// With a table name, a column must match both the alias (or have none) and the
 				// table name; with none, only the column name counts.
-				if (!StringUtil.pu(tableName))
+				if (!StringUtil.IsNullOrEmpty(tableName))
 				{
-					bool aliasMatches = StringUtil.pu(column.GetTableAlias()) || TextHelper.i(tableName, column.GetTableAlias());
+					bool aliasMatches = StringUtil.IsNullOrEmpty(column.GetTableAlias()) || TextHelper.i(tableName, column.GetTableAlias());
 					if (!aliasMatches)
 					{
 						continue;
@@ -128,24 +128,24 @@ namespace HubSpotConnector
 			// Scope sources are tried in order: the RequiredScopes setting, then the
 			// OAuthRequiredScopes property with commas turned to spaces, then the built-in list.
 			string requiredScopes = settings.NN("RequiredScopes");
-			bool hasValue = !StringUtil.pu(requiredScopes);
+			bool hasValue = !StringUtil.IsNullOrEmpty(requiredScopes);
 			if (!hasValue)
 			{
 				requiredScopes = StringUtil.eU(connection.GetConnectionProperty("OAuthRequiredScopes"), ",", " ");
 			}
-			hasValue = !StringUtil.pu(requiredScopes);
+			hasValue = !StringUtil.IsNullOrEmpty(requiredScopes);
 			if (!hasValue)
 			{
 				requiredScopes = "crm.lists.read crm.lists.write crm.objects.companies.read crm.objects.companies.write crm.objects.contacts.read crm.objects.contacts.write crm.objects.deals.read crm.objects.deals.write crm.objects.owners.read crm.schemas.deals.read crm.schemas.deals.write crm.schemas.companies.read crm.schemas.companies.write crm.schemas.contacts.read crm.schemas.contacts.write";
 			}
 
 			string optionalScopes = settings.NN("OptionalScopes");
-			hasValue = !StringUtil.pu(optionalScopes);
+			hasValue = !StringUtil.IsNullOrEmpty(optionalScopes);
 			if (!hasValue)
 			{
 				optionalScopes = StringUtil.eU(connection.GetConnectionProperty("OAuthOptionalScopes"), ",", " ");
 			}
-			hasValue = !StringUtil.pu(optionalScopes);
+			hasValue = !StringUtil.IsNullOrEmpty(optionalScopes);
 			if (!hasValue)
 			{
 				optionalScopes = "content social automation files forms timeline e-commerce business-intelligence integration-sync tickets sales-email-read crm.objects.custom.read crm.schemas.custom.read crm.objects.feedback_submissions.read";
@@ -181,7 +181,7 @@ namespace HubSpotConnector
 					{
 						// Both object types must be present and non-empty before the types URL is
 						// built.
-						bool hasObjectTypes = parameters.i("fromobjecttype") != null && parameters.i("toobjecttype") != null && !StringUtil.pu(parameters.i("fromobjecttype").S()) && !StringUtil.pu(parameters.i("toobjecttype").S());
+						bool hasObjectTypes = parameters.i("fromobjecttype") != null && parameters.i("toobjecttype") != null && !StringUtil.IsNullOrEmpty(parameters.i("fromobjecttype").S()) && !StringUtil.IsNullOrEmpty(parameters.i("toobjecttype").S());
 						if (!hasObjectTypes)
 						{
 							throw ErrorFactory.m("", "FromObjectType and ToObjectType must be specified to retrieve association types.");
@@ -196,7 +196,7 @@ namespace HubSpotConnector
 						string objectType = StringUtil.Lb(table.GetExtraInfo("other:objectType"), table.GetExtraInfo("InternalTableName"));
 						string endpoint = "/objects/" + objectType;
 
-						if (StringUtil.pu(objectType))
+						if (StringUtil.IsNullOrEmpty(objectType))
 						{
 							endpoint = table.GetExtraInfo("other:selectEndpointGet");
 						}
@@ -208,7 +208,7 @@ namespace HubSpotConnector
 							}
 						}
 
-						if (StringUtil.pu(endpoint))
+						if (StringUtil.IsNullOrEmpty(endpoint))
 						{
 							throw ErrorFactory.j("", "The endpoint for the '{0}' table could not be determined. Please check the selected schema, and use the fully qualified name (including the schema) when specifying tables/views or if writing a query.", new string[]
 							{
@@ -217,7 +217,7 @@ namespace HubSpotConnector
 						}
 
 						// A key value fetches a single object by appending its id.
-						if (!StringUtil.pu(id))
+						if (!StringUtil.IsNullOrEmpty(id))
 						{
 							endpoint = endpoint + "/" + id;
 						}
@@ -246,7 +246,7 @@ namespace HubSpotConnector
 
 			// With an object id and either expansion on or association names given, the request
 			// asks for that object's associations and is marked aggregate.
-			bool listAll = StringUtil.pu(objectId) || !expandAssociations && StringUtil.pu(associations);
+			bool listAll = StringUtil.IsNullOrEmpty(objectId) || !expandAssociations && StringUtil.IsNullOrEmpty(associations);
 			if (!listAll)
 			{
 				statement.SetIsAggregate(true);
@@ -256,7 +256,7 @@ namespace HubSpotConnector
 			{
 				associations = StringUtil.Lb(associations, table.GetExtraInfo("other:associations"));
 
-				bool noAssociations = StringUtil.pu(associations);
+				bool noAssociations = StringUtil.IsNullOrEmpty(associations);
 				// With no association names anywhere, the plain GET endpoint is used.
 				result = (noAssociations ? table.GetExtraInfo("other:selectEndpointGet") : (endpoint + "?associations=" + associations));
 			}

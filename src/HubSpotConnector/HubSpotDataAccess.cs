@@ -54,7 +54,7 @@ namespace HubSpotConnector
 			// comma-separated list must contain "email", compared through TextHelper.i, and a load
 			// error is kept for ExecuteQuery to raise.
 			String properties = this.connection.GetConnectionProperty("ContactPropertiesFile");
-			if (!StringUtil.pu(properties)) {
+			if (!StringUtil.IsNullOrEmpty(properties)) {
 				ret = false;
 				string csv = null;
 				try {

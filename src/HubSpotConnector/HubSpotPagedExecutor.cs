@@ -115,7 +115,7 @@ namespace HubSpotConnector
                 this.rowBuilder.Vd(false);
             }
             string @name = res.NN("pushrepeatelementname");
-            if ((!StringUtil.pu(@name)))
+            if ((!StringUtil.IsNullOrEmpty(@name)))
             {
                 this.rowBuilder.S(true, @name);
             }
@@ -129,7 +129,7 @@ namespace HubSpotConnector
             }
             @oauth.yW(this.url);
             // With no RetryStatusCodes configured, a 500 response is the only status retried.
-            if (StringUtil.pu(res.NN("RetryStatusCodes")))
+            if (StringUtil.IsNullOrEmpty(res.NN("RetryStatusCodes")))
             {
                 HttpRequest @retryRequest = @oauth;
                 int[] @retryCodes = new int[1];
@@ -199,7 +199,7 @@ namespace HubSpotConnector
         /// <param name="inputVariable">The name of the offset value.</param>
         private static void PushNextPageOffset(HubSpotPagedExecutor.PropertyRowBuilder @ph, IConnectionSettings @command, String inputVariable)
         {
-            if ((!((ph.J() != 0) || ((!ph.l().ContainsKey(inputVariable)) || (StringUtil.pu(ph.l().i(inputVariable).e(0)) || (StringUtil.LV(ph.l().i(inputVariable).e(0), "0") || ((!ph.l().Contains("has-more")) || (!StringUtil.LH(ph.l().i("has-more").e(0), false)))))))))
+            if ((!((ph.J() != 0) || ((!ph.l().ContainsKey(inputVariable)) || (StringUtil.IsNullOrEmpty(ph.l().i(inputVariable).e(0)) || (StringUtil.LV(ph.l().i(inputVariable).e(0), "0") || ((!ph.l().Contains("has-more")) || (!StringUtil.LH(ph.l().i("has-more").e(0), false)))))))))
             {
                 // Storing the offset as childpagingrow and calling Nz makes the next page be
                 // requested with this value.
@@ -252,7 +252,7 @@ namespace HubSpotConnector
                     throw ((ApiException)e);
                 }
                 String @response = StringUtil.tr(e);
-                if ((!StringUtil.pu(@response)))
+                if ((!StringUtil.IsNullOrEmpty(@response)))
                 {
                     // A 403 about token permissions is cut down to the permissions part and given
                     // a clearer opening before it is thrown.
@@ -412,9 +412,9 @@ namespace HubSpotConnector
                         if (path.Equals("/json/contacts/properties/name") || path.Equals("/json/deals/properties/name")) {
                             this.propertyValueField = ("properties_" + aqq.ToString() + "_value");
                         }
-                        if ((path.Equals("/json/contacts/properties/value") || path.Equals("/json/deals/properties/value")) && (!StringUtil.pu(this.propertyValueField))) {
+                        if ((path.Equals("/json/contacts/properties/value") || path.Equals("/json/deals/properties/value")) && (!StringUtil.IsNullOrEmpty(this.propertyValueField))) {
                             String val = aqq.ToString();
-                            if (!StringUtil.pu(val)) {
+                            if (!StringUtil.IsNullOrEmpty(val)) {
                                 AddColumnValue(H, propertyValueField, val);
                             }
                         }
@@ -422,11 +422,11 @@ namespace HubSpotConnector
                         // The stored dealId and companyId are each written once per row; a new
                         // dealId or companyId clears its added flag so the new value gets written.
                         if (are) {
-                            if (!this.dealIdAdded && !StringUtil.pu(dealId)) {
+                            if (!this.dealIdAdded && !StringUtil.IsNullOrEmpty(dealId)) {
                                 this.AddColumnValue(this.H, "dealId", dealId);
                                 dealIdAdded = true;
                             }
-                            if (!this.companyIdAdded && !StringUtil.pu(companyId)) {
+                            if (!this.companyIdAdded && !StringUtil.IsNullOrEmpty(companyId)) {
                                 this.AddColumnValue(this.H, "companyId", companyId);
                                 companyIdAdded = true;
                             }
@@ -437,7 +437,7 @@ namespace HubSpotConnector
                             path = StringUtil.eU(path, "/json", "");
                             // A vid is kept as the row id only when the parent path is empty,
                             // contains "contacts", or passes StringUtil.tc.
-                            if (StringUtil.pu(path) || TextHelper.i(@path, "contacts") || StringUtil.tc(path)) {
+                            if (StringUtil.IsNullOrEmpty(path) || TextHelper.i(@path, "contacts") || StringUtil.tc(path)) {
                                 id = aqq.ToString();
                             }
                         } else if (!are) {

@@ -446,7 +446,7 @@ namespace HubSpotConnector
 				int pageSize = StringUtil.Ln(this.l.GetConnectionProperty("PageSize"), 100);
 				// The dummy paging token makes room for the "after" parameter when no key value is
 				// set; the trailing "&properties=" is counted too.
-				string url = HubSpotApiHelpers.BuildSelectUrl((RestStatement)this.B, tableInfo, new LookupTable<string, PropertyValue>(), false, useCustomBaseUrl, pageSize, StringUtil.pu(keyValue) ? "XXXXXXXXXX" : "", this.includeArchived, null, base.j, keyValue, expandAssociations, typeFilter, idFilter) + "&properties=";
+				string url = HubSpotApiHelpers.BuildSelectUrl((RestStatement)this.B, tableInfo, new LookupTable<string, PropertyValue>(), false, useCustomBaseUrl, pageSize, StringUtil.IsNullOrEmpty(keyValue) ? "XXXXXXXXXX" : "", this.includeArchived, null, base.j, keyValue, expandAssociations, typeFilter, idFilter) + "&properties=";
 				return url.Length;
 			}
 			catch (System.Exception)

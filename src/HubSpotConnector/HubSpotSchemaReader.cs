@@ -69,7 +69,7 @@ namespace HubSpotConnector
 			if (isPropertiesTable)
 			{
 				string internalName = this.H.GetExtraInfo("InternalTableName");
-				this.E = "https://api.hubapi.com/crm/v3/properties/" + (StringUtil.pu(internalName) ? this.H.GetTableName().ToLower() : internalName);
+				this.E = "https://api.hubapi.com/crm/v3/properties/" + (StringUtil.IsNullOrEmpty(internalName) ? this.H.GetTableName().ToLower() : internalName);
 				this.A.a("/json/results");
 
 				this.useDisplayNames = this.v.Vz("UseDisplayNames", false);
@@ -88,7 +88,7 @@ namespace HubSpotConnector
 				{
 					// Other tables need an endpoint when a request is planned; without one the
 					// table cannot be read.
-					bool missingEndpoint = this.s && StringUtil.pu(this.E);
+					bool missingEndpoint = this.s && StringUtil.IsNullOrEmpty(this.E);
 					if (missingEndpoint)
 					{
 						throw ErrorFactory.j("", "The endpoint for the '{0}' table could not be determined. Please check the selected schema, and use the fully qualified name (including the schema) when specifying tables/views or if writing a query.", new string[]
@@ -142,15 +142,15 @@ namespace HubSpotConnector
 
 					// Table, schema and catalog default to the current table and connection when
 					// empty.
-					if (StringUtil.pu(column.L()))
+					if (StringUtil.IsNullOrEmpty(column.L()))
 					{
 						column.W(this.K);
 					}
-					if (StringUtil.pu(column.i()))
+					if (StringUtil.IsNullOrEmpty(column.i()))
 					{
 						column.S(this.v.GetSchemaName());
 					}
-					if (StringUtil.pu(column.x()))
+					if (StringUtil.IsNullOrEmpty(column.x()))
 					{
 						column.v(this.v.GetCatalogName());
 					}
@@ -212,7 +212,7 @@ namespace HubSpotConnector
 			else
 			{
 				label = property.Nz("label");
-				if (StringUtil.pu(label))
+				if (StringUtil.IsNullOrEmpty(label))
 				{
 					label = internalName;
 				}
@@ -248,7 +248,7 @@ namespace HubSpotConnector
 			description = property.Nz("description");
 			// A property with a creating or updating user id is treated as custom and its
 			// description gets a prefix.
-			bool isBuiltIn = StringUtil.pu(property.Nz("createdUserId")) && StringUtil.pu(property.Nz("updatedUserId"));
+			bool isBuiltIn = StringUtil.IsNullOrEmpty(property.Nz("createdUserId")) && StringUtil.IsNullOrEmpty(property.Nz("updatedUserId"));
 			if (!isBuiltIn)
 			{
 				description = "This column is a custom field. " + description;

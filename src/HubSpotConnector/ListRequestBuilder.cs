@@ -22,7 +22,7 @@ namespace HubSpotConnector
             if (E.GetStatementType() == StatementType.SELECT)
             {
                 b();
-                if (!StringUtil.pu(settings.NN("rows@next")))
+                if (!StringUtil.IsNullOrEmpty(settings.NN("rows@next")))
                 {
                     dky.G(settings.NN("rows@next"));
                 }
@@ -102,19 +102,19 @@ namespace HubSpotConnector
                                 base.r.RE("paramnames#", "showListMemberships");
                                 base.r.RE("paramvalues#", "true");
                             }
-                            if (!StringUtil.pu(contactPropertiesFile) && (endpoint == EndpointCatalog.EndpointKind.Contacts || endpoint == EndpointCatalog.EndpointKind.RecentlyCreatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsById || endpoint == EndpointCatalog.EndpointKind.RecentlyUpdatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsByToken || endpoint == EndpointCatalog.EndpointKind.ContactsInList))
+                            if (!StringUtil.IsNullOrEmpty(contactPropertiesFile) && (endpoint == EndpointCatalog.EndpointKind.Contacts || endpoint == EndpointCatalog.EndpointKind.RecentlyCreatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsById || endpoint == EndpointCatalog.EndpointKind.RecentlyUpdatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsByToken || endpoint == EndpointCatalog.EndpointKind.ContactsInList))
                             {
                                 AddPropertiesFromFile(contactPropertiesFile, propertyParam);
                             }
-                            else if (!StringUtil.pu(dealPropertiesFile) && endpoint == EndpointCatalog.EndpointKind.Deals)
+                            else if (!StringUtil.IsNullOrEmpty(dealPropertiesFile) && endpoint == EndpointCatalog.EndpointKind.Deals)
                             {
                                 AddPropertiesFromFile(dealPropertiesFile, propertyParam);
                             }
-                            else if (!StringUtil.pu(companyPropertiesFile) && endpoint == EndpointCatalog.EndpointKind.Companies)
+                            else if (!StringUtil.IsNullOrEmpty(companyPropertiesFile) && endpoint == EndpointCatalog.EndpointKind.Companies)
                             {
                                 AddPropertiesFromFile(companyPropertiesFile, propertyParam);
                             }
-                            else if (!StringUtil.pu(ticketPropertiesFile) && endpoint == EndpointCatalog.EndpointKind.Tickets)
+                            else if (!StringUtil.IsNullOrEmpty(ticketPropertiesFile) && endpoint == EndpointCatalog.EndpointKind.Tickets)
                             {
                                 AddPropertiesFromFile(ticketPropertiesFile, propertyParam);
                             }
@@ -131,7 +131,7 @@ namespace HubSpotConnector
                                     while (enumerator.MoveNext())
                                     {
                                         ColumnInfo column = enumerator.Current;
-                                        if (!StringUtil.pu(column.GetExtraInfo("other:selectname")))
+                                        if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:selectname")))
                                         {
                                             selectParams.wJ("&" + propertyParam + "=" + column.GetExtraInfo("other:selectname"));
                                             namedColumns.Add(column);
@@ -145,7 +145,7 @@ namespace HubSpotConnector
                                         while (enumerator.MoveNext())
                                         {
                                             ColumnInfo column = enumerator.Current;
-                                            if (!StringUtil.pu(column.GetExtraInfo("other:selectname")))
+                                            if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:selectname")))
                                             {
                                                 base.r.RE("paramnames#", propertyParam);
                                                 base.r.RE("paramvalues#", column.GetExtraInfo("other:selectname"));
@@ -173,7 +173,7 @@ namespace HubSpotConnector
                             base.r.RE("paramvalues#", "true");
                             foreach (ColumnInfo column in columns)
                             {
-                                if (!StringUtil.pu(column.GetExtraInfo("other:staticxpath")))
+                                if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:staticxpath")))
                                 {
                                     string staticXpath = column.GetExtraInfo("other:staticxpath");
                                     if (endpoint == EndpointCatalog.EndpointKind.ContactProfiles && staticXpath.StartsWith("/json/contacts"))
@@ -202,7 +202,7 @@ namespace HubSpotConnector
                             dkw = BuildAnalyticsUrl(E, dkw);
                         }
                         string extraUrlParameters = (string)dky.sm().f("ExtraUrlParameters");
-                        if (!StringUtil.pu(extraUrlParameters))
+                        if (!StringUtil.IsNullOrEmpty(extraUrlParameters))
                         {
                             extraValues.L("ExtraUrlParameters", extraUrlParameters);
                             string[] pairs = StringUtil.ng(extraUrlParameters, ',');
@@ -228,7 +228,7 @@ namespace HubSpotConnector
                         {
                             pageValue = "" + E.GetSelect().GetOffset();
                         }
-                        if (!StringUtil.pu(settings.NN("rows@next")))
+                        if (!StringUtil.IsNullOrEmpty(settings.NN("rows@next")))
                         {
                             string[] nextParts = StringUtil.nR(settings.NN("rows@next"), "|");
                             if (!StringUtil.LV(A, "dealpropertieshistory") && !StringUtil.LV(A, "companypropertieshistory"))
@@ -237,7 +237,7 @@ namespace HubSpotConnector
                             }
                             pageValue = nextParts[1];
                         }
-                        if (!StringUtil.pu(pageValue) && !StringUtil.pu(pagingParam))
+                        if (!StringUtil.IsNullOrEmpty(pageValue) && !StringUtil.IsNullOrEmpty(pagingParam))
                         {
                             base.r.RE("paramnames#", pagingParam);
                             base.r.RE("paramvalues#", pageValue ?? "");
@@ -274,7 +274,7 @@ namespace HubSpotConnector
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.CompanyContacts)
                         {
-                            string companyIdKey = !StringUtil.pu((string)dky.sm().f("associated company id")) ? "associated company id" : "associatedcompanyid";
+                            string companyIdKey = !StringUtil.IsNullOrEmpty((string)dky.sm().f("associated company id")) ? "associated company id" : "associatedcompanyid";
                             extraValues.L(companyIdKey, (string)dky.sm().f(companyIdKey));
                             base.r.RE("setUseSink", "true");
                             base.r.RE("matchProperties", "true");
@@ -297,12 +297,12 @@ namespace HubSpotConnector
                             extraValues.L("FromObjectId", dky.sc().i("fromobjectid"));
                         }
                         base.r.RE("url", dkw);
-                        if (!StringUtil.pu(settings.NN("subrepeatpath")))
+                        if (!StringUtil.IsNullOrEmpty(settings.NN("subrepeatpath")))
                         {
                             base.r.RE("subrepeatpath", repeatElement + settings.NN("subrepeatpath"));
                         }
                         string subRepeatPath = EndpointCatalog.U(endpoint);
-                        if (!StringUtil.pu(subRepeatPath))
+                        if (!StringUtil.IsNullOrEmpty(subRepeatPath))
                         {
                             base.r.RE("subrepeatpath", repeatElement + subRepeatPath);
                         }
@@ -324,7 +324,7 @@ namespace HubSpotConnector
                         }
                         settings.VA(new HubSpotPagedExecutor(), base.r, this, settings.NF());
                         string previousToken = null;
-                        while (!StringUtil.pu(nextPageToken) && pageRowCount == 0)
+                        while (!StringUtil.IsNullOrEmpty(nextPageToken) && pageRowCount == 0)
                         {
                             if (nextPageToken.Equals(previousToken))
                                 break;
@@ -354,7 +354,7 @@ namespace HubSpotConnector
             {
                 base.r.RE("subrepeatpath", settings.NN("subrepeatpath"));
                 string tableName = settings.NN("tablename");
-                if (StringUtil.pu(tableName))
+                if (StringUtil.IsNullOrEmpty(tableName))
                 {
                     throw ErrorMessageCatalog.CreateError("Select", "There is a problem with the stored procedure. Expected a table name to be specified but instead found none for stored procedure [{0}].", new object[] { E.GetOriginal() });
                 }
@@ -386,7 +386,7 @@ namespace HubSpotConnector
         private void QueueSplitRequests(IConnectionSettings settings, string baseUrl, SchemaList<ColumnInfo> namedColumns, string propertyParam)
         {
             string url = baseUrl;
-            if (!StringUtil.pu(dky.sp()))
+            if (!StringUtil.IsNullOrEmpty(dky.sp()))
             {
                 string[] nextParts = StringUtil.nR(settings.NN("rows@next"), "|");
                 url = nextParts[0];
@@ -420,11 +420,11 @@ namespace HubSpotConnector
                 string xpath = column.GetExtraInfo("other:relativexpath");
                 string selectName = column.GetExtraInfo("other:selectname");
                 string columnName = column.GetColumnName();
-                if (!StringUtil.pu(xpath) && xpath.StartsWith("/properties/"))
+                if (!StringUtil.IsNullOrEmpty(xpath) && xpath.StartsWith("/properties/"))
                 {
                     if (excludedColumns.Contains(columnName) || (includedColumns.RK() > 0 && !includedColumns.Contains(columnName)))
                         continue;
-                    if (!StringUtil.pu(selectName))
+                    if (!StringUtil.IsNullOrEmpty(selectName))
                     {
                         sharedParams.L(selectName, columnName);
                     }
@@ -481,19 +481,19 @@ namespace HubSpotConnector
             string companyIds = row.Nz("associations_AssociatedCompanyIds");
             string contactIds = row.Nz("associations_AssociatedVids");
             string dealId = row.Nz("dealid");
-            bool hasMore = !StringUtil.pu(row.Nz("has-more")) && StringUtil.LH(row.Nz("has-more"), false);
+            bool hasMore = !StringUtil.IsNullOrEmpty(row.Nz("has-more")) && StringUtil.LH(row.Nz("has-more"), false);
             if (!hasMore)
             {
-                hasMore = !StringUtil.pu(row.Nz("hasMore")) && StringUtil.LH(row.Nz("hasMore"), false);
+                hasMore = !StringUtil.IsNullOrEmpty(row.Nz("hasMore")) && StringUtil.LH(row.Nz("hasMore"), false);
             }
             if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
             {
-                if (!StringUtil.pu(row.Nz("offset")))
+                if (!StringUtil.IsNullOrEmpty(row.Nz("offset")))
                 {
                     nextPageToken = row.Nz("offset");
                 }
             }
-            if (!StringUtil.pu(companyIds))
+            if (!StringUtil.IsNullOrEmpty(companyIds))
             {
                 foreach (string companyId in StringUtil.nH(companyIds, true))
                 {
@@ -516,7 +516,7 @@ namespace HubSpotConnector
                     }
                 }
             }
-            if (!StringUtil.pu(contactIds))
+            if (!StringUtil.IsNullOrEmpty(contactIds))
             {
                 foreach (string contactId in StringUtil.nH(contactIds, true))
                 {
@@ -543,7 +543,7 @@ namespace HubSpotConnector
         public void HandleResponse(IResponse row)
         {
             string childPagingRow = row.Nz("childpagingrow");
-            if (!StringUtil.pu(childPagingRow))
+            if (!StringUtil.IsNullOrEmpty(childPagingRow))
             {
                 nextPageToken = childPagingRow;
                 return;
@@ -556,7 +556,7 @@ namespace HubSpotConnector
                     foreach (ColumnInfo column in columns)
                     {
                         string xpath = column.GetExtraInfo("other:relativexpath");
-                        if (endpoint == EndpointCatalog.EndpointKind.CompanyContacts && !StringUtil.pu(xpath) && !xpath.StartsWith("/properties/"))
+                        if (endpoint == EndpointCatalog.EndpointKind.CompanyContacts && !StringUtil.IsNullOrEmpty(xpath) && !xpath.StartsWith("/properties/"))
                         {
                             xpath = column.GetExtraInfo("other:alternativerelativexpath");
                         }
@@ -564,7 +564,7 @@ namespace HubSpotConnector
                         {
                             continue;
                         }
-                        if (!StringUtil.pu(xpath))
+                        if (!StringUtil.IsNullOrEmpty(xpath))
                         {
                             string columnName = column.GetColumnName().ToLower();
                             string pathKey = xpath.ToLower();
@@ -591,7 +591,7 @@ namespace HubSpotConnector
             }
             if (TextHelper.i(A, "ContactPropertiesHistory") || TextHelper.i(A, "dealpropertieshistory"))
             {
-                if (!StringUtil.pu(row.Nz("dealId")))
+                if (!StringUtil.IsNullOrEmpty(row.Nz("dealId")))
                 {
                     lastDealId = row.Nz("dealId");
                 }
@@ -600,7 +600,7 @@ namespace HubSpotConnector
             }
             else if (TextHelper.i(A, "CompanyPropertiesHistory"))
             {
-                if (!StringUtil.pu(row.Nz("companyId")))
+                if (!StringUtil.IsNullOrEmpty(row.Nz("companyId")))
                 {
                     lastCompanyId = row.Nz("companyId");
                 }
@@ -617,7 +617,7 @@ namespace HubSpotConnector
             else if (StringUtil.LV(A, "EcommerceSyncErrors"))
             {
                 string appId = (string)dky.sm().f("appid");
-                if (!StringUtil.pu(appId))
+                if (!StringUtil.IsNullOrEmpty(appId))
                 {
                     base.x.hJ("AppId", appId);
                 }
@@ -626,7 +626,7 @@ namespace HubSpotConnector
             {
                 WriteAssociationResults(row);
                 bool associationsHaveMore = StringUtil.LH(row.Nz("has-more"), false);
-                if (associationsHaveMore && (rowCount < rowLimit || rowLimit <= 0) && !StringUtil.pu(row.Nz("offset")))
+                if (associationsHaveMore && (rowCount < rowLimit || rowLimit <= 0) && !StringUtil.IsNullOrEmpty(row.Nz("offset")))
                 {
                     pageProvider.VJ(rowCount + "|" + row.Nz("offset"));
                 }
@@ -645,7 +645,7 @@ namespace HubSpotConnector
                     foreach (ColumnInfo column in columns)
                     {
                         string columnKey = StringUtil.pi(column.GetColumnName());
-                        if (!StringUtil.pu(row.Nz(columnKey)) && !StringUtil.pu(column.GetExtraInfo("other:optionvalues")))
+                        if (!StringUtil.IsNullOrEmpty(row.Nz(columnKey)) && !StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:optionvalues")))
                         {
                             base.x.hJ(columnKey, this.S(row.Nz(columnKey), column, true));
                         }
@@ -668,13 +668,13 @@ namespace HubSpotConnector
             pageRowCount++;
             rowCount++;
             bool hasMore = StringUtil.LH(row.Nz("has-more"), false);
-            if (totalCount == 0 && !StringUtil.pu(row.Nz("total")))
+            if (totalCount == 0 && !StringUtil.IsNullOrEmpty(row.Nz("total")))
             {
                 totalCount = StringUtil.Ln(row.Nz("total"), 0);
             }
             if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
             {
-                if (!StringUtil.pu(row.Nz("offset")))
+                if (!StringUtil.IsNullOrEmpty(row.Nz("offset")))
                 {
                     if (StringUtil.LV(A, "DealPropertiesHistory") || StringUtil.LV(A, "CompanyPropertiesHistory"))
                     {
@@ -699,14 +699,14 @@ namespace HubSpotConnector
                 {
                     int messagePageSize = EndpointCatalog.o(endpoint);
                     int nextOffset = 100;
-                    if (!StringUtil.pu(base.x.NN("rows@next")))
+                    if (!StringUtil.IsNullOrEmpty(base.x.NN("rows@next")))
                     {
                         nextOffset = StringUtil.pr(StringUtil.nR(base.x.NN("rows@next"), "|")[1]) + messagePageSize;
                     }
                     base.x.hJ("rows@next", messagePageSize + "|" + nextOffset);
                 }
             }
-            if (StringUtil.LV(A, "FormSubmissions") && !StringUtil.pu(row.Nz("offset")))
+            if (StringUtil.LV(A, "FormSubmissions") && !StringUtil.IsNullOrEmpty(row.Nz("offset")))
             {
                 base.x.hJ("rows@next", rowCount + "|" + row.Nz("offset"));
             }
@@ -714,7 +714,7 @@ namespace HubSpotConnector
             {
                 base.x.hJ("rows@next", string.Concat(rowCount, "|", StringUtil.LR(row.Nz("eventDate"), 0L) + 1, "|false"));
             }
-            if (StringUtil.LV(A, "DealPropertiesHistory") && StringUtil.LV(row.Nz("propertyname"), "DealID") && StringUtil.pu(row.Nz("timestamp")))
+            if (StringUtil.LV(A, "DealPropertiesHistory") && StringUtil.LV(row.Nz("propertyname"), "DealID") && StringUtil.IsNullOrEmpty(row.Nz("timestamp")))
                 return;
             if (rowCount > rowLimit && rowLimit > 0)
                 return;
@@ -730,7 +730,7 @@ namespace HubSpotConnector
                 if (values.U() > index)
                 {
                     string propertyName = (string)values.a(index);
-                    if (!StringUtil.pu(propertyName) && propertyNames.ContainsKey(propertyName))
+                    if (!StringUtil.IsNullOrEmpty(propertyName) && propertyNames.ContainsKey(propertyName))
                     {
                         values.D(index, propertyNames.i(propertyName));
                     }
@@ -754,7 +754,7 @@ namespace HubSpotConnector
                 if (!TextHelper.i(table, "ContactFormSubmissions"))
                     return;
                 string mode = connection.GetConnectionProperty("FormSubmissionMode");
-                if (StringUtil.pu(mode))
+                if (StringUtil.IsNullOrEmpty(mode))
                 {
                     mode = "all";
                 }
@@ -771,7 +771,7 @@ namespace HubSpotConnector
                 else
                 {
                     string mode = connection.GetConnectionProperty("FormSubmissionMode");
-                    if (StringUtil.pu(mode))
+                    if (StringUtil.IsNullOrEmpty(mode))
                     {
                         mode = "newest";
                     }
@@ -833,7 +833,7 @@ namespace HubSpotConnector
                 }
             }
             string granularity = ColumnMapper.IW(parser.GetStatement().GetCriteria(), "granularity");
-            if (StringUtil.pu(granularity))
+            if (StringUtil.IsNullOrEmpty(granularity))
             {
                 granularity = "total";
             }
@@ -895,7 +895,7 @@ namespace HubSpotConnector
                 dimension = "social-assists";
                 dimensionColumn = "SocialAssists";
             }
-            if (StringUtil.pu(dimension))
+            if (StringUtil.IsNullOrEmpty(dimension))
             {
                 throw new ConnectorException("500", "You have to specify the dimension.");
             }
@@ -915,8 +915,8 @@ namespace HubSpotConnector
             }
             string startDate = criteria.i("startdate");
             string endDate = criteria.i("enddate");
-            bool noStartDate = StringUtil.pu(startDate);
-            bool noEndDate = StringUtil.pu(endDate);
+            bool noStartDate = StringUtil.IsNullOrEmpty(startDate);
+            bool noEndDate = StringUtil.IsNullOrEmpty(endDate);
             DateTimeParser start = null;
             if (noStartDate)
             {

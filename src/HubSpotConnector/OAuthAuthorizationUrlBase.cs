@@ -19,7 +19,7 @@ namespace HubSpotConnector
             request.eW().a("client_id", StringUtil.Lb(d.NN("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
             BuildAuthorizationParams(d, request);
             string baseUrl = connection.GetConnectionProperty("URL");
-            string page = (StringUtil.pu(baseUrl) ? "https://app.hubspot.com" : baseUrl.TrimEnd('/')) + "/oauth/authorize";
+            string page = (StringUtil.IsNullOrEmpty(baseUrl) ? "https://app.hubspot.com" : baseUrl.TrimEnd('/')) + "/oauth/authorize";
             d.hJ("URL", page + "?" + OAuthTokenRequestBase.Encode(request.eW()));
             d.Nz();
         }

@@ -18,11 +18,11 @@ namespace HubSpotConnector
             // redirect_uri.
             HubSpotApiHelpers.ApplyOAuthScopes(c, d);
 
-            if (!StringUtil.pu(c.NN("State")))
+            if (!StringUtil.IsNullOrEmpty(c.NN("State")))
                 formParams.a("state", c.NN("State"));
 
             // The callback URL is skipped when IsEvdeFenOAuth is true, even when it is set.
-            if (!StringUtil.Lg(c.NN("IsEvdeFenOAuth"), false) && !StringUtil.pu(c.NN("CallbackUrl")))
+            if (!StringUtil.Lg(c.NN("IsEvdeFenOAuth"), false) && !StringUtil.IsNullOrEmpty(c.NN("CallbackUrl")))
                 formParams.a("redirect_uri", c.NN("CallbackUrl"));
         }
     }

@@ -14,11 +14,11 @@ namespace HubSpotConnector
             // Scopes are applied before state and redirect parameters are added.
             HubSpotApiHelpers.ApplyOAuthScopes(c, d);
 
-            if (!StringUtil.pu(c.NN("State")))
+            if (!StringUtil.IsNullOrEmpty(c.NN("State")))
                 formParams.a("state", c.NN("State"));
 
             // redirect_uri is sent only when IsEvdeFenOAuth is false and a callback URL is given.
-            if (!StringUtil.Lg(c.NN("IsEvdeFenOAuth"), false) && !StringUtil.pu(c.NN("CallbackUrl")))
+            if (!StringUtil.Lg(c.NN("IsEvdeFenOAuth"), false) && !StringUtil.IsNullOrEmpty(c.NN("CallbackUrl")))
                 formParams.a("redirect_uri", c.NN("CallbackUrl"));
         }
     }

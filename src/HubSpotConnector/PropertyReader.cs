@@ -30,7 +30,7 @@ namespace HubSpotConnector
                 return rows.ToArray();
             }
             object node = k.Parse(text);
-            if (!StringUtil.pu(path)) node = k.Select(node, path);
+            if (!StringUtil.IsNullOrEmpty(path)) node = k.Select(node, path);
             foreach (object item in node as IList ?? new object[] { node })
             {
                 Response row = new Response();
@@ -55,7 +55,7 @@ namespace HubSpotConnector
 
         private static void Add(Response row, string name, string value, bool skipEmpty)
         {
-            if (!skipEmpty || !StringUtil.pu(value)) row.RE(name, value);
+            if (!skipEmpty || !StringUtil.IsNullOrEmpty(value)) row.RE(name, value);
         }
     }
 }

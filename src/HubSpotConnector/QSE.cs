@@ -29,7 +29,7 @@ namespace HubSpotConnector
                 List<IResponse> rows = base.Run(operation, query, input, objects);
                 all.AddRange(rows);
                 string token = pages.Take() ?? (rows.Count > 0 ? rows[rows.Count - 1].Nz("rows@next") : null);
-                if (StringUtil.pu(token) || token == last) return all;
+                if (StringUtil.IsNullOrEmpty(token) || token == last) return all;
                 last = token;
                 input.RE("rows@next", token);
             }

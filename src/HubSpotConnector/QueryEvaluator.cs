@@ -77,7 +77,7 @@ namespace HubSpotConnector
                     }
                     // A granularity starting with "summarize/" never keeps the order; otherwise
                     // pseudocolumns and dimension columns are excluded.
-                    if (StringUtil.pu(str) || !StringUtil.eT(str, "summarize/", true))
+                    if (StringUtil.IsNullOrEmpty(str) || !StringUtil.eT(str, "summarize/", true))
                     {
                         flag = (StringUtil.LH(this.columns.MB(p.GetResolvedColumnName(), "ISPSEUDOCOLUMN"), false) ? false : !StringUtil.LH(this.columns.MB(p.GetResolvedColumnName(), "other:isdimension"), false));
                     }
@@ -181,7 +181,7 @@ namespace HubSpotConnector
                 companyPropertiesFile = base.d.GetConnectionProperty("CompanyPropertiesFile");
                 // With no properties file set, these endpoint kinds list each selected property in
                 // the request.
-                if (StringUtil.pu(contactPropertiesFile) && StringUtil.pu(dealPropertiesFile) && StringUtil.pu(companyPropertiesFile) && (kind == (EndpointCatalog.EndpointKind)71 || kind == (EndpointCatalog.EndpointKind)54 || kind == (EndpointCatalog.EndpointKind)103 || kind == (EndpointCatalog.EndpointKind)101 || kind == (EndpointCatalog.EndpointKind)111 || kind == (EndpointCatalog.EndpointKind)112 || kind == (EndpointCatalog.EndpointKind)75 || kind == (EndpointCatalog.EndpointKind)62 || kind == (EndpointCatalog.EndpointKind)147 || kind == (EndpointCatalog.EndpointKind)148 || kind == (EndpointCatalog.EndpointKind)113 || kind == (EndpointCatalog.EndpointKind)90))
+                if (StringUtil.IsNullOrEmpty(contactPropertiesFile) && StringUtil.IsNullOrEmpty(dealPropertiesFile) && StringUtil.IsNullOrEmpty(companyPropertiesFile) && (kind == (EndpointCatalog.EndpointKind)71 || kind == (EndpointCatalog.EndpointKind)54 || kind == (EndpointCatalog.EndpointKind)103 || kind == (EndpointCatalog.EndpointKind)101 || kind == (EndpointCatalog.EndpointKind)111 || kind == (EndpointCatalog.EndpointKind)112 || kind == (EndpointCatalog.EndpointKind)75 || kind == (EndpointCatalog.EndpointKind)62 || kind == (EndpointCatalog.EndpointKind)147 || kind == (EndpointCatalog.EndpointKind)148 || kind == (EndpointCatalog.EndpointKind)113 || kind == (EndpointCatalog.EndpointKind)90))
                 {
                     urlBuilder = new UrlBuilder();
                     selectColumns = this.context.sX();
@@ -190,7 +190,7 @@ namespace HubSpotConnector
                         while (enumerator.MoveNext())
                         {
                             column = enumerator.Current;
-                            if (!StringUtil.pu(column.GetExtraInfo("other:selectname")))
+                            if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:selectname")))
                             {
                                 urlBuilder.wJ(String.Concat("&property=", column.GetExtraInfo("other:selectname")));
                             }

@@ -59,7 +59,7 @@ namespace HubSpotConnector
                 HandleError(e);
                 return;
             }
-            if (StringUtil.pu(text))
+            if (StringUtil.IsNullOrEmpty(text))
             {
                 HandleError(null);
                 return;

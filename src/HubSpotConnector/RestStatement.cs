@@ -172,7 +172,7 @@ namespace HubSpotConnector
             {
                 ResolveIdTypeFilters();
             }
-            requiresPostFilter = (!StringUtil.pu(keyValue) && filterGroups.RK() == 1 && filterGroups.hB(0).RK() == 1);
+            requiresPostFilter = (!StringUtil.IsNullOrEmpty(keyValue) && filterGroups.RK() == 1 && filterGroups.hB(0).RK() == 1);
             canPushdown = ((canPushdown && result != false) && !requiresPostFilter);
             bool value = (dgl.RK() == 0);
             return value;
@@ -519,7 +519,7 @@ namespace HubSpotConnector
                 {
                     string str = StringUtil.Lb(lhs.buu.GetExtraInfo("other:supportedoperators"), null);
                     string str1 = StringUtil.Lb(dgg.GetExtraInfo("other:supportedoperators"), null);
-                    var supported = ((!StringUtil.pu(str) && ColumnMapper.IC(str, @operator)) || (StringUtil.pu(str) && !StringUtil.pu(str1) && ColumnMapper.IC(str1, @operator)));
+                    var supported = ((!StringUtil.IsNullOrEmpty(str) && ColumnMapper.IC(str, @operator)) || (StringUtil.IsNullOrEmpty(str) && !StringUtil.IsNullOrEmpty(str1) && ColumnMapper.IC(str1, @operator)));
                     var isKeyEquals = (lhs.buu.GetIsKey() ? @operator == EvdeFen.Sql.ComparisonType.EQUAL : false);
                     if (supported)
                     {
@@ -602,7 +602,7 @@ namespace HubSpotConnector
                     }
                     int dataType = column.GetDataType();
                     string val = colValue.S();
-                    var isEmpty = StringUtil.pu(val);
+                    var isEmpty = StringUtil.IsNullOrEmpty(val);
                     int valueKind;
                     if (isEmpty)
                     {
@@ -611,7 +611,7 @@ namespace HubSpotConnector
                     }
                     else
                     {
-                        bool flag = !(StringUtil.pu(column.GetExtraInfo("other:aggregate")));
+                        bool flag = !(StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:aggregate")));
                         if (flag)
                         {
                             valueKind = ParamSource<ValueKind>.H;
@@ -673,7 +673,7 @@ namespace HubSpotConnector
         {
             string rightVal;
             string leftName = criteria.GetResolvedLeftName();
-            if (!StringUtil.pu(leftName))
+            if (!StringUtil.IsNullOrEmpty(leftName))
             {
                 rightVal = ((EvdeFen.Sql.SqlValueExpression)criteria.GetRight()).GetParameterValueAsString();
             }
@@ -738,7 +738,7 @@ namespace HubSpotConnector
         {
             string str = tbl.GetExtraInfo("other:objectTypeSingular")
                             .ToLower();
-            bool flag = !(StringUtil.pu(str));
+            bool flag = !(StringUtil.IsNullOrEmpty(str));
             if (!flag)
             {
                 str = tbl.GetTableName()
@@ -1051,7 +1051,7 @@ namespace HubSpotConnector
         {
             fc rhs = new fc();
             ColumnMapper.p(criteria, new fc(), rhs, dge, EvdeFen.Sql.ComparisonType.IN, "other:internalname");
-            string str = (StringUtil.pu(rhs.j) ? StringUtil.no(",", rhs.S) : rhs.j);
+            string str = (StringUtil.IsNullOrEmpty(rhs.j) ? StringUtil.no(",", rhs.S) : rhs.j);
             return str;
         }
 

@@ -97,7 +97,7 @@ namespace HubSpotConnector
         {
             string body = text.ToString();
             text.Clear();
-            if (!StringUtil.pu(contentType) && contentType.IndexOf("json", System.StringComparison.OrdinalIgnoreCase) < 0 && !StringUtil.pu(body))
+            if (!StringUtil.IsNullOrEmpty(contentType) && contentType.IndexOf("json", System.StringComparison.OrdinalIgnoreCase) < 0 && !StringUtil.IsNullOrEmpty(body))
             {
                 errors++;
                 return;
@@ -231,7 +231,7 @@ namespace HubSpotConnector
         /// <summary>Stores the value in the row under the column of the value being read; a second value makes a list.</summary>
         protected void T(string value)
         {
-            if (StringUtil.pu(current)) return;
+            if (StringUtil.IsNullOrEmpty(current)) return;
             object position = aqm.f(current);
             if (position == null)
             {

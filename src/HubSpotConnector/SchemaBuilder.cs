@@ -191,7 +191,7 @@ namespace HubSpotConnector
 		private void ReadAssociations(IResponse row)
 		{
 			int i = 0;
-			while (!StringUtil.pu(row.Nz("associations." + i + ".name")))
+			while (!StringUtil.IsNullOrEmpty(row.Nz("associations." + i + ".name")))
 			{
 				string name = row.Nz("associations." + i + ".name");
 				if (!associationDefinitions.ContainsKey(name))
@@ -513,7 +513,7 @@ namespace HubSpotConnector
 		private void WaitForRequestSlot()
 		{
 			string lastSent = v.GetConnectionProperty("_timeSentLastRequest");
-			if (!StringUtil.pu(lastSent))
+			if (!StringUtil.IsNullOrEmpty(lastSent))
 			{
 				long now = ClockSource.x(), sent = StringUtil.LR(lastSent, now - 1000L);
 				if (now - sent <= 1000)
@@ -591,25 +591,25 @@ namespace HubSpotConnector
 			string content = UnitOptions.NN("encodedFileData");
 			gtg binaryStreamContent = (gtg)UnitOptions.Nc("stream:content");
 			string name = UnitOptions.NN("fileName");
-			if (!StringUtil.pu(location))
+			if (!StringUtil.IsNullOrEmpty(location))
 			{
 				v.L(Ru.v, "UploadFile");
 			}
-			if (StringUtil.pu(UnitOptions.NN("access")) || (StringUtil.pu(location) && StringUtil.pu(content) && binaryStreamContent == null))
+			if (StringUtil.IsNullOrEmpty(UnitOptions.NN("access")) || (StringUtil.IsNullOrEmpty(location) && StringUtil.IsNullOrEmpty(content) && binaryStreamContent == null))
 			{
 				throw new ConnectorException("500", "FileLocation or EncodedFileData/Content and FileName, along with the Access level attribute are required when uploading a file.");
 			}
 
 			byte[] realContent;
 
-			if (StringUtil.pu(location))
+			if (StringUtil.IsNullOrEmpty(location))
 			{
-				if (StringUtil.pu(name))
+				if (StringUtil.IsNullOrEmpty(name))
 				{
 					throw new ConnectorException("500", "FileName is required when setting EncodedFileData or Content.");
 				}
 
-				if (!StringUtil.pu(content))
+				if (!StringUtil.IsNullOrEmpty(content))
 				{
 					realContent = StringUtil.YL(content); //This was b64 encoded
 				}
@@ -620,7 +620,7 @@ namespace HubSpotConnector
 			}
 			else
 			{
-				if (StringUtil.pu(name))
+				if (StringUtil.IsNullOrEmpty(name))
 				{ //Set the name from the path if no name was set by the user
 					name = new gmt(location).q();
 				}
@@ -655,16 +655,16 @@ namespace HubSpotConnector
 			string fid = settings.NN("uploadfolderid"), fpath = settings.NN("uploadfolderpath");
 			string charsethunch = settings.NN("charsethunch");
 			//Either a folder ID or a folder path must be specified
-			if (!StringUtil.pu(fid))
+			if (!StringUtil.IsNullOrEmpty(fid))
 			{
 				A.i("folderId", fid);
 			}
-			else if (!StringUtil.pu(fpath))
+			else if (!StringUtil.IsNullOrEmpty(fpath))
 			{
 				A.i("folderPath", fpath);
 			}
 
-			if (!StringUtil.pu(charsethunch))
+			if (!StringUtil.IsNullOrEmpty(charsethunch))
 			{
 				A.i("charsetHunch", charsethunch);
 			}
@@ -685,19 +685,19 @@ namespace HubSpotConnector
 			//Overwrite flag
 			json.t("/json/overwrite", settings.NN("overwrite")?.ToLower());
 			//Optional TTL
-			if (!StringUtil.pu(settings.NN("timetolive")))
+			if (!StringUtil.IsNullOrEmpty(settings.NN("timetolive")))
 			{
 				json.t("/json/ttl", settings.NN("timetolive"));
 			}
 
 			//Duplicate validation strategy is optional
-			if (!StringUtil.pu(settings.NN("duplicatevalidationstrategy")))
+			if (!StringUtil.IsNullOrEmpty(settings.NN("duplicatevalidationstrategy")))
 			{
 				json.t("/json/duplicateValidationStrategy", settings.NN("duplicatevalidationstrategy"));
 			}
 
 			//Duplicate validation scope is optional
-			if (!StringUtil.pu(settings.NN("duplicatevalidationscope")))
+			if (!StringUtil.IsNullOrEmpty(settings.NN("duplicatevalidationscope")))
 			{
 				json.t("/json/duplicateValidationScope", settings.NN("duplicatevalidationscope"));
 			}
@@ -715,7 +715,7 @@ namespace HubSpotConnector
 			reader.a(idPath);
 			string fileid = StringUtil.nL(reader.N(), true);
 			T.hJ("FileId", fileid);
-			T.hJ("Success", string.Concat(!StringUtil.pu(fileid)));
+			T.hJ("Success", string.Concat(!StringUtil.IsNullOrEmpty(fileid)));
 		}
 		/// <summary>
 		/// Gets the configured schema (HubSpotV3 when none is set, as for the data access), used to choose the files API version.

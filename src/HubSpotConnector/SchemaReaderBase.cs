@@ -19,7 +19,7 @@ namespace HubSpotConnector
             Initialize(d);
             ResolveTable();
             AddSharedColumns();
-            if (s && !StringUtil.pu(E)) OpenSafely();
+            if (s && !StringUtil.IsNullOrEmpty(E)) OpenSafely();
             WriteColumnMetadata();
         }
 
@@ -73,7 +73,7 @@ namespace HubSpotConnector
         private void AddSharedColumns()
         {
             string resource = (string)GetSharedColumns().f((K ?? "").ToLower());
-            string text = StringUtil.pu(resource) ? null : ResourceLoader.Text(resource);
+            string text = StringUtil.IsNullOrEmpty(resource) ? null : ResourceLoader.Text(resource);
             if (text == null) return;
             XmlDocument document = new XmlDocument();
             document.LoadXml(text);

@@ -12,9 +12,7 @@ namespace HubSpotConnector
     /// </summary>
     internal static class StringUtil
     {
-        public static bool pu(string s) => string.IsNullOrEmpty(s);
-
-        public static bool IsNullOrEmpty(string s) => pu(s);
+        public static bool IsNullOrEmpty(string s) => string.IsNullOrEmpty(s);
 
         public static bool LV(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
@@ -35,7 +33,7 @@ namespace HubSpotConnector
 
         public static bool LH(string s, bool def)
         {
-            if (pu(s)) return def;
+            if (IsNullOrEmpty(s)) return def;
             s = s.Trim();
             if (LV(s, "true") || LV(s, "yes") || s == "1") return true;
             if (LV(s, "false") || LV(s, "no") || s == "0") return false;
@@ -46,7 +44,7 @@ namespace HubSpotConnector
 
         public static bool ParseBool(string s, bool def) => LH(s, def);
 
-        public static string Lb(string s, string def) => pu(s) ? def : s;
+        public static string Lb(string s, string def) => IsNullOrEmpty(s) ? def : s;
 
         public static string Coalesce(string s, string def) => Lb(s, def);
 
@@ -90,7 +88,7 @@ namespace HubSpotConnector
 
         public static string no(string sep, IEnumerable items) => items == null ? "" : string.Join(sep, items.Cast<object>());
 
-        public static string eU(string s, string from, string to) => s == null || pu(from) ? s : s.Replace(from, to ?? "");
+        public static string eU(string s, string from, string to) => s == null || IsNullOrEmpty(from) ? s : s.Replace(from, to ?? "");
 
         public static string nd(string format, string arg) => ny(format, new string[] { arg });
 
@@ -132,7 +130,7 @@ namespace HubSpotConnector
 
         public static string RequireValue(string value, string message)
         {
-            if (pu(value)) throw new ConnectorException("500", message);
+            if (IsNullOrEmpty(value)) throw new ConnectorException("500", message);
             return value;
         }
 

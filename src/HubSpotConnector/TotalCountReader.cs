@@ -28,7 +28,7 @@ namespace HubSpotConnector
 
 	    public void HandleResponse(IResponse response) {
 	        // The paging row (childpagingrow) holds no total.
-	        if (!StringUtil.pu(response.Nz("childpagingrow"))) return;
+	        if (!StringUtil.IsNullOrEmpty(response.Nz("childpagingrow"))) return;
 	        x.hJ("totalCount", response.Nz("total"));
 		    x.Nz();
 	    }

@@ -9,7 +9,7 @@ namespace HubSpotConnector
         public static string v(HttpClientRequest info, string method, string url)
         {
             string token = info.Connection == null ? null : info.Connection.GetConnectionProperty("OAuthAccessToken");
-            return info.OAuthVersion == "2.0" && !StringUtil.pu(token) ? "Bearer " + token : null;
+            return info.OAuthVersion == "2.0" && !StringUtil.IsNullOrEmpty(token) ? "Bearer " + token : null;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace HubSpotConnector
         {
             bool first = criteriaNames.Exists(n => StringUtil.LV(n, "firstdrilldown")), second = criteriaNames.Exists(n => StringUtil.LV(n, "seconddrilldown"));
             if (second && !first) throw new ConnectorException("500", "SecondDrilldown needs a FirstDrilldown.");
-            if ((first || second) && StringUtil.pu(dimension)) throw new ConnectorException("500", "A drilldown needs a dimension.");
+            if ((first || second) && StringUtil.IsNullOrEmpty(dimension)) throw new ConnectorException("500", "A drilldown needs a dimension.");
         }
     }
 }

@@ -29,7 +29,7 @@ namespace HubSpotConnector
             string endpoint = StringUtil.Lb(columns.Length > 0 ? columns[0].GetExtraInfo("other:endpoint") : null, table);
             EndpointCatalog.EndpointKind kind;
             string url = System.Enum.TryParse(endpoint, true, out kind) ? EndpointCatalog.GetUrl(kind) : null;
-            if (StringUtil.pu(url)) throw new ConnectorException("500", "The table " + table + " cannot be changed.");
+            if (StringUtil.IsNullOrEmpty(url)) throw new ConnectorException("500", "The table " + table + " cannot be changed.");
             return url;
         }
     }

@@ -15,9 +15,9 @@ namespace HubSpotConnector
         {
             ConnectionSettings connection = (ConnectionSettings)d.Nc("connection");
             string table = d.NN("TableName");
-            if (StringUtil.pu(table)) throw new ConnectorException("500", "TableName is required to create a schema file.");
+            if (StringUtil.IsNullOrEmpty(table)) throw new ConnectorException("500", "TableName is required to create a schema file.");
             string file = d.NN("FileName");
-            if (StringUtil.pu(file))
+            if (StringUtil.IsNullOrEmpty(file))
                 file = Path.Combine(System.Environment.ExpandEnvironmentVariables(StringUtil.Lb(connection.GetConnectionProperty("Location"), ".")), table + ".rsd");
             XmlDocument document = new XmlDocument();
             XmlElement root = document.CreateElement("columns");
@@ -30,8 +30,8 @@ namespace HubSpotConnector
                 element.SetAttribute("type", column.GetDataTypeName());
                 if (column.GetIsKey()) element.SetAttribute("key", "true");
                 if (column.GetIsReadonly()) element.SetAttribute("readonly", "true");
-                if (!StringUtil.pu(column.GetExtraInfo("other:internalname"))) element.SetAttribute("internalname", column.GetExtraInfo("other:internalname"));
-                if (!StringUtil.pu(column.GetDescription())) element.SetAttribute("description", column.GetDescription());
+                if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:internalname"))) element.SetAttribute("internalname", column.GetExtraInfo("other:internalname"));
+                if (!StringUtil.IsNullOrEmpty(column.GetDescription())) element.SetAttribute("description", column.GetDescription());
                 root.AppendChild(element);
             }
             string folder = Path.GetDirectoryName(Path.GetFullPath(file));

@@ -47,7 +47,7 @@ namespace HubSpotConnector
         private string Key(string table)
         {
             Type type = _connObj.GetDbOption(DbOptions.QuerySlicer) as Type;
-            if (type == null || StringUtil.pu(table)) return null;
+            if (type == null || StringUtil.IsNullOrEmpty(table)) return null;
             FieldMapBase map = (FieldMapBase)Activator.CreateInstance(type, true);
             map.Populate();
             string[] keys = map.s.i(table.ToLower());

@@ -42,7 +42,7 @@ namespace HubSpotConnector
                 if (last != null) ReadPage(last);
                 string next = q.Take();
                 if (needed > 0 && read >= needed) break;
-                if (StringUtil.pu(next) || next == current) break;
+                if (StringUtil.IsNullOrEmpty(next) || next == current) break;
                 T = next;
             }
         }
