@@ -139,7 +139,7 @@ namespace HubSpotConnector
                 foreach (DictionaryEntry entry in row.wh())
                     if (!names.Contains((string)entry.Key, StringComparer.OrdinalIgnoreCase)) names.Add((string)entry.Key);
             ColumnInfo[] metadata = names.Select((n, i) => new ColumnInfo(n, (int)DataType.VARCHAR, 2000)).ToArray();
-            int affected = query.IsStoredProcedure() ? -1 : rows.Count(r => !StringUtil.LV(r.Nz("Success"), "false"));
+            int affected = query.IsStoredProcedure() ? -1 : rows.Count(r => !StringUtil.EqualsIgnoreCase(r.Nz("Success"), "false"));
             return new RowsResultSet(metadata, rows.Select(r => names.Select(n => (object)r.Nz(n)).ToArray()).ToList(), affected);
         }
 
@@ -187,7 +187,7 @@ namespace HubSpotConnector
             foreach (IResponse row in Run("LISTTABLES", null, null, null))
             {
                 string type = StringUtil.Lb(row.Nz("TableType"), "TABLE");
-                if (!StringUtil.IsNullOrEmpty(table) && !StringUtil.LV(row.Nz("TableName"), table)) continue;
+                if (!StringUtil.IsNullOrEmpty(table) && !StringUtil.EqualsIgnoreCase(row.Nz("TableName"), table)) continue;
                 if (types != null && types.Length > 0 && !StringUtil.em(types, type, true)) continue;
                 tables.Add(new TableInfo(connection.GetCatalogName(), connection.GetSchemaName(), row.Nz("TableName"), type, row.Nz("Description"), null, false, Values(row)));
             }
@@ -222,7 +222,7 @@ namespace HubSpotConnector
         public ForeignKeyInfo[] GetForeignKeys(string catalog, string schema, string table, int keyType) => new ForeignKeyInfo[0];
         public IndexInfo[] GetIndexes(string catalog, string schema, string table) => new IndexInfo[0];
         public SpInfo[] GetProcedures(string catalog, string schema, string procedure) =>
-            OperationDispatcher.Procedures.Where(p => StringUtil.IsNullOrEmpty(procedure) || StringUtil.LV(p, procedure)).Select(p => new SpInfo(connection.GetCatalogName(), connection.GetSchemaName(), p, null)).ToArray();
+            OperationDispatcher.Procedures.Where(p => StringUtil.IsNullOrEmpty(procedure) || StringUtil.EqualsIgnoreCase(p, procedure)).Select(p => new SpInfo(connection.GetCatalogName(), connection.GetSchemaName(), p, null)).ToArray();
         public SpParameterInfo[] GetProcedureParameters(string catalog, string schema, string procedure) => new SpParameterInfo[0];
         public IDataStatement CreateStatement(SQLQuery query) => new ApiStatement(connection, query);
         public PreparedResult PrepareQuery(IDataStatement statement) => null;

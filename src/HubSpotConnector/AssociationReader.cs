@@ -5,6 +5,6 @@ namespace HubSpotConnector
     /// </summary>
     internal static class AssociationReader
     {
-        public static bool IsAssociationTable(EvdeFen.Sql.TableInfo table) => table != null && StringUtil.LV(table.GetExtraInfo("other:hubspottabletype"), "associations");
+        public static bool IsAssociationTable(EvdeFen.Sql.TableInfo table) => table != null && StringUtil.EqualsIgnoreCase(table.GetExtraInfo("other:hubspottabletype"), "associations");
     }
 }

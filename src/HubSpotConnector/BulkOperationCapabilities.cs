@@ -15,12 +15,12 @@ namespace HubSpotConnector
         public string[] GetBulkOperations(string @scope, string @providerName, string @tableName)
         {
             // Standard and custom objects support bulk insert, delete and update.
-            if ((StringUtil.LV(@providerName, "HubspotV3") && (StringUtil.em(HubSpotApiHelpers.StandardObjectNames, @tableName, true) || StringUtil.ef(@tableName, "__c", true))))
+            if ((StringUtil.EqualsIgnoreCase(@providerName, "HubspotV3") && (StringUtil.em(HubSpotApiHelpers.StandardObjectNames, @tableName, true) || StringUtil.ef(@tableName, "__c", true))))
             {
                 return new string[] { "BULK_INSERT", "BULK_DELETE", "BULK_UPDATE"};
             }
             // EcommerceSettings supports bulk insert only.
-            if (StringUtil.LV(@providerName, "Hubspot") && StringUtil.LV(@tableName, "EcommerceSettings"))
+            if (StringUtil.EqualsIgnoreCase(@providerName, "Hubspot") && StringUtil.EqualsIgnoreCase(@tableName, "EcommerceSettings"))
             {
                 return new string[] { "BULK_INSERT" };
             }

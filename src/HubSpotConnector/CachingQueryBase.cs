@@ -80,7 +80,7 @@ namespace HubSpotConnector
 				{
 					// Only ExecSp is run this way; other function tables fall through to the
 					// normal paths below.
-					if ((base.q.GetSelect() != null) && (base.q.GetSelect().GetTable() != null) && StringUtil.LV("ExecSp", base.q.GetSelect().GetTable().GetName()))
+					if ((base.q.GetSelect() != null) && (base.q.GetSelect().GetTable() != null) && StringUtil.EqualsIgnoreCase("ExecSp", base.q.GetSelect().GetTable().GetName()))
 					{
 						// SELECT * FROM ExecSp() style
 						return this.ExecuteStoredProcedure();
@@ -355,7 +355,7 @@ namespace HubSpotConnector
 				SqlTable table = qs.GetTable();
 				if (table != null && table.IsFunctionValueTable())
 				{
-					if (StringUtil.LV("ExecSp", table.GetName()))
+					if (StringUtil.EqualsIgnoreCase("ExecSp", table.GetName()))
 					{
 						var udfValues = table.GetTableValueFunction().GetValues();
 						// ExecSp needs at least one argument; only the first one is used as the
@@ -416,7 +416,7 @@ namespace HubSpotConnector
 				{
 					SpParameterInfo spp = pschema.P(i);
 					if (spp.GetParamType() == 6 &&
-						StringUtil.LV(spp.GetParameterName(), alias))
+						StringUtil.EqualsIgnoreCase(spp.GetParameterName(), alias))
 					{
 						rs.f((ColumnInfo)new MetaInfo(i, spp.GetCatalogName(),
 							spp.GetSchemaName(), spp.GetProcedureName(), spp.GetProcedureName(),
@@ -471,7 +471,7 @@ namespace HubSpotConnector
 			/// </summary>
 			protected override SqlTable Visit(SqlTable c)
 			{
-				if (StringUtil.LV(c.GetSchema(), schemaName))
+				if (StringUtil.EqualsIgnoreCase(c.GetSchema(), schemaName))
 				{
 					found = true;
 				}
@@ -545,7 +545,7 @@ namespace HubSpotConnector
 			int timeout = o();
 			IDataAccess c = C();
 			// Reuses the prepared command only when the SQL text is unchanged.
-			if (brt != null && bru != null && StringUtil.LV(brt.GetQuery().GetQuery().GetOriginal(), q.GetOriginal()))
+			if (brt != null && bru != null && StringUtil.EqualsIgnoreCase(brt.GetQuery().GetQuery().GetOriginal(), q.GetOriginal()))
 			{
 				// if same sql, dont have to recreate readerCommand object.
 				return c.ExecuteQuery(brt, brs, timeout);

@@ -23,7 +23,7 @@ namespace HubSpotConnector
         public ColumnInfo f(string name)
         {
             foreach (ColumnInfo column in columns)
-                if (StringUtil.LV(column.GetColumnName(), name)) return column;
+                if (StringUtil.EqualsIgnoreCase(column.GetColumnName(), name)) return column;
             return null;
         }
 

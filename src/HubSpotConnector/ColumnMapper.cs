@@ -51,7 +51,7 @@ namespace HubSpotConnector
         public static bool IC(string supported, ComparisonType op)
         {
             string symbol;
-            return Symbols.TryGetValue(op, out symbol) && StringUtil.eJ(supported, true, ',').Any(s => StringUtil.LV(s, symbol));
+            return Symbols.TryGetValue(op, out symbol) && StringUtil.eJ(supported, true, ',').Any(s => StringUtil.EqualsIgnoreCase(s, symbol));
         }
 
         /// <summary>
@@ -86,13 +86,13 @@ namespace HubSpotConnector
         {
             string wanted = d.NN("schemaname");
             IDataConnection connection = d.Nc("connection") as IDataConnection;
-            return StringUtil.IsNullOrEmpty(wanted) || connection == null || StringUtil.LV(wanted, connection.GetSchemaName());
+            return StringUtil.IsNullOrEmpty(wanted) || connection == null || StringUtil.EqualsIgnoreCase(wanted, connection.GetSchemaName());
         }
 
         /// <summary>The table's metadata as the connection lists it; with required set a missing table is an error.</summary>
         public static TableInfo j(IDataConnection conn, string catalog, string schema, string table, bool required, bool refresh)
         {
-            TableInfo found = conn.GetTables(catalog, schema, table).FirstOrDefault(t => StringUtil.LV(t.GetTableName(), table));
+            TableInfo found = conn.GetTables(catalog, schema, table).FirstOrDefault(t => StringUtil.EqualsIgnoreCase(t.GetTableName(), table));
             if (found == null && required) throw new ConnectorException("500", "The table " + table + " was not found.");
             return found;
         }
@@ -135,7 +135,7 @@ namespace HubSpotConnector
             if (comparison == null || comparison.GetOperator() != ComparisonType.EQUAL) return null;
             SqlColumn left = comparison.GetLeft() as SqlColumn;
             SqlValueExpression right = comparison.GetRight() as SqlValueExpression;
-            return left != null && right != null && StringUtil.LV(left.GetColumnName(), column) ? right.GetParameterValueAsString() : null;
+            return left != null && right != null && StringUtil.EqualsIgnoreCase(left.GetColumnName(), column) ? right.GetParameterValueAsString() : null;
         }
 
         /// <summary>Gives each static name the position of the column its path (as "a_b") has, where it has none.</summary>

@@ -56,7 +56,7 @@ namespace HubSpotConnector
         public void L(string permissions, string operation)
         {
             string granted = StringUtil.Lb(GetConnectionProperty("ProviderPermissions"), "All");
-            if (StringUtil.LV(granted, "All")) return;
+            if (StringUtil.EqualsIgnoreCase(granted, "All")) return;
             string[] grantedList = StringUtil.eJ(granted, true, ',');
             foreach (string needed in StringUtil.eJ(permissions, true, ','))
             {

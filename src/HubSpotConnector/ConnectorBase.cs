@@ -82,7 +82,7 @@ namespace HubSpotConnector
             EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> columns = InsertStatement.GetColumns();
             for (int i = 0; i < columns.Size(); i++)
             {
-                if (!StringUtil.LV(columns.Get(i).GetColumnName(), column)) continue;
+                if (!StringUtil.EqualsIgnoreCase(columns.Get(i).GetColumnName(), column)) continue;
                 EvdeFen.Sql.SqlExpression value = InsertStatement.GetValues().Size() > 0 ? InsertStatement.GetValues().Get(0)[i] : columns.Get(i).GetValueExpr();
                 EvdeFen.Sql.SqlValue evaluated = value == null ? null : value.Evaluate();
                 return evaluated == null || evaluated.IsNull() ? null : evaluated.GetValueAsString(null);

@@ -75,7 +75,7 @@ namespace HubSpotConnector
 				 		string alias = columns[i].GetExtraInfo("other:relativexpath").ToLower();
             			alias = TextHelper.v(alias, 1);
 			 			alias = alias.Replace("/", "_");
-						bool isKeyAlias = StringUtil.LV(columnLower, alias) || columnIndexes.ContainsKey(alias);
+						bool isKeyAlias = StringUtil.EqualsIgnoreCase(columnLower, alias) || columnIndexes.ContainsKey(alias);
                 		if (!isKeyAlias) {
                   	 		columnIndexes.a(alias, (object)i);
                 		}

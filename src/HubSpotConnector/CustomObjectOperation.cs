@@ -19,9 +19,9 @@ namespace HubSpotConnector
         /// <param name="d">Settings containing the configuration for this request.</param>
         public void Execute(IConnectionSettings d)
         {
-            isDelete = StringUtil.LV(d.NN("operationName"), "DeleteCustomObject");
-            isUpdate = StringUtil.LV(d.NN("operationName"), "UpdateCustomObject");
-            isCreate = StringUtil.LV(d.NN("operationName"), "CreateCustomObject");
+            isDelete = StringUtil.EqualsIgnoreCase(d.NN("operationName"), "DeleteCustomObject");
+            isUpdate = StringUtil.EqualsIgnoreCase(d.NN("operationName"), "UpdateCustomObject");
+            isCreate = StringUtil.EqualsIgnoreCase(d.NN("operationName"), "CreateCustomObject");
 
             // Must run before any m lookups below, since AddValue and the request settings read
             // from m.
@@ -181,7 +181,7 @@ namespace HubSpotConnector
             // Both the new row and the current result row are flagged before filling, and their
             // contents are then copied into the current row.
             T.Ng().wY(true);
-            if (StringUtil.LV(d.Nz("status"), "error"))
+            if (StringUtil.EqualsIgnoreCase(d.Nz("status"), "error"))
             {
                 f.RE("Success", "false");
             }

@@ -19,9 +19,9 @@ namespace HubSpotConnector
         /// <param name="d">Settings containing the configuration for this request.</param>
         public void Execute(IConnectionSettings d)
         {
-            isDelete = StringUtil.LV(d.NN("operationName"), "DeleteCustomProperty");
-            isUpdate = StringUtil.LV(d.NN("operationName"), "UpdateCustomProperty");
-            isCreate = StringUtil.LV(d.NN("operationName"), "CreateCustomProperty");
+            isDelete = StringUtil.EqualsIgnoreCase(d.NN("operationName"), "DeleteCustomProperty");
+            isUpdate = StringUtil.EqualsIgnoreCase(d.NN("operationName"), "UpdateCustomProperty");
+            isCreate = StringUtil.EqualsIgnoreCase(d.NN("operationName"), "CreateCustomProperty");
 
             Ew(d);
 
@@ -148,7 +148,7 @@ namespace HubSpotConnector
             IResponse f = T.NF();
             f.wY(true);
             T.Ng().wY(true);
-            if (StringUtil.LV(d.Nz("status"), "error"))
+            if (StringUtil.EqualsIgnoreCase(d.Nz("status"), "error"))
             {
                 f.RE("Success", "false");
             }

@@ -52,7 +52,7 @@ namespace HubSpotConnector
         internal string Source(string column)
         {
             foreach (KeyValuePair<string, string> source in sources)
-                if (StringUtil.LV(source.Key, column)) return source.Value;
+                if (StringUtil.EqualsIgnoreCase(source.Key, column)) return source.Value;
             return null;
         }
 

@@ -58,8 +58,8 @@ namespace HubSpotConnector
             {
                 int colon = line.IndexOf(':');
                 string name = line.Substring(0, colon).Trim(), value = line.Substring(colon + 1).Trim();
-                if (StringUtil.LV(name, "Content-Type")) request.ContentType = value;
-                else if (StringUtil.LV(name, "User-Agent")) request.UserAgent = value;
+                if (StringUtil.EqualsIgnoreCase(name, "Content-Type")) request.ContentType = value;
+                else if (StringUtil.EqualsIgnoreCase(name, "User-Agent")) request.UserAgent = value;
                 else request.Headers[name] = value;
             }
             if (contentType != null) request.ContentType = contentType;

@@ -176,7 +176,7 @@ namespace HubSpotConnector
 			{
 				if (!usePost)
 				{
-					bool isAssociationTypes = StringUtil.LV(table.GetTableName(), "AssociationsTypes");
+					bool isAssociationTypes = StringUtil.EqualsIgnoreCase(table.GetTableName(), "AssociationsTypes");
 					if (isAssociationTypes)
 					{
 						// Both object types must be present and non-empty before the types URL is
@@ -294,7 +294,7 @@ namespace HubSpotConnector
 			builder.v("limit", "" + pageSize);
 
 			// The token "0" means the first page, so no "after" is sent.
-			bool isFirstPage = StringUtil.LV(next, "0");
+			bool isFirstPage = StringUtil.EqualsIgnoreCase(next, "0");
 			if (!isFirstPage)
 			{
 				builder.v("after", next);

@@ -105,7 +105,7 @@ namespace HubSpotConnector
 
 		/// <summary>
 		/// Throws one error listing every column marked other:insertRequired that the INSERT leaves
-		/// out; names are compared by LV.
+		/// out; names are compared by EqualsIgnoreCase.
 		/// </summary>
 		private void CheckRequiredColumns(EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> insertColumns, ColumnCollection columns)
 		{
@@ -122,7 +122,7 @@ namespace HubSpotConnector
 					for (int insertIndex = 0; insertIndex < insertColumns.Size(); insertIndex++)
 					{
 						EvdeFen.Sql.SqlColumn insertColumn = insertColumns.Get(insertIndex);
-						bool matches = StringUtil.LV(insertColumn.GetColumnName(), column.GetColumnName());
+						bool matches = StringUtil.EqualsIgnoreCase(insertColumn.GetColumnName(), column.GetColumnName());
 						if (matches)
 						{
 							found = true;

@@ -199,7 +199,7 @@ namespace HubSpotConnector
         /// <param name="inputVariable">The name of the offset value.</param>
         private static void PushNextPageOffset(HubSpotPagedExecutor.PropertyRowBuilder @ph, IConnectionSettings @command, String inputVariable)
         {
-            if ((!((ph.J() != 0) || ((!ph.l().ContainsKey(inputVariable)) || (StringUtil.IsNullOrEmpty(ph.l().i(inputVariable).e(0)) || (StringUtil.LV(ph.l().i(inputVariable).e(0), "0") || ((!ph.l().Contains("has-more")) || (!StringUtil.LH(ph.l().i("has-more").e(0), false)))))))))
+            if ((!((ph.J() != 0) || ((!ph.l().ContainsKey(inputVariable)) || (StringUtil.IsNullOrEmpty(ph.l().i(inputVariable).e(0)) || (StringUtil.EqualsIgnoreCase(ph.l().i(inputVariable).e(0), "0") || ((!ph.l().Contains("has-more")) || (!StringUtil.LH(ph.l().i("has-more").e(0), false)))))))))
             {
                 // Storing the offset as childpagingrow and calling Nz makes the next page be
                 // requested with this value.
@@ -313,7 +313,7 @@ namespace HubSpotConnector
     
         public void OnHeader(string net, string value)
         {
-            if (StringUtil.LV(net, "content-type")) {
+            if (StringUtil.EqualsIgnoreCase(net, "content-type")) {
                 this.rowBuilder.j(value);
             }
         }

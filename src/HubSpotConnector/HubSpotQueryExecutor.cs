@@ -415,7 +415,7 @@ namespace HubSpotConnector
 				{
 					EvdeFen.Sql.ColumnInfo column = columns[index];
 
-					bool skip = !column.GetIsKey() || !StringUtil.LV(tableName, column.GetTableName());
+					bool skip = !column.GetIsKey() || !StringUtil.EqualsIgnoreCase(tableName, column.GetTableName());
 					if (!skip)
 					{
 						keyColumns.Add(column.GetColumnName().ToLower());

@@ -77,7 +77,7 @@ namespace HubSpotConnector
 			}
 			else
 			{
-				bool isAssociations = StringUtil.LV(this.tableType, "associations");
+				bool isAssociations = StringUtil.EqualsIgnoreCase(this.tableType, "associations");
 				if (isAssociations)
 				{
 					// Association tables get fixed columns, so no request is made.
@@ -276,13 +276,13 @@ namespace HubSpotConnector
 				// fail.
 				string[] tableNames = StringUtil.nR(associatedTable, "|");
 				targetName = this.schemaInfo.MB(tableNames[1], "InternalTableName");
-				if (StringUtil.LV(targetName, "line_items"))
+				if (StringUtil.EqualsIgnoreCase(targetName, "line_items"))
 				{
 					targetName = "line items";
 				}
 				// A self-association gets "1" and "2" suffixes so the two key columns keep
 				// distinct names.
-				if (StringUtil.LV(tableNames[0], tableNames[1]))
+				if (StringUtil.EqualsIgnoreCase(tableNames[0], tableNames[1]))
 				{
 					tableNames[0] = tableNames[0] + "1";
 					tableNames[1] = tableNames[1] + "2";

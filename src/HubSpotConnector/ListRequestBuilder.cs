@@ -72,7 +72,7 @@ namespace HubSpotConnector
                                 }
                             }
                         }
-                        if (StringUtil.LV(A, "DealStages"))
+                        if (StringUtil.EqualsIgnoreCase(A, "DealStages"))
                         {
                             base.r.RE("paramnames#", "includeAssociations");
                             base.r.RE("paramvalues#", "false");
@@ -155,7 +155,7 @@ namespace HubSpotConnector
                                 }
                                 else
                                 {
-                                    if (StringUtil.LV(A, "DealPropertiesHistory") || StringUtil.LV(A, "CompanyPropertiesHistory"))
+                                    if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") || StringUtil.EqualsIgnoreCase(A, "CompanyPropertiesHistory"))
                                     {
                                         QueueSplitRequests(settings, dkw, namedColumns, propertyParam);
                                     }
@@ -231,7 +231,7 @@ namespace HubSpotConnector
                         if (!StringUtil.IsNullOrEmpty(settings.NN("rows@next")))
                         {
                             string[] nextParts = StringUtil.nR(settings.NN("rows@next"), "|");
-                            if (!StringUtil.LV(A, "dealpropertieshistory") && !StringUtil.LV(A, "companypropertieshistory"))
+                            if (!StringUtil.EqualsIgnoreCase(A, "dealpropertieshistory") && !StringUtil.EqualsIgnoreCase(A, "companypropertieshistory"))
                             {
                                 rowCount = StringUtil.pr(nextParts[0]);
                             }
@@ -306,7 +306,7 @@ namespace HubSpotConnector
                         {
                             base.r.RE("subrepeatpath", repeatElement + subRepeatPath);
                         }
-                        if (StringUtil.LV(A, "FormSubmissions"))
+                        if (StringUtil.EqualsIgnoreCase(A, "FormSubmissions"))
                         {
                             base.r.RE("subrepeatpath", "/json/results");
                         }
@@ -453,7 +453,7 @@ namespace HubSpotConnector
             bool result = false;
             if (url.IndexOf('?') == -1 || url.IndexOf('?') == url.Length - 1)
             {
-                if (kind == EndpointCatalog.EndpointKind.AllContacts && statement.GetColumns().Size() == 1 && (statement.GetColumns().Get(0) is SqlGeneralColumn) && StringUtil.LV(statement.GetColumns().Get(0).GetColumnName(), "id"))
+                if (kind == EndpointCatalog.EndpointKind.AllContacts && statement.GetColumns().Size() == 1 && (statement.GetColumns().Get(0) is SqlGeneralColumn) && StringUtil.EqualsIgnoreCase(statement.GetColumns().Get(0).GetColumnName(), "id"))
                 {
                     result = false;
                 }
@@ -570,7 +570,7 @@ namespace HubSpotConnector
                             string pathKey = xpath.ToLower();
                             pathKey = TextHelper.v(pathKey, 1);
                             pathKey = pathKey.Replace("/", "_");
-                            if (!StringUtil.LV(columnName, pathKey) && rowColumns.ContainsKey(pathKey))
+                            if (!StringUtil.EqualsIgnoreCase(columnName, pathKey) && rowColumns.ContainsKey(pathKey))
                             {
                                 rowColumns.a(columnName, rowColumns.f(pathKey));
                             }
@@ -610,11 +610,11 @@ namespace HubSpotConnector
             base.x.Ng().wY(true);
             base.x.Ng().wh(row.wR());
             base.x.Ng().wX(row.wh());
-            if (StringUtil.LV(A, "Pages") && "0".Equals(row.Nz("DeletedAt")))
+            if (StringUtil.EqualsIgnoreCase(A, "Pages") && "0".Equals(row.Nz("DeletedAt")))
             {
                 base.x.hJ("DeletedAt", null);
             }
-            else if (StringUtil.LV(A, "EcommerceSyncErrors"))
+            else if (StringUtil.EqualsIgnoreCase(A, "EcommerceSyncErrors"))
             {
                 string appId = (string)dky.sm().f("appid");
                 if (!StringUtil.IsNullOrEmpty(appId))
@@ -638,7 +638,7 @@ namespace HubSpotConnector
                 if (!listId.Equals(rowListId))
                     return;
             }
-            if (StringUtil.LV(A, "Contacts") || StringUtil.LV(A, "ContactsInList"))
+            if (StringUtil.EqualsIgnoreCase(A, "Contacts") || StringUtil.EqualsIgnoreCase(A, "ContactsInList"))
             {
                 if (columns != null)
                 {
@@ -676,7 +676,7 @@ namespace HubSpotConnector
             {
                 if (!StringUtil.IsNullOrEmpty(row.Nz("offset")))
                 {
-                    if (StringUtil.LV(A, "DealPropertiesHistory") || StringUtil.LV(A, "CompanyPropertiesHistory"))
+                    if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") || StringUtil.EqualsIgnoreCase(A, "CompanyPropertiesHistory"))
                     {
                         pageProvider.VJ(base.r.Nz("url") + "|" + row.Nz("offset"));
                     }
@@ -695,7 +695,7 @@ namespace HubSpotConnector
             }
             else
             {
-                if (StringUtil.LV(A, "SocialMediaMessages") && endpoint == EndpointCatalog.EndpointKind.SocialMediaMessages && rowCount % EndpointCatalog.o(endpoint) == 0)
+                if (StringUtil.EqualsIgnoreCase(A, "SocialMediaMessages") && endpoint == EndpointCatalog.EndpointKind.SocialMediaMessages && rowCount % EndpointCatalog.o(endpoint) == 0)
                 {
                     int messagePageSize = EndpointCatalog.o(endpoint);
                     int nextOffset = 100;
@@ -706,15 +706,15 @@ namespace HubSpotConnector
                     base.x.hJ("rows@next", messagePageSize + "|" + nextOffset);
                 }
             }
-            if (StringUtil.LV(A, "FormSubmissions") && !StringUtil.IsNullOrEmpty(row.Nz("offset")))
+            if (StringUtil.EqualsIgnoreCase(A, "FormSubmissions") && !StringUtil.IsNullOrEmpty(row.Nz("offset")))
             {
                 base.x.hJ("rows@next", rowCount + "|" + row.Nz("offset"));
             }
-            if (StringUtil.LV(A, "Tasks") && (rowCount == rowLimit || rowCount == EndpointCatalog.o(endpoint)))
+            if (StringUtil.EqualsIgnoreCase(A, "Tasks") && (rowCount == rowLimit || rowCount == EndpointCatalog.o(endpoint)))
             {
                 base.x.hJ("rows@next", string.Concat(rowCount, "|", StringUtil.LR(row.Nz("eventDate"), 0L) + 1, "|false"));
             }
-            if (StringUtil.LV(A, "DealPropertiesHistory") && StringUtil.LV(row.Nz("propertyname"), "DealID") && StringUtil.IsNullOrEmpty(row.Nz("timestamp")))
+            if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") && StringUtil.EqualsIgnoreCase(row.Nz("propertyname"), "DealID") && StringUtil.IsNullOrEmpty(row.Nz("timestamp")))
                 return;
             if (rowCount > rowLimit && rowLimit > 0)
                 return;
@@ -844,7 +844,7 @@ namespace HubSpotConnector
             {
                 criteriaNames.Add(keys.wc().ToString());
             }
-            if (!StringUtil.LV(granularity, "total"))
+            if (!StringUtil.EqualsIgnoreCase(granularity, "total"))
             {
                 isSummary = granularity.ToLower().StartsWith("summarize/");
                 base.r.RE("repeatelement", "/json/*");

@@ -22,32 +22,32 @@ namespace HubSpotConnector
             // An operation name not matched below is not found, and nothing is sent.
             v.L(d.NN("constraintTypes"), name);
 
-            if (StringUtil.LV(name, "GetOAuthAccessToken"))
+            if (StringUtil.EqualsIgnoreCase(name, "GetOAuthAccessToken"))
             {
                 // OAuth GetOAuthAccessToken
                 d.hI(new OAuthTokenRequest(), m);
             }
-            else if (StringUtil.LV(name, "GetOAuthAuthorizationURL"))
+            else if (StringUtil.EqualsIgnoreCase(name, "GetOAuthAuthorizationURL"))
             {
                 // Proceed GetOAuthAuthorizationURL
                 d.hI(new OAuthAuthorizationUrlRequest(), m);
             }
-            else if (StringUtil.LV(name, "RefreshOAuthAccessToken"))
+            else if (StringUtil.EqualsIgnoreCase(name, "RefreshOAuthAccessToken"))
             {
                 // Proceed RefreshOAuthAccessToken
                 d.hI(new StateCleanupFilter(), m);
             }
-            else if (StringUtil.LV(name, "GetTotalCountForQuery"))
+            else if (StringUtil.EqualsIgnoreCase(name, "GetTotalCountForQuery"))
             {
                 // Proceed to GetTotalCountForQuery
                 d.hI(new TotalCountOperation(), m);
             }
-            else if (StringUtil.LV(name, "CreateSchema"))
+            else if (StringUtil.EqualsIgnoreCase(name, "CreateSchema"))
             {
                 // Proceed to CreateSchema
                 d.hI(new fl(), m);
             }
-            else if (StringUtil.LV(name, "UploadFile"))
+            else if (StringUtil.EqualsIgnoreCase(name, "UploadFile"))
             {
                 // Proceed to UploadFile
                 d.hI(new FileUploadHandler(), m);
@@ -62,7 +62,7 @@ namespace HubSpotConnector
                 // Proceed to Manager Custom Properties
                 d.hI(new CustomPropertyOperation(), m);
             }
-            else if (StringUtil.LV(name, "DeleteFile"))
+            else if (StringUtil.EqualsIgnoreCase(name, "DeleteFile"))
             {
                 // Proceed to delete files
                 d.hI(new FileGdprDeleteOperation(), m);

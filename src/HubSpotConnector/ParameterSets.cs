@@ -29,7 +29,7 @@ namespace HubSpotConnector
         {
             string[] names = GetColumnNames();
             for (int i = 0; i < names.Length; i++)
-                if (StringUtil.LV(names[i].TrimStart('@'), (name ?? "").TrimStart('@'))) return i;
+                if (StringUtil.EqualsIgnoreCase(names[i].TrimStart('@'), (name ?? "").TrimStart('@'))) return i;
             return -1;
         }
 

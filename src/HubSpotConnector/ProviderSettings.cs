@@ -122,82 +122,82 @@ namespace HubSpotConnector
 		/// </summary>
 		public static string GetConnectionProperty(string key)
 		{
-			if (StringUtil.LV("Product", key))
+			if (StringUtil.EqualsIgnoreCase("Product", key))
 			{
 				return ProductName;
 			}
-			if (StringUtil.LV("Edition", key))
+			if (StringUtil.EqualsIgnoreCase("Edition", key))
 			{
 				return EditionName;
 			}
-			if (StringUtil.LV("Version", key))
+			if (StringUtil.EqualsIgnoreCase("Version", key))
 			{
 				// A literal that matches VersionString; change both together.
 				return "22.0.8363.0";
 			}
-			if (StringUtil.LV("Datasource", key))
+			if (StringUtil.EqualsIgnoreCase("Datasource", key))
 			{
 				return DataSourceName;
 			}
-			if (StringUtil.LV("NodeId", key))
+			if (StringUtil.EqualsIgnoreCase("NodeId", key))
 			{
 				return NodeIdentity.L();
 			}
-			if (StringUtil.LV("HelpURL", key))
+			if (StringUtil.EqualsIgnoreCase("HelpURL", key))
 			{
 				return "https://docs.vendor.example/help/DHH/ado/default.htm";
 			}
-			if (StringUtil.LV("SKU", key))
+			if (StringUtil.EqualsIgnoreCase("SKU", key))
 			{
 				return "DHH";
 			}
-			if (StringUtil.LV("Lang", key))
+			if (StringUtil.EqualsIgnoreCase("Lang", key))
 			{
 				return "en";
 			}
-			if (StringUtil.LV("License", key))
+			if (StringUtil.EqualsIgnoreCase("License", key))
 			{
 				return LicenseService.U();
 			}
-			if (StringUtil.LV("Location", key))
+			if (StringUtil.EqualsIgnoreCase("Location", key))
 			{
 				return Assembly.GetExecutingAssembly().Location;
 			}
-			if (StringUtil.LV("Environment", key))
+			if (StringUtil.EqualsIgnoreCase("Environment", key))
 			{
 				return Environment.Version.ToString();
 			}
-			if (StringUtil.LV("DataSyncVersion", key))
+			if (StringUtil.EqualsIgnoreCase("DataSyncVersion", key))
 			{
 				return "Standard";
 			}
-			if (StringUtil.LV("DataSyncCategory", key))
+			if (StringUtil.EqualsIgnoreCase("DataSyncCategory", key))
 			{
 				return "Source";
 			}
-			if (StringUtil.LV("AppCfg", key))
+			if (StringUtil.EqualsIgnoreCase("AppCfg", key))
 			{
 				return "OAUTH_WEB";
 			}
-			if (StringUtil.LV("DefaultLocation", key))
+			if (StringUtil.EqualsIgnoreCase("DefaultLocation", key))
 			{
 				return GetDefaultLocation();
 			}
-			if (StringUtil.LV("RealDB", key))
+			if (StringUtil.EqualsIgnoreCase("RealDB", key))
 			{
 				return "false";
 			}
-			if (StringUtil.LV("MarketingCategory", key))
+			if (StringUtil.EqualsIgnoreCase("MarketingCategory", key))
 			{
 				return "marketing";
 			}
-			if (StringUtil.LV("WhiteLabel", key))
+			if (StringUtil.EqualsIgnoreCase("WhiteLabel", key))
 			{
 				return "false";
 			}
 			// A failure while reading this value is turned into null, just like an unknown key, so
 			// callers cannot tell the two apart.
-			if (StringUtil.LV("SNO", key))
+			if (StringUtil.EqualsIgnoreCase("SNO", key))
 			{
 				try
 				{

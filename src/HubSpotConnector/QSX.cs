@@ -21,7 +21,7 @@ namespace HubSpotConnector
             List<TableInfo> found = new List<TableInfo>();
             foreach (TableInfo info in tables)
             {
-                if (!StringUtil.IsNullOrEmpty(table) && !StringUtil.LV(info.GetTableName(), table)) continue;
+                if (!StringUtil.IsNullOrEmpty(table) && !StringUtil.EqualsIgnoreCase(info.GetTableName(), table)) continue;
                 if (types != null && types.Length > 0 && !StringUtil.em(types, info.GetTableType(), true)) continue;
                 found.Add(info);
             }

@@ -62,7 +62,7 @@ namespace HubSpotConnector
                     // as summarized.
                     foreach (SqlColumn column in this.statement.GetColumns())
                     {
-                        if (!StringUtil.LV(column.GetColumnName(), resolvedColumnName))
+                        if (!StringUtil.EqualsIgnoreCase(column.GetColumnName(), resolvedColumnName))
                         {
                             continue;
                         }

@@ -16,7 +16,7 @@ namespace HubSpotConnector
             ColumnInfo key = System.Array.Find(columns.i(), c => c.GetIsKey());
             string id = key == null ? null : ColumnMapper.IW(dga.GetStatement().GetCriteria(), key.GetColumnName());
             StringUtil.RequireValue(id, "The key of the record to update must be given as " + (key == null ? "its key" : key.GetColumnName()) + " = value.");
-            bool contacts = StringUtil.LV(K, "Contacts");
+            bool contacts = StringUtil.EqualsIgnoreCase(K, "Contacts");
             PayloadBuilder body = new PayloadBuilder();
             int index = 0;
             foreach (SqlColumn column in dga.GetStatement().GetColumns())

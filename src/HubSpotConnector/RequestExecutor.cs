@@ -59,7 +59,7 @@ namespace HubSpotConnector
             bool missingCredentials = HttpContext.G() == 401 && StringUtil.eX(message, "Authentication credentials not found. This API supports ", true);
             // The method is stored by SetMethod, so a 204 is only treated as success for POST or
             // DELETE.
-            bool emptySuccess = HttpContext.G() == 204 && (StringUtil.LV(method, "post") || StringUtil.LV(method, "delete"));
+            bool emptySuccess = HttpContext.G() == 204 && (StringUtil.EqualsIgnoreCase(method, "post") || StringUtil.EqualsIgnoreCase(method, "delete"));
 
             // a not found response is reported as a not found error
             if (HttpContext.G() == 404)

@@ -321,8 +321,8 @@ namespace HubSpotConnector
                     if (isGeneralColumn)
                     {
                         EvdeFen.Sql.ColumnInfo column = dge.f(lhs.Xh().GetColumnName());
-                        var idByName = !insertMode && StringUtil.LV(column.GetColumnName(), "id");
-                        var idByPath = insertMode && StringUtil.LV(column.GetExtraInfo("other:insertXPath"), "/from/id");
+                        var idByName = !insertMode && StringUtil.EqualsIgnoreCase(column.GetColumnName(), "id");
+                        var idByPath = insertMode && StringUtil.EqualsIgnoreCase(column.GetExtraInfo("other:insertXPath"), "/from/id");
                         var isId = idByName || idByPath;
                         if (isId)
                         {
@@ -343,7 +343,7 @@ namespace HubSpotConnector
                         }
                         else
                         {
-                            var isType = !insertMode && StringUtil.LV(column.GetColumnName(), "Type");
+                            var isType = !insertMode && StringUtil.EqualsIgnoreCase(column.GetColumnName(), "Type");
                             if (isType)
                             {
                                 var isList = (@operator == EvdeFen.Sql.ComparisonType.IN ? current.GetRight() is EvdeFen.Sql.SqlExpressionList : false);
@@ -587,7 +587,7 @@ namespace HubSpotConnector
             }
             else
             {
-                var customAssociations = StringUtil.LV(dgh, "CustomObjectAssociations");
+                var customAssociations = StringUtil.EqualsIgnoreCase(dgh, "CustomObjectAssociations");
                 string insertXPath = dgg.GetExtraInfo("other:insertXPath");
                 string[] colNames = GetSortedKeys(dgi);
                 for (int i = 0; i < colNames.Length; i++)

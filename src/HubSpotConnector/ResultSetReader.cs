@@ -39,7 +39,7 @@ namespace HubSpotConnector
             {
                 int position = i;
                 for (int s = 0; s < selectColumns.Size(); s++)
-                    if (StringUtil.LV(selectColumns.Get(s).GetColumnName(), names[i])) position = s;
+                    if (StringUtil.EqualsIgnoreCase(selectColumns.Get(s).GetColumnName(), names[i])) position = s;
                 Columns[i] = position < insertColumns.Size() ? insertColumns.Get(position) : new SqlGeneralColumn(names[i]);
             }
         }

@@ -193,7 +193,7 @@ namespace HubSpotConnector
             if (path == skip) return;
             if (aggregates.ContainsKey(path))
             {
-                Value(path, (string)aggregates[path], StringUtil.LV(aggregateFormat, "json") ? PayloadBuilder.Write(node) : Text(node));
+                Value(path, (string)aggregates[path], StringUtil.EqualsIgnoreCase(aggregateFormat, "json") ? PayloadBuilder.Write(node) : Text(node));
                 return;
             }
             if (node is k.JsonObject)

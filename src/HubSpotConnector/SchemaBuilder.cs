@@ -76,7 +76,7 @@ namespace HubSpotConnector
 			{
 				key = keys[n];
 				table = (ObjectTableInfo)this.tables.f(key);
-				singularNames.Add(new string[] { (StringUtil.LV("line_items", table.ApiName) ? "line items" : table.ApiName), table.SingularName });
+				singularNames.Add(new string[] { (StringUtil.EqualsIgnoreCase("line_items", table.ApiName) ? "line items" : table.ApiName), table.SingularName });
 			}
 		}
 		/// <summary>
@@ -218,7 +218,7 @@ namespace HubSpotConnector
 					continue;
 				}
 				ObjectTableInfo from = pair[0], to = pair[1];
-				if (StringUtil.LV(from.PluralLabel, to.PluralLabel))
+				if (StringUtil.EqualsIgnoreCase(from.PluralLabel, to.PluralLabel))
 				{
 					from.AddAssociationName(from.ApiName);
 					associationNameMap.a((from.SingularName.ToLower() + "_to_" + from.SingularName.ToLower()), key);
@@ -243,12 +243,12 @@ namespace HubSpotConnector
 			while (e.wI())
 			{
 				var table = (ObjectTableInfo)tables.f(e.wc());
-				if (StringUtil.LV(table.ObjectTypeId, fromTypeId) == true)
+				if (StringUtil.EqualsIgnoreCase(table.ObjectTypeId, fromTypeId) == true)
 				{
 					from = table;
 				}
 
-				if (StringUtil.LV(table.ObjectTypeId, toTypeId) == true)
+				if (StringUtil.EqualsIgnoreCase(table.ObjectTypeId, toTypeId) == true)
 				{
 					to = table;
 				}
@@ -287,7 +287,7 @@ namespace HubSpotConnector
 			this.SingularName = singularName;
 			ObjectTypeId = objectTypeId;
 			ObjectKind = kind;
-			IsCustom = StringUtil.LV(ObjectKind, "custom");
+			IsCustom = StringUtil.EqualsIgnoreCase(ObjectKind, "custom");
 			if (associations != null)
 			{
 				AssociatedNames = StringUtil.tY(associations);
@@ -352,7 +352,7 @@ namespace HubSpotConnector
 				((RestStatement)(object)((CommandContext)this).s).SetSkipFilters(archived);
 				((RestStatement)(object)((CommandContext)this).s).SetCanPushdown(objectsApiTable == true && archived == false && dga.GetStatement().GetCriteria() != null);
 				((RestStatement)(object)((CommandContext)this).s).SetInsertMode(v.Vz("ExpandAssociations", false));
-				if (StringUtil.LV(K, "AssociationsTypes"))
+				if (StringUtil.EqualsIgnoreCase(K, "AssociationsTypes"))
 				{
 					isAssociationTypes = true;
 				}
@@ -447,7 +447,7 @@ namespace HubSpotConnector
 				var filter = filters.i((string)(keys.wc()));
 				string internalPropName = filter.j().GetExtraInfo("other:internalname");
 				string filterVal = PagedObjectQuery.ConvertPropertyValue(filter.S(), ((CommandContext)this).W.f(filter.v()).GetDataType());
-				if (StringUtil.LV(internalPropName, "ObjectProperty"))
+				if (StringUtil.EqualsIgnoreCase(internalPropName, "ObjectProperty"))
 				{
 					string[] vals = StringUtil.nR(filterVal, "=");
 					if (vals.Length != 2)
@@ -577,7 +577,7 @@ namespace HubSpotConnector
 		public override void RecordResult(IResponse d)
 		{
 			d.RE("ErrorMessage", d.Nz("message"));
-			d.RE("Success", StringUtil.LV(d.Nz("status"), "complete") == true ? "true" : "false");
+			d.RE("Success", StringUtil.EqualsIgnoreCase(d.Nz("status"), "complete") == true ? "true" : "false");
 			d.RE("AffectedRows", "1");
 			i.Add(d);
 		}
@@ -629,7 +629,7 @@ namespace HubSpotConnector
 			}
 
 			//The file request is a multipart form upload
-			E = "https://api.hubapi.com" + (StringUtil.LV(GetSchemaSetting(), "HubSpotv3") ? "/files/v3/files" : "/filemanager/api/v3/files/upload");
+			E = "https://api.hubapi.com" + (StringUtil.EqualsIgnoreCase(GetSchemaSetting(), "HubSpotv3") ? "/files/v3/files" : "/filemanager/api/v3/files/upload");
 
 			UnitOptions.hg("opsettings", A);
 			dgb = new RequestExecutor(UnitOptions);
@@ -708,7 +708,7 @@ namespace HubSpotConnector
 		private void ReadUploadResult(string response)
 		{
 			//Setting the file's ID to be readable if successful
-			string idPath = (StringUtil.LV("HubSpotV3", GetSchemaSetting()) ? "/json/id" : "/json/objects/[1]/id");
+			string idPath = (StringUtil.EqualsIgnoreCase("HubSpotV3", GetSchemaSetting()) ? "/json/id" : "/json/objects/[1]/id");
 			k reader = new k();
 			reader.q(response);
 			reader.m();

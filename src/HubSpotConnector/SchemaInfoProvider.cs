@@ -19,7 +19,7 @@ namespace HubSpotConnector
         public TableInfo v(string name)
         {
             foreach (TableInfo table in tables)
-                if (StringUtil.LV(table.GetTableName(), name)) return table;
+                if (StringUtil.EqualsIgnoreCase(table.GetTableName(), name)) return table;
             throw new ConnectorException("500", "The table " + name + " was not found.");
         }
 

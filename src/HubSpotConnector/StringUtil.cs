@@ -14,9 +14,7 @@ namespace HubSpotConnector
     {
         public static bool IsNullOrEmpty(string s) => string.IsNullOrEmpty(s);
 
-        public static bool LV(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
-
-        public static bool EqualsIgnoreCase(string a, string b) => LV(a, b);
+        public static bool EqualsIgnoreCase(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
         private static StringComparison Cmp(bool ignoreCase) => ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
 
@@ -29,14 +27,14 @@ namespace HubSpotConnector
         public static bool em(string[] items, string value, bool ignoreCase) => items != null && items.Any(x => string.Equals(x, value, Cmp(ignoreCase)));
 
         /// <summary>True when the path names the document root, "/json" or "/".</summary>
-        public static bool tc(string path) => path == "/" || LV(path, "/json") || LV(path, "/json/");
+        public static bool tc(string path) => path == "/" || EqualsIgnoreCase(path, "/json") || EqualsIgnoreCase(path, "/json/");
 
         public static bool LH(string s, bool def)
         {
             if (IsNullOrEmpty(s)) return def;
             s = s.Trim();
-            if (LV(s, "true") || LV(s, "yes") || s == "1") return true;
-            if (LV(s, "false") || LV(s, "no") || s == "0") return false;
+            if (EqualsIgnoreCase(s, "true") || EqualsIgnoreCase(s, "yes") || s == "1") return true;
+            if (EqualsIgnoreCase(s, "false") || EqualsIgnoreCase(s, "no") || s == "0") return false;
             return def;
         }
 

@@ -20,7 +20,7 @@ namespace HubSpotConnector
 
             // The two columns may come in either order; whichever is not named EndpointUrl is
             // taken as the body.
-            if (StringUtil.LV("EndpointUrl", dga.GetStatement().GetColumns().Get(0).GetColumnName()))
+            if (StringUtil.EqualsIgnoreCase("EndpointUrl", dga.GetStatement().GetColumns().Get(0).GetColumnName()))
             {
                 endpointUrlIndex = 0;
                 bodyIndex = 1;

@@ -14,7 +14,7 @@ namespace HubSpotConnector
             Ew(d);
             foreach (XmlElement table in aat.Tables())
             {
-                if (!StringUtil.LV(table.GetAttribute("name"), K)) continue;
+                if (!StringUtil.EqualsIgnoreCase(table.GetAttribute("name"), K)) continue;
                 foreach (XmlElement column in table.GetElementsByTagName("column"))
                 {
                     T.hJ("TableName", table.GetAttribute("name"));

@@ -11,14 +11,14 @@ namespace HubSpotConnector
         {
             Ew(d);
             string operation = d.NN("operationName");
-            if (StringUtil.LV(operation, "ContactStatistics"))
+            if (StringUtil.EqualsIgnoreCase(operation, "ContactStatistics"))
             {
                 m.RE("tablename", operation);
                 d.hI(new ListRequestBuilder(), m);
                 return;
             }
             // GetTotalCountFromRecent: the total a list endpoint gives for EndpointUrl (TotalCountReader).
-            d.hI(StringUtil.LV(operation, "GetTotalCountFromRecent") ? (ConnectorBase2)new TotalCountReader() : new OperationDispatcher(), m);
+            d.hI(StringUtil.EqualsIgnoreCase(operation, "GetTotalCountFromRecent") ? (ConnectorBase2)new TotalCountReader() : new OperationDispatcher(), m);
         }
     }
 }

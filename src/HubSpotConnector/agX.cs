@@ -17,7 +17,7 @@ namespace HubSpotConnector
 
         public static int i(string granularity)
         {
-            int index = System.Array.FindIndex(Granularities, g => StringUtil.LV(g, granularity));
+            int index = System.Array.FindIndex(Granularities, g => StringUtil.EqualsIgnoreCase(g, granularity));
             if (index < 0) throw new ConnectorException("500", "The granularity " + granularity + " is not supported; use one of " + string.Join(", ", Granularities) + ".");
             return index;
         }
@@ -26,7 +26,7 @@ namespace HubSpotConnector
 
         public static void H(int dimensionIndex, int granularityIndex, SchemaList<string> criteriaNames)
         {
-            bool first = criteriaNames.Exists(n => StringUtil.LV(n, "firstdrilldown")), second = criteriaNames.Exists(n => StringUtil.LV(n, "seconddrilldown"));
+            bool first = criteriaNames.Exists(n => StringUtil.EqualsIgnoreCase(n, "firstdrilldown")), second = criteriaNames.Exists(n => StringUtil.EqualsIgnoreCase(n, "seconddrilldown"));
             if (second && !first) throw new ConnectorException("500", "SecondDrilldown needs a FirstDrilldown.");
             if ((first || second) && StringUtil.IsNullOrEmpty(dimension)) throw new ConnectorException("500", "A drilldown needs a dimension.");
         }

@@ -61,7 +61,7 @@ namespace HubSpotConnector
                 return condition.GetLogicOp() == SqlLogicalOperator.And ? FindIn(condition.GetLeft(), key) ?? FindIn(condition.GetRight(), key) : null;
             SqlCriteria criteria = expression as SqlCriteria;
             SqlColumn column = criteria == null ? null : criteria.GetLeft() as SqlColumn;
-            return column != null && criteria.GetOperator() == ComparisonType.IN && StringUtil.LV(column.GetColumnName(), key) ? criteria : null;
+            return column != null && criteria.GetOperator() == ComparisonType.IN && StringUtil.EqualsIgnoreCase(column.GetColumnName(), key) ? criteria : null;
         }
     }
 }
