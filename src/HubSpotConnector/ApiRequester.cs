@@ -151,7 +151,7 @@ namespace HubSpotConnector
                 case DataType.BIGINT: long l; return long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out l) ? (object)l : text;
                 case DataType.INT: int i; return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out i) ? (object)i : text;
                 case DataType.DECIMAL: decimal d; return decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? (object)d : text;
-                case DataType.BIT: return StringUtil.LH(text, false);
+                case DataType.BIT: return StringUtil.ParseBool(text, false);
                 case DataType.DATE:
                 case DataType.TIMESTAMP:
                     try { return DateTimeParser.i(text).Value; } catch (FormatException) { return text; }
@@ -186,7 +186,7 @@ namespace HubSpotConnector
             List<TableInfo> tables = new List<TableInfo>();
             foreach (IResponse row in Run("LISTTABLES", null, null, null))
             {
-                string type = StringUtil.Lb(row.Nz("TableType"), "TABLE");
+                string type = StringUtil.Coalesce(row.Nz("TableType"), "TABLE");
                 if (!StringUtil.IsNullOrEmpty(table) && !StringUtil.EqualsIgnoreCase(row.Nz("TableName"), table)) continue;
                 if (types != null && types.Length > 0 && !StringUtil.em(types, type, true)) continue;
                 tables.Add(new TableInfo(connection.GetCatalogName(), connection.GetSchemaName(), row.Nz("TableName"), type, row.Nz("Description"), null, false, Values(row)));
@@ -202,9 +202,9 @@ namespace HubSpotConnector
             Response input = new Response();
             input.RE("tablename", table);
             List<IResponse> rows = Run("LISTCOLUMNS", null, input, null);
-            columns = rows.Select((r, i) => new ColumnInfo(i, connection.GetCatalogName(), connection.GetSchemaName(), StringUtil.Lb(r.Nz("TableName"), table), r.Nz("ColumnName"),
-                TypeCode(r.Nz("DataTypeName")), 0, StringUtil.Ln(r.Nz("ColumnSize"), 2000), 0, 0, false, false, StringUtil.LH(r.Nz("IsHidden"), false), !StringUtil.LH(r.Nz("IsRequired"), false),
-                StringUtil.LH(r.Nz("IsReadOnly"), false), StringUtil.LH(r.Nz("IsKey"), false), false, r.Nz("Description"), r.Nz("References"), Values(r))).ToArray();
+            columns = rows.Select((r, i) => new ColumnInfo(i, connection.GetCatalogName(), connection.GetSchemaName(), StringUtil.Coalesce(r.Nz("TableName"), table), r.Nz("ColumnName"),
+                TypeCode(r.Nz("DataTypeName")), 0, StringUtil.ParseInt(r.Nz("ColumnSize"), 2000), 0, 0, false, false, StringUtil.ParseBool(r.Nz("IsHidden"), false), !StringUtil.ParseBool(r.Nz("IsRequired"), false),
+                StringUtil.ParseBool(r.Nz("IsReadOnly"), false), StringUtil.ParseBool(r.Nz("IsKey"), false), false, r.Nz("Description"), r.Nz("References"), Values(r))).ToArray();
             columnCache[table] = columns;
             return columns;
         }

@@ -59,7 +59,7 @@ namespace HubSpotConnector
         public void H(string value) => dgt = value;
         public string q() => (string)attributes.f("Values");
         public string e() => h;
-        public int rr() => StringUtil.Ln((string)attributes.f("ColumnSize"), -1);
+        public int rr() => StringUtil.ParseInt((string)attributes.f("ColumnSize"), -1);
         public FormParameters rB() => attributes;
     }
 }

@@ -64,7 +64,7 @@ namespace HubSpotConnector
             for (int i = 0; i < columns.v(); i++)
             {
                 ColumnInfo column = columns.i(i);
-                string field = StringUtil.Lb(column.GetExtraInfo(extraInfoName), column.GetExtraInfo("other:internalname"));
+                string field = StringUtil.Coalesce(column.GetExtraInfo(extraInfoName), column.GetExtraInfo("other:internalname"));
                 if (!StringUtil.IsNullOrEmpty(field) && names.ContainsKey(field) && !map.ContainsKey(field)) map.a(field, column.GetColumnName());
             }
         }

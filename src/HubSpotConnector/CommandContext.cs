@@ -52,9 +52,9 @@ namespace HubSpotConnector
         protected void Send(IPageConsumer consumer)
         {
             m.RE("url", E);
-            m.RE("requesttype", StringUtil.Lb(V, "GET"));
+            m.RE("requesttype", StringUtil.Coalesce(V, "GET"));
             m.RE("postdata", A.Body);
-            m.RE("repeatelement", StringUtil.Lb(j, StringUtil.Lb(A.RepeatPath(), "/json")));
+            m.RE("repeatelement", StringUtil.Coalesce(j, StringUtil.Coalesce(A.RepeatPath(), "/json")));
             m.wM("staticxpaths");
             m.wM("staticnames");
             int count = 0;
@@ -92,7 +92,7 @@ namespace HubSpotConnector
                 if (column != null && column.GetIsKey())
                     payload.k("/json/inputs[" + index + "]/id", value, ParamSource<ValueKind>.W);
                 else
-                    payload.k("/json/inputs[" + index + "]/properties/" + StringUtil.Lb(column?.GetExtraInfo("other:internalname"), name), value, ParamSource<ValueKind>.W);
+                    payload.k("/json/inputs[" + index + "]/properties/" + StringUtil.Coalesce(column?.GetExtraInfo("other:internalname"), name), value, ParamSource<ValueKind>.W);
             }
         }
     }

@@ -32,7 +32,7 @@ namespace HubSpotConnector
 
         public string GetCatalogName() => "CData";
 
-        public string GetSchemaName() => StringUtil.Lb(GetConnectionProperty("Schema"), "HubSpotV3");
+        public string GetSchemaName() => StringUtil.Coalesce(GetConnectionProperty("Schema"), "HubSpotV3");
 
         public SchemaList<string> ListConnectionPropertyNames()
         {
@@ -45,9 +45,9 @@ namespace HubSpotConnector
 
         public void SetConnectionProperty(string name, string value) => properties[name] = value;
 
-        public bool Vz(string name, bool def) => StringUtil.LH(GetConnectionProperty(name), def);
+        public bool Vz(string name, bool def) => StringUtil.ParseBool(GetConnectionProperty(name), def);
 
-        public int Ms(string name, int def) => StringUtil.Ln(GetConnectionProperty(name), def);
+        public int Ms(string name, int def) => StringUtil.ParseInt(GetConnectionProperty(name), def);
 
         /// <summary>
         /// Refuses the operation when ProviderPermissions (default All) does not list each of the
@@ -55,7 +55,7 @@ namespace HubSpotConnector
         /// </summary>
         public void L(string permissions, string operation)
         {
-            string granted = StringUtil.Lb(GetConnectionProperty("ProviderPermissions"), "All");
+            string granted = StringUtil.Coalesce(GetConnectionProperty("ProviderPermissions"), "All");
             if (StringUtil.EqualsIgnoreCase(granted, "All")) return;
             string[] grantedList = StringUtil.eJ(granted, true, ',');
             foreach (string needed in StringUtil.eJ(permissions, true, ','))

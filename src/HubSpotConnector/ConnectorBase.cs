@@ -101,7 +101,7 @@ namespace HubSpotConnector
                 EvdeFen.Sql.ColumnInfo info = columns.f(column.GetColumnName());
                 string value = GetInsertValue(column.GetColumnName());
                 if (value == null) continue;
-                body.Set("/json/" + StringUtil.Lb(info?.GetExtraInfo("other:xpath"), column.GetColumnName()).TrimStart('/'), value, Kind(info));
+                body.Set("/json/" + StringUtil.Coalesce(info?.GetExtraInfo("other:xpath"), column.GetColumnName()).TrimStart('/'), value, Kind(info));
             }
             return body.ToString();
         }
@@ -119,7 +119,7 @@ namespace HubSpotConnector
             {
                 EvdeFen.Sql.ColumnInfo info = columns.f(column.GetColumnName());
                 if (named && info == null) continue;
-                body.Set("/json/p[" + index + "]/" + nameKey, StringUtil.Lb(info?.GetExtraInfo("other:selectname"), column.GetColumnName()), ParamSource<ValueKind>.W);
+                body.Set("/json/p[" + index + "]/" + nameKey, StringUtil.Coalesce(info?.GetExtraInfo("other:selectname"), column.GetColumnName()), ParamSource<ValueKind>.W);
                 body.Set("/json/p[" + index + "]/" + valueKey, GetInsertValue(column.GetColumnName()), ParamSource<ValueKind>.W);
                 index++;
             }
@@ -203,7 +203,7 @@ namespace HubSpotConnector
         /// <summary>The object an operation addresses: ObjectFullyQualifiedName, else TableName.</summary>
         public static string P(IConnectionSettings d)
         {
-            string name = StringUtil.Lb(d.NN("ObjectFullyQualifiedName"), d.NN("TableName"));
+            string name = StringUtil.Coalesce(d.NN("ObjectFullyQualifiedName"), d.NN("TableName"));
             if (StringUtil.IsNullOrEmpty(name)) throw new ConnectorException("500", "ObjectFullyQualifiedName or TableName is required for this operation.");
             return name;
         }

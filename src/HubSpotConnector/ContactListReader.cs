@@ -62,7 +62,7 @@ namespace HubSpotConnector
 			for (int i = 0; i < columns.Length; i++) {
 				 string columnLower = columns[i].GetColumnName().ToLower();
 				 columnIndexes.a(columnLower, (object)i);
-				 bool isagg = StringUtil.LH(columns[i].GetExtraInfo("other:isaggregate"), false);
+				 bool isagg = StringUtil.ParseBool(columns[i].GetExtraInfo("other:isaggregate"), false);
 				 if (isagg) {
 				 	bool flag = (this.engineKind == EndpointCatalog.EndpointKind.Delta);
 				 	if (flag) {
@@ -355,10 +355,10 @@ namespace HubSpotConnector
 				this.rowCounted = true;
 			}
 			
-			bool hasMore = StringUtil.LH(response.Nz("has-more"), false);
+			bool hasMore = StringUtil.ParseBool(response.Nz("has-more"), false);
 			bool flag2 = hasMore;
 			if (!flag2) {
-			    hasMore = StringUtil.LH(response.Nz("hasmore"), false);
+			    hasMore = StringUtil.ParseBool(response.Nz("hasmore"), false);
 			}
 			bool flag3 = this.nextToken.Equals("");
 			if (flag3) {
@@ -450,7 +450,7 @@ namespace HubSpotConnector
 	        if (flag9) {
 		        IResponse[] rows = context.ud((ConnectorBase2)new HubSpotPagedExecutor(), request, context.NF());
 		        foreach (IResponse row in rows) {
-		        	long longval = StringUtil.LR(row.Nz("lastUpdatedTime"), -1L);
+		        	long longval = StringUtil.ParseLong(row.Nz("lastUpdatedTime"), -1L);
 		        	bool flag = this.modifiedSince > 0;
 		            if (flag) {
 		                // With a modified-since filter, collection stops at the first row that

@@ -51,7 +51,7 @@ namespace HubSpotConnector
             allPushed = true;
             since = 0;
             string endpoint = columns.v() > 0 ? columns.i(0).GetExtraInfo("other:endpoint") : null;
-            if (!System.Enum.TryParse(StringUtil.Lb(endpoint, statement.GetTableName()), true, out kind)) kind = EndpointCatalog.EndpointKind.None;
+            if (!System.Enum.TryParse(StringUtil.Coalesce(endpoint, statement.GetTableName()), true, out kind)) kind = EndpointCatalog.EndpointKind.None;
             Read(statement.GetCriteria());
             selected = new SchemaList<ColumnInfo>();
             foreach (SqlColumn column in statement.GetColumns())
@@ -121,7 +121,7 @@ namespace HubSpotConnector
 
         public string sp() => next;
 
-        public string L() => StringUtil.Lb(criteria.i("offset"), "");
+        public string L() => StringUtil.Coalesce(criteria.i("offset"), "");
 
         public bool j() => showListMemberships && selected.Any(c => StringUtil.eT(c.GetExtraInfo("other:relativexpath"), "/list-memberships", true));
 

@@ -53,7 +53,7 @@ namespace HubSpotConnector
             request.Method = method.ToUpperInvariant();
             request.KeepAlive = keepAlive;
             string proxy = Property("ProxyServer");
-            if (!StringUtil.IsNullOrEmpty(proxy)) request.Proxy = new WebProxy(proxy, StringUtil.Ln(Property("ProxyPort"), 80));
+            if (!StringUtil.IsNullOrEmpty(proxy)) request.Proxy = new WebProxy(proxy, StringUtil.ParseInt(Property("ProxyPort"), 80));
             foreach (string line in H)
             {
                 int colon = line.IndexOf(':');
@@ -111,7 +111,7 @@ namespace HubSpotConnector
             catch (FormatException)
             {
             }
-            return StringUtil.Lb(text, "HTTP status " + status);
+            return StringUtil.Coalesce(text, "HTTP status " + status);
         }
 
         /// <summary>Header lines; x adds one.</summary>

@@ -51,7 +51,7 @@ namespace HubSpotConnector
             {
                 string text;
                 using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8)) text = reader.ReadToEnd();
-                throw new ConnectorException("" + status, StringUtil.Lb(text, "HTTP status " + status));
+                throw new ConnectorException("" + status, StringUtil.Coalesce(text, "HTTP status " + status));
             }
             IResponseHandler headers = handler as IResponseHandler;
             if (headers != null) foreach (string name in response.Headers.AllKeys) headers.OnHeader(name.ToLowerInvariant(), response.Headers[name]);
@@ -88,7 +88,7 @@ namespace HubSpotConnector
             if (!StringUtil.IsNullOrEmpty(postData))
             {
                 byte[] bytes = Encoding.UTF8.GetBytes(postData);
-                web.ContentType = StringUtil.Lb(request.ContentType, "application/json");
+                web.ContentType = StringUtil.Coalesce(request.ContentType, "application/json");
                 web.ContentLength = bytes.Length;
                 using (Stream stream = web.GetRequestStream()) stream.Write(bytes, 0, bytes.Length);
             }

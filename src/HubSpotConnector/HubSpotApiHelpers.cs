@@ -193,7 +193,7 @@ namespace HubSpotConnector
 					{
 						// The object type falls back to InternalTableName; if both are empty the
 						// GET endpoint from metadata is used.
-						string objectType = StringUtil.Lb(table.GetExtraInfo("other:objectType"), table.GetExtraInfo("InternalTableName"));
+						string objectType = StringUtil.Coalesce(table.GetExtraInfo("other:objectType"), table.GetExtraInfo("InternalTableName"));
 						string endpoint = "/objects/" + objectType;
 
 						if (StringUtil.IsNullOrEmpty(objectType))
@@ -229,7 +229,7 @@ namespace HubSpotConnector
 				{
 					// POST searches use the metadata search endpoint, or
 					// "/objects/{InternalTableName}/search" when none is set.
-					string searchEndpoint = StringUtil.Lb(table.GetExtraInfo("other:selectEndpointPost"), "/objects/" + table.GetExtraInfo("InternalTableName") + "/search");
+					string searchEndpoint = StringUtil.Coalesce(table.GetExtraInfo("other:selectEndpointPost"), "/objects/" + table.GetExtraInfo("InternalTableName") + "/search");
 					url = baseUrl + RequestBuilder.b(parameters, new string[]
 					{
 						searchEndpoint
@@ -250,11 +250,11 @@ namespace HubSpotConnector
 			if (!listAll)
 			{
 				statement.SetIsAggregate(true);
-				result = endpoint + "/" + objectId + "/associations/" + StringUtil.Lb(associations, table.GetExtraInfo("other:associations"));
+				result = endpoint + "/" + objectId + "/associations/" + StringUtil.Coalesce(associations, table.GetExtraInfo("other:associations"));
 			}
 			else
 			{
-				associations = StringUtil.Lb(associations, table.GetExtraInfo("other:associations"));
+				associations = StringUtil.Coalesce(associations, table.GetExtraInfo("other:associations"));
 
 				bool noAssociations = StringUtil.IsNullOrEmpty(associations);
 				// With no association names anywhere, the plain GET endpoint is used.
@@ -304,7 +304,7 @@ namespace HubSpotConnector
 
 			if (table != null)
 			{
-				bool supportsProjection = StringUtil.LH(table.GetExtraInfo("other:supportsProjection"), true);
+				bool supportsProjection = StringUtil.ParseBool(table.GetExtraInfo("other:supportsProjection"), true);
 
 				// A projection is sent only when the table supports one and the query does not
 				// select "*".

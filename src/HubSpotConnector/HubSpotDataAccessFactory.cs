@@ -130,7 +130,7 @@ namespace HubSpotConnector {
             {
                 // The schema value is compared without regard to case, and an empty schema counts
                 // as the newer API. Any other value builds the older API chain.
-                String @v = StringUtil.Lb(@conn.GetConnectionProperty("schema"), "HubSpotV3");
+                String @v = StringUtil.Coalesce(@conn.GetConnectionProperty("schema"), "HubSpotV3");
                 if ((!StringUtil.EqualsIgnoreCase(@v, "HubSpotV3")))
                 {
                     QSE @localQSE = new QSE(@conn, null);

@@ -115,7 +115,7 @@ namespace HubSpotConnector
 			{
 				EvdeFen.Sql.ColumnInfo column = columns.i(index);
 
-				bool required = StringUtil.LH(column.GetExtraInfo("other:insertRequired"), false);
+				bool required = StringUtil.ParseBool(column.GetExtraInfo("other:insertRequired"), false);
 				if (required)
 				{
 					bool found = false;

@@ -56,11 +56,11 @@ namespace HubSpotConnector
             @info.o("2.0");
             // The token is requested by default; only an explicit false for requireaccesstoken
             // sends the request without it.
-            if (StringUtil.LH(res.NN("requireaccesstoken"), true))
+            if (StringUtil.ParseBool(res.NN("requireaccesstoken"), true))
             {
                 @oauth.G(aQb.v(@info, "GET", this.url));
             }
-            String @requesttype = StringUtil.Lb(res.NN("requesttype"), "GET");
+            String @requesttype = StringUtil.Coalesce(res.NN("requesttype"), "GET");
             // Paging values from the different response shapes all map to the same "offset",
             // "total" and "has-more" names, which PushNextPageOffset reads later.
             FormParameters @paths = new FormParameters();
@@ -89,20 +89,20 @@ namespace HubSpotConnector
             // The row builder is created here and read by the data callbacks and SendRequest, so
             // it must be set before the request is sent.
             this.rowBuilder = new HubSpotPagedExecutor.PropertyRowBuilder(res);
-            this.rowBuilder.Vl(StringUtil.LH(res.NN("pushsingleattrvalue"), true));
+            this.rowBuilder.Vl(StringUtil.ParseBool(res.NN("pushsingleattrvalue"), true));
             this.rowBuilder.VW(false);
             this.rowBuilder.P(false);
             this.rowBuilder.n(true);
-            if (StringUtil.LH(res.NN("setusesink"), false))
+            if (StringUtil.ParseBool(res.NN("setusesink"), false))
             {
                 this.rowBuilder.SetSinkEnabled(true);
-                this.rowBuilder.SetMatchProperties(StringUtil.LH(res.NN("matchProperties"), false));
+                this.rowBuilder.SetMatchProperties(StringUtil.ParseBool(res.NN("matchProperties"), false));
                 // Sink mode turns off the single-attribute push even when pushsingleattrvalue
                 // asked for it.
                 this.rowBuilder.Vl(false);
             }
             this.rowBuilder.x(@metaPaths);
-            this.rowBuilder.VV(StringUtil.Lb(res.NN("aggregateformat"), "json"));
+            this.rowBuilder.VV(StringUtil.Coalesce(res.NN("aggregateformat"), "json"));
             this.rowBuilder.b(RowWriter.apf);
             if ((res.Np("subrepeatpath") > 0))
             {
@@ -125,7 +125,7 @@ namespace HubSpotConnector
             bool @jsonpost = (@requesttype.Equals("POST") || (@requesttype.Equals("PUT") || @requesttype.Equals("PATCH")));
             if (@jsonpost)
             {
-                @oauth.my(StringUtil.Lb(res.NN("contenttype"), "application/json"));
+                @oauth.my(StringUtil.Coalesce(res.NN("contenttype"), "application/json"));
             }
             @oauth.yW(this.url);
             // With no RetryStatusCodes configured, a 500 response is the only status retried.
@@ -199,7 +199,7 @@ namespace HubSpotConnector
         /// <param name="inputVariable">The name of the offset value.</param>
         private static void PushNextPageOffset(HubSpotPagedExecutor.PropertyRowBuilder @ph, IConnectionSettings @command, String inputVariable)
         {
-            if ((!((ph.J() != 0) || ((!ph.l().ContainsKey(inputVariable)) || (StringUtil.IsNullOrEmpty(ph.l().i(inputVariable).e(0)) || (StringUtil.EqualsIgnoreCase(ph.l().i(inputVariable).e(0), "0") || ((!ph.l().Contains("has-more")) || (!StringUtil.LH(ph.l().i("has-more").e(0), false)))))))))
+            if ((!((ph.J() != 0) || ((!ph.l().ContainsKey(inputVariable)) || (StringUtil.IsNullOrEmpty(ph.l().i(inputVariable).e(0)) || (StringUtil.EqualsIgnoreCase(ph.l().i(inputVariable).e(0), "0") || ((!ph.l().Contains("has-more")) || (!StringUtil.ParseBool(ph.l().i("has-more").e(0), false)))))))))
             {
                 // Storing the offset as childpagingrow and calling Nz makes the next page be
                 // requested with this value.

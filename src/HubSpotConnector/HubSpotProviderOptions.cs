@@ -114,7 +114,7 @@ namespace HubSpotConnector
         {
             // With no schema set, the schema defaults to HubspotV3 before StringUtil.pi is
             // applied.
-            String @schema = StringUtil.pi(StringUtil.Lb(this.GetDataConnection().GetConnectionProperty("schema"), "HubspotV3"));
+            String @schema = StringUtil.pi(StringUtil.Coalesce(this.GetDataConnection().GetConnectionProperty("schema"), "HubspotV3"));
             return @schema;
         }
         #endregion /* ISchemaSupports Membvers */

@@ -57,7 +57,7 @@ namespace HubSpotConnector
 			((RestStatement)request).SetFiltersDisabled(this.hasJoins);
 			// When archived rows are requested, filters are skipped, so pushdown is turned off
 			// below.
-			this.includeArchived = StringUtil.LH(this.l.GetConnectionProperty("Archived"), false);
+			this.includeArchived = StringUtil.ParseBool(this.l.GetConnectionProperty("Archived"), false);
 			((RestStatement)request).SetSkipFilters(this.includeArchived);
 			// Pushdown needs an objects-API table, no archived rows and a WHERE clause; a query
 			// with no criteria never pushes down.
@@ -100,7 +100,7 @@ namespace HubSpotConnector
 					// the join marks the whole query.
 					if (!this.hasObjectsApiTable)
 					{
-						this.hasObjectsApiTable = StringUtil.LH(tableInfo.GetExtraInfo("other:isObjectsApiTable"), false);
+						this.hasObjectsApiTable = StringUtil.ParseBool(tableInfo.GetExtraInfo("other:isObjectsApiTable"), false);
 					}
 
 					this.schemaInfo.f(tableInfo);
@@ -183,7 +183,7 @@ namespace HubSpotConnector
 			this.l.SetConnectionProperty("_timeSentLastRequest", "" + ClockSource.x());
 
 			// An empty result or a missing count reads as 0, so it is not over the limit.
-			return (rows.Length > 0 && StringUtil.Ln(rows[0].Nz("totalcount"), 0) > 10000);
+			return (rows.Length > 0 && StringUtil.ParseInt(rows[0].Nz("totalcount"), 0) > 10000);
 		}
 
 		private static string EscapeLiteral(string value)
@@ -307,7 +307,7 @@ namespace HubSpotConnector
 		{
 			try
 			{
-				return StringUtil.LH(this.schemaInfo.MB(tableName, "other:isObjectsApiTable"), false);
+				return StringUtil.ParseBool(this.schemaInfo.MB(tableName, "other:isObjectsApiTable"), false);
 			}
 			catch (System.Exception)
 			{
@@ -341,7 +341,7 @@ namespace HubSpotConnector
 						EvdeFen.Sql.ColumnInfo column = HubSpotApiHelpers.FindColumn(base.j, tableName, columnName);
 						// Key columns add nothing; others add a comma plus the internal name, or
 						// the column name when none is set.
-						int columnLength = column.GetIsKey() ? 0 : ("," + StringUtil.Lb(column.GetExtraInfo("other:internalname"), columnName)).Length;
+						int columnLength = column.GetIsKey() ? 0 : ("," + StringUtil.Coalesce(column.GetExtraInfo("other:internalname"), columnName)).Length;
 
 						urlLength += columnLength;
 						count++;
@@ -434,7 +434,7 @@ namespace HubSpotConnector
 		{
 			EvdeFen.Sql.TableInfo tableInfo = this.schemaInfo.v(tableName);
 
-			bool useCustomBaseUrl = StringUtil.Lg(tableInfo.GetExtraInfo("other:useCustomBaseURL"), false);
+			bool useCustomBaseUrl = StringUtil.ParseBool(tableInfo.GetExtraInfo("other:useCustomBaseURL"), false);
 
 			string keyValue = ((RestStatement)this.B).GetKeyValue();
 			bool expandAssociations = ((RestStatement)this.B).GetIsInsertMode();
@@ -443,7 +443,7 @@ namespace HubSpotConnector
 
 			try
 			{
-				int pageSize = StringUtil.Ln(this.l.GetConnectionProperty("PageSize"), 100);
+				int pageSize = StringUtil.ParseInt(this.l.GetConnectionProperty("PageSize"), 100);
 				// The dummy paging token makes room for the "after" parameter when no key value is
 				// set; the trailing "&properties=" is counted too.
 				string url = HubSpotApiHelpers.BuildSelectUrl((RestStatement)this.B, tableInfo, new LookupTable<string, PropertyValue>(), false, useCustomBaseUrl, pageSize, StringUtil.IsNullOrEmpty(keyValue) ? "XXXXXXXXXX" : "", this.includeArchived, null, base.j, keyValue, expandAssociations, typeFilter, idFilter) + "&properties=";

@@ -57,7 +57,7 @@ namespace HubSpotConnector
 			this.tableType = this.H.GetExtraInfo("other:hubspottabletype");
 
 			// Number properties map to "decimal" unless NumberColumnMode says otherwise.
-			this.numberColumnType = StringUtil.Lb(this.m.Nz("NumberColumnMode"), "decimal");
+			this.numberColumnType = StringUtil.Coalesce(this.m.Nz("NumberColumnMode"), "decimal");
 
 			// "custom" and "static" tables get columns from the properties endpoint of their
 			// internal name, or the lowercased table name when none is set.
@@ -255,7 +255,7 @@ namespace HubSpotConnector
 			}
 			column.H(description);
 			column.G(true);
-			column.V = StringUtil.LH(property.Nz("modificationmetadata.readonlyvalue"), false);
+			column.V = StringUtil.ParseBool(property.Nz("modificationmetadata.readonlyvalue"), false);
 			column.e(StringUtil.G((IList<string>)this.reservedColumns, column.D(), true));
 			this.l.Add(column);
 		}

@@ -25,7 +25,7 @@ namespace HubSpotConnector
             else
             {
                 PrepareInsert();
-                V = StringUtil.Lb(V, "POST");
+                V = StringUtil.Coalesce(V, "POST");
                 Send(this);
             }
             foreach (IResponse row in dgc) SetRowResult(row);

@@ -65,7 +65,7 @@ namespace HubSpotConnector
                             {
                                 ColumnInfo column = enumerator.Current;
                                 string xpath = endpoint == EndpointCatalog.EndpointKind.CompanyContacts ? column.GetExtraInfo("other:alternativerelativexpath") : column.GetExtraInfo("other:relativexpath");
-                                if (StringUtil.LH(column.GetExtraInfo("other:isaggregate"), false))
+                                if (StringUtil.ParseBool(column.GetExtraInfo("other:isaggregate"), false))
                                 {
                                     base.r.RE("aggregatexpaths#", repeatElement + xpath);
                                     base.r.RE("aggregatenames#", column.GetColumnName());
@@ -220,7 +220,7 @@ namespace HubSpotConnector
                             }
                         }
                         string pageValue = dky.L();
-                        if (dky.G() && E.GetSelect().GetLimit() > 0 && !StringUtil.LH(base.g.GetExtraInfo("other:childtable"), false))
+                        if (dky.G() && E.GetSelect().GetLimit() > 0 && !StringUtil.ParseBool(base.g.GetExtraInfo("other:childtable"), false))
                         {
                             rowLimit = E.GetSelect().GetLimit();
                         }
@@ -233,7 +233,7 @@ namespace HubSpotConnector
                             string[] nextParts = StringUtil.nR(settings.NN("rows@next"), "|");
                             if (!StringUtil.EqualsIgnoreCase(A, "dealpropertieshistory") && !StringUtil.EqualsIgnoreCase(A, "companypropertieshistory"))
                             {
-                                rowCount = StringUtil.pr(nextParts[0]);
+                                rowCount = StringUtil.ParseInt(nextParts[0]);
                             }
                             pageValue = nextParts[1];
                         }
@@ -289,7 +289,7 @@ namespace HubSpotConnector
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.Owners)
                         {
-                            extraValues.L("includeinactive", StringUtil.Lb((string)dky.sm().f("includeinactive"), "false"));
+                            extraValues.L("includeinactive", StringUtil.Coalesce((string)dky.sm().f("includeinactive"), "false"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.CrmAssociations)
                         {
@@ -469,7 +469,7 @@ namespace HubSpotConnector
             try
             {
                 IResponse[] results = ApiRequester.D(query, connection);
-                return StringUtil.Ln(results[0].Nz("totalcount"), 0) <= 10000;
+                return StringUtil.ParseInt(results[0].Nz("totalcount"), 0) <= 10000;
             }
             catch (ConnectorException)
             {
@@ -481,10 +481,10 @@ namespace HubSpotConnector
             string companyIds = row.Nz("associations_AssociatedCompanyIds");
             string contactIds = row.Nz("associations_AssociatedVids");
             string dealId = row.Nz("dealid");
-            bool hasMore = !StringUtil.IsNullOrEmpty(row.Nz("has-more")) && StringUtil.LH(row.Nz("has-more"), false);
+            bool hasMore = !StringUtil.IsNullOrEmpty(row.Nz("has-more")) && StringUtil.ParseBool(row.Nz("has-more"), false);
             if (!hasMore)
             {
-                hasMore = !StringUtil.IsNullOrEmpty(row.Nz("hasMore")) && StringUtil.LH(row.Nz("hasMore"), false);
+                hasMore = !StringUtil.IsNullOrEmpty(row.Nz("hasMore")) && StringUtil.ParseBool(row.Nz("hasMore"), false);
             }
             if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
             {
@@ -560,7 +560,7 @@ namespace HubSpotConnector
                         {
                             xpath = column.GetExtraInfo("other:alternativerelativexpath");
                         }
-                        if (StringUtil.LH(column.GetExtraInfo("other:isaggregate"), false))
+                        if (StringUtil.ParseBool(column.GetExtraInfo("other:isaggregate"), false))
                         {
                             continue;
                         }
@@ -625,7 +625,7 @@ namespace HubSpotConnector
             else if (TextHelper.i(A, "CrmAssociations"))
             {
                 WriteAssociationResults(row);
-                bool associationsHaveMore = StringUtil.LH(row.Nz("has-more"), false);
+                bool associationsHaveMore = StringUtil.ParseBool(row.Nz("has-more"), false);
                 if (associationsHaveMore && (rowCount < rowLimit || rowLimit <= 0) && !StringUtil.IsNullOrEmpty(row.Nz("offset")))
                 {
                     pageProvider.VJ(rowCount + "|" + row.Nz("offset"));
@@ -667,10 +667,10 @@ namespace HubSpotConnector
             WriteExtraValues();
             pageRowCount++;
             rowCount++;
-            bool hasMore = StringUtil.LH(row.Nz("has-more"), false);
+            bool hasMore = StringUtil.ParseBool(row.Nz("has-more"), false);
             if (totalCount == 0 && !StringUtil.IsNullOrEmpty(row.Nz("total")))
             {
-                totalCount = StringUtil.Ln(row.Nz("total"), 0);
+                totalCount = StringUtil.ParseInt(row.Nz("total"), 0);
             }
             if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
             {
@@ -690,7 +690,7 @@ namespace HubSpotConnector
             {
                 if (pageSize == pageRowCount && (rowLimit <= 0 || rowLimit > rowCount))
                 {
-                    pageProvider.VJ(rowCount + "|" + (StringUtil.Ln(row.Nz("offset"), 0) + pageSize));
+                    pageProvider.VJ(rowCount + "|" + (StringUtil.ParseInt(row.Nz("offset"), 0) + pageSize));
                 }
             }
             else
@@ -701,7 +701,7 @@ namespace HubSpotConnector
                     int nextOffset = 100;
                     if (!StringUtil.IsNullOrEmpty(base.x.NN("rows@next")))
                     {
-                        nextOffset = StringUtil.pr(StringUtil.nR(base.x.NN("rows@next"), "|")[1]) + messagePageSize;
+                        nextOffset = StringUtil.ParseInt(StringUtil.nR(base.x.NN("rows@next"), "|")[1]) + messagePageSize;
                     }
                     base.x.hJ("rows@next", messagePageSize + "|" + nextOffset);
                 }
@@ -712,7 +712,7 @@ namespace HubSpotConnector
             }
             if (StringUtil.EqualsIgnoreCase(A, "Tasks") && (rowCount == rowLimit || rowCount == EndpointCatalog.o(endpoint)))
             {
-                base.x.hJ("rows@next", string.Concat(rowCount, "|", StringUtil.LR(row.Nz("eventDate"), 0L) + 1, "|false"));
+                base.x.hJ("rows@next", string.Concat(rowCount, "|", StringUtil.ParseLong(row.Nz("eventDate"), 0L) + 1, "|false"));
             }
             if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") && StringUtil.EqualsIgnoreCase(row.Nz("propertyname"), "DealID") && StringUtil.IsNullOrEmpty(row.Nz("timestamp")))
                 return;
@@ -819,7 +819,7 @@ namespace HubSpotConnector
                     hasWildcard = true;
                     break;
                 }
-                else if (StringUtil.LH(tableColumns.MB(column.GetColumnName(), "other:isdimension"), false))
+                else if (StringUtil.ParseBool(tableColumns.MB(column.GetColumnName(), "other:isdimension"), false))
                 {
                     if (dimensionCount++ > 0)
                     {

@@ -22,7 +22,7 @@ namespace HubSpotConnector
                 formParams.a("state", c.NN("State"));
 
             // The callback URL is skipped when IsEvdeFenOAuth is true, even when it is set.
-            if (!StringUtil.Lg(c.NN("IsEvdeFenOAuth"), false) && !StringUtil.IsNullOrEmpty(c.NN("CallbackUrl")))
+            if (!StringUtil.ParseBool(c.NN("IsEvdeFenOAuth"), false) && !StringUtil.IsNullOrEmpty(c.NN("CallbackUrl")))
                 formParams.a("redirect_uri", c.NN("CallbackUrl"));
         }
     }

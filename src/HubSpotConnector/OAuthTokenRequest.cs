@@ -18,7 +18,7 @@ namespace HubSpotConnector
                 formParams.a("state", c.NN("State"));
 
             // redirect_uri is sent only when IsEvdeFenOAuth is false and a callback URL is given.
-            if (!StringUtil.Lg(c.NN("IsEvdeFenOAuth"), false) && !StringUtil.IsNullOrEmpty(c.NN("CallbackUrl")))
+            if (!StringUtil.ParseBool(c.NN("IsEvdeFenOAuth"), false) && !StringUtil.IsNullOrEmpty(c.NN("CallbackUrl")))
                 formParams.a("redirect_uri", c.NN("CallbackUrl"));
         }
     }

@@ -20,9 +20,9 @@ namespace HubSpotConnector
             HttpClientRequest request = new HttpClientRequest();
             FormParameters form = request.eW();
             form.a("grant_type", "authorization_code");
-            form.a("client_id", StringUtil.Lb(d.NN("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
-            form.a("client_secret", StringUtil.Lb(d.NN("OAuthClientSecret"), connection.GetConnectionProperty("OAuthClientSecret")));
-            form.a("code", StringUtil.Lb(d.NN("Verifier"), connection.GetConnectionProperty("OAuthVerifier")));
+            form.a("client_id", StringUtil.Coalesce(d.NN("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
+            form.a("client_secret", StringUtil.Coalesce(d.NN("OAuthClientSecret"), connection.GetConnectionProperty("OAuthClientSecret")));
+            form.a("code", StringUtil.Coalesce(d.NN("Verifier"), connection.GetConnectionProperty("OAuthVerifier")));
             BuildTokenParams(d, request);
             string answer = new HttpRequest2(d, false).Send("POST", "https://api.hubapi.com/oauth/v1/token", Encoding.UTF8.GetBytes(Encode(form)), "application/x-www-form-urlencoded");
             k reader = new k();

@@ -20,7 +20,7 @@ namespace HubSpotConnector
 
         public void Xg()
         {
-            int retries = StringUtil.Ln(connection.GetConnectionProperty("RetryCount"), 3);
+            int retries = StringUtil.ParseInt(connection.GetConnectionProperty("RetryCount"), 3);
             for (int attempt = 0; ; attempt++)
             {
                 try
@@ -30,7 +30,7 @@ namespace HubSpotConnector
                 }
                 catch (ConnectorException e) when (attempt < retries && e.Message.Contains("RATE_LIMIT"))
                 {
-                    System.Threading.Thread.Sleep(StringUtil.Ln(connection.GetConnectionProperty("RetryWaitTime"), 1000));
+                    System.Threading.Thread.Sleep(StringUtil.ParseInt(connection.GetConnectionProperty("RetryWaitTime"), 1000));
                 }
             }
         }

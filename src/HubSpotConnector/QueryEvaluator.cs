@@ -79,7 +79,7 @@ namespace HubSpotConnector
                     // pseudocolumns and dimension columns are excluded.
                     if (StringUtil.IsNullOrEmpty(str) || !StringUtil.eT(str, "summarize/", true))
                     {
-                        flag = (StringUtil.LH(this.columns.MB(p.GetResolvedColumnName(), "ISPSEUDOCOLUMN"), false) ? false : !StringUtil.LH(this.columns.MB(p.GetResolvedColumnName(), "other:isdimension"), false));
+                        flag = (StringUtil.ParseBool(this.columns.MB(p.GetResolvedColumnName(), "ISPSEUDOCOLUMN"), false) ? false : !StringUtil.ParseBool(this.columns.MB(p.GetResolvedColumnName(), "other:isdimension"), false));
                     }
                     else
                     {
@@ -159,7 +159,7 @@ namespace HubSpotConnector
                 tableInfo = ColumnMapper.j(base.d, null, null, this.statement.GetTableName(), true, false);
                 // Child tables never take a pushed-down limit, and neither does a table whose
                 // metadata cannot be loaded.
-                if (StringUtil.LH(tableInfo.GetExtraInfo("other:childtable"), false))
+                if (StringUtil.ParseBool(tableInfo.GetExtraInfo("other:childtable"), false))
                 {
                     flag = false;
                     return flag;

@@ -23,7 +23,7 @@ namespace HubSpotConnector
             {
                 ColumnInfo info = columns.f(column.GetColumnName());
                 SqlValue value = column.GetValueExpr() == null ? null : column.GetValueExpr().Evaluate();
-                body.t("/json/properties[" + index + "]/" + (contacts ? "property" : "name"), StringUtil.Lb(info?.GetExtraInfo("other:selectname"), column.GetColumnName()));
+                body.t("/json/properties[" + index + "]/" + (contacts ? "property" : "name"), StringUtil.Coalesce(info?.GetExtraInfo("other:selectname"), column.GetColumnName()));
                 body.t("/json/properties[" + index + "]/value", value == null || value.IsNull() ? null : value.GetValueAsString(null));
                 index++;
             }

@@ -48,7 +48,7 @@ namespace HubSpotConnector
         public void Execute(IConnectionSettings d)
         {
             M = d;
-            SetMethod(StringUtil.Lb(d.NN("requesttype"), "GET"));
+            SetMethod(StringUtil.Coalesce(d.NN("requesttype"), "GET"));
             string text;
             try
             {
@@ -64,7 +64,7 @@ namespace HubSpotConnector
                 HandleError(null);
                 return;
             }
-            WriteRows(text, StringUtil.Lb(d.NN("repeatelement"), StringUtil.Lb(d.NN("repeatElementXpath"), "/json")));
+            WriteRows(text, StringUtil.Coalesce(d.NN("repeatelement"), StringUtil.Coalesce(d.NN("repeatElementXpath"), "/json")));
         }
 
         /// <summary>Starts a multipart POST to the URL; the fields go into dhi.</summary>
@@ -102,7 +102,7 @@ namespace HubSpotConnector
             }
             IList items = node as IList ?? new object[] { node };
             string links = paths.FirstOrDefault(p => p.StartsWith(path + "/") && p.EndsWith("/associations"));
-            if (StringUtil.LH(M.NN("generalAssociationsSelect"), false))
+            if (StringUtil.ParseBool(M.NN("generalAssociationsSelect"), false))
             {
                 k.JsonObject record = new k.JsonObject();
                 record.Set("id", M.NN("generalAssociationsSelectID"));

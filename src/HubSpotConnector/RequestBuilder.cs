@@ -146,7 +146,7 @@ namespace HubSpotConnector
         public bool EA(SqlExpression expression)
         {
             if (expression == null) return true;
-            return TryPushWhere(expression, new SchemaList<PropertyValue>(), StringUtil.LH(dgg?.GetExtraInfo("other:supportsUrlParameters"), false));
+            return TryPushWhere(expression, new SchemaList<PropertyValue>(), StringUtil.ParseBool(dgg?.GetExtraInfo("other:supportsUrlParameters"), false));
         }
 
         public bool Eg(SqlOrderSpec order) => ApplyOrderSpec(order);

@@ -52,7 +52,7 @@ namespace HubSpotConnector
         public override string GetRequestUrl()
         {
             string url = "";
-            bool useCustomBaseUrl = StringUtil.LH(dgg.GetExtraInfo("other:useCustomBaseURL"), false);
+            bool useCustomBaseUrl = StringUtil.ParseBool(dgg.GetExtraInfo("other:useCustomBaseURL"), false);
             var check = !isBatch;
             if (check)
             {
@@ -120,7 +120,7 @@ namespace HubSpotConnector
 
         public override void ApplyProjection(EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> cols)
         {
-            var unsupported = !StringUtil.LH(dgg.GetExtraInfo("other:supportsProjection"), true);
+            var unsupported = !StringUtil.ParseBool(dgg.GetExtraInfo("other:supportsProjection"), true);
             if (!unsupported)
             {
                 base.ApplyProjection(cols);
@@ -130,7 +130,7 @@ namespace HubSpotConnector
         public override bool ApplyOrderSpec(EvdeFen.Sql.SqlOrderSpec order)
         {
             bool flag;
-            bool flag1 = (!canPushdown ? false : StringUtil.LH(dgg.GetExtraInfo("other:supportsSorting"), true));
+            bool flag1 = (!canPushdown ? false : StringUtil.ParseBool(dgg.GetExtraInfo("other:supportsSorting"), true));
             if (flag1)
             {
                 sortCount++;
@@ -494,7 +494,7 @@ namespace HubSpotConnector
             bool value;
             bool flag2;
             bool flag3;
-            bool flag1 = ((base.f != EvdeFen.Sql.StatementType.UPDATE && base.f != EvdeFen.Sql.StatementType.DELETE && base.f != EvdeFen.Sql.StatementType.INSERT || !StringUtil.LH(lhs.buu.GetExtraInfo("other:isPathParameter"), false)) && (!StringUtil.LH(dgg.GetExtraInfo("other:supportsUrlParameters"), false) || !StringUtil.LH(lhs.Xh().GetExtraInfo("other:isURLParameter"), false)));
+            bool flag1 = ((base.f != EvdeFen.Sql.StatementType.UPDATE && base.f != EvdeFen.Sql.StatementType.DELETE && base.f != EvdeFen.Sql.StatementType.INSERT || !StringUtil.ParseBool(lhs.buu.GetExtraInfo("other:isPathParameter"), false)) && (!StringUtil.ParseBool(dgg.GetExtraInfo("other:supportsUrlParameters"), false) || !StringUtil.ParseBool(lhs.Xh().GetExtraInfo("other:isURLParameter"), false)));
             if (!flag1)
             {
                 if (@operator == EvdeFen.Sql.ComparisonType.EQUAL)
@@ -510,15 +510,15 @@ namespace HubSpotConnector
             }
             else
             {
-                bool flag4 = ((skipFilters || !StringUtil.LH(lhs.buu.GetExtraInfo("other:filterable"), false) ? false : !filtersDisabled));
+                bool flag4 = ((skipFilters || !StringUtil.ParseBool(lhs.buu.GetExtraInfo("other:filterable"), false) ? false : !filtersDisabled));
                 if (!flag4)
                 {
                     value = false;
                 }
                 else
                 {
-                    string str = StringUtil.Lb(lhs.buu.GetExtraInfo("other:supportedoperators"), null);
-                    string str1 = StringUtil.Lb(dgg.GetExtraInfo("other:supportedoperators"), null);
+                    string str = StringUtil.Coalesce(lhs.buu.GetExtraInfo("other:supportedoperators"), null);
+                    string str1 = StringUtil.Coalesce(dgg.GetExtraInfo("other:supportedoperators"), null);
                     var supported = ((!StringUtil.IsNullOrEmpty(str) && ColumnMapper.IC(str, @operator)) || (StringUtil.IsNullOrEmpty(str) && !StringUtil.IsNullOrEmpty(str1) && ColumnMapper.IC(str1, @operator)));
                     var isKeyEquals = (lhs.buu.GetIsKey() ? @operator == EvdeFen.Sql.ComparisonType.EQUAL : false);
                     if (supported)
@@ -595,7 +595,7 @@ namespace HubSpotConnector
                     string colName = colNames[i];
                     PropertyValue colValue = dgi.i(colName);
                     ColumnInfo column = colValue.j();
-                    var isPathParameter = customAssociations && StringUtil.LH(column.GetExtraInfo("other:isPathParameter"), false);
+                    var isPathParameter = customAssociations && StringUtil.ParseBool(column.GetExtraInfo("other:isPathParameter"), false);
                     if (isPathParameter)
                     {
                         continue;
@@ -875,7 +875,7 @@ namespace HubSpotConnector
             {
                 string lower = column.GetColumnName()
                                      .ToLower();
-                string str = StringUtil.Lb(column.GetTableName(), dgh)
+                string str = StringUtil.Coalesce(column.GetTableName(), dgh)
                                .ToLower();
                 var known = columnsByTable.ContainsKey(str);
                 if (known)

@@ -96,7 +96,7 @@ namespace HubSpotConnector
 				table = (ObjectTableInfo)definitions.f(key);
 				table.ApplyNameFormatting(standardNames, useSimpleNames);
 
-				RegisterTable(d, StringUtil.Lb(table.ModuleName, table.PluralLabel), schemaName, catalogName, "/objects/" + table.ApiName, "/json/properties/", "/objects/" + table.ApiName + "/{Id}", "/objects/" + table.ApiName + "/{Id}", "/objects/" + table.ApiName + "/batch/", "/json/results, /json/results/properties", true, true, "=, !=, >, <, >=, <=", "Retrieve the available " + table.PluralLabel + " in HubSpot.", true, table.ObjectKind, "", table.SingularName, table.ApiName, "", true);
+				RegisterTable(d, StringUtil.Coalesce(table.ModuleName, table.PluralLabel), schemaName, catalogName, "/objects/" + table.ApiName, "/json/properties/", "/objects/" + table.ApiName + "/{Id}", "/objects/" + table.ApiName + "/{Id}", "/objects/" + table.ApiName + "/batch/", "/json/results, /json/results/properties", true, true, "=, !=, >, <, >=, <=", "Retrieve the available " + table.PluralLabel + " in HubSpot.", true, table.ObjectKind, "", table.SingularName, table.ApiName, "", true);
 				//Associations
 				if ((table.AssociatedNames.RK() > 0))
 				{
@@ -317,7 +317,7 @@ namespace HubSpotConnector
 		}
 		public string GetAssociationLabel()
 		{
-			string label = StringUtil.Lb(this.ModuleName, this.PluralLabel);
+			string label = StringUtil.Coalesce(this.ModuleName, this.PluralLabel);
 			return label;
 		}
 	}
@@ -342,7 +342,7 @@ namespace HubSpotConnector
 
 			if ((((CommandContext)this).s != null))
 			{
-				bool archived = v.Vz("Archived", false), objectsApiTable = StringUtil.LH(base.H.GetExtraInfo("other:isObjectsApiTable"), false);
+				bool archived = v.Vz("Archived", false), objectsApiTable = StringUtil.ParseBool(base.H.GetExtraInfo("other:isObjectsApiTable"), false);
 				isAssociationTable = AssociationReader.IsAssociationTable(base.H);
 				if (isAssociationTable == true)
 				{
@@ -379,7 +379,7 @@ namespace HubSpotConnector
 			}
 			else
 			{
-				if (StringUtil.LH(base.H.GetExtraInfo("other:supportsUrlParameters"), false))
+				if (StringUtil.ParseBool(base.H.GetExtraInfo("other:supportsUrlParameters"), false))
 				{
 					AddUrlFilters();
 				}
@@ -434,7 +434,7 @@ namespace HubSpotConnector
 		}
 		public override void AddColumnParameter(EvdeFen.Sql.ColumnInfo column)
 		{
-			A.q(column.GetColumnName(), StringUtil.Lb(column.GetExtraInfo("other:internalname"), StringUtil.Lb(column.GetExtraInfo("other:insertXPath"), "").Trim('/').Replace('/', '.')));
+			A.q(column.GetColumnName(), StringUtil.Coalesce(column.GetExtraInfo("other:internalname"), StringUtil.Coalesce(column.GetExtraInfo("other:insertXPath"), "").Trim('/').Replace('/', '.')));
 		}
 		private void AddUrlFilters()
 		{
@@ -515,7 +515,7 @@ namespace HubSpotConnector
 			string lastSent = v.GetConnectionProperty("_timeSentLastRequest");
 			if (!StringUtil.IsNullOrEmpty(lastSent))
 			{
-				long now = ClockSource.x(), sent = StringUtil.LR(lastSent, now - 1000L);
+				long now = ClockSource.x(), sent = StringUtil.ParseLong(lastSent, now - 1000L);
 				if (now - sent <= 1000)
 				{
 					//Wait and retry            
@@ -722,7 +722,7 @@ namespace HubSpotConnector
 		/// </summary>
 		private string GetSchemaSetting()
 		{
-			var Schema = StringUtil.Lb(v.GetConnectionProperty("Schema"), "HubSpotV3");
+			var Schema = StringUtil.Coalesce(v.GetConnectionProperty("Schema"), "HubSpotV3");
 			return Schema;
 		}
 		public string GetDefaultName()

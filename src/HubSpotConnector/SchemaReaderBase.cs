@@ -59,7 +59,7 @@ namespace HubSpotConnector
         {
             foreach (ColumnDefinition column in l)
             {
-                T.hJ("TableName", StringUtil.Lb(column.L(), K));
+                T.hJ("TableName", StringUtil.Coalesce(column.L(), K));
                 T.hJ("ColumnName", column.D());
                 T.hJ("DataTypeName", column.v());
                 T.hJ("IsKey", "" + column.r());
@@ -86,11 +86,11 @@ namespace HubSpotConnector
                     {
                         case "name": break;
                         case "type": column.m(attribute.Value); break;
-                        case "key": column.K = StringUtil.LH(attribute.Value, false); break;
-                        case "readonly": column.V = StringUtil.LH(attribute.Value, false); break;
+                        case "key": column.K = StringUtil.ParseBool(attribute.Value, false); break;
+                        case "readonly": column.V = StringUtil.ParseBool(attribute.Value, false); break;
                         case "internalname": column.i(attribute.Value); break;
                         case "description": column.H(attribute.Value); break;
-                        case "other:filterable": column.G(StringUtil.LH(attribute.Value, false)); break;
+                        case "other:filterable": column.G(StringUtil.ParseBool(attribute.Value, false)); break;
                         default: column.D(attribute.Name, attribute.Value); break;
                     }
                 }

@@ -29,7 +29,7 @@ namespace HubSpotConnector
         /// <summary>True when the path names the document root, "/json" or "/".</summary>
         public static bool tc(string path) => path == "/" || EqualsIgnoreCase(path, "/json") || EqualsIgnoreCase(path, "/json/");
 
-        public static bool LH(string s, bool def)
+        public static bool ParseBool(string s, bool def)
         {
             if (IsNullOrEmpty(s)) return def;
             s = s.Trim();
@@ -38,23 +38,17 @@ namespace HubSpotConnector
             return def;
         }
 
-        public static bool Lg(string s, bool def) => LH(s, def);
+        public static string Coalesce(string s, string def) => IsNullOrEmpty(s) ? def : s;
 
-        public static bool ParseBool(string s, bool def) => LH(s, def);
-
-        public static string Lb(string s, string def) => IsNullOrEmpty(s) ? def : s;
-
-        public static string Coalesce(string s, string def) => Lb(s, def);
-
-        public static int Ln(string s, int def)
+        public static int ParseInt(string s, int def)
         {
             int v;
             return int.TryParse(s, out v) ? v : def;
         }
 
-        public static int pr(string s) => Ln(s, 0);
+        public static int ParseInt(string s) => ParseInt(s, 0);
 
-        public static long LR(string s, long def)
+        public static long ParseLong(string s, long def)
         {
             long v;
             return long.TryParse(s, out v) ? v : def;

@@ -28,7 +28,7 @@ namespace HubSpotConnector
                 return;
             }
             PrepareBatch();
-            V = StringUtil.Lb(V, method);
+            V = StringUtil.Coalesce(V, method);
             Send(this);
             WriteRows(dgc);
         }

@@ -19,9 +19,9 @@ namespace HubSpotConnector
                 {
                     T.hJ("TableName", table.GetAttribute("name"));
                     T.hJ("ColumnName", column.GetAttribute("name"));
-                    T.hJ("DataTypeName", StringUtil.Lb(column.GetAttribute("type"), "string"));
-                    T.hJ("IsKey", "" + StringUtil.LH(column.GetAttribute("key"), false));
-                    T.hJ("IsReadOnly", "" + StringUtil.LH(column.GetAttribute("readonly"), false));
+                    T.hJ("DataTypeName", StringUtil.Coalesce(column.GetAttribute("type"), "string"));
+                    T.hJ("IsKey", "" + StringUtil.ParseBool(column.GetAttribute("key"), false));
+                    T.hJ("IsReadOnly", "" + StringUtil.ParseBool(column.GetAttribute("readonly"), false));
                     T.hJ("Description", column.GetAttribute("description"));
                     T.hJ("other:endpoint", table.GetAttribute("other:endpoint"));
                     foreach (XmlAttribute attribute in column.Attributes)

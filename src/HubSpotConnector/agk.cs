@@ -26,7 +26,7 @@ namespace HubSpotConnector
         internal static string Url(IDataConnection conn, string table)
         {
             ColumnInfo[] columns = ColumnMapper.q(conn, table);
-            string endpoint = StringUtil.Lb(columns.Length > 0 ? columns[0].GetExtraInfo("other:endpoint") : null, table);
+            string endpoint = StringUtil.Coalesce(columns.Length > 0 ? columns[0].GetExtraInfo("other:endpoint") : null, table);
             EndpointCatalog.EndpointKind kind;
             string url = System.Enum.TryParse(endpoint, true, out kind) ? EndpointCatalog.GetUrl(kind) : null;
             if (StringUtil.IsNullOrEmpty(url)) throw new ConnectorException("500", "The table " + table + " cannot be changed.");

@@ -18,7 +18,7 @@ namespace HubSpotConnector
             if (StringUtil.IsNullOrEmpty(table)) throw new ConnectorException("500", "TableName is required to create a schema file.");
             string file = d.NN("FileName");
             if (StringUtil.IsNullOrEmpty(file))
-                file = Path.Combine(System.Environment.ExpandEnvironmentVariables(StringUtil.Lb(connection.GetConnectionProperty("Location"), ".")), table + ".rsd");
+                file = Path.Combine(System.Environment.ExpandEnvironmentVariables(StringUtil.Coalesce(connection.GetConnectionProperty("Location"), ".")), table + ".rsd");
             XmlDocument document = new XmlDocument();
             XmlElement root = document.CreateElement("columns");
             root.SetAttribute("xmlns:other", "urn:hubspotconnector:other");

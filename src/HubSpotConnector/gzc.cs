@@ -25,7 +25,7 @@ namespace HubSpotConnector
         {
             Prepare(d);
             EJ();
-            h = I = StringUtil.Ln(v == null ? null : v.GetConnectionProperty("Pagesize"), 100);
+            h = I = StringUtil.ParseInt(v == null ? null : v.GetConnectionProperty("Pagesize"), 100);
             ApplyQueryOptions();
             if (base.s != null) base.s.m();
             needed = RowsNeeded();
@@ -88,7 +88,7 @@ namespace HubSpotConnector
             for (int i = 0; i < W.v(); i++)
             {
                 string name = W.i(i).GetColumnName();
-                string value = row.wh().ContainsKey(name) ? row.Nz(name) : row.Nz(StringUtil.Lb(A.Source(name), name));
+                string value = row.wh().ContainsKey(name) ? row.Nz(name) : row.Nz(StringUtil.Coalesce(A.Source(name), name));
                 base.T.hJ(name, value);
             }
             t++;
