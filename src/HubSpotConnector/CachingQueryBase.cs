@@ -187,7 +187,7 @@ namespace HubSpotConnector
 						}
 						catch (Exception ex)
 						{
-							throw fj.n("QueryStatement", "AutoCache execution failed. Please delete the cache data or disable AutoCache and try again. Error:{0}", ex, new object[] { StringUtil.tr(ex) });
+							throw fj.n("QueryStatement", "AutoCache execution failed. Please delete the cache data or disable AutoCache and try again. Error:{0}", ex, new object[] { StringUtil.GetMessage(ex) });
 						}
 
 						Eb cacheExecutor = new Eb();
@@ -218,7 +218,7 @@ namespace HubSpotConnector
 								// The key is the full table name plus the bracketed column, e.g.
 								// "db.dbo.Contacts[Email]", which keeps same-named columns of
 								// different tables apart.
-								string id = StringUtil.pi(sTable.GetFullName() + "[" + srsCol.GetColumnName() + "]");
+								string id = StringUtil.ToLower(sTable.GetFullName() + "[" + srsCol.GetColumnName() + "]");
 								tableAliasesMap.L(id, tableAlias);
 								tableAlisesColumnInfoMap.L(tableAlias, srsCol);
 

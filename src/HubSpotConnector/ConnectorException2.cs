@@ -11,7 +11,7 @@ namespace HubSpotConnector
         {
         }
 
-        public ConnectorException2(Exception inner) : base(StringUtil.tr(inner), inner)
+        public ConnectorException2(Exception inner) : base(StringUtil.GetMessage(inner), inner)
         {
         }
     }

@@ -141,7 +141,7 @@ namespace HubSpotConnector
 					try {
 						fetcher.Xg();
 					} catch (ApiException apiError) {
-						throw new ConnectorException2(StringUtil.tr((ApiException)apiError));
+						throw new ConnectorException2(StringUtil.GetMessage((ApiException)apiError));
 					} catch (Exception e) {
 						throw new ConnectorException2(e);
 					}
@@ -221,7 +221,7 @@ namespace HubSpotConnector
 							}
 						}
 					} catch (ApiException apiError) {
-						throw new ConnectorException2(StringUtil.tr((ApiException)apiError));
+						throw new ConnectorException2(StringUtil.GetMessage((ApiException)apiError));
 					} catch (Exception e) {
 						throw new ConnectorException2(e);
 					}

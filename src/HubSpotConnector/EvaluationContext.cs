@@ -61,7 +61,7 @@ namespace HubSpotConnector
                 if (info != null && !selected.Contains(info)) selected.Add(info);
             }
             url = EndpointCatalog.C(kind);
-            foreach (string name in criteria.Keys()) url = url.Replace("{" + name + "}", StringUtil.pN(criteria.Get(name)));
+            foreach (string name in criteria.Keys()) url = url.Replace("{" + name + "}", StringUtil.UrlEncode(criteria.Get(name)));
             if (url.Contains("{")) allPushed = false;
         }
 

@@ -44,7 +44,7 @@ namespace HubSpotConnector
                         this.url = (this.url + "&");
                     }
                 }
-                this.url = (this.url + (StringUtil.pN(res.hB("paramnames", @i)) + ("=" + StringUtil.pN(res.hB("paramvalues", @i)))));
+                this.url = (this.url + (StringUtil.UrlEncode(res.hB("paramnames", @i)) + ("=" + StringUtil.UrlEncode(res.hB("paramvalues", @i)))));
             }
             // Drops a trailing "?" or "&" left on the base URL when no parameters follow, so "a?"
             // is sent as "a".
@@ -251,7 +251,7 @@ namespace HubSpotConnector
                 {
                     throw ((ApiException)e);
                 }
-                String @response = StringUtil.tr(e);
+                String @response = StringUtil.GetMessage(e);
                 if ((!StringUtil.IsNullOrEmpty(@response)))
                 {
                     // A 403 about token permissions is cut down to the permissions part and given
@@ -279,7 +279,7 @@ namespace HubSpotConnector
                 }
                 else
                 {
-                    throw new ConnectorException2(StringUtil.tr(e));
+                    throw new ConnectorException2(StringUtil.GetMessage(e));
                 }
             }
             finally

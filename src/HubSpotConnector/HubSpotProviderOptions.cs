@@ -112,9 +112,9 @@ namespace HubSpotConnector
         /// <value>The schema property.</value>
         protected internal override string GetSchemaName()
         {
-            // With no schema set, the schema defaults to HubspotV3 before StringUtil.pi is
+            // With no schema set, the schema defaults to HubspotV3 before StringUtil.ToLower is
             // applied.
-            String @schema = StringUtil.pi(StringUtil.Coalesce(this.GetDataConnection().GetConnectionProperty("schema"), "HubspotV3"));
+            String @schema = StringUtil.ToLower(StringUtil.Coalesce(this.GetDataConnection().GetConnectionProperty("schema"), "HubspotV3"));
             return @schema;
         }
         #endregion /* ISchemaSupports Membvers */

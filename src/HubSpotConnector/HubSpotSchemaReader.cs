@@ -223,7 +223,7 @@ namespace HubSpotConnector
 			}
 			if (this.useSimpleNames)
 			{
-				columnName = StringUtil.YY(columnName);
+				columnName = StringUtil.NormalizeName(columnName);
 			}
 
 			var column = new ColumnDefinition(columnName);

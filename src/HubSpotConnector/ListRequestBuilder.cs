@@ -215,8 +215,8 @@ namespace HubSpotConnector
                                 }
                                 string name = TextHelper.v(pair, 0, separator);
                                 string value = TextHelper.v(pair, separator + 1, pair.Length);
-                                base.r.RE("paramnames#", StringUtil.pN(name));
-                                base.r.RE("paramvalues#", StringUtil.pN(value));
+                                base.r.RE("paramnames#", StringUtil.UrlEncode(name));
+                                base.r.RE("paramvalues#", StringUtil.UrlEncode(value));
                             }
                         }
                         string pageValue = dky.L();
@@ -395,7 +395,7 @@ namespace HubSpotConnector
             }
             else
             {
-                string[] chunks = StringUtil.tJ(SplitSelectParameters(namedColumns, maxUrlLength, maxSelectColumns, propertyParam));
+                string[] chunks = StringUtil.ToArray(SplitSelectParameters(namedColumns, maxUrlLength, maxSelectColumns, propertyParam));
                 url += chunks[0];
                 for (int index = 1; index < chunks.Length; index++)
                 {
@@ -644,7 +644,7 @@ namespace HubSpotConnector
                 {
                     foreach (ColumnInfo column in columns)
                     {
-                        string columnKey = StringUtil.pi(column.GetColumnName());
+                        string columnKey = StringUtil.ToLower(column.GetColumnName());
                         if (!StringUtil.IsNullOrEmpty(row.Nz(columnKey)) && !StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:optionvalues")))
                         {
                             base.x.hJ(columnKey, this.S(row.Nz(columnKey), column, true));
@@ -744,7 +744,7 @@ namespace HubSpotConnector
             foreach (string property in properties)
             {
                 base.r.RE("paramnames#", propertyParam);
-                base.r.RE("paramvalues#", StringUtil.pN(property));
+                base.r.RE("paramvalues#", StringUtil.UrlEncode(property));
             }
         }
         public static void AddFormSubmissionMode(string table, ConnectionSettings connection, IResponse request, bool includeSubmissions)

@@ -114,7 +114,7 @@ namespace HubSpotConnector
                     this.useRecentTotal = ListRequestBuilder.TryGetTotalWithinLimit(String.Concat("EXEC GetTotalCountFromRecent EndpointUrl = '", (endpointUrl ?? String.Empty).Replace("'", "''"), "'"), (ConnectionSettings)base.d);
                     // The outcome is stored on the connection as "_getRecent" for later requests
                     // to read.
-                    base.d.SetConnectionProperty("_getRecent", StringUtil.pe(this.useRecentTotal));
+                    base.d.SetConnectionProperty("_getRecent", StringUtil.BoolToString(this.useRecentTotal));
                     // An earlier refusal is kept; only an allowed pushdown can be narrowed by the
                     // recent-total result.
                     this.pushdownAllowed = this.pushdownAllowed ? this.useRecentTotal : this.pushdownAllowed;

@@ -27,7 +27,7 @@ namespace HubSpotConnector
                 body.t("/json/properties[" + index + "]/value", value == null || value.IsNull() ? null : value.GetValueAsString(null));
                 index++;
             }
-            m.RE("url", agk.Url(v, K) + (contacts ? "/vid/" + StringUtil.pN(id) + "/profile" : "/" + StringUtil.pN(id)));
+            m.RE("url", agk.Url(v, K) + (contacts ? "/vid/" + StringUtil.UrlEncode(id) + "/profile" : "/" + StringUtil.UrlEncode(id)));
             m.RE("requesttype", contacts ? "POST" : "PUT");
             m.RE("postdata", body.ToString());
             T.ud(new HubSpotPagedExecutor(), m, T.NF());

@@ -176,7 +176,7 @@ namespace HubSpotConnector
                         replacement = "";
                     }
                     if (lower) replacement = replacement.ToLower();
-                    if (encode) replacement = StringUtil.pN(replacement);
+                    if (encode) replacement = StringUtil.UrlEncode(replacement);
                     text = text.Substring(0, open) + replacement + text.Substring(close + 1);
                 }
                 url.Append(text);

@@ -51,7 +51,7 @@ namespace HubSpotConnector
             string message = "";
             if (c != null)
             {
-                message = StringUtil.tr(c);
+                message = StringUtil.GetMessage(c);
             }
 
             // Only a 401 carrying this exact message text is turned into an invalid credentials

@@ -114,7 +114,7 @@ namespace HubSpotConnector
 
         public void SetMessage(string message) => RE("Message", message);
 
-        public void SetSuccess(bool success) => RE("Success", StringUtil.pe(success));
+        public void SetSuccess(bool success) => RE("Success", StringUtil.BoolToString(success));
 
         public void SetValue(string name, string value) => RE(name, value);
 

@@ -299,7 +299,7 @@ namespace HubSpotConnector
 		}
 		public string JoinAssociationNames()
 		{
-			string joined = StringUtil.nb(",", StringUtil.tJ(AssociatedNames));
+			string joined = StringUtil.nb(",", StringUtil.ToArray(AssociatedNames));
 			return joined;
 		}
 		public void ApplyNameFormatting(SchemaList<string> reservedNames, bool simplify)
@@ -308,7 +308,7 @@ namespace HubSpotConnector
 			{
 				if (IsCustom)
 				{
-					PluralLabel = StringUtil.G(reservedNames, simplify ? StringUtil.YY(PluralLabel) : PluralLabel, true);
+					PluralLabel = StringUtil.G(reservedNames, simplify ? StringUtil.NormalizeName(PluralLabel) : PluralLabel, true);
 				}
 
 				PluralLabel = ConnectorBase.D(PluralLabel, true, IsCustom);
@@ -455,11 +455,11 @@ namespace HubSpotConnector
 						throw ErrorFactory.m("500", "Please specify the value of ObjectProperty column in the correct format : 'propertyName=propertyValue'");
 					}
 
-					E += (E.Contains("?") ? "&" : "?") + StringUtil.Yb((internalPropName + "." + vals[0])) + "=" + StringUtil.Yb(vals[1]);
+					E += (E.Contains("?") ? "&" : "?") + StringUtil.UrlEncode((internalPropName + "." + vals[0])) + "=" + StringUtil.UrlEncode(vals[1]);
 				}
 				else
 				{
-					E += (E.Contains("?") ? "&" : "?") + StringUtil.Yb(internalPropName) + "=" + StringUtil.Yb(filterVal);
+					E += (E.Contains("?") ? "&" : "?") + StringUtil.UrlEncode(internalPropName) + "=" + StringUtil.UrlEncode(filterVal);
 				}
 
 			}
@@ -643,7 +643,7 @@ namespace HubSpotConnector
 			catch (ConnectorException e)
 			{
 				UnitOptions.hJ("Success", string.Concat(false));
-				UnitOptions.hJ("Reason", StringUtil.tr(e));
+				UnitOptions.hJ("Reason", StringUtil.GetMessage(e));
 			}
 			UnitOptions.Nz();
 		}

@@ -54,9 +54,7 @@ namespace HubSpotConnector
             return long.TryParse(s, out v) ? v : def;
         }
 
-        public static string pe(bool b) => b ? "true" : "false";
-
-        public static string BoolToString(bool b) => pe(b);
+        public static string BoolToString(bool b) => b ? "true" : "false";
 
         public static string[] nR(string s, string sep) => s == null ? new string[0] : s.Split(new string[] { sep }, StringSplitOptions.None);
 
@@ -88,20 +86,12 @@ namespace HubSpotConnector
 
         public static string Yt(string s) => s?.Trim();
 
-        public static string pi(string s) => s?.ToLowerInvariant();
+        public static string ToLower(string s) => s?.ToLowerInvariant();
 
-        public static string ToLower(string s) => pi(s);
-
-        public static string pN(string s) => Uri.EscapeDataString(s ?? "");
-
-        public static string Yb(string s) => pN(s);
-
-        public static string UrlEncode(string s) => pN(s);
+        public static string UrlEncode(string s) => Uri.EscapeDataString(s ?? "");
 
         /// <summary>A name made of letters, digits and underscores only.</summary>
-        public static string YY(string s) => s == null ? null : new string(s.Select(c => char.IsLetterOrDigit(c) ? c : '_').ToArray());
-
-        public static string NormalizeName(string s) => YY(s);
+        public static string NormalizeName(string s) => s == null ? null : new string(s.Select(c => char.IsLetterOrDigit(c) ? c : '_').ToArray());
 
         /// <summary>Text as it stands, or, with trim set, trimmed and without enclosing quotes.</summary>
         public static string nL(string s, bool trim)
@@ -133,9 +123,7 @@ namespace HubSpotConnector
             return list;
         }
 
-        public static string[] tJ(IEnumerable<string> items) => items == null ? new string[0] : items.ToArray();
-
-        public static string[] ToArray(IEnumerable<string> items) => tJ(items);
+        public static string[] ToArray(IEnumerable<string> items) => items == null ? new string[0] : items.ToArray();
 
         public static string[] tk(string[] items)
         {
@@ -151,9 +139,7 @@ namespace HubSpotConnector
             return sort ? tk(keys) : keys;
         }
 
-        public static string tr(Exception e) => e == null ? "" : (e is ConnectorException ? ((ConnectorException)e).v() : e.Message);
-
-        public static string GetMessage(Exception e) => tr(e);
+        public static string GetMessage(Exception e) => e == null ? "" : (e is ConnectorException ? ((ConnectorException)e).v() : e.Message);
 
         public static byte[] YL(string base64) => Convert.FromBase64String(base64);
 
