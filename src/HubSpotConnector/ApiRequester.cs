@@ -64,12 +64,12 @@ namespace HubSpotConnector
             if (query.IsStoredProcedure())
             {
                 Response input = new Response();
-                input.RE("operationName", StringUtil.nR(statement.GetTableName(), ".").Last().Trim('[', ']'));
+                input.SetValue("operationName", StringUtil.nR(statement.GetTableName(), ".").Last().Trim('[', ']'));
                 foreach (SqlColumn column in statement.GetColumns())
                 {
                     SqlExpression value = column.GetValueExpr();
                     SqlValue evaluated = value == null ? null : value.Evaluate();
-                    input.RE(column.GetColumnName(), evaluated == null || evaluated.IsNull() ? null : evaluated.GetValueAsString(null));
+                    input.SetValue(column.GetColumnName(), evaluated == null || evaluated.IsNull() ? null : evaluated.GetValueAsString(null));
                 }
                 return Run("EXECUTEOPERATION", query, input, null);
             }
@@ -81,7 +81,7 @@ namespace HubSpotConnector
             objects["columns"] = new ColumnCollection(GetColumns(connection.GetCatalogName(), connection.GetSchemaName(), table));
             if (batch != null) objects["batch"] = batch;
             Response tableInput = new Response();
-            tableInput.RE("tablename", ((TableInfo)objects["table"]).GetTableName());
+            tableInput.SetValue("tablename", ((TableInfo)objects["table"]).GetTableName());
             return Run(query.GetStatementType().ToString(), query, tableInput, objects);
         }
 
@@ -132,15 +132,15 @@ namespace HubSpotConnector
             if (query.GetStatementType() == StatementType.SELECT)
             {
                 ColumnInfo[] columns = GetColumns(connection.GetCatalogName(), connection.GetSchemaName(), query.GetStatement().GetTableName());
-                return new RowsResultSet(columns, rows.Select(r => columns.Select(c => Typed(r.Nz(c.GetColumnName()), c.GetDataType())).ToArray()).ToList());
+                return new RowsResultSet(columns, rows.Select(r => columns.Select(c => Typed(r.GetValue(c.GetColumnName()), c.GetDataType())).ToArray()).ToList());
             }
             List<string> names = new List<string>();
             foreach (IResponse row in rows)
                 foreach (DictionaryEntry entry in row.wh())
                     if (!names.Contains((string)entry.Key, StringComparer.OrdinalIgnoreCase)) names.Add((string)entry.Key);
             ColumnInfo[] metadata = names.Select((n, i) => new ColumnInfo(n, (int)DataType.VARCHAR, 2000)).ToArray();
-            int affected = query.IsStoredProcedure() ? -1 : rows.Count(r => !StringUtil.EqualsIgnoreCase(r.Nz("Success"), "false"));
-            return new RowsResultSet(metadata, rows.Select(r => names.Select(n => (object)r.Nz(n)).ToArray()).ToList(), affected);
+            int affected = query.IsStoredProcedure() ? -1 : rows.Count(r => !StringUtil.EqualsIgnoreCase(r.GetValue("Success"), "false"));
+            return new RowsResultSet(metadata, rows.Select(r => names.Select(n => (object)r.GetValue(n)).ToArray()).ToList(), affected);
         }
 
         private static object Typed(string text, int dataType)
@@ -186,10 +186,10 @@ namespace HubSpotConnector
             List<TableInfo> tables = new List<TableInfo>();
             foreach (IResponse row in Run("LISTTABLES", null, null, null))
             {
-                string type = StringUtil.Coalesce(row.Nz("TableType"), "TABLE");
-                if (!StringUtil.IsNullOrEmpty(table) && !StringUtil.EqualsIgnoreCase(row.Nz("TableName"), table)) continue;
+                string type = StringUtil.Coalesce(row.GetValue("TableType"), "TABLE");
+                if (!StringUtil.IsNullOrEmpty(table) && !StringUtil.EqualsIgnoreCase(row.GetValue("TableName"), table)) continue;
                 if (types != null && types.Length > 0 && !StringUtil.em(types, type, true)) continue;
-                tables.Add(new TableInfo(connection.GetCatalogName(), connection.GetSchemaName(), row.Nz("TableName"), type, row.Nz("Description"), null, false, Values(row)));
+                tables.Add(new TableInfo(connection.GetCatalogName(), connection.GetSchemaName(), row.GetValue("TableName"), type, row.GetValue("Description"), null, false, Values(row)));
             }
             return tables.ToArray();
         }
@@ -200,11 +200,11 @@ namespace HubSpotConnector
             ColumnInfo[] columns;
             if (columnCache.TryGetValue(table, out columns)) return columns;
             Response input = new Response();
-            input.RE("tablename", table);
+            input.SetValue("tablename", table);
             List<IResponse> rows = Run("LISTCOLUMNS", null, input, null);
-            columns = rows.Select((r, i) => new ColumnInfo(i, connection.GetCatalogName(), connection.GetSchemaName(), StringUtil.Coalesce(r.Nz("TableName"), table), r.Nz("ColumnName"),
-                TypeCode(r.Nz("DataTypeName")), 0, StringUtil.ParseInt(r.Nz("ColumnSize"), 2000), 0, 0, false, false, StringUtil.ParseBool(r.Nz("IsHidden"), false), !StringUtil.ParseBool(r.Nz("IsRequired"), false),
-                StringUtil.ParseBool(r.Nz("IsReadOnly"), false), StringUtil.ParseBool(r.Nz("IsKey"), false), false, r.Nz("Description"), r.Nz("References"), Values(r))).ToArray();
+            columns = rows.Select((r, i) => new ColumnInfo(i, connection.GetCatalogName(), connection.GetSchemaName(), StringUtil.Coalesce(r.GetValue("TableName"), table), r.GetValue("ColumnName"),
+                TypeCode(r.GetValue("DataTypeName")), 0, StringUtil.ParseInt(r.GetValue("ColumnSize"), 2000), 0, 0, false, false, StringUtil.ParseBool(r.GetValue("IsHidden"), false), !StringUtil.ParseBool(r.GetValue("IsRequired"), false),
+                StringUtil.ParseBool(r.GetValue("IsReadOnly"), false), StringUtil.ParseBool(r.GetValue("IsKey"), false), false, r.GetValue("Description"), r.GetValue("References"), Values(r))).ToArray();
             columnCache[table] = columns;
             return columns;
         }
@@ -212,7 +212,7 @@ namespace HubSpotConnector
         private static Hashtable Values(IResponse row)
         {
             Hashtable values = new Hashtable(StringComparer.OrdinalIgnoreCase);
-            foreach (DictionaryEntry entry in row.wh()) values[entry.Key] = row.Nz((string)entry.Key);
+            foreach (DictionaryEntry entry in row.wh()) values[entry.Key] = row.GetValue((string)entry.Key);
             return values;
         }
 

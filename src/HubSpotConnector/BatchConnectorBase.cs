@@ -55,7 +55,7 @@ namespace HubSpotConnector
         protected void Qs(PayloadBuilder payload, IPageConsumer handler)
         {
             A.y(payload.ToString());
-            m.RE("postdata", A.Body);
+            m.SetValue("postdata", A.Body);
             Send(handler);
             payload.t(true);
         }

@@ -26,7 +26,7 @@ namespace HubSpotConnector
             if (isAssociation)
             {
                 ((RestStatement)this.s).SetInsertMode(v.Vz("ExpandAssociations", false));
-                ((RestStatement)this.s).SetAssociationNames(ConnectorBase.j(m.Nz("customAssociationNameMaps")));
+                ((RestStatement)this.s).SetAssociationNames(ConnectorBase.j(m.GetValue("customAssociationNameMaps")));
                 V = "post";
             }
 
@@ -59,8 +59,8 @@ namespace HubSpotConnector
             E = this.s.k();
 
             V = "POST";
-            this.m.RE("url", E);
-            this.m.RE("requestType", V);
+            this.m.SetValue("url", E);
+            this.m.SetValue("requestType", V);
 
             ResultSetReader reader = new ResultSetReader(repeatData, dga, (EvdeFen.Sql.IDataConnection)v);
             ProcessRecords(repeatData, reader, requestReader);
@@ -98,7 +98,7 @@ namespace HubSpotConnector
         /// <param name="d">Result Object produced by the call.</param>
         public override void OnRecordProcessed(IResponse d)
         {
-            d.RE("Success", "true");
+            d.SetValue("Success", "true");
             dgc.Add(d);
         }
 

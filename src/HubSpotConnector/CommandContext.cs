@@ -51,18 +51,18 @@ namespace HubSpotConnector
         /// <summary>Sends the request E with method V, the body and paths of A, and hands the rows to the consumer.</summary>
         protected void Send(IPageConsumer consumer)
         {
-            m.RE("url", E);
-            m.RE("requesttype", StringUtil.Coalesce(V, "GET"));
-            m.RE("postdata", A.Body);
-            m.RE("repeatelement", StringUtil.Coalesce(j, StringUtil.Coalesce(A.RepeatPath(), "/json")));
+            m.SetValue("url", E);
+            m.SetValue("requesttype", StringUtil.Coalesce(V, "GET"));
+            m.SetValue("postdata", A.Body);
+            m.SetValue("repeatelement", StringUtil.Coalesce(j, StringUtil.Coalesce(A.RepeatPath(), "/json")));
             m.wM("staticxpaths");
             m.wM("staticnames");
             int count = 0;
             foreach (KeyValuePair<string, string> source in A.Sources())
             {
                 if (!StringUtil.eT(source.Value, "/json", true)) continue;
-                m.uw("staticxpaths", source.Value, count);
-                m.uw("staticnames", source.Key, count++);
+                m.SetIndexedValue("staticxpaths", source.Value, count);
+                m.SetIndexedValue("staticnames", source.Key, count++);
             }
             T.uQ(dgb ?? new RequestExecutor(), m, consumer);
         }
@@ -73,7 +73,7 @@ namespace HubSpotConnector
             foreach (IResponse row in rows)
             {
                 foreach (System.Collections.DictionaryEntry entry in row.wh())
-                    T.hJ((string)entry.Key, row.Nz((string)entry.Key));
+                    T.hJ((string)entry.Key, row.GetValue((string)entry.Key));
                 T.Nz();
             }
         }

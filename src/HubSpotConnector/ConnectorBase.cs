@@ -138,7 +138,7 @@ namespace HubSpotConnector
             for (int i = 0; i < count; i++)
             {
                 foreach (DictionaryEntry entry in row.wh())
-                    output.hJ((string)entry.Key, row.ws((string)entry.Key) > 1 ? row.Rw((string)entry.Key, i) : row.Nz((string)entry.Key));
+                    output.hJ((string)entry.Key, row.ws((string)entry.Key) > 1 ? row.Rw((string)entry.Key, i) : row.GetValue((string)entry.Key));
                 output.Nz();
             }
         }
@@ -174,7 +174,7 @@ namespace HubSpotConnector
         /// <summary>Writes the values of the row as an output row.</summary>
         protected void P(IResponse row, IConnectionSettings output)
         {
-            foreach (DictionaryEntry entry in row.wh()) output.hJ((string)entry.Key, row.Nz((string)entry.Key));
+            foreach (DictionaryEntry entry in row.wh()) output.hJ((string)entry.Key, row.GetValue((string)entry.Key));
             output.Nz();
         }
 
@@ -195,7 +195,7 @@ namespace HubSpotConnector
             foreach (DictionaryEntry entry in input.wh())
             {
                 string name = (string)entry.Key;
-                for (int i = 0; i < input.ws(name); i++) copy.uw(name, input.Rw(name, i), i);
+                for (int i = 0; i < input.ws(name); i++) copy.SetIndexedValue(name, input.Rw(name, i), i);
             }
             return copy;
         }
@@ -220,7 +220,7 @@ namespace HubSpotConnector
         public static void q(string name, IResponse row, int index)
         {
             string value = row.Rw(name, index);
-            if (value != null) row.uw(name, value.Trim(), index);
+            if (value != null) row.SetIndexedValue(name, value.Trim(), index);
         }
 
         /// <summary>A table as "key=value" pairs joined by commas.</summary>

@@ -96,7 +96,7 @@ namespace HubSpotConnector
 			string restUrl = agoHelper.e();//the URL this statement will call
 
 			if (this.tableKind == EndpointCatalog.EndpointKind.ListMemberships) {
-				request.RE("setusesink", "false");
+				request.SetValue("setusesink", "false");
 				batchSize = membershipBatchSize;
 			}
 
@@ -114,8 +114,8 @@ namespace HubSpotConnector
 				string engineType = EndpointCatalog.k(engine);
 				this.offsetParamName = EndpointCatalog.i(engine);
 
-				request.RE("url", restUrl);
-				request.RE("repeatelement", engineType);
+				request.SetValue("url", restUrl);
+				request.SetValue("repeatelement", engineType);
 				this.paramIndex = request.ws("paramnames");
 				this.limitParamName = EndpointCatalog.W(engine);
 				bool unavail = StringUtil.IsNullOrEmpty(this.limitParamName);
@@ -128,8 +128,8 @@ namespace HubSpotConnector
 		            	this.pageSize = this.limit;
 					}
 					this.limitParamIndex = this.paramIndex;
-				 	request.uw("paramnames", this.limitParamName, this.paramIndex);
-				 	request.uw("paramvalues", "" + this.pageSize, this.paramIndex++);
+				 	request.SetIndexedValue("paramnames", this.limitParamName, this.paramIndex);
+				 	request.SetIndexedValue("paramvalues", "" + this.pageSize, this.paramIndex++);
 				}
 
 				// The first phase only collects ids, and the loop runs until FetchPage clears
@@ -184,24 +184,24 @@ namespace HubSpotConnector
 
 			bool showlistmembership = agoHelper.j();
 			if (showlistmembership) {
-				request.RE("paramnames#", "showListMemberships");
-				request.RE("paramvalues#", "true");
+				request.SetValue("paramnames#", "showListMemberships");
+				request.SetValue("paramvalues#", "true");
 			}
 
 			this.AddStaticColumns(prefix, ColumnMapper.q(iDataConnection, tableName));
 
 			this.offsetParamName = EndpointCatalog.i(engineKind);
-			request.RE("repeatelement", prefix);
+			request.SetValue("repeatelement", prefix);
 			
 			// A non-empty offset resumes a paged listing directly from the endpoint URL. Without
 			// one, the remaining ids are loaded in batches until a response sets a resume token.
 			bool isOff = StringUtil.IsNullOrEmpty(cont);
 			if (!isOff) {
 				isContinuation = true;
-				request.RE("paramnames", this.offsetParamName);
-				request.RE("paramvalues", cont);
+				request.SetValue("paramnames", this.offsetParamName);
+				request.SetValue("paramvalues", cont);
 				
-				request.RE("url", EndpointCatalog.C(engineKind));
+				request.SetValue("url", EndpointCatalog.C(engineKind));
 				context.uQ((ConnectorBase2)new HubSpotPagedExecutor(), request, (IPageConsumer)this);
 			} else {
 				bool leftover = true;
@@ -264,8 +264,8 @@ namespace HubSpotConnector
 		    	string rel = ci.GetExtraInfo("other:relativexpath");
         		bool relexist = StringUtil.IsNullOrEmpty(rel);
         		if (!relexist) {
-        	    	request.uw("staticnames", ci.GetColumnName(), num);
-		    		request.uw("staticxpaths", prefix + rel, num++);
+        	    	request.SetIndexedValue("staticnames", ci.GetColumnName(), num);
+		    		request.SetIndexedValue("staticxpaths", prefix + rel, num++);
         		}
    	 		}
 		}
@@ -294,7 +294,7 @@ namespace HubSpotConnector
 					// engine kind passed in.
 					bool bln = this.tableKind == EndpointCatalog.EndpointKind.ListMemberships;
 					if (bln) {
-						request.RE("idlist#", ids.hB(i));
+						request.SetValue("idlist#", ids.hB(i));
 					}
 				}
 				result = this.urlBuilder.ToString();
@@ -319,7 +319,7 @@ namespace HubSpotConnector
 			context.Ng().wY(true);
 			bool hasTimestamp = this.timestamps.RK() > 0;
 			if (hasTimestamp) {
-				response.RE("LastUpdatedTime", this.timestamps.hB(0));
+				response.SetValue("LastUpdatedTime", this.timestamps.hB(0));
 			}
 			FormParameters envHashTable = (FormParameters)response.wh();
 			IKeyEnumerator keys = envHashTable.n();
@@ -355,10 +355,10 @@ namespace HubSpotConnector
 				this.rowCounted = true;
 			}
 			
-			bool hasMore = StringUtil.ParseBool(response.Nz("has-more"), false);
+			bool hasMore = StringUtil.ParseBool(response.GetValue("has-more"), false);
 			bool flag2 = hasMore;
 			if (!flag2) {
-			    hasMore = StringUtil.ParseBool(response.Nz("hasmore"), false);
+			    hasMore = StringUtil.ParseBool(response.GetValue("hasmore"), false);
 			}
 			bool flag3 = this.nextToken.Equals("");
 			if (flag3) {
@@ -372,8 +372,8 @@ namespace HubSpotConnector
 					if (flag5) {
 						this.nextRows = "IdList=" + JoinFrom(1, idList);
 					}
-					if (hasMore && !StringUtil.IsNullOrEmpty(response.Nz(offsetParamName))) {
-						this.nextToken = "NextPage=" + response.Nz(offsetParamName) + ";" + this.nextRows;
+					if (hasMore && !StringUtil.IsNullOrEmpty(response.GetValue(offsetParamName))) {
+						this.nextToken = "NextPage=" + response.GetValue(offsetParamName) + ";" + this.nextRows;
 					} else {
 						this.nextToken = this.nextRows;
 					}
@@ -450,7 +450,7 @@ namespace HubSpotConnector
 	        if (flag9) {
 		        IResponse[] rows = context.ud((ConnectorBase2)new HubSpotPagedExecutor(), request, context.NF());
 		        foreach (IResponse row in rows) {
-		        	long longval = StringUtil.ParseLong(row.Nz("lastUpdatedTime"), -1L);
+		        	long longval = StringUtil.ParseLong(row.GetValue("lastUpdatedTime"), -1L);
 		        	bool flag = this.modifiedSince > 0;
 		            if (flag) {
 		                // With a modified-since filter, collection stops at the first row that
@@ -459,7 +459,7 @@ namespace HubSpotConnector
 		                bool flag2 = (criteriaOperator == EvdeFen.Sql.ComparisonType.BIGGER && longval > this.modifiedSince) 
 		                || (criteriaOperator == EvdeFen.Sql.ComparisonType.BIGGER_EQUAL && longval >= this.modifiedSince); 
 		                if (flag2) {
-		                    this.idList.Add(row.Nz(idColumn));
+		                    this.idList.Add(row.GetValue(idColumn));
 		                    timestamps.Add(""+longval);
 		                    ++this.rowCount;
 		                } else {
@@ -467,7 +467,7 @@ namespace HubSpotConnector
 		                    break;
 		                }
 		            } else {
-		                this.idList.Add(row.Nz(idColumn));
+		                this.idList.Add(row.GetValue(idColumn));
 		                bool add = (longval != -1);
 		                if (add) {
 		                	timestamps.Add(""+longval);
@@ -478,10 +478,10 @@ namespace HubSpotConnector
 		        
 		        string hasm = "";
 		        if (rows.Length > 0) {
-			        hasm = rows[rows.Length-1].Nz("has-more");
+			        hasm = rows[rows.Length-1].GetValue("has-more");
 			        bool isnull = StringUtil.IsNullOrEmpty(hasm);
 			        if (isnull) {
-			        	hasm = rows[rows.Length-1].Nz("hasmore");
+			        	hasm = rows[rows.Length-1].GetValue("hasmore");
 			        }
 		        }
 		        
@@ -491,11 +491,11 @@ namespace HubSpotConnector
 		        if (flag3) {
 		            this.hasMoreIds = false;
 		        } else {
-		            string off = rows[rows.Length-1].Nz("offset");
+		            string off = rows[rows.Length-1].GetValue("offset");
 		            bool flag4 = StringUtil.IsNullOrEmpty(off);
 		            if (!flag4) {
-		            	request.uw("paramnames", this.offsetParamName, this.paramIndex);
-		            	request.uw("paramvalues", off, this.paramIndex);
+		            	request.SetIndexedValue("paramnames", this.offsetParamName, this.paramIndex);
+		            	request.SetIndexedValue("paramvalues", off, this.paramIndex);
 		                bool flag5 = this.pageSize != -1 && limitParamIndex != -1;
 		                if (flag5) {
 		                    // The last page is shrunk to the remaining LIMIT, for example a LIMIT
@@ -505,8 +505,8 @@ namespace HubSpotConnector
 		                    if (small) {
 		                    	this.pageSize = diff;
 		                    }
-		                    request.uw("paramnames", this.limitParamName, limitParamIndex);
-		                    request.uw("paramvalues", "" + this.pageSize, limitParamIndex);
+		                    request.SetIndexedValue("paramnames", this.limitParamName, limitParamIndex);
+		                    request.SetIndexedValue("paramvalues", "" + this.pageSize, limitParamIndex);
 		                }
 		            } else {
 		                this.hasMoreIds = false;
@@ -515,19 +515,19 @@ namespace HubSpotConnector
 		    } else {
 		        bool flag6 = this.mode.Equals("getbyid");
 		        if (flag6) {
-		            request.RE("url", BuildByIdUrl(engineKind, idList));
+		            request.SetValue("url", BuildByIdUrl(engineKind, idList));
 		            string property = EndpointCatalog.W(engineKind);
 		            bool flag7 = StringUtil.IsNullOrEmpty(property);
 		            if (!flag7) {
 		                int num = EndpointCatalog.o(engineKind);
-		                request.uw("paramnames", property, 0);
-		                request.uw("paramvalues", "" + num, 0);
+		                request.SetIndexedValue("paramnames", property, 0);
+		                request.SetIndexedValue("paramvalues", "" + num, 0);
 		            }
 		            bool flag8 = this.tableKind == EndpointCatalog.EndpointKind.ListMemberships;
 		            if (flag8) {
-		                request.RE("setusesink", "true");
-		                request.RE("paramnames#", "propertyMode");
-		                request.RE("paramvalues#", "value_and_history");
+		                request.SetValue("setusesink", "true");
+		                request.SetValue("paramnames#", "propertyMode");
+		                request.SetValue("paramvalues#", "value_and_history");
 		            }
 		            context.uQ((ConnectorBase2)new HubSpotPagedExecutor(), request, (IPageConsumer)this);
 		        }

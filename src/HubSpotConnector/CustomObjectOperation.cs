@@ -83,16 +83,16 @@ namespace HubSpotConnector
             }
             else
             {
-                m.RE("requesttype", str);
+                m.SetValue("requesttype", str);
                 // Create and update overwrite this with "/json" below, so "/json/total" only
                 // applies to delete.
-                m.RE("repeatelement", "/json/total");
-                m.RE("url", BuildUrl(f));
+                m.SetValue("repeatelement", "/json/total");
+                m.SetValue("url", BuildUrl(f));
 
                 if (isUpdate || isCreate)
                 {
-                    m.RE("postdata", postData);
-                    m.RE("repeatelement", "/json");
+                    m.SetValue("postdata", postData);
+                    m.SetValue("repeatelement", "/json");
                 }
 
                 try
@@ -181,25 +181,25 @@ namespace HubSpotConnector
             // Both the new row and the current result row are flagged before filling, and their
             // contents are then copied into the current row.
             T.Ng().wY(true);
-            if (StringUtil.EqualsIgnoreCase(d.Nz("status"), "error"))
+            if (StringUtil.EqualsIgnoreCase(d.GetValue("status"), "error"))
             {
-                f.RE("Success", "false");
+                f.SetValue("Success", "false");
             }
             else
             {
                 if (isCreate || isUpdate)
                 {
-                    f.RE("ObjectName", d.Nz("name"));
-                    f.RE("ObjectLabel", d.Nz("labels.plural"));
+                    f.SetValue("ObjectName", d.GetValue("name"));
+                    f.SetValue("ObjectLabel", d.GetValue("labels.plural"));
                     // Success for create and update is true only when the response names the
                     // object.
-                    f.RE("Success", "" + !StringUtil.IsNullOrEmpty(d.Nz("name")));
+                    f.SetValue("Success", "" + !StringUtil.IsNullOrEmpty(d.GetValue("name")));
                 }
                 else
                 {
                     // Delete takes Success straight from the response, which RequestExecutor sets
                     // on an empty 204.
-                    f.RE("Success", d.Nz("success"));
+                    f.SetValue("Success", d.GetValue("success"));
                 }
             }
             T.Ng().wX(f.wh());

@@ -75,16 +75,16 @@ namespace HubSpotConnector
             }
             else
             {
-                m.RE("requesttype", str);
-                m.RE("repeatelement", "/json/total");
+                m.SetValue("requesttype", str);
+                m.SetValue("repeatelement", "/json/total");
                 // The property segment is appended only when w is non-empty, so create posts to
                 // the object's property collection.
-                m.RE("url", HubSpotApiHelpers.GetBaseUrl(false) + "/properties/" + r + (StringUtil.IsNullOrEmpty(w) ? "" : "/" + w));
+                m.SetValue("url", HubSpotApiHelpers.GetBaseUrl(false) + "/properties/" + r + (StringUtil.IsNullOrEmpty(w) ? "" : "/" + w));
 
                 if (isUpdate || isCreate)
                 {
-                    m.RE("postdata", postData);
-                    m.RE("repeatelement", "/json");
+                    m.SetValue("postdata", postData);
+                    m.SetValue("repeatelement", "/json");
                 }
                 try
                 {
@@ -148,22 +148,22 @@ namespace HubSpotConnector
             IResponse f = T.NF();
             f.wY(true);
             T.Ng().wY(true);
-            if (StringUtil.EqualsIgnoreCase(d.Nz("status"), "error"))
+            if (StringUtil.EqualsIgnoreCase(d.GetValue("status"), "error"))
             {
-                f.RE("Success", "false");
+                f.SetValue("Success", "false");
             }
             else
             {
                 if (isCreate || isUpdate)
                 {
-                    f.RE("PropertyName", d.Nz("name"));
-                    f.RE("PropertyLabel", d.Nz("label"));
+                    f.SetValue("PropertyName", d.GetValue("name"));
+                    f.SetValue("PropertyLabel", d.GetValue("label"));
                     // Success is true only when the response carries a property name.
-                    f.RE("Success", "" + !StringUtil.IsNullOrEmpty(d.Nz("name")));
+                    f.SetValue("Success", "" + !StringUtil.IsNullOrEmpty(d.GetValue("name")));
                 }
                 else
                 {
-                    f.RE("Success", d.Nz("success"));
+                    f.SetValue("Success", d.GetValue("success"));
                 }
             }
             T.Ng().wX(f.wh());

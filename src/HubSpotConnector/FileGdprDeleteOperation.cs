@@ -16,7 +16,7 @@ namespace HubSpotConnector
         {
             Ew(d);
             // Marks the request as a delete procedure before the request is sent.
-            m.RE("IsDeleteProcedure", "true");
+            m.SetValue("IsDeleteProcedure", "true");
 
             string fileId = d.NN("fileId");
             // An empty file id is rejected before any request is built.
@@ -26,8 +26,8 @@ namespace HubSpotConnector
             }
 
             // The endpoint is fixed to the public API host rather than the configurable base URL.
-            m.RE("url", "https://api.hubapi.com/files/v3/files/" + fileId + "/gdpr-delete");
-            m.RE("requesttype", "DELETE");
+            m.SetValue("url", "https://api.hubapi.com/files/v3/files/" + fileId + "/gdpr-delete");
+            m.SetValue("requesttype", "DELETE");
 
             d.uQ(new RequestExecutor(), m, this);
         }
@@ -48,7 +48,7 @@ namespace HubSpotConnector
         /// <param name="d">Object containing the response from the API.</param>
         public void HandleResponse(IResponse d)
         {
-            T.hJ("Success", d.Nz("Success"));
+            T.hJ("Success", d.GetValue("Success"));
 
             T.Nz();
         }

@@ -28,7 +28,7 @@ namespace HubSpotConnector
 			if (this.isAssociationTable)
 			{
 				((RestStatement)((CommandContext)this).s).SetInsertMode(this.v.Vz("ExpandAssociations", false));
-				((RestStatement)((CommandContext)this).s).SetAssociationNames(ConnectorBase.j(this.m.Nz("customAssociationNameMaps")));
+				((RestStatement)((CommandContext)this).s).SetAssociationNames(ConnectorBase.j(this.m.GetValue("customAssociationNameMaps")));
 			}
 
 			((CommandContext)this).s.m();
@@ -72,8 +72,8 @@ namespace HubSpotConnector
 			this.E = ((CommandContext)this).s.k();
 
 			this.V = "POST";
-			this.m.RE("url", this.E);
-			this.m.RE("requestType", this.V);
+			this.m.SetValue("url", this.E);
+			this.m.SetValue("requestType", this.V);
 
 			this.A.a("/json/results");
 
@@ -95,10 +95,10 @@ namespace HubSpotConnector
 
 		public override void SetRowResult(IResponse row)
 		{
-			row.RE("ErrorMessage", row.Nz("message"));
+			row.SetValue("ErrorMessage", row.GetValue("message"));
 			// A row is marked a success only when the response has no "message" field.
-			row.RE("Success", row.ws("message") == 0 ? "true" : "false");
-			row.RE("AffectedRows", "1");
+			row.SetValue("Success", row.ws("message") == 0 ? "true" : "false");
+			row.SetValue("AffectedRows", "1");
 
 			this.b.Add((object)row);
 		}

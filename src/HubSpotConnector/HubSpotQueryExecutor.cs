@@ -183,7 +183,7 @@ namespace HubSpotConnector
 			this.l.SetConnectionProperty("_timeSentLastRequest", "" + ClockSource.x());
 
 			// An empty result or a missing count reads as 0, so it is not over the limit.
-			return (rows.Length > 0 && StringUtil.ParseInt(rows[0].Nz("totalcount"), 0) > 10000);
+			return (rows.Length > 0 && StringUtil.ParseInt(rows[0].GetValue("totalcount"), 0) > 10000);
 		}
 
 		private static string EscapeLiteral(string value)

@@ -57,7 +57,7 @@ namespace HubSpotConnector
 			this.tableType = this.H.GetExtraInfo("other:hubspottabletype");
 
 			// Number properties map to "decimal" unless NumberColumnMode says otherwise.
-			this.numberColumnType = StringUtil.Coalesce(this.m.Nz("NumberColumnMode"), "decimal");
+			this.numberColumnType = StringUtil.Coalesce(this.m.GetValue("NumberColumnMode"), "decimal");
 
 			// "custom" and "static" tables get columns from the properties endpoint of their
 			// internal name, or the lowercased table name when none is set.
@@ -202,7 +202,7 @@ namespace HubSpotConnector
 		public override void AddColumn(IResponse property)
 		{
 			string columnName = "";
-			string internalName = property.Nz("name");
+			string internalName = property.GetValue("name");
 			string label;
 			string description;
 			if (!this.useDisplayNames)
@@ -211,7 +211,7 @@ namespace HubSpotConnector
 			}
 			else
 			{
-				label = property.Nz("label");
+				label = property.GetValue("label");
 				if (StringUtil.IsNullOrEmpty(label))
 				{
 					label = internalName;
@@ -227,7 +227,7 @@ namespace HubSpotConnector
 			}
 
 			var column = new ColumnDefinition(columnName);
-			var dataType = property.Nz("type");
+			var dataType = property.GetValue("type");
 			// Only string, datetime and date pass through as they are; number takes the set mode,
 			// bool becomes boolean, and every other type becomes string.
 			if (TextHelper.i(dataType, "number"))
@@ -245,17 +245,17 @@ namespace HubSpotConnector
 			column.m(dataType);
 			column.i(internalName);
 
-			description = property.Nz("description");
+			description = property.GetValue("description");
 			// A property with a creating or updating user id is treated as custom and its
 			// description gets a prefix.
-			bool isBuiltIn = StringUtil.IsNullOrEmpty(property.Nz("createdUserId")) && StringUtil.IsNullOrEmpty(property.Nz("updatedUserId"));
+			bool isBuiltIn = StringUtil.IsNullOrEmpty(property.GetValue("createdUserId")) && StringUtil.IsNullOrEmpty(property.GetValue("updatedUserId"));
 			if (!isBuiltIn)
 			{
 				description = "This column is a custom field. " + description;
 			}
 			column.H(description);
 			column.G(true);
-			column.V = StringUtil.ParseBool(property.Nz("modificationmetadata.readonlyvalue"), false);
+			column.V = StringUtil.ParseBool(property.GetValue("modificationmetadata.readonlyvalue"), false);
 			column.e(StringUtil.G((IList<string>)this.reservedColumns, column.D(), true));
 			this.l.Add(column);
 		}

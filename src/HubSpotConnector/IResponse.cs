@@ -9,16 +9,16 @@ namespace HubSpotConnector
     internal interface IResponse
     {
         /// <summary>The (first) value of the name, null when absent.</summary>
-        string Nz(string name);
+        string GetValue(string name);
 
         /// <summary>Sets the name to one value.</summary>
-        void RE(string name, string value);
+        void SetValue(string name, string value);
 
         /// <summary>Appends a value to the name.</summary>
         void RT(string name, string value);
 
         /// <summary>Sets the value of the name at the index.</summary>
-        void uw(string name, string value, int index);
+        void SetIndexedValue(string name, string value, int index);
 
         /// <summary>The value of the name at the index.</summary>
         string Rw(string name, int index);
@@ -44,8 +44,6 @@ namespace HubSpotConnector
         /// <summary>Marks the row as holding output.</summary>
         void wY(bool value);
 
-        string GetValue(string name);
-
         string GetId();
 
         string GetMessage();
@@ -55,10 +53,6 @@ namespace HubSpotConnector
         void SetMessage(string message);
 
         void SetSuccess(bool success);
-
-        void SetValue(string name, string value);
-
-        void SetIndexedValue(string name, string value, int index);
 
         void Clear(string name);
     }

@@ -56,7 +56,7 @@ namespace HubSpotConnector
                         }
                         else
                         {
-                            base.r.RE("repeatelement", repeatElement);
+                            base.r.SetValue("repeatelement", repeatElement);
                         }
                         columns = ColumnMapper.e(settings, A);
                         using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.L())
@@ -67,26 +67,26 @@ namespace HubSpotConnector
                                 string xpath = endpoint == EndpointCatalog.EndpointKind.CompanyContacts ? column.GetExtraInfo("other:alternativerelativexpath") : column.GetExtraInfo("other:relativexpath");
                                 if (StringUtil.ParseBool(column.GetExtraInfo("other:isaggregate"), false))
                                 {
-                                    base.r.RE("aggregatexpaths#", repeatElement + xpath);
-                                    base.r.RE("aggregatenames#", column.GetColumnName());
+                                    base.r.SetValue("aggregatexpaths#", repeatElement + xpath);
+                                    base.r.SetValue("aggregatenames#", column.GetColumnName());
                                 }
                             }
                         }
                         if (StringUtil.EqualsIgnoreCase(A, "DealStages"))
                         {
-                            base.r.RE("paramnames#", "includeAssociations");
-                            base.r.RE("paramvalues#", "false");
-                            base.r.RE("paramnames#", "propertiesWithHistory");
-                            base.r.RE("paramvalues#", "dealstage");
-                            base.r.RE("paramnames#", "property");
-                            base.r.RE("paramvalues#", "dealstage");
+                            base.r.SetValue("paramnames#", "includeAssociations");
+                            base.r.SetValue("paramvalues#", "false");
+                            base.r.SetValue("paramnames#", "propertiesWithHistory");
+                            base.r.SetValue("paramvalues#", "dealstage");
+                            base.r.SetValue("paramnames#", "property");
+                            base.r.SetValue("paramvalues#", "dealstage");
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.Contacts || endpoint == EndpointCatalog.EndpointKind.RecentlyCreatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsById || endpoint == EndpointCatalog.EndpointKind.RecentlyUpdatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsByToken || endpoint == EndpointCatalog.EndpointKind.ContactsInList || endpoint == EndpointCatalog.EndpointKind.Deals || endpoint == EndpointCatalog.EndpointKind.Companies || endpoint == EndpointCatalog.EndpointKind.Products || endpoint == EndpointCatalog.EndpointKind.LineItems || endpoint == EndpointCatalog.EndpointKind.CompanyContacts || endpoint == EndpointCatalog.EndpointKind.RecentCompanies || endpoint == EndpointCatalog.EndpointKind.Quotes || endpoint == EndpointCatalog.EndpointKind.Calls || endpoint == EndpointCatalog.EndpointKind.DealsWithHistory || endpoint == EndpointCatalog.EndpointKind.Tickets || endpoint == EndpointCatalog.EndpointKind.RecentDeals || endpoint == EndpointCatalog.EndpointKind.DealSearch || endpoint == EndpointCatalog.EndpointKind.CompaniesWithHistory)
                         {
                             if (endpoint == EndpointCatalog.EndpointKind.Deals || endpoint == EndpointCatalog.EndpointKind.Tickets || endpoint == EndpointCatalog.EndpointKind.RecentDeals || endpoint == EndpointCatalog.EndpointKind.DealSearch)
                             {
-                                base.r.RE("paramnames#", "includeAssociations");
-                                base.r.RE("paramvalues#", "true");
+                                base.r.SetValue("paramnames#", "includeAssociations");
+                                base.r.SetValue("paramvalues#", "true");
                             }
                             string propertyParam = "property";
                             if (endpoint == EndpointCatalog.EndpointKind.Deals || endpoint == EndpointCatalog.EndpointKind.Companies || endpoint == EndpointCatalog.EndpointKind.Tickets || endpoint == EndpointCatalog.EndpointKind.RecentDeals || endpoint == EndpointCatalog.EndpointKind.DealSearch)
@@ -99,8 +99,8 @@ namespace HubSpotConnector
                             }
                             if (dky.j())
                             {
-                                base.r.RE("paramnames#", "showListMemberships");
-                                base.r.RE("paramvalues#", "true");
+                                base.r.SetValue("paramnames#", "showListMemberships");
+                                base.r.SetValue("paramvalues#", "true");
                             }
                             if (!StringUtil.IsNullOrEmpty(contactPropertiesFile) && (endpoint == EndpointCatalog.EndpointKind.Contacts || endpoint == EndpointCatalog.EndpointKind.RecentlyCreatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsById || endpoint == EndpointCatalog.EndpointKind.RecentlyUpdatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsByToken || endpoint == EndpointCatalog.EndpointKind.ContactsInList))
                             {
@@ -147,8 +147,8 @@ namespace HubSpotConnector
                                             ColumnInfo column = enumerator.Current;
                                             if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:selectname")))
                                             {
-                                                base.r.RE("paramnames#", propertyParam);
-                                                base.r.RE("paramvalues#", column.GetExtraInfo("other:selectname"));
+                                                base.r.SetValue("paramnames#", propertyParam);
+                                                base.r.SetValue("paramvalues#", column.GetExtraInfo("other:selectname"));
                                             }
                                         }
                                     }
@@ -169,8 +169,8 @@ namespace HubSpotConnector
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.RecentContacts || endpoint == EndpointCatalog.EndpointKind.ListContacts || endpoint == EndpointCatalog.EndpointKind.ContactProfiles)
                         {
-                            base.r.RE("paramnames#", "showListMemberships");
-                            base.r.RE("paramvalues#", "true");
+                            base.r.SetValue("paramnames#", "showListMemberships");
+                            base.r.SetValue("paramvalues#", "true");
                             foreach (ColumnInfo column in columns)
                             {
                                 if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:staticxpath")))
@@ -182,8 +182,8 @@ namespace HubSpotConnector
                                     }
                                     if (staticXpath.Contains("/properties"))
                                     {
-                                        base.r.RE("paramnames#", "property");
-                                        base.r.RE("paramvalues#", TextHelper.v(staticXpath, staticXpath.IndexOf("/properties") + 12, staticXpath.LastIndexOf('/')));
+                                        base.r.SetValue("paramnames#", "property");
+                                        base.r.SetValue("paramvalues#", TextHelper.v(staticXpath, staticXpath.IndexOf("/properties") + 12, staticXpath.LastIndexOf('/')));
                                     }
                                 }
                             }
@@ -194,8 +194,8 @@ namespace HubSpotConnector
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.ContactLists)
                         {
-                            base.r.RE("paramnames#", "includeProperties");
-                            base.r.RE("paramvalues#", "true");
+                            base.r.SetValue("paramnames#", "includeProperties");
+                            base.r.SetValue("paramvalues#", "true");
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.Analytics)
                         {
@@ -215,8 +215,8 @@ namespace HubSpotConnector
                                 }
                                 string name = TextHelper.v(pair, 0, separator);
                                 string value = TextHelper.v(pair, separator + 1, pair.Length);
-                                base.r.RE("paramnames#", StringUtil.UrlEncode(name));
-                                base.r.RE("paramvalues#", StringUtil.UrlEncode(value));
+                                base.r.SetValue("paramnames#", StringUtil.UrlEncode(name));
+                                base.r.SetValue("paramvalues#", StringUtil.UrlEncode(value));
                             }
                         }
                         string pageValue = dky.L();
@@ -239,13 +239,13 @@ namespace HubSpotConnector
                         }
                         if (!StringUtil.IsNullOrEmpty(pageValue) && !StringUtil.IsNullOrEmpty(pagingParam))
                         {
-                            base.r.RE("paramnames#", pagingParam);
-                            base.r.RE("paramvalues#", pageValue ?? "");
+                            base.r.SetValue("paramnames#", pagingParam);
+                            base.r.SetValue("paramvalues#", pageValue ?? "");
                         }
                         pageSize = EndpointCatalog.o(endpoint);
                         if (pageSize >= 0)
                         {
-                            base.r.RE("paramnames#", EndpointCatalog.W(endpoint));
+                            base.r.SetValue("paramnames#", EndpointCatalog.W(endpoint));
                             int requestSize = pageSize;
                             if (!TextHelper.i(A, "DealAssociations"))
                             {
@@ -258,7 +258,7 @@ namespace HubSpotConnector
                                     requestSize = 100;
                                 }
                             }
-                            base.r.RE("paramvalues#", "" + requestSize);
+                            base.r.SetValue("paramvalues#", "" + requestSize);
                         }
                         if (endpoint == EndpointCatalog.EndpointKind.ContactsInList)
                         {
@@ -276,8 +276,8 @@ namespace HubSpotConnector
                         {
                             string companyIdKey = !StringUtil.IsNullOrEmpty((string)dky.sm().f("associated company id")) ? "associated company id" : "associatedcompanyid";
                             extraValues.L(companyIdKey, (string)dky.sm().f(companyIdKey));
-                            base.r.RE("setUseSink", "true");
-                            base.r.RE("matchProperties", "true");
+                            base.r.SetValue("setUseSink", "true");
+                            base.r.SetValue("matchProperties", "true");
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.EmailSubscriptions)
                         {
@@ -296,31 +296,31 @@ namespace HubSpotConnector
                             extraValues.L("DefinitionId", dky.sc().i("definitionid"));
                             extraValues.L("FromObjectId", dky.sc().i("fromobjectid"));
                         }
-                        base.r.RE("url", dkw);
+                        base.r.SetValue("url", dkw);
                         if (!StringUtil.IsNullOrEmpty(settings.NN("subrepeatpath")))
                         {
-                            base.r.RE("subrepeatpath", repeatElement + settings.NN("subrepeatpath"));
+                            base.r.SetValue("subrepeatpath", repeatElement + settings.NN("subrepeatpath"));
                         }
                         string subRepeatPath = EndpointCatalog.U(endpoint);
                         if (!StringUtil.IsNullOrEmpty(subRepeatPath))
                         {
-                            base.r.RE("subrepeatpath", repeatElement + subRepeatPath);
+                            base.r.SetValue("subrepeatpath", repeatElement + subRepeatPath);
                         }
                         if (StringUtil.EqualsIgnoreCase(A, "FormSubmissions"))
                         {
-                            base.r.RE("subrepeatpath", "/json/results");
+                            base.r.SetValue("subrepeatpath", "/json/results");
                         }
                         if (TextHelper.i(A, "EcommerceSettings"))
                         {
-                            base.r.uw("subrepeatpath", repeatElement + "/productSyncSettings/properties", 0);
-                            base.r.uw("subrepeatpath", repeatElement + "/lineItemSyncSettings/properties", 1);
-                            base.r.uw("subrepeatpath", repeatElement + "/dealSyncSettings/properties", 2);
-                            base.r.uw("subrepeatpath", repeatElement + "/contactSyncSettings/properties", 3);
+                            base.r.SetIndexedValue("subrepeatpath", repeatElement + "/productSyncSettings/properties", 0);
+                            base.r.SetIndexedValue("subrepeatpath", repeatElement + "/lineItemSyncSettings/properties", 1);
+                            base.r.SetIndexedValue("subrepeatpath", repeatElement + "/dealSyncSettings/properties", 2);
+                            base.r.SetIndexedValue("subrepeatpath", repeatElement + "/contactSyncSettings/properties", 3);
                         }
                         if (endpoint == EndpointCatalog.EndpointKind.DealSearch)
                         {
-                            base.r.RE("requesttype", "POST");
-                            base.r.RE("postdata", dky.sn());
+                            base.r.SetValue("requesttype", "POST");
+                            base.r.SetValue("postdata", dky.sn());
                         }
                         settings.VA(new HubSpotPagedExecutor(), base.r, this, settings.NF());
                         string previousToken = null;
@@ -334,7 +334,7 @@ namespace HubSpotConnector
                             {
                                 if (base.r.Rw("paramnames", index).Equals(pagingParam))
                                 {
-                                    base.r.uw("paramvalues", nextPageToken, index);
+                                    base.r.SetIndexedValue("paramvalues", nextPageToken, index);
                                     replaced = true;
                                     break;
                                 }
@@ -352,7 +352,7 @@ namespace HubSpotConnector
             }
             else if (E.IsStoredProcedure())
             {
-                base.r.RE("subrepeatpath", settings.NN("subrepeatpath"));
+                base.r.SetValue("subrepeatpath", settings.NN("subrepeatpath"));
                 string tableName = settings.NN("tablename");
                 if (StringUtil.IsNullOrEmpty(tableName))
                 {
@@ -371,14 +371,14 @@ namespace HubSpotConnector
                     throw ErrorMessageCatalog.CreateError("Select", "Unable to execute the stored procedure {0}. There is a problem with the defined table name.", new object[] { E.GetOriginal() });
                 }
                 repeatElement = EndpointCatalog.k(kind);
-                base.r.RE("url", url);
-                base.r.RE("repeatelement", repeatElement);
+                base.r.SetValue("url", url);
+                base.r.SetValue("repeatelement", repeatElement);
                 IResponse[] results = settings.ud(new HubSpotPagedExecutor(), base.r, settings.NF());
                 if (kind == EndpointCatalog.EndpointKind.ContactStatistics && results.Length > 0)
                 {
                     IResponse statistics = results[0];
-                    base.x.hJ("lastnewcontactat", this.n(statistics.Nz("lastnewcontactat")));
-                    base.x.hJ("contacts", statistics.Nz("contacts"));
+                    base.x.hJ("lastnewcontactat", this.n(statistics.GetValue("lastnewcontactat")));
+                    base.x.hJ("contacts", statistics.GetValue("contacts"));
                     base.x.Nz();
                 }
             }
@@ -390,8 +390,8 @@ namespace HubSpotConnector
             {
                 string[] nextParts = StringUtil.nR(settings.NN("rows@next"), "|");
                 url = nextParts[0];
-                base.r.RE("paramnames#", "offset");
-                base.r.RE("paramvalues#", nextParts[1] ?? "");
+                base.r.SetValue("paramnames#", "offset");
+                base.r.SetValue("paramvalues#", nextParts[1] ?? "");
             }
             else
             {
@@ -402,7 +402,7 @@ namespace HubSpotConnector
                     pageProvider.VJ(baseUrl + chunks[index] + "| 0");
                 }
             }
-            base.r.RE("url", url);
+            base.r.SetValue("url", url);
             settings.VA(new HubSpotPagedExecutor(), base.r, this, settings.NF());
         }
         private void AddPropertyHistoryElements(string repeatElement)
@@ -410,9 +410,9 @@ namespace HubSpotConnector
             ColumnCollection parentColumns;
             TableInfo table = ColumnMapper.P(base.x, A, true);
             parentColumns = ColumnMapper.Z(base.x, table.GetExtraInfo("other:parent"));
-            base.r.RE("setUseSink", "true");
-            base.r.RE("paramnames#", "propertyMode");
-            base.r.RE("paramvalues#", "value_and_history");
+            base.r.SetValue("setUseSink", "true");
+            base.r.SetValue("paramnames#", "propertyMode");
+            base.r.SetValue("paramvalues#", "value_and_history");
             SchemaList<string> excludedColumns = dky.b();
             SchemaList<string> includedColumns = dky.i();
             foreach (ColumnInfo column in parentColumns.i())
@@ -430,7 +430,7 @@ namespace HubSpotConnector
                     }
                     xpath = repeatElement + StringUtil.eU(xpath, "/value", "/versions");
                     selectedColumns.Add(column);
-                    base.r.RE("propertyrepeatelement#", xpath);
+                    base.r.SetValue("propertyrepeatelement#", xpath);
                 }
             }
             SchemaList<string> ids = dky.m();
@@ -439,7 +439,7 @@ namespace HubSpotConnector
                 while (enumerator.MoveNext())
                 {
                     string id = enumerator.Current;
-                    base.r.RE("idlist#", id);
+                    base.r.SetValue("idlist#", id);
                 }
             }
         }
@@ -469,7 +469,7 @@ namespace HubSpotConnector
             try
             {
                 IResponse[] results = ApiRequester.D(query, connection);
-                return StringUtil.ParseInt(results[0].Nz("totalcount"), 0) <= 10000;
+                return StringUtil.ParseInt(results[0].GetValue("totalcount"), 0) <= 10000;
             }
             catch (ConnectorException)
             {
@@ -478,19 +478,19 @@ namespace HubSpotConnector
         }
         private void WriteDealAssociations(IResponse row)
         {
-            string companyIds = row.Nz("associations_AssociatedCompanyIds");
-            string contactIds = row.Nz("associations_AssociatedVids");
-            string dealId = row.Nz("dealid");
-            bool hasMore = !StringUtil.IsNullOrEmpty(row.Nz("has-more")) && StringUtil.ParseBool(row.Nz("has-more"), false);
+            string companyIds = row.GetValue("associations_AssociatedCompanyIds");
+            string contactIds = row.GetValue("associations_AssociatedVids");
+            string dealId = row.GetValue("dealid");
+            bool hasMore = !StringUtil.IsNullOrEmpty(row.GetValue("has-more")) && StringUtil.ParseBool(row.GetValue("has-more"), false);
             if (!hasMore)
             {
-                hasMore = !StringUtil.IsNullOrEmpty(row.Nz("hasMore")) && StringUtil.ParseBool(row.Nz("hasMore"), false);
+                hasMore = !StringUtil.IsNullOrEmpty(row.GetValue("hasMore")) && StringUtil.ParseBool(row.GetValue("hasMore"), false);
             }
             if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
             {
-                if (!StringUtil.IsNullOrEmpty(row.Nz("offset")))
+                if (!StringUtil.IsNullOrEmpty(row.GetValue("offset")))
                 {
-                    nextPageToken = row.Nz("offset");
+                    nextPageToken = row.GetValue("offset");
                 }
             }
             if (!StringUtil.IsNullOrEmpty(companyIds))
@@ -506,7 +506,7 @@ namespace HubSpotConnector
                         pageRowCount++;
                         if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
                         {
-                            base.x.hJ("rows@next", string.Concat(rowCount, "|", row.Nz("offset")));
+                            base.x.hJ("rows@next", string.Concat(rowCount, "|", row.GetValue("offset")));
                         }
                         base.x.Nz();
                     }
@@ -529,7 +529,7 @@ namespace HubSpotConnector
                         pageRowCount++;
                         if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
                         {
-                            base.x.hJ("rows@next", string.Concat(rowCount, "|", row.Nz("offset")));
+                            base.x.hJ("rows@next", string.Concat(rowCount, "|", row.GetValue("offset")));
                         }
                         base.x.Nz();
                     }
@@ -542,7 +542,7 @@ namespace HubSpotConnector
         }
         public void HandleResponse(IResponse row)
         {
-            string childPagingRow = row.Nz("childpagingrow");
+            string childPagingRow = row.GetValue("childpagingrow");
             if (!StringUtil.IsNullOrEmpty(childPagingRow))
             {
                 nextPageToken = childPagingRow;
@@ -591,26 +591,26 @@ namespace HubSpotConnector
             }
             if (TextHelper.i(A, "ContactPropertiesHistory") || TextHelper.i(A, "dealpropertieshistory"))
             {
-                if (!StringUtil.IsNullOrEmpty(row.Nz("dealId")))
+                if (!StringUtil.IsNullOrEmpty(row.GetValue("dealId")))
                 {
-                    lastDealId = row.Nz("dealId");
+                    lastDealId = row.GetValue("dealId");
                 }
-                row.RE("dealId", lastDealId);
+                row.SetValue("dealId", lastDealId);
                 MergePropertyValue(row, sharedParams);
             }
             else if (TextHelper.i(A, "CompanyPropertiesHistory"))
             {
-                if (!StringUtil.IsNullOrEmpty(row.Nz("companyId")))
+                if (!StringUtil.IsNullOrEmpty(row.GetValue("companyId")))
                 {
-                    lastCompanyId = row.Nz("companyId");
+                    lastCompanyId = row.GetValue("companyId");
                 }
-                row.RE("companyId", lastCompanyId);
+                row.SetValue("companyId", lastCompanyId);
                 MergePropertyValue(row, sharedParams);
             }
             base.x.Ng().wY(true);
             base.x.Ng().wh(row.wR());
             base.x.Ng().wX(row.wh());
-            if (StringUtil.EqualsIgnoreCase(A, "Pages") && "0".Equals(row.Nz("DeletedAt")))
+            if (StringUtil.EqualsIgnoreCase(A, "Pages") && "0".Equals(row.GetValue("DeletedAt")))
             {
                 base.x.hJ("DeletedAt", null);
             }
@@ -625,16 +625,16 @@ namespace HubSpotConnector
             else if (TextHelper.i(A, "CrmAssociations"))
             {
                 WriteAssociationResults(row);
-                bool associationsHaveMore = StringUtil.ParseBool(row.Nz("has-more"), false);
-                if (associationsHaveMore && (rowCount < rowLimit || rowLimit <= 0) && !StringUtil.IsNullOrEmpty(row.Nz("offset")))
+                bool associationsHaveMore = StringUtil.ParseBool(row.GetValue("has-more"), false);
+                if (associationsHaveMore && (rowCount < rowLimit || rowLimit <= 0) && !StringUtil.IsNullOrEmpty(row.GetValue("offset")))
                 {
-                    pageProvider.VJ(rowCount + "|" + row.Nz("offset"));
+                    pageProvider.VJ(rowCount + "|" + row.GetValue("offset"));
                 }
                 return;
             }
             if (endpoint == EndpointCatalog.EndpointKind.ListContacts)
             {
-                string rowListId = base.x.Ng().Nz("listid");
+                string rowListId = base.x.Ng().GetValue("listid");
                 if (!listId.Equals(rowListId))
                     return;
             }
@@ -645,9 +645,9 @@ namespace HubSpotConnector
                     foreach (ColumnInfo column in columns)
                     {
                         string columnKey = StringUtil.ToLower(column.GetColumnName());
-                        if (!StringUtil.IsNullOrEmpty(row.Nz(columnKey)) && !StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:optionvalues")))
+                        if (!StringUtil.IsNullOrEmpty(row.GetValue(columnKey)) && !StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:optionvalues")))
                         {
-                            base.x.hJ(columnKey, this.S(row.Nz(columnKey), column, true));
+                            base.x.hJ(columnKey, this.S(row.GetValue(columnKey), column, true));
                         }
                     }
                 }
@@ -655,7 +655,7 @@ namespace HubSpotConnector
             if (dimensionColumn != null)
             {
                 LookupTable<string, string> criteria = dky.sc();
-                string breakdown = row.Nz("breakdown");
+                string breakdown = row.GetValue("breakdown");
                 base.x.hJ(dimensionColumn, breakdown);
                 if (isSummary)
                 {
@@ -667,22 +667,22 @@ namespace HubSpotConnector
             WriteExtraValues();
             pageRowCount++;
             rowCount++;
-            bool hasMore = StringUtil.ParseBool(row.Nz("has-more"), false);
-            if (totalCount == 0 && !StringUtil.IsNullOrEmpty(row.Nz("total")))
+            bool hasMore = StringUtil.ParseBool(row.GetValue("has-more"), false);
+            if (totalCount == 0 && !StringUtil.IsNullOrEmpty(row.GetValue("total")))
             {
-                totalCount = StringUtil.ParseInt(row.Nz("total"), 0);
+                totalCount = StringUtil.ParseInt(row.GetValue("total"), 0);
             }
             if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
             {
-                if (!StringUtil.IsNullOrEmpty(row.Nz("offset")))
+                if (!StringUtil.IsNullOrEmpty(row.GetValue("offset")))
                 {
                     if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") || StringUtil.EqualsIgnoreCase(A, "CompanyPropertiesHistory"))
                     {
-                        pageProvider.VJ(base.r.Nz("url") + "|" + row.Nz("offset"));
+                        pageProvider.VJ(base.r.GetValue("url") + "|" + row.GetValue("offset"));
                     }
                     else
                     {
-                        base.x.hJ("rows@next", rowCount + "|" + row.Nz("offset"));
+                        base.x.hJ("rows@next", rowCount + "|" + row.GetValue("offset"));
                     }
                 }
             }
@@ -690,7 +690,7 @@ namespace HubSpotConnector
             {
                 if (pageSize == pageRowCount && (rowLimit <= 0 || rowLimit > rowCount))
                 {
-                    pageProvider.VJ(rowCount + "|" + (StringUtil.ParseInt(row.Nz("offset"), 0) + pageSize));
+                    pageProvider.VJ(rowCount + "|" + (StringUtil.ParseInt(row.GetValue("offset"), 0) + pageSize));
                 }
             }
             else
@@ -706,15 +706,15 @@ namespace HubSpotConnector
                     base.x.hJ("rows@next", messagePageSize + "|" + nextOffset);
                 }
             }
-            if (StringUtil.EqualsIgnoreCase(A, "FormSubmissions") && !StringUtil.IsNullOrEmpty(row.Nz("offset")))
+            if (StringUtil.EqualsIgnoreCase(A, "FormSubmissions") && !StringUtil.IsNullOrEmpty(row.GetValue("offset")))
             {
-                base.x.hJ("rows@next", rowCount + "|" + row.Nz("offset"));
+                base.x.hJ("rows@next", rowCount + "|" + row.GetValue("offset"));
             }
             if (StringUtil.EqualsIgnoreCase(A, "Tasks") && (rowCount == rowLimit || rowCount == EndpointCatalog.o(endpoint)))
             {
-                base.x.hJ("rows@next", string.Concat(rowCount, "|", StringUtil.ParseLong(row.Nz("eventDate"), 0L) + 1, "|false"));
+                base.x.hJ("rows@next", string.Concat(rowCount, "|", StringUtil.ParseLong(row.GetValue("eventDate"), 0L) + 1, "|false"));
             }
-            if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") && StringUtil.EqualsIgnoreCase(row.Nz("propertyname"), "DealID") && StringUtil.IsNullOrEmpty(row.Nz("timestamp")))
+            if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") && StringUtil.EqualsIgnoreCase(row.GetValue("propertyname"), "DealID") && StringUtil.IsNullOrEmpty(row.GetValue("timestamp")))
                 return;
             if (rowCount > rowLimit && rowLimit > 0)
                 return;
@@ -743,8 +743,8 @@ namespace HubSpotConnector
             string[] properties = StringUtil.ng(content, ',');
             foreach (string property in properties)
             {
-                base.r.RE("paramnames#", propertyParam);
-                base.r.RE("paramvalues#", StringUtil.UrlEncode(property));
+                base.r.SetValue("paramnames#", propertyParam);
+                base.r.SetValue("paramvalues#", StringUtil.UrlEncode(property));
             }
         }
         public static void AddFormSubmissionMode(string table, ConnectionSettings connection, IResponse request, bool includeSubmissions)
@@ -758,15 +758,15 @@ namespace HubSpotConnector
                 {
                     mode = "all";
                 }
-                request.RE("paramnames#", "formSubmissionMode");
-                request.RE("paramvalues#", mode);
+                request.SetValue("paramnames#", "formSubmissionMode");
+                request.SetValue("paramvalues#", mode);
             }
             else
             {
                 if (!includeSubmissions)
                 {
-                    request.RE("paramnames#", "formSubmissionMode");
-                    request.RE("paramvalues#", "none");
+                    request.SetValue("paramnames#", "formSubmissionMode");
+                    request.SetValue("paramvalues#", "none");
                 }
                 else
                 {
@@ -775,8 +775,8 @@ namespace HubSpotConnector
                     {
                         mode = "newest";
                     }
-                    request.RE("paramnames#", "formSubmissionMode");
-                    request.RE("paramvalues#", mode);
+                    request.SetValue("paramnames#", "formSubmissionMode");
+                    request.SetValue("paramvalues#", mode);
                 }
             }
         }
@@ -847,8 +847,8 @@ namespace HubSpotConnector
             if (!StringUtil.EqualsIgnoreCase(granularity, "total"))
             {
                 isSummary = granularity.ToLower().StartsWith("summarize/");
-                base.r.RE("repeatelement", "/json/*");
-                base.r.RE("pushrepeatelementname", isSummary ? "breakdown" : "breakdowndate");
+                base.r.SetValue("repeatelement", "/json/*");
+                base.r.SetValue("pushrepeatelementname", isSummary ? "breakdown" : "breakdowndate");
             }
             if (TextHelper.i(A, "AnalyticsContents") || TextHelper.i(A, "AnalyticsBreakdowns"))
             {
@@ -907,11 +907,11 @@ namespace HubSpotConnector
             SqlCollection<SqlOrderSpec> orderBy = parser.GetSelect().GetOrderBy();
             if (orderBy.Size() == 1)
             {
-                base.r.RE("paramnames#", "sort");
+                base.r.SetValue("paramnames#", "sort");
                 SqlOrderSpec sortSpec = orderBy.Get(0);
-                base.r.RE("paramvalues#", tableColumns.MB(sortSpec.GetResolvedColumnName(), "other:relativexpath").Replace("/", ""));
-                base.r.RE("paramnames#", "sortDir");
-                base.r.RE("paramvalues#", sortSpec.GetOrder() == 0 ? "ASC" : "DESC");
+                base.r.SetValue("paramvalues#", tableColumns.MB(sortSpec.GetResolvedColumnName(), "other:relativexpath").Replace("/", ""));
+                base.r.SetValue("paramnames#", "sortDir");
+                base.r.SetValue("paramvalues#", sortSpec.GetOrder() == 0 ? "ASC" : "DESC");
             }
             string startDate = criteria.i("startdate");
             string endDate = criteria.i("enddate");
@@ -930,8 +930,8 @@ namespace HubSpotConnector
                 }
                 start.f(-1);
                 startDate = DateTimeParser.n(start.ToString(), false, true).VT("yyyyMMdd");
-                base.r.RE("paramnames#", "start");
-                base.r.RE("paramvalues#", startDate);
+                base.r.SetValue("paramnames#", "start");
+                base.r.SetValue("paramvalues#", startDate);
             }
             else
             {
@@ -942,16 +942,16 @@ namespace HubSpotConnector
                 DateTimeParser end = DateTimeParser.n(start.ToString(), false, true);
                 end.f(1);
                 endDate = DateTimeParser.n(end.ToString(), true, true).VT("yyyyMMdd");
-                base.r.RE("paramnames#", "end");
-                base.r.RE("paramvalues#", endDate);
+                base.r.SetValue("paramnames#", "end");
+                base.r.SetValue("paramvalues#", endDate);
             }
             return analyticsUrl;
         }
         private void WriteAssociationResults(IResponse row)
         {
-            if (row.Nz("results") != null)
+            if (row.GetValue("results") != null)
             {
-                string[] results = StringUtil.nR(row.Nz("results"), ",");
+                string[] results = StringUtil.nR(row.GetValue("results"), ",");
                 foreach (string result in results)
                 {
                     base.x.hJ("results", result);

@@ -55,7 +55,7 @@ namespace HubSpotConnector
 
         private static void Add(Response row, string name, string value, bool skipEmpty)
         {
-            if (!skipEmpty || !StringUtil.IsNullOrEmpty(value)) row.RE(name, value);
+            if (!skipEmpty || !StringUtil.IsNullOrEmpty(value)) row.SetValue(name, value);
         }
     }
 }

@@ -28,10 +28,10 @@ namespace HubSpotConnector
             {
                 List<IResponse> rows = base.Run(operation, query, input, objects);
                 all.AddRange(rows);
-                string token = pages.Take() ?? (rows.Count > 0 ? rows[rows.Count - 1].Nz("rows@next") : null);
+                string token = pages.Take() ?? (rows.Count > 0 ? rows[rows.Count - 1].GetValue("rows@next") : null);
                 if (StringUtil.IsNullOrEmpty(token) || token == last) return all;
                 last = token;
-                input.RE("rows@next", token);
+                input.SetValue("rows@next", token);
             }
         }
     }

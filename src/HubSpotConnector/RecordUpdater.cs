@@ -27,9 +27,9 @@ namespace HubSpotConnector
                 body.t("/json/properties[" + index + "]/value", value == null || value.IsNull() ? null : value.GetValueAsString(null));
                 index++;
             }
-            m.RE("url", agk.Url(v, K) + (contacts ? "/vid/" + StringUtil.UrlEncode(id) + "/profile" : "/" + StringUtil.UrlEncode(id)));
-            m.RE("requesttype", contacts ? "POST" : "PUT");
-            m.RE("postdata", body.ToString());
+            m.SetValue("url", agk.Url(v, K) + (contacts ? "/vid/" + StringUtil.UrlEncode(id) + "/profile" : "/" + StringUtil.UrlEncode(id)));
+            m.SetValue("requesttype", contacts ? "POST" : "PUT");
+            m.SetValue("postdata", body.ToString());
             T.ud(new HubSpotPagedExecutor(), m, T.NF());
             T.hJ(key.GetColumnName(), id);
             T.hJ("Success", "true");

@@ -128,13 +128,13 @@ namespace HubSpotConnector
             }
             if (link != null)
             {
-                row.RE("AssociationId", Text(k.Select(link, "/id")));
-                row.RE("Type", type);
-                row.RE("from.id", Text(k.Select(item, "/id")));
-                row.RE("to.id", Text(k.Select(link, "/id")));
+                row.SetValue("AssociationId", Text(k.Select(link, "/id")));
+                row.SetValue("Type", type);
+                row.SetValue("from.id", Text(k.Select(item, "/id")));
+                row.SetValue("to.id", Text(k.Select(link, "/id")));
             }
             for (int i = 0; i < M.Np("staticxpaths"); i++)
-                row.RE(M.hB("staticnames", i), Text(k.Select(root, M.hB("staticxpaths", i))));
+                row.SetValue(M.hB("staticnames", i), Text(k.Select(root, M.hB("staticxpaths", i))));
             M.Nz();
         }
 
@@ -152,7 +152,7 @@ namespace HubSpotConnector
             }
             else
             {
-                row.RE(name.TrimEnd('.'), Text(node));
+                row.SetValue(name.TrimEnd('.'), Text(node));
             }
         }
 

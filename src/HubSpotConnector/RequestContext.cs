@@ -27,7 +27,7 @@ namespace HubSpotConnector
         {
         }
 
-        public string NN(string name) => input.Nz(name);
+        public string NN(string name) => input.GetValue(name);
 
         public string hB(string name, int index) => input.Rw(name, index);
 
@@ -40,7 +40,7 @@ namespace HubSpotConnector
 
         public object NO() => objects["opsettings"] ?? new HttpClientRequest { Connection = objects["connection"] as EvdeFen.Sql.IDataConnection };
 
-        public void hJ(string name, string value) => current.RE(name, value);
+        public void hJ(string name, string value) => current.SetValue(name, value);
 
         public void Nz()
         {

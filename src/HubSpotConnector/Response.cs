@@ -12,10 +12,10 @@ namespace HubSpotConnector
 
         internal bool Marked { get; private set; }
 
-        public string Nz(string name) => Rw(name, 0);
+        public string GetValue(string name) => Rw(name, 0);
 
         /// <summary>Sets the (first) value of the name; a name ending in "#" adds one more value to the name without it.</summary>
-        public void RE(string name, string value)
+        public void SetValue(string name, string value)
         {
             if (name.EndsWith("#"))
             {
@@ -34,16 +34,16 @@ namespace HubSpotConnector
             }
         }
 
-        public void RT(string name, string value) => uw(name, value, ws(name));
+        public void RT(string name, string value) => SetIndexedValue(name, value, ws(name));
 
-        public void uw(string name, string value, int index)
+        public void SetIndexedValue(string name, string value, int index)
         {
             if (index == 0 && ws(name) <= 1)
             {
-                RE(name, value);
+                SetValue(name, value);
                 return;
             }
-            if (names.f(name) == null) RE(name, null);
+            if (names.f(name) == null) SetValue(name, null);
             int position = (int)names.f(name);
             ValueList slot = values.a(position) as ValueList;
             if (slot == null)
@@ -104,21 +104,15 @@ namespace HubSpotConnector
 
         public void wY(bool value) => Marked = value;
 
-        public string GetValue(string name) => Nz(name);
+        public string GetId() => GetValue("id");
 
-        public string GetId() => Nz("id");
+        public string GetMessage() => GetValue("message");
 
-        public string GetMessage() => Nz("message");
+        public void SetId(string id) => SetValue("Id", id);
 
-        public void SetId(string id) => RE("Id", id);
+        public void SetMessage(string message) => SetValue("Message", message);
 
-        public void SetMessage(string message) => RE("Message", message);
-
-        public void SetSuccess(bool success) => RE("Success", StringUtil.BoolToString(success));
-
-        public void SetValue(string name, string value) => RE(name, value);
-
-        public void SetIndexedValue(string name, string value, int index) => uw(name, value, index);
+        public void SetSuccess(bool success) => SetValue("Success", StringUtil.BoolToString(success));
 
         /// <summary>Empties the named value, or all values for "*".</summary>
         public void Clear(string name)

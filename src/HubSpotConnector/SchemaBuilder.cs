@@ -174,29 +174,29 @@ namespace HubSpotConnector
 		private void RequestCustomObjects(IConnectionSettings d)
 		{
 			// Get list of schemas
-			this.m.RE("repeatElementXpath", "/json/results");
-			this.m.RE("url", "https://api.hubapi.com/crm-object-schemas/v3/schemas");
-			this.m.RE("requesttype", "GET");
+			this.m.SetValue("repeatElementXpath", "/json/results");
+			this.m.SetValue("url", "https://api.hubapi.com/crm-object-schemas/v3/schemas");
+			this.m.SetValue("requesttype", "GET");
 
 			d.uQ(new RequestExecutor(), this.m, this);
 		}
 		public void HandleResponse(IResponse row)
 		{
-			string tableName = (useDisplayNames == true ? row.Nz("labels.plural") : row.Nz("name")).ToLower();
-			string fqn = row.Nz("fullyQualifiedName");
-			tables.a(fqn, new ObjectTableInfo(tableName, fqn, fqn, row.Nz("objectTypeId"), null, "custom"));
+			string tableName = (useDisplayNames == true ? row.GetValue("labels.plural") : row.GetValue("name")).ToLower();
+			string fqn = row.GetValue("fullyQualifiedName");
+			tables.a(fqn, new ObjectTableInfo(tableName, fqn, fqn, row.GetValue("objectTypeId"), null, "custom"));
 			//Gather association information
 			ReadAssociations(row);
 		}
 		private void ReadAssociations(IResponse row)
 		{
 			int i = 0;
-			while (!StringUtil.IsNullOrEmpty(row.Nz("associations." + i + ".name")))
+			while (!StringUtil.IsNullOrEmpty(row.GetValue("associations." + i + ".name")))
 			{
-				string name = row.Nz("associations." + i + ".name");
+				string name = row.GetValue("associations." + i + ".name");
 				if (!associationDefinitions.ContainsKey(name))
 				{
-					associationDefinitions.a(name, new string[] { row.Nz("associations." + i + ".fromobjecttypeid"), row.Nz("associations." + i + ".toobjecttypeid")});
+					associationDefinitions.a(name, new string[] { row.GetValue("associations." + i + ".fromobjecttypeid"), row.GetValue("associations." + i + ".toobjecttypeid")});
 				}
 
 				i = i + 1;
@@ -400,10 +400,10 @@ namespace HubSpotConnector
 			string[] parts;
 			if ((statement.GetIsAggregate() == true))
 			{
-				m.RE("generalAssociationsSelect", "true");
-				m.RE("generalAssociationsSelectID", statement.GetIdFilterValue());
+				m.SetValue("generalAssociationsSelect", "true");
+				m.SetValue("generalAssociationsSelectID", statement.GetIdFilterValue());
 				parts = StringUtil.nR(base.H.GetExtraInfo("other:associatedTable"), "|");
-				m.RE("generalAssociationsSelectType", (parts.Length == 2 ? parts[1] : statement.GetTypeFilterValue()));
+				m.SetValue("generalAssociationsSelectType", (parts.Length == 2 ? parts[1] : statement.GetTypeFilterValue()));
 				A.a("/json");
 			}
 			else
@@ -480,7 +480,7 @@ namespace HubSpotConnector
 				return;
 			if (!usesPost)
 			{
-				T = row.Nz("NextOffset");
+				T = row.GetValue("NextOffset");
 				q.VJ(T);
 			}
 			else
@@ -532,7 +532,7 @@ namespace HubSpotConnector
 		public override void FinishRecord(IResponse row)
 		{
 			if (isAssociationTypes)
-				((CommandContext)this).T.hJ("type", StringUtil.nR(row.Nz("type"), "_to_")[1]);
+				((CommandContext)this).T.hJ("type", StringUtil.nR(row.GetValue("type"), "_to_")[1]);
 			((CommandContext)this).T.Nz();
 		}
 	}
@@ -571,14 +571,14 @@ namespace HubSpotConnector
 		}
 		public override void CollectRecord(IResponse row)
 		{
-			row.RE("Success", "true");
+			row.SetValue("Success", "true");
 			dgc.Add(row);
 		}
 		public override void RecordResult(IResponse d)
 		{
-			d.RE("ErrorMessage", d.Nz("message"));
-			d.RE("Success", StringUtil.EqualsIgnoreCase(d.Nz("status"), "complete") == true ? "true" : "false");
-			d.RE("AffectedRows", "1");
+			d.SetValue("ErrorMessage", d.GetValue("message"));
+			d.SetValue("Success", StringUtil.EqualsIgnoreCase(d.GetValue("status"), "complete") == true ? "true" : "false");
+			d.SetValue("AffectedRows", "1");
 			i.Add(d);
 		}
 	}

@@ -39,16 +39,16 @@ namespace HubSpotConnector
         /// <summary>Sends the request for the table's fields.</summary>
         public virtual void OpenSafely()
         {
-            m.RE("url", E);
-            m.RE("requesttype", "GET");
-            m.RE("repeatelement", A.RepeatPath());
+            m.SetValue("url", E);
+            m.SetValue("requesttype", "GET");
+            m.SetValue("repeatelement", A.RepeatPath());
             T.uQ(new RequestExecutor(), m, this);
         }
 
         public virtual void AddColumn(IResponse property)
         {
-            ColumnDefinition column = new ColumnDefinition(property.Nz("name"), K, v.GetSchemaName(), v.GetCatalogName());
-            column.i(property.Nz("name"));
+            ColumnDefinition column = new ColumnDefinition(property.GetValue("name"), K, v.GetSchemaName(), v.GetCatalogName());
+            column.i(property.GetValue("name"));
             l.Add(column);
         }
 

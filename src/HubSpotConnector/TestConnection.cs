@@ -9,8 +9,8 @@ namespace HubSpotConnector
         public void Execute(IConnectionSettings d)
         {
             Ew(d);
-            m.RE("url", EndpointCatalog.C(EndpointCatalog.EndpointKind.Owners));
-            m.RE("repeatelement", EndpointCatalog.k(EndpointCatalog.EndpointKind.Owners));
+            m.SetValue("url", EndpointCatalog.C(EndpointCatalog.EndpointKind.Owners));
+            m.SetValue("repeatelement", EndpointCatalog.k(EndpointCatalog.EndpointKind.Owners));
             T.ud(new HubSpotPagedExecutor(), m, T.NF());
             T.hJ("Success", "true");
             T.Nz();

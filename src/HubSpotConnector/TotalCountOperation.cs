@@ -31,12 +31,12 @@ namespace HubSpotConnector
                 bodyIndex = 0;
             }
 
-            m.RE("requesttype", "POST");
-            m.RE("repeatelement", "/json/total");
+            m.SetValue("requesttype", "POST");
+            m.SetValue("repeatelement", "/json/total");
             // Both values are evaluated from their expressions, so each column must hold a value
             // that can be read as text.
-            m.RE("url", dga.GetStatement().GetColumns().Get(endpointUrlIndex).GetValueExpr().Evaluate().GetOriginalValue().ToString());
-            m.RE("postdata", dga.GetStatement().GetColumns().Get(bodyIndex).GetValueExpr().Evaluate().GetOriginalValue().ToString());
+            m.SetValue("url", dga.GetStatement().GetColumns().Get(endpointUrlIndex).GetValueExpr().Evaluate().GetOriginalValue().ToString());
+            m.SetValue("postdata", dga.GetStatement().GetColumns().Get(bodyIndex).GetValueExpr().Evaluate().GetOriginalValue().ToString());
 
             // Send the request
             // The response will contain the total count as /json/total
@@ -50,7 +50,7 @@ namespace HubSpotConnector
         public void HandleResponse(IResponse d)
         {
             // Only the total field of the response is kept, reported as totalCount.
-            T.hJ("totalCount", d.Nz("total"));
+            T.hJ("totalCount", d.GetValue("total"));
 
             T.Nz();
         }

@@ -18,18 +18,18 @@ namespace HubSpotConnector
 	    public void Execute(IConnectionSettings settings) {
 	    	j(settings);
 	    	string restUrl = this.E.GetStatement().GetColumns().Get(0).GetValueExpr().Evaluate().GetOriginalValue().ToString();
-	        this.r.RE("url", restUrl);
-	        this.r.RE("requesttype", "GET");
-	        this.r.RE("repeatelement", "/json/total");
-	        this.r.RE("paramnames#", "count");
-	        this.r.RE("paramvalues#", "1");
+	        this.r.SetValue("url", restUrl);
+	        this.r.SetValue("requesttype", "GET");
+	        this.r.SetValue("repeatelement", "/json/total");
+	        this.r.SetValue("paramnames#", "count");
+	        this.r.SetValue("paramvalues#", "1");
 	        settings.uQ((ConnectorBase2)new HubSpotPagedExecutor(), this.r, (IPageConsumer)this);
 	    }
 
 	    public void HandleResponse(IResponse response) {
 	        // The paging row (childpagingrow) holds no total.
-	        if (!StringUtil.IsNullOrEmpty(response.Nz("childpagingrow"))) return;
-	        x.hJ("totalCount", response.Nz("total"));
+	        if (!StringUtil.IsNullOrEmpty(response.GetValue("childpagingrow"))) return;
+	        x.hJ("totalCount", response.GetValue("total"));
 		    x.Nz();
 	    }
 	}

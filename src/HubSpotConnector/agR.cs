@@ -13,7 +13,7 @@ namespace HubSpotConnector
             string operation = d.NN("operationName");
             if (StringUtil.EqualsIgnoreCase(operation, "ContactStatistics"))
             {
-                m.RE("tablename", operation);
+                m.SetValue("tablename", operation);
                 d.hI(new ListRequestBuilder(), m);
                 return;
             }

@@ -14,8 +14,8 @@ namespace HubSpotConnector
             ColumnInfo key = System.Array.Find(ColumnMapper.q(v, K), c => c.GetIsKey());
             string id = key == null ? null : ColumnMapper.IW(dga.GetStatement().GetCriteria(), key.GetColumnName());
             StringUtil.RequireValue(id, "The key of the record to delete must be given as " + (key == null ? "its key" : key.GetColumnName()) + " = value.");
-            m.RE("url", agk.Url(v, K) + "/" + StringUtil.UrlEncode(id));
-            m.RE("requesttype", "DELETE");
+            m.SetValue("url", agk.Url(v, K) + "/" + StringUtil.UrlEncode(id));
+            m.SetValue("requesttype", "DELETE");
             T.ud(new HubSpotPagedExecutor(), m, T.NF());
             T.hJ(key.GetColumnName(), id);
             T.hJ("Success", "true");
