@@ -84,7 +84,7 @@ namespace HubSpotConnector
         /// <summary>True when the tables asked for are in the schema of the connection.</summary>
         public static bool hO(IConnectionSettings d)
         {
-            string wanted = d.NN("schemaname");
+            string wanted = d.GetProperty("schemaname");
             IDataConnection connection = d.Nc("connection") as IDataConnection;
             return StringUtil.IsNullOrEmpty(wanted) || connection == null || StringUtil.EqualsIgnoreCase(wanted, connection.GetSchemaName());
         }

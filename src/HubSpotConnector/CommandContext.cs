@@ -64,7 +64,7 @@ namespace HubSpotConnector
                 m.SetIndexedValue("staticxpaths", source.Value, count);
                 m.SetIndexedValue("staticnames", source.Key, count++);
             }
-            T.uQ(dgb ?? new RequestExecutor(), m, consumer);
+            T.ExecuteRequest(dgb ?? new RequestExecutor(), m, consumer);
         }
 
         /// <summary>Writes the rows as output rows.</summary>
@@ -73,8 +73,8 @@ namespace HubSpotConnector
             foreach (IResponse row in rows)
             {
                 foreach (System.Collections.DictionaryEntry entry in row.wh())
-                    T.hJ((string)entry.Key, row.GetValue((string)entry.Key));
-                T.Nz();
+                    T.SetColumnValue((string)entry.Key, row.GetValue((string)entry.Key));
+                T.WriteRow();
             }
         }
 

@@ -138,8 +138,8 @@ namespace HubSpotConnector
             for (int i = 0; i < count; i++)
             {
                 foreach (DictionaryEntry entry in row.wh())
-                    output.hJ((string)entry.Key, row.ws((string)entry.Key) > 1 ? row.Rw((string)entry.Key, i) : row.GetValue((string)entry.Key));
-                output.Nz();
+                    output.SetColumnValue((string)entry.Key, row.ws((string)entry.Key) > 1 ? row.Rw((string)entry.Key, i) : row.GetValue((string)entry.Key));
+                output.WriteRow();
             }
         }
 
@@ -174,8 +174,8 @@ namespace HubSpotConnector
         /// <summary>Writes the values of the row as an output row.</summary>
         protected void P(IResponse row, IConnectionSettings output)
         {
-            foreach (DictionaryEntry entry in row.wh()) output.hJ((string)entry.Key, row.GetValue((string)entry.Key));
-            output.Nz();
+            foreach (DictionaryEntry entry in row.wh()) output.SetColumnValue((string)entry.Key, row.GetValue((string)entry.Key));
+            output.WriteRow();
         }
 
         protected void Ew(IConnectionSettings d)
@@ -184,7 +184,7 @@ namespace HubSpotConnector
             m = Copy(d);
             v = (ConnectionSettings)d.Nc("connection");
             dga = (EvdeFen.Sql.SqlParser)d.Nc("query");
-            K = d.NN("tablename");
+            K = d.GetProperty("tablename");
         }
 
         private static IResponse Copy(IConnectionSettings d)
@@ -203,7 +203,7 @@ namespace HubSpotConnector
         /// <summary>The object an operation addresses: ObjectFullyQualifiedName, else TableName.</summary>
         public static string P(IConnectionSettings d)
         {
-            string name = StringUtil.Coalesce(d.NN("ObjectFullyQualifiedName"), d.NN("TableName"));
+            string name = StringUtil.Coalesce(d.GetProperty("ObjectFullyQualifiedName"), d.GetProperty("TableName"));
             if (StringUtil.IsNullOrEmpty(name)) throw new ConnectorException("500", "ObjectFullyQualifiedName or TableName is required for this operation.");
             return name;
         }
@@ -211,7 +211,7 @@ namespace HubSpotConnector
         /// <summary>The property of the object an operation addresses.</summary>
         public static string QM(IConnectionSettings d, string objectName)
         {
-            string name = d.NN("PropertyName");
+            string name = d.GetProperty("PropertyName");
             if (StringUtil.IsNullOrEmpty(name)) throw new ConnectorException("500", "PropertyName is required to change a property of " + objectName + ".");
             return name;
         }

@@ -84,7 +84,7 @@ namespace HubSpotConnector
 			}
 			
 			idColumn = GetIdColumn(kind);
-			this.nextRows = context.NN("rows@next");
+			this.nextRows = context.GetProperty("rows@next");
         	string cont = "";
 			EvaluationContext agoHelper = new EvaluationContext();
 			SqlParser queryParser = (SqlParser)settings.Nc("query");
@@ -202,7 +202,7 @@ namespace HubSpotConnector
 				request.SetValue("paramvalues", cont);
 				
 				request.SetValue("url", EndpointCatalog.C(engineKind));
-				context.uQ((ConnectorBase2)new HubSpotPagedExecutor(), request, (IPageConsumer)this);
+				context.ExecuteRequest((ConnectorBase2)new HubSpotPagedExecutor(), request, (IPageConsumer)this);
 			} else {
 				bool leftover = true;
 				while (leftover && this.idList.RK() != 0) {
@@ -316,7 +316,7 @@ namespace HubSpotConnector
 		}
 		
 		public void HandleResponse(IResponse response) {
-			context.Ng().wY(true);
+			context.GetRow().wY(true);
 			bool hasTimestamp = this.timestamps.RK() > 0;
 			if (hasTimestamp) {
 				response.SetValue("LastUpdatedTime", this.timestamps.hB(0));
@@ -345,8 +345,8 @@ namespace HubSpotConnector
 				this.columnIndexes = envHashTable;
 				alData = alEnv;
 			}
-			context.Ng().wh((System.Collections.ArrayList)alData);
-			context.Ng().wX((System.Collections.Hashtable)columnIndexes);
+			context.GetRow().wh((System.Collections.ArrayList)alData);
+			context.GetRow().wX((System.Collections.Hashtable)columnIndexes);
 			// When the engine is not Delta, rowCount grows once per fetch, because FetchPage
 			// clears rowCounted. Delta counts every response.
 			bool flag = this.rowCounted && this.engineKind != EndpointCatalog.EndpointKind.Delta;
@@ -393,14 +393,14 @@ namespace HubSpotConnector
 
 			bool flag7 = !StringUtil.IsNullOrEmpty(this.nextToken);
 			if (flag7) {
-				context.hJ("rows@next", this.nextToken);
+				context.SetColumnValue("rows@next", this.nextToken);
 			}
 
 			if (this.tableKind == EndpointCatalog.EndpointKind.ListMemberships) {
 				MergeListMembership(response);
 			}
 			
-			context.Nz();
+			context.WriteRow();
 		}
 		
 		private void MergeListMembership(IResponse response) {
@@ -529,7 +529,7 @@ namespace HubSpotConnector
 		                request.SetValue("paramnames#", "propertyMode");
 		                request.SetValue("paramvalues#", "value_and_history");
 		            }
-		            context.uQ((ConnectorBase2)new HubSpotPagedExecutor(), request, (IPageConsumer)this);
+		            context.ExecuteRequest((ConnectorBase2)new HubSpotPagedExecutor(), request, (IPageConsumer)this);
 		        }
 		    }
 	    }

@@ -19,9 +19,9 @@ namespace HubSpotConnector
         /// <param name="d">Settings containing the configuration for this request.</param>
         public void Execute(IConnectionSettings d)
         {
-            isDelete = StringUtil.EqualsIgnoreCase(d.NN("operationName"), "DeleteCustomObject");
-            isUpdate = StringUtil.EqualsIgnoreCase(d.NN("operationName"), "UpdateCustomObject");
-            isCreate = StringUtil.EqualsIgnoreCase(d.NN("operationName"), "CreateCustomObject");
+            isDelete = StringUtil.EqualsIgnoreCase(d.GetProperty("operationName"), "DeleteCustomObject");
+            isUpdate = StringUtil.EqualsIgnoreCase(d.GetProperty("operationName"), "UpdateCustomObject");
+            isCreate = StringUtil.EqualsIgnoreCase(d.GetProperty("operationName"), "CreateCustomObject");
 
             // Must run before any m lookups below, since AddValue and the request settings read
             // from m.
@@ -78,8 +78,8 @@ namespace HubSpotConnector
             // request.
             if (isUpdate && StringUtil.IsNullOrEmpty(postData))
             {
-                d.hJ("Success", "false");
-                d.Nz();
+                d.SetColumnValue("Success", "false");
+                d.WriteRow();
             }
             else
             {
@@ -97,15 +97,15 @@ namespace HubSpotConnector
 
                 try
                 {
-                    d.uQ(new RequestExecutor(), m, this);
+                    d.ExecuteRequest(new RequestExecutor(), m, this);
                 }
                 catch (ConnectorException e)
                 {
                     // A missing schema is reported as Success false instead of an error.
                     if (e is NotFoundException)
                     {
-                        d.hJ("Success", "false");
-                        d.Nz();
+                        d.SetColumnValue("Success", "false");
+                        d.WriteRow();
                     }
                     else if (StringUtil.eX(e.v(), "Unable to infer object type from:", true))
                     {
@@ -180,7 +180,7 @@ namespace HubSpotConnector
             f.wY(true);
             // Both the new row and the current result row are flagged before filling, and their
             // contents are then copied into the current row.
-            T.Ng().wY(true);
+            T.GetRow().wY(true);
             if (StringUtil.EqualsIgnoreCase(d.GetValue("status"), "error"))
             {
                 f.SetValue("Success", "false");
@@ -202,9 +202,9 @@ namespace HubSpotConnector
                     f.SetValue("Success", d.GetValue("success"));
                 }
             }
-            T.Ng().wX(f.wh());
-            T.Ng().wh(f.wR());
-            T.Nz();
+            T.GetRow().wX(f.wh());
+            T.GetRow().wh(f.wR());
+            T.WriteRow();
         }
 
         /// <summary>

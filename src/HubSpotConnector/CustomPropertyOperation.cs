@@ -19,9 +19,9 @@ namespace HubSpotConnector
         /// <param name="d">Settings containing the configuration for this request.</param>
         public void Execute(IConnectionSettings d)
         {
-            isDelete = StringUtil.EqualsIgnoreCase(d.NN("operationName"), "DeleteCustomProperty");
-            isUpdate = StringUtil.EqualsIgnoreCase(d.NN("operationName"), "UpdateCustomProperty");
-            isCreate = StringUtil.EqualsIgnoreCase(d.NN("operationName"), "CreateCustomProperty");
+            isDelete = StringUtil.EqualsIgnoreCase(d.GetProperty("operationName"), "DeleteCustomProperty");
+            isUpdate = StringUtil.EqualsIgnoreCase(d.GetProperty("operationName"), "UpdateCustomProperty");
+            isCreate = StringUtil.EqualsIgnoreCase(d.GetProperty("operationName"), "CreateCustomProperty");
 
             Ew(d);
 
@@ -70,8 +70,8 @@ namespace HubSpotConnector
             // An update with nothing to change returns Success false without a request.
             if (isUpdate && StringUtil.IsNullOrEmpty(postData))
             {
-                d.hJ("Success", "false");
-                d.Nz();
+                d.SetColumnValue("Success", "false");
+                d.WriteRow();
             }
             else
             {
@@ -88,7 +88,7 @@ namespace HubSpotConnector
                 }
                 try
                 {
-                    d.uQ(new RequestExecutor(), m, this);
+                    d.ExecuteRequest(new RequestExecutor(), m, this);
                 }
                 catch (ConnectorException e)
                 {
@@ -100,8 +100,8 @@ namespace HubSpotConnector
                     }
                     else if (e is NotFoundException)
                     {
-                        d.hJ("Success", "false");
-                        d.Nz();
+                        d.SetColumnValue("Success", "false");
+                        d.WriteRow();
                     }
                     else
 
@@ -147,7 +147,7 @@ namespace HubSpotConnector
         {
             IResponse f = T.NF();
             f.wY(true);
-            T.Ng().wY(true);
+            T.GetRow().wY(true);
             if (StringUtil.EqualsIgnoreCase(d.GetValue("status"), "error"))
             {
                 f.SetValue("Success", "false");
@@ -166,9 +166,9 @@ namespace HubSpotConnector
                     f.SetValue("Success", d.GetValue("success"));
                 }
             }
-            T.Ng().wX(f.wh());
-            T.Ng().wh(f.wR());
-            T.Nz();
+            T.GetRow().wX(f.wh());
+            T.GetRow().wh(f.wR());
+            T.WriteRow();
         }
 
 

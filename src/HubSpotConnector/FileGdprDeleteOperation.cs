@@ -18,7 +18,7 @@ namespace HubSpotConnector
             // Marks the request as a delete procedure before the request is sent.
             m.SetValue("IsDeleteProcedure", "true");
 
-            string fileId = d.NN("fileId");
+            string fileId = d.GetProperty("fileId");
             // An empty file id is rejected before any request is built.
             if (StringUtil.IsNullOrEmpty(fileId))
             {
@@ -29,7 +29,7 @@ namespace HubSpotConnector
             m.SetValue("url", "https://api.hubapi.com/files/v3/files/" + fileId + "/gdpr-delete");
             m.SetValue("requesttype", "DELETE");
 
-            d.uQ(new RequestExecutor(), m, this);
+            d.ExecuteRequest(new RequestExecutor(), m, this);
         }
 
         /// <summary>
@@ -48,9 +48,9 @@ namespace HubSpotConnector
         /// <param name="d">Object containing the response from the API.</param>
         public void HandleResponse(IResponse d)
         {
-            T.hJ("Success", d.GetValue("Success"));
+            T.SetColumnValue("Success", d.GetValue("Success"));
 
-            T.Nz();
+            T.WriteRow();
         }
     }
 }

@@ -127,7 +127,7 @@ namespace HubSpotConnector
 
 			// Scope sources are tried in order: the RequiredScopes setting, then the
 			// OAuthRequiredScopes property with commas turned to spaces, then the built-in list.
-			string requiredScopes = settings.NN("RequiredScopes");
+			string requiredScopes = settings.GetProperty("RequiredScopes");
 			bool hasValue = !StringUtil.IsNullOrEmpty(requiredScopes);
 			if (!hasValue)
 			{
@@ -139,7 +139,7 @@ namespace HubSpotConnector
 				requiredScopes = "crm.lists.read crm.lists.write crm.objects.companies.read crm.objects.companies.write crm.objects.contacts.read crm.objects.contacts.write crm.objects.deals.read crm.objects.deals.write crm.objects.owners.read crm.schemas.deals.read crm.schemas.deals.write crm.schemas.companies.read crm.schemas.companies.write crm.schemas.contacts.read crm.schemas.contacts.write";
 			}
 
-			string optionalScopes = settings.NN("OptionalScopes");
+			string optionalScopes = settings.GetProperty("OptionalScopes");
 			hasValue = !StringUtil.IsNullOrEmpty(optionalScopes);
 			if (!hasValue)
 			{

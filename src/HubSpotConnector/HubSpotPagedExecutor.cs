@@ -18,7 +18,7 @@ namespace HubSpotConnector
         public void Execute(IConnectionSettings res)
         {
             HttpRequest @oauth = new HttpRequest(res.NO());
-            this.url = res.NN("url");
+            this.url = res.GetProperty("url");
             // Names and values are paired by index, so unequal counts are rejected before any URL
             // text is built.
             if ((res.Np("paramnames") != res.Np("paramvalues")))
@@ -56,11 +56,11 @@ namespace HubSpotConnector
             @info.o("2.0");
             // The token is requested by default; only an explicit false for requireaccesstoken
             // sends the request without it.
-            if (StringUtil.ParseBool(res.NN("requireaccesstoken"), true))
+            if (StringUtil.ParseBool(res.GetProperty("requireaccesstoken"), true))
             {
                 @oauth.G(aQb.v(@info, "GET", this.url));
             }
-            String @requesttype = StringUtil.Coalesce(res.NN("requesttype"), "GET");
+            String @requesttype = StringUtil.Coalesce(res.GetProperty("requesttype"), "GET");
             // Paging values from the different response shapes all map to the same "offset",
             // "total" and "has-more" names, which PushNextPageOffset reads later.
             FormParameters @paths = new FormParameters();
@@ -89,20 +89,20 @@ namespace HubSpotConnector
             // The row builder is created here and read by the data callbacks and SendRequest, so
             // it must be set before the request is sent.
             this.rowBuilder = new HubSpotPagedExecutor.PropertyRowBuilder(res);
-            this.rowBuilder.Vl(StringUtil.ParseBool(res.NN("pushsingleattrvalue"), true));
+            this.rowBuilder.Vl(StringUtil.ParseBool(res.GetProperty("pushsingleattrvalue"), true));
             this.rowBuilder.VW(false);
             this.rowBuilder.P(false);
             this.rowBuilder.n(true);
-            if (StringUtil.ParseBool(res.NN("setusesink"), false))
+            if (StringUtil.ParseBool(res.GetProperty("setusesink"), false))
             {
                 this.rowBuilder.SetSinkEnabled(true);
-                this.rowBuilder.SetMatchProperties(StringUtil.ParseBool(res.NN("matchProperties"), false));
+                this.rowBuilder.SetMatchProperties(StringUtil.ParseBool(res.GetProperty("matchProperties"), false));
                 // Sink mode turns off the single-attribute push even when pushsingleattrvalue
                 // asked for it.
                 this.rowBuilder.Vl(false);
             }
             this.rowBuilder.x(@metaPaths);
-            this.rowBuilder.VV(StringUtil.Coalesce(res.NN("aggregateformat"), "json"));
+            this.rowBuilder.VV(StringUtil.Coalesce(res.GetProperty("aggregateformat"), "json"));
             this.rowBuilder.b(RowWriter.apf);
             if ((res.Np("subrepeatpath") > 0))
             {
@@ -114,7 +114,7 @@ namespace HubSpotConnector
                 this.rowBuilder.t(@subrepeatpath);
                 this.rowBuilder.Vd(false);
             }
-            string @name = res.NN("pushrepeatelementname");
+            string @name = res.GetProperty("pushrepeatelementname");
             if ((!StringUtil.IsNullOrEmpty(@name)))
             {
                 this.rowBuilder.S(true, @name);
@@ -125,11 +125,11 @@ namespace HubSpotConnector
             bool @jsonpost = (@requesttype.Equals("POST") || (@requesttype.Equals("PUT") || @requesttype.Equals("PATCH")));
             if (@jsonpost)
             {
-                @oauth.my(StringUtil.Coalesce(res.NN("contenttype"), "application/json"));
+                @oauth.my(StringUtil.Coalesce(res.GetProperty("contenttype"), "application/json"));
             }
             @oauth.yW(this.url);
             // With no RetryStatusCodes configured, a 500 response is the only status retried.
-            if (StringUtil.IsNullOrEmpty(res.NN("RetryStatusCodes")))
+            if (StringUtil.IsNullOrEmpty(res.GetProperty("RetryStatusCodes")))
             {
                 HttpRequest @retryRequest = @oauth;
                 int[] @retryCodes = new int[1];
@@ -138,7 +138,7 @@ namespace HubSpotConnector
             }
             HttpRequestSender @command = new HttpRequestSender(@oauth);
             @command.i(this);
-            @command.v(res.NN("postdata"));
+            @command.v(res.GetProperty("postdata"));
             this.SendRequest(@command, @requesttype, res);
             // Read after SendRequest so it holds the status of the finished request, even a GET
             // that returned 404.
@@ -201,10 +201,10 @@ namespace HubSpotConnector
         {
             if ((!((ph.J() != 0) || ((!ph.l().ContainsKey(inputVariable)) || (StringUtil.IsNullOrEmpty(ph.l().i(inputVariable).e(0)) || (StringUtil.EqualsIgnoreCase(ph.l().i(inputVariable).e(0), "0") || ((!ph.l().Contains("has-more")) || (!StringUtil.ParseBool(ph.l().i("has-more").e(0), false)))))))))
             {
-                // Storing the offset as childpagingrow and calling Nz makes the next page be
+                // Storing the offset as childpagingrow and calling WriteRow makes the next page be
                 // requested with this value.
-                @command.hJ("childpagingrow", ph.l().i(inputVariable).e(0));
-                @command.Nz();
+                @command.SetColumnValue("childpagingrow", ph.l().i(inputVariable).e(0));
+                @command.WriteRow();
             }
         }
         /// <summary>

@@ -135,9 +135,9 @@ namespace HubSpotConnector
 
 					// Extra attributes from the previous column are cleared so they don't carry
 					// into the next row.
-					if (base.T.Ng().wX())
+					if (base.T.GetRow().wX())
 					{
-						base.T.Ng().wh().Clear();
+						base.T.GetRow().wh().Clear();
 					}
 
 					// Table, schema and catalog default to the current table and connection when
@@ -155,39 +155,39 @@ namespace HubSpotConnector
 						column.v(this.v.GetCatalogName());
 					}
 
-					base.T.hJ("TableName", column.L());
-					base.T.hJ("BaseSchemaName", column.i());
-					base.T.hJ("BaseCatalogName", column.x());
+					base.T.SetColumnValue("TableName", column.L());
+					base.T.SetColumnValue("BaseSchemaName", column.i());
+					base.T.SetColumnValue("BaseCatalogName", column.x());
 
-					base.T.hJ("IsKey", "" + column.r());
-					base.T.hJ("IsReadOnly", "" + column.P());
-					base.T.hJ("IsRequired", "" + column.o());
-					base.T.hJ("IsHidden", "" + column.rP());
+					base.T.SetColumnValue("IsKey", "" + column.r());
+					base.T.SetColumnValue("IsReadOnly", "" + column.P());
+					base.T.SetColumnValue("IsRequired", "" + column.o());
+					base.T.SetColumnValue("IsHidden", "" + column.rP());
 
-					base.T.hJ("ColumnName", column.D());
-					base.T.hJ("DataTypeName", column.v());
-					base.T.hJ("IsPseudoColumn", "" + column.j());
-					base.T.hJ("other:internalname", column.U());
-					base.T.hJ("other:filterable", "" + column.W());
-					base.T.hJ("other:filtername", column.n());
-					base.T.hJ("other:aggregate", column.t());
-					base.T.hJ("Description", column.rq());
-					base.T.hJ("Values", column.q());
-					base.T.hJ("References", column.e());
+					base.T.SetColumnValue("ColumnName", column.D());
+					base.T.SetColumnValue("DataTypeName", column.v());
+					base.T.SetColumnValue("IsPseudoColumn", "" + column.j());
+					base.T.SetColumnValue("other:internalname", column.U());
+					base.T.SetColumnValue("other:filterable", "" + column.W());
+					base.T.SetColumnValue("other:filtername", column.n());
+					base.T.SetColumnValue("other:aggregate", column.t());
+					base.T.SetColumnValue("Description", column.rq());
+					base.T.SetColumnValue("Values", column.q());
+					base.T.SetColumnValue("References", column.e());
 					// A size of -1 or less means unknown, so ColumnSize is not written.
 					if (column.rr() > -1)
 					{
-						base.T.hJ("ColumnSize", "" + column.rr());
+						base.T.SetColumnValue("ColumnSize", "" + column.rr());
 					}
 
 					IKeyEnumerator keys = column.rB().n();
 					while (keys.wI())
 					{
 						string key = (string)keys.wc();
-						base.T.hJ(key, (string)column.rB().f(key));
+						base.T.SetColumnValue(key, (string)column.rB().f(key));
 					}
 
-					base.T.Nz();
+					base.T.WriteRow();
 				}
 			}
 			finally

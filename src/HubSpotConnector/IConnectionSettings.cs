@@ -7,7 +7,7 @@ namespace HubSpotConnector
     internal interface IConnectionSettings
     {
         /// <summary>The (first) input value of the name.</summary>
-        string NN(string name);
+        string GetProperty(string name);
 
         /// <summary>The input value of the name at the index.</summary>
         string hB(string name, int index);
@@ -24,40 +24,25 @@ namespace HubSpotConnector
         object NO();
 
         /// <summary>Sets a value of the current output row.</summary>
-        void hJ(string name, string value);
+        void SetColumnValue(string name, string value);
 
         /// <summary>Pushes the current output row and starts a new one.</summary>
-        void Nz();
+        void WriteRow();
 
         /// <summary>A new empty row.</summary>
         IResponse NF();
 
         /// <summary>The current output row.</summary>
-        IResponse Ng();
+        IResponse GetRow();
 
         /// <summary>Runs the executor with the request's settings and hands each row of the answer to the consumer.</summary>
-        void uQ(ConnectorBase2 executor, IResponse request, IPageConsumer consumer);
+        void ExecuteRequest(ConnectorBase2 executor, IResponse request, IPageConsumer consumer);
 
-        /// <summary>As uQ, with the row the executor starts writing to.</summary>
+        /// <summary>As ExecuteRequest, with the row the executor starts writing to.</summary>
         void VA(ConnectorBase2 executor, IResponse request, IPageConsumer consumer, IResponse row);
 
         /// <summary>Runs the executor with the request's settings and returns the rows of the answer.</summary>
         IResponse[] ud(ConnectorBase2 executor, IResponse request, IResponse row);
-
-        /// <summary>The current output row (as Ng).</summary>
-        IResponse GetRow();
-
-        /// <summary>Sets a value of the current output row (as hJ).</summary>
-        void SetColumnValue(string name, string value);
-
-        /// <summary>Pushes the current output row (as Nz).</summary>
-        void WriteRow();
-
-        /// <summary>The (first) input value of the name (as NN).</summary>
-        string GetProperty(string name);
-
-        /// <summary>Runs the executor and hands each row of the answer to the consumer (as uQ).</summary>
-        void ExecuteRequest(ConnectorBase2 executor, IResponse request, IPageConsumer consumer);
 
         /// <summary>Runs another handler with the given input values, writing to the same output.</summary>
         void hI(ConnectorBase2 handler, IResponse input);

@@ -22,9 +22,9 @@ namespace HubSpotConnector
             if (E.GetStatementType() == StatementType.SELECT)
             {
                 b();
-                if (!StringUtil.IsNullOrEmpty(settings.NN("rows@next")))
+                if (!StringUtil.IsNullOrEmpty(settings.GetProperty("rows@next")))
                 {
-                    dky.G(settings.NN("rows@next"));
+                    dky.G(settings.GetProperty("rows@next"));
                 }
                 dky.j(dkx);
                 bool showListMemberships = dks.Vz("ShowListMemberships", true);
@@ -189,7 +189,7 @@ namespace HubSpotConnector
                             }
                             if (endpoint == EndpointCatalog.EndpointKind.ListContacts)
                             {
-                                listId = base.x.NN("listid");
+                                listId = base.x.GetProperty("listid");
                             }
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.ContactLists)
@@ -228,9 +228,9 @@ namespace HubSpotConnector
                         {
                             pageValue = "" + E.GetSelect().GetOffset();
                         }
-                        if (!StringUtil.IsNullOrEmpty(settings.NN("rows@next")))
+                        if (!StringUtil.IsNullOrEmpty(settings.GetProperty("rows@next")))
                         {
-                            string[] nextParts = StringUtil.nR(settings.NN("rows@next"), "|");
+                            string[] nextParts = StringUtil.nR(settings.GetProperty("rows@next"), "|");
                             if (!StringUtil.EqualsIgnoreCase(A, "dealpropertieshistory") && !StringUtil.EqualsIgnoreCase(A, "companypropertieshistory"))
                             {
                                 rowCount = StringUtil.ParseInt(nextParts[0]);
@@ -297,9 +297,9 @@ namespace HubSpotConnector
                             extraValues.L("FromObjectId", dky.sc().i("fromobjectid"));
                         }
                         base.r.SetValue("url", dkw);
-                        if (!StringUtil.IsNullOrEmpty(settings.NN("subrepeatpath")))
+                        if (!StringUtil.IsNullOrEmpty(settings.GetProperty("subrepeatpath")))
                         {
-                            base.r.SetValue("subrepeatpath", repeatElement + settings.NN("subrepeatpath"));
+                            base.r.SetValue("subrepeatpath", repeatElement + settings.GetProperty("subrepeatpath"));
                         }
                         string subRepeatPath = EndpointCatalog.U(endpoint);
                         if (!StringUtil.IsNullOrEmpty(subRepeatPath))
@@ -352,8 +352,8 @@ namespace HubSpotConnector
             }
             else if (E.IsStoredProcedure())
             {
-                base.r.SetValue("subrepeatpath", settings.NN("subrepeatpath"));
-                string tableName = settings.NN("tablename");
+                base.r.SetValue("subrepeatpath", settings.GetProperty("subrepeatpath"));
+                string tableName = settings.GetProperty("tablename");
                 if (StringUtil.IsNullOrEmpty(tableName))
                 {
                     throw ErrorMessageCatalog.CreateError("Select", "There is a problem with the stored procedure. Expected a table name to be specified but instead found none for stored procedure [{0}].", new object[] { E.GetOriginal() });
@@ -377,9 +377,9 @@ namespace HubSpotConnector
                 if (kind == EndpointCatalog.EndpointKind.ContactStatistics && results.Length > 0)
                 {
                     IResponse statistics = results[0];
-                    base.x.hJ("lastnewcontactat", this.n(statistics.GetValue("lastnewcontactat")));
-                    base.x.hJ("contacts", statistics.GetValue("contacts"));
-                    base.x.Nz();
+                    base.x.SetColumnValue("lastnewcontactat", this.n(statistics.GetValue("lastnewcontactat")));
+                    base.x.SetColumnValue("contacts", statistics.GetValue("contacts"));
+                    base.x.WriteRow();
                 }
             }
         }
@@ -388,7 +388,7 @@ namespace HubSpotConnector
             string url = baseUrl;
             if (!StringUtil.IsNullOrEmpty(dky.sp()))
             {
-                string[] nextParts = StringUtil.nR(settings.NN("rows@next"), "|");
+                string[] nextParts = StringUtil.nR(settings.GetProperty("rows@next"), "|");
                 url = nextParts[0];
                 base.r.SetValue("paramnames#", "offset");
                 base.r.SetValue("paramvalues#", nextParts[1] ?? "");
@@ -497,18 +497,18 @@ namespace HubSpotConnector
             {
                 foreach (string companyId in StringUtil.nH(companyIds, true))
                 {
-                    base.x.hJ("dealid", dealId);
-                    base.x.hJ("AssociatedId", companyId);
-                    base.x.hJ("AssociationType", "COMPANY");
+                    base.x.SetColumnValue("dealid", dealId);
+                    base.x.SetColumnValue("AssociatedId", companyId);
+                    base.x.SetColumnValue("AssociationType", "COMPANY");
                     if (rowCount < rowLimit || rowLimit <= 0)
                     {
                         rowCount++;
                         pageRowCount++;
                         if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
                         {
-                            base.x.hJ("rows@next", string.Concat(rowCount, "|", row.GetValue("offset")));
+                            base.x.SetColumnValue("rows@next", string.Concat(rowCount, "|", row.GetValue("offset")));
                         }
-                        base.x.Nz();
+                        base.x.WriteRow();
                     }
                     else
                     {
@@ -520,18 +520,18 @@ namespace HubSpotConnector
             {
                 foreach (string contactId in StringUtil.nH(contactIds, true))
                 {
-                    base.x.hJ("dealid", dealId);
-                    base.x.hJ("AssociatedId", contactId);
-                    base.x.hJ("AssociationType", "CONTACT");
+                    base.x.SetColumnValue("dealid", dealId);
+                    base.x.SetColumnValue("AssociatedId", contactId);
+                    base.x.SetColumnValue("AssociationType", "CONTACT");
                     if (rowCount < rowLimit || rowLimit <= 0)
                     {
                         rowCount++;
                         pageRowCount++;
                         if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
                         {
-                            base.x.hJ("rows@next", string.Concat(rowCount, "|", row.GetValue("offset")));
+                            base.x.SetColumnValue("rows@next", string.Concat(rowCount, "|", row.GetValue("offset")));
                         }
-                        base.x.Nz();
+                        base.x.WriteRow();
                     }
                     else
                     {
@@ -607,19 +607,19 @@ namespace HubSpotConnector
                 row.SetValue("companyId", lastCompanyId);
                 MergePropertyValue(row, sharedParams);
             }
-            base.x.Ng().wY(true);
-            base.x.Ng().wh(row.wR());
-            base.x.Ng().wX(row.wh());
+            base.x.GetRow().wY(true);
+            base.x.GetRow().wh(row.wR());
+            base.x.GetRow().wX(row.wh());
             if (StringUtil.EqualsIgnoreCase(A, "Pages") && "0".Equals(row.GetValue("DeletedAt")))
             {
-                base.x.hJ("DeletedAt", null);
+                base.x.SetColumnValue("DeletedAt", null);
             }
             else if (StringUtil.EqualsIgnoreCase(A, "EcommerceSyncErrors"))
             {
                 string appId = (string)dky.sm().f("appid");
                 if (!StringUtil.IsNullOrEmpty(appId))
                 {
-                    base.x.hJ("AppId", appId);
+                    base.x.SetColumnValue("AppId", appId);
                 }
             }
             else if (TextHelper.i(A, "CrmAssociations"))
@@ -634,7 +634,7 @@ namespace HubSpotConnector
             }
             if (endpoint == EndpointCatalog.EndpointKind.ListContacts)
             {
-                string rowListId = base.x.Ng().GetValue("listid");
+                string rowListId = base.x.GetRow().GetValue("listid");
                 if (!listId.Equals(rowListId))
                     return;
             }
@@ -647,7 +647,7 @@ namespace HubSpotConnector
                         string columnKey = StringUtil.ToLower(column.GetColumnName());
                         if (!StringUtil.IsNullOrEmpty(row.GetValue(columnKey)) && !StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:optionvalues")))
                         {
-                            base.x.hJ(columnKey, this.S(row.GetValue(columnKey), column, true));
+                            base.x.SetColumnValue(columnKey, this.S(row.GetValue(columnKey), column, true));
                         }
                     }
                 }
@@ -656,13 +656,13 @@ namespace HubSpotConnector
             {
                 LookupTable<string, string> criteria = dky.sc();
                 string breakdown = row.GetValue("breakdown");
-                base.x.hJ(dimensionColumn, breakdown);
+                base.x.SetColumnValue(dimensionColumn, breakdown);
                 if (isSummary)
                 {
-                    base.x.hJ("breakdowndate", breakdown);
+                    base.x.SetColumnValue("breakdowndate", breakdown);
                 }
-                base.x.hJ("FirstDrilldown", criteria.i(""));
-                base.x.hJ("SecondDrilldown", criteria.i("seconddrilldown"));
+                base.x.SetColumnValue("FirstDrilldown", criteria.i(""));
+                base.x.SetColumnValue("SecondDrilldown", criteria.i("seconddrilldown"));
             }
             WriteExtraValues();
             pageRowCount++;
@@ -682,7 +682,7 @@ namespace HubSpotConnector
                     }
                     else
                     {
-                        base.x.hJ("rows@next", rowCount + "|" + row.GetValue("offset"));
+                        base.x.SetColumnValue("rows@next", rowCount + "|" + row.GetValue("offset"));
                     }
                 }
             }
@@ -699,26 +699,26 @@ namespace HubSpotConnector
                 {
                     int messagePageSize = EndpointCatalog.o(endpoint);
                     int nextOffset = 100;
-                    if (!StringUtil.IsNullOrEmpty(base.x.NN("rows@next")))
+                    if (!StringUtil.IsNullOrEmpty(base.x.GetProperty("rows@next")))
                     {
-                        nextOffset = StringUtil.ParseInt(StringUtil.nR(base.x.NN("rows@next"), "|")[1]) + messagePageSize;
+                        nextOffset = StringUtil.ParseInt(StringUtil.nR(base.x.GetProperty("rows@next"), "|")[1]) + messagePageSize;
                     }
-                    base.x.hJ("rows@next", messagePageSize + "|" + nextOffset);
+                    base.x.SetColumnValue("rows@next", messagePageSize + "|" + nextOffset);
                 }
             }
             if (StringUtil.EqualsIgnoreCase(A, "FormSubmissions") && !StringUtil.IsNullOrEmpty(row.GetValue("offset")))
             {
-                base.x.hJ("rows@next", rowCount + "|" + row.GetValue("offset"));
+                base.x.SetColumnValue("rows@next", rowCount + "|" + row.GetValue("offset"));
             }
             if (StringUtil.EqualsIgnoreCase(A, "Tasks") && (rowCount == rowLimit || rowCount == EndpointCatalog.o(endpoint)))
             {
-                base.x.hJ("rows@next", string.Concat(rowCount, "|", StringUtil.ParseLong(row.GetValue("eventDate"), 0L) + 1, "|false"));
+                base.x.SetColumnValue("rows@next", string.Concat(rowCount, "|", StringUtil.ParseLong(row.GetValue("eventDate"), 0L) + 1, "|false"));
             }
             if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") && StringUtil.EqualsIgnoreCase(row.GetValue("propertyname"), "DealID") && StringUtil.IsNullOrEmpty(row.GetValue("timestamp")))
                 return;
             if (rowCount > rowLimit && rowLimit > 0)
                 return;
-            base.x.Nz();
+            base.x.WriteRow();
         }
         public static void MergePropertyValue(IResponse row, LookupTable<string, string> propertyNames)
         {
@@ -954,10 +954,10 @@ namespace HubSpotConnector
                 string[] results = StringUtil.nR(row.GetValue("results"), ",");
                 foreach (string result in results)
                 {
-                    base.x.hJ("results", result);
-                    base.x.hJ("ToObjectId", result);
+                    base.x.SetColumnValue("results", result);
+                    base.x.SetColumnValue("ToObjectId", result);
                     WriteExtraValues();
-                    base.x.Nz();
+                    base.x.WriteRow();
                 }
             }
         }
@@ -967,7 +967,7 @@ namespace HubSpotConnector
             while (keys.wI())
             {
                 string key = (string)keys.wc();
-                base.x.hJ(key, extraValues.i(key));
+                base.x.SetColumnValue(key, extraValues.i(key));
             }
         }
         private LookupTable<string, string> extraValues = new LookupTable<string, string>();

@@ -16,12 +16,12 @@ namespace HubSpotConnector
         {
             ConnectionSettings connection = (ConnectionSettings)d.Nc("connection");
             HttpClientRequest request = new HttpClientRequest();
-            request.eW().a("client_id", StringUtil.Coalesce(d.NN("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
+            request.eW().a("client_id", StringUtil.Coalesce(d.GetProperty("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
             BuildAuthorizationParams(d, request);
             string baseUrl = connection.GetConnectionProperty("URL");
             string page = (StringUtil.IsNullOrEmpty(baseUrl) ? "https://app.hubspot.com" : baseUrl.TrimEnd('/')) + "/oauth/authorize";
-            d.hJ("URL", page + "?" + OAuthTokenRequestBase.Encode(request.eW()));
-            d.Nz();
+            d.SetColumnValue("URL", page + "?" + OAuthTokenRequestBase.Encode(request.eW()));
+            d.WriteRow();
         }
     }
 }

@@ -18,12 +18,12 @@ namespace HubSpotConnector
             // redirect_uri.
             HubSpotApiHelpers.ApplyOAuthScopes(c, d);
 
-            if (!StringUtil.IsNullOrEmpty(c.NN("State")))
-                formParams.a("state", c.NN("State"));
+            if (!StringUtil.IsNullOrEmpty(c.GetProperty("State")))
+                formParams.a("state", c.GetProperty("State"));
 
             // The callback URL is skipped when IsEvdeFenOAuth is true, even when it is set.
-            if (!StringUtil.ParseBool(c.NN("IsEvdeFenOAuth"), false) && !StringUtil.IsNullOrEmpty(c.NN("CallbackUrl")))
-                formParams.a("redirect_uri", c.NN("CallbackUrl"));
+            if (!StringUtil.ParseBool(c.GetProperty("IsEvdeFenOAuth"), false) && !StringUtil.IsNullOrEmpty(c.GetProperty("CallbackUrl")))
+                formParams.a("redirect_uri", c.GetProperty("CallbackUrl"));
         }
     }
 }

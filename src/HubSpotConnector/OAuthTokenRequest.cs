@@ -14,12 +14,12 @@ namespace HubSpotConnector
             // Scopes are applied before state and redirect parameters are added.
             HubSpotApiHelpers.ApplyOAuthScopes(c, d);
 
-            if (!StringUtil.IsNullOrEmpty(c.NN("State")))
-                formParams.a("state", c.NN("State"));
+            if (!StringUtil.IsNullOrEmpty(c.GetProperty("State")))
+                formParams.a("state", c.GetProperty("State"));
 
             // redirect_uri is sent only when IsEvdeFenOAuth is false and a callback URL is given.
-            if (!StringUtil.ParseBool(c.NN("IsEvdeFenOAuth"), false) && !StringUtil.IsNullOrEmpty(c.NN("CallbackUrl")))
-                formParams.a("redirect_uri", c.NN("CallbackUrl"));
+            if (!StringUtil.ParseBool(c.GetProperty("IsEvdeFenOAuth"), false) && !StringUtil.IsNullOrEmpty(c.GetProperty("CallbackUrl")))
+                formParams.a("redirect_uri", c.GetProperty("CallbackUrl"));
         }
     }
 }

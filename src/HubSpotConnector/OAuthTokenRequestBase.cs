@@ -20,18 +20,18 @@ namespace HubSpotConnector
             HttpClientRequest request = new HttpClientRequest();
             FormParameters form = request.eW();
             form.a("grant_type", "authorization_code");
-            form.a("client_id", StringUtil.Coalesce(d.NN("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
-            form.a("client_secret", StringUtil.Coalesce(d.NN("OAuthClientSecret"), connection.GetConnectionProperty("OAuthClientSecret")));
-            form.a("code", StringUtil.Coalesce(d.NN("Verifier"), connection.GetConnectionProperty("OAuthVerifier")));
+            form.a("client_id", StringUtil.Coalesce(d.GetProperty("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
+            form.a("client_secret", StringUtil.Coalesce(d.GetProperty("OAuthClientSecret"), connection.GetConnectionProperty("OAuthClientSecret")));
+            form.a("code", StringUtil.Coalesce(d.GetProperty("Verifier"), connection.GetConnectionProperty("OAuthVerifier")));
             BuildTokenParams(d, request);
             string answer = new HttpRequest2(d, false).Send("POST", "https://api.hubapi.com/oauth/v1/token", Encoding.UTF8.GetBytes(Encode(form)), "application/x-www-form-urlencoded");
             k reader = new k();
             reader.q(answer);
             reader.m();
-            d.hJ("OAuthAccessToken", reader.a("/json/access_token") ? reader.N() : null);
-            d.hJ("OAuthRefreshToken", reader.a("/json/refresh_token") ? reader.N() : null);
-            d.hJ("ExpiresIn", reader.a("/json/expires_in") ? reader.N() : null);
-            d.Nz();
+            d.SetColumnValue("OAuthAccessToken", reader.a("/json/access_token") ? reader.N() : null);
+            d.SetColumnValue("OAuthRefreshToken", reader.a("/json/refresh_token") ? reader.N() : null);
+            d.SetColumnValue("ExpiresIn", reader.a("/json/expires_in") ? reader.N() : null);
+            d.WriteRow();
         }
 
         /// <summary>The fields (without empty values) as an encoded query string, sorted by name.</summary>

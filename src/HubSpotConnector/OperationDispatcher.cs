@@ -17,10 +17,10 @@ namespace HubSpotConnector
         {
             Ew(d);
 
-            string name = d.NN("operationName");
+            string name = d.GetProperty("operationName");
 
             // An operation name not matched below is not found, and nothing is sent.
-            v.L(d.NN("constraintTypes"), name);
+            v.L(d.GetProperty("constraintTypes"), name);
 
             if (StringUtil.EqualsIgnoreCase(name, "GetOAuthAccessToken"))
             {

@@ -31,9 +31,9 @@ namespace HubSpotConnector
             m.SetValue("requesttype", contacts ? "POST" : "PUT");
             m.SetValue("postdata", body.ToString());
             T.ud(new HubSpotPagedExecutor(), m, T.NF());
-            T.hJ(key.GetColumnName(), id);
-            T.hJ("Success", "true");
-            T.Nz();
+            T.SetColumnValue(key.GetColumnName(), id);
+            T.SetColumnValue("Success", "true");
+            T.WriteRow();
         }
     }
 }

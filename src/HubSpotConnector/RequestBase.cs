@@ -48,11 +48,11 @@ namespace HubSpotConnector
         public void Execute(IConnectionSettings d)
         {
             M = d;
-            SetMethod(StringUtil.Coalesce(d.NN("requesttype"), "GET"));
+            SetMethod(StringUtil.Coalesce(d.GetProperty("requesttype"), "GET"));
             string text;
             try
             {
-                text = CreateHttpRequest().Send(method, d.NN("url"), d.NN("postdata"));
+                text = CreateHttpRequest().Send(method, d.GetProperty("url"), d.GetProperty("postdata"));
             }
             catch (Exception e)
             {
@@ -64,7 +64,7 @@ namespace HubSpotConnector
                 HandleError(null);
                 return;
             }
-            WriteRows(text, StringUtil.Coalesce(d.NN("repeatelement"), StringUtil.Coalesce(d.NN("repeatElementXpath"), "/json")));
+            WriteRows(text, StringUtil.Coalesce(d.GetProperty("repeatelement"), StringUtil.Coalesce(d.GetProperty("repeatElementXpath"), "/json")));
         }
 
         /// <summary>Starts a multipart POST to the URL; the fields go into dhi.</summary>
@@ -102,11 +102,11 @@ namespace HubSpotConnector
             }
             IList items = node as IList ?? new object[] { node };
             string links = paths.FirstOrDefault(p => p.StartsWith(path + "/") && p.EndsWith("/associations"));
-            if (StringUtil.ParseBool(M.NN("generalAssociationsSelect"), false))
+            if (StringUtil.ParseBool(M.GetProperty("generalAssociationsSelect"), false))
             {
                 k.JsonObject record = new k.JsonObject();
-                record.Set("id", M.NN("generalAssociationsSelectID"));
-                foreach (object link in k.Select(root, "/json/results") as IList ?? new object[0]) WriteRow(root, record, paths, path, link, M.NN("generalAssociationsSelectType"));
+                record.Set("id", M.GetProperty("generalAssociationsSelectID"));
+                foreach (object link in k.Select(root, "/json/results") as IList ?? new object[0]) WriteRow(root, record, paths, path, link, M.GetProperty("generalAssociationsSelectType"));
                 return;
             }
             foreach (object item in items)
@@ -120,7 +120,7 @@ namespace HubSpotConnector
         /// <summary>Writes the item's row; an associated object (link) adds its AssociationId and Type (its object type), and from.id and to.id.</summary>
         private void WriteRow(object root, object item, string[] paths, string path, object link, string type)
         {
-            IResponse row = M.Ng();
+            IResponse row = M.GetRow();
             Flatten(item, item is k.JsonObject ? "" : "value.", row);
             foreach (string nested in paths)
             {
@@ -135,7 +135,7 @@ namespace HubSpotConnector
             }
             for (int i = 0; i < M.Np("staticxpaths"); i++)
                 row.SetValue(M.hB("staticnames", i), Text(k.Select(root, M.hB("staticxpaths", i))));
-            M.Nz();
+            M.WriteRow();
         }
 
         private static void Flatten(object node, string name, IResponse row)

@@ -27,7 +27,7 @@ namespace HubSpotConnector
         {
         }
 
-        public string NN(string name) => input.GetValue(name);
+        public string GetProperty(string name) => input.GetValue(name);
 
         public string hB(string name, int index) => input.Rw(name, index);
 
@@ -40,9 +40,9 @@ namespace HubSpotConnector
 
         public object NO() => objects["opsettings"] ?? new HttpClientRequest { Connection = objects["connection"] as EvdeFen.Sql.IDataConnection };
 
-        public void hJ(string name, string value) => current.SetValue(name, value);
+        public void SetColumnValue(string name, string value) => current.SetValue(name, value);
 
-        public void Nz()
+        public void WriteRow()
         {
             sink(current);
             current = new Response();
@@ -50,9 +50,9 @@ namespace HubSpotConnector
 
         public IResponse NF() => new Response();
 
-        public IResponse Ng() => current;
+        public IResponse GetRow() => current;
 
-        public void uQ(ConnectorBase2 executor, IResponse request, IPageConsumer consumer)
+        public void ExecuteRequest(ConnectorBase2 executor, IResponse request, IPageConsumer consumer)
         {
             executor.Execute(new RequestContext(request, objects, consumer.HandleResponse));
         }
@@ -63,16 +63,6 @@ namespace HubSpotConnector
             context.current = row ?? new Response();
             executor.Execute(context);
         }
-
-        public IResponse GetRow() => Ng();
-
-        public void SetColumnValue(string name, string value) => hJ(name, value);
-
-        public void WriteRow() => Nz();
-
-        public string GetProperty(string name) => NN(name);
-
-        public void ExecuteRequest(ConnectorBase2 executor, IResponse request, IPageConsumer consumer) => uQ(executor, request, consumer);
 
         public IResponse[] ud(ConnectorBase2 executor, IResponse request, IResponse row)
         {

@@ -70,7 +70,7 @@ namespace HubSpotConnector
             if (emptySuccess)
             {
                 // an empty response to a post or delete counts as success
-                M.Ng().SetValue("Success", "true");
+                M.GetRow().SetValue("Success", "true");
                 // Produces one result row holding Success true in place of the empty body.
                 ResponseHelper.q(M, 1);
             }

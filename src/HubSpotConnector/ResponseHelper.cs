@@ -11,15 +11,15 @@ namespace HubSpotConnector
         /// <summary>Hands on the settings' current row as the given number of answer rows.</summary>
         public static void q(IConnectionSettings settings, int rows)
         {
-            IResponse row = settings.Ng();
+            IResponse row = settings.GetRow();
             for (int i = 0; i < rows; i++)
             {
                 if (i > 0)
                 {
-                    settings.Ng().wX((System.Collections.Hashtable)row.wh().Clone());
-                    settings.Ng().wh((System.Collections.ArrayList)row.wR().Clone());
+                    settings.GetRow().wX((System.Collections.Hashtable)row.wh().Clone());
+                    settings.GetRow().wh((System.Collections.ArrayList)row.wR().Clone());
                 }
-                settings.Nz();
+                settings.WriteRow();
             }
         }
     }

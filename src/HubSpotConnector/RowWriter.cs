@@ -5,7 +5,7 @@ using System.Text;
 namespace HubSpotConnector
 {
     /// <summary>
-    /// Turns a JSON answer into rows of the command (cmd.hJ, cmd.Nz). W takes the answer's text,
+    /// Turns a JSON answer into rows of the command (cmd.SetColumnValue, cmd.WriteRow). W takes the answer's text,
     /// i reads it: each item at a repeat element (L; "/*" at the end takes each member of an
     /// object) gives a row, each value in it a column named by its path below the item ("a/b"
     /// becomes "a_b") or by the name L maps its full path to; S also writes a member's name, x
@@ -183,9 +183,9 @@ namespace HubSpotConnector
             foreach (object value in H) any |= value != null;
             if (!any && !pushEmptyRows) return;
             // The rows share the column table, so names a consumer adds to it hold for every row.
-            cmd.Ng().wX(aqm);
-            cmd.Ng().wh(H);
-            cmd.Nz();
+            cmd.GetRow().wX(aqm);
+            cmd.GetRow().wh(H);
+            cmd.WriteRow();
         }
 
         private void Walk(string path, object node, string skip)

@@ -141,35 +141,35 @@ namespace HubSpotConnector
 		}
 		private void WriteAssociationSettings(IConnectionSettings d, string associations)
 		{
-			d.hJ("other:customAssociationNameMaps", ConnectorBase.C(associationNameMap));
-			d.hJ("other:objectTypeSingularMap", ConnectorBase.n(singularNames));
-			d.hJ("other:associations", associations);
+			d.SetColumnValue("other:customAssociationNameMaps", ConnectorBase.C(associationNameMap));
+			d.SetColumnValue("other:objectTypeSingularMap", ConnectorBase.n(singularNames));
+			d.SetColumnValue("other:associations", associations);
 		}
 		private void RegisterTable(IConnectionSettings tblDef, string TableName, string BaseSchemaName, string BaseCatalogName, string InsertEndpoint, string InsertXPath, string UpdateEndpoint, string DeleteEndpoint, string BatchEndpoint, string SelectXPaths, bool SupportsFilters, bool SupportsSorting, string SupportedOperators, string Description, bool IsObjectsApiTable, string HubSpotTableType, string ObjectType, string ObjectTypeSingular, string InternalTableName, string AssociatedTable, bool SupportsProjection)
 		{
-			tblDef.hJ("TableName", TableName);
-			tblDef.hJ("BaseSchemaName", BaseSchemaName);
-			tblDef.hJ("BaseCatalogName", BaseCatalogName);
-			tblDef.hJ("other:insertEndpoint", InsertEndpoint);
-			tblDef.hJ("other:insertXPath", InsertXPath);
-			tblDef.hJ("other:updateEndpoint", UpdateEndpoint);
-			tblDef.hJ("other:deleteEndpoint", DeleteEndpoint);
-			tblDef.hJ("other:commonBatchEndpoint", BatchEndpoint);
-			tblDef.hJ("other:selectXPaths", SelectXPaths);
-			tblDef.hJ("other:supportsFilters", string.Concat(SupportsFilters));
-			tblDef.hJ("other:supportsSorting", string.Concat(SupportsSorting));
-			tblDef.hJ("other:isObjectsApiTable", string.Concat(IsObjectsApiTable));
-			tblDef.hJ("Description", Description);
-			tblDef.hJ("other:objectTypeSingular", ObjectTypeSingular);
-			tblDef.hJ("other:objectType", ObjectType);
-			tblDef.hJ("other:hubspottabletype", HubSpotTableType);
-			tblDef.hJ("InternalTableName", InternalTableName);
-			tblDef.hJ("TableType", "TABLE");
-			tblDef.hJ("other:associatedTable", AssociatedTable);
-			tblDef.hJ("other:supportedoperators", SupportedOperators);
-			tblDef.hJ("other:supportsProjection", string.Concat(SupportsProjection));
+			tblDef.SetColumnValue("TableName", TableName);
+			tblDef.SetColumnValue("BaseSchemaName", BaseSchemaName);
+			tblDef.SetColumnValue("BaseCatalogName", BaseCatalogName);
+			tblDef.SetColumnValue("other:insertEndpoint", InsertEndpoint);
+			tblDef.SetColumnValue("other:insertXPath", InsertXPath);
+			tblDef.SetColumnValue("other:updateEndpoint", UpdateEndpoint);
+			tblDef.SetColumnValue("other:deleteEndpoint", DeleteEndpoint);
+			tblDef.SetColumnValue("other:commonBatchEndpoint", BatchEndpoint);
+			tblDef.SetColumnValue("other:selectXPaths", SelectXPaths);
+			tblDef.SetColumnValue("other:supportsFilters", string.Concat(SupportsFilters));
+			tblDef.SetColumnValue("other:supportsSorting", string.Concat(SupportsSorting));
+			tblDef.SetColumnValue("other:isObjectsApiTable", string.Concat(IsObjectsApiTable));
+			tblDef.SetColumnValue("Description", Description);
+			tblDef.SetColumnValue("other:objectTypeSingular", ObjectTypeSingular);
+			tblDef.SetColumnValue("other:objectType", ObjectType);
+			tblDef.SetColumnValue("other:hubspottabletype", HubSpotTableType);
+			tblDef.SetColumnValue("InternalTableName", InternalTableName);
+			tblDef.SetColumnValue("TableType", "TABLE");
+			tblDef.SetColumnValue("other:associatedTable", AssociatedTable);
+			tblDef.SetColumnValue("other:supportedoperators", SupportedOperators);
+			tblDef.SetColumnValue("other:supportsProjection", string.Concat(SupportsProjection));
 
-			tblDef.Nz();
+			tblDef.WriteRow();
 		}
 		private void RequestCustomObjects(IConnectionSettings d)
 		{
@@ -178,7 +178,7 @@ namespace HubSpotConnector
 			this.m.SetValue("url", "https://api.hubapi.com/crm-object-schemas/v3/schemas");
 			this.m.SetValue("requesttype", "GET");
 
-			d.uQ(new RequestExecutor(), this.m, this);
+			d.ExecuteRequest(new RequestExecutor(), this.m, this);
 		}
 		public void HandleResponse(IResponse row)
 		{
@@ -532,8 +532,8 @@ namespace HubSpotConnector
 		public override void FinishRecord(IResponse row)
 		{
 			if (isAssociationTypes)
-				((CommandContext)this).T.hJ("type", StringUtil.nR(row.GetValue("type"), "_to_")[1]);
-			((CommandContext)this).T.Nz();
+				((CommandContext)this).T.SetColumnValue("type", StringUtil.nR(row.GetValue("type"), "_to_")[1]);
+			((CommandContext)this).T.WriteRow();
 		}
 	}
 	internal class ConnectionTestRequest : gzu
@@ -587,15 +587,15 @@ namespace HubSpotConnector
 		public void Execute(IConnectionSettings UnitOptions)
 		{
 			Ew(UnitOptions);
-			string location = UnitOptions.NN("fileLocation");
-			string content = UnitOptions.NN("encodedFileData");
+			string location = UnitOptions.GetProperty("fileLocation");
+			string content = UnitOptions.GetProperty("encodedFileData");
 			gtg binaryStreamContent = (gtg)UnitOptions.Nc("stream:content");
-			string name = UnitOptions.NN("fileName");
+			string name = UnitOptions.GetProperty("fileName");
 			if (!StringUtil.IsNullOrEmpty(location))
 			{
 				v.L(Ru.v, "UploadFile");
 			}
-			if (StringUtil.IsNullOrEmpty(UnitOptions.NN("access")) || (StringUtil.IsNullOrEmpty(location) && StringUtil.IsNullOrEmpty(content) && binaryStreamContent == null))
+			if (StringUtil.IsNullOrEmpty(UnitOptions.GetProperty("access")) || (StringUtil.IsNullOrEmpty(location) && StringUtil.IsNullOrEmpty(content) && binaryStreamContent == null))
 			{
 				throw new ConnectorException("500", "FileLocation or EncodedFileData/Content and FileName, along with the Access level attribute are required when uploading a file.");
 			}
@@ -642,18 +642,18 @@ namespace HubSpotConnector
 
 			catch (ConnectorException e)
 			{
-				UnitOptions.hJ("Success", string.Concat(false));
-				UnitOptions.hJ("Reason", StringUtil.GetMessage(e));
+				UnitOptions.SetColumnValue("Success", string.Concat(false));
+				UnitOptions.SetColumnValue("Reason", StringUtil.GetMessage(e));
 			}
-			UnitOptions.Nz();
+			UnitOptions.WriteRow();
 		}
 		/// <summary>
 		/// Set the fields of our form
 		/// </summary>
 		private void AddFormFields(HttpRequestSender A, byte[] fileContent, string fileName, IConnectionSettings settings)
 		{
-			string fid = settings.NN("uploadfolderid"), fpath = settings.NN("uploadfolderpath");
-			string charsethunch = settings.NN("charsethunch");
+			string fid = settings.GetProperty("uploadfolderid"), fpath = settings.GetProperty("uploadfolderpath");
+			string charsethunch = settings.GetProperty("charsethunch");
 			//Either a folder ID or a folder path must be specified
 			if (!StringUtil.IsNullOrEmpty(fid))
 			{
@@ -681,25 +681,25 @@ namespace HubSpotConnector
 			var json = new PayloadBuilder();
 			json.t(true);
 			//Required access rights
-			json.t("/json/access", settings.NN("access"));
+			json.t("/json/access", settings.GetProperty("access"));
 			//Overwrite flag
-			json.t("/json/overwrite", settings.NN("overwrite")?.ToLower());
+			json.t("/json/overwrite", settings.GetProperty("overwrite")?.ToLower());
 			//Optional TTL
-			if (!StringUtil.IsNullOrEmpty(settings.NN("timetolive")))
+			if (!StringUtil.IsNullOrEmpty(settings.GetProperty("timetolive")))
 			{
-				json.t("/json/ttl", settings.NN("timetolive"));
+				json.t("/json/ttl", settings.GetProperty("timetolive"));
 			}
 
 			//Duplicate validation strategy is optional
-			if (!StringUtil.IsNullOrEmpty(settings.NN("duplicatevalidationstrategy")))
+			if (!StringUtil.IsNullOrEmpty(settings.GetProperty("duplicatevalidationstrategy")))
 			{
-				json.t("/json/duplicateValidationStrategy", settings.NN("duplicatevalidationstrategy"));
+				json.t("/json/duplicateValidationStrategy", settings.GetProperty("duplicatevalidationstrategy"));
 			}
 
 			//Duplicate validation scope is optional
-			if (!StringUtil.IsNullOrEmpty(settings.NN("duplicatevalidationscope")))
+			if (!StringUtil.IsNullOrEmpty(settings.GetProperty("duplicatevalidationscope")))
 			{
-				json.t("/json/duplicateValidationScope", settings.NN("duplicatevalidationscope"));
+				json.t("/json/duplicateValidationScope", settings.GetProperty("duplicatevalidationscope"));
 			}
 
 			string result = json.ToString();
@@ -714,8 +714,8 @@ namespace HubSpotConnector
 			reader.m();
 			reader.a(idPath);
 			string fileid = StringUtil.nL(reader.N(), true);
-			T.hJ("FileId", fileid);
-			T.hJ("Success", string.Concat(!StringUtil.IsNullOrEmpty(fileid)));
+			T.SetColumnValue("FileId", fileid);
+			T.SetColumnValue("Success", string.Concat(!StringUtil.IsNullOrEmpty(fileid)));
 		}
 		/// <summary>
 		/// Gets the configured schema (HubSpotV3 when none is set, as for the data access), used to choose the files API version.

@@ -42,7 +42,7 @@ namespace HubSpotConnector
             m.SetValue("url", E);
             m.SetValue("requesttype", "GET");
             m.SetValue("repeatelement", A.RepeatPath());
-            T.uQ(new RequestExecutor(), m, this);
+            T.ExecuteRequest(new RequestExecutor(), m, this);
         }
 
         public virtual void AddColumn(IResponse property)
@@ -59,13 +59,13 @@ namespace HubSpotConnector
         {
             foreach (ColumnDefinition column in l)
             {
-                T.hJ("TableName", StringUtil.Coalesce(column.L(), K));
-                T.hJ("ColumnName", column.D());
-                T.hJ("DataTypeName", column.v());
-                T.hJ("IsKey", "" + column.r());
-                T.hJ("IsReadOnly", "" + column.P());
-                T.hJ("other:internalname", column.U());
-                T.Nz();
+                T.SetColumnValue("TableName", StringUtil.Coalesce(column.L(), K));
+                T.SetColumnValue("ColumnName", column.D());
+                T.SetColumnValue("DataTypeName", column.v());
+                T.SetColumnValue("IsKey", "" + column.r());
+                T.SetColumnValue("IsReadOnly", "" + column.P());
+                T.SetColumnValue("other:internalname", column.U());
+                T.WriteRow();
             }
         }
 

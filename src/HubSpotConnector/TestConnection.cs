@@ -12,8 +12,8 @@ namespace HubSpotConnector
             m.SetValue("url", EndpointCatalog.C(EndpointCatalog.EndpointKind.Owners));
             m.SetValue("repeatelement", EndpointCatalog.k(EndpointCatalog.EndpointKind.Owners));
             T.ud(new HubSpotPagedExecutor(), m, T.NF());
-            T.hJ("Success", "true");
-            T.Nz();
+            T.SetColumnValue("Success", "true");
+            T.WriteRow();
         }
     }
 }

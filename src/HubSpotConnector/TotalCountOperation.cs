@@ -40,7 +40,7 @@ namespace HubSpotConnector
 
             // Send the request
             // The response will contain the total count as /json/total
-            d.uQ(new RequestExecutor(), m, this);
+            d.ExecuteRequest(new RequestExecutor(), m, this);
         }
 
         /// <summary>
@@ -50,9 +50,9 @@ namespace HubSpotConnector
         public void HandleResponse(IResponse d)
         {
             // Only the total field of the response is kept, reported as totalCount.
-            T.hJ("totalCount", d.GetValue("total"));
+            T.SetColumnValue("totalCount", d.GetValue("total"));
 
-            T.Nz();
+            T.WriteRow();
         }
 
         /// <summary>

@@ -23,14 +23,14 @@ namespace HubSpotConnector
 	        this.r.SetValue("repeatelement", "/json/total");
 	        this.r.SetValue("paramnames#", "count");
 	        this.r.SetValue("paramvalues#", "1");
-	        settings.uQ((ConnectorBase2)new HubSpotPagedExecutor(), this.r, (IPageConsumer)this);
+	        settings.ExecuteRequest((ConnectorBase2)new HubSpotPagedExecutor(), this.r, (IPageConsumer)this);
 	    }
 
 	    public void HandleResponse(IResponse response) {
 	        // The paging row (childpagingrow) holds no total.
 	        if (!StringUtil.IsNullOrEmpty(response.GetValue("childpagingrow"))) return;
-	        x.hJ("totalCount", response.GetValue("total"));
-		    x.Nz();
+	        x.SetColumnValue("totalCount", response.GetValue("total"));
+		    x.WriteRow();
 	    }
 	}
 }

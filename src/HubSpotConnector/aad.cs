@@ -17,16 +17,16 @@ namespace HubSpotConnector
                 if (!StringUtil.EqualsIgnoreCase(table.GetAttribute("name"), K)) continue;
                 foreach (XmlElement column in table.GetElementsByTagName("column"))
                 {
-                    T.hJ("TableName", table.GetAttribute("name"));
-                    T.hJ("ColumnName", column.GetAttribute("name"));
-                    T.hJ("DataTypeName", StringUtil.Coalesce(column.GetAttribute("type"), "string"));
-                    T.hJ("IsKey", "" + StringUtil.ParseBool(column.GetAttribute("key"), false));
-                    T.hJ("IsReadOnly", "" + StringUtil.ParseBool(column.GetAttribute("readonly"), false));
-                    T.hJ("Description", column.GetAttribute("description"));
-                    T.hJ("other:endpoint", table.GetAttribute("other:endpoint"));
+                    T.SetColumnValue("TableName", table.GetAttribute("name"));
+                    T.SetColumnValue("ColumnName", column.GetAttribute("name"));
+                    T.SetColumnValue("DataTypeName", StringUtil.Coalesce(column.GetAttribute("type"), "string"));
+                    T.SetColumnValue("IsKey", "" + StringUtil.ParseBool(column.GetAttribute("key"), false));
+                    T.SetColumnValue("IsReadOnly", "" + StringUtil.ParseBool(column.GetAttribute("readonly"), false));
+                    T.SetColumnValue("Description", column.GetAttribute("description"));
+                    T.SetColumnValue("other:endpoint", table.GetAttribute("other:endpoint"));
                     foreach (XmlAttribute attribute in column.Attributes)
-                        if (attribute.Name.StartsWith("other:")) T.hJ(attribute.Name, attribute.Value);
-                    T.Nz();
+                        if (attribute.Name.StartsWith("other:")) T.SetColumnValue(attribute.Name, attribute.Value);
+                    T.WriteRow();
                 }
                 return;
             }

@@ -13,11 +13,11 @@ namespace HubSpotConnector
             Ew(d);
             foreach (XmlElement table in Tables())
             {
-                T.hJ("TableName", table.GetAttribute("name"));
-                T.hJ("TableType", "TABLE");
+                T.SetColumnValue("TableName", table.GetAttribute("name"));
+                T.SetColumnValue("TableType", "TABLE");
                 foreach (XmlAttribute attribute in table.Attributes)
-                    if (attribute.Name != "name") T.hJ(attribute.Name, attribute.Value);
-                T.Nz();
+                    if (attribute.Name != "name") T.SetColumnValue(attribute.Name, attribute.Value);
+                T.WriteRow();
             }
         }
 

@@ -10,7 +10,7 @@ namespace HubSpotConnector
         public void Execute(IConnectionSettings d)
         {
             Ew(d);
-            string operation = d.NN("operationName");
+            string operation = d.GetProperty("operationName");
             if (StringUtil.EqualsIgnoreCase(operation, "ContactStatistics"))
             {
                 m.SetValue("tablename", operation);

@@ -17,9 +17,9 @@ namespace HubSpotConnector
             m.SetValue("url", agk.Url(v, K) + "/" + StringUtil.UrlEncode(id));
             m.SetValue("requesttype", "DELETE");
             T.ud(new HubSpotPagedExecutor(), m, T.NF());
-            T.hJ(key.GetColumnName(), id);
-            T.hJ("Success", "true");
-            T.Nz();
+            T.SetColumnValue(key.GetColumnName(), id);
+            T.SetColumnValue("Success", "true");
+            T.WriteRow();
         }
 
         /// <summary>The write URL of the table's endpoint (its columns' other:endpoint, else its name).</summary>

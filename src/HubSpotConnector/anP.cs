@@ -13,7 +13,7 @@ namespace HubSpotConnector
             FormParameters form = d.eW();
             form.a("grant_type", "refresh_token");
             form.Remove("code");
-            form.a("refresh_token", StringUtil.Coalesce(c.NN("OAuthRefreshToken"), connection.GetConnectionProperty("OAuthRefreshToken")));
+            form.a("refresh_token", StringUtil.Coalesce(c.GetProperty("OAuthRefreshToken"), connection.GetConnectionProperty("OAuthRefreshToken")));
             ClearStateProperty(c, d);
         }
 

@@ -14,9 +14,9 @@ namespace HubSpotConnector
         public void Execute(IConnectionSettings d)
         {
             ConnectionSettings connection = (ConnectionSettings)d.Nc("connection");
-            string table = d.NN("TableName");
+            string table = d.GetProperty("TableName");
             if (StringUtil.IsNullOrEmpty(table)) throw new ConnectorException("500", "TableName is required to create a schema file.");
-            string file = d.NN("FileName");
+            string file = d.GetProperty("FileName");
             if (StringUtil.IsNullOrEmpty(file))
                 file = Path.Combine(System.Environment.ExpandEnvironmentVariables(StringUtil.Coalesce(connection.GetConnectionProperty("Location"), ".")), table + ".rsd");
             XmlDocument document = new XmlDocument();
@@ -37,9 +37,9 @@ namespace HubSpotConnector
             string folder = Path.GetDirectoryName(Path.GetFullPath(file));
             Directory.CreateDirectory(folder);
             document.Save(file);
-            d.hJ("Result", "Success");
-            d.hJ("FileName", file);
-            d.Nz();
+            d.SetColumnValue("Result", "Success");
+            d.SetColumnValue("FileName", file);
+            d.WriteRow();
         }
     }
 }

@@ -11,8 +11,8 @@ namespace HubSpotConnector
             Prepare(d);
             SetTestRequest();
             Send(this);
-            T.hJ("Success", "true");
-            T.Nz();
+            T.SetColumnValue("Success", "true");
+            T.WriteRow();
         }
 
         public virtual void SetTestRequest()
