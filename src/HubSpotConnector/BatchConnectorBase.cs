@@ -55,7 +55,7 @@ namespace HubSpotConnector
         protected void Qs(PayloadBuilder payload, IPageConsumer handler)
         {
             A.y(payload.ToString());
-            m.SetValue("postdata", A.Body);
+            Parameters.SetValue("postdata", A.Body);
             Send(handler);
             payload.t(true);
         }

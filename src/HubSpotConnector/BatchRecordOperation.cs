@@ -26,7 +26,7 @@ namespace HubSpotConnector
             if (isAssociation)
             {
                 ((RestStatement)this.s).SetInsertMode(v.Vz("ExpandAssociations", false));
-                ((RestStatement)this.s).SetAssociationNames(ConnectorBase.j(m.GetValue("customAssociationNameMaps")));
+                ((RestStatement)this.s).SetAssociationNames(ConnectorBase.j(Parameters.GetValue("customAssociationNameMaps")));
                 V = "post";
             }
 
@@ -59,8 +59,8 @@ namespace HubSpotConnector
             E = this.s.k();
 
             V = "POST";
-            this.m.SetValue("url", E);
-            this.m.SetValue("requestType", V);
+            this.Parameters.SetValue("url", E);
+            this.Parameters.SetValue("requestType", V);
 
             ResultSetReader reader = new ResultSetReader(repeatData, dga, (EvdeFen.Sql.IDataConnection)v);
             ProcessRecords(repeatData, reader, requestReader);

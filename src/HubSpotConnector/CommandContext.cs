@@ -51,20 +51,20 @@ namespace HubSpotConnector
         /// <summary>Sends the request E with method V, the body and paths of A, and hands the rows to the consumer.</summary>
         protected void Send(IPageConsumer consumer)
         {
-            m.SetValue("url", E);
-            m.SetValue("requesttype", StringUtil.Coalesce(V, "GET"));
-            m.SetValue("postdata", A.Body);
-            m.SetValue("repeatelement", StringUtil.Coalesce(j, StringUtil.Coalesce(A.RepeatPath(), "/json")));
-            m.wM("staticxpaths");
-            m.wM("staticnames");
+            Parameters.SetValue("url", E);
+            Parameters.SetValue("requesttype", StringUtil.Coalesce(V, "GET"));
+            Parameters.SetValue("postdata", A.Body);
+            Parameters.SetValue("repeatelement", StringUtil.Coalesce(j, StringUtil.Coalesce(A.RepeatPath(), "/json")));
+            Parameters.wM("staticxpaths");
+            Parameters.wM("staticnames");
             int count = 0;
             foreach (KeyValuePair<string, string> source in A.Sources())
             {
                 if (!StringUtil.eT(source.Value, "/json", true)) continue;
-                m.SetIndexedValue("staticxpaths", source.Value, count);
-                m.SetIndexedValue("staticnames", source.Key, count++);
+                Parameters.SetIndexedValue("staticxpaths", source.Value, count);
+                Parameters.SetIndexedValue("staticnames", source.Key, count++);
             }
-            T.ExecuteRequest(dgb ?? new RequestExecutor(), m, consumer);
+            Context.ExecuteRequest(dgb ?? new RequestExecutor(), Parameters, consumer);
         }
 
         /// <summary>Writes the rows as output rows.</summary>
@@ -73,8 +73,8 @@ namespace HubSpotConnector
             foreach (IResponse row in rows)
             {
                 foreach (System.Collections.DictionaryEntry entry in row.wh())
-                    T.SetColumnValue((string)entry.Key, row.GetValue((string)entry.Key));
-                T.WriteRow();
+                    Context.SetColumnValue((string)entry.Key, row.GetValue((string)entry.Key));
+                Context.WriteRow();
             }
         }
 

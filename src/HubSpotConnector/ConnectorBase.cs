@@ -5,16 +5,16 @@ using System.Linq;
 namespace HubSpotConnector
 {
     /// <summary>
-    /// Base of the operation handlers. Ew takes in the settings a handler runs with: T the
-    /// settings (output goes there), m a copy of their input values (the request's settings are
+    /// Base of the operation handlers. Ew takes in the settings a handler runs with: Context the
+    /// settings (output goes there), Parameters a copy of their input values (the request's settings are
     /// added to it), v the connection, dga the parsed statement and K the table name. The legacy
-    /// handlers call the same under other names (ListRequestBuilder: j, x, r, dks;
-    /// ObjectImportRequestBuilder: Prepare, Context, Parameters, TableName, Query).
+    /// handlers call the same under other names (ListRequestBuilder: j, dks;
+    /// ObjectImportRequestBuilder: Prepare, TableName, Query).
     /// </summary>
     internal class ConnectorBase
     {
-        protected internal IConnectionSettings T;
-        protected internal IResponse m;
+        protected internal IConnectionSettings Context;
+        protected internal IResponse Parameters;
         protected internal ConnectionSettings v;
         protected internal EvdeFen.Sql.SqlParser dga;
         protected internal string K;
@@ -24,11 +24,8 @@ namespace HubSpotConnector
         protected internal HttpClientRequest A = new HttpClientRequest();
         protected internal RequestExecutor dgb;
 
-        // The same under the names of the legacy handlers (ListRequestBuilder): x the settings, r
-        // the request row, dks the connection; j takes the settings in, t reads the table (g) and
+        // The same under the names of the legacy handlers (ListRequestBuilder): dks the connection; j takes the settings in, t reads the table (g) and
         // its columns (dkx; none for a stored procedure), b starts the plan of the statement (dky), dkw is its URL.
-        protected internal IConnectionSettings x => T;
-        protected internal IResponse r => m;
         protected internal ConnectionSettings dks => v;
         protected internal EvdeFen.Sql.TableInfo g;
         protected internal ColumnCollection dkx;
@@ -50,13 +47,11 @@ namespace HubSpotConnector
         }
 
         // The same under the names of ObjectImportRequestBuilder: Prepare takes the settings in,
-        // Initialize starts the operation, ParseStatement reads its INSERT; Parameters is the
-        // request row, Context the settings, Results the rows of the answer.
+        // Initialize starts the operation, ParseStatement reads its INSERT; Results the rows of
+        // the answer.
         protected internal string TableName => K;
         protected internal string Url;
         protected internal string RequestMethod = "POST";
-        protected internal IResponse Parameters => m;
-        protected internal IConnectionSettings Context => T;
         protected internal EvdeFen.Sql.SqlParser Query => dga;
         protected internal EvdeFen.Sql.SqlInsertStatement InsertStatement;
         protected internal HubSpotConnection Connection;
@@ -95,7 +90,7 @@ namespace HubSpotConnector
 
         protected string BuildJsonBody(PayloadBuilder body)
         {
-            ColumnCollection columns = ColumnMapper.Z(T, K);
+            ColumnCollection columns = ColumnMapper.Z(Context, K);
             foreach (EvdeFen.Sql.SqlColumn column in InsertStatement.GetColumns())
             {
                 EvdeFen.Sql.ColumnInfo info = columns.f(column.GetColumnName());
@@ -112,7 +107,7 @@ namespace HubSpotConnector
         /// <summary>[{name: property, value: value}, ...] of the INSERT's values, the property being the column's other:selectname (else its name); with named set only the columns the table has.</summary>
         protected string BuildPropertyArrayBody(string table, string nameKey, string valueKey, bool named)
         {
-            ColumnCollection columns = ColumnMapper.Z(T, table);
+            ColumnCollection columns = ColumnMapper.Z(Context, table);
             PayloadBuilder body = new PayloadBuilder();
             int index = 0;
             foreach (EvdeFen.Sql.SqlColumn column in InsertStatement.GetColumns())
@@ -180,8 +175,8 @@ namespace HubSpotConnector
 
         protected void Ew(IConnectionSettings d)
         {
-            T = d;
-            m = Copy(d);
+            Context = d;
+            Parameters = Copy(d);
             v = (ConnectionSettings)d.Nc("connection");
             dga = (EvdeFen.Sql.SqlParser)d.Nc("query");
             K = d.GetProperty("tablename");

@@ -23,8 +23,8 @@ namespace HubSpotConnector
             isUpdate = StringUtil.EqualsIgnoreCase(d.GetProperty("operationName"), "UpdateCustomObject");
             isCreate = StringUtil.EqualsIgnoreCase(d.GetProperty("operationName"), "CreateCustomObject");
 
-            // Must run before any m lookups below, since AddValue and the request settings read
-            // from m.
+            // Must run before any Parameters lookups below, since AddValue and the request settings read
+            // from Parameters.
             Ew(d);
 
             string f = "";
@@ -83,21 +83,21 @@ namespace HubSpotConnector
             }
             else
             {
-                m.SetValue("requesttype", str);
+                Parameters.SetValue("requesttype", str);
                 // Create and update overwrite this with "/json" below, so "/json/total" only
                 // applies to delete.
-                m.SetValue("repeatelement", "/json/total");
-                m.SetValue("url", BuildUrl(f));
+                Parameters.SetValue("repeatelement", "/json/total");
+                Parameters.SetValue("url", BuildUrl(f));
 
                 if (isUpdate || isCreate)
                 {
-                    m.SetValue("postdata", postData);
-                    m.SetValue("repeatelement", "/json");
+                    Parameters.SetValue("postdata", postData);
+                    Parameters.SetValue("repeatelement", "/json");
                 }
 
                 try
                 {
-                    d.ExecuteRequest(new RequestExecutor(), m, this);
+                    d.ExecuteRequest(new RequestExecutor(), Parameters, this);
                 }
                 catch (ConnectorException e)
                 {
@@ -128,26 +128,26 @@ namespace HubSpotConnector
         /// </summary>
         private void AddValue(string d, string f, PayloadBuilder r, bool w, bool y = false)
         {
-            if (w && m.ws(f) < 1)
+            if (w && Parameters.ws(f) < 1)
             {
                 throw new ConnectorException("500", "At least ObjectName, ObjectLabelSingular, ObjectLabelPlural, PropertyName, PropertyLabel and PrimaryDisplayProperty are required when creating a Custom Object.");
             }
 
-            for (int aq = 0; aq < m.ws(f); aq++)
+            for (int aq = 0; aq < Parameters.ws(f); aq++)
             {
-                ConnectorBase.q(f, m, aq);
+                ConnectorBase.q(f, Parameters, aq);
                 // Empty rows are skipped, so indexes in the JSON can have gaps where rows were
                 // blank.
-                if (StringUtil.IsNullOrEmpty(m.Rw(f, aq)))
+                if (StringUtil.IsNullOrEmpty(Parameters.Rw(f, aq)))
                 {
                     continue;
                 }
 
                 if (StringUtil.eX(d, "[{1}]", true))
                 {
-                    for (int ar = 0; ar < StringUtil.nR(m.Rw(f, aq), ",").Length; ar++)
+                    for (int ar = 0; ar < StringUtil.nR(Parameters.Rw(f, aq), ",").Length; ar++)
                     {
-                        string @as = StringUtil.nR(m.Rw(f, aq), ",")[ar];
+                        string @as = StringUtil.nR(Parameters.Rw(f, aq), ",")[ar];
                         // Each list item is trimmed and blank items are dropped, so "a,,b"
                         // produces entries at indexes 0 and 2.
                         string ax = StringUtil.Yt(@as);
@@ -160,7 +160,7 @@ namespace HubSpotConnector
                 }
                 else
                 {
-                    r.k("/json" + StringUtil.nd(d, aq.ToString()), y ? m.Rw(f, aq).ToLower() : m.Rw(f, aq), ParamSource<ValueKind>.W);
+                    r.k("/json" + StringUtil.nd(d, aq.ToString()), y ? Parameters.Rw(f, aq).ToLower() : Parameters.Rw(f, aq), ParamSource<ValueKind>.W);
                 }
             }
         }
@@ -176,11 +176,11 @@ namespace HubSpotConnector
         /// <param name="d">Object containing the response from the API.</param>
         public void HandleResponse(IResponse d)
         {
-            IResponse f = T.NF();
+            IResponse f = Context.NF();
             f.wY(true);
             // Both the new row and the current result row are flagged before filling, and their
             // contents are then copied into the current row.
-            T.GetRow().wY(true);
+            Context.GetRow().wY(true);
             if (StringUtil.EqualsIgnoreCase(d.GetValue("status"), "error"))
             {
                 f.SetValue("Success", "false");
@@ -202,9 +202,9 @@ namespace HubSpotConnector
                     f.SetValue("Success", d.GetValue("success"));
                 }
             }
-            T.GetRow().wX(f.wh());
-            T.GetRow().wh(f.wR());
-            T.WriteRow();
+            Context.GetRow().wX(f.wh());
+            Context.GetRow().wh(f.wR());
+            Context.WriteRow();
         }
 
         /// <summary>

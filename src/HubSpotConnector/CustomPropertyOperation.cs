@@ -75,20 +75,20 @@ namespace HubSpotConnector
             }
             else
             {
-                m.SetValue("requesttype", str);
-                m.SetValue("repeatelement", "/json/total");
+                Parameters.SetValue("requesttype", str);
+                Parameters.SetValue("repeatelement", "/json/total");
                 // The property segment is appended only when w is non-empty, so create posts to
                 // the object's property collection.
-                m.SetValue("url", HubSpotApiHelpers.GetBaseUrl(false) + "/properties/" + r + (StringUtil.IsNullOrEmpty(w) ? "" : "/" + w));
+                Parameters.SetValue("url", HubSpotApiHelpers.GetBaseUrl(false) + "/properties/" + r + (StringUtil.IsNullOrEmpty(w) ? "" : "/" + w));
 
                 if (isUpdate || isCreate)
                 {
-                    m.SetValue("postdata", postData);
-                    m.SetValue("repeatelement", "/json");
+                    Parameters.SetValue("postdata", postData);
+                    Parameters.SetValue("repeatelement", "/json");
                 }
                 try
                 {
-                    d.ExecuteRequest(new RequestExecutor(), m, this);
+                    d.ExecuteRequest(new RequestExecutor(), Parameters, this);
                 }
                 catch (ConnectorException e)
                 {
@@ -118,18 +118,18 @@ namespace HubSpotConnector
         /// </summary>
         private void AddValue(string d, string f, PayloadBuilder r, bool w, bool y = false)
         {
-            if (w && m.ws(f) < 1)
+            if (w && Parameters.ws(f) < 1)
             {
                 throw new ConnectorException("500",
                     "At least ObjectFullyQualifiedName or TableName, PropertyName, PropertyLabel, PropertyGroupName, PropertyType and PropertyFieldType are required when creating a Custom Property.");
             }
 
-            for (int aq = 0; aq < m.ws(f); aq++)
+            for (int aq = 0; aq < Parameters.ws(f); aq++)
             {
-                ConnectorBase.q(f, m, aq);
-                if (!StringUtil.IsNullOrEmpty(m.Rw(f, aq)))
+                ConnectorBase.q(f, Parameters, aq);
+                if (!StringUtil.IsNullOrEmpty(Parameters.Rw(f, aq)))
                 {
-                    r.k("/json" + StringUtil.nd(d, aq.ToString()), y ? m.Rw(f, aq).ToLower() : m.Rw(f, aq), ParamSource<ValueKind>.W);
+                    r.k("/json" + StringUtil.nd(d, aq.ToString()), y ? Parameters.Rw(f, aq).ToLower() : Parameters.Rw(f, aq), ParamSource<ValueKind>.W);
                 }
             }
         }
@@ -145,9 +145,9 @@ namespace HubSpotConnector
         /// <param name="d">Object containing the response from the API.</param>
         public void HandleResponse(IResponse d)
         {
-            IResponse f = T.NF();
+            IResponse f = Context.NF();
             f.wY(true);
-            T.GetRow().wY(true);
+            Context.GetRow().wY(true);
             if (StringUtil.EqualsIgnoreCase(d.GetValue("status"), "error"))
             {
                 f.SetValue("Success", "false");
@@ -166,9 +166,9 @@ namespace HubSpotConnector
                     f.SetValue("Success", d.GetValue("success"));
                 }
             }
-            T.GetRow().wX(f.wh());
-            T.GetRow().wh(f.wR());
-            T.WriteRow();
+            Context.GetRow().wX(f.wh());
+            Context.GetRow().wh(f.wR());
+            Context.WriteRow();
         }
 
 

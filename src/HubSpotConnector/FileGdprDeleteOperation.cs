@@ -16,7 +16,7 @@ namespace HubSpotConnector
         {
             Ew(d);
             // Marks the request as a delete procedure before the request is sent.
-            m.SetValue("IsDeleteProcedure", "true");
+            Parameters.SetValue("IsDeleteProcedure", "true");
 
             string fileId = d.GetProperty("fileId");
             // An empty file id is rejected before any request is built.
@@ -26,10 +26,10 @@ namespace HubSpotConnector
             }
 
             // The endpoint is fixed to the public API host rather than the configurable base URL.
-            m.SetValue("url", "https://api.hubapi.com/files/v3/files/" + fileId + "/gdpr-delete");
-            m.SetValue("requesttype", "DELETE");
+            Parameters.SetValue("url", "https://api.hubapi.com/files/v3/files/" + fileId + "/gdpr-delete");
+            Parameters.SetValue("requesttype", "DELETE");
 
-            d.ExecuteRequest(new RequestExecutor(), m, this);
+            d.ExecuteRequest(new RequestExecutor(), Parameters, this);
         }
 
         /// <summary>
@@ -48,9 +48,9 @@ namespace HubSpotConnector
         /// <param name="d">Object containing the response from the API.</param>
         public void HandleResponse(IResponse d)
         {
-            T.SetColumnValue("Success", d.GetValue("Success"));
+            Context.SetColumnValue("Success", d.GetValue("Success"));
 
-            T.WriteRow();
+            Context.WriteRow();
         }
     }
 }

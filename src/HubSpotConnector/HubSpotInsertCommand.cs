@@ -28,7 +28,7 @@ namespace HubSpotConnector
 			if (this.isAssociationTable)
 			{
 				((RestStatement)((CommandContext)this).s).SetInsertMode(this.v.Vz("ExpandAssociations", false));
-				((RestStatement)((CommandContext)this).s).SetAssociationNames(ConnectorBase.j(this.m.GetValue("customAssociationNameMaps")));
+				((RestStatement)((CommandContext)this).s).SetAssociationNames(ConnectorBase.j(this.Parameters.GetValue("customAssociationNameMaps")));
 			}
 
 			((CommandContext)this).s.m();
@@ -72,8 +72,8 @@ namespace HubSpotConnector
 			this.E = ((CommandContext)this).s.k();
 
 			this.V = "POST";
-			this.m.SetValue("url", this.E);
-			this.m.SetValue("requestType", this.V);
+			this.Parameters.SetValue("url", this.E);
+			this.Parameters.SetValue("requestType", this.V);
 
 			this.A.a("/json/results");
 

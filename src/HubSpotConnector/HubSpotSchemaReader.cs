@@ -57,7 +57,7 @@ namespace HubSpotConnector
 			this.tableType = this.H.GetExtraInfo("other:hubspottabletype");
 
 			// Number properties map to "decimal" unless NumberColumnMode says otherwise.
-			this.numberColumnType = StringUtil.Coalesce(this.m.GetValue("NumberColumnMode"), "decimal");
+			this.numberColumnType = StringUtil.Coalesce(this.Parameters.GetValue("NumberColumnMode"), "decimal");
 
 			// "custom" and "static" tables get columns from the properties endpoint of their
 			// internal name, or the lowercased table name when none is set.
@@ -135,9 +135,9 @@ namespace HubSpotConnector
 
 					// Extra attributes from the previous column are cleared so they don't carry
 					// into the next row.
-					if (base.T.GetRow().wX())
+					if (base.Context.GetRow().wX())
 					{
-						base.T.GetRow().wh().Clear();
+						base.Context.GetRow().wh().Clear();
 					}
 
 					// Table, schema and catalog default to the current table and connection when
@@ -155,39 +155,39 @@ namespace HubSpotConnector
 						column.v(this.v.GetCatalogName());
 					}
 
-					base.T.SetColumnValue("TableName", column.L());
-					base.T.SetColumnValue("BaseSchemaName", column.i());
-					base.T.SetColumnValue("BaseCatalogName", column.x());
+					base.Context.SetColumnValue("TableName", column.L());
+					base.Context.SetColumnValue("BaseSchemaName", column.i());
+					base.Context.SetColumnValue("BaseCatalogName", column.x());
 
-					base.T.SetColumnValue("IsKey", "" + column.r());
-					base.T.SetColumnValue("IsReadOnly", "" + column.P());
-					base.T.SetColumnValue("IsRequired", "" + column.o());
-					base.T.SetColumnValue("IsHidden", "" + column.rP());
+					base.Context.SetColumnValue("IsKey", "" + column.r());
+					base.Context.SetColumnValue("IsReadOnly", "" + column.P());
+					base.Context.SetColumnValue("IsRequired", "" + column.o());
+					base.Context.SetColumnValue("IsHidden", "" + column.rP());
 
-					base.T.SetColumnValue("ColumnName", column.D());
-					base.T.SetColumnValue("DataTypeName", column.v());
-					base.T.SetColumnValue("IsPseudoColumn", "" + column.j());
-					base.T.SetColumnValue("other:internalname", column.U());
-					base.T.SetColumnValue("other:filterable", "" + column.W());
-					base.T.SetColumnValue("other:filtername", column.n());
-					base.T.SetColumnValue("other:aggregate", column.t());
-					base.T.SetColumnValue("Description", column.rq());
-					base.T.SetColumnValue("Values", column.q());
-					base.T.SetColumnValue("References", column.e());
+					base.Context.SetColumnValue("ColumnName", column.D());
+					base.Context.SetColumnValue("DataTypeName", column.v());
+					base.Context.SetColumnValue("IsPseudoColumn", "" + column.j());
+					base.Context.SetColumnValue("other:internalname", column.U());
+					base.Context.SetColumnValue("other:filterable", "" + column.W());
+					base.Context.SetColumnValue("other:filtername", column.n());
+					base.Context.SetColumnValue("other:aggregate", column.t());
+					base.Context.SetColumnValue("Description", column.rq());
+					base.Context.SetColumnValue("Values", column.q());
+					base.Context.SetColumnValue("References", column.e());
 					// A size of -1 or less means unknown, so ColumnSize is not written.
 					if (column.rr() > -1)
 					{
-						base.T.SetColumnValue("ColumnSize", "" + column.rr());
+						base.Context.SetColumnValue("ColumnSize", "" + column.rr());
 					}
 
 					IKeyEnumerator keys = column.rB().n();
 					while (keys.wI())
 					{
 						string key = (string)keys.wc();
-						base.T.SetColumnValue(key, (string)column.rB().f(key));
+						base.Context.SetColumnValue(key, (string)column.rB().f(key));
 					}
 
-					base.T.WriteRow();
+					base.Context.WriteRow();
 				}
 			}
 			finally

@@ -40,23 +40,23 @@ namespace HubSpotConnector
                 {
                     if (IsIdOnlyQuery(endpoint, dkw, E.GetStatement()))
                     {
-                        new ContactListReader().RunListQuery(endpoint, base.x, base.r, A, dky.sQ());
+                        new ContactListReader().RunListQuery(endpoint, base.Context, base.Parameters, A, dky.sQ());
                     }
                     else
                     {
                         string pagingParam = EndpointCatalog.i(endpoint);
-                        AddFormSubmissionMode(A, dks, base.r, dky.D());
+                        AddFormSubmissionMode(A, dks, base.Parameters, dky.D());
                         string repeatElement = EndpointCatalog.k(endpoint);
                         selectedColumns = dky.sX();
                         if (TextHelper.i(A, "ContactPropertiesHistory") || TextHelper.i(A, "dealpropertieshistory") || TextHelper.i(A, "companypropertieshistory"))
                         {
                             AddPropertyHistoryElements(repeatElement);
-                            if (base.r.ws("propertyrepeatelement") == 0)
+                            if (base.Parameters.ws("propertyrepeatelement") == 0)
                                 return;
                         }
                         else
                         {
-                            base.r.SetValue("repeatelement", repeatElement);
+                            base.Parameters.SetValue("repeatelement", repeatElement);
                         }
                         columns = ColumnMapper.e(settings, A);
                         using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.L())
@@ -67,26 +67,26 @@ namespace HubSpotConnector
                                 string xpath = endpoint == EndpointCatalog.EndpointKind.CompanyContacts ? column.GetExtraInfo("other:alternativerelativexpath") : column.GetExtraInfo("other:relativexpath");
                                 if (StringUtil.ParseBool(column.GetExtraInfo("other:isaggregate"), false))
                                 {
-                                    base.r.SetValue("aggregatexpaths#", repeatElement + xpath);
-                                    base.r.SetValue("aggregatenames#", column.GetColumnName());
+                                    base.Parameters.SetValue("aggregatexpaths#", repeatElement + xpath);
+                                    base.Parameters.SetValue("aggregatenames#", column.GetColumnName());
                                 }
                             }
                         }
                         if (StringUtil.EqualsIgnoreCase(A, "DealStages"))
                         {
-                            base.r.SetValue("paramnames#", "includeAssociations");
-                            base.r.SetValue("paramvalues#", "false");
-                            base.r.SetValue("paramnames#", "propertiesWithHistory");
-                            base.r.SetValue("paramvalues#", "dealstage");
-                            base.r.SetValue("paramnames#", "property");
-                            base.r.SetValue("paramvalues#", "dealstage");
+                            base.Parameters.SetValue("paramnames#", "includeAssociations");
+                            base.Parameters.SetValue("paramvalues#", "false");
+                            base.Parameters.SetValue("paramnames#", "propertiesWithHistory");
+                            base.Parameters.SetValue("paramvalues#", "dealstage");
+                            base.Parameters.SetValue("paramnames#", "property");
+                            base.Parameters.SetValue("paramvalues#", "dealstage");
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.Contacts || endpoint == EndpointCatalog.EndpointKind.RecentlyCreatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsById || endpoint == EndpointCatalog.EndpointKind.RecentlyUpdatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsByToken || endpoint == EndpointCatalog.EndpointKind.ContactsInList || endpoint == EndpointCatalog.EndpointKind.Deals || endpoint == EndpointCatalog.EndpointKind.Companies || endpoint == EndpointCatalog.EndpointKind.Products || endpoint == EndpointCatalog.EndpointKind.LineItems || endpoint == EndpointCatalog.EndpointKind.CompanyContacts || endpoint == EndpointCatalog.EndpointKind.RecentCompanies || endpoint == EndpointCatalog.EndpointKind.Quotes || endpoint == EndpointCatalog.EndpointKind.Calls || endpoint == EndpointCatalog.EndpointKind.DealsWithHistory || endpoint == EndpointCatalog.EndpointKind.Tickets || endpoint == EndpointCatalog.EndpointKind.RecentDeals || endpoint == EndpointCatalog.EndpointKind.DealSearch || endpoint == EndpointCatalog.EndpointKind.CompaniesWithHistory)
                         {
                             if (endpoint == EndpointCatalog.EndpointKind.Deals || endpoint == EndpointCatalog.EndpointKind.Tickets || endpoint == EndpointCatalog.EndpointKind.RecentDeals || endpoint == EndpointCatalog.EndpointKind.DealSearch)
                             {
-                                base.r.SetValue("paramnames#", "includeAssociations");
-                                base.r.SetValue("paramvalues#", "true");
+                                base.Parameters.SetValue("paramnames#", "includeAssociations");
+                                base.Parameters.SetValue("paramvalues#", "true");
                             }
                             string propertyParam = "property";
                             if (endpoint == EndpointCatalog.EndpointKind.Deals || endpoint == EndpointCatalog.EndpointKind.Companies || endpoint == EndpointCatalog.EndpointKind.Tickets || endpoint == EndpointCatalog.EndpointKind.RecentDeals || endpoint == EndpointCatalog.EndpointKind.DealSearch)
@@ -99,8 +99,8 @@ namespace HubSpotConnector
                             }
                             if (dky.j())
                             {
-                                base.r.SetValue("paramnames#", "showListMemberships");
-                                base.r.SetValue("paramvalues#", "true");
+                                base.Parameters.SetValue("paramnames#", "showListMemberships");
+                                base.Parameters.SetValue("paramvalues#", "true");
                             }
                             if (!StringUtil.IsNullOrEmpty(contactPropertiesFile) && (endpoint == EndpointCatalog.EndpointKind.Contacts || endpoint == EndpointCatalog.EndpointKind.RecentlyCreatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsById || endpoint == EndpointCatalog.EndpointKind.RecentlyUpdatedContacts || endpoint == EndpointCatalog.EndpointKind.ContactsByToken || endpoint == EndpointCatalog.EndpointKind.ContactsInList))
                             {
@@ -147,8 +147,8 @@ namespace HubSpotConnector
                                             ColumnInfo column = enumerator.Current;
                                             if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:selectname")))
                                             {
-                                                base.r.SetValue("paramnames#", propertyParam);
-                                                base.r.SetValue("paramvalues#", column.GetExtraInfo("other:selectname"));
+                                                base.Parameters.SetValue("paramnames#", propertyParam);
+                                                base.Parameters.SetValue("paramvalues#", column.GetExtraInfo("other:selectname"));
                                             }
                                         }
                                     }
@@ -161,7 +161,7 @@ namespace HubSpotConnector
                                     }
                                     else
                                     {
-                                        new ContactListReader().RunWithSink(endpoint, base.x, base.r, A, dky.sQ(), sharedParams);
+                                        new ContactListReader().RunWithSink(endpoint, base.Context, base.Parameters, A, dky.sQ(), sharedParams);
                                     }
                                     return;
                                 }
@@ -169,8 +169,8 @@ namespace HubSpotConnector
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.RecentContacts || endpoint == EndpointCatalog.EndpointKind.ListContacts || endpoint == EndpointCatalog.EndpointKind.ContactProfiles)
                         {
-                            base.r.SetValue("paramnames#", "showListMemberships");
-                            base.r.SetValue("paramvalues#", "true");
+                            base.Parameters.SetValue("paramnames#", "showListMemberships");
+                            base.Parameters.SetValue("paramvalues#", "true");
                             foreach (ColumnInfo column in columns)
                             {
                                 if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:staticxpath")))
@@ -182,20 +182,20 @@ namespace HubSpotConnector
                                     }
                                     if (staticXpath.Contains("/properties"))
                                     {
-                                        base.r.SetValue("paramnames#", "property");
-                                        base.r.SetValue("paramvalues#", TextHelper.v(staticXpath, staticXpath.IndexOf("/properties") + 12, staticXpath.LastIndexOf('/')));
+                                        base.Parameters.SetValue("paramnames#", "property");
+                                        base.Parameters.SetValue("paramvalues#", TextHelper.v(staticXpath, staticXpath.IndexOf("/properties") + 12, staticXpath.LastIndexOf('/')));
                                     }
                                 }
                             }
                             if (endpoint == EndpointCatalog.EndpointKind.ListContacts)
                             {
-                                listId = base.x.GetProperty("listid");
+                                listId = base.Context.GetProperty("listid");
                             }
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.ContactLists)
                         {
-                            base.r.SetValue("paramnames#", "includeProperties");
-                            base.r.SetValue("paramvalues#", "true");
+                            base.Parameters.SetValue("paramnames#", "includeProperties");
+                            base.Parameters.SetValue("paramvalues#", "true");
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.Analytics)
                         {
@@ -215,8 +215,8 @@ namespace HubSpotConnector
                                 }
                                 string name = TextHelper.v(pair, 0, separator);
                                 string value = TextHelper.v(pair, separator + 1, pair.Length);
-                                base.r.SetValue("paramnames#", StringUtil.UrlEncode(name));
-                                base.r.SetValue("paramvalues#", StringUtil.UrlEncode(value));
+                                base.Parameters.SetValue("paramnames#", StringUtil.UrlEncode(name));
+                                base.Parameters.SetValue("paramvalues#", StringUtil.UrlEncode(value));
                             }
                         }
                         string pageValue = dky.L();
@@ -239,13 +239,13 @@ namespace HubSpotConnector
                         }
                         if (!StringUtil.IsNullOrEmpty(pageValue) && !StringUtil.IsNullOrEmpty(pagingParam))
                         {
-                            base.r.SetValue("paramnames#", pagingParam);
-                            base.r.SetValue("paramvalues#", pageValue ?? "");
+                            base.Parameters.SetValue("paramnames#", pagingParam);
+                            base.Parameters.SetValue("paramvalues#", pageValue ?? "");
                         }
                         pageSize = EndpointCatalog.o(endpoint);
                         if (pageSize >= 0)
                         {
-                            base.r.SetValue("paramnames#", EndpointCatalog.W(endpoint));
+                            base.Parameters.SetValue("paramnames#", EndpointCatalog.W(endpoint));
                             int requestSize = pageSize;
                             if (!TextHelper.i(A, "DealAssociations"))
                             {
@@ -258,7 +258,7 @@ namespace HubSpotConnector
                                     requestSize = 100;
                                 }
                             }
-                            base.r.SetValue("paramvalues#", "" + requestSize);
+                            base.Parameters.SetValue("paramvalues#", "" + requestSize);
                         }
                         if (endpoint == EndpointCatalog.EndpointKind.ContactsInList)
                         {
@@ -276,8 +276,8 @@ namespace HubSpotConnector
                         {
                             string companyIdKey = !StringUtil.IsNullOrEmpty((string)dky.sm().f("associated company id")) ? "associated company id" : "associatedcompanyid";
                             extraValues.L(companyIdKey, (string)dky.sm().f(companyIdKey));
-                            base.r.SetValue("setUseSink", "true");
-                            base.r.SetValue("matchProperties", "true");
+                            base.Parameters.SetValue("setUseSink", "true");
+                            base.Parameters.SetValue("matchProperties", "true");
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.EmailSubscriptions)
                         {
@@ -296,33 +296,33 @@ namespace HubSpotConnector
                             extraValues.L("DefinitionId", dky.sc().i("definitionid"));
                             extraValues.L("FromObjectId", dky.sc().i("fromobjectid"));
                         }
-                        base.r.SetValue("url", dkw);
+                        base.Parameters.SetValue("url", dkw);
                         if (!StringUtil.IsNullOrEmpty(settings.GetProperty("subrepeatpath")))
                         {
-                            base.r.SetValue("subrepeatpath", repeatElement + settings.GetProperty("subrepeatpath"));
+                            base.Parameters.SetValue("subrepeatpath", repeatElement + settings.GetProperty("subrepeatpath"));
                         }
                         string subRepeatPath = EndpointCatalog.U(endpoint);
                         if (!StringUtil.IsNullOrEmpty(subRepeatPath))
                         {
-                            base.r.SetValue("subrepeatpath", repeatElement + subRepeatPath);
+                            base.Parameters.SetValue("subrepeatpath", repeatElement + subRepeatPath);
                         }
                         if (StringUtil.EqualsIgnoreCase(A, "FormSubmissions"))
                         {
-                            base.r.SetValue("subrepeatpath", "/json/results");
+                            base.Parameters.SetValue("subrepeatpath", "/json/results");
                         }
                         if (TextHelper.i(A, "EcommerceSettings"))
                         {
-                            base.r.SetIndexedValue("subrepeatpath", repeatElement + "/productSyncSettings/properties", 0);
-                            base.r.SetIndexedValue("subrepeatpath", repeatElement + "/lineItemSyncSettings/properties", 1);
-                            base.r.SetIndexedValue("subrepeatpath", repeatElement + "/dealSyncSettings/properties", 2);
-                            base.r.SetIndexedValue("subrepeatpath", repeatElement + "/contactSyncSettings/properties", 3);
+                            base.Parameters.SetIndexedValue("subrepeatpath", repeatElement + "/productSyncSettings/properties", 0);
+                            base.Parameters.SetIndexedValue("subrepeatpath", repeatElement + "/lineItemSyncSettings/properties", 1);
+                            base.Parameters.SetIndexedValue("subrepeatpath", repeatElement + "/dealSyncSettings/properties", 2);
+                            base.Parameters.SetIndexedValue("subrepeatpath", repeatElement + "/contactSyncSettings/properties", 3);
                         }
                         if (endpoint == EndpointCatalog.EndpointKind.DealSearch)
                         {
-                            base.r.SetValue("requesttype", "POST");
-                            base.r.SetValue("postdata", dky.sn());
+                            base.Parameters.SetValue("requesttype", "POST");
+                            base.Parameters.SetValue("postdata", dky.sn());
                         }
-                        settings.VA(new HubSpotPagedExecutor(), base.r, this, settings.NF());
+                        settings.VA(new HubSpotPagedExecutor(), base.Parameters, this, settings.NF());
                         string previousToken = null;
                         while (!StringUtil.IsNullOrEmpty(nextPageToken) && pageRowCount == 0)
                         {
@@ -330,29 +330,29 @@ namespace HubSpotConnector
                                 break;
                             previousToken = nextPageToken;
                             bool replaced = false;
-                            for (int index = 0; index < base.r.ws("paramnames"); index++)
+                            for (int index = 0; index < base.Parameters.ws("paramnames"); index++)
                             {
-                                if (base.r.Rw("paramnames", index).Equals(pagingParam))
+                                if (base.Parameters.Rw("paramnames", index).Equals(pagingParam))
                                 {
-                                    base.r.SetIndexedValue("paramvalues", nextPageToken, index);
+                                    base.Parameters.SetIndexedValue("paramvalues", nextPageToken, index);
                                     replaced = true;
                                     break;
                                 }
                             }
                             if (!replaced)
                             {
-                                base.r.RT("paramnames", pagingParam);
-                                base.r.RT("paramvalues", nextPageToken);
+                                base.Parameters.RT("paramnames", pagingParam);
+                                base.Parameters.RT("paramvalues", nextPageToken);
                             }
                             nextPageToken = null;
-                            settings.VA(new HubSpotPagedExecutor(), base.r, this, settings.NF());
+                            settings.VA(new HubSpotPagedExecutor(), base.Parameters, this, settings.NF());
                         }
                     }
                 }
             }
             else if (E.IsStoredProcedure())
             {
-                base.r.SetValue("subrepeatpath", settings.GetProperty("subrepeatpath"));
+                base.Parameters.SetValue("subrepeatpath", settings.GetProperty("subrepeatpath"));
                 string tableName = settings.GetProperty("tablename");
                 if (StringUtil.IsNullOrEmpty(tableName))
                 {
@@ -371,15 +371,15 @@ namespace HubSpotConnector
                     throw ErrorMessageCatalog.CreateError("Select", "Unable to execute the stored procedure {0}. There is a problem with the defined table name.", new object[] { E.GetOriginal() });
                 }
                 repeatElement = EndpointCatalog.k(kind);
-                base.r.SetValue("url", url);
-                base.r.SetValue("repeatelement", repeatElement);
-                IResponse[] results = settings.ud(new HubSpotPagedExecutor(), base.r, settings.NF());
+                base.Parameters.SetValue("url", url);
+                base.Parameters.SetValue("repeatelement", repeatElement);
+                IResponse[] results = settings.ud(new HubSpotPagedExecutor(), base.Parameters, settings.NF());
                 if (kind == EndpointCatalog.EndpointKind.ContactStatistics && results.Length > 0)
                 {
                     IResponse statistics = results[0];
-                    base.x.SetColumnValue("lastnewcontactat", this.n(statistics.GetValue("lastnewcontactat")));
-                    base.x.SetColumnValue("contacts", statistics.GetValue("contacts"));
-                    base.x.WriteRow();
+                    base.Context.SetColumnValue("lastnewcontactat", this.n(statistics.GetValue("lastnewcontactat")));
+                    base.Context.SetColumnValue("contacts", statistics.GetValue("contacts"));
+                    base.Context.WriteRow();
                 }
             }
         }
@@ -390,8 +390,8 @@ namespace HubSpotConnector
             {
                 string[] nextParts = StringUtil.nR(settings.GetProperty("rows@next"), "|");
                 url = nextParts[0];
-                base.r.SetValue("paramnames#", "offset");
-                base.r.SetValue("paramvalues#", nextParts[1] ?? "");
+                base.Parameters.SetValue("paramnames#", "offset");
+                base.Parameters.SetValue("paramvalues#", nextParts[1] ?? "");
             }
             else
             {
@@ -402,17 +402,17 @@ namespace HubSpotConnector
                     pageProvider.VJ(baseUrl + chunks[index] + "| 0");
                 }
             }
-            base.r.SetValue("url", url);
-            settings.VA(new HubSpotPagedExecutor(), base.r, this, settings.NF());
+            base.Parameters.SetValue("url", url);
+            settings.VA(new HubSpotPagedExecutor(), base.Parameters, this, settings.NF());
         }
         private void AddPropertyHistoryElements(string repeatElement)
         {
             ColumnCollection parentColumns;
-            TableInfo table = ColumnMapper.P(base.x, A, true);
-            parentColumns = ColumnMapper.Z(base.x, table.GetExtraInfo("other:parent"));
-            base.r.SetValue("setUseSink", "true");
-            base.r.SetValue("paramnames#", "propertyMode");
-            base.r.SetValue("paramvalues#", "value_and_history");
+            TableInfo table = ColumnMapper.P(base.Context, A, true);
+            parentColumns = ColumnMapper.Z(base.Context, table.GetExtraInfo("other:parent"));
+            base.Parameters.SetValue("setUseSink", "true");
+            base.Parameters.SetValue("paramnames#", "propertyMode");
+            base.Parameters.SetValue("paramvalues#", "value_and_history");
             SchemaList<string> excludedColumns = dky.b();
             SchemaList<string> includedColumns = dky.i();
             foreach (ColumnInfo column in parentColumns.i())
@@ -430,7 +430,7 @@ namespace HubSpotConnector
                     }
                     xpath = repeatElement + StringUtil.eU(xpath, "/value", "/versions");
                     selectedColumns.Add(column);
-                    base.r.SetValue("propertyrepeatelement#", xpath);
+                    base.Parameters.SetValue("propertyrepeatelement#", xpath);
                 }
             }
             SchemaList<string> ids = dky.m();
@@ -439,7 +439,7 @@ namespace HubSpotConnector
                 while (enumerator.MoveNext())
                 {
                     string id = enumerator.Current;
-                    base.r.SetValue("idlist#", id);
+                    base.Parameters.SetValue("idlist#", id);
                 }
             }
         }
@@ -497,18 +497,18 @@ namespace HubSpotConnector
             {
                 foreach (string companyId in StringUtil.nH(companyIds, true))
                 {
-                    base.x.SetColumnValue("dealid", dealId);
-                    base.x.SetColumnValue("AssociatedId", companyId);
-                    base.x.SetColumnValue("AssociationType", "COMPANY");
+                    base.Context.SetColumnValue("dealid", dealId);
+                    base.Context.SetColumnValue("AssociatedId", companyId);
+                    base.Context.SetColumnValue("AssociationType", "COMPANY");
                     if (rowCount < rowLimit || rowLimit <= 0)
                     {
                         rowCount++;
                         pageRowCount++;
                         if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
                         {
-                            base.x.SetColumnValue("rows@next", string.Concat(rowCount, "|", row.GetValue("offset")));
+                            base.Context.SetColumnValue("rows@next", string.Concat(rowCount, "|", row.GetValue("offset")));
                         }
-                        base.x.WriteRow();
+                        base.Context.WriteRow();
                     }
                     else
                     {
@@ -520,18 +520,18 @@ namespace HubSpotConnector
             {
                 foreach (string contactId in StringUtil.nH(contactIds, true))
                 {
-                    base.x.SetColumnValue("dealid", dealId);
-                    base.x.SetColumnValue("AssociatedId", contactId);
-                    base.x.SetColumnValue("AssociationType", "CONTACT");
+                    base.Context.SetColumnValue("dealid", dealId);
+                    base.Context.SetColumnValue("AssociatedId", contactId);
+                    base.Context.SetColumnValue("AssociationType", "CONTACT");
                     if (rowCount < rowLimit || rowLimit <= 0)
                     {
                         rowCount++;
                         pageRowCount++;
                         if (hasMore && (rowCount < rowLimit || rowLimit <= 0))
                         {
-                            base.x.SetColumnValue("rows@next", string.Concat(rowCount, "|", row.GetValue("offset")));
+                            base.Context.SetColumnValue("rows@next", string.Concat(rowCount, "|", row.GetValue("offset")));
                         }
-                        base.x.WriteRow();
+                        base.Context.WriteRow();
                     }
                     else
                     {
@@ -586,7 +586,7 @@ namespace HubSpotConnector
             }
             if (TextHelper.i(A, "EcommerceSettings"))
             {
-                P(row, base.x);
+                P(row, base.Context);
                 return;
             }
             if (TextHelper.i(A, "ContactPropertiesHistory") || TextHelper.i(A, "dealpropertieshistory"))
@@ -607,19 +607,19 @@ namespace HubSpotConnector
                 row.SetValue("companyId", lastCompanyId);
                 MergePropertyValue(row, sharedParams);
             }
-            base.x.GetRow().wY(true);
-            base.x.GetRow().wh(row.wR());
-            base.x.GetRow().wX(row.wh());
+            base.Context.GetRow().wY(true);
+            base.Context.GetRow().wh(row.wR());
+            base.Context.GetRow().wX(row.wh());
             if (StringUtil.EqualsIgnoreCase(A, "Pages") && "0".Equals(row.GetValue("DeletedAt")))
             {
-                base.x.SetColumnValue("DeletedAt", null);
+                base.Context.SetColumnValue("DeletedAt", null);
             }
             else if (StringUtil.EqualsIgnoreCase(A, "EcommerceSyncErrors"))
             {
                 string appId = (string)dky.sm().f("appid");
                 if (!StringUtil.IsNullOrEmpty(appId))
                 {
-                    base.x.SetColumnValue("AppId", appId);
+                    base.Context.SetColumnValue("AppId", appId);
                 }
             }
             else if (TextHelper.i(A, "CrmAssociations"))
@@ -634,7 +634,7 @@ namespace HubSpotConnector
             }
             if (endpoint == EndpointCatalog.EndpointKind.ListContacts)
             {
-                string rowListId = base.x.GetRow().GetValue("listid");
+                string rowListId = base.Context.GetRow().GetValue("listid");
                 if (!listId.Equals(rowListId))
                     return;
             }
@@ -647,7 +647,7 @@ namespace HubSpotConnector
                         string columnKey = StringUtil.ToLower(column.GetColumnName());
                         if (!StringUtil.IsNullOrEmpty(row.GetValue(columnKey)) && !StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:optionvalues")))
                         {
-                            base.x.SetColumnValue(columnKey, this.S(row.GetValue(columnKey), column, true));
+                            base.Context.SetColumnValue(columnKey, this.S(row.GetValue(columnKey), column, true));
                         }
                     }
                 }
@@ -656,13 +656,13 @@ namespace HubSpotConnector
             {
                 LookupTable<string, string> criteria = dky.sc();
                 string breakdown = row.GetValue("breakdown");
-                base.x.SetColumnValue(dimensionColumn, breakdown);
+                base.Context.SetColumnValue(dimensionColumn, breakdown);
                 if (isSummary)
                 {
-                    base.x.SetColumnValue("breakdowndate", breakdown);
+                    base.Context.SetColumnValue("breakdowndate", breakdown);
                 }
-                base.x.SetColumnValue("FirstDrilldown", criteria.i(""));
-                base.x.SetColumnValue("SecondDrilldown", criteria.i("seconddrilldown"));
+                base.Context.SetColumnValue("FirstDrilldown", criteria.i(""));
+                base.Context.SetColumnValue("SecondDrilldown", criteria.i("seconddrilldown"));
             }
             WriteExtraValues();
             pageRowCount++;
@@ -678,11 +678,11 @@ namespace HubSpotConnector
                 {
                     if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") || StringUtil.EqualsIgnoreCase(A, "CompanyPropertiesHistory"))
                     {
-                        pageProvider.VJ(base.r.GetValue("url") + "|" + row.GetValue("offset"));
+                        pageProvider.VJ(base.Parameters.GetValue("url") + "|" + row.GetValue("offset"));
                     }
                     else
                     {
-                        base.x.SetColumnValue("rows@next", rowCount + "|" + row.GetValue("offset"));
+                        base.Context.SetColumnValue("rows@next", rowCount + "|" + row.GetValue("offset"));
                     }
                 }
             }
@@ -699,26 +699,26 @@ namespace HubSpotConnector
                 {
                     int messagePageSize = EndpointCatalog.o(endpoint);
                     int nextOffset = 100;
-                    if (!StringUtil.IsNullOrEmpty(base.x.GetProperty("rows@next")))
+                    if (!StringUtil.IsNullOrEmpty(base.Context.GetProperty("rows@next")))
                     {
-                        nextOffset = StringUtil.ParseInt(StringUtil.nR(base.x.GetProperty("rows@next"), "|")[1]) + messagePageSize;
+                        nextOffset = StringUtil.ParseInt(StringUtil.nR(base.Context.GetProperty("rows@next"), "|")[1]) + messagePageSize;
                     }
-                    base.x.SetColumnValue("rows@next", messagePageSize + "|" + nextOffset);
+                    base.Context.SetColumnValue("rows@next", messagePageSize + "|" + nextOffset);
                 }
             }
             if (StringUtil.EqualsIgnoreCase(A, "FormSubmissions") && !StringUtil.IsNullOrEmpty(row.GetValue("offset")))
             {
-                base.x.SetColumnValue("rows@next", rowCount + "|" + row.GetValue("offset"));
+                base.Context.SetColumnValue("rows@next", rowCount + "|" + row.GetValue("offset"));
             }
             if (StringUtil.EqualsIgnoreCase(A, "Tasks") && (rowCount == rowLimit || rowCount == EndpointCatalog.o(endpoint)))
             {
-                base.x.SetColumnValue("rows@next", string.Concat(rowCount, "|", StringUtil.ParseLong(row.GetValue("eventDate"), 0L) + 1, "|false"));
+                base.Context.SetColumnValue("rows@next", string.Concat(rowCount, "|", StringUtil.ParseLong(row.GetValue("eventDate"), 0L) + 1, "|false"));
             }
             if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") && StringUtil.EqualsIgnoreCase(row.GetValue("propertyname"), "DealID") && StringUtil.IsNullOrEmpty(row.GetValue("timestamp")))
                 return;
             if (rowCount > rowLimit && rowLimit > 0)
                 return;
-            base.x.WriteRow();
+            base.Context.WriteRow();
         }
         public static void MergePropertyValue(IResponse row, LookupTable<string, string> propertyNames)
         {
@@ -739,12 +739,12 @@ namespace HubSpotConnector
         }
         private void AddPropertiesFromFile(string file, string propertyParam)
         {
-            string content = ResourceLoader.W(base.x, file, 2);
+            string content = ResourceLoader.W(base.Context, file, 2);
             string[] properties = StringUtil.ng(content, ',');
             foreach (string property in properties)
             {
-                base.r.SetValue("paramnames#", propertyParam);
-                base.r.SetValue("paramvalues#", StringUtil.UrlEncode(property));
+                base.Parameters.SetValue("paramnames#", propertyParam);
+                base.Parameters.SetValue("paramvalues#", StringUtil.UrlEncode(property));
             }
         }
         public static void AddFormSubmissionMode(string table, ConnectionSettings connection, IResponse request, bool includeSubmissions)
@@ -809,7 +809,7 @@ namespace HubSpotConnector
         {
             string dimension = "";
             int dimensionIndex = -1;
-            ColumnCollection tableColumns = ColumnMapper.Z(base.x, A);
+            ColumnCollection tableColumns = ColumnMapper.Z(base.Context, A);
             bool hasWildcard = false;
             int dimensionCount = 0;
             foreach (SqlColumn column in parser.GetSelect().GetColumns())
@@ -847,8 +847,8 @@ namespace HubSpotConnector
             if (!StringUtil.EqualsIgnoreCase(granularity, "total"))
             {
                 isSummary = granularity.ToLower().StartsWith("summarize/");
-                base.r.SetValue("repeatelement", "/json/*");
-                base.r.SetValue("pushrepeatelementname", isSummary ? "breakdown" : "breakdowndate");
+                base.Parameters.SetValue("repeatelement", "/json/*");
+                base.Parameters.SetValue("pushrepeatelementname", isSummary ? "breakdown" : "breakdowndate");
             }
             if (TextHelper.i(A, "AnalyticsContents") || TextHelper.i(A, "AnalyticsBreakdowns"))
             {
@@ -907,11 +907,11 @@ namespace HubSpotConnector
             SqlCollection<SqlOrderSpec> orderBy = parser.GetSelect().GetOrderBy();
             if (orderBy.Size() == 1)
             {
-                base.r.SetValue("paramnames#", "sort");
+                base.Parameters.SetValue("paramnames#", "sort");
                 SqlOrderSpec sortSpec = orderBy.Get(0);
-                base.r.SetValue("paramvalues#", tableColumns.MB(sortSpec.GetResolvedColumnName(), "other:relativexpath").Replace("/", ""));
-                base.r.SetValue("paramnames#", "sortDir");
-                base.r.SetValue("paramvalues#", sortSpec.GetOrder() == 0 ? "ASC" : "DESC");
+                base.Parameters.SetValue("paramvalues#", tableColumns.MB(sortSpec.GetResolvedColumnName(), "other:relativexpath").Replace("/", ""));
+                base.Parameters.SetValue("paramnames#", "sortDir");
+                base.Parameters.SetValue("paramvalues#", sortSpec.GetOrder() == 0 ? "ASC" : "DESC");
             }
             string startDate = criteria.i("startdate");
             string endDate = criteria.i("enddate");
@@ -930,8 +930,8 @@ namespace HubSpotConnector
                 }
                 start.f(-1);
                 startDate = DateTimeParser.n(start.ToString(), false, true).VT("yyyyMMdd");
-                base.r.SetValue("paramnames#", "start");
-                base.r.SetValue("paramvalues#", startDate);
+                base.Parameters.SetValue("paramnames#", "start");
+                base.Parameters.SetValue("paramvalues#", startDate);
             }
             else
             {
@@ -942,8 +942,8 @@ namespace HubSpotConnector
                 DateTimeParser end = DateTimeParser.n(start.ToString(), false, true);
                 end.f(1);
                 endDate = DateTimeParser.n(end.ToString(), true, true).VT("yyyyMMdd");
-                base.r.SetValue("paramnames#", "end");
-                base.r.SetValue("paramvalues#", endDate);
+                base.Parameters.SetValue("paramnames#", "end");
+                base.Parameters.SetValue("paramvalues#", endDate);
             }
             return analyticsUrl;
         }
@@ -954,10 +954,10 @@ namespace HubSpotConnector
                 string[] results = StringUtil.nR(row.GetValue("results"), ",");
                 foreach (string result in results)
                 {
-                    base.x.SetColumnValue("results", result);
-                    base.x.SetColumnValue("ToObjectId", result);
+                    base.Context.SetColumnValue("results", result);
+                    base.Context.SetColumnValue("ToObjectId", result);
                     WriteExtraValues();
-                    base.x.WriteRow();
+                    base.Context.WriteRow();
                 }
             }
         }
@@ -967,7 +967,7 @@ namespace HubSpotConnector
             while (keys.wI())
             {
                 string key = (string)keys.wc();
-                base.x.SetColumnValue(key, extraValues.i(key));
+                base.Context.SetColumnValue(key, extraValues.i(key));
             }
         }
         private LookupTable<string, string> extraValues = new LookupTable<string, string>();

@@ -25,47 +25,47 @@ namespace HubSpotConnector
             if (StringUtil.EqualsIgnoreCase(name, "GetOAuthAccessToken"))
             {
                 // OAuth GetOAuthAccessToken
-                d.hI(new OAuthTokenRequest(), m);
+                d.hI(new OAuthTokenRequest(), Parameters);
             }
             else if (StringUtil.EqualsIgnoreCase(name, "GetOAuthAuthorizationURL"))
             {
                 // Proceed GetOAuthAuthorizationURL
-                d.hI(new OAuthAuthorizationUrlRequest(), m);
+                d.hI(new OAuthAuthorizationUrlRequest(), Parameters);
             }
             else if (StringUtil.EqualsIgnoreCase(name, "RefreshOAuthAccessToken"))
             {
                 // Proceed RefreshOAuthAccessToken
-                d.hI(new StateCleanupFilter(), m);
+                d.hI(new StateCleanupFilter(), Parameters);
             }
             else if (StringUtil.EqualsIgnoreCase(name, "GetTotalCountForQuery"))
             {
                 // Proceed to GetTotalCountForQuery
-                d.hI(new TotalCountOperation(), m);
+                d.hI(new TotalCountOperation(), Parameters);
             }
             else if (StringUtil.EqualsIgnoreCase(name, "CreateSchema"))
             {
                 // Proceed to CreateSchema
-                d.hI(new fl(), m);
+                d.hI(new fl(), Parameters);
             }
             else if (StringUtil.EqualsIgnoreCase(name, "UploadFile"))
             {
                 // Proceed to UploadFile
-                d.hI(new FileUploadHandler(), m);
+                d.hI(new FileUploadHandler(), Parameters);
             }
             else if (StringUtil.em(new string[] { "CreateCustomObject", "UpdateCustomObject", "DeleteCustomObject" }, name, true))
             {
                 // Proceed to Manager Custom Objects
-                d.hI(new CustomObjectOperation(), m);
+                d.hI(new CustomObjectOperation(), Parameters);
             }
             else if (StringUtil.em(new string[] { "CreateCustomProperty", "UpdateCustomProperty", "DeleteCustomProperty" }, name, true))
             {
                 // Proceed to Manager Custom Properties
-                d.hI(new CustomPropertyOperation(), m);
+                d.hI(new CustomPropertyOperation(), Parameters);
             }
             else if (StringUtil.EqualsIgnoreCase(name, "DeleteFile"))
             {
                 // Proceed to delete files
-                d.hI(new FileGdprDeleteOperation(), m);
+                d.hI(new FileGdprDeleteOperation(), Parameters);
             }
             else
             {

@@ -27,13 +27,13 @@ namespace HubSpotConnector
                 body.t("/json/properties[" + index + "]/value", value == null || value.IsNull() ? null : value.GetValueAsString(null));
                 index++;
             }
-            m.SetValue("url", agk.Url(v, K) + (contacts ? "/vid/" + StringUtil.UrlEncode(id) + "/profile" : "/" + StringUtil.UrlEncode(id)));
-            m.SetValue("requesttype", contacts ? "POST" : "PUT");
-            m.SetValue("postdata", body.ToString());
-            T.ud(new HubSpotPagedExecutor(), m, T.NF());
-            T.SetColumnValue(key.GetColumnName(), id);
-            T.SetColumnValue("Success", "true");
-            T.WriteRow();
+            Parameters.SetValue("url", agk.Url(v, K) + (contacts ? "/vid/" + StringUtil.UrlEncode(id) + "/profile" : "/" + StringUtil.UrlEncode(id)));
+            Parameters.SetValue("requesttype", contacts ? "POST" : "PUT");
+            Parameters.SetValue("postdata", body.ToString());
+            Context.ud(new HubSpotPagedExecutor(), Parameters, Context.NF());
+            Context.SetColumnValue(key.GetColumnName(), id);
+            Context.SetColumnValue("Success", "true");
+            Context.WriteRow();
         }
     }
 }

@@ -174,11 +174,11 @@ namespace HubSpotConnector
 		private void RequestCustomObjects(IConnectionSettings d)
 		{
 			// Get list of schemas
-			this.m.SetValue("repeatElementXpath", "/json/results");
-			this.m.SetValue("url", "https://api.hubapi.com/crm-object-schemas/v3/schemas");
-			this.m.SetValue("requesttype", "GET");
+			this.Parameters.SetValue("repeatElementXpath", "/json/results");
+			this.Parameters.SetValue("url", "https://api.hubapi.com/crm-object-schemas/v3/schemas");
+			this.Parameters.SetValue("requesttype", "GET");
 
-			d.ExecuteRequest(new RequestExecutor(), this.m, this);
+			d.ExecuteRequest(new RequestExecutor(), this.Parameters, this);
 		}
 		public void HandleResponse(IResponse row)
 		{
@@ -400,10 +400,10 @@ namespace HubSpotConnector
 			string[] parts;
 			if ((statement.GetIsAggregate() == true))
 			{
-				m.SetValue("generalAssociationsSelect", "true");
-				m.SetValue("generalAssociationsSelectID", statement.GetIdFilterValue());
+				Parameters.SetValue("generalAssociationsSelect", "true");
+				Parameters.SetValue("generalAssociationsSelectID", statement.GetIdFilterValue());
 				parts = StringUtil.nR(base.H.GetExtraInfo("other:associatedTable"), "|");
-				m.SetValue("generalAssociationsSelectType", (parts.Length == 2 ? parts[1] : statement.GetTypeFilterValue()));
+				Parameters.SetValue("generalAssociationsSelectType", (parts.Length == 2 ? parts[1] : statement.GetTypeFilterValue()));
 				A.a("/json");
 			}
 			else
@@ -532,8 +532,8 @@ namespace HubSpotConnector
 		public override void FinishRecord(IResponse row)
 		{
 			if (isAssociationTypes)
-				((CommandContext)this).T.SetColumnValue("type", StringUtil.nR(row.GetValue("type"), "_to_")[1]);
-			((CommandContext)this).T.WriteRow();
+				((CommandContext)this).Context.SetColumnValue("type", StringUtil.nR(row.GetValue("type"), "_to_")[1]);
+			((CommandContext)this).Context.WriteRow();
 		}
 	}
 	internal class ConnectionTestRequest : gzu
@@ -714,8 +714,8 @@ namespace HubSpotConnector
 			reader.m();
 			reader.a(idPath);
 			string fileid = StringUtil.nL(reader.N(), true);
-			T.SetColumnValue("FileId", fileid);
-			T.SetColumnValue("Success", string.Concat(!StringUtil.IsNullOrEmpty(fileid)));
+			Context.SetColumnValue("FileId", fileid);
+			Context.SetColumnValue("Success", string.Concat(!StringUtil.IsNullOrEmpty(fileid)));
 		}
 		/// <summary>
 		/// Gets the configured schema (HubSpotV3 when none is set, as for the data access), used to choose the files API version.

@@ -39,10 +39,10 @@ namespace HubSpotConnector
         /// <summary>Sends the request for the table's fields.</summary>
         public virtual void OpenSafely()
         {
-            m.SetValue("url", E);
-            m.SetValue("requesttype", "GET");
-            m.SetValue("repeatelement", A.RepeatPath());
-            T.ExecuteRequest(new RequestExecutor(), m, this);
+            Parameters.SetValue("url", E);
+            Parameters.SetValue("requesttype", "GET");
+            Parameters.SetValue("repeatelement", A.RepeatPath());
+            Context.ExecuteRequest(new RequestExecutor(), Parameters, this);
         }
 
         public virtual void AddColumn(IResponse property)
@@ -59,13 +59,13 @@ namespace HubSpotConnector
         {
             foreach (ColumnDefinition column in l)
             {
-                T.SetColumnValue("TableName", StringUtil.Coalesce(column.L(), K));
-                T.SetColumnValue("ColumnName", column.D());
-                T.SetColumnValue("DataTypeName", column.v());
-                T.SetColumnValue("IsKey", "" + column.r());
-                T.SetColumnValue("IsReadOnly", "" + column.P());
-                T.SetColumnValue("other:internalname", column.U());
-                T.WriteRow();
+                Context.SetColumnValue("TableName", StringUtil.Coalesce(column.L(), K));
+                Context.SetColumnValue("ColumnName", column.D());
+                Context.SetColumnValue("DataTypeName", column.v());
+                Context.SetColumnValue("IsKey", "" + column.r());
+                Context.SetColumnValue("IsReadOnly", "" + column.P());
+                Context.SetColumnValue("other:internalname", column.U());
+                Context.WriteRow();
             }
         }
 

@@ -9,11 +9,11 @@ namespace HubSpotConnector
         public void Execute(IConnectionSettings d)
         {
             Ew(d);
-            m.SetValue("url", EndpointCatalog.C(EndpointCatalog.EndpointKind.Owners));
-            m.SetValue("repeatelement", EndpointCatalog.k(EndpointCatalog.EndpointKind.Owners));
-            T.ud(new HubSpotPagedExecutor(), m, T.NF());
-            T.SetColumnValue("Success", "true");
-            T.WriteRow();
+            Parameters.SetValue("url", EndpointCatalog.C(EndpointCatalog.EndpointKind.Owners));
+            Parameters.SetValue("repeatelement", EndpointCatalog.k(EndpointCatalog.EndpointKind.Owners));
+            Context.ud(new HubSpotPagedExecutor(), Parameters, Context.NF());
+            Context.SetColumnValue("Success", "true");
+            Context.WriteRow();
         }
     }
 }

@@ -31,16 +31,16 @@ namespace HubSpotConnector
                 bodyIndex = 0;
             }
 
-            m.SetValue("requesttype", "POST");
-            m.SetValue("repeatelement", "/json/total");
+            Parameters.SetValue("requesttype", "POST");
+            Parameters.SetValue("repeatelement", "/json/total");
             // Both values are evaluated from their expressions, so each column must hold a value
             // that can be read as text.
-            m.SetValue("url", dga.GetStatement().GetColumns().Get(endpointUrlIndex).GetValueExpr().Evaluate().GetOriginalValue().ToString());
-            m.SetValue("postdata", dga.GetStatement().GetColumns().Get(bodyIndex).GetValueExpr().Evaluate().GetOriginalValue().ToString());
+            Parameters.SetValue("url", dga.GetStatement().GetColumns().Get(endpointUrlIndex).GetValueExpr().Evaluate().GetOriginalValue().ToString());
+            Parameters.SetValue("postdata", dga.GetStatement().GetColumns().Get(bodyIndex).GetValueExpr().Evaluate().GetOriginalValue().ToString());
 
             // Send the request
             // The response will contain the total count as /json/total
-            d.ExecuteRequest(new RequestExecutor(), m, this);
+            d.ExecuteRequest(new RequestExecutor(), Parameters, this);
         }
 
         /// <summary>
@@ -50,9 +50,9 @@ namespace HubSpotConnector
         public void HandleResponse(IResponse d)
         {
             // Only the total field of the response is kept, reported as totalCount.
-            T.SetColumnValue("totalCount", d.GetValue("total"));
+            Context.SetColumnValue("totalCount", d.GetValue("total"));
 
-            T.WriteRow();
+            Context.WriteRow();
         }
 
         /// <summary>

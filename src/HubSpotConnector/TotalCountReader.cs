@@ -18,19 +18,19 @@ namespace HubSpotConnector
 	    public void Execute(IConnectionSettings settings) {
 	    	j(settings);
 	    	string restUrl = this.E.GetStatement().GetColumns().Get(0).GetValueExpr().Evaluate().GetOriginalValue().ToString();
-	        this.r.SetValue("url", restUrl);
-	        this.r.SetValue("requesttype", "GET");
-	        this.r.SetValue("repeatelement", "/json/total");
-	        this.r.SetValue("paramnames#", "count");
-	        this.r.SetValue("paramvalues#", "1");
-	        settings.ExecuteRequest((ConnectorBase2)new HubSpotPagedExecutor(), this.r, (IPageConsumer)this);
+	        this.Parameters.SetValue("url", restUrl);
+	        this.Parameters.SetValue("requesttype", "GET");
+	        this.Parameters.SetValue("repeatelement", "/json/total");
+	        this.Parameters.SetValue("paramnames#", "count");
+	        this.Parameters.SetValue("paramvalues#", "1");
+	        settings.ExecuteRequest((ConnectorBase2)new HubSpotPagedExecutor(), this.Parameters, (IPageConsumer)this);
 	    }
 
 	    public void HandleResponse(IResponse response) {
 	        // The paging row (childpagingrow) holds no total.
 	        if (!StringUtil.IsNullOrEmpty(response.GetValue("childpagingrow"))) return;
-	        x.SetColumnValue("totalCount", response.GetValue("total"));
-		    x.WriteRow();
+	        Context.SetColumnValue("totalCount", response.GetValue("total"));
+		    Context.WriteRow();
 	    }
 	}
 }

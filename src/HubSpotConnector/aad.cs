@@ -17,16 +17,16 @@ namespace HubSpotConnector
                 if (!StringUtil.EqualsIgnoreCase(table.GetAttribute("name"), K)) continue;
                 foreach (XmlElement column in table.GetElementsByTagName("column"))
                 {
-                    T.SetColumnValue("TableName", table.GetAttribute("name"));
-                    T.SetColumnValue("ColumnName", column.GetAttribute("name"));
-                    T.SetColumnValue("DataTypeName", StringUtil.Coalesce(column.GetAttribute("type"), "string"));
-                    T.SetColumnValue("IsKey", "" + StringUtil.ParseBool(column.GetAttribute("key"), false));
-                    T.SetColumnValue("IsReadOnly", "" + StringUtil.ParseBool(column.GetAttribute("readonly"), false));
-                    T.SetColumnValue("Description", column.GetAttribute("description"));
-                    T.SetColumnValue("other:endpoint", table.GetAttribute("other:endpoint"));
+                    Context.SetColumnValue("TableName", table.GetAttribute("name"));
+                    Context.SetColumnValue("ColumnName", column.GetAttribute("name"));
+                    Context.SetColumnValue("DataTypeName", StringUtil.Coalesce(column.GetAttribute("type"), "string"));
+                    Context.SetColumnValue("IsKey", "" + StringUtil.ParseBool(column.GetAttribute("key"), false));
+                    Context.SetColumnValue("IsReadOnly", "" + StringUtil.ParseBool(column.GetAttribute("readonly"), false));
+                    Context.SetColumnValue("Description", column.GetAttribute("description"));
+                    Context.SetColumnValue("other:endpoint", table.GetAttribute("other:endpoint"));
                     foreach (XmlAttribute attribute in column.Attributes)
-                        if (attribute.Name.StartsWith("other:")) T.SetColumnValue(attribute.Name, attribute.Value);
-                    T.WriteRow();
+                        if (attribute.Name.StartsWith("other:")) Context.SetColumnValue(attribute.Name, attribute.Value);
+                    Context.WriteRow();
                 }
                 return;
             }

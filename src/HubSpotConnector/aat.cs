@@ -13,11 +13,11 @@ namespace HubSpotConnector
             Ew(d);
             foreach (XmlElement table in Tables())
             {
-                T.SetColumnValue("TableName", table.GetAttribute("name"));
-                T.SetColumnValue("TableType", "TABLE");
+                Context.SetColumnValue("TableName", table.GetAttribute("name"));
+                Context.SetColumnValue("TableType", "TABLE");
                 foreach (XmlAttribute attribute in table.Attributes)
-                    if (attribute.Name != "name") T.SetColumnValue(attribute.Name, attribute.Value);
-                T.WriteRow();
+                    if (attribute.Name != "name") Context.SetColumnValue(attribute.Name, attribute.Value);
+                Context.WriteRow();
             }
         }
 

@@ -13,12 +13,12 @@ namespace HubSpotConnector
             string operation = d.GetProperty("operationName");
             if (StringUtil.EqualsIgnoreCase(operation, "ContactStatistics"))
             {
-                m.SetValue("tablename", operation);
-                d.hI(new ListRequestBuilder(), m);
+                Parameters.SetValue("tablename", operation);
+                d.hI(new ListRequestBuilder(), Parameters);
                 return;
             }
             // GetTotalCountFromRecent: the total a list endpoint gives for EndpointUrl (TotalCountReader).
-            d.hI(StringUtil.EqualsIgnoreCase(operation, "GetTotalCountFromRecent") ? (ConnectorBase2)new TotalCountReader() : new OperationDispatcher(), m);
+            d.hI(StringUtil.EqualsIgnoreCase(operation, "GetTotalCountFromRecent") ? (ConnectorBase2)new TotalCountReader() : new OperationDispatcher(), Parameters);
         }
     }
 }

@@ -14,12 +14,12 @@ namespace HubSpotConnector
             ColumnInfo key = System.Array.Find(ColumnMapper.q(v, K), c => c.GetIsKey());
             string id = key == null ? null : ColumnMapper.IW(dga.GetStatement().GetCriteria(), key.GetColumnName());
             StringUtil.RequireValue(id, "The key of the record to delete must be given as " + (key == null ? "its key" : key.GetColumnName()) + " = value.");
-            m.SetValue("url", agk.Url(v, K) + "/" + StringUtil.UrlEncode(id));
-            m.SetValue("requesttype", "DELETE");
-            T.ud(new HubSpotPagedExecutor(), m, T.NF());
-            T.SetColumnValue(key.GetColumnName(), id);
-            T.SetColumnValue("Success", "true");
-            T.WriteRow();
+            Parameters.SetValue("url", agk.Url(v, K) + "/" + StringUtil.UrlEncode(id));
+            Parameters.SetValue("requesttype", "DELETE");
+            Context.ud(new HubSpotPagedExecutor(), Parameters, Context.NF());
+            Context.SetColumnValue(key.GetColumnName(), id);
+            Context.SetColumnValue("Success", "true");
+            Context.WriteRow();
         }
 
         /// <summary>The write URL of the table's endpoint (its columns' other:endpoint, else its name).</summary>

@@ -89,7 +89,7 @@ namespace HubSpotConnector
             {
                 string name = W.i(i).GetColumnName();
                 string value = row.wh().ContainsKey(name) ? row.GetValue(name) : row.GetValue(StringUtil.Coalesce(A.Source(name), name));
-                base.T.SetColumnValue(name, value);
+                base.Context.SetColumnValue(name, value);
             }
             t++;
             s = V;
@@ -101,7 +101,7 @@ namespace HubSpotConnector
 
         public virtual void FinishRecord(IResponse row)
         {
-            base.T.WriteRow();
+            base.Context.WriteRow();
         }
     }
 }

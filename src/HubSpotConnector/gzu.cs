@@ -11,8 +11,8 @@ namespace HubSpotConnector
             Prepare(d);
             SetTestRequest();
             Send(this);
-            T.SetColumnValue("Success", "true");
-            T.WriteRow();
+            Context.SetColumnValue("Success", "true");
+            Context.WriteRow();
         }
 
         public virtual void SetTestRequest()
