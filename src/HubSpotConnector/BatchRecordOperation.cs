@@ -25,7 +25,7 @@ namespace HubSpotConnector
             // after it is prepared.
             if (isAssociation)
             {
-                ((RestStatement)this.s).SetInsertMode(v.Vz("ExpandAssociations", false));
+                ((RestStatement)this.s).SetInsertMode(DataConnection.Vz("ExpandAssociations", false));
                 ((RestStatement)this.s).SetAssociationNames(ConnectorBase.j(Parameters.GetValue("customAssociationNameMaps")));
                 V = "post";
             }
@@ -48,7 +48,7 @@ namespace HubSpotConnector
             // Association tables are rejected here because they cannot be sent in batches.
             if (AssociationReader.IsAssociationTable(H))
             {
-                throw ErrorFactory.j("500", "Table [{0}] does not support batch operations.", new string[] { K });
+                throw ErrorFactory.j("500", "Table [{0}] does not support batch operations.", new string[] { TableName });
             }
 
             EJ();
@@ -62,7 +62,7 @@ namespace HubSpotConnector
             this.Parameters.SetValue("url", E);
             this.Parameters.SetValue("requestType", V);
 
-            ResultSetReader reader = new ResultSetReader(repeatData, dga, (EvdeFen.Sql.IDataConnection)v);
+            ResultSetReader reader = new ResultSetReader(repeatData, Query, (EvdeFen.Sql.IDataConnection)DataConnection);
             ProcessRecords(repeatData, reader, requestReader);
             dgb = null;
         }

@@ -20,7 +20,7 @@ namespace HubSpotConnector
         /// <summary>Takes in the settings, the table and its columns.</summary>
         protected void Prepare(IConnectionSettings d)
         {
-            Ew(d);
+            LoadSettings(d);
             s = (RequestBuilder)d.Nc("requestbuilder");
             H = (TableInfo)d.Nc("table");
             ColumnCollection columns = (ColumnCollection)d.Nc("columns");
@@ -31,9 +31,9 @@ namespace HubSpotConnector
         public void EJ()
         {
             if (s == null) return;
-            s.C(dga.GetStatementType());
-            s.y(K);
-            s.D(dga.GetStatement());
+            s.C(Query.GetStatementType());
+            s.y(TableName);
+            s.D(Query.GetStatement());
             s.n(H);
             s.t(W);
         }
@@ -44,7 +44,7 @@ namespace HubSpotConnector
             for (int i = 0; i < columns.Size(); i++)
             {
                 string name = columns.Get(i).GetColumnName();
-                if (tableColumns.f(name) == null) throw new ConnectorException("500", "The column " + name + " was not found in the table " + K + ".");
+                if (tableColumns.f(name) == null) throw new ConnectorException("500", "The column " + name + " was not found in the table " + TableName + ".");
             }
         }
 

@@ -5,69 +5,63 @@ using System.Linq;
 namespace HubSpotConnector
 {
     /// <summary>
-    /// Base of the operation handlers. Ew takes in the settings a handler runs with: Context the
+    /// Base of the operation handlers. LoadSettings takes in the settings a handler runs with: Context the
     /// settings (output goes there), Parameters a copy of their input values (the request's settings are
-    /// added to it), v the connection, dga the parsed statement and K the table name. The legacy
-    /// handlers call the same under other names (ListRequestBuilder: j, dks;
-    /// ObjectImportRequestBuilder: Prepare, TableName, Query).
+    /// added to it), DataConnection the connection, Query the parsed statement and TableName the table name. The legacy
+    /// handlers call the same under other names (ObjectImportRequestBuilder: Prepare).
     /// </summary>
     internal class ConnectorBase
     {
         protected internal IConnectionSettings Context;
         protected internal IResponse Parameters;
-        protected internal ConnectionSettings v;
-        protected internal EvdeFen.Sql.SqlParser dga;
-        protected internal string K;
+        protected internal ConnectionSettings DataConnection;
+        protected internal EvdeFen.Sql.SqlParser Query;
+        protected internal string TableName;
         /// <summary>The request URL.</summary>
         protected internal string E;
         /// <summary>The request options.</summary>
         protected internal HttpClientRequest A = new HttpClientRequest();
         protected internal RequestExecutor dgb;
 
-        // The same under the names of the legacy handlers (ListRequestBuilder): dks the connection; j takes the settings in, t reads the table (g) and
+        // For the legacy handlers (ListRequestBuilder): t reads the table (g) and
         // its columns (dkx; none for a stored procedure), b starts the plan of the statement (dky), dkw is its URL.
-        protected internal ConnectionSettings dks => v;
         protected internal EvdeFen.Sql.TableInfo g;
         protected internal ColumnCollection dkx;
         protected internal EvaluationContext dky;
         protected internal string dkw;
 
-        protected void j(IConnectionSettings d) => Ew(d);
-
         protected void t()
         {
-            g = ColumnMapper.j(v, v.GetCatalogName(), v.GetSchemaName(), K, false, false);
-            dkx = g == null ? new ColumnCollection() : ColumnMapper.IO(v, K);
+            g = ColumnMapper.j(DataConnection, DataConnection.GetCatalogName(), DataConnection.GetSchemaName(), TableName, false, false);
+            dkx = g == null ? new ColumnCollection() : ColumnMapper.IO(DataConnection, TableName);
         }
 
         protected void b()
         {
             dky = new EvaluationContext();
-            dky.statement = dga.GetSelect();
+            dky.statement = Query.GetSelect();
         }
 
         // The same under the names of ObjectImportRequestBuilder: Prepare takes the settings in,
         // Initialize starts the operation, ParseStatement reads its INSERT; Results the rows of
         // the answer.
-        protected internal string TableName => K;
         protected internal string Url;
         protected internal string RequestMethod = "POST";
-        protected internal EvdeFen.Sql.SqlParser Query => dga;
         protected internal EvdeFen.Sql.SqlInsertStatement InsertStatement;
         protected internal HubSpotConnection Connection;
         protected internal SchemaList<IResponse> Results = new SchemaList<IResponse>();
 
-        protected void Prepare(IConnectionSettings d) => Ew(d);
+        protected void Prepare(IConnectionSettings d) => LoadSettings(d);
 
         protected void Initialize()
         {
-            Connection = new HubSpotConnection(v);
+            Connection = new HubSpotConnection(DataConnection);
             Results = new SchemaList<IResponse>();
         }
 
         protected void ParseStatement()
         {
-            InsertStatement = dga.GetInsert();
+            InsertStatement = Query.GetInsert();
             if (InsertStatement == null) throw new ConnectorException("500", "An INSERT statement is expected.");
         }
 
@@ -90,7 +84,7 @@ namespace HubSpotConnector
 
         protected string BuildJsonBody(PayloadBuilder body)
         {
-            ColumnCollection columns = ColumnMapper.Z(Context, K);
+            ColumnCollection columns = ColumnMapper.Z(Context, TableName);
             foreach (EvdeFen.Sql.SqlColumn column in InsertStatement.GetColumns())
             {
                 EvdeFen.Sql.ColumnInfo info = columns.f(column.GetColumnName());
@@ -173,13 +167,13 @@ namespace HubSpotConnector
             output.WriteRow();
         }
 
-        protected void Ew(IConnectionSettings d)
+        protected void LoadSettings(IConnectionSettings d)
         {
             Context = d;
             Parameters = Copy(d);
-            v = (ConnectionSettings)d.Nc("connection");
-            dga = (EvdeFen.Sql.SqlParser)d.Nc("query");
-            K = d.GetProperty("tablename");
+            DataConnection = (ConnectionSettings)d.Nc("connection");
+            Query = (EvdeFen.Sql.SqlParser)d.Nc("query");
+            TableName = d.GetProperty("tablename");
         }
 
         private static IResponse Copy(IConnectionSettings d)

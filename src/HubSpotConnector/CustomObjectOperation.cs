@@ -25,7 +25,7 @@ namespace HubSpotConnector
 
             // Must run before any Parameters lookups below, since AddValue and the request settings read
             // from Parameters.
-            Ew(d);
+            LoadSettings(d);
 
             string f = "";
             if (isUpdate || isDelete)

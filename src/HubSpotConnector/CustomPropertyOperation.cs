@@ -23,7 +23,7 @@ namespace HubSpotConnector
             isUpdate = StringUtil.EqualsIgnoreCase(d.GetProperty("operationName"), "UpdateCustomProperty");
             isCreate = StringUtil.EqualsIgnoreCase(d.GetProperty("operationName"), "CreateCustomProperty");
 
-            Ew(d);
+            LoadSettings(d);
 
             PayloadBuilder f = new PayloadBuilder();
 

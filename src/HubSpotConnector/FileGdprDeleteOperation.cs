@@ -14,7 +14,7 @@ namespace HubSpotConnector
         /// <param name="d">Settings containing the configuration for this request.</param>
         public void Execute(IConnectionSettings d)
         {
-            Ew(d);
+            LoadSettings(d);
             // Marks the request as a delete procedure before the request is sent.
             Parameters.SetValue("IsDeleteProcedure", "true");
 

@@ -15,7 +15,7 @@ namespace HubSpotConnector
 			// EJ runs first, as the column set W used below depends on it.
 			this.EJ();
 
-			EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> columns = this.dga.GetInsert().GetColumns();
+			EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> columns = this.Query.GetInsert().GetColumns();
 			// An INSERT with no column list skips value mapping and the required-column check.
 			bool noColumns = columns.Size() <= 0;
 			if (!noColumns)
@@ -27,7 +27,7 @@ namespace HubSpotConnector
 			this.isAssociationTable = AssociationReader.IsAssociationTable(((CommandContext)this).H);
 			if (this.isAssociationTable)
 			{
-				((RestStatement)((CommandContext)this).s).SetInsertMode(this.v.Vz("ExpandAssociations", false));
+				((RestStatement)((CommandContext)this).s).SetInsertMode(this.DataConnection.Vz("ExpandAssociations", false));
 				((RestStatement)((CommandContext)this).s).SetAssociationNames(ConnectorBase.j(this.Parameters.GetValue("customAssociationNameMaps")));
 			}
 
@@ -52,11 +52,11 @@ namespace HubSpotConnector
 			{
 				throw ErrorMessageCatalog.CreateError("500", "Table [{0}] does not support batch operations.", new string[]
 							{
-								this.K
+								this.TableName
 							});
 			}
 
-			reader = new ResultSetReader(batch, this.dga, (EvdeFen.Sql.IDataConnection)this.v);
+			reader = new ResultSetReader(batch, this.Query, (EvdeFen.Sql.IDataConnection)this.DataConnection);
 
 			bool isEmpty = batch.Yd() <= 0;
 			if (!isEmpty)
@@ -144,7 +144,7 @@ namespace HubSpotConnector
 				string names = TextHelper.v(missing.ToString(), 0, missing.ToString().Length - 2);
 				throw ErrorFactory.j("500", "The following columns are required when inserting into {0} table, but were not found: {1}.", new string[]
 				{
-					this.K,
+					this.TableName,
 					names
 				});
 			}

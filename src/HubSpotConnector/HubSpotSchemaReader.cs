@@ -21,7 +21,7 @@ namespace HubSpotConnector
 		public override void Initialize(IConnectionSettings settings)
 		{
 			base.Initialize(settings);
-			this.schemaInfo = this.v.y(this.v.GetCatalogName(), this.v.GetSchemaName(), (string)null, false);
+			this.schemaInfo = this.DataConnection.y(this.DataConnection.GetCatalogName(), this.DataConnection.GetSchemaName(), (string)null, false);
 		}
 
 		/// <summary>
@@ -39,9 +39,9 @@ namespace HubSpotConnector
 				bool isScopeError = StringUtil.eX(exception.v(), "This app hasn't been granted all required scopes to make this call. Read more about required scopes here: https://developers.hubspot.com/scopes. One or more of the following scopes are required.", true) || StringUtil.eX(exception.v(), "The scope needed for this API call isn't available for public use. If you have questions, contact support or post in our developer forum.", true);
 				if (isScopeError)
 				{
-					if (this.v.GetLogger() != null)
+					if (this.DataConnection.GetLogger() != null)
 					{
-						this.v.GetLogger().Log(EvdeFen.Sql.LogLevel.ERROR, "META", exception.v());
+						this.DataConnection.GetLogger().Log(EvdeFen.Sql.LogLevel.ERROR, "META", exception.v());
 					}
 				}
 				else
@@ -53,7 +53,7 @@ namespace HubSpotConnector
 
 		public override void ResolveTable()
 		{
-			this.H = this.schemaInfo.v(this.K);
+			this.H = this.schemaInfo.v(this.TableName);
 			this.tableType = this.H.GetExtraInfo("other:hubspottabletype");
 
 			// Number properties map to "decimal" unless NumberColumnMode says otherwise.
@@ -72,8 +72,8 @@ namespace HubSpotConnector
 				this.E = "https://api.hubapi.com/crm/v3/properties/" + (StringUtil.IsNullOrEmpty(internalName) ? this.H.GetTableName().ToLower() : internalName);
 				this.A.a("/json/results");
 
-				this.useDisplayNames = this.v.Vz("UseDisplayNames", false);
-				this.useSimpleNames = this.v.Vz("UseSimpleNames", false);
+				this.useDisplayNames = this.DataConnection.Vz("UseDisplayNames", false);
+				this.useSimpleNames = this.DataConnection.Vz("UseSimpleNames", false);
 			}
 			else
 			{
@@ -82,7 +82,7 @@ namespace HubSpotConnector
 				{
 					// Association tables get fixed columns, so no request is made.
 					this.s = false;
-					this.AddAssociationColumns(this.v.Vz("ExpandAssociations", false));
+					this.AddAssociationColumns(this.DataConnection.Vz("ExpandAssociations", false));
 				}
 				else
 				{
@@ -93,7 +93,7 @@ namespace HubSpotConnector
 					{
 						throw ErrorFactory.j("", "The endpoint for the '{0}' table could not be determined. Please check the selected schema, and use the fully qualified name (including the schema) when specifying tables/views or if writing a query.", new string[]
 						{
-							this.K
+							this.TableName
 						});
 					}
 				}
@@ -144,15 +144,15 @@ namespace HubSpotConnector
 					// empty.
 					if (StringUtil.IsNullOrEmpty(column.L()))
 					{
-						column.W(this.K);
+						column.W(this.TableName);
 					}
 					if (StringUtil.IsNullOrEmpty(column.i()))
 					{
-						column.S(this.v.GetSchemaName());
+						column.S(this.DataConnection.GetSchemaName());
 					}
 					if (StringUtil.IsNullOrEmpty(column.x()))
 					{
-						column.v(this.v.GetCatalogName());
+						column.v(this.DataConnection.GetCatalogName());
 					}
 
 					base.Context.SetColumnValue("TableName", column.L());
@@ -296,7 +296,7 @@ namespace HubSpotConnector
 
 		private void AddColumnDefinition(string name, string dataType, bool isKey, bool isReadOnly, bool isRequired, bool insertRequired, bool isPathParameter, string internalName, string references, string description, string insertXPath, string toAssociatedTable)
 		{
-			ColumnDefinition column = new ColumnDefinition(name, this.K, this.v.GetSchemaName(), this.v.GetCatalogName());
+			ColumnDefinition column = new ColumnDefinition(name, this.TableName, this.DataConnection.GetSchemaName(), this.DataConnection.GetCatalogName());
 
 			column.K = isKey;
 			column.dgo = dataType;

@@ -12,11 +12,11 @@ namespace HubSpotConnector
         private Qac pageProvider;
         private string lastDealId;
         private string lastCompanyId;
-        private SqlParser E => dga;
-        private string A => K;
+        private SqlParser E => Query;
+        private string A => TableName;
         public void Execute(IConnectionSettings settings)
         {
-            j(settings);
+            LoadSettings(settings);
             this.t();
             pageProvider = (Qac)settings.Nc("pageprovider");
             if (E.GetStatementType() == StatementType.SELECT)
@@ -27,15 +27,15 @@ namespace HubSpotConnector
                     dky.G(settings.GetProperty("rows@next"));
                 }
                 dky.j(dkx);
-                bool showListMemberships = dks.Vz("ShowListMemberships", true);
+                bool showListMemberships = DataConnection.Vz("ShowListMemberships", true);
                 dky.D(showListMemberships);
                 dky.n();
                 dkw = dky.e();
                 endpoint = dky.ss();
-                string contactPropertiesFile = dks.GetConnectionProperty("ContactPropertiesFile");
-                string dealPropertiesFile = dks.GetConnectionProperty("DealPropertiesFile");
-                string companyPropertiesFile = dks.GetConnectionProperty("CompanyPropertiesFile");
-                string ticketPropertiesFile = dks.GetConnectionProperty("TicketPropertiesFile");
+                string contactPropertiesFile = DataConnection.GetConnectionProperty("ContactPropertiesFile");
+                string dealPropertiesFile = DataConnection.GetConnectionProperty("DealPropertiesFile");
+                string companyPropertiesFile = DataConnection.GetConnectionProperty("CompanyPropertiesFile");
+                string ticketPropertiesFile = DataConnection.GetConnectionProperty("TicketPropertiesFile");
                 if (!endpoint.Equals(EndpointCatalog.EndpointKind.None))
                 {
                     if (IsIdOnlyQuery(endpoint, dkw, E.GetStatement()))
@@ -45,7 +45,7 @@ namespace HubSpotConnector
                     else
                     {
                         string pagingParam = EndpointCatalog.i(endpoint);
-                        AddFormSubmissionMode(A, dks, base.Parameters, dky.D());
+                        AddFormSubmissionMode(A, DataConnection, base.Parameters, dky.D());
                         string repeatElement = EndpointCatalog.k(endpoint);
                         selectedColumns = dky.sX();
                         if (TextHelper.i(A, "ContactPropertiesHistory") || TextHelper.i(A, "dealpropertieshistory") || TextHelper.i(A, "companypropertieshistory"))

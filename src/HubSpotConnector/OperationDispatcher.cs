@@ -15,12 +15,12 @@ namespace HubSpotConnector
         /// <param name="d">Settings containing the configuration for this request.</param>
         public void Execute(IConnectionSettings d)
         {
-            Ew(d);
+            LoadSettings(d);
 
             string name = d.GetProperty("operationName");
 
             // An operation name not matched below is not found, and nothing is sent.
-            v.L(d.GetProperty("constraintTypes"), name);
+            DataConnection.L(d.GetProperty("constraintTypes"), name);
 
             if (StringUtil.EqualsIgnoreCase(name, "GetOAuthAccessToken"))
             {

@@ -11,15 +11,15 @@ namespace HubSpotConnector
     {
         public void Execute(IConnectionSettings d)
         {
-            Ew(d);
-            ColumnCollection columns = ColumnMapper.IO(v, K);
+            LoadSettings(d);
+            ColumnCollection columns = ColumnMapper.IO(DataConnection, TableName);
             ColumnInfo key = System.Array.Find(columns.i(), c => c.GetIsKey());
-            string id = key == null ? null : ColumnMapper.IW(dga.GetStatement().GetCriteria(), key.GetColumnName());
+            string id = key == null ? null : ColumnMapper.IW(Query.GetStatement().GetCriteria(), key.GetColumnName());
             StringUtil.RequireValue(id, "The key of the record to update must be given as " + (key == null ? "its key" : key.GetColumnName()) + " = value.");
-            bool contacts = StringUtil.EqualsIgnoreCase(K, "Contacts");
+            bool contacts = StringUtil.EqualsIgnoreCase(TableName, "Contacts");
             PayloadBuilder body = new PayloadBuilder();
             int index = 0;
-            foreach (SqlColumn column in dga.GetStatement().GetColumns())
+            foreach (SqlColumn column in Query.GetStatement().GetColumns())
             {
                 ColumnInfo info = columns.f(column.GetColumnName());
                 SqlValue value = column.GetValueExpr() == null ? null : column.GetValueExpr().Evaluate();
@@ -27,7 +27,7 @@ namespace HubSpotConnector
                 body.t("/json/properties[" + index + "]/value", value == null || value.IsNull() ? null : value.GetValueAsString(null));
                 index++;
             }
-            Parameters.SetValue("url", agk.Url(v, K) + (contacts ? "/vid/" + StringUtil.UrlEncode(id) + "/profile" : "/" + StringUtil.UrlEncode(id)));
+            Parameters.SetValue("url", agk.Url(DataConnection, TableName) + (contacts ? "/vid/" + StringUtil.UrlEncode(id) + "/profile" : "/" + StringUtil.UrlEncode(id)));
             Parameters.SetValue("requesttype", contacts ? "POST" : "PUT");
             Parameters.SetValue("postdata", body.ToString());
             Context.ud(new HubSpotPagedExecutor(), Parameters, Context.NF());

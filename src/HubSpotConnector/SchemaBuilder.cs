@@ -49,13 +49,13 @@ namespace HubSpotConnector
 			bool includeCustomTables;
 			if (ColumnMapper.hO(d) == false)
 				return;
-			Ew(d);
-			schemaName = base.v.GetSchemaName();
-			catalogName = base.v.GetCatalogName();
-			useDisplayNames = base.v.Vz("UseDisplayNames", false);
-			useSimpleNames = base.v.Vz("UseSimpleNames", false);
-			includeCustomTables = base.v.Vz("IncludeCustomTables", true);
-			expandAssociations = base.v.Vz("ExpandAssociations", false);
+			LoadSettings(d);
+			schemaName = base.DataConnection.GetSchemaName();
+			catalogName = base.DataConnection.GetCatalogName();
+			useDisplayNames = base.DataConnection.Vz("UseDisplayNames", false);
+			useSimpleNames = base.DataConnection.Vz("UseSimpleNames", false);
+			includeCustomTables = base.DataConnection.Vz("IncludeCustomTables", true);
+			expandAssociations = base.DataConnection.Vz("ExpandAssociations", false);
 			tables = BuildObjectMap();
 			if (includeCustomTables)
 			{
@@ -342,7 +342,7 @@ namespace HubSpotConnector
 
 			if ((((CommandContext)this).s != null))
 			{
-				bool archived = v.Vz("Archived", false), objectsApiTable = StringUtil.ParseBool(base.H.GetExtraInfo("other:isObjectsApiTable"), false);
+				bool archived = DataConnection.Vz("Archived", false), objectsApiTable = StringUtil.ParseBool(base.H.GetExtraInfo("other:isObjectsApiTable"), false);
 				isAssociationTable = AssociationReader.IsAssociationTable(base.H);
 				if (isAssociationTable == true)
 				{
@@ -350,9 +350,9 @@ namespace HubSpotConnector
 				}
 
 				((RestStatement)(object)((CommandContext)this).s).SetSkipFilters(archived);
-				((RestStatement)(object)((CommandContext)this).s).SetCanPushdown(objectsApiTable == true && archived == false && dga.GetStatement().GetCriteria() != null);
-				((RestStatement)(object)((CommandContext)this).s).SetInsertMode(v.Vz("ExpandAssociations", false));
-				if (StringUtil.EqualsIgnoreCase(K, "AssociationsTypes"))
+				((RestStatement)(object)((CommandContext)this).s).SetCanPushdown(objectsApiTable == true && archived == false && Query.GetStatement().GetCriteria() != null);
+				((RestStatement)(object)((CommandContext)this).s).SetInsertMode(DataConnection.Vz("ExpandAssociations", false));
+				if (StringUtil.EqualsIgnoreCase(TableName, "AssociationsTypes"))
 				{
 					isAssociationTypes = true;
 				}
@@ -374,7 +374,7 @@ namespace HubSpotConnector
 			if (usesPost == true)
 			{
 				((CommandContext)this).V = "post";
-				string body = statement.BuildSelectBody(dga, false);
+				string body = statement.BuildSelectBody(Query, false);
 				A.y(body);
 			}
 			else
@@ -468,7 +468,7 @@ namespace HubSpotConnector
 		public override void ProcessRecord(IResponse row)
 		{
 			if (s == null)
-				ColumnMapper.R((FormParameters)(object)row.wh(), ((CommandContext)this).W, dga.GetStatement(), V, "other:mirrortooutput");
+				ColumnMapper.R((FormParameters)(object)row.wh(), ((CommandContext)this).W, Query.GetStatement(), V, "other:mirrortooutput");
 			ColumnMapper.k((FormParameters)(object)row.wh(), (ValueList)(object)row.wR(), V);
 			base.ProcessRecord(row);
 		}
@@ -512,7 +512,7 @@ namespace HubSpotConnector
 		/// </summary>
 		private void WaitForRequestSlot()
 		{
-			string lastSent = v.GetConnectionProperty("_timeSentLastRequest");
+			string lastSent = DataConnection.GetConnectionProperty("_timeSentLastRequest");
 			if (!StringUtil.IsNullOrEmpty(lastSent))
 			{
 				long now = ClockSource.x(), sent = StringUtil.ParseLong(lastSent, now - 1000L);
@@ -565,7 +565,7 @@ namespace HubSpotConnector
 			A.n(V);
 			A.a("/json");
 			A.a(((CommandContext)this).j);
-			ResultSetReader reader = new ResultSetReader(batch, dga, (EvdeFen.Sql.IDataConnection)v);
+			ResultSetReader reader = new ResultSetReader(batch, Query, (EvdeFen.Sql.IDataConnection)DataConnection);
 			t(batch, reader, payload, this);
 			dgb = null;
 		}
@@ -586,14 +586,14 @@ namespace HubSpotConnector
 	{
 		public void Execute(IConnectionSettings UnitOptions)
 		{
-			Ew(UnitOptions);
+			LoadSettings(UnitOptions);
 			string location = UnitOptions.GetProperty("fileLocation");
 			string content = UnitOptions.GetProperty("encodedFileData");
 			gtg binaryStreamContent = (gtg)UnitOptions.Nc("stream:content");
 			string name = UnitOptions.GetProperty("fileName");
 			if (!StringUtil.IsNullOrEmpty(location))
 			{
-				v.L(Ru.v, "UploadFile");
+				DataConnection.L(Ru.v, "UploadFile");
 			}
 			if (StringUtil.IsNullOrEmpty(UnitOptions.GetProperty("access")) || (StringUtil.IsNullOrEmpty(location) && StringUtil.IsNullOrEmpty(content) && binaryStreamContent == null))
 			{
@@ -722,7 +722,7 @@ namespace HubSpotConnector
 		/// </summary>
 		private string GetSchemaSetting()
 		{
-			var Schema = StringUtil.Coalesce(v.GetConnectionProperty("Schema"), "HubSpotV3");
+			var Schema = StringUtil.Coalesce(DataConnection.GetConnectionProperty("Schema"), "HubSpotV3");
 			return Schema;
 		}
 		public string GetDefaultName()

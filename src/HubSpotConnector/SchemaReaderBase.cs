@@ -3,7 +3,7 @@ using System.Xml;
 namespace HubSpotConnector
 {
     /// <summary>
-    /// Lists the columns of one table (K): Initialize takes in the settings, ResolveTable finds the
+    /// Lists the columns of one table (TableName): Initialize takes in the settings, ResolveTable finds the
     /// table (H) and the request that reads its fields (E, A; s is false when no request is
     /// needed), the shared columns its GetSharedColumns names come first, OpenSafely sends the
     /// request and AddColumn takes each field, WriteColumnMetadata writes the rows.
@@ -25,13 +25,13 @@ namespace HubSpotConnector
 
         public virtual void Initialize(IConnectionSettings settings)
         {
-            Ew(settings);
+            LoadSettings(settings);
             l = new SchemaList<ColumnDefinition>();
         }
 
         public virtual void ResolveTable()
         {
-            H = v.y(v.GetCatalogName(), v.GetSchemaName(), K, false).v(K);
+            H = DataConnection.y(DataConnection.GetCatalogName(), DataConnection.GetSchemaName(), TableName, false).v(TableName);
         }
 
         public virtual FormParameters GetSharedColumns() => new FormParameters();
@@ -47,7 +47,7 @@ namespace HubSpotConnector
 
         public virtual void AddColumn(IResponse property)
         {
-            ColumnDefinition column = new ColumnDefinition(property.GetValue("name"), K, v.GetSchemaName(), v.GetCatalogName());
+            ColumnDefinition column = new ColumnDefinition(property.GetValue("name"), TableName, DataConnection.GetSchemaName(), DataConnection.GetCatalogName());
             column.i(property.GetValue("name"));
             l.Add(column);
         }
@@ -59,7 +59,7 @@ namespace HubSpotConnector
         {
             foreach (ColumnDefinition column in l)
             {
-                Context.SetColumnValue("TableName", StringUtil.Coalesce(column.L(), K));
+                Context.SetColumnValue("TableName", StringUtil.Coalesce(column.L(), TableName));
                 Context.SetColumnValue("ColumnName", column.D());
                 Context.SetColumnValue("DataTypeName", column.v());
                 Context.SetColumnValue("IsKey", "" + column.r());
@@ -72,14 +72,14 @@ namespace HubSpotConnector
         /// <summary>Adds the columns of the shared-columns resource named for the table.</summary>
         private void AddSharedColumns()
         {
-            string resource = (string)GetSharedColumns().f((K ?? "").ToLower());
+            string resource = (string)GetSharedColumns().f((TableName ?? "").ToLower());
             string text = StringUtil.IsNullOrEmpty(resource) ? null : ResourceLoader.Text(resource);
             if (text == null) return;
             XmlDocument document = new XmlDocument();
             document.LoadXml(text);
             foreach (XmlElement element in document.DocumentElement.GetElementsByTagName("column"))
             {
-                ColumnDefinition column = new ColumnDefinition(element.GetAttribute("name"), K, v.GetSchemaName(), v.GetCatalogName());
+                ColumnDefinition column = new ColumnDefinition(element.GetAttribute("name"), TableName, DataConnection.GetSchemaName(), DataConnection.GetCatalogName());
                 foreach (XmlAttribute attribute in element.Attributes)
                 {
                     switch (attribute.Name)

@@ -8,7 +8,7 @@ namespace HubSpotConnector
     {
         public void Execute(IConnectionSettings d)
         {
-            Ew(d);
+            LoadSettings(d);
             Parameters.SetValue("url", EndpointCatalog.C(EndpointCatalog.EndpointKind.Owners));
             Parameters.SetValue("repeatelement", EndpointCatalog.k(EndpointCatalog.EndpointKind.Owners));
             Context.ud(new HubSpotPagedExecutor(), Parameters, Context.NF());

@@ -14,13 +14,13 @@ namespace HubSpotConnector
         /// <param name="d">Settings containing the configuration for this request.</param>
         public void Execute(IConnectionSettings d)
         {
-            Ew(d);
+            LoadSettings(d);
 
             int endpointUrlIndex, bodyIndex;
 
             // The two columns may come in either order; whichever is not named EndpointUrl is
             // taken as the body.
-            if (StringUtil.EqualsIgnoreCase("EndpointUrl", dga.GetStatement().GetColumns().Get(0).GetColumnName()))
+            if (StringUtil.EqualsIgnoreCase("EndpointUrl", Query.GetStatement().GetColumns().Get(0).GetColumnName()))
             {
                 endpointUrlIndex = 0;
                 bodyIndex = 1;
@@ -35,8 +35,8 @@ namespace HubSpotConnector
             Parameters.SetValue("repeatelement", "/json/total");
             // Both values are evaluated from their expressions, so each column must hold a value
             // that can be read as text.
-            Parameters.SetValue("url", dga.GetStatement().GetColumns().Get(endpointUrlIndex).GetValueExpr().Evaluate().GetOriginalValue().ToString());
-            Parameters.SetValue("postdata", dga.GetStatement().GetColumns().Get(bodyIndex).GetValueExpr().Evaluate().GetOriginalValue().ToString());
+            Parameters.SetValue("url", Query.GetStatement().GetColumns().Get(endpointUrlIndex).GetValueExpr().Evaluate().GetOriginalValue().ToString());
+            Parameters.SetValue("postdata", Query.GetStatement().GetColumns().Get(bodyIndex).GetValueExpr().Evaluate().GetOriginalValue().ToString());
 
             // Send the request
             // The response will contain the total count as /json/total

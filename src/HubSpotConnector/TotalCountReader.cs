@@ -5,7 +5,7 @@ namespace HubSpotConnector
 	/// </summary>
 	internal class TotalCountReader : ConnectorBase, ConnectorBase2, IPageConsumer
 	{
-	    private EvdeFen.Sql.SqlParser E => dga;
+	    private EvdeFen.Sql.SqlParser E => Query;
 
 	    public string GetLabel() {
 	        return null;
@@ -16,7 +16,7 @@ namespace HubSpotConnector
 	    /// from the first select column's value.
 	    /// </summary>
 	    public void Execute(IConnectionSettings settings) {
-	    	j(settings);
+	    	LoadSettings(settings);
 	    	string restUrl = this.E.GetStatement().GetColumns().Get(0).GetValueExpr().Evaluate().GetOriginalValue().ToString();
 	        this.Parameters.SetValue("url", restUrl);
 	        this.Parameters.SetValue("requesttype", "GET");

@@ -3,7 +3,7 @@ using System.Xml;
 namespace HubSpotConnector
 {
     /// <summary>
-    /// Lists the columns of a legacy table (K) from LegacyTables.rsd: TableName, ColumnName,
+    /// Lists the columns of a legacy table (TableName) from LegacyTables.rsd: TableName, ColumnName,
     /// DataTypeName, IsKey, IsReadOnly, Description and the column's other attributes; the
     /// table's other:endpoint goes with each column.
     /// </summary>
@@ -11,10 +11,10 @@ namespace HubSpotConnector
     {
         public void Execute(IConnectionSettings d)
         {
-            Ew(d);
+            LoadSettings(d);
             foreach (XmlElement table in aat.Tables())
             {
-                if (!StringUtil.EqualsIgnoreCase(table.GetAttribute("name"), K)) continue;
+                if (!StringUtil.EqualsIgnoreCase(table.GetAttribute("name"), TableName)) continue;
                 foreach (XmlElement column in table.GetElementsByTagName("column"))
                 {
                     Context.SetColumnValue("TableName", table.GetAttribute("name"));
@@ -30,7 +30,7 @@ namespace HubSpotConnector
                 }
                 return;
             }
-            throw new ConnectorException("404", "The table " + K + " was not found.");
+            throw new ConnectorException("404", "The table " + TableName + " was not found.");
         }
     }
 }

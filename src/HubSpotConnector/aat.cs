@@ -10,7 +10,7 @@ namespace HubSpotConnector
     {
         public void Execute(IConnectionSettings d)
         {
-            Ew(d);
+            LoadSettings(d);
             foreach (XmlElement table in Tables())
             {
                 Context.SetColumnValue("TableName", table.GetAttribute("name"));

@@ -9,7 +9,7 @@ namespace HubSpotConnector
     {
         public void Execute(IConnectionSettings d)
         {
-            Ew(d);
+            LoadSettings(d);
             string operation = d.GetProperty("operationName");
             if (StringUtil.EqualsIgnoreCase(operation, "ContactStatistics"))
             {

@@ -10,11 +10,11 @@ namespace HubSpotConnector
     {
         public void Execute(IConnectionSettings d)
         {
-            Ew(d);
-            ColumnInfo key = System.Array.Find(ColumnMapper.q(v, K), c => c.GetIsKey());
-            string id = key == null ? null : ColumnMapper.IW(dga.GetStatement().GetCriteria(), key.GetColumnName());
+            LoadSettings(d);
+            ColumnInfo key = System.Array.Find(ColumnMapper.q(DataConnection, TableName), c => c.GetIsKey());
+            string id = key == null ? null : ColumnMapper.IW(Query.GetStatement().GetCriteria(), key.GetColumnName());
             StringUtil.RequireValue(id, "The key of the record to delete must be given as " + (key == null ? "its key" : key.GetColumnName()) + " = value.");
-            Parameters.SetValue("url", agk.Url(v, K) + "/" + StringUtil.UrlEncode(id));
+            Parameters.SetValue("url", agk.Url(DataConnection, TableName) + "/" + StringUtil.UrlEncode(id));
             Parameters.SetValue("requesttype", "DELETE");
             Context.ud(new HubSpotPagedExecutor(), Parameters, Context.NF());
             Context.SetColumnValue(key.GetColumnName(), id);

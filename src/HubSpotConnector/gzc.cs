@@ -25,7 +25,7 @@ namespace HubSpotConnector
         {
             Prepare(d);
             EJ();
-            h = I = StringUtil.ParseInt(v == null ? null : v.GetConnectionProperty("Pagesize"), 100);
+            h = I = StringUtil.ParseInt(DataConnection == null ? null : DataConnection.GetConnectionProperty("Pagesize"), 100);
             ApplyQueryOptions();
             if (base.s != null) base.s.m();
             needed = RowsNeeded();
@@ -68,7 +68,7 @@ namespace HubSpotConnector
         /// </summary>
         private int RowsNeeded()
         {
-            SqlQueryStatement select = dga == null ? null : dga.GetSelect();
+            SqlQueryStatement select = Query == null ? null : Query.GetSelect();
             if (select == null || select.GetLimit() <= 0 || base.s == null || base.s.dgl.RK() > 0) return 0;
             return select.GetLimit() + System.Math.Max(select.GetOffset(), 0);
         }
