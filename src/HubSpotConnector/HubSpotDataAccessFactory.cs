@@ -111,11 +111,11 @@ namespace HubSpotConnector {
             HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.SELECT", typeof(ListRequestBuilder));
             HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.INSERT", typeof(ObjectImportRequestBuilder));
             HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.UPDATE", typeof(RecordUpdater));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.DELETE", typeof(agk));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.EXECUTEOPERATION", typeof(agR));
+            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.DELETE", typeof(LegacyDeleteOperation));
+            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.EXECUTEOPERATION", typeof(LegacyOperationDispatcher));
             HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.TESTCONNECTION", typeof(TestConnection));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.LISTCOLUMNS", typeof(aad));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.LISTTABLES", typeof(aat));
+            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.LISTCOLUMNS", typeof(LegacyColumnLister));
+            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.LISTTABLES", typeof(LegacyTableLister));
             HubSpotDataAccessFactory.OperationTypes.L("COREOPS.CREATESCHEMA", typeof(fl));
             HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTV3ADOOPS.EXECUTEOPERATION", typeof(OperationDispatcher));
             HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTV3ADOOPS.SELECT", typeof(PagedObjectQuery));

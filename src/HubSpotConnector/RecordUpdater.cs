@@ -27,7 +27,7 @@ namespace HubSpotConnector
                 body.t("/json/properties[" + index + "]/value", value == null || value.IsNull() ? null : value.GetValueAsString(null));
                 index++;
             }
-            Parameters.SetValue("url", agk.Url(DataConnection, TableName) + (contacts ? "/vid/" + StringUtil.UrlEncode(id) + "/profile" : "/" + StringUtil.UrlEncode(id)));
+            Parameters.SetValue("url", LegacyDeleteOperation.Url(DataConnection, TableName) + (contacts ? "/vid/" + StringUtil.UrlEncode(id) + "/profile" : "/" + StringUtil.UrlEncode(id)));
             Parameters.SetValue("requesttype", contacts ? "POST" : "PUT");
             Parameters.SetValue("postdata", body.ToString());
             Context.ud(new HubSpotPagedExecutor(), Parameters, Context.NF());

@@ -7,12 +7,12 @@ namespace HubSpotConnector
     /// DataTypeName, IsKey, IsReadOnly, Description and the column's other attributes; the
     /// table's other:endpoint goes with each column.
     /// </summary>
-    internal class aad : ConnectorBase, ConnectorBase2
+    internal class LegacyColumnLister : ConnectorBase, ConnectorBase2
     {
         public void Execute(IConnectionSettings d)
         {
             LoadSettings(d);
-            foreach (XmlElement table in aat.Tables())
+            foreach (XmlElement table in LegacyTableLister.Tables())
             {
                 if (!StringUtil.EqualsIgnoreCase(table.GetAttribute("name"), TableName)) continue;
                 foreach (XmlElement column in table.GetElementsByTagName("column"))

@@ -5,7 +5,7 @@ namespace HubSpotConnector
     /// endpoint gives for EndpointUrl, TotalCountReader), ContactStatistics (read by the SELECT
     /// handler); the others are those of the v3 API (OperationDispatcher).
     /// </summary>
-    internal class agR : ConnectorBase, ConnectorBase2
+    internal class LegacyOperationDispatcher : ConnectorBase, ConnectorBase2
     {
         public void Execute(IConnectionSettings d)
         {

@@ -6,7 +6,7 @@ namespace HubSpotConnector
     /// Deletes a record of a legacy table: DELETE at the write URL of the table's endpoint and
     /// the key the WHERE gives ("key = value"); one row with the key and Success true.
     /// </summary>
-    internal class agk : ConnectorBase, ConnectorBase2
+    internal class LegacyDeleteOperation : ConnectorBase, ConnectorBase2
     {
         public void Execute(IConnectionSettings d)
         {
@@ -14,7 +14,7 @@ namespace HubSpotConnector
             ColumnInfo key = System.Array.Find(ColumnMapper.q(DataConnection, TableName), c => c.GetIsKey());
             string id = key == null ? null : ColumnMapper.IW(Query.GetStatement().GetCriteria(), key.GetColumnName());
             StringUtil.RequireValue(id, "The key of the record to delete must be given as " + (key == null ? "its key" : key.GetColumnName()) + " = value.");
-            Parameters.SetValue("url", agk.Url(DataConnection, TableName) + "/" + StringUtil.UrlEncode(id));
+            Parameters.SetValue("url", LegacyDeleteOperation.Url(DataConnection, TableName) + "/" + StringUtil.UrlEncode(id));
             Parameters.SetValue("requesttype", "DELETE");
             Context.ud(new HubSpotPagedExecutor(), Parameters, Context.NF());
             Context.SetColumnValue(key.GetColumnName(), id);

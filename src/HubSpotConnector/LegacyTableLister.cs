@@ -6,7 +6,7 @@ namespace HubSpotConnector
     /// Lists the tables of the legacy API: one row per table of the schema resource
     /// LegacyTables.rsd (TableName, TableType, Description and the table's other attributes).
     /// </summary>
-    internal class aat : ConnectorBase, ConnectorBase2
+    internal class LegacyTableLister : ConnectorBase, ConnectorBase2
     {
         public void Execute(IConnectionSettings d)
         {
