@@ -492,16 +492,16 @@ namespace HubSpotConnector
 				IDataAccess c = C();
 
 				LookupTable<string, ColumnCollection> tabCols = new LookupTable<string, ColumnCollection>();
-				// Walks the access chain and describes source tables only with the first QSX;
+				// Walks the access chain and describes source tables only with the first TableListCache;
 				// later ones are never reached.
 				while (c != null)
 				{
-					if (c is QSX)
+					if (c is TableListCache)
 					{
-						QSX origUda;
+						TableListCache origUda;
 						try
 						{
-							origUda = new QSX(s, null);
+							origUda = new TableListCache(s, null);
 
 							SqlCollection<SqlTable> sourceTables = SqlUtilities.GetSourceTables(q.GetStatement());
 							if (sourceTables != null)

@@ -133,18 +133,18 @@ namespace HubSpotConnector {
                 String @v = StringUtil.Coalesce(@conn.GetConnectionProperty("schema"), "HubSpotV3");
                 if ((!StringUtil.EqualsIgnoreCase(@v, "HubSpotV3")))
                 {
-                    QSE @localQSE = new QSE(@conn, null);
-                    QSX @aQSX = new QSX(@conn, @localQSE);
-                    PP @aPP = new PP(@conn, @aQSX);
+                    LegacyApiRequester @requester = new LegacyApiRequester(@conn, null);
+                    TableListCache @tableCache = new TableListCache(@conn, @requester);
+                    PermissionCheck @permissionCheck = new PermissionCheck(@conn, @tableCache);
                     // Enhanced query wraps the chain in two more layers and returns
-                    // HubSpotDataAccess; otherwise the plain oa chain is returned.
+                    // HubSpotDataAccess; otherwise the plain LegacySqlDataAccess chain is returned.
                     if ((@opts == DataAccessOptions.EnhancedQuery))
                     {
-                        ggh @aggh = new ggh(@conn, @aPP);
-                        oa @aoa = new oa(@conn, @aggh);
-                        return new HubSpotDataAccess(@conn, @aoa);
+                        QuerySlicer @slicer = new QuerySlicer(@conn, @permissionCheck);
+                        LegacySqlDataAccess @engine = new LegacySqlDataAccess(@conn, @slicer);
+                        return new HubSpotDataAccess(@conn, @engine);
                     }
-                    return new oa(@conn, @aPP);
+                    return new LegacySqlDataAccess(@conn, @permissionCheck);
                 }
                 return ApiRequester.m(@conn, @opts, null);
             }

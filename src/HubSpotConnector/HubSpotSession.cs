@@ -17,7 +17,7 @@ namespace HubSpotConnector
             settings.Logger = GetLogger();
             settings.SetDbOption(DbOptions.RSBKnownOperations, HubSpotDataAccessFactory.OperationTypes);
             IDataAccess access = HubSpotDataAccessFactory.CreateDataAccess(settings, DataAccessOptions.None);
-            // The legacy chain ends in its own engine (oa); the v3 API's data access gets one here.
+            // The legacy chain ends in its own engine (LegacySqlDataAccess); the v3 API's data access gets one here.
             return access as SqlDataAccess ?? new SqlDataAccess(settings, access);
         }
     }

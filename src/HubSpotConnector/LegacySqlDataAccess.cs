@@ -6,9 +6,9 @@ namespace HubSpotConnector
     /// The SQL engine in front of the legacy API: what the layers below do not do of a query
     /// (as QueryEvaluator tells) it does over their rows.
     /// </summary>
-    internal class oa : SqlDataAccess
+    internal class LegacySqlDataAccess : SqlDataAccess
     {
-        public oa(IDataConnection conn, IDataAccess next) : base(conn, next)
+        public LegacySqlDataAccess(IDataConnection conn, IDataAccess next) : base(conn, next)
         {
         }
     }

@@ -10,9 +10,9 @@ namespace HubSpotConnector
     /// page: while the handler leaves a token for the next page (in the page provider
     /// "pageprovider", else as rows@next in its last row), it runs again with that token.
     /// </summary>
-    internal class QSE : ApiRequester
+    internal class LegacyApiRequester : ApiRequester
     {
-        public QSE(IDataConnection conn, IDataAccess next) : base(conn, "MELMETRO.HUBSPOTADOOPS.")
+        public LegacyApiRequester(IDataConnection conn, IDataAccess next) : base(conn, "MELMETRO.HUBSPOTADOOPS.")
         {
         }
 

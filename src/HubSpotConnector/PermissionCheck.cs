@@ -6,9 +6,9 @@ namespace HubSpotConnector
     /// Lets a statement through only when the connection's ProviderPermissions grant it: Read for
     /// a SELECT, Write for INSERT, UPDATE and DELETE, Execute for a stored procedure.
     /// </summary>
-    internal class PP : ProxyIDataAccess
+    internal class PermissionCheck : ProxyIDataAccess
     {
-        public PP(IDataConnection conn, IDataAccess next) : base(conn, next)
+        public PermissionCheck(IDataConnection conn, IDataAccess next) : base(conn, next)
         {
         }
 

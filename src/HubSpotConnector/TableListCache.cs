@@ -4,14 +4,14 @@ using EvdeFen.Sql;
 namespace HubSpotConnector
 {
     /// <summary>
-    /// Keeps the tables its next layer lists (a new QSE when it has none), read once per
+    /// Keeps the tables its next layer lists (a new LegacyApiRequester when it has none), read once per
     /// connection; Reset forgets them.
     /// </summary>
-    internal class QSX : ProxyIDataAccess
+    internal class TableListCache : ProxyIDataAccess
     {
         private TableInfo[] tables;
 
-        public QSX(IDataConnection conn, IDataAccess next) : base(conn, next ?? new QSE(conn, null))
+        public TableListCache(IDataConnection conn, IDataAccess next) : base(conn, next ?? new LegacyApiRequester(conn, null))
         {
         }
 

@@ -9,9 +9,9 @@ namespace HubSpotConnector
     /// names the key of each such table): "key IN (a, b)" is read as one request per value, with
     /// the value as a parameter, and the rows put together.
     /// </summary>
-    internal class ggh : ProxyIDataAccess
+    internal class QuerySlicer : ProxyIDataAccess
     {
-        public ggh(IDataConnection conn, IDataAccess next) : base(conn, next)
+        public QuerySlicer(IDataConnection conn, IDataAccess next) : base(conn, next)
         {
         }
 
