@@ -321,7 +321,7 @@ namespace HubSpotConnector
 			return label;
 		}
 	}
-	internal class StateCleanupFilter : anP
+	internal class StateCleanupFilter : OAuthRefreshTokenRequest
 	{
 		public override void ClearStateProperty(IConnectionSettings settings, HttpClientRequest request)
 		{
@@ -331,7 +331,7 @@ namespace HubSpotConnector
 	/// <summary>
 	/// Reads the pages of a HubSpot object query.
 	/// </summary>
-	internal class PagedObjectQuery : gzc
+	internal class PagedObjectQuery : PagedTableReader
 	{
 
 		private bool usesPost = false;
@@ -536,7 +536,7 @@ namespace HubSpotConnector
 			((CommandContext)this).Context.WriteRow();
 		}
 	}
-	internal class ConnectionTestRequest : gzu
+	internal class ConnectionTestRequest : ConnectionTestBase
 	{
 		public override void SetTestRequest()
 		{
@@ -544,7 +544,7 @@ namespace HubSpotConnector
 			E = "https://api.hubapi.com/crm/v3/objects/contacts?limit=1&properties=id";
 		}
 	}
-	internal class BatchWriteRequest : gzo
+	internal class BatchWriteRequest : UpdateCommandBase
 	{
 		public override void PrepareBatch()
 		{

@@ -5,7 +5,7 @@ namespace HubSpotConnector
     /// token (the OAuthRefreshToken input or property) in place of the code; ClearStateProperty
     /// takes out what a refresh does not send.
     /// </summary>
-    internal class anP : OAuthTokenRequestBase
+    internal class OAuthRefreshTokenRequest : OAuthTokenRequestBase
     {
         public override void BuildTokenParams(IConnectionSettings c, HttpClientRequest d)
         {

@@ -5,11 +5,11 @@ namespace HubSpotConnector
     /// CollectRecord. A batch of parameter sets ("batch"): SendBatch sends them (through t), each
     /// answer row goes to RecordResult. The rows kept (dgc, i) are the output.
     /// </summary>
-    internal class gzo : WriteCommandBase
+    internal class UpdateCommandBase : WriteCommandBase
     {
         protected internal SchemaList<IResponse> i = new SchemaList<IResponse>();
 
-        public gzo() : base("PATCH")
+        public UpdateCommandBase() : base("PATCH")
         {
         }
 

@@ -9,7 +9,7 @@ namespace HubSpotConnector
     /// ProcessRecord (values into the output row, by V: answer field to column) and FinishRecord;
     /// ReadPage sees the last row of a page and sets the next one through q.
     /// </summary>
-    internal class gzc : CommandContext, ConnectorBase2, IPageConsumer
+    internal class PagedTableReader : CommandContext, ConnectorBase2, IPageConsumer
     {
         protected internal int h;
         protected internal int I;

@@ -4,7 +4,7 @@ namespace HubSpotConnector
     /// Tests the connection: SetTestRequest sets the request (E, V); an answer without error
     /// gives one row with Success true.
     /// </summary>
-    internal class gzu : CommandContext, ConnectorBase2, IPageConsumer
+    internal class ConnectionTestBase : CommandContext, ConnectorBase2, IPageConsumer
     {
         public void Execute(IConnectionSettings d)
         {
