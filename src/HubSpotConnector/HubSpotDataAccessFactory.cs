@@ -116,7 +116,7 @@ namespace HubSpotConnector {
             HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.TESTCONNECTION", typeof(TestConnection));
             HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.LISTCOLUMNS", typeof(LegacyColumnLister));
             HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.LISTTABLES", typeof(LegacyTableLister));
-            HubSpotDataAccessFactory.OperationTypes.L("COREOPS.CREATESCHEMA", typeof(fl));
+            HubSpotDataAccessFactory.OperationTypes.L("COREOPS.CREATESCHEMA", typeof(CreateSchemaOperation));
             HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTV3ADOOPS.EXECUTEOPERATION", typeof(OperationDispatcher));
             HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTV3ADOOPS.SELECT", typeof(PagedObjectQuery));
             HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTV3ADOOPS.INSERT", typeof(HubSpotInsertCommand));

@@ -45,7 +45,7 @@ namespace HubSpotConnector
             else if (StringUtil.EqualsIgnoreCase(name, "CreateSchema"))
             {
                 // Proceed to CreateSchema
-                d.hI(new fl(), Parameters);
+                d.hI(new CreateSchemaOperation(), Parameters);
             }
             else if (StringUtil.EqualsIgnoreCase(name, "UploadFile"))
             {

@@ -589,7 +589,7 @@ namespace HubSpotConnector
 			LoadSettings(UnitOptions);
 			string location = UnitOptions.GetProperty("fileLocation");
 			string content = UnitOptions.GetProperty("encodedFileData");
-			gtg binaryStreamContent = (gtg)UnitOptions.Nc("stream:content");
+			FileContentStream binaryStreamContent = (FileContentStream)UnitOptions.Nc("stream:content");
 			string name = UnitOptions.GetProperty("fileName");
 			if (!StringUtil.IsNullOrEmpty(location))
 			{
@@ -622,7 +622,7 @@ namespace HubSpotConnector
 			{
 				if (StringUtil.IsNullOrEmpty(name))
 				{ //Set the name from the path if no name was set by the user
-					name = new gmt(location).q();
+					name = new FilePath(location).GetFileName();
 				}
 
 				realContent = ResourceLoader.C(UnitOptions, location, 2);

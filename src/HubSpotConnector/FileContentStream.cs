@@ -5,9 +5,9 @@ namespace HubSpotConnector
     /// <summary>
     /// The content of a file given as a stream ("stream:content").
     /// </summary>
-    internal class gtg : MemoryStream
+    internal class FileContentStream : MemoryStream
     {
-        public gtg(byte[] content) : base(content)
+        public FileContentStream(byte[] content) : base(content)
         {
         }
     }

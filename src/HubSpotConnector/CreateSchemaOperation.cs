@@ -9,7 +9,7 @@ namespace HubSpotConnector
     /// TableName.rsd in the Location property's folder) in the form SharedColumnsInternal.rsd has;
     /// one row with Result and FileName.
     /// </summary>
-    internal class fl : ConnectorBase2
+    internal class CreateSchemaOperation : ConnectorBase2
     {
         public void Execute(IConnectionSettings d)
         {
