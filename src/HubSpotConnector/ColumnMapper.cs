@@ -22,7 +22,7 @@ namespace HubSpotConnector
         /// the columns, by name) and its name, rhs the value or, for a list, the values. False when
         /// one side is not a known column or the other not a value.
         /// </summary>
-        public static bool p(SqlCriteria criteria, fc lhs, fc rhs, ColumnCollection columns, ComparisonType op, string extraInfoName)
+        public static bool ResolveComparison(SqlCriteria criteria, ComparisonSide lhs, ComparisonSide rhs, ColumnCollection columns, ComparisonType op, string extraInfoName)
         {
             SqlExpression column = criteria.GetLeft(), value = criteria.GetRight();
             if (!(column is SqlColumn) || column is SqlFormulaColumn)
@@ -32,18 +32,18 @@ namespace HubSpotConnector
             }
             SqlColumn sqlColumn = column as SqlColumn;
             if (sqlColumn == null || sqlColumn is SqlFormulaColumn || columns == null) return false;
-            lhs.j = sqlColumn.GetColumnName();
-            lhs.buu = columns.f(lhs.j);
-            if (lhs.buu == null) return false;
+            lhs.Text = sqlColumn.GetColumnName();
+            lhs.Column = columns.f(lhs.Text);
+            if (lhs.Column == null) return false;
             if (value is SqlValueExpression)
             {
-                rhs.j = ((SqlValueExpression)value).GetParameterValueAsString();
-                rhs.S = new string[] { rhs.j };
+                rhs.Text = ((SqlValueExpression)value).GetParameterValueAsString();
+                rhs.Values = new string[] { rhs.Text };
                 return true;
             }
             SqlExpressionList list = value as SqlExpressionList;
             if (list == null || !list.GetExprList().All(e => e is SqlValueExpression)) return false;
-            rhs.S = list.GetExprList().Select(e => ((SqlValueExpression)e).GetParameterValueAsString()).ToArray();
+            rhs.Values = list.GetExprList().Select(e => ((SqlValueExpression)e).GetParameterValueAsString()).ToArray();
             return true;
         }
 

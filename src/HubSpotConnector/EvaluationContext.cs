@@ -77,17 +77,17 @@ namespace HubSpotConnector
                 return;
             }
             SqlCriteria comparison = expression as SqlCriteria;
-            fc lhs = new fc(), rhs = new fc();
-            if (comparison == null || !ColumnMapper.p(comparison, lhs, rhs, columns, comparison.GetOperator(), null))
+            ComparisonSide lhs = new ComparisonSide(), rhs = new ComparisonSide();
+            if (comparison == null || !ColumnMapper.ResolveComparison(comparison, lhs, rhs, columns, comparison.GetOperator(), null))
             {
                 allPushed = false;
                 return;
             }
-            string name = lhs.buu.GetColumnName().ToLower();
+            string name = lhs.Column.GetColumnName().ToLower();
             ComparisonType op = comparison.GetOperator();
             if ((op == ComparisonType.BIGGER || op == ComparisonType.BIGGER_EQUAL) && StringUtil.eT(name, "last", true) && name.Contains("modified"))
             {
-                DateTimeParser time = DateTimeParser.i(rhs.j);
+                DateTimeParser time = DateTimeParser.i(rhs.Text);
                 since = time == null ? 0 : (long)(time.Value.ToUniversalTime() - new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).TotalMilliseconds;
                 allPushed = false;
                 return;
@@ -97,10 +97,10 @@ namespace HubSpotConnector
                 allPushed = false;
                 return;
             }
-            criteria.L(name, rhs.S.FirstOrDefault());
-            criteriaMap.a(name, rhs.S.FirstOrDefault());
-            if (lhs.buu.GetIsKey()) ids.f(rhs.S);
-            if (op == ComparisonType.IN && !lhs.buu.GetIsKey()) allPushed = false;
+            criteria.L(name, rhs.Values.FirstOrDefault());
+            criteriaMap.a(name, rhs.Values.FirstOrDefault());
+            if (lhs.Column.GetIsKey()) ids.f(rhs.Values);
+            if (op == ComparisonType.IN && !lhs.Column.GetIsKey()) allPushed = false;
         }
 
         public string e() => url;

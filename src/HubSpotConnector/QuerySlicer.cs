@@ -21,12 +21,12 @@ namespace HubSpotConnector
             string key = select == null ? null : Key(select.GetTableName());
             SqlCriteria keyIn = key == null ? null : FindIn(select.GetCriteria(), key);
             if (keyIn == null) return base.ExecuteQuery(statement, commandParameters, behavior);
-            fc lhs = new fc(), rhs = new fc();
+            ComparisonSide lhs = new ComparisonSide(), rhs = new ComparisonSide();
             ColumnCollection columns = new ColumnCollection(_next.GetColumns(_connObj.GetCatalogName(), _connObj.GetSchemaName(), select.GetTableName()));
-            if (!ColumnMapper.p(keyIn, lhs, rhs, columns, ComparisonType.IN, null)) return base.ExecuteQuery(statement, commandParameters, behavior);
+            if (!ColumnMapper.ResolveComparison(keyIn, lhs, rhs, columns, ComparisonType.IN, null)) return base.ExecuteQuery(statement, commandParameters, behavior);
             ColumnInfo[] metadata = null;
             List<object[]> rows = new List<object[]>();
-            foreach (string value in rhs.S)
+            foreach (string value in rhs.Values)
             {
                 SQLQuery one = new SQLQuery(SqlParser.Parse("SELECT * FROM [" + select.GetTableName() + "] WHERE [" + key + "] = @key"), 1);
                 QueryParameterCollection parameters = new QueryParameterCollection();

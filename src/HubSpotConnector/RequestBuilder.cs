@@ -124,8 +124,8 @@ namespace HubSpotConnector
         public virtual bool TryPushWhere(SqlExpression expr, SchemaList<PropertyValue> urlParams, bool supportsUrlParams)
         {
             SqlCriteria criteria = expr as SqlCriteria;
-            fc lhs = new fc(), rhs = new fc();
-            if (criteria != null && ColumnMapper.p(criteria, lhs, rhs, dge, criteria.GetOperator(), "other:internalname")
+            ComparisonSide lhs = new ComparisonSide(), rhs = new ComparisonSide();
+            if (criteria != null && ColumnMapper.ResolveComparison(criteria, lhs, rhs, dge, criteria.GetOperator(), "other:internalname")
                 && i(criteria.GetOperator(), lhs, rhs, supportsUrlParams, criteria))
                 return true;
             dgl.Add(new gzR(expr, OperationRank.Where));
@@ -133,14 +133,14 @@ namespace HubSpotConnector
         }
 
         /// <summary>Sets a parameter for an equality with a value; other comparisons are not pushed.</summary>
-        public virtual bool TryPushComparison(ComparisonType op, fc lhs, fc rhs, bool canAddToUrl)
+        public virtual bool TryPushComparison(ComparisonType op, ComparisonSide lhs, ComparisonSide rhs, bool canAddToUrl)
         {
-            if (op != ComparisonType.EQUAL || lhs.buu == null) return false;
-            dgi.L(lhs.buu.GetColumnName().ToLower(), new PropertyValue(lhs.j, rhs.j, op, lhs.buu));
+            if (op != ComparisonType.EQUAL || lhs.Column == null) return false;
+            dgi.L(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, op, lhs.Column));
             return true;
         }
 
-        public bool i(ComparisonType op, fc lhs, fc rhs, bool canAddToUrl, SqlCriteria criteria) => TryPushComparison(op, lhs, rhs, canAddToUrl);
+        public bool i(ComparisonType op, ComparisonSide lhs, ComparisonSide rhs, bool canAddToUrl, SqlCriteria criteria) => TryPushComparison(op, lhs, rhs, canAddToUrl);
 
         /// <summary>Offers a WHERE expression; true when all of it was pushed.</summary>
         public bool EA(SqlExpression expression)

@@ -242,8 +242,8 @@ namespace HubSpotConnector
                     if (!isFormula)
                     {
                         EvdeFen.Sql.ComparisonType @operator = sqlCriteria.GetOperator();
-                        fc lhs = new fc();
-                        fc rhs = new fc();
+                        ComparisonSide lhs = new ComparisonSide();
+                        ComparisonSide rhs = new ComparisonSide();
                         bool deferred = (base.f == EvdeFen.Sql.StatementType.SELECT && isMultiTable ? (@operator == EvdeFen.Sql.ComparisonType.EQUAL ? true : @operator == EvdeFen.Sql.ComparisonType.IN) : false);
                         if (deferred)
                         {
@@ -253,7 +253,7 @@ namespace HubSpotConnector
                         }
                         else
                         {
-                            var pushable = (canAddToUrl && @operator != EvdeFen.Sql.ComparisonType.CUSTOM ? ColumnMapper.p(sqlCriteria, lhs, rhs, dge, @operator, "other:internalname") : false);
+                            var pushable = (canAddToUrl && @operator != EvdeFen.Sql.ComparisonType.CUSTOM ? ColumnMapper.ResolveComparison(sqlCriteria, lhs, rhs, dge, @operator, "other:internalname") : false);
                             if (pushable)
                             {
                                 bool groupFull = !HasGroupCapacity(replaceGroupIndex) && mainGroup;
@@ -313,14 +313,14 @@ namespace HubSpotConnector
                 while (enumerator.MoveNext())
                 {
                     EvdeFen.Sql.SqlCriteria current = enumerator.Current;
-                    fc lhs = new fc();
+                    ComparisonSide lhs = new ComparisonSide();
                     EvdeFen.Sql.ComparisonType @operator = current.GetOperator();
-                    fc rhs = new fc();
-                    ColumnMapper.p(current, lhs, rhs, dge, @operator, "other:internalname");
+                    ComparisonSide rhs = new ComparisonSide();
+                    ColumnMapper.ResolveComparison(current, lhs, rhs, dge, @operator, "other:internalname");
                     var isGeneralColumn = current.GetLeft() is EvdeFen.Sql.SqlGeneralColumn;
                     if (isGeneralColumn)
                     {
-                        EvdeFen.Sql.ColumnInfo column = dge.f(lhs.Xh().GetColumnName());
+                        EvdeFen.Sql.ColumnInfo column = dge.f(lhs.GetColumn().GetColumnName());
                         var idByName = !insertMode && StringUtil.EqualsIgnoreCase(column.GetColumnName(), "id");
                         var idByPath = insertMode && StringUtil.EqualsIgnoreCase(column.GetExtraInfo("other:insertXPath"), "/from/id");
                         var isId = idByName || idByPath;
@@ -489,17 +489,17 @@ namespace HubSpotConnector
             }
         }
 
-        public override bool TryPushComparison(EvdeFen.Sql.ComparisonType @operator, fc lhs, fc rhs, bool canAddToUrl)
+        public override bool TryPushComparison(EvdeFen.Sql.ComparisonType @operator, ComparisonSide lhs, ComparisonSide rhs, bool canAddToUrl)
         {
             bool value;
             bool flag2;
             bool flag3;
-            bool flag1 = ((base.f != EvdeFen.Sql.StatementType.UPDATE && base.f != EvdeFen.Sql.StatementType.DELETE && base.f != EvdeFen.Sql.StatementType.INSERT || !StringUtil.ParseBool(lhs.buu.GetExtraInfo("other:isPathParameter"), false)) && (!StringUtil.ParseBool(dgg.GetExtraInfo("other:supportsUrlParameters"), false) || !StringUtil.ParseBool(lhs.Xh().GetExtraInfo("other:isURLParameter"), false)));
+            bool flag1 = ((base.f != EvdeFen.Sql.StatementType.UPDATE && base.f != EvdeFen.Sql.StatementType.DELETE && base.f != EvdeFen.Sql.StatementType.INSERT || !StringUtil.ParseBool(lhs.Column.GetExtraInfo("other:isPathParameter"), false)) && (!StringUtil.ParseBool(dgg.GetExtraInfo("other:supportsUrlParameters"), false) || !StringUtil.ParseBool(lhs.GetColumn().GetExtraInfo("other:isURLParameter"), false)));
             if (!flag1)
             {
                 if (@operator == EvdeFen.Sql.ComparisonType.EQUAL)
                 {
-                    dgi.L(lhs.buu.GetColumnName().ToLower(), new PropertyValue(lhs.j, rhs.j, @operator, lhs.buu));
+                    dgi.L(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, @operator, lhs.Column));
                     flag3 = true;
                 }
                 else
@@ -510,24 +510,24 @@ namespace HubSpotConnector
             }
             else
             {
-                bool flag4 = ((skipFilters || !StringUtil.ParseBool(lhs.buu.GetExtraInfo("other:filterable"), false) ? false : !filtersDisabled));
+                bool flag4 = ((skipFilters || !StringUtil.ParseBool(lhs.Column.GetExtraInfo("other:filterable"), false) ? false : !filtersDisabled));
                 if (!flag4)
                 {
                     value = false;
                 }
                 else
                 {
-                    string str = StringUtil.Coalesce(lhs.buu.GetExtraInfo("other:supportedoperators"), null);
+                    string str = StringUtil.Coalesce(lhs.Column.GetExtraInfo("other:supportedoperators"), null);
                     string str1 = StringUtil.Coalesce(dgg.GetExtraInfo("other:supportedoperators"), null);
                     var supported = ((!StringUtil.IsNullOrEmpty(str) && ColumnMapper.IC(str, @operator)) || (StringUtil.IsNullOrEmpty(str) && !StringUtil.IsNullOrEmpty(str1) && ColumnMapper.IC(str1, @operator)));
-                    var isKeyEquals = (lhs.buu.GetIsKey() ? @operator == EvdeFen.Sql.ComparisonType.EQUAL : false);
+                    var isKeyEquals = (lhs.Column.GetIsKey() ? @operator == EvdeFen.Sql.ComparisonType.EQUAL : false);
                     if (supported)
                     {
-                        dgi.L(lhs.buu.GetColumnName().ToLower(), new PropertyValue(lhs.j, rhs.j, @operator, lhs.buu));
+                        dgi.L(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, @operator, lhs.Column));
                     }
                     if (isKeyEquals)
                     {
-                        keyValue = rhs.j;
+                        keyValue = rhs.Text;
                     }
                     flag2 = supported;
                     value = flag2;
@@ -1049,9 +1049,9 @@ namespace HubSpotConnector
 
         private string GetCriteriaValue(EvdeFen.Sql.SqlCriteria criteria)
         {
-            fc rhs = new fc();
-            ColumnMapper.p(criteria, new fc(), rhs, dge, EvdeFen.Sql.ComparisonType.IN, "other:internalname");
-            string str = (StringUtil.IsNullOrEmpty(rhs.j) ? StringUtil.no(",", rhs.S) : rhs.j);
+            ComparisonSide rhs = new ComparisonSide();
+            ColumnMapper.ResolveComparison(criteria, new ComparisonSide(), rhs, dge, EvdeFen.Sql.ComparisonType.IN, "other:internalname");
+            string str = (StringUtil.IsNullOrEmpty(rhs.Text) ? StringUtil.no(",", rhs.Values) : rhs.Text);
             return str;
         }
 
