@@ -19,7 +19,7 @@ namespace HubSpotConnector
         internal override List<IResponse> Run(string operation, SqlParser query, IResponse input, Hashtable objects)
         {
             if (operation != "SELECT") return base.Run(operation, query, input, objects);
-            Qac pages = new Qac();
+            PageProvider pages = new PageProvider();
             objects = objects ?? new Hashtable();
             objects["pageprovider"] = pages;
             List<IResponse> all = new List<IResponse>();

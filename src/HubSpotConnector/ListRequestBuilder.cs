@@ -9,7 +9,7 @@ namespace HubSpotConnector
         private FormParameters rowColumns;
         private string dimensionColumn;
         private bool isSummary;
-        private Qac pageProvider;
+        private PageProvider pageProvider;
         private string lastDealId;
         private string lastCompanyId;
         private SqlParser E => Query;
@@ -18,7 +18,7 @@ namespace HubSpotConnector
         {
             LoadSettings(settings);
             this.t();
-            pageProvider = (Qac)settings.Nc("pageprovider");
+            pageProvider = (PageProvider)settings.Nc("pageprovider");
             if (E.GetStatementType() == StatementType.SELECT)
             {
                 b();
@@ -399,7 +399,7 @@ namespace HubSpotConnector
                 url += chunks[0];
                 for (int index = 1; index < chunks.Length; index++)
                 {
-                    pageProvider.VJ(baseUrl + chunks[index] + "| 0");
+                    pageProvider.SetNext(baseUrl + chunks[index] + "| 0");
                 }
             }
             base.Parameters.SetValue("url", url);
@@ -628,7 +628,7 @@ namespace HubSpotConnector
                 bool associationsHaveMore = StringUtil.ParseBool(row.GetValue("has-more"), false);
                 if (associationsHaveMore && (rowCount < rowLimit || rowLimit <= 0) && !StringUtil.IsNullOrEmpty(row.GetValue("offset")))
                 {
-                    pageProvider.VJ(rowCount + "|" + row.GetValue("offset"));
+                    pageProvider.SetNext(rowCount + "|" + row.GetValue("offset"));
                 }
                 return;
             }
@@ -678,7 +678,7 @@ namespace HubSpotConnector
                 {
                     if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") || StringUtil.EqualsIgnoreCase(A, "CompanyPropertiesHistory"))
                     {
-                        pageProvider.VJ(base.Parameters.GetValue("url") + "|" + row.GetValue("offset"));
+                        pageProvider.SetNext(base.Parameters.GetValue("url") + "|" + row.GetValue("offset"));
                     }
                     else
                     {
@@ -690,7 +690,7 @@ namespace HubSpotConnector
             {
                 if (pageSize == pageRowCount && (rowLimit <= 0 || rowLimit > rowCount))
                 {
-                    pageProvider.VJ(rowCount + "|" + (StringUtil.ParseInt(row.GetValue("offset"), 0) + pageSize));
+                    pageProvider.SetNext(rowCount + "|" + (StringUtil.ParseInt(row.GetValue("offset"), 0) + pageSize));
                 }
             }
             else

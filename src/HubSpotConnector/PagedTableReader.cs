@@ -15,7 +15,7 @@ namespace HubSpotConnector
         protected internal int I;
         protected internal int t;
         protected internal new string T = "0";
-        protected internal Qac q = new Qac();
+        protected internal PageProvider q = new PageProvider();
         protected internal new object s;
         protected internal new FormParameters V = new FormParameters();
         private IResponse last;

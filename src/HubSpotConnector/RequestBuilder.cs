@@ -22,7 +22,7 @@ namespace HubSpotConnector
         protected internal string dgh;
         protected internal LookupTable<string, PropertyValue> dgi = new LookupTable<string, PropertyValue>();
         protected internal int dgk = 100;
-        protected internal SchemaList<gzR> dgl = new SchemaList<gzR>();
+        protected internal SchemaList<PendingOperation> dgl = new SchemaList<PendingOperation>();
         private bool formatParameters;
 
         public abstract string GetRequestUrl();
@@ -53,7 +53,7 @@ namespace HubSpotConnector
         public void m()
         {
             dgi = new LookupTable<string, PropertyValue>();
-            dgl = new SchemaList<gzR>();
+            dgl = new SchemaList<PendingOperation>();
             if (f == StatementType.SELECT)
             {
                 SqlQueryStatement query = dgf as SqlQueryStatement;
@@ -62,7 +62,7 @@ namespace HubSpotConnector
                 if (query != null)
                 {
                     foreach (SqlOrderSpec order in query.GetOrderBy())
-                        if (!Eg(order)) dgl.Add(new gzR(order.GetExpr(), OperationRank.OrderBy));
+                        if (!Eg(order)) dgl.Add(new PendingOperation(order.GetExpr(), OperationRank.OrderBy));
                 }
             }
             else if (f == StatementType.INSERT || f == StatementType.UPDATE)
@@ -128,7 +128,7 @@ namespace HubSpotConnector
             if (criteria != null && ColumnMapper.ResolveComparison(criteria, lhs, rhs, dge, criteria.GetOperator(), "other:internalname")
                 && i(criteria.GetOperator(), lhs, rhs, supportsUrlParams, criteria))
                 return true;
-            dgl.Add(new gzR(expr, OperationRank.Where));
+            dgl.Add(new PendingOperation(expr, OperationRank.Where));
             return false;
         }
 

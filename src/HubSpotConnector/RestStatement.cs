@@ -259,7 +259,7 @@ namespace HubSpotConnector
                                 bool groupFull = !HasGroupCapacity(replaceGroupIndex) && mainGroup;
                                 if (groupFull)
                                 {
-                                    AddPostFilter(new gzR(expr, EvdeFen.Sql.OperationRank.Where), ignoreMergingORConstraints);
+                                    AddPostFilter(new PendingOperation(expr, EvdeFen.Sql.OperationRank.Where), ignoreMergingORConstraints);
                                     RegisterCriteriaColumns(sqlCriteria, ignoreMergingORConstraints);
                                     result = false;
                                 }
@@ -275,7 +275,7 @@ namespace HubSpotConnector
                                     }
                                     else
                                     {
-                                        AddPostFilter(new gzR(expr, EvdeFen.Sql.OperationRank.Where), ignoreMergingORConstraints);
+                                        AddPostFilter(new PendingOperation(expr, EvdeFen.Sql.OperationRank.Where), ignoreMergingORConstraints);
                                         RegisterCriteriaColumns(sqlCriteria, ignoreMergingORConstraints);
                                     }
                                     result = pushed;
@@ -292,7 +292,7 @@ namespace HubSpotConnector
             }
             if (!handled)
             {
-                AddPostFilter(new gzR(expr, EvdeFen.Sql.OperationRank.Where), ignoreMergingORConstraints);
+                AddPostFilter(new PendingOperation(expr, EvdeFen.Sql.OperationRank.Where), ignoreMergingORConstraints);
                 result = false;
             }
             return result;
@@ -442,7 +442,7 @@ namespace HubSpotConnector
                 while (enumerator.MoveNext())
                 {
                     EvdeFen.Sql.SqlCriteria current1 = enumerator.Current;
-                    dgl.Add(new gzR(current1, EvdeFen.Sql.OperationRank.Where));
+                    dgl.Add(new PendingOperation(current1, EvdeFen.Sql.OperationRank.Where));
                 }
             }
             finally
@@ -552,7 +552,7 @@ namespace HubSpotConnector
             }
         }
 
-        private void AddPostFilter(gzR sqlOp, bool mainGroup)
+        private void AddPostFilter(PendingOperation sqlOp, bool mainGroup)
         {
             bool flag = (!mainGroup ? false : true);
             if (flag)

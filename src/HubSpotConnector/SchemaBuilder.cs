@@ -481,14 +481,14 @@ namespace HubSpotConnector
 			if (!usesPost)
 			{
 				T = row.GetValue("NextOffset");
-				q.VJ(T);
+				q.SetNext(T);
 			}
 			else
 			{ //Delay in order not to exceed the allowed req/sec rate
 				long now = ClockSource.x();
 				if (now - lastRequestTime > 1000)
 				{
-					q.VJ(string.Concat(int.Parse(T) + I));
+					q.SetNext(string.Concat(int.Parse(T) + I));
 					lastRequestTime = ClockSource.x();
 				}
 				else

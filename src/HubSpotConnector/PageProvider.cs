@@ -1,13 +1,13 @@
 namespace HubSpotConnector
 {
     /// <summary>
-    /// The next page of a paged read: VJ sets its token; the reader takes it after each page.
+    /// The next page of a paged read: SetNext sets its token; the reader takes it after each page.
     /// </summary>
-    internal class Qac
+    internal class PageProvider
     {
         private string next;
 
-        public void VJ(string token) => next = token;
+        public void SetNext(string token) => next = token;
 
         internal string Take()
         {

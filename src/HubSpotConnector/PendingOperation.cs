@@ -6,9 +6,9 @@ namespace HubSpotConnector
     /// A part of the query left for the engine to apply to the rows: an expression and the
     /// clause it belongs to.
     /// </summary>
-    internal class gzR
+    internal class PendingOperation
     {
-        public gzR(SqlExpression expression, OperationRank rank)
+        public PendingOperation(SqlExpression expression, OperationRank rank)
         {
             Expression = expression;
             Rank = rank;
