@@ -8,7 +8,7 @@ namespace HubSpotConnector
     /// <summary>
     /// The connection a handler runs on: its properties (names without regard to case), its
     /// engine options and its metadata, which it reads through its data access (ApiRequester).
-    /// Vz and Ms read a property as a boolean or a number; L checks an operation against the
+    /// Vz and Ms read a property as a boolean or a number; CheckPermissions checks an operation against the
     /// ProviderPermissions property; y gives the tables of the schema.
     /// </summary>
     internal class ConnectionSettings : IDataConnection
@@ -53,7 +53,7 @@ namespace HubSpotConnector
         /// Refuses the operation when ProviderPermissions (default All) does not list each of the
         /// comma-separated permissions it needs.
         /// </summary>
-        public void L(string permissions, string operation)
+        public void CheckPermissions(string permissions, string operation)
         {
             string granted = StringUtil.Coalesce(GetConnectionProperty("ProviderPermissions"), "All");
             if (StringUtil.EqualsIgnoreCase(granted, "All")) return;

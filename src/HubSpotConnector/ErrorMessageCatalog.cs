@@ -72,13 +72,13 @@ namespace HubSpotConnector
         #region Public Methods
 
         /// <summary>
-        /// Replaces the message only for the yv.t provider and only when a non-empty entry exists;
+        /// Replaces the message only for the CatalogErrorFactory.ProviderName provider and only when a non-empty entry exists;
         /// otherwise the message is returned as given.
         /// </summary>
         public string Localize(string @providerName, string @message)
         {
             string @errMessage = @message;
-            if ((providerName.Equals(yv.t)))
+            if ((providerName.Equals(CatalogErrorFactory.ProviderName)))
             {
                 string @newMessage = this.messages.i(message);
                 if ((!StringUtil.IsNullOrEmpty(newMessage)))
@@ -90,12 +90,12 @@ namespace HubSpotConnector
         }
 
         /// <summary>
-        /// Builds the exception through yv.x with the shared catalog, so the message is looked up
+        /// Builds the exception through CatalogErrorFactory.CreateException with the shared catalog, so the message is looked up
         /// and formatted in one place.
         /// </summary>
         public static ConnectorException CreateError(string @providerName, string @key, params object[] @formatParams)
         {
-            return yv.x(ErrorMessageCatalog.Instance, providerName, key, formatParams);
+            return CatalogErrorFactory.CreateException(ErrorMessageCatalog.Instance, providerName, key, formatParams);
         }
 
         #endregion

@@ -20,7 +20,7 @@ namespace HubSpotConnector
             string name = d.GetProperty("operationName");
 
             // An operation name not matched below is not found, and nothing is sent.
-            DataConnection.L(d.GetProperty("constraintTypes"), name);
+            DataConnection.CheckPermissions(d.GetProperty("constraintTypes"), name);
 
             if (StringUtil.EqualsIgnoreCase(name, "GetOAuthAccessToken"))
             {

@@ -16,7 +16,7 @@ namespace HubSpotConnector
         {
             SqlParser query = statement.GetQuery().GetQuery();
             string permission = query.IsStoredProcedure() ? "Execute" : query.GetStatementType() == StatementType.SELECT ? "Read" : "Write";
-            ((ConnectionSettings)_connObj).L(permission, query.GetStatementType().ToString());
+            ((ConnectionSettings)_connObj).CheckPermissions(permission, query.GetStatementType().ToString());
             return base.ExecuteQuery(statement, commandParameters, behavior);
         }
     }

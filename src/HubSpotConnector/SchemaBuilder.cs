@@ -593,7 +593,7 @@ namespace HubSpotConnector
 			string name = UnitOptions.GetProperty("fileName");
 			if (!StringUtil.IsNullOrEmpty(location))
 			{
-				DataConnection.L(Ru.v, "UploadFile");
+				DataConnection.CheckPermissions(PermissionNames.LocalFiles, "UploadFile");
 			}
 			if (StringUtil.IsNullOrEmpty(UnitOptions.GetProperty("access")) || (StringUtil.IsNullOrEmpty(location) && StringUtil.IsNullOrEmpty(content) && binaryStreamContent == null))
 			{
