@@ -58,7 +58,7 @@ namespace HubSpotConnector
             // sends the request without it.
             if (StringUtil.ParseBool(res.GetProperty("requireaccesstoken"), true))
             {
-                @oauth.G(aQb.v(@info, "GET", this.url));
+                @oauth.G(RequestSigner.GetAuthorizationHeader(@info, "GET", this.url));
             }
             String @requesttype = StringUtil.Coalesce(res.GetProperty("requesttype"), "GET");
             // Paging values from the different response shapes all map to the same "offset",

@@ -899,10 +899,10 @@ namespace HubSpotConnector
             {
                 throw new ConnectorException("500", "You have to specify the dimension.");
             }
-            agX.t();
-            int granularityIndex = agX.i(granularity);
-            agX.H(dimensionIndex, dimension);
-            agX.H(dimensionIndex, granularityIndex, criteriaNames);
+            AnalyticsQueryCheck.Reset();
+            int granularityIndex = AnalyticsQueryCheck.GetGranularityIndex(granularity);
+            AnalyticsQueryCheck.SetDimension(dimensionIndex, dimension);
+            AnalyticsQueryCheck.CheckDrilldowns(dimensionIndex, granularityIndex, criteriaNames);
             string analyticsUrl = StringUtil.ny(url, new string[] { dimension, granularity });
             SqlCollection<SqlOrderSpec> orderBy = parser.GetSelect().GetOrderBy();
             if (orderBy.Size() == 1)
