@@ -40,7 +40,7 @@ namespace MongoDriver
                 throw UkF.R(null, "The table [{0}] already exists.", existingTable.GetTableName());
             }
 
-            s = new ezm(L, a, new eAG[0], new epC());
+            s = new ezm(L, a, new eAG[0], new TextBuffer());
 
             // Create the table with the columns
             EvdeFen.Sql.SqlInsertStatement insertStatement = new EvdeFen.Sql.SqlInsertStatement(null);

@@ -83,7 +83,7 @@ namespace MongoDriver
                 }
             }
 
-            epC script = new epC();
+            TextBuffer script = new TextBuffer();
             script.tb("<api:script xmlns:api=\"http://scripting.example/ns?v1\" xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" xmlns:other=\"http://scripting.example/ns?v1\">\n\n");
 
             script.tb("  <api:info title=\"" + collectionName + "\" desc=\"" + GeneratorDescription + "\" other:tabletype=\"" + tableType + "\">\n");
@@ -92,7 +92,7 @@ namespace MongoDriver
             // Columns
             foreach (EvdeFen.Sql.ColumnInfo column in columns)
             {
-                epC attribute = new epC();
+                TextBuffer attribute = new TextBuffer();
 
                 string name = column.GetColumnName();
                 if (name.IndexOf('.') > -1)

@@ -9,7 +9,7 @@ namespace dgp220t {
 		private int state;
 		private UNW callback;
 		private bA reader;
-		private epC buffer;
+		private TextBuffer buffer;
 		private int entityCount;
 		private kiJ<string> includePaths;
 		private bool escapedBrace = false;
@@ -24,7 +24,7 @@ namespace dgp220t {
 			state = 0;
 			// -1 means no section is open yet, so the first ']' closes no field.
 			entityCount = -1;
-			buffer = new epC(100);
+			buffer = new TextBuffer(100);
 		}
 
 		public void k(String _includeFilePath) {

@@ -45,7 +45,7 @@ namespace dgp220t
 			}
 			if (value.n == 3 || value.n == 4)
 			{
-				epC json = new epC();
+				TextBuffer json = new TextBuffer();
 				Write(json, value, new Utd(extended, dateFormat, zone));
 				row[column.cra] = json.ToString();
 			}
@@ -55,7 +55,7 @@ namespace dgp220t
 			}
 		}
 
-		private static void Write(epC json, eoL node, Utd formatter)
+		private static void Write(TextBuffer json, eoL node, Utd formatter)
 		{
 			if (node.n != 3 && node.n != 4)
 			{

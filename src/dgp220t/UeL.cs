@@ -24,7 +24,7 @@ internal sealed class UeL : UeG {
 
     protected internal override IResultSet DG() {
       SqlQueryStatement query = (SqlQueryStatement) this.b;
-      epC errors = new epC();
+      TextBuffer errors = new TextBuffer();
       s = new ezY(L, a, errors);
       u = new UxA(U, base.x.GetName(), a.y, a.cpu);
 
@@ -149,7 +149,7 @@ internal sealed class UeL : UeG {
       SqlQueryStatement query = (SqlQueryStatement) this.b;
 
       // This is sent to the server.
-      epC errors = new epC();
+      TextBuffer errors = new TextBuffer();
       s = new ezY(L, a, errors);
       u = new UxA(U, x.GetName(), a.y, a.cpu);
 
@@ -300,7 +300,7 @@ internal sealed class UeL : UeG {
       base(connection, context, statement, parameters) { }
 
     protected internal override IResultSet DG() {
-      epC errors = new epC();
+      TextBuffer errors = new TextBuffer();
       s = new ezp(L, a, errors);
       u = new UxA(U, UkV.cpr, a.y);
 
@@ -652,7 +652,7 @@ internal sealed class UeL : UeG {
 
     // Joins the path parts with the separator into one table name.
     public static SqlTable I(kiJ<string> a, string c) {
-      epC d = new epC();
+      TextBuffer d = new TextBuffer();
 
       // The separator goes only between parts. For example, "a", "b" joined with "." gives "a.b",
       // and an empty list gives an empty name.
@@ -752,7 +752,7 @@ internal sealed class UeL : UeG {
         b.GetColumns().Add(idColumn);
       }
 
-      epC errors = new epC();
+      TextBuffer errors = new TextBuffer();
       s = new ezm(L, a, new eAG[0], errors);
       s.Dt(this.b);
 
@@ -889,7 +889,7 @@ internal sealed class UeL : UeG {
       }
 
       eoW documents = new eoW(null);
-      s = new ezJ(L, a, records, new epC(), documents);
+      s = new ezJ(L, a, records, new TextBuffer(), documents);
       s.Dt(this.b);
       // The return value is not used. The documents are collected into the eoW passed to the
       // writer and sent as the command body.

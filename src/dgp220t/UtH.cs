@@ -23,7 +23,7 @@ namespace dgp220t
 
 		private readonly Utd formatter;
 
-		private readonly epC jsonBuilder = new epC();
+		private readonly TextBuffer jsonBuilder = new TextBuffer();
 
 		private bool capturing = false;
 

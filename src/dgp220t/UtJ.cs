@@ -14,7 +14,7 @@ namespace dgp220t
 
 		private object[] row;
 
-		private epC current;
+		private TextBuffer current;
 
 		private readonly kqi dateSettings;
 
@@ -30,7 +30,7 @@ namespace dgp220t
 			this.reader.Y(buffer, offset, count);
 		}
 
-		private void AppendString(object value, epC builder)
+		private void AppendString(object value, TextBuffer builder)
 		{
 			if (value == null)
 			{
@@ -46,7 +46,7 @@ namespace dgp220t
 			}
 		}
 
-		private void AppendObjectId(object value, epC builder)
+		private void AppendObjectId(object value, TextBuffer builder)
 		{
 			// The setting chooses between the formatter's two output styles for each special value
 			// type.
@@ -60,7 +60,7 @@ namespace dgp220t
 			}
 		}
 
-		private void AppendInt64(object value, epC builder)
+		private void AppendInt64(object value, TextBuffer builder)
 		{
 			if (this.B.cpw)
 			{
@@ -72,7 +72,7 @@ namespace dgp220t
 			}
 		}
 
-		private void AppendDecimal(object value, epC builder)
+		private void AppendDecimal(object value, TextBuffer builder)
 		{
 			if (this.B.cpw)
 			{
@@ -84,7 +84,7 @@ namespace dgp220t
 			}
 		}
 
-		private void AppendDate(object value, epC builder)
+		private void AppendDate(object value, TextBuffer builder)
 		{
 			if (this.B.cpw)
 			{
@@ -105,7 +105,7 @@ namespace dgp220t
 			}
 		}
 
-		private void AppendTimestamp(object value, epC builder)
+		private void AppendTimestamp(object value, TextBuffer builder)
 		{
 			// A timestamp splits into two integers written as a pair.
 			int[] array = Utd.B((long)value);
@@ -119,7 +119,7 @@ namespace dgp220t
 			}
 		}
 
-		private void AppendBinary(object value, epC builder)
+		private void AppendBinary(object value, TextBuffer builder)
 		{
 			int binarySubtype = this.reader.U();
 			string text = (string)value;
@@ -133,7 +133,7 @@ namespace dgp220t
 			}
 		}
 
-		private void AppendValue(object value, epC builder)
+		private void AppendValue(object value, TextBuffer builder)
 		{
 			if (value == null)
 			{
@@ -148,7 +148,7 @@ namespace dgp220t
 		/// <summary>
 		/// Unlisted type codes write nothing.
 		/// </summary>
-		private void AppendByType(object value, int type, epC builder)
+		private void AppendByType(object value, int type, TextBuffer builder)
 		{
 			switch (type)
 			{
@@ -206,7 +206,7 @@ namespace dgp220t
 		public void Dl(string value)
 		{
 			int type = this.reader.B();
-			epC builder = this.current;
+			TextBuffer builder = this.current;
 			this.AppendByType(value, type, builder);
 		}
 
@@ -292,35 +292,35 @@ namespace dgp220t
 		public void Di(long value)
 		{
 			int type = this.reader.B();
-			epC builder = this.current;
+			TextBuffer builder = this.current;
 			this.AppendByType(value, type, builder);
 		}
 
 		public void DN(int value)
 		{
 			int type = this.reader.B();
-			epC builder = this.current;
+			TextBuffer builder = this.current;
 			this.AppendByType(value, type, builder);
 		}
 
 		public void Db(decimal? value)
 		{
 			int type = this.reader.B();
-			epC builder = this.current;
+			TextBuffer builder = this.current;
 			this.AppendByType(value, type, builder);
 		}
 
 		public void DP(double? value)
 		{
 			int type = this.reader.B();
-			epC builder = this.current;
+			TextBuffer builder = this.current;
 			this.AppendByType(value, type, builder);
 		}
 
 		public void Dv(bool value)
 		{
 			int type = this.reader.B();
-			epC builder = this.current;
+			TextBuffer builder = this.current;
 			this.AppendByType(value, type, builder);
 		}
 
@@ -360,7 +360,7 @@ namespace dgp220t
 		{
 			public int kind;
 
-			public epC builder = new epC();
+			public TextBuffer builder = new TextBuffer();
 		}
 	}
 }

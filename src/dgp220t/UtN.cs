@@ -17,7 +17,7 @@ namespace dgp220t
 
         private UtS documentReader;
 
-        private epC pathBuilder = new epC();
+        private TextBuffer pathBuilder = new TextBuffer();
 
         static UtN()
         {

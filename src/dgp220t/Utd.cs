@@ -37,7 +37,7 @@ namespace dgp220t
 		/// <summary>
 		/// Writes one value by its type code; quote writes strings as JSON strings.
 		/// </summary>
-		public void Y(epC builder, int type, int subtype, object value, bool quote)
+		public void Y(TextBuffer builder, int type, int subtype, object value, bool quote)
 		{
 			switch (type)
 			{
@@ -125,7 +125,7 @@ namespace dgp220t
 		/// <summary>
 		/// Writes name(value), the value quoted when asked.
 		/// </summary>
-		public static void g(epC builder, string name, object value, bool quote)
+		public static void g(TextBuffer builder, string name, object value, bool quote)
 		{
 			builder.tb(d(name, value, quote));
 		}
@@ -136,32 +136,32 @@ namespace dgp220t
 			return name + "(" + (quote ? "\"" + text + "\"" : text) + ")";
 		}
 
-		public static void g(epC builder, int seconds, int increment)
+		public static void g(TextBuffer builder, int seconds, int increment)
 		{
 			builder.tb("{\"$timestamp\": {\"t\": ").tb(seconds).tb(", \"i\": ").tb(increment).tb("}}");
 		}
 
-		public static void L(epC builder, string id)
+		public static void L(TextBuffer builder, string id)
 		{
 			builder.tb("{\"$oid\": \"").tb(id).tb("\"}");
 		}
 
-		public static void f(epC builder, long value)
+		public static void f(TextBuffer builder, long value)
 		{
 			builder.tb("{\"$numberLong\": \"").tb(value).tb("\"}");
 		}
 
-		public static void R(epC builder, object value)
+		public static void R(TextBuffer builder, object value)
 		{
 			builder.tb("{\"$numberDecimal\": \"").tb(Convert.ToString(value, CultureInfo.InvariantCulture)).tb("\"}");
 		}
 
-		public static void C(epC builder, object value)
+		public static void C(TextBuffer builder, object value)
 		{
 			builder.tb("{\"$date\": ").tb(value).tb("}");
 		}
 
-		public static void U(epC builder, string base64, int subtype)
+		public static void U(TextBuffer builder, string base64, int subtype)
 		{
 			builder.tb("{\"$binary\": \"").tb(base64).tb("\", \"$type\": \"").tb(subtype.ToString("x2")).tb("\"}");
 		}

@@ -45,7 +45,7 @@ namespace dgp220t
 				int requestID = this.mDocConnection.d();
 				SqlSelectStatement chkStmt = new SqlSelectStatement((Dialect)null);
 				chkStmt.SetColumns(mColumns);
-				ezY chkPred = new ezY(null, this.mDocConnection.Y(), new epC());
+				ezY chkPred = new ezY(null, this.mDocConnection.Y(), new TextBuffer());
 				chkPred.Dt(chkStmt);
 
 				byte[] queryByte;

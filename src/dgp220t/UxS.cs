@@ -85,7 +85,7 @@ namespace dgp220t
 			{
 			}
 
-			epC path = new epC();
+			TextBuffer path = new TextBuffer();
 			for (int c = 0; c < s.Length; c++)
 			{
 				if (s[c].Equals("$"))

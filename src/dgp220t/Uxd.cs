@@ -45,7 +45,7 @@ namespace dgp220t
 			}
 
 			kiJ<String> retVal = new kiJ<String>();
-			epC joined = new epC();
+			TextBuffer joined = new TextBuffer();
 			while (HasMoreTokens())
 			{
 				string p = this.mTokens.n();
@@ -106,7 +106,7 @@ namespace dgp220t
 			int braces = 0;
 			kiJ<String> retVal = new kiJ<String>();
 
-			epC buff = new epC();
+			TextBuffer buff = new TextBuffer();
 			for (int i = 0; s != null && i < s.Length; i++)
 			{
 				char ch = s[i];

@@ -12,7 +12,7 @@ namespace dgp220t
 
 		private readonly eAG[] rows;
 
-		protected internal ezH(IDataConnection connection, Uet settings, eAG[] rows) : base(connection, settings, new epC())
+		protected internal ezH(IDataConnection connection, Uet settings, eAG[] rows) : base(connection, settings, new TextBuffer())
 		{
 			this.rows = rows;
 		}
@@ -104,7 +104,7 @@ namespace dgp220t
 
 		private readonly eAG[] rows;
 
-		protected internal ezq(IDataConnection connection, Uet settings, eAG[] rows) : base(connection, settings, new epC())
+		protected internal ezq(IDataConnection connection, Uet settings, eAG[] rows) : base(connection, settings, new TextBuffer())
 		{
 			this.rows = rows;
 		}
@@ -260,7 +260,7 @@ namespace dgp220t
 
 		private readonly eAG[] rows;
 
-		public ezW(IDataConnection connection, Uet settings, eAG[] rows) : base(connection, settings, new epC())
+		public ezW(IDataConnection connection, Uet settings, eAG[] rows) : base(connection, settings, new TextBuffer())
 		{
 			this.rows = rows;
 		}
@@ -480,7 +480,7 @@ namespace dgp220t
 	internal sealed class ezS : ezU
 	{
 
-		protected internal ezS(IDataConnection connection, Uet settings) : base(connection, settings, new epC())
+		protected internal ezS(IDataConnection connection, Uet settings) : base(connection, settings, new TextBuffer())
 		{
 		}
 
@@ -506,7 +506,7 @@ namespace dgp220t
 	internal sealed class ezF : ezU
 	{
 
-		protected internal ezF(IDataConnection connection, Uet settings) : base(connection, settings, new epC())
+		protected internal ezF(IDataConnection connection, Uet settings) : base(connection, settings, new TextBuffer())
 		{
 		}
 
@@ -538,7 +538,7 @@ namespace dgp220t
 	internal sealed class ezd : ezU
 	{
 
-		protected internal ezd(IDataConnection connection, Uet settings) : base(connection, settings, new epC())
+		protected internal ezd(IDataConnection connection, Uet settings) : base(connection, settings, new TextBuffer())
 		{
 		}
 
@@ -566,7 +566,7 @@ namespace dgp220t
 
 		private SqlCollection<SqlOrderSpec> orderBy = new SqlCollection<SqlOrderSpec>();
 
-		public ezV(IDataConnection connection, Uet settings) : base(connection, settings, new epC())
+		public ezV(IDataConnection connection, Uet settings) : base(connection, settings, new TextBuffer())
 		{
 		}
 

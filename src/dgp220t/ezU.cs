@@ -47,7 +47,7 @@ namespace dgp220t
 		/// <summary>
 		/// Collected messages
 		/// </summary>
-		private readonly epC messages;
+		private readonly TextBuffer messages;
 
 		/// <summary>
 		/// Every statement shares this one array through Di and DN, so a change to its contents
@@ -58,7 +58,7 @@ namespace dgp220t
 		/// <summary>
 		/// For query
 		/// </summary>
-		protected internal ezU(IDataConnection connection, Uet properties, epC messages)
+		protected internal ezU(IDataConnection connection, Uet properties, TextBuffer messages)
 		{
 			q = connection;
 			O = properties;

@@ -142,7 +142,7 @@ namespace dgp220t
 		/// Joins the fields of the key with dots.
 		/// </summary>
 		public string s(){
-			epC ret = new epC();
+			TextBuffer ret = new TextBuffer();
 			
 			for (int count = 0; count < coi; count++){
 				bool b = ret.s() > 0;

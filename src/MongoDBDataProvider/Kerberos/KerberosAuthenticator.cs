@@ -88,7 +88,7 @@ namespace MongoDBDataProvider.Kerberos
                 kerberos.U("LogKerberosPackets=true");
             }
 
-            epC summary = new epC();
+            TextBuffer summary = new TextBuffer();
             summary.tb("KerberosUser: ").tb(settings.GetUser()).tb(", ").tb("Kerberos AuthType: ");
             if (settings.UsePlatformApi())
             {

@@ -327,7 +327,7 @@ namespace MongoDBDataProvider.Kerberos
                 {
                     name = result;
                 }
-                epC builder = new epC();
+                TextBuffer builder = new TextBuffer();
                 int slash = name.IndexOf('/');
                 if (slash > 0)
                 {
@@ -390,7 +390,7 @@ namespace MongoDBDataProvider.Kerberos
         /// </summary>
         private static Exception NoKdcError(string realmName)
         {
-            epC message = new epC();
+            TextBuffer message = new TextBuffer();
             message.tb("Kerberos Error: ").tb("Cannot find a valid KDC host for Kerberos Realm ").tb(realmName).tb(" from specified properties or krb5.conf/krb5.ini");
             throw new Exception(message.ToString());
         }

@@ -5,21 +5,21 @@ namespace dgp220t
 	/// <summary>
 	/// Growable text buffer; tb appends and returns the buffer so calls chain.
 	/// </summary>
-	internal sealed class epC
+	internal sealed class TextBuffer
 	{
 		private readonly StringBuilder text;
 
-		public epC()
+		public TextBuffer()
 		{
 			text = new StringBuilder();
 		}
 
-		public epC(int capacity)
+		public TextBuffer(int capacity)
 		{
 			text = new StringBuilder(capacity);
 		}
 
-		public epC tb(object value)
+		public TextBuffer tb(object value)
 		{
 			text.Append(value);
 			return this;
