@@ -84,10 +84,10 @@ namespace MongoDriver
             }
 
             TextBuffer script = new TextBuffer();
-            script.tb("<api:script xmlns:api=\"http://scripting.example/ns?v1\" xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" xmlns:other=\"http://scripting.example/ns?v1\">\n\n");
+            script.Append("<api:script xmlns:api=\"http://scripting.example/ns?v1\" xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" xmlns:other=\"http://scripting.example/ns?v1\">\n\n");
 
-            script.tb("  <api:info title=\"" + collectionName + "\" desc=\"" + GeneratorDescription + "\" other:tabletype=\"" + tableType + "\">\n");
-            script.tb("    <!-- You can modify the name, type, and column size here.  The name must match the values in the api:script block below -->\n");
+            script.Append("  <api:info title=\"" + collectionName + "\" desc=\"" + GeneratorDescription + "\" other:tabletype=\"" + tableType + "\">\n");
+            script.Append("    <!-- You can modify the name, type, and column size here.  The name must match the values in the api:script block below -->\n");
 
             // Columns
             foreach (EvdeFen.Sql.ColumnInfo column in columns)
@@ -102,48 +102,48 @@ namespace MongoDriver
                     name = UUz.B(path, a.FlattenSeparator);
                 }
 
-                attribute.tb("    <attr name=\"" + bm.NameTokenize(name, false, true) + "\" xs:type=\"" + TypeUtil.DataTypeToCString(column.GetDataType()) + "\"");
+                attribute.Append("    <attr name=\"" + bm.NameTokenize(name, false, true) + "\" xs:type=\"" + TypeUtil.DataTypeToCString(column.GetDataType()) + "\"");
 
                 if (column.GetIsKey())
                 {
-                    attribute.tb(" key = \"true\"");
+                    attribute.Append(" key = \"true\"");
                 }
 
                 if (column.GetColumnSize() > 0)
                 {
-                    attribute.tb(" columnsize = \"" + column.GetColumnSize() + "\"");
+                    attribute.Append(" columnsize = \"" + column.GetColumnSize() + "\"");
                 }
 
                 if (column.GetPrecision() > 0)
                 {
-                    attribute.tb(" precision = \"" + column.GetPrecision() + "\"");
+                    attribute.Append(" precision = \"" + column.GetPrecision() + "\"");
                 }
 
                 if (column.GetScale() > 0)
                 {
-                    attribute.tb(" scale = \"" + column.GetScale() + "\"");
+                    attribute.Append(" scale = \"" + column.GetScale() + "\"");
                 }
 
                 if (column.GetIsReadonly())
                 {
-                    attribute.tb(" readonly = \"true\"");
+                    attribute.Append(" readonly = \"true\"");
                 } else
                 {
-                    attribute.tb(" readonly = \"false\"");
+                    attribute.Append(" readonly = \"false\"");
                 }
 
                 if (column.GetIsNullable())
                 {
-                    attribute.tb(" isNullable = \"true\"");
+                    attribute.Append(" isNullable = \"true\"");
                 }
                 else
                 {
-                    attribute.tb(" isNullable = \"false\"");
+                    attribute.Append(" isNullable = \"false\"");
                 }
 
                 if (!bm.pv(column.GetDataTypeName()))
                 {
-                    attribute.tb(" other:datasourcedatatype = \"" + column.GetDataTypeName() + "\"");
+                    attribute.Append(" other:datasourcedatatype = \"" + column.GetDataTypeName() + "\"");
                 }
 
                 if (mapping != null)
@@ -155,11 +155,11 @@ namespace MongoDriver
                     {
                         if (column.GetExtraInfo("other:bsonpath") != null)
                         {
-                            attribute.tb(" other:bsonpath = \"$." + column.GetExtraInfo("other:bsonpath") + "\"");
+                            attribute.Append(" other:bsonpath = \"$." + column.GetExtraInfo("other:bsonpath") + "\"");
                         }
                         else
                         {
-                            attribute.tb(" other:bsonpath = \"$." + column.GetColumnName() + "\"");
+                            attribute.Append(" other:bsonpath = \"$." + column.GetColumnName() + "\"");
                         }
                     }
                 }
@@ -167,23 +167,23 @@ namespace MongoDriver
                 {
                     if (column.GetExtraInfo("other:bsonpath") != null)
                     {
-                        attribute.tb(" other:bsonpath = \"$." + column.GetExtraInfo("other:bsonpath") + "\"");
+                        attribute.Append(" other:bsonpath = \"$." + column.GetExtraInfo("other:bsonpath") + "\"");
                     }
                     else
                     {
-                        attribute.tb(" other:bsonpath = \"$." + column.GetColumnName() + "\"");
+                        attribute.Append(" other:bsonpath = \"$." + column.GetColumnName() + "\"");
                     }
                 }
 
-                attribute.tb("/>\n");
-                script.tb(attribute.ToString());
+                attribute.Append("/>\n");
+                script.Append(attribute.ToString());
             }
 
-            script.tb("  </api:info>\n\n");
+            script.Append("  </api:info>\n\n");
             // Script
-            script.tb("  <api:set attr=\"collection\" value=\"" + collectionName + "\"/>\n");
-            script.tb("  <api:set attr=\"schema\" value=\"" + schemaName + "\"/>\n");
-            script.tb("</api:script>");
+            script.Append("  <api:set attr=\"collection\" value=\"" + collectionName + "\"/>\n");
+            script.Append("  <api:set attr=\"schema\" value=\"" + schemaName + "\"/>\n");
+            script.Append("</api:script>");
 
             try
             {

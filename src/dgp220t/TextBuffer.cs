@@ -3,7 +3,7 @@ using System.Text;
 namespace dgp220t
 {
 	/// <summary>
-	/// Growable text buffer; tb appends and returns the buffer so calls chain.
+	/// Growable text buffer; Append appends and returns the buffer so calls chain.
 	/// </summary>
 	internal sealed class TextBuffer
 	{
@@ -19,13 +19,13 @@ namespace dgp220t
 			text = new StringBuilder(capacity);
 		}
 
-		public TextBuffer tb(object value)
+		public TextBuffer Append(object value)
 		{
 			text.Append(value);
 			return this;
 		}
 
-		public char T(int index)
+		public char CharAt(int index)
 		{
 			return text[index];
 		}

@@ -90,7 +90,7 @@ namespace dgp220t {
 					} else if ('#' == _theCharacter) {
 						state = 6;
 					} else {
-						buffer.tb(_theCharacter);
+						buffer.Append(_theCharacter);
 						state = 8;
 					}
 
@@ -107,7 +107,7 @@ namespace dgp220t {
 						buffer.n(0);
 						state = 2;
 					} else {
-						buffer.tb(_theCharacter);
+						buffer.Append(_theCharacter);
 					}
 					break;
 				case 2:
@@ -121,7 +121,7 @@ namespace dgp220t {
 						callBackOnFieldEnd();
 						state = 2;
 					} else {
-						buffer.tb(_theCharacter);
+						buffer.Append(_theCharacter);
 						state = 3;
 					}
 					break;
@@ -139,7 +139,7 @@ namespace dgp220t {
 						buffer.n(0);
 						state = 4;
 					} else {
-						buffer.tb(_theCharacter);
+						buffer.Append(_theCharacter);
 					}
 					break;
 				case 4:
@@ -160,10 +160,10 @@ namespace dgp220t {
 						// closing pair, not as a block end.
 						if ('{' == _theCharacter) {
 							if (buffer.s() > 0) {
-								char last = buffer.T(buffer.s() - 1);
+								char last = buffer.CharAt(buffer.s() - 1);
 								if ('%' == last) {
 									escapedBrace = true;
-									buffer.tb(_theCharacter);
+									buffer.Append(_theCharacter);
 									break;
 								}
 							}
@@ -172,7 +172,7 @@ namespace dgp220t {
 							state = 2;
 						} else if ('}' == _theCharacter) {
 							if (escapedBrace) {
-								buffer.tb(_theCharacter);
+								buffer.Append(_theCharacter);
 								escapedBrace = false;
 							} else {
 								callBackOnFieldEnd();
@@ -183,7 +183,7 @@ namespace dgp220t {
 							buffer.n(0);
 							state = 2;
 						} else {
-							buffer.tb(_theCharacter);
+							buffer.Append(_theCharacter);
 						}
 					}
 					break;
@@ -216,7 +216,7 @@ namespace dgp220t {
 						if (isEndChar(_theCharacter)) {
 							throw new Exception("Invalid 'include' command. It expects a filename.");
 						}
-						buffer.tb(_theCharacter);
+						buffer.Append(_theCharacter);
 					}
 					break;
 				case 9:
@@ -226,7 +226,7 @@ namespace dgp220t {
 						includeFile(fileName);
 						state = 0;
 					} else {
-						buffer.tb(_theCharacter);
+						buffer.Append(_theCharacter);
 					}
 					break;
 				case 10:
@@ -236,7 +236,7 @@ namespace dgp220t {
 						includeDir(dir);
 						state = 0;
 					} else {
-						buffer.tb(_theCharacter);
+						buffer.Append(_theCharacter);
 					}
 					break;
 				case 11:

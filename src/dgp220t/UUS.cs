@@ -62,20 +62,20 @@ namespace dgp220t
 				formatter.Y(json, node.n, 0, node.cmz, true);
 				return;
 			}
-			json.tb(node.n == 3 ? "{" : "[");
+			json.Append(node.n == 3 ? "{" : "[");
 			for (int i = 0; i < node.B(); i++)
 			{
 				if (i > 0)
 				{
-					json.tb(", ");
+					json.Append(", ");
 				}
 				if (node.n == 3)
 				{
-					json.tb(bm.wv(node.R(i).a, true)).tb(": ");
+					json.Append(bm.wv(node.R(i).a, true)).Append(": ");
 				}
 				Write(json, node.R(i), formatter);
 			}
-			json.tb(node.n == 3 ? "}" : "]");
+			json.Append(node.n == 3 ? "}" : "]");
 		}
 	}
 }

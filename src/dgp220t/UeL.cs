@@ -658,10 +658,10 @@ internal sealed class UeL : UeG {
       // and an empty list gives an empty name.
       foreach(string f in a) {
         if(0 < d.s()) {
-          d.tb(c);
+          d.Append(c);
         }
 
-        d.tb(f);
+        d.Append(f);
       }
 
       SqlTable h = new SqlTable(d.ToString());

@@ -65,11 +65,11 @@ namespace dgp220t
 			{
 				if (this.reader.B() == 3)
 				{
-					this.jsonBuilder.tb("}");
+					this.jsonBuilder.Append("}");
 				}
 				else if (this.reader.B() == 4)
 				{
-					this.jsonBuilder.tb("]");
+					this.jsonBuilder.Append("]");
 				}
 			}
 			// Only columns marked to take values get written to the row; a captured object or
@@ -143,11 +143,11 @@ namespace dgp220t
 						this.capturing = true;
 						if (type == 3)
 						{
-							this.jsonBuilder.tb("{");
+							this.jsonBuilder.Append("{");
 						}
 						else
 						{
-							this.jsonBuilder.tb("[");
+							this.jsonBuilder.Append("[");
 						}
 						return;
 					}
@@ -157,20 +157,20 @@ namespace dgp220t
 					// While capturing, a comma is added before each member except the first.
 					if (!this.reader.Y())
 					{
-						this.jsonBuilder.tb(", ");
+						this.jsonBuilder.Append(", ");
 					}
 					if (this.reader.m())
 					{
-						this.jsonBuilder.tb("\"").tb(name).tb("\"")
-							.tb(": ");
+						this.jsonBuilder.Append("\"").Append(name).Append("\"")
+							.Append(": ");
 					}
 					if (type == 3)
 					{
-						this.jsonBuilder.tb("{");
+						this.jsonBuilder.Append("{");
 					}
 					else if (type == 4)
 					{
-						this.jsonBuilder.tb("[");
+						this.jsonBuilder.Append("[");
 					}
 				}
 			}

@@ -34,15 +34,15 @@ namespace dgp220t
 		{
 			if (value == null)
 			{
-				builder.tb("null");
+				builder.Append("null");
 			}
 			else if (((string)value).Length == 0)
 			{
-				builder.tb("\"\"");
+				builder.Append("\"\"");
 			}
 			else
 			{
-				builder.tb(bm.wv((string)value, true));
+				builder.Append(bm.wv((string)value, true));
 			}
 		}
 
@@ -137,11 +137,11 @@ namespace dgp220t
 		{
 			if (value == null)
 			{
-				builder.tb("null");
+				builder.Append("null");
 			}
 			else
 			{
-				builder.tb(value);
+				builder.Append(value);
 			}
 		}
 
@@ -162,19 +162,19 @@ namespace dgp220t
 				this.AppendBinary(value, builder);
 				break;
 			case 6:
-				builder.tb(value);
+				builder.Append(value);
 				break;
 			case 7:
 				this.AppendObjectId(value, builder);
 				break;
 			case 8:
-				builder.tb(value);
+				builder.Append(value);
 				break;
 			case 9:
 				this.AppendDate(value, builder);
 				break;
 			case 10:
-				builder.tb("null");
+				builder.Append("null");
 				break;
 			case 11:
 			case 12:
@@ -182,7 +182,7 @@ namespace dgp220t
 			case 14:
 			case 15:
 			case 16:
-				builder.tb(value);
+				builder.Append(value);
 				break;
 			case 17:
 				this.AppendTimestamp(value, builder);
@@ -195,7 +195,7 @@ namespace dgp220t
 				break;
 			case 127:
 			case 255:
-				builder.tb(value);
+				builder.Append(value);
 				break;
 			case 65535:
 				this.AppendString(value, builder);
@@ -229,7 +229,7 @@ namespace dgp220t
 					Frame parent = this.frames.Peek();
 					// Closing a nested object or array wraps its text and writes it into the
 					// parent, which becomes current again.
-					parent.builder.tb("{").tb(frame.builder.ToString()).tb("}");
+					parent.builder.Append("{").Append(frame.builder.ToString()).Append("}");
 					frame.builder = null;
 					this.current = parent.builder;
 				}
@@ -237,7 +237,7 @@ namespace dgp220t
 				{
 					Frame frame = this.frames.Pop();
 					Frame parent = this.frames.Peek();
-					parent.builder.tb("[").tb(frame.builder.ToString()).tb("]");
+					parent.builder.Append("[").Append(frame.builder.ToString()).Append("]");
 					frame.builder = null;
 					this.current = parent.builder;
 				}
@@ -263,14 +263,14 @@ namespace dgp220t
 				// A comma is written before every value except the first in a frame.
 				if (this.current.s() > 0)
 				{
-					this.current.tb(", ");
+					this.current.Append(", ");
 				}
 				Frame parent = this.frames.Peek();
 				// Array elements take no key; their names are indices.
 				if (parent.kind != 4)
 				{
-					this.current.tb("\"").tb(name).tb("\"")
-						.tb(": ");
+					this.current.Append("\"").Append(name).Append("\"")
+						.Append(": ");
 				}
 				if (type == 3)
 				{

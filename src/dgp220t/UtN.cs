@@ -140,15 +140,15 @@ namespace dgp220t
 					string segment = path.A(i);
 					if (pathBuilder.s() > 0)
 					{
-						pathBuilder.tb(Y.Y().cpx);
+						pathBuilder.Append(Y.Y().cpx);
 					}
-					pathBuilder.tb(segment);
+					pathBuilder.Append(segment);
 				}
 				if (pathBuilder.s() > 0)
 				{
-					pathBuilder.tb(Y.Y().cpx);
+					pathBuilder.Append(Y.Y().cpx);
 				}
-				pathBuilder.tb(node.a);
+				pathBuilder.Append(node.a);
 				string tableName = pathBuilder.ToString();
 				// The first document that shows an array fixes whether it is recorded as nested;
 				// later documents do not change it.

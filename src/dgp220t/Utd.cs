@@ -44,7 +44,7 @@ namespace dgp220t
 			case 2:
 			case 13:
 			case 14:
-				builder.tb(value == null ? "null" : quote ? bm.wv((string)value, true) : value);
+				builder.Append(value == null ? "null" : quote ? bm.wv((string)value, true) : value);
 				break;
 			case 5:
 				if (extended)
@@ -67,7 +67,7 @@ namespace dgp220t
 				}
 				break;
 			case 8:
-				builder.tb((bool)value ? "true" : "false");
+				builder.Append((bool)value ? "true" : "false");
 				break;
 			case 9:
 				if (extended)
@@ -111,13 +111,13 @@ namespace dgp220t
 				}
 				break;
 			case 1:
-				builder.tb(value == null ? "null" : ((double)value).ToString("R", CultureInfo.InvariantCulture));
+				builder.Append(value == null ? "null" : ((double)value).ToString("R", CultureInfo.InvariantCulture));
 				break;
 			case 16:
-				builder.tb(value);
+				builder.Append(value);
 				break;
 			default:
-				builder.tb("null");
+				builder.Append("null");
 				break;
 			}
 		}
@@ -127,7 +127,7 @@ namespace dgp220t
 		/// </summary>
 		public static void g(TextBuffer builder, string name, object value, bool quote)
 		{
-			builder.tb(d(name, value, quote));
+			builder.Append(d(name, value, quote));
 		}
 
 		public static string d(string name, object value, bool quote)
@@ -138,32 +138,32 @@ namespace dgp220t
 
 		public static void g(TextBuffer builder, int seconds, int increment)
 		{
-			builder.tb("{\"$timestamp\": {\"t\": ").tb(seconds).tb(", \"i\": ").tb(increment).tb("}}");
+			builder.Append("{\"$timestamp\": {\"t\": ").Append(seconds).Append(", \"i\": ").Append(increment).Append("}}");
 		}
 
 		public static void L(TextBuffer builder, string id)
 		{
-			builder.tb("{\"$oid\": \"").tb(id).tb("\"}");
+			builder.Append("{\"$oid\": \"").Append(id).Append("\"}");
 		}
 
 		public static void f(TextBuffer builder, long value)
 		{
-			builder.tb("{\"$numberLong\": \"").tb(value).tb("\"}");
+			builder.Append("{\"$numberLong\": \"").Append(value).Append("\"}");
 		}
 
 		public static void R(TextBuffer builder, object value)
 		{
-			builder.tb("{\"$numberDecimal\": \"").tb(Convert.ToString(value, CultureInfo.InvariantCulture)).tb("\"}");
+			builder.Append("{\"$numberDecimal\": \"").Append(Convert.ToString(value, CultureInfo.InvariantCulture)).Append("\"}");
 		}
 
 		public static void C(TextBuffer builder, object value)
 		{
-			builder.tb("{\"$date\": ").tb(value).tb("}");
+			builder.Append("{\"$date\": ").Append(value).Append("}");
 		}
 
 		public static void U(TextBuffer builder, string base64, int subtype)
 		{
-			builder.tb("{\"$binary\": \"").tb(base64).tb("\", \"$type\": \"").tb(subtype.ToString("x2")).tb("\"}");
+			builder.Append("{\"$binary\": \"").Append(base64).Append("\", \"$type\": \"").Append(subtype.ToString("x2")).Append("\"}");
 		}
 
 		/// <summary>

@@ -95,10 +95,10 @@ namespace dgp220t
 
 				if (path.s() > 0)
 				{
-					path.tb(".");
+					path.Append(".");
 				}
 
-				path.tb(s[c]);
+				path.Append(s[c]);
 			}
 
 			string rs = path.ToString();

@@ -54,7 +54,7 @@ namespace dgp220t
 				// ')' that closes every '(' joined so far.
 				if (p.StartsWith("find("))
 				{
-					joined.tb(p);
+					joined.Append(p);
 					if (p.EndsWith(")"))
 					{
 						break;
@@ -62,7 +62,7 @@ namespace dgp220t
 				}
 				else if (joined.s() > 0)
 				{
-					joined.tb(".").tb(p);
+					joined.Append(".").Append(p);
 					string text = joined.ToString();
 					if (p.EndsWith(")") && text.Split('(').Length == text.Split(')').Length)
 					{
@@ -127,7 +127,7 @@ namespace dgp220t
 				}
 				else
 				{
-					buff.tb(ch);
+					buff.Append(ch);
 				}
 			}
 

@@ -412,9 +412,9 @@ namespace dgp220t
 			// Messages after the first are separated by bm.w.
 			if (messages.s() > 0)
 			{
-				messages.tb(bm.w);
+				messages.Append(bm.w);
 			}
-			messages.tb("Error code " + code + ", " + message);
+			messages.Append("Error code " + code + ", " + message);
 		}
 	}
 }

@@ -147,9 +147,9 @@ namespace dgp220t
 			for (int count = 0; count < coi; count++){
 				bool b = ret.s() > 0;
 				if (b){
-					ret.tb(".");
+					ret.Append(".");
 				}
-				ret.tb(M[count]);
+				ret.Append(M[count]);
 			}
 			
 			return ret.ToString();

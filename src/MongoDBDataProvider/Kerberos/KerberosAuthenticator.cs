@@ -89,11 +89,11 @@ namespace MongoDBDataProvider.Kerberos
             }
 
             TextBuffer summary = new TextBuffer();
-            summary.tb("KerberosUser: ").tb(settings.GetUser()).tb(", ").tb("Kerberos AuthType: ");
+            summary.Append("KerberosUser: ").Append(settings.GetUser()).Append(", ").Append("Kerberos AuthType: ");
             if (settings.UsePlatformApi())
             {
                 kerberos.U("UsePlatformKerberosAPI=True");
-                summary.tb("Platform").tb(", ");
+                summary.Append("Platform").Append(", ");
             }
 
             string keytabFile = settings.GetKeytabFile();
@@ -103,17 +103,17 @@ namespace MongoDBDataProvider.Kerberos
             if (!bm.pv(ticketCache) && bm.UU(ticketCache))
             {
                 kerberos.U("CredentialsCacheFile=" + ticketCache);
-                summary.tb("Credentials Cache File [").tb(ticketCache).tb("], ");
+                summary.Append("Credentials Cache File [").Append(ticketCache).Append("], ");
             }
             else if (!bm.pv(keytabFile) && bm.UU(keytabFile))
             {
                 kerberos.U("KerberosKeytabFile=" + keytabFile);
-                summary.tb("Keytab File [").tb(keytabFile).tb("], ");
+                summary.Append("Keytab File [").Append(keytabFile).Append("], ");
             }
             else
             {
                 kerberos.B(settings.GetPassword());
-                summary.tb("Password").tb(", ");
+                summary.Append("Password").Append(", ");
             }
 
             string realm = settings.GetRealm();
@@ -135,7 +135,7 @@ namespace MongoDBDataProvider.Kerberos
             }
             // The summary shows the SPN with its realm, but H gets it without. E.g. "MongoDB/db1"
             // with service realm "SVC" logs "MongoDB/db1@SVC" and passes "MongoDB/db1".
-            summary.tb("KerberosServiceSPN: ").tb(spn).tb(", ");
+            summary.Append("KerberosServiceSPN: ").Append(spn).Append(", ");
             // The test is greater than zero, so an '@' in first position is left in place.
             if (spn.IndexOf('@') > 0)
             {
@@ -158,7 +158,7 @@ namespace MongoDBDataProvider.Kerberos
                 kerberos.U("KDCOptions=0x40000000");
             }
             kerberos.U("KerberosEncryptionTypes=aes256-cts-hmac-sha1-96,aes128-cts-hmac-sha1-96,rc4-hmac,des-cbc-md5");
-            summary.tb("Kerberos encryption types: aes256-cts-hmac-sha1-96,aes128-cts-hmac-sha1-96,rc4-hmac,des-cbc-md5");
+            summary.Append("Kerberos encryption types: aes256-cts-hmac-sha1-96,aes128-cts-hmac-sha1-96,rc4-hmac,des-cbc-md5");
             if (logger != null)
             {
                 logger.Log(2, "[Kerberos]", summary.ToString());

@@ -337,11 +337,11 @@ namespace MongoDBDataProvider.Kerberos
                     {
                         host = GetServerHostName();
                     }
-                    builder.tb(service).tb("/").tb(host);
+                    builder.Append(service).Append("/").Append(host);
                 }
                 else
                 {
-                    builder.tb(name);
+                    builder.Append(name);
                 }
                 result = builder.ToString();
             }
@@ -391,7 +391,7 @@ namespace MongoDBDataProvider.Kerberos
         private static Exception NoKdcError(string realmName)
         {
             TextBuffer message = new TextBuffer();
-            message.tb("Kerberos Error: ").tb("Cannot find a valid KDC host for Kerberos Realm ").tb(realmName).tb(" from specified properties or krb5.conf/krb5.ini");
+            message.Append("Kerberos Error: ").Append("Cannot find a valid KDC host for Kerberos Realm ").Append(realmName).Append(" from specified properties or krb5.conf/krb5.ini");
             throw new Exception(message.ToString());
         }
     }
