@@ -49,7 +49,7 @@ namespace MongoDriver
             private readonly string databaseName;
 
             private UkW iterator;
-            private kiJ<eoL> values;
+            private ItemList<eoL> values;
 
             private readonly byte[] buffer = new byte[4096];
 
@@ -61,7 +61,7 @@ namespace MongoDriver
                 this.databaseName = databaseName;
             }
 
-            public kiJ<eoL> GetValues()
+            public ItemList<eoL> GetValues()
             {
                 if (null != values)
                 {
@@ -108,7 +108,7 @@ namespace MongoDriver
                     returnValue = wrapper;
                 }
 
-                values = new kiJ<eoL>();
+                values = new ItemList<eoL>();
                 values.Add(returnValue);
 
                 if (session.Y().cqf >= 3)

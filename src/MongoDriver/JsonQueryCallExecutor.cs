@@ -11,7 +11,7 @@ namespace MongoDriver
 
         protected internal override EvdeFen.Sql.IResultSet DG()
         {
-            kiJ<string> collections = new kiJ<string>();
+            ItemList<string> collections = new ItemList<string>();
 
             EvdeFen.Sql.SqlValueExpression collectionParameter = b.GetParameterList().Get(0);
             collections.Add(collectionParameter.Evaluate().GetValueAsString(""));

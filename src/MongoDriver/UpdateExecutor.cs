@@ -32,7 +32,7 @@ namespace MongoDriver
             reader.DP();
             reader.Dt();
 
-            UUL.C(resultUtil, columnInfos, new kiJ<eAG>());
+            UUL.C(resultUtil, columnInfos, new ItemList<eAG>());
 
             EvdeFen.Sql.IResultSet result = new UNe(emptyData);
             return result;

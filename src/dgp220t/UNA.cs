@@ -15,8 +15,8 @@ namespace dgp220t
 
 		public static UNA k(SqlStatement statement)
 		{
-			kiJ<UUz> elementColumns = new kiJ<UUz>();
-			kiJ<UUz> documentColumns = new kiJ<UUz>();
+			ItemList<UUz> elementColumns = new ItemList<UUz>();
+			ItemList<UUz> documentColumns = new ItemList<UUz>();
 			SqlCollection<SqlColumn> columns = statement.GetColumns();
 			for (int i = 0; i < columns.Size(); i++)
 			{

@@ -79,7 +79,7 @@ namespace dgp220t
 			}
 			// -1 is set on the command here in place of the default.
 			command.j = -1;
-			kiJ<string> views = new kiJ<string>();
+			ItemList<string> views = new ItemList<string>();
 			UUz[] statusColumns = UUz.k("ok, code, errmsg, cursor.id", "ok, code, errmsg, cursor.id");
 			UUz firstBatch = UUz.g("cursor.firstBatch", "cursor.firstBatch");
 			UUz nextBatch = UUz.g("cursor.nextBatch", "cursor.nextBatch");

@@ -18,7 +18,7 @@ namespace dgp220t
 		{
 		}
 
-		protected internal override kiJ<eoL> Ky()
+		protected internal override ItemList<eoL> Ky()
 		{
 			int requestId = J.d();
 			SqlSelectStatement statement = new SqlSelectStatement(null);
@@ -43,7 +43,7 @@ namespace dgp220t
 			{
 				J.i(requestId, E, crj, this.b.y, 0, -1);
 			}
-			kiJ<eoL> documents = new kiJ<eoL>();
+			ItemList<eoL> documents = new ItemList<eoL>();
 			Uxt reply = Uxt.e(response, requestId);
 			eoG parser = new eoG(null);
 			U(response, parser);

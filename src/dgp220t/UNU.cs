@@ -8,7 +8,7 @@ namespace dgp220t
 	internal sealed class UNU
 	{
 		public readonly ColumnInfo[] F;
-		public kiJ<eAG> s = new kiJ<eAG>();
+		public ItemList<eAG> s = new ItemList<eAG>();
 
 		protected internal UNU(ColumnInfo[] meta)
 		{

@@ -172,7 +172,7 @@ namespace dgp220t
 		/// <summary>
 		/// Writes the projection fields, each as field: 1.
 		/// </summary>
-		public static void f(eoW writer, kiJ<ezx> fields)
+		public static void f(eoW writer, ItemList<ezx> fields)
 		{
 			foreach (ezx field in fields)
 			{

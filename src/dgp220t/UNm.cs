@@ -47,7 +47,7 @@ namespace dgp220t
 			K = connection.W();
 		}
 
-		protected internal virtual kiJ<eoL> Ky()
+		protected internal virtual ItemList<eoL> Ky()
 		{
 			// The offset is computed up front and sent with the batch size as LIMIT and OFFSET.
 			int offset = dgp220t.UkS.R(J, this.b, E, crj);
@@ -86,7 +86,7 @@ namespace dgp220t
 			// Only the first parsed document is read; it holds the batch and the cursor id.
 			eoL firstBatch = UUS.f(parser.Di().lb(0), o);
 			eoL cursorId = UUS.f(parser.Di().lb(0), W);
-			kiJ<eoL> documents = new kiJ<eoL>();
+			ItemList<eoL> documents = new ItemList<eoL>();
 			if (firstBatch != null)
 			{
 				L(firstBatch);

@@ -11,7 +11,7 @@ namespace dgp220t {
 		private bA reader;
 		private TextBuffer buffer;
 		private int entityCount;
-		private kiJ<string> includePaths;
+		private ItemList<string> includePaths;
 		private bool escapedBrace = false;
 		/// <summary>
 		/// Holds the last field name, only for the '=' error message.
@@ -29,7 +29,7 @@ namespace dgp220t {
 
 		public void k(String _includeFilePath) {
 			if (includePaths == null) {
-				includePaths = new kiJ<string>();
+				includePaths = new ItemList<string>();
 			}
 			includePaths.Add(_includeFilePath);
 		}

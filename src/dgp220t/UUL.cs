@@ -12,7 +12,7 @@ namespace dgp220t
 		/// <summary>
 		/// Reads the write error rows (index, code, errmsg) of a reply.
 		/// </summary>
-		public static void H(Ukx session, Uti reader, kiJ<eAG> errors)
+		public static void H(Ukx session, Uti reader, ItemList<eAG> errors)
 		{
 			while (reader.DP())
 			{
@@ -33,7 +33,7 @@ namespace dgp220t
 		/// Stores LastResultInfo: one row per written record with its error code and message, empty
 		/// when it was written.
 		/// </summary>
-		public static void C(mo store, eAG[] records, kiJ<eAG> errors)
+		public static void C(mo store, eAG[] records, ItemList<eAG> errors)
 		{
 			store.j("LastResultInfo");
 			for (int i = 0; i < records.Length; i++)
@@ -56,13 +56,13 @@ namespace dgp220t
 		/// Fills the per-statement results of a batch: 1 row affected, or the write error of that
 		/// statement.
 		/// </summary>
-		public static void m(int[] counts, Exception[] failures, kiJ<eAG> errors)
+		public static void m(int[] counts, Exception[] failures, ItemList<eAG> errors)
 		{
 			for (int i = 0; i < counts.Length; i++)
 			{
 				counts[i] = 1;
 			}
-			foreach (eAG error in errors ?? new kiJ<eAG>())
+			foreach (eAG error in errors ?? new ItemList<eAG>())
 			{
 				int index = int.Parse(error.va(UNe.c), CultureInfo.InvariantCulture);
 				counts[index] = 0;

@@ -17,7 +17,7 @@ namespace dgp220t
 
 		public UUz J;
 
-		public kiJ<UUz> N = new kiJ<UUz>();
+		public ItemList<UUz> N = new ItemList<UUz>();
 
 		public bool x;
 

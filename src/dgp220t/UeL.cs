@@ -651,7 +651,7 @@ internal sealed class UeL : UeG {
     }
 
     // Joins the path parts with the separator into one table name.
-    public static SqlTable I(kiJ<string> a, string c) {
+    public static SqlTable I(ItemList<string> a, string c) {
       TextBuffer d = new TextBuffer();
 
       // The separator goes only between parts. For example, "a", "b" joined with "." gives "a.b",
@@ -705,7 +705,7 @@ internal sealed class UeL : UeG {
     private static SqlColumnMeta IdColumnMeta = null;
 
     static Ued() {
-      kiJ<string> typeInfo = new kiJ<string>();
+      ItemList<string> typeInfo = new ItemList<string>();
       typeInfo.Add("SystemDataType");
       typeInfo.Add("bson:ObjectId");
       typeInfo.Add("__SOURCE_BSON_TYPE_NAME");
@@ -902,7 +902,7 @@ internal sealed class UeL : UeG {
 
       Uxp fieldReader = new UxH(a, WriteErrorsTable.y, WriteErrorsQuery.R, WriteErrorsQuery.u);
       UxY reader = new UxY(q, command, fieldReader);
-      kiJ<eAG> writeErrors = new kiJ<eAG>();
+      ItemList<eAG> writeErrors = new ItemList<eAG>();
       // The write errors are read from the reply and then matched against the source records.
       UUL.H(q, reader, writeErrors);
       reader.Dt();
@@ -926,7 +926,7 @@ internal sealed class UeL : UeG {
       if(condition == null) {
         return rows;
       }
-      kiJ<eAG> taken = new kiJ<eAG>();
+      ItemList<eAG> taken = new ItemList<eAG>();
       foreach(eAG row in rows) {
         ColumnInfo[] columns = new ColumnInfo[row.ty().Count];
         foreach(System.Collections.DictionaryEntry name in row.vZ()) {

@@ -5,11 +5,11 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UkW
 	{
-		private readonly kiJ<eoL> documents;
+		private readonly ItemList<eoL> documents;
 
 		private int index = -1;
 
-		public UkW(kiJ<eoL> documents)
+		public UkW(ItemList<eoL> documents)
 		{
 			this.documents = documents;
 		}

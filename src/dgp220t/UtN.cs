@@ -10,10 +10,10 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UtN : Utx
 	{
-		private static kiJ<string> arrayTableColumns;
-        private static kiJ<string> nestedArrayTableColumns;
+		private static ItemList<string> arrayTableColumns;
+        private static ItemList<string> nestedArrayTableColumns;
 
-        private kiJ<string> tableNames;
+        private ItemList<string> tableNames;
 
         private UtS documentReader;
 
@@ -21,8 +21,8 @@ namespace dgp220t
 
         static UtN()
         {
-            arrayTableColumns = new kiJ<string>();
-            nestedArrayTableColumns = new kiJ<string>();
+            arrayTableColumns = new ItemList<string>();
+            nestedArrayTableColumns = new ItemList<string>();
 
             arrayTableColumns.Add("____INTERNAL_TYPE");
             arrayTableColumns.Add("____RELATIONAL_DATAMODEL_ARRAY");

@@ -5,16 +5,16 @@ namespace dgp220t
 	/// </summary>
 	internal abstract class UxV
 	{
-		protected internal kiJ<string> s;
+		protected internal ItemList<string> s;
 
-		protected internal UxV(kiJ<string> segs)
+		protected internal UxV(ItemList<string> segs)
 		{
 			s = segs;
 		}
 
-		public kiJ<string> W()
+		public ItemList<string> W()
 		{
-			kiJ<string> bRet = s;
+			ItemList<string> bRet = s;
 			return bRet;
 		}
 	}

@@ -44,7 +44,7 @@ namespace dgp220t
 				throw new xL("ShellCmdParser", "The command must start with the 'db' keyword.");
 			}
 
-			kiJ<String> retVal = new kiJ<String>();
+			ItemList<String> retVal = new ItemList<String>();
 			TextBuffer joined = new TextBuffer();
 			while (HasMoreTokens())
 			{
@@ -104,7 +104,7 @@ namespace dgp220t
 		public static string[] C(string s)
 		{
 			int braces = 0;
-			kiJ<String> retVal = new kiJ<String>();
+			ItemList<String> retVal = new ItemList<String>();
 
 			TextBuffer buff = new TextBuffer();
 			for (int i = 0; s != null && i < s.Length; i++)

@@ -9,7 +9,7 @@ namespace dgp220t
 		private string mProjection;
 		private bool mIsJson;
 
-		public Uxo(kiJ<string> prefix, string argus, bool isjson) : base(prefix)
+		public Uxo(ItemList<string> prefix, string argus, bool isjson) : base(prefix)
 		{
 			mQuery = "{}";
 			mProjection = "{}";
@@ -30,7 +30,7 @@ namespace dgp220t
 			}
 		}
 
-		public Uxo(kiJ<string> prefix, string arg1, string arg2) : base(prefix)
+		public Uxo(ItemList<string> prefix, string arg1, string arg2) : base(prefix)
 		{
 			mQuery = arg1;
 			mProjection = arg2;

@@ -955,7 +955,7 @@ namespace dgp220t
 	internal class Utx : UtU
 	{
 
-		public static kiJ<System.String> M = new kiJ<System.String>();
+		public static ItemList<System.String> M = new ItemList<System.String>();
 
 		private static UUz nameColumn = UUz.g("name", "name");
 
@@ -970,11 +970,11 @@ namespace dgp220t
 		/// Lists collections by reading system.namespaces. On error it returns the names read so
 		/// far, after reporting through Y.ih.
 		/// </summary>
-		private kiJ<System.String> ListNamespaceCollections(System.String database)
+		private ItemList<System.String> ListNamespaceCollections(System.String database)
 		{
 			System.String collection = "system.namespaces";
 			UxA request = new UxA(database, collection, Y.Y().y);
-			kiJ<System.String> names = new kiJ<System.String>();
+			ItemList<System.String> names = new ItemList<System.String>();
 			try
 			{
 				eoW @out = new eoW(null);
@@ -1007,9 +1007,9 @@ namespace dgp220t
 			return names;
 		}
 
-		private kiJ<System.String> ListCollections(System.String database)
+		private ItemList<System.String> ListCollections(System.String database)
 		{
-			kiJ<System.String> names = new kiJ<System.String>();
+			ItemList<System.String> names = new ItemList<System.String>();
 			UxA request = new UxA(database, UkV.cpr, Y.Y().y);
 			// Chooses the request built by UkV.Q when cqc.j is below 5, or is 5 with X below 3.
 			// Otherwise UkV.A builds it for the database.
@@ -1057,7 +1057,7 @@ namespace dgp220t
 			return names;
 		}
 
-		protected internal kiJ<System.String> U()
+		protected internal ItemList<System.String> U()
 		{
 			// Servers at or above UeN.d use the listing command; older ones read
 			// system.namespaces.
@@ -1073,7 +1073,7 @@ namespace dgp220t
 
 		public override TableInfo[] Db()
 		{
-			kiJ<System.String> names = U();
+			ItemList<System.String> names = U();
 			if (names == null)
 			{
 				return new TableInfo[0];

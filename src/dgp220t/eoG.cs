@@ -10,7 +10,7 @@ namespace dgp220t
 
 		private readonly eoJ reader;
 
-		private readonly kiJ<eoL> documents = new kiJ<eoL>();
+		private readonly ItemList<eoL> documents = new ItemList<eoL>();
 
 		private readonly Builder builder;
 
@@ -26,7 +26,7 @@ namespace dgp220t
 			reader.Y(buffer, offset, count);
 		}
 
-		public kiJ<eoL> Di()
+		public ItemList<eoL> Di()
 		{
 			return documents;
 		}

@@ -18,7 +18,7 @@ namespace dgp220t
 
 		public object cmz;
 
-		private kiJ<eoL> children = new kiJ<eoL>();
+		private ItemList<eoL> children = new ItemList<eoL>();
 
 		public int B()
 		{
@@ -30,7 +30,7 @@ namespace dgp220t
 			return children[index];
 		}
 
-		public kiJ<eoL> m()
+		public ItemList<eoL> m()
 		{
 			return children;
 		}

@@ -17,7 +17,7 @@ namespace dgp220t {
 
 		// Methods
 
-        protected internal override kiJ<ezx> DD (SqlCollection<SqlColumn> columns) {
+        protected internal override ItemList<ezx> DD (SqlCollection<SqlColumn> columns) {
 			SqlCollection<SqlColumn> selected = new SqlCollection<SqlColumn>();
 			// The nested table's key column is always selected first. With a join, columns whose
 			// table is set and whose table name differs from the parent alias are added too.

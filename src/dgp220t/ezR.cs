@@ -25,7 +25,7 @@ namespace dgp220t
 			SqlStatement statement = (SqlStatement)query;
 			ColumnInfo[] all = iy(database, statement.GetTableName());
 			qW lookup = new qW(all);
-			kiJ<ColumnInfo> columns = new kiJ<ColumnInfo>();
+			ItemList<ColumnInfo> columns = new ItemList<ColumnInfo>();
 			foreach (SqlColumn column in statement.GetColumns())
 			{
 				if (column is SqlWildcardColumn)

@@ -220,11 +220,11 @@ namespace dgp220t
 		/// <param name="columns">
 		///            the columns of the <see cref="SqlStatement">SqlStatement</see> </param>
 		/// <returns> list of fields which can be applied to the find command </returns>
-		protected internal virtual kiJ<ezx> DD(SqlCollection<SqlColumn> columns)
+		protected internal virtual ItemList<ezx> DD(SqlCollection<SqlColumn> columns)
 		{
 			char key = O.cpx[0];
 			
-			kiJ<ezx> result = new kiJ<ezx>();			
+			ItemList<ezx> result = new ItemList<ezx>();			
 			for (int count = 0; count < columns.Size(); count++){
 				SqlColumn column = columns.Get(count);
 				string fullName = column.GetColumnName();

@@ -29,7 +29,7 @@ namespace dgp220t {
 			K = groupBy;
 		}
 
-        protected internal override kiJ<ezx> DD (SqlCollection<SqlColumn> columns) {
+        protected internal override ItemList<ezx> DD (SqlCollection<SqlColumn> columns) {
 			if ((v is SqlQueryStatement)) {
 				// When UUW.R matches the cqy flag, the projection is built from an empty column
 				// set.
@@ -63,7 +63,7 @@ namespace dgp220t {
         protected internal override byte[] DN() {
 			eoW writer = new eoW(null);
 			writer.R();
-			kiJ<ezx> fields = DD(o);
+			ItemList<ezx> fields = DD(o);
 			UNi.f(writer, fields);
 			writer.d();
 			byte[] result = writer.j();

@@ -12,7 +12,7 @@ namespace dgp220t
 	internal abstract class ezb
 	{
 		/// <summary>Extra information of view tables.</summary>
-		public static readonly kiJ<string> w = new kiJ<string> { "____INTERNAL_TYPE", "____VIEW" };
+		public static readonly ItemList<string> w = new ItemList<string> { "____INTERNAL_TYPE", "____VIEW" };
 
 		protected internal readonly Ukx o;
 

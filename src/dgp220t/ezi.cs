@@ -143,7 +143,7 @@ namespace dgp220t
 		protected internal ColumnInfo Column(int index, string database, string table, string name, int[] type)
 		{
 			int dataType = type[0] == 0 ? 16 : type[0];
-			kiJ<string> extra = new kiJ<string>();
+			ItemList<string> extra = new ItemList<string>();
 			extra.Add("__SOURCE_BSON_TYPE_NAME");
 			extra.Add("bson:" + BsonName(type[1]));
 			bool key = name == "_id";

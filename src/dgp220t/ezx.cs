@@ -13,10 +13,10 @@ namespace dgp220t
 		/// <summary>
 		/// Adds a key to the list, merging it with the keys that share a prefix with it.
 		/// </summary>
-		public static void B(kiJ<ezx> a, object[] c, int d, bool f){
+		public static void B(ItemList<ezx> a, object[] c, int d, bool f){
 			int matchCount = 0;
 			
-			kiJ<ezx> conflictKeys = null;
+			ItemList<ezx> conflictKeys = null;
 
 			for (int ii = 0; ii < a.Mx(); ii++){
 				ezx expandedKey = a.lb(ii);
@@ -38,7 +38,7 @@ namespace dgp220t
 					matchCount++;
 					if (matchCount > 1){
 						if (conflictKeys == null){
-							conflictKeys = new kiJ<ezx>();
+							conflictKeys = new ItemList<ezx>();
 						}
 						
 						conflictKeys.Add(expandedKey);

@@ -7,7 +7,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class kiF
 	{
-		private readonly kiJ<TableInfo> tables = new kiJ<TableInfo>();
+		private readonly ItemList<TableInfo> tables = new ItemList<TableInfo>();
 
 		public void U(TableInfo table)
 		{

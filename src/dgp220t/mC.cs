@@ -34,9 +34,9 @@ namespace dgp220t
 		/// The transport settings of the connection's Other property, one "Name=Value" a line
 		/// (lines or semicolons separate them).
 		/// </summary>
-		public static kiJ<string> mw(Yp connection)
+		public static ItemList<string> mw(Yp connection)
 		{
-			kiJ<string> settings = new kiJ<string>();
+			ItemList<string> settings = new ItemList<string>();
 			string other = connection.GetConnectionProperty("Other");
 			foreach (string line in (other ?? "").Split(new[] { '\r', '\n', ';' }, System.StringSplitOptions.RemoveEmptyEntries))
 			{

@@ -8,14 +8,14 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class mo
 	{
-		private readonly Dictionary<string, kiJ<eAG>> sets = new Dictionary<string, kiJ<eAG>>(System.StringComparer.OrdinalIgnoreCase);
+		private readonly Dictionary<string, ItemList<eAG>> sets = new Dictionary<string, ItemList<eAG>>(System.StringComparer.OrdinalIgnoreCase);
 
 		/// <summary>
 		/// Starts the named set anew, empty.
 		/// </summary>
 		public void j(string name)
 		{
-			sets[name] = new kiJ<eAG>();
+			sets[name] = new ItemList<eAG>();
 		}
 
 		/// <summary>
@@ -23,10 +23,10 @@ namespace dgp220t
 		/// </summary>
 		public void O(string name, eAG row)
 		{
-			kiJ<eAG> rows;
+			ItemList<eAG> rows;
 			if (!sets.TryGetValue(name, out rows))
 			{
-				rows = new kiJ<eAG>();
+				rows = new ItemList<eAG>();
 				sets[name] = rows;
 			}
 			rows.Add(row);
@@ -37,7 +37,7 @@ namespace dgp220t
 		/// </summary>
 		public eAG[] s(string name)
 		{
-			kiJ<eAG> rows;
+			ItemList<eAG> rows;
 			return sets.TryGetValue(name, out rows) ? rows.ToArray() : new eAG[0];
 		}
 	}

@@ -22,7 +22,7 @@ namespace dgp220t
 		/// <summary>
 		/// Records the first count rows as the table's last written rows at the given time.
 		/// </summary>
-		public void R(SqlTable table, long time, kiJ<eAG> rows, int count)
+		public void R(SqlTable table, long time, ItemList<eAG> rows, int count)
 		{
 			tables[table.GetFullName()] = new KeyValuePair<long, eAG[]>(time, rows.GetRange(0, count).ToArray());
 		}

@@ -167,7 +167,7 @@ namespace MongoDBDataProvider.Kerberos
 
             // Cross-realm hops listed on the connection win. The realms from the Kerberos config
             // file are used only when that list exists but is empty.
-            kiJ<IntermediateRealm> intermediateRealms = settings.GetIntermediateRealms();
+            ItemList<IntermediateRealm> intermediateRealms = settings.GetIntermediateRealms();
             if (intermediateRealms != null)
             {
                 if (intermediateRealms.Mx() > 0)
@@ -183,13 +183,13 @@ namespace MongoDBDataProvider.Kerberos
                 }
                 else
                 {
-                    kiJ<string> realms = settings.GetConfiguredRealms();
+                    ItemList<string> realms = settings.GetConfiguredRealms();
                     if (realms != null && realms.Mx() > 0)
                     {
                         kerberos.U("IntermediateTGSCount=" + realms.Mx());
                         for (int i = 0; i < realms.Mx(); i++)
                         {
-                            kiJ<string> kdcs = settings.GetRealmKdcs(realms.lb(i));
+                            ItemList<string> kdcs = settings.GetRealmKdcs(realms.lb(i));
                             if (kdcs == null || kdcs.Mx() <= 0)
                             {
                                 continue;
@@ -338,9 +338,9 @@ namespace MongoDBDataProvider.Kerberos
         private sealed class KdcCursor
         {
             private int position;
-            private kiJ<string> items;
+            private ItemList<string> items;
 
-            public KdcCursor(kiJ<string> items)
+            public KdcCursor(ItemList<string> items)
             {
                 position = 0;
                 this.items = items;

@@ -27,7 +27,7 @@ namespace MongoDBDataProvider.Kerberos
         private string spn;
         private string server;
         private bool usePlatformApi;
-        private kiJ<IntermediateRealm> intermediateRealms;
+        private ItemList<IntermediateRealm> intermediateRealms;
 
         public static KerberosSettings FromConnection(IDataConnection connection)
         {
@@ -124,7 +124,7 @@ namespace MongoDBDataProvider.Kerberos
             {
                 if (settings.intermediateRealms == null)
                 {
-                    settings.intermediateRealms = new kiJ<IntermediateRealm>();
+                    settings.intermediateRealms = new ItemList<IntermediateRealm>();
                 }
                 string[] realmList = bm.ua(realms, true, ",");
                 string[] hostList = bm.ua(hosts, true, ",");
@@ -202,7 +202,7 @@ namespace MongoDBDataProvider.Kerberos
             return usePlatformApi;
         }
 
-        public kiJ<IntermediateRealm> GetIntermediateRealms()
+        public ItemList<IntermediateRealm> GetIntermediateRealms()
         {
             return intermediateRealms;
         }
@@ -211,9 +211,9 @@ namespace MongoDBDataProvider.Kerberos
         /// Returns the names of the subsections under [realms], or an empty list when no config
         /// file is found.
         /// </summary>
-        public kiJ<string> GetConfiguredRealms()
+        public ItemList<string> GetConfiguredRealms()
         {
-            kiJ<string> realms = new kiJ<string>();
+            ItemList<string> realms = new ItemList<string>();
             string configFile = Environment.GetEnvironmentVariable("KRB5_CONFIG");
             // KRB5_CONFIG wins when set and accepted by bm.UU; otherwise the platform default path
             // is tried. On other systems the variable's value is kept.
@@ -239,7 +239,7 @@ namespace MongoDBDataProvider.Kerberos
             Krb5Section section = handler.GetSection("realms");
             if (section != null && section.HasChildren())
             {
-                kiJ<Krb5Section> children = section.GetChildren();
+                ItemList<Krb5Section> children = section.GetChildren();
                 for (int i = 0; i < children.Mx(); i++)
                 {
                     realms.Add(children.lb(i).GetName());
@@ -248,9 +248,9 @@ namespace MongoDBDataProvider.Kerberos
             return realms;
         }
 
-        public kiJ<string> GetRealmKdcs(string realmName)
+        public ItemList<string> GetRealmKdcs(string realmName)
         {
-            kiJ<string> kdcs = new kiJ<string>();
+            ItemList<string> kdcs = new ItemList<string>();
             string configFile = Environment.GetEnvironmentVariable("KRB5_CONFIG");
             if (bm.pv(configFile) || !bm.UU(configFile))
             {
@@ -280,9 +280,9 @@ namespace MongoDBDataProvider.Kerberos
         /// An explicit KDC host yields one "host:port" entry. Otherwise the realm's KDCs come from
         /// the config file, which throws when there are none.
         /// </summary>
-        public kiJ<string> GetKdcs()
+        public ItemList<string> GetKdcs()
         {
-            kiJ<string> kdcs = new kiJ<string>();
+            ItemList<string> kdcs = new ItemList<string>();
             if (bm.pv(kdcHost))
             {
                 return GetRealmKdcs(realm);
@@ -294,9 +294,9 @@ namespace MongoDBDataProvider.Kerberos
             return kdcs;
         }
 
-        public kiJ<string> GetServiceKdcs()
+        public ItemList<string> GetServiceKdcs()
         {
-            kiJ<string> kdcs = new kiJ<string>();
+            ItemList<string> kdcs = new ItemList<string>();
             if (bm.pv(serviceKdcHost))
             {
                 return GetRealmKdcs(serviceRealm);
@@ -371,13 +371,13 @@ namespace MongoDBDataProvider.Kerberos
         /// <summary>
         /// The file is parsed again on every call, and only the [realms] section is searched.
         /// </summary>
-        private kiJ<string> ReadKdcs(string realmName, string configFile)
+        private ItemList<string> ReadKdcs(string realmName, string configFile)
         {
             Krb5ConfigHandler handler = new Krb5ConfigHandler();
             UNq parser = new UNq(handler);
             parser.I(configFile);
             Krb5Section section = handler.GetSection("realms");
-            kiJ<string> kdcs = new kiJ<string>();
+            ItemList<string> kdcs = new ItemList<string>();
             if (section != null)
             {
                 section.FindValues(realmName, "kdc", kdcs);

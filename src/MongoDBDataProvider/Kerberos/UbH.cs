@@ -30,7 +30,7 @@ namespace MongoDBDataProvider.Kerberos
             {
                 return;
             }
-            kiJ<string> settings = mC.mw((Yp)connection);
+            ItemList<string> settings = mC.mw((Yp)connection);
             eLo<string> enumerator = settings.f();
             // The finally disposes the enumerator even when Kh throws.
             try

@@ -97,14 +97,14 @@ namespace MongoDBDataProvider.Kerberos
     internal sealed class Krb5Section
     {
         private string name;
-        private kiJ<Krb5Entry> entries;
-        private kiJ<Krb5Section> children;
+        private ItemList<Krb5Entry> entries;
+        private ItemList<Krb5Section> children;
 
         public Krb5Section(string name)
         {
             this.name = name;
-            entries = new kiJ<Krb5Entry>();
-            children = new kiJ<Krb5Section>();
+            entries = new ItemList<Krb5Entry>();
+            children = new ItemList<Krb5Section>();
         }
 
         public string GetName()
@@ -112,12 +112,12 @@ namespace MongoDBDataProvider.Kerberos
             return name;
         }
 
-        public kiJ<Krb5Section> GetChildren()
+        public ItemList<Krb5Section> GetChildren()
         {
             return children;
         }
 
-        public kiJ<Krb5Entry> GetEntries()
+        public ItemList<Krb5Entry> GetEntries()
         {
             return entries;
         }
@@ -141,7 +141,7 @@ namespace MongoDBDataProvider.Kerberos
         /// A null section name reads this section's own entries; otherwise matching sections are
         /// searched among the descendants. A null key yields nothing.
         /// </summary>
-        public void FindValues(string sectionName, string key, kiJ<string> results)
+        public void FindValues(string sectionName, string key, ItemList<string> results)
         {
             if (key == null)
             {
@@ -161,7 +161,7 @@ namespace MongoDBDataProvider.Kerberos
         /// Depth-first search in which every section with the name contributes, but the children of
         /// a matching section are not searched. Names and keys compare case-sensitively.
         /// </summary>
-        private static void SearchSections(kiJ<Krb5Section> sections, string sectionName, string key, kiJ<string> results)
+        private static void SearchSections(ItemList<Krb5Section> sections, string sectionName, string key, ItemList<string> results)
         {
             for (int i = 0; i < sections.Mx(); i++)
             {
@@ -180,7 +180,7 @@ namespace MongoDBDataProvider.Kerberos
         /// <summary>
         /// Every match is kept in the order added, so repeated "kdc" lines give several values.
         /// </summary>
-        private static void CollectValues(kiJ<Krb5Entry> entries, string key, kiJ<string> results)
+        private static void CollectValues(ItemList<Krb5Entry> entries, string key, ItemList<string> results)
         {
             for (int i = 0; i < entries.Mx(); i++)
             {

@@ -6,7 +6,7 @@ namespace dgp220t
 	/// <summary>
 	/// Ordered item list.
 	/// </summary>
-	internal class kiJ<T> : List<T>
+	internal class ItemList<T> : List<T>
 	{
 		public T lb(int index)
 		{
