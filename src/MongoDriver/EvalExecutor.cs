@@ -20,7 +20,7 @@ namespace MongoDriver
             columnReader.T(cursor);
             EvdeFen.Sql.ColumnInfo[] columns = columnReader.iy(U, "EVAL");
             eAG row = kie.s();
-            eoL document = cursor.GetValues().lb(0);
+            BsonNode document = cursor.GetValues().lb(0);
             object[] values = new object[columns.Length];
             for (int index = 0; index < columns.Length; index++)
             {
@@ -49,7 +49,7 @@ namespace MongoDriver
             private readonly string databaseName;
 
             private UkW iterator;
-            private ItemList<eoL> values;
+            private ItemList<BsonNode> values;
 
             private readonly byte[] buffer = new byte[4096];
 
@@ -61,7 +61,7 @@ namespace MongoDriver
                 this.databaseName = databaseName;
             }
 
-            public ItemList<eoL> GetValues()
+            public ItemList<BsonNode> GetValues()
             {
                 if (null != values)
                 {
@@ -87,28 +87,28 @@ namespace MongoDriver
                 requestTracker.R(header.U().m());
 
                 // check eval result
-                eoL reply = collector.Di().lb(0);
-                eoL ok = UUS.f(reply, UUz.g("ok", "ok"));
+                BsonNode reply = collector.Di().lb(0);
+                BsonNode ok = UUS.f(reply, UUz.g("ok", "ok"));
                 if (double.Parse("" + ok.cmz) == 0)
                 {
-                    eoL errorMessage = UUS.f(reply, UUz.g("errmsg", "errmsg"));
+                    BsonNode errorMessage = UUS.f(reply, UUz.g("errmsg", "errmsg"));
                     throw new xL("EvalSimpleRS", "" + errorMessage.cmz);
                 }
 
-                eoL returnValue = UUS.f(reply, UUz.g("retval", "retval"));
+                BsonNode returnValue = UUS.f(reply, UUz.g("retval", "retval"));
                 if (returnValue.n == 3)
                 {
                     returnValue.o = null;
                 }
                 else
                 {
-                    eoL wrapper = new eoL();
+                    BsonNode wrapper = new BsonNode();
                     wrapper.n = 3;
                     wrapper.CloneFrom(returnValue);
                     returnValue = wrapper;
                 }
 
-                values = new ItemList<eoL>();
+                values = new ItemList<BsonNode>();
                 values.Add(returnValue);
 
                 if (session.Y().cqf >= 3)
@@ -129,7 +129,7 @@ namespace MongoDriver
                 return iterator.p();
             }
 
-            public eoL Dr()
+            public BsonNode Dr()
             {
                 return iterator.A();
             }

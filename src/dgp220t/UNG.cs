@@ -53,8 +53,8 @@ namespace dgp220t
 			}
 			// The document just closed is the last one the parser holds.
 			int count = parser.Di().Mx();
-			eoL document = parser.Di().lb(count - 1);
-			eoL array = UUS.f(document, arrayPath);
+			BsonNode document = parser.Di().lb(count - 1);
+			BsonNode array = UUS.f(document, arrayPath);
 			if (null != array)
 			{
 				// Parent values are filled once per document and then copied into each element's
@@ -62,7 +62,7 @@ namespace dgp220t
 				C(document, parentColumns, rowValues);
 				for (int i = 0; i < array.B(); i++)
 				{
-					eoL item = array.R(i);
+					BsonNode item = array.R(i);
 					r(item, i, base.n, childColumns, rowValues);
 				}
 				// Releasing and removing the finished document keeps the parser's list from
@@ -76,7 +76,7 @@ namespace dgp220t
 		/// Clears every slot first, so a column missing from this node reads as null and never as a
 		/// value left over from the previous document.
 		/// </summary>
-		public void C( eoL node, UUz[] columns, object[] values )
+		public void C( BsonNode node, UUz[] columns, object[] values )
 		{
 			for (int i = 0; i < values.Length; i++)
 			{
@@ -92,7 +92,7 @@ namespace dgp220t
 		/// Builds one row from a copy of the parent values, so rows already sent never share an
 		/// array with later ones.
 		/// </summary>
-		public virtual void r( eoL item, int index, UtW sink, UUz[] columns, object[] parentValues )
+		public virtual void r( BsonNode item, int index, UtW sink, UUz[] columns, object[] parentValues )
 		{
 			object[] row = new object[parentValues.Length];
 			eLA.L(parentValues, 0, row, 0, row.Length);
@@ -100,7 +100,7 @@ namespace dgp220t
 			// gets _index 1.
 			if (!"$ROOT".Equals(columns[0].cqz))
 			{
-				eoL indexNode = new eoL();
+				BsonNode indexNode = new BsonNode();
 				indexNode.n = 16;
 				indexNode.a = "_index";
 				indexNode.cmz = index + 1;
@@ -110,7 +110,7 @@ namespace dgp220t
 			// column paths can reach it like a field.
 			if (item.n != 3 && item.n != 4)
 			{
-				eoL valueNode = new eoL();
+				BsonNode valueNode = new BsonNode();
 				valueNode.n = item.n;
 				valueNode.a = item.o.a;
 				valueNode.cmz = item.cmz;

@@ -18,7 +18,7 @@ namespace dgp220t
 		{
 		}
 
-		protected internal override ItemList<eoL> Ky()
+		protected internal override ItemList<BsonNode> Ky()
 		{
 			int requestId = J.d();
 			SqlSelectStatement statement = new SqlSelectStatement(null);
@@ -43,13 +43,13 @@ namespace dgp220t
 			{
 				J.i(requestId, E, crj, this.b.y, 0, -1);
 			}
-			ItemList<eoL> documents = new ItemList<eoL>();
+			ItemList<BsonNode> documents = new ItemList<BsonNode>();
 			Uxt reply = Uxt.e(response, requestId);
 			eoG parser = new eoG(null);
 			U(response, parser);
 			K.R(reply.U().m());
-			eoL firstBatch = UUS.f(parser.Di().lb(0), dgp220t.UNm.o);
-			eoL cursorId = UUS.f(parser.Di().lb(0), dgp220t.UNm.W);
+			BsonNode firstBatch = UUS.f(parser.Di().lb(0), dgp220t.UNm.o);
+			BsonNode cursorId = UUS.f(parser.Di().lb(0), dgp220t.UNm.W);
 			// Without a firstBatch no getMore is sent and the list comes back empty.
 			if (null != firstBatch)
 			{
@@ -90,7 +90,7 @@ namespace dgp220t
 					parser = new eoG(null);
 					U(response, parser);
 					K.R(reply.U().m());
-					eoL nextBatch = UUS.f(parser.Di().lb(0), dgp220t.UNm.R);
+					BsonNode nextBatch = UUS.f(parser.Di().lb(0), dgp220t.UNm.R);
 					cursorId = UUS.f(parser.Di().lb(0), dgp220t.UNm.W);
 					if (null == nextBatch)
 					{

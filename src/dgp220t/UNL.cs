@@ -21,7 +21,7 @@ namespace dgp220t
 
 		private UUz[] childColumns;
 
-		private eoL indexNode;
+		private BsonNode indexNode;
 
 		/// <summary>
 		/// Counts elements across the whole document, not per array, and is reset to 1 for each
@@ -29,7 +29,7 @@ namespace dgp220t
 		/// </summary>
 		private int nextIndex = 1;
 
-		private eoL currentDocument = null;
+		private BsonNode currentDocument = null;
 
 		public UNL( Uet settings, UtW sink, UUz arrayPath, UUz[] childColumns, UUz[] parentColumns ) : base(settings, sink)
 		{
@@ -58,7 +58,7 @@ namespace dgp220t
 			// written in just before.
 			if (indexNode == null)
 			{
-				indexNode = new eoL();
+				indexNode = new BsonNode();
 				indexNode.n = 16;
 				indexNode.a = "_index";
 			}
@@ -71,7 +71,7 @@ namespace dgp220t
 			parser.Di().Remove(currentDocument);
 		}
 
-		private void Walk( eoL node, UUz path )
+		private void Walk( BsonNode node, UUz path )
 		{
 			// Nameless nodes are array elements or the document root, so the same path segment is
 			// matched against their children.
@@ -79,7 +79,7 @@ namespace dgp220t
 			{
 				for (int i = 0; i < node.B(); i++)
 				{
-					eoL child = node.R(i);
+					BsonNode child = node.R(i);
 					Walk(child, path);
 				}
 				return;
@@ -91,7 +91,7 @@ namespace dgp220t
 				{
 					for (int i = 0; i < node.B(); i++)
 					{
-						eoL item = node.R(i);
+						BsonNode item = node.R(i);
 						object[] row = new object[childColumns.Length + parentColumns.Length];
 						for (int k = 0; k < parentColumns.Length; k++)
 						{
@@ -140,7 +140,7 @@ namespace dgp220t
 				{
 					for (int i = 0; i < node.B(); i++)
 					{
-						eoL inner = node.R(i);
+						BsonNode inner = node.R(i);
 						for (int k = 0; k < inner.B(); k++)
 						{
 							Walk(inner.R(k), childPath);

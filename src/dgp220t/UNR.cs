@@ -42,25 +42,25 @@ namespace dgp220t
 		/// <summary>
 		/// The elements of the array at the table's path.
 		/// </summary>
-		protected internal override IEnumerable<eoL> Documents(eoL document)
+		protected internal override IEnumerable<BsonNode> Documents(BsonNode document)
 		{
-			eoL id = UUS.f(document, UUz.e("_id", "_id", ",", '.'));
+			BsonNode id = UUS.f(document, UUz.e("_id", "_id", ",", '.'));
 			if (id != null)
 			{
 				idType = id.n;
 			}
-			eoL array = UUS.f(document, UUz.e(path, path, ",", Y.cpx[0]));
+			BsonNode array = UUS.f(document, UUz.e(path, path, ",", Y.cpx[0]));
 			for (int i = 0; array != null && array.n == 4 && i < array.B(); i++)
 			{
-				eoL element = array.R(i);
+				BsonNode element = array.R(i);
 				if (element.n == 3)
 				{
 					yield return element;
 				}
 				else
 				{
-					eoL wrapper = new eoL();
-					eoL value = new eoL();
+					BsonNode wrapper = new BsonNode();
+					BsonNode value = new BsonNode();
 					value.a = array.a;
 					value.n = element.n;
 					value.cmz = element.cmz;

@@ -140,7 +140,7 @@ namespace dgp220t
 		/// <summary>
 		/// Writes a node as an element of its name, with its children.
 		/// </summary>
-		public static void R(eoL node, eoW writer)
+		public static void R(BsonNode node, eoW writer)
 		{
 			writer.U(node.a, node.n);
 			if (node.n == 3 || node.n == 4)

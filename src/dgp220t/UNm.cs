@@ -47,7 +47,7 @@ namespace dgp220t
 			K = connection.W();
 		}
 
-		protected internal virtual ItemList<eoL> Ky()
+		protected internal virtual ItemList<BsonNode> Ky()
 		{
 			// The offset is computed up front and sent with the batch size as LIMIT and OFFSET.
 			int offset = dgp220t.UkS.R(J, this.b, E, crj);
@@ -84,9 +84,9 @@ namespace dgp220t
 			U(response, parser);
 			K.R(reply.U().m());
 			// Only the first parsed document is read; it holds the batch and the cursor id.
-			eoL firstBatch = UUS.f(parser.Di().lb(0), o);
-			eoL cursorId = UUS.f(parser.Di().lb(0), W);
-			ItemList<eoL> documents = new ItemList<eoL>();
+			BsonNode firstBatch = UUS.f(parser.Di().lb(0), o);
+			BsonNode cursorId = UUS.f(parser.Di().lb(0), W);
+			ItemList<BsonNode> documents = new ItemList<BsonNode>();
 			if (firstBatch != null)
 			{
 				L(firstBatch);
@@ -124,7 +124,7 @@ namespace dgp220t
 				parser = new eoG(null);
 				U(response, parser);
 				K.R(reply.U().m());
-				eoL nextBatch = UUS.f(parser.Di().lb(0), R);
+				BsonNode nextBatch = UUS.f(parser.Di().lb(0), R);
 				cursorId = UUS.f(parser.Di().lb(0), W);
 				// A reply without nextBatch also ends the loop, even if the cursor id is nonzero.
 				if (nextBatch == null)
@@ -147,7 +147,7 @@ namespace dgp220t
 		/// <summary>
 		/// Clears parent links on the batch, its documents and their top-level fields.
 		/// </summary>
-		protected internal static void L( eoL batch )
+		protected internal static void L( BsonNode batch )
 		{
 			if (null == batch)
 			{
@@ -156,11 +156,11 @@ namespace dgp220t
 			batch.o = null;
 			for (int i = 0; i < batch.B(); i++)
 			{
-				eoL document = batch.R(i);
+				BsonNode document = batch.R(i);
 				document.o = null;
 				for (int k = 0; k < document.B(); k++)
 				{
-					eoL field = document.R(k);
+					BsonNode field = document.R(k);
 					field.o = null;
 				}
 			}
@@ -179,7 +179,7 @@ namespace dgp220t
 			return batches.p();
 		}
 
-		public eoL Dr()
+		public BsonNode Dr()
 		{
 			return batches.A();
 		}

@@ -33,11 +33,11 @@ namespace dgp220t
 		/// Outer item values are filled first, then the document values are copied over the front
 		/// of the same buffer.
 		/// </summary>
-		public override void r( eoL item, int index, UtW sink, UUz[] columns, object[] parentValues )
+		public override void r( BsonNode item, int index, UtW sink, UUz[] columns, object[] parentValues )
 		{
 			C(item, itemColumns, rowValues);
 			eLA.L(parentValues, 0, rowValues, 0, parentValues.Length);
-			eoL nested = dgp220t.UUS.f(item, nestedPath);
+			BsonNode nested = dgp220t.UUS.f(item, nestedPath);
 			// An outer item without the inner array produces no rows.
 			if (null == nested)
 			{

@@ -35,7 +35,7 @@ namespace dgp220t
 				return;
 			}
 			int lastIdx = mParser.Di().Mx();
-			eoL lst = mParser.Di().lb(lastIdx - 1);
+			BsonNode lst = mParser.Di().lb(lastIdx - 1);
 
 			Object[] elements = new Object[mSubProjects.Length];
 			foreach (UUz m in mSubProjects)

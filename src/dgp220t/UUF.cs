@@ -9,13 +9,13 @@ namespace dgp220t
 	/// </summary>
 	internal static class UUF
 	{
-		public static void R(UUz path, eoL document, int type, object value)
+		public static void R(UUz path, BsonNode document, int type, object value)
 		{
-			eoL node = document;
+			BsonNode node = document;
 			UUz segment = path.N.Count > 0 ? path.N[0] : null;
 			while (segment != null)
 			{
-				eoL child = null;
+				BsonNode child = null;
 				for (int i = 0; i < node.B(); i++)
 				{
 					if (node.R(i).a == segment.cqz)
@@ -26,7 +26,7 @@ namespace dgp220t
 				bool last = segment.N.Count == 0;
 				if (child == null)
 				{
-					child = new eoL();
+					child = new BsonNode();
 					child.a = segment.cqz;
 					node.Y(child);
 				}
@@ -38,7 +38,7 @@ namespace dgp220t
 					object[] items = value as object[];
 					for (int i = 0; items != null && i < items.Length; i++)
 					{
-						eoL item = new eoL();
+						BsonNode item = new BsonNode();
 						item.a = i.ToString(CultureInfo.InvariantCulture);
 						item.n = 2;
 						item.cmz = items[i];

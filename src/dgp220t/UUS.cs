@@ -9,7 +9,7 @@ namespace dgp220t
 		/// The node the path names below the node, the node itself for "$ROOT", or null; an empty
 		/// path names nothing.
 		/// </summary>
-		public static eoL f(eoL node, UUz path)
+		public static BsonNode f(BsonNode node, UUz path)
 		{
 			if (path.N.Count == 0)
 			{
@@ -18,7 +18,7 @@ namespace dgp220t
 			UUz segment = path.N.Count > 0 ? path.N[0] : null;
 			while (segment != null && node != null)
 			{
-				eoL found = null;
+				BsonNode found = null;
 				for (int i = 0; i < node.B() && found == null; i++)
 				{
 					if (node.R(i).a == segment.cqz)
@@ -36,9 +36,9 @@ namespace dgp220t
 		/// Puts the value the column names into row[column.cra]: a scalar as it is, a document or
 		/// array as JSON text.
 		/// </summary>
-		public static void R(object[] row, eoL node, UUz column, bool extended, string dateFormat, kqi zone)
+		public static void R(object[] row, BsonNode node, UUz column, bool extended, string dateFormat, kqi zone)
 		{
-			eoL value = f(node, column);
+			BsonNode value = f(node, column);
 			if (value == null)
 			{
 				return;
@@ -55,7 +55,7 @@ namespace dgp220t
 			}
 		}
 
-		private static void Write(TextBuffer json, eoL node, Utd formatter)
+		private static void Write(TextBuffer json, BsonNode node, Utd formatter)
 		{
 			if (node.n != 3 && node.n != 4)
 			{

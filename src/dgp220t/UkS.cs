@@ -11,9 +11,9 @@ namespace dgp220t
 		{
 		}
 
-		eoL UtS.Dr()
+		BsonNode UtS.Dr()
 		{
-			eoL document = Dr();
+			BsonNode document = Dr();
 			document.a = null;
 			for (int i = 0; i < document.B(); i++)
 			{

@@ -159,7 +159,7 @@ namespace dgp220t
 		{
 			eoG parser = new eoG(null);
 			parser.B(command, 0, command.Length);
-			eoL document = parser.Di().lb(0);
+			BsonNode document = parser.Di().lb(0);
 			for (int i = 0; i < document.B(); i++)
 			{
 				if (document.R(i).a == "$db")

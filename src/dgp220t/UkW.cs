@@ -5,11 +5,11 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UkW
 	{
-		private readonly ItemList<eoL> documents;
+		private readonly ItemList<BsonNode> documents;
 
 		private int index = -1;
 
-		public UkW(ItemList<eoL> documents)
+		public UkW(ItemList<BsonNode> documents)
 		{
 			this.documents = documents;
 		}
@@ -24,7 +24,7 @@ namespace dgp220t
 			return false;
 		}
 
-		public eoL A()
+		public BsonNode A()
 		{
 			return documents[index];
 		}

@@ -44,11 +44,11 @@ namespace dgp220t
 		/// </summary>
 		private void Handshake()
 		{
-			eoL hello = Command("admin", Document("isMaster"), false);
-			eoL wire = Find(hello, "maxWireVersion");
+			BsonNode hello = Command("admin", Document("isMaster"), false);
+			BsonNode wire = Find(hello, "maxWireVersion");
 			settings.cqf = wire == null ? 0 : Convert.ToInt32(wire.cmz, CultureInfo.InvariantCulture);
-			eoL build = Command("admin", Document("buildInfo"), false);
-			eoL version = Find(build, "version");
+			BsonNode build = Command("admin", Document("buildInfo"), false);
+			BsonNode version = Find(build, "version");
 			string[] parts = ((string)version.cmz).Split('.');
 			settings.cqc.j = int.Parse(parts[0], CultureInfo.InvariantCulture);
 			settings.cqc.X = parts.Length > 1 ? int.Parse(parts[1], CultureInfo.InvariantCulture) : 0;
@@ -91,7 +91,7 @@ namespace dgp220t
 			string database = bm.pv(source) ? "admin" : source;
 			string nonce = Convert.ToBase64String(Guid.NewGuid().ToByteArray());
 			string first = "n=" + user.Replace("=", "=3D").Replace(",", "=2C") + ",r=" + nonce;
-			eoL reply = Command(database, Sasl(mechanism, System.Text.Encoding.UTF8.GetBytes("n,," + first), -1), true);
+			BsonNode reply = Command(database, Sasl(mechanism, System.Text.Encoding.UTF8.GetBytes("n,," + first), -1), true);
 			string serverFirst = Payload(reply);
 			string[] fields = serverFirst.Split(',');
 			string serverNonce = fields[0].Substring(2);
@@ -137,7 +137,7 @@ namespace dgp220t
 			xCi kerberos = authenticator.GetClient();
 			try
 			{
-				eoL reply = Command("$external", Sasl("GSSAPI", ticket, -1), true);
+				BsonNode reply = Command("$external", Sasl("GSSAPI", ticket, -1), true);
 				int conversation = Convert.ToInt32(Find(reply, "conversationId").cmz, CultureInfo.InvariantCulture);
 				byte[] answer = kerberos.Continue(Bytes(reply));
 				reply = Command("$external", Sasl(null, answer, conversation), true);
@@ -162,7 +162,7 @@ namespace dgp220t
 			}
 		}
 
-		private static byte[] Bytes(eoL reply)
+		private static byte[] Bytes(BsonNode reply)
 		{
 			return Convert.FromBase64String((string)Find(reply, "payload").cmz);
 		}
@@ -193,7 +193,7 @@ namespace dgp220t
 			return writer.j();
 		}
 
-		private static string Payload(eoL reply)
+		private static string Payload(BsonNode reply)
 		{
 			return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)Find(reply, "payload").cmz));
 		}
@@ -235,7 +235,7 @@ namespace dgp220t
 			return BitConverter.ToString(bytes).Replace("-", "").ToLowerInvariant();
 		}
 
-		private static eoL Find(eoL document, string name)
+		private static BsonNode Find(BsonNode document, string name)
 		{
 			for (int i = 0; i < document.B(); i++)
 			{
@@ -251,7 +251,7 @@ namespace dgp220t
 		/// Runs a command and returns its reply document; OP_MSG is used when asked and the server
 		/// speaks it (wire version 6 and up).
 		/// </summary>
-		private eoL Command(string db, byte[] command, bool message)
+		private BsonNode Command(string db, byte[] command, bool message)
 		{
 			int id = d();
 			byte[] request;
@@ -275,11 +275,11 @@ namespace dgp220t
 				parser.B(buffer, 0, read);
 			}
 			dispatcher.R(id);
-			eoL result = parser.Di().lb(0);
-			eoL ok = Find(result, "ok");
+			BsonNode result = parser.Di().lb(0);
+			BsonNode ok = Find(result, "ok");
 			if (ok == null || Convert.ToDouble(ok.cmz, CultureInfo.InvariantCulture) == 0)
 			{
-				eoL error = Find(result, "errmsg");
+				BsonNode error = Find(result, "errmsg");
 				throw new xL("Session", error == null ? "The command failed." : (string)error.cmz);
 			}
 			return result;
@@ -315,11 +315,11 @@ namespace dgp220t
 		/// </summary>
 		public void n(string database)
 		{
-			eoL reply = Command("admin", Document("listDatabases"), true);
-			eoL list = Find(reply, "databases");
+			BsonNode reply = Command("admin", Document("listDatabases"), true);
+			BsonNode list = Find(reply, "databases");
 			for (int i = 0; list != null && i < list.B(); i++)
 			{
-				eoL name = Find(list.R(i), "name");
+				BsonNode name = Find(list.R(i), "name");
 				if (name != null && database == (string)name.cmz)
 				{
 					return;

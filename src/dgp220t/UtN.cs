@@ -114,7 +114,7 @@ namespace dgp220t
 		{
 			while (reader.Da())
 			{
-				eoL document = reader.Dr();
+				BsonNode document = reader.Dr();
 				CollectArrayTables(document, arrayTables, path);
 			}
 		}
@@ -123,7 +123,7 @@ namespace dgp220t
 		/// Walks one document tree and records a table name for each non-empty array, keyed by its
 		/// full path.
 		/// </summary>
-		private void CollectArrayTables(eoL node, kzL<string, string> arrayTables, epk<string> path)
+		private void CollectArrayTables(BsonNode node, kzL<string, string> arrayTables, epk<string> path)
 		{
 			if (node.n == 4)
 			{
@@ -165,10 +165,10 @@ namespace dgp220t
 				}
 				// Only the first element is inspected for nested arrays, so arrays appearing only
 				// in later elements are not found.
-				eoL firstElement = node.R(0);
+				BsonNode firstElement = node.R(0);
 				for (int i = 0; i < firstElement.B(); i++)
 				{
-					eoL child = firstElement.R(i);
+					BsonNode child = firstElement.R(i);
 					if (child.n == 4)
 					{
 						path.p(node.a);

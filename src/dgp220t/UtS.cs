@@ -7,6 +7,6 @@ namespace dgp220t
 	{
 		bool Da();
 
-		eoL Dr();
+		BsonNode Dr();
 	}
 }

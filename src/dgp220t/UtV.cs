@@ -24,7 +24,7 @@ namespace dgp220t
 		/// <summary>
 		/// Writes the node's elements.
 		/// </summary>
-		public void DS(eoL node)
+		public void DS(BsonNode node)
 		{
 			if (own)
 			{

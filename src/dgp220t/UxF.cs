@@ -126,9 +126,9 @@ namespace dgp220t
 			}
 		}
 
-		public eoL Dr()
+		public BsonNode Dr()
 		{
-			eoL lst = mReader.f();
+			BsonNode lst = mReader.f();
 			return lst;
 		}
 	}

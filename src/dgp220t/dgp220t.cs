@@ -227,7 +227,7 @@ namespace dgp220t
 
 		private void WriteSet(eoW writer, SqlCollection<SqlColumn> columns)
 		{
-			eoL setItem = new eoL();
+			BsonNode setItem = new BsonNode();
 			setItem.n = 3;
 			setItem.a = "$set";
 			SqlCollectionEnum<SqlColumn> eNum = columns.GetEnumerator();
@@ -433,10 +433,10 @@ namespace dgp220t
 
 		private void WriteAddToSet(eoW writer, SqlCollection<SqlColumn> columns, UNY source)
 		{
-			eoL addToSet = new eoL();
+			BsonNode addToSet = new BsonNode();
 			addToSet.n = 3;
 			addToSet.a = "$addToSet";
-			eoL target = new eoL();
+			BsonNode target = new BsonNode();
 			// Every column is written inside one sub-document, named by source.f(), under
 			// $addToSet; a column named as the array itself (an array of plain values) is its
 			// element, added as it is.
@@ -448,7 +448,7 @@ namespace dgp220t
 				while (eNum.MoveNext())
 				{
 					SqlColumn column = eNum.Current;
-					eoL into = bm.wQ(target.a, column.GetColumnName()) ? addToSet : target;
+					BsonNode into = bm.wQ(target.a, column.GetColumnName()) ? addToSet : target;
 					if (column.GetValueExpr() is SqlExpressionList)
 					{
 						// List values go through the list writer so that each element is handled
@@ -521,8 +521,8 @@ namespace dgp220t
 			@out.U("documents", 4);
 			SqlValueExpression par2 = v.GetParameterList().Get(1);
 			@out.U("0", 3);
-			eoL doc = null;
-			doc = eoL.U(par2.Evaluate().GetValueAsString(""));
+			BsonNode doc = null;
+			doc = BsonNode.U(par2.Evaluate().GetValueAsString(""));
 			UtV bo = new UtV(@out);
 			bo.DS(doc);
 			@out.T();

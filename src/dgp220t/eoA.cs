@@ -18,9 +18,9 @@ namespace dgp220t
 			return parser.Di().Mx() > 0;
 		}
 
-		public eoL f()
+		public BsonNode f()
 		{
-			eoL document = parser.Di().lb(0);
+			BsonNode document = parser.Di().lb(0);
 			parser.Di().RemoveAt(0);
 			return document;
 		}

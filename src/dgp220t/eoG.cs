@@ -10,7 +10,7 @@ namespace dgp220t
 
 		private readonly eoJ reader;
 
-		private readonly ItemList<eoL> documents = new ItemList<eoL>();
+		private readonly ItemList<BsonNode> documents = new ItemList<BsonNode>();
 
 		private readonly Builder builder;
 
@@ -26,7 +26,7 @@ namespace dgp220t
 			reader.Y(buffer, offset, count);
 		}
 
-		public ItemList<eoL> Di()
+		public ItemList<BsonNode> Di()
 		{
 			return documents;
 		}
@@ -35,7 +35,7 @@ namespace dgp220t
 		{
 			private readonly eoG owner;
 
-			private eoL current;
+			private BsonNode current;
 
 			public Builder(eoG owner)
 			{
@@ -44,7 +44,7 @@ namespace dgp220t
 
 			public void MG(string name, int type)
 			{
-				eoL node = new eoL();
+				BsonNode node = new BsonNode();
 				node.a = name;
 				node.n = type;
 				if (current != null)
@@ -60,7 +60,7 @@ namespace dgp220t
 
 			public void DM(string name)
 			{
-				eoL node = current;
+				BsonNode node = current;
 				current = node.o;
 				if (name == null)
 				{

@@ -54,7 +54,7 @@ namespace dgp220t {
 			}
 			// One document object is reused for all rows, and only its key "0", "1" and so on
 			// changes.
-			eoL document = new eoL();
+			BsonNode document = new BsonNode();
 			document.n = 3;
 			for (int rowIndex = 0; rowIndex < rows.Length; rowIndex++) {
 				document.a = String.Concat( (object)rowIndex);
@@ -90,7 +90,7 @@ namespace dgp220t {
 			return new byte[0];
 		}
 
-		private void AppendValue (eoL document, SqlColumn column, SqlValue value, UUz path) {
+		private void AppendValue (BsonNode document, SqlColumn column, SqlValue value, UUz path) {
 			String schema = UUW.T (p, O);
 			int dataType;
 			// Null values always use type code 10. Metadata wins next, then the schema lookup with

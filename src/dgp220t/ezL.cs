@@ -25,9 +25,9 @@ namespace dgp220t {
 				return coh;
 			}
 			Uxo json = (Uxo)input;
-			eoL filter = null;
+			BsonNode filter = null;
 			try {
-				filter = eoL.U (json.R());
+				filter = BsonNode.U (json.R());
 			} catch (Exception ex) {
 				if (null != log) {
 					String message = UkF.n("Unable to parse the json input, {0}, {1}.",json.R(), bm.dY(ex));
@@ -50,9 +50,9 @@ namespace dgp220t {
 				writer.T();
 				// The projection goes in the command (DN, which logs text that fails to parse,
 				// serves the $query form).
-				eoL fields = null;
+				BsonNode fields = null;
 				try {
-					fields = eoL.U (json.T());
+					fields = BsonNode.U (json.T());
 				} catch (Exception) {
 				}
 				if (null != fields && fields.B() > 0) {
@@ -79,9 +79,9 @@ namespace dgp220t {
 				return coh;
 			}
 			Uxo json = (Uxo)input;
-			eoL projection = null;
+			BsonNode projection = null;
 			try {
-				projection = eoL.U (json.T());
+				projection = BsonNode.U (json.T());
 			} catch (Exception ex) {
 				if (null != log) {
 					String message = UkF.n("Unable to parse the json input, {0}, {1}.",json.R(), bm.dY(ex));

@@ -269,7 +269,7 @@ namespace dgp220t
 		/// Writes the column's value into the document, nested at the column's path, or under its
 		/// whole dotted name when <paramref name="dotted"/> is set (a $set of a nested field).
 		/// </summary>
-		protected internal void s(eoL writer, SqlColumn column, SqlValue value, bool dotted = false)
+		protected internal void s(BsonNode writer, SqlColumn column, SqlValue value, bool dotted = false)
 		{
 			string fullName = UUW.T(p, O);
 			int type;
@@ -380,7 +380,7 @@ namespace dgp220t
 		
 		/// <param name="expressions">
 		///            target expressions </param>
-		protected internal void U(eoL writer, SqlColumn column, SqlExpression[] expressions)
+		protected internal void U(BsonNode writer, SqlColumn column, SqlExpression[] expressions)
 		{
 			bool b;
 			b = expressions.Length > 0;

@@ -64,24 +64,24 @@ namespace dgp220t
 		/// The documents whose fields are columns: the document itself here; array readers give
 		/// the array's elements.
 		/// </summary>
-		protected internal virtual IEnumerable<eoL> Documents(eoL document)
+		protected internal virtual IEnumerable<BsonNode> Documents(BsonNode document)
 		{
 			yield return document;
 		}
 
-		private void Collect(IEnumerable<eoL> documents, List<string> names, Dictionary<string, int[]> types)
+		private void Collect(IEnumerable<BsonNode> documents, List<string> names, Dictionary<string, int[]> types)
 		{
-			foreach (eoL document in documents)
+			foreach (BsonNode document in documents)
 			{
 				Collect(document, "", names, types);
 			}
 		}
 
-		private void Collect(eoL node, string prefix, List<string> names, Dictionary<string, int[]> types)
+		private void Collect(BsonNode node, string prefix, List<string> names, Dictionary<string, int[]> types)
 		{
 			for (int i = 0; i < node.B(); i++)
 			{
-				eoL field = node.R(i);
+				BsonNode field = node.R(i);
 				string name = prefix + field.a;
 				if (field.n == 3 && field.B() > 0)
 				{

@@ -30,7 +30,7 @@ namespace dgp220t {
 				//multi-document insert
 				int rowIndex;
 				for (rowIndex = 0; rowIndex < rows.Length; rowIndex++) {
-					eoL document = new eoL();
+					BsonNode document = new BsonNode();
 					document.a = String.Concat((object)rowIndex);
 					document.n = 3;
 					eAG row = rows[rowIndex];
@@ -66,7 +66,7 @@ namespace dgp220t {
 				}
 			} else {
 				//single document insert and could contain formula/functions in the select fields
-				eoL document = new eoL();
+				BsonNode document = new BsonNode();
 				document.a = "0";
 				document.n = 3;
 				int columnIndex;

@@ -8,34 +8,34 @@ namespace dgp220t
 	/// BSON node: a is the name, n the type code, o the parent and cmz a scalar's value; documents
 	/// (3) and arrays (4) hold their elements as children.
 	/// </summary>
-	internal sealed class eoL
+	internal sealed class BsonNode
 	{
 		public string a;
 
 		public int n = 3;
 
-		public eoL o;
+		public BsonNode o;
 
 		public object cmz;
 
-		private ItemList<eoL> children = new ItemList<eoL>();
+		private ItemList<BsonNode> children = new ItemList<BsonNode>();
 
 		public int B()
 		{
 			return children.Count;
 		}
 
-		public eoL R(int index)
+		public BsonNode R(int index)
 		{
 			return children[index];
 		}
 
-		public ItemList<eoL> m()
+		public ItemList<BsonNode> m()
 		{
 			return children;
 		}
 
-		public void Y(eoL child)
+		public void Y(BsonNode child)
 		{
 			child.o = this;
 			children.Add(child);
@@ -49,14 +49,14 @@ namespace dgp220t
 		/// <summary>
 		/// Adds a copy of the node, with its elements, as an element of this one.
 		/// </summary>
-		public void CloneFrom(eoL source)
+		public void CloneFrom(BsonNode source)
 		{
 			Y(Copy(source));
 		}
 
-		private static eoL Copy(eoL source)
+		private static BsonNode Copy(BsonNode source)
 		{
-			eoL copy = new eoL();
+			BsonNode copy = new BsonNode();
 			copy.a = source.a;
 			copy.n = source.n;
 			copy.cmz = source.cmz;
@@ -71,10 +71,10 @@ namespace dgp220t
 		/// Parses shell-style JSON: unquoted or single-quoted keys, ObjectId("..."), ISODate("..."),
 		/// NumberLong(...), NumberInt(...) and NumberDecimal("...") besides plain JSON values.
 		/// </summary>
-		public static eoL U(string json)
+		public static BsonNode U(string json)
 		{
 			int position = 0;
-			eoL node = new eoL();
+			BsonNode node = new BsonNode();
 			Parse(json, ref position, node);
 			SkipSpace(json, ref position);
 			if (position != json.Length)
@@ -84,7 +84,7 @@ namespace dgp220t
 			return node;
 		}
 
-		private static void Parse(string json, ref int position, eoL node)
+		private static void Parse(string json, ref int position, BsonNode node)
 		{
 			SkipSpace(json, ref position);
 			if (position >= json.Length)
@@ -101,7 +101,7 @@ namespace dgp220t
 				int index = 0;
 				while (position < json.Length && json[position] != end)
 				{
-					eoL child = new eoL();
+					BsonNode child = new BsonNode();
 					if (node.n == 3)
 					{
 						child.a = ReadKey(json, ref position);
@@ -135,7 +135,7 @@ namespace dgp220t
 				if (position < json.Length && json[position] == '(')
 				{
 					position++;
-					eoL argument = new eoL();
+					BsonNode argument = new BsonNode();
 					SkipSpace(json, ref position);
 					if (json[position] != ')')
 					{
@@ -152,7 +152,7 @@ namespace dgp220t
 			}
 		}
 
-		private static void Wrap(string name, string value, eoL node)
+		private static void Wrap(string name, string value, BsonNode node)
 		{
 			switch (name)
 			{
@@ -183,7 +183,7 @@ namespace dgp220t
 			}
 		}
 
-		private static void Scalar(string word, eoL node)
+		private static void Scalar(string word, BsonNode node)
 		{
 			int number;
 			long bigNumber;
