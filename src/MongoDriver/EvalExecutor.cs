@@ -89,10 +89,10 @@ namespace MongoDriver
                 // check eval result
                 BsonNode reply = collector.Di().lb(0);
                 BsonNode ok = UUS.f(reply, UUz.g("ok", "ok"));
-                if (double.Parse("" + ok.cmz) == 0)
+                if (double.Parse("" + ok.Value) == 0)
                 {
                     BsonNode errorMessage = UUS.f(reply, UUz.g("errmsg", "errmsg"));
-                    throw new xL("EvalSimpleRS", "" + errorMessage.cmz);
+                    throw new xL("EvalSimpleRS", "" + errorMessage.Value);
                 }
 
                 BsonNode returnValue = UUS.f(reply, UUz.g("retval", "retval"));

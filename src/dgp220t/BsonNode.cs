@@ -5,7 +5,7 @@ using System.Text;
 namespace dgp220t
 {
 	/// <summary>
-	/// BSON node: a is the name, n the type code, o the parent and cmz a scalar's value; documents
+	/// BSON node: a is the name, n the type code, o the parent and Value a scalar's value; documents
 	/// (3) and arrays (4) hold their elements as children.
 	/// </summary>
 	internal sealed class BsonNode
@@ -16,11 +16,11 @@ namespace dgp220t
 
 		public BsonNode o;
 
-		public object cmz;
+		public object Value;
 
 		private ItemList<BsonNode> children = new ItemList<BsonNode>();
 
-		public int B()
+		public int ChildCount()
 		{
 			return children.Count;
 		}
@@ -30,12 +30,12 @@ namespace dgp220t
 			return children[index];
 		}
 
-		public ItemList<BsonNode> m()
+		public ItemList<BsonNode> Children()
 		{
 			return children;
 		}
 
-		public void Y(BsonNode child)
+		public void AddChild(BsonNode child)
 		{
 			child.o = this;
 			children.Add(child);
@@ -51,7 +51,7 @@ namespace dgp220t
 		/// </summary>
 		public void CloneFrom(BsonNode source)
 		{
-			Y(Copy(source));
+			AddChild(Copy(source));
 		}
 
 		private static BsonNode Copy(BsonNode source)
@@ -59,10 +59,10 @@ namespace dgp220t
 			BsonNode copy = new BsonNode();
 			copy.a = source.a;
 			copy.n = source.n;
-			copy.cmz = source.cmz;
-			for (int i = 0; i < source.B(); i++)
+			copy.Value = source.Value;
+			for (int i = 0; i < source.ChildCount(); i++)
 			{
-				copy.Y(Copy(source.R(i)));
+				copy.AddChild(Copy(source.R(i)));
 			}
 			return copy;
 		}
@@ -113,7 +113,7 @@ namespace dgp220t
 						child.a = (index++).ToString(CultureInfo.InvariantCulture);
 					}
 					Parse(json, ref position, child);
-					node.Y(child);
+					node.AddChild(child);
 					SkipSpace(json, ref position);
 					if (position < json.Length && json[position] == ',')
 					{
@@ -126,7 +126,7 @@ namespace dgp220t
 			else if (c == '"' || c == '\'')
 			{
 				node.n = 2;
-				node.cmz = ReadString(json, ref position);
+				node.Value = ReadString(json, ref position);
 			}
 			else
 			{
@@ -143,7 +143,7 @@ namespace dgp220t
 					}
 					SkipSpace(json, ref position);
 					Expect(json, ref position, ')');
-					Wrap(word, Convert.ToString(argument.cmz, CultureInfo.InvariantCulture), node);
+					Wrap(word, Convert.ToString(argument.Value, CultureInfo.InvariantCulture), node);
 				}
 				else
 				{
@@ -158,25 +158,25 @@ namespace dgp220t
 			{
 			case "ObjectId":
 				node.n = 7;
-				node.cmz = value.ToLowerInvariant();
+				node.Value = value.ToLowerInvariant();
 				break;
 			case "ISODate":
 			case "Date":
 				node.n = 9;
 				DateTime time = DateTime.Parse(value, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
-				node.cmz = (time.Ticks - 621355968000000000L) / TimeSpan.TicksPerMillisecond;
+				node.Value = (time.Ticks - 621355968000000000L) / TimeSpan.TicksPerMillisecond;
 				break;
 			case "NumberLong":
 				node.n = 18;
-				node.cmz = long.Parse(value, CultureInfo.InvariantCulture);
+				node.Value = long.Parse(value, CultureInfo.InvariantCulture);
 				break;
 			case "NumberInt":
 				node.n = 16;
-				node.cmz = int.Parse(value, CultureInfo.InvariantCulture);
+				node.Value = int.Parse(value, CultureInfo.InvariantCulture);
 				break;
 			case "NumberDecimal":
 				node.n = 19;
-				node.cmz = decimal.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
+				node.Value = decimal.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
 				break;
 			default:
 				throw UkF.R("JsonParser", "Unknown function '{0}'.", name);
@@ -191,7 +191,7 @@ namespace dgp220t
 			if (word == "true" || word == "false")
 			{
 				node.n = 8;
-				node.cmz = word == "true";
+				node.Value = word == "true";
 			}
 			else if (word == "null")
 			{
@@ -200,17 +200,17 @@ namespace dgp220t
 			else if (int.TryParse(word, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
 			{
 				node.n = 16;
-				node.cmz = number;
+				node.Value = number;
 			}
 			else if (long.TryParse(word, NumberStyles.Integer, CultureInfo.InvariantCulture, out bigNumber))
 			{
 				node.n = 18;
-				node.cmz = bigNumber;
+				node.Value = bigNumber;
 			}
 			else if (double.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out real))
 			{
 				node.n = 1;
-				node.cmz = real;
+				node.Value = real;
 			}
 			else
 			{

@@ -60,7 +60,7 @@ namespace dgp220t
 				// Parent values are filled once per document and then copied into each element's
 				// row.
 				C(document, parentColumns, rowValues);
-				for (int i = 0; i < array.B(); i++)
+				for (int i = 0; i < array.ChildCount(); i++)
 				{
 					BsonNode item = array.R(i);
 					r(item, i, base.n, childColumns, rowValues);
@@ -103,8 +103,8 @@ namespace dgp220t
 				BsonNode indexNode = new BsonNode();
 				indexNode.n = 16;
 				indexNode.a = "_index";
-				indexNode.cmz = index + 1;
-				item.Y(indexNode);
+				indexNode.Value = index + 1;
+				item.AddChild(indexNode);
 			}
 			// Scalar elements get a child that repeats their own value under the parent's name, so
 			// column paths can reach it like a field.
@@ -113,8 +113,8 @@ namespace dgp220t
 				BsonNode valueNode = new BsonNode();
 				valueNode.n = item.n;
 				valueNode.a = item.o.a;
-				valueNode.cmz = item.cmz;
-				item.Y(valueNode);
+				valueNode.Value = item.Value;
+				item.AddChild(valueNode);
 			}
 			for (int i = 0; i < columns.Length; i++)
 			{

@@ -55,17 +55,17 @@ namespace dgp220t
 			{
 				dgp220t.UNm.L(firstBatch);
 				// Empty batches are skipped, so the list holds only non-empty batches.
-				if (firstBatch.B() > 0)
+				if (firstBatch.ChildCount() > 0)
 				{
-					documents.R(firstBatch.m());
+					documents.R(firstBatch.Children());
 				}
 				if (J.Y().cqf >= 3)
 				{
-					J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.cmz), 0L), firstBatch.B());
+					J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.Value), 0L), firstBatch.ChildCount());
 				}
 				while (true)
 				{
-					long cursor = bm.wR(string.Concat(cursorId.cmz), 0L);
+					long cursor = bm.wR(string.Concat(cursorId.Value), 0L);
 					if (0L == cursor)
 					{
 						break;
@@ -97,13 +97,13 @@ namespace dgp220t
 						break;
 					}
 					dgp220t.UNm.L(nextBatch);
-					if (nextBatch.B() > 0)
+					if (nextBatch.ChildCount() > 0)
 					{
-						documents.R(nextBatch.m());
+						documents.R(nextBatch.Children());
 					}
 					if (J.Y().cqf >= 3)
 					{
-						J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.cmz), 0L), nextBatch.B());
+						J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.Value), 0L), nextBatch.ChildCount());
 					}
 				}
 			}

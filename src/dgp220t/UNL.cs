@@ -77,7 +77,7 @@ namespace dgp220t
 			// matched against their children.
 			if (node.a == null)
 			{
-				for (int i = 0; i < node.B(); i++)
+				for (int i = 0; i < node.ChildCount(); i++)
 				{
 					BsonNode child = node.R(i);
 					Walk(child, path);
@@ -89,7 +89,7 @@ namespace dgp220t
 				// On the last segment, each element of the matched node becomes one row.
 				if (path.x)
 				{
-					for (int i = 0; i < node.B(); i++)
+					for (int i = 0; i < node.ChildCount(); i++)
 					{
 						BsonNode item = node.R(i);
 						object[] row = new object[childColumns.Length + parentColumns.Length];
@@ -97,8 +97,8 @@ namespace dgp220t
 						{
 							UUS.R(row, currentDocument, parentColumns[k], base.B.cpw, base.B.cqi, base.B.cqs);
 						}
-						indexNode.cmz = nextIndex++;
-						item.Y(indexNode);
+						indexNode.Value = nextIndex++;
+						item.AddChild(indexNode);
 						// Non-object elements fill every child column by slot: "_index" columns
 						// get the index and all others get the element's value.
 						if (item.n != 3)
@@ -109,10 +109,10 @@ namespace dgp220t
 								UUz first = column.N.lb(0);
 								if (first.cqz.Equals("_index"))
 								{
-									row[column.cra] = indexNode.cmz;
+									row[column.cra] = indexNode.Value;
 									continue;
 								}
-								row[column.cra] = item.cmz;
+								row[column.cra] = item.Value;
 							}
 						}
 						else
@@ -131,17 +131,17 @@ namespace dgp220t
 				UUz childPath = path.N.lb(0);
 				if (node.n == 3)
 				{
-					for (int i = 0; i < node.B(); i++)
+					for (int i = 0; i < node.ChildCount(); i++)
 					{
 						Walk(node.R(i), childPath);
 					}
 				}
 				else if (node.n == 4)
 				{
-					for (int i = 0; i < node.B(); i++)
+					for (int i = 0; i < node.ChildCount(); i++)
 					{
 						BsonNode inner = node.R(i);
-						for (int k = 0; k < inner.B(); k++)
+						for (int k = 0; k < inner.ChildCount(); k++)
 						{
 							Walk(inner.R(k), childPath);
 						}

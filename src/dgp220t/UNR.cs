@@ -50,7 +50,7 @@ namespace dgp220t
 				idType = id.n;
 			}
 			BsonNode array = UUS.f(document, UUz.e(path, path, ",", Y.cpx[0]));
-			for (int i = 0; array != null && array.n == 4 && i < array.B(); i++)
+			for (int i = 0; array != null && array.n == 4 && i < array.ChildCount(); i++)
 			{
 				BsonNode element = array.R(i);
 				if (element.n == 3)
@@ -63,8 +63,8 @@ namespace dgp220t
 					BsonNode value = new BsonNode();
 					value.a = array.a;
 					value.n = element.n;
-					value.cmz = element.cmz;
-					wrapper.Y(value);
+					value.Value = element.Value;
+					wrapper.AddChild(value);
 					yield return wrapper;
 				}
 			}

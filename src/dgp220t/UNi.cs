@@ -145,14 +145,14 @@ namespace dgp220t
 			writer.U(node.a, node.n);
 			if (node.n == 3 || node.n == 4)
 			{
-				for (int i = 0; i < node.B(); i++)
+				for (int i = 0; i < node.ChildCount(); i++)
 				{
 					R(node.R(i), writer);
 				}
 			}
 			else if (node.n != 10 && node.n != 6 && node.n != 127 && node.n != 255)
 			{
-				writer.U(node.cmz);
+				writer.U(node.Value);
 			}
 			writer.T();
 		}

@@ -90,7 +90,7 @@ namespace dgp220t
 			if (firstBatch != null)
 			{
 				L(firstBatch);
-				documents.R(firstBatch.m());
+				documents.R(firstBatch.Children());
 			}
 			if (J.Y().cqf >= 3)
 			{
@@ -99,7 +99,7 @@ namespace dgp220t
 			while (true)
 			{
 				// A cursor id of zero, or one that won't parse, ends the loop.
-				long cursor = bm.wR(string.Concat(cursorId.cmz), 0L);
+				long cursor = bm.wR(string.Concat(cursorId.Value), 0L);
 				if (0L == cursor)
 				{
 					break;
@@ -132,13 +132,13 @@ namespace dgp220t
 					break;
 				}
 				L(nextBatch);
-				if (nextBatch.B() > 0)
+				if (nextBatch.ChildCount() > 0)
 				{
-					documents.R(nextBatch.m());
+					documents.R(nextBatch.Children());
 				}
 				if (J.Y().cqf >= 3)
 				{
-					J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.cmz), 0L), nextBatch.B());
+					J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.Value), 0L), nextBatch.ChildCount());
 				}
 			}
 			return documents;
@@ -154,11 +154,11 @@ namespace dgp220t
 				return;
 			}
 			batch.o = null;
-			for (int i = 0; i < batch.B(); i++)
+			for (int i = 0; i < batch.ChildCount(); i++)
 			{
 				BsonNode document = batch.R(i);
 				document.o = null;
-				for (int k = 0; k < document.B(); k++)
+				for (int k = 0; k < document.ChildCount(); k++)
 				{
 					BsonNode field = document.R(k);
 					field.o = null;

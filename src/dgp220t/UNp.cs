@@ -43,7 +43,7 @@ namespace dgp220t
 			{
 				return;
 			}
-			for (int i = 0; i < nested.B(); i++)
+			for (int i = 0; i < nested.ChildCount(); i++)
 			{
 				base.r(nested.R(i), i, sink, nestedColumns, rowValues);
 			}

@@ -16,7 +16,7 @@ namespace dgp220t
 			while (segment != null)
 			{
 				BsonNode child = null;
-				for (int i = 0; i < node.B(); i++)
+				for (int i = 0; i < node.ChildCount(); i++)
 				{
 					if (node.R(i).a == segment.cqz)
 					{
@@ -28,27 +28,27 @@ namespace dgp220t
 				{
 					child = new BsonNode();
 					child.a = segment.cqz;
-					node.Y(child);
+					node.AddChild(child);
 				}
 				if (last)
 				{
 					child.g();
 					child.n = type;
-					child.cmz = value;
+					child.Value = value;
 					object[] items = value as object[];
 					for (int i = 0; items != null && i < items.Length; i++)
 					{
 						BsonNode item = new BsonNode();
 						item.a = i.ToString(CultureInfo.InvariantCulture);
 						item.n = 2;
-						item.cmz = items[i];
-						child.Y(item);
+						item.Value = items[i];
+						child.AddChild(item);
 					}
 				}
 				else if (child.n != 3 && child.n != 4)
 				{
 					child.n = 3;
-					child.cmz = null;
+					child.Value = null;
 				}
 				node = child;
 				segment = last ? null : segment.N[0];

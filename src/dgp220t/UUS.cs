@@ -19,7 +19,7 @@ namespace dgp220t
 			while (segment != null && node != null)
 			{
 				BsonNode found = null;
-				for (int i = 0; i < node.B() && found == null; i++)
+				for (int i = 0; i < node.ChildCount() && found == null; i++)
 				{
 					if (node.R(i).a == segment.cqz)
 					{
@@ -51,7 +51,7 @@ namespace dgp220t
 			}
 			else
 			{
-				row[column.cra] = value.cmz;
+				row[column.cra] = value.Value;
 			}
 		}
 
@@ -59,11 +59,11 @@ namespace dgp220t
 		{
 			if (node.n != 3 && node.n != 4)
 			{
-				formatter.Y(json, node.n, 0, node.cmz, true);
+				formatter.Y(json, node.n, 0, node.Value, true);
 				return;
 			}
 			json.Append(node.n == 3 ? "{" : "[");
-			for (int i = 0; i < node.B(); i++)
+			for (int i = 0; i < node.ChildCount(); i++)
 			{
 				if (i > 0)
 				{

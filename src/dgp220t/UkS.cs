@@ -15,7 +15,7 @@ namespace dgp220t
 		{
 			BsonNode document = Dr();
 			document.a = null;
-			for (int i = 0; i < document.B(); i++)
+			for (int i = 0; i < document.ChildCount(); i++)
 			{
 				document.R(i).o = document;
 			}

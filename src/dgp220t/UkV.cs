@@ -160,7 +160,7 @@ namespace dgp220t
 			eoG parser = new eoG(null);
 			parser.B(command, 0, command.Length);
 			BsonNode document = parser.Di().lb(0);
-			for (int i = 0; i < document.B(); i++)
+			for (int i = 0; i < document.ChildCount(); i++)
 			{
 				if (document.R(i).a == "$db")
 				{

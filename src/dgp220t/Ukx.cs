@@ -46,10 +46,10 @@ namespace dgp220t
 		{
 			BsonNode hello = Command("admin", Document("isMaster"), false);
 			BsonNode wire = Find(hello, "maxWireVersion");
-			settings.cqf = wire == null ? 0 : Convert.ToInt32(wire.cmz, CultureInfo.InvariantCulture);
+			settings.cqf = wire == null ? 0 : Convert.ToInt32(wire.Value, CultureInfo.InvariantCulture);
 			BsonNode build = Command("admin", Document("buildInfo"), false);
 			BsonNode version = Find(build, "version");
-			string[] parts = ((string)version.cmz).Split('.');
+			string[] parts = ((string)version.Value).Split('.');
 			settings.cqc.j = int.Parse(parts[0], CultureInfo.InvariantCulture);
 			settings.cqc.X = parts.Length > 1 ? int.Parse(parts[1], CultureInfo.InvariantCulture) : 0;
 			// Servers from 5.3 on take reads only as commands.
@@ -113,14 +113,14 @@ namespace dgp220t
 			{
 				clientKey[i] ^= signature[i];
 			}
-			int conversation = Convert.ToInt32(Find(reply, "conversationId").cmz, CultureInfo.InvariantCulture);
+			int conversation = Convert.ToInt32(Find(reply, "conversationId").Value, CultureInfo.InvariantCulture);
 			reply = Command(database, Sasl(null, System.Text.Encoding.UTF8.GetBytes(withoutProof + ",p=" + Convert.ToBase64String(clientKey)), conversation), true);
 			string expected = "v=" + Convert.ToBase64String(Mac(hmac, Mac(hmac, salted, "Server Key"), message));
 			if (Payload(reply) != expected)
 			{
 				throw UkF.R("Session", "The server's SCRAM signature is wrong.");
 			}
-			while (!(bool)Find(reply, "done").cmz)
+			while (!(bool)Find(reply, "done").Value)
 			{
 				reply = Command(database, Sasl(null, new byte[0], conversation), true);
 			}
@@ -138,7 +138,7 @@ namespace dgp220t
 			try
 			{
 				BsonNode reply = Command("$external", Sasl("GSSAPI", ticket, -1), true);
-				int conversation = Convert.ToInt32(Find(reply, "conversationId").cmz, CultureInfo.InvariantCulture);
+				int conversation = Convert.ToInt32(Find(reply, "conversationId").Value, CultureInfo.InvariantCulture);
 				byte[] answer = kerberos.Continue(Bytes(reply));
 				reply = Command("$external", Sasl(null, answer, conversation), true);
 				byte[] offer = kerberos.Unwrap(Bytes(reply));
@@ -151,7 +151,7 @@ namespace dgp220t
 				choice[0] = 1;
 				Array.Copy(user, 0, choice, 4, user.Length);
 				reply = Command("$external", Sasl(null, kerberos.Wrap(choice), conversation), true);
-				if (!(bool)Find(reply, "done").cmz)
+				if (!(bool)Find(reply, "done").Value)
 				{
 					throw UkF.R("Session", "The server did not end the GSSAPI conversation.");
 				}
@@ -164,7 +164,7 @@ namespace dgp220t
 
 		private static byte[] Bytes(BsonNode reply)
 		{
-			return Convert.FromBase64String((string)Find(reply, "payload").cmz);
+			return Convert.FromBase64String((string)Find(reply, "payload").Value);
 		}
 
 		private static byte[] Sasl(string mechanism, byte[] payload, int conversation)
@@ -195,7 +195,7 @@ namespace dgp220t
 
 		private static string Payload(BsonNode reply)
 		{
-			return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)Find(reply, "payload").cmz));
+			return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)Find(reply, "payload").Value));
 		}
 
 		private static byte[] Mac(System.Security.Cryptography.HMAC hmac, byte[] key, string text)
@@ -237,7 +237,7 @@ namespace dgp220t
 
 		private static BsonNode Find(BsonNode document, string name)
 		{
-			for (int i = 0; i < document.B(); i++)
+			for (int i = 0; i < document.ChildCount(); i++)
 			{
 				if (document.R(i).a == name)
 				{
@@ -277,10 +277,10 @@ namespace dgp220t
 			dispatcher.R(id);
 			BsonNode result = parser.Di().lb(0);
 			BsonNode ok = Find(result, "ok");
-			if (ok == null || Convert.ToDouble(ok.cmz, CultureInfo.InvariantCulture) == 0)
+			if (ok == null || Convert.ToDouble(ok.Value, CultureInfo.InvariantCulture) == 0)
 			{
 				BsonNode error = Find(result, "errmsg");
-				throw new xL("Session", error == null ? "The command failed." : (string)error.cmz);
+				throw new xL("Session", error == null ? "The command failed." : (string)error.Value);
 			}
 			return result;
 		}
@@ -317,10 +317,10 @@ namespace dgp220t
 		{
 			BsonNode reply = Command("admin", Document("listDatabases"), true);
 			BsonNode list = Find(reply, "databases");
-			for (int i = 0; list != null && i < list.B(); i++)
+			for (int i = 0; list != null && i < list.ChildCount(); i++)
 			{
 				BsonNode name = Find(list.R(i), "name");
-				if (name != null && database == (string)name.cmz)
+				if (name != null && database == (string)name.Value)
 				{
 					return;
 				}

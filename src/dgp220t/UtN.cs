@@ -128,7 +128,7 @@ namespace dgp220t
 			if (node.n == 4)
 			{
 				// Empty arrays give no table and are not descended into.
-				if (node.B() == 0)
+				if (node.ChildCount() == 0)
 				{
 					return;
 				}
@@ -166,7 +166,7 @@ namespace dgp220t
 				// Only the first element is inspected for nested arrays, so arrays appearing only
 				// in later elements are not found.
 				BsonNode firstElement = node.R(0);
-				for (int i = 0; i < firstElement.B(); i++)
+				for (int i = 0; i < firstElement.ChildCount(); i++)
 				{
 					BsonNode child = firstElement.R(i);
 					if (child.n == 4)
@@ -179,7 +179,7 @@ namespace dgp220t
 			}
 			else
 			{
-				int count = node.B();
+				int count = node.ChildCount();
 				if (count == 0)
 				{
 					return;

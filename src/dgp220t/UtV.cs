@@ -30,7 +30,7 @@ namespace dgp220t
 			{
 				writer.R();
 			}
-			for (int i = 0; i < node.B(); i++)
+			for (int i = 0; i < node.ChildCount(); i++)
 			{
 				UNi.R(node.R(i), writer);
 			}

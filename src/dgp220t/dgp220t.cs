@@ -468,9 +468,9 @@ namespace dgp220t
 					((System.IDisposable) eNum).Dispose();
 				}
 			}
-			if (addToSet.B() == 0 || target.B() > 0)
+			if (addToSet.ChildCount() == 0 || target.ChildCount() > 0)
 			{
-				addToSet.Y(target);
+				addToSet.AddChild(target);
 			}
 			UNi.R(addToSet, writer);
 		}

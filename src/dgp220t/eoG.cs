@@ -49,7 +49,7 @@ namespace dgp220t
 				node.n = type;
 				if (current != null)
 				{
-					current.Y(node);
+					current.AddChild(node);
 				}
 				current = node;
 			}
@@ -74,32 +74,32 @@ namespace dgp220t
 
 			public void Dl(string value)
 			{
-				current.cmz = value;
+				current.Value = value;
 			}
 
 			public void Di(long value)
 			{
-				current.cmz = value;
+				current.Value = value;
 			}
 
 			public void DN(int value)
 			{
-				current.cmz = value;
+				current.Value = value;
 			}
 
 			public void Db(decimal? value)
 			{
-				current.cmz = value;
+				current.Value = value;
 			}
 
 			public void DP(double? value)
 			{
-				current.cmz = value;
+				current.Value = value;
 			}
 
 			public void Dv(bool value)
 			{
-				current.cmz = value;
+				current.Value = value;
 			}
 		}
 	}

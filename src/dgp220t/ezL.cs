@@ -55,7 +55,7 @@ namespace dgp220t {
 					fields = BsonNode.U (json.T());
 				} catch (Exception) {
 				}
-				if (null != fields && fields.B() > 0) {
+				if (null != fields && fields.ChildCount() > 0) {
 					writer.U("projection", 3);
 					new UtV(writer).DS(fields);
 					writer.T();

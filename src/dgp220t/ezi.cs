@@ -79,11 +79,11 @@ namespace dgp220t
 
 		private void Collect(BsonNode node, string prefix, List<string> names, Dictionary<string, int[]> types)
 		{
-			for (int i = 0; i < node.B(); i++)
+			for (int i = 0; i < node.ChildCount(); i++)
 			{
 				BsonNode field = node.R(i);
 				string name = prefix + field.a;
-				if (field.n == 3 && field.B() > 0)
+				if (field.n == 3 && field.ChildCount() > 0)
 				{
 					Collect(field, name + Y.cpx, names, types);
 					continue;
