@@ -22,7 +22,7 @@ namespace dgp220t
 
 		private UUz[] childColumns;
 
-		public UNG( Uet settings, UtW sink, UUz arrayPath, UUz[] childColumns, UUz[] parentColumns ) : base(settings, sink)
+		public UNG( EngineSettings settings, UtW sink, UUz arrayPath, UUz[] childColumns, UUz[] parentColumns ) : base(settings, sink)
 		{
 			this.arrayPath = arrayPath;
 			this.parser = new eoG(this);

@@ -31,7 +31,7 @@ namespace dgp220t
 
 		private BsonNode currentDocument = null;
 
-		public UNL( Uet settings, UtW sink, UUz arrayPath, UUz[] childColumns, UUz[] parentColumns ) : base(settings, sink)
+		public UNL( EngineSettings settings, UtW sink, UUz arrayPath, UUz[] childColumns, UUz[] parentColumns ) : base(settings, sink)
 		{
 			this.arrayPath = arrayPath;
 			this.parentColumns = parentColumns;

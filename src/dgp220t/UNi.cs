@@ -251,7 +251,7 @@ namespace dgp220t
 		/// Writes the filter of one comparison: field: { $op: value }; LIKE becomes a regular
 		/// expression, IN and NOT IN a list, IS and IS NOT a comparison with null.
 		/// </summary>
-		public static void K(string field, ComparisonType op, SqlExpression right, int type, eoW writer, Uet settings)
+		public static void K(string field, ComparisonType op, SqlExpression right, int type, eoW writer, EngineSettings settings)
 		{
 			if (!right.IsEvaluatable() && !(right is SqlExpressionList))
 			{

@@ -14,7 +14,7 @@ namespace dgp220t
 			E = projects;
 		}
 
-		public static UNk H(SqlStatement sel, Uet mDoc)
+		public static UNk H(SqlStatement sel, EngineSettings mDoc)
 		{
 			UUz[] projects = new UUz[sel.GetColumns().Size()];
 			for (int i = 0; i < projects.Length; i++)

@@ -20,7 +20,7 @@ namespace dgp220t
 
 		protected internal readonly string crj;
 
-		protected internal readonly Uet b;
+		protected internal readonly EngineSettings b;
 
 		protected internal readonly UxL K;
 

@@ -21,7 +21,7 @@ namespace dgp220t
 		/// <summary>
 		/// The base gets no child columns, so its row buffer only holds document values.
 		/// </summary>
-		public UNp( Uet settings, UtW sink, UUz arrayPath, UUz nestedPath, UUz[] nestedColumns, UUz[] itemColumns, UUz[] documentColumns ) : base(settings, sink, arrayPath, new UUz[0], documentColumns)
+		public UNp( EngineSettings settings, UtW sink, UUz arrayPath, UUz nestedPath, UUz[] nestedColumns, UUz[] itemColumns, UUz[] documentColumns ) : base(settings, sink, arrayPath, new UUz[0], documentColumns)
 		{
 			this.nestedPath = nestedPath;
 			this.itemColumns = itemColumns;

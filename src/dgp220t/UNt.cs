@@ -12,7 +12,7 @@ namespace dgp220t
 		private readonly eoG mParser;
 		private readonly UUz[] mSubProjects;
 
-		protected internal UNt(Uet mDoc, UtW fromRS, UUz[] subprojects) : base(mDoc, fromRS)
+		protected internal UNt(EngineSettings mDoc, UtW fromRS, UUz[] subprojects) : base(mDoc, fromRS)
 		{
 			mParser = new eoG(this);
 			mSubProjects = subprojects;

@@ -52,7 +52,7 @@ namespace dgp220t
 		/// <summary>
 		/// The database of a table: its schema, else the default database.
 		/// </summary>
-		public static string T(SqlTable table, Uet settings)
+		public static string T(SqlTable table, EngineSettings settings)
 		{
 			return table == null || bm.pv(table.GetSchema()) ? settings.u : table.GetSchema();
 		}

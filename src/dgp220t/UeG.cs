@@ -17,7 +17,7 @@ namespace dgp220t
 
 		protected internal readonly QueryParameterCollection parameters;
 
-		protected internal readonly Uet a;
+		protected internal readonly EngineSettings a;
 
 		protected internal readonly string U;
 

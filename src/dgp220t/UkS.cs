@@ -25,7 +25,7 @@ namespace dgp220t
 		/// <summary>
 		/// Where the sample starts: the first document.
 		/// </summary>
-		public static int R(Ukx connection, Uet settings, string database, string collection)
+		public static int R(Ukx connection, EngineSettings settings, string database, string collection)
 		{
 			return 0;
 		}

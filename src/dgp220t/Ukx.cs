@@ -13,7 +13,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class Ukx : UkU, IDisposable
 	{
-		private readonly Uet settings;
+		private readonly EngineSettings settings;
 
 		private readonly UxL dispatcher = new UxL();
 
@@ -25,7 +25,7 @@ namespace dgp220t
 		/// Connects the transport the connection set up (opening the tunnel's channel, and
 		/// starting TLS when tls is on) and shakes hands.
 		/// </summary>
-		public Ukx(SecureTransport transport, Uet settings, bool tls)
+		public Ukx(SecureTransport transport, EngineSettings settings, bool tls)
 		{
 			this.settings = settings;
 			this.transport = transport;
@@ -300,7 +300,7 @@ namespace dgp220t
 			return dispatcher;
 		}
 
-		public Uet Y()
+		public EngineSettings Y()
 		{
 			return settings;
 		}

@@ -27,7 +27,7 @@ namespace dgp220t
 
 		private bool capturing = false;
 
-		public UtH(Uet settings, UtW rows, UUz root, eod options) : base(settings, rows)
+		public UtH(EngineSettings settings, UtW rows, UUz root, eod options) : base(settings, rows)
 		{
 			this.columnStack = new ColumnStack();
 			this.columns = root.R();

@@ -18,7 +18,7 @@ namespace dgp220t
 
 		private readonly kqi dateSettings;
 
-		public UtJ(Uet settings, UtW rows) : base(settings, rows)
+		public UtJ(EngineSettings settings, UtW rows) : base(settings, rows)
 		{
 			this.reader = new eoJ(this);
 			this.frames = new FrameStack();

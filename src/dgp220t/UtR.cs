@@ -21,7 +21,7 @@ namespace dgp220t
 
 		private readonly Ukx connection;
 
-		private readonly Uet settings;
+		private readonly EngineSettings settings;
 
 		private readonly UxL pendingReplies;
 

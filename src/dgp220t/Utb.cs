@@ -9,7 +9,7 @@ namespace dgp220t
 	/// </summary>
 	internal abstract class Utb
 	{
-		private readonly Uet settings;
+		private readonly EngineSettings settings;
 
 		/// <summary>
 		/// One 4096-byte buffer per instance, so the same instance must not read two replies at
@@ -17,7 +17,7 @@ namespace dgp220t
 		/// </summary>
 		private readonly byte[] buffer = new byte[4096];
 
-		protected internal Utb(Uet settings)
+		protected internal Utb(EngineSettings settings)
 		{
 			this.settings = settings;
 		}

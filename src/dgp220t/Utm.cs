@@ -7,11 +7,11 @@ namespace dgp220t
 	{
 		protected internal readonly UtW n;
 
-		protected internal readonly Uet B;
+		protected internal readonly EngineSettings B;
 
 		public abstract void hM(byte[] buffer, int offset, int count);
 
-		protected internal Utm(Uet settings, UtW rows)
+		protected internal Utm(EngineSettings settings, UtW rows)
 		{
 			this.n = rows;
 			this.B = settings;

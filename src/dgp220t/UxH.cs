@@ -13,7 +13,7 @@ namespace dgp220t
 		private readonly UUz[] mSubProjects;
 		private readonly UNY mSchema;
 
-		private UxH(Uet m, UNY memSchema, UUz qmd, UUz[] projects, UUz[] subprojects) : base()
+		private UxH(EngineSettings m, UNY memSchema, UUz qmd, UUz[] projects, UUz[] subprojects) : base()
 		{
 			this.mSchema = memSchema;
 			c = m;
@@ -22,11 +22,11 @@ namespace dgp220t
 			this.mSubProjects = subprojects;
 		}
 
-		public UxH(Uet m, UUz qmd, UUz[] projects, UUz[] subprojects) : this(m, null, qmd, projects, subprojects)
+		public UxH(EngineSettings m, UUz qmd, UUz[] projects, UUz[] subprojects) : this(m, null, qmd, projects, subprojects)
 		{
 		}
 
-		public UxH(Uet m, UNY memSchema, UUz[] projects, UUz[] subprojects) : this(m, memSchema, memSchema.y, projects, subprojects)
+		public UxH(EngineSettings m, UNY memSchema, UUz[] projects, UUz[] subprojects) : this(m, memSchema, memSchema.y, projects, subprojects)
 		{
 		}
 

@@ -7,7 +7,7 @@ namespace dgp220t
 	{
 		private readonly UUz[] mSubProjects;
 
-		protected internal UxJ(Uet m, UUz[] subprojects)
+		protected internal UxJ(EngineSettings m, UUz[] subprojects)
 		{
 			c = m;
 			this.mSubProjects = subprojects;

@@ -5,7 +5,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UxW : Uxp
 	{
-		public UxW(Uet m)
+		public UxW(EngineSettings m)
 		{
 			c = m;
 		}

@@ -12,7 +12,7 @@ namespace dgp220t
 		private int mRowIndex;
 		private BatchInfo mCurrentBatchInfo;
 		private readonly Ukx mDocDb;
-		private readonly Uet mConfig;
+		private readonly EngineSettings mConfig;
 		private readonly UxA mDocCommand;
 		private readonly UxL mStream;
 		private readonly Uxp mHandler;

@@ -13,15 +13,15 @@ namespace dgp220t
 
 		private readonly int offset;
 
-		protected readonly Uet settings;
+		protected readonly EngineSettings settings;
 
 		private int rows;
 
-		public Uxi(ColumnInfo[] columns, Uti cursor, Uet settings) : this(columns, cursor, 0, settings)
+		public Uxi(ColumnInfo[] columns, Uti cursor, EngineSettings settings) : this(columns, cursor, 0, settings)
 		{
 		}
 
-		protected Uxi(ColumnInfo[] columns, Uti cursor, int offset, Uet settings)
+		protected Uxi(ColumnInfo[] columns, Uti cursor, int offset, EngineSettings settings)
 		{
 			this.columns = columns;
 			this.cursor = cursor;

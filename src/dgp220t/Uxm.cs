@@ -9,7 +9,7 @@ namespace dgp220t
 		private readonly UUz mMeta;
 		private readonly eod mState;
 
-		protected internal Uxm(Uet m, UUz qmd)
+		protected internal Uxm(EngineSettings m, UUz qmd)
 		{
 			c = m;
 			mMeta = qmd;

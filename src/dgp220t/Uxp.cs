@@ -5,7 +5,7 @@ namespace dgp220t
 	/// </summary>
 	internal abstract class Uxp
 	{
-		protected internal Uet c;
+		protected internal EngineSettings c;
 		internal abstract Utm Dc(UtW fromRS);
 	}
 }

@@ -14,7 +14,7 @@ namespace dgp220t
 
 		private readonly UUz[] mShardingUniqueMetas;
 
-		public Uxq(Uet m, UUz bodyMeta, UUz remainMeta, UUz[] ignoreMetas, UUz[] shardingMetas, UUz[] shardingUniqueMetas)
+		public Uxq(EngineSettings m, UUz bodyMeta, UUz remainMeta, UUz[] ignoreMetas, UUz[] shardingMetas, UUz[] shardingUniqueMetas)
 		{
 			c = m;
 			mBodyMeta = bodyMeta;

@@ -12,7 +12,7 @@ namespace dgp220t
 
 		private readonly eAG[] rows;
 
-		protected internal ezH(IDataConnection connection, Uet settings, eAG[] rows) : base(connection, settings, new TextBuffer())
+		protected internal ezH(IDataConnection connection, EngineSettings settings, eAG[] rows) : base(connection, settings, new TextBuffer())
 		{
 			this.rows = rows;
 		}
@@ -104,7 +104,7 @@ namespace dgp220t
 
 		private readonly eAG[] rows;
 
-		protected internal ezq(IDataConnection connection, Uet settings, eAG[] rows) : base(connection, settings, new TextBuffer())
+		protected internal ezq(IDataConnection connection, EngineSettings settings, eAG[] rows) : base(connection, settings, new TextBuffer())
 		{
 			this.rows = rows;
 		}
@@ -260,7 +260,7 @@ namespace dgp220t
 
 		private readonly eAG[] rows;
 
-		public ezW(IDataConnection connection, Uet settings, eAG[] rows) : base(connection, settings, new TextBuffer())
+		public ezW(IDataConnection connection, EngineSettings settings, eAG[] rows) : base(connection, settings, new TextBuffer())
 		{
 			this.rows = rows;
 		}
@@ -480,7 +480,7 @@ namespace dgp220t
 	internal sealed class ezS : ezU
 	{
 
-		protected internal ezS(IDataConnection connection, Uet settings) : base(connection, settings, new TextBuffer())
+		protected internal ezS(IDataConnection connection, EngineSettings settings) : base(connection, settings, new TextBuffer())
 		{
 		}
 
@@ -506,7 +506,7 @@ namespace dgp220t
 	internal sealed class ezF : ezU
 	{
 
-		protected internal ezF(IDataConnection connection, Uet settings) : base(connection, settings, new TextBuffer())
+		protected internal ezF(IDataConnection connection, EngineSettings settings) : base(connection, settings, new TextBuffer())
 		{
 		}
 
@@ -538,7 +538,7 @@ namespace dgp220t
 	internal sealed class ezd : ezU
 	{
 
-		protected internal ezd(IDataConnection connection, Uet settings) : base(connection, settings, new TextBuffer())
+		protected internal ezd(IDataConnection connection, EngineSettings settings) : base(connection, settings, new TextBuffer())
 		{
 		}
 
@@ -566,7 +566,7 @@ namespace dgp220t
 
 		private SqlCollection<SqlOrderSpec> orderBy = new SqlCollection<SqlOrderSpec>();
 
-		public ezV(IDataConnection connection, Uet settings) : base(connection, settings, new TextBuffer())
+		public ezV(IDataConnection connection, EngineSettings settings) : base(connection, settings, new TextBuffer())
 		{
 		}
 
@@ -667,7 +667,7 @@ namespace dgp220t
 
 		private readonly UNY source;
 
-		public ezo(IDataConnection connection, Uet settings, UNY source) : base(connection, settings)
+		public ezo(IDataConnection connection, EngineSettings settings, UNY source) : base(connection, settings)
 		{
 			this.source = source;
 		}
@@ -798,7 +798,7 @@ namespace dgp220t
 
 		protected internal readonly IDataConnection S;
 
-		protected internal readonly Uet y;
+		protected internal readonly EngineSettings y;
 
 		protected internal readonly Ukx n;
 

@@ -6,7 +6,7 @@ namespace dgp220t {
 	internal sealed class ezA : ezU {
 		// Constructors
 
-		public ezA (IDataConnection connection, Uet statement) : base(connection, statement, new TextBuffer()) {
+		public ezA (IDataConnection connection, EngineSettings statement) : base(connection, statement, new TextBuffer()) {
 		}
 
 		// Methods

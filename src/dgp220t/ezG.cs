@@ -11,7 +11,7 @@ namespace dgp220t {
 
 		// Constructors
 
-		public ezG (IDataConnection connection, Uet statement, UNY table) : base(connection, statement, new TextBuffer()) {
+		public ezG (IDataConnection connection, EngineSettings statement, UNY table) : base(connection, statement, new TextBuffer()) {
 			nestedTable = table;
 		}
 

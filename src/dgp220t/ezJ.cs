@@ -14,7 +14,7 @@ namespace dgp220t {
 
 		// Constructors
 
-		public ezJ (IDataConnection connection, Uet statement, eAG[] insertRows, TextBuffer options, eoW writer) : base(connection, statement, options) {
+		public ezJ (IDataConnection connection, EngineSettings statement, eAG[] insertRows, TextBuffer options, eoW writer) : base(connection, statement, options) {
 			rows = insertRows;
 			commandWriter = writer;
 		}

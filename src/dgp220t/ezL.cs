@@ -13,7 +13,7 @@ namespace dgp220t {
 
 		// Constructors
 
-		public ezL (IDataConnection connection, Uet statement, Ukx logger, UxV query) : base(connection, statement, new TextBuffer()) {
+		public ezL (IDataConnection connection, EngineSettings statement, Ukx logger, UxV query) : base(connection, statement, new TextBuffer()) {
 			log = logger;
 			input = query;
 		}

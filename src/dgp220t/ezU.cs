@@ -27,7 +27,7 @@ namespace dgp220t
 		/// <summary>
 		/// Connection properties 
 		/// </summary>
-		protected internal readonly Uet O;
+		protected internal readonly EngineSettings O;
 
 		protected internal readonly WF g;
 
@@ -58,7 +58,7 @@ namespace dgp220t
 		/// <summary>
 		/// For query
 		/// </summary>
-		protected internal ezU(IDataConnection connection, Uet properties, TextBuffer messages)
+		protected internal ezU(IDataConnection connection, EngineSettings properties, TextBuffer messages)
 		{
 			q = connection;
 			O = properties;

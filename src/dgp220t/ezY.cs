@@ -13,7 +13,7 @@ namespace dgp220t {
 
 		// Constructors
 
-		public ezY (IDataConnection connection, Uet statement, TextBuffer options) : base(connection, statement, options) {}
+		public ezY (IDataConnection connection, EngineSettings statement, TextBuffer options) : base(connection, statement, options) {}
 
 		// Methods
 

@@ -18,7 +18,7 @@ namespace dgp220t
 
 		protected internal readonly string l;
 
-		protected internal readonly Uet Y;
+		protected internal readonly EngineSettings Y;
 
 		protected internal UtS coj;
 

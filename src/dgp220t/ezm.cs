@@ -12,7 +12,7 @@ namespace dgp220t {
 
 		// Constructors
 
-		protected internal ezm (IDataConnection connection, Uet statement, eAG[] insertRows, TextBuffer options) : base(connection, statement, options) {
+		protected internal ezm (IDataConnection connection, EngineSettings statement, eAG[] insertRows, TextBuffer options) : base(connection, statement, options) {
 			rows = insertRows;
 		}
 

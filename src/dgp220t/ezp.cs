@@ -18,7 +18,7 @@ namespace dgp220t {
 		// Constructors
 
 
-		public ezp (IDataConnection connection, Uet statement, TextBuffer options) : base(connection, statement, options) {}
+		public ezp (IDataConnection connection, EngineSettings statement, TextBuffer options) : base(connection, statement, options) {}
 
 		// Methods
 

@@ -22,7 +22,7 @@ namespace dgp220t
 
 		private readonly Dictionary<string, ColumnInfo[]> columnCache = new Dictionary<string, ColumnInfo[]>(StringComparer.OrdinalIgnoreCase);
 
-		private readonly Uet settings = new Uet();
+		private readonly EngineSettings settings = new EngineSettings();
 
 		private readonly mo results = new mo();
 

@@ -4,7 +4,7 @@ namespace dgp220t
 	/// Engine settings read from the connection properties, plus the server version and wire
 	/// version learned at the handshake.
 	/// </summary>
-	internal sealed class Uet
+	internal sealed class EngineSettings
 	{
 		/// <summary>Database used when a table names none.</summary>
 		public string u = "test";
