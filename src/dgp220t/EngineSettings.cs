@@ -21,8 +21,8 @@ namespace dgp220t
 		/// <summary>Documents sampled when columns are discovered.</summary>
 		public int cqa = 100;
 
-		/// <summary>Server version; j is the major, X the minor number.</summary>
-		public UeN cqc = new UeN();
+		/// <summary>Server version.</summary>
+		public ServerVersion cqc = new ServerVersion();
 
 		/// <summary>Highest wire version the server speaks.</summary>
 		public int cqf;

@@ -64,18 +64,18 @@ namespace dgp220t
 		{
 			UxA command;
 			// Servers older than 3.4 return an empty list, with no request sent.
-			if (base.Y.cqc.j < 3 || (base.Y.cqc.j == 3 && base.Y.cqc.X < 4))
+			if (base.Y.cqc.Major < 3 || (base.Y.cqc.Major == 3 && base.Y.cqc.Minor < 4))
 			{
 				return new TableInfo[0];
 			}
 			command = new UxA(database, dgp220t.UkV.cpr, base.Y.y);
-			if (base.Y.cqc.j <= 5 && (base.Y.cqc.j != 5 || base.Y.cqc.X < 3))
+			if (base.Y.cqc.Major <= 5 && (base.Y.cqc.Major != 5 || base.Y.cqc.Minor < 3))
 			{
-				command.U = dgp220t.UkV.Q(base.Y.cqc.j);
+				command.U = dgp220t.UkV.Q(base.Y.cqc.Major);
 			}
 			else
 			{
-				command.U = dgp220t.UkV.A(base.Y.cqc.j, database);
+				command.U = dgp220t.UkV.A(base.Y.cqc.Major, database);
 			}
 			// -1 is set on the command here in place of the default.
 			command.j = -1;

@@ -28,7 +28,7 @@ namespace dgp220t
 			ezU writer = new dgp220t.ezV(null, this.b);
 			writer.Dt(statement);
 			byte[] request;
-			if (this.b.cqc.j <= 5 && (this.b.cqc.j != 5 || this.b.cqc.X < 3))
+			if (this.b.cqc.Major <= 5 && (this.b.cqc.Major != 5 || this.b.cqc.Minor < 3))
 			{
 				request = dgp220t.UkV.P(requestId, E, UkV.cpr, writer.Di(), writer.DN(), 0, -1, this.b.y);
 			}
@@ -71,7 +71,7 @@ namespace dgp220t
 						break;
 					}
 					requestId = J.d();
-					if (this.b.cqc.j <= 5 && (this.b.cqc.j != 5 || this.b.cqc.X < 3))
+					if (this.b.cqc.Major <= 5 && (this.b.cqc.Major != 5 || this.b.cqc.Minor < 3))
 					{
 						request = dgp220t.UkV.P(requestId, E, crj, cursor, this.b.y, this.b.cqd);
 					}

@@ -62,7 +62,7 @@ namespace dgp220t
 			byte[] request = null;
 			// Servers older than 5.3 get the legacy request form; 5.3 and newer get the command
 			// form.
-			if (this.b.cqc.j <= 5 && (this.b.cqc.j != 5 || this.b.cqc.X < 3))
+			if (this.b.cqc.Major <= 5 && (this.b.cqc.Major != 5 || this.b.cqc.Minor < 3))
 			{
 				request = dgp220t.UkV.P(requestId, E, UkV.cpr, writer.Di(), writer.DN(), 0, -1, this.b.y);
 			}
@@ -105,7 +105,7 @@ namespace dgp220t
 					break;
 				}
 				requestId = J.d();
-				if (this.b.cqc.j <= 5 && (this.b.cqc.j != 5 || this.b.cqc.X < 3))
+				if (this.b.cqc.Major <= 5 && (this.b.cqc.Major != 5 || this.b.cqc.Minor < 3))
 				{
 					request = dgp220t.UkV.P(requestId, E, crj, cursor, this.b.y, this.b.cqd);
 				}

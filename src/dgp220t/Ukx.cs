@@ -50,10 +50,10 @@ namespace dgp220t
 			BsonNode build = Command("admin", Document("buildInfo"), false);
 			BsonNode version = Find(build, "version");
 			string[] parts = ((string)version.Value).Split('.');
-			settings.cqc.j = int.Parse(parts[0], CultureInfo.InvariantCulture);
-			settings.cqc.X = parts.Length > 1 ? int.Parse(parts[1], CultureInfo.InvariantCulture) : 0;
+			settings.cqc.Major = int.Parse(parts[0], CultureInfo.InvariantCulture);
+			settings.cqc.Minor = parts.Length > 1 ? int.Parse(parts[1], CultureInfo.InvariantCulture) : 0;
 			// Servers from 5.3 on take reads only as commands.
-			settings.cqh |= settings.cqc.j > 5 || settings.cqc.j == 5 && settings.cqc.X >= 3;
+			settings.cqh |= settings.cqc.Major > 5 || settings.cqc.Major == 5 && settings.cqc.Minor >= 3;
 		}
 
 		private static byte[] Document(string command)

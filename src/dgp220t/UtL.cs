@@ -54,7 +54,7 @@ namespace dgp220t
 			byte[] message = null;
 			// Server versions up to 5.2 use the older message form; 5.3 and later use the newer
 			// one. The same test appears in FetchMore and both must match.
-			if (this.connection.Y().cqc.j <= 5 && (this.connection.Y().cqc.j != 5 || this.connection.Y().cqc.X < 3))
+			if (this.connection.Y().cqc.Major <= 5 && (this.connection.Y().cqc.Major != 5 || this.connection.Y().cqc.Minor < 3))
 			{
 				message = UkV.P(requestId, this.query.o, UkV.cpr, request.U, request.Q, request.l, request.j, request.R);
 			}
@@ -95,7 +95,7 @@ namespace dgp220t
 		{
 			int requestId = this.connection.d();
 			byte[] message;
-			if (this.connection.Y().cqc.j <= 5 && (this.connection.Y().cqc.j != 5 || this.connection.Y().cqc.X < 3))
+			if (this.connection.Y().cqc.Major <= 5 && (this.connection.Y().cqc.Major != 5 || this.connection.Y().cqc.Minor < 3))
 			{
 				message = UkV.P(requestId, this.query.o, this.collectionName, cursor, this.connection.Y().y, this.connection.Y().cqd);
 			}

@@ -49,7 +49,7 @@ namespace dgp220t
 				chkPred.Dt(chkStmt);
 
 				byte[] queryByte;
-				if ((this.mDocConnection.Y().cqc.j < 5) || ((this.mDocConnection.Y().cqc.j == 5) && (this.mDocConnection.Y().cqc.X < 3)))
+				if ((this.mDocConnection.Y().cqc.Major < 5) || ((this.mDocConnection.Y().cqc.Major == 5) && (this.mDocConnection.Y().cqc.Minor < 3)))
 				{
 					queryByte = UkV.P(requestID, mDbName, mColName, chkPred.Di(), chkPred.DN(), 0, 0, this.mDocConnection.Y().y);
 				}

@@ -224,7 +224,7 @@ namespace dgp220t
 			byte[] query;
 			// The server version picks the wire format: below 5.3 uses one encoder, 5.3 and up the
 			// other.
-			if ((mConfig.cqc.j < 5) || ((mConfig.cqc.j == 5) && (mConfig.cqc.X < 3)))
+			if ((mConfig.cqc.Major < 5) || ((mConfig.cqc.Major == 5) && (mConfig.cqc.Minor < 3)))
 			{
 				query = UkV.T(requestID, requestInfo);
 			}

@@ -40,7 +40,7 @@ namespace dgp220t {
 			eoW writer = new eoW(null);
 			writer.R();
 			// Servers from 5.3 up get a find command; older ones get the $query form.
-			if (O.cqc.j > 5 || (O.cqc.j == 5 && O.cqc.X >= 3)) {
+			if (O.cqc.Major > 5 || (O.cqc.Major == 5 && O.cqc.Minor >= 3)) {
 				writer.U("find", 2);
 				writer.U((object)((UxV)json).W().lb(0));
 				writer.T();

@@ -305,7 +305,7 @@ namespace dgp220t
 					}
 					return new MongoDriver.FunctionSelectExecutor(this, session, select, Handler(fields, parameters));
 				}
-				if (settings.cqh || settings.cqc.j > 5 || settings.cqc.j == 5 && settings.cqc.X >= 3)
+				if (settings.cqh || settings.cqc.Major > 5 || settings.cqc.Major == 5 && settings.cqc.Minor >= 3)
 				{
 					return new MongoDriver.CursorSelectExecutor(this, session, select, parameters);
 				}

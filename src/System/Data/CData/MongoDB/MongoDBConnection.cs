@@ -113,7 +113,7 @@ namespace System.Data.CData.MongoDB
 			get
 			{
 				dgp220t.pR data = dataConnectionObject == null ? null : dataConnectionObject.getDataAccess() as dgp220t.pR;
-				return data == null ? "" : data.Session().Y().cqc.j + "." + data.Session().Y().cqc.X;
+				return data == null ? "" : data.Session().Y().cqc.Major + "." + data.Session().Y().cqc.Minor;
 			}
 		}
 
