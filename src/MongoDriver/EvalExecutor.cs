@@ -74,7 +74,7 @@ namespace MongoDriver
                 byte[] message = UkV.P(requestId, databaseName, UkV.cpr, builder.Di(), builder.DN(), 0, -1, false);
                 session.X(message);
 
-                if (session.Y().cqf >= 3)
+                if (session.Y().WireVersion >= 3)
                 {
                     session.i(requestId, databaseName, UkV.cpr, false, 0, -1);
                 }
@@ -111,7 +111,7 @@ namespace MongoDriver
                 values = new ItemList<BsonNode>();
                 values.Add(returnValue);
 
-                if (session.Y().cqf >= 3)
+                if (session.Y().WireVersion >= 3)
                 {
                     session.Ec(header.U().g(), header.U().m(), header.DZ(), header.Dq());
                 }

@@ -16,16 +16,16 @@ namespace dgp220t
 		public string FlattenSeparator = "_";
 
 		/// <summary>Rows asked for per batch.</summary>
-		public int cqd = 4096;
+		public int BatchSize = 4096;
 
 		/// <summary>Documents sampled when columns are discovered.</summary>
-		public int cqa = 100;
+		public int SampleSize = 100;
 
 		/// <summary>Server version.</summary>
-		public ServerVersion cqc = new ServerVersion();
+		public ServerVersion ServerVersion = new ServerVersion();
 
 		/// <summary>Highest wire version the server speaks.</summary>
-		public int cqf;
+		public int WireVersion;
 
 		/// <summary>Queries may read from secondaries.</summary>
 		public bool y = true;

@@ -26,7 +26,7 @@ namespace dgp220t
 			{
 				source = coj;
 			}
-			else if (-1 == base.Y.cqa)
+			else if (-1 == base.Y.SampleSize)
 			{
 				source = new UNJ(o, database, table);
 			}
@@ -47,7 +47,7 @@ namespace dgp220t
 			{
 				source = coj;
 			}
-			else if (-1 == base.Y.cqa)
+			else if (-1 == base.Y.SampleSize)
 			{
 				source = new UNJ(o, database, statement.GetTableName(), statement.GetColumns());
 			}
@@ -64,18 +64,18 @@ namespace dgp220t
 		{
 			UxA command;
 			// Servers older than 3.4 return an empty list, with no request sent.
-			if (base.Y.cqc.Major < 3 || (base.Y.cqc.Major == 3 && base.Y.cqc.Minor < 4))
+			if (base.Y.ServerVersion.Major < 3 || (base.Y.ServerVersion.Major == 3 && base.Y.ServerVersion.Minor < 4))
 			{
 				return new TableInfo[0];
 			}
 			command = new UxA(database, dgp220t.UkV.cpr, base.Y.y);
-			if (base.Y.cqc.Major <= 5 && (base.Y.cqc.Major != 5 || base.Y.cqc.Minor < 3))
+			if (base.Y.ServerVersion.Major <= 5 && (base.Y.ServerVersion.Major != 5 || base.Y.ServerVersion.Minor < 3))
 			{
-				command.U = dgp220t.UkV.Q(base.Y.cqc.Major);
+				command.U = dgp220t.UkV.Q(base.Y.ServerVersion.Major);
 			}
 			else
 			{
-				command.U = dgp220t.UkV.A(base.Y.cqc.Major, database);
+				command.U = dgp220t.UkV.A(base.Y.ServerVersion.Major, database);
 			}
 			// -1 is set on the command here in place of the default.
 			command.j = -1;

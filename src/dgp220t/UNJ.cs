@@ -28,7 +28,7 @@ namespace dgp220t
 			ezU writer = new dgp220t.ezV(null, this.b);
 			writer.Dt(statement);
 			byte[] request;
-			if (this.b.cqc.Major <= 5 && (this.b.cqc.Major != 5 || this.b.cqc.Minor < 3))
+			if (this.b.ServerVersion.Major <= 5 && (this.b.ServerVersion.Major != 5 || this.b.ServerVersion.Minor < 3))
 			{
 				request = dgp220t.UkV.P(requestId, E, UkV.cpr, writer.Di(), writer.DN(), 0, -1, this.b.y);
 			}
@@ -39,7 +39,7 @@ namespace dgp220t
 			Uto response = Uto.X(1, J);
 			K.s(requestId, response);
 			J.X(request);
-			if (J.Y().cqf >= 3)
+			if (J.Y().WireVersion >= 3)
 			{
 				J.i(requestId, E, crj, this.b.y, 0, -1);
 			}
@@ -59,7 +59,7 @@ namespace dgp220t
 				{
 					documents.R(firstBatch.Children());
 				}
-				if (J.Y().cqf >= 3)
+				if (J.Y().WireVersion >= 3)
 				{
 					J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.Value), 0L), firstBatch.ChildCount());
 				}
@@ -71,18 +71,18 @@ namespace dgp220t
 						break;
 					}
 					requestId = J.d();
-					if (this.b.cqc.Major <= 5 && (this.b.cqc.Major != 5 || this.b.cqc.Minor < 3))
+					if (this.b.ServerVersion.Major <= 5 && (this.b.ServerVersion.Major != 5 || this.b.ServerVersion.Minor < 3))
 					{
-						request = dgp220t.UkV.P(requestId, E, crj, cursor, this.b.y, this.b.cqd);
+						request = dgp220t.UkV.P(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
 					}
 					else
 					{
-						request = dgp220t.UkV.f(requestId, E, crj, cursor, this.b.y, this.b.cqd);
+						request = dgp220t.UkV.f(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
 					}
 					response = Uto.X(1, J);
 					K.s(requestId, response);
 					J.X(request);
-					if (J.Y().cqf >= 3)
+					if (J.Y().WireVersion >= 3)
 					{
 						J.a(requestId, E, crj, cursor, 0);
 					}
@@ -101,7 +101,7 @@ namespace dgp220t
 					{
 						documents.R(nextBatch.Children());
 					}
-					if (J.Y().cqf >= 3)
+					if (J.Y().WireVersion >= 3)
 					{
 						J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.Value), 0L), nextBatch.ChildCount());
 					}

@@ -55,14 +55,14 @@ namespace dgp220t
 			SqlSelectStatement statement = new SqlSelectStatement(null);
 			statement.SetColumns(v);
 			statement.SetTable(new SqlTable(null, E, crj));
-			statement.SetLimitExpr(new SqlValueExpression(new SqlValue(SqlValueType.NUMBER, string.Concat(this.b.cqa))));
+			statement.SetLimitExpr(new SqlValueExpression(new SqlValue(SqlValueType.NUMBER, string.Concat(this.b.SampleSize))));
 			statement.SetOffsetExpr(new SqlValueExpression(new SqlValue(SqlValueType.NUMBER, string.Concat(offset))));
 			ezV writer = new ezV(null, this.b);
 			writer.Dt(statement);
 			byte[] request = null;
 			// Servers older than 5.3 get the legacy request form; 5.3 and newer get the command
 			// form.
-			if (this.b.cqc.Major <= 5 && (this.b.cqc.Major != 5 || this.b.cqc.Minor < 3))
+			if (this.b.ServerVersion.Major <= 5 && (this.b.ServerVersion.Major != 5 || this.b.ServerVersion.Minor < 3))
 			{
 				request = dgp220t.UkV.P(requestId, E, UkV.cpr, writer.Di(), writer.DN(), 0, -1, this.b.y);
 			}
@@ -75,7 +75,7 @@ namespace dgp220t
 			// at once still finds it.
 			K.s(requestId, response);
 			J.X(request);
-			if (J.Y().cqf >= 3)
+			if (J.Y().WireVersion >= 3)
 			{
 				J.i(requestId, E, crj, this.b.y, 0, -1);
 			}
@@ -92,7 +92,7 @@ namespace dgp220t
 				L(firstBatch);
 				documents.R(firstBatch.Children());
 			}
-			if (J.Y().cqf >= 3)
+			if (J.Y().WireVersion >= 3)
 			{
 				J.Ec(reply.U().g(), reply.U().m(), reply.DZ(), reply.Dq());
 			}
@@ -105,18 +105,18 @@ namespace dgp220t
 					break;
 				}
 				requestId = J.d();
-				if (this.b.cqc.Major <= 5 && (this.b.cqc.Major != 5 || this.b.cqc.Minor < 3))
+				if (this.b.ServerVersion.Major <= 5 && (this.b.ServerVersion.Major != 5 || this.b.ServerVersion.Minor < 3))
 				{
-					request = dgp220t.UkV.P(requestId, E, crj, cursor, this.b.y, this.b.cqd);
+					request = dgp220t.UkV.P(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
 				}
 				else
 				{
-					request = dgp220t.UkV.f(requestId, E, crj, cursor, this.b.y, this.b.cqd);
+					request = dgp220t.UkV.f(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
 				}
 				response = Uto.X(1, J);
 				K.s(requestId, response);
 				J.X(request);
-				if (J.Y().cqf >= 3)
+				if (J.Y().WireVersion >= 3)
 				{
 					J.a(requestId, E, crj, cursor, 0);
 				}
@@ -136,7 +136,7 @@ namespace dgp220t
 				{
 					documents.R(nextBatch.Children());
 				}
-				if (J.Y().cqf >= 3)
+				if (J.Y().WireVersion >= 3)
 				{
 					J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.Value), 0L), nextBatch.ChildCount());
 				}

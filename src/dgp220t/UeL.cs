@@ -227,7 +227,7 @@ internal sealed class UeL : UeG {
         // Aggregates go through the aggregate command with a cursor when in command mode or when
         // the version pair is at least 5.3, compared as major and then minor. For example, 5.2
         // reads directly, while 5.3 and 6.0 use the cursor.
-        if(a.cqh || (a.cqc.Major > 5 || (5 == a.cqc.Major && a.cqc.Minor >= 3))) {
+        if(a.cqh || (a.ServerVersion.Major > 5 || (5 == a.ServerVersion.Major && a.ServerVersion.Minor >= 3))) {
           result = ReadWithAggregate(table, fields, columns);
         } else {
           // On the direct path the limit and offset are applied to the command. The aggregate path
@@ -312,7 +312,7 @@ internal sealed class UeL : UeG {
 
       // Version 3.5 or later, or any major version above 3, lists databases through a cursor
       // reply. Older versions read the "result" array instead.
-      if(a.cqc.Major == 3 && a.cqc.Minor >= 5 || 3 < a.cqc.Major) {
+      if(a.ServerVersion.Major == 3 && a.ServerVersion.Minor >= 5 || 3 < a.ServerVersion.Major) {
         table = UNY.B(new SqlTable(UkV.cpr + ".cursor.firstBatch"));
         useCursor = true;
       } else {
@@ -603,7 +603,7 @@ internal sealed class UeL : UeG {
       IResultSet reader;
 
       // The same version check as the aggregate path: at least 5.3 reads through a cursor.
-      if(a.cqc.Major > 5 || (5 == a.cqc.Major && a.cqc.Minor >= 3)) {
+      if(a.ServerVersion.Major > 5 || (5 == a.ServerVersion.Major && a.ServerVersion.Minor >= 3)) {
         UUz[] status = UUz.k("ok, code, errmsg, cursor.id",
                            "ok, code, errmsg, cursor.id");
         UUz firstBatch = UUz.g("cursor.firstBatch", "cursor.firstBatch");

@@ -46,14 +46,14 @@ namespace dgp220t
 		{
 			BsonNode hello = Command("admin", Document("isMaster"), false);
 			BsonNode wire = Find(hello, "maxWireVersion");
-			settings.cqf = wire == null ? 0 : Convert.ToInt32(wire.Value, CultureInfo.InvariantCulture);
+			settings.WireVersion = wire == null ? 0 : Convert.ToInt32(wire.Value, CultureInfo.InvariantCulture);
 			BsonNode build = Command("admin", Document("buildInfo"), false);
 			BsonNode version = Find(build, "version");
 			string[] parts = ((string)version.Value).Split('.');
-			settings.cqc.Major = int.Parse(parts[0], CultureInfo.InvariantCulture);
-			settings.cqc.Minor = parts.Length > 1 ? int.Parse(parts[1], CultureInfo.InvariantCulture) : 0;
+			settings.ServerVersion.Major = int.Parse(parts[0], CultureInfo.InvariantCulture);
+			settings.ServerVersion.Minor = parts.Length > 1 ? int.Parse(parts[1], CultureInfo.InvariantCulture) : 0;
 			// Servers from 5.3 on take reads only as commands.
-			settings.cqh |= settings.cqc.Major > 5 || settings.cqc.Major == 5 && settings.cqc.Minor >= 3;
+			settings.cqh |= settings.ServerVersion.Major > 5 || settings.ServerVersion.Major == 5 && settings.ServerVersion.Minor >= 3;
 		}
 
 		private static byte[] Document(string command)
@@ -255,7 +255,7 @@ namespace dgp220t
 		{
 			int id = d();
 			byte[] request;
-			if (message && settings.cqf >= 6)
+			if (message && settings.WireVersion >= 6)
 			{
 				request = UkV.R(id, UkV.WithDb(command, db));
 			}

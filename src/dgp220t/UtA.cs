@@ -45,7 +45,7 @@ namespace dgp220t
 			Uto reply = Uto.X(request.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
 			this.connection.X(message);
-			if (this.connection.Y().cqf >= 3)
+			if (this.connection.Y().WireVersion >= 3)
 			{
 				this.connection.i(requestId, this.query.o, this.query.x, request.R, request.l, request.j);
 			}
@@ -66,7 +66,7 @@ namespace dgp220t
 				this.page.n = 0L;
 			}
 			this.pendingReplies.R(header.U().m());
-			if (this.connection.Y().cqf >= 3)
+			if (this.connection.Y().WireVersion >= 3)
 			{
 				this.connection.Ec(header.U().g(), header.U().m(), this.page.n, this.page.a.Do());
 			}

@@ -54,7 +54,7 @@ namespace dgp220t
 			byte[] message = null;
 			// Server versions up to 5.2 use the older message form; 5.3 and later use the newer
 			// one. The same test appears in FetchMore and both must match.
-			if (this.connection.Y().cqc.Major <= 5 && (this.connection.Y().cqc.Major != 5 || this.connection.Y().cqc.Minor < 3))
+			if (this.connection.Y().ServerVersion.Major <= 5 && (this.connection.Y().ServerVersion.Major != 5 || this.connection.Y().ServerVersion.Minor < 3))
 			{
 				message = UkV.P(requestId, this.query.o, UkV.cpr, request.U, request.Q, request.l, request.j, request.R);
 			}
@@ -65,7 +65,7 @@ namespace dgp220t
 			Uto reply = Uto.X(request.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
 			this.connection.X(message);
-			if (this.connection.Y().cqf >= 3)
+			if (this.connection.Y().WireVersion >= 3)
 			{
 				this.connection.i(requestId, this.query.o, this.query.x, request.R, request.l, request.j);
 			}
@@ -85,7 +85,7 @@ namespace dgp220t
 				this.cursorId = 0L;
 			}
 			this.pendingReplies.R(header.U().m());
-			if (this.connection.Y().cqf >= 3)
+			if (this.connection.Y().WireVersion >= 3)
 			{
 				this.connection.Ec(header.U().g(), header.U().m(), this.cursorId, this.rows.Do());
 			}
@@ -95,18 +95,18 @@ namespace dgp220t
 		{
 			int requestId = this.connection.d();
 			byte[] message;
-			if (this.connection.Y().cqc.Major <= 5 && (this.connection.Y().cqc.Major != 5 || this.connection.Y().cqc.Minor < 3))
+			if (this.connection.Y().ServerVersion.Major <= 5 && (this.connection.Y().ServerVersion.Major != 5 || this.connection.Y().ServerVersion.Minor < 3))
 			{
-				message = UkV.P(requestId, this.query.o, this.collectionName, cursor, this.connection.Y().y, this.connection.Y().cqd);
+				message = UkV.P(requestId, this.query.o, this.collectionName, cursor, this.connection.Y().y, this.connection.Y().BatchSize);
 			}
 			else
 			{
-				message = UkV.f(requestId, this.query.o, this.collectionName, cursor, this.connection.Y().y, this.connection.Y().cqd);
+				message = UkV.f(requestId, this.query.o, this.collectionName, cursor, this.connection.Y().y, this.connection.Y().BatchSize);
 			}
 			Uto reply = Uto.X(this.query.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
 			this.connection.X(message);
-			if (this.connection.Y().cqf >= 3)
+			if (this.connection.Y().WireVersion >= 3)
 			{
 				this.connection.a(requestId, this.query.o, this.query.x, cursor, 0);
 			}
@@ -127,7 +127,7 @@ namespace dgp220t
 			// Resetting the index lets the recursive DP call start at the new batch's first row.
 			this.rowIndex = -1;
 			this.pendingReplies.R(header.U().m());
-			if (this.connection.Y().cqf >= 3)
+			if (this.connection.Y().WireVersion >= 3)
 			{
 				this.connection.Ec(header.U().g(), header.U().m(), this.cursorId, this.rows.Do());
 			}

@@ -70,7 +70,7 @@ namespace dgp220t
         {
             if (this.cursorId != 0L && this.remaining >= 0)
             {
-                int batchSize = this.settings.cqd;
+                int batchSize = this.settings.BatchSize;
                 // A positive remaining count caps the batch, e.g. remaining 30 and batch size 100
                 // asks for 30.
                 if (this.remaining > 0)
@@ -166,7 +166,7 @@ namespace dgp220t
 			Uto reply = Uto.X(this.query.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
 			this.connection.X(message);
-			if (this.connection.Y().cqf >= 3)
+			if (this.connection.Y().WireVersion >= 3)
 			{
 				this.connection.i(requestId, this.query.o, this.query.x, this.query.R, this.query.l, this.query.j);
 			}
@@ -188,7 +188,7 @@ namespace dgp220t
 			this.hM(reply, parser, header);
 			// The reply is removed from the pending list only after it has been fully parsed.
 			this.pendingReplies.R(header.U().m());
-			if (this.connection.Y().cqf >= 3)
+			if (this.connection.Y().WireVersion >= 3)
 			{
 				this.connection.Ec(header.U().g(), header.U().m(), header.DZ(), header.Dq());
 			}
@@ -200,7 +200,7 @@ namespace dgp220t
 			Uto reply = Uto.X(this.query.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
 			this.connection.X(message);
-			if (this.connection.Y().cqf >= 3)
+			if (this.connection.Y().WireVersion >= 3)
 			{
 				this.connection.a(requestId, this.query.o, this.query.x, cursor, batchSize);
 			}
@@ -214,7 +214,7 @@ namespace dgp220t
 		private void ReadPage(UtC page)
 		{
 			Uxt header = Uxt.e(page.t, page.R);
-			if (this.connection.Y().cqf >= 3)
+			if (this.connection.Y().WireVersion >= 3)
 			{
 				this.connection.Ec(header.U().g(), header.U().m(), header.DZ(), header.Dq());
 			}

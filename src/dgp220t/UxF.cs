@@ -49,7 +49,7 @@ namespace dgp220t
 				chkPred.Dt(chkStmt);
 
 				byte[] queryByte;
-				if ((this.mDocConnection.Y().cqc.Major < 5) || ((this.mDocConnection.Y().cqc.Major == 5) && (this.mDocConnection.Y().cqc.Minor < 3)))
+				if ((this.mDocConnection.Y().ServerVersion.Major < 5) || ((this.mDocConnection.Y().ServerVersion.Major == 5) && (this.mDocConnection.Y().ServerVersion.Minor < 3)))
 				{
 					queryByte = UkV.P(requestID, mDbName, mColName, chkPred.Di(), chkPred.DN(), 0, 0, this.mDocConnection.Y().y);
 				}
@@ -61,7 +61,7 @@ namespace dgp220t
 				mReceiver = Uto.X(1, this.mDocConnection);
 				this.mDocConnection.W().s(requestID, mReceiver);
 				this.mDocConnection.X(queryByte);
-				if ((this.mDocConnection.Y().cqf >= 3))
+				if ((this.mDocConnection.Y().WireVersion >= 3))
 				{
 					this.mDocConnection.i(requestID, mDbName, mColName, this.mDocConnection.Y().y, 0, 0);
 				}
@@ -88,7 +88,7 @@ namespace dgp220t
 			this.mDocConnection.W().s(responseTo, mReceiver);
 
 			this.mDocConnection.X(buff);
-			if ((this.mDocConnection.Y().cqf >= 3))
+			if ((this.mDocConnection.Y().WireVersion >= 3))
 			{
 				this.mDocConnection.a(responseTo, mDbName, mColName, mResponse.DZ(), 0);
 			}

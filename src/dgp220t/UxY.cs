@@ -224,7 +224,7 @@ namespace dgp220t
 			byte[] query;
 			// The server version picks the wire format: below 5.3 uses one encoder, 5.3 and up the
 			// other.
-			if ((mConfig.cqc.Major < 5) || ((mConfig.cqc.Major == 5) && (mConfig.cqc.Minor < 3)))
+			if ((mConfig.ServerVersion.Major < 5) || ((mConfig.ServerVersion.Major == 5) && (mConfig.ServerVersion.Minor < 3)))
 			{
 				query = UkV.T(requestID, requestInfo);
 			}
@@ -237,7 +237,7 @@ namespace dgp220t
 			mStream.s(requestID, queryFuture);
 			mDocDb.X(query);
 
-			if (mDocDb.Y().cqf >= 3)
+			if (mDocDb.Y().WireVersion >= 3)
 			{
 				mDocDb.i(requestID, mDocCommand.o, mDocCommand.x, mDocCommand.R, mDocCommand.l, mDocCommand.j);
 			}
@@ -255,7 +255,7 @@ namespace dgp220t
 			mCursorId = serverResponse.DZ();
 			if (!(mCursorId == 0 || (cursorLimit <= 0 && ((0 == mDocCommand.j) == false))))
 			{
-				int GetBatchSize = mConfig.cqd;
+				int GetBatchSize = mConfig.BatchSize;
 				if (cursorLimit > 0)
 				{
 					// Never asks for more rows than remain: with 25 left and a batch size of 100,
@@ -283,7 +283,7 @@ namespace dgp220t
 			// table.
 			mStream.R(serverResponse.U().m());
 			// Log the server response
-			if (mDocDb.Y().cqf >= 3)
+			if (mDocDb.Y().WireVersion >= 3)
 			{
 				mDocDb.Ec(serverResponse.U().g(), serverResponse.U().m(), serverResponse.DZ(), serverResponse.Dq());
 			}
@@ -301,7 +301,7 @@ namespace dgp220t
 			this.mStream.s(pRequestId, contReceiver);
 
 			this.mDocDb.X(buff);
-			if (this.mDocDb.Y().cqf >= 3)
+			if (this.mDocDb.Y().WireVersion >= 3)
 			{
 				this.mDocDb.a(pRequestId, this.mDocCommand.o, this.mDocCommand.x, docCursorId, BatchSize);
 			}
@@ -321,7 +321,7 @@ namespace dgp220t
 		private void AddGetMoreRequest(BatchInfo ptInfo)
 		{
 			Uxt serverResponse = Uxt.e(ptInfo.mStream, ptInfo.mRequestID);
-			if (mDocDb.Y().cqf >= 3)
+			if (mDocDb.Y().WireVersion >= 3)
 			{
 				mDocDb.Ec(serverResponse.U().g(), serverResponse.U().m(), serverResponse.DZ(), serverResponse.Dq());
 			}
@@ -335,7 +335,7 @@ namespace dgp220t
 			// As with the first query, a used-up limit chains no further request here.
 			if (!(mCursorId == 0 || (cursorLimit <= 0 && ((0 == mDocCommand.j) == false))))
 			{
-				int GetBatchSize = mConfig.cqd;
+				int GetBatchSize = mConfig.BatchSize;
 				if (cursorLimit > 0)
 				{
 					GetBatchSize = Math.Min(cursorLimit, GetBatchSize);

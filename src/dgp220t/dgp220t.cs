@@ -1011,15 +1011,15 @@ namespace dgp220t
 		{
 			ItemList<System.String> names = new ItemList<System.String>();
 			UxA request = new UxA(database, UkV.cpr, Y.Y().y);
-			// Chooses the request built by UkV.Q when cqc.Major is below 5, or is 5 with Minor below 3.
+			// Chooses the request built by UkV.Q when ServerVersion.Major is below 5, or is 5 with Minor below 3.
 			// Otherwise UkV.A builds it for the database.
-			if (Y.Y().cqc.Major <= 5 && (Y.Y().cqc.Major != 5 || Y.Y().cqc.Minor < 3))
+			if (Y.Y().ServerVersion.Major <= 5 && (Y.Y().ServerVersion.Major != 5 || Y.Y().ServerVersion.Minor < 3))
 			{
-				request.U = UkV.Q(Y.Y().cqc.Major);
+				request.U = UkV.Q(Y.Y().ServerVersion.Major);
 			}
 			else
 			{
-				request.U = UkV.A(Y.Y().cqc.Major, database);
+				request.U = UkV.A(Y.Y().ServerVersion.Major, database);
 			}
 			request.j = -1;
 			try
@@ -1061,7 +1061,7 @@ namespace dgp220t
 		{
 			// Servers at or above ServerVersion.d use the listing command; older ones read
 			// system.namespaces.
-			if (Y.Y().cqc.Major >= ServerVersion.d.Major)
+			if (Y.Y().ServerVersion.Major >= ServerVersion.d.Major)
 			{
 				return ListCollections(J);
 			}

@@ -40,7 +40,7 @@ namespace dgp220t {
 			eoW writer = new eoW(null);
 			writer.R();
 			// Servers from 5.3 up get a find command; older ones get the $query form.
-			if (O.cqc.Major > 5 || (O.cqc.Major == 5 && O.cqc.Minor >= 3)) {
+			if (O.ServerVersion.Major > 5 || (O.ServerVersion.Major == 5 && O.ServerVersion.Minor >= 3)) {
 				writer.U("find", 2);
 				writer.U((object)((UxV)json).W().lb(0));
 				writer.T();

@@ -124,7 +124,7 @@ namespace dgp220t
 			bool b;
 			// Commands sent to servers older than 5.3 get no $db field, so the method returns
 			// before writing anything.
-			b = O.cqc.Major <= 5 && (O.cqc.Major != 5 || O.cqc.Minor < 3);
+			b = O.ServerVersion.Major <= 5 && (O.ServerVersion.Major != 5 || O.ServerVersion.Minor < 3);
 			if (b) {
 				return;
 			}
@@ -255,7 +255,7 @@ namespace dgp220t
 				
 				// Servers from 4.4 on pass true to ezx.B, which merges paths that share a prefix;
 				// older servers pass false.
-				b = (O.cqc.Major == 4 && O.cqc.Minor >= 4) || (O.cqc.Major > 4);
+				b = (O.ServerVersion.Major == 4 && O.ServerVersion.Minor >= 4) || (O.ServerVersion.Major > 4);
 				if (b){
 					ezx.B(result, temp, field + 1, true);
 				}else{

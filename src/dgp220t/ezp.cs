@@ -289,7 +289,7 @@ i++) {
 			WritePipeline(writer);
 			writer.T();
 			// Server version 3.5 or later, or any 4.x and up, gets an empty cursor document.
-			if (O.cqc.Major == 3 && O.cqc.Minor >= 5 || O.cqc.Major > 3) {
+			if (O.ServerVersion.Major == 3 && O.ServerVersion.Minor >= 5 || O.ServerVersion.Major > 3) {
 				writer.U("cursor", 3);
 				writer.T();
 			}

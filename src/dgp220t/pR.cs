@@ -51,8 +51,8 @@ namespace dgp220t
 			settings.u = bm.pv(GetConnectionProperty("Database")) ? settings.u : GetConnectionProperty("Database");
 			settings.cpx = bm.pv(GetConnectionProperty("PeriodsSeparator")) ? "." : GetConnectionProperty("PeriodsSeparator");
 			settings.FlattenSeparator = bm.pv(GetConnectionProperty("AttrNameDelimiter")) ? "_" : GetConnectionProperty("AttrNameDelimiter");
-			settings.cqd = bm.ww(GetConnectionProperty("Pagesize"), settings.cqd);
-			settings.cqa = bm.ww(GetConnectionProperty("RowScanDepth"), settings.cqa);
+			settings.BatchSize = bm.ww(GetConnectionProperty("Pagesize"), settings.BatchSize);
+			settings.SampleSize = bm.ww(GetConnectionProperty("RowScanDepth"), settings.SampleSize);
 			settings.y = bm.ws(GetConnectionProperty("SlaveOK"), settings.y);
 			settings.cqh = bm.ws(GetConnectionProperty("UseFindAPI"), settings.cqh);
 			settings.cpv = bm.wQ("primary", GetConnectionProperty("ReadPreference")) ? "" : GetConnectionProperty("ReadPreference") ?? "";
@@ -305,7 +305,7 @@ namespace dgp220t
 					}
 					return new MongoDriver.FunctionSelectExecutor(this, session, select, Handler(fields, parameters));
 				}
-				if (settings.cqh || settings.cqc.Major > 5 || settings.cqc.Major == 5 && settings.cqc.Minor >= 3)
+				if (settings.cqh || settings.ServerVersion.Major > 5 || settings.ServerVersion.Major == 5 && settings.ServerVersion.Minor >= 3)
 				{
 					return new MongoDriver.CursorSelectExecutor(this, session, select, parameters);
 				}

@@ -113,7 +113,7 @@ namespace System.Data.CData.MongoDB
 			get
 			{
 				dgp220t.pR data = dataConnectionObject == null ? null : dataConnectionObject.getDataAccess() as dgp220t.pR;
-				return data == null ? "" : data.Session().Y().cqc.Major + "." + data.Session().Y().cqc.Minor;
+				return data == null ? "" : data.Session().Y().ServerVersion.Major + "." + data.Session().Y().ServerVersion.Minor;
 			}
 		}
 
