@@ -24,15 +24,15 @@ namespace MongoDriver
             EvdeFen.Sql.ColumnInfo[] resultColumns = P.iE(U, b);
 
             // RSD header infomations
-            UUz[] headerFields = UUz.k("ok, code, errmsg, cursor.id", "ok, code, errmsg, cursor.id");
-            UUz firstBatchPath = UUz.g("cursor.firstBatch", "cursor.firstBatch");
-            UUz nextBatchPath = UUz.g("cursor.nextBatch", "cursor.nextBatch");
+            FieldPathNode[] headerFields = FieldPathNode.k("ok, code, errmsg, cursor.id", "ok, code, errmsg, cursor.id");
+            FieldPathNode firstBatchPath = FieldPathNode.g("cursor.firstBatch", "cursor.firstBatch");
+            FieldPathNode nextBatchPath = FieldPathNode.g("cursor.nextBatch", "cursor.nextBatch");
 
-            UUz[] columnPaths = new UUz[b.GetColumns().Size()];
+            FieldPathNode[] columnPaths = new FieldPathNode[b.GetColumns().Size()];
             for (int index = 0; index < b.GetColumns().Size(); index++)
             {
                 EvdeFen.Sql.SqlColumn column = b.GetColumns().Get(index);
-                UUz path = UUz.e(column.GetColumnName(), column.GetAlias(), ",", a.cpx[0]);
+                FieldPathNode path = FieldPathNode.e(column.GetColumnName(), column.GetAlias(), ",", a.cpx[0]);
                 path.cra = index + headerFields.Length;
                 columnPaths[index] = path;
             }

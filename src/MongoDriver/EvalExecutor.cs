@@ -25,7 +25,7 @@ namespace MongoDriver
             for (int index = 0; index < columns.Length; index++)
             {
                 EvdeFen.Sql.ColumnInfo column = columns[index];
-                UUz path = UUz.e(column.GetColumnName(), column.GetColumnName(), ",", a.cpx[0]);
+                FieldPathNode path = FieldPathNode.e(column.GetColumnName(), column.GetColumnName(), ",", a.cpx[0]);
                 path.cra = index;
 
                 UUS.R(values, document, path, a.cpw, a.cqi, a.cqs);
@@ -88,14 +88,14 @@ namespace MongoDriver
 
                 // check eval result
                 BsonNode reply = collector.Di().lb(0);
-                BsonNode ok = UUS.f(reply, UUz.g("ok", "ok"));
+                BsonNode ok = UUS.f(reply, FieldPathNode.g("ok", "ok"));
                 if (double.Parse("" + ok.Value) == 0)
                 {
-                    BsonNode errorMessage = UUS.f(reply, UUz.g("errmsg", "errmsg"));
+                    BsonNode errorMessage = UUS.f(reply, FieldPathNode.g("errmsg", "errmsg"));
                     throw new xL("EvalSimpleRS", "" + errorMessage.Value);
                 }
 
-                BsonNode returnValue = UUS.f(reply, UUz.g("retval", "retval"));
+                BsonNode returnValue = UUS.f(reply, FieldPathNode.g("retval", "retval"));
                 if (returnValue.n == 3)
                 {
                     returnValue.o = null;

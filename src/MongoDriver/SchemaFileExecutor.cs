@@ -98,8 +98,8 @@ namespace MongoDriver
                 if (name.IndexOf('.') > -1)
                 {
                     // explode dot path
-                    UUz path = UUz.e(name, name, ",", '.');
-                    name = UUz.B(path, a.FlattenSeparator);
+                    FieldPathNode path = FieldPathNode.e(name, name, ",", '.');
+                    name = FieldPathNode.B(path, a.FlattenSeparator);
                 }
 
                 attribute.Append("    <attr name=\"" + bm.NameTokenize(name, false, true) + "\" xs:type=\"" + TypeUtil.DataTypeToCString(column.GetDataType()) + "\"");

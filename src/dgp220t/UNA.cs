@@ -9,27 +9,27 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UNA
 	{
-		public UUz[] R;
+		public FieldPathNode[] R;
 
-		public UUz[] u;
+		public FieldPathNode[] u;
 
 		public static UNA k(SqlStatement statement)
 		{
-			ItemList<UUz> elementColumns = new ItemList<UUz>();
-			ItemList<UUz> documentColumns = new ItemList<UUz>();
+			ItemList<FieldPathNode> elementColumns = new ItemList<FieldPathNode>();
+			ItemList<FieldPathNode> documentColumns = new ItemList<FieldPathNode>();
 			SqlCollection<SqlColumn> columns = statement.GetColumns();
 			for (int i = 0; i < columns.Size(); i++)
 			{
 				SqlColumn column = columns.Get(i);
-				UUz path;
+				FieldPathNode path;
 				if (bm.wQ("P_id", column.GetColumnName()))
 				{
-					path = UUz.e("_id", column.GetAlias(), ",", '.');
+					path = FieldPathNode.e("_id", column.GetAlias(), ",", '.');
 					documentColumns.Add(path);
 				}
 				else
 				{
-					path = UUz.e(column.GetColumnName(), column.GetAlias(), ",", '.');
+					path = FieldPathNode.e(column.GetColumnName(), column.GetAlias(), ",", '.');
 					elementColumns.Add(path);
 				}
 				path.cra = i;

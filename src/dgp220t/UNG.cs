@@ -16,13 +16,13 @@ namespace dgp220t
 
 		private readonly eoG parser;
 
-		private readonly UUz arrayPath;
+		private readonly FieldPathNode arrayPath;
 
-		private UUz[] parentColumns;
+		private FieldPathNode[] parentColumns;
 
-		private UUz[] childColumns;
+		private FieldPathNode[] childColumns;
 
-		public UNG( EngineSettings settings, UtW sink, UUz arrayPath, UUz[] childColumns, UUz[] parentColumns ) : base(settings, sink)
+		public UNG( EngineSettings settings, UtW sink, FieldPathNode arrayPath, FieldPathNode[] childColumns, FieldPathNode[] parentColumns ) : base(settings, sink)
 		{
 			this.arrayPath = arrayPath;
 			this.parser = new eoG(this);
@@ -76,7 +76,7 @@ namespace dgp220t
 		/// Clears every slot first, so a column missing from this node reads as null and never as a
 		/// value left over from the previous document.
 		/// </summary>
-		public void C( BsonNode node, UUz[] columns, object[] values )
+		public void C( BsonNode node, FieldPathNode[] columns, object[] values )
 		{
 			for (int i = 0; i < values.Length; i++)
 			{
@@ -92,7 +92,7 @@ namespace dgp220t
 		/// Builds one row from a copy of the parent values, so rows already sent never share an
 		/// array with later ones.
 		/// </summary>
-		public virtual void r( BsonNode item, int index, UtW sink, UUz[] columns, object[] parentValues )
+		public virtual void r( BsonNode item, int index, UtW sink, FieldPathNode[] columns, object[] parentValues )
 		{
 			object[] row = new object[parentValues.Length];
 			eLA.L(parentValues, 0, row, 0, row.Length);

@@ -80,12 +80,12 @@ namespace dgp220t
 			// -1 is set on the command here in place of the default.
 			command.j = -1;
 			ItemList<string> views = new ItemList<string>();
-			UUz[] statusColumns = UUz.k("ok, code, errmsg, cursor.id", "ok, code, errmsg, cursor.id");
-			UUz firstBatch = UUz.g("cursor.firstBatch", "cursor.firstBatch");
-			UUz nextBatch = UUz.g("cursor.nextBatch", "cursor.nextBatch");
+			FieldPathNode[] statusColumns = FieldPathNode.k("ok, code, errmsg, cursor.id", "ok, code, errmsg, cursor.id");
+			FieldPathNode firstBatch = FieldPathNode.g("cursor.firstBatch", "cursor.firstBatch");
+			FieldPathNode nextBatch = FieldPathNode.g("cursor.nextBatch", "cursor.nextBatch");
 			// The four leading empty names keep slots 0 to 3 for the status values, so name lands
 			// at 4 and type at 5.
-			UUz[] columns = UUz.k(",,,,name,type", ",,,,name,type");
+			FieldPathNode[] columns = FieldPathNode.k(",,,,name,type", ",,,,name,type");
 			Uxp firstReader = new UxH(base.Y, firstBatch, columns, statusColumns);
 			Uxp nextReader = new UxH(base.Y, nextBatch, columns, statusColumns);
 			// The status column count minus one is passed to the reader.

@@ -15,11 +15,11 @@ namespace dgp220t
 	{
 		private readonly eoG parser;
 
-		private readonly UUz arrayPath;
+		private readonly FieldPathNode arrayPath;
 
-		private UUz[] parentColumns;
+		private FieldPathNode[] parentColumns;
 
-		private UUz[] childColumns;
+		private FieldPathNode[] childColumns;
 
 		private BsonNode indexNode;
 
@@ -31,7 +31,7 @@ namespace dgp220t
 
 		private BsonNode currentDocument = null;
 
-		public UNL( EngineSettings settings, UtW sink, UUz arrayPath, UUz[] childColumns, UUz[] parentColumns ) : base(settings, sink)
+		public UNL( EngineSettings settings, UtW sink, FieldPathNode arrayPath, FieldPathNode[] childColumns, FieldPathNode[] parentColumns ) : base(settings, sink)
 		{
 			this.arrayPath = arrayPath;
 			this.parentColumns = parentColumns;
@@ -71,7 +71,7 @@ namespace dgp220t
 			parser.Di().Remove(currentDocument);
 		}
 
-		private void Walk( BsonNode node, UUz path )
+		private void Walk( BsonNode node, FieldPathNode path )
 		{
 			// Nameless nodes are array elements or the document root, so the same path segment is
 			// matched against their children.
@@ -105,8 +105,8 @@ namespace dgp220t
 						{
 							for (int k = 0; k < childColumns.Length; k++)
 							{
-								UUz column = childColumns[k];
-								UUz first = column.N.lb(0);
+								FieldPathNode column = childColumns[k];
+								FieldPathNode first = column.N.lb(0);
 								if (first.cqz.Equals("_index"))
 								{
 									row[column.cra] = indexNode.Value;
@@ -128,7 +128,7 @@ namespace dgp220t
 				}
 				// Intermediate segments step into an object's fields directly, or into each
 				// element of an array of objects.
-				UUz childPath = path.N.lb(0);
+				FieldPathNode childPath = path.N.lb(0);
 				if (node.n == 3)
 				{
 					for (int i = 0; i < node.ChildCount(); i++)

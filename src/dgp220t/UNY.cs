@@ -10,7 +10,7 @@ namespace dgp220t
 	{
 		public string s;
 
-		public UUz y;
+		public FieldPathNode y;
 
 		private string path;
 
@@ -26,7 +26,7 @@ namespace dgp220t
 			int dot = name.IndexOf('.');
 			result.s = dot < 0 ? name : name.Substring(0, dot);
 			result.path = dot < 0 ? "" : name.Substring(dot + 1);
-			result.y = UUz.g(result.path, result.path);
+			result.y = FieldPathNode.g(result.path, result.path);
 			return result;
 		}
 

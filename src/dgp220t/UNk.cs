@@ -7,25 +7,25 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UNk
 	{
-		public readonly UUz[] E;
+		public readonly FieldPathNode[] E;
 
-		private UNk(UUz[] projects)
+		private UNk(FieldPathNode[] projects)
 		{
 			E = projects;
 		}
 
 		public static UNk H(SqlStatement sel, EngineSettings mDoc)
 		{
-			UUz[] projects = new UUz[sel.GetColumns().Size()];
+			FieldPathNode[] projects = new FieldPathNode[sel.GetColumns().Size()];
 			for (int i = 0; i < projects.Length; i++)
 			{
 				SqlColumn col = sel.GetColumns().Get(i);
 
-				UUz projN = null;
+				FieldPathNode projN = null;
 				// The DOCUMENT formula projects the whole document, from "$ROOT".
 				if (col is SqlFormulaColumn && bm.wQ("DOCUMENT", col.GetColumnName()))
 				{
-					projN = new UUz();
+					projN = new FieldPathNode();
 					projN.cqz = "$ROOT";
 					projN.cra = i;
 					projN.x = true;
@@ -33,7 +33,7 @@ namespace dgp220t
 				}
 				else
 				{
-					projN = UUz.e(col.GetColumnName(), col.GetAlias(), ",", mDoc.cpx[0]);
+					projN = FieldPathNode.e(col.GetColumnName(), col.GetAlias(), ",", mDoc.cpx[0]);
 					projN.cra = i;
 				}
 

@@ -212,10 +212,10 @@ namespace dgp220t
 			}
 		}
 
-		protected internal static readonly UUz o = UUz.g("cursor.firstBatch", "cursor.firstBatch");
+		protected internal static readonly FieldPathNode o = FieldPathNode.g("cursor.firstBatch", "cursor.firstBatch");
 
-		protected internal static readonly UUz R = UUz.g("cursor.nextBatch", "cursor.nextBatch");
+		protected internal static readonly FieldPathNode R = FieldPathNode.g("cursor.nextBatch", "cursor.nextBatch");
 
-		protected internal static readonly UUz W = UUz.g("cursor.id", "cursor.id");
+		protected internal static readonly FieldPathNode W = FieldPathNode.g("cursor.id", "cursor.id");
 	}
 }

@@ -10,9 +10,9 @@ namespace dgp220t
 	internal sealed class UNt : Utm, eoY
 	{
 		private readonly eoG mParser;
-		private readonly UUz[] mSubProjects;
+		private readonly FieldPathNode[] mSubProjects;
 
-		protected internal UNt(EngineSettings mDoc, UtW fromRS, UUz[] subprojects) : base(mDoc, fromRS)
+		protected internal UNt(EngineSettings mDoc, UtW fromRS, FieldPathNode[] subprojects) : base(mDoc, fromRS)
 		{
 			mParser = new eoG(this);
 			mSubProjects = subprojects;
@@ -38,7 +38,7 @@ namespace dgp220t
 			BsonNode lst = mParser.Di().lb(lastIdx - 1);
 
 			Object[] elements = new Object[mSubProjects.Length];
-			foreach (UUz m in mSubProjects)
+			foreach (FieldPathNode m in mSubProjects)
 			{
 				UUS.R(elements, lst, m, B.cpw, B.cqi, B.cqs);
 			}

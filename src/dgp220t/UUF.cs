@@ -9,10 +9,10 @@ namespace dgp220t
 	/// </summary>
 	internal static class UUF
 	{
-		public static void R(UUz path, BsonNode document, int type, object value)
+		public static void R(FieldPathNode path, BsonNode document, int type, object value)
 		{
 			BsonNode node = document;
-			UUz segment = path.N.Count > 0 ? path.N[0] : null;
+			FieldPathNode segment = path.N.Count > 0 ? path.N[0] : null;
 			while (segment != null)
 			{
 				BsonNode child = null;

@@ -9,13 +9,13 @@ namespace dgp220t
 		/// The node the path names below the node, the node itself for "$ROOT", or null; an empty
 		/// path names nothing.
 		/// </summary>
-		public static BsonNode f(BsonNode node, UUz path)
+		public static BsonNode f(BsonNode node, FieldPathNode path)
 		{
 			if (path.N.Count == 0)
 			{
 				return "$ROOT" == path.cqz ? node : null;
 			}
-			UUz segment = path.N.Count > 0 ? path.N[0] : null;
+			FieldPathNode segment = path.N.Count > 0 ? path.N[0] : null;
 			while (segment != null && node != null)
 			{
 				BsonNode found = null;
@@ -36,7 +36,7 @@ namespace dgp220t
 		/// Puts the value the column names into row[column.cra]: a scalar as it is, a document or
 		/// array as JSON text.
 		/// </summary>
-		public static void R(object[] row, BsonNode node, UUz column, bool extended, string dateFormat, kqi zone)
+		public static void R(object[] row, BsonNode node, FieldPathNode column, bool extended, string dateFormat, kqi zone)
 		{
 			BsonNode value = f(node, column);
 			if (value == null)

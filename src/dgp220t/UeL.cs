@@ -55,7 +55,7 @@ internal sealed class UeL : UeG {
           cqu = new UxJ(a, projection.E);
         }
       } else {
-        cqu = new Uxm(a, UUz.m(query.GetColumns(), a.cpx[0]));
+        cqu = new Uxm(a, FieldPathNode.m(query.GetColumns(), a.cpx[0]));
       }
 
       ColumnInfo[] columns = P.iE(U, this.b);
@@ -127,10 +127,10 @@ internal sealed class UeL : UeG {
       ColumnInfo[] columns = P.iE(U, b);
 
       // The reply holds ok, code, errmsg and the cursor with its batches.
-      UUz[] status = UUz.k("ok, code, errmsg, cursor.id", "ok, code, errmsg, cursor.id");
-      UUz firstBatch = UUz.g("cursor.firstBatch", "cursor.firstBatch");
-      UUz nextBatch = UUz.g("cursor.nextBatch", "cursor.nextBatch");
-      UUz[] fields = new UUz[]{ new UUz() };
+      FieldPathNode[] status = FieldPathNode.k("ok, code, errmsg, cursor.id", "ok, code, errmsg, cursor.id");
+      FieldPathNode firstBatch = FieldPathNode.g("cursor.firstBatch", "cursor.firstBatch");
+      FieldPathNode nextBatch = FieldPathNode.g("cursor.nextBatch", "cursor.nextBatch");
+      FieldPathNode[] fields = new FieldPathNode[]{ new FieldPathNode() };
       fields[0].cqz = "$ROOT";
       // With four status fields the root document sits at position 4.
       fields[0].cra = status.Length;
@@ -262,19 +262,19 @@ internal sealed class UeL : UeG {
 
       // Position 3 (cursor.id) is handed to the cursor reader as the last status index, which is
       // status.Length - 1.
-      UUz[] status = UUz.k("ok, code, errmsg, cursor.id",
+      FieldPathNode[] status = FieldPathNode.k("ok, code, errmsg, cursor.id",
                          "ok, code, errmsg, cursor.id");
-      UUz firstBatch = UUz.g("cursor.firstBatch", "cursor.firstBatch");
-      UUz nextBatch = UUz.g("cursor.nextBatch", "cursor.nextBatch");
+      FieldPathNode firstBatch = FieldPathNode.g("cursor.firstBatch", "cursor.firstBatch");
+      FieldPathNode nextBatch = FieldPathNode.g("cursor.nextBatch", "cursor.nextBatch");
 
       // The cursor reply puts the status fields ahead of the document fields, so each result field
       // index is shifted by the number of status fields. With four status fields, field 0 is read
       // at position 4.
-      foreach(UUz field in fields.u) {
+      foreach(FieldPathNode field in fields.u) {
         field.cra += status.Length;
       }
 
-      foreach(UUz field in fields.R) {
+      foreach(FieldPathNode field in fields.R) {
         field.cra += status.Length;
       }
 
@@ -290,10 +290,10 @@ internal sealed class UeL : UeG {
 
   // Lists the databases.
   internal sealed class UeJ : UeG {
-    private static UUz[] StatusFields = UUz.k("ok, code, errmsg, cursor.id",
+    private static FieldPathNode[] StatusFields = FieldPathNode.k("ok, code, errmsg, cursor.id",
                                    "ok, code, errmsg, cursor.id");
-    private static UUz FirstBatch = UUz.g("cursor.firstBatch", "cursor.firstBatch");
-    private static UUz NextBatch = UUz.g("cursor.nextBatch", "cursor.nextBatch");
+    private static FieldPathNode FirstBatch = FieldPathNode.g("cursor.firstBatch", "cursor.firstBatch");
+    private static FieldPathNode NextBatch = FieldPathNode.g("cursor.nextBatch", "cursor.nextBatch");
 
     public UeJ(IDataConnection connection, Ukx context, SqlStatement statement,
                QueryParameterCollection parameters):
@@ -334,8 +334,8 @@ internal sealed class UeL : UeG {
             continue;
           }
 
-          UUz field = UUz.e(column.GetAlias (), column.GetColumnName(), ",", a.cpx [0]);
-          selectColumns.Add (new SqlGeneralColumn(UUz.B (field, "_")));
+          FieldPathNode field = FieldPathNode.e(column.GetAlias (), column.GetColumnName(), ",", a.cpx [0]);
+          selectColumns.Add (new SqlGeneralColumn(FieldPathNode.B (field, "_")));
         }
       } finally {
         if (columnEnum != null)
@@ -532,7 +532,7 @@ internal sealed class UeL : UeG {
       s.Dt(this.b);
       u.U = s.Di();
       u.Q = s.DN();
-      UUz fields = UUz.g("ok, code, errmsg,n", "ok, code, errmsg,n");
+      FieldPathNode fields = FieldPathNode.g("ok, code, errmsg,n", "ok, code, errmsg,n");
       Uxp fieldReader = new Uxm(a, fields);
       UxY reader = new UxY(q, u, fieldReader);
       // The count reply has one document. Field "n" is read from it and then the reader is closed.
@@ -594,7 +594,7 @@ internal sealed class UeL : UeG {
         // GetColumns, filter the columns.
         columns = columnReader.iE(U, view);
         SqlStatement select = UeS.g(columns, table);
-        cqu = new Uxm(a, UUz.m(select.GetColumns(), a.cpx[0]));
+        cqu = new Uxm(a, FieldPathNode.m(select.GetColumns(), a.cpx[0]));
       }
 
       command.U = s.Di();
@@ -604,15 +604,15 @@ internal sealed class UeL : UeG {
 
       // The same version check as the aggregate path: at least 5.3 reads through a cursor.
       if(a.ServerVersion.Major > 5 || (5 == a.ServerVersion.Major && a.ServerVersion.Minor >= 3)) {
-        UUz[] status = UUz.k("ok, code, errmsg, cursor.id",
+        FieldPathNode[] status = FieldPathNode.k("ok, code, errmsg, cursor.id",
                            "ok, code, errmsg, cursor.id");
-        UUz firstBatch = UUz.g("cursor.firstBatch", "cursor.firstBatch");
-        UUz nextBatch = UUz.g("cursor.nextBatch", "cursor.nextBatch");
-        UUz[] fields = new UUz[columns.Length];
+        FieldPathNode firstBatch = FieldPathNode.g("cursor.firstBatch", "cursor.firstBatch");
+        FieldPathNode nextBatch = FieldPathNode.g("cursor.nextBatch", "cursor.nextBatch");
+        FieldPathNode[] fields = new FieldPathNode[columns.Length];
 
         for(int index = 0; index < columns.Length; ++ index) {
           ColumnInfo column = columns[index];
-          UUz field = UUz.e(column.GetColumnName(), column.GetColumnName(),
+          FieldPathNode field = FieldPathNode.e(column.GetColumnName(), column.GetColumnName(),
                          ",", a.cpx[0]);
           // Document fields come after the status fields in the cursor reply.
           field.cra = index + status.Length;
@@ -775,7 +775,7 @@ internal sealed class UeL : UeG {
       // rows is an instance field, so every call to DG on the same object adds one more row.
       this.rows.s.Add(record);
 
-      Uxp fieldReader = new Uxm(a, UUz.g("ok,n,writeErrors.0.index,writeErrors.0." +
+      Uxp fieldReader = new Uxm(a, FieldPathNode.g("ok,n,writeErrors.0.index,writeErrors.0." +
                                  "code,writeErrors.0.errmsg",
                                  "ok,n,writeErrors.0.index,writeErrors.0." +
                                  "code,writeErrors.0.errmsg"));
@@ -822,7 +822,7 @@ internal sealed class UeL : UeG {
       command.U = s.Di();
       command.Q = s.DN();
 
-      Uxp fieldReader = new Uxm(a, UUz.g("ok,n", "ok,n"));
+      Uxp fieldReader = new Uxm(a, FieldPathNode.g("ok,n", "ok,n"));
       UxY reader = new UxY(q, command, fieldReader);
       // The reply is read and then closed. Only the fact that it succeeded matters here.
       reader.DP();

@@ -11,7 +11,7 @@ namespace dgp220t
 
 		private object value;
 
-		private UUz column;
+		private FieldPathNode column;
 
 		private readonly eLd columns;
 
@@ -19,7 +19,7 @@ namespace dgp220t
 
 		private readonly eoJ reader;
 
-		private readonly UUz rootColumn;
+		private readonly FieldPathNode rootColumn;
 
 		private readonly Utd formatter;
 
@@ -27,7 +27,7 @@ namespace dgp220t
 
 		private bool capturing = false;
 
-		public UtH(EngineSettings settings, UtW rows, UUz root, eod options) : base(settings, rows)
+		public UtH(EngineSettings settings, UtW rows, FieldPathNode root, eod options) : base(settings, rows)
 		{
 			this.columnStack = new ColumnStack();
 			this.columns = root.R();
@@ -223,26 +223,26 @@ namespace dgp220t
 
 		private sealed class ColumnStack
 		{
-			private epk<UUz> items;
+			private epk<FieldPathNode> items;
 
 			public ColumnStack()
 			{
-				this.items = new epk<UUz>();
+				this.items = new epk<FieldPathNode>();
 			}
 
-			public UUz Peek()
+			public FieldPathNode Peek()
 			{
-				UUz result = this.items.Y();
+				FieldPathNode result = this.items.Y();
 				return result;
 			}
 
-			public UUz Pop()
+			public FieldPathNode Pop()
 			{
-				UUz result = this.items.d();
+				FieldPathNode result = this.items.d();
 				return result;
 			}
 
-			public void Push(UUz item)
+			public void Push(FieldPathNode item)
 			{
 				this.items.p(item);
 			}

@@ -59,7 +59,7 @@ namespace dgp220t
 		protected internal void R(Uto reply, Uxt header)
 		{
 			UtW errors = new Ukt();
-			UUz[] columns = UUz.k("code, $err, errmsg", "code, $err, errmsg");
+			FieldPathNode[] columns = FieldPathNode.k("code, $err, errmsg", "code, $err, errmsg");
 			UNt errorParser = new UNt(settings, errors, columns);
 			int position = reply.Q();
 			this.hM(reply, errorParser, header);

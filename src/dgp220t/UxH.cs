@@ -6,14 +6,14 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UxH : Uxp
 	{
-		private readonly UUz mQueryMeta;
+		private readonly FieldPathNode mQueryMeta;
 
-		private readonly UUz[] mProjects;
+		private readonly FieldPathNode[] mProjects;
 
-		private readonly UUz[] mSubProjects;
+		private readonly FieldPathNode[] mSubProjects;
 		private readonly UNY mSchema;
 
-		private UxH(EngineSettings m, UNY memSchema, UUz qmd, UUz[] projects, UUz[] subprojects) : base()
+		private UxH(EngineSettings m, UNY memSchema, FieldPathNode qmd, FieldPathNode[] projects, FieldPathNode[] subprojects) : base()
 		{
 			this.mSchema = memSchema;
 			c = m;
@@ -22,11 +22,11 @@ namespace dgp220t
 			this.mSubProjects = subprojects;
 		}
 
-		public UxH(EngineSettings m, UUz qmd, UUz[] projects, UUz[] subprojects) : this(m, null, qmd, projects, subprojects)
+		public UxH(EngineSettings m, FieldPathNode qmd, FieldPathNode[] projects, FieldPathNode[] subprojects) : this(m, null, qmd, projects, subprojects)
 		{
 		}
 
-		public UxH(EngineSettings m, UNY memSchema, UUz[] projects, UUz[] subprojects) : this(m, memSchema, memSchema.y, projects, subprojects)
+		public UxH(EngineSettings m, UNY memSchema, FieldPathNode[] projects, FieldPathNode[] subprojects) : this(m, memSchema, memSchema.y, projects, subprojects)
 		{
 		}
 

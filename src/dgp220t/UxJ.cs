@@ -5,9 +5,9 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UxJ : Uxp
 	{
-		private readonly UUz[] mSubProjects;
+		private readonly FieldPathNode[] mSubProjects;
 
-		protected internal UxJ(EngineSettings m, UUz[] subprojects)
+		protected internal UxJ(EngineSettings m, FieldPathNode[] subprojects)
 		{
 			c = m;
 			this.mSubProjects = subprojects;

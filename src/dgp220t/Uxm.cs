@@ -6,10 +6,10 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class Uxm : Uxp
 	{
-		private readonly UUz mMeta;
+		private readonly FieldPathNode mMeta;
 		private readonly eod mState;
 
-		protected internal Uxm(EngineSettings m, UUz qmd)
+		protected internal Uxm(EngineSettings m, FieldPathNode qmd)
 		{
 			c = m;
 			mMeta = qmd;

@@ -5,16 +5,16 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class Uxq : Uxp
 	{
-		private readonly UUz mBodyMeta;
-		private readonly UUz mRemainMeta;
+		private readonly FieldPathNode mBodyMeta;
+		private readonly FieldPathNode mRemainMeta;
 
-		private readonly UUz[] mIgnoreMetas;
+		private readonly FieldPathNode[] mIgnoreMetas;
 
-		private readonly UUz[] mShardingMetas;
+		private readonly FieldPathNode[] mShardingMetas;
 
-		private readonly UUz[] mShardingUniqueMetas;
+		private readonly FieldPathNode[] mShardingUniqueMetas;
 
-		public Uxq(EngineSettings m, UUz bodyMeta, UUz remainMeta, UUz[] ignoreMetas, UUz[] shardingMetas, UUz[] shardingUniqueMetas)
+		public Uxq(EngineSettings m, FieldPathNode bodyMeta, FieldPathNode remainMeta, FieldPathNode[] ignoreMetas, FieldPathNode[] shardingMetas, FieldPathNode[] shardingUniqueMetas)
 		{
 			c = m;
 			mBodyMeta = bodyMeta;

@@ -957,7 +957,7 @@ namespace dgp220t
 
 		public static ItemList<System.String> M = new ItemList<System.String>();
 
-		private static UUz nameColumn = UUz.g("name", "name");
+		private static FieldPathNode nameColumn = FieldPathNode.g("name", "name");
 
 		static Utx()
 		{
@@ -1024,10 +1024,10 @@ namespace dgp220t
 			request.j = -1;
 			try
 			{
-				UUz[] statusColumns = UUz.k("ok, code, errmsg, cursor.id", "ok, code, errmsg, cursor.id");
-				UUz firstBatchColumn = UUz.g("cursor.firstBatch", "cursor.firstBatch");
-				UUz nextBatchColumn = UUz.g("cursor.nextBatch", "cursor.nextBatch");
-				UUz[] collectionColumns = UUz.k(",,,,name,type", ",,,,name,type");
+				FieldPathNode[] statusColumns = FieldPathNode.k("ok, code, errmsg, cursor.id", "ok, code, errmsg, cursor.id");
+				FieldPathNode firstBatchColumn = FieldPathNode.g("cursor.firstBatch", "cursor.firstBatch");
+				FieldPathNode nextBatchColumn = FieldPathNode.g("cursor.nextBatch", "cursor.nextBatch");
+				FieldPathNode[] collectionColumns = FieldPathNode.k(",,,,name,type", ",,,,name,type");
 				UxH firstBatchReader = new UxH(Y.Y(), firstBatchColumn, collectionColumns, statusColumns);
 				UxH nextBatchReader = new UxH(Y.Y(), nextBatchColumn, collectionColumns, statusColumns);
 				UtL reader = new UtL(Y, request, firstBatchReader, nextBatchReader, statusColumns.Length - 1);

@@ -36,14 +36,14 @@ namespace dgp220t {
 			// in lower case, and a missing one throws on the int cast.
 			Hashtable columnIndexes = rows[0].vZ();
 			int count = 0;
-			UUz[] paths = new UUz[o.Size()];
+			FieldPathNode[] paths = new FieldPathNode[o.Size()];
 			EvdeFen.Sql.SqlCollectionEnum<SqlColumn> columns = o.GetEnumerator();
 			try {
 				while(columns.MoveNext()) { SqlColumn column = columns.Current;
 					{
 					String alias = column.GetAlias().ToLower();
 					positions[count] = (int)columnIndexes[(object)alias];
-					paths[count] = UUz.e (column.GetColumnName(), column.GetColumnName(), ",", O.cpx [0]);
+					paths[count] = FieldPathNode.e (column.GetColumnName(), column.GetColumnName(), ",", O.cpx [0]);
 					count++;
 					}
 				}
@@ -90,7 +90,7 @@ namespace dgp220t {
 			return new byte[0];
 		}
 
-		private void AppendValue (BsonNode document, SqlColumn column, SqlValue value, UUz path) {
+		private void AppendValue (BsonNode document, SqlColumn column, SqlValue value, FieldPathNode path) {
 			String schema = UUW.T (p, O);
 			int dataType;
 			// Null values always use type code 10. Metadata wins next, then the schema lookup with

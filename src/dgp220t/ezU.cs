@@ -201,7 +201,7 @@ namespace dgp220t
 				}
 			}
 			
-			UUz fieldPath = UUz.e(sqlColumn.GetColumnName(), sqlColumn.GetColumnName(), ",", O.cpx[0]);
+			FieldPathNode fieldPath = FieldPathNode.e(sqlColumn.GetColumnName(), sqlColumn.GetColumnName(), ",", O.cpx[0]);
 			
 			// Type 7 is narrowed again from the actual value and the cqj mode before the filter is
 			// written.
@@ -211,7 +211,7 @@ namespace dgp220t
 				columnType = UNi.X(columnType, value, O.cqj);
 			}
 			
-			UNi.K(UUz.B(fieldPath, "."), criteria.GetOperator(), right, columnType, writer, O);
+			UNi.K(FieldPathNode.B(fieldPath, "."), criteria.GetOperator(), right, columnType, writer, O);
 		}
 
 		/// <summary>
@@ -305,7 +305,7 @@ namespace dgp220t
 			if (b) {
 				type = UNi.X(type, value, O.cqj);
 			}
-			UUz cur = UUz.e(column.GetColumnName(), column.GetColumnName(), ",", dotted ? '\0' : O.cpx[0]);
+			FieldPathNode cur = FieldPathNode.e(column.GetColumnName(), column.GetColumnName(), ",", dotted ? '\0' : O.cpx[0]);
 			string str = UNi.Q(value, type, false);
 			UUF.R(cur, writer, type, str);
 		}
@@ -399,7 +399,7 @@ namespace dgp220t
 				}
 			} else {
 				// An empty list writes an empty array (type 4).
-				UUz cur = UUz.e(column.GetColumnName(), column.GetColumnName(), ",", O.cpx[0]);
+				FieldPathNode cur = FieldPathNode.e(column.GetColumnName(), column.GetColumnName(), ",", O.cpx[0]);
 				UUF.R(cur, writer, 4, new object[0]);
 			}
 		}

@@ -90,8 +90,8 @@ namespace dgp220t {
 				while(orders.MoveNext()) { SqlOrderSpec order = orders.Current;
 					{
 					// The sort key is the dotted document path of the resolved column name.
-					UUz path = UUz.e (order.GetResolvedColumnName(), order.GetResolvedColumnName(), ",", O.cpx [0]);
-					writer.U(UUz.B(path,"."), 16);
+					FieldPathNode path = FieldPathNode.e (order.GetResolvedColumnName(), order.GetResolvedColumnName(), ",", O.cpx [0]);
+					writer.U(FieldPathNode.B(path,"."), 16);
 					if (order.GetOrder() == SortOrder.Asc) {
 						writer.U((object)"1");
 					} else {

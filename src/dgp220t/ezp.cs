@@ -131,8 +131,8 @@ namespace dgp220t {
 				} else {
 					// Without an alias, a dotted name such as "a.b" turns into the output field
 					// "a_b".
-					UUz path = UUz.e (column.GetAlias(), column.GetColumnName(), ",", O.cpx [0]);
-					UNi.f(writer, UUz.B (path, "_"), String.Concat( "$g",(object)i));
+					FieldPathNode path = FieldPathNode.e (column.GetAlias(), column.GetColumnName(), ",", O.cpx [0]);
+					UNi.f(writer, FieldPathNode.B (path, "_"), String.Concat( "$g",(object)i));
 				}
 			}
 			writer.T();
@@ -147,7 +147,7 @@ namespace dgp220t {
 				writer.T();
 			} else {
 				writer.U("_id", 3);                          // _id
-				kzL<String,UUz> keys = new kzL<String,UUz>();
+				kzL<String,FieldPathNode> keys = new kzL<String,FieldPathNode>();
 				for (int i = 0; i < groupBy.Size();
 
 i++) {
@@ -163,17 +163,17 @@ i++) {
 						column = groupColumn;
 					}
 						
-					UUz path = UUz.e (column.GetColumnName(), column.GetColumnName(), ",", O.cpx[0]);
+					FieldPathNode path = FieldPathNode.e (column.GetColumnName(), column.GetColumnName(), ",", O.cpx[0]);
 					String key;
 					if (column.HasAlias()) {
 						key = column.GetAlias();
 						// Group-key names cannot hold dots, so a dotted alias is joined with "_".
 						if (key.IndexOf( @"." ) > -1) {
-							UUz aliasPath = UUz.e (column.GetAlias(), column.GetAlias(), ",", O.cpx [0]);
-							key = UUz.B (aliasPath, "_");
+							FieldPathNode aliasPath = FieldPathNode.e (column.GetAlias(), column.GetAlias(), ",", O.cpx [0]);
+							key = FieldPathNode.B (aliasPath, "_");
 						}
 					} else {
-						key = UUz.B (path, "_");
+						key = FieldPathNode.B (path, "_");
 					}
 					// A grouping item that repeats an earlier key is skipped, so each _id field is
 					// written once.
@@ -183,7 +183,7 @@ i++) {
 					keys.O (key, path);
 
 					writer.U(key, 2);
-					writer.U((object)String.Concat( "$",UUz.B (path, @"." )));
+					writer.U((object)String.Concat( "$",FieldPathNode.B (path, @"." )));
 					writer.T();
 				}
 				writer.T();
@@ -233,8 +233,8 @@ i++) {
 					continue;
 				}
 				String first = @"$first";
-				UUz columnPath = UUz.e (column.GetColumnName(), column.GetColumnName(), ",", O.cpx[0]);
-				String firstSource = String.Concat(@"$", UUz.B (columnPath, @"."));
+				FieldPathNode columnPath = FieldPathNode.e (column.GetColumnName(), column.GetColumnName(), ",", O.cpx[0]);
+				String firstSource = String.Concat(@"$", FieldPathNode.B (columnPath, @"."));
 
 				UNi.R (writer, fieldName, first, firstSource);
 			}

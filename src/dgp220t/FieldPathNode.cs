@@ -7,7 +7,7 @@ namespace dgp220t
 	/// Field path tree: a root whose children are the path segments; x marks a segment that ends a
 	/// selected column and cra is that column's position in the row.
 	/// </summary>
-	internal sealed class UUz
+	internal sealed class FieldPathNode
 	{
 		public string cqz;
 
@@ -15,15 +15,15 @@ namespace dgp220t
 
 		public string H;
 
-		public UUz J;
+		public FieldPathNode J;
 
-		public ItemList<UUz> N = new ItemList<UUz>();
+		public ItemList<FieldPathNode> N = new ItemList<FieldPathNode>();
 
 		public bool x;
 
-		public UUz I(string name)
+		public FieldPathNode I(string name)
 		{
-			foreach (UUz child in N)
+			foreach (FieldPathNode child in N)
 			{
 				if (child.cqz == name)
 				{
@@ -38,7 +38,7 @@ namespace dgp220t
 		/// </summary>
 		public int V(string name)
 		{
-			foreach (UUz leaf in R())
+			foreach (FieldPathNode leaf in R())
 			{
 				if (leaf.cqz == name)
 				{
@@ -58,13 +58,13 @@ namespace dgp220t
 			return leaves;
 		}
 
-		private static void Collect(UUz node, eLd leaves)
+		private static void Collect(FieldPathNode node, eLd leaves)
 		{
 			if (node.x)
 			{
 				leaves.Add(node);
 			}
-			foreach (UUz child in node.N)
+			foreach (FieldPathNode child in node.N)
 			{
 				Collect(child, leaves);
 			}
@@ -76,14 +76,14 @@ namespace dgp220t
 		/// </summary>
 		private void Append(object[] segments, int index)
 		{
-			UUz node = this;
+			FieldPathNode node = this;
 			foreach (object segment in segments)
 			{
 				string name = segment.ToString();
-				UUz child = node.I(name);
+				FieldPathNode child = node.I(name);
 				if (child == null)
 				{
-					child = new UUz();
+					child = new FieldPathNode();
 					child.cqz = name;
 					child.J = node;
 					node.N.Add(child);
@@ -97,9 +97,9 @@ namespace dgp220t
 		/// <summary>
 		/// One tree holding every comma-separated path; empty entries keep their position.
 		/// </summary>
-		public static UUz g(string paths, string aliases)
+		public static FieldPathNode g(string paths, string aliases)
 		{
-			UUz root = new UUz();
+			FieldPathNode root = new FieldPathNode();
 			string[] names = bm.ua(paths, true, ",");
 			for (int i = 0; i < names.Length; i++)
 			{
@@ -114,9 +114,9 @@ namespace dgp220t
 		/// <summary>
 		/// One tree holding the columns' names split at the delimiter, numbered by position.
 		/// </summary>
-		public static UUz m(SqlCollection<SqlColumn> columns, char delimiter)
+		public static FieldPathNode m(SqlCollection<SqlColumn> columns, char delimiter)
 		{
-			UUz root = new UUz();
+			FieldPathNode root = new FieldPathNode();
 			for (int i = 0; i < columns.Size(); i++)
 			{
 				root.Append(bm.ul(columns.Get(i).GetColumnName(), delimiter, false), i);
@@ -127,11 +127,11 @@ namespace dgp220t
 		/// <summary>
 		/// One tree per comma-separated path, each numbered by its position.
 		/// </summary>
-		public static UUz[] k(string paths, string aliases)
+		public static FieldPathNode[] k(string paths, string aliases)
 		{
 			string[] names = bm.ua(paths, true, ",");
 			string[] alias = bm.ua(aliases, true, ",");
-			UUz[] result = new UUz[names.Length];
+			FieldPathNode[] result = new FieldPathNode[names.Length];
 			for (int i = 0; i < names.Length; i++)
 			{
 				result[i] = e(names[i], i < alias.Length ? alias[i] : names[i], ",", '.');
@@ -143,9 +143,9 @@ namespace dgp220t
 		/// <summary>
 		/// The tree of one column name split at the delimiter.
 		/// </summary>
-		public static UUz e(string name, string alias, string separator, char delimiter)
+		public static FieldPathNode e(string name, string alias, string separator, char delimiter)
 		{
-			UUz root = new UUz();
+			FieldPathNode root = new FieldPathNode();
 			root.cqz = name;
 			root.H = alias;
 			if (!bm.pv(name))
@@ -158,10 +158,10 @@ namespace dgp220t
 		/// <summary>
 		/// The column's segments joined with the separator.
 		/// </summary>
-		public static string B(UUz path, string separator)
+		public static string B(FieldPathNode path, string separator)
 		{
 			StringBuilder text = new StringBuilder();
-			UUz node = path.N.Count > 0 ? path.N[0] : null;
+			FieldPathNode node = path.N.Count > 0 ? path.N[0] : null;
 			while (node != null)
 			{
 				if (text.Length > 0)
