@@ -33,7 +33,7 @@ namespace MongoDriver
             {
                 EvdeFen.Sql.SqlColumn column = b.GetColumns().Get(index);
                 FieldPathNode path = FieldPathNode.e(column.GetColumnName(), column.GetAlias(), ",", a.cpx[0]);
-                path.cra = index + headerFields.Length;
+                path.ColumnIndex = index + headerFields.Length;
                 columnPaths[index] = path;
             }
 

@@ -26,7 +26,7 @@ namespace MongoDriver
             {
                 EvdeFen.Sql.ColumnInfo column = columns[index];
                 FieldPathNode path = FieldPathNode.e(column.GetColumnName(), column.GetColumnName(), ",", a.cpx[0]);
-                path.cra = index;
+                path.ColumnIndex = index;
 
                 UUS.R(values, document, path, a.cpw, a.cqi, a.cqs);
 

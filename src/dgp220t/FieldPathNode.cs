@@ -5,17 +5,17 @@ namespace dgp220t
 {
 	/// <summary>
 	/// Field path tree: a root whose children are the path segments; x marks a segment that ends a
-	/// selected column and cra is that column's position in the row.
+	/// selected column and ColumnIndex is that column's position in the row.
 	/// </summary>
 	internal sealed class FieldPathNode
 	{
-		public string cqz;
+		public string Name;
 
-		public int cra;
+		public int ColumnIndex;
 
-		public string H;
+		public string Alias;
 
-		public FieldPathNode J;
+		public FieldPathNode Parent;
 
 		public ItemList<FieldPathNode> N = new ItemList<FieldPathNode>();
 
@@ -25,7 +25,7 @@ namespace dgp220t
 		{
 			foreach (FieldPathNode child in N)
 			{
-				if (child.cqz == name)
+				if (child.Name == name)
 				{
 					return child;
 				}
@@ -40,9 +40,9 @@ namespace dgp220t
 		{
 			foreach (FieldPathNode leaf in R())
 			{
-				if (leaf.cqz == name)
+				if (leaf.Name == name)
 				{
-					return leaf.cra;
+					return leaf.ColumnIndex;
 				}
 			}
 			return -1;
@@ -84,14 +84,14 @@ namespace dgp220t
 				if (child == null)
 				{
 					child = new FieldPathNode();
-					child.cqz = name;
-					child.J = node;
+					child.Name = name;
+					child.Parent = node;
 					node.N.Add(child);
 				}
 				node = child;
 			}
 			node.x = true;
-			node.cra = index;
+			node.ColumnIndex = index;
 		}
 
 		/// <summary>
@@ -135,7 +135,7 @@ namespace dgp220t
 			for (int i = 0; i < names.Length; i++)
 			{
 				result[i] = e(names[i], i < alias.Length ? alias[i] : names[i], ",", '.');
-				result[i].cra = i;
+				result[i].ColumnIndex = i;
 			}
 			return result;
 		}
@@ -146,8 +146,8 @@ namespace dgp220t
 		public static FieldPathNode e(string name, string alias, string separator, char delimiter)
 		{
 			FieldPathNode root = new FieldPathNode();
-			root.cqz = name;
-			root.H = alias;
+			root.Name = name;
+			root.Alias = alias;
 			if (!bm.pv(name))
 			{
 				root.Append(bm.ul(name, delimiter, false), 0);
@@ -168,7 +168,7 @@ namespace dgp220t
 				{
 					text.Append(separator);
 				}
-				text.Append(node.cqz);
+				text.Append(node.Name);
 				node = node.N.Count > 0 ? node.N[0] : null;
 			}
 			return text.ToString();

@@ -32,7 +32,7 @@ namespace dgp220t
 					path = FieldPathNode.e(column.GetColumnName(), column.GetAlias(), ",", '.');
 					elementColumns.Add(path);
 				}
-				path.cra = i;
+				path.ColumnIndex = i;
 			}
 			UNA result = new UNA();
 			result.R = elementColumns.ToArray();

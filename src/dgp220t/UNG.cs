@@ -98,7 +98,7 @@ namespace dgp220t
 			eLA.L(parentValues, 0, row, 0, row.Length);
 			// For any path but "$ROOT", a 1-based "_index" child is added, so the first element
 			// gets _index 1.
-			if (!"$ROOT".Equals(columns[0].cqz))
+			if (!"$ROOT".Equals(columns[0].Name))
 			{
 				BsonNode indexNode = new BsonNode();
 				indexNode.n = 16;

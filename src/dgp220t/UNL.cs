@@ -84,7 +84,7 @@ namespace dgp220t
 				}
 				return;
 			}
-			if (node.a.Equals(path.cqz))
+			if (node.a.Equals(path.Name))
 			{
 				// On the last segment, each element of the matched node becomes one row.
 				if (path.x)
@@ -107,12 +107,12 @@ namespace dgp220t
 							{
 								FieldPathNode column = childColumns[k];
 								FieldPathNode first = column.N.lb(0);
-								if (first.cqz.Equals("_index"))
+								if (first.Name.Equals("_index"))
 								{
-									row[column.cra] = indexNode.Value;
+									row[column.ColumnIndex] = indexNode.Value;
 									continue;
 								}
-								row[column.cra] = item.Value;
+								row[column.ColumnIndex] = item.Value;
 							}
 						}
 						else

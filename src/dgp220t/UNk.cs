@@ -26,15 +26,15 @@ namespace dgp220t
 				if (col is SqlFormulaColumn && bm.wQ("DOCUMENT", col.GetColumnName()))
 				{
 					projN = new FieldPathNode();
-					projN.cqz = "$ROOT";
-					projN.cra = i;
+					projN.Name = "$ROOT";
+					projN.ColumnIndex = i;
 					projN.x = true;
-					projN.H = col.GetAlias();
+					projN.Alias = col.GetAlias();
 				}
 				else
 				{
 					projN = FieldPathNode.e(col.GetColumnName(), col.GetAlias(), ",", mDoc.cpx[0]);
-					projN.cra = i;
+					projN.ColumnIndex = i;
 				}
 
 				projects[i] = projN;

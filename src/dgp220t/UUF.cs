@@ -18,7 +18,7 @@ namespace dgp220t
 				BsonNode child = null;
 				for (int i = 0; i < node.ChildCount(); i++)
 				{
-					if (node.R(i).a == segment.cqz)
+					if (node.R(i).a == segment.Name)
 					{
 						child = node.R(i);
 					}
@@ -27,7 +27,7 @@ namespace dgp220t
 				if (child == null)
 				{
 					child = new BsonNode();
-					child.a = segment.cqz;
+					child.a = segment.Name;
 					node.AddChild(child);
 				}
 				if (last)

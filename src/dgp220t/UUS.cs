@@ -13,7 +13,7 @@ namespace dgp220t
 		{
 			if (path.N.Count == 0)
 			{
-				return "$ROOT" == path.cqz ? node : null;
+				return "$ROOT" == path.Name ? node : null;
 			}
 			FieldPathNode segment = path.N.Count > 0 ? path.N[0] : null;
 			while (segment != null && node != null)
@@ -21,7 +21,7 @@ namespace dgp220t
 				BsonNode found = null;
 				for (int i = 0; i < node.ChildCount() && found == null; i++)
 				{
-					if (node.R(i).a == segment.cqz)
+					if (node.R(i).a == segment.Name)
 					{
 						found = node.R(i);
 					}
@@ -33,7 +33,7 @@ namespace dgp220t
 		}
 
 		/// <summary>
-		/// Puts the value the column names into row[column.cra]: a scalar as it is, a document or
+		/// Puts the value the column names into row[column.ColumnIndex]: a scalar as it is, a document or
 		/// array as JSON text.
 		/// </summary>
 		public static void R(object[] row, BsonNode node, FieldPathNode column, bool extended, string dateFormat, kqi zone)
@@ -47,11 +47,11 @@ namespace dgp220t
 			{
 				TextBuffer json = new TextBuffer();
 				Write(json, value, new Utd(extended, dateFormat, zone));
-				row[column.cra] = json.ToString();
+				row[column.ColumnIndex] = json.ToString();
 			}
 			else
 			{
-				row[column.cra] = value.Value;
+				row[column.ColumnIndex] = value.Value;
 			}
 		}
 

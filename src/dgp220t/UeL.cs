@@ -131,9 +131,9 @@ internal sealed class UeL : UeG {
       FieldPathNode firstBatch = FieldPathNode.g("cursor.firstBatch", "cursor.firstBatch");
       FieldPathNode nextBatch = FieldPathNode.g("cursor.nextBatch", "cursor.nextBatch");
       FieldPathNode[] fields = new FieldPathNode[]{ new FieldPathNode() };
-      fields[0].cqz = "$ROOT";
+      fields[0].Name = "$ROOT";
       // With four status fields the root document sits at position 4.
-      fields[0].cra = status.Length;
+      fields[0].ColumnIndex = status.Length;
 
       Uxp firstReader = new UxH(a, firstBatch, fields, status);
       Uxp nextReader = new UxH(a, nextBatch, fields, status);
@@ -271,11 +271,11 @@ internal sealed class UeL : UeG {
       // index is shifted by the number of status fields. With four status fields, field 0 is read
       // at position 4.
       foreach(FieldPathNode field in fields.u) {
-        field.cra += status.Length;
+        field.ColumnIndex += status.Length;
       }
 
       foreach(FieldPathNode field in fields.R) {
-        field.cra += status.Length;
+        field.ColumnIndex += status.Length;
       }
 
       Uxp firstReader = new Uxq(a, firstBatch, table.y, fields.R, fields.u, status);
@@ -369,7 +369,7 @@ internal sealed class UeL : UeG {
         // Field positions are renumbered past the status fields only when a cursor is used. The
         // direct reply has no status prefix, so its positions stay as built.
         for(index = 0; useCursor && index < fields.R.Length; ++ index) {
-          fields.R[index].cra = index + StatusFields.Length;
+          fields.R[index].ColumnIndex = index + StatusFields.Length;
         }
 
         Uxp firstReader = new UxH(a, FirstBatch, fields.R, StatusFields);
@@ -615,7 +615,7 @@ internal sealed class UeL : UeG {
           FieldPathNode field = FieldPathNode.e(column.GetColumnName(), column.GetColumnName(),
                          ",", a.cpx[0]);
           // Document fields come after the status fields in the cursor reply.
-          field.cra = index + status.Length;
+          field.ColumnIndex = index + status.Length;
           fields[index] = field;
         }
 

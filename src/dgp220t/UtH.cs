@@ -78,7 +78,7 @@ namespace dgp220t
 			{
 				if (this.capturing && (this.reader.B() == 3 || this.reader.B() == 4))
 				{
-					this.row[this.column.cra] = this.jsonBuilder.ToString();
+					this.row[this.column.ColumnIndex] = this.jsonBuilder.ToString();
 					this.capturing = false;
 					// Capture ends when the marked container closes and the builder is cleared for
 					// the next one.
@@ -86,7 +86,7 @@ namespace dgp220t
 				}
 				else
 				{
-					this.row[this.column.cra] = this.value;
+					this.row[this.column.ColumnIndex] = this.value;
 				}
 			}
 			if (name != null)
@@ -99,12 +99,12 @@ namespace dgp220t
 					this.column = this.columnStack.Pop();
 					if (this.column != null)
 					{
-						this.column = this.column.J;
+						this.column = this.column.Parent;
 					}
 				}
 				else if (this.column != null)
 				{
-					this.column = this.column.J;
+					this.column = this.column.Parent;
 				}
 				if (this.column == null)
 				{
