@@ -30,7 +30,7 @@ namespace MongoDriver
 
                 UUS.R(values, document, path, a.cpw, a.cqi, a.cqs);
 
-                string name = bm.CamelToLower(column.GetColumnName());
+                string name = StringUtil.CamelToLower(column.GetColumnName());
                 row.Mb(name, Convert.ToString(values[index], System.Globalization.CultureInfo.InvariantCulture));
             }
 

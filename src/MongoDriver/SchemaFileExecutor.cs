@@ -28,7 +28,7 @@ namespace MongoDriver
 
         protected internal override EvdeFen.Sql.IResultSet DG()
         {
-            if (bm.pv(schemaName))
+            if (StringUtil.pv(schemaName))
             {
                 schemaName = a.u;
             }
@@ -102,7 +102,7 @@ namespace MongoDriver
                     name = FieldPathNode.B(path, a.FlattenSeparator);
                 }
 
-                attribute.Append("    <attr name=\"" + bm.NameTokenize(name, false, true) + "\" xs:type=\"" + TypeUtil.DataTypeToCString(column.GetDataType()) + "\"");
+                attribute.Append("    <attr name=\"" + StringUtil.NameTokenize(name, false, true) + "\" xs:type=\"" + TypeUtil.DataTypeToCString(column.GetDataType()) + "\"");
 
                 if (column.GetIsKey())
                 {
@@ -141,14 +141,14 @@ namespace MongoDriver
                     attribute.Append(" isNullable = \"false\"");
                 }
 
-                if (!bm.pv(column.GetDataTypeName()))
+                if (!StringUtil.pv(column.GetDataTypeName()))
                 {
                     attribute.Append(" other:datasourcedatatype = \"" + column.GetDataTypeName() + "\"");
                 }
 
                 if (mapping != null)
                 {
-                    if (!bm.wQ("P_id", column.GetColumnName()) && !bm.wQ("_index", column.GetColumnName()))
+                    if (!StringUtil.wQ("P_id", column.GetColumnName()) && !StringUtil.wQ("_index", column.GetColumnName()))
                     {
                         // none
                     } else
@@ -187,11 +187,11 @@ namespace MongoDriver
 
             try
             {
-                string separator = bm.GetPathSeparator(filePath);
+                string separator = StringUtil.GetPathSeparator(filePath);
                 int separatorIndex = filePath.LastIndexOf(separator);
                 string directory = epN.X(filePath, 0, separatorIndex);
-                string targetPath = directory + separator + bm.GetFileName(filePath);
-                if (!bm.UU(targetPath))
+                string targetPath = directory + separator + StringUtil.GetFileName(filePath);
+                if (!StringUtil.UU(targetPath))
                 {
                     FileHelper.WriteAllText(WriteMode.Create, script.ToString(), targetPath, 2);
                 }
@@ -199,7 +199,7 @@ namespace MongoDriver
             }
             catch (System.Exception ex)
             {
-                q.ih(bm.dY(ex), 0);
+                q.ih(StringUtil.dY(ex), 0);
             }
 
             EvdeFen.Sql.IResultSet result = new UxN(new EvdeFen.Sql.ColumnInfo[0]);

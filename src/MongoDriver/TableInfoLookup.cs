@@ -21,7 +21,7 @@ namespace MongoDriver
 			}
 			foreach (TableInfo info in tables)
 			{
-				if (caseSensitive ? info.GetTableName() == table : bm.wQ(info.GetTableName(), table))
+				if (caseSensitive ? info.GetTableName() == table : StringUtil.wQ(info.GetTableName(), table))
 				{
 					return info;
 				}

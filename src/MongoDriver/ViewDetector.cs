@@ -16,7 +16,7 @@ namespace MongoDriver
 		{
 			foreach (TableInfo view in connection.GetViews(null, schema, null))
 			{
-				if (ignoreCase ? bm.wQ(view.GetTableName(), name) : view.GetTableName() == name)
+				if (ignoreCase ? StringUtil.wQ(view.GetTableName(), name) : view.GetTableName() == name)
 				{
 					return true;
 				}

@@ -65,7 +65,7 @@ namespace dgp220t
 				for (int j = 0; tables != null && j < tables.Size(); j++)
 				{
 					SqlTable sqlTable = tables.Get(j);
-					if (bm.wQ(table.GetAlias(), sqlTable.GetAlias()))
+					if (StringUtil.wQ(table.GetAlias(), sqlTable.GetAlias()))
 					{
 						table = sqlTable;
 						break;
@@ -76,7 +76,7 @@ namespace dgp220t
 				{
 					// Pseudo-columns are skipped so that * yields only real columns; a missing
 					// flag is read as false.
-					if (!bm.ws(columnMetadata[k].GetExtraInfo("IsPseudoColumn"), false))
+					if (!StringUtil.ws(columnMetadata[k].GetExtraInfo("IsPseudoColumn"), false))
 					{
 						columns.Add(new SqlGeneralColumn(wildcard.GetTable(), columnMetadata[k].GetColumnName()));
 					}

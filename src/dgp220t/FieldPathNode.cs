@@ -100,12 +100,12 @@ namespace dgp220t
 		public static FieldPathNode g(string paths, string aliases)
 		{
 			FieldPathNode root = new FieldPathNode();
-			string[] names = bm.ua(paths, true, ",");
+			string[] names = StringUtil.ua(paths, true, ",");
 			for (int i = 0; i < names.Length; i++)
 			{
 				if (names[i].Length > 0)
 				{
-					root.Append(bm.ul(names[i], '.', false), i);
+					root.Append(StringUtil.ul(names[i], '.', false), i);
 				}
 			}
 			return root;
@@ -119,7 +119,7 @@ namespace dgp220t
 			FieldPathNode root = new FieldPathNode();
 			for (int i = 0; i < columns.Size(); i++)
 			{
-				root.Append(bm.ul(columns.Get(i).GetColumnName(), delimiter, false), i);
+				root.Append(StringUtil.ul(columns.Get(i).GetColumnName(), delimiter, false), i);
 			}
 			return root;
 		}
@@ -129,8 +129,8 @@ namespace dgp220t
 		/// </summary>
 		public static FieldPathNode[] k(string paths, string aliases)
 		{
-			string[] names = bm.ua(paths, true, ",");
-			string[] alias = bm.ua(aliases, true, ",");
+			string[] names = StringUtil.ua(paths, true, ",");
+			string[] alias = StringUtil.ua(aliases, true, ",");
 			FieldPathNode[] result = new FieldPathNode[names.Length];
 			for (int i = 0; i < names.Length; i++)
 			{
@@ -148,9 +148,9 @@ namespace dgp220t
 			FieldPathNode root = new FieldPathNode();
 			root.Name = name;
 			root.Alias = alias;
-			if (!bm.pv(name))
+			if (!StringUtil.pv(name))
 			{
-				root.Append(bm.ul(name, delimiter, false), 0);
+				root.Append(StringUtil.ul(name, delimiter, false), 0);
 			}
 			return root;
 		}

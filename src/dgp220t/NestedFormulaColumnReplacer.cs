@@ -23,7 +23,7 @@ namespace dgp220t
 			SqlGeneralColumn sqlGeneralColumn = (SqlGeneralColumn)expression;
 			// A reference qualified with another table's alias belongs to that table and is left
 			// unchanged.
-			if (sqlGeneralColumn.GetTable() != null && !bm.wQ(sqlGeneralColumn.GetTable().GetAlias(), this.table.GetAlias()))
+			if (sqlGeneralColumn.GetTable() != null && !StringUtil.wQ(sqlGeneralColumn.GetTable().GetAlias(), this.table.GetAlias()))
 			{
 				return false;
 			}
@@ -32,7 +32,7 @@ namespace dgp220t
 				while (enumerator.MoveNext())
 				{
 					SqlColumn sqlColumn = enumerator.Current;
-					if (bm.wQ(sqlGeneralColumn.GetColumnName(), sqlColumn.GetAlias()))
+					if (StringUtil.wQ(sqlGeneralColumn.GetColumnName(), sqlColumn.GetAlias()))
 					{
 						return true;
 					}
@@ -54,7 +54,7 @@ namespace dgp220t
 				while (enumerator.MoveNext())
 				{
 					SqlColumn sqlColumn2 = enumerator.Current;
-					if (bm.wQ(sqlGeneralColumn.GetColumnName(), sqlColumn2.GetAlias()))
+					if (StringUtil.wQ(sqlGeneralColumn.GetColumnName(), sqlColumn2.GetAlias()))
 					{
 						sqlColumn = sqlColumn2;
 						break;

@@ -16,7 +16,7 @@ namespace dgp220t
 		public bool hZ(SqlExpression expression, SqlExpression parent)
 		{
 			// COUNT(*) is excluded so its wildcard is not requalified.
-			return (!(expression is SqlWildcardColumn) || !(parent is SqlFormulaColumn) || !bm.wQ("COUNT", ((SqlFormulaColumn)parent).GetColumnName())) && expression is SqlGeneralColumn;
+			return (!(expression is SqlWildcardColumn) || !(parent is SqlFormulaColumn) || !StringUtil.wQ("COUNT", ((SqlFormulaColumn)parent).GetColumnName())) && expression is SqlGeneralColumn;
 		}
 
 		public SqlExpression Fy(SqlExpression expression, SqlExpression parent)
@@ -37,7 +37,7 @@ namespace dgp220t
 				while (enumerator.MoveNext())
 				{
 					SqlColumn sqlColumn = enumerator.Current;
-					if (bm.wQ(sqlGeneralColumn.GetAlias(), sqlColumn.GetAlias()))
+					if (StringUtil.wQ(sqlGeneralColumn.GetAlias(), sqlColumn.GetAlias()))
 					{
 						// Formula columns are inlined through the formula replacer, created once
 						// and then reused.

@@ -13,7 +13,7 @@ namespace dgp220t
 		{
 			// Substring(2) drops the first two characters of the column name before the function
 			// name is compared, so a name shorter than two characters would throw.
-			return column is SqlFormulaColumn && ((SqlFormulaColumn)column).IsScalarFunction() && bm.wQ(column.GetColumnName().Substring(2).Trim(), name);
+			return column is SqlFormulaColumn && ((SqlFormulaColumn)column).IsScalarFunction() && StringUtil.wQ(column.GetColumnName().Substring(2).Trim(), name);
 		}
 
 		protected internal static SqlFormulaColumn CreateFormula(string name, SqlCollection<SqlExpression> parameters, SqlFormulaColumn original)

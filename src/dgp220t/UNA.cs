@@ -22,7 +22,7 @@ namespace dgp220t
 			{
 				SqlColumn column = columns.Get(i);
 				FieldPathNode path;
-				if (bm.wQ("P_id", column.GetColumnName()))
+				if (StringUtil.wQ("P_id", column.GetColumnName()))
 				{
 					path = FieldPathNode.e("_id", column.GetAlias(), ",", '.');
 					documentColumns.Add(path);

@@ -103,7 +103,7 @@ namespace dgp220t
 					string type = (string)results.Dx(5);
 					// Only entries whose type matches "VIEW" are kept; other collection types are
 					// dropped.
-					if (bm.wQ("VIEW", type))
+					if (StringUtil.wQ("VIEW", type))
 					{
 						views.Add((string)results.Dx(4));
 					}

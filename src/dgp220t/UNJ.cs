@@ -61,11 +61,11 @@ namespace dgp220t
 				}
 				if (J.Y().WireVersion >= 3)
 				{
-					J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.Value), 0L), firstBatch.ChildCount());
+					J.Ec(reply.U().g(), reply.U().m(), StringUtil.wR(string.Concat(cursorId.Value), 0L), firstBatch.ChildCount());
 				}
 				while (true)
 				{
-					long cursor = bm.wR(string.Concat(cursorId.Value), 0L);
+					long cursor = StringUtil.wR(string.Concat(cursorId.Value), 0L);
 					if (0L == cursor)
 					{
 						break;
@@ -103,7 +103,7 @@ namespace dgp220t
 					}
 					if (J.Y().WireVersion >= 3)
 					{
-						J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.Value), 0L), nextBatch.ChildCount());
+						J.Ec(reply.U().g(), reply.U().m(), StringUtil.wR(string.Concat(cursorId.Value), 0L), nextBatch.ChildCount());
 					}
 				}
 			}

@@ -27,23 +27,23 @@ namespace dgp220t
 				wret.mFetchSize = fsz;
 			}
 
-			if (!bm.pv(s1))
+			if (!StringUtil.pv(s1))
 			{
-				if (bm.wM("None", s1))
+				if (StringUtil.wM("None", s1))
 				{
 					wret.mNone = true;
 				}
 				else
 				{
 					wret.mRecent = false;
-					string[] ss = bm.Rc(s1, ",");
+					string[] ss = StringUtil.Rc(s1, ",");
 					if (ss != null && ss.Length > 0)
 					{
-						if (bm.wM("RowScan", ss[0]))
+						if (StringUtil.wM("RowScan", ss[0]))
 						{
 							if (ss.Length > 1)
 							{
-								if (bm.wM("Recent", ss[1]))
+								if (StringUtil.wM("Recent", ss[1]))
 								{
 									wret.mRecent = true;
 								}

@@ -44,7 +44,7 @@ namespace dgp220t
 			TableInfo[] tables = connection == null ? new TableInfo[0] : connection.GetTables(null, table.GetSchema(), table.GetName());
 			foreach (TableInfo info in tables)
 			{
-				if (bm.wQ(info.GetTableName(), table.GetName()) && "____RELATIONAL_DATAMODEL_ARRAY_OF_ARRAY" == info.GetExtraInfo("____INTERNAL_TYPE"))
+				if (StringUtil.wQ(info.GetTableName(), table.GetName()) && "____RELATIONAL_DATAMODEL_ARRAY_OF_ARRAY" == info.GetExtraInfo("____INTERNAL_TYPE"))
 				{
 					result.arrayOfArrays = true;
 				}

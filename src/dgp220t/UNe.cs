@@ -74,7 +74,7 @@ namespace dgp220t
 			ColumnInfo col = mResult.F[c];
 			// Values are looked up by the column name as transformed by pd, then converted to the
 			// requested type.
-			string fld = bm.pd(col.GetColumnName());
+			string fld = StringUtil.pd(col.GetColumnName());
 			string str = lst.va(fld);
 			object rc = WF.bdk.Et(str, vt, 255);
 			return rc;

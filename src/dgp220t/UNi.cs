@@ -26,7 +26,7 @@ namespace dgp220t
 		{
 			foreach (SqlColumn selected in columns)
 			{
-				if (bm.wQ(selected.GetAlias(), column.GetColumnName()) || bm.wQ(selected.GetColumnName(), column.GetColumnName()) && !(selected is SqlFormulaColumn))
+				if (StringUtil.wQ(selected.GetAlias(), column.GetColumnName()) || StringUtil.wQ(selected.GetColumnName(), column.GetColumnName()) && !(selected is SqlFormulaColumn))
 				{
 					return selected;
 				}
@@ -65,7 +65,7 @@ namespace dgp220t
 				ColumnInfo[] columns = connection.GetColumns(null, schema, collection);
 				foreach (ColumnInfo info in columns ?? new ColumnInfo[0])
 				{
-					if (bm.wQ(column, info.GetColumnName()))
+					if (StringUtil.wQ(column, info.GetColumnName()))
 					{
 						return k(info);
 					}
@@ -104,7 +104,7 @@ namespace dgp220t
 				return id == null ? value.GetValueAsString("") : id.B(UeU.NORMAL);
 			case 8:
 				string flag = value.GetValueAsString("");
-				return (flag == "1" || bm.wQ("true", flag)) ? "true" : "false";
+				return (flag == "1" || StringUtil.wQ("true", flag)) ? "true" : "false";
 			case 9:
 				if (original is DateTime)
 				{
@@ -114,7 +114,7 @@ namespace dgp220t
 			default:
 				string text = original is double || original is float || original is decimal
 					? Convert.ToString(original, CultureInfo.InvariantCulture) : value.GetValueAsString("");
-				return quoted ? bm.wv(text, true) : text;
+				return quoted ? StringUtil.wv(text, true) : text;
 			}
 		}
 

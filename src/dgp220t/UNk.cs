@@ -23,7 +23,7 @@ namespace dgp220t
 
 				FieldPathNode projN = null;
 				// The DOCUMENT formula projects the whole document, from "$ROOT".
-				if (col is SqlFormulaColumn && bm.wQ("DOCUMENT", col.GetColumnName()))
+				if (col is SqlFormulaColumn && StringUtil.wQ("DOCUMENT", col.GetColumnName()))
 				{
 					projN = new FieldPathNode();
 					projN.Name = "$ROOT";

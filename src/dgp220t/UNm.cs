@@ -99,7 +99,7 @@ namespace dgp220t
 			while (true)
 			{
 				// A cursor id of zero, or one that won't parse, ends the loop.
-				long cursor = bm.wR(string.Concat(cursorId.Value), 0L);
+				long cursor = StringUtil.wR(string.Concat(cursorId.Value), 0L);
 				if (0L == cursor)
 				{
 					break;
@@ -138,7 +138,7 @@ namespace dgp220t
 				}
 				if (J.Y().WireVersion >= 3)
 				{
-					J.Ec(reply.U().g(), reply.U().m(), bm.wR(string.Concat(cursorId.Value), 0L), nextBatch.ChildCount());
+					J.Ec(reply.U().g(), reply.U().m(), StringUtil.wR(string.Concat(cursorId.Value), 0L), nextBatch.ChildCount());
 				}
 			}
 			return documents;
@@ -202,7 +202,7 @@ namespace dgp220t
 					}
 					catch (System.Exception ex)
 					{
-						throw new xL("feedData2Parser", bm.dY(ex));
+						throw new xL("feedData2Parser", StringUtil.dY(ex));
 					}
 				}
 				if (-1 == count)

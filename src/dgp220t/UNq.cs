@@ -290,10 +290,10 @@ namespace dgp220t {
 			String folder = file.U();
 			// Only names without a folder are looked up in the include paths; the first existing
 			// match wins.
-			if (bm.pv(folder)) {
+			if (StringUtil.pv(folder)) {
 				if (includePaths != null) {
 					for (int j = 0; j < includePaths.Mx(); j++) {
-						eLL candidate = new eLL(bm.Q(includePaths.lb(j), name));
+						eLL candidate = new eLL(StringUtil.Q(includePaths.lb(j), name));
 						if (candidate.T()) {
 							file = candidate;
 							break;

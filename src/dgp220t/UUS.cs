@@ -71,7 +71,7 @@ namespace dgp220t
 				}
 				if (node.n == 3)
 				{
-					json.Append(bm.wv(node.R(i).a, true)).Append(": ");
+					json.Append(StringUtil.wv(node.R(i).a, true)).Append(": ");
 				}
 				Write(json, node.R(i), formatter);
 			}

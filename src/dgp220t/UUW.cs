@@ -26,7 +26,7 @@ namespace dgp220t
 		{
 			foreach (SqlColumn column in query.GetColumns())
 			{
-				if (column is SqlFormulaColumn && Array.Exists(names, name => bm.wQ(name, column.GetColumnName())))
+				if (column is SqlFormulaColumn && Array.Exists(names, name => StringUtil.wQ(name, column.GetColumnName())))
 				{
 					return true;
 				}
@@ -54,7 +54,7 @@ namespace dgp220t
 		/// </summary>
 		public static string T(SqlTable table, EngineSettings settings)
 		{
-			return table == null || bm.pv(table.GetSchema()) ? settings.u : table.GetSchema();
+			return table == null || StringUtil.pv(table.GetSchema()) ? settings.u : table.GetSchema();
 		}
 
 		/// <summary>

@@ -39,7 +39,7 @@ namespace dgp220t
 			this.parameters = parameters;
 			a = session.Y();
 			x = statement == null ? null : statement.GetTable();
-			U = x == null || bm.pv(x.GetSchema()) ? a.u : x.GetSchema();
+			U = x == null || StringUtil.pv(x.GetSchema()) ? a.u : x.GetSchema();
 		}
 
 		protected internal abstract IResultSet DG();

@@ -459,13 +459,13 @@ internal sealed class UeL : UeG {
       int dataType = -99;
 
       // COUNT and COUNT_DISTINCT give type 11, and COUNT_BIG gives type 12.
-      if(bm.wQ("COUNT", column.GetColumnName()) ||
-         bm.wQ("COUNT_DISTINCT", column.GetColumnName())) {
+      if(StringUtil.wQ("COUNT", column.GetColumnName()) ||
+         StringUtil.wQ("COUNT_DISTINCT", column.GetColumnName())) {
 
         dataType = 11;
-      } else if(bm.wQ("COUNT_BIG", column.GetColumnName())) {
+      } else if(StringUtil.wQ("COUNT_BIG", column.GetColumnName())) {
         dataType = 12;
-      } else if(bm.wQ("SUM", column.GetColumnName())) {
+      } else if(StringUtil.wQ("SUM", column.GetColumnName())) {
         // The sum keeps the type of its column.
         SqlGeneralColumn parameter = (SqlGeneralColumn) column.GetParameters().Get(0);
         ColumnInfo parameterInfo = lookup.A(parameter.GetColumnName());
@@ -475,13 +475,13 @@ internal sealed class UeL : UeG {
         if(11 == parameterInfo.GetDataType()) {
           dataType = 12;
         }
-      } else if(bm.wQ("MAX", column.GetColumnName()) ||
-                bm.wQ("MIN", column.GetColumnName())) {
+      } else if(StringUtil.wQ("MAX", column.GetColumnName()) ||
+                StringUtil.wQ("MIN", column.GetColumnName())) {
 
         SqlGeneralColumn parameter = (SqlGeneralColumn) column.GetParameters().Get(0);
         ColumnInfo parameterInfo = lookup.A(parameter.GetColumnName());
         dataType = parameterInfo.GetDataType();
-      } else if(bm.wQ("AVG", column.GetColumnName())) {
+      } else if(StringUtil.wQ("AVG", column.GetColumnName())) {
         dataType = 8;
       }
 
@@ -732,7 +732,7 @@ internal sealed class UeL : UeG {
       SqlColumn idColumn = null;
 
       foreach(SqlColumn column in b.GetColumns()) {
-        if(bm.wQ("_id", column.GetColumnName())) {
+        if(StringUtil.wQ("_id", column.GetColumnName())) {
           hasId = true;
           idColumn = column;
           break;
@@ -789,7 +789,7 @@ internal sealed class UeL : UeG {
       string errorMessage = "" + reader.Dx(4);
       reader.Dt();
 
-      if(!bm.pv(errorIndex)) {
+      if(!StringUtil.pv(errorIndex)) {
         throw UkF.R(null, "Error Message: index:{0}, code:{1}, errmsg: \"{2}\".",
                     errorIndex, errorCode, errorMessage);
       }
@@ -869,7 +869,7 @@ internal sealed class UeL : UeG {
         bool hasId = false;
 
         foreach(SqlColumn column in this.b.GetColumns()) {
-          if(bm.wQ("_id", column.GetColumnName())) {
+          if(StringUtil.wQ("_id", column.GetColumnName())) {
             hasId = true;
             break;
           }

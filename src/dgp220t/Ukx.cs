@@ -73,22 +73,22 @@ namespace dgp220t
 		/// </summary>
 		public void Login(string mechanism, string source, string user, string password)
 		{
-			if (bm.pv(mechanism) || bm.wQ("NONE", mechanism))
+			if (StringUtil.pv(mechanism) || StringUtil.wQ("NONE", mechanism))
 			{
 				return;
 			}
-			if (bm.wQ("PLAIN", mechanism))
+			if (StringUtil.wQ("PLAIN", mechanism))
 			{
 				byte[] plain = System.Text.Encoding.UTF8.GetBytes("\0" + user + "\0" + password);
-				Command(bm.pv(source) ? "$external" : source, Sasl("PLAIN", plain, -1), true);
+				Command(StringUtil.pv(source) ? "$external" : source, Sasl("PLAIN", plain, -1), true);
 				return;
 			}
-			bool sha256 = bm.wQ("SCRAM-SHA-256", mechanism);
-			if (!sha256 && !bm.wQ("SCRAM-SHA-1", mechanism))
+			bool sha256 = StringUtil.wQ("SCRAM-SHA-256", mechanism);
+			if (!sha256 && !StringUtil.wQ("SCRAM-SHA-1", mechanism))
 			{
 				throw UkF.R("Session", "The authentication mechanism '{0}' is not supported.", mechanism);
 			}
-			string database = bm.pv(source) ? "admin" : source;
+			string database = StringUtil.pv(source) ? "admin" : source;
 			string nonce = Convert.ToBase64String(Guid.NewGuid().ToByteArray());
 			string first = "n=" + user.Replace("=", "=3D").Replace(",", "=2C") + ",r=" + nonce;
 			BsonNode reply = Command(database, Sasl(mechanism, System.Text.Encoding.UTF8.GetBytes("n,," + first), -1), true);

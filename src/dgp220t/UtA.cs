@@ -99,7 +99,7 @@ namespace dgp220t
 					}
 					catch (Exception ex)
 					{
-						throw new xL("CursorPageResultSet", bm.dY(ex));
+						throw new xL("CursorPageResultSet", StringUtil.dY(ex));
 					}
 				}
 				this.rowIndex = -1;

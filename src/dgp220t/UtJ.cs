@@ -42,7 +42,7 @@ namespace dgp220t
 			}
 			else
 			{
-				builder.Append(bm.wv((string)value, true));
+				builder.Append(StringUtil.wv((string)value, true));
 			}
 		}
 

@@ -65,7 +65,7 @@ namespace dgp220t
 				}
 				catch (Exception ex)
 				{
-					Y.ih(bm.dY(ex), 0);
+					Y.ih(StringUtil.dY(ex), 0);
 				}
 				finally
 				{
@@ -90,7 +90,7 @@ namespace dgp220t
 					enumerator.Dispose();
 				}
 			}
-			eLq entries = bm.dX<string, string>(arrayTables);
+			eLq entries = StringUtil.dX<string, string>(arrayTables);
 			while (entries.tv())
 			{
 				string key = (string)entries.tP();

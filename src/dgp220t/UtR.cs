@@ -116,7 +116,7 @@ namespace dgp220t
 					}
 					catch (Exception ex)
 					{
-						throw new xL("BsonPageResultSet", bm.dY(ex));
+						throw new xL("BsonPageResultSet", StringUtil.dY(ex));
 					}
 				}
 				this.rowIndex = -1;

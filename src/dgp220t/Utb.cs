@@ -38,7 +38,7 @@ namespace dgp220t
 					}
 					catch (Exception ex)
 					{
-						throw new xL("feedData2Parser", bm.dY(ex));
+						throw new xL("feedData2Parser", StringUtil.dY(ex));
 					}
 				}
 			}
@@ -71,7 +71,7 @@ namespace dgp220t
 				string errMessage = (string)error[2];
 				// The error text field is preferred; the message field is used only when the text
 				// is empty.
-				if (!bm.pv(errText))
+				if (!StringUtil.pv(errText))
 				{
 					throw UkF.R("ReplyResultSet", "Error code: [{0}] - \"{1}\".", new object[]
 					{
@@ -79,7 +79,7 @@ namespace dgp220t
 						errText
 					});
 				}
-				if (!bm.pv(errMessage))
+				if (!StringUtil.pv(errMessage))
 				{
 					throw UkF.R("ReplyResultSet", "Error code: [{0}] - \"{1}\".", new object[]
 					{

@@ -44,7 +44,7 @@ namespace dgp220t
 			case 2:
 			case 13:
 			case 14:
-				builder.Append(value == null ? "null" : quote ? bm.wv((string)value, true) : value);
+				builder.Append(value == null ? "null" : quote ? StringUtil.wv((string)value, true) : value);
 				break;
 			case 5:
 				if (extended)

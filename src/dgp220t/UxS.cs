@@ -80,7 +80,7 @@ namespace dgp220t
 			object[] s = new Object[0];
 			try
 			{
-				s = bm.RJ(fullname, '.');
+				s = StringUtil.RJ(fullname, '.');
 			} catch (Exception)
 			{
 			}

@@ -141,7 +141,7 @@ namespace dgp220t
 			}
 
 			// First, then rewind all the recently loaded cursor
-			eLq enumerator = bm.dX(cursors);
+			eLq enumerator = StringUtil.dX(cursors);
 
 			while (enumerator.tv())
 			{

@@ -39,7 +39,7 @@ namespace dgp220t
 			{
 				this.mTokens = new eLF(mInput, ".");
 			}
-			if (!(HasMoreTokens() && bm.wM("db", this.mTokens.n())))
+			if (!(HasMoreTokens() && StringUtil.wM("db", this.mTokens.n())))
 			{
 				throw new xL("ShellCmdParser", "The command must start with the 'db' keyword.");
 			}
@@ -85,7 +85,7 @@ namespace dgp220t
 
 			if (!comd.EndsWith(")"))
 			{
-				throw new xL("ShellCmdParser", bm.Re("The command '{0}' is missing closing symbol ')'.", comd));
+				throw new xL("ShellCmdParser", StringUtil.Re("The command '{0}' is missing closing symbol ')'.", comd));
 			}
 
 			mCommand = new Uxo(retVal, epN.X(comd, comd.IndexOf("(") + 1, comd.Length - 1), isjson);

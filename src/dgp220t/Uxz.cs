@@ -40,7 +40,7 @@ namespace dgp220t
 			{
 				p.T(coj);
 			}
-			string whereString = bm.Rs(Y.cpx, ((UxV)json).W().W(typeof(string)));
+			string whereString = StringUtil.Rs(Y.cpx, ((UxV)json).W().W(typeof(string)));
 			ColumnInfo[] rc = InfoUtilities.ConvertToMetaInfos(p.iy(r, whereString));
 			return rc;
 		}

@@ -61,7 +61,7 @@ namespace dgp220t
             System.Exception error;
             int begin;
             int end;
-            bool skip = !bm.UU(cert);
+            bool skip = !StringUtil.UU(cert);
             if (!skip)
             {
                 try
@@ -75,21 +75,21 @@ namespace dgp220t
                     skip = logger == null;
                     if (!skip)
                     {
-                        logger.Log(4, "SSLServerCert File", bm.dY(error), "TCP", "");
+                        logger.Log(4, "SSLServerCert File", StringUtil.dY(error), "TCP", "");
                     }
                     throw new System.Exception("Set SSL server certificate failed: " + error);
                 }
             }
             try
             {
-                certText = bm.I(cert, false);
+                certText = StringUtil.I(cert, false);
             }
             catch (System.Exception ex)
             {
                 error = ex;
                 throw;
             }
-            skip = bm.pv(certText);
+            skip = StringUtil.pv(certText);
             if (!skip)
             {
                 begin = certText.IndexOf("-----BEGIN");
@@ -117,7 +117,7 @@ namespace dgp220t
                     skip = logger == null;
                     if (!skip)
                     {
-                        logger.Log(4, "SSLServerCert Encoded", bm.dY(error), "TCP", "");
+                        logger.Log(4, "SSLServerCert Encoded", StringUtil.dY(error), "TCP", "");
                     }
                     throw new System.Exception("Set SSL server certificate failed: " + error);
                 }
@@ -136,7 +136,7 @@ namespace dgp220t
                 skip = logger == null;
                 if (!skip)
                 {
-                    logger.Log(4, "SSLServerCACert", bm.dY(error), "TCP", "");
+                    logger.Log(4, "SSLServerCACert", StringUtil.dY(error), "TCP", "");
                 }
             }
         }
@@ -293,7 +293,7 @@ namespace dgp220t
             {
                 try
                 {
-                    accept[0] = ee.j(connectionName, bm.UR(serverCert), sslServerCertMode, certEncoded, accept[0]);
+                    accept[0] = ee.j(connectionName, StringUtil.UR(serverCert), sslServerCertMode, certEncoded, accept[0]);
                 }
                 catch (System.Exception ex)
                 {
@@ -360,7 +360,7 @@ namespace dgp220t
                         }
                         else
                         {
-                            lastError = new xL(null, bm.dY(error), error);
+                            lastError = new xL(null, StringUtil.dY(error), error);
                         }
                     }
                 }
@@ -388,7 +388,7 @@ namespace dgp220t
                             }
                             else
                             {
-                                lastError = new xL(null, bm.dY(error), error);
+                                lastError = new xL(null, StringUtil.dY(error), error);
                             }
                         }
                     }
@@ -633,7 +633,7 @@ namespace dgp220t
             {
                 try
                 {
-                    sslProtocols = bm.ww(epN.T(setting, "SSLEnabledProtocols=".Length), sslProtocols);
+                    sslProtocols = StringUtil.ww(epN.T(setting, "SSLEnabledProtocols=".Length), sslProtocols);
                 }
                 catch (xL)
                 {
@@ -773,7 +773,7 @@ namespace dgp220t
                             error = ex;
                             if (logger != null)
                             {
-                                logger.Log(4, logPrefix, "SSHChannelData," + bm.dY(error), "TCP", "RECEIVE");
+                                logger.Log(4, logPrefix, "SSHChannelData," + StringUtil.dY(error), "TCP", "RECEIVE");
                             }
                         }
                     }
@@ -789,7 +789,7 @@ namespace dgp220t
                         error = ex;
                         if (logger != null)
                         {
-                            logger.Log(4, logPrefix, "SSHChannelData," + bm.dY(error), "TCP", "RECEIVE");
+                            logger.Log(4, logPrefix, "SSHChannelData," + StringUtil.dY(error), "TCP", "RECEIVE");
                         }
                     }
                 }
@@ -839,16 +839,16 @@ namespace dgp220t
             skip = this.fingerprint == null || !(this.fingerprint.Length > 0);
             if (!skip)
             {
-                skip = !bm.wQ("*", this.fingerprint);
+                skip = !StringUtil.wQ("*", this.fingerprint);
                 if (!skip)
                 {
                     accept[0] = true;
                     return;
                 }
-                skip = bm.wQ(this.fingerprint, keyFingerprint);
+                skip = StringUtil.wQ(this.fingerprint, keyFingerprint);
                 if (!skip)
                 {
-                    lastError = new kVF("SSHFingerprintCert", bm.RI("The sever’s host key does not match the RSA2 key fingerprint configured in the connection. The fingerprint of the key from the server is: <{0}>. Please set the fingerprint connection property appropriately to connect.", keyFingerprint));
+                    lastError = new kVF("SSHFingerprintCert", StringUtil.RI("The sever’s host key does not match the RSA2 key fingerprint configured in the connection. The fingerprint of the key from the server is: <{0}>. Please set the fingerprint connection property appropriately to connect.", keyFingerprint));
                     accept[0] = false;
                     return;
                 }
@@ -898,17 +898,17 @@ namespace dgp220t
                 {
                     tls.f("LogSSLPackets=True");
                 }
-                skip = bm.pv(owner.certStore);
+                skip = StringUtil.pv(owner.certStore);
                 if (!skip)
                 {
                     tls.H(owner.certStoreType, owner.certStore, owner.certPassword, owner.certSubject);
                 }
-                skip = bm.pv(owner.serverCert);
+                skip = StringUtil.pv(owner.serverCert);
                 if (!skip)
                 {
                     try
                     {
-                        tls.f("SSLServerCACerts=" + bm.UR(owner.serverCert));
+                        tls.f("SSLServerCACerts=" + StringUtil.UR(owner.serverCert));
                     }
                     catch (xL ex)
                     {
@@ -946,7 +946,7 @@ namespace dgp220t
                     noLogger = owner.logger == null;
                     if (!noLogger)
                     {
-                        owner.logger.Log(4, owner.logPrefix, "SSHChannelData," + bm.dY(ex), "TCP", "RECEIVE");
+                        owner.logger.Log(4, owner.logPrefix, "SSHChannelData," + StringUtil.dY(ex), "TCP", "RECEIVE");
                     }
                 }
             }
@@ -981,7 +981,7 @@ namespace dgp220t
                     skip = accept[0];
                     if (!skip)
                     {
-                        accept[0] = ee.H(bm.UR(owner.serverCert), null, certEncoded, accept[0]);
+                        accept[0] = ee.H(StringUtil.UR(owner.serverCert), null, certEncoded, accept[0]);
                     }
                 }
                 catch (xL ex)
@@ -996,12 +996,12 @@ namespace dgp220t
                 if (!skip)
                 {
                     owner.logger.Log(2, owner.logPrefix, "SSLServerAuthentication", "TCP", "RECEIVE");
-                    skip = bm.pv(owner.serverCert);
+                    skip = StringUtil.pv(owner.serverCert);
                     if (!skip)
                     {
                         owner.logger.Log(3, owner.logPrefix, "User Authorized SSL Cert: [" + owner.serverCert + "]", "TCP", "RECEIVE");
                     }
-                    owner.logger.Log(3, "Server Cert: [" + bm.dJ(certEncoded) + "]", "RECEIVE");
+                    owner.logger.Log(3, "Server Cert: [" + StringUtil.dJ(certEncoded) + "]", "RECEIVE");
                     owner.logger.Log(3, "Subject: " + subject, "RECEIVE");
                     owner.logger.Log(3, "Issuer: " + issuer, "RECEIVE");
                     owner.logger.Log(3, "Status: " + status, "RECEIVE");

@@ -129,7 +129,7 @@ namespace dgp220t
 					SqlColumn field = o.Get(i);
 					SqlValueExpression expr = new SqlValueExpression(SqlValue.GetNullValueInstance());
 					// The _id column is left out of $set and used only as the match criterion.
-					if (bm.wQ("_id", field.GetColumnName()))
+					if (StringUtil.wQ("_id", field.GetColumnName()))
 					{
 						sqlValueExpression = expr;
 					}
@@ -299,7 +299,7 @@ namespace dgp220t
 					}
 					// A column named P_id becomes the _id match criterion and is not added to the
 					// array.
-					if (bm.wQ("P_id", field.GetColumnName()))
+					if (StringUtil.wQ("P_id", field.GetColumnName()))
 					{
 						SqlValueExpression expr = null;
 						SqlGeneralColumn column = new SqlGeneralColumn("_id");
@@ -365,9 +365,9 @@ namespace dgp220t
 						while (eNum.MoveNext())
 						{
 							SqlColumn field = eNum.Current;
-							// The row value is read under the name returned by bm.pd, which can
+							// The row value is read under the name returned by StringUtil.pd, which can
 							// differ from the column name used as the map key.
-							System.String fieldName = bm.pd(field.GetColumnName());
+							System.String fieldName = StringUtil.pd(field.GetColumnName());
 							System.String value = (rows[i].va((System.String)(fieldName)));
 							SqlValue sqlValue = null;
 							if (UNi.s(value))
@@ -448,7 +448,7 @@ namespace dgp220t
 				while (eNum.MoveNext())
 				{
 					SqlColumn column = eNum.Current;
-					BsonNode into = bm.wQ(target.a, column.GetColumnName()) ? addToSet : target;
+					BsonNode into = StringUtil.wQ(target.a, column.GetColumnName()) ? addToSet : target;
 					if (column.GetValueExpr() is SqlExpressionList)
 					{
 						// List values go through the list writer so that each element is handled
@@ -687,7 +687,7 @@ namespace dgp220t
 					bool fromOtherTable = false;
 					// A column counts as from another table only when it has a table and that
 					// table's name differs from the main table's alias.
-					if (!((column.GetTable() == null) || bm.wQ(table.GetAlias(), column.GetTableName())))
+					if (!((column.GetTable() == null) || StringUtil.wQ(table.GetAlias(), column.GetTableName())))
 					{
 						fromOtherTable = true;
 					}
@@ -783,7 +783,7 @@ namespace dgp220t
 		internal static ezz B(System.String name, SqlCollection<SqlExpression> arguments)
 		{
 			ezz function = null;
-			if (bm.wQ("TEXT", name))
+			if (StringUtil.wQ("TEXT", name))
 			{
 				function = new Utt(arguments);
 			}
@@ -833,12 +833,12 @@ namespace dgp220t
 			SqlCriteria criteria = (SqlCriteria)(statement.GetCriteria());
 			SqlValueExpression expr = null;
 			SqlGeneralColumn column = null;
-			if (((criteria.GetLeft() is SqlGeneralColumn)) && bm.wQ("_id", criteria.GetResolvedLeftName()) && ((criteria.GetRight() is SqlValueExpression)))
+			if (((criteria.GetLeft() is SqlGeneralColumn)) && StringUtil.wQ("_id", criteria.GetResolvedLeftName()) && ((criteria.GetRight() is SqlValueExpression)))
 			{
 				column = (SqlGeneralColumn)(criteria.GetLeft());
 				expr = ((SqlValueExpression)(criteria.GetRight()));
 			}
-			else if (((criteria.GetRight() is SqlGeneralColumn)) && bm.wQ("_id", criteria.GetResolvedRightName()) && ((criteria.GetLeft() is SqlValueExpression)))
+			else if (((criteria.GetRight() is SqlGeneralColumn)) && StringUtil.wQ("_id", criteria.GetResolvedRightName()) && ((criteria.GetLeft() is SqlValueExpression)))
 			{
 				column = (SqlGeneralColumn)(criteria.GetRight());
 				expr = ((SqlValueExpression)(criteria.GetLeft()));
@@ -940,7 +940,7 @@ namespace dgp220t
 		public static UtU T(System.String schemaMode)
 		{
 			UtU result = null;
-			if (bm.wQ("Relational", schemaMode))
+			if (StringUtil.wQ("Relational", schemaMode))
 			{
 				result = new UtN();
 			}
@@ -1002,7 +1002,7 @@ namespace dgp220t
 			}
 			catch (System.Exception e)
 			{
-				Y.ih(bm.dY(e), 0);
+				Y.ih(StringUtil.dY(e), 0);
 			}
 			return names;
 		}
@@ -1043,7 +1043,7 @@ namespace dgp220t
 					{
 						System.String type = (System.String)(reader.Dx(5));
 						// Views are not listed as tables.
-						if (!bm.wQ("VIEW", type))
+						if (!StringUtil.wQ("VIEW", type))
 						{
 							names.Add((System.String)(reader.Dx(4)));
 						}
@@ -1052,7 +1052,7 @@ namespace dgp220t
 			}
 			catch (System.Exception e)
 			{
-				Y.ih(bm.dY(e), 0);
+				Y.ih(StringUtil.dY(e), 0);
 			}
 			return names;
 		}

@@ -17,7 +17,7 @@ namespace dgp220t
 
 		public static bool H(string certText, string mode, byte[] certEncoded, bool accepted)
 		{
-			if (bm.pv(certText))
+			if (StringUtil.pv(certText))
 			{
 				return accepted;
 			}

@@ -7,7 +7,7 @@ namespace dgp220t
 	{
 		public static string H(System.Exception error)
 		{
-			return error.GetType().Name + ": " + bm.dY(error);
+			return error.GetType().Name + ": " + StringUtil.dY(error);
 		}
 	}
 }

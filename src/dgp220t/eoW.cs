@@ -54,7 +54,7 @@ namespace dgp220t
 				{
 					throw;
 				}
-				errors.Mc(type, bm.dY(ex));
+				errors.Mc(type, StringUtil.dY(ex));
 			}
 		}
 

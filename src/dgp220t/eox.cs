@@ -7,7 +7,7 @@ namespace dgp220t
 	{
 		public static string B(System.Exception error)
 		{
-			return bm.dY(error) + bm.w + error.StackTrace;
+			return StringUtil.dY(error) + StringUtil.w + error.StackTrace;
 		}
 	}
 }

@@ -27,7 +27,7 @@ namespace dgp220t {
 				for (int i = 0; i < columns.Size(); i++) {
 					SqlColumn column = columns.Get(i);
 					Boolean include = false;
-					if (!(null == column.GetTable() || true == bm.wQ(p.GetAlias(), column.GetTableName()))) {
+					if (!(null == column.GetTable() || true == StringUtil.wQ(p.GetAlias(), column.GetTableName()))) {
 						include = true;
 					}
 					if (true == include) {
@@ -49,7 +49,7 @@ namespace dgp220t {
 			if (null == column.GetTable()) {
 				// "P_id" with no table maps to the parent "_id", using the metadata of P_id if it
 				// can be read. When that lookup fails, the metadata stays null.
-				if(true == bm.wQ( "P_id",column.GetColumnName())) {
+				if(true == StringUtil.wQ( "P_id",column.GetColumnName())) {
 					SqlColumn idColumn = new SqlGeneralColumn("_id");
 					SqlColumnMeta idMeta = null;
 					try {
@@ -77,7 +77,7 @@ namespace dgp220t {
 			String path = childTable.f();
 			writer.U(path, 3);
 
-			if(true == bm.wQ("P_id",column.GetColumnName())) {
+			if(true == StringUtil.wQ("P_id",column.GetColumnName())) {
 				column = new SqlGeneralColumn("_id");
 			}
 			int valueType;

@@ -30,7 +30,7 @@ namespace dgp220t {
 				filter = BsonNode.U (json.R());
 			} catch (Exception ex) {
 				if (null != log) {
-					String message = UkF.n("Unable to parse the json input, {0}, {1}.",json.R(), bm.dY(ex));
+					String message = UkF.n("Unable to parse the json input, {0}, {1}.",json.R(), StringUtil.dY(ex));
 					log.ih(message, 0);
 				}
 			}
@@ -66,7 +66,7 @@ namespace dgp220t {
 				UtV converter = new UtV(writer);
 				converter.DS(filter);
 				writer.T();
-				if (false == bm.pv (O.cpv)) {
+				if (false == StringUtil.pv (O.cpv)) {
 					V (writer, O.cpv);
 				}
 			}
@@ -84,7 +84,7 @@ namespace dgp220t {
 				projection = BsonNode.U (json.T());
 			} catch (Exception ex) {
 				if (null != log) {
-					String message = UkF.n("Unable to parse the json input, {0}, {1}.",json.R(), bm.dY(ex));
+					String message = UkF.n("Unable to parse the json input, {0}, {1}.",json.R(), StringUtil.dY(ex));
 					log.ih(message, 0);
 				}
 			}

@@ -10,7 +10,7 @@ namespace dgp220t
 	sealed class ezN
 	{
 		private string value;
-		private static string prefix = bm.UF("ObjectId(\"");
+		private static string prefix = StringUtil.UF("ObjectId(\"");
 
 		private ezN(string value){
 			this.value = value;
@@ -29,7 +29,7 @@ namespace dgp220t
 		/// </summary>
 		public static ezN Y(string text, UeU mode)
 		{
-			string orgStr = bm.UF(text);
+			string orgStr = StringUtil.UF(text);
 			// A wrapped ObjectId("...") form is accepted in any mode when the inside holds exactly
 			// 24 characters.
 			if (orgStr.StartsWith(prefix) && orgStr.EndsWith("\")")) {

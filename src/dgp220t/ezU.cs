@@ -195,7 +195,7 @@ namespace dgp220t
 				SqlValue value = right.Evaluate();
 				// An ordered comparison against the string "[]" is treated as an array comparison
 				// (type 4).
-				b = ((value.GetValueType() == SqlValueType.STRING) && bm.wQ("[]", value.GetValueAsString("")));
+				b = ((value.GetValueType() == SqlValueType.STRING) && StringUtil.wQ("[]", value.GetValueAsString("")));
 				if (b){
 					columnType = 4;
 				}
@@ -232,7 +232,7 @@ namespace dgp220t
 				bool b;
 				// If the name cannot be split, the whole name is kept as a single field.
 				try{
-					temp = bm.ul(fullName, key, true);
+					temp = StringUtil.ul(fullName, key, true);
 				}catch(System.Exception){}
 				
 				int field = 0;
@@ -288,7 +288,7 @@ namespace dgp220t
 						type = UNi.R(null, fullName, p.GetName(), column.GetColumnName(), value.GetDataType());
 						// With MULTIPLE mode, a string "_id" that parses as an object id is
 						// written as type 7.
-						b = bm.wQ("_id", column.GetColumnName()) && type == 2;
+						b = StringUtil.wQ("_id", column.GetColumnName()) && type == 2;
 						if (b) {
 							ezN instance = ezN.Y(value.GetValueAsString(""), O.cqj);
 							b = null != instance;
@@ -409,10 +409,10 @@ namespace dgp220t
 		/// </summary>
 		public void Mc(int code, string message)
 		{
-			// Messages after the first are separated by bm.w.
+			// Messages after the first are separated by StringUtil.w.
 			if (messages.s() > 0)
 			{
-				messages.Append(bm.w);
+				messages.Append(StringUtil.w);
 			}
 			messages.Append("Error code " + code + ", " + message);
 		}

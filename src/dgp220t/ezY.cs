@@ -47,7 +47,7 @@ namespace dgp220t {
 			writer.U("$query", 3);
 			R (writer, cof);
 			writer.T();
-			if (false == bm.pv (O.cpv)) {
+			if (false == StringUtil.pv (O.cpv)) {
 				V (writer, O.cpv);
 			}
 			//$orderby

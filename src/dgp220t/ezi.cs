@@ -50,7 +50,7 @@ namespace dgp220t
 				ColumnInfo found = null;
 				foreach (ColumnInfo info in all)
 				{
-					if (bm.wQ(info.GetColumnName(), column.GetColumnName()))
+					if (StringUtil.wQ(info.GetColumnName(), column.GetColumnName()))
 					{
 						found = info;
 					}

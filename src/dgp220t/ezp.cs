@@ -26,7 +26,7 @@ namespace dgp220t {
 			eoW writer = new eoW(this);
 			writer.R();
 			//$aggregate
-			if (true == bm.pv(O.cpv)) {
+			if (true == StringUtil.pv(O.cpv)) {
 				WriteAggregate(writer);
 			} else {
 				WriteAggregate(writer);
@@ -98,12 +98,12 @@ namespace dgp220t {
 					SqlFormulaColumn formula = (SqlFormulaColumn)column;
 					SqlExpression parameter = formula.GetParameters().Get(0);//"count", etc., only expecting one here
 
-					if (true == bm.wQ("count_distinct",formula.GetColumnName())) {
+					if (true == StringUtil.wQ("count_distinct",formula.GetColumnName())) {
 						//count distinct
 						UNi.H (writer, column.GetAlias(), String.Concat( "$g",(object)i ) );
 						continue;
 					}
-					if ( true == bm.wQ("count",formula.GetColumnName()) && !(parameter is SqlWildcardColumn)) {
+					if ( true == StringUtil.wQ("count",formula.GetColumnName()) && !(parameter is SqlWildcardColumn)) {
 						bool grouped = false;
 						String parameterName = ((SqlColumn)parameter).GetColumnName();
 						foreach (SqlExpression groupItem in K) {
@@ -111,7 +111,7 @@ namespace dgp220t {
 								continue;
 							}
 							SqlGeneralColumn groupColumn = (SqlGeneralColumn)groupItem;
-							if (true == bm.wQ(groupColumn.GetColumnName(), parameterName ) ) {
+							if (true == StringUtil.wQ(groupColumn.GetColumnName(), parameterName ) ) {
 								grouped = true;
 								break;
 							}
@@ -205,7 +205,7 @@ i++) {
 						continue;
 					}
 					String source = String.Concat(@"$", ((SqlColumn)parameter).GetColumnName());
-					if (true == bm.wQ("count",formula.GetColumnName())) {
+					if (true == StringUtil.wQ("count",formula.GetColumnName())) {
 						// COUNT(*) and COUNT of a grouped column both sum 1 for each document.
 						if (parameter is SqlWildcardColumn) {
 							UNi.f(writer, fieldName, @"$sum", 16, "1");
@@ -219,7 +219,7 @@ i++) {
 								continue;
 							}
 							SqlGeneralColumn groupColumn = (SqlGeneralColumn)groupItem;
-							if (true == bm.wQ(groupColumn.GetColumnName(), parameterName)) {
+							if (true == StringUtil.wQ(groupColumn.GetColumnName(), parameterName)) {
 								grouped = true;
 								break;
 							}
@@ -400,7 +400,7 @@ i++) {
 				if (null == (object)column) {
 					return -1;
 				}
-				if (true == bm.wQ( columnName,column.GetColumnName() )) {
+				if (true == StringUtil.wQ( columnName,column.GetColumnName() )) {
 					return 0;
 				}
 				return -1;

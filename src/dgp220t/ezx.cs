@@ -109,7 +109,7 @@ namespace dgp220t
 				string v1 = first[count] is string ? (string) first[count] : first[count].ToString();
 				string v2 = second[ii] is string ? (string) second[ii] : second[ii].ToString();
 
-				b = bm.wQ(v1, v2);
+				b = StringUtil.wQ(v1, v2);
 				if (!b){
 					break;
 				}

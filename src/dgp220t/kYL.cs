@@ -10,7 +10,7 @@ namespace dgp220t
 		/// </summary>
 		public static bool p(string alias)
 		{
-			return bm.pv(alias);
+			return StringUtil.pv(alias);
 		}
 	}
 }

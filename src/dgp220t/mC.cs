@@ -22,7 +22,7 @@ namespace dgp220t
 		{
 			foreach (QueryParameter parameter in parameters)
 			{
-				if (parameter != null && bm.wQ(parameter.GetName().TrimStart('@'), name.TrimStart('@')))
+				if (parameter != null && StringUtil.wQ(parameter.GetName().TrimStart('@'), name.TrimStart('@')))
 				{
 					return parameter;
 				}

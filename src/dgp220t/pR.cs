@@ -48,27 +48,27 @@ namespace dgp220t
 
 		private void ApplySettings()
 		{
-			settings.u = bm.pv(GetConnectionProperty("Database")) ? settings.u : GetConnectionProperty("Database");
-			settings.cpx = bm.pv(GetConnectionProperty("PeriodsSeparator")) ? "." : GetConnectionProperty("PeriodsSeparator");
-			settings.FlattenSeparator = bm.pv(GetConnectionProperty("AttrNameDelimiter")) ? "_" : GetConnectionProperty("AttrNameDelimiter");
-			settings.BatchSize = bm.ww(GetConnectionProperty("Pagesize"), settings.BatchSize);
-			settings.SampleSize = bm.ww(GetConnectionProperty("RowScanDepth"), settings.SampleSize);
-			settings.y = bm.ws(GetConnectionProperty("SlaveOK"), settings.y);
-			settings.cqh = bm.ws(GetConnectionProperty("UseFindAPI"), settings.cqh);
-			settings.cpv = bm.wQ("primary", GetConnectionProperty("ReadPreference")) ? "" : GetConnectionProperty("ReadPreference") ?? "";
-			settings.i = bm.ws(GetConnectionProperty("AllowDiskUse"), settings.i);
-			settings.l = bm.ws(GetConnectionProperty("GenerateId"), settings.l);
-			settings.D = bm.ws(GetConnectionProperty("MultiUpdate"), settings.D);
-			settings.f = bm.ws(GetConnectionProperty("Upsert"), settings.f);
-			settings.W = bm.ws(GetConnectionProperty("SingleRemove"), settings.W);
-			settings.cpy = bm.ws(GetConnectionProperty("ContinueOnError"), settings.cpy);
-			settings.cqq = bm.ww(GetConnectionProperty("WriteConcern"), 0);
+			settings.u = StringUtil.pv(GetConnectionProperty("Database")) ? settings.u : GetConnectionProperty("Database");
+			settings.cpx = StringUtil.pv(GetConnectionProperty("PeriodsSeparator")) ? "." : GetConnectionProperty("PeriodsSeparator");
+			settings.FlattenSeparator = StringUtil.pv(GetConnectionProperty("AttrNameDelimiter")) ? "_" : GetConnectionProperty("AttrNameDelimiter");
+			settings.BatchSize = StringUtil.ww(GetConnectionProperty("Pagesize"), settings.BatchSize);
+			settings.SampleSize = StringUtil.ww(GetConnectionProperty("RowScanDepth"), settings.SampleSize);
+			settings.y = StringUtil.ws(GetConnectionProperty("SlaveOK"), settings.y);
+			settings.cqh = StringUtil.ws(GetConnectionProperty("UseFindAPI"), settings.cqh);
+			settings.cpv = StringUtil.wQ("primary", GetConnectionProperty("ReadPreference")) ? "" : GetConnectionProperty("ReadPreference") ?? "";
+			settings.i = StringUtil.ws(GetConnectionProperty("AllowDiskUse"), settings.i);
+			settings.l = StringUtil.ws(GetConnectionProperty("GenerateId"), settings.l);
+			settings.D = StringUtil.ws(GetConnectionProperty("MultiUpdate"), settings.D);
+			settings.f = StringUtil.ws(GetConnectionProperty("Upsert"), settings.f);
+			settings.W = StringUtil.ws(GetConnectionProperty("SingleRemove"), settings.W);
+			settings.cpy = StringUtil.ws(GetConnectionProperty("ContinueOnError"), settings.cpy);
+			settings.cqq = StringUtil.ww(GetConnectionProperty("WriteConcern"), 0);
 			settings.cqp = settings.cqq > 0;
-			settings.x = bm.ws(GetConnectionProperty("WriteConcernJournaled"), settings.x);
-			settings.cqr = bm.ww(GetConnectionProperty("WriteConcernTimeout"), 0);
-			settings.cqj = bm.wQ("IMPLICIT", GetConnectionProperty("ObjectIDFormat")) ? UeU.NORMAL : UeU.M;
-			settings.cqo = bm.wQ("None", GetConnectionProperty("TypeDetectionScheme")) ? Uek.SINGLE : Uek.MULTIPLE;
-			Uto.s = bm.ww(GetConnectionProperty("Timeout"), 60) * 1000;
+			settings.x = StringUtil.ws(GetConnectionProperty("WriteConcernJournaled"), settings.x);
+			settings.cqr = StringUtil.ww(GetConnectionProperty("WriteConcernTimeout"), 0);
+			settings.cqj = StringUtil.wQ("IMPLICIT", GetConnectionProperty("ObjectIDFormat")) ? UeU.NORMAL : UeU.M;
+			settings.cqo = StringUtil.wQ("None", GetConnectionProperty("TypeDetectionScheme")) ? Uek.SINGLE : Uek.MULTIPLE;
+			Uto.s = StringUtil.ww(GetConnectionProperty("Timeout"), 60) * 1000;
 		}
 
 		/// <summary>
@@ -78,9 +78,9 @@ namespace dgp220t
 		/// </summary>
 		public void Open()
 		{
-			session = new Ukx(Transport(), settings, bm.ws(GetConnectionProperty("UseSSL"), false));
-			string mechanism = bm.wQ("NONE", GetConnectionProperty("AuthMechanism")) ? GetConnectionProperty("AuthScheme") : GetConnectionProperty("AuthMechanism");
-			if (bm.wQ("GSSAPI", mechanism))
+			session = new Ukx(Transport(), settings, StringUtil.ws(GetConnectionProperty("UseSSL"), false));
+			string mechanism = StringUtil.wQ("NONE", GetConnectionProperty("AuthMechanism")) ? GetConnectionProperty("AuthScheme") : GetConnectionProperty("AuthMechanism");
+			if (StringUtil.wQ("GSSAPI", mechanism))
 			{
 				session.Kerberos(new MongoDBDataProvider.Kerberos.KerberosAuthenticator(this));
 			}
@@ -96,28 +96,28 @@ namespace dgp220t
 		/// </summary>
 		private MongoDBDataProvider.Kerberos.SecureTransport Transport()
 		{
-			MongoDBDataProvider.Kerberos.SecureTransport transport = new MongoDBDataProvider.Kerberos.SecureTransport(GetConnectionProperty("Server"), bm.ww(GetConnectionProperty("Port"), 27017));
-			if (bm.ws(GetConnectionProperty("UseSSH"), false))
+			MongoDBDataProvider.Kerberos.SecureTransport transport = new MongoDBDataProvider.Kerberos.SecureTransport(GetConnectionProperty("Server"), StringUtil.ww(GetConnectionProperty("Port"), 27017));
+			if (StringUtil.ws(GetConnectionProperty("UseSSH"), false))
 			{
 				transport.UseTunnel(true);
 				transport.SetTunnelHost(GetConnectionProperty("SSHServer"));
-				transport.SetTunnelPort(bm.ww(GetConnectionProperty("SSHPort"), 22));
+				transport.SetTunnelPort(StringUtil.ww(GetConnectionProperty("SSHPort"), 22));
 				transport.SetTunnelUser(GetConnectionProperty("SSHUser"));
 				transport.SetTunnelPassword(GetConnectionProperty("SSHPassword"));
 				transport.SetTunnelServerFingerprint(GetConnectionProperty("SSHServerFingerprint"));
 				string key = GetConnectionProperty("SSHClientCert");
-				if (bm.wQ("PUBLIC_KEY", GetConnectionProperty("SSHAuthMode")) && !bm.pv(key))
+				if (StringUtil.wQ("PUBLIC_KEY", GetConnectionProperty("SSHAuthMode")) && !StringUtil.pv(key))
 				{
-					transport.SetTunnelCertificate(bm.UU(key) ? 2 : 9, key, GetConnectionProperty("SSHClientCertPassword"), GetConnectionProperty("SSHClientCertSubject"));
+					transport.SetTunnelCertificate(StringUtil.UU(key) ? 2 : 9, key, GetConnectionProperty("SSHClientCertPassword"), GetConnectionProperty("SSHClientCertSubject"));
 				}
 			}
 			transport.ApplyConnectionSettings(this);
-			transport.SetUseSsl(bm.ws(GetConnectionProperty("UseSSL"), false));
-			if (!bm.pv(GetConnectionProperty("SSLServerCert")))
+			transport.SetUseSsl(StringUtil.ws(GetConnectionProperty("UseSSL"), false));
+			if (!StringUtil.pv(GetConnectionProperty("SSLServerCert")))
 			{
 				transport.SetSslAcceptServerCert(GetConnectionProperty("SSLServerCert"));
 			}
-			transport.SetTimeout(bm.ww(GetConnectionProperty("Timeout"), 60));
+			transport.SetTimeout(StringUtil.ww(GetConnectionProperty("Timeout"), 60));
 			return transport;
 		}
 
@@ -235,7 +235,7 @@ namespace dgp220t
 		/// </summary>
 		public bool IsShell(string sql)
 		{
-			return bm.ws(GetConnectionProperty("QueryPassthrough"), false) || sql.Trim().StartsWith("db.", StringComparison.OrdinalIgnoreCase);
+			return StringUtil.ws(GetConnectionProperty("QueryPassthrough"), false) || sql.Trim().StartsWith("db.", StringComparison.OrdinalIgnoreCase);
 		}
 
 		/// <summary>
@@ -288,7 +288,7 @@ namespace dgp220t
 				}
 				if (select.GetGroupBy().Size() > 0 || UUW.R(select, UUW.E))
 				{
-					return select.GetColumns().Size() == 1 && bm.wQ("COUNT", select.GetColumns().Get(0).GetColumnName()) && select.GetGroupBy().Size() == 0 && select.GetHavingClause() == null
+					return select.GetColumns().Size() == 1 && StringUtil.wQ("COUNT", select.GetColumns().Get(0).GetColumnName()) && select.GetGroupBy().Size() == 0 && select.GetHavingClause() == null
 						? (UeG)new Ueq(this, session, select, parameters) : new UeJ(this, session, select, parameters);
 				}
 				if (UUW.R(select, UUW.cqy))
@@ -455,12 +455,12 @@ namespace dgp220t
 		{
 			UtU lister = UtU.T(GetConnectionProperty("DataModel"));
 			lister.Q(session);
-			lister.H(bm.pv(schema) ? settings.u : schema);
+			lister.H(StringUtil.pv(schema) ? settings.u : schema);
 			lister.U(GetCatalogName());
 			List<TableInfo> tables = new List<TableInfo>();
 			foreach (TableInfo info in lister.Db())
 			{
-				if (bm.pv(table) || bm.wQ(table, info.GetTableName()))
+				if (StringUtil.pv(table) || StringUtil.wQ(table, info.GetTableName()))
 				{
 					tables.Add(info);
 				}
@@ -471,9 +471,9 @@ namespace dgp220t
 		public TableInfo[] GetViews(string catalog, string schema, string view)
 		{
 			List<TableInfo> views = new List<TableInfo>();
-			foreach (TableInfo info in new UNH(session, GetCatalogName()).DK(bm.pv(schema) ? settings.u : schema))
+			foreach (TableInfo info in new UNH(session, GetCatalogName()).DK(StringUtil.pv(schema) ? settings.u : schema))
 			{
-				if (bm.pv(view) || bm.wQ(view, info.GetTableName()))
+				if (StringUtil.pv(view) || StringUtil.wQ(view, info.GetTableName()))
 				{
 					views.Add(info);
 				}
@@ -487,7 +487,7 @@ namespace dgp220t
 		/// </summary>
 		public ColumnInfo[] GetColumns(string catalog, string schema, string table)
 		{
-			string database = bm.pv(schema) ? settings.u : schema;
+			string database = StringUtil.pv(schema) ? settings.u : schema;
 			string key = database + "\n" + table;
 			ColumnInfo[] columns;
 			if (!columnCache.TryGetValue(key, out columns))
@@ -563,7 +563,7 @@ namespace dgp220t
 		{
 			List<TableInfo> tables = new List<TableInfo>(GetTables(catalog, schema, table));
 			tables.AddRange(GetViews(catalog, schema, table));
-			return tables.FindAll(t => types == null || Array.Exists(types, type => bm.wQ(type, t.GetTableType()))).ToArray();
+			return tables.FindAll(t => types == null || Array.Exists(types, type => StringUtil.wQ(type, t.GetTableType()))).ToArray();
 		}
 
 		public PrimaryKeyInfo[] GetPrimaryKeys(string catalog, string schema, string table)

@@ -21,7 +21,7 @@ namespace dgp220t
 		{
 			foreach (ColumnInfo column in columns)
 			{
-				if (bm.wQ(name, column.GetColumnName()))
+				if (StringUtil.wQ(name, column.GetColumnName()))
 				{
 					return column;
 				}

@@ -94,7 +94,7 @@ namespace dgp220t
 			}
 			catch (Exception ex)
 			{
-				events.ib(1, bm.dY(ex));
+				events.ib(1, StringUtil.dY(ex));
 				throw;
 			}
 			events.oE("Negotiated " + tls.SslProtocol + " with " + tls.CipherAlgorithm + ".");
@@ -125,7 +125,7 @@ namespace dgp220t
 			}
 			catch (Exception ex)
 			{
-				events.ib(2, bm.dY(ex));
+				events.ib(2, StringUtil.dY(ex));
 			}
 		}
 

@@ -105,8 +105,8 @@ namespace dgp220t
 			profile = Path.Combine(Path.GetTempPath(), "krb5-" + Guid.NewGuid().ToString("N") + ".conf");
 			File.WriteAllText(profile, Profile(realm));
 			Environment.SetEnvironmentVariable("KRB5_CONFIG", profile);
-			Environment.SetEnvironmentVariable("KRB5CCNAME", bm.pv(U("CredentialsCacheFile")) ? "MEMORY:xci-" + Guid.NewGuid().ToString("N") : "FILE:" + U("CredentialsCacheFile"));
-			if (!bm.pv(U("KerberosKeytabFile")))
+			Environment.SetEnvironmentVariable("KRB5CCNAME", StringUtil.pv(U("CredentialsCacheFile")) ? "MEMORY:xci-" + Guid.NewGuid().ToString("N") : "FILE:" + U("CredentialsCacheFile"));
+			if (!StringUtil.pv(U("KerberosKeytabFile")))
 			{
 				Environment.SetEnvironmentVariable("KRB5_CLIENT_KTNAME", U("KerberosKeytabFile"));
 			}
@@ -119,7 +119,7 @@ namespace dgp220t
 				uint major = gss_import_name(out minor, text, nameType, out userName);
 				Free(text);
 				Check(major, minor, "import the user name");
-				if (password != null && bm.pv(U("CredentialsCacheFile")) && bm.pv(U("KerberosKeytabFile")))
+				if (password != null && StringUtil.pv(U("CredentialsCacheFile")) && StringUtil.pv(U("KerberosKeytabFile")))
 				{
 					IntPtr secret = Buffer(password);
 					Check(gss_acquire_cred_with_password(out minor, userName, secret, 0, IntPtr.Zero, 1, out credentials, IntPtr.Zero, IntPtr.Zero), minor, "get the initial ticket");
@@ -277,23 +277,23 @@ namespace dgp220t
 		{
 			StringBuilder profile = new StringBuilder();
 			profile.Append("[libdefaults]\n default_realm = ").Append(realm).Append("\n dns_lookup_kdc = false\n dns_lookup_realm = false\n");
-			profile.Append(" udp_preference_limit = ").Append(bm.wQ("True", U("USETCP")) ? "1" : "1465").Append('\n');
+			profile.Append(" udp_preference_limit = ").Append(StringUtil.wQ("True", U("USETCP")) ? "1" : "1465").Append('\n');
 			profile.Append(" forwardable = ").Append(U("KDCOptions") == "0x40000000" ? "true" : "false").Append('\n');
-			if (!bm.pv(U("KerberosEncryptionTypes")))
+			if (!StringUtil.pv(U("KerberosEncryptionTypes")))
 			{
 				string types = U("KerberosEncryptionTypes").Replace(",", " ");
 				profile.Append(" default_tkt_enctypes = ").Append(types).Append("\n default_tgs_enctypes = ").Append(types).Append('\n');
 			}
 			profile.Append("[realms]\n ").Append(realm).Append(" = {\n  kdc = ").Append(kdcHost).Append(':').Append(kdcPort).Append("\n }\n");
-			if (!bm.pv(U("TGSRealm")) && !bm.wQ(U("TGSRealm"), realm) && !bm.pv(U("TGSKDCHost")))
+			if (!StringUtil.pv(U("TGSRealm")) && !StringUtil.wQ(U("TGSRealm"), realm) && !StringUtil.pv(U("TGSKDCHost")))
 			{
-				profile.Append(' ').Append(U("TGSRealm")).Append(" = {\n  kdc = ").Append(U("TGSKDCHost")).Append(':').Append(bm.ww(U("TGSKDCPort"), 88)).Append("\n }\n");
+				profile.Append(' ').Append(U("TGSRealm")).Append(" = {\n  kdc = ").Append(U("TGSKDCHost")).Append(':').Append(StringUtil.ww(U("TGSKDCPort"), 88)).Append("\n }\n");
 			}
-			int intermediates = bm.ww(U("IntermediateTGSCount"), 0);
+			int intermediates = StringUtil.ww(U("IntermediateTGSCount"), 0);
 			for (int i = 0; i < intermediates; i++)
 			{
 				profile.Append(' ').Append(U("IntermediateTGSRealms[" + i + "]")).Append(" = {\n  kdc = ").Append(U("IntermediateTGSKDCHosts[" + i + "]"))
-					.Append(':').Append(bm.ww(U("IntermediateTGSKDCPorts[" + i + "]"), 88)).Append("\n }\n");
+					.Append(':').Append(StringUtil.ww(U("IntermediateTGSKDCPorts[" + i + "]"), 88)).Append("\n }\n");
 			}
 			return profile.ToString();
 		}

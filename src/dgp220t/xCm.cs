@@ -81,7 +81,7 @@ namespace dgp220t
 			Stream text = storeType == 9 ? new MemoryStream(System.Text.Encoding.ASCII.GetBytes(store)) : (Stream)File.OpenRead(store);
 			using (text)
 			{
-				key = bm.pv(passphrase) ? new PrivateKeyFile(text) : new PrivateKeyFile(text, passphrase);
+				key = StringUtil.pv(passphrase) ? new PrivateKeyFile(text) : new PrivateKeyFile(text, passphrase);
 			}
 		}
 
@@ -169,8 +169,8 @@ namespace dgp220t
 			}
 			catch (Exception ex)
 			{
-				events.ii(1, bm.dY(ex));
-				throw new xL("SSH", "SSH sign-in at " + host + ":" + port + " failed: " + bm.dY(ex), ex);
+				events.ii(1, StringUtil.dY(ex));
+				throw new xL("SSH", "SSH sign-in at " + host + ":" + port + " failed: " + StringUtil.dY(ex), ex);
 			}
 			events.il(0, "OK");
 			events.oy("Signed in at " + host + ":" + port + " as " + user + ".");
@@ -178,7 +178,7 @@ namespace dgp220t
 
 		private void HostKey(object sender, HostKeyEventArgs args)
 		{
-			bool[] accept = { acceptKey == "*" || bm.wQ(acceptKey, args.FingerPrintMD5) || acceptKey == args.FingerPrintSHA256 };
+			bool[] accept = { acceptKey == "*" || StringUtil.wQ(acceptKey, args.FingerPrintMD5) || acceptKey == args.FingerPrintSHA256 };
 			events.w(args.HostKey, args.FingerPrintMD5, args.HostKeyName, "", "", "", accept);
 			args.CanTrust = accept[0];
 		}
@@ -225,7 +225,7 @@ namespace dgp220t
 			{
 				if (tunnel.Socket.Connected)
 				{
-					events.ii(2, bm.dY(ex));
+					events.ii(2, StringUtil.dY(ex));
 				}
 			}
 		}

@@ -218,7 +218,7 @@ namespace dgp220t
 			{
 				certificates.Add(clientCert);
 			}
-			string name = bm.pv(serverName) || serverName == "NONE" ? host : serverName;
+			string name = StringUtil.pv(serverName) || serverName == "NONE" ? host : serverName;
 			secure.AuthenticateAsClient(name, certificates, Protocols(), false);
 			events.P("Negotiated " + secure.SslProtocol + " with " + secure.CipherAlgorithm + ".");
 			stream = secure;
@@ -228,7 +228,7 @@ namespace dgp220t
 
 		private SslProtocols Protocols()
 		{
-			if (bm.pv(protocols))
+			if (StringUtil.pv(protocols))
 			{
 				return SslProtocols.None;
 			}
@@ -249,7 +249,7 @@ namespace dgp220t
 		private bool Validate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
 		{
 			X509Certificate2 presented = new X509Certificate2(certificate);
-			bool[] accept = { serverCert != null ? serverCert == "*" || bm.wQ(serverCert, presented.Thumbprint) : errors == SslPolicyErrors.None || ChainsToCaCerts(presented) };
+			bool[] accept = { serverCert != null ? serverCert == "*" || StringUtil.wQ(serverCert, presented.Thumbprint) : errors == SslPolicyErrors.None || ChainsToCaCerts(presented) };
 			events.w(presented.RawData, presented.Subject, presented.Issuer, errors.ToString(), accept);
 			return accept[0];
 		}
@@ -257,7 +257,7 @@ namespace dgp220t
 		private bool ChainsToCaCerts(X509Certificate2 presented)
 		{
 			string text = L("SSLServerCACerts");
-			if (bm.pv(text))
+			if (StringUtil.pv(text))
 			{
 				return false;
 			}
@@ -298,8 +298,8 @@ namespace dgp220t
 			{
 				if (socket != null)
 				{
-					events.r(ex is IOException && ex.InnerException is SocketException ? ((SocketException)ex.InnerException).ErrorCode : 0, bm.dY(ex));
-					events.a(1, bm.dY(ex));
+					events.r(ex is IOException && ex.InnerException is SocketException ? ((SocketException)ex.InnerException).ErrorCode : 0, StringUtil.dY(ex));
+					events.a(1, StringUtil.dY(ex));
 				}
 			}
 		}

@@ -99,13 +99,13 @@ namespace MongoDBDataProvider.Kerberos
             string keytabFile = settings.GetKeytabFile();
             string ticketCache = settings.GetTicketCache();
             // Credentials come from the ticket cache first, then the keytab, then the password. A
-            // path is used only when it is non-empty and bm.UU accepts it.
-            if (!bm.pv(ticketCache) && bm.UU(ticketCache))
+            // path is used only when it is non-empty and StringUtil.UU accepts it.
+            if (!StringUtil.pv(ticketCache) && StringUtil.UU(ticketCache))
             {
                 kerberos.U("CredentialsCacheFile=" + ticketCache);
                 summary.Append("Credentials Cache File [").Append(ticketCache).Append("], ");
             }
-            else if (!bm.pv(keytabFile) && bm.UU(keytabFile))
+            else if (!StringUtil.pv(keytabFile) && StringUtil.UU(keytabFile))
             {
                 kerberos.U("KerberosKeytabFile=" + keytabFile);
                 summary.Append("Keytab File [").Append(keytabFile).Append("], ");
@@ -123,7 +123,7 @@ namespace MongoDBDataProvider.Kerberos
             // realm is set. Only the service-realm case sets TGSRealm.
             if (spn.IndexOf('@') < 0)
             {
-                if (!bm.pv(serviceRealm))
+                if (!StringUtil.pv(serviceRealm))
                 {
                     spn = spn + "@" + serviceRealm;
                     kerberos.U("TGSRealm=" + serviceRealm);
@@ -196,7 +196,7 @@ namespace MongoDBDataProvider.Kerberos
                             }
                             // Only the first KDC of each realm is used. Its port is passed only
                             // when the entry is written as "host:port".
-                            string[] parts = bm.ua(kdcs.lb(0), true, ":");
+                            string[] parts = StringUtil.ua(kdcs.lb(0), true, ":");
                             if (parts.Length == 2)
                             {
                                 kerberos.U("IntermediateTGSRealms[" + i + "]=" + realms.lb(i));
@@ -243,7 +243,7 @@ namespace MongoDBDataProvider.Kerberos
                 {
                     throw;
                 }
-                string message = bm.dY(ex);
+                string message = StringUtil.dY(ex);
                 int code = ((xRS)ex).p();
                 // With TCP on, any code but 952 sets USETCP to False. With TCP off, a
                 // reply-too-big message sets it to True. Both cases try the next KDC, if any,
@@ -252,7 +252,7 @@ namespace MongoDBDataProvider.Kerberos
                 {
                     kerberos.U("USETCP=False");
                 }
-                else if (!settings.UseTcp() && (bm.r(message, "KRB_ERR_REP_TOO_BIG", true) || bm.r(message, "KRB_ERR_RESPONSE_TOO_BIG", true)))
+                else if (!settings.UseTcp() && (StringUtil.r(message, "KRB_ERR_REP_TOO_BIG", true) || StringUtil.r(message, "KRB_ERR_RESPONSE_TOO_BIG", true)))
                 {
                     kerberos.U("USETCP=True");
                 }
@@ -297,11 +297,11 @@ namespace MongoDBDataProvider.Kerberos
             // standard Kerberos port. E.g. "kdc1:750" gives kdc1 and 750, while "kdc1" gives kdc1
             // and 88.
             int port = 0;
-            string[] parts = bm.ua(kdc, true, ":");
+            string[] parts = StringUtil.ua(kdc, true, ":");
             if (parts.Length == 2)
             {
                 kdc = parts[0].Trim();
-                port = bm.ww(parts[1].Trim(), 88);
+                port = StringUtil.ww(parts[1].Trim(), 88);
             }
             if (port <= 0)
             {
@@ -316,11 +316,11 @@ namespace MongoDBDataProvider.Kerberos
         {
             // Same parsing as SetKdc, but the result goes to the TGS host and port settings.
             int port = 0;
-            string[] parts = bm.ua(kdc, true, ":");
+            string[] parts = StringUtil.ua(kdc, true, ":");
             if (parts.Length == 2)
             {
                 kdc = parts[0].Trim();
-                port = bm.ww(parts[1].Trim(), 88);
+                port = StringUtil.ww(parts[1].Trim(), 88);
             }
             if (port <= 0)
             {

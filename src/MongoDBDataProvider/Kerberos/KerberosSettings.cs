@@ -33,39 +33,39 @@ namespace MongoDBDataProvider.Kerberos
         {
             KerberosSettings settings = new KerberosSettings();
             string kdc = connection.GetConnectionProperty("KerberosKDC");
-            if (!bm.pv(kdc))
+            if (!StringUtil.pv(kdc))
             {
                 // "host:port" in KerberosKDC overrides KerberosKDCPort. Otherwise the port comes
                 // from that property, with 88 passed as the fallback.
-                string[] parts = bm.ua(kdc, true, ":");
+                string[] parts = StringUtil.ua(kdc, true, ":");
                 if (parts.Length == 2)
                 {
                     settings.kdcHost = parts[0];
-                    settings.kdcPort = bm.ww(parts[1], 88);
+                    settings.kdcPort = StringUtil.ww(parts[1], 88);
                 }
                 else
                 {
                     settings.kdcHost = kdc;
-                    settings.kdcPort = bm.ww(connection.GetConnectionProperty("KerberosKDCPort"), 88);
+                    settings.kdcPort = StringUtil.ww(connection.GetConnectionProperty("KerberosKDCPort"), 88);
                 }
             }
 
             string serviceKdc = connection.GetConnectionProperty("KerberosServiceKDC");
-            if (!bm.pv(serviceKdc))
+            if (!StringUtil.pv(serviceKdc))
             {
-                string[] parts = bm.ua(serviceKdc, true, ":");
+                string[] parts = StringUtil.ua(serviceKdc, true, ":");
                 if (parts.Length == 2)
                 {
                     settings.serviceKdcHost = parts[0];
-                    settings.serviceKdcPort = bm.ww(parts[1], 88);
+                    settings.serviceKdcPort = StringUtil.ww(parts[1], 88);
                 }
                 else
                 {
                     settings.serviceKdcHost = serviceKdc;
-                    settings.serviceKdcPort = bm.ww(connection.GetConnectionProperty("KerberosServiceKDCPort"), 88);
+                    settings.serviceKdcPort = StringUtil.ww(connection.GetConnectionProperty("KerberosServiceKDCPort"), 88);
                 }
             }
-            else if (!bm.pv(kdc))
+            else if (!StringUtil.pv(kdc))
             {
                 // When only the main KDC is given, the service KDC reuses its host and port.
                 settings.serviceKdcHost = settings.kdcHost;
@@ -74,10 +74,10 @@ namespace MongoDBDataProvider.Kerberos
 
             // server must be read before ResolveSpn below, which uses it to expand "_HOST".
             settings.server = connection.GetConnectionProperty("server");
-            settings.verbosity = bm.ww(connection.GetConnectionProperty("Verbosity"), 3);
-            settings.useTcp = bm.ws(connection.GetConnectionProperty("KerberosUseTCP"), true);
-            settings.forwardable = bm.ws(connection.GetConnectionProperty("kerberosforwardable"), true);
-            settings.usePlatformApi = bm.ws(connection.GetConnectionProperty("UsePlatformKerberosAPI"), false);
+            settings.verbosity = StringUtil.ww(connection.GetConnectionProperty("Verbosity"), 3);
+            settings.useTcp = StringUtil.ws(connection.GetConnectionProperty("KerberosUseTCP"), true);
+            settings.forwardable = StringUtil.ws(connection.GetConnectionProperty("kerberosforwardable"), true);
+            settings.usePlatformApi = StringUtil.ws(connection.GetConnectionProperty("UsePlatformKerberosAPI"), false);
             settings.user = connection.GetConnectionProperty("user");
             settings.password = connection.GetConnectionProperty("password");
             settings.realm = connection.GetConnectionProperty("KerberosRealm");
@@ -85,7 +85,7 @@ namespace MongoDBDataProvider.Kerberos
             // The KRB5CCNAME environment variable takes precedence over the KerberosTicketCache
             // property.
             settings.ticketCache = Environment.GetEnvironmentVariable("KRB5CCNAME");
-            if (bm.pv(settings.ticketCache))
+            if (StringUtil.pv(settings.ticketCache))
             {
                 settings.ticketCache = connection.GetConnectionProperty("KerberosTicketCache");
             }
@@ -93,11 +93,11 @@ namespace MongoDBDataProvider.Kerberos
             // A bare user gets the realm appended, so "svc" with realm "CORP" becomes "svc@CORP".
             // With no realm, the realm is taken from after the '@', so "svc@CORP" gives "CORP". A
             // leading '@' triggers neither rule.
-            if (!bm.pv(settings.realm) && !bm.pv(settings.user) && settings.user.IndexOf('@') < 0)
+            if (!StringUtil.pv(settings.realm) && !StringUtil.pv(settings.user) && settings.user.IndexOf('@') < 0)
             {
                 settings.user = settings.user + "@" + settings.realm;
             }
-            else if (bm.pv(settings.realm) && !bm.pv(settings.user) && settings.user.IndexOf('@') > 0)
+            else if (StringUtil.pv(settings.realm) && !StringUtil.pv(settings.user) && settings.user.IndexOf('@') > 0)
             {
                 settings.realm = settings.user.Substring(settings.user.IndexOf('@') + 1);
             }
@@ -106,11 +106,11 @@ namespace MongoDBDataProvider.Kerberos
             // Runs after the realm is derived from the user, so the service realm default sees
             // that value.
             settings.serviceRealm = connection.GetConnectionProperty("KerberosServiceRealm");
-            if (bm.pv(settings.serviceRealm))
+            if (StringUtil.pv(settings.serviceRealm))
             {
                 settings.serviceRealm = settings.realm;
             }
-            if (!bm.pv(settings.spn))
+            if (!StringUtil.pv(settings.spn))
             {
                 // Resolution drops any "@realm" part, and Configure appends the service realm
                 // again.
@@ -120,15 +120,15 @@ namespace MongoDBDataProvider.Kerberos
             string realms = connection.GetConnectionProperty("KerberosIntermediateRealms");
             string hosts = connection.GetConnectionProperty("KerberosIntermediateKDCHosts");
             string ports = connection.GetConnectionProperty("KerberosIntermediateKDCPorts");
-            if (!bm.pv(realms))
+            if (!StringUtil.pv(realms))
             {
                 if (settings.intermediateRealms == null)
                 {
                     settings.intermediateRealms = new ItemList<IntermediateRealm>();
                 }
-                string[] realmList = bm.ua(realms, true, ",");
-                string[] hostList = bm.ua(hosts, true, ",");
-                string[] portList = bm.ua(ports, true, ",");
+                string[] realmList = StringUtil.ua(realms, true, ",");
+                string[] hostList = StringUtil.ua(hosts, true, ",");
+                string[] portList = StringUtil.ua(ports, true, ",");
                 // Realms and hosts must pair one to one. Ports may be fewer, and a missing port
                 // becomes 88. E.g. realms "A,B", hosts "h1,h2" and ports "750" give ports 750 and
                 // 88.
@@ -140,7 +140,7 @@ namespace MongoDBDataProvider.Kerberos
                 {
                     string intermediateRealm = realmList[i];
                     string intermediateHost = hostList[i];
-                    int intermediatePort = portList == null || i >= portList.Length || portList[i] == null ? 88 : bm.ww(portList[i], 88);
+                    int intermediatePort = portList == null || i >= portList.Length || portList[i] == null ? 88 : StringUtil.ww(portList[i], 88);
                     settings.intermediateRealms.Add(new IntermediateRealm(intermediateRealm, intermediateHost, intermediatePort));
                 }
             }
@@ -215,11 +215,11 @@ namespace MongoDBDataProvider.Kerberos
         {
             ItemList<string> realms = new ItemList<string>();
             string configFile = Environment.GetEnvironmentVariable("KRB5_CONFIG");
-            // KRB5_CONFIG wins when set and accepted by bm.UU; otherwise the platform default path
+            // KRB5_CONFIG wins when set and accepted by StringUtil.UU; otherwise the platform default path
             // is tried. On other systems the variable's value is kept.
-            if (bm.pv(configFile) || !bm.UU(configFile))
+            if (StringUtil.pv(configFile) || !StringUtil.UU(configFile))
             {
-                string os = bm.n();
+                string os = StringUtil.n();
                 if (os.StartsWith("Windows"))
                 {
                     configFile = "C:\\ProgramData\\MIT\\Kerberos5\\krb5.ini";
@@ -229,7 +229,7 @@ namespace MongoDBDataProvider.Kerberos
                     configFile = "/etc/krb5.conf";
                 }
             }
-            if (!bm.UU(configFile))
+            if (!StringUtil.UU(configFile))
             {
                 return realms;
             }
@@ -252,9 +252,9 @@ namespace MongoDBDataProvider.Kerberos
         {
             ItemList<string> kdcs = new ItemList<string>();
             string configFile = Environment.GetEnvironmentVariable("KRB5_CONFIG");
-            if (bm.pv(configFile) || !bm.UU(configFile))
+            if (StringUtil.pv(configFile) || !StringUtil.UU(configFile))
             {
-                string os = bm.n();
+                string os = StringUtil.n();
                 if (os.StartsWith("Windows"))
                 {
                     configFile = "C:\\ProgramData\\MIT\\Kerberos5\\krb5.ini";
@@ -264,7 +264,7 @@ namespace MongoDBDataProvider.Kerberos
                     configFile = "/etc/krb5.conf";
                 }
             }
-            if (bm.UU(configFile))
+            if (StringUtil.UU(configFile))
             {
                 kdcs = ReadKdcs(realmName, configFile);
             }
@@ -283,28 +283,28 @@ namespace MongoDBDataProvider.Kerberos
         public ItemList<string> GetKdcs()
         {
             ItemList<string> kdcs = new ItemList<string>();
-            if (bm.pv(kdcHost))
+            if (StringUtil.pv(kdcHost))
             {
                 return GetRealmKdcs(realm);
             }
             string[] values = new string[2];
             values[0] = kdcHost;
             values[1] = kdcPort.ToString();
-            kdcs.Add(bm.Re("{0}:{1}", values));
+            kdcs.Add(StringUtil.Re("{0}:{1}", values));
             return kdcs;
         }
 
         public ItemList<string> GetServiceKdcs()
         {
             ItemList<string> kdcs = new ItemList<string>();
-            if (bm.pv(serviceKdcHost))
+            if (StringUtil.pv(serviceKdcHost))
             {
                 return GetRealmKdcs(serviceRealm);
             }
             string[] values = new string[2];
             values[0] = serviceKdcHost;
             values[1] = serviceKdcPort.ToString();
-            kdcs.Add(bm.Re("{0}:{1}", values));
+            kdcs.Add(StringUtil.Re("{0}:{1}", values));
             return kdcs;
         }
 

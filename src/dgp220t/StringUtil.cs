@@ -9,7 +9,7 @@ namespace dgp220t
 	/// <summary>
 	/// Shared string, parsing and environment helpers.
 	/// </summary>
-	internal static class bm
+	internal static class StringUtil
 	{
 		public static readonly string w = Environment.NewLine;
 
