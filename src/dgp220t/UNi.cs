@@ -140,7 +140,7 @@ namespace dgp220t
 		/// <summary>
 		/// Writes a node as an element of its name, with its children.
 		/// </summary>
-		public static void R(BsonNode node, eoW writer)
+		public static void R(BsonNode node, BsonWriter writer)
 		{
 			writer.U(node.a, node.n);
 			if (node.n == 3 || node.n == 4)
@@ -160,7 +160,7 @@ namespace dgp220t
 		/// <summary>
 		/// Writes name: { accumulator: source }.
 		/// </summary>
-		public static void R(eoW writer, string name, string accumulator, string source)
+		public static void R(BsonWriter writer, string name, string accumulator, string source)
 		{
 			writer.U(name, 3);
 			writer.U(accumulator, 2);
@@ -172,7 +172,7 @@ namespace dgp220t
 		/// <summary>
 		/// Writes the projection fields, each as field: 1.
 		/// </summary>
-		public static void f(eoW writer, ItemList<ezx> fields)
+		public static void f(BsonWriter writer, ItemList<ezx> fields)
 		{
 			foreach (ezx field in fields)
 			{
@@ -185,7 +185,7 @@ namespace dgp220t
 		/// <summary>
 		/// Writes name: "source" into a projection; no source leaves the field out (0).
 		/// </summary>
-		public static void f(eoW writer, string name, string source)
+		public static void f(BsonWriter writer, string name, string source)
 		{
 			if (source == null)
 			{
@@ -203,7 +203,7 @@ namespace dgp220t
 		/// <summary>
 		/// Writes name: { op: value } with the value of the type.
 		/// </summary>
-		public static void f(eoW writer, string name, string op, int type, string value)
+		public static void f(BsonWriter writer, string name, string op, int type, string value)
 		{
 			writer.U(name, 3);
 			writer.U(op, type);
@@ -215,7 +215,7 @@ namespace dgp220t
 		/// <summary>
 		/// Writes name: { $size: source }, the count of the values a count collected.
 		/// </summary>
-		public static void H(eoW writer, string name, string source)
+		public static void H(BsonWriter writer, string name, string source)
 		{
 			H(writer, true, name, source);
 		}
@@ -224,7 +224,7 @@ namespace dgp220t
 		/// Writes name: { $size: source }; the values were collected as a set for a distinct count
 		/// and as a list otherwise, so both are counted by size.
 		/// </summary>
-		public static void H(eoW writer, bool distinct, string name, string source)
+		public static void H(BsonWriter writer, bool distinct, string name, string source)
 		{
 			writer.U(name, 3);
 			writer.U("$size", 2);
@@ -236,7 +236,7 @@ namespace dgp220t
 		/// <summary>
 		/// Writes name: value with the type; a null value is written as null.
 		/// </summary>
-		public static void W(string name, SqlValue value, int type, bool quoted, eoW writer)
+		public static void W(string name, SqlValue value, int type, bool quoted, BsonWriter writer)
 		{
 			string text = Q(value, type, quoted);
 			writer.U(name, text == null ? 10 : type);
@@ -251,7 +251,7 @@ namespace dgp220t
 		/// Writes the filter of one comparison: field: { $op: value }; LIKE becomes a regular
 		/// expression, IN and NOT IN a list, IS and IS NOT a comparison with null.
 		/// </summary>
-		public static void K(string field, ComparisonType op, SqlExpression right, int type, eoW writer, EngineSettings settings)
+		public static void K(string field, ComparisonType op, SqlExpression right, int type, BsonWriter writer, EngineSettings settings)
 		{
 			if (!right.IsEvaluatable() && !(right is SqlExpressionList))
 			{

@@ -888,10 +888,10 @@ internal sealed class UeL : UeG {
         }
       }
 
-      eoW documents = new eoW(null);
+      BsonWriter documents = new BsonWriter(null);
       s = new ezJ(L, a, records, new TextBuffer(), documents);
       s.Dt(this.b);
-      // The return value is not used. The documents are collected into the eoW passed to the
+      // The return value is not used. The documents are collected into the BsonWriter passed to the
       // writer and sent as the command body.
       s.Di();
 

@@ -84,7 +84,7 @@ namespace dgp220t
 
 		private static byte[] GetMore(string db, string collection, long cursorId, int batchSize)
 		{
-			eoW writer = new eoW(null);
+			BsonWriter writer = new BsonWriter(null);
 			writer.R();
 			writer.U("getMore", 18);
 			writer.U((object)cursorId);
@@ -115,7 +115,7 @@ namespace dgp220t
 
 		public static byte[] A(int version, string db)
 		{
-			eoW writer = new eoW(null);
+			BsonWriter writer = new BsonWriter(null);
 			writer.R();
 			writer.U("listCollections", 16);
 			writer.U((object)1);
@@ -167,7 +167,7 @@ namespace dgp220t
 					return command;
 				}
 			}
-			eoW writer = new eoW(null);
+			BsonWriter writer = new BsonWriter(null);
 			writer.R();
 			writer.U("$db", 2);
 			writer.U((object)db);

@@ -58,7 +58,7 @@ namespace dgp220t
 
 		private static byte[] Document(string command)
 		{
-			eoW writer = new eoW(null);
+			BsonWriter writer = new BsonWriter(null);
 			writer.R();
 			writer.U(command, 16);
 			writer.U((object)1);
@@ -169,7 +169,7 @@ namespace dgp220t
 
 		private static byte[] Sasl(string mechanism, byte[] payload, int conversation)
 		{
-			eoW writer = new eoW(null);
+			BsonWriter writer = new BsonWriter(null);
 			writer.R();
 			writer.U(mechanism != null ? "saslStart" : "saslContinue", 16);
 			writer.U((object)1);

@@ -6,17 +6,17 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UtV
 	{
-		private readonly eoW writer;
+		private readonly BsonWriter writer;
 
 		private readonly bool own;
 
 		public UtV()
 		{
-			writer = new eoW(null);
+			writer = new BsonWriter(null);
 			own = true;
 		}
 
-		public UtV(eoW writer)
+		public UtV(BsonWriter writer)
 		{
 			this.writer = writer;
 		}

@@ -25,7 +25,7 @@ namespace dgp220t
 			if (this.N == null)
 			{
 				this.Y = UUW.T(parser.GetDelete().GetTable(), this.y);
-				this.N = new eoW(this);
+				this.N = new BsonWriter(this);
 				this.N.R();
 				this.N.U("delete", 2);
 				this.N.U(parser.GetDelete().GetTable().GetName());

@@ -17,7 +17,7 @@ namespace dgp220t
 
 		public int j;
 
-		public eoW h;
+		public BsonWriter h;
 
 		public readonly int f;
 

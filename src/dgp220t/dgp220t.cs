@@ -19,7 +19,7 @@ namespace dgp220t
 
 		protected internal override sealed byte[] Di()
 		{
-			eoW @out = new eoW(null);
+			BsonWriter @out = new BsonWriter(null);
 			@out.R();
 			@out.U("delete", 2);
 			@out.U(p.GetName());
@@ -111,7 +111,7 @@ namespace dgp220t
 
 		protected internal override sealed byte[] Di()
 		{
-			eoW @out = new eoW(null);
+			BsonWriter @out = new BsonWriter(null);
 			@out.R();
 			@out.U("update", 2);
 			@out.U(p.GetName());
@@ -206,7 +206,7 @@ namespace dgp220t
 			return bytes;
 		}
 
-		private void WriteUpdate(eoW writer, int index, SqlCollection<SqlColumn> columns, SqlExpression criteria)
+		private void WriteUpdate(BsonWriter writer, int index, SqlCollection<SqlColumn> columns, SqlExpression criteria)
 		{
 			writer.U(index.ToString(), 3);
 			writer.U("q", 3);
@@ -225,7 +225,7 @@ namespace dgp220t
 			writer.T();
 		}
 
-		private void WriteSet(eoW writer, SqlCollection<SqlColumn> columns)
+		private void WriteSet(BsonWriter writer, SqlCollection<SqlColumn> columns)
 		{
 			BsonNode setItem = new BsonNode();
 			setItem.n = 3;
@@ -268,7 +268,7 @@ namespace dgp220t
 		protected internal override sealed byte[] Di()
 		{
 			UNY source = UNY.B(p);
-			eoW @out = new eoW(null);
+			BsonWriter @out = new BsonWriter(null);
 			@out.R();
 			@out.U("update", 2);
 			@out.U(source.s);
@@ -412,7 +412,7 @@ namespace dgp220t
 			return bytes;
 		}
 
-		private void WriteUpdate(eoW writer, int index, SqlCriteria criteria, SqlCollection<SqlColumn> columns, UNY source)
+		private void WriteUpdate(BsonWriter writer, int index, SqlCriteria criteria, SqlCollection<SqlColumn> columns, UNY source)
 		{
 			writer.U(index.ToString(), 3);
 			writer.U("q", 3);
@@ -431,7 +431,7 @@ namespace dgp220t
 			writer.T();
 		}
 
-		private void WriteAddToSet(eoW writer, SqlCollection<SqlColumn> columns, UNY source)
+		private void WriteAddToSet(BsonWriter writer, SqlCollection<SqlColumn> columns, UNY source)
 		{
 			BsonNode addToSet = new BsonNode();
 			addToSet.n = 3;
@@ -486,7 +486,7 @@ namespace dgp220t
 
 		protected internal override sealed byte[] Di()
 		{
-			eoW @out = new eoW(null);
+			BsonWriter @out = new BsonWriter(null);
 			@out.R();
 			@out.U("drop", 2);
 			@out.U(p.GetName());
@@ -512,7 +512,7 @@ namespace dgp220t
 
 		protected internal override sealed byte[] Di()
 		{
-			eoW @out = new eoW(null);
+			BsonWriter @out = new BsonWriter(null);
 			@out.R();
 			@out.U("insert", 2);
 			SqlValueExpression par = v.GetParameterList().Get(0);
@@ -547,7 +547,7 @@ namespace dgp220t
 		/// </summary>
 		protected internal override sealed byte[] Di()
 		{
-			eoW @out = new eoW(null);
+			BsonWriter @out = new BsonWriter(null);
 			@out.R();
 			@out.U("$eval", 13);
 			SqlValueExpression par = v.GetParameterList().Get(0);
@@ -585,7 +585,7 @@ namespace dgp220t
 
 		protected internal override sealed byte[] Di()
 		{
-			eoW @out = new eoW(null);
+			BsonWriter @out = new BsonWriter(null);
 			@out.R();
 			@out.U("find", 2);
 			@out.U(p.GetName());
@@ -710,7 +710,7 @@ namespace dgp220t
 		/// Criteria are rendered by an ezG generator bound to the same source, so filters resolve
 		/// the same way as its projection.
 		/// </summary>
-		protected internal override void MZ(eoW writer, SqlCriteria criteria)
+		protected internal override void MZ(BsonWriter writer, SqlCriteria criteria)
 		{
 			ezG sqlGenerator = new ezG(q, O, source);
 			sqlGenerator.Dt(v);
@@ -723,7 +723,7 @@ namespace dgp220t
 
 		protected internal readonly SqlCollection<SqlExpression> K;
 
-		internal abstract void Do(eoW writer);
+		internal abstract void Do(BsonWriter writer);
 
 		protected internal ezz(SqlCollection<SqlExpression> arguments)
 		{
@@ -743,7 +743,7 @@ namespace dgp220t
 		/// Positional arguments map to $search, $language, $caseSensitive and $diacriticSensitive
 		/// in that order. Absent trailing ones are omitted, so TEXT('x') yields only $search.
 		/// </summary>
-		internal override sealed void Do(eoW writer)
+		internal override sealed void Do(BsonWriter writer)
 		{
 			writer.U("$text", 3);
 			if (K.Size() > 0)
@@ -794,7 +794,7 @@ namespace dgp220t
 	internal abstract class Ute : eoF
 	{
 
-		protected internal eoW N;
+		protected internal BsonWriter N;
 
 		protected internal readonly IDataConnection S;
 
@@ -977,7 +977,7 @@ namespace dgp220t
 			ItemList<System.String> names = new ItemList<System.String>();
 			try
 			{
-				eoW @out = new eoW(null);
+				BsonWriter @out = new BsonWriter(null);
 				@out.R();
 				@out.d();
 				byte[] bytes = @out.j();

@@ -12,7 +12,7 @@ namespace dgp220t {
 		// Methods
 
         protected internal override byte[] Di() {
-			eoW writer = new eoW(null);
+			BsonWriter writer = new BsonWriter(null);
 			writer.R();
 			writer.U("count", 2);
 			writer.U((object)p.GetName());

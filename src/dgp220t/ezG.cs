@@ -38,7 +38,7 @@ namespace dgp220t {
 			return base.DD (selected);
 		}
 
-		protected internal override void MZ (eoW writer, SqlCriteria criteria) {
+		protected internal override void MZ (BsonWriter writer, SqlCriteria criteria) {
 			SqlExpression left = criteria.GetLeft();
 			SqlExpression right = criteria.GetRight();
 			if (!(left is SqlColumn)) {

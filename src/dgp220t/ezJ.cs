@@ -10,11 +10,11 @@ namespace dgp220t {
 		// Fields
 
 		private readonly eAG[] rows;
-		private readonly eoW commandWriter;
+		private readonly BsonWriter commandWriter;
 
 		// Constructors
 
-		public ezJ (IDataConnection connection, EngineSettings statement, eAG[] insertRows, TextBuffer options, eoW writer) : base(connection, statement, options) {
+		public ezJ (IDataConnection connection, EngineSettings statement, eAG[] insertRows, TextBuffer options, BsonWriter writer) : base(connection, statement, options) {
 			rows = insertRows;
 			commandWriter = writer;
 		}

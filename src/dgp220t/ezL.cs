@@ -37,7 +37,7 @@ namespace dgp220t {
 			if (null == filter) {
 				return coh;
 			}
-			eoW writer = new eoW(null);
+			BsonWriter writer = new BsonWriter(null);
 			writer.R();
 			// Servers from 5.3 up get a find command; older ones get the $query form.
 			if (O.ServerVersion.Major > 5 || (O.ServerVersion.Major == 5 && O.ServerVersion.Minor >= 3)) {

@@ -91,7 +91,7 @@ namespace dgp220t
 		/// <summary>
 		/// Read preference
 		/// </summary>
-		protected internal static void V(eoW writer, string mode)
+		protected internal static void V(BsonWriter writer, string mode)
 		{
 			writer.U("$readPreference", 3);
 			writer.U("mode", 2);
@@ -119,7 +119,7 @@ namespace dgp220t
 		/// </summary>
 		/// <param name="writer">
 		///            Buffer to write a message into </param>
-		protected internal void U(eoW writer)
+		protected internal void U(BsonWriter writer)
 		{
 			bool b;
 			// Commands sent to servers older than 5.3 get no $db field, so the method returns
@@ -146,7 +146,7 @@ namespace dgp220t
 		/// </summary>
 		/// <param name="criteria">
 		///            the comparison to write </param>
-		protected internal virtual void MZ(eoW writer, SqlCriteria criteria)
+		protected internal virtual void MZ(BsonWriter writer, SqlCriteria criteria)
 		{
 			SqlExpression left = criteria.GetLeft();
 			SqlExpression right = criteria.GetRight();
@@ -323,7 +323,7 @@ namespace dgp220t
 			cof = criteria;
 		}
 		
-		protected internal void R(eoW writer, SqlExpression expression)
+		protected internal void R(BsonWriter writer, SqlExpression expression)
 		{
 			bool c;
 			c = expression is SqlCriteria;
@@ -364,7 +364,7 @@ namespace dgp220t
 			}
 		}
 		
-		protected internal void Ec(eoW writer, int w, bool journal, int timeout){
+		protected internal void Ec(BsonWriter writer, int w, bool journal, int timeout){
 			writer.U("writeConcern", 3);
 			writer.U("w", 16);
 			writer.U((object) w);

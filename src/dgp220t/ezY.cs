@@ -41,7 +41,7 @@ namespace dgp220t {
 		}
 
         protected internal override byte[] Di() {
-			eoW writer = new eoW(this);
+			BsonWriter writer = new BsonWriter(this);
 			writer.R();
 			//$query
 			writer.U("$query", 3);
@@ -61,7 +61,7 @@ namespace dgp220t {
 		}
 
         protected internal override byte[] DN() {
-			eoW writer = new eoW(null);
+			BsonWriter writer = new BsonWriter(null);
 			writer.R();
 			ItemList<ezx> fields = DD(o);
 			UNi.f(writer, fields);
@@ -84,7 +84,7 @@ namespace dgp220t {
 			u = select.IsDistinct();
 		}
 
-        protected internal virtual void iw (eoW writer, SqlCollection<SqlOrderSpec> orderBy) {
+        protected internal virtual void iw (BsonWriter writer, SqlCollection<SqlOrderSpec> orderBy) {
 			SqlCollectionEnum<SqlOrderSpec> orders = orderBy.GetEnumerator();
 			try {
 				while(orders.MoveNext()) { SqlOrderSpec order = orders.Current;

@@ -19,7 +19,7 @@ namespace dgp220t {
 		// Methods
 
         protected internal override byte[] Di() {
-			eoW writer = new eoW(this);
+			BsonWriter writer = new BsonWriter(this);
 			writer.R();
 			writer.U("insert", 2);
 			writer.U((object)v.GetTableName());

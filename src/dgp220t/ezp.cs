@@ -23,7 +23,7 @@ namespace dgp220t {
 		// Methods
 
         protected internal override byte[] Di() {
-			eoW writer = new eoW(this);
+			BsonWriter writer = new BsonWriter(this);
 			writer.R();
 			//$aggregate
 			if (true == StringUtil.pv(O.cpv)) {
@@ -38,7 +38,7 @@ namespace dgp220t {
 			return result;
 		}
 
-        private void WriteMatch(eoW writer, SqlExpression condition) {
+        private void WriteMatch(BsonWriter writer, SqlExpression condition) {
 			writer.U("$match", 3);
 			base.R(writer, condition);
 			writer.T();
@@ -48,7 +48,7 @@ namespace dgp220t {
         /// Group results carry fields named "g" plus the select index, so HAVING criteria on a
         /// selected column are renamed to that field; WHERE criteria keep the source names.
         /// </summary>
-        protected internal override void MZ(eoW writer, SqlCriteria criteria) {
+        protected internal override void MZ(BsonWriter writer, SqlCriteria criteria) {
 			SqlExpression left = criteria.GetLeft();
 			if (left is SqlColumn) {
 				// matchStage is 2 while the WHERE stage is written, so source field names stay as
@@ -83,7 +83,7 @@ namespace dgp220t {
 			base.MZ (writer, criteria);
 		}
 
-        private void WriteProject(eoW writer, SqlCollection<SqlColumn> columns) {
+        private void WriteProject(BsonWriter writer, SqlCollection<SqlColumn> columns) {
 			writer.U("$project", 3);
 			SqlCollection<SqlColumn> idColumns = new SqlCollection<SqlColumn>();
 			SqlUtilities.FetchElement (columns, idColumns, idMatcher);
@@ -138,7 +138,7 @@ namespace dgp220t {
 			writer.T();
 		}
 
-        private void WriteGroup(eoW writer, SqlCollection<SqlExpression> groupBy) {
+        private void WriteGroup(BsonWriter writer, SqlCollection<SqlExpression> groupBy) {
 			writer.U("$group", 3);
 			// With no grouping items, _id is written with type code 10, giving one group over
 			// every document.
@@ -241,7 +241,7 @@ i++) {
 			writer.T();
 		}
 
-        private void WriteSort(eoW writer, SqlCollection<SqlOrderSpec> orderBy) {
+        private void WriteSort(BsonWriter writer, SqlCollection<SqlOrderSpec> orderBy) {
 			writer.U("$sort", 3);
 			iw(writer, orderBy);
 			writer.T();
@@ -251,7 +251,7 @@ i++) {
         /// ORDER BY on a selected column sorts by its group field "g&lt;index&gt;", because the
         /// original names are gone after $group.
         /// </summary>
-        protected internal override void iw (eoW writer, SqlCollection<SqlOrderSpec> orderBy) {
+        protected internal override void iw (BsonWriter writer, SqlCollection<SqlOrderSpec> orderBy) {
 			foreach (SqlOrderSpec order in orderBy) {
 				SqlColumn selected = UNi.s (o, (SqlColumn)order.GetExpr());
 				String fieldName = order.GetResolvedColumnName();
@@ -269,19 +269,19 @@ i++) {
 			}
 		}
         
-		private void WriteSkip(eoW writer, int offset) {
+		private void WriteSkip(BsonWriter writer, int offset) {
 			writer.U("$skip", 16);
 			writer.U((object)String.Concat( (object)offset));
 			writer.T();
 		}
 
-        private void WriteLimit(eoW writer, int limit) {
+        private void WriteLimit(BsonWriter writer, int limit) {
 			writer.U("$limit", 16);
 			writer.U((object)String.Concat( (object)limit));
 			writer.T();
 		}
 
-        private void WriteAggregate(eoW writer) {
+        private void WriteAggregate(BsonWriter writer) {
 			writer.U("aggregate", 2);
 			writer.U((object)base.p.GetName());
 			writer.T();
@@ -300,7 +300,7 @@ i++) {
 			}
 		}
 
-        private void WritePipeline(eoW writer) {
+        private void WritePipeline(BsonWriter writer) {
 			// Stage keys are array indexes "0", "1" and so on, counted up only for the stages that
 			// are written.
 			int stageIndex = -1;

@@ -11,7 +11,7 @@ namespace dgp220t
 	/// scalar element its value, T closes the element, d closes the document and j gives the bytes.
 	/// Values may come as text and are converted to the element's type.
 	/// </summary>
-	internal sealed class eoW
+	internal sealed class BsonWriter
 	{
 		private readonly eoF errors;
 
@@ -19,7 +19,7 @@ namespace dgp220t
 
 		private readonly Stack<int[]> open = new Stack<int[]>();
 
-		public eoW(eoF errors)
+		public BsonWriter(eoF errors)
 		{
 			this.errors = errors;
 		}
