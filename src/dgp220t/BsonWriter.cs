@@ -7,8 +7,8 @@ using System.Text;
 namespace dgp220t
 {
 	/// <summary>
-	/// BSON document writer: R opens the document, U(name, type) opens an element, U(value) gives a
-	/// scalar element its value, T closes the element, d closes the document and j gives the bytes.
+	/// BSON document writer: R opens the document, BeginElement(name, type) opens an element, WriteValue gives a
+	/// scalar element its value, EndElement closes the element, d closes the document and ToArray gives the bytes.
 	/// Values may come as text and are converted to the element's type.
 	/// </summary>
 	internal sealed class BsonWriter
@@ -30,7 +30,7 @@ namespace dgp220t
 			output.Write(new byte[4], 0, 4);
 		}
 
-		public void U(string name, int type)
+		public void BeginElement(string name, int type)
 		{
 			output.WriteByte((byte)type);
 			WriteCString(name);
@@ -41,7 +41,7 @@ namespace dgp220t
 			}
 		}
 
-		public void U(object value)
+		public void WriteValue(object value)
 		{
 			int type = open.Peek()[0];
 			try
@@ -58,7 +58,7 @@ namespace dgp220t
 			}
 		}
 
-		public void T()
+		public void EndElement()
 		{
 			int[] element = open.Pop();
 			if (element[0] == 3 || element[0] == 4)
@@ -71,11 +71,11 @@ namespace dgp220t
 		{
 			while (open.Count > 0)
 			{
-				T();
+				EndElement();
 			}
 		}
 
-		public byte[] j()
+		public byte[] ToArray()
 		{
 			return output.ToArray();
 		}

@@ -142,7 +142,7 @@ namespace dgp220t
 		/// </summary>
 		public static void R(BsonNode node, BsonWriter writer)
 		{
-			writer.U(node.a, node.n);
+			writer.BeginElement(node.a, node.n);
 			if (node.n == 3 || node.n == 4)
 			{
 				for (int i = 0; i < node.ChildCount(); i++)
@@ -152,9 +152,9 @@ namespace dgp220t
 			}
 			else if (node.n != 10 && node.n != 6 && node.n != 127 && node.n != 255)
 			{
-				writer.U(node.Value);
+				writer.WriteValue(node.Value);
 			}
-			writer.T();
+			writer.EndElement();
 		}
 
 		/// <summary>
@@ -162,11 +162,11 @@ namespace dgp220t
 		/// </summary>
 		public static void R(BsonWriter writer, string name, string accumulator, string source)
 		{
-			writer.U(name, 3);
-			writer.U(accumulator, 2);
-			writer.U((object)source);
-			writer.T();
-			writer.T();
+			writer.BeginElement(name, 3);
+			writer.BeginElement(accumulator, 2);
+			writer.WriteValue((object)source);
+			writer.EndElement();
+			writer.EndElement();
 		}
 
 		/// <summary>
@@ -176,9 +176,9 @@ namespace dgp220t
 		{
 			foreach (ezx field in fields)
 			{
-				writer.U(field.s(), 16);
-				writer.U((object)1);
-				writer.T();
+				writer.BeginElement(field.s(), 16);
+				writer.WriteValue((object)1);
+				writer.EndElement();
 			}
 		}
 
@@ -189,15 +189,15 @@ namespace dgp220t
 		{
 			if (source == null)
 			{
-				writer.U(name, 16);
-				writer.U((object)0);
+				writer.BeginElement(name, 16);
+				writer.WriteValue((object)0);
 			}
 			else
 			{
-				writer.U(name, 2);
-				writer.U((object)source);
+				writer.BeginElement(name, 2);
+				writer.WriteValue((object)source);
 			}
-			writer.T();
+			writer.EndElement();
 		}
 
 		/// <summary>
@@ -205,11 +205,11 @@ namespace dgp220t
 		/// </summary>
 		public static void f(BsonWriter writer, string name, string op, int type, string value)
 		{
-			writer.U(name, 3);
-			writer.U(op, type);
-			writer.U((object)value);
-			writer.T();
-			writer.T();
+			writer.BeginElement(name, 3);
+			writer.BeginElement(op, type);
+			writer.WriteValue((object)value);
+			writer.EndElement();
+			writer.EndElement();
 		}
 
 		/// <summary>
@@ -226,11 +226,11 @@ namespace dgp220t
 		/// </summary>
 		public static void H(BsonWriter writer, bool distinct, string name, string source)
 		{
-			writer.U(name, 3);
-			writer.U("$size", 2);
-			writer.U((object)source);
-			writer.T();
-			writer.T();
+			writer.BeginElement(name, 3);
+			writer.BeginElement("$size", 2);
+			writer.WriteValue((object)source);
+			writer.EndElement();
+			writer.EndElement();
 		}
 
 		/// <summary>
@@ -239,12 +239,12 @@ namespace dgp220t
 		public static void W(string name, SqlValue value, int type, bool quoted, BsonWriter writer)
 		{
 			string text = Q(value, type, quoted);
-			writer.U(name, text == null ? 10 : type);
+			writer.BeginElement(name, text == null ? 10 : type);
 			if (text != null)
 			{
-				writer.U((object)text);
+				writer.WriteValue((object)text);
 			}
-			writer.T();
+			writer.EndElement();
 		}
 
 		/// <summary>
@@ -257,35 +257,35 @@ namespace dgp220t
 			{
 				throw UkF.R(null, "The comparison of '{0}' with '{1}' is not supported.", field, right);
 			}
-			writer.U(field, 3);
+			writer.BeginElement(field, 3);
 			switch (op)
 			{
 			case ComparisonType.IN:
 			case ComparisonType.NOT_IN:
-				writer.U(op == ComparisonType.IN ? "$in" : "$nin", 4);
+				writer.BeginElement(op == ComparisonType.IN ? "$in" : "$nin", 4);
 				SqlExpression[] items = right is SqlExpressionList ? ((SqlExpressionList)right).GetExprList() : new SqlExpression[] { right };
 				for (int i = 0; i < items.Length; i++)
 				{
 					W(i.ToString(CultureInfo.InvariantCulture), items[i].Evaluate(), X(type, items[i].Evaluate(), settings.cqj), false, writer);
 				}
-				writer.T();
+				writer.EndElement();
 				break;
 			case ComparisonType.LIKE:
-				writer.U("$regex", 2);
-				writer.U((object)Like(right.Evaluate().GetValueAsString("")));
-				writer.T();
+				writer.BeginElement("$regex", 2);
+				writer.WriteValue((object)Like(right.Evaluate().GetValueAsString("")));
+				writer.EndElement();
 				break;
 			case ComparisonType.IS:
 			case ComparisonType.IS_NOT:
-				writer.U(op == ComparisonType.IS ? "$eq" : "$ne", 10);
-				writer.T();
+				writer.BeginElement(op == ComparisonType.IS ? "$eq" : "$ne", 10);
+				writer.EndElement();
 				break;
 			default:
 				SqlValue value = right.Evaluate();
 				if (type == 4)
 				{
-					writer.U(Operator(op), 4);
-					writer.T();
+					writer.BeginElement(Operator(op), 4);
+					writer.EndElement();
 				}
 				else
 				{
@@ -293,7 +293,7 @@ namespace dgp220t
 				}
 				break;
 			}
-			writer.T();
+			writer.EndElement();
 		}
 
 		private static string Operator(ComparisonType op)

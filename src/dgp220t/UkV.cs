@@ -50,7 +50,7 @@ namespace dgp220t
 
 		private static byte[] Body(UxA request)
 		{
-			return request.h != null ? request.h.j() : request.U;
+			return request.h != null ? request.h.ToArray() : request.U;
 		}
 
 		/// <summary>
@@ -86,23 +86,23 @@ namespace dgp220t
 		{
 			BsonWriter writer = new BsonWriter(null);
 			writer.R();
-			writer.U("getMore", 18);
-			writer.U((object)cursorId);
-			writer.T();
-			writer.U("collection", 2);
-			writer.U((object)collection);
-			writer.T();
-			writer.U("batchSize", 16);
-			writer.U((object)batchSize);
-			writer.T();
+			writer.BeginElement("getMore", 18);
+			writer.WriteValue((object)cursorId);
+			writer.EndElement();
+			writer.BeginElement("collection", 2);
+			writer.WriteValue((object)collection);
+			writer.EndElement();
+			writer.BeginElement("batchSize", 16);
+			writer.WriteValue((object)batchSize);
+			writer.EndElement();
 			if (db != null)
 			{
-				writer.U("$db", 2);
-				writer.U((object)db);
-				writer.T();
+				writer.BeginElement("$db", 2);
+				writer.WriteValue((object)db);
+				writer.EndElement();
 			}
 			writer.d();
-			return writer.j();
+			return writer.ToArray();
 		}
 
 		/// <summary>
@@ -117,19 +117,19 @@ namespace dgp220t
 		{
 			BsonWriter writer = new BsonWriter(null);
 			writer.R();
-			writer.U("listCollections", 16);
-			writer.U((object)1);
-			writer.T();
-			writer.U("cursor", 3);
-			writer.T();
+			writer.BeginElement("listCollections", 16);
+			writer.WriteValue((object)1);
+			writer.EndElement();
+			writer.BeginElement("cursor", 3);
+			writer.EndElement();
 			if (db != null)
 			{
-				writer.U("$db", 2);
-				writer.U((object)db);
-				writer.T();
+				writer.BeginElement("$db", 2);
+				writer.WriteValue((object)db);
+				writer.EndElement();
 			}
 			writer.d();
-			return writer.j();
+			return writer.ToArray();
 		}
 
 		/// <summary>
@@ -169,11 +169,11 @@ namespace dgp220t
 			}
 			BsonWriter writer = new BsonWriter(null);
 			writer.R();
-			writer.U("$db", 2);
-			writer.U((object)db);
-			writer.T();
+			writer.BeginElement("$db", 2);
+			writer.WriteValue((object)db);
+			writer.EndElement();
 			writer.d();
-			byte[] tail = writer.j();
+			byte[] tail = writer.ToArray();
 			byte[] joined = new byte[command.Length + tail.Length - 5];
 			Array.Copy(command, joined, command.Length - 1);
 			Array.Copy(tail, 4, joined, command.Length - 1, tail.Length - 4);

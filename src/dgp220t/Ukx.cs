@@ -60,11 +60,11 @@ namespace dgp220t
 		{
 			BsonWriter writer = new BsonWriter(null);
 			writer.R();
-			writer.U(command, 16);
-			writer.U((object)1);
-			writer.T();
+			writer.BeginElement(command, 16);
+			writer.WriteValue((object)1);
+			writer.EndElement();
 			writer.d();
-			return writer.j();
+			return writer.ToArray();
 		}
 
 		/// <summary>
@@ -171,26 +171,26 @@ namespace dgp220t
 		{
 			BsonWriter writer = new BsonWriter(null);
 			writer.R();
-			writer.U(mechanism != null ? "saslStart" : "saslContinue", 16);
-			writer.U((object)1);
-			writer.T();
+			writer.BeginElement(mechanism != null ? "saslStart" : "saslContinue", 16);
+			writer.WriteValue((object)1);
+			writer.EndElement();
 			if (mechanism != null)
 			{
-				writer.U("mechanism", 2);
-				writer.U((object)mechanism);
-				writer.T();
+				writer.BeginElement("mechanism", 2);
+				writer.WriteValue((object)mechanism);
+				writer.EndElement();
 			}
 			else
 			{
-				writer.U("conversationId", 16);
-				writer.U((object)conversation);
-				writer.T();
+				writer.BeginElement("conversationId", 16);
+				writer.WriteValue((object)conversation);
+				writer.EndElement();
 			}
-			writer.U("payload", 5);
-			writer.U((object)payload);
-			writer.T();
+			writer.BeginElement("payload", 5);
+			writer.WriteValue((object)payload);
+			writer.EndElement();
 			writer.d();
-			return writer.j();
+			return writer.ToArray();
 		}
 
 		private static string Payload(BsonNode reply)

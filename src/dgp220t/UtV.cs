@@ -42,7 +42,7 @@ namespace dgp220t
 
 		public object Du()
 		{
-			return writer.j();
+			return writer.ToArray();
 		}
 	}
 }

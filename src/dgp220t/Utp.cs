@@ -27,28 +27,28 @@ namespace dgp220t
 				this.Y = UUW.T(parser.GetDelete().GetTable(), this.y);
 				this.N = new BsonWriter(this);
 				this.N.R();
-				this.N.U("delete", 2);
-				this.N.U(parser.GetDelete().GetTable().GetName());
-				this.N.T();
-				this.N.U("deletes", 4);
+				this.N.BeginElement("delete", 2);
+				this.N.WriteValue(parser.GetDelete().GetTable().GetName());
+				this.N.EndElement();
+				this.N.BeginElement("deletes", 4);
 				parser.GetDelete().Accept(new UUo(this.S, this.y.u, parser.GetDelete().GetTableName()));
 			}
 			// The running count serves as each entry's array key, so keys are 0, 1, 2 in order.
-			this.N.U(this.coo.ToString(), 3);
+			this.N.BeginElement(this.coo.ToString(), 3);
 			this.R(parser.GetDelete(), parameters);
-			this.N.U("limit", 1);
+			this.N.BeginElement("limit", 1);
 			// The limit is 1 when the setting allows deleting a single match, otherwise 0 for all
 			// matches.
 			if (this.y.W)
 			{
-				this.N.U("1");
+				this.N.WriteValue("1");
 			}
 			else
 			{
-				this.N.U("0");
+				this.N.WriteValue("0");
 			}
-			this.N.T();
-			this.N.T();
+			this.N.EndElement();
+			this.N.EndElement();
 			this.coo++;
 		}
 
@@ -67,7 +67,7 @@ namespace dgp220t
             }
             // Closes the deletes array and the command document opened by the first AddBatch;
             // calling this without any AddBatch fails on the null builder.
-            this.N.T();
+            this.N.EndElement();
             this.N.d();
             UxA uxA = new UxA(this.Y, UkV.cpr, this.y.y);
             uxA.j = -1;

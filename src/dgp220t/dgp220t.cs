@@ -21,10 +21,10 @@ namespace dgp220t
 		{
 			BsonWriter @out = new BsonWriter(null);
 			@out.R();
-			@out.U("delete", 2);
-			@out.U(p.GetName());
-			@out.T();
-			@out.U("deletes", 4);
+			@out.BeginElement("delete", 2);
+			@out.WriteValue(p.GetName());
+			@out.EndElement();
+			@out.BeginElement("deletes", 4);
 			// A null or empty row array falls through to the single criteria-based entry below, so
 			// the command is never sent with an empty deletes list.
 			if (rows != null && (rows.Length > 0))
@@ -43,52 +43,52 @@ namespace dgp220t
 					}
 					// BSON arrays are documents keyed by decimal index strings, so entry i is
 					// written under the key "0", "1", and so on.
-					@out.U(i.ToString(), 3);
-					@out.U("q", 3);
+					@out.BeginElement(i.ToString(), 3);
+					@out.BeginElement("q", 3);
 					SqlCriteria sqlCriteria = new SqlCriteria(new SqlGeneralColumn("_id"), ComparisonType.EQUAL, new SqlValueExpression(new SqlValue(SqlValueType.STRING, id)));
 					R(@out, sqlCriteria);
-					@out.T();
-					@out.U("limit", 1);
+					@out.EndElement();
+					@out.BeginElement("limit", 1);
 					// In a MongoDB delete, a limit of 1 removes at most one match and 0 removes
 					// every match.
 					if (O.W)
 					{
-						@out.U("1");
+						@out.WriteValue("1");
 					}
 					else
 					{
-						@out.U("0");
+						@out.WriteValue("0");
 					}
-					@out.T();
-					@out.T();
+					@out.EndElement();
+					@out.EndElement();
 				}
 			}
 			else
 			{
-				@out.U("0", 3);
-				@out.U("q", 3);
+				@out.BeginElement("0", 3);
+				@out.BeginElement("q", 3);
 				R(@out, cof);
-				@out.T();
-				@out.U("limit", 1);
+				@out.EndElement();
+				@out.BeginElement("limit", 1);
 				if (O.W)
 				{
-					@out.U("1");
+					@out.WriteValue("1");
 				}
 				else
 				{
-					@out.U("0");
+					@out.WriteValue("0");
 				}
-				@out.T();
-				@out.T();
+				@out.EndElement();
+				@out.EndElement();
 			}
-			@out.T();
+			@out.EndElement();
 			if (O.cqp)
 			{
 				Ec(@out, O.cqq, O.x, O.cqr);
 			}
 			U(@out);
 			@out.d();
-			byte[] bytes = @out.j();
+			byte[] bytes = @out.ToArray();
 			return bytes;
 		}
 	}
@@ -113,10 +113,10 @@ namespace dgp220t
 		{
 			BsonWriter @out = new BsonWriter(null);
 			@out.R();
-			@out.U("update", 2);
-			@out.U(p.GetName());
-			@out.T();
-			@out.U("updates", 4);
+			@out.BeginElement("update", 2);
+			@out.WriteValue(p.GetName());
+			@out.EndElement();
+			@out.BeginElement("updates", 4);
 			if (rows != null && (rows.Length > 0))
 			{
 				// One set of value expressions is shared by all rows. Each row overwrites the
@@ -195,34 +195,34 @@ namespace dgp220t
 				// entry 0.
 				WriteUpdate(@out, 0, o, cof);
 			}
-			@out.T();
+			@out.EndElement();
 			if (O.cqp)
 			{
 				Ec(@out, O.cqq, O.x, O.cqr);
 			}
 			U(@out);
 			@out.d();
-			byte[] bytes = @out.j();
+			byte[] bytes = @out.ToArray();
 			return bytes;
 		}
 
 		private void WriteUpdate(BsonWriter writer, int index, SqlCollection<SqlColumn> columns, SqlExpression criteria)
 		{
-			writer.U(index.ToString(), 3);
-			writer.U("q", 3);
+			writer.BeginElement(index.ToString(), 3);
+			writer.BeginElement("q", 3);
 			R(writer, criteria);
-			writer.T();
-			writer.U("u", 3);
+			writer.EndElement();
+			writer.BeginElement("u", 3);
 			WriteSet(writer, columns);
-			writer.T();
-			writer.U("multi", 8);
+			writer.EndElement();
+			writer.BeginElement("multi", 8);
 			// multi and upsert come from settings as .NET Boolean text, "True" or "False".
-			writer.U(O.D.ToString());
-			writer.T();
-			writer.U("upsert", 8);
-			writer.U(O.f.ToString());
-			writer.T();
-			writer.T();
+			writer.WriteValue(O.D.ToString());
+			writer.EndElement();
+			writer.BeginElement("upsert", 8);
+			writer.WriteValue(O.f.ToString());
+			writer.EndElement();
+			writer.EndElement();
 		}
 
 		private void WriteSet(BsonWriter writer, SqlCollection<SqlColumn> columns)
@@ -270,10 +270,10 @@ namespace dgp220t
 			UNY source = UNY.B(p);
 			BsonWriter @out = new BsonWriter(null);
 			@out.R();
-			@out.U("update", 2);
-			@out.U(source.s);
-			@out.T();
-			@out.U("updates", 4);
+			@out.BeginElement("update", 2);
+			@out.WriteValue(source.s);
+			@out.EndElement();
+			@out.BeginElement("updates", 4);
 			System.String schema = UUW.T(p, O);
 			// Column metadata is looked up so that row values can be converted to the column's
 			// declared type instead of plain strings.
@@ -401,34 +401,34 @@ namespace dgp220t
 					WriteUpdate(@out, i, sqlCriteria, sqlColumns, source);
 				}
 			}
-			@out.T();
+			@out.EndElement();
 			if (O.cqp)
 			{
 				Ec(@out, O.cqq, O.x, O.cqr);
 			}
 			U(@out);
 			@out.d();
-			byte[] bytes = @out.j();
+			byte[] bytes = @out.ToArray();
 			return bytes;
 		}
 
 		private void WriteUpdate(BsonWriter writer, int index, SqlCriteria criteria, SqlCollection<SqlColumn> columns, UNY source)
 		{
-			writer.U(index.ToString(), 3);
-			writer.U("q", 3);
+			writer.BeginElement(index.ToString(), 3);
+			writer.BeginElement("q", 3);
 			R(writer, criteria);
-			writer.T();
-			writer.U("u", 3);
+			writer.EndElement();
+			writer.BeginElement("u", 3);
 			WriteAddToSet(writer, columns, source);
-			writer.T();
-			writer.U("multi", 8);
-			writer.U(O.D.ToString());
-			writer.T();
-			writer.U("upsert", 8);
+			writer.EndElement();
+			writer.BeginElement("multi", 8);
+			writer.WriteValue(O.D.ToString());
+			writer.EndElement();
+			writer.BeginElement("upsert", 8);
 			// Upsert is fixed to true here, unlike the settings-driven value in the $set update.
-			writer.U("true");
-			writer.T();
-			writer.T();
+			writer.WriteValue("true");
+			writer.EndElement();
+			writer.EndElement();
 		}
 
 		private void WriteAddToSet(BsonWriter writer, SqlCollection<SqlColumn> columns, UNY source)
@@ -488,12 +488,12 @@ namespace dgp220t
 		{
 			BsonWriter @out = new BsonWriter(null);
 			@out.R();
-			@out.U("drop", 2);
-			@out.U(p.GetName());
-			@out.T();
+			@out.BeginElement("drop", 2);
+			@out.WriteValue(p.GetName());
+			@out.EndElement();
 			U(@out);
 			@out.d();
-			byte[] bytes = @out.j();
+			byte[] bytes = @out.ToArray();
 			return bytes;
 		}
 	}
@@ -514,22 +514,22 @@ namespace dgp220t
 		{
 			BsonWriter @out = new BsonWriter(null);
 			@out.R();
-			@out.U("insert", 2);
+			@out.BeginElement("insert", 2);
 			SqlValueExpression par = v.GetParameterList().Get(0);
-			@out.U(par.Evaluate().GetValueAsString(""));
-			@out.T();
-			@out.U("documents", 4);
+			@out.WriteValue(par.Evaluate().GetValueAsString(""));
+			@out.EndElement();
+			@out.BeginElement("documents", 4);
 			SqlValueExpression par2 = v.GetParameterList().Get(1);
-			@out.U("0", 3);
+			@out.BeginElement("0", 3);
 			BsonNode doc = null;
 			doc = BsonNode.U(par2.Evaluate().GetValueAsString(""));
 			UtV bo = new UtV(@out);
 			bo.DS(doc);
-			@out.T();
-			@out.T();
+			@out.EndElement();
+			@out.EndElement();
 			U(@out);
 			@out.d();
-			byte[] bytes = @out.j();
+			byte[] bytes = @out.ToArray();
 			return bytes;
 		}
 	}
@@ -549,13 +549,13 @@ namespace dgp220t
 		{
 			BsonWriter @out = new BsonWriter(null);
 			@out.R();
-			@out.U("$eval", 13);
+			@out.BeginElement("$eval", 13);
 			SqlValueExpression par = v.GetParameterList().Get(0);
-			@out.U(par.Evaluate().GetValueAsString(""));
-			@out.T();
+			@out.WriteValue(par.Evaluate().GetValueAsString(""));
+			@out.EndElement();
 			U(@out);
 			@out.d();
-			byte[] bytes = @out.j();
+			byte[] bytes = @out.ToArray();
 			return bytes;
 		}
 	}
@@ -587,35 +587,35 @@ namespace dgp220t
 		{
 			BsonWriter @out = new BsonWriter(null);
 			@out.R();
-			@out.U("find", 2);
-			@out.U(p.GetName());
-			@out.T();
+			@out.BeginElement("find", 2);
+			@out.WriteValue(p.GetName());
+			@out.EndElement();
 			if (cof != null)
 			{
-				@out.U("filter", 3);
+				@out.BeginElement("filter", 3);
 				R(@out, cof);
-				@out.T();
+				@out.EndElement();
 			}
 			// Each sort key is written as 1 for ascending and -1 for anything else.
 			if ((orderBy != null) && (orderBy.Size() > 0))
 			{
-				@out.U("sort", 3);
+				@out.BeginElement("sort", 3);
 				SqlCollectionEnum<SqlOrderSpec> eNum = orderBy.GetEnumerator();
 				try
 				{
 					while (eNum.MoveNext())
 					{
 						SqlOrderSpec order = (SqlOrderSpec)(eNum.Current);
-						@out.U(order.GetResolvedColumnName(), 16);
+						@out.BeginElement(order.GetResolvedColumnName(), 16);
 						if (order.GetOrder() == SortOrder.Asc)
 						{
-							@out.U("1");
+							@out.WriteValue("1");
 						}
 						else
 						{
-							@out.U("-1");
+							@out.WriteValue("-1");
 						}
-						@out.T();
+						@out.EndElement();
 					}
 				}
 				finally
@@ -625,29 +625,29 @@ namespace dgp220t
 						((System.IDisposable) eNum).Dispose();
 					}
 				}
-				@out.T();
+				@out.EndElement();
 			}
 			// The projection is always written, even when no filter or sort is present.
-			@out.U("projection", 3);
+			@out.BeginElement("projection", 3);
 			UNi.f(@out, DD(o));
-			@out.T();
+			@out.EndElement();
 			// Skip and limit are written only when greater than zero, so zero means no skip and no
 			// limit.
 			if (this.e > 0)
 			{
-				@out.U("skip", 16);
-				@out.U(this.e.ToString());
-				@out.T();
+				@out.BeginElement("skip", 16);
+				@out.WriteValue(this.e.ToString());
+				@out.EndElement();
 			}
 			if (cog > 0)
 			{
-				@out.U("limit", 16);
-				@out.U(cog.ToString());
-				@out.T();
+				@out.BeginElement("limit", 16);
+				@out.WriteValue(cog.ToString());
+				@out.EndElement();
 			}
 			U(@out);
 			@out.d();
-			byte[] bytes = @out.j();
+			byte[] bytes = @out.ToArray();
 			return bytes;
 		}
 
@@ -745,32 +745,32 @@ namespace dgp220t
 		/// </summary>
 		internal override sealed void Do(BsonWriter writer)
 		{
-			writer.U("$text", 3);
+			writer.BeginElement("$text", 3);
 			if (K.Size() > 0)
 			{
-				writer.U("$search", 2);
-				writer.U(K.Get(0).Evaluate().GetValueAsString(""));
-				writer.T();
+				writer.BeginElement("$search", 2);
+				writer.WriteValue(K.Get(0).Evaluate().GetValueAsString(""));
+				writer.EndElement();
 			}
 			if (K.Size() > 1)
 			{
-				writer.U("$language", 2);
-				writer.U(K.Get(1).Evaluate().GetValueAsString(""));
-				writer.T();
+				writer.BeginElement("$language", 2);
+				writer.WriteValue(K.Get(1).Evaluate().GetValueAsString(""));
+				writer.EndElement();
 			}
 			if (K.Size() > 2)
 			{
-				writer.U("$caseSensitive", 8);
-				writer.U(K.Get(2).Evaluate().GetValueAsString(""));
-				writer.T();
+				writer.BeginElement("$caseSensitive", 8);
+				writer.WriteValue(K.Get(2).Evaluate().GetValueAsString(""));
+				writer.EndElement();
 			}
 			if (K.Size() > 3)
 			{
-				writer.U("$diacriticSensitive", 8);
-				writer.U(K.Get(3).Evaluate().GetValueAsString(""));
-				writer.T();
+				writer.BeginElement("$diacriticSensitive", 8);
+				writer.WriteValue(K.Get(3).Evaluate().GetValueAsString(""));
+				writer.EndElement();
 			}
-			writer.T();
+			writer.EndElement();
 		}
 	}
 
@@ -847,7 +847,7 @@ namespace dgp220t
 			{
 				throw UkF.R(null, "The query '{0}' is not supported.", statement.ToString());
 			}
-			N.U("q", 3);
+			N.BeginElement("q", 3);
 			// The _id type is resolved from the column metadata, so the column must carry metadata
 			// or this throws.
 			int type = UNi.R(S, Y, statement.GetTable().GetName(), "_id", column.GetMetadata().GetInfo().GetDataType());
@@ -870,7 +870,7 @@ namespace dgp220t
 				}
 				UNi.W("_id", sqlValue, type, false, N);
 			}
-			N.T();
+			N.EndElement();
 		}
 
 		/// <summary>
@@ -980,7 +980,7 @@ namespace dgp220t
 				BsonWriter @out = new BsonWriter(null);
 				@out.R();
 				@out.d();
-				byte[] bytes = @out.j();
+				byte[] bytes = @out.ToArray();
 				request.U = bytes;
 				UxY reader = new UxY(Y, request, new Uxm(Y.Y(), nameColumn));
 				System.String prefix = database + ".";

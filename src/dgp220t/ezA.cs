@@ -14,15 +14,15 @@ namespace dgp220t {
         protected internal override byte[] Di() {
 			BsonWriter writer = new BsonWriter(null);
 			writer.R();
-			writer.U("count", 2);
-			writer.U((object)p.GetName());
-			writer.T();
-			writer.U("query", 3);
+			writer.BeginElement("count", 2);
+			writer.WriteValue((object)p.GetName());
+			writer.EndElement();
+			writer.BeginElement("query", 3);
 			R (writer, cof);
-			writer.T();
+			writer.EndElement();
 			U(writer);
 			writer.d();
-			byte[] result = writer.j();
+			byte[] result = writer.ToArray();
 			return result;
 		}
 	}

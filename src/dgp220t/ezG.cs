@@ -75,7 +75,7 @@ namespace dgp220t {
 				return;
 			}
 			String path = childTable.f();
-			writer.U(path, 3);
+			writer.BeginElement(path, 3);
 
 			if(true == StringUtil.wQ("P_id",column.GetColumnName())) {
 				column = new SqlGeneralColumn("_id");
@@ -101,11 +101,11 @@ namespace dgp220t {
 			} else {
 				dataType = UNi.R (q, schema, tableName, column.GetColumnName (), valueType);
 			}
-			writer.U("$elemMatch", 3);
+			writer.BeginElement("$elemMatch", 3);
 			UNi.K(column.GetColumnName(), criteria.GetOperator(), right, dataType, writer, O);
 			// Closes $elemMatch first, then the array path.
-			writer.T();
-			writer.T();
+			writer.EndElement();
+			writer.EndElement();
 		}
 	}
 }

@@ -27,10 +27,10 @@ namespace dgp220t {
 				return new byte[0];
 			}
 			commandWriter.R();
-			commandWriter.U("insert", 2);
-			commandWriter.U((object)v.GetTableName());
-			commandWriter.T();
-			commandWriter.U("documents", 4);
+			commandWriter.BeginElement("insert", 2);
+			commandWriter.WriteValue((object)v.GetTableName());
+			commandWriter.EndElement();
+			commandWriter.BeginElement("documents", 4);
 			int[] positions = new int[o.Size()];
 			// Every row is expected to share the first row's column layout. Aliases are looked up
 			// in lower case, and a missing one throws on the int cast.
@@ -74,12 +74,12 @@ namespace dgp220t {
 				}
 				UNi.R (document, commandWriter);
 			}
-			commandWriter.T();
+			commandWriter.EndElement();
 			if (O.cpy) {
 				//ordered
-				commandWriter.U("ordered", 8);
-				commandWriter.U((object)"false");
-				commandWriter.T();
+				commandWriter.BeginElement("ordered", 8);
+				commandWriter.WriteValue((object)"false");
+				commandWriter.EndElement();
 			}
 			if (O.cqp) {
 				//bypassDocumentValidation

@@ -41,13 +41,13 @@ namespace dgp220t {
 			writer.R();
 			// Servers from 5.3 up get a find command; older ones get the $query form.
 			if (O.ServerVersion.Major > 5 || (O.ServerVersion.Major == 5 && O.ServerVersion.Minor >= 3)) {
-				writer.U("find", 2);
-				writer.U((object)((UxV)json).W().lb(0));
-				writer.T();
-				writer.U("filter", 3);
+				writer.BeginElement("find", 2);
+				writer.WriteValue((object)((UxV)json).W().lb(0));
+				writer.EndElement();
+				writer.BeginElement("filter", 3);
 				UtV converter = new UtV(writer);
 				converter.DS(filter);
-				writer.T();
+				writer.EndElement();
 				// The projection goes in the command (DN, which logs text that fails to parse,
 				// serves the $query form).
 				BsonNode fields = null;
@@ -56,22 +56,22 @@ namespace dgp220t {
 				} catch (Exception) {
 				}
 				if (null != fields && fields.ChildCount() > 0) {
-					writer.U("projection", 3);
+					writer.BeginElement("projection", 3);
 					new UtV(writer).DS(fields);
-					writer.T();
+					writer.EndElement();
 				}
 				U(writer);
 			} else {
-				writer.U("$query", 3);
+				writer.BeginElement("$query", 3);
 				UtV converter = new UtV(writer);
 				converter.DS(filter);
-				writer.T();
+				writer.EndElement();
 				if (false == StringUtil.pv (O.cpv)) {
 					V (writer, O.cpv);
 				}
 			}
 			writer.d();
-			return writer.j();
+			return writer.ToArray();
 		}
 
         protected internal override byte[] DN() {

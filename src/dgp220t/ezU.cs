@@ -93,13 +93,13 @@ namespace dgp220t
 		/// </summary>
 		protected internal static void V(BsonWriter writer, string mode)
 		{
-			writer.U("$readPreference", 3);
-			writer.U("mode", 2);
-			writer.U((object) mode);
-			writer.T(); // end of $readPreference
+			writer.BeginElement("$readPreference", 3);
+			writer.BeginElement("mode", 2);
+			writer.WriteValue((object) mode);
+			writer.EndElement(); // end of $readPreference
 			// This second close pairs with an element the caller opened before the call, so the
 			// caller must open exactly one.
-			writer.T();
+			writer.EndElement();
 		}
 		
 		protected internal virtual byte[] Di()
@@ -128,17 +128,17 @@ namespace dgp220t
 			if (b) {
 				return;
 			}
-			writer.U("$db", 2);
+			writer.BeginElement("$db", 2);
 			// With no table or no schema on the table, the database from the connection properties
 			// is used.
 			b = p == null || p.GetSchema() == null;
 			if (b) {
-				writer.U((object) O.u);
+				writer.WriteValue((object) O.u);
 			}
 			else {
-				writer.U((object) p.GetSchema());
+				writer.WriteValue((object) p.GetSchema());
 			}
-			writer.T(); //end of $db
+			writer.EndElement(); //end of $db
 		}
 
 		/// <summary>
@@ -341,41 +341,41 @@ namespace dgp220t
 				// Each AND or OR has exactly two sides, written as array elements "0" and "1". NOT
 				// is written as $nor with one element, which matches documents that do not match
 				// it.
-				writer.U(name, 4);
-				writer.U("0", 3);
+				writer.BeginElement(name, 4);
+				writer.BeginElement("0", 3);
 				R(writer, cnd.GetLeft());
-				writer.T(); // End
-				writer.U("1", 3);
+				writer.EndElement(); // End
+				writer.BeginElement("1", 3);
 				R(writer, cnd.GetRight());
-				writer.T(); // End
-				writer.T(); // End
+				writer.EndElement(); // End
+				writer.EndElement(); // End
 				return;
 			}
 			c = expression is SqlConditionNot;
 			SqlConditionNot condNot;
 			if (c) {
 				condNot = (SqlConditionNot) expression;
-				writer.U("$nor", 4);
-				writer.U("0", 3);
+				writer.BeginElement("$nor", 4);
+				writer.BeginElement("0", 3);
 				R(writer, condNot.GetCondition());
-				writer.T(); // End
-				writer.T(); // End
+				writer.EndElement(); // End
+				writer.EndElement(); // End
 				return;
 			}
 		}
 		
 		protected internal void Ec(BsonWriter writer, int w, bool journal, int timeout){
-			writer.U("writeConcern", 3);
-			writer.U("w", 16);
-			writer.U((object) w);
-			writer.T(); // end of w
-			writer.U("j", 8); // j is named journal
-			writer.U((object) journal);
-			writer.T(); // end of j
-			writer.U("wtimeout", 16);
-			writer.U((object) timeout);
-			writer.T(); // end of wtimeout
-			writer.T(); // end of writeConcern
+			writer.BeginElement("writeConcern", 3);
+			writer.BeginElement("w", 16);
+			writer.WriteValue((object) w);
+			writer.EndElement(); // end of w
+			writer.BeginElement("j", 8); // j is named journal
+			writer.WriteValue((object) journal);
+			writer.EndElement(); // end of j
+			writer.BeginElement("wtimeout", 16);
+			writer.WriteValue((object) timeout);
+			writer.EndElement(); // end of wtimeout
+			writer.EndElement(); // end of writeConcern
 		}
 		
 		/// <param name="expressions">

@@ -44,19 +44,19 @@ namespace dgp220t {
 			BsonWriter writer = new BsonWriter(this);
 			writer.R();
 			//$query
-			writer.U("$query", 3);
+			writer.BeginElement("$query", 3);
 			R (writer, cof);
-			writer.T();
+			writer.EndElement();
 			if (false == StringUtil.pv (O.cpv)) {
 				V (writer, O.cpv);
 			}
 			//$orderby
-			writer.U("$orderby", 3);
+			writer.BeginElement("$orderby", 3);
 			iw (writer, g);
-			writer.T();
+			writer.EndElement();
 			base.U(writer);
 			writer.d();
-			byte[] result = writer.j();
+			byte[] result = writer.ToArray();
 			return result;
 		}
 
@@ -66,7 +66,7 @@ namespace dgp220t {
 			ItemList<ezx> fields = DD(o);
 			UNi.f(writer, fields);
 			writer.d();
-			byte[] result = writer.j();
+			byte[] result = writer.ToArray();
 			return result;
 		}
 
@@ -91,13 +91,13 @@ namespace dgp220t {
 					{
 					// The sort key is the dotted document path of the resolved column name.
 					FieldPathNode path = FieldPathNode.e (order.GetResolvedColumnName(), order.GetResolvedColumnName(), ",", O.cpx [0]);
-					writer.U(FieldPathNode.B(path,"."), 16);
+					writer.BeginElement(FieldPathNode.B(path,"."), 16);
 					if (order.GetOrder() == SortOrder.Asc) {
-						writer.U((object)"1");
+						writer.WriteValue((object)"1");
 					} else {
-						writer.U((object)"-1");
+						writer.WriteValue((object)"-1");
 					}
-					writer.T();
+					writer.EndElement();
 					}
 				}
 				} finally {

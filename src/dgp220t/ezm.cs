@@ -21,10 +21,10 @@ namespace dgp220t {
         protected internal override byte[] Di() {
 			BsonWriter writer = new BsonWriter(this);
 			writer.R();
-			writer.U("insert", 2);
-			writer.U((object)v.GetTableName());
-			writer.T();
-			writer.U("documents", 4);
+			writer.BeginElement("insert", 2);
+			writer.WriteValue((object)v.GetTableName());
+			writer.EndElement();
+			writer.BeginElement("documents", 4);
 			// Each document key is its row index, so the documents form an array.
 			if (null != rows && rows.Length > 0) {
 				//multi-document insert
@@ -86,14 +86,14 @@ namespace dgp220t {
 				}
 				UNi.R (document, writer);
 			}
-			writer.T();
+			writer.EndElement();
 			// "ordered" is written as false only when O.cpy is set; otherwise the server default
 			// applies.
 			if (O.cpy) {
 				//ordered
-				writer.U("ordered", 8);
-				writer.U((object)"false");
-				writer.T();
+				writer.BeginElement("ordered", 8);
+				writer.WriteValue((object)"false");
+				writer.EndElement();
 			}
 			if (O.cqp) {
 				//bypassDocumentValidation
@@ -101,7 +101,7 @@ namespace dgp220t {
 			}
 			U(writer);
 			writer.d();
-			byte[] result = writer.j();
+			byte[] result = writer.ToArray();
 			return result;
 		}
 	}

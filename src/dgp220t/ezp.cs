@@ -34,14 +34,14 @@ namespace dgp220t {
 			}
 			base.U(writer);
 			writer.d();
-			byte[] result = writer.j();
+			byte[] result = writer.ToArray();
 			return result;
 		}
 
         private void WriteMatch(BsonWriter writer, SqlExpression condition) {
-			writer.U("$match", 3);
+			writer.BeginElement("$match", 3);
 			base.R(writer, condition);
-			writer.T();
+			writer.EndElement();
 		}
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace dgp220t {
 		}
 
         private void WriteProject(BsonWriter writer, SqlCollection<SqlColumn> columns) {
-			writer.U("$project", 3);
+			writer.BeginElement("$project", 3);
 			SqlCollection<SqlColumn> idColumns = new SqlCollection<SqlColumn>();
 			SqlUtilities.FetchElement (columns, idColumns, idMatcher);
 			// When "_id" is not selected, the group key is hidden with a null value instead of
@@ -135,18 +135,18 @@ namespace dgp220t {
 					UNi.f(writer, FieldPathNode.B (path, "_"), String.Concat( "$g",(object)i));
 				}
 			}
-			writer.T();
+			writer.EndElement();
 		}
 
         private void WriteGroup(BsonWriter writer, SqlCollection<SqlExpression> groupBy) {
-			writer.U("$group", 3);
+			writer.BeginElement("$group", 3);
 			// With no grouping items, _id is written with type code 10, giving one group over
 			// every document.
 			if (groupBy.Size() == 0) {
-				writer.U("_id", 10);
-				writer.T();
+				writer.BeginElement("_id", 10);
+				writer.EndElement();
 			} else {
-				writer.U("_id", 3);                          // _id
+				writer.BeginElement("_id", 3);                          // _id
 				kzL<String,FieldPathNode> keys = new kzL<String,FieldPathNode>();
 				for (int i = 0; i < groupBy.Size();
 
@@ -182,11 +182,11 @@ i++) {
 					}
 					keys.O (key, path);
 
-					writer.U(key, 2);
-					writer.U((object)String.Concat( "$",FieldPathNode.B (path, @"." )));
-					writer.T();
+					writer.BeginElement(key, 2);
+					writer.WriteValue((object)String.Concat( "$",FieldPathNode.B (path, @"." )));
+					writer.EndElement();
 				}
-				writer.T();
+				writer.EndElement();
 			}
 
 			// Every selected column becomes field "g<index>". Aggregates use their accumulator,
@@ -238,13 +238,13 @@ i++) {
 
 				UNi.R (writer, fieldName, first, firstSource);
 			}
-			writer.T();
+			writer.EndElement();
 		}
 
         private void WriteSort(BsonWriter writer, SqlCollection<SqlOrderSpec> orderBy) {
-			writer.U("$sort", 3);
+			writer.BeginElement("$sort", 3);
 			iw(writer, orderBy);
-			writer.T();
+			writer.EndElement();
 		}
 
         /// <summary>
@@ -259,44 +259,44 @@ i++) {
 					int index = o.IndexOf(selected);
 					fieldName = String.Concat( "g",(object)index);
 				}
-				writer.U(fieldName, 16);
+				writer.BeginElement(fieldName, 16);
 				if (order.GetOrder() == SortOrder.Asc) {
-					writer.U((object)"1");
+					writer.WriteValue((object)"1");
 				} else {
-					writer.U((object)"-1");
+					writer.WriteValue((object)"-1");
 				}
-				writer.T();
+				writer.EndElement();
 			}
 		}
         
 		private void WriteSkip(BsonWriter writer, int offset) {
-			writer.U("$skip", 16);
-			writer.U((object)String.Concat( (object)offset));
-			writer.T();
+			writer.BeginElement("$skip", 16);
+			writer.WriteValue((object)String.Concat( (object)offset));
+			writer.EndElement();
 		}
 
         private void WriteLimit(BsonWriter writer, int limit) {
-			writer.U("$limit", 16);
-			writer.U((object)String.Concat( (object)limit));
-			writer.T();
+			writer.BeginElement("$limit", 16);
+			writer.WriteValue((object)String.Concat( (object)limit));
+			writer.EndElement();
 		}
 
         private void WriteAggregate(BsonWriter writer) {
-			writer.U("aggregate", 2);
-			writer.U((object)base.p.GetName());
-			writer.T();
-			writer.U("pipeline", 4);
+			writer.BeginElement("aggregate", 2);
+			writer.WriteValue((object)base.p.GetName());
+			writer.EndElement();
+			writer.BeginElement("pipeline", 4);
 			WritePipeline(writer);
-			writer.T();
+			writer.EndElement();
 			// Server version 3.5 or later, or any 4.x and up, gets an empty cursor document.
 			if (O.ServerVersion.Major == 3 && O.ServerVersion.Minor >= 5 || O.ServerVersion.Major > 3) {
-				writer.U("cursor", 3);
-				writer.T();
+				writer.BeginElement("cursor", 3);
+				writer.EndElement();
 			}
 			if (O.i) {
-				writer.U("allowDiskUse", 8);
-				writer.U((object)true);
-				writer.T();
+				writer.BeginElement("allowDiskUse", 8);
+				writer.WriteValue((object)true);
+				writer.EndElement();
 			}
 		}
 
@@ -308,9 +308,9 @@ i++) {
 				//WHERE
 				matchStage = 2;
 				stageIndex++;
-				writer.U(String.Concat((object)stageIndex), 3);
+				writer.BeginElement(String.Concat((object)stageIndex), 3);
 				WriteMatch(writer, cof);
-				writer.T();
+				writer.EndElement();
 			}
 			// DISTINCT groups on every selected column plus any GROUP BY items.
 			if (true == u) {
@@ -325,52 +325,52 @@ i++) {
 					}
 				}
 
-				writer.U(String.Concat((object)stageIndex), 3);
+				writer.BeginElement(String.Concat((object)stageIndex), 3);
 				WriteGroup (writer, items);
-				writer.T();
+				writer.EndElement();
 			} else if (null != K) {
 				//GROUP BY
 				stageIndex++;
-				writer.U(String.Concat((object)stageIndex), 3);
+				writer.BeginElement(String.Concat((object)stageIndex), 3);
 				WriteGroup (writer, K);
-				writer.T();
+				writer.EndElement();
 			}
 			if (null != M) {
 				//HAVING
 				matchStage = 1;
 				stageIndex++;
-				writer.U(String.Concat((object)stageIndex), 3);
+				writer.BeginElement(String.Concat((object)stageIndex), 3);
 				WriteMatch(writer, M);
-				writer.T();
+				writer.EndElement();
 			}
 			if (null != g && g.Size () > 0) {
 				//ORDER BY
 				stageIndex++;
-				writer.U(String.Concat((object)stageIndex), 3);
+				writer.BeginElement(String.Concat((object)stageIndex), 3);
 				WriteSort(writer, g);
-				writer.T();
+				writer.EndElement();
 			}
 			// The projection comes after the sort, so the sort still sees the "g" fields.
 			if (null != o && o.Size() > 0) {
 				//select - project 
 				stageIndex++;
-				writer.U(String.Concat((object)stageIndex), 3);
+				writer.BeginElement(String.Concat((object)stageIndex), 3);
 				WriteProject (writer, o);
-				writer.T();
+				writer.EndElement();
 			}
 			if (e != -1) {
 				//offset
 				stageIndex++;
-				writer.U(String.Concat((object)stageIndex), 3);
+				writer.BeginElement(String.Concat((object)stageIndex), 3);
 				WriteSkip (writer, e);
-				writer.T();
+				writer.EndElement();
 			}
 			if (cog != -1) {
 				//limit
 				stageIndex++;
-				writer.U(String.Concat((object)stageIndex), 3);
+				writer.BeginElement(String.Concat((object)stageIndex), 3);
 				WriteLimit (writer, cog);
-				writer.T();
+				writer.EndElement();
 			}
 		}
 
