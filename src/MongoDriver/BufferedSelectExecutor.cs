@@ -5,7 +5,7 @@ namespace MongoDriver
 {
     internal sealed class BufferedSelectExecutor : UeG
     {
-        public BufferedSelectExecutor(EvdeFen.Sql.IDataConnection connection, Ukx session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
+        public BufferedSelectExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
             : base(connection, session, statement, parameters)
         {
         }

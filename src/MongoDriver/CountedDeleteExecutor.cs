@@ -6,7 +6,7 @@ namespace MongoDriver
     {
         private readonly UNU emptyData = new UNU(new EvdeFen.Sql.ColumnInfo[0]);
 
-        protected internal CountedDeleteExecutor(EvdeFen.Sql.IDataConnection connection, Ukx session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
+        protected internal CountedDeleteExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
             : base(connection, session, statement, parameters)
         {
         }

@@ -8,7 +8,7 @@ namespace MongoDriver
         private static readonly EvdeFen.Sql.IResultSet EmptyResult = new UxN(new EvdeFen.Sql.ColumnInfo[0]);
         private static readonly EvdeFen.Sql.ColumnInfo IdColumn = new EvdeFen.Sql.ColumnInfo("_id", "_id", 16, 24);
 
-        public CreateTableExecutor(EvdeFen.Sql.IDataConnection connection, Ukx session, EvdeFen.Sql.SqlStatement statement)
+        public CreateTableExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement)
             : base(connection, session, statement, new EvdeFen.Sql.QueryParameterCollection())
         {
         }

@@ -5,7 +5,7 @@ namespace MongoDriver
 {
     internal sealed class CursorSelectExecutor : UeG
     {
-        public CursorSelectExecutor(EvdeFen.Sql.IDataConnection connection, Ukx session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
+        public CursorSelectExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
             : base(connection, session, statement, parameters)
         {
         }

@@ -5,7 +5,7 @@ namespace MongoDriver
 {
     internal sealed class EvalExecutor : UeG
     {
-        protected internal EvalExecutor(EvdeFen.Sql.IDataConnection connection, Ukx session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
+        protected internal EvalExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
             : base(connection, session, statement, parameters)
         {
         }
@@ -42,7 +42,7 @@ namespace MongoDriver
 
         internal sealed class EvalCursor : UtS
         {
-            private readonly Ukx session;
+            private readonly ServerConnection session;
 
             private readonly UxL requestTracker;
             private readonly ezU builder;
@@ -53,7 +53,7 @@ namespace MongoDriver
 
             private readonly byte[] buffer = new byte[4096];
 
-            public EvalCursor(Ukx session, ezU builder, string databaseName)
+            public EvalCursor(ServerConnection session, ezU builder, string databaseName)
             {
                 this.session = session;
                 requestTracker = session.W();

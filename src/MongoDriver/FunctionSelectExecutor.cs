@@ -15,7 +15,7 @@ namespace MongoDriver
 
         private readonly UeG source;
 
-        public FunctionSelectExecutor(IDataConnection connection, Ukx session, SqlStatement statement, UeG source)
+        public FunctionSelectExecutor(IDataConnection connection, ServerConnection session, SqlStatement statement, UeG source)
             : base(connection, session, statement, new QueryParameterCollection())
         {
             this.source = source;

@@ -4,7 +4,7 @@ namespace MongoDriver
 {
     internal sealed class GetDocumentExecutor : UeG
     {
-        protected internal GetDocumentExecutor(EvdeFen.Sql.IDataConnection connection, Ukx session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
+        protected internal GetDocumentExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
             : base(connection, session, statement, parameters)
         {
         }

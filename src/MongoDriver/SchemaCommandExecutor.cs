@@ -6,7 +6,7 @@ namespace MongoDriver
     {
         private readonly UNU emptyData = new UNU(new EvdeFen.Sql.ColumnInfo[0]);
 
-        protected internal SchemaCommandExecutor(EvdeFen.Sql.IDataConnection connection, Ukx session, EvdeFen.Sql.SqlStatement statement)
+        protected internal SchemaCommandExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement)
             : base(connection, session, statement, new EvdeFen.Sql.QueryParameterCollection())
         {
         }

@@ -14,7 +14,7 @@ namespace MongoDriver
         private string filePath = "";
         private string tableType = "UNKNOWN";
 
-        public SchemaFileExecutor(EvdeFen.Sql.IDataConnection connection, Ukx session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
+        public SchemaFileExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
             : base(connection, session, statement, parameters)
         {
             schemaName = this.b.GetParameterList().Get(0).Evaluate().GetValueAsString("");

@@ -7,7 +7,7 @@ namespace MongoDriver
 	/// </summary>
 	internal sealed class ViewColumnReader : ezi
 	{
-		public ViewColumnReader(Ukx session, string catalog) : base(session, catalog)
+		public ViewColumnReader(ServerConnection session, string catalog) : base(session, catalog)
 		{
 		}
 	}

@@ -5,7 +5,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UNC : UNR
 	{
-		public UNC(Ukx session, string catalog) : base(session, catalog)
+		public UNC(ServerConnection session, string catalog) : base(session, catalog)
 		{
 		}
 	}

@@ -13,7 +13,7 @@ namespace dgp220t
 	{
 		private readonly ezb schemaReader;
 
-		public UNH( Ukx connection, string name ) : base(connection, name)
+		public UNH( ServerConnection connection, string name ) : base(connection, name)
 		{
 			schemaReader = new ezi(o, l);
 		}

@@ -10,11 +10,11 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UNJ : dgp220t.UNm
 	{
-		public UNJ( Ukx connection, string database, string collection ) : base(connection, database, collection)
+		public UNJ( ServerConnection connection, string database, string collection ) : base(connection, database, collection)
 		{
 		}
 
-		public UNJ( Ukx connection, string database, string collection, EvdeFen.Sql.SqlCollection<SqlColumn> columns ) : base(connection, database, collection, columns)
+		public UNJ( ServerConnection connection, string database, string collection, EvdeFen.Sql.SqlCollection<SqlColumn> columns ) : base(connection, database, collection, columns)
 		{
 		}
 

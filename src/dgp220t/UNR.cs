@@ -14,7 +14,7 @@ namespace dgp220t
 
 		private int idType = 2;
 
-		public UNR(Ukx session, string catalog) : base(session, catalog)
+		public UNR(ServerConnection session, string catalog) : base(session, catalog)
 		{
 		}
 

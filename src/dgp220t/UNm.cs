@@ -14,7 +14,7 @@ namespace dgp220t
 	/// </summary>
 	internal class UNm : dgp220t.UtS
 	{
-		protected internal readonly Ukx J;
+		protected internal readonly ServerConnection J;
 
 		protected internal readonly string E;
 
@@ -28,7 +28,7 @@ namespace dgp220t
 
 		private UkW batches;
 
-		public UNm(Ukx connection, string database, string collection) : this(connection, database, collection, new EvdeFen.Sql.SqlCollection<SqlColumn>())
+		public UNm(ServerConnection connection, string database, string collection) : this(connection, database, collection, new EvdeFen.Sql.SqlCollection<SqlColumn>())
 		{
 		}
 
@@ -37,7 +37,7 @@ namespace dgp220t
 		/// </summary>
 		protected internal readonly byte[] M = new byte[4096];
 
-		public UNm(Ukx connection, string database, string collection, EvdeFen.Sql.SqlCollection<SqlColumn> columns)
+		public UNm(ServerConnection connection, string database, string collection, EvdeFen.Sql.SqlCollection<SqlColumn> columns)
 		{
 			J = connection;
 			E = database;

@@ -11,7 +11,7 @@ namespace dgp220t
 	{
 		protected internal readonly IDataConnection L;
 
-		protected internal readonly Ukx q;
+		protected internal readonly ServerConnection q;
 
 		protected internal readonly SqlStatement b;
 
@@ -31,7 +31,7 @@ namespace dgp220t
 
 		protected internal Uxp cqu;
 
-		protected internal UeG(IDataConnection connection, Ukx session, SqlStatement statement, QueryParameterCollection parameters)
+		protected internal UeG(IDataConnection connection, ServerConnection session, SqlStatement statement, QueryParameterCollection parameters)
 		{
 			L = connection;
 			q = session;

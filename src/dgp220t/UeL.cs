@@ -9,13 +9,13 @@ internal sealed class UeL : UeG {
     private readonly bool readerOption;
     private readonly bool useCursorReader;
 
-    public UeL(IDataConnection connection, Ukx context, SqlStatement statement, QueryParameterCollection parameters):
+    public UeL(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
       this(connection, context, statement, parameters, false, false) { }
 
-    public UeL(IDataConnection connection, Ukx context, SqlStatement statement, QueryParameterCollection parameters, bool cursorReader):
+    public UeL(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters, bool cursorReader):
       this(connection, context, statement, parameters, false, cursorReader) { }
 
-    public UeL(IDataConnection connection, Ukx context, SqlStatement statement, QueryParameterCollection parameters, bool option, bool cursorReader):
+    public UeL(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters, bool option, bool cursorReader):
       base(connection, context, statement, parameters) {
 
       readerOption = option;
@@ -93,7 +93,7 @@ internal sealed class UeL : UeG {
 
   // Reads the server information.
   internal sealed class Uep : UeG {
-    public Uep(IDataConnection connection, Ukx context, SqlStatement statement): base(connection, context, statement, null) { }
+    public Uep(IDataConnection connection, ServerConnection context, SqlStatement statement): base(connection, context, statement, null) { }
 
     protected internal override IResultSet DG() {
       IResultSet result;
@@ -195,7 +195,7 @@ internal sealed class UeL : UeG {
 
   // Supports simple aggregations such as count(*).
   internal sealed class Uem : UeG {
-    public Uem(IDataConnection connection, Ukx context, SqlStatement statement, QueryParameterCollection parameters):
+    public Uem(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
       base(connection, context, statement, parameters) { }
 
     protected internal override IResultSet DG() {
@@ -295,7 +295,7 @@ internal sealed class UeL : UeG {
     private static FieldPathNode FirstBatch = FieldPathNode.g("cursor.firstBatch", "cursor.firstBatch");
     private static FieldPathNode NextBatch = FieldPathNode.g("cursor.nextBatch", "cursor.nextBatch");
 
-    public UeJ(IDataConnection connection, Ukx context, SqlStatement statement,
+    public UeJ(IDataConnection connection, ServerConnection context, SqlStatement statement,
                QueryParameterCollection parameters):
       base(connection, context, statement, parameters) { }
 
@@ -406,7 +406,7 @@ internal sealed class UeL : UeG {
     private IDataConnection connection;
     private string schemaName;
 
-    public UeH(Ukx context, IDataConnection dataConnection, string schema): base(context, null) {
+    public UeH(ServerConnection context, IDataConnection dataConnection, string schema): base(context, null) {
       connection = dataConnection;
       schemaName = schema;
     }
@@ -520,7 +520,7 @@ internal sealed class UeL : UeG {
 
   // Counts documents with the count command; the reply is { n : 3, ok : 1 }.
   internal sealed class Ueq : UeG {
-    public Ueq(IDataConnection connection, Ukx context, SqlStatement statement, QueryParameterCollection parameters):
+    public Ueq(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
       base(connection, context, statement, parameters) { }
 
     protected internal override IResultSet DG() {
@@ -567,7 +567,7 @@ internal sealed class UeL : UeG {
   internal sealed class UeW : UeG {
     private readonly UxV view;
 
-    public UeW (IDataConnection connection, Ukx context, UxV collectionView): base(connection, context, null, null) {
+    public UeW (IDataConnection connection, ServerConnection context, UxV collectionView): base(connection, context, null, null) {
       view = collectionView;
     }
 
@@ -674,7 +674,7 @@ internal sealed class UeL : UeG {
   internal sealed class UeF : UeG {
     private readonly UxV view;
 
-    public UeF (IDataConnection connection, Ukx context, UxV collectionView): base(connection, context, null, null) {
+    public UeF (IDataConnection connection, ServerConnection context, UxV collectionView): base(connection, context, null, null) {
       view = collectionView;
     }
 
@@ -724,7 +724,7 @@ internal sealed class UeL : UeG {
                                               ("_id",
                                                16,
                                                2000))});
-    protected internal Ued(IDataConnection connection, Ukx context, SqlStatement statement, QueryParameterCollection parameters):
+    protected internal Ued(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
       base(connection, context, statement, parameters) { }
 
     protected internal override IResultSet DG() {
@@ -810,7 +810,7 @@ internal sealed class UeL : UeG {
   internal sealed class UeV : UeG {
     private readonly UNU emptyResult = new UNU(new ColumnInfo[0]);
 
-    protected internal UeV(IDataConnection connection, Ukx context, SqlStatement statement, QueryParameterCollection parameters):
+    protected internal UeV(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
       base(connection, context, statement, parameters) { }
 
     protected internal override IResultSet DG() {
@@ -846,7 +846,7 @@ internal sealed class UeL : UeG {
                                   "[$cmd.writeErrors]").GetStatement());
     private static readonly UNY WriteErrorsTable = UNY.B(new SqlTable("$cmd.writeErrors"));
 
-    public Ueo(IDataConnection connection, Ukx context, SqlStatement statement):
+    public Ueo(IDataConnection connection, ServerConnection context, SqlStatement statement):
       base(connection, context, statement, new QueryParameterCollection()) {
       resultStore = ((pR) L).hD();
     }

@@ -7,7 +7,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UkS : UNm, UtS
 	{
-		public UkS(Ukx connection, string database, string collection) : base(connection, database, collection)
+		public UkS(ServerConnection connection, string database, string collection) : base(connection, database, collection)
 		{
 		}
 
@@ -25,7 +25,7 @@ namespace dgp220t
 		/// <summary>
 		/// Where the sample starts: the first document.
 		/// </summary>
-		public static int R(Ukx connection, EngineSettings settings, string database, string collection)
+		public static int R(ServerConnection connection, EngineSettings settings, string database, string collection)
 		{
 			return 0;
 		}

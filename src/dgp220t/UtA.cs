@@ -10,7 +10,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UtA : Utb, Uti
 	{
-		private readonly Ukx connection;
+		private readonly ServerConnection connection;
 
 		private readonly UxA query;
 
@@ -26,7 +26,7 @@ namespace dgp220t
 
 		private INextPageWatcher pageWatcher;
 
-		public UtA(Ukx connection, UxA query, Uxp parserFactory, int cursorIdColumn) : base(connection.Y())
+		public UtA(ServerConnection connection, UxA query, Uxp parserFactory, int cursorIdColumn) : base(connection.Y())
 		{
 			this.cursorIdColumn = cursorIdColumn;
 			this.rowIndex = -1;

@@ -9,7 +9,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UtL : Utb, Uti
 	{
-		private readonly Ukx connection;
+		private readonly ServerConnection connection;
 
 		private readonly UxA query;
 
@@ -29,11 +29,11 @@ namespace dgp220t
 
 		private UtW rows;
 
-		public UtL(Ukx connection, UxA query, Uxp firstBatchParserFactory, Uxp nextBatchParserFactory, int cursorIdColumn) : this(connection, query, query.x, firstBatchParserFactory, nextBatchParserFactory, cursorIdColumn)
+		public UtL(ServerConnection connection, UxA query, Uxp firstBatchParserFactory, Uxp nextBatchParserFactory, int cursorIdColumn) : this(connection, query, query.x, firstBatchParserFactory, nextBatchParserFactory, cursorIdColumn)
 		{
 		}
 
-		public UtL(Ukx connection, UxA query, string collectionName, Uxp firstBatchParserFactory, Uxp nextBatchParserFactory, int cursorIdColumn) : base(connection.Y())
+		public UtL(ServerConnection connection, UxA query, string collectionName, Uxp firstBatchParserFactory, Uxp nextBatchParserFactory, int cursorIdColumn) : base(connection.Y())
 		{
 			this.collectionName = collectionName;
 			this.cursorIdColumn = cursorIdColumn;

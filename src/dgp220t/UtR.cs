@@ -19,7 +19,7 @@ namespace dgp220t
 
 		private UtC currentPage;
 
-		private readonly Ukx connection;
+		private readonly ServerConnection connection;
 
 		private readonly EngineSettings settings;
 
@@ -36,7 +36,7 @@ namespace dgp220t
 
 		private INextPageWatcher pageWatcher;
 
-        public UtR(Ukx connection, UxA query, Uxp parserFactory) : this(connection, query, parserFactory, null)
+        public UtR(ServerConnection connection, UxA query, Uxp parserFactory) : this(connection, query, parserFactory, null)
         {
         }
 
@@ -44,7 +44,7 @@ namespace dgp220t
         /// Without a token the first query is sent; with one the cursor is resumed from the token's
         /// id and remaining count.
         /// </summary>
-        public UtR(Ukx connection, UxA query, Uxp parserFactory, UtY token) : base(connection.Y())
+        public UtR(ServerConnection connection, UxA query, Uxp parserFactory, UtY token) : base(connection.Y())
         {
             this.rowIndex = -1;
             this.currentPage = null;

@@ -26,7 +26,7 @@ namespace dgp220t
 			N = connection;
 		}
 
-		public static Uto X(int kind, Ukx session)
+		public static Uto X(int kind, ServerConnection session)
 		{
 			return new UNx(session);
 		}

@@ -9,7 +9,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class Utp : Ute, IBatchOperationMgr, eoF
 	{
-		public Utp(IDataConnection connection, Ukx session) : base(connection, session)
+		public Utp(IDataConnection connection, ServerConnection session) : base(connection, session)
 		{
 		}
 

@@ -9,11 +9,11 @@ namespace dgp220t
 	internal sealed class UxF : UtS
 	{
 		private readonly SqlCollection<SqlColumn> mColumns;
-		private readonly Ukx mDocConnection;
+		private readonly ServerConnection mDocConnection;
 		private readonly string mDbName;
 		private readonly string mColName;
 
-		public UxF(Ukx docCn, string dbName, string colName)
+		public UxF(ServerConnection docCn, string dbName, string colName)
 			: this(docCn, dbName, colName, new SqlCollection<SqlColumn>())
 		{
 		}
@@ -22,7 +22,7 @@ namespace dgp220t
 		private Uxt mResponse = null;
 		private Uto mReceiver = null;
 
-		public UxF(Ukx docCn, string dbName, string colName, SqlCollection<SqlColumn> retCols)
+		public UxF(ServerConnection docCn, string dbName, string colName, SqlCollection<SqlColumn> retCols)
 		{
 			this.mDocConnection = docCn;
 			mColumns = retCols;

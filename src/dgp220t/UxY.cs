@@ -11,7 +11,7 @@ namespace dgp220t
 		private long mCursorId;
 		private int mRowIndex;
 		private BatchInfo mCurrentBatchInfo;
-		private readonly Ukx mDocDb;
+		private readonly ServerConnection mDocDb;
 		private readonly EngineSettings mConfig;
 		private readonly UxA mDocCommand;
 		private readonly UxL mStream;
@@ -20,11 +20,11 @@ namespace dgp220t
 		private readonly bool mWatch;
 		private int cursorLimit;
 
-		public UxY(Ukx mDbReader, UxA requestInfo, Uxp handler) : this(mDbReader, requestInfo, handler, false)
+		public UxY(ServerConnection mDbReader, UxA requestInfo, Uxp handler) : this(mDbReader, requestInfo, handler, false)
 		{
 		}
 
-		public UxY(Ukx mDbReader, UxA requestInfo, Uxp handler, bool watch) : base(mDbReader.Y())
+		public UxY(ServerConnection mDbReader, UxA requestInfo, Uxp handler, bool watch) : base(mDbReader.Y())
 		{
 			this.mCursorId = -1L;
 			this.mRowIndex = -1;

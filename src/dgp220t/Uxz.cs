@@ -8,7 +8,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class Uxz : ezb
 	{
-		protected internal Uxz(Ukx kkxDoc, string pfx, UxV segs) : base(kkxDoc, pfx)
+		protected internal Uxz(ServerConnection kkxDoc, string pfx, UxV segs) : base(kkxDoc, pfx)
 		{
 		}
 

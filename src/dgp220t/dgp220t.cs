@@ -800,7 +800,7 @@ namespace dgp220t
 
 		protected internal readonly EngineSettings y;
 
-		protected internal readonly Ukx n;
+		protected internal readonly ServerConnection n;
 
 		protected internal System.String Y;
 
@@ -812,7 +812,7 @@ namespace dgp220t
 
 		protected internal int coo = 0;
 
-		protected internal Ute(IDataConnection connection, Ukx context)
+		protected internal Ute(IDataConnection connection, ServerConnection context)
 		{
 			S = connection;
 			y = context.Y();
@@ -916,7 +916,7 @@ namespace dgp220t
 
 		protected internal System.String cop = "EvdeFen";
 
-		protected internal Ukx Y;
+		protected internal ServerConnection Y;
 
 		public abstract TableInfo[] Db();
 
@@ -925,7 +925,7 @@ namespace dgp220t
 			cop = catalog;
 		}
 
-		public void Q(Ukx context)
+		public void Q(ServerConnection context)
 		{
 			Y = context;
 		}

@@ -7,7 +7,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class ezC : ezR
 	{
-		public ezC(IDataConnection connection, Ukx session, string catalog) : base(connection, session, catalog)
+		public ezC(IDataConnection connection, ServerConnection session, string catalog) : base(connection, session, catalog)
 		{
 		}
 	}

@@ -9,11 +9,11 @@ namespace dgp220t {
 		// Fields
 
 		private UxV input;
-		private readonly Ukx log;
+		private readonly ServerConnection log;
 
 		// Constructors
 
-		public ezL (IDataConnection connection, EngineSettings statement, Ukx logger, UxV query) : base(connection, statement, new TextBuffer()) {
+		public ezL (IDataConnection connection, EngineSettings statement, ServerConnection logger, UxV query) : base(connection, statement, new TextBuffer()) {
 			log = logger;
 			input = query;
 		}

@@ -10,7 +10,7 @@ namespace dgp220t
 	{
 		private readonly IDataConnection connection;
 
-		public ezR(IDataConnection connection, Ukx session, string catalog) : base(session, catalog)
+		public ezR(IDataConnection connection, ServerConnection session, string catalog) : base(session, catalog)
 		{
 			this.connection = connection;
 		}

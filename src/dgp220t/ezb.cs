@@ -14,7 +14,7 @@ namespace dgp220t
 		/// <summary>Extra information of view tables.</summary>
 		public static readonly ItemList<string> w = new ItemList<string> { "____INTERNAL_TYPE", "____VIEW" };
 
-		protected internal readonly Ukx o;
+		protected internal readonly ServerConnection o;
 
 		protected internal readonly string l;
 
@@ -22,7 +22,7 @@ namespace dgp220t
 
 		protected internal UtS coj;
 
-		protected internal ezb(Ukx session, string catalog)
+		protected internal ezb(ServerConnection session, string catalog)
 		{
 			o = session;
 			l = catalog;

@@ -10,7 +10,7 @@ namespace dgp220t
 	/// </summary>
 	internal class ezi : ezb
 	{
-		public ezi(Ukx session, string catalog) : base(session, catalog)
+		public ezi(ServerConnection session, string catalog) : base(session, catalog)
 		{
 		}
 

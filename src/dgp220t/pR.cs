@@ -30,7 +30,7 @@ namespace dgp220t
 
 		private readonly LC types = new LY(null);
 
-		private Ukx session;
+		private ServerConnection session;
 
 		public pR(IDictionary<string, string> connectionProperties)
 		{
@@ -78,7 +78,7 @@ namespace dgp220t
 		/// </summary>
 		public void Open()
 		{
-			session = new Ukx(Transport(), settings, StringUtil.ws(GetConnectionProperty("UseSSL"), false));
+			session = new ServerConnection(Transport(), settings, StringUtil.ws(GetConnectionProperty("UseSSL"), false));
 			string mechanism = StringUtil.wQ("NONE", GetConnectionProperty("AuthMechanism")) ? GetConnectionProperty("AuthScheme") : GetConnectionProperty("AuthMechanism");
 			if (StringUtil.wQ("GSSAPI", mechanism))
 			{
@@ -135,7 +135,7 @@ namespace dgp220t
 			return session != null && session.DS();
 		}
 
-		public Ukx Session()
+		public ServerConnection Session()
 		{
 			return session;
 		}

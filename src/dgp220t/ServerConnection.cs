@@ -11,7 +11,7 @@ namespace dgp220t
 	/// through an SSH tunnel): sends messages, hands received bytes to the reply dispatcher, and
 	/// learns the server and wire versions at the handshake.
 	/// </summary>
-	internal sealed class Ukx : UkU, IDisposable
+	internal sealed class ServerConnection : UkU, IDisposable
 	{
 		private readonly EngineSettings settings;
 
@@ -25,7 +25,7 @@ namespace dgp220t
 		/// Connects the transport the connection set up (opening the tunnel's channel, and
 		/// starting TLS when tls is on) and shakes hands.
 		/// </summary>
-		public Ukx(SecureTransport transport, EngineSettings settings, bool tls)
+		public ServerConnection(SecureTransport transport, EngineSettings settings, bool tls)
 		{
 			this.settings = settings;
 			this.transport = transport;
