@@ -10,7 +10,7 @@ namespace SharePointConnector
         bool CanSeek();
         bool IsOpenStream();
         bool CanTimeout();
-        void SeekTo(long offset, tqy origin);
+        void SeekTo(long offset, System.IO.SeekOrigin origin);
         int ReadBytes(byte[] buffer);
         int ReadBuffer(byte[] buffer, int offset, int count);
         void WriteBytesBuffer(byte[] buffer);

@@ -50,9 +50,9 @@ namespace SharePointConnector
             return stream.CanTimeout;
         }
 
-        public void SeekTo(long offset, tqy origin)
+        public void SeekTo(long offset, SeekOrigin origin)
         {
-            stream.Seek(offset, origin == tqy.Begin ? SeekOrigin.Begin : origin == tqy.Current ? SeekOrigin.Current : SeekOrigin.End);
+            stream.Seek(offset, origin);
         }
 
         public int ReadBytes(byte[] buffer)

@@ -96,7 +96,7 @@ using EvdeFen.Sql;
 				}
 				
 				if (stream.CanRead()) {
-					stream.SeekTo(0L, tqy.Begin);
+					stream.SeekTo(0L, System.IO.SeekOrigin.Begin);
 				}
 				
 				CopyToHandler();				
