@@ -11,8 +11,8 @@ namespace SharePointConnector
 	 */
 	class CognitoAuthenticator
 	{
-		private static tqL LargePrime = new tqL("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AAAC42DAD33170D04507A33A85521ABDF1CBA64ECFB850458DBEF0A8AEA71575D060C7DB3970F85A6E1E4C7ABF5AE8CDB0933D71E8C94E04A25619DCEE3D2261AD2EE6BF12FFA06D98A0864D87602733EC86A64521F2B18177B200CBBE117577A615D6C770988C0BAD946E208E24FA074E5AB3143DB5BFCE0FD108E4B82D120A93AD2CAFFFFFFFFFFFFFFFF", 16);
-		private static tqL Generator = tqL.D(2L);
+		private static LargeInteger LargePrime = new LargeInteger("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AAAC42DAD33170D04507A33A85521ABDF1CBA64ECFB850458DBEF0A8AEA71575D060C7DB3970F85A6E1E4C7ABF5AE8CDB0933D71E8C94E04A25619DCEE3D2261AD2EE6BF12FFA06D98A0864D87602733EC86A64521F2B18177B200CBBE117577A615D6C770988C0BAD946E208E24FA074E5AB3143DB5BFCE0FD108E4B82D120A93AD2CAFFFFFFFFFFFFFFFF", 16);
+		private static LargeInteger Generator = LargeInteger.ValueOf(2L);
 
 		// The Connection's Properties
 		private readonly JsonNodeBuilder settings;
@@ -227,14 +227,14 @@ namespace SharePointConnector
 			//Compute SRP_A
 			//The a value is suppose to be <= N (Large prime number) - https://tools.ietf.org/html/rfc2945
 			//There's a very very small chance that this will break. We will check for it nonetheless
-			tqL a = new tqL(1, DataTypeConverter.um(numBits)).x(LargePrime);
-			tqL A = Generator.U(a, LargePrime);
-			if (A.x(LargePrime).Equals(tqL.kqd))
+			LargeInteger a = new LargeInteger(1, DataTypeConverter.um(numBits)).Mod(LargePrime);
+			LargeInteger A = Generator.ModPow(a, LargePrime);
+			if (A.Mod(LargePrime).Equals(LargeInteger.Zero))
 			{
 				throw new ConnectorException("500", "A % N cannot be zero");
 			}
 
-			string restOfResponse = InitiateAuth("USER_SRP_AUTH", A.DL(16));
+			string restOfResponse = InitiateAuth("USER_SRP_AUTH", A.ToString(16));
 
 			//Update the data in our connection for use in subsequent requests. These are computed
 			//during the response of our authentication request
@@ -294,8 +294,8 @@ namespace SharePointConnector
 				settings.cB("SRP_B", jsonParser.p());
 
 				//Need to check if SRP_B % N = 0. If true, abort the auth
-				tqL B = new tqL(settings.jlu("SRP_B"), 16);
-				if (B.x(LargePrime).Equals(tqL.kqd))
+				LargeInteger B = new LargeInteger(settings.jlu("SRP_B"), 16);
+				if (B.Mod(LargePrime).Equals(LargeInteger.Zero))
 				{
 					throw new ConnectorException("500", "SRP error, B % N cannot be zero");
 				}
@@ -339,23 +339,23 @@ namespace SharePointConnector
 		/// </summary>
 		/// <param name="aSmallAValue">The random a value used to compute A</param>
 		/// <param name="aLargeAValue">The A value sent to Cognito</param>
-		private byte[] ComputePasswordAuthenticationKey(tqL aSmallAValue, tqL aLargeAValue)
+		private byte[] ComputePasswordAuthenticationKey(LargeInteger aSmallAValue, LargeInteger aLargeAValue)
 		{
 			//Compute SRP_B
-			tqL bValue = new tqL(settings.jlu("SRP_B"), 16);
+			LargeInteger bValue = new LargeInteger(settings.jlu("SRP_B"), 16);
 
 			//Do the hashing for u
 			byte[][] concatenateByteArray = new byte[][]
 				{
-					aLargeAValue.x(),
-					bValue.x()
+					aLargeAValue.ToByteArray(),
+					bValue.ToByteArray()
 				};
 
 			byte[] aTobHash = DataTypeConverter.db("SHA256", AttributeMatcher.ge(concatenateByteArray));
-			tqL u = new tqL(1, aTobHash);
+			LargeInteger u = new LargeInteger(1, aTobHash);
 
 			//If u is 0, abort the operation
-			if (u.Equals(tqL.kqd))
+			if (u.Equals(LargeInteger.Zero))
 			{
 				throw new ConnectorException("500", "Hash of A and B cannot be zero");
 			}
@@ -365,34 +365,34 @@ namespace SharePointConnector
 				+ settings.jlu("UserIdForSrp") + ":" + settings.jlu("password"), "utf-8"));
 
 			//Now hash the salt and our initial computed hash
-			tqL computedSalt = new tqL(settings.jlu("SaltHex"), 16);
+			LargeInteger computedSalt = new LargeInteger(settings.jlu("SaltHex"), 16);
 
 			//The official AWS SDK has us pad the values in order to compute the second hash. Early
 			//testing has shown this is not necessary
 			byte[][] concatenateByteArray3 = new byte[][]
 				{
-					computedSalt.x(),
+					computedSalt.ToByteArray(),
 					initalHash
 				};
 
 			byte[] xValueToHash = DataTypeConverter.db("SHA256", AttributeMatcher.ge(concatenateByteArray3));
-			tqL xValue = new tqL(1, xValueToHash);
+			LargeInteger xValue = new LargeInteger(1, xValueToHash);
 
 			//Now compute the shared secret
 			//https://github.com/aws/amazon-cognito-identity-js/blob/master/src/AuthenticationHelper.js#L189
 			//https://github.com/aws/amazon-cognito-identity-js/blob/master/src/AuthenticationHelper.js#L271
 
-			byte[] gToHash = DataTypeConverter.db("SHA256", AttributeMatcher.ge(new byte[][] { LargePrime.x(), Generator.x() }));
-			tqL g = new tqL(1, gToHash);
+			byte[] gToHash = DataTypeConverter.db("SHA256", AttributeMatcher.ge(new byte[][] { LargePrime.ToByteArray(), Generator.ToByteArray() }));
+			LargeInteger g = new LargeInteger(1, gToHash);
 
-			tqL sValue = bValue.K(
-				g.q(
-					Generator.U(xValue, LargePrime)
+			LargeInteger sValue = bValue.Subtract(
+				g.Multiply(
+					Generator.ModPow(xValue, LargePrime)
 				)
-			).U(aSmallAValue.L(u.q(xValue)), LargePrime).x(LargePrime);
+			).ModPow(aSmallAValue.Add(u.Multiply(xValue)), LargePrime).Mod(LargePrime);
 
 			//Generate our s value
-			return ComputeHkdf(u.x(), sValue.x());
+			return ComputeHkdf(u.ToByteArray(), sValue.ToByteArray());
 		}
 
 		/// <summary>

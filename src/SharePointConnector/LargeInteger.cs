@@ -9,18 +9,18 @@ namespace SharePointConnector
 	/// string in a radix or from a sign and a big-endian magnitude, written back as big-endian
 	/// two's-complement bytes or as a string in a radix.
 	/// </summary>
-	internal class tqL
+	internal class LargeInteger
 	{
-		public static tqL kqd = new tqL(BigInteger.Zero);
+		public static LargeInteger Zero = new LargeInteger(BigInteger.Zero);
 
 		private readonly BigInteger value;
 
-		private tqL(BigInteger value)
+		private LargeInteger(BigInteger value)
 		{
 			this.value = value;
 		}
 
-		public tqL(string text, int radix)
+		public LargeInteger(string text, int radix)
 		{
 			if (string.IsNullOrEmpty(text))
 			{
@@ -40,7 +40,7 @@ namespace SharePointConnector
 			value = negative ? -result : result;
 		}
 
-		public tqL(int signum, byte[] magnitude)
+		public LargeInteger(int signum, byte[] magnitude)
 		{
 			byte[] little = new byte[magnitude.Length + 1];
 			for (int i = 0; i < magnitude.Length; i++)
@@ -63,24 +63,24 @@ namespace SharePointConnector
 			return -1;
 		}
 
-		public static tqL D(long v)
+		public static LargeInteger ValueOf(long v)
 		{
-			return new tqL(new BigInteger(v));
+			return new LargeInteger(new BigInteger(v));
 		}
 
 		/// <summary>Non-negative remainder modulo m.</summary>
-		public tqL x(tqL m)
+		public LargeInteger Mod(LargeInteger m)
 		{
 			if (m.value.Sign <= 0)
 			{
 				throw new ArithmeticException("BigInteger: modulus not positive");
 			}
 			BigInteger r = BigInteger.Remainder(value, m.value);
-			return new tqL(r.Sign < 0 ? r + m.value : r);
+			return new LargeInteger(r.Sign < 0 ? r + m.value : r);
 		}
 
 		/// <summary>Big-endian two's-complement bytes, shortest form.</summary>
-		public byte[] x()
+		public byte[] ToByteArray()
 		{
 			byte[] little = value.ToByteArray();
 			Array.Reverse(little);
@@ -88,7 +88,7 @@ namespace SharePointConnector
 		}
 
 		/// <summary>this^exponent mod m.</summary>
-		public tqL U(tqL exponent, tqL m)
+		public LargeInteger ModPow(LargeInteger exponent, LargeInteger m)
 		{
 			if (m.value.Sign <= 0)
 			{
@@ -100,25 +100,25 @@ namespace SharePointConnector
 			{
 				throw new ArithmeticException("BigInteger: negative exponent");
 			}
-			return new tqL(BigInteger.ModPow(b, exponent.value, m.value));
+			return new LargeInteger(BigInteger.ModPow(b, exponent.value, m.value));
 		}
 
-		public tqL L(tqL other)
+		public LargeInteger Add(LargeInteger other)
 		{
-			return new tqL(value + other.value);
+			return new LargeInteger(value + other.value);
 		}
 
-		public tqL K(tqL other)
+		public LargeInteger Subtract(LargeInteger other)
 		{
-			return new tqL(value - other.value);
+			return new LargeInteger(value - other.value);
 		}
 
-		public tqL q(tqL other)
+		public LargeInteger Multiply(LargeInteger other)
 		{
-			return new tqL(value * other.value);
+			return new LargeInteger(value * other.value);
 		}
 
-		public string DL(int radix)
+		public string ToString(int radix)
 		{
 			if (value.IsZero) return "0";
 			BigInteger v = BigInteger.Abs(value);
@@ -136,7 +136,7 @@ namespace SharePointConnector
 
 		public override bool Equals(object obj)
 		{
-			tqL other = obj as tqL;
+			LargeInteger other = obj as LargeInteger;
 			return other != null && other.value.Equals(value);
 		}
 
