@@ -9,7 +9,7 @@ namespace SharePointConnector {
 		/// </summary>
 		private static long UnixEpochTicks = 621355968000000000L;
 		private static long TicksPerMillisecond = 10000L;
-		private static tNB dateTimeFormat = new tNB("yyyy-MM-dd'T'HH:mm:ss.S");
+		private static SimpleDateFormat dateTimeFormat = new SimpleDateFormat("yyyy-MM-dd'T'HH:mm:ss.S");
 
 		/// <summary>
 		/// Base-26 with no zero digit, counted from 0: "A" gives 0, "Z" gives 25, "AA" gives 26.
@@ -207,7 +207,7 @@ namespace SharePointConnector {
 			} else if (AttributeMatcher.gh(d, "datetime")) {
 				if (TryParseNumber(c, l)) {
 					DateTime p = ToDateTime(l[0], j);
-					return dateTimeFormat.m(p);
+					return dateTimeFormat.Format(p);
 				} else {
 					return c;
 				}

@@ -7,13 +7,13 @@ namespace SharePointConnector {
   /// Formats dates with a pattern in the Java SimpleDateFormat notation ('text' is quoted, S is a
   /// fraction digit, everything else as in .NET custom formats).
   /// </summary>
-  internal class tNB {
+  internal class SimpleDateFormat {
     private readonly string format;
 
-    public tNB(string pattern) { format = ToDotNet(pattern); }
+    public SimpleDateFormat(string pattern) { format = ToDotNet(pattern); }
 
     /// <summary>The date as text.</summary>
-    public string m(DateTime value) { return value.ToString(format, CultureInfo.InvariantCulture); }
+    public string Format(DateTime value) { return value.ToString(format, CultureInfo.InvariantCulture); }
 
     private static string ToDotNet(string pattern) {
       StringBuilder sb = new StringBuilder();
