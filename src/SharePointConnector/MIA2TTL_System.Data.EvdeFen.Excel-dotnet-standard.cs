@@ -247,7 +247,7 @@ namespace SharePointConnector
                 }
                 if (connection != null)
                 {
-                    string message = LPD.D("Retrying the request attempt number [{0}] after finding error: {1}", new object[]{this.attempt, AttributeMatcher.fy(error)});
+                    string message = MessageFormat.Format("Retrying the request attempt number [{0}] after finding error: {1}", new object[]{this.attempt, AttributeMatcher.fy(error)});
                     connection.jE(message, 2, "INFO", "Connec");
                 }
             } while(!this.IsExhausted());

@@ -5,9 +5,9 @@ namespace SharePointConnector
     /// <summary>
     /// Formats a message with numbered placeholders ({0}, {1}, ...).
     /// </summary>
-    internal static class LPD
+    internal static class MessageFormat
     {
-        public static string D(string format, object[] args)
+        public static string Format(string format, object[] args)
         {
             return string.Format(CultureInfo.InvariantCulture, format, args ?? new object[0]);
         }
