@@ -181,8 +181,8 @@ namespace SharePointConnector
             this.attempt = 0;
             if (connection != null)
             {
-                delay = LyV.y(connection);
-                maxAttempts = LyV.r(connection);
+                delay = RetrySettings.GetRetryWaitTime(connection);
+                maxAttempts = RetrySettings.GetMaximumRequestRetries(connection);
                 return;
             }
             delay = 2000;

@@ -6,15 +6,15 @@ namespace SharePointConnector
     /// Retry settings of a connection: the wait before the first retry (RetryWaitTime, 2000 ms when
     /// unset or not a number) and the number of attempts (MaximumRequestRetries, 4 when unset).
     /// </summary>
-    internal static class LyV
+    internal static class RetrySettings
     {
-        public static int y(IDataConnection connection)
+        public static int GetRetryWaitTime(IDataConnection connection)
         {
             int configured = AttributeMatcher.go(connection.GetConnectionProperty("RetryWaitTime"), -1);
             return configured > -1 ? configured : 2000;
         }
 
-        public static int r(IDataConnection connection)
+        public static int GetMaximumRequestRetries(IDataConnection connection)
         {
             int configured = AttributeMatcher.go(connection.GetConnectionProperty("MaximumRequestRetries"), -1);
             return configured > -1 ? configured : 4;
