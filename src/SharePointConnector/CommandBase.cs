@@ -193,8 +193,8 @@ namespace SharePointConnector
 							}
 							string name = "attr_" + val.ColumnName.ToLower();
 							string jlu = aZq3.jlu(flag2 ? text3 : val.ColumnName);
-							// A value equal to tqC.j is sent as an empty string.
-							if (tqC.j == jlu)
+							// A value equal to NoValueMarker.Value is sent as an empty string.
+							if (NoValueMarker.Value == jlu)
 							{
 								aZq2.dS(name, "", iCInt);
 							}

@@ -330,7 +330,7 @@ namespace SharePointConnector
         var value = settings.cP(name, index);
 
         // Entries equal to that sentinel object are left null in the result.
-        if (tqC.j != (object)value)
+        if (NoValueMarker.Value != (object)value)
         {
           headers[index] = settings.cP(name, index);
         }
