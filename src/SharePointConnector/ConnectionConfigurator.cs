@@ -304,7 +304,7 @@ namespace SharePointConnector
 				String proxy_user = p_conn.GetProperty("proxy_user");
 				String proxy_password = p_conn.GetProperty("proxy_password");
 				String proxy_authtoken = p_conn.GetProperty("proxy_authtoken");
-				String proxy_scheme = p_conn.GetProperty(tiI.Ks);
+				String proxy_scheme = p_conn.GetProperty(ConnectionPropertyNames.ProxyAuthScheme);
 				String proxy_ssl = p_conn.GetProperty("proxy_ssltype");
 
 				if (proxy_ssl != null)
