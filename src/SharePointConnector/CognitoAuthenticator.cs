@@ -140,14 +140,14 @@ namespace SharePointConnector
 			string refreshToken = GetStoredRefreshToken();
 
 			JsonBodyBuilder jsonBody = new JsonBodyBuilder();
-			jsonBody.h("/json/AuthFlow", "REFRESH_TOKEN_AUTH", RZx.f);
-			jsonBody.h("/json/AuthParameters/REFRESH_TOKEN", refreshToken, RZx.f);
+			jsonBody.h("/json/AuthFlow", "REFRESH_TOKEN_AUTH", JsonValueKind.String);
+			jsonBody.h("/json/AuthParameters/REFRESH_TOKEN", refreshToken, JsonValueKind.String);
 			if (!AttributeMatcher.DT(settings.jlu("AwsUserPoolClientAppSecret")))
 			{
 				jsonBody.h("/json/AuthParameters/SECRET_HASH",
-					settings.jlu("SecretHashBase64Encoded"), RZx.f);
+					settings.jlu("SecretHashBase64Encoded"), JsonValueKind.String);
 			}
-			jsonBody.h("/json/ClientId", settings.jlu("AwsUserPoolClientAppId"), RZx.f);
+			jsonBody.h("/json/ClientId", settings.jlu("AwsUserPoolClientAppId"), JsonValueKind.String);
 
 			//Send the intitiate auth request
 			HttpCall initiateAuthRequest = CreateRequest("AWSCognitoIdentityProviderService.InitiateAuth");
@@ -192,25 +192,25 @@ namespace SharePointConnector
 		private string InitiateAuth(string anAuthFlow, string anAuthChallengeResponse)
 		{
 			JsonBodyBuilder jsonBody = new JsonBodyBuilder();
-			jsonBody.h("/json/AuthFlow", anAuthFlow, RZx.f);
-			jsonBody.h("/json/AuthParameters/USERNAME", settings.jlu("user"), RZx.f);
+			jsonBody.h("/json/AuthFlow", anAuthFlow, JsonValueKind.String);
+			jsonBody.h("/json/AuthParameters/USERNAME", settings.jlu("user"), JsonValueKind.String);
 
 			if (AttributeMatcher.gh(anAuthFlow, "USER_PASSWORD_AUTH"))
 			{
-				jsonBody.h("/json/AuthParameters/PASSWORD", anAuthChallengeResponse, RZx.f);
+				jsonBody.h("/json/AuthParameters/PASSWORD", anAuthChallengeResponse, JsonValueKind.String);
 			}
 			else if (AttributeMatcher.gh(anAuthFlow, "USER_SRP_AUTH"))
 			{
-				jsonBody.h("/json/AuthParameters/SRP_A", anAuthChallengeResponse, RZx.f);
+				jsonBody.h("/json/AuthParameters/SRP_A", anAuthChallengeResponse, JsonValueKind.String);
 			}
 
 			if (!AttributeMatcher.DT(settings.jlu("AwsUserPoolClientAppSecret")))
 			{
 				jsonBody.h("/json/AuthParameters/SECRET_HASH",
-					settings.jlu("SecretHashBase64Encoded"), RZx.f);
+					settings.jlu("SecretHashBase64Encoded"), JsonValueKind.String);
 			}
 
-			jsonBody.h("/json/ClientId", settings.jlu("AwsUserPoolClientAppId"), RZx.f);
+			jsonBody.h("/json/ClientId", settings.jlu("AwsUserPoolClientAppId"), JsonValueKind.String);
 
 			HttpCall initiateAuthRequest = CreateRequest("AWSCognitoIdentityProviderService.InitiateAuth");
 			initiateAuthRequest.n(jsonBody.ToString());
@@ -261,15 +261,15 @@ namespace SharePointConnector
 
 			//Build out our request in JSON format
 			JsonBodyBuilder jsonBody = new JsonBodyBuilder();
-			jsonBody.h("/json/ClientId", settings.jlu("AwsUserPoolClientAppId"), RZx.f);
-			jsonBody.h("/json/ChallengeName", "PASSWORD_VERIFIER", RZx.f);
-			jsonBody.h("/json/ChallengeResponses/PASSWORD_CLAIM_SECRET_BLOCK", secretBlock, RZx.f);
-			jsonBody.h("/json/ChallengeResponses/PASSWORD_CLAIM_SIGNATURE", AttributeMatcher.yI(signature), RZx.f);
-			jsonBody.h("/json/ChallengeResponses/TIMESTAMP", timestamp, RZx.f);
-			jsonBody.h("/json/ChallengeResponses/USERNAME", settings.jlu("Username"), RZx.f);
+			jsonBody.h("/json/ClientId", settings.jlu("AwsUserPoolClientAppId"), JsonValueKind.String);
+			jsonBody.h("/json/ChallengeName", "PASSWORD_VERIFIER", JsonValueKind.String);
+			jsonBody.h("/json/ChallengeResponses/PASSWORD_CLAIM_SECRET_BLOCK", secretBlock, JsonValueKind.String);
+			jsonBody.h("/json/ChallengeResponses/PASSWORD_CLAIM_SIGNATURE", AttributeMatcher.yI(signature), JsonValueKind.String);
+			jsonBody.h("/json/ChallengeResponses/TIMESTAMP", timestamp, JsonValueKind.String);
+			jsonBody.h("/json/ChallengeResponses/USERNAME", settings.jlu("Username"), JsonValueKind.String);
 			if (!AttributeMatcher.DT(settings.jlu("SecretHashBase64Encoded")))
 			{
-				jsonBody.h("/json/ChallengeResponses/SECRET_HASH", settings.jlu("SecretHashBase64Encoded"), RZx.f);
+				jsonBody.h("/json/ChallengeResponses/SECRET_HASH", settings.jlu("SecretHashBase64Encoded"), JsonValueKind.String);
 			}
 
 			HttpCall authChallengeRequest = CreateRequest("AWSCognitoIdentityProviderService.RespondToAuthChallenge");

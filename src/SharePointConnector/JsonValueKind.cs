@@ -3,8 +3,8 @@ namespace SharePointConnector
     /// <summary>
     /// Value kind under which JsonBodyBuilder.h writes a value as a quoted JSON string.
     /// </summary>
-    internal class RZx
+    internal class JsonValueKind
     {
-        public const int f = JsonValueWriters<JsonConstants>.imo;
+        public const int String = JsonValueWriters<JsonConstants>.imo;
     }
 }
