@@ -1,6 +1,6 @@
 namespace SharePointConnector
 {
-	internal abstract class EventSinkBase : SftpFileInfo, AED, ANV, AoL, FileSource, CertificateSource, IBlobWriter, IRequestListener, HttpHandlerBase, EventSink, ILogHandler, IChunkSink
+	internal abstract class EventSinkBase : SftpFileInfo, AED, ANV, IFtpListener, FileSource, CertificateSource, IBlobWriter, IRequestListener, HttpHandlerBase, EventSink, ILogHandler, IChunkSink
 	{
 		public virtual void OnFileEntry(string fileName, string filePath, int fileType, string permissions, long fileSize, string modifiedTime, string owner, string group, string linkTarget, bool isDirectory, bool isSymlink, int entryCount)
 		{}

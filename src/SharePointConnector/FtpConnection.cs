@@ -11,7 +11,7 @@ namespace SharePointConnector
     {
         private readonly EvdeFen.Sql.ILogger logger;
 		private readonly SslCertificateHandler certificateHandler;
-		private AoL eventTarget;
+		private IFtpListener eventTarget;
 
 		public FtpConnection(ConnectionSettings3 session)
 		{
@@ -52,7 +52,7 @@ namespace SharePointConnector
 
 		public void SetEventTarget(object behaviour)
 		{
-            this.eventTarget = (AoL)behaviour;
+            this.eventTarget = (IFtpListener)behaviour;
 			D(eventTarget);
         }
         public void RefreshListing()

@@ -18,7 +18,7 @@ namespace SharePointConnector
         private int sslStartMode = 3;
         private bool passive = true;
         private int transferMode;
-        private AoL listener;
+        private IFtpListener listener;
         private FtpListItem[] listing = new FtpListItem[0];
 
         // Settings.
@@ -105,7 +105,7 @@ namespace SharePointConnector
             remoteFile = file ?? "";
         }
 
-        public void D(AoL target)
+        public void D(IFtpListener target)
         {
             listener = target;
         }

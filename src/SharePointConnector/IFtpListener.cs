@@ -4,7 +4,7 @@ namespace SharePointConnector
     /// Listener of the FTP component (SslComponentCharlie): the commands and replies of the
     /// control connection (direction, text); transfers are raised through IChunkSink.
     /// </summary>
-    internal interface AoL
+    internal interface IFtpListener
     {
         void OnIdentifier(int direction, string message);
     }
