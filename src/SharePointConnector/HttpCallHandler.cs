@@ -22,7 +22,7 @@ namespace SharePointConnector
 
 		/// <summary>
 		/// Response callback. </summary>
-		protected internal RML Handler;
+		protected internal IResponseCallback Handler;
 
 		/// <summary>
 		/// The exception encountered while processing the response. </summary>
@@ -122,7 +122,7 @@ namespace SharePointConnector
 			{
 				// The handler receives at most about maxRawBytes of the raw body along with the
 				// exception.
-				Handler.C(Request.Z(), RawData.ToArray(), ex == null ? null : ToConnectorException(ex));
+				Handler.OnComplete(Request.Z(), RawData.ToArray(), ex == null ? null : ToConnectorException(ex));
 			}
 			else
 			{
@@ -219,7 +219,7 @@ namespace SharePointConnector
 			{
 				if (Handler != null)
 				{
-					Handler.p(value);
+					Handler.OnContentType(value);
 				}
 
 				if (value.ToLower().Contains("charset"))
