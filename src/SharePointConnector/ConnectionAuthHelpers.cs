@@ -252,13 +252,13 @@ namespace SharePointConnector
 
     public static void RunTyZRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       settings.cB("OAuthVersion", "2.0");
-      context.FR(new tyZ(), settings, command);
+      context.FR(new SharePointAuthUrlProvider(), settings, command);
     }
     
     public static void RunTyFRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       settings.cB("OAuthVersion", "2.0");
       settings.cB("GrantType", AttributeMatcher.gB(settings.jlu("GrantType"), settings.jlu("grant_type")));
-      context.FR(new tyF(true), settings, command);
+      context.FR(new SharePointTokenProvider(true), settings, command);
     }
 
     public static void ApplyOAuthBasicSettings(JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {

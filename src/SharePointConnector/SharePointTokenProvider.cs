@@ -5,11 +5,11 @@ namespace SharePointConnector
 	/// the connection's Microsoft identity profile; raiseErrors says whether a refused exchange
 	/// throws.
 	/// </summary>
-	internal class tyF : GraphGetAction
+	internal class SharePointTokenProvider : GraphGetAction
 	{
 		private readonly bool raiseErrors;
 
-		public tyF(bool raiseErrors)
+		public SharePointTokenProvider(bool raiseErrors)
 		{
 			this.raiseErrors = raiseErrors;
 		}
