@@ -54,7 +54,7 @@ namespace SharePointConnector
 			ColumnBuilder = new ColumnNameFormatter();
 
 			// set from connection
-			RPC.ApplySharePointSettings(cInt, Request, Connection);
+			SharePointConnectionSettings.ApplySharePointSettings(cInt, Request, Connection);
 
 			// from where clause
 			ApplyCriteria(Parser, Request);

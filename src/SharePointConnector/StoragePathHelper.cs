@@ -379,7 +379,7 @@ namespace SharePointConnector
 					p.cB("UseSSO", "true");
 					p.cB("Edition", "SharepointOnline");
 					p.cB("SSODomain", AttributeMatcher.gB(p.jlu("SSODomain"), p.jlu("Domain")));
-					RPC.PersistAuthCookie(op, p, conn);
+					SharePointConnectionSettings.PersistAuthCookie(op, p, conn);
 				}
 			}
 			else if (bd == StorageKind.EXSharepointREST)

@@ -6,7 +6,7 @@ namespace SharePointConnector
 	///<summary>
 	/// Methods to set the connection properties supplied in the query <see cref="ConnectionContext"/> which pertain to the <see cref="JsonNodeBuilder"/>.
 	///</summary>
-	internal class RPC
+	internal class SharePointConnectionSettings
 	{
 		///<summary>
 		/// Method to set the connection properties supplied in the query <see cref="ConnectionContext"/> which pertain to the <see cref="JsonNodeBuilder"/> in the request.
