@@ -34,7 +34,7 @@ namespace SharePointActions
 
         public string GetParameterString(string name)
         {
-            return context.zH(name);
+            return context.GetInput(name);
         }
 
         public string GetParameterString(string name, int index)

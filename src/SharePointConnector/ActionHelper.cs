@@ -34,7 +34,7 @@ namespace SharePointConnector {
     /// is a ParseException, ConnectorException or ProviderException).
     /// </summary>
     public static void T(ConnectionContext context, Exception e) {
-      if (AttributeMatcher.ToBoolean(context.zH("continueonerror"), false)) {
+      if (AttributeMatcher.ToBoolean(context.GetInput("continueonerror"), false)) {
         context.cA("Warning: " + AttributeMatcher.fy(e), null);
         return;
       }
@@ -47,7 +47,7 @@ namespace SharePointConnector {
 
     /// <summary>VerifyNotEmpty: the input must have a value.</summary>
     public static void h(string name, ConnectionContext context) {
-      if (AttributeMatcher.DT(context.zH(name)))
+      if (AttributeMatcher.DT(context.GetInput(name)))
         throw new ProviderException("MissingParameter", "The parameter '" + name + "' is required.");
     }
 
@@ -59,7 +59,7 @@ namespace SharePointConnector {
 
     /// <summary>GetParameterDefaultValue: the input's value, or the default when it is empty.</summary>
     public static string f(string name, ConnectionContext context, string defaultValue) {
-      string value = context.zH(name);
+      string value = context.GetInput(name);
       return AttributeMatcher.DT(value) ? defaultValue : value;
     }
 

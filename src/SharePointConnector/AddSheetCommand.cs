@@ -16,7 +16,7 @@ namespace SharePointConnector
         throw ExcelMessages.CreateException("CreateException", "This Excel file version is not supported.", System.Array.Empty<object>());
       }
 
-      String file = context.zH("file");
+      String file = context.GetInput("file");
       var options = ExcelCommandBase2.BuildOptions(context);
       options.ColumnStyle = true;
       WorkbookSession2 session = null;

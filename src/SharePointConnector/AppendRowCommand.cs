@@ -12,11 +12,11 @@ namespace SharePointConnector {
 			if (! ExcelCommandBase2.IsVersionSupported(c)) {
 				throw ExcelMessages.CreateException("AppendException", "This Excel file version is not supported.");
 			}
-			string text = c.zH("sheet");
+			string text = c.GetInput("sheet");
 			if (AttributeMatcher.DT(text)) {
 				throw ExcelMessages.CreateException("AppendException", "You must specify a sheet");
 			}
-			bool allowFormula = AttributeMatcher.gS(c.zH("allowformula"), true);
+			bool allowFormula = AttributeMatcher.gS(c.GetInput("allowformula"), true);
 			ConnectionOptions options = ExcelCommandBase2.BuildOptions(c);
 			WorkbookSession2 conn = null;
 			try {
@@ -30,7 +30,7 @@ namespace SharePointConnector {
 				if (array.Length == 0) {
 					throw ExcelMessages.CreateException("AppendException", "No cells specified");
 				}
-				int num = AttributeMatcher.go(c.zH("rowid"), -1);
+				int num = AttributeMatcher.go(c.GetInput("rowid"), -1);
 				int num2;
 				// Without a rowid, an empty data range reuses its single placeholder row, while
 				// any other range appends after the last row.
@@ -70,12 +70,12 @@ namespace SharePointConnector {
 					num2++;
 					i++;
 				}
-				if (AttributeMatcher.gS(c.zH("recalculate"), true)) {
+				if (AttributeMatcher.gS(c.GetInput("recalculate"), true)) {
 					conn.Recalculate();
 				}
 				// With CloseFile the workbook is saved now; otherwise the save waits for the
 				// session to close.
-				if (AttributeMatcher.gS(c.zH("CloseFile"), false)) {
+				if (AttributeMatcher.gS(c.GetInput("CloseFile"), false)) {
 					conn.Save(true);
 				} else {
 					conn.SetCommitPending(true);

@@ -37,14 +37,14 @@ namespace SharePointConnector
 		{
 			// At least one of FilePath, Content or Stream must be set. All three empty means there
 			// is nothing to append, so the call fails before any request is built.
-			if (AttributeMatcher.DT(Convert.ToString(context.zH("FilePath"))) && AttributeMatcher.DT(Convert.ToString(context.zH("Content"))) && context.zR("stream:Stream") == null)
+			if (AttributeMatcher.DT(Convert.ToString(context.GetInput("FilePath"))) && AttributeMatcher.DT(Convert.ToString(context.GetInput("Content"))) && context.zR("stream:Stream") == null)
 			{
 				throw new ParseException("", "FilePath, Content or Stream is required when calling AppendToFile procedure.");
 			}
 
 			// ChunkSize is read in megabytes and defaults to 64. With the default the buffer is 64
 			// * 1024 * 1024 = 67108864 bytes. Values of 2048 or more overflow int.
-			int chunkSize = AttributeMatcher.go(context.zH("ChunkSize"), 64) * 1024 * 1024;
+			int chunkSize = AttributeMatcher.go(context.GetInput("ChunkSize"), 64) * 1024 * 1024;
 
 			// prepare the request
 			parameters.Load(context, HdfsOperationNames.WebHdfsOperation.APPEND);
@@ -57,7 +57,7 @@ namespace SharePointConnector
 			// authorize the account one time only when a file path was provided.
 			if (!AttributeMatcher.DT(parameters.GetFilePath()))
 			{
-				((ConnectionContext2)context.zR("connection")).f(LogLevel.F, context.zH("operationName"));
+				((ConnectionContext2)context.zR("connection")).f(LogLevel.F, context.GetInput("operationName"));
 			}
 
 			// A stream already stored on the context wins over the one given to the constructor.

@@ -25,7 +25,7 @@ namespace SharePointConnector
             ConnectionContext exchange = new ConnectionContext(profile.Authorize(context));
             exchange.SetObject("connection", context.zR("connection"));
             CodeChallengeSource source = CodeChallengeSource.OZ(exchange);
-            source.dJ(AttributeMatcher.gh(exchange.zH("AuthScheme"), "OAuthPKCE"));
+            source.dJ(AttributeMatcher.gh(exchange.GetInput("AuthScheme"), "OAuthPKCE"));
             source.df("SHA256");
             context.cO("url", OAuthFlowHelper.GetAuthorizationUrl(source, exchange, true));
             if (source.IsPkce())

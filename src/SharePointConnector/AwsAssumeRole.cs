@@ -19,28 +19,28 @@ namespace SharePointConnector
             string text;
             // When the given region has no key of its own, it is resolved to one before building
             // the endpoint and signature.
-            if (AttributeMatcher.DT(AwsRegionMapper.ToRegionKey(a.zH("Region")))) {
-                text = AwsRegionMapper.ResolveRegion(a.zH("Region"));
+            if (AttributeMatcher.DT(AwsRegionMapper.ToRegionKey(a.GetInput("Region")))) {
+                text = AwsRegionMapper.ResolveRegion(a.GetInput("Region"));
             } else {
-                text = a.zH("Region");
+                text = a.GetInput("Region");
             }
-            string text2 = a.zH("AwsExternalId");
+            string text2 = a.GetInput("AwsExternalId");
             // The session name defaults to an encoded name built from a generated suffix when none
             // is supplied.
-            string text3 = AttributeMatcher.gB((!AttributeMatcher.DT(a.zH("_role_session_name"))) ? AttributeMatcher.Ny(a.zH("_role_session_name"), true) : a.zH("_role_session_name"), AttributeMatcher.Ny("EvdeFen_" + AttributeMatcher.K(), true));
+            string text3 = AttributeMatcher.gB((!AttributeMatcher.DT(a.GetInput("_role_session_name"))) ? AttributeMatcher.Ny(a.GetInput("_role_session_name"), true) : a.GetInput("_role_session_name"), AttributeMatcher.Ny("EvdeFen_" + AttributeMatcher.K(), true));
             // Query parameters are written in alphabetical order, the order used for the canonical
             // query in signing; Duration defaults to 3600 seconds.
-            string text4 = "https://sts." + AwsRegionMapper.BuildEndpoint(text) + "/?Action=AssumeRole&DurationSeconds=" + ((!AttributeMatcher.DT(a.zH("Duration"))) ? AttributeMatcher.DS(a.zH("Duration")) : "3600") + ((!AttributeMatcher.DT(text2)) ? ("&ExternalId=" + AttributeMatcher.Ny(text2, true)) : "") + "&RoleArn=" + AttributeMatcher.Ny(a.zH("RoleArn"), true) + "&RoleSessionName=" + text3 + ((!AttributeMatcher.DT(a.zH("MfaSerial"))) ? ("&SerialNumber=" + AttributeMatcher.Ny(a.zH("MfaSerial"), true)) : "") + ((!AttributeMatcher.DT(a.zH("MfaToken"))) ? ("&TokenCode=" + AttributeMatcher.Ny(a.zH("MfaToken"), true)) : "") + "&Version=2011-06-15";
+            string text4 = "https://sts." + AwsRegionMapper.BuildEndpoint(text) + "/?Action=AssumeRole&DurationSeconds=" + ((!AttributeMatcher.DT(a.GetInput("Duration"))) ? AttributeMatcher.DS(a.GetInput("Duration")) : "3600") + ((!AttributeMatcher.DT(text2)) ? ("&ExternalId=" + AttributeMatcher.Ny(text2, true)) : "") + "&RoleArn=" + AttributeMatcher.Ny(a.GetInput("RoleArn"), true) + "&RoleSessionName=" + text3 + ((!AttributeMatcher.DT(a.GetInput("MfaSerial"))) ? ("&SerialNumber=" + AttributeMatcher.Ny(a.GetInput("MfaSerial"), true)) : "") + ((!AttributeMatcher.DT(a.GetInput("MfaToken"))) ? ("&TokenCode=" + AttributeMatcher.Ny(a.GetInput("MfaToken"), true)) : "") + "&Version=2011-06-15";
             // The same timestamp is sent in x-amz-date and used in the signature, so both must
             // come from this one value.
             DateTimeValue2 date = DateTimeValue2.D();
             request.K("x-amz-date", date.jSI("yyyyMMdd'T'HHmmssZ"));
-            string text5 = AwsRegionMapper.BuildAuthorizationHeader("sts", a.zH("AccessKey"), a.zH("SecretKey"), date, text, "GET", text4, "", request.yj());
+            string text5 = AwsRegionMapper.BuildAuthorizationHeader("sts", a.GetInput("AccessKey"), a.GetInput("SecretKey"), date, text, "GET", text4, "", request.yj());
             request.s(text5);
             request.mi(text4);
             // The security token header is added after signing.
-            if (!AttributeMatcher.DT(a.zH("SecurityToken"))) {
-                request.K("x-amz-security-token", a.zH("SecurityToken"));
+            if (!AttributeMatcher.DT(a.GetInput("SecurityToken"))) {
+                request.K("x-amz-security-token", a.GetInput("SecurityToken"));
             }
             string response = new HttpResponseReader().D(call, "GET");
             ErrorHandler mapper = new ErrorHandler(a);

@@ -17,18 +17,18 @@ namespace SharePointConnector
             AttributeMatcher.JT(settings, AmazonErrorPaths.ErrorMessageXPaths, AmazonErrorPaths.ErrorCodeXPaths);
             request.Kw(settings);
             string text;
-            if (AttributeMatcher.DT(AwsRegionMapper.ToRegionKey(a.zH("Region")))) {
-                text = AwsRegionMapper.ResolveRegion(a.zH("Region"));
+            if (AttributeMatcher.DT(AwsRegionMapper.ToRegionKey(a.GetInput("Region")))) {
+                text = AwsRegionMapper.ResolveRegion(a.GetInput("Region"));
             } else {
-                text = a.zH("Region");
+                text = a.GetInput("Region");
             }
             // Parameters follow alphabetical order for the canonical query; Duration defaults to
             // 3600 seconds.
-            string text2 = "https://sts." + AwsRegionMapper.BuildEndpoint(text) + "/?Action=GetSessionToken&DurationSeconds=" + ((!AttributeMatcher.DT(a.zH("Duration"))) ? AttributeMatcher.DS(a.zH("Duration")) : "3600") + ((!AttributeMatcher.DT(a.zH("MfaSerial"))) ? ("&SerialNumber=" + AttributeMatcher.Ny(a.zH("MfaSerial"), true)) : "") + ((!AttributeMatcher.DT(a.zH("MfaToken"))) ? ("&TokenCode=" + AttributeMatcher.Ny(a.zH("MfaToken"), true)) : "") + "&Version=2011-06-15";
+            string text2 = "https://sts." + AwsRegionMapper.BuildEndpoint(text) + "/?Action=GetSessionToken&DurationSeconds=" + ((!AttributeMatcher.DT(a.GetInput("Duration"))) ? AttributeMatcher.DS(a.GetInput("Duration")) : "3600") + ((!AttributeMatcher.DT(a.GetInput("MfaSerial"))) ? ("&SerialNumber=" + AttributeMatcher.Ny(a.GetInput("MfaSerial"), true)) : "") + ((!AttributeMatcher.DT(a.GetInput("MfaToken"))) ? ("&TokenCode=" + AttributeMatcher.Ny(a.GetInput("MfaToken"), true)) : "") + "&Version=2011-06-15";
             // The timestamp signs the request and goes in x-amz-date, so both use this one value.
             DateTimeValue2 date = DateTimeValue2.D();
             request.K("x-amz-date", date.jSI("yyyyMMdd'T'HHmmssZ"));
-            string text3 = AwsRegionMapper.BuildAuthorizationHeader("sts", a.zH("AccessKey"), a.zH("SecretKey"), date, text, "GET", text2, "", request.yj());
+            string text3 = AwsRegionMapper.BuildAuthorizationHeader("sts", a.GetInput("AccessKey"), a.GetInput("SecretKey"), date, text, "GET", text2, "", request.yj());
             request.s(text3);
             request.mi(text2);
             string response = new HttpResponseReader().D(call, "GET");

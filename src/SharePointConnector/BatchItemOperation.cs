@@ -19,9 +19,9 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
             ActionHelper.h("itemid", context);
         }
         try {
-            batchClient.h(context.zH("list"));
-            if (!AttributeMatcher.DT(context.zH("continueonerror"))) {
-                batchClient.e("ContinueOnError=" + context.zH("continueonerror"));
+            batchClient.h(context.GetInput("list"));
+            if (!AttributeMatcher.DT(context.GetInput("continueonerror"))) {
+                batchClient.e("ContinueOnError=" + context.GetInput("continueonerror"));
             }
         } catch (SoapException soapError) {
             ActionHelper.D(context, batchClient, soapError);
@@ -37,8 +37,8 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
         }
         try {
             int i;
-            if (!AttributeMatcher.DT(context.zH("itemcount"))) {
-                this.itemCount = AttributeMatcher.go(context.zH("itemcount"), -1);
+            if (!AttributeMatcher.DT(context.GetInput("itemcount"))) {
+                this.itemCount = AttributeMatcher.go(context.GetInput("itemcount"), -1);
                 for (i = 0; i < itemCount; i++) {
                     batchClient.y();
                     batchClient.f(i, context.zV("fieldname"));
@@ -69,7 +69,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
                 batchClient.f(i, valueCount + 1);
                 batchClient.o(i, 0);
                 batchClient.T(i, "ID");
-                batchClient.K(i, context.zH("itemid"));
+                batchClient.K(i, context.GetInput("itemid"));
                 for (int k = 0; k < valueCount; k++) {
                     string value = ActionHelper.o(context.cd("value", k), AttributeMatcher.gB(context.cd("format", k), "String"));
                     batchClient.o(i, k + 1);
@@ -86,7 +86,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
             }
         } catch (SoapException soapError) {
             ActionHelper.D(context, batchClient, soapError);
-            if (AttributeMatcher.DT(context.zH("itemcount")) || soapError.GetErrorCode() != 909) {
+            if (AttributeMatcher.DT(context.GetInput("itemcount")) || soapError.GetErrorCode() != 909) {
                 ActionHelper.T(context, soapError);
             }
         } catch (ConnectorException error) {

@@ -18,7 +18,7 @@ namespace SharePointConnector
             {
                 return result;
             }
-            return ValidateCertificateChain(context.zH("sslcert"), context.zR("logger") as EvdeFen.Sql.ILogger, certData, result);
+            return ValidateCertificateChain(context.GetInput("sslcert"), context.zR("logger") as EvdeFen.Sql.ILogger, certData, result);
         }
 
         public static bool ValidateTrustedCertificate(string acceptedCert, EvdeFen.Sql.ILogger logger, byte[] certData, bool result)

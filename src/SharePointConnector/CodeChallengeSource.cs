@@ -93,7 +93,7 @@ namespace SharePointConnector
         {
             foreach (string name in names)
             {
-                string value = context.zH(name);
+                string value = context.GetInput(name);
                 if (!AttributeMatcher.DT(value))
                 {
                     return value;

@@ -31,7 +31,6 @@ namespace SharePointConnector {
     public JsonNodeBuilder RI() { return input; }
     public JsonNodeBuilder GetInput() { return input; }
     public JsonNodeBuilder GetInputs() { return input; }
-    public string zH(string name) { return input.jlu(name); }
     public string GetAttribute(string name) { return input.jlu(name); }
     public string GetString(string name) { return input.jlu(name); }
     public string GetProp(string name) { return input.jlu(name); }

@@ -16,8 +16,8 @@ namespace SharePointConnector
         throw ExcelMessages.CreateException("CreateException", "This Excel file version is not supported.", System.Array.Empty<object>());
       }
 
-      String file = context.zH("file");
-      var overwrite = AttributeMatcher.gS(context.zH("overwrite"), false);
+      String file = context.GetInput("file");
+      var overwrite = AttributeMatcher.gS(context.GetInput("overwrite"), false);
       var options = ExcelCommandBase2.BuildOptions(context);
       // Loading all sheets makes sure the new sheet is added next to the existing ones.
       options.ColumnStyle = true;
@@ -40,8 +40,8 @@ namespace SharePointConnector
         }
 
         ExcelHelper.RequireSheet("sheet", context);
-        var cursor = session.CreateSheet(context.zH("sheet")).GetCursor();
-        String columnNames = context.zH("columnnames");
+        var cursor = session.CreateSheet(context.GetInput("sheet")).GetCursor();
+        String columnNames = context.GetInput("columnnames");
         var names = new String[0];
 
         if (!AttributeMatcher.DT(columnNames))
@@ -49,7 +49,7 @@ namespace SharePointConnector
           names = AttributeMatcher.NZ(columnNames, ",");
         }
 
-        String columnFormats = context.zH("columnformats");
+        String columnFormats = context.GetInput("columnformats");
         var formats = new String[0];
 
         if (!AttributeMatcher.DT(columnFormats))

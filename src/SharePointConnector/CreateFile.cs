@@ -25,14 +25,14 @@ namespace SharePointConnector
 		{
 			// FilePath, Content or Stream must be set. Without any of them there is nothing to
 			// upload.
-			if (AttributeMatcher.DT(Convert.ToString(context.zH("FilePath"))) && AttributeMatcher.DT(Convert.ToString(context.zH("Content"))) && context.zR("stream:Stream") == null)
+			if (AttributeMatcher.DT(Convert.ToString(context.GetInput("FilePath"))) && AttributeMatcher.DT(Convert.ToString(context.GetInput("Content"))) && context.zR("stream:Stream") == null)
 			{
 				throw new ParseException("", "FilePath, Content or Stream is required when calling UploadFile procedure.");
 			}
 
 			// ChunkSize is in megabytes and defaults to 64, giving 67108864 bytes. It also sets
 			// how much of the file the first CREATE request carries.
-			int chunkSize = AttributeMatcher.go(context.zH("ChunkSize"), 64) * 1024 * 1024;
+			int chunkSize = AttributeMatcher.go(context.GetInput("ChunkSize"), 64) * 1024 * 1024;
 
 			// prepare the request
 			parameters.Load(context, HdfsOperationNames.WebHdfsOperation.CREATE);
@@ -43,7 +43,7 @@ namespace SharePointConnector
 			// authorize the account one time only
 			if (!AttributeMatcher.DT(parameters.GetFilePath()))
 			{
-				((ConnectionContext2)context.zR("connection")).f(LogLevel.F, context.zH("operationName"));
+				((ConnectionContext2)context.zR("connection")).f(LogLevel.F, context.GetInput("operationName"));
 			}
 
 			HdfsRequest request = new HdfsRequest(context);

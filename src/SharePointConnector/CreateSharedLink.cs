@@ -36,8 +36,8 @@ namespace SharePointConnector {
 			HttpRequest request = new HttpRequest(input, DataTypeConverter.oL(context));
 			request.s("Bearer " + input.jlu("accesstoken"));
 			string itemId = context.Ru().jlu("ItemId");
-			string asUserId = context.zH("AsUserId");
-			itemType = context.zH("ItemType");
+			string asUserId = context.GetInput("AsUserId");
+			itemType = context.GetInput("ItemType");
 			string url;
 			// ItemType values other than folder or bookmark fall back to the files endpoint.
 			if (AttributeMatcher.gh(itemType, "folder")) {

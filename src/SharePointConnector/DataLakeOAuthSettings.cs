@@ -32,11 +32,11 @@ namespace SharePointConnector
 			{
 				settings.cB("scope", "https://datalake.azure.net//.default");
 			}
-			else if (AttributeMatcher.DT(context.zH("scope")) && AttributeMatcher.gh(authUrlType, "AdminAuthURL"))
+			else if (AttributeMatcher.DT(context.GetInput("scope")) && AttributeMatcher.gh(authUrlType, "AdminAuthURL"))
 			{
 				settings.cB("scope", "https://datalake.azure.net//.default");
 			}
-			else if (AttributeMatcher.DT(context.zH("scope")))
+			else if (AttributeMatcher.DT(context.GetInput("scope")))
 			{
 				settings.cB("scope", "https://datalake.azure.net//user_impersonation offline_access");
 			}

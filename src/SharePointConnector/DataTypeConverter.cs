@@ -11,7 +11,7 @@ namespace SharePointConnector {
     public static ILogger oL(ConnectionContext context) { return context == null ? null : context.zR("logger") as ILogger; }
 
     /// <summary>True when the context runs an offline test (input "offlinetest" true): fixed timestamps and ids.</summary>
-    public static bool uw(ConnectionContext context) { return context != null && AttributeMatcher.ToBoolean(context.zH("offlinetest"), false); }
+    public static bool uw(ConnectionContext context) { return context != null && AttributeMatcher.ToBoolean(context.GetInput("offlinetest"), false); }
 
     /// <summary>The behaviour flags as the statement takes them.</summary>
     public static int b(CommandBehavior behavior) { return (int)behavior; }

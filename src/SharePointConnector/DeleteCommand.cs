@@ -77,9 +77,9 @@ namespace SharePointConnector
 				Request.cB("itemid", cValue);
 
 				// Login info
-				if (!AttributeMatcher.DT(cStatement.zH("fileref")))
+				if (!AttributeMatcher.DT(cStatement.GetInput("fileref")))
 				{
-					Request.cB("fileref", cStatement.zH("fileref"));
+					Request.cB("fileref", cStatement.GetInput("fileref"));
 				}
 
 				Request.cB("list", cInternalList);

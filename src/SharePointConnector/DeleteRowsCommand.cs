@@ -16,7 +16,7 @@ namespace SharePointConnector
         throw ExcelMessages.CreateException("DeleteRowException", "This Excel file version is not supported.", System.Array.Empty<object>());
       }
 
-      String sheet = context.zH("sheet");
+      String sheet = context.GetInput("sheet");
 
       if (ExcelCommandBase2.IsStreamInput(context))
       {
@@ -31,7 +31,7 @@ namespace SharePointConnector
       var rowIds = new ObjectList();
       ExcelHelper.RequireSheet("count", context);
       // A missing or non-numeric count becomes -1 and is rejected.
-      int count = AttributeMatcher.go(context.zH("count"), -1);
+      int count = AttributeMatcher.go(context.GetInput("count"), -1);
 
       if (count <= 0)
       {
@@ -59,7 +59,7 @@ namespace SharePointConnector
         }
       }
 
-      bool recalculate = AttributeMatcher.gS(context.zH("recalculate"), true);
+      bool recalculate = AttributeMatcher.gS(context.GetInput("recalculate"), true);
       var options = ExcelCommandBase2.BuildOptions(context);
       WorkbookSession2 session = null;
 
@@ -101,10 +101,10 @@ namespace SharePointConnector
           session.Recalculate();
         }
 
-        String file = context.zH("file");
+        String file = context.GetInput("file");
 
         // Saves now only when CloseFile is true; otherwise the commit waits for the session.
-        if (AttributeMatcher.gS(context.zH("CloseFile"), false))
+        if (AttributeMatcher.gS(context.GetInput("CloseFile"), false))
         {
           session.Save(true);
         }

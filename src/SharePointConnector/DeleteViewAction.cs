@@ -17,8 +17,8 @@ namespace SharePointConnector
 				request.GetOptionValue("UsePlatformHTTPClient=true");
 			}
 			ActionHelper.h("viewid", context);
-			request.SetListName(context.zH("list"));
-			request.SetMethodName(context.zH("viewid"));
+			request.SetListName(context.GetInput("list"));
+			request.SetMethodName(context.GetInput("viewid"));
 			try
 			{
 				request.DeleteView();

@@ -17,14 +17,14 @@ namespace SharePointConnector
 				((SharePointOnlineConnection)client).GetOptionValue("UsePlatformHTTPClient=true");
 			}
 			ActionHelper.h("library", context);
-			StringTriple document = ActionHelper.y(context.zH("siteURL"), context.zH("library"), context.zH("remotefile"));
+			StringTriple document = ActionHelper.y(context.GetInput("siteURL"), context.GetInput("library"), context.GetInput("remotefile"));
 			try
 			{
 				client.SetSoapAction(document.Name);
 				client.GetOptionValue(document.Key);
 				client.UndoCheckOut(document.Value);
 				context.cO("Success", "true");
-				context.cA("Successfully discard check out the document in document library " + context.zH("library"), null);
+				context.cA("Successfully discard check out the document in document library " + context.GetInput("library"), null);
 			}
 			catch (Exception e) { ActionHelper.T(context, e); }
 		}

@@ -17,9 +17,9 @@ namespace SharePointConnector
 				throw ErrorMessages3.CreateException("SharePoint Exception", "This operation is not supported in the GAE platform.");
 			}
 			ActionHelper.h("library", context);
-			string localFile = context.zH("localfile");
+			string localFile = context.GetInput("localfile");
 			object downloadStream = context.zR("FileDownloadStream");
-			StringTriple document = ActionHelper.y(context.zH("siteurl"), context.zH("library"), context.zH("remotefile"));
+			StringTriple document = ActionHelper.y(context.GetInput("siteurl"), context.GetInput("library"), context.GetInput("remotefile"));
 			bool hasStream = context.zR("FileDownloadStream") != null;
 			if (AttributeMatcher.DT(document.Value))
 			{
@@ -55,7 +55,7 @@ namespace SharePointConnector
 					context.cO("filedata", AttributeMatcher.yR(((SoapRequest)client).GetResponseBody()));
 				}
 				context.cO("Success", "true");
-				context.cA("Successfully download the document from document library " + context.zH("library"), null);
+				context.cA("Successfully download the document from document library " + context.GetInput("library"), null);
 			}
 			catch (Exception e) { ActionHelper.D(context, client, e); ActionHelper.T(context, e); }
 		}

@@ -9,7 +9,7 @@ namespace SharePointConnector {
 		public EmptyRowsFilter() : base(true, true) {
 		}
 		public override void Initialize(ConnectionContext context) {
-			this.showEmptyRows = AttributeMatcher.gS(context.zH("showemptyrows"), false);
+			this.showEmptyRows = AttributeMatcher.gS(context.GetInput("showemptyrows"), false);
 		}
 		public override void CountRow(JsonNodeBuilder row) {
 			rowsEmpty = row.RN().Length == 0;

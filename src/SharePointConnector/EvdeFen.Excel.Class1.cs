@@ -14,7 +14,7 @@ namespace SharePointConnector {
         }
 
         public ValueMap<string, string> ReadCredentials() {
-            bool isBlob = AttributeMatcher.gS(this.context.zH("is_blob"), false);
+            bool isBlob = AttributeMatcher.gS(this.context.GetInput("is_blob"), false);
             SslComponentPapaTwo reader = LoadCertificate(this.certificate, isBlob);
 
             ValueMap<string, string> credentials = new ValueMap<string, string>();
@@ -133,7 +133,7 @@ namespace SharePointConnector {
             client.K("Expect", "100-Continue");
             client.K("Proxy-Connection", "Keep-Alive");
 
-            string asUserId = request.zH("AsUserId");
+            string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
                 client.K("As-User", asUserId);
             }
@@ -227,7 +227,7 @@ namespace SharePointConnector {
             client.K("Expect", "100-Continue");
             client.K("Proxy-Connection", "Keep-Alive");
 
-            string asUserId = request.zH("AsUserId");
+            string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
                 client.K("As-User", asUserId);
             }
@@ -299,7 +299,7 @@ namespace SharePointConnector {
         private string fileId;
 
         public void Execute(ConnectionContext request) {
-            this.fileId = request.zH("FileID");
+            this.fileId = request.GetInput("FileID");
 
             BoxRequest httpReq = new BoxRequest(request);
             httpReq.SetMethod("DELETE");
@@ -349,11 +349,11 @@ namespace SharePointConnector {
 
         public void Execute(ConnectionContext request) {
             this.context = request;
-            if (AttributeMatcher.DT(request.zH("FileID"))) {
+            if (AttributeMatcher.DT(request.GetInput("FileID"))) {
                 throw new ParseException("", "FileId is required.");
             }
             ConnectionContext2 conn = ((ConnectionContext2)(request.zR("connection")));
-            string downloadTo = request.zH("DownloadTo");
+            string downloadTo = request.GetInput("DownloadTo");
             bool downloadFile = !AttributeMatcher.DT(downloadTo);
             if (downloadFile) {
                 conn.f(EvdeFen.Sql.LogLevel.F, "DownloadFile");
@@ -371,13 +371,13 @@ namespace SharePointConnector {
             client.K("Proxy-Connection", "Keep-Alive");
             client.KR("CloseStreamAfterTransfer=FALSE");
 
-            string asUserId = request.zH("AsUserId");
+            string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
                 client.K("As-User", asUserId);
             }
-            string fileVersionID = request.zH("FileVersionID");
+            string fileVersionID = request.GetInput("FileVersionID");
             fileVersionID = (AttributeMatcher.DT(fileVersionID) ? "" : ("?version=" + fileVersionID));
-            string urlPath = (("https://api.box.com/2.0/files/" + request.zH("FileID")) + ("/content" + fileVersionID));
+            string urlPath = (("https://api.box.com/2.0/files/" + request.GetInput("FileID")) + ("/content" + fileVersionID));
             client.mi(urlPath);
             HttpResponseReader resp = new HttpResponseReader();
             // Check if using the Stream is specified
@@ -389,10 +389,10 @@ namespace SharePointConnector {
                 //   contain Content-Disposition
                 //   to determine filename
                 // However, if Name must be set, known in advance.
-                string name = request.zH("Name");
+                string name = request.GetInput("Name");
                 if (!AttributeMatcher.DT(name)) {
                     // Check for whether to strip bad chars from filename
-                    if (AttributeMatcher.gS(request.zH("UseSimpleName"), false)) {
+                    if (AttributeMatcher.gS(request.GetInput("UseSimpleName"), false)) {
                         name = SanitizeFileName(name);
                     }
                     string PathName = AttributeMatcher.h(downloadTo, name);
@@ -439,9 +439,9 @@ namespace SharePointConnector {
             base.OnHeaderReceived(name, value);
             if (AttributeMatcher.gh(name, "content-disposition")) {
                 try {
-                    string downloadTo = this.context.zH("DownloadTo");
+                    string downloadTo = this.context.GetInput("DownloadTo");
                     string filenameToSave = ParseFileName(value);
-                    if (AttributeMatcher.gS(this.context.zH("UseSimpleName"), false)) {
+                    if (AttributeMatcher.gS(this.context.GetInput("UseSimpleName"), false)) {
                         filenameToSave = SanitizeFileName(filenameToSave);
                     }
                     string PathName = AttributeMatcher.h(downloadTo, filenameToSave);
@@ -534,7 +534,7 @@ namespace SharePointConnector {
             if (((!AttributeMatcher.DT(obj.jlu("type")))
                         && AttributeMatcher.gh(obj.jlu("type"), "error"))) {
                 if (((!AttributeMatcher.gh(obj.jlu("status"), "404"))
-                            || AttributeMatcher.DT(request.zH("recurring")))) {
+                            || AttributeMatcher.DT(request.GetInput("recurring")))) {
                     string messageToOuput = "";
                     if (!AttributeMatcher.DT(request.Ru().cP("context_info_errors_message", 0))) {
                         int i = 0;
@@ -602,14 +602,14 @@ namespace SharePointConnector {
 
         public void Execute(ConnectionContext request) {
             this.context = request;
-            if (AttributeMatcher.DT(request.zH("accesstoken"))) {
+            if (AttributeMatcher.DT(request.GetInput("accesstoken"))) {
                 throw SearchErrorFactory.CreateError("500",
                     "You must provide the OAuth access token. Refer to the help documentation to obtain the access token.",
                     new object[0]);
             }
-            this.url = request.zH("url");
-            string requestType = request.zH("requesttype");
-            string table = request.zH("query:table");
+            this.url = request.GetInput("url");
+            string requestType = request.GetInput("requesttype");
+            string table = request.GetInput("query:table");
             string repeatElement = "/json";
             bool metadataQuery = AttributeMatcher.gh(table, "filemetadatainstances");
 
@@ -624,8 +624,8 @@ namespace SharePointConnector {
 
             HttpRequest client = new HttpRequest(request.RI(), DataTypeConverter.oL(request));
             client.f(SearchAction.JsonContentType);
-            client.s(("Bearer " + request.zH("accesstoken")));
-            string asUserId = request.zH("AsUserId");
+            client.s(("Bearer " + request.GetInput("accesstoken")));
+            string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
                 client.K("As-User", asUserId);
             }
@@ -644,30 +644,30 @@ namespace SharePointConnector {
 
             // Look for optional column inputs
             string password = "";
-            if (!AttributeMatcher.DT(request.zH("sharedlinkpassword"))) {
-                password = request.zH("sharedlinkpassword");
+            if (!AttributeMatcher.DT(request.GetInput("sharedlinkpassword"))) {
+                password = request.GetInput("sharedlinkpassword");
             }
-            if (!AttributeMatcher.DT(request.zH("sharedlink"))) {
-                client.K("BoxApi", ("shared_link=" + (request.zH("sharedlink") + (AttributeMatcher.DT(password) ? "" : ("&shared_link_password=" + password)))));
+            if (!AttributeMatcher.DT(request.GetInput("sharedlink"))) {
+                client.K("BoxApi", ("shared_link=" + (request.GetInput("sharedlink") + (AttributeMatcher.DT(password) ? "" : ("&shared_link_password=" + password)))));
             }
             else if (AttributeMatcher.gh("shareditems", table)) {
                 SearchErrorFactory.ValidateTableQuery(table);
             }
 
             bool isJsonPatch = false;
-            if (!AttributeMatcher.DT(request.zH("isjsonpatch"))) {
-                isJsonPatch = AttributeMatcher.gS(request.zH("isjsonpatch"), true);
+            if (!AttributeMatcher.DT(request.GetInput("isjsonpatch"))) {
+                isJsonPatch = AttributeMatcher.gS(request.GetInput("isjsonpatch"), true);
             }
 
             string bodyToWrite = null;
 
             bool applyMapping = false;
             if (requestType.Equals("GET")) {
-                if (!AttributeMatcher.DT(request.zH("limit"))) {
-                    this.limit = int.Parse(request.zH("limit"));
+                if (!AttributeMatcher.DT(request.GetInput("limit"))) {
+                    this.limit = int.Parse(request.GetInput("limit"));
                 }
-                if (!AttributeMatcher.DT(request.zH("resultsSoFar"))) {
-                    this.resultsSoFar = int.Parse(request.zH("resultsSoFar"));
+                if (!AttributeMatcher.DT(request.GetInput("resultsSoFar"))) {
+                    this.resultsSoFar = int.Parse(request.GetInput("resultsSoFar"));
                 }
 
                 PropertyDictionary aggregateColPaths = new PropertyDictionary();
@@ -686,11 +686,11 @@ namespace SharePointConnector {
                     }
                 }
 
-                if (!AttributeMatcher.DT(request.zH("subRepeatElement"))) {
-                    this.responseHandler.e(request.zH("subRepeatElement"));
+                if (!AttributeMatcher.DT(request.GetInput("subRepeatElement"))) {
+                    this.responseHandler.e(request.GetInput("subRepeatElement"));
                 }
-                if (!AttributeMatcher.DT(request.zH("repeatElementXpath"))) {
-                    repeatElement = request.zH("repeatElementXpath");
+                if (!AttributeMatcher.DT(request.GetInput("repeatElementXpath"))) {
+                    repeatElement = request.GetInput("repeatElementXpath");
                 }
 
                 // Response handler
@@ -711,7 +711,7 @@ namespace SharePointConnector {
             }
             else if (requestType.Equals("POST")) {
                 client.Kp(SearchAction.JsonContentType);
-                bodyToWrite = request.zH("postdata");
+                bodyToWrite = request.GetInput("postdata");
                 applyMapping = true;
             }
             else if (requestType.Equals("PUT")) {
@@ -721,7 +721,7 @@ namespace SharePointConnector {
                 else {
                     client.Kp(SearchAction.JsonContentType);
                 }
-                bodyToWrite = request.zH("postdata");
+                bodyToWrite = request.GetInput("postdata");
                 client.mi(this.url);
                 applyMapping = true;
             }
@@ -860,8 +860,8 @@ namespace SharePointConnector {
     internal class EmptyTrashAction : ICommand {
         public void Execute(ConnectionContext request) {
             string sqlQuery = "SELECT Id, type FROM TrashedItems";
-            if ((!AttributeMatcher.DT(request.zH("AsUserId")))) {
-                string escapedUserId = request.zH("AsUserId").Replace("'", "''");
+            if ((!AttributeMatcher.DT(request.GetInput("AsUserId")))) {
+                string escapedUserId = request.GetInput("AsUserId").Replace("'", "''");
                 // Gets the user with the same id as present in AsUserId
                 JsonNodeBuilder[] userItem = ConnectionHelper.QueryRecords(
                     ("SELECT Id FROM Users WHERE Id = '"
@@ -872,7 +872,7 @@ namespace SharePointConnector {
                     throw SearchErrorFactory.CreateError("Box | EmptyTrash",
                         "User with id {0} does not exist.",
                         new object[] {
-                                request.zH("AsUserId")});
+                                request.GetInput("AsUserId")});
                 }
                 sqlQuery = sqlQuery + " WHERE AsUserId ='" + escapedUserId + "'";
             }
@@ -905,8 +905,8 @@ namespace SharePointConnector {
             string permRemovalUrl = AttributeMatcher.gh(type, "file") ? "https://api.box.com/2.0/files/{0}/trash" : (AttributeMatcher.gh(type, "folder") ? "https://api.box.com/2.0/folders/{0}/trash" : "https://api.box.com/2.0/web_links/{0}/trash");
 
             HttpRequest client = new HttpRequest(request.RI(), DataTypeConverter.oL(request));
-            client.s(("Bearer " + request.zH("accesstoken")));
-            string asUserId = request.zH("AsUserId");
+            client.s(("Bearer " + request.GetInput("accesstoken")));
+            string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
                 client.K("As-User", asUserId);
             }

@@ -36,21 +36,21 @@ namespace SharePointConnector {
             AttributeMatcher.JF(request.RI(), reccordInfo, false);
 
             CodeChallengeSource OAuthInfo = this.BuildTokenRequest(request);
-            if (AttributeMatcher.gh(request.zH("ImpersonateUserMode"), "ADMIN")) {
+            if (AttributeMatcher.gh(request.GetInput("ImpersonateUserMode"), "ADMIN")) {
                 OAuthInfo.ua().J("scope", "gcm");
             }
             // Enterprise App Auth enabled
-            this.useJwt = AttributeMatcher.gS(request.zH("oauth_use_jwt"), false);
+            this.useJwt = AttributeMatcher.gS(request.GetInput("oauth_use_jwt"), false);
 
             // Enterprise App Auth setup
             if (this.useJwt) {
                 OAuthInfo.Jp(true);
                 OAuthInfo.Jk(30);
                 OAuthInfo.p("https://api.box.com/oauth2/token");
-                OAuthInfo.Ja(request.zH("jwt_cert_store_type"));
-                OAuthInfo.Jr(request.zH("jwt_cert_subject"));
+                OAuthInfo.Ja(request.GetInput("jwt_cert_store_type"));
+                OAuthInfo.Jr(request.GetInput("jwt_cert_subject"));
                 OAuthInfo.dm(true);
-                OAuthInfo.Jd(request.zH("client_id"));
+                OAuthInfo.Jd(request.GetInput("client_id"));
                 OAuthInfo.JQ("https://api.box.com/oauth2/token");
 
                 PropertyDictionary jwtClaims = new PropertyDictionary();
@@ -59,7 +59,7 @@ namespace SharePointConnector {
                 jwtClaims.J(
                     "box_sub_type",
                     AttributeMatcher.gB(
-                        request.zH("OAuthJWTSubjectType"),
+                        request.GetInput("OAuthJWTSubjectType"),
                         ""));
 
                 jwtClaims.J(
@@ -67,9 +67,9 @@ namespace SharePointConnector {
                     AttributeMatcher.K());
 
                 string pathName = AttributeMatcher.gB(
-                    request.zH("jwt_cert_store"),
+                    request.GetInput("jwt_cert_store"),
                     "");
-                if (AttributeMatcher.gS(request.zH("is_jwt_json"), false)) {
+                if (AttributeMatcher.gS(request.GetInput("is_jwt_json"), false)) {
                     JwtCertificateReader engine = new JwtCertificateReader(request, pathName);
                     ValueMap<string, string> jsonMap = engine.ReadCredentials();
                     OAuthInfo.b(jsonMap.D("clientId"));
@@ -83,12 +83,12 @@ namespace SharePointConnector {
                         jsonMap.D("publicKeyId"));
                 } else {
                     OAuthInfo.Jh(pathName);
-                    OAuthInfo.Jb(request.zH("jwt_cert_store_password"));
-                    OAuthInfo.JJ(request.zH("jwt_subject"));
-                    OAuthInfo.Jd(request.zH("client_id"));
+                    OAuthInfo.Jb(request.GetInput("jwt_cert_store_password"));
+                    OAuthInfo.JJ(request.GetInput("jwt_subject"));
+                    OAuthInfo.Jd(request.GetInput("client_id"));
 
                     jwtHdr.J("kid", AttributeMatcher.gB(
-                        request.zH("OAuthJWTPublicKeyId"),
+                        request.GetInput("OAuthJWTPublicKeyId"),
                         ""));
                 }
                 OAuthInfo.JO(jwtClaims);
@@ -101,7 +101,7 @@ namespace SharePointConnector {
                     true);
             } else {
                 string inputAuthMode = AttributeMatcher.gB(
-                    request.zH("authmode"),
+                    request.GetInput("authmode"),
                     "WEB").ToUpper();
                 if (!AttributeMatcher.DT(inputAuthMode) 
                         && inputAuthMode.Equals("APP")) {
@@ -151,13 +151,13 @@ namespace SharePointConnector {
                 false);
 
             OAuthInfo.L("2.0");
-            OAuthInfo.v(request.zH("authorize_url"));
+            OAuthInfo.v(request.GetInput("authorize_url"));
 
-            if (AttributeMatcher.gh(request.zH("ImpersonateUserMode"), "ADMIN")) {
+            if (AttributeMatcher.gh(request.GetInput("ImpersonateUserMode"), "ADMIN")) {
                 OAuthInfo.ua().J("scope", "gcm");
             }
-            if (!AttributeMatcher.DT(request.zH("grant_type"))) {
-                OAuthInfo.ua().J("grant_type", request.zH("grant_type"));
+            if (!AttributeMatcher.DT(request.GetInput("grant_type"))) {
+                OAuthInfo.ua().J("grant_type", request.GetInput("grant_type"));
             }
 
             return OAuthFlowHelper.T(
@@ -174,13 +174,13 @@ namespace SharePointConnector {
     internal class LockFileAction : ICommand {
 
         public void Execute(ConnectionContext request) {
-            string fileId = request.zH("FileId");
+            string fileId = request.GetInput("FileId");
             if (AttributeMatcher.DT(fileId)) {
                 throw new ParseException("", "FileId is required.");
             }
 
-            string expiresAt = request.zH("ExpiresAt");
-            bool preventDownload = AttributeMatcher.gS(request.zH("PreventDownload"), false);
+            string expiresAt = request.GetInput("ExpiresAt");
+            bool preventDownload = AttributeMatcher.gS(request.GetInput("PreventDownload"), false);
 
             JsonBodyBuilder request2 = new JsonBodyBuilder();
             request2.h("/json/lock/type", "lock", JsonValueWriters<JsonConstants>.imo);
@@ -198,8 +198,8 @@ namespace SharePointConnector {
 
             HttpRequest client = new HttpRequest(request.RI(), DataTypeConverter.oL(request));
             client.f("application/json");
-            client.s(("Bearer " + request.zH("accesstoken")));
-            string asUserId = request.zH("AsUserId");
+            client.s(("Bearer " + request.GetInput("accesstoken")));
+            string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
                 client.K("As-User", asUserId);
             }

@@ -5,10 +5,10 @@ namespace SharePointConnector {
     internal class RefreshTokenAction : ICommand, IAuthOperation, ResultReceiver {
 
         public void Execute(ConnectionContext request) {
-            string accessTokenUrl = request.zH("access_token_url");
-            string refreshToken = request.zH("refresh_token");
-            string clientId = request.zH("client_id");
-            string clientSecret = request.zH("client_secret");
+            string accessTokenUrl = request.GetInput("access_token_url");
+            string refreshToken = request.GetInput("refresh_token");
+            string clientId = request.GetInput("client_id");
+            string clientSecret = request.GetInput("client_secret");
 
             string urlParams = "grant_type=refresh_token&refresh_token="
                         + (refreshToken
@@ -103,7 +103,7 @@ namespace SharePointConnector {
             client.K("Proxy-Connection", "Keep-Alive");
             client.mi(url);
 
-            string asUserId = context.zH("AsUserId");
+            string asUserId = context.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
                 client.K("As-User", asUserId);
             }

@@ -17,15 +17,15 @@ namespace SharePointConnector {
 		public override void SetContentType(string contentType) {
 		}
 		public override void Initialize(ConnectionContext context) {
-			string delimiter = AttributeMatcher.gB(context.zH("Delimiter"), ",");
-			bool trimSpaces = AttributeMatcher.gS(context.zH("TrimSpaces"), false);
-			string rowDelimiter = context.zH("RowDelimiter");
-			string quoteChar = AttributeMatcher.gB(context.zH("QuoteChar"), "\"");
+			string delimiter = AttributeMatcher.gB(context.GetInput("Delimiter"), ",");
+			bool trimSpaces = AttributeMatcher.gS(context.GetInput("TrimSpaces"), false);
+			string rowDelimiter = context.GetInput("RowDelimiter");
+			string quoteChar = AttributeMatcher.gB(context.GetInput("QuoteChar"), "\"");
 			// An escape character of "\0" means no escape is used, and a QuoteChar of "NONE" turns
 			// quoting off in the same way.
-			string escapeChar = AttributeMatcher.gB(context.zH("QuoteEscapeChar"), "\0");
-			bool ignoreComments = AttributeMatcher.gS(context.zH("IgnoreCommentsAtStartOfFile"), true);
-			if (AttributeMatcher.gh(AttributeMatcher.gB(context.zH("QuoteChar"), "\""), "NONE")) {
+			string escapeChar = AttributeMatcher.gB(context.GetInput("QuoteEscapeChar"), "\0");
+			bool ignoreComments = AttributeMatcher.gS(context.GetInput("IgnoreCommentsAtStartOfFile"), true);
+			if (AttributeMatcher.gh(AttributeMatcher.gB(context.GetInput("QuoteChar"), "\""), "NONE")) {
 				quoteChar = "\0";
 			}
 			// The parser is built only once, so a second call does not reset the parse state.

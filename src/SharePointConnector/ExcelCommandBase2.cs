@@ -11,7 +11,7 @@ namespace SharePointConnector
     protected static bool IsVersionSupported(ConnectionContext context)
     {
       // A cached handle or a stream input skips the file-extension check.
-      String handle = context.zH("handle");
+      String handle = context.GetInput("handle");
 
       if (!AttributeMatcher.DT(handle) && WorkbookSessions.IsCached(handle))
       {
@@ -24,7 +24,7 @@ namespace SharePointConnector
       }
 
       var version = ExcelCommandBase2.GetOrDefault(context, "version", "AUTO");
-      var extension = AttributeMatcher.U(context.zH("file"));
+      var extension = AttributeMatcher.U(context.GetInput("file"));
 
       if (AttributeMatcher.DT(extension))
       {
@@ -49,7 +49,7 @@ namespace SharePointConnector
     /// does not have yet.
     /// </summary>
     protected static bool ReadsCopy(ConnectionContext c) {
-      return !IsStreamInput(c) && (AttributeMatcher.gS(c.zH("recalculate"), true) || WorkbookSessions.IsCached(c.zH("handle")));
+      return !IsStreamInput(c) && (AttributeMatcher.gS(c.GetInput("recalculate"), true) || WorkbookSessions.IsCached(c.GetInput("handle")));
     }
 
     /// <summary>Writes the workbook (the one open under the handle, else the file), recalculated when asked, to a temporary file.</summary>
@@ -61,9 +61,9 @@ namespace SharePointConnector
       try {
         session.Open();
         // The sheet read is loaded (and so recalculated) in the workbook.
-        SheetReference range = SheetReference.Parse(c.zH("sheet"));
-        OpenSheet(session, range == null ? c.zH("sheet") : range.SheetName).Rewind();
-        if (AttributeMatcher.gS(c.zH("recalculate"), true)) {
+        SheetReference range = SheetReference.Parse(c.GetInput("sheet"));
+        OpenSheet(session, range == null ? c.GetInput("sheet") : range.SheetName).Rewind();
+        if (AttributeMatcher.gS(c.GetInput("recalculate"), true)) {
           session.Recalculate();
         }
         string opened = session.GetOptions().NullValueText;
@@ -136,18 +136,18 @@ namespace SharePointConnector
       else
       {
         options.IncludeCustomNames = false;
-        options.NullValueText = context.zH("file");
+        options.NullValueText = context.GetInput("file");
         options.Tag = null;
       }
 
-      options.SheetName = context.zH("handle");
+      options.SheetName = context.GetInput("handle");
       // The "CloseFile" setting defaults to true here but to false in DeleteRowsCommand.
-      options.IgnoreCalcErrors = AttributeMatcher.gS(context.zH("CloseFile"), true);
+      options.IgnoreCalcErrors = AttributeMatcher.gS(context.GetInput("CloseFile"), true);
       options.FileName = ExcelCommandBase2.GetOrDefault(context, "logfile", "");
-      options.IsReadOnly = AttributeMatcher.gS(context.zH("overwrite"), false);
+      options.IsReadOnly = AttributeMatcher.gS(context.GetInput("overwrite"), false);
       options.EnableOleDb = false;
       options.ShowEmptyRows = false;
-      var emptyValueMode = context.zH("emptyvaluemode");
+      var emptyValueMode = context.GetInput("emptyvaluemode");
 
       // "readasnull" makes readers turn empty strings into null.
       if (!AttributeMatcher.DT(emptyValueMode) && emptyValueMode.ToLower().Equals("readasnull"))
@@ -155,7 +155,7 @@ namespace SharePointConnector
         options.EnableOleDb = true;
       }
 
-      var nullValueMode = context.zH("nullvaluemode");
+      var nullValueMode = context.GetInput("nullvaluemode");
 
       // "readasempty" makes readers turn null cells into empty strings.
       if (!AttributeMatcher.DT(nullValueMode) && nullValueMode.ToLower().Equals("readasempty"))
@@ -163,11 +163,11 @@ namespace SharePointConnector
         options.ShowEmptyRows = true;
       }
 
-      options.RowScanEnabled = AttributeMatcher.gS(context.zH("ignorecalcerror"), false);
+      options.RowScanEnabled = AttributeMatcher.gS(context.GetInput("ignorecalcerror"), false);
 
       options.ColumnStyle = false;
 
-      if (AttributeMatcher.gS(context.zH("hascrosssheetreferences"), false))
+      if (AttributeMatcher.gS(context.GetInput("hascrosssheetreferences"), false))
       {
         options.ColumnStyle = true;
       }
@@ -175,8 +175,8 @@ namespace SharePointConnector
       // The constant "Current" always resolves to the current culture, so the invariant fallback
       // is never used here.
       options.Culture = ExcelCommandBase2.ResolveCulture("Current", CultureInfo.InvariantCulture);
-      options.MetadataFile = context.zH("Dimension");
-      options.NullValues = AttributeMatcher.DA(context.zH("NullValues"), ',');
+      options.MetadataFile = context.GetInput("Dimension");
+      options.NullValues = AttributeMatcher.DA(context.GetInput("NullValues"), ',');
       return options;
     }
 
@@ -437,7 +437,7 @@ namespace SharePointConnector
 
     protected static String GetOrDefault(ConnectionContext context, String name, String defaultValue)
     {
-      var value = context.zH(name);
+      var value = context.GetInput(name);
 
       if (AttributeMatcher.DT(value))
       {
@@ -521,7 +521,7 @@ namespace SharePointConnector
         else if (AttributeMatcher.gh(scheme, "rowscan"))
         {
           // A missing or bad "rowScanDepth" gives -1, which is the same as column-format mode.
-          options.SkipTop = AttributeMatcher.go(context.zH("rowScandepth"), -1);
+          options.SkipTop = AttributeMatcher.go(context.GetInput("rowScandepth"), -1);
         }
         else if (AttributeMatcher.gh(scheme, "columnformat"))
         {

@@ -293,7 +293,7 @@ namespace SharePointConnector {
 		}
 
 		public static void RequireSheet(string c, ConnectionContext d) {
-			if (AttributeMatcher.DT(d.zH(c))) {
+			if (AttributeMatcher.DT(d.GetInput(c))) {
 				throw new ConnectorException("CoreException", "A value must be specified for [" + c + "]");
 			}
 		}

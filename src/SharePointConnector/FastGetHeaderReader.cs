@@ -14,7 +14,7 @@ namespace SharePointConnector {
 		public void Execute(ConnectionContext c) {
 			IDataConnection d = (IDataConnection)c.zR("connection");
 			bool e = AttributeMatcher.gS(d.GetConnectionProperty("EnableOleDbCompatibility"), false);
-			string g = c.zH("MetadataFile");
+			string g = c.GetInput("MetadataFile");
 			SheetProvider h = null;
 			string copy = null;
 			string ab = GetOrDefault(c, "typedetectionscheme", "NONE");
@@ -22,7 +22,7 @@ namespace SharePointConnector {
 			try {
 				// The columns of the workbook itself are read from its recalculated copy, as FastGetReader reads its rows, when
 				// their types are scanned from the values or a buffered session holds changes; names and styles are the file's.
-				if (g == c.zH("file") && ReadsCopy(c) && (AttributeMatcher.gh(ab, "rowscan") || AttributeMatcher.gh(ab, "columnstyle") || WorkbookSessions.IsCached(c.zH("handle")))) {
+				if (g == c.GetInput("file") && ReadsCopy(c) && (AttributeMatcher.gh(ab, "rowscan") || AttributeMatcher.gh(ab, "columnstyle") || WorkbookSessions.IsCached(c.GetInput("handle")))) {
 					copy = g = WriteCopy(c, g);
 				}
 				h = Host.OpenPath(d.GetConnectionProperty("_userconnection"), e, g);
@@ -34,7 +34,7 @@ namespace SharePointConnector {
 			bool j = AttributeMatcher.gS(d.GetConnectionProperty("Header"), true);
 			bool k = AttributeMatcher.gS(d.GetConnectionProperty("ignorecalcerror"), false);
 			bool l = AttributeMatcher.gS(d.GetConnectionProperty("UseSimpleNames"), false);
-			bool m = AttributeMatcher.gS(c.zH("includecustomnames"), true);
+			bool m = AttributeMatcher.gS(c.GetInput("includecustomnames"), true);
 
 			string p = d.GetConnectionProperty("Dimension");
 			int t = 1;
@@ -44,7 +44,7 @@ namespace SharePointConnector {
 			int ac = AttributeMatcher.go(d.GetConnectionProperty("skipTop"), 0);
 			if (AttributeMatcher.gh(ab, "rowscan")) {
 				v = true;
-				t = AttributeMatcher.go(c.zH("rowScandepth"), 1);
+				t = AttributeMatcher.go(c.GetInput("rowScandepth"), 1);
 				// The header row is not counted in the scan depth, so it needs one more row.
 				if (j) {
 					t++;
@@ -54,14 +54,14 @@ namespace SharePointConnector {
 			} else if (AttributeMatcher.gh(ab, "columnstyle")) {
 				v = true;
 				aa = true;
-				t = AttributeMatcher.go(c.zH("rowScandepth"), 1);
+				t = AttributeMatcher.go(c.GetInput("rowScandepth"), 1);
 				if (j) {
 					t++;
 				}
 			}
 
 			ExcelHelper.RequireSheet("sheet", c);
-			string af = c.zH("sheet");
+			string af = c.GetInput("sheet");
 			int ak = -1;
 			int al = -1;
 			int am = -1;
@@ -163,7 +163,7 @@ namespace SharePointConnector {
 				string[] bk = GetHeaderNames(bf, j, al - ak + 2, l);
 				int[] bl = GetColumnTypes(bf, aj.GetColumns(), j, v, z);
 				string[] bm = new string[0];
-				string bn = c.zH("headernames");
+				string bn = c.GetInput("headernames");
 				if (!AttributeMatcher.DT(bn)) {
 					bm = AttributeMatcher.NZ(bn, ",");
 				}

@@ -12,7 +12,7 @@ namespace SharePointConnector {
 		public void Execute(ConnectionContext c) {
 			IDataConnection d = (IDataConnection)c.zR("connection");
 			bool e = AttributeMatcher.gS(d.GetConnectionProperty("EnableOleDbCompatibility"), false);
-			string g = c.cd("file", AttributeMatcher.go(c.zH("CurrentFileIndex"), 0));
+			string g = c.cd("file", AttributeMatcher.go(c.GetInput("CurrentFileIndex"), 0));
 			SheetProvider h = null;
 			string copy = null;
 			try {
@@ -28,14 +28,14 @@ namespace SharePointConnector {
 			}
 
 			ExcelHelper.RequireSheet("sheet", c);
-			string j = c.zH("sheet");
-			string[] k = AttributeMatcher.DA(c.zH("nullvalues"), ',');
+			string j = c.GetInput("sheet");
+			string[] k = AttributeMatcher.DA(c.GetInput("nullvalues"), ',');
 			bool l = AttributeMatcher.gS(d.GetConnectionProperty("Header"), true);
 			bool m = AttributeMatcher.gh(d.GetConnectionProperty("emptyvaluemode"), "readasnull");
 			bool p = AttributeMatcher.gh(d.GetConnectionProperty("nullvaluemode"), "readasempty");
 			bool t = AttributeMatcher.gS(d.GetConnectionProperty("showemptyrows"), false);
 			bool v = AttributeMatcher.gS(d.GetConnectionProperty("ignorecalcerror"), false);
-			bool z = AttributeMatcher.gS(c.zH("includecustomnames"), true);
+			bool z = AttributeMatcher.gS(c.GetInput("includecustomnames"), true);
 			string aa = AttributeMatcher.gB(d.GetConnectionProperty("Dimension"), h.GetValue(j));
 
 			int ab = AttributeMatcher.go(d.GetConnectionProperty("skipTop"), 0);
@@ -78,7 +78,7 @@ namespace SharePointConnector {
 			int al = 0;
 			if (AttributeMatcher.gS(d.GetConnectionProperty("AggregateFiles"), false)) {
 				// When files are aggregated, row ids carry on from the previous file's last id.
-				al = AttributeMatcher.go(c.zH("AggregateFilesToken"), 0);
+				al = AttributeMatcher.go(c.GetInput("AggregateFilesToken"), 0);
 			}
 
 			int am = 0;
@@ -89,7 +89,7 @@ namespace SharePointConnector {
 			}
 
 
-			string[] ao = AttributeMatcher.NZ(c.zH("internalcolumns"), ";");
+			string[] ao = AttributeMatcher.NZ(c.GetInput("internalcolumns"), ";");
 			int[] ap = new int[ao.Length];
 			for (int bl = 0; bl < ap.Length; bl++) {
 				string bm = ao[bl];

@@ -22,11 +22,11 @@ namespace SharePointConnector {
 			context = c;
 			try {
 				ExcelHelper.RequireSheet("sheet", context);
-				string e = context.zH("sheet");
+				string e = context.GetInput("sheet");
 				e = StripSheetSuffix(e);
 				ExcelHelper.RequireSheet("file", context);
-				d = new FastSheetWriter(context.zH("file"));
-				if (AttributeMatcher.gS(context.zH("batchInsert"), false)) {
+				d = new FastSheetWriter(context.GetInput("file"));
+				if (AttributeMatcher.gS(context.GetInput("batchInsert"), false)) {
 					int h = context.zV("RowValueAttr");
 					ReadAttributes("dataType", dataTypes);
 					ReadAttributes("cell", cells);

@@ -15,7 +15,7 @@ namespace SharePointConnector
 			ActionHelper.h("list", context);
 			try
 			{
-				this.request.SetListName(context.zH("list"));
+				this.request.SetListName(context.GetInput("list"));
 				this.request.GetViewCollection();
 				if (null != this.defaultViewName)
 				{
@@ -28,7 +28,7 @@ namespace SharePointConnector
 			catch (ConnectorException e) { ActionHelper.D(context, this.request, e); throw; }
 			if (null == this.viewColumns)
 			{
-				throw new ConnectorException("SPDescriveDefaultView", "Could not get the default view of the list " + context.zH("list"));
+				throw new ConnectorException("SPDescriveDefaultView", "Could not get the default view of the list " + context.GetInput("list"));
 			}
 			else
 			{

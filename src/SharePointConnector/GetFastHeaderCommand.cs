@@ -22,7 +22,7 @@ namespace SharePointConnector {
 				throw new ParseException("FastGetHeader", AttributeMatcher.fy(ex));
 			}
 			ExcelHelper.RequireSheet("sheet", c);
-			string text = c.zH("sheet");
+			string text = c.GetInput("sheet");
 			SheetReader2 rs = null;
 			bool useHeader = AttributeMatcher.gS(con.GetConnectionProperty("Header"), true);
 			string dimension = con.GetConnectionProperty("Dimension");

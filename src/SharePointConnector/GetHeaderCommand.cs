@@ -11,7 +11,7 @@ namespace SharePointConnector {
 			if (! ExcelCommandBase2.IsVersionSupported(c)) {
 				throw ExcelMessages.CreateException("GetHeaderException", "This Excel file version is not supported.");
 			}
-			string text = c.zH("sheet");
+			string text = c.GetInput("sheet");
 			if (AttributeMatcher.DT(text)) {
 				throw ExcelMessages.CreateException("GetHeaderException", "You must specify a sheet");
 			}
@@ -20,7 +20,7 @@ namespace SharePointConnector {
 			string[] array2 = new string[columns.D()];
 			string[] array3 = new string[columns.D()];
 			string[] array4 = new string[0];
-			string value = c.zH("headernames");
+			string value = c.GetInput("headernames");
 			if (! AttributeMatcher.DT(value)) {
 				array4 = AttributeMatcher.NZ(value, ",");
 			}

@@ -24,15 +24,15 @@ namespace SharePointConnector
 			this.Connection = context;
 
 			// using the jwt
-			bool useJWT = AttributeMatcher.gS(context.zH("oauth_use_jwt"), false);
+			bool useJWT = AttributeMatcher.gS(context.GetInput("oauth_use_jwt"), false);
 
 			// authentication scheme required for PKCE
-			string authScheme = context.zH("AuthScheme");
+			string authScheme = context.GetInput("AuthScheme");
 			ConnectionContext2 conn = (ConnectionContext2)context.zR("connection");
 			bool useOauthPKCE = AttributeMatcher.gh(authScheme, "OAuthPKCE");
 			// Client id and secret are both needed for every flow that does not use a JWT,
 			// including the instance-account flow.
-			if ((AttributeMatcher.DT(context.zH("client_id")) || AttributeMatcher.DT(context.zH("client_secret"))) && !useJWT)
+			if ((AttributeMatcher.DT(context.GetInput("client_id")) || AttributeMatcher.DT(context.GetInput("client_secret"))) && !useJWT)
 			{
 				throw GoogleAuthMessages.CreateException("GetOAuthAccessTokenException", "Both the OAuth Client Id and Client Secret must be specified.", System.Array.Empty<object>());
 			}
@@ -48,7 +48,7 @@ namespace SharePointConnector
 			domTreeDriver.Jn("Google Authorization Successful!");
 			domTreeDriver.Jc("Google Authorization Failed!");
 			// Requests are kept out of the log file unless hiderequestfromlogfile is set to false.
-			if (AttributeMatcher.gS(context.zH("hiderequestfromlogfile"), true))
+			if (AttributeMatcher.gS(context.GetInput("hiderequestfromlogfile"), true))
 			{
 				domTreeDriver.JX(true);
 			}
@@ -57,11 +57,11 @@ namespace SharePointConnector
 			{
 				int validityTime;
 				// The JWT lifetime is given in seconds and defaults to 3600, which is one hour.
-				validityTime = AttributeMatcher.go(context.zH("jwt_validity_time"), 3600);
+				validityTime = AttributeMatcher.go(context.GetInput("jwt_validity_time"), 3600);
 				domTreeDriver.Jk(validityTime);
-				domTreeDriver.Jb(context.zH("jwt_cert_store_password"));
-				domTreeDriver.Jr(context.zH("jwt_cert_subject"));
-				domTreeDriver.JJ(context.zH("jwt_subject"));
+				domTreeDriver.Jb(context.GetInput("jwt_cert_store_password"));
+				domTreeDriver.Jr(context.GetInput("jwt_cert_subject"));
+				domTreeDriver.JJ(context.GetInput("jwt_subject"));
 
 				domTreeDriver.p("https://www.googleapis.com/oauth2/v3/token");
 				domTreeDriver.JQ("https://www.googleapis.com/oauth2/v3/token");
@@ -72,7 +72,7 @@ namespace SharePointConnector
 				string scope = conn.GetConnectionProperty("scope");
 				if (AttributeMatcher.DT(scope))
 				{
-					scope = context.zH("scope");
+					scope = context.GetInput("scope");
 				}
 				if (!AttributeMatcher.DT(scope))
 				{
@@ -80,19 +80,19 @@ namespace SharePointConnector
 				}
 
 				// if we will use the json that contains key and certificate to generate the jwt
-				if (AttributeMatcher.gS(context.zH("use_google_json_key"), false))
+				if (AttributeMatcher.gS(context.GetInput("use_google_json_key"), false))
 				{
 					// PEMKEY_BLOB means jwt_cert_store holds the JSON text itself and not a file
 					// path.
-					bool useContent = AttributeMatcher.gh(context.zH("jwt_cert_store_type"), "PEMKEY_BLOB");
+					bool useContent = AttributeMatcher.gh(context.GetInput("jwt_cert_store_type"), "PEMKEY_BLOB");
 					// tell driver to only get the service_account_id from the json file.
-					JwtKeyLoader jsonParser = new JwtKeyLoader(domTreeDriver, context.zH("jwt_cert_store"), useContent);
+					JwtKeyLoader jsonParser = new JwtKeyLoader(domTreeDriver, context.GetInput("jwt_cert_store"), useContent);
 					jsonParser.LoadServiceAccountKey();
 				}
 				else
 				{
-					domTreeDriver.Ja(context.zH("jwt_cert_store_type"));
-					domTreeDriver.Jh(context.zH("jwt_cert_store"));
+					domTreeDriver.Ja(context.GetInput("jwt_cert_store_type"));
+					domTreeDriver.Jh(context.GetInput("jwt_cert_store"));
 				}
 
 				OAuthFlowHelper.o(domTreeDriver, context, true);
@@ -157,7 +157,7 @@ namespace SharePointConnector
 
 				// authmode defaults to Web and is compared in upper case. APP runs the full flow
 				// locally, while WEB exchanges a code or refresh token.
-				string sAuthMode = AttributeMatcher.gB(context.zH("authmode"), "Web").ToUpper();
+				string sAuthMode = AttributeMatcher.gB(context.GetInput("authmode"), "Web").ToUpper();
 				if (useOauthPKCE)
 				{
 					domTreeDriver.dJ(true);
@@ -166,7 +166,7 @@ namespace SharePointConnector
 				if (sAuthMode.Equals("APP"))
 				{
 					GoogleAuthorizationSetup.ApplyAuthorizationParams(domTreeDriver, context);
-					string callbackURL = context.zH("callback_url");
+					string callbackURL = context.GetInput("callback_url");
 					if (AttributeMatcher.DT(callbackURL))
 					{
 						// When no callback_url is given, APP mode uses the loopback address as the
@@ -178,15 +178,15 @@ namespace SharePointConnector
 				}
 				else
 				{
-					domTreeDriver.f(context.zH("code"));
-					domTreeDriver.Jm(context.zH("refreshToken"));
+					domTreeDriver.f(context.GetInput("code"));
+					domTreeDriver.Jm(context.GetInput("refreshToken"));
 
-					domTreeDriver.m(context.zH("redirect_uri"));
+					domTreeDriver.m(context.GetInput("redirect_uri"));
 
 					if (useOauthPKCE)
 					{
 						// set the PKCEVerifier
-						domTreeDriver.dv(context.zH("PKCEVerifier"));
+						domTreeDriver.dv(context.GetInput("PKCEVerifier"));
 
 						// check for the required PKCEVerifier
 						if (AttributeMatcher.DT(domTreeDriver.uK()))

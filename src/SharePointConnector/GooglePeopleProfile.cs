@@ -23,7 +23,7 @@ namespace SharePointConnector
 			HttpRequest domTreeDriver = new HttpRequest(context.RI(), DataTypeConverter.oL(context));
 
 			// Set the authorization and the content type
-			domTreeDriver.s("Bearer " + context.zH("token"));
+			domTreeDriver.s("Bearer " + context.GetInput("token"));
 			domTreeDriver.Kp("application/json");
 
 			// Set the doc json path to find error message

@@ -80,11 +80,11 @@ namespace SharePointConnector
 			{
 				settings.cB("scope", "https://graph.microsoft.com/.default");
 			}
-			else if (AttributeMatcher.DT(context.zH("scope")) && AttributeMatcher.gh(this.authUrlType, "AdminAuthURL"))
+			else if (AttributeMatcher.DT(context.GetInput("scope")) && AttributeMatcher.gh(this.authUrlType, "AdminAuthURL"))
 			{
 				settings.cB("scope", "https://graph.microsoft.com/files.readwrite.all");
 			}
-			else if (AttributeMatcher.DT(context.zH("scope")))
+			else if (AttributeMatcher.DT(context.GetInput("scope")))
 			{
 				settings.cB("scope", "offline_access https://graph.microsoft.com/files.readwrite.all");
 			}
@@ -128,7 +128,7 @@ namespace SharePointConnector
 			{
 				try
 				{
-					CertificateValidator.LogServerCertificate(this.Context, this.Context.zH("sslcert"), certificate, accepted[0]);
+					CertificateValidator.LogServerCertificate(this.Context, this.Context.GetInput("sslcert"), certificate, accepted[0]);
 				}
 				catch (System.Exception)
 				{

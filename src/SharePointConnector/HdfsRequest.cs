@@ -88,13 +88,13 @@ namespace SharePointConnector
 			ApplyContentType();
 
 			// add the bearer token if one was provided.
-			if (!AttributeMatcher.DT(base.context.zH("token")))
+			if (!AttributeMatcher.DT(base.context.GetInput("token")))
 			{
-				settings.s("Bearer " + base.context.zH("token"));
+				settings.s("Bearer " + base.context.GetInput("token"));
 			}
 
 			// check if it is a Kerberos authenticated request.
-			if (AttributeMatcher.gh(base.context.zH("AuthScheme"), "Negotiate") || AttributeMatcher.gh(base.context.zH("AuthScheme"), "Kerberos"))
+			if (AttributeMatcher.gh(base.context.GetInput("AuthScheme"), "Negotiate") || AttributeMatcher.gh(base.context.GetInput("AuthScheme"), "Kerberos"))
 			{
 				settings.xN(true);
 			}

@@ -129,28 +129,28 @@ namespace SharePointConnector
 			// them go into the query string.
 			operation = op;
 
-			url = req.zH("baseurl");
-			blockSize = req.zH("BlockSize");
-			content = req.zH("Content");
-			createParent = req.zH("CreateParent");
-			destination = req.zH("Destination");
+			url = req.GetInput("baseurl");
+			blockSize = req.GetInput("BlockSize");
+			content = req.GetInput("Content");
+			createParent = req.GetInput("CreateParent");
+			destination = req.GetInput("Destination");
 			// Encoding defaults to "NONE" when it is empty.
-			encoding = AttributeMatcher.gB(req.zH("Encoding"), "NONE");
-			filePath = req.zH("FilePath");
+			encoding = AttributeMatcher.gB(req.GetInput("Encoding"), "NONE");
+			filePath = req.GetInput("FilePath");
 			fileStream = (ByteSource2)req.zR("stream:FileStream");
-			group = req.zH("Group");
-			newLength = req.zH("NewLength");
-			oldSnapshotName = req.zH("OldSnapshotName");
-			overwrite = req.zH("Overwrite");
-			owner = req.zH("Owner");
-			path = req.zH("Path");
-			permission = req.zH("Permission");
-			recursive = req.zH("Recursive");
-			snapshotName = req.zH("SnapshotName");
-			sources = req.zH("Sources");
+			group = req.GetInput("Group");
+			newLength = req.GetInput("NewLength");
+			oldSnapshotName = req.GetInput("OldSnapshotName");
+			overwrite = req.GetInput("Overwrite");
+			owner = req.GetInput("Owner");
+			path = req.GetInput("Path");
+			permission = req.GetInput("Permission");
+			recursive = req.GetInput("Recursive");
+			snapshotName = req.GetInput("SnapshotName");
+			sources = req.GetInput("Sources");
 			stream = (ByteSource2)req.zR("stream:Stream");
-			user = req.zH("User");
-			writeToFile = req.zH("WriteToFile");
+			user = req.GetInput("User");
+			writeToFile = req.GetInput("WriteToFile");
 		}
 
 		/// <summary>

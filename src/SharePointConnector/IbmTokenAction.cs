@@ -19,10 +19,10 @@ namespace SharePointConnector
         request.yn().Add("/json/errorMessage");
         request.yM().Add("/json/errorCode");
         HttpCall call = new HttpCall(request);
-        if (AttributeMatcher.gS(context.zH("isRefreshToken"), false))
-          call.n("refresh_token=" + context.zH("oauthrefreshtoken") + "&grant_type=refresh_token");
+        if (AttributeMatcher.gS(context.GetInput("isRefreshToken"), false))
+          call.n("refresh_token=" + context.GetInput("oauthrefreshtoken") + "&grant_type=refresh_token");
         else
-          call.n("apikey=" + context.zH("apikey") + "&grant_type=urn:ibm:params:oauth:grant-type:apikey");
+          call.n("apikey=" + context.GetInput("apikey") + "&grant_type=urn:ibm:params:oauth:grant-type:apikey");
         string responseText = new HttpResponseReader().h(call);
         ErrorHandler handler = new ErrorHandler(context);
         handler.D((PropertyDictionary) null, "/json", true);

@@ -20,7 +20,7 @@ namespace SharePointConnector
 			string canonicalPart = "spsInsert";
 
 			// 2. ID
-			string cId = cStatement.zH("id");
+			string cId = cStatement.GetInput("id");
 
 			// 3. Get List
 			string cList = Parser.GetStatement().GetTable().GetName();

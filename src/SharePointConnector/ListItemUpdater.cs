@@ -14,11 +14,11 @@ namespace SharePointConnector {
          ODataResponseParser handler = new ODataResponseParser(this, false);
          SharePointClientBase commonSharePoint = new SharePointClientBase(command, handler);
          commonSharePoint.Initialize();
-         string listName = command.zH("originaltablename");
+         string listName = command.GetInput("originaltablename");
          if (AttributeMatcher.DT(listName)) {
             throw ErrorMessages3.CreateException("SharePointException", "A list name must be specified.");
          }
-         string itemId = command.zH("itemid");
+         string itemId = command.GetInput("itemid");
          if (AttributeMatcher.DT(itemId)) {
             throw ErrorMessages3.CreateException("SharePointException", "A item id must be specified.");
          }

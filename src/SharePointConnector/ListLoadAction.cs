@@ -16,7 +16,7 @@ namespace SharePointConnector
 			ActionHelper.h("list", context);
 			try
 			{
-				client.D(context.zH("list"));
+				client.D(context.GetInput("list"));
 			}
 			catch (SoapException e) { ActionHelper.D(context, client, e); ActionHelper.T(context, e); }
 			catch (ConnectorException e) { ActionHelper.D(context, client, e); throw; }

@@ -11,7 +11,7 @@ namespace SharePointConnector
     {
       JsonNodeBuilder settings = context.RE();
       AttributeMatcher.JF(context.RI(), settings, false);
-      string url = "https://resource-controller.cloud.ibm.com" + (context.zH("rows@next") != null ? settings.jlu("rows@next") : "/v2/resource_instances");
+      string url = "https://resource-controller.cloud.ibm.com" + (context.GetInput("rows@next") != null ? settings.jlu("rows@next") : "/v2/resource_instances");
       settings.cB("url", url);
       settings.cB("defaultcontenttype", "json");
       settings.cB("requesttype", "get");

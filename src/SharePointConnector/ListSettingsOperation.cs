@@ -10,54 +10,54 @@ internal class ListSettingsOperation : ICommand {
             AttributeMatcher.yD(context, (string[]) null);
             listClient.GetOptionValue("UsePlatformHTTPClient=true");
         }
-        String listName = context.zH("list");
+        String listName = context.GetInput("list");
         try {
-            if (!AttributeMatcher.DT(context.zH("allowmultiresponses"))) {
-                listClient.y(listName, "AllowMultiResponses", context.zH("allowmultiresponses"));
+            if (!AttributeMatcher.DT(context.GetInput("allowmultiresponses"))) {
+                listClient.y(listName, "AllowMultiResponses", context.GetInput("allowmultiresponses"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.zH("description"))) {
-                listClient.y(listName, "Description", context.zH("description"));
+            if (!AttributeMatcher.DT(context.GetInput("description"))) {
+                listClient.y(listName, "Description", context.GetInput("description"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.zH("direction"))) {
-                listClient.y(listName, "Direction", context.zH("direction"));
+            if (!AttributeMatcher.DT(context.GetInput("direction"))) {
+                listClient.y(listName, "Direction", context.GetInput("direction"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.zH("enableassignedtoemail"))) {
-                listClient.y(listName, "EnableAssignedToEmail", context.zH("enableassignedtoemail"));
+            if (!AttributeMatcher.DT(context.GetInput("enableassignedtoemail"))) {
+                listClient.y(listName, "EnableAssignedToEmail", context.GetInput("enableassignedtoemail"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.zH("enableattachments"))) {
-                listClient.y(listName, "EnableAttachments", context.zH("enableattachments"));
+            if (!AttributeMatcher.DT(context.GetInput("enableattachments"))) {
+                listClient.y(listName, "EnableAttachments", context.GetInput("enableattachments"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.zH("enablemoderation"))) {
-                listClient.y(listName, "EnableModeration", context.zH("enablemoderation"));
+            if (!AttributeMatcher.DT(context.GetInput("enablemoderation"))) {
+                listClient.y(listName, "EnableModeration", context.GetInput("enablemoderation"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.zH("enableversioning"))) {
-                listClient.y(listName, "EnableVersioning", context.zH("enableversioning"));
+            if (!AttributeMatcher.DT(context.GetInput("enableversioning"))) {
+                listClient.y(listName, "EnableVersioning", context.GetInput("enableversioning"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.zH("hidden"))) {
-                listClient.y(listName, "Hidden", context.zH("hidden"));
+            if (!AttributeMatcher.DT(context.GetInput("hidden"))) {
+                listClient.y(listName, "Hidden", context.GetInput("hidden"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.zH("multipledatalist"))) {
-                listClient.y(listName, "MultipleDataList", context.zH("multipledatalist"));
+            if (!AttributeMatcher.DT(context.GetInput("multipledatalist"))) {
+                listClient.y(listName, "MultipleDataList", context.GetInput("multipledatalist"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.zH("ordered"))) {
-                listClient.y(listName, "Ordered", context.zH("ordered"));
+            if (!AttributeMatcher.DT(context.GetInput("ordered"))) {
+                listClient.y(listName, "Ordered", context.GetInput("ordered"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.zH("showuser"))) {
-                listClient.y(listName, "ShowUser", context.zH("showuser"));
+            if (!AttributeMatcher.DT(context.GetInput("showuser"))) {
+                listClient.y(listName, "ShowUser", context.GetInput("showuser"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.zH("title"))) {
-                listClient.y(listName, "Title", context.zH("title"));
+            if (!AttributeMatcher.DT(context.GetInput("title"))) {
+                listClient.y(listName, "Title", context.GetInput("title"));
             }
             ActionHelper.y(context, listClient);
         } catch (Exception error) {

@@ -7,7 +7,7 @@ namespace SharePointConnector {
 			return null;
 		}
 		public void Execute(ConnectionContext context) {
-			string fileId = context.zH("FileId");
+			string fileId = context.GetInput("FileId");
 			if (AttributeMatcher.DT(fileId)) {
 				throw new ParseException("", "FileId is required.");
 			}

@@ -15,11 +15,11 @@ namespace SharePointConnector
 			ActionHelper.h("NewDocumentLibrary", context);
 			try
 			{
-				string siteUrl = context.zH("siteurl");
-				string documentName = context.zH("documentname");
-				string newDocumentName = AttributeMatcher.DT(context.zH("newdocumentname")) ? documentName : context.zH("newdocumentname");
-				StringTriple source = ActionHelper.y(siteUrl, context.zH("DocumentLibrary"), documentName);
-				StringTriple target = ActionHelper.y(siteUrl, context.zH("NewDocumentLibrary"), newDocumentName);
+				string siteUrl = context.GetInput("siteurl");
+				string documentName = context.GetInput("documentname");
+				string newDocumentName = AttributeMatcher.DT(context.GetInput("newdocumentname")) ? documentName : context.GetInput("newdocumentname");
+				StringTriple source = ActionHelper.y(siteUrl, context.GetInput("DocumentLibrary"), documentName);
+				StringTriple target = ActionHelper.y(siteUrl, context.GetInput("NewDocumentLibrary"), newDocumentName);
 				siteUrl = source.Name;
 				string targetSite = target.Name;
 				source.Name = siteUrl.EndsWith("/") ? siteUrl.Substring(0, siteUrl.Length - 1) : siteUrl;
@@ -57,7 +57,7 @@ namespace SharePointConnector
 				try
 				{
 					// Metadata
-					StringTriple movedDocument = ActionHelper.y(siteUrl, context.zH("NewDocumentLibrary"), newDocumentName);
+					StringTriple movedDocument = ActionHelper.y(siteUrl, context.GetInput("NewDocumentLibrary"), newDocumentName);
 					client.GetOptionValue(movedDocument.Key);
 					client.ClearPaths();
 					ValueMap<string, string> metadata = client.GetDocumentByLinkFilename(movedDocument.Value);

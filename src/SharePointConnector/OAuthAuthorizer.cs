@@ -12,12 +12,12 @@ namespace SharePointConnector {
       public static CodeChallengeSource CreateAuthorizationContext(ConnectionContext command) {
          CodeChallengeSource http = CodeChallengeSource.OZ(command);
          http.L("2.0");
-         http.v((command.zH("siteurl") 
+         http.v((command.GetInput("siteurl") 
                         + "/_layouts/oauthauthorize.aspx"));
-         http.m(command.zH("CallbackUrl"));
+         http.m(command.GetInput("CallbackUrl"));
          http.Jn("SharePoint Authorization Successful!");
          http.Jc("SharePoint Authorization Failed!");
-         http.J(command.zH("access_token_url"));
+         http.J(command.GetInput("access_token_url"));
          return http;
       }
       
@@ -34,8 +34,8 @@ namespace SharePointConnector {
       
       public void Execute(ConnectionContext command) {
          CodeChallengeSource http = OAuthAuthorizer.CreateAuthorizationContext(command);
-         string tenantId = OAuthAuthorizer.ExtractHostName(command.zH("siteURL"));
-         string clientRealm = OAuthAuthorizer.RetrieveRealm(command, command.zH("siteURL"));
+         string tenantId = OAuthAuthorizer.ExtractHostName(command.GetInput("siteURL"));
+         string clientRealm = OAuthAuthorizer.RetrieveRealm(command, command.GetInput("siteURL"));
          if (AttributeMatcher.DT(tenantId)) {
             throw new ParseException("SharePoint Exception", "Retrieving SharePoint host name failed.");
          }
@@ -45,7 +45,7 @@ namespace SharePointConnector {
          http.p(AttributeMatcher.DX(OAuthAuthorizer.authorizeUrlFormat, new string[] {
                         clientRealm}));
          PropertyDictionary additionalParams = new PropertyDictionary();
-         additionalParams.J("client_id", (command.zH("client_id") + ("@" 
+         additionalParams.J("client_id", (command.GetInput("client_id") + ("@" 
                               + clientRealm)));
          additionalParams.J("resource", (OAuthAuthorizer.sharePointResourceId + ("/" 
                               + (tenantId + ("@" 

@@ -32,8 +32,8 @@ namespace SharePointConnector
 		{
 			context = qc;
 			IDataConnection conn = (IDataConnection)context.zR("connection");
-			string uri = AttributeMatcher.gB(conn.GetConnectionProperty("DataSource"), AttributeMatcher.gB(conn.GetConnectionProperty("URI"), qc.zH("URI")));
-			StorageKind t = ConnectionTypeRegistry.ResolveType(AttributeMatcher.gB(qc.zH("ConnectionType"), conn.GetConnectionProperty("ConnectionType")));
+			string uri = AttributeMatcher.gB(conn.GetConnectionProperty("DataSource"), AttributeMatcher.gB(conn.GetConnectionProperty("URI"), qc.GetInput("URI")));
+			StorageKind t = ConnectionTypeRegistry.ResolveType(AttributeMatcher.gB(qc.GetInput("ConnectionType"), conn.GetConnectionProperty("ConnectionType")));
 			ConnectionTypeRegistry.ValidateUriPrefix(t, uri);
 			if (t == StorageKind.EXUnknown)
 			{
@@ -94,7 +94,7 @@ namespace SharePointConnector
 			}
 			// The operation's inputs win over the connection's properties, which the sign-in setups above copy again.
 			AttributeMatcher.JF(op.RI(), connectionProps, true);
-			string operation = op.zH("operation");
+			string operation = op.GetInput("operation");
 			bool bauth = AttributeMatcher.gh(operation, "GetOAuthAuthorizationURL");
 			if (bt == StorageKind.EXAWS)
 			{

@@ -76,8 +76,8 @@ namespace SharePointConnector
             else if (grant.Equals("password"))
             {
                 form.Put("grant_type", "password");
-                form.Put("username", context.zH("user") ?? "");
-                form.Put("password", context.zH("password") ?? "");
+                form.Put("username", context.GetInput("user") ?? "");
+                form.Put("password", context.GetInput("password") ?? "");
                 AddScope(source, form);
             }
             else
@@ -249,7 +249,7 @@ namespace SharePointConnector
             try
             {
                 string url = GetAuthorizationUrl(source, context, true);
-                string command = context.zH("launch_browser_cmd");
+                string command = context.GetInput("launch_browser_cmd");
                 if (!AttributeMatcher.DT(command))
                 {
                     int space = command.IndexOf(' ');
@@ -260,7 +260,7 @@ namespace SharePointConnector
                 {
                     System.Diagnostics.Process.Start(url);
                 }
-                int timeout = AttributeMatcher.go(context.zH("timeout"), 60) * 1000;
+                int timeout = AttributeMatcher.go(context.GetInput("timeout"), 60) * 1000;
                 IAsyncResult pending = listener.BeginGetContext(null, null);
                 if (!pending.AsyncWaitHandle.WaitOne(timeout))
                 {

@@ -13,13 +13,13 @@ namespace SharePointConnector {
       
       public void Execute(ConnectionContext command) {
          CodeChallengeSource http = OAuthAuthorizer.CreateAuthorizationContext(command);
-         if ((AttributeMatcher.DT(command.zH("scope")) 
+         if ((AttributeMatcher.DT(command.GetInput("scope")) 
                      == false)) {
-            http.ua().J("scope", command.zH("scope"));
+            http.ua().J("scope", command.GetInput("scope"));
          }
-         if ((AttributeMatcher.DT(command.zH("grant_type")) 
+         if ((AttributeMatcher.DT(command.GetInput("grant_type")) 
                      == false)) {
-            http.ua().J("response_type", command.zH("grant_type"));
+            http.ua().J("response_type", command.GetInput("grant_type"));
          }
          string url = OAuthFlowHelper.T(http, command, true);
          command.cO("url", url);

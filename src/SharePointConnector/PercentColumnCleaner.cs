@@ -5,7 +5,7 @@ namespace SharePointConnector {
 	/// </summary>
 	internal class PercentColumnCleaner : RowTransformBase {
 		public override void Initialize(ConnectionContext context) {
-			foreach (EvdeFen.Sql.ColumnInfo column in DataTypeConverter.b(context, context.zH("tablename"))) {
+			foreach (EvdeFen.Sql.ColumnInfo column in DataTypeConverter.b(context, context.GetInput("tablename"))) {
 				int dataType = column.GetDataType();
 				if (dataType == 7 || dataType == 8 || dataType == 15) {
 					this.percentColumns.Add(column.GetColumnName());

@@ -10,7 +10,7 @@ namespace SharePointConnector
 
       public override ResponseDialect CreateDialect()
     {
-        return !AttributeMatcher.DT(this.context.zH("defaultcontenttype")) && !AttributeMatcher.DT(this.context.zH("")) ? this.CreateDialectFor(this.context.zH("defaultcontenttype")) : base.CreateDialect();
+        return !AttributeMatcher.DT(this.context.GetInput("defaultcontenttype")) && !AttributeMatcher.DT(this.context.GetInput("")) ? this.CreateDialectFor(this.context.GetInput("defaultcontenttype")) : base.CreateDialect();
     }
 
     public override void OnHeaderReceived(string name, string value)
@@ -29,7 +29,7 @@ namespace SharePointConnector
 
       private ResponseDialect CreateDialectFor(string contentType)
     {
-        if (this.context == null || this.context.zR("PAGEPROVIDER") == null || AttributeMatcher.gS(this.context.zH("disablePageProvider"), false))
+        if (this.context == null || this.context.zR("PAGEPROVIDER") == null || AttributeMatcher.gS(this.context.GetInput("disablePageProvider"), false))
           this.usePageProvider = false;
         if (AttributeMatcher.Ia(contentType, "xml", true))
         {
@@ -61,20 +61,20 @@ namespace SharePointConnector
 
       public override void ApplyAuthorization()
     {
-        if (!AttributeMatcher.DT(this.context.zH("token")))
-          this.settings.s("Bearer " + this.context.zH("token"));
-        else if (!AttributeMatcher.DT(this.context.zH("AccessKey")) && !AttributeMatcher.DT(this.context.zH("SecretKey")) && !AttributeMatcher.DT(this.context.zH("Region")))
-          RegionEndpointResolver.SignRequest(this.settings, this.settings.To(), this.context.zH("AccessKey"), this.context.zH("SecretKey"), this.context.zH("Region"));
+        if (!AttributeMatcher.DT(this.context.GetInput("token")))
+          this.settings.s("Bearer " + this.context.GetInput("token"));
+        else if (!AttributeMatcher.DT(this.context.GetInput("AccessKey")) && !AttributeMatcher.DT(this.context.GetInput("SecretKey")) && !AttributeMatcher.DT(this.context.GetInput("Region")))
+          RegionEndpointResolver.SignRequest(this.settings, this.settings.To(), this.context.GetInput("AccessKey"), this.context.GetInput("SecretKey"), this.context.GetInput("Region"));
         else
           throw ValidationErrorFactory.CreateError("500", "Access Token is null.", Array.Empty<object>());
-        if (AttributeMatcher.DT(this.context.zH("ibm-service-instance-id")))
+        if (AttributeMatcher.DT(this.context.GetInput("ibm-service-instance-id")))
           return;
-        this.settings.K("ibm-service-instance-id", this.context.zH("ibm-service-instance-id"));
+        this.settings.K("ibm-service-instance-id", this.context.GetInput("ibm-service-instance-id"));
     }
 
       public override void ApplyContentType()
     {
-        if (AttributeMatcher.gS(this.context.zH("isJobs"), false))
+        if (AttributeMatcher.gS(this.context.GetInput("isJobs"), false))
           this.settings.Kp("application/json");
         else
           this.settings.Kp("application/xml");

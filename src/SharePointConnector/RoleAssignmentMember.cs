@@ -12,11 +12,11 @@ namespace SharePointConnector {
          ODataResponseParser handler = new ODataResponseParser(this, true);
          SharePointClientBase commonSharePoint = new SharePointClientBase(command, handler);
          commonSharePoint.Initialize();
-         string commandString = command.zH("memberdeferred");
+         string commandString = command.GetInput("memberdeferred");
          if (AttributeMatcher.DT(commandString)) {
-            string listName = command.zH("listname");
-            string itemId = command.zH("itemid");
-            string principalId = command.zH("principalId");
+            string listName = command.GetInput("listname");
+            string itemId = command.GetInput("itemid");
+            string principalId = command.GetInput("principalId");
             if (AttributeMatcher.DT(listName)) {
                throw ErrorMessages3.CreateException("SharePointException", "An list name must be specified.");
             }

@@ -204,7 +204,7 @@ namespace SharePointConnector
 
 		public static void ApplyAccessPolicy(ConnectionContext aConnection, HttpConnectionBase anAWSContext)
 		{
-			string acl = AttributeMatcher.gB(aConnection.zH("AccessPolicy"), "");
+			string acl = AttributeMatcher.gB(aConnection.GetInput("AccessPolicy"), "");
 			acl = acl.ToLower();
 			if (acl.Equals("private"))
 			{
@@ -280,7 +280,7 @@ namespace SharePointConnector
 		{
 			try
 			{
-				if (AttributeMatcher.DT(aConnection.zH("Logfile")))
+				if (AttributeMatcher.DT(aConnection.GetInput("Logfile")))
 				{
 					return;
 				}
@@ -295,9 +295,9 @@ namespace SharePointConnector
 		{
 			try
 			{
-				string theLogFile = aConnection.zH("Logfile");
-				bool aHidingResponse = AttributeMatcher.gS(aConnection.zH("hidingresponse"), false);
-				bool aHidingRequest = AttributeMatcher.gS(aConnection.zH("hidingrequest"), false);
+				string theLogFile = aConnection.GetInput("Logfile");
+				bool aHidingResponse = AttributeMatcher.gS(aConnection.GetInput("hidingresponse"), false);
+				bool aHidingRequest = AttributeMatcher.gS(aConnection.GetInput("hidingrequest"), false);
 
 				if (AttributeMatcher.DT(theLogFile) || (aSender == 0 & aHidingRequest) || (aSender == 1 & aHidingResponse))
 				{

@@ -16,7 +16,7 @@ namespace SharePointConnector {
 			if (! ExcelCommandBase2.IsVersionSupported(context)) {
 				throw ExcelMessages.CreateException("QueryException", "This Excel file version is not supported.");
 			}
-			string text = context.zH("sheet");
+			string text = context.GetInput("sheet");
 			if (AttributeMatcher.DT(text)) {
 				throw ExcelMessages.CreateException("QueryException", "You must specify a sheet");
 			}
@@ -67,7 +67,7 @@ namespace SharePointConnector {
 			int num = 0;
 			while (num < mappings.o()) {
 				string text = (string) mappings.T(num);
-				string text2 = context.zH(text);
+				string text2 = context.GetInput(text);
 				text = StringHelper.f(text, "map:".Length);
 				if (!AttributeMatcher.DT(text2)) {
 					if (text2.IndexOf(":") < 0) {
@@ -104,14 +104,14 @@ namespace SharePointConnector {
 		/// rows have been counted overall.
 		/// </summary>
 		private void QueryRows(ConnectionContext context, SheetHandle sheet) {
-			int count = AttributeMatcher.go(context.zH("count"), 100);
-			int limit = AttributeMatcher.go(context.zH("limit"), int.MaxValue);
-			int nextRow = AttributeMatcher.go(context.zH("rows@next"), -1);
-			string criteria = context.zH("criteria");
-			string orderby = context.zH("orderby");
-			bool showEmptyRows = AttributeMatcher.gS(context.zH("ShowEmptyRows"), false);
+			int count = AttributeMatcher.go(context.GetInput("count"), 100);
+			int limit = AttributeMatcher.go(context.GetInput("limit"), int.MaxValue);
+			int nextRow = AttributeMatcher.go(context.GetInput("rows@next"), -1);
+			string criteria = context.GetInput("criteria");
+			string orderby = context.GetInput("orderby");
+			bool showEmptyRows = AttributeMatcher.gS(context.GetInput("ShowEmptyRows"), false);
 			if (!AttributeMatcher.DT(criteria) || !AttributeMatcher.DT(orderby)) {
-				if (!AttributeMatcher.gS(context.zH("SupportEnhancedSQL"), false)) {
+				if (!AttributeMatcher.gS(context.GetInput("SupportEnhancedSQL"), false)) {
 					throw ExcelMessages.CreateException("QueryException", "Enable SupportEnhancedSQL to support queries.");
 				}
 				// With criteria or orderby set, the row limit is lifted so that filtering sees
@@ -120,7 +120,7 @@ namespace SharePointConnector {
 			}
 			string[] columns;
 			string[] columnTypes;
-			if (AttributeMatcher.DT(context.zH("internalcolumns"))) {
+			if (AttributeMatcher.DT(context.GetInput("internalcolumns"))) {
 				ItemList<ColumnInfo3> infos = ExcelCommandBase2.ReadTable(context, sheet.GetName());
 				int size = infos.D();
 				columns = new string[size];
@@ -132,10 +132,10 @@ namespace SharePointConnector {
 					i++;
 				}
 			} else {
-				columns = AttributeMatcher.NZ(context.zH("internalcolumns"), ";");
-				columnTypes = AttributeMatcher.NZ(context.zH("columntypes"), ";");
+				columns = AttributeMatcher.NZ(context.GetInput("internalcolumns"), ";");
+				columnTypes = AttributeMatcher.NZ(context.GetInput("columntypes"), ";");
 			}
-			string[] rtfColumns = ExcelCommandBase2.MapValues(columns, context.zH("rtfcolumns"), context.zH("rtfmappingcolumns"));
+			string[] rtfColumns = ExcelCommandBase2.MapValues(columns, context.GetInput("rtfcolumns"), context.GetInput("rtfmappingcolumns"));
 			sheet.Rewind();
 			RangeCursor cursor = sheet.GetCursor();
 			int returned = 0;

@@ -20,28 +20,28 @@ internal class SharePointClientBase : FileSource, IClientListener {
 	}
 
 	public void Initialize() {
-		String siteUrlValue = context.zH("SiteURL");
+		String siteUrlValue = context.GetInput("SiteURL");
 		if (AttributeMatcher.DT(siteUrlValue)) {
 			throw ErrorMessages3.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
 		}
 		SetSiteUrl(siteUrlValue);
-		String userValue = context.zH("user");
+		String userValue = context.GetInput("user");
 		if (AttributeMatcher.DT(userValue)) {
 			throw ErrorMessages3.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
 		}
 		SetUserName(userValue);
-		String passwordValue = context.zH("password");
+		String passwordValue = context.GetInput("password");
 		if (AttributeMatcher.DT(passwordValue)) {
 			throw ErrorMessages3.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
 		}
 		SetPassword(passwordValue);
-		String domain = context.zH("SSODomain");
+		String domain = context.GetInput("SSODomain");
 		if (!AttributeMatcher.DT(domain)) {
 			SetSsoDomain(domain);
 		}
-		String edition = context.zH("edition");
+		String edition = context.GetInput("edition");
 		SetOnlineEdition(!AttributeMatcher.DT(edition) && (edition.Equals("sharepointonline") || edition.Equals("online")));
-		SetUseSso(AttributeMatcher.gS(context.zH("UseSSO"), false));
+		SetUseSso(AttributeMatcher.gS(context.GetInput("UseSSO"), false));
 	}
 
 	public void SetSiteUrl(string url) {
@@ -121,7 +121,7 @@ internal class SharePointClientBase : FileSource, IClientListener {
 	private HttpRequest CreateRequest(ConnectionContext requestContext, String url) {
 		HttpRequest request = new HttpRequest(requestContext.RI(), DataTypeConverter.oL(requestContext));
         request.KR("SSLIncludeCertChain=True");
-		String authScheme = !AttributeMatcher.DT(requestContext.zH("")) ? requestContext.zH("").ToLower() : "none";
+		String authScheme = !AttributeMatcher.DT(requestContext.GetInput("")) ? requestContext.GetInput("").ToLower() : "none";
 		if (authScheme.Equals("negotiate")) {
 			request.KR("AllowNTLMFallback=True");
 			request.KR("PreAuthenticate=True");
@@ -129,28 +129,28 @@ internal class SharePointClientBase : FileSource, IClientListener {
 		} else if (authScheme.Equals("forms")) {
 			request.KR("FormBasedAuth=True");
 		}
-		if (!AttributeMatcher.DT(requestContext.zH("accesstoken"))) {
-            request.KR("Authorization=" + requestContext.zH("accesstoken"));
+		if (!AttributeMatcher.DT(requestContext.GetInput("accesstoken"))) {
+            request.KR("Authorization=" + requestContext.GetInput("accesstoken"));
 		}
-		if (!AttributeMatcher.DT(requestContext.zH("kerberostoken"))) {
-            request.KR("KerberosToken=" + requestContext.zH("kerberostoken"));
+		if (!AttributeMatcher.DT(requestContext.GetInput("kerberostoken"))) {
+            request.KR("KerberosToken=" + requestContext.GetInput("kerberostoken"));
 		}
-		string spn = requestContext.zH("kerberosspn");
+		string spn = requestContext.GetInput("kerberosspn");
 		if (!AttributeMatcher.DT(spn)) {
             request.KR("KerberosSPN=\"" + spn + "\"");
 		}
-		String edition = requestContext.zH("edition");
+		String edition = requestContext.GetInput("edition");
 		if (!AttributeMatcher.DT(edition)) {
 			if (edition.Equals("sharepointonline") || edition.Equals("online")) {
-				if (AttributeMatcher.gS(requestContext.zH("usesso"), false)) {
+				if (AttributeMatcher.gS(requestContext.GetInput("usesso"), false)) {
 					request.KR("FollowRedirects=1");
 				}
 			}
 		}
-		String cookies = requestContext.zH("cookies");
+		String cookies = requestContext.GetInput("cookies");
 		if (!AttributeMatcher.DT(cookies)) {
 			if (cookies.Equals("*")) {
-				cookies = GetCookies(requestContext.zH("siteurl"));
+				cookies = GetCookies(requestContext.GetInput("siteurl"));
 			}
 			CookieParser cookieParser = CookieParser.T(cookies);
 			request.L(cookieParser.G(), cookieParser.o());

@@ -20,11 +20,11 @@ namespace SharePointConnector {
       public void Execute(ConnectionContext command) {
          this._command = command;
          this._logger = ((ConnectionContext2)this._command.zR("connection")).GetLogger();
-         string user = command.zH("user");
-         string password = command.zH("password");
-         string siteURL = command.zH("siteurl");
-         string siteEdition = AttributeMatcher.JL(command.zH("edition"), " ", "");
-         bool useSSO = AttributeMatcher.gS(command.zH("usesso"), false);
+         string user = command.GetInput("user");
+         string password = command.GetInput("password");
+         string siteURL = command.GetInput("siteurl");
+         string siteEdition = AttributeMatcher.JL(command.GetInput("edition"), " ", "");
+         bool useSSO = AttributeMatcher.gS(command.GetInput("usesso"), false);
          if ((useSSO == false)) {
             if (((AttributeMatcher.DT(user) 
                         || (AttributeMatcher.DT(password) 
@@ -61,7 +61,7 @@ namespace SharePointConnector {
          client.T(siteURL);
          client.e("SPOnlineAuth=true");
          client.f(password);
-         string stsURL = command.zH("stsURL");
+         string stsURL = command.GetInput("stsURL");
          if ((!AttributeMatcher.DT(stsURL) 
                      == true)) {
             client.e("SPOnlineSTS=" 
@@ -70,8 +70,8 @@ namespace SharePointConnector {
          if ((useSSO == true)) {
             client.e("SPOnlineSSO=true");
             client.e("FollowRedirects=1");
-            string auth = (!AttributeMatcher.DT(command.zH("")) 
-                        ? command.zH("").ToLower() : "none");
+            string auth = (!AttributeMatcher.DT(command.GetInput("")) 
+                        ? command.GetInput("").ToLower() : "none");
             if ((((auth.Equals("negotiate") == true) 
                         || (auth.Equals("kerberos") == true)))) {
                client.e("SPOnlineADFSAuthScheme=5");
@@ -80,15 +80,15 @@ namespace SharePointConnector {
                client.e("SPOnlineADFSAuthScheme=4");
             }
          }
-         if ((AttributeMatcher.gS(command.zH("usesystemsspi"), false) == true)) {
+         if ((AttributeMatcher.gS(command.GetInput("usesystemsspi"), false) == true)) {
             client.e("UseSystemSSPI=True");
          }
          try {
-            if ((AttributeMatcher.DT(command.zH("logfile")) 
+            if ((AttributeMatcher.DT(command.GetInput("logfile")) 
                         == false)) {
                string log = client.e("RecordToString");
                if ((AttributeMatcher.DT(log) == false)) {
-                  string id = command.zH("ConnectionId");
+                  string id = command.GetInput("ConnectionId");
                   this._logger.Log(2, LogModules.N.L(id), (AttributeMatcher.fD(log) 
                               + "\r\n"));
                }
@@ -102,7 +102,7 @@ namespace SharePointConnector {
       }
       
       private string[] GetPremiseCookies(ConnectionContext command, string user, string password, string siteURL) {
-         string encodedSSOProperties = command.zH("SSOProperties");
+         string encodedSSOProperties = command.GetInput("SSOProperties");
          string relyingParty = null;
          try {
             ConnectionStringParser decoder = new ConnectionStringParser(encodedSSOProperties);
@@ -122,7 +122,7 @@ namespace SharePointConnector {
          JsonNodeBuilder commonInfo = command.RE();
          commonInfo.jld(command.RI());
          commonInfo.cB("authscheme", "NONE");
-         string loginUrl = command.zH("SSOLoginUrl");
+         string loginUrl = command.GetInput("SSOLoginUrl");
          if (AttributeMatcher.DT(loginUrl)) {
             throw new ParseException("SharePoint Exception", "The SSOLoginUrl must be specified to use SharePoint premise ADFS Authentication.");
          }

@@ -803,7 +803,7 @@ namespace SharePointConnector {
 			if (!AttributeMatcher.DT(attachments.Ic(0).jlu("lifetime.expires"))) {
 				SecurityCookiesExpiry.AppendText(attachments.Ic(0).jlu("lifetime.expires"));
 			}
-			if (AttributeMatcher.gS(context.zH("isofflinetestrequest"),false)) {
+			if (AttributeMatcher.gS(context.GetInput("isofflinetestrequest"),false)) {
 				DateTimeValue2 cg = DateTimeValue2.T();
 				cg.r(1);
 				SecurityCookiesExpiry.Clear(); 
@@ -1136,7 +1136,7 @@ namespace SharePointConnector {
 		}
 
 		private static string Setting(ConnectionContext context, string name) {
-			string value = context.zH(name);
+			string value = context.GetInput(name);
 			return AttributeMatcher.DT(value) ? context.ConnProps().jlu(name) : value;
 		}
 

@@ -11,7 +11,7 @@ namespace SharePointConnector
             ODataResponseParser http = new ODataResponseParser(this, false);
             SharePointClientBase cache = new SharePointClientBase(result, http);
             cache.Initialize();
-            string listStr = result.zH("list");
+            string listStr = result.GetInput("list");
             if (AttributeMatcher.DT(listStr))
             {
                 throw ErrorMessages3.CreateException("SharePointException", "A list name must be specified.");
@@ -149,54 +149,54 @@ namespace SharePointConnector
             }
             // When no list is given, the library name is used instead. Both may be empty, and then
             // the empty value is passed on.
-            if (AttributeMatcher.DT(result.zH("list")))
+            if (AttributeMatcher.DT(result.GetInput("list")))
             {
-                webSearch.ApplyUsername(result.zH("library"));
+                webSearch.ApplyUsername(result.GetInput("library"));
             }
             else
             {
-                webSearch.ApplyUsername(result.zH("list"));
+                webSearch.ApplyUsername(result.GetInput("list"));
             }
-            string fields = result.zH("fields");
+            string fields = result.GetInput("fields");
             if (!AttributeMatcher.DT(fields))
             {
                 // "*" means all fields and is sent as an empty IncludedFields. Otherwise spaces
                 // become underscores to match internal names, so "Due Date" becomes "Due_Date". A
                 // null or empty fields input is sent as is.
-                fields = fields.Equals("*") ? "" : result.zH("fields").Replace(" ", "_");
+                fields = fields.Equals("*") ? "" : result.GetInput("fields").Replace(" ", "_");
             }
-            if (!AttributeMatcher.DT(result.zH("viewid")))
+            if (!AttributeMatcher.DT(result.GetInput("viewid")))
             {
-                webSearch.ApplySiteRoot("ViewId=" + result.zH("viewid"));
+                webSearch.ApplySiteRoot("ViewId=" + result.GetInput("viewid"));
             }
-            if (!AttributeMatcher.DT(result.zH("queryoptions")))
+            if (!AttributeMatcher.DT(result.GetInput("queryoptions")))
             {
-                webSearch.ApplySiteRoot("QueryOptions=" + result.zH("queryoptions"));
+                webSearch.ApplySiteRoot("QueryOptions=" + result.GetInput("queryoptions"));
             }
-            if (!AttributeMatcher.DT(result.zH("subfolder")))
+            if (!AttributeMatcher.DT(result.GetInput("subfolder")))
             {
-                webSearch.ApplySiteRoot("Subfolder=" + result.zH("subfolder"));
+                webSearch.ApplySiteRoot("Subfolder=" + result.GetInput("subfolder"));
             }
-            if (!AttributeMatcher.DT(result.zH("expandrecurrence")))
+            if (!AttributeMatcher.DT(result.GetInput("expandrecurrence")))
             {
-                webSearch.ApplySiteRoot("ExpandRecurrence=" + (AttributeMatcher.gS(result.zH("expandrecurrence"), false)).ToString());
+                webSearch.ApplySiteRoot("ExpandRecurrence=" + (AttributeMatcher.gS(result.GetInput("expandrecurrence"), false)).ToString());
             }
-            if (!AttributeMatcher.DT(result.zH("itemmarker")))
+            if (!AttributeMatcher.DT(result.GetInput("itemmarker")))
             {
                 // The itemmarker input is the paging position returned in the itemmarker output of
                 // an earlier call. Passing it back continues from that page.
-                webSearch.SetMethodName(AttributeMatcher.DJ(result.zH("itemmarker")));
+                webSearch.SetMethodName(AttributeMatcher.DJ(result.GetInput("itemmarker")));
             }
-            if (!AttributeMatcher.DT(result.zH("filter")))
+            if (!AttributeMatcher.DT(result.GetInput("filter")))
             {
-                webSearch.q(result.zH("filter"));
+                webSearch.q(result.GetInput("filter"));
             }
             maxResults = -1;
             // maxresults only applies when no viewid is given, because a view carries its own row
             // limit. The value -1 means no RowLimit option is added.
-            if (!AttributeMatcher.DT(result.zH("maxresults")) && AttributeMatcher.DT(result.zH("viewid")))
+            if (!AttributeMatcher.DT(result.GetInput("maxresults")) && AttributeMatcher.DT(result.GetInput("viewid")))
             {
-                maxResults = AttributeMatcher.NJ(result.zH("maxresults"));
+                maxResults = AttributeMatcher.NJ(result.GetInput("maxresults"));
             }
             if (maxResults != -1)
             {
@@ -209,7 +209,7 @@ namespace SharePointConnector
 
             webSearch.ApplySiteRoot("IncludedFields=" + fields);
 
-            if (!AttributeMatcher.DT(result.zH("folderoption")))
+            if (!AttributeMatcher.DT(result.GetInput("folderoption")))
             {
                 string tmpStr;
                 // An unknown folderoption value, like "filesandfolders", adds no Scope option. The
@@ -439,8 +439,8 @@ namespace SharePointConnector
             ODataResponseParser http = new ODataResponseParser(this, false);
             SharePointClientBase cache = new SharePointClientBase(result, http);
             cache.Initialize();
-            string listname = result.zH("listname");
-            string itemid = result.zH("itemid");
+            string listname = result.GetInput("listname");
+            string itemid = result.GetInput("itemid");
 
             if (AttributeMatcher.DT(listname))
             {
@@ -506,8 +506,8 @@ namespace SharePointConnector
         }
         public void Execute(ConnectionContext result)
         {
-            string objectName = result.zH("objectName");
-            string objectType = result.zH("objectType");
+            string objectName = result.GetInput("objectName");
+            string objectType = result.GetInput("objectType");
 
             // objectType must be "web" or "list". An object name is required only for "list", so
             // for "web" it may be empty.
@@ -589,13 +589,13 @@ namespace SharePointConnector
             cache.Initialize();
             // When a deferred URI from a role-assignment result is supplied, it is requested as
             // is. listname and principalId are then neither required nor checked.
-            string deferred = result.zH("RoleDefinitionBindingsDeferred");
+            string deferred = result.GetInput("RoleDefinitionBindingsDeferred");
 
             if (AttributeMatcher.DT(deferred))
             {
-                string listname = result.zH("listname");
-                string itemid = result.zH("itemid");
-                string principalId = result.zH("principalId");
+                string listname = result.GetInput("listname");
+                string itemid = result.GetInput("itemid");
+                string principalId = result.GetInput("principalId");
 
                 if (AttributeMatcher.DT(listname))
                 {
@@ -684,13 +684,13 @@ namespace SharePointConnector
                 client.SetFallbackSink(this);
                 // username takes precedence over groupname. When neither is given, the roles for
                 // the whole site are requested.
-                if (!AttributeMatcher.DT(result.zH("username")))
+                if (!AttributeMatcher.DT(result.GetInput("username")))
                 {
-                    client.gh(result.zH("username"));
+                    client.gh(result.GetInput("username"));
                 }
-                else if (!AttributeMatcher.DT(result.zH("groupname")))
+                else if (!AttributeMatcher.DT(result.GetInput("groupname")))
                 {
-                    client.gJ(result.zH("groupname"));
+                    client.gJ(result.GetInput("groupname"));
                 }
                 else
                 {
@@ -863,13 +863,13 @@ namespace SharePointConnector
             }
             try
             {
-                if (!AttributeMatcher.DT(result.zH("group")))
+                if (!AttributeMatcher.DT(result.GetInput("group")))
                 {
-                    client.GetOptionValue("UserGroup=" + result.zH("group"));
+                    client.GetOptionValue("UserGroup=" + result.GetInput("group"));
                 }
-                if (!AttributeMatcher.DT(result.zH("role")))
+                if (!AttributeMatcher.DT(result.GetInput("role")))
                 {
-                    client.GetOptionValue("UserRole=" + result.zH("role"));
+                    client.GetOptionValue("UserRole=" + result.GetInput("role"));
                 }
                 client.SetFallbackSink(this);
                 client.w();
@@ -917,10 +917,10 @@ namespace SharePointConnector
                 throw ErrorMessages3.CreateException("SharePoint Exception", "This operation is not supported in the GAE platform.");
             }
             // The library defaults to "Shared Documents" when not given.
-            string library = AttributeMatcher.gB(result.zH("library"), "Shared Documents");
+            string library = AttributeMatcher.gB(result.GetInput("library"), "Shared Documents");
             ActionHelper.h("file", result);
             dch.GetOptionValue(library);
-            string file = result.zH("file");
+            string file = result.GetInput("file");
             try
             {
                 dch.GetVersions(file);
@@ -979,8 +979,8 @@ namespace SharePointConnector
         public void Execute(ConnectionContext result)
         {
             context = result;
-            listName = result.zH("list");
-            string viewid = result.zH("viewid");
+            listName = result.GetInput("list");
+            string viewid = result.GetInput("viewid");
             if (AttributeMatcher.DT(listName))
             {
                 throw new SharePointException("07007", "SharePointException", ErrorMessages3.Format("The List must be specified to return Views."));
@@ -1071,10 +1071,10 @@ namespace SharePointConnector
             try
             {
                 t2.dL("refresh");
-                string sharepointHostname = OAuthAuthorizer.ExtractHostName(result.zH("siteURL"));
+                string sharepointHostname = OAuthAuthorizer.ExtractHostName(result.GetInput("siteURL"));
                 // Both lookups run before either result is checked, so a realm request is made
                 // even when the host name could not be extracted.
-                string realmcacheIdentifier = OAuthAuthorizer.RetrieveRealm(result, result.zH("siteURL"));
+                string realmcacheIdentifier = OAuthAuthorizer.RetrieveRealm(result, result.GetInput("siteURL"));
 
                 if (AttributeMatcher.DT(sharepointHostname))
                 {
@@ -1090,10 +1090,10 @@ namespace SharePointConnector
                 // The client id is sent as "<client_id>@<realm>" and the resource as "<resource
                 // id>/<host>@<realm>". For host "contoso.sharepoint.com", that is "<resource
                 // id>/contoso.sharepoint.com@<realm>".
-                p4.J("client_id", result.zH("client_id") + "@" + realmcacheIdentifier);
+                p4.J("client_id", result.GetInput("client_id") + "@" + realmcacheIdentifier);
                 p4.J("resource", OAuthAuthorizer.sharePointResourceId + "/" + sharepointHostname + "@" + realmcacheIdentifier);
                 t2.dr(p4);
-                t2.Jm(result.zH("oauthrefreshtoken"));
+                t2.Jm(result.GetInput("oauthrefreshtoken"));
                 OAuthFlowHelper.T(t2, result, true, 0);
                 OAuthAuthorizer.StoreAccessToken(result, t2);
             }

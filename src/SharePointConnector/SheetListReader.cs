@@ -21,8 +21,8 @@ namespace SharePointConnector {
 			SheetReader3 d = null;
 			try {
 				ExcelHelper.RequireSheet("MetadataFile", context);
-				bool e = AttributeMatcher.gS(context.zH("includecustomnames"), false);
-				d = new SheetReader3(context.zH("MetadataFile"), true, e);
+				bool e = AttributeMatcher.gS(context.GetInput("includecustomnames"), false);
+				d = new SheetReader3(context.GetInput("MetadataFile"), true, e);
 				SheetInfo[] g = d.GetSheetInfos();
 				for (int h = 0; h < g.Length; h++) {
 					context.cO("sheet", g[h].SheetName);

@@ -28,7 +28,7 @@ namespace SharePointConnector
             }
             else
             {
-                provider = new FileSheetProvider(context.zH("file"), oleDbCompatible);
+                provider = new FileSheetProvider(context.GetInput("file"), oleDbCompatible);
             }
             providers.MI(key, provider);
             return provider;

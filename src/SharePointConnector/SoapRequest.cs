@@ -381,7 +381,7 @@ namespace SharePointConnector
 
 		private void ExecuteMethod(string type)
 		{
-			isDownload = AttributeMatcher.gh(this.context.zH("operationName"),"spsDownloadDocument") || AttributeMatcher.gh(this.context.zH("operationName"),"spsDownloadAttachment");
+			isDownload = AttributeMatcher.gh(this.context.GetInput("operationName"),"spsDownloadDocument") || AttributeMatcher.gh(this.context.GetInput("operationName"),"spsDownloadAttachment");
 			attachments = new ItemList<JsonNodeBuilder>();
 			svStreamWriter = new StreamingDecoder(request.G(), this);
 			connection.f(this.GetHandler());
@@ -393,7 +393,7 @@ namespace SharePointConnector
 			if (pendingError == null && !AttributeMatcher.DT(svLocalFileName))
 			{
 				if (AttributeMatcher.DT(AttributeMatcher.U(svLocalFileName)))
-					svLocalFileName = AttributeMatcher.h(context.zH("localfile"), AttributeMatcher.D(context.zH("remotefile")));
+					svLocalFileName = AttributeMatcher.h(context.GetInput("localfile"), AttributeMatcher.D(context.GetInput("remotefile")));
 				DownloadOutputStreamToFile(svLocalFileName);
 			}
 			}

@@ -12,12 +12,12 @@ namespace SharePointConnector {
 		private string tags;
 		private string[] tagList;
 		public void Execute(ConnectionContext context) {
-			string fileId = context.zH("FileID");
-			newName = context.zH("NewName");
-			parentId = context.zH("Parent");
-			description = context.zH("description");
-			canDownload = context.zH("CanDownload");
-			this.tags = context.zH("tags");
+			string fileId = context.GetInput("FileID");
+			newName = context.GetInput("NewName");
+			parentId = context.GetInput("Parent");
+			description = context.GetInput("description");
+			canDownload = context.GetInput("CanDownload");
+			this.tags = context.GetInput("tags");
 			if (AttributeMatcher.DT(fileId)) {
 				throw SearchErrorFactory.CreateError("Box | UpdateResource", "Column {0} is required", new object[]{"FileID"});
 			}

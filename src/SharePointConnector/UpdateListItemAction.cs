@@ -20,14 +20,14 @@ namespace SharePointConnector
 			ActionHelper.h("itemid", context);
 			try
 			{
-				client.h(context.zH("list"));
-				if (!AttributeMatcher.DT(context.zH("continueonerror")))
+				client.h(context.GetInput("list"));
+				if (!AttributeMatcher.DT(context.GetInput("continueonerror")))
 				{
-					client.e("ContinueOnError=" + context.zH("continueonerror"));
+					client.e("ContinueOnError=" + context.GetInput("continueonerror"));
 				}
-				if (!AttributeMatcher.DT(context.zH("itemcount")))
+				if (!AttributeMatcher.DT(context.GetInput("itemcount")))
 				{
-					this.itemCount = AttributeMatcher.NJ(context.zH("itemcount"));
+					this.itemCount = AttributeMatcher.NJ(context.GetInput("itemcount"));
 					for (int item = 0; item < this.itemCount; item++)
 					{
 						client.y();
@@ -53,13 +53,13 @@ namespace SharePointConnector
 					client.f(item, 1);
 					client.o(item, 0);
 					client.T(item, "ID");
-					client.K(item, context.zH("itemid"));
-					if (!AttributeMatcher.DT(context.zH("fileref")))
+					client.K(item, context.GetInput("itemid"));
+					if (!AttributeMatcher.DT(context.GetInput("fileref")))
 					{
 						client.f(item, 2);
 						client.o(item, 1);
 						client.T(item, "FileRef");
-						client.K(item, context.zH("fileref"));
+						client.K(item, context.GetInput("fileref"));
 					}
 				}
 				client.SetFallbackSink(this);
@@ -69,7 +69,7 @@ namespace SharePointConnector
 			catch (SoapException e)
 			{
 				ActionHelper.D(context, client, e);
-				if (AttributeMatcher.DT(context.zH("itemcount")) || e.GetErrorCode() != 909) ActionHelper.T(context, e);
+				if (AttributeMatcher.DT(context.GetInput("itemcount")) || e.GetErrorCode() != 909) ActionHelper.T(context, e);
 			}
 			catch (ConnectorException e) { ActionHelper.D(context, client, e); throw; }
 			ActionHelper.y(context, client);
@@ -104,7 +104,7 @@ namespace SharePointConnector
 					context.cO("@affectedrows", "1");
 				}
 			}
-			context.cO("id", context.zH("itemid"));
+			context.cO("id", context.GetInput("itemid"));
 			context.RF();
 		}
 		public UpdateListItemAction(){}

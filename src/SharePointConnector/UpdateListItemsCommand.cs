@@ -16,9 +16,9 @@ client.e("UsePlatformHTTPClient=true");
 }
 ActionHelper.h("list", context);
 try {
-client.h(((System.String) context.zH("list")));
-if(!AttributeMatcher.DT(((System.String) context.zH("continueonerror")))) {
-client.e("ContinueOnError=" + ((System.String) context.zH("continueonerror")));
+client.h(((System.String) context.GetInput("list")));
+if(!AttributeMatcher.DT(((System.String) context.GetInput("continueonerror")))) {
+client.e("ContinueOnError=" + ((System.String) context.GetInput("continueonerror")));
 }
 } catch(Exception ex) {
 ActionHelper.D(context, client, ex);
@@ -31,12 +31,12 @@ if(nameCount != valueCount) {
 throw ErrorMessages3.CreateException((System.String) "SharePoint Exception", (System.String) "Your parameter names and values must contain the same number of entries.");
 }
 try {
-if(!AttributeMatcher.DT(((System.String) context.zH("subfolder")))) {
-client.e("Subfolder=" + ((System.String) context.zH("subfolder")));
+if(!AttributeMatcher.DT(((System.String) context.GetInput("subfolder")))) {
+client.e("Subfolder=" + ((System.String) context.GetInput("subfolder")));
 }
-if(!AttributeMatcher.DT(((System.String) context.zH("itemcount")))) {
+if(!AttributeMatcher.DT(((System.String) context.GetInput("itemcount")))) {
 // A non-numeric item count falls back to -1, which builds no items.
-itemCount = AttributeMatcher.go(((System.String) context.zH("itemcount")), -1);
+itemCount = AttributeMatcher.go(((System.String) context.GetInput("itemcount")), -1);
 for(int item = 0; item < itemCount; item++) {
 client.y();
 client.f(item, context.zV("fieldname"));
@@ -69,7 +69,7 @@ client.o();
 } catch(SoapException ex) {
 ActionHelper.D(context, client, ex);
 // In item-count mode a 909 fault is tolerated so per-item errors can be reported in the rows.
-if(AttributeMatcher.DT(((System.String) context.zH("itemcount"))) || ex.GetErrorCode() != 909) {
+if(AttributeMatcher.DT(((System.String) context.GetInput("itemcount"))) || ex.GetErrorCode() != 909) {
 ActionHelper.T(context, ex);
 }
 } catch(ParseException ex) {

@@ -12,8 +12,8 @@ namespace SharePointConnector {
 				throw ExcelMessages.CreateException("UpdateRowException", "This Excel file version is not supported.");
 			}
 			ExcelHelper.RequireSheet("sheet", c);
-			string value = c.zH("sheet");
-			bool allowFormula = AttributeMatcher.gS(c.zH("allowformula"), true);
+			string value = c.GetInput("sheet");
+			bool allowFormula = AttributeMatcher.gS(c.GetInput("allowformula"), true);
 			ConnectionOptions options = ExcelCommandBase2.BuildOptions(c);
 			WorkbookSession2 conn = null;
 			try {
@@ -46,10 +46,10 @@ namespace SharePointConnector {
 					this.WriteRow(cursor, num2, array, array4, array2, allowFormula);
 					c.cO("RowId#", string.Concat(num));
 				}
-				if (AttributeMatcher.gS(c.zH("recalculate"), true)) {
+				if (AttributeMatcher.gS(c.GetInput("recalculate"), true)) {
 					conn.Recalculate();
 				}
-				if (AttributeMatcher.gS(c.zH("CloseFile"), false)) {
+				if (AttributeMatcher.gS(c.GetInput("CloseFile"), false)) {
 					conn.Save(true);
 				} else {
 					conn.SetCommitPending(true);

@@ -15,13 +15,13 @@ internal class UpdateViewOperation : ICommand, IValueSink {
         }
         ActionHelper.h("viewid", context);
         ActionHelper.h("type", context);
-        viewRequest.SetListName(context.zH("list"));
-        viewRequest.SetPassword2(context.zH("name"));
-        viewRequest.SetMethodName(context.zH("viewid"));
-        viewRequest.SetViewFields(context.zH("fields"));
-        viewRequest.SetIsDefaultView(AttributeMatcher.gS(context.zH("isdefault"), false));
-        viewRequest.SetUsername(context.zH("query"));
-        viewRequest.SetSoapAction(context.zH("type"));
+        viewRequest.SetListName(context.GetInput("list"));
+        viewRequest.SetPassword2(context.GetInput("name"));
+        viewRequest.SetMethodName(context.GetInput("viewid"));
+        viewRequest.SetViewFields(context.GetInput("fields"));
+        viewRequest.SetIsDefaultView(AttributeMatcher.gS(context.GetInput("isdefault"), false));
+        viewRequest.SetUsername(context.GetInput("query"));
+        viewRequest.SetSoapAction(context.GetInput("type"));
         
         try {
             viewRequest.UpdateView();

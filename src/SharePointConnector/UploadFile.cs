@@ -5,7 +5,7 @@ namespace SharePointConnector {
 	internal class UploadFile : ICommand, IAuthOperation {
 		public void Execute(ConnectionContext context) {
 			ConnectionContext2 connection = (ConnectionContext2)context.zR("connection");
-			if (!AttributeMatcher.DT(context.zH("FilePath"))) {
+			if (!AttributeMatcher.DT(context.GetInput("FilePath"))) {
 				connection.f(EvdeFen.Sql.LogLevel.F, "UploadFile");
 			}
 			string url = "https://upload.box.com/api/2.0/files/content";
@@ -22,7 +22,7 @@ namespace SharePointConnector {
 			AttributeMatcher.JF(context.RI(), input, false);
 			// A timeout of 0 is set so that large uploads are not cut short.
 			input.cB("timeout", "0");
-			string filePath = context.zH("FilePath");
+			string filePath = context.GetInput("FilePath");
 			ByteSource2 content = (ByteSource2)context.zR("stream:Content");
 			string fileName;
 			JsonXPathBuilder attributes = new JsonXPathBuilder();
@@ -38,12 +38,12 @@ namespace SharePointConnector {
 				if (AttributeMatcher.DT(filePath) && content == null) {
 					throw SearchErrorFactory.CreateError("Box | UploadFile", "FilePath or Content must be specified to upload file.", System.Array.Empty<object>());
 				}
-				fileName = AttributeMatcher.gB(context.zH("NewName"), "");
+				fileName = AttributeMatcher.gB(context.GetInput("NewName"), "");
 				if (!AttributeMatcher.DT(fileName)) {
 					attributes.AddPath("/json/name", fileName, JsonPatchOperation.A);
 				}
 			} else {
-				fileName = AttributeMatcher.gB(context.zH("FileName"), "");
+				fileName = AttributeMatcher.gB(context.GetInput("FileName"), "");
 				// Without a FilePath, both Content and FileName are required, since a stream has
 				// no name of its own.
 				if (AttributeMatcher.DT(filePath)) {
@@ -56,15 +56,15 @@ namespace SharePointConnector {
 					fileName = new ConfigFile(filePath).y();
 				}
 				// ParentId defaults to "0" when it is not supplied.
-				string parentId = AttributeMatcher.gB(context.zH("ParentId"), "0");
-				DateTimeValue2 createdAt = DateTimeValue2.y(context.zH("CreatedAt"), null);
+				string parentId = AttributeMatcher.gB(context.GetInput("ParentId"), "0");
+				DateTimeValue2 createdAt = DateTimeValue2.y(context.GetInput("CreatedAt"), null);
 				attributes.AddPath("/json/name", fileName, JsonPatchOperation.A);
 				attributes.AddPath("/json/parent/id", parentId, JsonPatchOperation.A);
 				if (createdAt != null) {
 					attributes.AddPath("/json/content_created_at", createdAt.T((string)null, true), JsonPatchOperation.A);
 				}
 			}
-			modifiedAt = DateTimeValue2.y(context.zH("ModifiedAt"), null);
+			modifiedAt = DateTimeValue2.y(context.GetInput("ModifiedAt"), null);
 			if (modifiedAt != null) {
 				attributes.AddPath("/json/content_modified_at", modifiedAt.T((string)null, true), JsonPatchOperation.A);
 			}
@@ -75,15 +75,15 @@ namespace SharePointConnector {
 			request.K("Expect", "100-Continue");
 			request.K("Timeout", "0");
 			request.K("Proxy-Connection", "Keep-Alive");
-			asUserId = context.zH("AsUserId");
+			asUserId = context.GetInput("AsUserId");
 			if (!AttributeMatcher.DT(asUserId)) {
 				request.K("As-User", asUserId);
 			}
-			hash = context.zH("Hash");
+			hash = context.GetInput("Hash");
 			if (!AttributeMatcher.DT(hash)) {
 				request.K("content-md5", hash);
 			}
-			ifMatch = context.zH("IfMatch");
+			ifMatch = context.GetInput("IfMatch");
 			// if-match is sent only for new versions, so the upload applies only when the current
 			// version matches.
 			if (isNewVersion && !AttributeMatcher.DT(ifMatch)) {

@@ -5,10 +5,10 @@ namespace SharePointConnector {
 	internal class UploadFileVersion : ICommand, IAuthOperation {
 		public void Execute(ConnectionContext context) {
 			ConnectionContext2 connection = (ConnectionContext2)context.zR("connection");
-			if (!AttributeMatcher.DT(context.zH("FilePath"))) {
+			if (!AttributeMatcher.DT(context.GetInput("FilePath"))) {
 				connection.f(EvdeFen.Sql.LogLevel.F, "UploadFileVersion");
 			}
-			string fileId = context.zH("FileId");
+			string fileId = context.GetInput("FileId");
 			if (AttributeMatcher.DT(fileId)) {
 				throw new ParseException("500", "FileId is required.");
 			}

@@ -31,10 +31,10 @@ namespace SharePointConnector
 			// Set the JWT message building driver.
 			jWTMessageBuildingDriver.L("2.0");
 			jWTMessageBuildingDriver.v("https://accounts.google.com/o/oauth2/auth");
-			jWTMessageBuildingDriver.m(context.zH("redirect_uri"));
+			jWTMessageBuildingDriver.m(context.GetInput("redirect_uri"));
 			// Any response_type other than "code", compared without case, becomes "implicit". It
 			// defaults to code.
-			if (AttributeMatcher.gB(context.zH("response_type"), "code").ToLower().Equals("code"))
+			if (AttributeMatcher.gB(context.GetInput("response_type"), "code").ToLower().Equals("code"))
 			{
 				jWTMessageBuildingDriver.dL("code");
 			}
@@ -47,7 +47,7 @@ namespace SharePointConnector
 			string scope = conn.GetConnectionProperty("scope");
 			if (AttributeMatcher.DT(scope))
 			{
-				scope = context.zH("scope");
+				scope = context.GetInput("scope");
 			}
 			if (!AttributeMatcher.DT(scope))
 			{
@@ -55,7 +55,7 @@ namespace SharePointConnector
 			}
 
 			// Add prompt
-			string prompt = AttributeMatcher.gB(context.zH("prompt"), "select_account").ToLower();
+			string prompt = AttributeMatcher.gB(context.GetInput("prompt"), "select_account").ToLower();
 			// The default prompt, select_account, is sent as "select_account consent", which asks
 			// for the account and the consent together.
 			if (prompt.Equals("select_account"))
@@ -64,7 +64,7 @@ namespace SharePointConnector
 			}
 
 			// access_type defaults to "online" and is sent in lower case.
-			jWTMessageBuildingDriver.ua().J("access_type", AttributeMatcher.gB(context.zH("access_type"), "online").ToLower());
+			jWTMessageBuildingDriver.ua().J("access_type", AttributeMatcher.gB(context.GetInput("access_type"), "online").ToLower());
 			jWTMessageBuildingDriver.ua().J("prompt", prompt);
 
 		}
@@ -106,7 +106,7 @@ namespace SharePointConnector
 			CodeChallengeSource jWTMessageBuildingDriver = CodeChallengeSource.OZ(context);
 
 			// authentication scheme required for PKCE
-			bool useOauthPKCE = AttributeMatcher.gh(context.zH("AuthScheme"), "OAuthPKCE");
+			bool useOauthPKCE = AttributeMatcher.gh(context.GetInput("AuthScheme"), "OAuthPKCE");
 			// PKCE must be turned on before the URL is built so that the challenge becomes part of
 			// it.
 			if (useOauthPKCE)
