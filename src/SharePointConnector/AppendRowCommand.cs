@@ -65,7 +65,7 @@ namespace SharePointConnector {
 						cursor.InsertRows(num2, 1);
 					}
 					this.WriteRow(cursor, num2, array, array4, array2, allowFormula);
-					c.cO("RowId#", string.Concat(ExcelCommandBase2.Increment(num2)));
+					c.SetOutput("RowId#", string.Concat(ExcelCommandBase2.Increment(num2)));
 					// Each value set is written to the next row, and its rowid is reported.
 					num2++;
 					i++;
@@ -80,9 +80,9 @@ namespace SharePointConnector {
 				} else {
 					conn.SetCommitPending(true);
 				}
-				c.cO("file", options.NullValueText);
-				c.cO("sheet", range.GetName());
-				c.cO("range", range.GetRange());
+				c.SetOutput("file", options.NullValueText);
+				c.SetOutput("sheet", range.GetName());
+				c.SetOutput("range", range.GetRange());
 				c.cA("Updated workbook: " + options.NullValueText, "Cell updated in " + range.GetName());
 			} finally {
 				if (conn != null && !WorkbookSessions.IsCached(options.SheetName)) {

@@ -131,7 +131,7 @@ namespace SharePointConnector
 				done = SendChunk(context, parameters, content);
 			}
 			context.Ru().jlF("*");
-			context.cO("Success", AttributeMatcher.Dy(done));
+			context.SetOutput("Success", AttributeMatcher.Dy(done));
 			context.RF();
 		}
 

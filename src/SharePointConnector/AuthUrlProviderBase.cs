@@ -27,10 +27,10 @@ namespace SharePointConnector
             CodeChallengeSource source = CodeChallengeSource.OZ(exchange);
             source.dJ(AttributeMatcher.gh(exchange.GetInput("AuthScheme"), "OAuthPKCE"));
             source.df("SHA256");
-            context.cO("url", OAuthFlowHelper.GetAuthorizationUrl(source, exchange, true));
+            context.SetOutput("url", OAuthFlowHelper.GetAuthorizationUrl(source, exchange, true));
             if (source.IsPkce())
             {
-                context.cO("pkceverifier", source.uK());
+                context.SetOutput("pkceverifier", source.uK());
             }
             context.RF();
         }

@@ -105,18 +105,18 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
 
     public void BuildBatchItemResponse(ConnectionContext context) {
         JsonNodeBuilder row = context.Ru();
-        context.cO("id", context.Ru().jlu("ows_id"));
+        context.SetOutput("id", context.Ru().jlu("ows_id"));
         if (itemCount > -1) {
             if (AttributeMatcher.DT(row.jlu("errortext"))) {
-                context.cO("Success", "true");
+                context.SetOutput("Success", "true");
             } else {
-                context.cO("Success", "false");
-                context.cO("ErrorMessage", row.jlu("errortext"));
+                context.SetOutput("Success", "false");
+                context.SetOutput("ErrorMessage", row.jlu("errortext"));
             }
         } else {
-            context.cO("title", row.jlu("ows_title"));
-            context.cO("@affectedrows", "1");
-            context.cO("Success", "true");
+            context.SetOutput("title", row.jlu("ows_title"));
+            context.SetOutput("@affectedrows", "1");
+            context.SetOutput("Success", "true");
         }
         context.RF();
     }

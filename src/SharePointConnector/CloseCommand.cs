@@ -30,7 +30,7 @@ namespace SharePointConnector
         throw new ConnectorException("Close", AttributeMatcher.fy(e));
       }
 
-      context.cO("success", "true");
+      context.SetOutput("success", "true");
       context.RF();
     }
   }

@@ -29,7 +29,7 @@ namespace SharePointConnector
 			// The output always reports "True" here. A failed request raises an error from
 			// ExecuteWithHandling before this point.
 			context.Ru().jlF("*");
-			context.cO("Success", "True");
+			context.SetOutput("Success", "True");
 			context.RF();
 		}
 		public string GetDescription()

@@ -68,7 +68,6 @@ namespace SharePointConnector {
     public JsonNodeBuilder RE() { return new JsonNodeBuilder(); }
     public JsonNodeBuilder CreateInput() { return new JsonNodeBuilder(); }
     public JsonNodeBuilder CreateItem() { return new JsonNodeBuilder(); }
-    public void cO(string name, string value) { output.cB(name, value); }
     public void SetAttribute(string name, string value) { output.cB(name, value); }
     public void SetOutput(string name, string value) { output.cB(name, value); }
     public void SetOutputValue(string name, string value) { output.cB(name, value); }

@@ -135,7 +135,7 @@ namespace SharePointConnector
 			}
 
 			context.Ru().jlF("*");
-			context.cO("Success", AttributeMatcher.Dy(toContinue));
+			context.SetOutput("Success", AttributeMatcher.Dy(toContinue));
 			context.RF();
 		}
 		public string GetDescription()

@@ -76,7 +76,7 @@ namespace SharePointConnector {
 			ErrorHandler errorHandler = new ErrorHandler(context);
 			errorHandler.ga(this);
 			errorHandler.D(client.T(), "/json/shared_link");
-			context.cO("Success", "True");
+			context.SetOutput("Success", "True");
 			context.RF();
 		}
 		public string GetRequestSuffix() {

@@ -27,7 +27,7 @@ namespace SharePointConnector
 
 			// Success is always "True" because a failure raises an error first.
 			context.Ru().jlF("*");
-			context.cO("Success", "True");
+			context.SetOutput("Success", "True");
 			context.RF();
 		}
 		public string GetDescription()

@@ -41,7 +41,7 @@ namespace SharePointConnector
 			// A missing or unreadable "boolean" in the reply counts as false.
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
 			currentContext.Ru().jlA(new PropertyDictionary());
-			currentContext.cO("Success", done.ToString());
+			currentContext.SetOutput("Success", done.ToString());
 			currentContext.RF();
 		}
 

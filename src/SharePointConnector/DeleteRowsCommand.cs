@@ -92,7 +92,7 @@ namespace SharePointConnector
             }
             cursor.DeleteRows(row - shift, count);
             deletedRows.Add(row);
-            context.cO("RowId#", "" + item);
+            context.SetOutput("RowId#", "" + item);
           }
         }
 
@@ -113,8 +113,8 @@ namespace SharePointConnector
           session.SetCommitPending(true);
         }
 
-        context.cO("file", file);
-        context.cO("sheet", sheetHandle.GetName());
+        context.SetOutput("file", file);
+        context.SetOutput("sheet", sheetHandle.GetName());
         context.cA("Updated workbook: " + file, "" + count + " rows deleted from " + sheetHandle.GetName());
       }
       finally

@@ -28,7 +28,7 @@ namespace SharePointConnector
 			// Success is set to "True" without checking anything, because errors surface as
 			// exceptions before this point.
 			context.Ru().jlF("*");
-			context.cO("Success", "True");
+			context.SetOutput("Success", "True");
 			context.RF();
 		}
 		public string GetDescription()

@@ -23,7 +23,7 @@ namespace SharePointConnector
 			{
 				request.DeleteView();
 				ActionHelper.y(context, request);
-				context.cO("result", "true");
+				context.SetOutput("result", "true");
 				context.cA("Successfully deleted the view.", null);
 			}
 			catch (Exception e) { ActionHelper.D(context, request, e); ActionHelper.T(context, e); }

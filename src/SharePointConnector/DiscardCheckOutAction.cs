@@ -23,7 +23,7 @@ namespace SharePointConnector
 				client.SetSoapAction(document.Name);
 				client.GetOptionValue(document.Key);
 				client.UndoCheckOut(document.Value);
-				context.cO("Success", "true");
+				context.SetOutput("Success", "true");
 				context.cA("Successfully discard check out the document in document library " + context.GetInput("library"), null);
 			}
 			catch (Exception e) { ActionHelper.T(context, e); }

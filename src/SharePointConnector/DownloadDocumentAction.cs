@@ -52,9 +52,9 @@ namespace SharePointConnector
 				ActionHelper.y(context, client);
 				if (!hasStream && AttributeMatcher.DT(localFile))
 				{
-					context.cO("filedata", AttributeMatcher.yR(((SoapRequest)client).GetResponseBody()));
+					context.SetOutput("filedata", AttributeMatcher.yR(((SoapRequest)client).GetResponseBody()));
 				}
-				context.cO("Success", "true");
+				context.SetOutput("Success", "true");
 				context.cA("Successfully download the document from document library " + context.GetInput("library"), null);
 			}
 			catch (Exception e) { ActionHelper.D(context, client, e); ActionHelper.T(context, e); }

@@ -179,7 +179,7 @@ namespace SharePointConnector {
             resp.D(
                 response.T(),
                 "/json");
-            request.cO("Success",
+            request.SetOutput("Success",
                 "True");
             request.RF();
         }
@@ -267,7 +267,7 @@ namespace SharePointConnector {
             resp.D(
                 response.T(),
                 "/json");
-            request.cO("Success",
+            request.SetOutput("Success",
                 "True");
             request.RF();
         }
@@ -318,7 +318,7 @@ namespace SharePointConnector {
                         || (this.statusCode == 204))) {
                 // Delete was successful!
                 request.Ru();
-                request.cO(
+                request.SetOutput(
                     "Success",
                  "true");
                 // Indicate we're done
@@ -426,10 +426,10 @@ namespace SharePointConnector {
             request.Ru().jlF("*");
             if (((RESULT != null) 
                         && (RESULT.Length != 0))) {
-                request.cO("FileData",
+                request.SetOutput("FileData",
                     AttributeMatcher.yI(RESULT));
             }
-            request.cO("Success",
+            request.SetOutput("Success",
              "true");
             // Indicate we're done
             request.RF();
@@ -573,7 +573,7 @@ namespace SharePointConnector {
                         this.url = this.url + "&stream_position=" + obj.cP("next_stream_position", 0);
                     }
                     if (this.responseHandler.L().uI() <= int.Parse(obj.cP("chunk_size", 0))) {
-                        request.cO(nextPageKey, "|" + this.url + "|" + (this.rowCount + this.resultsSoFar));
+                        request.SetOutput(nextPageKey, "|" + this.url + "|" + (this.rowCount + this.resultsSoFar));
                     }
                 } else if (!AttributeMatcher.DT(obj.cP("total_count", 0))) {
                     if (this.url.Contains("offset=")) {
@@ -585,7 +585,7 @@ namespace SharePointConnector {
                         this.url = this.url + "&offset=" + (this.rowCount + this.resultsSoFar);
                     }
                     if (this.rowCount + this.resultsSoFar < int.Parse(obj.cP("total_count", 0))) {
-                        request.cO(nextPageKey, "|" + this.url + "|" + (this.rowCount + this.resultsSoFar));
+                        request.SetOutput(nextPageKey, "|" + this.url + "|" + (this.rowCount + this.resultsSoFar));
                     }
                 } else if (!AttributeMatcher.DT(nextMarker)) {
                     if (this.url.Contains("&marker=")) {
@@ -594,7 +594,7 @@ namespace SharePointConnector {
                     } else {
                         this.url = this.url + "&marker=" + nextMarker;
                     }
-                    request.cO(nextPageKey, "|" + this.url + "|" + (this.rowCount + this.resultsSoFar));
+                    request.SetOutput(nextPageKey, "|" + this.url + "|" + (this.rowCount + this.resultsSoFar));
                 }
             }
             request.RF();
@@ -894,7 +894,7 @@ namespace SharePointConnector {
                     "Trash could not be deleted successfully",
                     new object[0]);
             }
-            request.cO("success",
+            request.SetOutput("success",
                 "true");
             // Indicate we're done
             request.RF();

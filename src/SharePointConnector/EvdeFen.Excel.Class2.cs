@@ -6,12 +6,12 @@ namespace SharePointConnector {
         private bool useJwt;
 
         public static void WriteTokenOutputs(ConnectionContext request, CodeChallengeSource OAuthInfo, bool useJwt) {
-            request.cO("OAuthAccessToken",
+            request.SetOutput("OAuthAccessToken",
                 OAuthInfo.v());
             string expSec = OAuthInfo.ua().G("expires_in").ToString();
-            request.cO("ExpiresIn", (expSec ?? ""));
+            request.SetOutput("ExpiresIn", (expSec ?? ""));
             if (!useJwt) {
-                request.cO("OAuthRefreshToken",
+                request.SetOutput("OAuthRefreshToken",
                     OAuthInfo.ua().G("refresh_token").ToString());
             }
 
@@ -136,7 +136,7 @@ namespace SharePointConnector {
         public void Execute(ConnectionContext request) {
             CodeChallengeSource OAuthInfo = CodeChallengeSource.OZ(request);
 
-            request.cO("url",
+            request.SetOutput("url",
                 BuildAuthorizeUrl(OAuthInfo, request));
 
             // Indicate we're done

@@ -48,12 +48,12 @@ namespace SharePointConnector {
 
         public void CopyTokenOutputs(ConnectionContext request) {
             JsonNodeBuilder result = request.Ru();
-            request.cO("OAuthAccessToken",
+            request.SetOutput("OAuthAccessToken",
                 result.jlu("access_token"));
-            request.cO("OAuthRefreshToken",
+            request.SetOutput("OAuthRefreshToken",
                 result.jlu("refresh_token"));
             string expSec = result.jlu("expires_in");
-            request.cO("ExpiresIn", (expSec ?? ""));
+            request.SetOutput("ExpiresIn", (expSec ?? ""));
             request.RF();
         }
         

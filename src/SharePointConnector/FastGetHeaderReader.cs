@@ -181,23 +181,23 @@ namespace SharePointConnector {
 					}
 					// Slot 0 is always the synthetic RowId key.
 					if (bs == 0) {
-						c.cO("IsKey", "true");
-						c.cO("IsReadOnly", "true");
-						c.cO("Description", "The auto generated primary key of the table");
-						c.cO("DataTypeName", TicksOffset.GetTypeName(bt));
-						c.cO("InternalColumnName", "RowId");
-						c.cO("ColumnName", "RowId");
+						c.SetOutput("IsKey", "true");
+						c.SetOutput("IsReadOnly", "true");
+						c.SetOutput("Description", "The auto generated primary key of the table");
+						c.SetOutput("DataTypeName", TicksOffset.GetTypeName(bt));
+						c.SetOutput("InternalColumnName", "RowId");
+						c.SetOutput("ColumnName", "RowId");
 						bo.MI(AttributeMatcher.DA("RowId"), 1);
 					} else {
 						if (ak != -1 && ak > bs || al != -1 && al < bs) {
 							continue;
 						}
 						string bu = SheetUtils.ToColumnLetters(bs);
-						c.cO("InternalColumnName", bu);
-						c.cO("IsKey", "false");
-						c.cO("IsReadOnly", "false");
-						c.cO("Description", "The column is auto generated and mapped to a column in the worksheet");
-						c.cO("DataTypeName", TicksOffset.GetTypeName(bt));
+						c.SetOutput("InternalColumnName", bu);
+						c.SetOutput("IsKey", "false");
+						c.SetOutput("IsReadOnly", "false");
+						c.SetOutput("Description", "The column is auto generated and mapped to a column in the worksheet");
+						c.SetOutput("DataTypeName", TicksOffset.GetTypeName(bt));
 
 						string bv;
 						if (bs < bm.Length) {
@@ -218,7 +218,7 @@ namespace SharePointConnector {
 							bo.MI(by, 1);
 						}
 
-						c.cO("ColumnName", bv);
+						c.SetOutput("ColumnName", bv);
 					}
 					c.RF();
 				}

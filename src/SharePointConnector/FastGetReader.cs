@@ -154,7 +154,7 @@ namespace SharePointConnector {
 					}
 				}
 				// The last row id is stored so the next aggregated file can continue from it.
-				c.cO("AggregateFilesToken", AttributeMatcher.Df(ba));
+				c.SetOutput("AggregateFilesToken", AttributeMatcher.Df(ba));
 
 				c.RF();
 

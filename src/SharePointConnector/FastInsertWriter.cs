@@ -42,7 +42,7 @@ namespace SharePointConnector {
 						// Reported ids count from the row count after the writer begins, plus the
 						// batch position.
 						rowId = d.GetRowCount() + j + 1;
-						context.cO("RowId#", AttributeMatcher.Df(rowId));
+						context.SetOutput("RowId#", AttributeMatcher.Df(rowId));
 					}
 				} else {
 					ReadAttributes("value", values);
@@ -56,7 +56,7 @@ namespace SharePointConnector {
 						throw new ConnectorException("FastInsert", "The cells and values must match.");
 					}
 					rowId = d.GetRowCount() + 1;
-					context.cO("RowId", AttributeMatcher.Df(rowId));
+					context.SetOutput("RowId", AttributeMatcher.Df(rowId));
 				}
 				// Finish must run before Dispose to commit the rows. On an error, Dispose alone
 				// releases the writer.

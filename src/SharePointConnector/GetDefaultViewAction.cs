@@ -32,7 +32,7 @@ namespace SharePointConnector
 			}
 			else
 			{
-				context.cO("ViewColumns", this.viewColumns);
+				context.SetOutput("ViewColumns", this.viewColumns);
 			}
 			context.RF();
 		}

@@ -50,12 +50,12 @@ namespace SharePointConnector {
 					}
 				}
 			}
-			c.cO("ColumnName", "RowId");
-			c.cO("InternalColumnName", "RowId");
-			c.cO("DataTypeName", "int");
-			c.cO("IsKey", "true");
-			c.cO("IsReadOnly", "true");
-			c.cO("Description", "The auto generated primary key of the table");
+			c.SetOutput("ColumnName", "RowId");
+			c.SetOutput("InternalColumnName", "RowId");
+			c.SetOutput("DataTypeName", "int");
+			c.SetOutput("IsKey", "true");
+			c.SetOutput("IsReadOnly", "true");
+			c.SetOutput("Description", "The auto generated primary key of the table");
 			c.RF();
 			// Index 0 of the reader's columns is skipped because the synthetic RowId already
 			// stands in for it.
@@ -63,15 +63,15 @@ namespace SharePointConnector {
 			while (num < array.Length) {
 				ColumnInfo4 column = array[num];
 				if (useHeader) {
-					c.cO("ColumnName", string.Concat(array2[num]));
+					c.SetOutput("ColumnName", string.Concat(array2[num]));
 				} else {
-					c.cO("ColumnName", column.Name);
+					c.SetOutput("ColumnName", column.Name);
 				}
-				c.cO("InternalColumnName", column.Name);
-				c.cO("DataTypeName", TicksOffset.GetTypeName(column.GetWidth()));
-				c.cO("IsKey", "false");
-				c.cO("IsReadOnly", "false");
-				c.cO("Description", "The column is auto generated and mapped to a column in the worksheet");
+				c.SetOutput("InternalColumnName", column.Name);
+				c.SetOutput("DataTypeName", TicksOffset.GetTypeName(column.GetWidth()));
+				c.SetOutput("IsKey", "false");
+				c.SetOutput("IsReadOnly", "false");
+				c.SetOutput("Description", "The column is auto generated and mapped to a column in the worksheet");
 				c.RF();
 				num++;
 			}

@@ -80,7 +80,7 @@ namespace SharePointConnector
 				byte[] response = request.ReadBytes("get");
 				// Encoding defaults to NONE. Only BASE64 switches the Output to base64 text.
 				string content = AttributeMatcher.gh(parameters.GetEncoding(), "BASE64") ? AttributeMatcher.yI(response) : AttributeMatcher.fN(response);
-				context.cO("Output", content);
+				context.SetOutput("Output", content);
 			}
 
 			context.RF();

@@ -48,21 +48,21 @@ namespace SharePointConnector {
 			ArrayUtil.p(array, 0, array5, 1, array.Length);
 			array5 = ExcelCommandBase2.MakeHeadersUnique(array5);
 			ArrayUtil.p(array5, 1, array, 0, array.Length);
-			c.cO("ColumnName", "RowId");
-			c.cO("InternalColumnName", "RowId");
-			c.cO("DataTypeName", "int");
-			c.cO("IsKey", "true");
-			c.cO("IsReadOnly", "true");
-			c.cO("Description", "The auto generated primary key of the table");
+			c.SetOutput("ColumnName", "RowId");
+			c.SetOutput("InternalColumnName", "RowId");
+			c.SetOutput("DataTypeName", "int");
+			c.SetOutput("IsKey", "true");
+			c.SetOutput("IsReadOnly", "true");
+			c.SetOutput("Description", "The auto generated primary key of the table");
 			c.RF();
 			int i = 0;
 			while (i < array.Length) {
-				c.cO("ColumnName", array[i]);
-				c.cO("InternalColumnName", array2[i]);
-				c.cO("DataTypeName", array3[i]);
-				c.cO("IsKey", "false");
-				c.cO("IsReadOnly", "false");
-				c.cO("Description", "The column is auto generated and mapped to a column in the worksheet");
+				c.SetOutput("ColumnName", array[i]);
+				c.SetOutput("InternalColumnName", array2[i]);
+				c.SetOutput("DataTypeName", array3[i]);
+				c.SetOutput("IsKey", "false");
+				c.SetOutput("IsReadOnly", "false");
+				c.SetOutput("Description", "The column is auto generated and mapped to a column in the worksheet");
 				c.RF();
 				i++;
 			}

@@ -125,8 +125,8 @@ namespace SharePointConnector
 						reader.w("/json/expires_in");
 						string expiresIn = AttributeMatcher.Ne(reader.p(), true);
 
-						context.cO("authtoken", token);
-						context.cO("expires_in", expiresIn);
+						context.SetOutput("authtoken", token);
+						context.SetOutput("expires_in", expiresIn);
 						context.RF();
 						context.cA("Google authentication", null);
 						return;
@@ -216,12 +216,12 @@ namespace SharePointConnector
 					key = key.ToLower();
 					if (key.Equals("refresh_token"))
 					{
-						context.cO("refresh_token", (string)array.G(key));
+						context.SetOutput("refresh_token", (string)array.G(key));
 					}
 
 					if (key.Equals("expires_in"))
 					{
-						context.cO("expires_in", (string)array.G(key));
+						context.SetOutput("expires_in", (string)array.G(key));
 					}
 				}
 			}
@@ -231,12 +231,12 @@ namespace SharePointConnector
 			{
 				throw GoogleAuthMessages.CreateException("GetOAuthAccessTokenException", "No access token received. Check that your scopes correct and space-separated. Current scopes: '{0}'", new object[] { domTreeDriver.qS() });
 			}
-			context.cO("authtoken", accessToken);
+			context.SetOutput("authtoken", accessToken);
 			if (!AttributeMatcher.DT(refreshToken2))
 			{
 				// A refresh token the driver holds overrides any refresh_token taken from the
 				// extra parameters above.
-				context.cO("refresh_token", refreshToken2);
+				context.SetOutput("refresh_token", refreshToken2);
 			}
 			context.RF();
 

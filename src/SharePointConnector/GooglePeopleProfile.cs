@@ -85,9 +85,9 @@ namespace SharePointConnector
 			}
 
 
-			context.cO("Emails", emails);
-			context.cO("Name", json.jlu("names.displayName"));
-			context.cO("PhotoUrl", json.jlu("photos.url"));
+			context.SetOutput("Emails", emails);
+			context.SetOutput("Name", json.jlu("names.displayName"));
+			context.SetOutput("PhotoUrl", json.jlu("photos.url"));
 
 			// Set the status for the results
 			context.RF();

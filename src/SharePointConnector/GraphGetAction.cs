@@ -30,9 +30,9 @@ namespace SharePointConnector
             source.dJ(AttributeMatcher.gh(exchange.GetInput("AuthScheme"), "OAuthPKCE"));
             int mode = AttributeMatcher.gh(exchange.GetInput("AuthMode"), "APP") ? 1 : 0;
             OAuthFlowHelper.Authorize(source, exchange, raiseErrors, mode);
-            context.cO("OAuthAccessToken", source.GetAccessToken());
-            context.cO("OAuthRefreshToken", source.GetRefreshToken());
-            context.cO("ExpiresIn", source.GetExpiresIn());
+            context.SetOutput("OAuthAccessToken", source.GetAccessToken());
+            context.SetOutput("OAuthRefreshToken", source.GetRefreshToken());
+            context.SetOutput("ExpiresIn", source.GetExpiresIn());
             context.RF();
         }
     }

@@ -33,9 +33,9 @@ namespace SharePointConnector
         string accessToken = rows.Ic(0).jlu("access_token");
         string refreshToken = rows.Ic(0).jlu("refresh_token");
         string expiresIn = rows.Ic(0).jlu("expires_in");
-        context.cO("OAuthAccessToken", accessToken);
-        context.cO("OAuthRefreshToken", refreshToken);
-        context.cO("ExpiresIn", expiresIn);
+        context.SetOutput("OAuthAccessToken", accessToken);
+        context.SetOutput("OAuthRefreshToken", refreshToken);
+        context.SetOutput("ExpiresIn", expiresIn);
         context.RF();
     }
 

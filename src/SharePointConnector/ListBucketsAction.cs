@@ -30,7 +30,7 @@ namespace SharePointConnector
     {
         string locationConstraint = row.jlu("LocationConstraint");
         if (locationConstraint != null)
-          this.context.cO("LocationConstraint", RegionEndpointResolver.ResolveHostName(locationConstraint));
+          this.context.SetOutput("LocationConstraint", RegionEndpointResolver.ResolveHostName(locationConstraint));
         this.context.RF();
     }
   }

@@ -21,7 +21,7 @@ namespace SharePointConnector
 			catch (SoapException e) { ActionHelper.D(context, client, e); ActionHelper.T(context, e); }
 			catch (ConnectorException e) { ActionHelper.D(context, client, e); throw; }
 			ActionHelper.y(context, client);
-			context.cO("Success", "true");
+			context.SetOutput("Success", "true");
 			context.RF();
 		}
 		public string GetDescription()

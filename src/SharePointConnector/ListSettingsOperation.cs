@@ -64,7 +64,7 @@ internal class ListSettingsOperation : ICommand {
             ActionHelper.D(context, listClient, error);
             ActionHelper.T(context, error);
         }
-        context.cO("Success", "true");
+        context.SetOutput("Success", "true");
         context.RF();
     }
 

@@ -21,9 +21,9 @@ namespace SharePointConnector {
 				SheetInfo[] array = session.GetSheetInfos();
 				int num = 0;
 				while (num < array.Length) {
-					c.cO("sheet", array[num].SheetName);
-					c.cO("ishidden", array[num].IsHidden.ToString());
-					c.cO("TableType", "TABLE");
+					c.SetOutput("sheet", array[num].SheetName);
+					c.SetOutput("ishidden", array[num].IsHidden.ToString());
+					c.SetOutput("TableType", "TABLE");
 					c.RF();
 					num++;
 				}
@@ -32,9 +32,9 @@ namespace SharePointConnector {
 					IDataValueProvider keys = names.f();
 					while (keys.HasValue()) {
 						string text = (string) keys.GetValue();
-						c.cO("sheet", text);
-						c.cO("value", names.D(text));
-						c.cO("TableType", "TABLE");
+						c.SetOutput("sheet", text);
+						c.SetOutput("value", names.D(text));
+						c.SetOutput("TableType", "TABLE");
 						c.RF();
 					}
 				}

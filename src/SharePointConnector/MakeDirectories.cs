@@ -38,7 +38,7 @@ namespace SharePointConnector
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
 			// The output row is reset so that only the Success value is returned.
 			currentContext.Ru().jlA(new PropertyDictionary());
-			currentContext.cO("Success", done.ToString());
+			currentContext.SetOutput("Success", done.ToString());
 			currentContext.RF();
 		}
 

@@ -67,7 +67,7 @@ namespace SharePointConnector
 					while (keys.HasValue())
 					{
 						string key = (string)keys.GetValue();
-						context.cO(key, metadata.D(key));
+						context.SetOutput(key, metadata.D(key));
 					}
 				}
 				catch (Exception metadataError)
@@ -75,7 +75,7 @@ namespace SharePointConnector
 					ActionHelper.D(context, client, metadataError);
 				}
 				ActionHelper.y(context, client);
-				context.cO("Success", "true");
+				context.SetOutput("Success", "true");
 				context.RF();
 			}
 			catch (Exception error)

@@ -58,9 +58,9 @@ namespace SharePointConnector {
 			// All fields returned by the service are cleared, and the output keeps only Success,
 			// Id and ParentId.
 			row.jlF("*");
-			context.cO("Success", "true");
-			context.cO("Id", id);
-			context.cO("ParentId", parentId);
+			context.SetOutput("Success", "true");
+			context.SetOutput("Id", id);
+			context.SetOutput("ParentId", parentId);
 			context.RF();
 		}
 		public void PrepareRows(ItemList<JsonNodeBuilder> rows) {

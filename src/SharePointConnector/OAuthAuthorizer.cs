@@ -22,9 +22,9 @@ namespace SharePointConnector {
       }
       
       public static void StoreAccessToken(ConnectionContext command, CodeChallengeSource http) {
-         command.cO("OAuthAccessToken", http.v());
-         command.cO("OAuthRefreshToken", ((string)http.ua().G("refresh_token")));
-         command.cO("ExpiresIn", ((string)http.ua().G("expires_in")));
+         command.SetOutput("OAuthAccessToken", http.v());
+         command.SetOutput("OAuthRefreshToken", ((string)http.ua().G("refresh_token")));
+         command.SetOutput("ExpiresIn", ((string)http.ua().G("expires_in")));
          command.RF();
       }
       

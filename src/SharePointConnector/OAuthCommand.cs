@@ -16,7 +16,7 @@ namespace SharePointConnector
 				if (AttributeMatcher.DT(props.jlu(names[i])) && !AttributeMatcher.DT(props.jlu(names[i + 1])))
 				{
 					props.cB(names[i], props.jlu(names[i + 1]));
-					context.cO(names[i], props.jlu(names[i + 1]));
+					context.SetOutput(names[i], props.jlu(names[i + 1]));
 				}
 			}
 			OAuthHelper.m(props);

@@ -22,7 +22,7 @@ namespace SharePointConnector {
             http.ua().J("response_type", command.GetInput("grant_type"));
          }
          string url = OAuthFlowHelper.T(http, command, true);
-         command.cO("url", url);
+         command.SetOutput("url", url);
          command.RF();
       }
    }

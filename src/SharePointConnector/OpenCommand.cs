@@ -14,7 +14,7 @@ namespace SharePointConnector {
 				ConnectionOptions options;
 				(options = ExcelCommandBase2.BuildOptions(c)).SheetName = text;
 				WorkbookSessions.Open(options, false);
-				c.cO("handle", text);
+				c.SetOutput("handle", text);
 				c.RF();
 				return;
 			}

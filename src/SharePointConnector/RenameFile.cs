@@ -36,7 +36,7 @@ namespace SharePointConnector
 			// A missing or unreadable reply gives "False".
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
 			currentContext.Ru().jlA(new PropertyDictionary());
-			currentContext.cO("Success", done.ToString());
+			currentContext.SetOutput("Success", done.ToString());
 			currentContext.RF();
 		}
 

@@ -28,7 +28,7 @@ namespace SharePointConnector
 			// "True" is set without checking anything, because failures are thrown before this
 			// point.
 			context.Ru().jlF("*");
-			context.cO("Success", "True");
+			context.SetOutput("Success", "True");
 			context.RF();
 		}
 		public string GetDescription()

@@ -59,7 +59,7 @@ namespace SharePointConnector {
     /// <summary>Runs a script in a context: each of its records is pushed as an output record.</summary>
     public void a(ConnectionContext context, CachedResult script) {
       foreach (JsonNodeBuilder record in script.GetItems()) {
-        foreach (string name in record.GetNames()) context.cO(name, record.jlu(name));
+        foreach (string name in record.GetNames()) context.SetOutput(name, record.jlu(name));
         context.RF();
       }
     }

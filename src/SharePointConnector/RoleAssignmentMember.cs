@@ -52,19 +52,19 @@ namespace SharePointConnector {
             string key = ((string)(feed.Names.T(i)));
             object val = feed.Values.T(i);
             if (AttributeMatcher.gh("id", key)) {
-               this._command.cO("id", ((string)(val)));
+               this._command.SetOutput("id", ((string)(val)));
             }
             else if (AttributeMatcher.gh("loginname", key)) {
-               this._command.cO("loginname", ((string)(val)));
+               this._command.SetOutput("loginname", ((string)(val)));
             }
             else if (AttributeMatcher.gh("title", key)) {
-               this._command.cO("title", ((string)(val)));
+               this._command.SetOutput("title", ((string)(val)));
             }
             else if (AttributeMatcher.gh("description", key)) {
-               this._command.cO("description", ((string)(val)));
+               this._command.SetOutput("description", ((string)(val)));
             }
          }
-         this._command.cO("type", feed.EntryType);
+         this._command.SetOutput("type", feed.EntryType);
          this._command.RF();
       }
    }

@@ -160,7 +160,7 @@ namespace SharePointConnector {
 						// on; otherwise they are passed over without counting.
 						if (row < cursor.CurrentRow() & showEmptyRows) {
 							do {
-								context.cO("rowid", string.Concat(ExcelCommandBase2.Increment(row)));
+								context.SetOutput("rowid", string.Concat(ExcelCommandBase2.Increment(row)));
 								context.RF();
 								row++;
 								returned++;
@@ -177,13 +177,13 @@ namespace SharePointConnector {
 						rowEmpty = true;
 						returned++;
 						total++;
-						context.cO("rowid", string.Concat(ExcelCommandBase2.Increment(row)));
+						context.SetOutput("rowid", string.Concat(ExcelCommandBase2.Increment(row)));
 						row = cursor.CurrentRow();
 						// A full page that has not reached the limit gets the row where the next
 						// page starts.
 						if (returned == count && limit > total) {
-							context.cO("rows@next", string.Concat(cursor.CurrentRow()));
-							context.cO("nextrow", string.Concat(cursor.CurrentRow()));
+							context.SetOutput("rows@next", string.Concat(cursor.CurrentRow()));
+							context.SetOutput("nextrow", string.Concat(cursor.CurrentRow()));
 						}
 						context.RF();
 					}
@@ -198,14 +198,14 @@ namespace SharePointConnector {
 				} else if (AttributeMatcher.gh(rtfColumns[index], columns[index])) {
 					text = cursor.GetValue();
 				} else {
-					context.cO(rtfColumns[index], cursor.GetValue());
+					context.SetOutput(rtfColumns[index], cursor.GetValue());
 					text = cursor.GetColumnValue(columnTypes[index]);
 				}
 				// Once a cell in a row has text, the row stays non-empty.
 				if (rowEmpty) {
 					rowEmpty = AttributeMatcher.DT(text);
 				}
-				context.cO(columns[index], text);
+				context.SetOutput(columns[index], text);
 			}
 			while (cursor.MoveNext());
 			// The loop ends without flushing the last row, so it is emitted here under the same
@@ -213,10 +213,10 @@ namespace SharePointConnector {
 			if (!rowEmpty && row != cursor.CurrentRow() && returned < count && total < limit) {
 				returned++;
 				total++;
-				context.cO("rowid", string.Concat(ExcelCommandBase2.Increment(row)));
+				context.SetOutput("rowid", string.Concat(ExcelCommandBase2.Increment(row)));
 				if (returned == count && limit > total) {
-					context.cO("rows@next", string.Concat(cursor.CurrentRow()));
-					context.cO("nextrow", string.Concat(cursor.CurrentRow()));
+					context.SetOutput("rows@next", string.Concat(cursor.CurrentRow()));
+					context.SetOutput("nextrow", string.Concat(cursor.CurrentRow()));
 				}
 				context.RF();
 			}

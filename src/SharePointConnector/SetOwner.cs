@@ -26,7 +26,7 @@ namespace SharePointConnector
 
 			// Success is always "True" here, because errors are thrown earlier.
 			context.Ru().jlF("*");
-			context.cO("Success", "True");
+			context.SetOutput("Success", "True");
 			context.RF();
 		}
 		public string GetDescription()

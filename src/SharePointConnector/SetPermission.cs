@@ -27,7 +27,7 @@ namespace SharePointConnector
 			// "True" is reported without checking, because request errors are thrown before this
 			// point.
 			context.Ru().jlF("*");
-			context.cO("Success", "True");
+			context.SetOutput("Success", "True");
 			context.RF();
 		}
 		public string GetDescription()

@@ -134,13 +134,13 @@ namespace SharePointConnector {
       }
       
       private void WriteCookie(ConnectionContext command, string cookie, string expires) {
-         command.cO("cookie", cookie);
+         command.SetOutput("cookie", cookie);
          if (AttributeMatcher.DT(expires)) {
-            command.cO("expires", "");
+            command.SetOutput("expires", "");
          }
          else {
             long end = DateTimeValue2.G(expires).ja();
-            command.cO("expires", (""+(end / 60L)));
+            command.SetOutput("expires", (""+(end / 60L)));
          }
          command.RF();
       }

@@ -49,47 +49,47 @@ namespace SharePointConnector
                 if (AttributeMatcher.gh("TypeAsString", (string)element.Names.T(i)))
                 {
                     type1 = (string)(element.Values.T(i));
-                    context.cO("type", (string)element.Values.T(i));
+                    context.SetOutput("type", (string)element.Values.T(i));
                 }
                 else if (AttributeMatcher.gh("MaxLength", (string)element.Names.T(i)))
                 {
-                    context.cO("columnsize", (string)element.Values.T(i));
+                    context.SetOutput("columnsize", (string)element.Values.T(i));
                 }
                 else if (AttributeMatcher.gh("Title", (string)element.Names.T(i)))
                 {
-                    context.cO("displayname", (string)element.Values.T(i));
+                    context.SetOutput("displayname", (string)element.Values.T(i));
                 }
                 else if (AttributeMatcher.gh("InternalName", (string)element.Names.T(i)))
                 {
                     string _internalname = (string)element.Values.T(i);
-                    context.cO("name", _internalname);
+                    context.SetOutput("name", _internalname);
                     // A field is flagged as the key only when its internal name matches "id".
                     // Every other field gets "false", so the iskey column is always set once
                     // InternalName is seen.
                     if (AttributeMatcher.gh("id", _internalname) == true)
                     {
-                        context.cO("iskey", "true");
+                        context.SetOutput("iskey", "true");
                     }
                     else
                     {
-                        context.cO("iskey", "false");
+                        context.SetOutput("iskey", "false");
                     }
                 }
                 else if (AttributeMatcher.gh("Required", (string)element.Names.T(i)))
                 {
-                    context.cO("isrequired", (string)element.Values.T(i));
+                    context.SetOutput("isrequired", (string)element.Values.T(i));
                 }
                 else if (AttributeMatcher.gh("Hidden", (string)element.Names.T(i)))
                 {
-                    context.cO("hidden", (string)element.Values.T(i));
+                    context.SetOutput("hidden", (string)element.Values.T(i));
                 }
                 else if (AttributeMatcher.gh("ReadOnlyField", (string)element.Names.T(i)))
                 {
-                    context.cO("readonly", (string)element.Values.T(i));
+                    context.SetOutput("readonly", (string)element.Values.T(i));
                 }
                 else if (AttributeMatcher.gh("FromBaseType", (string)element.Names.T(i)))
                 {
-                    context.cO("frombasetype", (string)element.Values.T(i));
+                    context.SetOutput("frombasetype", (string)element.Values.T(i));
                 }
                 else if (AttributeMatcher.gh("SspId", (string)element.Names.T(i)))
                 {
@@ -112,16 +112,16 @@ namespace SharePointConnector
             // other types they are dropped even if present.
             if (AttributeMatcher.gh(type1, "TaxonomyFieldType"))
             {
-                context.cO("termstoreid", col_sspid);
-                context.cO("termsetid", col_termsetid);
-                context.cO("anchorid", col_anchorid);
+                context.SetOutput("termstoreid", col_sspid);
+                context.SetOutput("termsetid", col_termsetid);
+                context.SetOutput("anchorid", col_anchorid);
             }
             else if (AttributeMatcher.gh(type1, "Calculated"))
             {
                 // A calculated field's type becomes, for example, "Calculated(<name for
                 // OutputType>)". An OutputType that does not parse falls back to 2 before the name
                 // lookup.
-                context.cO("type", type1 + "(" + FieldTypeHelper.GetFieldTypeName(AttributeMatcher.go(outputtype, 2)) + ")");
+                context.SetOutput("type", type1 + "(" + FieldTypeHelper.GetFieldTypeName(AttributeMatcher.go(outputtype, 2)) + ")");
             }
             context.RF();
         }
@@ -482,15 +482,15 @@ namespace SharePointConnector
                 object v = element.Values.T(i);
                 if (AttributeMatcher.gh("principalid", s))
                 {
-                    context.cO("principalid", (string)v);
+                    context.SetOutput("principalid", (string)v);
                 }
                 else if (AttributeMatcher.gh("member", s))
                 {
-                    context.cO("memberdeferred", ((ResultEntry)v).MetadataUri);
+                    context.SetOutput("memberdeferred", ((ResultEntry)v).MetadataUri);
                 }
                 else if (AttributeMatcher.gh("roledefinitionbindings", s))
                 {
-                    context.cO("roledefinitionbindingsdeferred", ((ResultEntry)v).MetadataUri);
+                    context.SetOutput("roledefinitionbindingsdeferred", ((ResultEntry)v).MetadataUri);
                 }
             }
             context.RF();
@@ -643,26 +643,26 @@ namespace SharePointConnector
                     {
                         String key2 = (String)element2.Names.T(j);
                         String value2 = (String)element2.Values.T(j);
-                        if (AttributeMatcher.gh("High", key2)) { context.cO("PermissionHigh", value2); }
-                        else if (AttributeMatcher.gh("Low", key2)) { context.cO("PermissionLow", value2); }
+                        if (AttributeMatcher.gh("High", key2)) { context.SetOutput("PermissionHigh", value2); }
+                        else if (AttributeMatcher.gh("Low", key2)) { context.SetOutput("PermissionLow", value2); }
                     }
                 }
                 else if (AttributeMatcher.gh("id", s))
                 {
-                    context.cO("id", (string)v);
+                    context.SetOutput("id", (string)v);
                 }
                 else if (AttributeMatcher.gh("name", s))
                 {
-                    context.cO("name", (string)v);
+                    context.SetOutput("name", (string)v);
                 }
                 else if (AttributeMatcher.gh("description", s))
                 {
-                    context.cO("description", (string)v);
+                    context.SetOutput("description", (string)v);
                 }
             }
             // The type is taken from the entry's metadata rather than its properties, so it is set
             // even when the loop finds no matching names.
-            context.cO("type", element.EntryType);
+            context.SetOutput("type", element.EntryType);
             context.RF();
         }
     }
@@ -829,8 +829,8 @@ namespace SharePointConnector
             {
                 return;
             }
-            context.cO("template", template.Name);
-            context.cO("description", template.Description);
+            context.SetOutput("template", template.Name);
+            context.SetOutput("description", template.Description);
             context.cA(template.Name, template.Description);
         }
     }
@@ -927,15 +927,15 @@ namespace SharePointConnector
                 ActionHelper.y(result, dch);
                 for (int i = 0; i < dch.ApplyCredentials(); i++)
                 {
-                    result.cO("comments", dch.GetVersionNumber(i));
-                    result.cO("createby", dch.GetVersionUrl(i));
-                    result.cO("date", dch.GetVersionCreatedBy(i));
-                    result.cO("size", "" + dch.GetVersionSize(i));
-                    result.cO("url", dch.GetVersionComments(i));
-                    result.cO("version", dch.GetAuthSchemeName(i));
-                    result.cO("file", file);
-                    result.cO("library", library);
-                    result.cO("id", dch.GetAuthSchemeName(i));
+                    result.SetOutput("comments", dch.GetVersionNumber(i));
+                    result.SetOutput("createby", dch.GetVersionUrl(i));
+                    result.SetOutput("date", dch.GetVersionCreatedBy(i));
+                    result.SetOutput("size", "" + dch.GetVersionSize(i));
+                    result.SetOutput("url", dch.GetVersionComments(i));
+                    result.SetOutput("version", dch.GetAuthSchemeName(i));
+                    result.SetOutput("file", file);
+                    result.SetOutput("library", library);
+                    result.SetOutput("id", dch.GetAuthSchemeName(i));
                     result.cA(file + " version: " + dch.GetAuthSchemeName(i), null);
                 }
             }
@@ -1041,19 +1041,19 @@ namespace SharePointConnector
         {
             JsonNodeBuilder r2 = result.Ru();
             // A missing or unparsable defaultview value is reported as "False".
-            result.cO("IsDefault", (AttributeMatcher.gS(r2.jlu("defaultview"), false)).ToString());
-            result.cO("list", listName);
-            result.cO("viewid", r2.jlu("name"));
-            result.cO("name", r2.jlu("displayname"));
+            result.SetOutput("IsDefault", (AttributeMatcher.gS(r2.jlu("defaultview"), false)).ToString());
+            result.SetOutput("list", listName);
+            result.SetOutput("viewid", r2.jlu("name"));
+            result.SetOutput("name", r2.jlu("displayname"));
             // Fields and query are written only when present, so those columns may be absent from
             // a row.
             if (!AttributeMatcher.DT(r2.jlu("viewfields")))
             {
-                result.cO("fields", r2.jlu("viewfields"));
+                result.SetOutput("fields", r2.jlu("viewfields"));
             }
             if (!AttributeMatcher.DT(r2.jlu("query")))
             {
-                result.cO("query", r2.jlu("query"));
+                result.SetOutput("query", r2.jlu("query"));
             }
             result.RF();
         }

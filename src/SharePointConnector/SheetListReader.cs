@@ -25,9 +25,9 @@ namespace SharePointConnector {
 				d = new SheetReader3(context.GetInput("MetadataFile"), true, e);
 				SheetInfo[] g = d.GetSheetInfos();
 				for (int h = 0; h < g.Length; h++) {
-					context.cO("sheet", g[h].SheetName);
-					context.cO("ishidden", AttributeMatcher.Dy(g[h].IsHidden));
-					context.cO("TableType", "TABLE");
+					context.SetOutput("sheet", g[h].SheetName);
+					context.SetOutput("ishidden", AttributeMatcher.Dy(g[h].IsHidden));
+					context.SetOutput("TableType", "TABLE");
 					context.RF();
 					// The table references are emitted again for every sheet, so with several
 					// sheets they show up more than once.
@@ -35,9 +35,9 @@ namespace SharePointConnector {
 					IDataValueProvider l = k.f();
 					while (l.HasValue()) {
 						string m = (string)l.GetValue();
-						context.cO("sheet", m);
-						context.cO("value", k.D(m));
-						context.cO("TableType", "TABLE");
+						context.SetOutput("sheet", m);
+						context.SetOutput("value", k.D(m));
+						context.SetOutput("TableType", "TABLE");
 						context.RF();
 					}
 				}
@@ -46,9 +46,9 @@ namespace SharePointConnector {
 					IDataValueProvider v = p.f();
 					while (v.HasValue()) {
 						string z = (string)v.GetValue();
-						context.cO("sheet", z);
-						context.cO("value", p.D(z));
-						context.cO("TableType", "TABLE");
+						context.SetOutput("sheet", z);
+						context.SetOutput("value", p.D(z));
+						context.SetOutput("TableType", "TABLE");
 						context.RF();
 					}
 				}

@@ -80,7 +80,7 @@ namespace SharePointConnector {
 						context.Ru().jlF(names[i]);
 					}
 				}
-				context.cO("Success", "true");
+				context.SetOutput("Success", "true");
 				context.RF();
 			}
 		}

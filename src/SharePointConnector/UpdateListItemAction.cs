@@ -85,12 +85,12 @@ namespace SharePointConnector
 			{
 				if (AttributeMatcher.DT(result.jlu("errortext")))
 				{
-					context.cO("Success", "true");
+					context.SetOutput("Success", "true");
 				}
 				else
 				{
-					context.cO("Success", "false");
-					context.cO("ErrorMessage", result.jlu("errortext"));
+					context.SetOutput("Success", "false");
+					context.SetOutput("ErrorMessage", result.jlu("errortext"));
 				}
 			}
 			else
@@ -101,10 +101,10 @@ namespace SharePointConnector
 				}
 				else
 				{
-					context.cO("@affectedrows", "1");
+					context.SetOutput("@affectedrows", "1");
 				}
 			}
-			context.cO("id", context.GetInput("itemid"));
+			context.SetOutput("id", context.GetInput("itemid"));
 			context.RF();
 		}
 		public UpdateListItemAction(){}

@@ -83,19 +83,19 @@ return "";
 }
 public void jjP(ConnectionContext context) {
 JsonNodeBuilder item = context.Ru();
-context.cO((System.String) "id", ((System.String) item.jlu("ows_id")));
+context.SetOutput((System.String) "id", ((System.String) item.jlu("ows_id")));
 // itemCount stays -1 in single-item mode, which picks the simpler response below.
 if(itemCount > -1) {
 if(AttributeMatcher.DT(((System.String) item.jlu("errortext")))) {
-context.cO((System.String) "Success", "true");
+context.SetOutput((System.String) "Success", "true");
 }else{
-context.cO((System.String) "Success", "false");
-context.cO((System.String) "ErrorMessage", ((System.String) item.jlu("errortext")));
+context.SetOutput((System.String) "Success", "false");
+context.SetOutput((System.String) "ErrorMessage", ((System.String) item.jlu("errortext")));
 }
 }else{
-context.cO((System.String) "title", ((System.String) item.jlu("ows_title")));
-context.cO((System.String) "@affectedrows", "1");
-context.cO((System.String) "result", "true");
+context.SetOutput((System.String) "title", ((System.String) item.jlu("ows_title")));
+context.SetOutput((System.String) "@affectedrows", "1");
+context.SetOutput((System.String) "result", "true");
 }
 context.RF();
 }

@@ -44,7 +44,7 @@ namespace SharePointConnector {
 					int num = AttributeMatcher.go(c.cd("rowid", i), -1);
 					int num2 = ExcelCommandBase2.Decrement(num);
 					this.WriteRow(cursor, num2, array, array4, array2, allowFormula);
-					c.cO("RowId#", string.Concat(num));
+					c.SetOutput("RowId#", string.Concat(num));
 				}
 				if (AttributeMatcher.gS(c.GetInput("recalculate"), true)) {
 					conn.Recalculate();
@@ -54,9 +54,9 @@ namespace SharePointConnector {
 				} else {
 					conn.SetCommitPending(true);
 				}
-				c.cO("file", options.NullValueText);
-				c.cO("sheet", sheet.GetName());
-				c.cO("range", sheet.GetRange());
+				c.SetOutput("file", options.NullValueText);
+				c.SetOutput("sheet", sheet.GetName());
+				c.SetOutput("range", sheet.GetRange());
 				c.cA("Updated workbook: " + options.NullValueText, "Cell updated in " + sheet.GetName());
 			} finally {
 				if (conn != null && !WorkbookSessions.IsCached(options.SheetName)) {

@@ -26,14 +26,14 @@ internal class UpdateViewOperation : ICommand, IValueSink {
         try {
             viewRequest.UpdateView();
             ActionHelper.y(context, viewRequest);
-            context.cO("result", "true");
-            context.cO("viewid", viewRequest.GetUsername());
-            context.cO("name", viewRequest.GetAuthSchemeIndex());
-            context.cO("list", viewRequest.ApplyCredentials());
-            context.cO("fields", viewRequest.GetResponseBody());
-            context.cO("isdefault", "" + viewRequest.GetSiteUrl().ToString());
-            context.cO("query", viewRequest.GetHandler());
-            context.cO("type", viewRequest.GetEndpoint());
+            context.SetOutput("result", "true");
+            context.SetOutput("viewid", viewRequest.GetUsername());
+            context.SetOutput("name", viewRequest.GetAuthSchemeIndex());
+            context.SetOutput("list", viewRequest.ApplyCredentials());
+            context.SetOutput("fields", viewRequest.GetResponseBody());
+            context.SetOutput("isdefault", "" + viewRequest.GetSiteUrl().ToString());
+            context.SetOutput("query", viewRequest.GetHandler());
+            context.SetOutput("type", viewRequest.GetEndpoint());
             context.cA("Successfully updated the view.", null);
         } catch (Exception error) {
             ActionHelper.D(context, viewRequest, error);

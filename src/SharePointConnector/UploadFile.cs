@@ -104,11 +104,11 @@ namespace SharePointConnector {
 			// response.
 			context.Ru().jlF("*");
 			errorHandler.D(response, "/json/entries/");
-			context.cO("ID", errorHandler.L().Ic(0).jlu("id"));
-			context.cO("VersionID", errorHandler.L().Ic(0).jlu("file_version_id"));
-			context.cO("Etag", errorHandler.L().Ic(0).jlu("etag"));
-			context.cO("Hash", errorHandler.L().Ic(0).jlu("file_version_sha1"));
-			context.cO("Success", "true");
+			context.SetOutput("ID", errorHandler.L().Ic(0).jlu("id"));
+			context.SetOutput("VersionID", errorHandler.L().Ic(0).jlu("file_version_id"));
+			context.SetOutput("Etag", errorHandler.L().Ic(0).jlu("etag"));
+			context.SetOutput("Hash", errorHandler.L().Ic(0).jlu("file_version_sha1"));
+			context.SetOutput("Success", "true");
 			context.RF();
 		}
 		public void FilterResponseFields(ConnectionContext context) {

@@ -115,13 +115,13 @@ namespace SharePointConnector
 				jWTMessageBuildingDriver.df("SHA256");
 			}
 
-			context.cO("url", GoogleAuthorizationSetup.BuildAuthorizationUrl(jWTMessageBuildingDriver, context));
+			context.SetOutput("url", GoogleAuthorizationSetup.BuildAuthorizationUrl(jWTMessageBuildingDriver, context));
 
 			if (useOauthPKCE)
 			{
 				// The verifier is only known after the URL has been built, so it is read
 				// afterwards.
-				context.cO("pkceverifier", jWTMessageBuildingDriver.uK());
+				context.SetOutput("pkceverifier", jWTMessageBuildingDriver.uK());
 			}
 
 			context.RF();
