@@ -67,7 +67,7 @@ namespace SharePointActions
         public IDataTable GetParameters()
         {
             ValueTable parameters = new ValueTable();
-            Copy(context.RI(), parameters);
+            Copy(context.GetInput(), parameters);
             return parameters;
         }
 
@@ -83,7 +83,7 @@ namespace SharePointActions
 
         public void ResultTableComplete()
         {
-            JsonNodeBuilder record = context.Ru();
+            JsonNodeBuilder record = context.GetOutput();
             foreach (string name in output.GetColumnNames())
             {
                 for (int index = 0; index < output.GetValueCount(name); index++)
@@ -139,7 +139,7 @@ namespace SharePointActions
             Run(action, child);
             foreach (JsonNodeBuilder record in child.GetRecords())
             {
-                context.Ru().Reset(record);
+                context.GetOutput().Reset(record);
                 context.RF();
             }
         }

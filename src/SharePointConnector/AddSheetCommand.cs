@@ -30,7 +30,7 @@ namespace SharePointConnector
           session.Open();
         }
 
-        ExcelHelper.RequireFile("sheet", context.RI());
+        ExcelHelper.RequireFile("sheet", context.GetInput());
         // The given sheet, defaulting to "sheet1", is deleted, not added, before the save.
         session.DeleteSheet(ExcelCommandBase2.GetOrDefault(context, "sheet", "sheet1"));
         session.Save(false);

@@ -98,7 +98,7 @@ namespace SharePointConnector
 		/// https://learn.microsoft.com/en-us/rest/api/storageservices/datalakestoragegen2/path/list?view=rest-storageservices-datalakestoragegen2-2018-11-09#pathlistschema
 		public void jjP(ConnectionContext p_element)
 		{
-			JsonNodeBuilder r = p_element.Ru();
+			JsonNodeBuilder r = p_element.GetOutput();
 
 			bool isDir = AttributeMatcher.gS(r.jlu("isDirectory"), false);
 

@@ -24,7 +24,7 @@ namespace SharePointConnector {
 				conn.Open();
 				SheetHandle range = ExcelCommandBase2.OpenSheet(conn, text);
 				RangeCursor cursor = range.GetCursor();
-				ExcelHelper.RequireColumns("cell", c.RI());
+				ExcelHelper.RequireColumns("cell", c.GetInput());
 				int[] array = ExcelCommandBase2.GetColumnIndexes(range, ExcelCommandBase2.ReadHeaders(c, "cell"));
 				string[] array2 = ExcelCommandBase2.ReadHeaders(c, "dataType");
 				if (array.Length == 0) {
@@ -53,7 +53,7 @@ namespace SharePointConnector {
 					array3 = new string[]{
 						"value"
 					};
-					ExcelHelper.RequireColumns("value", c.RI());
+					ExcelHelper.RequireColumns("value", c.GetInput());
 				}
 				int i = 0;
 				while (i < array3.Length) {

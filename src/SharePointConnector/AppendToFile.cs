@@ -130,7 +130,7 @@ namespace SharePointConnector
 				content = AttributeMatcher.fA(parameters.GetContent());
 				done = SendChunk(context, parameters, content);
 			}
-			context.Ru().jlF("*");
+			context.GetOutput().jlF("*");
 			context.SetOutput("Success", AttributeMatcher.Dy(done));
 			context.RF();
 		}

@@ -8,8 +8,8 @@ namespace SharePointConnector
         /// <param name="context">Command whose OAuth 2.0 authorization to be completed.</param>
         public override void Execute(ConnectionContext context)
         {
-            JsonNodeBuilder dest = context.RE();
-            AttributeMatcher.JF(context.RI(), dest, false);
+            JsonNodeBuilder dest = context.CreateInput();
+            AttributeMatcher.JF(context.GetInput(), dest, false);
             this.T(context, new AzureStorageOAuthProfile(dest));
         }
     }

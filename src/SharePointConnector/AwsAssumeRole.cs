@@ -11,9 +11,9 @@ namespace SharePointConnector
             return "";
         }
         public void Execute(ConnectionContext a) {
-            HttpRequest request = new HttpRequest(a.RI(), DataTypeConverter.oL(a));
+            HttpRequest request = new HttpRequest(a.GetInput(), DataTypeConverter.oL(a));
             HttpCall call = new HttpCall(request);
-            JsonNodeBuilder settings = a.RE();
+            JsonNodeBuilder settings = a.CreateInput();
             AttributeMatcher.JT(settings, AmazonErrorPaths.ErrorMessageXPaths, AmazonErrorPaths.ErrorCodeXPaths);
             request.Kw(settings);
             string text;

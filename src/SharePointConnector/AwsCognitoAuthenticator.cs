@@ -51,8 +51,8 @@ namespace SharePointConnector {
               connection.SetConnectionProperty("_accessToken", cognito.GetAccessToken());
               connection.SetConnectionProperty("_idToken", cognito.GetIdToken());
               connection.SetConnectionProperty("_refreshToken", cognito.GetRefreshToken());
-              context.Ru().cB("credentialsexpiresin", cognito.GetExpiresIn());
-              context.Ru().cB("credentialstoken", AttributeMatcher.DX("_accessToken={0};_idToken={1};_refreshToken={2};", cognito.GetAccessToken(), cognito.GetIdToken(), cognito.GetRefreshToken()));
+              context.GetOutput().cB("credentialsexpiresin", cognito.GetExpiresIn());
+              context.GetOutput().cB("credentialstoken", AttributeMatcher.DX("_accessToken={0};_idToken={1};_refreshToken={2};", cognito.GetAccessToken(), cognito.GetIdToken(), cognito.GetRefreshToken()));
               context.RF();
           }
 

@@ -277,7 +277,7 @@ namespace SharePointConnector {
     }
 
     public static void ApplyRoleCredentials(ConnectionContext context, ConnectionContext2 connection, JsonNodeBuilder settings) {
-      JsonNodeBuilder request = context.RE();
+      JsonNodeBuilder request = context.CreateInput();
       AttributeMatcher.JF(settings, request, false);
 
       string commandRole = AttributeMatcher.gB(request.jlu("RoleARN"), request.jlu("AWSRoleARN"));
@@ -309,9 +309,9 @@ namespace SharePointConnector {
         if(!AttributeMatcher.DT(expiration)) {
           long expiresAt = DateTimeValue2.y(expiration, "").ja();
           long now = DateTimeValue2.T().ja();
-          context.Ru().cB("credentialsexpiresin", Convert.ToString(expiresAt - now));
+          context.GetOutput().cB("credentialsexpiresin", Convert.ToString(expiresAt - now));
         }
-        context.Ru().cB("credentialstoken", AttributeMatcher.DX("_accesskey={0};_secretkey={1};_sessiontoken={2};_expires={3}", accessKey, secretKey, sessionToken, expiration));
+        context.GetOutput().cB("credentialstoken", AttributeMatcher.DX("_accesskey={0};_secretkey={1};_sessiontoken={2};_expires={3}", accessKey, secretKey, sessionToken, expiration));
         context.RF();
       }
       else {

@@ -29,9 +29,9 @@ namespace SharePointConnector
             {
                 ConnectionContext2 connection = (ConnectionContext2)context.zR("connection");
 
-                JsonNodeBuilder dest = context.RE();
+                JsonNodeBuilder dest = context.CreateInput();
                 
-                AttributeMatcher.JF(context.RI(), dest, false);
+                AttributeMatcher.JF(context.GetInput(), dest, false);
                 dest.cB("UseOriginalCredentials", "true");
 
                 AwsCredentialResolver.ApplyAwsAuthentication(dest, connection);

@@ -7,7 +7,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
     
     public void ExecuteBatchItemOperation(ConnectionContext context) {
         BatchServiceClient batchClient = new BatchServiceClient(this);
-        String operationName = context.Ru().jlu("operationname");
+        String operationName = context.GetOutput().jlu("operationname");
         bool isMoveOrRename = AttributeMatcher.gh(operationName, "spsMoveAttachmentOrDocument") || AttributeMatcher.gh(operationName, "spsRenameAttachmentOrDocument");
         ActionHelper.D(context, batchClient);
         if (AttributeMatcher.f()) {
@@ -46,7 +46,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
                         batchClient.o(i, j);
                         String fieldName = context.cd("fieldname", j);
                         batchClient.T(i, fieldName);
-                        if (context.RI().jlE("attr_" + fieldName).Length != 0) {
+                        if (context.GetInput().jlE("attr_" + fieldName).Length != 0) {
                             fieldName = "attr_" + fieldName;
                         }
                         String fieldValue = context.cd(fieldName, i);
@@ -104,8 +104,8 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
     }
 
     public void BuildBatchItemResponse(ConnectionContext context) {
-        JsonNodeBuilder row = context.Ru();
-        context.SetOutput("id", context.Ru().jlu("ows_id"));
+        JsonNodeBuilder row = context.GetOutput();
+        context.SetOutput("id", context.GetOutput().jlu("ows_id"));
         if (itemCount > -1) {
             if (AttributeMatcher.DT(row.jlu("errortext"))) {
                 context.SetOutput("Success", "true");

@@ -234,7 +234,7 @@ namespace SharePointConnector
             ConnectionContext context = this.GetContext();
             for (int i = 0; i < rows.Count; i++)
             {
-                JsonNodeBuilder output = context.Ru();
+                JsonNodeBuilder output = context.GetOutput();
                 foreach (string name in rows[i].GetNames())
                 {
                     output.cB(name, rows[i].jlu(name));
@@ -267,7 +267,7 @@ namespace SharePointConnector
 
             public void jjP(ConnectionContext record)
             {
-                Rows.Add(record.Ru().Clone());
+                Rows.Add(record.GetOutput().Clone());
             }
         }
 

@@ -412,7 +412,7 @@ namespace SharePointConnector
 
 			public void jjP(ConnectionContext element)
 			{
-				JsonNodeBuilder result = element.Ru();
+				JsonNodeBuilder result = element.GetOutput();
 
 				// the search API doesn't support listing only folders, but 'folder_upload_email' type has no corresponding children
 				if (AttributeMatcher.gh(result.jlu("type"), "file") ||

@@ -6,8 +6,8 @@ namespace SharePointConnector
     {
         public override void Execute(ConnectionContext context)
         {
-            JsonNodeBuilder dest = context.RE();
-            AttributeMatcher.JF(context.RI(), dest, false);
+            JsonNodeBuilder dest = context.CreateInput();
+            AttributeMatcher.JF(context.GetInput(), dest, false);
             this.p(context, new AzureStorageOAuthProfile(dest));
         }
     }

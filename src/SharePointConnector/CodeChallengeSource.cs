@@ -117,7 +117,7 @@ namespace SharePointConnector
             if (request == null)
             {
                 IDataConnection connection = context == null ? null : context.zR("connection") as IDataConnection;
-                request = new HttpRequest(context == null ? null : context.RI(), connection == null ? null : connection.GetLogger());
+                request = new HttpRequest(context == null ? null : context.GetInput(), connection == null ? null : connection.GetLogger());
             }
             return request;
         }

@@ -36,10 +36,10 @@ namespace SharePointConnector
 			Context = cInt;
 
 			// Get request param
-			Request = cInt.RE();
+			Request = cInt.CreateInput();
 
 			// analyze query parameter
-			AttributeMatcher.JF(cInt.RI(), Request, false);
+			AttributeMatcher.JF(cInt.GetInput(), Request, false);
 
 			// get connection from context
 			Connection = (ConnectionContext2)cInt.zR("connection");
@@ -164,7 +164,7 @@ namespace SharePointConnector
 					iSShort = new ItemList<string>();
 					// The batch gets its own settings object seeded from Request, so per-row
 					// attributes never leak into Request itself.
-					aZq2 = Context.RE();
+					aZq2 = Context.CreateInput();
 					AttributeMatcher.JF(Request, aZq2, false);
 					iCInt = 0;
 

@@ -28,7 +28,7 @@ namespace SharePointConnector
 
 			// The output always reports "True" here. A failed request raises an error from
 			// ExecuteWithHandling before this point.
-			context.Ru().jlF("*");
+			context.GetOutput().jlF("*");
 			context.SetOutput("Success", "True");
 			context.RF();
 		}

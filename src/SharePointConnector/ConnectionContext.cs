@@ -28,7 +28,6 @@ namespace SharePointConnector {
     }
 
     // ---- inputs
-    public JsonNodeBuilder RI() { return input; }
     public JsonNodeBuilder GetInput() { return input; }
     public JsonNodeBuilder GetInputs() { return input; }
     public string GetAttribute(string name) { return input.jlu(name); }
@@ -62,10 +61,8 @@ namespace SharePointConnector {
     public void SetValue(string name, object value) { objects[name] = value; }
 
     // ---- outputs
-    public JsonNodeBuilder Ru() { return output; }
     public JsonNodeBuilder GetOutput() { return output; }
     public JsonNodeBuilder GetItem() { return output; }
-    public JsonNodeBuilder RE() { return new JsonNodeBuilder(); }
     public JsonNodeBuilder CreateInput() { return new JsonNodeBuilder(); }
     public JsonNodeBuilder CreateItem() { return new JsonNodeBuilder(); }
     public void SetAttribute(string name, string value) { output.cB(name, value); }

@@ -129,12 +129,12 @@ namespace SharePointConnector
 			// once we are done with the first request, the remaining content is appended to the file.
 			if (fileInputStream != null)
 			{
-				JsonNodeBuilder json = context.RE();
-				AttributeMatcher.JF(context.RI(), json, false);
+				JsonNodeBuilder json = context.CreateInput();
+				AttributeMatcher.JF(context.GetInput(), json, false);
 				context.cN(new AppendToFile(fileInputStream), json);
 			}
 
-			context.Ru().jlF("*");
+			context.GetOutput().jlF("*");
 			context.SetOutput("Success", AttributeMatcher.Dy(toContinue));
 			context.RF();
 		}

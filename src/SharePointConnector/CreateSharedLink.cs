@@ -27,15 +27,15 @@ namespace SharePointConnector {
 			builder.AddPath(path, value, JsonPatchOperation.A);
 		}
 		public void Execute(ConnectionContext context) {
-			JsonNodeBuilder input = context.RE();
-			AttributeMatcher.JF(context.RI(), input, false);
+			JsonNodeBuilder input = context.CreateInput();
+			AttributeMatcher.JF(context.GetInput(), input, false);
 			JsonXPathBuilder body = new JsonXPathBuilder();
 			// The shared_link object is created first so that an empty input still sends a
 			// shared_link node.
 			body.AddPath("/json", "shared_link", JsonPatchOperation.y);
 			HttpRequest request = new HttpRequest(input, DataTypeConverter.oL(context));
 			request.s("Bearer " + input.jlu("accesstoken"));
-			string itemId = context.Ru().jlu("ItemId");
+			string itemId = context.GetOutput().jlu("ItemId");
 			string asUserId = context.GetInput("AsUserId");
 			itemType = context.GetInput("ItemType");
 			string url;
@@ -50,7 +50,7 @@ namespace SharePointConnector {
 			url += itemId;
 			request.mi(url);
 			// This flag has to be set before the field loop because AddLinkProperty reads it.
-			collaboratorsAccess = AttributeMatcher.gh(context.Ru().jlu("access"), "collaborators");
+			collaboratorsAccess = AttributeMatcher.gh(context.GetOutput().jlu("access"), "collaborators");
 			if (!AttributeMatcher.DT(asUserId)) {
 				request.K("As-User", asUserId);
 			}
@@ -60,7 +60,7 @@ namespace SharePointConnector {
 				// can_download is skipped when access is "collaborators", so the request never
 				// carries both.
 				if (!AttributeMatcher.gh(field, "can_download") || !collaboratorsAccess) {
-					AddLinkProperty(body, "/json/shared_link/" + field, context.Ru().jlu(field));
+					AddLinkProperty(body, "/json/shared_link/" + field, context.GetOutput().jlu(field));
 				}
 			}
 			request.KV("application/json");
@@ -89,7 +89,7 @@ namespace SharePointConnector {
 		/// gh.
 		/// </summary>
 		public void FilterResponseFields(ConnectionContext context) {
-			foreach (string name in context.Ru().RN()) {
+			foreach (string name in context.GetOutput().RN()) {
 				bool keep = false;
 				foreach (string resultField in resultFields) {
 					if (AttributeMatcher.gh(name, resultField)) {
@@ -98,7 +98,7 @@ namespace SharePointConnector {
 					}
 				}
 				if (!keep) {
-					context.Ru().jlF(name);
+					context.GetOutput().jlF(name);
 				}
 			}
 		}

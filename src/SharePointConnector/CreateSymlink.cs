@@ -26,7 +26,7 @@ namespace SharePointConnector
 			request.ExecuteWithHandling("put");
 
 			// Success is always "True" because a failure raises an error first.
-			context.Ru().jlF("*");
+			context.GetOutput().jlF("*");
 			context.SetOutput("Success", "True");
 			context.RF();
 		}

@@ -95,7 +95,7 @@ namespace SharePointConnector
 				}
 				try
 				{
-					JsonNodeBuilder adapter = Connection.Ru();
+					JsonNodeBuilder adapter = Connection.GetOutput();
 					adapter.jlO(true);
 					adapter.jlA(ColumnMap);
 					adapter.AddRow(Fields);

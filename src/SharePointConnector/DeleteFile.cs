@@ -20,8 +20,8 @@ namespace SharePointConnector
 			parameters.AddParams(scx, ssx);
 
 			// send the request
-			JsonNodeBuilder json = context.RE();
-			AttributeMatcher.JF(context.RI(), json, true);
+			JsonNodeBuilder json = context.CreateInput();
+			AttributeMatcher.JF(context.GetInput(), json, true);
 			// The context is stored before FR is called because ReceiveRow uses it to write the
 			// result.
 			currentContext = context;
@@ -40,7 +40,7 @@ namespace SharePointConnector
 		{
 			// A missing or unreadable "boolean" in the reply counts as false.
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
-			currentContext.Ru().jlA(new PropertyDictionary());
+			currentContext.GetOutput().jlA(new PropertyDictionary());
 			currentContext.SetOutput("Success", done.ToString());
 			currentContext.RF();
 		}

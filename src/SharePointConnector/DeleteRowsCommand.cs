@@ -38,7 +38,7 @@ namespace SharePointConnector
         throw ExcelMessages.CreateException("DeleteRowException", "The row count to delete from the document was not a positive integer.", System.Array.Empty<object>());
       }
 
-      ExcelHelper.RequireColumns("rowid", context.RI());
+      ExcelHelper.RequireColumns("rowid", context.GetInput());
       int rowIdCount = context.zV("rowid");
 
       if (rowIdCount != 0)

@@ -27,7 +27,7 @@ namespace SharePointConnector
 
 			// Success is set to "True" without checking anything, because errors surface as
 			// exceptions before this point.
-			context.Ru().jlF("*");
+			context.GetOutput().jlF("*");
 			context.SetOutput("Success", "True");
 			context.RF();
 		}

@@ -314,7 +314,7 @@ namespace SharePointConnector
 			bool isXml = format != null ? AttributeMatcher.gh(format, "xml") : contentType != null && contentType.ToLowerInvariant().Contains("xml") || contentType == null && startsWithMarkup;
 			ItemList<string> paths = new ItemList<string>(repeatPaths);
 			paths.AddAll(subRepeatPaths);
-			ConnectionContext rowContext = new ConnectionContext(context.RI(), this);
+			ConnectionContext rowContext = new ConnectionContext(context.GetInput(), this);
 			object pageProvider = context.zR("PAGEPROVIDER");
 			if (pageProvider != null)
 			{
@@ -445,17 +445,17 @@ namespace SharePointConnector
 			rows.Add(row);
 			if (observer is ResultReceiver)
 			{
-				AttributeMatcher.JF(row, context.Ru(), true);
+				AttributeMatcher.JF(row, context.GetOutput(), true);
 				((ResultReceiver) observer).jjP(context);
 			}
 			else if (observer is IConnectionCommand)
 			{
-				AttributeMatcher.JF(row, context.Ru(), true);
+				AttributeMatcher.JF(row, context.GetOutput(), true);
 				((IConnectionCommand) observer).ReceiveRow(row);
 			}
 			else if (observer == null && push)
 			{
-				AttributeMatcher.JF(row, context.Ru(), true);
+				AttributeMatcher.JF(row, context.GetOutput(), true);
 				context.RF();
 			}
 		}

@@ -119,9 +119,9 @@ namespace SharePointConnector {
                 "/json/status"};
         
         public void Execute(ConnectionContext request) {
-            JsonNodeBuilder record = request.RE();
+            JsonNodeBuilder record = request.CreateInput();
             AttributeMatcher.JF(
-                request.RI(),
+                request.GetInput(),
                 record,
                 false);
             AttributeMatcher.JT(record, ResponseErrorPaths, ResponseStatusPaths);
@@ -138,13 +138,13 @@ namespace SharePointConnector {
                 client.K("As-User", asUserId);
             }
 
-            string srcFileId = request.Ru().jlu("FileID");
+            string srcFileId = request.GetOutput().jlu("FileID");
             if (AttributeMatcher.DT(srcFileId)) {
                 throw new ParseException("500", "FileID input is required.");
             }
-            string destinationFolderId = request.Ru().jlu("DestinationFolderId");
-            string fileVersionID = request.Ru().jlu("FileVersionID");
-            string newName = request.Ru().jlu("NewName");
+            string destinationFolderId = request.GetOutput().jlu("DestinationFolderId");
+            string fileVersionID = request.GetOutput().jlu("FileVersionID");
+            string newName = request.GetOutput().jlu("NewName");
             JsonXPathBuilder reqJson = new JsonXPathBuilder();
             if (!AttributeMatcher.DT(destinationFolderId)) {
                 reqJson.AddPath("/json/parent/id",
@@ -192,10 +192,10 @@ namespace SharePointConnector {
         void ResultReceiver.jjP(ConnectionContext request) { RemoveNonIdFields(request); }
 
         public void RemoveNonIdFields(ConnectionContext request) {
-            string[] colNames = request.Ru().RN();
+            string[] colNames = request.GetOutput().RN();
             for (int i = 0; (i < colNames.Length); i = (i + 1)) {
                 if (!AttributeMatcher.gh(colNames[i], "id")) {
-                    request.Ru().jlF(colNames[i]);
+                    request.GetOutput().jlF(colNames[i]);
                 }
             }
         }
@@ -213,9 +213,9 @@ namespace SharePointConnector {
                 "/json/status"};
         
         public void Execute(ConnectionContext request) {
-            JsonNodeBuilder record = request.RE();
+            JsonNodeBuilder record = request.CreateInput();
             AttributeMatcher.JF(
-                request.RI(),
+                request.GetInput(),
                 record,
                 false);
             AttributeMatcher.JT(record, ResponseErrorPaths, ResponseStatusPaths);
@@ -232,12 +232,12 @@ namespace SharePointConnector {
                 client.K("As-User", asUserId);
             }
 
-            string srcFolderId = request.Ru().jlu("FolderID");
+            string srcFolderId = request.GetOutput().jlu("FolderID");
             if (AttributeMatcher.DT(srcFolderId)) {
                 throw new ParseException("500", "folderID input is required.");
             }
-            string destinationFolderId = request.Ru().jlu("DestinationFolderId");
-            string newName = request.Ru().jlu("NewName");
+            string destinationFolderId = request.GetOutput().jlu("DestinationFolderId");
+            string newName = request.GetOutput().jlu("NewName");
             JsonXPathBuilder reqJson = new JsonXPathBuilder();
             if (!AttributeMatcher.DT(destinationFolderId)) {
                 reqJson.AddPath("/json/parent/id",
@@ -280,10 +280,10 @@ namespace SharePointConnector {
         void ResultReceiver.jjP(ConnectionContext request) { RemoveNonIdFields(request); }
 
         public void RemoveNonIdFields(ConnectionContext request) {
-            string[] colNames = request.Ru().RN();
+            string[] colNames = request.GetOutput().RN();
             for (int i = 0; (i < colNames.Length); i = (i + 1)) {
                 if (!AttributeMatcher.gh(colNames[i], "id")) {
-                    request.Ru().jlF(colNames[i]);
+                    request.GetOutput().jlF(colNames[i]);
                 }
             }
         }
@@ -317,7 +317,7 @@ namespace SharePointConnector {
             if (((this.statusCode == 200)
                         || (this.statusCode == 204))) {
                 // Delete was successful!
-                request.Ru();
+                request.GetOutput();
                 request.SetOutput(
                     "Success",
                  "true");
@@ -358,9 +358,9 @@ namespace SharePointConnector {
             if (downloadFile) {
                 conn.f(EvdeFen.Sql.LogLevel.F, "DownloadFile");
             }
-            JsonNodeBuilder record = request.RE();
+            JsonNodeBuilder record = request.CreateInput();
             AttributeMatcher.JF(
-                request.RI(),
+                request.GetInput(),
                 record,
                 false);
             AttributeMatcher.JT(record, ResponseMessagePaths, ResponseStatusPaths);
@@ -423,7 +423,7 @@ namespace SharePointConnector {
                         new object[0]);
                 }
             }
-            request.Ru().jlF("*");
+            request.GetOutput().jlF("*");
             if (((RESULT != null) 
                         && (RESULT.Length != 0))) {
                 request.SetOutput("FileData",
@@ -530,32 +530,32 @@ namespace SharePointConnector {
 
         public void ProcessResponse(ConnectionContext request) {
             this.rowCount = (this.rowCount + 1);
-            JsonNodeBuilder obj = request.Ru();
+            JsonNodeBuilder obj = request.GetOutput();
             if (((!AttributeMatcher.DT(obj.jlu("type")))
                         && AttributeMatcher.gh(obj.jlu("type"), "error"))) {
                 if (((!AttributeMatcher.gh(obj.jlu("status"), "404"))
                             || AttributeMatcher.DT(request.GetInput("recurring")))) {
                     string messageToOuput = "";
-                    if (!AttributeMatcher.DT(request.Ru().cP("context_info_errors_message", 0))) {
+                    if (!AttributeMatcher.DT(request.GetOutput().cP("context_info_errors_message", 0))) {
                         int i = 0;
-                        while (!AttributeMatcher.DT(request.Ru().cP("context_info_errors_message", i))) {
-                            messageToOuput = (messageToOuput + request.Ru().cP("context_info_errors_message", i));
+                        while (!AttributeMatcher.DT(request.GetOutput().cP("context_info_errors_message", i))) {
+                            messageToOuput = (messageToOuput + request.GetOutput().cP("context_info_errors_message", i));
                             i = (i + 1);
-                            if (!AttributeMatcher.DT(request.Ru().cP("context_info_errors_message", i))) {
+                            if (!AttributeMatcher.DT(request.GetOutput().cP("context_info_errors_message", i))) {
                                 messageToOuput = (messageToOuput + ", ");
                             }
                         }
                     } else {
-                        messageToOuput = request.Ru().jlu("message");
+                        messageToOuput = request.GetOutput().jlu("message");
                     }
-                    throw new ParseException(request.Ru().jlu("status"),
+                    throw new ParseException(request.GetOutput().jlu("status"),
                         messageToOuput);
                 }
             }
             if (this.hasError) {
                 string msg;
-                if ((!AttributeMatcher.DT(request.Ru().jlu("message")))) {
-                    msg = request.Ru().jlu("message");
+                if ((!AttributeMatcher.DT(request.GetOutput().jlu("message")))) {
+                    msg = request.GetOutput().jlu("message");
                 } else {
                     msg = this.errorMessage;
                 }
@@ -622,7 +622,7 @@ namespace SharePointConnector {
             this.responseHandler.v(true);
             this.responseHandler.y(ErrorHandler.ijg);
 
-            HttpRequest client = new HttpRequest(request.RI(), DataTypeConverter.oL(request));
+            HttpRequest client = new HttpRequest(request.GetInput(), DataTypeConverter.oL(request));
             client.f(SearchAction.JsonContentType);
             client.s(("Bearer " + request.GetInput("accesstoken")));
             string asUserId = request.GetInput("AsUserId");
@@ -904,7 +904,7 @@ namespace SharePointConnector {
             // Removes the item from the trash
             string permRemovalUrl = AttributeMatcher.gh(type, "file") ? "https://api.box.com/2.0/files/{0}/trash" : (AttributeMatcher.gh(type, "folder") ? "https://api.box.com/2.0/folders/{0}/trash" : "https://api.box.com/2.0/web_links/{0}/trash");
 
-            HttpRequest client = new HttpRequest(request.RI(), DataTypeConverter.oL(request));
+            HttpRequest client = new HttpRequest(request.GetInput(), DataTypeConverter.oL(request));
             client.s(("Bearer " + request.GetInput("accesstoken")));
             string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {

@@ -22,7 +22,7 @@ namespace SharePointConnector {
         public CodeChallengeSource BuildTokenRequest(ConnectionContext request) {
             CodeChallengeSource OAuthInfo = CodeChallengeSource.OZ(request);
 
-            request.RI();
+            request.GetInput();
             OAuthInfo.L("2.0");
 
             OAuthInfo.dL("authorization_code");
@@ -32,8 +32,8 @@ namespace SharePointConnector {
         }
 
         public void Execute(ConnectionContext request) {
-            JsonNodeBuilder reccordInfo = request.RE();
-            AttributeMatcher.JF(request.RI(), reccordInfo, false);
+            JsonNodeBuilder reccordInfo = request.CreateInput();
+            AttributeMatcher.JF(request.GetInput(), reccordInfo, false);
 
             CodeChallengeSource OAuthInfo = this.BuildTokenRequest(request);
             if (AttributeMatcher.gh(request.GetInput("ImpersonateUserMode"), "ADMIN")) {
@@ -144,9 +144,9 @@ namespace SharePointConnector {
         }
 
         public String BuildAuthorizeUrl(CodeChallengeSource OAuthInfo, ConnectionContext request) {
-            JsonNodeBuilder record = request.RE();
+            JsonNodeBuilder record = request.CreateInput();
             AttributeMatcher.JF(
-                request.RI(),
+                request.GetInput(),
                 record,
                 false);
 
@@ -196,7 +196,7 @@ namespace SharePointConnector {
         public static void SendLockRequest(string reqJson, ConnectionContext request, string fileId) {
             string thisFileUrl = "https://api.box.com/2.0/files/" + fileId;
 
-            HttpRequest client = new HttpRequest(request.RI(), DataTypeConverter.oL(request));
+            HttpRequest client = new HttpRequest(request.GetInput(), DataTypeConverter.oL(request));
             client.f("application/json");
             client.s(("Bearer " + request.GetInput("accesstoken")));
             string asUserId = request.GetInput("AsUserId");
@@ -213,8 +213,8 @@ namespace SharePointConnector {
             } finally {
                 connection.o();
             }
-            request.Ru().jlF("*");
-            request.Ru().cB("Success", "true");
+            request.GetOutput().jlF("*");
+            request.GetOutput().cB("Success", "true");
 
             // Indicate we're done
             request.RF();

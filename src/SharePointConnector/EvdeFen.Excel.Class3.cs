@@ -16,7 +16,7 @@ namespace SharePointConnector {
                             + (clientId
                             + ("&client_secret=" + clientSecret))));
 
-            HttpRequest httpRequest = new HttpRequest(request.RI(), DataTypeConverter.oL(request));
+            HttpRequest httpRequest = new HttpRequest(request.GetInput(), DataTypeConverter.oL(request));
             httpRequest.TM().Add("client_id");
             httpRequest.TM().Add("client_secret");
             httpRequest.TM().Add("refresh_token");
@@ -47,7 +47,7 @@ namespace SharePointConnector {
         void ResultReceiver.jjP(ConnectionContext request) { CopyTokenOutputs(request); }
 
         public void CopyTokenOutputs(ConnectionContext request) {
-            JsonNodeBuilder result = request.Ru();
+            JsonNodeBuilder result = request.GetOutput();
             request.SetOutput("OAuthAccessToken",
                 result.jlu("access_token"));
             request.SetOutput("OAuthRefreshToken",
@@ -90,8 +90,8 @@ namespace SharePointConnector {
 
         public BoxRequest(ConnectionContext request) {
             this.context = request;
-            this.record = request.RE();
-            AttributeMatcher.JF(this.context.RI(), record, false);
+            this.record = request.CreateInput();
+            AttributeMatcher.JF(this.context.GetInput(), record, false);
             AttributeMatcher.JT(record, ResponseStatusPaths, ResponseMessagePaths);
         }
 

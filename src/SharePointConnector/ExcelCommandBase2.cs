@@ -321,7 +321,7 @@ namespace SharePointConnector
 
     protected static String[] ReadHeaders(ConnectionContext context, String name)
     {
-      var settings = context.RI();
+      var settings = context.GetInput();
       int count = settings.jlk(name);
       var headers = new String[count];
 

@@ -96,7 +96,7 @@ namespace SharePointConnector {
 
 				ap[bl] = SheetUtils.ColumnIndexOf(bm);
 			}
-			JsonNodeBuilder aq = c.Ru();
+			JsonNodeBuilder aq = c.GetOutput();
 			aq.jlO(true);
 			ValueMap<string, int> @as = new ValueMap<string, int>();
 			int au = 1;

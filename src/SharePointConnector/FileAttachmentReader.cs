@@ -17,7 +17,7 @@ namespace SharePointConnector {
          base.MapItemFields(command);
          
          
-   JsonNodeBuilder result = command.Ru();
+   JsonNodeBuilder result = command.GetOutput();
          
          result.cB("filename", GetListItemsOperation.StripVersionSuffix(result.jlu("ows_fileleafref")));
             result.cB("filesize", GetListItemsOperation.StripVersionSuffix(result.jlu("ows_file_x0020_size")));

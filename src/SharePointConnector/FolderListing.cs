@@ -74,7 +74,7 @@ namespace SharePointConnector
 
 		public void jjP(ConnectionContext obj)
 		{
-			JsonNodeBuilder j = obj.Ru ();
+			JsonNodeBuilder j = obj.GetOutput ();
 			// Called for the top-level object and for each entry; cursor and has_more are read
 			// from every object, so only the top-level values matter.
 			this.cursor= j.jlu("cursor");

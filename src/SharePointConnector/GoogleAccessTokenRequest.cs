@@ -103,7 +103,7 @@ namespace SharePointConnector
 				// returns without touching the OAuth driver.
 				if (AttributeMatcher.gh(authScheme, "GCPInstanceAccount"))
 				{
-					HttpRequest driver = new HttpRequest(context.RI(), DataTypeConverter.oL(context));
+					HttpRequest driver = new HttpRequest(context.GetInput(), DataTypeConverter.oL(context));
 					driver.mi("http://metadata.google.internal/computeMetadata/v1/instance/service-accounts/default/token");
 					driver.Kp("application/json");
 					driver.f("application/json");

@@ -10,8 +10,8 @@ namespace SharePointConnector
 		/// </summary>
 		public static void ConfigureCertStore(ConnectionContext context, ICommand command)
 		{
-			JsonNodeBuilder json = context.RE();
-			AttributeMatcher.JF(context.RI(), json, false);
+			JsonNodeBuilder json = context.CreateInput();
+			AttributeMatcher.JF(context.GetInput(), json, false);
 			string storeType = json.jlu("jwt_cert_store_type");
 			if (AttributeMatcher.gh(storeType, "GOOGLEJSON"))
 			{

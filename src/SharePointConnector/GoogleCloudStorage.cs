@@ -200,7 +200,7 @@ namespace SharePointConnector {
 				items = ConnectionStringParser2.BuildFileFilter(connectionSettings);
 			}
 			public void jjP(ConnectionContext item) {
-				JsonNodeBuilder values = item.Ru();
+				JsonNodeBuilder values = item.GetOutput();
 				string name = values.jlu("name");
 				int slash = name.LastIndexOf("/");
 				// A name ending in "/" is a zero-byte folder placeholder, and it is treated as a

@@ -420,7 +420,7 @@ namespace SharePointConnector {
 					} while (!AttributeMatcher.DT(pageToken));
 				}
 				public void jjP(ConnectionContext item) {
-					JsonNodeBuilder values = item.Ru();
+					JsonNodeBuilder values = item.GetOutput();
 					long modified = ! AttributeMatcher.DT(values.jlu("modifiedTime")) ? DateTimeValue2.G(values.jlu("modifiedTime")).jv() : -1;
 					long created = ! AttributeMatcher.DT(values.jlu("createdTime")) ? DateTimeValue2.G(values.jlu("createdTime")).jv() : -1;
 					GoogleDriveResources.FolderNode node = new GoogleDriveResources.FolderNode(values.jlu("id"), values.jlu("name"), ! AttributeMatcher.gh(values.jlu("mimeType"), "application/vnd.google-apps.folder"), null, modified, created);

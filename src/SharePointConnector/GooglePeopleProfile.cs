@@ -20,7 +20,7 @@ namespace SharePointConnector
 		public void Execute(ConnectionContext context)
 		{
 			// Create an HTTP request with the connection settings
-			HttpRequest domTreeDriver = new HttpRequest(context.RI(), DataTypeConverter.oL(context));
+			HttpRequest domTreeDriver = new HttpRequest(context.GetInput(), DataTypeConverter.oL(context));
 
 			// Set the authorization and the content type
 			domTreeDriver.s("Bearer " + context.GetInput("token"));
@@ -57,17 +57,17 @@ namespace SharePointConnector
 		public void jjP(ConnectionContext context)
 		{
 			// Get the json document as string
-			JsonNodeBuilder json = context.RE();
+			JsonNodeBuilder json = context.CreateInput();
 			json.jlO(true);
 			// The current record is copied before the reader and output are cleared, because
 			// clearing them would lose it.
-			AttributeMatcher.JF(context.Ru(), json, false);
+			AttributeMatcher.JF(context.GetOutput(), json, false);
 
 			// Clear the record currently stored with reader
-			context.Ru().jlN(new ObjectList());
+			context.GetOutput().jlN(new ObjectList());
 
 			// Clear the output that is auto-created
-			context.Ru().jlA(new PropertyDictionary());
+			context.GetOutput().jlA(new PropertyDictionary());
 
 			string emails = "";
 			// The count is read again on each pass. A profile with no emails gives an empty

@@ -14,7 +14,7 @@ namespace SharePointConnector
         public virtual JsonNodeBuilder CreateAuthSettings(ConnectionContext context)
         {
             JsonNodeBuilder settings = new JsonNodeBuilder();
-            JsonNodeBuilder input = context.RI();
+            JsonNodeBuilder input = context.GetInput();
             foreach (string name in input.GetNames())
             {
                 for (int index = 0; index < input.jlk(name); index++)

@@ -7,7 +7,7 @@ namespace SharePointConnector
   {
     public void Execute(ConnectionContext context)
     {
-        HttpRequest request = new HttpRequest(context.RI(), DataTypeConverter.oL(context));
+        HttpRequest request = new HttpRequest(context.GetInput(), DataTypeConverter.oL(context));
         request.mi("https://iam.bluemix.net/identity/token");
         request.s("Basic " + AttributeMatcher.yR(""));
         request.Kp("application/x-www-form-urlencoded");

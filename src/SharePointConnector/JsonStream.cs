@@ -490,7 +490,7 @@ namespace SharePointConnector {
       // requested at most once.
       while (elementState.o()) {
         RequestPage();
-        JsonNodeBuilder k = context.Ru();
+        JsonNodeBuilder k = context.GetOutput();
         k.jlO(true);
         k.jlN(elementState.T());
         k.jlA(elementState.y());
@@ -505,7 +505,7 @@ namespace SharePointConnector {
       // When the document produced no records, one record carrying the outer values is emitted and
       // marked with the "@isoutervalue" column set to true.
       if (!c && isRootClosed && emitOuterValue) {
-        JsonNodeBuilder t = context.Ru();
+        JsonNodeBuilder t = context.GetOutput();
         elementState.D("/json/@isoutervalue", "@isoutervalue", "true");
         elementState.J();
         t.jlO(true);

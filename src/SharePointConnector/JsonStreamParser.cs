@@ -315,7 +315,7 @@ namespace SharePointConnector
 			// Drains every completed row; with no receiver set the context is called directly.
 			while (JsonOutput.o())
 			{
-				JsonNodeBuilder a = OutputContext.Ru();
+				JsonNodeBuilder a = OutputContext.GetOutput();
 				a.jlO(true);
 				a.jlN(JsonOutput.T());
 				a.jlA(JsonOutput.y());

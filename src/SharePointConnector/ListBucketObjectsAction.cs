@@ -9,8 +9,8 @@ namespace SharePointConnector
 
     public void Execute(ConnectionContext context)
     {
-      JsonNodeBuilder settings = context.RE();
-      AttributeMatcher.JF(context.RI(), settings, false);
+      JsonNodeBuilder settings = context.CreateInput();
+      AttributeMatcher.JF(context.GetInput(), settings, false);
       settings.cB("repeatelementxpath", "/ListBucketResult/Contents");
       settings.cB("requesttype", "get");
       settings.cB("defaultcontenttype", "xml");

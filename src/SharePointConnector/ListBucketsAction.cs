@@ -12,8 +12,8 @@ namespace SharePointConnector
       public void Execute(ConnectionContext context)
     {
         this.context = context;
-        JsonNodeBuilder settings = context.RE();
-        AttributeMatcher.JF(context.RI(), settings, false);
+        JsonNodeBuilder settings = context.CreateInput();
+        AttributeMatcher.JF(context.GetInput(), settings, false);
         string region = AttributeMatcher.gB(settings.jlu("Region"), "us-south");
         settings.cB("requesttype", "get");
         settings.cB("url", RegionEndpointResolver.BuildEndpointUrl(region, "", "", "?extended"));

@@ -73,7 +73,7 @@ namespace SharePointConnector
 
             public void jjP(ConnectionContext record)
             {
-                JsonNodeBuilder row = record.Ru();
+                JsonNodeBuilder row = record.GetOutput();
                 if (client.templateWriter != null)
                 {
                     client.templateWriter.WriteField(client.SiteRoot.GetText(), row.jlu("Name"), row.jlu("Title"), row.jlu("Description"));

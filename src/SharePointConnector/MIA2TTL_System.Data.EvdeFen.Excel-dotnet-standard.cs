@@ -1210,7 +1210,7 @@ namespace SharePointConnector
 
             public void CollectItem(ConnectionContext context)
             {
-                JsonNodeBuilder row = context.Ru();
+                JsonNodeBuilder row = context.GetOutput();
                 string name = row.jlu("name");
                 string fullPath = this.prefix + name;
                 row.jlu("size");
@@ -1234,7 +1234,7 @@ namespace SharePointConnector
 
             public void ReadSiteId(ConnectionContext context)
             {
-                this.siteId = context.Ru().jlu("id");
+                this.siteId = context.GetOutput().jlu("id");
             }
         }
 
@@ -1257,9 +1257,9 @@ namespace SharePointConnector
 
             public void ReadDrive(ConnectionContext context)
             {
-                if (AttributeMatcher.gh(context.Ru().jlu("name"), driveName))
+                if (AttributeMatcher.gh(context.GetOutput().jlu("name"), driveName))
                 {
-                    driveId = context.Ru().jlu("id");
+                    driveId = context.GetOutput().jlu("id");
                 }
             }
         }
@@ -1268,8 +1268,8 @@ namespace SharePointConnector
         {
             public override void Process(ConnectionContext context)
             {
-                JsonNodeBuilder connectionSettings = context.RE();
-                AttributeMatcher.JF(context.RI(), connectionSettings, false);
+                JsonNodeBuilder connectionSettings = context.CreateInput();
+                AttributeMatcher.JF(context.GetInput(), connectionSettings, false);
                 p(context, new SharePointGraphStorage.GraphAuthorizer(connectionSettings));
             }
         }
@@ -1278,8 +1278,8 @@ namespace SharePointConnector
         {
             public override void Process(ConnectionContext context)
             {
-                JsonNodeBuilder connectionSettings = context.RE();
-                AttributeMatcher.JF(context.RI(), connectionSettings, false);
+                JsonNodeBuilder connectionSettings = context.CreateInput();
+                AttributeMatcher.JF(context.GetInput(), connectionSettings, false);
                 T(context, new SharePointGraphStorage.GraphAuthorizer(connectionSettings));
             }
         }

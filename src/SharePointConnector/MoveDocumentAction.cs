@@ -61,8 +61,8 @@ namespace SharePointConnector
 					client.GetOptionValue(movedDocument.Key);
 					client.ClearPaths();
 					ValueMap<string, string> metadata = client.GetDocumentByLinkFilename(movedDocument.Value);
-					context.Ru().jlA(new PropertyDictionary());
-					context.Ru().jlF("*");
+					context.GetOutput().jlA(new PropertyDictionary());
+					context.GetOutput().jlF("*");
 					IDataValueProvider keys = metadata.f();
 					while (keys.HasValue())
 					{

@@ -8,8 +8,8 @@ namespace SharePointConnector {
 			return null;
 		}
 		public void Execute(ConnectionContext context) {
-			JsonNodeBuilder input = context.RE();
-			AttributeMatcher.JF(context.RI(), input, false);
+			JsonNodeBuilder input = context.CreateInput();
+			AttributeMatcher.JF(context.GetInput(), input, false);
 			AttributeMatcher.JT(input, ErrorPaths, StatusPaths);
 			ErrorHandler errorHandler = new ErrorHandler(context);
 			errorHandler.ga(this);
@@ -52,7 +52,7 @@ namespace SharePointConnector {
 			errorHandler.D(client.T(), "/json");
 		}
 		public void FilterResponseFields(ConnectionContext context) {
-			JsonNodeBuilder row = context.Ru();
+			JsonNodeBuilder row = context.GetOutput();
 			string parentId = row.jlu("parent_id");
 			string id = row.jlu("id");
 			// All fields returned by the service are cleared, and the output keeps only Success,

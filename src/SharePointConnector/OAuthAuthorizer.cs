@@ -76,8 +76,8 @@ namespace SharePointConnector {
       }
       
       protected internal static string RetrieveRealm(ConnectionContext command, string siteUrl) {
-         JsonNodeBuilder commonInfo = command.RE();
-         AttributeMatcher.JF(command.RI(), commonInfo, false);
+         JsonNodeBuilder commonInfo = command.CreateInput();
+         AttributeMatcher.JF(command.GetInput(), commonInfo, false);
          HttpRequest http = new HttpRequest(commonInfo, DataTypeConverter.oL(command));
          HttpCall headReq = new HttpCall(http);
          try {

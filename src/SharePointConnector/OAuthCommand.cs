@@ -44,9 +44,9 @@ namespace SharePointConnector
 
 		private static void Authorize(StorageKind bt, IDataConnection conn, ConnectionContext op, IConnectionCommand ua)
 		{
-			JsonNodeBuilder connectionProps = op.RE();
+			JsonNodeBuilder connectionProps = op.CreateInput();
 			DataTypeConverter.J(connectionProps, conn);
-			AttributeMatcher.JF(op.RI(), connectionProps, true);
+			AttributeMatcher.JF(op.GetInput(), connectionProps, true);
 			if (bt == StorageKind.EXAWS)
 			{
 				ConnectionAuthHelpers.ApplyProviderSettings(op, connectionProps);
@@ -93,7 +93,7 @@ namespace SharePointConnector
 				}
 			}
 			// The operation's inputs win over the connection's properties, which the sign-in setups above copy again.
-			AttributeMatcher.JF(op.RI(), connectionProps, true);
+			AttributeMatcher.JF(op.GetInput(), connectionProps, true);
 			string operation = op.GetInput("operation");
 			bool bauth = AttributeMatcher.gh(operation, "GetOAuthAuthorizationURL");
 			if (bt == StorageKind.EXAWS)

@@ -295,7 +295,7 @@ namespace SharePointConnector
 			
 			public void jjP(ConnectionContext context)
 			{
-				JsonNodeBuilder item = context.Ru();
+				JsonNodeBuilder item = context.GetOutput();
 				
 				string name = item.jlu("name");
 				

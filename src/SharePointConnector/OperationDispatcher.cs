@@ -33,7 +33,7 @@ namespace SharePointConnector {
 			if (handler == null) {
 				throw ErrorMessages.CreateFormattedError("You must override this method.", System.Array.Empty<object>());
 			}
-			context.FR(handler, context.RI(), (IConnectionCommand)this);
+			context.FR(handler, context.GetInput(), (IConnectionCommand)this);
 		}
 		/// <summary>
 		/// Every transform counts the row, but only those whose ShouldContinue holds process it; a
@@ -59,14 +59,14 @@ namespace SharePointConnector {
 			// When no transform emitted the row, it is copied if requested and then output.
 			if (!emitted) {
 				if (copyToOutput) {
-					ConnectionHelper.CopyRecord(row, context.Ru());
+					ConnectionHelper.CopyRecord(row, context.GetOutput());
 				}
 				context.RF();
 			}
 		}
 		public void LoadTransforms() {
 			if (operation == QueryKind.None) {
-				ParseOperation(context.RI().jlu("_op"));
+				ParseOperation(context.GetInput().jlu("_op"));
 			}
 			foreach (int id in transformIds) {
 				// Transforms are loaded only for the current operation, each type only once;

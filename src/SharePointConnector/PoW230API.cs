@@ -195,7 +195,7 @@ namespace SharePointConnector
             while (elementState.o())
             {
                 RequestPage();
-                JsonNodeBuilder row = context.Ru();
+                JsonNodeBuilder row = context.GetOutput();
                 row.jlO(true);
                 row.jlN(elementState.T());
                 row.jlA(elementState.y());
@@ -223,7 +223,7 @@ namespace SharePointConnector
             // is emitted so the outer document still produces output.
             if (!emitted && isRootClosed && base.emitOuterValue)
             {
-                JsonNodeBuilder outer = context.Ru();
+                JsonNodeBuilder outer = context.GetOutput();
                 outer.jlO(true);
                 if (lastRow != null)
                 {
@@ -979,7 +979,7 @@ namespace SharePointConnector
         {
             while (ObjectScope.o())
             {
-                JsonNodeBuilder row = OutputSink.Ru();
+                JsonNodeBuilder row = OutputSink.GetOutput();
                 row.jlO(true);
                 row.jlN(ObjectScope.T());
                 row.jlA(ObjectScope.y());
@@ -999,7 +999,7 @@ namespace SharePointConnector
             {
                 while (this.RowScope.o())
                 {
-                    JsonNodeBuilder row = OutputSink.Ru();
+                    JsonNodeBuilder row = OutputSink.GetOutput();
                     row.jlO(true);
                     row.jlN(this.RowScope.T());
                     // In column mode the header is rebuilt from ColumnNames, and mapped columns

@@ -20,8 +20,8 @@ namespace SharePointConnector
 
 			// send the request
 			currentContext = context;
-			JsonNodeBuilder json = context.RE();
-			AttributeMatcher.JF(context.RI(), json, true);
+			JsonNodeBuilder json = context.CreateInput();
+			AttributeMatcher.JF(context.GetInput(), json, true);
 			HdfsRequest request = new HdfsRequest(context, true);
 			json.cB("url", parameters.BuildUrl());
 			json.cB("requesttype", "put");
@@ -35,7 +35,7 @@ namespace SharePointConnector
 		{
 			// A missing or unreadable reply gives "False".
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
-			currentContext.Ru().jlA(new PropertyDictionary());
+			currentContext.GetOutput().jlA(new PropertyDictionary());
 			currentContext.SetOutput("Success", done.ToString());
 			currentContext.RF();
 		}

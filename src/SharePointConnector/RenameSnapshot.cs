@@ -27,7 +27,7 @@ namespace SharePointConnector
 
 			// "True" is set without checking anything, because failures are thrown before this
 			// point.
-			context.Ru().jlF("*");
+			context.GetOutput().jlF("*");
 			context.SetOutput("Success", "True");
 			context.RF();
 		}

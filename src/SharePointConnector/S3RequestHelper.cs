@@ -16,7 +16,7 @@ namespace SharePointConnector
 		{
 			useManagedSecurityApi = ((ConnectionContext2)aConnection.zR("connection")).SN("UseManagedSecurityAPI", false);
 
-			ApplyRequestOptions(aConnection.RI(), anAWSContext, useManagedSecurityApi);
+			ApplyRequestOptions(aConnection.GetInput(), anAWSContext, useManagedSecurityApi);
 		}
 
 		public static void ApplyRequestOptions(JsonNodeBuilder aSettings, HttpConnectionBase anAWSContext, bool useManagedSecurityAPI)

@@ -42,7 +42,7 @@ namespace SharePointConnector
 		
 		public FilteredFileList ListChildren(RequestDescriptor node)
 		{
-			JsonNodeBuilder properties = context.RE();
+			JsonNodeBuilder properties = context.CreateInput();
 			
 			AttributeMatcher.JF(settings.GetProperties(), properties, false);
 			

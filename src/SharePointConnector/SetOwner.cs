@@ -25,7 +25,7 @@ namespace SharePointConnector
 			request.ExecuteWithHandling("put");
 
 			// Success is always "True" here, because errors are thrown earlier.
-			context.Ru().jlF("*");
+			context.GetOutput().jlF("*");
 			context.SetOutput("Success", "True");
 			context.RF();
 		}

@@ -26,7 +26,7 @@ namespace SharePointConnector
 
 			// "True" is reported without checking, because request errors are thrown before this
 			// point.
-			context.Ru().jlF("*");
+			context.GetOutput().jlF("*");
 			context.SetOutput("Success", "True");
 			context.RF();
 		}

@@ -119,7 +119,7 @@ internal class SharePointClientBase : FileSource, IClientListener {
 	}
 
 	private HttpRequest CreateRequest(ConnectionContext requestContext, String url) {
-		HttpRequest request = new HttpRequest(requestContext.RI(), DataTypeConverter.oL(requestContext));
+		HttpRequest request = new HttpRequest(requestContext.GetInput(), DataTypeConverter.oL(requestContext));
         request.KR("SSLIncludeCertChain=True");
 		String authScheme = !AttributeMatcher.DT(requestContext.GetInput("")) ? requestContext.GetInput("").ToLower() : "none";
 		if (authScheme.Equals("negotiate")) {

@@ -1287,11 +1287,11 @@ namespace SharePointConnector
 			IContextBuilder builder = ((ContextWrapper) parentContext).m();
 			IContextBuilder childBuilder = builder.y(builder.f(), null, null, null);
 			PropertyBag bag = new PropertyBag();
-			CopyProperties(bag, parentContext.RI());
+			CopyProperties(bag, parentContext.GetInput());
 			CopyProperties(bag, overrides);
 			childBuilder.gp(bag);
 			ContextWrapper wrapper = new ContextWrapper(childBuilder);
-			((ContextOptions) wrapper.RI()).f(true);
+			((ContextOptions) wrapper.GetInput()).f(true);
 			return wrapper;
 		}
 
@@ -1323,7 +1323,7 @@ namespace SharePointConnector
 
 		private void Initialize()
 		{
-			properties = context.RI();
+			properties = context.GetInput();
 			charset = AttributeMatcher.gB(properties.jlu("charset"), "utf-8");
 			overrideCharset = AttributeMatcher.gS(properties.jlu("OverrideCharset"), false);
 			ConnectionContext2 conn = (ConnectionContext2) context.zR("connection");

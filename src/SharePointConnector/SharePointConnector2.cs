@@ -119,8 +119,8 @@ namespace SharePointConnector {
          catch (Exception ex) {
             throw new ParseException("SharePoint Exception", AttributeMatcher.fy(ex), ex);
          }
-         JsonNodeBuilder commonInfo = command.RE();
-         commonInfo.jld(command.RI());
+         JsonNodeBuilder commonInfo = command.CreateInput();
+         commonInfo.jld(command.GetInput());
          commonInfo.cB("authscheme", "NONE");
          string loginUrl = command.GetInput("SSOLoginUrl");
          if (AttributeMatcher.DT(loginUrl)) {

@@ -309,12 +309,12 @@ namespace SharePointConnector
             MapItemFields(result);
             if (fieldMap == null)
             {
-                fieldMap = (PropertyDictionary)(object)result.Ru().Rc();
+                fieldMap = (PropertyDictionary)(object)result.GetOutput().Rc();
             }
         }
         public virtual void MapItemFields(ConnectionContext result)
         {
-            JsonNodeBuilder r2 = result.Ru();
+            JsonNodeBuilder r2 = result.GetOutput();
             r2.cB("modifiedby", r2.jlu("ows_editor"));
             r2.cB("createdby", r2.jlu("ows_author"));
             r2.cB("version", r2.jlu("ows__uiversionstring"));
@@ -409,7 +409,7 @@ namespace SharePointConnector
         }
         public void jjP(ConnectionContext result)
         {
-            JsonNodeBuilder r2 = result.Ru();
+            JsonNodeBuilder r2 = result.GetOutput();
             serverTemplate = ActionHelper.T(r2.jlu("ServerTemplate"));
             // A list is emitted only if its title matches the glob mask and either listtype is
             // "ALL" or the ServerTemplate equals listtype exactly. Non-matching records produce no
@@ -541,7 +541,7 @@ namespace SharePointConnector
         }
         public void jjP(ConnectionContext result)
         {
-            JsonNodeBuilder r2 = result.Ru();
+            JsonNodeBuilder r2 = result.GetOutput();
             // The role name is built from userlogin first and groupname second, so user and group
             // permission rows share one column.
             r2.cB("rolename", AttributeMatcher.gB(r2.jlu("userlogin"), r2.jlu("groupname")));
@@ -564,7 +564,7 @@ namespace SharePointConnector
             // The record is pushed below, once the columns of a file are added.
             AutoFlush = false;
             base.MapItemFields(result);
-            JsonNodeBuilder r2 = result.Ru();
+            JsonNodeBuilder r2 = result.GetOutput();
             r2.cB("webimageurl", r2.jlu("ows_encodedabsurl"));
             r2.cB("sourceurl", r2.jlu("ows_sourceurl"));
             // File size and check-in comment can arrive with a "<number>;#" prefix, which
@@ -715,7 +715,7 @@ namespace SharePointConnector
         }
         public void jjP(ConnectionContext result)
         {
-            JsonNodeBuilder r2 = result.Ru();
+            JsonNodeBuilder r2 = result.GetOutput();
             r2.cB("roletype", r2.jlu("type"));
             r2.cB("ishidden", r2.jlu("hidden"));
             // A "FullMask" permission is reported as "-1". Every other value passes through
@@ -892,7 +892,7 @@ namespace SharePointConnector
         }
         public void jjP(ConnectionContext result)
         {
-            JsonNodeBuilder r2 = result.Ru();
+            JsonNodeBuilder r2 = result.GetOutput();
             r2.cB("isindomaingroup", r2.jlu("isdomaingroup"));
             if (!AttributeMatcher.DT(r2.jlu("sid")))
             {
@@ -1039,7 +1039,7 @@ namespace SharePointConnector
         }
         public void jjP(ConnectionContext result)
         {
-            JsonNodeBuilder r2 = result.Ru();
+            JsonNodeBuilder r2 = result.GetOutput();
             // A missing or unparsable defaultview value is reported as "False".
             result.SetOutput("IsDefault", (AttributeMatcher.gS(r2.jlu("defaultview"), false)).ToString());
             result.SetOutput("list", listName);
@@ -1128,7 +1128,7 @@ namespace SharePointConnector
 
         public void ThrowServerError(ConnectionContext result)
         {
-            string errorMessage = result.Ru().jlu("message");
+            string errorMessage = result.GetOutput().jlu("message");
             throw ErrorMessages3.CreateException("500", errorMessage);
         }
         public void OnRecordsComplete(ItemList<JsonNodeBuilder> response)

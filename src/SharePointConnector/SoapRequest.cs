@@ -428,7 +428,7 @@ namespace SharePointConnector
 		public HttpRequest CreateRequest()
 		{
 			HttpRequest soap = new HttpRequest();
-			soap.D(context.RI(), DataTypeConverter.oL(this.context));
+			soap.D(context.GetInput(), DataTypeConverter.oL(this.context));
 			soap.Kp(GetContentType());
 			soap.Ko(GetFaultCodeAndMessagePath());
 			return soap;
@@ -733,9 +733,9 @@ namespace SharePointConnector
 			}
 			else
 			{
-				JsonNodeBuilder dataChanges = d1.RE();
+				JsonNodeBuilder dataChanges = d1.CreateInput();
 				dataChanges.jlO(true);
-				AttributeMatcher.JF(d1.Ru(), dataChanges, false);
+				AttributeMatcher.JF(d1.GetOutput(), dataChanges, false);
 				attachments.Add(dataChanges);
 			}
 		}//jjP

@@ -21,8 +21,8 @@ namespace SharePointConnector
 
 			// send the request
 			currentContext = context;
-			JsonNodeBuilder json = context.RE();
-			AttributeMatcher.JF(context.RI(), json, true);
+			JsonNodeBuilder json = context.CreateInput();
+			AttributeMatcher.JF(context.GetInput(), json, true);
 			HdfsRequest request = new HdfsRequest(context, true);
 			json.cB("url", parameters.BuildUrl());
 			json.cB("requesttype", "post");
@@ -37,7 +37,7 @@ namespace SharePointConnector
 			// The value is false when the reply has no boolean.
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
 			// The output row is cleared so that only Success is returned.
-			currentContext.Ru().jlA(new PropertyDictionary());
+			currentContext.GetOutput().jlA(new PropertyDictionary());
 			currentContext.SetOutput("Success", done.ToString());
 			currentContext.RF();
 		}

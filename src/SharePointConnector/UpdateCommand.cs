@@ -42,7 +42,7 @@ namespace SharePointConnector
 
 			if (!ExecuteBulk(canonicalPart, this))
 			{
-				cStatement.RE();
+				cStatement.CreateInput();
 
 				// Get internal table name
 				string cInternalList = null;

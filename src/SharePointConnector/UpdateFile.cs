@@ -74,10 +74,10 @@ namespace SharePointConnector {
 		public void FilterResponseFields(ConnectionContext context) {
 			// Output is produced only when the status is 200, keeping just id and adding Success.
 			if (this.statusCode == 200) {
-				string[] names = context.Ru().RN();
+				string[] names = context.GetOutput().RN();
 				for (int i = 0; i < names.Length; i++) {
 					if (!AttributeMatcher.gh(names[i], "id")) {
-						context.Ru().jlF(names[i]);
+						context.GetOutput().jlF(names[i]);
 					}
 				}
 				context.SetOutput("Success", "true");

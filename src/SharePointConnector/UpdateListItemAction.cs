@@ -37,7 +37,7 @@ namespace SharePointConnector
 							client.o(item, field);
 							string fieldName = context.cd("fieldname", field);
 							client.T(item, fieldName);
-							if (context.RI().jlE("attr_" + fieldName).Length > 0)
+							if (context.GetInput().jlE("attr_" + fieldName).Length > 0)
 							{
 								fieldName = "attr_" + fieldName;
 							}
@@ -80,7 +80,7 @@ namespace SharePointConnector
 		}
 		public void jjP(ConnectionContext context)
 		{
-			JsonNodeBuilder result = context.Ru();
+			JsonNodeBuilder result = context.GetOutput();
 			if (this.itemCount > -1)
 			{
 				if (AttributeMatcher.DT(result.jlu("errortext")))

@@ -21,7 +21,7 @@ namespace SharePointConnector {
 				conn.Open();
 				SheetHandle sheet = ExcelCommandBase2.OpenSheet(conn, value);
 				RangeCursor cursor = sheet.GetCursor();
-				ExcelHelper.RequireColumns("cell", c.RI());
+				ExcelHelper.RequireColumns("cell", c.GetInput());
 				int[] array = ExcelCommandBase2.GetColumnIndexes(sheet, ExcelCommandBase2.ReadHeaders(c, "cell"));
 				string[] array2 = ExcelCommandBase2.ReadHeaders(c, "dataType");
 				if (array.Length == 0) {
@@ -32,7 +32,7 @@ namespace SharePointConnector {
 					array3 = new string[]{
 						"value"
 					};
-					ExcelHelper.RequireColumns("value", c.RI());
+					ExcelHelper.RequireColumns("value", c.GetInput());
 				}
 				for (int i = 0; i < array3.Length; i++) {
 					string[] array4 = ExcelCommandBase2.ReadHeaders(c, array3[i]);

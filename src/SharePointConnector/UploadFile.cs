@@ -18,8 +18,8 @@ namespace SharePointConnector {
 		/// between validation rules and which attributes are sent.
 		/// </summary>
 		public static void UploadContent(ConnectionContext context, string url, bool isNewVersion, ErrorHandler errorHandler) {
-			JsonNodeBuilder input = context.RE();
-			AttributeMatcher.JF(context.RI(), input, false);
+			JsonNodeBuilder input = context.CreateInput();
+			AttributeMatcher.JF(context.GetInput(), input, false);
 			// A timeout of 0 is set so that large uploads are not cut short.
 			input.cB("timeout", "0");
 			string filePath = context.GetInput("FilePath");
@@ -102,7 +102,7 @@ namespace SharePointConnector {
 			}
 			// The output row is cleared before the fields are read from the first entry of the
 			// response.
-			context.Ru().jlF("*");
+			context.GetOutput().jlF("*");
 			errorHandler.D(response, "/json/entries/");
 			context.SetOutput("ID", errorHandler.L().Ic(0).jlu("id"));
 			context.SetOutput("VersionID", errorHandler.L().Ic(0).jlu("file_version_id"));
@@ -112,9 +112,9 @@ namespace SharePointConnector {
 			context.RF();
 		}
 		public void FilterResponseFields(ConnectionContext context) {
-			foreach (string name in context.Ru().RN()) {
+			foreach (string name in context.GetOutput().RN()) {
 				if (!AttributeMatcher.gh(name, "id")) {
-					context.Ru().jlF(name);
+					context.GetOutput().jlF(name);
 				}
 			}
 		}

@@ -23,11 +23,11 @@ namespace SharePointConnector {
 		public void PrepareRows(ItemList<JsonNodeBuilder> rows) {
 		}
 		public void FilterResponseFields(ConnectionContext context) {
-			string[] names = context.Ru().RN();
+			string[] names = context.GetOutput().RN();
 			for (int i = 0; i < names.Length; i++) {
 				// Unlike UploadFile, the name is compared with exact case here.
 				if (names[i] != "id") {
-					context.Ru().jlF(names[i]);
+					context.GetOutput().jlF(names[i]);
 				}
 			}
 		}

@@ -672,7 +672,7 @@ namespace SharePointConnector
 			while (this.Writer.o())
 			{
 				this.EnsurePageProvider();
-				JsonNodeBuilder builder = this.Context.Ru();
+				JsonNodeBuilder builder = this.Context.GetOutput();
 				builder.jlO(true);
 				builder.jlN(this.Writer.T());
 				builder.jlA(this.Writer.y());
@@ -688,7 +688,7 @@ namespace SharePointConnector
 			}
 			if (!flag && this.OuterFlushed && this.HasOuterValue)
 			{
-				JsonNodeBuilder outerBuilder = this.Context.Ru();
+				JsonNodeBuilder outerBuilder = this.Context.GetOutput();
 				this.Writer.D("/@isoutervalue", "@isoutervalue", "true");
 				this.Writer.J();
 				outerBuilder.jlO(true);

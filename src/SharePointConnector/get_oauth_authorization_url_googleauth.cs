@@ -100,7 +100,7 @@ namespace SharePointConnector
 		public void Execute(ConnectionContext context)
 		{
 			// verify required and possible property values
-			ValidateAttributes(context.RI());
+			ValidateAttributes(context.GetInput());
 
 			// Create the JWT message building object.
 			CodeChallengeSource jWTMessageBuildingDriver = CodeChallengeSource.OZ(context);
