@@ -53,7 +53,7 @@ namespace SharePointActions
         /// </summary>
         public object GetParameter(string name)
         {
-            object value = context.zR(name);
+            object value = context.GetObject(name);
             if (value == null && Utils.EqualsIgnoreCase(name, "connection"))
             {
                 ValueTable settings = new ValueTable();
@@ -110,7 +110,7 @@ namespace SharePointActions
         /// </summary>
         public object GetService(string name)
         {
-            object service = context.zg(name);
+            object service = context.GetObject(name);
             return service == null && Utils.EqualsIgnoreCase(name, "file.service") ? this : service;
         }
 

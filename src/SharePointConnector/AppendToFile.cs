@@ -37,7 +37,7 @@ namespace SharePointConnector
 		{
 			// At least one of FilePath, Content or Stream must be set. All three empty means there
 			// is nothing to append, so the call fails before any request is built.
-			if (AttributeMatcher.DT(Convert.ToString(context.GetInput("FilePath"))) && AttributeMatcher.DT(Convert.ToString(context.GetInput("Content"))) && context.zR("stream:Stream") == null)
+			if (AttributeMatcher.DT(Convert.ToString(context.GetInput("FilePath"))) && AttributeMatcher.DT(Convert.ToString(context.GetInput("Content"))) && context.GetObject("stream:Stream") == null)
 			{
 				throw new ParseException("", "FilePath, Content or Stream is required when calling AppendToFile procedure.");
 			}
@@ -57,11 +57,11 @@ namespace SharePointConnector
 			// authorize the account one time only when a file path was provided.
 			if (!AttributeMatcher.DT(parameters.GetFilePath()))
 			{
-				((ConnectionContext2)context.zR("connection")).f(LogLevel.F, context.GetInput("operationName"));
+				((ConnectionContext2)context.GetObject("connection")).f(LogLevel.F, context.GetInput("operationName"));
 			}
 
 			// A stream already stored on the context wins over the one given to the constructor.
-			ByteSource2 fileInputStream = (ByteSource2)context.zR("fileinputstream");
+			ByteSource2 fileInputStream = (ByteSource2)context.GetObject("fileinputstream");
 
 			if (fileInputStream != null)
 			{

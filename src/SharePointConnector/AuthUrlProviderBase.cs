@@ -23,7 +23,7 @@ namespace SharePointConnector
         protected void T(ConnectionContext context, GraphAuthorizerBase profile)
         {
             ConnectionContext exchange = new ConnectionContext(profile.Authorize(context));
-            exchange.SetObject("connection", context.zR("connection"));
+            exchange.SetObject("connection", context.GetObject("connection"));
             CodeChallengeSource source = CodeChallengeSource.OZ(exchange);
             source.dJ(AttributeMatcher.gh(exchange.GetInput("AuthScheme"), "OAuthPKCE"));
             source.df("SHA256");

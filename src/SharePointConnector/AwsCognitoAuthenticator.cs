@@ -36,7 +36,7 @@ namespace SharePointConnector {
           }
           public void Execute(ConnectionContext context)
           {
-              ConnectionContext2 connection = (ConnectionContext2)context.zR("connection");
+              ConnectionContext2 connection = (ConnectionContext2)context.GetObject("connection");
 
               CognitoAuthenticator cognito = new CognitoAuthenticator(connection);
               if (this.refresh == true)

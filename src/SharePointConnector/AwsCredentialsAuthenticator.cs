@@ -27,7 +27,7 @@ namespace SharePointConnector
         {
             public void Execute(ConnectionContext context)
             {
-                ConnectionContext2 connection = (ConnectionContext2)context.zR("connection");
+                ConnectionContext2 connection = (ConnectionContext2)context.GetObject("connection");
 
                 JsonNodeBuilder dest = context.CreateInput();
                 

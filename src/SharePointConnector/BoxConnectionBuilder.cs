@@ -21,7 +21,7 @@ namespace SharePointConnector
 		/// <param name="settings">Parameter that provides the authentication metadata required for querying the data.</param>
 		public static void ApplyBoxSettings(ConnectionContext context, JsonNodeBuilder settings)
 		{
-			ApplyBoxConnection((EvdeFen.Sql.IDataConnection)context.zR("connection"), settings);
+			ApplyBoxConnection((EvdeFen.Sql.IDataConnection)context.GetObject("connection"), settings);
 		}
 
 		///<summary>

@@ -18,7 +18,7 @@ namespace SharePointConnector
             {
                 return result;
             }
-            return ValidateCertificateChain(context.GetInput("sslcert"), context.zR("logger") as EvdeFen.Sql.ILogger, certData, result);
+            return ValidateCertificateChain(context.GetInput("sslcert"), context.GetObject("logger") as EvdeFen.Sql.ILogger, certData, result);
         }
 
         public static bool ValidateTrustedCertificate(string acceptedCert, EvdeFen.Sql.ILogger logger, byte[] certData, bool result)
@@ -28,7 +28,7 @@ namespace SharePointConnector
 
         public static void LogServerCertificate(ConnectionContext context, string acceptedCert, byte[] certData, bool accepted)
         {
-            Log(context == null ? null : context.zR("logger") as EvdeFen.Sql.ILogger, acceptedCert, certData, accepted);
+            Log(context == null ? null : context.GetObject("logger") as EvdeFen.Sql.ILogger, acceptedCert, certData, accepted);
         }
 
         private static bool ValidateCertificateChain(string acceptedCert, EvdeFen.Sql.ILogger logger, byte[] certData, bool result)

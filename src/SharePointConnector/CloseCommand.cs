@@ -17,9 +17,9 @@ namespace SharePointConnector
 
       try
       {
-        if (context.zR("connection") != null)
+        if (context.GetObject("connection") != null)
         {
-          var connection = (EvdeFen.Sql.IDataConnection)context.zR("connection");
+          var connection = (EvdeFen.Sql.IDataConnection)context.GetObject("connection");
           // Only the user connection that the host holds is released; any failure becomes a
           // ConnectorException.
           ExcelCommandBase2.Host.Release(connection.GetConnectionProperty("_userconnection"));

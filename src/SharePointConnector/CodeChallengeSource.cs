@@ -116,7 +116,7 @@ namespace SharePointConnector
         {
             if (request == null)
             {
-                IDataConnection connection = context == null ? null : context.zR("connection") as IDataConnection;
+                IDataConnection connection = context == null ? null : context.GetObject("connection") as IDataConnection;
                 request = new HttpRequest(context == null ? null : context.GetInput(), connection == null ? null : connection.GetLogger());
             }
             return request;

@@ -42,13 +42,13 @@ namespace SharePointConnector
 			AttributeMatcher.JF(cInt.GetInput(), Request, false);
 
 			// get connection from context
-			Connection = (ConnectionContext2)cInt.zR("connection");
+			Connection = (ConnectionContext2)cInt.GetObject("connection");
 
 			// Get parser
-			Parser = (SqlParser)cInt.zR("query");
+			Parser = (SqlParser)cInt.GetObject("query");
 
 			// Get parameter
-			Parameters = (QueryParameterCollection)cInt.zR("parameters");
+			Parameters = (QueryParameterCollection)cInt.GetObject("parameters");
 
 			// analyze parameter
 			ColumnBuilder = new ColumnNameFormatter();

@@ -137,7 +137,7 @@ namespace SharePointConnector
       }
 
       public static void ApplyDropboxConnection(ConnectionContext context, JsonNodeBuilder settings) {
-         new DropboxAuth().Run(context, (EvdeFen.Sql.IDataConnection)context.zR("connection"), settings);
+         new DropboxAuth().Run(context, (EvdeFen.Sql.IDataConnection)context.GetObject("connection"), settings);
       }
 
       public static void RunRtFRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {

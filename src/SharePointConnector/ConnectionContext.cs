@@ -47,16 +47,14 @@ namespace SharePointConnector {
     public void SetConnProps(JsonNodeBuilder props) { connProps = props; }
 
     // ---- named objects, looked up through the calling contexts
-    public object zR(string name) {
+    public object GetObject(string name) {
       object value;
       if (name != null && objects.TryGetValue(name, out value)) return value;
-      return parent != null ? parent.zR(name) : null;
+      return parent != null ? parent.GetObject(name) : null;
     }
-    public object GetObject(string name) { return zR(name); }
     /// <summary>A named object of the context (as GetObject), e.g. the StorageExtraInfo map.</summary>
-    public object GetProperty(string name) { return zR(name); }
-    public object zg(string name) { return zR(name); }
-    public object GetService(string name) { return zR(name); }
+    public object GetProperty(string name) { return GetObject(name); }
+    public object GetService(string name) { return GetObject(name); }
     public void SetObject(string name, object value) { objects[name] = value; }
     public void SetValue(string name, object value) { objects[name] = value; }
 

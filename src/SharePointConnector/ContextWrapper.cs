@@ -24,7 +24,7 @@ namespace SharePointConnector
 			ContextWrapper source = (ContextWrapper) builder;
 			foreach (string name in SharedObjects)
 			{
-				object value = source.zR(name);
+				object value = source.GetObject(name);
 				if (value != null)
 				{
 					SetObject(name, value);
@@ -58,7 +58,7 @@ namespace SharePointConnector
 			ContextWrapper child = new ContextWrapper((ContextWrapper) parent);
 			foreach (string name in SharedObjects)
 			{
-				object value = ((ContextWrapper) parent).zR(name);
+				object value = ((ContextWrapper) parent).GetObject(name);
 				if (value != null)
 				{
 					child.SetObject(name, value);

@@ -25,7 +25,7 @@ namespace SharePointConnector
 		{
 			// FilePath, Content or Stream must be set. Without any of them there is nothing to
 			// upload.
-			if (AttributeMatcher.DT(Convert.ToString(context.GetInput("FilePath"))) && AttributeMatcher.DT(Convert.ToString(context.GetInput("Content"))) && context.zR("stream:Stream") == null)
+			if (AttributeMatcher.DT(Convert.ToString(context.GetInput("FilePath"))) && AttributeMatcher.DT(Convert.ToString(context.GetInput("Content"))) && context.GetObject("stream:Stream") == null)
 			{
 				throw new ParseException("", "FilePath, Content or Stream is required when calling UploadFile procedure.");
 			}
@@ -43,7 +43,7 @@ namespace SharePointConnector
 			// authorize the account one time only
 			if (!AttributeMatcher.DT(parameters.GetFilePath()))
 			{
-				((ConnectionContext2)context.zR("connection")).f(LogLevel.F, context.GetInput("operationName"));
+				((ConnectionContext2)context.GetObject("connection")).f(LogLevel.F, context.GetInput("operationName"));
 			}
 
 			HdfsRequest request = new HdfsRequest(context);

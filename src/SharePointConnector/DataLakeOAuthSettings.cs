@@ -24,7 +24,7 @@ namespace SharePointConnector
 		public override JsonNodeBuilder CreateAuthSettings(ConnectionContext context)
 		{
 			JsonNodeBuilder settings = base.CreateAuthSettings(context);
-			EvdeFen.Sql.IDataConnection connection = (EvdeFen.Sql.IDataConnection)context.zR("connection");
+			EvdeFen.Sql.IDataConnection connection = (EvdeFen.Sql.IDataConnection)context.GetObject("connection");
 			string grantType = connection.GetConnectionProperty("oauthgranttype");
 			settings.cB("oauthendpointversion", "2.0");
 			settings.cB("useEvdeFenCallback", "true");

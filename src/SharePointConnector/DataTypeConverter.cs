@@ -8,7 +8,7 @@ namespace SharePointConnector {
   /// </summary>
   internal static class DataTypeConverter {
     /// <summary>The logger of a context: its "logger" object when that is an ILogger, otherwise null (no logging).</summary>
-    public static ILogger oL(ConnectionContext context) { return context == null ? null : context.zR("logger") as ILogger; }
+    public static ILogger oL(ConnectionContext context) { return context == null ? null : context.GetObject("logger") as ILogger; }
 
     /// <summary>True when the context runs an offline test (input "offlinetest" true): fixed timestamps and ids.</summary>
     public static bool uw(ConnectionContext context) { return context != null && AttributeMatcher.ToBoolean(context.GetInput("offlinetest"), false); }

@@ -18,9 +18,9 @@ namespace SharePointConnector
 			}
 			ActionHelper.h("library", context);
 			string localFile = context.GetInput("localfile");
-			object downloadStream = context.zR("FileDownloadStream");
+			object downloadStream = context.GetObject("FileDownloadStream");
 			StringTriple document = ActionHelper.y(context.GetInput("siteurl"), context.GetInput("library"), context.GetInput("remotefile"));
-			bool hasStream = context.zR("FileDownloadStream") != null;
+			bool hasStream = context.GetObject("FileDownloadStream") != null;
 			if (AttributeMatcher.DT(document.Value))
 			{
 				// The remotefile is missing.
@@ -28,7 +28,7 @@ namespace SharePointConnector
 			}
 			if (!AttributeMatcher.DT(localFile))
 			{
-				((ConnectionContext2)context.zR("connection")).f(LogLevel.F, "DownloadDocument");
+				((ConnectionContext2)context.GetObject("connection")).f(LogLevel.F, "DownloadDocument");
 			}
 			try
 			{

@@ -18,7 +18,7 @@ namespace SharePointConnector
 		/// <param name="settings"> Parameter that provides the authentication metadata required for querying the data.</param>
 		public static void ApplyDriveSettings(ConnectionContext context, JsonNodeBuilder settings)
 		{
-			ApplySettings((EvdeFen.Sql.IDataConnection)context.zR("connection"), settings);
+			ApplySettings((EvdeFen.Sql.IDataConnection)context.GetObject("connection"), settings);
 		}
 
 		///<summary>

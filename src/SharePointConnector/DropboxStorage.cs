@@ -206,7 +206,7 @@ namespace SharePointConnector
         /// </summary>
         public static string GetTeamNamespaceId(ConnectionSettings3 session)
         {
-            ConnectionContext2 iconnection = (ConnectionContext2) session.GetContext().zR("connection");
+            ConnectionContext2 iconnection = (ConnectionContext2) session.GetContext().GetObject("connection");
             string namespc = (string)DataTypeConverter.dn(iconnection.HK(),"TeamNamespaceID");
             // With no token, no lookup is made and the empty cached value is returned.
             if (AttributeMatcher.DT(namespc) && !AttributeMatcher.DT(session.GetProperty("token")))

@@ -315,7 +315,7 @@ namespace SharePointConnector
 			ItemList<string> paths = new ItemList<string>(repeatPaths);
 			paths.AddAll(subRepeatPaths);
 			ConnectionContext rowContext = new ConnectionContext(context.GetInput(), this);
-			object pageProvider = context.zR("PAGEPROVIDER");
+			object pageProvider = context.GetObject("PAGEPROVIDER");
 			if (pageProvider != null)
 			{
 				rowContext.SetObject("PAGEPROVIDER", pageProvider);

@@ -352,7 +352,7 @@ namespace SharePointConnector {
             if (AttributeMatcher.DT(request.GetInput("FileID"))) {
                 throw new ParseException("", "FileId is required.");
             }
-            ConnectionContext2 conn = ((ConnectionContext2)(request.zR("connection")));
+            ConnectionContext2 conn = ((ConnectionContext2)(request.GetObject("connection")));
             string downloadTo = request.GetInput("DownloadTo");
             bool downloadFile = !AttributeMatcher.DT(downloadTo);
             if (downloadFile) {
@@ -381,7 +381,7 @@ namespace SharePointConnector {
             client.mi(urlPath);
             HttpResponseReader resp = new HttpResponseReader();
             // Check if using the Stream is specified
-            this.stream = ((ByteSource2)(request.zR("stream:FileStream")));
+            this.stream = ((ByteSource2)(request.GetObject("stream:FileStream")));
             if (((this.stream == null) 
                         && downloadFile)) {
                 // Download File Path is specified
@@ -866,7 +866,7 @@ namespace SharePointConnector {
                 JsonNodeBuilder[] userItem = ConnectionHelper.QueryRecords(
                     ("SELECT Id FROM Users WHERE Id = '"
                                 + (escapedUserId + "'")),
-                    ((ConnectionContext2)(request.zR("connection"))));
+                    ((ConnectionContext2)(request.GetObject("connection"))));
 
                 if ((userItem.Length == 0)) {
                     throw SearchErrorFactory.CreateError("Box | EmptyTrash",
@@ -877,7 +877,7 @@ namespace SharePointConnector {
                 sqlQuery = sqlQuery + " WHERE AsUserId ='" + escapedUserId + "'";
             }
             JsonNodeBuilder[] itemsToDelete = ConnectionHelper.QueryRecords(sqlQuery,
-                ((ConnectionContext2)(request.zR("connection"))));
+                ((ConnectionContext2)(request.GetObject("connection"))));
             bool success = true;
             // iterate through the items
             foreach (JsonNodeBuilder item in itemsToDelete) {

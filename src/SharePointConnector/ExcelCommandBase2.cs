@@ -83,7 +83,7 @@ namespace SharePointConnector
 
     protected static bool IsStreamInput(ConnectionContext context)
     {
-      return context.zR("file") is System.IO.Stream;
+      return context.GetObject("file") is System.IO.Stream;
     }
 
     /// <summary>
@@ -123,7 +123,7 @@ namespace SharePointConnector
       var options = new ConnectionOptions();
       ExcelCommandBase2.ApplyHeaderLocation(context, options);
       ExcelCommandBase2.ApplyTypeDetection(context, options);
-      var file = context.zR("file");
+      var file = context.GetObject("file");
 
       // Stream input puts the stream in Tag and leaves the file name (NullValueText) null. Readers
       // use IncludeCustomNames to tell the two apart.

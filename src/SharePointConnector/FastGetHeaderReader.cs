@@ -12,7 +12,7 @@ namespace SharePointConnector {
 		/// get names and types.
 		/// </summary>
 		public void Execute(ConnectionContext c) {
-			IDataConnection d = (IDataConnection)c.zR("connection");
+			IDataConnection d = (IDataConnection)c.GetObject("connection");
 			bool e = AttributeMatcher.gS(d.GetConnectionProperty("EnableOleDbCompatibility"), false);
 			string g = c.GetInput("MetadataFile");
 			SheetProvider h = null;

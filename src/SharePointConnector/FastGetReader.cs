@@ -10,7 +10,7 @@ namespace SharePointConnector {
 		}
 
 		public void Execute(ConnectionContext c) {
-			IDataConnection d = (IDataConnection)c.zR("connection");
+			IDataConnection d = (IDataConnection)c.GetObject("connection");
 			bool e = AttributeMatcher.gS(d.GetConnectionProperty("EnableOleDbCompatibility"), false);
 			string g = c.cd("file", AttributeMatcher.go(c.GetInput("CurrentFileIndex"), 0));
 			SheetProvider h = null;
@@ -41,7 +41,7 @@ namespace SharePointConnector {
 			int ab = AttributeMatcher.go(d.GetConnectionProperty("skipTop"), 0);
 
 			int ac = -1;
-			SqlParser af = (SqlParser)c.zR("query");
+			SqlParser af = (SqlParser)c.GetObject("query");
 			SqlQueryStatement ag = af.GetSelect();
 			// LIMIT is applied only when there is no WHERE clause and no ORDER BY, since filtering and
 			// sorting are done after these rows are produced; the rows OFFSET skips there are read too.
@@ -49,7 +49,7 @@ namespace SharePointConnector {
 				ac = ag.GetLimit() + Math.Max(ag.GetOffset(), 0);
 			}
 
-			string ak = (string)c.zR("queryid");
+			string ak = (string)c.GetObject("queryid");
 			SheetReader2 aj;
 			try {
 				if (z) {

@@ -14,7 +14,7 @@ namespace SharePointConnector {
 		}
 
 		public void Execute(ConnectionContext c) {
-			IDataConnection con = (IDataConnection) c.zR("connection");
+			IDataConnection con = (IDataConnection) c.GetObject("connection");
 			SheetProvider provider;
 			try {
 				provider = ExcelCommandBase2.Host.OpenFile(con.GetConnectionProperty("_userconnection"), c);
@@ -27,7 +27,7 @@ namespace SharePointConnector {
 			bool useHeader = AttributeMatcher.gS(con.GetConnectionProperty("Header"), true);
 			string dimension = con.GetConnectionProperty("Dimension");
 			bool ignoreCalcErrors = AttributeMatcher.gS(con.GetConnectionProperty("ignorecalcerror"), false);
-			string queryId = (string) c.zR("queryid");
+			string queryId = (string) c.GetObject("queryid");
 			ColumnInfo4[] array;
 			object[] array2;
 			try {

@@ -26,7 +26,7 @@ namespace SharePointConnector
 			// authorize the account one time only, if we are trying to save the file content to a file or to a memory stream.
 			if (!AttributeMatcher.DT(parameters.GetWriteToFile()))
 			{
-				((ConnectionContext2)context.zR("connection")).f(LogLevel.F, context.GetInput("operationName"));
+				((ConnectionContext2)context.GetObject("connection")).f(LogLevel.F, context.GetInput("operationName"));
 			}
 
 			// if the tempfileStream has already been initiated, no need to

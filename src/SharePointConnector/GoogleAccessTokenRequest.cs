@@ -28,7 +28,7 @@ namespace SharePointConnector
 
 			// authentication scheme required for PKCE
 			string authScheme = context.GetInput("AuthScheme");
-			ConnectionContext2 conn = (ConnectionContext2)context.zR("connection");
+			ConnectionContext2 conn = (ConnectionContext2)context.GetObject("connection");
 			bool useOauthPKCE = AttributeMatcher.gh(authScheme, "OAuthPKCE");
 			// Client id and secret are both needed for every flow that does not use a JWT,
 			// including the instance-account flow.

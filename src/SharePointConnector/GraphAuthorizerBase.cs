@@ -31,7 +31,7 @@ namespace SharePointConnector
         /// </summary>
         public JsonNodeBuilder T(ConnectionContext context, JsonNodeBuilder settings)
         {
-            IDataConnection connection = context.zR("connection") as IDataConnection;
+            IDataConnection connection = context.GetObject("connection") as IDataConnection;
             OAuthHelper.p(connection, settings, GetClientId(), GetClientSecret());
             string tenant = "common";
             string host = "https://login.microsoftonline.com";

@@ -25,7 +25,7 @@ namespace SharePointConnector
         protected void p(ConnectionContext context, GraphAuthorizerBase profile, bool raiseErrors = true)
         {
             ConnectionContext exchange = new ConnectionContext(profile.Authorize(context));
-            exchange.SetObject("connection", context.zR("connection"));
+            exchange.SetObject("connection", context.GetObject("connection"));
             CodeChallengeSource source = CodeChallengeSource.OZ(exchange);
             source.dJ(AttributeMatcher.gh(exchange.GetInput("AuthScheme"), "OAuthPKCE"));
             int mode = AttributeMatcher.gh(exchange.GetInput("AuthMode"), "APP") ? 1 : 0;

@@ -72,7 +72,7 @@ namespace SharePointConnector
 		public override JsonNodeBuilder CreateAuthSettings(ConnectionContext context)
 		{
 			JsonNodeBuilder settings = base.CreateAuthSettings(context);
-			EvdeFen.Sql.IDataConnection connection = (EvdeFen.Sql.IDataConnection)context.zR("connection");
+			EvdeFen.Sql.IDataConnection connection = (EvdeFen.Sql.IDataConnection)context.GetObject("connection");
 			string grantType = connection.GetConnectionProperty("oauthgranttype");
 			settings.cB("useEvdeFenCallback", "true");
 			settings.cB("oauthendpointversion", "2.0");
@@ -136,7 +136,7 @@ namespace SharePointConnector
 			}
 			try
 			{
-				Handler.ValidateCertificate((EvdeFen.Sql.ILogger)this.Context.zR("logger"), certificate, State, accepted);
+				Handler.ValidateCertificate((EvdeFen.Sql.ILogger)this.Context.GetObject("logger"), certificate, State, accepted);
 			}
 			catch (System.Exception)
 			{

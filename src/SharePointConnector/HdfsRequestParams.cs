@@ -137,7 +137,7 @@ namespace SharePointConnector
 			// Encoding defaults to "NONE" when it is empty.
 			encoding = AttributeMatcher.gB(req.GetInput("Encoding"), "NONE");
 			filePath = req.GetInput("FilePath");
-			fileStream = (ByteSource2)req.zR("stream:FileStream");
+			fileStream = (ByteSource2)req.GetObject("stream:FileStream");
 			group = req.GetInput("Group");
 			newLength = req.GetInput("NewLength");
 			oldSnapshotName = req.GetInput("OldSnapshotName");
@@ -148,7 +148,7 @@ namespace SharePointConnector
 			recursive = req.GetInput("Recursive");
 			snapshotName = req.GetInput("SnapshotName");
 			sources = req.GetInput("Sources");
-			stream = (ByteSource2)req.zR("stream:Stream");
+			stream = (ByteSource2)req.GetObject("stream:Stream");
 			user = req.GetInput("User");
 			writeToFile = req.GetInput("WriteToFile");
 		}

@@ -534,7 +534,7 @@ namespace SharePointConnector {
       if (!this.pageRequested && !AttributeMatcher.DT(result)) {
         this.pageRequested = true;
         if (autoPaging) {
-          ((IPageProvider)context.zR("PAGEPROVIDER")).jSk(AttributeMatcher.DM(pageUrlFormat, result));
+          ((IPageProvider)context.GetObject("PAGEPROVIDER")).jSk(AttributeMatcher.DM(pageUrlFormat, result));
         }
       }
     }

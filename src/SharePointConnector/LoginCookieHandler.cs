@@ -19,7 +19,7 @@ namespace SharePointConnector
 
 		public virtual void Authenticate(ConnectionContext cStatement, JsonNodeBuilder cParam)
 		{
-			Connection = (ConnectionContext2)cStatement.zR("connection");
+			Connection = (ConnectionContext2)cStatement.GetObject("connection");
 
 			((ContextWrapper)cStatement).FR(new SharePointConnector2(), cParam, this);
 

@@ -31,7 +31,7 @@ namespace SharePointConnector
 		public void Execute(ConnectionContext qc)
 		{
 			context = qc;
-			IDataConnection conn = (IDataConnection)context.zR("connection");
+			IDataConnection conn = (IDataConnection)context.GetObject("connection");
 			string uri = AttributeMatcher.gB(conn.GetConnectionProperty("DataSource"), AttributeMatcher.gB(conn.GetConnectionProperty("URI"), qc.GetInput("URI")));
 			StorageKind t = ConnectionTypeRegistry.ResolveType(AttributeMatcher.gB(qc.GetInput("ConnectionType"), conn.GetConnectionProperty("ConnectionType")));
 			ConnectionTypeRegistry.ValidateUriPrefix(t, uri);

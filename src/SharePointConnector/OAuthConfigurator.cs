@@ -12,7 +12,7 @@ namespace SharePointConnector
 		/// <param name="settings"><see cref="JsonNodeBuilder"/> Parameter that provides the authentication metadata required for querying the data.</param>
 		public static void ApplyOAuthSettings(ConnectionContext context, JsonNodeBuilder settings)
 		{
-			ConnectionContext2 connection = (ConnectionContext2)context.zR("connection");
+			ConnectionContext2 connection = (ConnectionContext2)context.GetObject("connection");
 			DataTypeConverter.J(settings, (EvdeFen.Sql.IDataConnection)connection);
 			OAuthHelper.U(connection, settings, "efmrNWaJUWOaNjecMUfpNwv7SiDyGguIhDUm6629MQW7xVV1ekmSKt8/fl+a7ZF6AiWf4KYRqFRsTurHXE4VUaf8SPubnT/E63NbJcVQ5j1=", "Kc7+YliAmcg3rrox4/UqfTJR0rgUdqAa6WlwAl7VVNM=", null);
 			string clientId = connection.GetConnectionProperty("oauthclientid");

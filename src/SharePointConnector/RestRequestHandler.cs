@@ -29,7 +29,7 @@ namespace SharePointConnector
 
       private ResponseDialect CreateDialectFor(string contentType)
     {
-        if (this.context == null || this.context.zR("PAGEPROVIDER") == null || AttributeMatcher.gS(this.context.GetInput("disablePageProvider"), false))
+        if (this.context == null || this.context.GetObject("PAGEPROVIDER") == null || AttributeMatcher.gS(this.context.GetInput("disablePageProvider"), false))
           this.usePageProvider = false;
         if (AttributeMatcher.Ia(contentType, "xml", true))
         {

@@ -14,7 +14,7 @@ namespace SharePointConnector
 
 		public static void ApplyConnectionSettings(ConnectionContext aConnection, HttpConnectionBase anAWSContext)
 		{
-			useManagedSecurityApi = ((ConnectionContext2)aConnection.zR("connection")).SN("UseManagedSecurityAPI", false);
+			useManagedSecurityApi = ((ConnectionContext2)aConnection.GetObject("connection")).SN("UseManagedSecurityAPI", false);
 
 			ApplyRequestOptions(aConnection.GetInput(), anAWSContext, useManagedSecurityApi);
 		}

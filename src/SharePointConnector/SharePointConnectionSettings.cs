@@ -192,7 +192,7 @@ namespace SharePointConnector
 		///<param name="context">Parameter that represents the set of references for the tables described in the query.</param>
 		public static string GetPersistMode(ConnectionContext context)
 		{
-			ConnectionContext2 connection = (ConnectionContext2)context.zR("connection");
+			ConnectionContext2 connection = (ConnectionContext2)context.GetObject("connection");
 			string mode = "old";
 			if (!AttributeMatcher.DT(connection.GetConnectionProperty("_persist_expires")))
 			{

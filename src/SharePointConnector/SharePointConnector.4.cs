@@ -1266,8 +1266,8 @@ namespace SharePointConnector
 		{
 			this.uri = uri;
 			context = CreateContext(parentContext, overrides);
-			cancellation = (ICancellationToken) context.zR("cancellation");
-			connection = (ConnectionContext2) context.zR("connection");
+			cancellation = (ICancellationToken) context.GetObject("cancellation");
+			connection = (ConnectionContext2) context.GetObject("connection");
 			logger = connection.GetLogger();
 			try
 			{
@@ -1326,7 +1326,7 @@ namespace SharePointConnector
 			properties = context.GetInput();
 			charset = AttributeMatcher.gB(properties.jlu("charset"), "utf-8");
 			overrideCharset = AttributeMatcher.gS(properties.jlu("OverrideCharset"), false);
-			ConnectionContext2 conn = (ConnectionContext2) context.zR("connection");
+			ConnectionContext2 conn = (ConnectionContext2) context.GetObject("connection");
 			storageKind = ConnectionTypeRegistry.DetectConnectionType(uri, conn);
 			if (storageKind == StorageKind.AZUREFILE || storageKind == StorageKind.AZUREBLOB || storageKind == StorageKind.ABFS || storageKind == StorageKind.ABFSS)
 			{

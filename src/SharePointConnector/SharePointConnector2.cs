@@ -19,7 +19,7 @@ namespace SharePointConnector {
       
       public void Execute(ConnectionContext command) {
          this._command = command;
-         this._logger = ((ConnectionContext2)this._command.zR("connection")).GetLogger();
+         this._logger = ((ConnectionContext2)this._command.GetObject("connection")).GetLogger();
          string user = command.GetInput("user");
          string password = command.GetInput("password");
          string siteURL = command.GetInput("siteurl");

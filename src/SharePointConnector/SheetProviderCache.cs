@@ -20,8 +20,8 @@ namespace SharePointConnector
             }
 
             SheetProvider provider;
-            object file = context.zR("file");
-            bool oleDbCompatible = AttributeMatcher.gS(((IDataConnection)context.zR("connection")).GetConnectionProperty("EnableOleDbCompatibility"), false);
+            object file = context.GetObject("file");
+            bool oleDbCompatible = AttributeMatcher.gS(((IDataConnection)context.GetObject("connection")).GetConnectionProperty("EnableOleDbCompatibility"), false);
             if (file is System.IO.Stream)
             {
                 provider = new StreamSheetProvider((ByteSource2)(System.IO.Stream)file, oleDbCompatible);

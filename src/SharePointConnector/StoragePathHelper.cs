@@ -578,7 +578,7 @@ namespace SharePointConnector
 			if (uripart != null)
 			{
 				TextBuffer start = new TextBuffer();
-				ConnectionContext2 conn = (ConnectionContext2)op.zR("connection");
+				ConnectionContext2 conn = (ConnectionContext2)op.GetObject("connection");
 				StorageKind type = ConnectionTypeRegistry.ResolveType(AttributeMatcher.gB(p.jlu("ConnectionType"), conn.GetConnectionProperty("ConnectionType")));
 				for (int i = 0; i < uripart.Length; i++)
 				{

@@ -4,7 +4,7 @@ namespace SharePointConnector {
 	/// </summary>
 	internal class UploadFile : ICommand, IAuthOperation {
 		public void Execute(ConnectionContext context) {
-			ConnectionContext2 connection = (ConnectionContext2)context.zR("connection");
+			ConnectionContext2 connection = (ConnectionContext2)context.GetObject("connection");
 			if (!AttributeMatcher.DT(context.GetInput("FilePath"))) {
 				connection.f(EvdeFen.Sql.LogLevel.F, "UploadFile");
 			}
@@ -23,7 +23,7 @@ namespace SharePointConnector {
 			// A timeout of 0 is set so that large uploads are not cut short.
 			input.cB("timeout", "0");
 			string filePath = context.GetInput("FilePath");
-			ByteSource2 content = (ByteSource2)context.zR("stream:Content");
+			ByteSource2 content = (ByteSource2)context.GetObject("stream:Content");
 			string fileName;
 			JsonXPathBuilder attributes = new JsonXPathBuilder();
 			DateTimeValue2 modifiedAt;

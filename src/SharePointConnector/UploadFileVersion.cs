@@ -4,7 +4,7 @@ namespace SharePointConnector {
 	/// </summary>
 	internal class UploadFileVersion : ICommand, IAuthOperation {
 		public void Execute(ConnectionContext context) {
-			ConnectionContext2 connection = (ConnectionContext2)context.zR("connection");
+			ConnectionContext2 connection = (ConnectionContext2)context.GetObject("connection");
 			if (!AttributeMatcher.DT(context.GetInput("FilePath"))) {
 				connection.f(EvdeFen.Sql.LogLevel.F, "UploadFileVersion");
 			}

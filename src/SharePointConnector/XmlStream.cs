@@ -711,7 +711,7 @@ namespace SharePointConnector
 		{
 			if (!this.PageProviderSet && !AttributeMatcher.DT(this.ValueText))
 			{
-				((IPageProvider)this.Context.zR("PAGEPROVIDER")).jSk(AttributeMatcher.DM(this.PageFormat, this.ValueText));
+				((IPageProvider)this.Context.GetObject("PAGEPROVIDER")).jSk(AttributeMatcher.DM(this.PageFormat, this.ValueText));
 				this.PageProviderSet = true;
 			}
 		}

@@ -27,7 +27,7 @@ namespace SharePointConnector
 		public static void ApplyAuthorizationParams(CodeChallengeSource jWTMessageBuildingDriver, ConnectionContext context)
 		{
 
-			ConnectionContext2 conn = (ConnectionContext2)context.zR("connection");
+			ConnectionContext2 conn = (ConnectionContext2)context.GetObject("connection");
 			// Set the JWT message building driver.
 			jWTMessageBuildingDriver.L("2.0");
 			jWTMessageBuildingDriver.v("https://accounts.google.com/o/oauth2/auth");
