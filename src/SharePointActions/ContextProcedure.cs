@@ -91,7 +91,7 @@ namespace SharePointActions
                     record.dS(name, output.GetValue(name, index), index);
                 }
             }
-            context.RF();
+            context.PushRecord();
             output = new ValueTable();
         }
 
@@ -140,7 +140,7 @@ namespace SharePointActions
             foreach (JsonNodeBuilder record in child.GetRecords())
             {
                 context.GetOutput().Reset(record);
-                context.RF();
+                context.PushRecord();
             }
         }
 

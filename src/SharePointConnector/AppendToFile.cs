@@ -132,7 +132,7 @@ namespace SharePointConnector
 			}
 			context.GetOutput().jlF("*");
 			context.SetOutput("Success", AttributeMatcher.Dy(done));
-			context.RF();
+			context.PushRecord();
 		}
 
 		/// <summary>

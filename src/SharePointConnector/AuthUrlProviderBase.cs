@@ -32,7 +32,7 @@ namespace SharePointConnector
             {
                 context.SetOutput("pkceverifier", source.uK());
             }
-            context.RF();
+            context.PushRecord();
         }
     }
 }

@@ -53,7 +53,7 @@ namespace SharePointConnector {
               connection.SetConnectionProperty("_refreshToken", cognito.GetRefreshToken());
               context.GetOutput().cB("credentialsexpiresin", cognito.GetExpiresIn());
               context.GetOutput().cB("credentialstoken", AttributeMatcher.DX("_accessToken={0};_idToken={1};_refreshToken={2};", cognito.GetAccessToken(), cognito.GetIdToken(), cognito.GetRefreshToken()));
-              context.RF();
+              context.PushRecord();
           }
 
           public String GetPayload()

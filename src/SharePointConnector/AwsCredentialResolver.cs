@@ -312,7 +312,7 @@ namespace SharePointConnector {
           context.GetOutput().cB("credentialsexpiresin", Convert.ToString(expiresAt - now));
         }
         context.GetOutput().cB("credentialstoken", AttributeMatcher.DX("_accesskey={0};_secretkey={1};_sessiontoken={2};_expires={3}", accessKey, secretKey, sessionToken, expiration));
-        context.RF();
+        context.PushRecord();
       }
       else {
         throw DynamoDbErrorMessages.CreateException("500", DynamoDbErrorMessages.FormatMessage("Unable to retrieve temporary credentials with Role: [{0}]."), roleArn);

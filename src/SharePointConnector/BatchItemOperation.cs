@@ -118,7 +118,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
             context.SetOutput("@affectedrows", "1");
             context.SetOutput("Success", "true");
         }
-        context.RF();
+        context.PushRecord();
     }
 
     void ICommand.Execute(ConnectionContext context) {

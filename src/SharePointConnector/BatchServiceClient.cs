@@ -256,7 +256,7 @@ namespace SharePointConnector
                 }
                 else
                 {
-                    context.RF();
+                    context.PushRecord();
                 }
             }
         }

@@ -56,7 +56,7 @@ namespace SharePointConnector
 		public void Advance(ConnectionContext context)
 		{
 			resultCode++;
-			context.RF();
+			context.PushRecord();
 		}
 		void ResultReceiver.jjP(ConnectionContext context) { Advance(context); }
 	}

@@ -31,7 +31,7 @@ namespace SharePointConnector
       }
 
       context.SetOutput("success", "true");
-      context.RF();
+      context.PushRecord();
     }
   }
 }

@@ -30,7 +30,7 @@ namespace SharePointConnector
 			// ExecuteWithHandling before this point.
 			context.GetOutput().jlF("*");
 			context.SetOutput("Success", "True");
-			context.RF();
+			context.PushRecord();
 		}
 		public string GetDescription()
 		{

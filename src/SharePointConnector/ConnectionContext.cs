@@ -74,15 +74,14 @@ namespace SharePointConnector {
     /// one, otherwise onto this context's records. The output record is then emptied for the next
     /// one; it stays the same object (a row reader keeps filling it through its column map).
     /// </summary>
-    public void RF() {
+    public void PushRecord() {
       JsonNodeBuilder record = output.Clone();
       output.jlF("*");
       if (onRecord != null) onRecord(record);
       else records.Add(record);
     }
-    public void Push() { RF(); }
-    public void PushRecord() { RF(); }
-    public void ProcessResult() { RF(); }
+    public void Push() { PushRecord(); }
+    public void ProcessResult() { PushRecord(); }
 
     public List<JsonNodeBuilder> GetRecords() { return records; }
 
@@ -103,7 +102,7 @@ namespace SharePointConnector {
       });
       command.Execute(child);
       // An output record the command filled but did not push is pushed when it ends (as cc does).
-      if (child.output.GetNames().Length > 0) child.RF();
+      if (child.output.GetNames().Length > 0) child.PushRecord();
     }
     public void FR(ICommand command, JsonNodeBuilder props, IConnectionCommand receiver) { ExecuteTransferProcedure(command, props, receiver); }
     public void ExecuteCommand(ICommand command, JsonNodeBuilder props, IConnectionCommand receiver) { ExecuteTransferProcedure(command, props, receiver); }
@@ -115,12 +114,12 @@ namespace SharePointConnector {
     public JsonNodeBuilder[] cc(ICommand command, JsonNodeBuilder props) {
       ConnectionContext child = new ConnectionContext(this, props, null);
       command.Execute(child);
-      if (child.output.GetNames().Length > 0) child.RF();
+      if (child.output.GetNames().Length > 0) child.PushRecord();
       return child.records.ToArray();
     }
     /// <summary>Runs a command on a child context whose records become this context's records.</summary>
     public void cN(ICommand command, JsonNodeBuilder props) {
-      ConnectionContext child = new ConnectionContext(this, props, record => { output = record.Clone(); RF(); });
+      ConnectionContext child = new ConnectionContext(this, props, record => { output = record.Clone(); PushRecord(); });
       command.Execute(child);
     }
   }

@@ -136,7 +136,7 @@ namespace SharePointConnector
 
 			context.GetOutput().jlF("*");
 			context.SetOutput("Success", AttributeMatcher.Dy(toContinue));
-			context.RF();
+			context.PushRecord();
 		}
 		public string GetDescription()
 		{

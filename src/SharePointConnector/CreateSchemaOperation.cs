@@ -44,7 +44,7 @@ namespace SharePointConnector
             }
             context.SetOutput("Result", "Success");
             context.SetOutput("FileName", file);
-            context.RF();
+            context.PushRecord();
         }
     }
 }

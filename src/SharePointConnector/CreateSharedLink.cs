@@ -77,7 +77,7 @@ namespace SharePointConnector {
 			errorHandler.ga(this);
 			errorHandler.D(client.T(), "/json/shared_link");
 			context.SetOutput("Success", "True");
-			context.RF();
+			context.PushRecord();
 		}
 		public string GetRequestSuffix() {
 			return null;

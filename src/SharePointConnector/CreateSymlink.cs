@@ -28,7 +28,7 @@ namespace SharePointConnector
 			// Success is always "True" because a failure raises an error first.
 			context.GetOutput().jlF("*");
 			context.SetOutput("Success", "True");
-			context.RF();
+			context.PushRecord();
 		}
 		public string GetDescription()
 		{

@@ -99,7 +99,7 @@ namespace SharePointConnector
 					adapter.jlO(true);
 					adapter.jlA(ColumnMap);
 					adapter.AddRow(Fields);
-					Connection.RF();
+					Connection.PushRecord();
 				}
 				catch (ParseException e)
 				{

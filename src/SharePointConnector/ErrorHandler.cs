@@ -456,7 +456,7 @@ namespace SharePointConnector
 			else if (observer == null && push)
 			{
 				AttributeMatcher.JF(row, context.GetOutput(), true);
-				context.RF();
+				context.PushRecord();
 			}
 		}
 	}

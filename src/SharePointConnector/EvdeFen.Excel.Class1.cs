@@ -181,7 +181,7 @@ namespace SharePointConnector {
                 "/json");
             request.SetOutput("Success",
                 "True");
-            request.RF();
+            request.PushRecord();
         }
         
         public string GetLookupKey() {
@@ -269,7 +269,7 @@ namespace SharePointConnector {
                 "/json");
             request.SetOutput("Success",
                 "True");
-            request.RF();
+            request.PushRecord();
         }
         
         public string GetLookupKey() {
@@ -322,7 +322,7 @@ namespace SharePointConnector {
                     "Success",
                  "true");
                 // Indicate we're done
-                request.RF();
+                request.PushRecord();
             }
         }
         
@@ -432,7 +432,7 @@ namespace SharePointConnector {
             request.SetOutput("Success",
              "true");
             // Indicate we're done
-            request.RF();
+            request.PushRecord();
         }
 
         public override void OnHeaderReceived(string name, string value) {
@@ -597,7 +597,7 @@ namespace SharePointConnector {
                     request.SetOutput(nextPageKey, "|" + this.url + "|" + (this.rowCount + this.resultsSoFar));
                 }
             }
-            request.RF();
+            request.PushRecord();
         }
 
         public void Execute(ConnectionContext request) {
@@ -897,7 +897,7 @@ namespace SharePointConnector {
             request.SetOutput("success",
                 "true");
             // Indicate we're done
-            request.RF();
+            request.PushRecord();
         }
 
         private static bool DeleteFromTrash(ConnectionContext request, string id, string type) {

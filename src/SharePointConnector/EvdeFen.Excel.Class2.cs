@@ -16,7 +16,7 @@ namespace SharePointConnector {
             }
 
             // Indicate we're done
-            request.RF();
+            request.PushRecord();
         }
 
         public CodeChallengeSource BuildTokenRequest(ConnectionContext request) {
@@ -140,7 +140,7 @@ namespace SharePointConnector {
                 BuildAuthorizeUrl(OAuthInfo, request));
 
             // Indicate we're done
-            request.RF();
+            request.PushRecord();
         }
 
         public String BuildAuthorizeUrl(CodeChallengeSource OAuthInfo, ConnectionContext request) {
@@ -217,7 +217,7 @@ namespace SharePointConnector {
             request.GetOutput().cB("Success", "true");
 
             // Indicate we're done
-            request.RF();
+            request.PushRecord();
         }
         
         public string GetLookupKey() {

@@ -54,7 +54,7 @@ namespace SharePointConnector {
                 result.jlu("refresh_token"));
             string expSec = result.jlu("expires_in");
             request.SetOutput("ExpiresIn", (expSec ?? ""));
-            request.RF();
+            request.PushRecord();
         }
         
         public string GetLookupKey() {

@@ -220,7 +220,7 @@ namespace SharePointConnector {
 
 						c.SetOutput("ColumnName", bv);
 					}
-					c.RF();
+					c.PushRecord();
 				}
 			}
 			catch (Exception cb) {

@@ -145,7 +145,7 @@ namespace SharePointConnector {
 								}
 
 								aq.jlN(br);
-								c.RF();
+								c.PushRecord();
 
 								av++;
 								bp = ac == -1 || av < ac;
@@ -156,7 +156,7 @@ namespace SharePointConnector {
 				// The last row id is stored so the next aggregated file can continue from it.
 				c.SetOutput("AggregateFilesToken", AttributeMatcher.Df(ba));
 
-				c.RF();
+				c.PushRecord();
 
 				aj.Reset();
 			}

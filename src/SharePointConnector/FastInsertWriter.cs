@@ -61,7 +61,7 @@ namespace SharePointConnector {
 				// Finish must run before Dispose to commit the rows. On an error, Dispose alone
 				// releases the writer.
 				d.Finish();
-				context.RF();
+				context.PushRecord();
 			} catch (Exception k) {
 				throw new ConnectorException("FastInsert", AttributeMatcher.fy(k), k);
 			} finally {

@@ -24,7 +24,7 @@ namespace SharePointConnector {
             result.cB("filetype", result.jlu("ows_file_x0020_type"));
             result.cB("checkincomment", GetListItemsOperation.StripVersionSuffix(result.jlu("ows_checkincomment")));
             result.cB("checkedoutto", GetListItemsOperation.StripVersionSuffix(result.jlu("ows_checkoutuser")));
-            command.RF();
+            command.PushRecord();
          
    }
    }

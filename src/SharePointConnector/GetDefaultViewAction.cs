@@ -34,7 +34,7 @@ namespace SharePointConnector
 			{
 				context.SetOutput("ViewColumns", this.viewColumns);
 			}
-			context.RF();
+			context.PushRecord();
 		}
 		public string GetDescription()
 		{

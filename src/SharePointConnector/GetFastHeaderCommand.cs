@@ -56,7 +56,7 @@ namespace SharePointConnector {
 			c.SetOutput("IsKey", "true");
 			c.SetOutput("IsReadOnly", "true");
 			c.SetOutput("Description", "The auto generated primary key of the table");
-			c.RF();
+			c.PushRecord();
 			// Index 0 of the reader's columns is skipped because the synthetic RowId already
 			// stands in for it.
 			int num = 1;
@@ -72,7 +72,7 @@ namespace SharePointConnector {
 				c.SetOutput("IsKey", "false");
 				c.SetOutput("IsReadOnly", "false");
 				c.SetOutput("Description", "The column is auto generated and mapped to a column in the worksheet");
-				c.RF();
+				c.PushRecord();
 				num++;
 			}
 		}

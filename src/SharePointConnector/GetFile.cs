@@ -83,7 +83,7 @@ namespace SharePointConnector
 				context.SetOutput("Output", content);
 			}
 
-			context.RF();
+			context.PushRecord();
 		}
 
 		public string GetDescription()

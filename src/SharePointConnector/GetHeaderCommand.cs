@@ -54,7 +54,7 @@ namespace SharePointConnector {
 			c.SetOutput("IsKey", "true");
 			c.SetOutput("IsReadOnly", "true");
 			c.SetOutput("Description", "The auto generated primary key of the table");
-			c.RF();
+			c.PushRecord();
 			int i = 0;
 			while (i < array.Length) {
 				c.SetOutput("ColumnName", array[i]);
@@ -63,7 +63,7 @@ namespace SharePointConnector {
 				c.SetOutput("IsKey", "false");
 				c.SetOutput("IsReadOnly", "false");
 				c.SetOutput("Description", "The column is auto generated and mapped to a column in the worksheet");
-				c.RF();
+				c.PushRecord();
 				i++;
 			}
 		}

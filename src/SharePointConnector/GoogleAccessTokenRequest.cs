@@ -127,7 +127,7 @@ namespace SharePointConnector
 
 						context.SetOutput("authtoken", token);
 						context.SetOutput("expires_in", expiresIn);
-						context.RF();
+						context.PushRecord();
 						context.cA("Google authentication", null);
 						return;
 					}
@@ -238,7 +238,7 @@ namespace SharePointConnector
 				// extra parameters above.
 				context.SetOutput("refresh_token", refreshToken2);
 			}
-			context.RF();
+			context.PushRecord();
 
 			context.cA("Google authentication", null);
 		}

@@ -90,7 +90,7 @@ namespace SharePointConnector
 			context.SetOutput("PhotoUrl", json.jlu("photos.url"));
 
 			// Set the status for the results
-			context.RF();
+			context.PushRecord();
 
 		}
 

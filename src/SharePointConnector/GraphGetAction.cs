@@ -33,7 +33,7 @@ namespace SharePointConnector
             context.SetOutput("OAuthAccessToken", source.GetAccessToken());
             context.SetOutput("OAuthRefreshToken", source.GetRefreshToken());
             context.SetOutput("ExpiresIn", source.GetExpiresIn());
-            context.RF();
+            context.PushRecord();
         }
     }
 }

@@ -36,7 +36,7 @@ namespace SharePointConnector
         context.SetOutput("OAuthAccessToken", accessToken);
         context.SetOutput("OAuthRefreshToken", refreshToken);
         context.SetOutput("ExpiresIn", expiresIn);
-        context.RF();
+        context.PushRecord();
     }
 
     public string GetDefaultValue() => null;

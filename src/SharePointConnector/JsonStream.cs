@@ -496,7 +496,7 @@ namespace SharePointConnector {
         k.jlA(elementState.y());
         c = true;
         if (resultHandler == null) {
-          context.RF();
+          context.PushRecord();
         }
         else {
           resultHandler.jjP(context);
@@ -512,7 +512,7 @@ namespace SharePointConnector {
         t.jlA(elementState.y());
         t.jlN(elementState.T());
         if (resultHandler == null) {
-          context.RF();
+          context.PushRecord();
         }
         else {
           resultHandler.jjP(context);

@@ -321,7 +321,7 @@ namespace SharePointConnector
 				a.jlA(JsonOutput.y());
 				if (ResultSink == null)
 				{
-					OutputContext.RF();
+					OutputContext.PushRecord();
 				}
 				else
 				{

@@ -31,7 +31,7 @@ namespace SharePointConnector
         string locationConstraint = row.jlu("LocationConstraint");
         if (locationConstraint != null)
           this.context.SetOutput("LocationConstraint", RegionEndpointResolver.ResolveHostName(locationConstraint));
-        this.context.RF();
+        this.context.PushRecord();
     }
   }
 }

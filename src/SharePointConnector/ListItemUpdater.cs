@@ -62,7 +62,7 @@ namespace SharePointConnector {
             this.SetValue(row, key, value);
          }
          this._command.GetOutput().jlN(row);
-         this._command.RF();
+         this._command.PushRecord();
       }
       
       private void SetValue(ObjectList row, string key, object val) {

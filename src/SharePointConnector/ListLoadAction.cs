@@ -22,7 +22,7 @@ namespace SharePointConnector
 			catch (ConnectorException e) { ActionHelper.D(context, client, e); throw; }
 			ActionHelper.y(context, client);
 			context.SetOutput("Success", "true");
-			context.RF();
+			context.PushRecord();
 		}
 		public string GetDescription()
 		{

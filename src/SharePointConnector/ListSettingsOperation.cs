@@ -65,7 +65,7 @@ internal class ListSettingsOperation : ICommand {
             ActionHelper.T(context, error);
         }
         context.SetOutput("Success", "true");
-        context.RF();
+        context.PushRecord();
     }
 
     public string GetOperationSuffix() {

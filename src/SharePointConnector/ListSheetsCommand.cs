@@ -24,7 +24,7 @@ namespace SharePointConnector {
 					c.SetOutput("sheet", array[num].SheetName);
 					c.SetOutput("ishidden", array[num].IsHidden.ToString());
 					c.SetOutput("TableType", "TABLE");
-					c.RF();
+					c.PushRecord();
 					num++;
 				}
 				if (flag) {
@@ -35,7 +35,7 @@ namespace SharePointConnector {
 						c.SetOutput("sheet", text);
 						c.SetOutput("value", names.D(text));
 						c.SetOutput("TableType", "TABLE");
-						c.RF();
+						c.PushRecord();
 					}
 				}
 			} finally {

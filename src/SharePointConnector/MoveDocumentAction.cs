@@ -76,7 +76,7 @@ namespace SharePointConnector
 				}
 				ActionHelper.y(context, client);
 				context.SetOutput("Success", "true");
-				context.RF();
+				context.PushRecord();
 			}
 			catch (Exception error)
 			{

@@ -61,7 +61,7 @@ namespace SharePointConnector {
 			context.SetOutput("Success", "true");
 			context.SetOutput("Id", id);
 			context.SetOutput("ParentId", parentId);
-			context.RF();
+			context.PushRecord();
 		}
 		public void PrepareRows(ItemList<JsonNodeBuilder> rows) {
 		}

@@ -25,7 +25,7 @@ namespace SharePointConnector {
          command.SetOutput("OAuthAccessToken", http.v());
          command.SetOutput("OAuthRefreshToken", ((string)http.ua().G("refresh_token")));
          command.SetOutput("ExpiresIn", ((string)http.ua().G("expires_in")));
-         command.RF();
+         command.PushRecord();
       }
       
       public string GetTitle() {

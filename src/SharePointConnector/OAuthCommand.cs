@@ -20,7 +20,7 @@ namespace SharePointConnector
 				}
 			}
 			OAuthHelper.m(props);
-			context.RF();
+			context.PushRecord();
 		}
 
 		public string GetOperationName()

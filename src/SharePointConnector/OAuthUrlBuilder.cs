@@ -23,7 +23,7 @@ namespace SharePointConnector {
          }
          string url = OAuthFlowHelper.T(http, command, true);
          command.SetOutput("url", url);
-         command.RF();
+         command.PushRecord();
       }
    }
 }

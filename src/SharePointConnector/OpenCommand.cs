@@ -15,7 +15,7 @@ namespace SharePointConnector {
 				(options = ExcelCommandBase2.BuildOptions(c)).SheetName = text;
 				WorkbookSessions.Open(options, false);
 				c.SetOutput("handle", text);
-				c.RF();
+				c.PushRecord();
 				return;
 			}
 			throw ExcelMessages.CreateException("OpenException", "This Excel file version is not supported.");

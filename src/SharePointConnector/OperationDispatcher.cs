@@ -61,7 +61,7 @@ namespace SharePointConnector {
 				if (copyToOutput) {
 					ConnectionHelper.CopyRecord(row, context.GetOutput());
 				}
-				context.RF();
+				context.PushRecord();
 			}
 		}
 		public void LoadTransforms() {

@@ -212,7 +212,7 @@ namespace SharePointConnector
                 emitted = true;
                 if (resultHandler == null)
                 {
-                    context.RF();
+                    context.PushRecord();
                 }
                 else
                 {
@@ -254,7 +254,7 @@ namespace SharePointConnector
                 outer.jlA(elementState.y());
                 if (resultHandler == null)
                 {
-                    context.RF();
+                    context.PushRecord();
                     return;
                 }
                 resultHandler.jjP(context);
@@ -985,7 +985,7 @@ namespace SharePointConnector
                 row.jlA(ObjectScope.y());
                 if (RowHandler == null)
                 {
-                    OutputSink.RF();
+                    OutputSink.PushRecord();
                 }
                 else
                 {
@@ -1030,7 +1030,7 @@ namespace SharePointConnector
                     row.jlA(this.RowScope.y());
                     if (RowHandler == null)
                     {
-                        OutputSink.RF();
+                        OutputSink.PushRecord();
                     }
                     else
                     {

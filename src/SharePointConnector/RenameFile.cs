@@ -37,7 +37,7 @@ namespace SharePointConnector
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
 			currentContext.GetOutput().jlA(new PropertyDictionary());
 			currentContext.SetOutput("Success", done.ToString());
-			currentContext.RF();
+			currentContext.PushRecord();
 		}
 
 		private ConnectionContext currentContext;

@@ -29,7 +29,7 @@ namespace SharePointConnector
 			// point.
 			context.GetOutput().jlF("*");
 			context.SetOutput("Success", "True");
-			context.RF();
+			context.PushRecord();
 		}
 		public string GetDescription()
 		{

@@ -60,7 +60,7 @@ namespace SharePointConnector {
     public void a(ConnectionContext context, CachedResult script) {
       foreach (JsonNodeBuilder record in script.GetItems()) {
         foreach (string name in record.GetNames()) context.SetOutput(name, record.jlu(name));
-        context.RF();
+        context.PushRecord();
       }
     }
 

@@ -65,7 +65,7 @@ namespace SharePointConnector {
             }
          }
          this._command.SetOutput("type", feed.EntryType);
-         this._command.RF();
+         this._command.PushRecord();
       }
    }
 }

@@ -96,7 +96,7 @@ namespace SharePointConnector {
 				}
 				num++;
 			}
-			context.RF();
+			context.PushRecord();
 		}
 
 		/// <summary>
@@ -161,7 +161,7 @@ namespace SharePointConnector {
 						if (row < cursor.CurrentRow() & showEmptyRows) {
 							do {
 								context.SetOutput("rowid", string.Concat(ExcelCommandBase2.Increment(row)));
-								context.RF();
+								context.PushRecord();
 								row++;
 								returned++;
 								total++;
@@ -185,7 +185,7 @@ namespace SharePointConnector {
 							context.SetOutput("rows@next", string.Concat(cursor.CurrentRow()));
 							context.SetOutput("nextrow", string.Concat(cursor.CurrentRow()));
 						}
-						context.RF();
+						context.PushRecord();
 					}
 				}
 				int index = cursor.CurrentColumn() - cursor.bounds.FirstColumn;
@@ -218,7 +218,7 @@ namespace SharePointConnector {
 					context.SetOutput("rows@next", string.Concat(cursor.CurrentRow()));
 					context.SetOutput("nextrow", string.Concat(cursor.CurrentRow()));
 				}
-				context.RF();
+				context.PushRecord();
 			}
 		}
 

@@ -27,7 +27,7 @@ namespace SharePointConnector
 			// Success is always "True" here, because errors are thrown earlier.
 			context.GetOutput().jlF("*");
 			context.SetOutput("Success", "True");
-			context.RF();
+			context.PushRecord();
 		}
 		public string GetDescription()
 		{

@@ -142,7 +142,7 @@ namespace SharePointConnector {
             long end = DateTimeValue2.G(expires).ja();
             command.SetOutput("expires", (""+(end / 60L)));
          }
-         command.RF();
+         command.PushRecord();
       }
       
       public void InsertRecord(string line) {

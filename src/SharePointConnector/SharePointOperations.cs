@@ -123,7 +123,7 @@ namespace SharePointConnector
                 // lookup.
                 context.SetOutput("type", type1 + "(" + FieldTypeHelper.GetFieldTypeName(AttributeMatcher.go(outputtype, 2)) + ")");
             }
-            context.RF();
+            context.PushRecord();
         }
     }
 
@@ -345,7 +345,7 @@ namespace SharePointConnector
             // when the record is emitted.
             if (AutoFlush == true)
             {
-                result.RF();
+                result.PushRecord();
             }
         }
     }
@@ -424,7 +424,7 @@ namespace SharePointConnector
                     r2.cB("item_modified", r2.jlu("Modified"));
                     r2.cB("SendToUrl", r2.jlu("SendToLocation"));
                     r2.cB("rows@next", r2.jlu("nextpage"));
-                    result.RF();
+                    result.PushRecord();
                 }
             }
         }
@@ -493,7 +493,7 @@ namespace SharePointConnector
                     context.SetOutput("roledefinitionbindingsdeferred", ((ResultEntry)v).MetadataUri);
                 }
             }
-            context.RF();
+            context.PushRecord();
         }
     }
 
@@ -545,7 +545,7 @@ namespace SharePointConnector
             // The role name is built from userlogin first and groupname second, so user and group
             // permission rows share one column.
             r2.cB("rolename", AttributeMatcher.gB(r2.jlu("userlogin"), r2.jlu("groupname")));
-            result.RF();
+            result.PushRecord();
         }
     }
 
@@ -573,7 +573,7 @@ namespace SharePointConnector
             r2.cB("filetype", r2.jlu("ows_file_x0020_type"));
             r2.cB("checkincomment", GetListItemsOperation.StripVersionSuffix(r2.jlu("ows_checkincomment")));
 
-            result.RF();
+            result.PushRecord();
         }
     }
 
@@ -663,7 +663,7 @@ namespace SharePointConnector
             // The type is taken from the entry's metadata rather than its properties, so it is set
             // even when the loop finds no matching names.
             context.SetOutput("type", element.EntryType);
-            context.RF();
+            context.PushRecord();
         }
     }
 
@@ -721,7 +721,7 @@ namespace SharePointConnector
             // A "FullMask" permission is reported as "-1". Every other value passes through
             // unchanged.
             r2.cB("permissions", (AttributeMatcher.gh(r2.jlu("basepermissions"), "FullMask") ? "-1" : r2.jlu("basepermissions")));
-            result.RF();
+            result.PushRecord();
         }
     }
 
@@ -898,7 +898,7 @@ namespace SharePointConnector
             {
                 r2.cB("securityid", r2.jlu("sid"));
             }
-            result.RF();
+            result.PushRecord();
         }
     }
 
@@ -1055,7 +1055,7 @@ namespace SharePointConnector
             {
                 result.SetOutput("query", r2.jlu("query"));
             }
-            result.RF();
+            result.PushRecord();
         }
     }
 

@@ -28,7 +28,7 @@ namespace SharePointConnector {
 					context.SetOutput("sheet", g[h].SheetName);
 					context.SetOutput("ishidden", AttributeMatcher.Dy(g[h].IsHidden));
 					context.SetOutput("TableType", "TABLE");
-					context.RF();
+					context.PushRecord();
 					// The table references are emitted again for every sheet, so with several
 					// sheets they show up more than once.
 					ValueMap<string,string> k = d.GetTableRefs();
@@ -38,7 +38,7 @@ namespace SharePointConnector {
 						context.SetOutput("sheet", m);
 						context.SetOutput("value", k.D(m));
 						context.SetOutput("TableType", "TABLE");
-						context.RF();
+						context.PushRecord();
 					}
 				}
 				if (e) {
@@ -49,7 +49,7 @@ namespace SharePointConnector {
 						context.SetOutput("sheet", z);
 						context.SetOutput("value", p.D(z));
 						context.SetOutput("TableType", "TABLE");
-						context.RF();
+						context.PushRecord();
 					}
 				}
 			} catch (Exception aa) {

@@ -729,7 +729,7 @@ namespace SharePointConnector
 		{
 			if (!this.tracking_l)
 			{
-				d1.RF();
+				d1.PushRecord();
 			}
 			else
 			{

@@ -39,7 +39,7 @@ namespace SharePointConnector
 			// The output row is cleared so that only Success is returned.
 			currentContext.GetOutput().jlA(new PropertyDictionary());
 			currentContext.SetOutput("Success", done.ToString());
-			currentContext.RF();
+			currentContext.PushRecord();
 		}
 
 		private ConnectionContext currentContext;

@@ -81,7 +81,7 @@ namespace SharePointConnector {
 					}
 				}
 				context.SetOutput("Success", "true");
-				context.RF();
+				context.PushRecord();
 			}
 		}
 		public void PrepareRows(ItemList<JsonNodeBuilder> rows) {

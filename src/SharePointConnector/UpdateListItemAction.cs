@@ -105,7 +105,7 @@ namespace SharePointConnector
 				}
 			}
 			context.SetOutput("id", context.GetInput("itemid"));
-			context.RF();
+			context.PushRecord();
 		}
 		public UpdateListItemAction(){}
 	}

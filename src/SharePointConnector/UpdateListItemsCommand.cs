@@ -97,7 +97,7 @@ context.SetOutput((System.String) "title", ((System.String) item.jlu("ows_title"
 context.SetOutput((System.String) "@affectedrows", "1");
 context.SetOutput((System.String) "result", "true");
 }
-context.RF();
+context.PushRecord();
 }
 }
 }

@@ -109,7 +109,7 @@ namespace SharePointConnector {
 			context.SetOutput("Etag", errorHandler.L().Ic(0).jlu("etag"));
 			context.SetOutput("Hash", errorHandler.L().Ic(0).jlu("file_version_sha1"));
 			context.SetOutput("Success", "true");
-			context.RF();
+			context.PushRecord();
 		}
 		public void FilterResponseFields(ConnectionContext context) {
 			foreach (string name in context.GetOutput().RN()) {

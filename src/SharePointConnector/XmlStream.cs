@@ -679,7 +679,7 @@ namespace SharePointConnector
 				flag = true;
 				if (this.Handler == null)
 				{
-					this.Context.RF();
+					this.Context.PushRecord();
 				}
 				else
 				{
@@ -696,7 +696,7 @@ namespace SharePointConnector
 				outerBuilder.jlN(this.Writer.T());
 				if (this.Handler == null)
 				{
-					this.Context.RF();
+					this.Context.PushRecord();
 					return;
 				}
 				this.Handler.jjP(this.Context);

@@ -124,7 +124,7 @@ namespace SharePointConnector
 				context.SetOutput("pkceverifier", jWTMessageBuildingDriver.uK());
 			}
 
-			context.RF();
+			context.PushRecord();
 		}
 
 		/// <summary>
