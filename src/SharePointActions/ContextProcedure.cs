@@ -44,7 +44,7 @@ namespace SharePointActions
 
         public int GetParameterCount(string name)
         {
-            return context.zV(name);
+            return context.GetCount(name);
         }
 
         /// <summary>

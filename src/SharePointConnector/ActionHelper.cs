@@ -53,7 +53,7 @@ namespace SharePointConnector {
 
     /// <summary>VerifyHasValues: the input must have at least one non-empty value.</summary>
     public static void J(string name, ConnectionContext context) {
-      for (int i = 0; i < context.zV(name); i++) if (!AttributeMatcher.DT(context.cd(name, i))) return;
+      for (int i = 0; i < context.GetCount(name); i++) if (!AttributeMatcher.DT(context.cd(name, i))) return;
       throw new ProviderException("MissingParameter", "The parameter '" + name + "' requires at least one value.");
     }
 

@@ -30,8 +30,8 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
             ActionHelper.D(context, batchClient, error);
             throw;
         }
-        int nameCount = context.zV("name");
-        int valueCount = context.zV("value");
+        int nameCount = context.GetCount("name");
+        int valueCount = context.GetCount("value");
         if (nameCount != valueCount) {
             throw ErrorMessages3.CreateException("SharePoint Exception", "Your parameter names and values must contain the same number of entries.");
         }
@@ -41,7 +41,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
                 this.itemCount = AttributeMatcher.go(context.GetInput("itemcount"), -1);
                 for (i = 0; i < itemCount; i++) {
                     batchClient.y();
-                    batchClient.f(i, context.zV("fieldname"));
+                    batchClient.f(i, context.GetCount("fieldname"));
                     for (int j = 0; j < batchClient.C(i); j++) {
                         batchClient.o(i, j);
                         String fieldName = context.cd("fieldname", j);

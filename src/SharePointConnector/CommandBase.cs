@@ -234,19 +234,19 @@ namespace SharePointConnector
 		{
 			if (operation.Equals("insert")) // Insert
 			{
-				((ContextWrapper)Context).FR(new UpdateListItemsCommand(), batch, receiver);
+				((ContextWrapper)Context).ExecuteCommand(new UpdateListItemsCommand(), batch, receiver);
 			}
 			else if (operation.Equals("update")) // Update
 			{
 				// Update and delete set itemid to a fixed value, because the per-row attributes
 				// carry the item identity.
 				batch.cB("itemid", "placeholder");
-				((ContextWrapper)Context).FR(new BatchItemOperation(), batch, receiver);
+				((ContextWrapper)Context).ExecuteCommand(new BatchItemOperation(), batch, receiver);
 			}
 			else if (operation.Equals("delete")) // Delete
 			{
 				batch.cB("itemid", "placeholder");
-				((ContextWrapper)Context).FR(new UpdateListItemAction(), batch, receiver);
+				((ContextWrapper)Context).ExecuteCommand(new UpdateListItemAction(), batch, receiver);
 			}
 		}
 		/// <summary>

@@ -124,11 +124,11 @@ namespace SharePointConnector
       }
 
       public static void RunRtuRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-         context.FR(new GoogleAuthorizationSetup(), settings, command);
+         context.ExecuteCommand(new GoogleAuthorizationSetup(), settings, command);
       }
       
       public static void RunRttRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-         context.FR(new GetOAuthAccessToken(), settings, command);
+         context.ExecuteCommand(new GetOAuthAccessToken(), settings, command);
       }
 
       public static void ApplyDropboxTeamSettings(JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {
@@ -141,15 +141,15 @@ namespace SharePointConnector
       }
 
       public static void RunRtFRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-         context.FR(new OfflineTokenConfig(), settings, command);
+         context.ExecuteCommand(new OfflineTokenConfig(), settings, command);
       }
 
       public static void RunRtyRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-         context.FR(new OfflineAccessTokenConfig(), settings, command);
+         context.ExecuteCommand(new OfflineAccessTokenConfig(), settings, command);
       }
 
       public static void RunRVDRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-         context.FR(new JsonRequestConfig(), settings, command);
+         context.ExecuteCommand(new JsonRequestConfig(), settings, command);
       }
 
     /// <summary>
@@ -182,11 +182,11 @@ namespace SharePointConnector
     }
 
     public static void RunRPKRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-      context.FR(new DataLakeAuthUrlProvider(), settings, command);
+      context.ExecuteCommand(new DataLakeAuthUrlProvider(), settings, command);
     }
 	
     public static void RunRPuRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-        context.FR((ICommand)new DataLakeTokenProvider(), settings, command);
+        context.ExecuteCommand((ICommand)new DataLakeTokenProvider(), settings, command);
     }
     
     /// <summary>
@@ -239,11 +239,11 @@ namespace SharePointConnector
     }
 
     public static void RunRPLRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-      context.FR(new GraphAuthUrlProvider(), settings, command);
+      context.ExecuteCommand(new GraphAuthUrlProvider(), settings, command);
     }
 
     public static void RunRPtRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-      context.FR(new AccessTokenProvider(), settings, command);
+      context.ExecuteCommand(new AccessTokenProvider(), settings, command);
     }
 
     public static void ApplyRKZSettings(ConnectionContext context, JsonNodeBuilder settings) {
@@ -252,13 +252,13 @@ namespace SharePointConnector
 
     public static void RunTyZRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       settings.cB("OAuthVersion", "2.0");
-      context.FR(new SharePointAuthUrlProvider(), settings, command);
+      context.ExecuteCommand(new SharePointAuthUrlProvider(), settings, command);
     }
     
     public static void RunTyFRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       settings.cB("OAuthVersion", "2.0");
       settings.cB("GrantType", AttributeMatcher.gB(settings.jlu("GrantType"), settings.jlu("grant_type")));
-      context.FR(new SharePointTokenProvider(true), settings, command);
+      context.ExecuteCommand(new SharePointTokenProvider(true), settings, command);
     }
 
     public static void ApplyOAuthBasicSettings(JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {
@@ -268,18 +268,18 @@ namespace SharePointConnector
     }
 
     public static void RunRMFRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-      context.FR(new AuthorizationCodeFlow(), settings, command);
+      context.ExecuteCommand(new AuthorizationCodeFlow(), settings, command);
     }
     
     public static void RunRMyRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-      context.FR(new ClientCredentialsFlow(), settings, command);
+      context.ExecuteCommand(new ClientCredentialsFlow(), settings, command);
     }
 
     public static void ApplyRPASettings(ConnectionContext context, JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {
       new IbmCloudAuthSettings().Run(context, connection, settings);
   }
   public static void RunRVuRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-    context.FR(new IbmTokenAction(), settings, command);
+    context.ExecuteCommand(new IbmTokenAction(), settings, command);
   }
 	}
 }

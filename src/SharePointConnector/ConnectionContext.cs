@@ -35,7 +35,6 @@ namespace SharePointConnector {
     public string GetProp(string name) { return input.jlu(name); }
     public string GetInput(string name) { return input.jlu(name); }
     public string cd(string name, int index) { return input.GetValueAt(name, index); }
-    public int zV(string name) { return input.jlk(name); }
     public int GetCount(string name) { return input.jlk(name); }
 
     /// <summary>The connection's properties as a record (set by the statement layer).</summary>
@@ -104,7 +103,6 @@ namespace SharePointConnector {
       // An output record the command filled but did not push is pushed when it ends (as cc does).
       if (child.output.GetNames().Length > 0) child.PushRecord();
     }
-    public void FR(ICommand command, JsonNodeBuilder props, IConnectionCommand receiver) { ExecuteTransferProcedure(command, props, receiver); }
     public void ExecuteCommand(ICommand command, JsonNodeBuilder props, IConnectionCommand receiver) { ExecuteTransferProcedure(command, props, receiver); }
     public void Invoke(ICommand command, JsonNodeBuilder props, IConnectionCommand receiver) { ExecuteTransferProcedure(command, props, receiver); }
     /// <summary>Runs a command whose records become this context's records (as cN).</summary>

@@ -30,7 +30,7 @@ namespace SharePointConnector
 			json.cB("requesttype", "delete");
 			// The request is the executor and this object is the callback. The url and requesttype
 			// values in json tell FR what to send.
-			currentContext.FR((ICommand)request, json, this);
+			currentContext.ExecuteCommand((ICommand)request, json, this);
 		}
 		public string GetDescription()
 		{

@@ -39,7 +39,7 @@ namespace SharePointConnector
       }
 
       ExcelHelper.RequireColumns("rowid", context.GetInput());
-      int rowIdCount = context.zV("rowid");
+      int rowIdCount = context.GetCount("rowid");
 
       if (rowIdCount != 0)
       {

@@ -21,7 +21,7 @@ namespace SharePointConnector
 				this.basePath += "/";
 			}
 			
-			settings.GetContext().FR(new ReadOperation(HdfsOperationNames.WebHdfsOperation.ListStatus), properties, this);
+			settings.GetContext().ExecuteCommand(new ReadOperation(HdfsOperationNames.WebHdfsOperation.ListStatus), properties, this);
 			
 			return files;
 		}

@@ -671,7 +671,7 @@ namespace SharePointConnector {
                 }
 
                 PropertyDictionary aggregateColPaths = new PropertyDictionary();
-                for (int i = 0; i < request.zV("aggregatexpaths"); i++) {
+                for (int i = 0; i < request.GetCount("aggregatexpaths"); i++) {
                     aggregateColPaths.J(
                         request.cd("aggregatexpaths", i).ToLower(),
                         request.cd("aggregatenames", i).ToLower()
@@ -681,7 +681,7 @@ namespace SharePointConnector {
                 //  if we're NOT querying file_metadata of
                 //  any scope/template.
                 if (!metadataQuery) {
-                    for (int i = 0; i < request.zV("elementmap:path"); i++) {
+                    for (int i = 0; i < request.GetCount("elementmap:path"); i++) {
                         colPaths2.J(request.cd("elementmap:path", i).ToLower(), request.cd("elementmap:name", i).ToLower());
                     }
                 }

@@ -27,7 +27,7 @@ namespace SharePointConnector {
 				ExcelHelper.RequireSheet("file", context);
 				d = new FastSheetWriter(context.GetInput("file"));
 				if (AttributeMatcher.gS(context.GetInput("batchInsert"), false)) {
-					int h = context.zV("RowValueAttr");
+					int h = context.GetCount("RowValueAttr");
 					ReadAttributes("dataType", dataTypes);
 					ReadAttributes("cell", cells);
 					d.BeginSheet(e, cells, h);
@@ -74,7 +74,7 @@ namespace SharePointConnector {
 		}
 
 		private void ReadAttributes(string c, ItemList<string> d) {
-			int e = context.zV(c);
+			int e = context.GetCount(c);
 			d.Clear();
 			for (int h = 0; h < e; h++) {
 				d.f(h, AttributeMatcher.gB(context.cd(c, h), ""));

@@ -23,7 +23,7 @@ namespace SharePointConnector
         settings.cB("elementpath#", "/ListAllMyBucketsResult/Owner/ID");
         settings.cB("elementname#", "ownerdisplayname");
         settings.cB("elementpath#", "/ListAllMyBucketsResult/Owner/DisplayName");
-        context.FR(new RestRequestHandler(), settings, this);
+        context.ExecuteCommand(new RestRequestHandler(), settings, this);
     }
 
       public void ReceiveRow(JsonNodeBuilder row)

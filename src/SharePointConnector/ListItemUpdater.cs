@@ -25,7 +25,7 @@ namespace SharePointConnector {
          this._oDataValueTableIndexMap = new PropertyDictionary();
          int numCols;
          {
-            numCols = this._command.zV("internalname");
+            numCols = this._command.GetCount("internalname");
             int index = 0;
             for (; (index <= (numCols - 1)); index = (index + 1)) {
                string columnName = AttributeMatcher.DA(this._command.cd("internalname", index));

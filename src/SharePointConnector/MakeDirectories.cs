@@ -26,7 +26,7 @@ namespace SharePointConnector
 			HdfsRequest request = new HdfsRequest(context, true);
 			json.cB("url", parameters.BuildUrl());
 			json.cB("requesttype", "put");
-			currentContext.FR((ICommand)request, json, this);
+			currentContext.ExecuteCommand((ICommand)request, json, this);
 		}
 		public string GetDescription()
 		{

@@ -33,7 +33,7 @@ namespace SharePointConnector {
 			if (handler == null) {
 				throw ErrorMessages.CreateFormattedError("You must override this method.", System.Array.Empty<object>());
 			}
-			context.FR(handler, context.GetInput(), (IConnectionCommand)this);
+			context.ExecuteCommand(handler, context.GetInput(), (IConnectionCommand)this);
 		}
 		/// <summary>
 		/// Every transform counts the row, but only those whose ShouldContinue holds process it; a

@@ -81,7 +81,7 @@ namespace SharePointConnector
 					properties.cB("Region", region);
 				}
 				
-				context.FR(new ListBucketObjectsAction(), properties, collector);
+				context.ExecuteCommand(new ListBucketObjectsAction(), properties, collector);
 				
 				continuationToken = collector.GetNextToken();
 			} while (! AttributeMatcher.DT(continuationToken));

@@ -257,7 +257,7 @@ namespace SharePointConnector
             // After the request, values stored under "ows_<internalname>" in the captured field
             // map are also copied under the bare lowercase internal name. For example, "ows_title"
             // is copied to "title". Names that are empty or not in the map are skipped.
-            int i1 = context.zV("internalname");
+            int i1 = context.GetCount("internalname");
             if (fieldMap != null)
             {
                 for (int j = 0; j < i1; j++)

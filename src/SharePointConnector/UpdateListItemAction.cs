@@ -31,7 +31,7 @@ namespace SharePointConnector
 					for (int item = 0; item < this.itemCount; item++)
 					{
 						client.y();
-						client.f(item, context.zV("fieldname"));
+						client.f(item, context.GetCount("fieldname"));
 						for (int field = 0; field < client.C(item); field++)
 						{
 							client.o(item, field);

@@ -24,8 +24,8 @@ client.e("ContinueOnError=" + ((System.String) context.GetInput("continueonerror
 ActionHelper.D(context, client, ex);
 throw new ProviderException(ex);
 }
-int nameCount = ((context.zV("name")));
-int valueCount = ((context.zV("value")));
+int nameCount = ((context.GetCount("name")));
+int valueCount = ((context.GetCount("value")));
 // Names and values pair by index, so unequal counts are rejected before any request is built.
 if(nameCount != valueCount) {
 throw ErrorMessages3.CreateException((System.String) "SharePoint Exception", (System.String) "Your parameter names and values must contain the same number of entries.");
@@ -39,7 +39,7 @@ if(!AttributeMatcher.DT(((System.String) context.GetInput("itemcount")))) {
 itemCount = AttributeMatcher.go(((System.String) context.GetInput("itemcount")), -1);
 for(int item = 0; item < itemCount; item++) {
 client.y();
-client.f(item, context.zV("fieldname"));
+client.f(item, context.GetCount("fieldname"));
 for(int field = 0; field < (client.C(item)); field++) {
 client.o(item, field);
 System.String fieldName = ((System.String) context.cd("fieldname", field));
