@@ -102,7 +102,7 @@ namespace SharePointActions
 
         public void LogInfo(string message, string detail)
         {
-            context.cA(message, detail);
+            context.AddMessage(message, detail);
         }
 
         /// <summary>

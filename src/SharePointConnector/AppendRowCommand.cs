@@ -83,7 +83,7 @@ namespace SharePointConnector {
 				c.SetOutput("file", options.NullValueText);
 				c.SetOutput("sheet", range.GetName());
 				c.SetOutput("range", range.GetRange());
-				c.cA("Updated workbook: " + options.NullValueText, "Cell updated in " + range.GetName());
+				c.AddMessage("Updated workbook: " + options.NullValueText, "Cell updated in " + range.GetName());
 			} finally {
 				if (conn != null && !WorkbookSessions.IsCached(options.SheetName)) {
 					conn.Close();

@@ -66,7 +66,7 @@ namespace SharePointConnector {
     public void SetOutput(string name, string value) { output.cB(name, value); }
     public void SetOutputValue(string name, string value) { output.cB(name, value); }
     /// <summary>Sets value #index of an output attribute.</summary>
-    public void Fg(string name, object value, int index) { output.dS(name, value == null ? null : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture), index); }
+    public void SetOutputAt(string name, object value, int index) { output.dS(name, value == null ? null : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture), index); }
 
     /// <summary>
     /// Pushes a copy of the output record: to the receiver of the calling operation when there is
@@ -85,7 +85,7 @@ namespace SharePointConnector {
     public List<JsonNodeBuilder> GetRecords() { return records; }
 
     /// <summary>Keeps a message for the result (the text, and a detail that may be null).</summary>
-    public void cA(string message, string detail) { messages.Add(detail == null ? message : message + ": " + detail); }
+    public void AddMessage(string message, string detail) { messages.Add(detail == null ? message : message + ": " + detail); }
     public List<string> GetMessages() { return messages; }
 
     // ---- calling other operations

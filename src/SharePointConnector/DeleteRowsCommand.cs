@@ -115,7 +115,7 @@ namespace SharePointConnector
 
         context.SetOutput("file", file);
         context.SetOutput("sheet", sheetHandle.GetName());
-        context.cA("Updated workbook: " + file, "" + count + " rows deleted from " + sheetHandle.GetName());
+        context.AddMessage("Updated workbook: " + file, "" + count + " rows deleted from " + sheetHandle.GetName());
       }
       finally
       {

@@ -24,7 +24,7 @@ namespace SharePointConnector
 				request.DeleteView();
 				ActionHelper.y(context, request);
 				context.SetOutput("result", "true");
-				context.cA("Successfully deleted the view.", null);
+				context.AddMessage("Successfully deleted the view.", null);
 			}
 			catch (Exception e) { ActionHelper.D(context, request, e); ActionHelper.T(context, e); }
 		}

@@ -24,7 +24,7 @@ namespace SharePointConnector
 				client.GetOptionValue(document.Key);
 				client.UndoCheckOut(document.Value);
 				context.SetOutput("Success", "true");
-				context.cA("Successfully discard check out the document in document library " + context.GetInput("library"), null);
+				context.AddMessage("Successfully discard check out the document in document library " + context.GetInput("library"), null);
 			}
 			catch (Exception e) { ActionHelper.T(context, e); }
 		}

@@ -55,7 +55,7 @@ namespace SharePointConnector
 					context.SetOutput("filedata", AttributeMatcher.yR(((SoapRequest)client).GetResponseBody()));
 				}
 				context.SetOutput("Success", "true");
-				context.cA("Successfully download the document from document library " + context.GetInput("library"), null);
+				context.AddMessage("Successfully download the document from document library " + context.GetInput("library"), null);
 			}
 			catch (Exception e) { ActionHelper.D(context, client, e); ActionHelper.T(context, e); }
 		}

@@ -128,7 +128,7 @@ namespace SharePointConnector
 						context.SetOutput("authtoken", token);
 						context.SetOutput("expires_in", expiresIn);
 						context.PushRecord();
-						context.cA("Google authentication", null);
+						context.AddMessage("Google authentication", null);
 						return;
 					}
 					catch (HttpStatusException)
@@ -240,7 +240,7 @@ namespace SharePointConnector
 			}
 			context.PushRecord();
 
-			context.cA("Google authentication", null);
+			context.AddMessage("Google authentication", null);
 		}
 
 		public GoogleAccessTokenRequest()

@@ -87,7 +87,7 @@ namespace SharePointConnector {
 								cursor.SetColumn(i);
 								// The index runs across the whole range in row order, so a 2x3
 								// range yields indexes 0 through 5.
-								context.Fg(text, cursor.GetColumnValue(null), num2);
+								context.SetOutputAt(text, cursor.GetColumnValue(null), num2);
 								num2++;
 							}
 							num3++;

@@ -831,7 +831,7 @@ namespace SharePointConnector
             }
             context.SetOutput("template", template.Name);
             context.SetOutput("description", template.Description);
-            context.cA(template.Name, template.Description);
+            context.AddMessage(template.Name, template.Description);
         }
     }
 
@@ -936,7 +936,7 @@ namespace SharePointConnector
                     result.SetOutput("file", file);
                     result.SetOutput("library", library);
                     result.SetOutput("id", dch.GetAuthSchemeName(i));
-                    result.cA(file + " version: " + dch.GetAuthSchemeName(i), null);
+                    result.AddMessage(file + " version: " + dch.GetAuthSchemeName(i), null);
                 }
             }
             catch (Exception cm)

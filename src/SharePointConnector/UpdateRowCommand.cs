@@ -57,7 +57,7 @@ namespace SharePointConnector {
 				c.SetOutput("file", options.NullValueText);
 				c.SetOutput("sheet", sheet.GetName());
 				c.SetOutput("range", sheet.GetRange());
-				c.cA("Updated workbook: " + options.NullValueText, "Cell updated in " + sheet.GetName());
+				c.AddMessage("Updated workbook: " + options.NullValueText, "Cell updated in " + sheet.GetName());
 			} finally {
 				if (conn != null && !WorkbookSessions.IsCached(options.SheetName)) {
 					conn.Close();

@@ -34,7 +34,7 @@ internal class UpdateViewOperation : ICommand, IValueSink {
             context.SetOutput("isdefault", "" + viewRequest.GetSiteUrl().ToString());
             context.SetOutput("query", viewRequest.GetHandler());
             context.SetOutput("type", viewRequest.GetEndpoint());
-            context.cA("Successfully updated the view.", null);
+            context.AddMessage("Successfully updated the view.", null);
         } catch (Exception error) {
             ActionHelper.D(context, viewRequest, error);
             ActionHelper.T(context, error);
