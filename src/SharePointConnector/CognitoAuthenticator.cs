@@ -111,7 +111,7 @@ namespace SharePointConnector
 
 			try
 			{
-				SslComponentPapaTwo jsonParser = CreateJsonParser(getIdResponse);
+				JsonParser jsonParser = CreateJsonParser(getIdResponse);
 
 				jsonParser.w("/json/Credentials/AccessKeyId");
 				accessKeyId = jsonParser.p();
@@ -160,7 +160,7 @@ namespace SharePointConnector
 			//Once response is received, extract our tokens from it
 			try
 			{
-				SslComponentPapaTwo jsonParser = CreateJsonParser(aResponse);
+				JsonParser jsonParser = CreateJsonParser(aResponse);
 
 				jsonParser.w("/json/AuthenticationResult/AccessToken");
 				accessToken = jsonParser.p();
@@ -282,7 +282,7 @@ namespace SharePointConnector
 		{
 			try
 			{
-				SslComponentPapaTwo jsonParser = CreateJsonParser(anAuthChallengeResponse);
+				JsonParser jsonParser = CreateJsonParser(anAuthChallengeResponse);
 
 				jsonParser.w("/json/ChallengeParameters/SALT");
 				settings.cB("SaltHex", jsonParser.p());
@@ -324,7 +324,7 @@ namespace SharePointConnector
 					"\"Logins\":{\"" + settings.jlu("FormattedUserPoolId") + "\":\"" + idToken + "\"}}");
 				string getIdResponse = new HttpResponseReader().h(getIdRequest);
 
-				SslComponentPapaTwo jsonParser = CreateJsonParser(getIdResponse);
+				JsonParser jsonParser = CreateJsonParser(getIdResponse);
 				jsonParser.w("/json/IdentityId");
 				return jsonParser.p();
 			}
@@ -429,9 +429,9 @@ namespace SharePointConnector
 			return hkdf;
 		}
 
-		private SslComponentPapaTwo CreateJsonParser(string input)
+		private JsonParser CreateJsonParser(string input)
 		{
-			SslComponentPapaTwo jsonParser = new SslComponentPapaTwo();
+			JsonParser jsonParser = new JsonParser();
 			jsonParser.L(true);
 			jsonParser.x("StringProcessingOptions=3");
 			jsonParser.G(input);

@@ -133,7 +133,7 @@ namespace SharePointConnector
 			m.K("Dropbox-API-Arg", "{\"session_type\":\"concurrent\"}");
 			HttpClient restAPI = new HttpClient();
 			string resp = restAPI.h(new HttpCall(m));
-            SslComponentPapaTwo j = new SslComponentPapaTwo();
+            JsonParser j = new JsonParser();
 			j.L(true);
 			j.G(resp);
 			j.U();

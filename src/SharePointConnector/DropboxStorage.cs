@@ -62,7 +62,7 @@ namespace SharePointConnector
 				// An empty response counts as failure.
 				if (!AttributeMatcher.DT(resp))
 				{
-                    SslComponentPapaTwo j = new SslComponentPapaTwo();
+                    JsonParser j = new JsonParser();
 					j.L(true);
 					j.G(resp);
 					j.U();
@@ -217,7 +217,7 @@ namespace SharePointConnector
                 post.Kp("");
                 HttpClient restAPI = new HttpClient();
                 string resp = restAPI.D(new HttpCall(post),"POST");
-                SslComponentPapaTwo j = new SslComponentPapaTwo();
+                JsonParser j = new JsonParser();
                 j.L(true);
                 j.G(resp);
                 j.U();

@@ -401,7 +401,7 @@ namespace SharePointConnector
 			{
 				return;
 			}
-			using (SslComponentPapaTwo reader = new SslComponentPapaTwo())
+			using (JsonParser reader = new JsonParser())
 			{
 				reader.G(jsonText.ToString());
 				reader.U();

@@ -15,7 +15,7 @@ namespace SharePointConnector {
 
         public ValueMap<string, string> ReadCredentials() {
             bool isBlob = AttributeMatcher.gS(this.context.GetInput("is_blob"), false);
-            SslComponentPapaTwo reader = LoadCertificate(this.certificate, isBlob);
+            JsonParser reader = LoadCertificate(this.certificate, isBlob);
 
             ValueMap<string, string> credentials = new ValueMap<string, string>();
             reader.w("/json/boxAppSettings/clientID");
@@ -39,7 +39,7 @@ namespace SharePointConnector {
             return credentials;
         }
 
-        private static SslComponentPapaTwo LoadCertificate(string certificate, bool isBlob) {
+        private static JsonParser LoadCertificate(string certificate, bool isBlob) {
             if (AttributeMatcher.DT(certificate)) {
                 throw SearchErrorFactory.CreateError("GetOAuthAccessTokenException", "The OAuthJWTCert must be specified.", new object[0]);
             } else {
@@ -57,7 +57,7 @@ namespace SharePointConnector {
                 } else {
                     jsonContent = certificate;
                 }
-                SslComponentPapaTwo result = new SslComponentPapaTwo();
+                JsonParser result = new JsonParser();
                 result.L(true);
                 result.G(jsonContent);
                 try {

@@ -115,7 +115,7 @@ namespace SharePointConnector
 					try
 					{
 						string ret = new HttpResponseReader().n(req);
-						SslComponentPapaTwo reader = new SslComponentPapaTwo();
+						JsonParser reader = new JsonParser();
 						reader.L(true);
 						reader.G(ret);
 						reader.U();

@@ -158,7 +158,7 @@ namespace SharePointConnector {
 				}
 				request.mi(callUrl);
 				string response = new HttpResponseReader().h(httpCall);
-				SslComponentPapaTwo reader = new SslComponentPapaTwo();
+				JsonParser reader = new JsonParser();
 				reader.L(true);
 				reader.G(response);
 				reader.U();

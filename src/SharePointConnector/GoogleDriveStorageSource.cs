@@ -118,7 +118,7 @@ namespace SharePointConnector {
 			body.h("json/parents[0]", parentId, JsonValueWriters<JsonConstants>.imo);
 			call.n(body.ToString());
 			string response = new HttpResponseReader().h(call);
-			SslComponentPapaTwo reader = new SslComponentPapaTwo();
+			JsonParser reader = new JsonParser();
 			reader.L(true);
 			reader.G(response);
 			reader.U();
@@ -172,7 +172,7 @@ namespace SharePointConnector {
 				// Each response part's JSON starts at its first "{". The first error found is
 				// thrown, and copies in earlier parts remain.
 				string json = StringHelper.f(part, part.IndexOf("{"));
-				SslComponentPapaTwo reader = new SslComponentPapaTwo();
+				JsonParser reader = new JsonParser();
 				reader.L(true);
 				reader.G(json);
 				reader.U();

@@ -1,7 +1,7 @@
 namespace SharePointConnector
 {
     /// <summary>
-    /// The events of the streaming JSON tokenizer (SslComponentPapaTwo made with a handler).
+    /// The events of the streaming JSON tokenizer (JsonParser made with a handler).
     /// </summary>
     internal interface IJsonParserHandler
     {

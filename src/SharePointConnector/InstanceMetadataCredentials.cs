@@ -89,7 +89,7 @@ namespace SharePointConnector
 				//terminate the operation
 				if (!AttributeMatcher.DT(iAMroles) && iAMroles.Trim().StartsWith("{"))
 				{
-					SslComponentPapaTwo jsonParser = new SslComponentPapaTwo();
+					JsonParser jsonParser = new JsonParser();
 					jsonParser.G(iAMroles);
 					jsonParser.U();
 
@@ -127,7 +127,7 @@ namespace SharePointConnector
 			if (!AttributeMatcher.DT(iAMroles) && iAMroles.Trim().StartsWith("{"))
 			{
 				//Parse our response JSON
-				SslComponentPapaTwo jsonParser = new SslComponentPapaTwo();
+				JsonParser jsonParser = new JsonParser();
 				jsonParser.L(true);
 				jsonParser.G(iAMroles);
 				jsonParser.U();

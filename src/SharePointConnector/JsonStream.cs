@@ -52,7 +52,7 @@ namespace SharePointConnector {
 
     /// <summary>Creates the parser and registers the repeating element paths; paths with wildcards are kept apart.</summary>
     public virtual void SetPaths(ItemList<string> c) {
-      parser = new SslComponentPapaTwo((IJsonParserHandler)this);
+      parser = new JsonParser((IJsonParserHandler)this);
       ConfigureParser();
       // With no paths given, the root itself is the one repeating element and a whole document
       // becomes a single record.
@@ -623,7 +623,7 @@ namespace SharePointConnector {
 
     protected internal ConnectionContext context;
 
-    protected internal SslComponentPapaTwo parser;
+    protected internal JsonParser parser;
 
     protected internal ResultReceiver resultHandler;
 

@@ -44,7 +44,7 @@ namespace SharePointConnector {
     #endregion
     #region Methods
 
-    public static bool IsArrayAt(SslComponentPapaTwo indexes, int index) {
+    public static bool IsArrayAt(JsonParser indexes, int index) {
       if (index < 1) {
         return false;
       }
@@ -56,7 +56,7 @@ namespace SharePointConnector {
       return false;
     }
 
-    public static bool IsNestedArrayAt(SslComponentPapaTwo indexes, int index) {
+    public static bool IsNestedArrayAt(JsonParser indexes, int index) {
       if (index < 2) {
         return false;
       }
@@ -323,7 +323,7 @@ namespace SharePointConnector {
       return sql_path;
     }
 
-    public static string GetPathSegment(SslComponentPapaTwo indexes, int index, string value) {
+    public static string GetPathSegment(JsonParser indexes, int index, string value) {
       // The root entry keeps the given value as is.
       if (index == 0) {
         return value;

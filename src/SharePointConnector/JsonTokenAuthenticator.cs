@@ -66,7 +66,7 @@ namespace SharePointConnector
 				body.h("/json/subdomain", this.subdomain, JsonValueWriters<JsonConstants>.imo);
 				call.n(body.ToString());
 				var text = new HttpResponseReader().h(call);
-				var reader = new SslComponentPapaTwo();
+				var reader = new JsonParser();
 				reader.L(true);
 				reader.G(text);
 				reader.U();
@@ -93,7 +93,7 @@ namespace SharePointConnector
 			{
 				call.n("{\"grant_type\":\"client_credentials\"}");
 				var text = new HttpResponseReader().h(call);
-				var reader = new SslComponentPapaTwo();
+				var reader = new JsonParser();
 				reader.L(true);
 				reader.G(text);
 				reader.U();

@@ -44,7 +44,7 @@ namespace SharePointConnector
 					throw GoogleAuthMessages.CreateException(ex,"GetOAuthAccessTokenException","Could not open JWT certificate file: {0}",new object[]{AttributeMatcher.GetMessage(ex)});
 				}
 			}
-			SslComponentPapaTwo reader=new SslComponentPapaTwo();
+			JsonParser reader=new JsonParser();
 			// Lenient parsing accepts key files that are not strictly valid JSON.
 			reader.L(true);
 			reader.G(json);

@@ -64,7 +64,7 @@ namespace SharePointConnector
 				string response = new HttpResponseReader().D(request, "POST");
 
 				//Parse our JSON response for our credentials
-				SslComponentPapaTwo jsonParser = new SslComponentPapaTwo();
+				JsonParser jsonParser = new JsonParser();
 				jsonParser.L(true);
 				jsonParser.G(response);
 				jsonParser.U();
@@ -94,7 +94,7 @@ namespace SharePointConnector
 			}
 		}
 
-		private string GetRequiredValue(SslComponentPapaTwo aJSONParser, string aPath, string anErrorMessage)
+		private string GetRequiredValue(JsonParser aJSONParser, string aPath, string anErrorMessage)
 		{
 			if (aJSONParser.y(aPath))
 			{

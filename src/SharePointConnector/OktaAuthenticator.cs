@@ -112,7 +112,7 @@ namespace SharePointConnector
 		private OktaAuthenticator.SessionState StartSession(HttpRequest request)
 		{
 			var text = this.SendRequest("https://" + this.authority + "/api/v1/authn", this.BuildAuthBody(), "POST", request);
-			var reader = new SslComponentPapaTwo();
+			var reader = new JsonParser();
 			reader.L(true);
 			reader.G(text);
 			reader.U();
@@ -174,7 +174,7 @@ namespace SharePointConnector
 			return NodeIdProvider.U(text);
 		}
 
-		private void ReadFactors(OktaAuthenticator.SessionState state, SslComponentPapaTwo reader)
+		private void ReadFactors(OktaAuthenticator.SessionState state, JsonParser reader)
 		{
 			reader.w("/json/_embedded/factors");
 			int number = reader.T();
@@ -210,7 +210,7 @@ namespace SharePointConnector
 			}
 		}
 
-		private void ReadPolicies(OktaAuthenticator.SessionState state, SslComponentPapaTwo reader)
+		private void ReadPolicies(OktaAuthenticator.SessionState state, JsonParser reader)
 		{
 			if (reader.a("/json/_embedded/policy"))
 			{
@@ -254,7 +254,7 @@ namespace SharePointConnector
 				}
 			}
 
-			var reader = new SslComponentPapaTwo();
+			var reader = new JsonParser();
 			try
 			{
 				reader.L(true);

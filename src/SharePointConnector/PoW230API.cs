@@ -1109,7 +1109,7 @@ namespace SharePointConnector
         protected internal PropertyDictionary ResolvedNames;
         protected internal bool HasPendingArray;
         protected internal ConnectionContext OutputSink;
-        protected internal SslComponentPapaTwo TokenReader;
+        protected internal JsonParser TokenReader;
         protected internal JsonRowHandler RowHandler;
         protected internal bool IsObjectOpen;
         protected internal bool IsArrayStarting;

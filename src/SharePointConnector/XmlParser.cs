@@ -10,14 +10,14 @@ namespace SharePointConnector
     {
         private readonly IJsonParserHandler handler;
 
-        private readonly SslComponentPapaTwo tokenizer;
+        private readonly JsonParser tokenizer;
 
         private string text = "";
 
         public XmlParser(IJsonParserHandler handler)
         {
             this.handler = handler;
-            this.tokenizer = new SslComponentPapaTwo(this);
+            this.tokenizer = new JsonParser(this);
         }
 
         public void G(string text)

@@ -12,7 +12,7 @@ namespace SharePointConnector
     /// Made with a handler it is a streaming tokenizer instead: text fed through p (or G and U)
     /// raises kz/kg/kR events as each part is complete; see the streaming members below.
     /// </summary>
-    internal class SslComponentPapaTwo : IDisposable
+    internal class JsonParser : IDisposable
     {
         private string input = "";
         private bool buildDom = true;
@@ -245,11 +245,11 @@ namespace SharePointConnector
         private bool started;
         private bool afterKey;
 
-        public SslComponentPapaTwo()
+        public JsonParser()
         {
         }
 
-        public SslComponentPapaTwo(IJsonParserHandler handler)
+        public JsonParser(IJsonParserHandler handler)
         {
             this.handler = handler;
         }
