@@ -1924,7 +1924,7 @@ namespace SharePointConnector
             this.session.SetSink ( this );
 
             this.source = source;
-            this.settings = new SslComponentQuebecFour ( this , source );
+            this.settings = new IncrementalXmlParser ( this , source );
 
             this.settings.go ( "CacheContent=false" );
             this.settings.go ( "CheckPendingException=false" );
@@ -2058,7 +2058,7 @@ namespace SharePointConnector
 
         protected internal LineReaderBase session;
 
-        protected internal SslComponentQuebecFour settings;
+        protected internal IncrementalXmlParser settings;
 
         protected internal TextBuffer buffer;
 

@@ -50,7 +50,7 @@ namespace SharePointConnector
                 string text7 = "https://sts." + AwsRegionMapper.BuildEndpoint(text6) + "/";
                 request.mi(text7);
                 string response = new HttpResponseReader().D(call, "POST");
-                SslComponentQuebecFour reader = new SslComponentQuebecFour();
+                IncrementalXmlParser reader = new IncrementalXmlParser();
                 reader.y(true);
                 reader.gK(response);
                 // Each credential field is read by its own path from the response; a missing node

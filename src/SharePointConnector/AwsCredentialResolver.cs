@@ -407,7 +407,7 @@ namespace SharePointConnector {
 
     private static ItemList<string[]> ExtractRoleArns(String samlResponse) {
       ItemList<string[]> arns = new ItemList<string[]>();
-      SslComponentQuebecFour reader = new SslComponentQuebecFour(null);
+      IncrementalXmlParser reader = new IncrementalXmlParser(null);
       reader.gK(samlResponse);
 
       string root = null;

@@ -19,7 +19,7 @@ namespace SharePointConnector {
     private readonly Worksheet sheet;
     private SortedDictionary<long, Comment> comments = new SortedDictionary<long, Comment>();
     private readonly List<string> authors = new List<string>();
-    private SslComponentQuebecFour parser;
+    private IncrementalXmlParser parser;
     private StringBuilder text;
     private StringBuilder author;
     private long currentKey;
@@ -30,7 +30,7 @@ namespace SharePointConnector {
 
     /// <summary>Reads the comments part.</summary>
     public void Initialize(LineReaderBase reader) {
-      this.parser = new SslComponentQuebecFour(this, new object());
+      this.parser = new IncrementalXmlParser(this, new object());
       reader.SetSink(this);
       reader.ReadNext();
       this.parser.Dispose();

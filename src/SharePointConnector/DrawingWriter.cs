@@ -257,7 +257,7 @@ namespace SharePointConnector
             public void Load(string xml)
             {
                 this.elementPath = new ItemList<string>();
-                this.reader = new SslComponentQuebecFour(this, new object());
+                this.reader = new IncrementalXmlParser(this, new object());
                 this.reader.go("CacheContent=false");
                 this.reader.y(true);
                 this.reader.go("CheckPendingException=false");
@@ -609,7 +609,7 @@ namespace SharePointConnector
 
             private string blipPath;
 
-            private SslComponentQuebecFour reader;
+            private IncrementalXmlParser reader;
 
             private bool hasPicture;
 

@@ -474,7 +474,7 @@ base.Add(a);
 }
 public override void Accept(LineReaderBase a)
 {
-this.parser = new SslComponentQuebecFour(this,new object());
+this.parser = new IncrementalXmlParser(this,new object());
 this.parser.go("CacheContent=false");
 this.parser.y(false);
 this.parser.go("TreatEntityAsText=true");
@@ -538,7 +538,7 @@ this.refRange = this.parser.gf("ref");
 public void u(string a,string b)
 {
 }
-private SslComponentQuebecFour parser;
+private IncrementalXmlParser parser;
 private string displayName;
 private string refRange;
 }

@@ -61,7 +61,7 @@ namespace SharePointConnector {
 
         private static string[] SignIn(HttpRequest request, string siteUrl, string response)
         {
-            SslComponentQuebecFour reader = new SslComponentQuebecFour();
+            IncrementalXmlParser reader = new IncrementalXmlParser();
             reader.gK(response);
             if (!reader.gT("/Envelope/Body/RequestSecurityTokenResponse/RequestedSecurityToken/Assertion"))
             {

@@ -1,6 +1,6 @@
 namespace SharePointConnector {
   /// <summary>
-  /// The events of the XML parser (SslComponentQuebecFour). Element events carry the namespace
+  /// The events of the XML parser (IncrementalXmlParser). Element events carry the namespace
   /// URI, the qualified name, the local name and whether the element is empty.
   /// </summary>
   internal interface IXmlEventSink {

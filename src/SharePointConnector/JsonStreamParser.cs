@@ -30,7 +30,7 @@ namespace SharePointConnector
 		private int depth;
 		protected internal string MatchedKey;
 		protected internal ConnectionContext OutputContext;
-		protected internal SslComponentQuebecFour XmlSource;
+		protected internal IncrementalXmlParser XmlSource;
 		protected internal ResultReceiver ResultSink;
 		public void WriteChars(char[] a, int b, int c)
 		{

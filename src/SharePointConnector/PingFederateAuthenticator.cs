@@ -83,7 +83,7 @@ namespace SharePointConnector
 			try
 			{
 				text = this.SendSoapRequest(request, requestPacket);
-				var reader = new SslComponentQuebecFour();
+				var reader = new IncrementalXmlParser();
 				reader.gK(text);
 				if (reader.gT("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/BinarySecurityToken"))
 				{
@@ -100,7 +100,7 @@ namespace SharePointConnector
 				}
 				else
 				{
-					var faultReader = new SslComponentQuebecFour();
+					var faultReader = new IncrementalXmlParser();
 					faultReader.gK(text);
 					if (faultReader.gT("/Envelope/Body/Fault/Code/Value"))
 					{

@@ -27,7 +27,7 @@ namespace SharePointConnector
 		/// <summary>
 		/// Only the first source set is kept; later SetAttributeSource calls are ignored.
 		/// </summary>
-		private SslComponentQuebecFour attributeSource;
+		private IncrementalXmlParser attributeSource;
 
 		#region Init
 
@@ -132,13 +132,13 @@ namespace SharePointConnector
 
 		#endregion Clear()
 
-		#region SetAttributeSource(SslComponentQuebecFour a)
+		#region SetAttributeSource(IncrementalXmlParser a)
 
 		/// <summary>
 		/// Sets the source of the attributes of the current xml element.
 		/// </summary>
 		/// <param name="a">Attribute source.</param>
-		public void SetAttributeSource(SslComponentQuebecFour a)
+		public void SetAttributeSource(IncrementalXmlParser a)
 		{
 			// Once set, the source stays fixed for the life of the table.
 			if(attributeSource==null)
@@ -147,7 +147,7 @@ namespace SharePointConnector
 			}
 		}
 
-		#endregion SetAttributeSource(SslComponentQuebecFour a)
+		#endregion SetAttributeSource(IncrementalXmlParser a)
 
 		#region OnStartElement(string a)
 

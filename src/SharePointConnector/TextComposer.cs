@@ -32,7 +32,7 @@ namespace SharePointConnector
         /// <summary>
         /// Later pairs with a key already set overwrite earlier ones, assuming Set replaces.
         /// </summary>
-        public void LoadPairs(SslComponentQuebecFour a)
+        public void LoadPairs(IncrementalXmlParser a)
         {
             for (int i = 0; i < a.v(); i++)
             {

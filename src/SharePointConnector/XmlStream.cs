@@ -43,7 +43,7 @@ namespace SharePointConnector
 		/// </summary>
 		public virtual void ConfigurePaths(ItemList<string> paths)
 		{
-			this.Parser = new SslComponentQuebecFour(this);
+			this.Parser = new IncrementalXmlParser(this);
 			this.Parser.y(false);
 			this.Parser.T(false);
 			this.Parser.go("CacheContent=False");
@@ -849,7 +849,7 @@ namespace SharePointConnector
 
 		protected internal ConnectionContext Context;
 
-		protected internal SslComponentQuebecFour Parser;
+		protected internal IncrementalXmlParser Parser;
 
 		protected internal ResultReceiver Handler;
 

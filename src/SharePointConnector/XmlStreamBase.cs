@@ -262,7 +262,7 @@ namespace SharePointConnector
 
 		public sealed class PredicateIndex
 		{
-			public void Register(string path, SslComponentQuebecFour parser)
+			public void Register(string path, IncrementalXmlParser parser)
 			{
 				int num = parser.v();
 				if (num == 0)

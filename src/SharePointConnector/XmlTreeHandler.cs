@@ -8,10 +8,10 @@ namespace SharePointConnector {
     /// </summary>
     internal class XmlTreeHandler : IXmlEventSink, IQuery {
         protected internal bool preserveSpace;
-        protected internal SslComponentQuebecFour xmlWriter;
+        protected internal IncrementalXmlParser xmlWriter;
 
         public virtual void Initialize(LineReaderBase reader) {
-            this.xmlWriter = new SslComponentQuebecFour(this, new object());
+            this.xmlWriter = new IncrementalXmlParser(this, new object());
             this.xmlWriter.go("CacheContent=false");
             this.xmlWriter.y(false);
             this.xmlWriter.go("TreatEntityAsText=true");
@@ -70,7 +70,7 @@ namespace SharePointConnector {
             }
         }
 
-        public SslComponentQuebecFour GetWriter() {
+        public IncrementalXmlParser GetWriter() {
             return this.xmlWriter;
         }
 

@@ -15,7 +15,7 @@ namespace SharePointConnector {
 
     internal abstract class XmlHandlerBase : IXmlEventSink, IXmlContentHandler, ICharSource {
         protected EntryExtractorBase source;
-        protected SslComponentQuebecFour reader;
+        protected IncrementalXmlParser reader;
         protected TextBuffer textBuffer;
         protected object state;
         protected bool captureText;
@@ -25,7 +25,7 @@ namespace SharePointConnector {
             this.source = extractor;
             this.source.SetSink(this);
             this.state = state;
-            this.reader = new SslComponentQuebecFour((IXmlEventSink) this);
+            this.reader = new IncrementalXmlParser((IXmlEventSink) this);
             this.reader.go("CacheContent=false");
             this.reader.go("CheckPendingException=false");
             this.reader.y(false);

@@ -13,7 +13,7 @@ namespace SharePointConnector {
   /// some callers). While events are raised, h and C give the text of the element being ended
   /// and the name of its parent.
   /// </summary>
-  internal class SslComponentQuebecFour : IDisposable {
+  internal class IncrementalXmlParser : IDisposable {
     private readonly IXmlEventSink sink;
     private readonly StringBuilder pending = new StringBuilder();
     private readonly StringBuilder document = new StringBuilder();
@@ -27,9 +27,9 @@ namespace SharePointConnector {
     private readonly List<KeyValuePair<string, StringBuilder>> open = new List<KeyValuePair<string, StringBuilder>>();
     private string endedText = "";
 
-    public SslComponentQuebecFour() : this(null) { }
-    public SslComponentQuebecFour(IXmlEventSink sink) { this.sink = sink; }
-    public SslComponentQuebecFour(IXmlEventSink sink, object syncRoot) : this(sink) { }
+    public IncrementalXmlParser() : this(null) { }
+    public IncrementalXmlParser(IXmlEventSink sink) { this.sink = sink; }
+    public IncrementalXmlParser(IXmlEventSink sink, object syncRoot) : this(sink) { }
 
     /// <summary>Sets an option ("Name=Value") and returns "", or returns the value of one ("RawText").</summary>
     public string go(string config) {
