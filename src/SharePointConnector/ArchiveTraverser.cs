@@ -6,7 +6,7 @@ namespace SharePointConnector
 		/// Archive readers that share a single interface so the traversal code need not know the
 		/// format.
 		/// </summary>
-		internal sealed class TarArchiveReader : SslComponentDeltaFour, ArchiveTraverser.IArchiveReader
+		internal sealed class TarArchiveReader : TarExtractor, ArchiveTraverser.IArchiveReader
 		{
 		}
 		internal sealed class ZipArchiveReader : SslComponentVictorFour, ArchiveTraverser.IArchiveReader, ZipCallbacks
@@ -35,7 +35,7 @@ namespace SharePointConnector
 		/// A gzip file holds one member, so the count is always 1 and any entry name selects that
 		/// member.
 		/// </summary>
-		internal sealed class GzipArchiveReader : SslComponentIndiaTwo, ArchiveTraverser.IArchiveReader
+		internal sealed class GzipArchiveReader : GzipExtractor, ArchiveTraverser.IArchiveReader
 		{
 			public int GetEntryCount()
 			{

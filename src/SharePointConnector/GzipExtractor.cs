@@ -8,7 +8,7 @@ namespace SharePointConnector
 	/// (or the file name without ".gz"), D() returns it and y() writes the decompressed member into
 	/// the extract folder.
 	/// </summary>
-	internal class SslComponentIndiaTwo
+	internal class GzipExtractor
 	{
 		private string archivePath;
 

@@ -9,7 +9,7 @@ namespace SharePointConnector
 	/// The tar component (ustar/GNU headers; D(true) reads a .tar.gz): Prepare lists the entries,
 	/// SelectEntry writes one entry into the extract folder under its path in the archive.
 	/// </summary>
-	internal class SslComponentDeltaFour
+	internal class TarExtractor
 	{
 		private string archivePath;
 
