@@ -9,7 +9,7 @@ namespace SharePointConnector
 		internal sealed class TarArchiveReader : TarExtractor, ArchiveTraverser.IArchiveReader
 		{
 		}
-		internal sealed class ZipArchiveReader : SslComponentVictorFour, ArchiveTraverser.IArchiveReader, ZipCallbacks
+		internal sealed class ZipArchiveReader : ZipPackage, ArchiveTraverser.IArchiveReader, ZipCallbacks
 		{
 			private string extractFolder;
 			private System.IO.Stream output;

@@ -10,7 +10,7 @@ namespace SharePointConnector {
         /*字段*/private MemoryStream buffer;
         /*字段*/private byte[] chunk = new byte[4096];
 
-        /*构造函数*/public BufferedEntryExtractor(SslComponentVictorFour /*参数*/ archive) : base(archive) {
+        /*构造函数*/public BufferedEntryExtractor(ZipPackage /*参数*/ archive) : base(archive) {
         }
         
         /*方法*/public override void Open(string /*参数*/ entry) {

@@ -5,7 +5,7 @@ namespace SharePointConnector
 	/// </summary>
 	sealed class DirectReader : LineReaderBase
 	{
-		public DirectReader(SslComponentVictorFour session) : base(session) { }
+		public DirectReader(ZipPackage session) : base(session) { }
 
 		/// <summary>
 		/// Always returns false, because the session call handles the entire part at once.

@@ -6,12 +6,12 @@ namespace SharePointConnector {
     /// to disk and sends the entry's bytes through a 4096-byte decoder into the character sink.
     /// </summary>
     internal abstract class EntryExtractorBase : ZipCallbacks, TextParserBase {
-        /*字段*/public SslComponentVictorFour Archive;
+        /*字段*/public ZipPackage Archive;
         /*字段*/protected string entryName;
         /*字段*/protected ICharSource sink;
         /*字段*/protected StreamingDecoder chunkDecoder;
 
-        /*构造函数*/protected EntryExtractorBase(SslComponentVictorFour /*参数*/ archive) {
+        /*构造函数*/protected EntryExtractorBase(ZipPackage /*参数*/ archive) {
             Archive = archive;
             // These settings are sent before any entry is opened, so extraction reaches OnData as
             // chunks and no file is written.

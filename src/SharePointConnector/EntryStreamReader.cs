@@ -4,7 +4,7 @@ namespace SharePointConnector {
     /// OnData during the call, so a single TryReadChunk consumes the whole entry.
     /// </summary>
     internal sealed class EntryStreamReader : EntryExtractorBase {
-        /*构造函数*/public EntryStreamReader(SslComponentVictorFour /*参数*/ archive) : base(archive) {
+        /*构造函数*/public EntryStreamReader(ZipPackage /*参数*/ archive) : base(archive) {
         }
         
         /*方法*/public override bool TryReadChunk() {

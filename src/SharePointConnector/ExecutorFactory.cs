@@ -14,7 +14,7 @@ namespace SharePointConnector
 			context = C;
 
 			// The session starts with no callbacks; each reader registers itself through Open.
-			context_information = new SslComponentVictorFour((ZipCallbacks) null, C);
+			context_information = new ZipPackage((ZipCallbacks) null, C);
 		}
 
 		public void Configure(System.String S)
@@ -59,7 +59,7 @@ namespace SharePointConnector
 			context_information.e(stream);
 		}
 
-		private SslComponentVictorFour context_information;
+		private ZipPackage context_information;
 		private System.Object context;
 	}
 }

@@ -11,7 +11,7 @@ namespace SharePointConnector
 		public abstract void Close();
 		public abstract bool ReadNext();
 
-		internal SslComponentVictorFour Session;
+		internal ZipPackage Session;
 		internal System.String FileName;
 		internal IQuery LineSink;
 		internal byte[] PendingBytes;
@@ -20,7 +20,7 @@ namespace SharePointConnector
 		/// Sends output to progress events rather than a file, so the bytes reach ProcessChunk
 		/// instead of disk.
 		/// </summary>
-		internal LineReaderBase(SslComponentVictorFour session)
+		internal LineReaderBase(ZipPackage session)
 			: base()
 		{
 			Session = session;

@@ -8,7 +8,7 @@ namespace SharePointConnector {
     internal sealed class PackageSession : ZipCallbacks {
         /*构造函数*/public PackageSession(object /*参数*/ lockObject) {
             syncRoot = lockObject;
-            archive = new SslComponentVictorFour(this, lockObject);
+            archive = new ZipPackage(this, lockObject);
         }
         
         /*方法*/public void OpenArchive(string /*参数*/ path) {
@@ -65,7 +65,7 @@ namespace SharePointConnector {
             archive.Rl();
         }
         
-        /*方法*/public SslComponentVictorFour GetArchive() {
+        /*方法*/public ZipPackage GetArchive() {
             return archive;
         }
         
@@ -87,7 +87,7 @@ namespace SharePointConnector {
         /*方法*/public void OnRewind(int position) {
         }
         
-        /*字段*/SslComponentVictorFour archive;
+        /*字段*/ZipPackage archive;
         
         /*字段*/object syncRoot;
     }

@@ -12,7 +12,7 @@ namespace SharePointConnector
 	{
 		private ByteBuilder buffer = new ByteBuilder();
 
-		public StreamPartWriter(SslComponentVictorFour context) : base(context)
+		public StreamPartWriter(ZipPackage context) : base(context)
 		{
 		}
 

@@ -9,7 +9,7 @@ namespace SharePointConnector
 	{
 		private ByteSource2 source;
 
-		public StreamReader(SslComponentVictorFour session) : base(session) {}
+		public StreamReader(ZipPackage session) : base(session) {}
 
 		public override void Open(System.String name)
 		{

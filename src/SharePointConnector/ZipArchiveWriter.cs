@@ -6,12 +6,12 @@ namespace SharePointConnector {
     /// Writes entries into a zip archive.
     /// </summary>
     internal class ZipArchiveWriter : ZipCallbacks {
-        private SslComponentVictorFour zip;
+        private ZipPackage zip;
 
         private ByteSource2 input;
 
         public ZipArchiveWriter() {
-            zip = new SslComponentVictorFour(this, new object());
+            zip = new ZipPackage(this, new object());
             zip.K(true);
         }
 

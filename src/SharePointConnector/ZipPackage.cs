@@ -10,7 +10,7 @@ namespace SharePointConnector {
   /// entries: Append adds or replaces them in the archive, Compress writes a new archive from the
   /// list. Options are set as "Name=Value" through h.
   /// </summary>
-  internal class SslComponentVictorFour : IDisposable {
+  internal class ZipPackage : IDisposable {
     private sealed class Entry {
       public string Name;
       public string DecompressedName;
@@ -28,7 +28,7 @@ namespace SharePointConnector {
     private Stream archiveStream;
     private bool overwrite;
 
-    public SslComponentVictorFour(ZipCallbacks listener, object syncRoot) {
+    public ZipPackage(ZipCallbacks listener, object syncRoot) {
       this.listener = listener;
       config["WriteToProgressEvent"] = "false";
       config["WriteToFile"] = "true";
