@@ -74,7 +74,7 @@ static String BuildSharedKeyAuthorization(String accessKey, String account, Stri
 String signature;
 try {
 String stringToSign = BuildStringToSign(account, url, verb, contentLength, contentType, headers);
-SslComponentJulietTwo hmac = new SslComponentJulietTwo();
+HashCalculator hmac = new HashCalculator();
 hmac.D(13);
 hmac.K(false);
 hmac.C(AttributeMatcher.yl(accessKey));

@@ -20,7 +20,7 @@ internal class CryptoHelper
 		}
 		try
 		{
-			SslComponentHotel i = new SslComponentHotel();
+			AesCipher i = new AesCipher();
 			byte[] e = AttributeMatcher.DW(a, "utf-8");
 			i.G(e, 0, e.Length);
 			i.s(1);
@@ -39,7 +39,7 @@ internal class CryptoHelper
 	{
 		try
 		{
-			SslComponentJulietTwo c = new SslComponentJulietTwo();
+			HashCalculator c = new HashCalculator();
 			c.L("SHA256");
 			c.q(a);
 			c.K(false);
@@ -98,7 +98,7 @@ internal class CryptoHelper
 		}
 		try
 		{
-			SslComponentHotel i = new SslComponentHotel();
+			AesCipher i = new AesCipher();
 			i.s(1);
 			i.q(0);
 			i.U(a);
@@ -128,7 +128,7 @@ internal class CryptoHelper
 	{
 		try
 		{
-			SslComponentJulietTwo d = new SslComponentJulietTwo();
+			HashCalculator d = new HashCalculator();
 			if (AttributeMatcher.gh(a, "SHA-1"))
 			{
 				a = "SHA1";
@@ -178,7 +178,7 @@ internal class CryptoHelper
 			e[k] = (byte)(b[k] ^ 0x5c);
 		}
 
-		SslComponentJulietTwo l = new SslComponentJulietTwo();
+		HashCalculator l = new HashCalculator();
 
 		l.K(false);
 		l.L(a);
@@ -211,7 +211,7 @@ internal class CryptoHelper
 		int n = CryptoHelper.GetBlockSize(a);
 		if (b.Length > n)
 		{
-			SslComponentJulietTwo d = new SslComponentJulietTwo();
+			HashCalculator d = new HashCalculator();
 			d.L(a);
 			d.q(b);
 			d.K(false);

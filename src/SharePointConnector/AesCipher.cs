@@ -7,10 +7,10 @@ namespace SharePointConnector
     /// AES cipher component as CryptoHelper calls it: the key as bytes (G) or text (U), the mode by
     /// index (s: 0 CBC, 1 ECB, 3 CFB), the padding by index (q: 0 PKCS7, 1 zeros, 2 none,
     /// 3 ANSI X.923, 4 ISO 10126), the input (L); f() encrypts, y() decrypts and D() returns the
-    /// output. The component of the same name in IPWorksEDI_AS2Sender.cs (out of the build) has
+    /// output. The component SslComponentHotel in IPWorksEDI_AS2Sender.cs (out of the build) has
     /// other member names.
     /// </summary>
-    internal class SslComponentHotel
+    internal class AesCipher
     {
         private static readonly CipherMode[] Modes = { CipherMode.CBC, CipherMode.ECB, (CipherMode)(-1), CipherMode.CFB };
         private static readonly PaddingMode[] Paddings = { PaddingMode.PKCS7, PaddingMode.Zeros, PaddingMode.None, PaddingMode.ANSIX923, PaddingMode.ISO10126 };

@@ -7,7 +7,7 @@ namespace SharePointConnector
     /// number (D(int): 13 is HMAC-SHA256), the HMAC key (C), the input (q); D() computes and J()
     /// returns the digest.
     /// </summary>
-    internal class SslComponentJulietTwo
+    internal class HashCalculator
     {
         private string algorithm = "SHA1";
         private byte[] key;
