@@ -163,7 +163,7 @@ namespace SharePointConnector {
 			HttpCall call = new HttpCall(request);
 			call.n(batch.ToString());
 			string response = new HttpResponseReader().h(call);
-			SslComponentTangoTwo parts = new SslComponentTangoTwo();
+			MimeMultipartReader parts = new MimeMultipartReader();
 			parts.J("Content-Type: " + call.y());
 			parts.p(response);
 			parts.J();

@@ -9,7 +9,7 @@ namespace SharePointConnector
     /// multipart/mixed; boundary=..."), the body (p), then J() splits it; y() is the number of parts
     /// and v(i) the text of part i (its own headers included).
     /// </summary>
-    internal class SslComponentTangoTwo
+    internal class MimeMultipartReader
     {
         private readonly StringBuilder headers = new StringBuilder();
         private string body = "";
