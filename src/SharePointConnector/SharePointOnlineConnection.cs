@@ -838,7 +838,7 @@ namespace SharePointConnector {
 		}
 
 		private string ReadAssertion() {
-			SslComponentPapaFour k = new SslComponentPapaFour();
+			XmlDocumentReader k = new XmlDocumentReader();
 			k.v(true);
 			k.f(GetPacket());
 			k.T();

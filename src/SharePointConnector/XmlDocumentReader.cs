@@ -8,7 +8,7 @@ namespace SharePointConnector
     /// names such as "/Envelope/Body/Response" (steps may carry a position, "item[2]", counted from 1)
     /// is tested (n) and selected (K); f() is the selected element's XML.
     /// </summary>
-    internal class SslComponentPapaFour
+    internal class XmlDocumentReader
     {
         private readonly Dictionary<string, string> options = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
         private string input = "";
