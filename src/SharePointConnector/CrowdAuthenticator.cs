@@ -42,7 +42,7 @@ namespace SharePointConnector
 				AttributeMatcher.gB(this.connection.GetConnectionProperty("SSOExchangeUrl"), this.properties.jlu("ACSUrl")),
 				this.properties.jlu("url")
 			});
-			var writer = new SslComponentWhiskeyFour();
+			var writer = new CompressionCodec();
 			writer.x(0);
 			writer.K(text3);
 			writer.y();

@@ -603,7 +603,7 @@ namespace SharePointConnector
 
 		private readonly AuthScheme authScheme;
 
-		private SslComponentWhiskeyFour chunkWriter;
+		private CompressionCodec chunkWriter;
 
 		private bool buffering;
 
@@ -892,7 +892,7 @@ namespace SharePointConnector
 		{
 			if (chunkWriter == null)
 			{
-				chunkWriter = new SslComponentWhiskeyFour(this);
+				chunkWriter = new CompressionCodec(this);
 				chunkWriter.x(2);
 			}
 			chunkWriter.L(data, offset, count);
