@@ -7,7 +7,7 @@ namespace SharePointConnector
     /// FTP or SFTP client set up from the session's host, port, credentials, timeout and SSL
     /// settings.
     /// </summary>
-    internal sealed class FtpConnection : SslComponentCharlie,ConnectionConfigurator.IDirectoryTransfer,ConnectionConfigurator.IFirewallSettings,ConnectionConfigurator.ISslSettings,ConnectionConfigurator.IOptionSink 
+    internal sealed class FtpConnection : FtpConnectionBase,ConnectionConfigurator.IDirectoryTransfer,ConnectionConfigurator.IFirewallSettings,ConnectionConfigurator.ISslSettings,ConnectionConfigurator.IOptionSink 
     {
         private readonly EvdeFen.Sql.ILogger logger;
 		private readonly SslCertificateHandler certificateHandler;

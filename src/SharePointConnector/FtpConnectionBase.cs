@@ -11,7 +11,7 @@ namespace SharePointConnector
     /// download stream), uploads from the upload stream, deletes files and directories and makes
     /// directories. Replies go to OnReply and server certificates to SendData.
     /// </summary>
-    internal class SslComponentCharlie : FileTransferBase
+    internal class FtpConnectionBase : FileTransferBase
     {
         private FtpClient client;
         private int port = 21;
@@ -296,11 +296,11 @@ namespace SharePointConnector
         /// </summary>
         private sealed class SinkStream : Stream
         {
-            private readonly SslComponentCharlie owner;
+            private readonly FtpConnectionBase owner;
             private readonly IChunkSink sink;
             private long total;
 
-            public SinkStream(SslComponentCharlie owner, IChunkSink sink)
+            public SinkStream(FtpConnectionBase owner, IChunkSink sink)
             {
                 this.owner = owner;
                 this.sink = sink;
