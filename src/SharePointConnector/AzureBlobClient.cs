@@ -5,7 +5,7 @@ namespace SharePointConnector
     /// <summary>
     /// Wraps the Azure Blob calls of a connection in a single unit.
     /// </summary>
-    internal sealed class AzureBlobClient : SslComponentDelta, ConnectionConfigurator.IFirewallSettings, ConnectionConfigurator.IProxySettings, ConnectionConfigurator.IOptionSink, ConnectionConfigurator.ISslSettings
+    internal sealed class AzureBlobClient : AzureBlobClientBase, ConnectionConfigurator.IFirewallSettings, ConnectionConfigurator.IProxySettings, ConnectionConfigurator.IOptionSink, ConnectionConfigurator.ISslSettings
     {
         private readonly EvdeFen.Sql.ILogger logger;
         private readonly ConnectionSettings3 props;

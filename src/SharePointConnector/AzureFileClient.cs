@@ -4,7 +4,7 @@ namespace SharePointConnector
 {
 	using EvdeFen.Sql;
 
-	sealed class AzureFileClient : SslComponentEcho, ConnectionConfigurator.IFirewallSettings, ConnectionConfigurator.IProxySettings, ConnectionConfigurator.IOptionSink, ConnectionConfigurator.ISslSettings
+	sealed class AzureFileClient : AzureFileClientBase, ConnectionConfigurator.IFirewallSettings, ConnectionConfigurator.IProxySettings, ConnectionConfigurator.IOptionSink, ConnectionConfigurator.ISslSettings
 	{
 		private readonly ILogger m_logger;
 		private readonly ConnectionSettings3 conn;
@@ -28,7 +28,7 @@ namespace SharePointConnector
 
 		public override void LogMessage(int level, String message, String category)
 		{
-			/* Replace the SslComponentEcho log method to add sensitive response handling. */
+			/* Replace the AzureFileClientBase log method to add sensitive response handling. */
 
 			if (timeoutHandler != null)
 			{

@@ -15,7 +15,7 @@ namespace SharePointConnector
     /// access signature (the SharedAccessSignature option). The endpoint is
     /// https://ACCOUNT.blob + the Endpoint option (".core.windows.net").
     /// </summary>
-    internal class SslComponentDelta : HttpComponentBase, IDisposable
+    internal class AzureBlobClientBase : HttpComponentBase, IDisposable
     {
         private const string Version = "2021-08-06";
         private string account;

@@ -11,7 +11,7 @@ namespace SharePointConnector
     /// Requests are signed with the account's shared key or carry a shared access signature (the
     /// SharedAccessSignature option). The endpoint is https://ACCOUNT.file.core.windows.net.
     /// </summary>
-    internal class SslComponentEcho : HttpComponentBase, IDisposable
+    internal class AzureFileClientBase : HttpComponentBase, IDisposable
     {
         private const string Version = "2021-08-06";
         private string account;
@@ -131,14 +131,14 @@ namespace SharePointConnector
         private byte[] Send(string method, string path, string query, bool toListener)
         {
             string sas = Option("SharedAccessSignature");
-            string resource = SslComponentDelta.EncodePath((path ?? "").Trim('/'));
-            string url = "https://" + account + ".file" + AttributeMatcher.gB(Option("Endpoint"), ".core.windows.net") + "/" + share + (resource.Length > 0 ? "/" + resource : "") + SslComponentDelta.Query(query, sas);
+            string resource = AzureBlobClientBase.EncodePath((path ?? "").Trim('/'));
+            string url = "https://" + account + ".file" + AttributeMatcher.gB(Option("Endpoint"), ".core.windows.net") + "/" + share + (resource.Length > 0 ? "/" + resource : "") + AzureBlobClientBase.Query(query, sas);
             PropertyDictionary headers = new PropertyDictionary();
             headers.Put("x-ms-version", Version);
             headers.Put("x-ms-date", DateTime.UtcNow.ToString("R", CultureInfo.InvariantCulture));
             if (!AttributeMatcher.DT(accessKey) && AttributeMatcher.DT(sas))
             {
-                headers.Put("Authorization", "SharedKey " + account + ":" + SslComponentDelta.Sign(account, accessKey, method, new Uri(url), headers, 0));
+                headers.Put("Authorization", "SharedKey " + account + ":" + AzureBlobClientBase.Sign(account, accessKey, method, new Uri(url), headers, 0));
             }
             HttpRequest request = NewRequest(url, headers);
             request.xT(AttributeMatcher.gS(Option("AcceptAnyServerCert"), false) ? "*" : serverCert);
