@@ -2,7 +2,7 @@ namespace SharePointConnector { using System.Collections.Generic;
 
 internal class CryptoHelper
 {
-	private static SslComponentDeltaTwo randomSource = new SslComponentDeltaTwo();
+	private static RandomSource randomSource = new RandomSource();
 
 	/// <summary>
 	/// The password is space-padded to exactly 16 characters; longer ones are rejected. For example

@@ -3,7 +3,7 @@ namespace SharePointConnector
     /// <summary>
     /// The random-number component CryptoHelper keeps; nothing reads from it.
     /// </summary>
-    internal class SslComponentDeltaTwo
+    internal class RandomSource
     {
     }
 }
