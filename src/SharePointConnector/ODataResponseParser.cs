@@ -3,7 +3,7 @@ using System;
 namespace SharePointConnector {
 internal class ODataResponseParser {
 	private XmlStateReader stateStack;
-	private XmlParser xmlParser;
+	private JsonElementReader jsonReader;
 	private string currentName;
 	private TextBuffer textBuffer;
 	private IRequestOperation operation;
@@ -25,8 +25,8 @@ internal class ODataResponseParser {
 		if (!AttributeMatcher.DT(errorMessage)) {
 			throw new ConnectorException("", errorMessage);
 		}
-		xmlParser.G(chunk);
-		xmlParser.U();
+		jsonReader.G(chunk);
+		jsonReader.U();
 	}
 
 	public ConnectorException GetError() {
@@ -236,7 +236,7 @@ internal class ODataResponseParser {
 	}
 
 	private void CreateParser() {
-		xmlParser = new XmlParser(new ParserHandler(this));
+		jsonReader = new JsonElementReader(new ParserHandler(this));
 	}
 
 	private void ResetState() {

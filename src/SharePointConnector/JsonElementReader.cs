@@ -6,7 +6,7 @@ namespace SharePointConnector
     /// an element named "" and objects and arrays themselves raise no element. Text is given in
     /// pieces (G) and read as far as it is complete (U); the events go to the handler.
     /// </summary>
-    internal class XmlParser : IJsonParserHandler
+    internal class JsonElementReader : IJsonParserHandler
     {
         private readonly IJsonParserHandler handler;
 
@@ -14,7 +14,7 @@ namespace SharePointConnector
 
         private string text = "";
 
-        public XmlParser(IJsonParserHandler handler)
+        public JsonElementReader(IJsonParserHandler handler)
         {
             this.handler = handler;
             this.tokenizer = new JsonParser(this);
