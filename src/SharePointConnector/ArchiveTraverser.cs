@@ -14,9 +14,9 @@ namespace SharePointConnector
 			private string extractFolder;
 			private System.IO.Stream output;
 			public ZipArchiveReader() : base(null, null) { D(this); }
-			public void Open(string path) { zW(path); }
-			public void Prepare() { Rl(); }
-			public int GetEntryCount() { return RS(); }
+			public void Open(string path) { SetArchiveFile(path); }
+			public void Prepare() { ReadEntries(); }
+			public int GetEntryCount() { return CountEntries(); }
 			public string GetEntryName(int index) { return y(index); }
 			public void SetExtractFolder(string folder) { extractFolder = folder; }
 			public void SelectEntry(string name)
@@ -25,7 +25,7 @@ namespace SharePointConnector
 				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
 				using (output = new System.IO.FileStream(target, System.IO.FileMode.Create, System.IO.FileAccess.Write))
 				{
-					zX(name);
+					ExtractEntry(name);
 				}
 				output = null;
 			}

@@ -15,7 +15,7 @@ namespace SharePointConnector {
         
         /*方法*/public override void Open(string /*参数*/ entry) {
             base.Open(entry);
-            int num = Archive.RS();
+            int num = Archive.CountEntries();
             bool flag = false;
             for (int i = 0; i < num; i++) {
                 string name = Archive.y(i);
@@ -27,7 +27,7 @@ namespace SharePointConnector {
                     buffer = new MemoryStream((int)Archive.f(i));
                     // The extraction fills the buffer through OnData, and the buffer is then
                     // rewound before reading.
-                    Archive.zX(entry);
+                    Archive.ExtractEntry(entry);
                     Rewind(0);
                     flag = true;
                     break;

@@ -12,7 +12,7 @@ namespace SharePointConnector
 		/// </summary>
 		public override bool ReadNext()
 		{
-			Session.zX(FileName);
+			Session.ExtractEntry(FileName);
 			return false;
 		}
 

@@ -8,7 +8,7 @@ namespace SharePointConnector {
         }
         
         /*方法*/public override bool TryReadChunk() {
-            Archive.zX(entryName);
+            Archive.ExtractEntry(entryName);
             // Always false, since no data remain after that one extraction.
             return false;
         }

@@ -19,7 +19,7 @@ namespace SharePointConnector
 
 		public void Configure(System.String S)
 		{
-			context_information.zW(S);
+			context_information.SetArchiveFile(S);
 		}
 
 		public void Finish()

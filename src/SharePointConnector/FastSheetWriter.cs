@@ -279,10 +279,10 @@ namespace SharePointConnector
             string partPath = this.GetSheetPartPath(this.sheetName);
             this.extractor.Archive.J(partPath);
             this.extractor.Archive.f();
-            int index = this.extractor.Archive.RS() - 1;
+            int index = this.extractor.Archive.CountEntries() - 1;
             this.extractor.Archive.C(index, partPath);
             this.extractor.Archive.n(index, this.tempFilePath);
-            this.extractor.Archive.K();
+            this.extractor.Archive.Append();
         }
         private string GetSheetPartPath(string name)
         {

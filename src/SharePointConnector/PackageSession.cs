@@ -12,9 +12,9 @@ namespace SharePointConnector {
         }
         
         /*方法*/public void OpenArchive(string /*参数*/ path) {
-            archive.zW(path);
-            // Rl is called after either way of opening, so it has to follow zW or e.
-            archive.Rl();
+            archive.SetArchiveFile(path);
+            // ReadEntries is called after either way of opening, so it has to follow SetArchiveFile or e.
+            archive.ReadEntries();
         }
         
         /*方法*/public void CloseArchive() {
@@ -62,7 +62,7 @@ namespace SharePointConnector {
         
         /*方法*/public void OpenStream(ByteSource2 /*参数*/ stream) {
             archive.e((Stream)stream);
-            archive.Rl();
+            archive.ReadEntries();
         }
         
         /*方法*/public ZipPackage GetArchive() {

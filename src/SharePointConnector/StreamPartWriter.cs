@@ -44,7 +44,7 @@ namespace SharePointConnector
 
 		public override bool ReadNext()
 		{
-			Session.zX(FileName);
+			Session.ExtractEntry(FileName);
 			// Returning false tells the caller there is nothing more to read after this single
 			// pass.
 			return false;

@@ -15,7 +15,7 @@ namespace SharePointConnector
 		{
 			base.Open(name);
 			// Takes the first entry whose name matches; if none matches, source stays null.
-			for (int i = Session.RS(), j = 0; j < i; j++)
+			for (int i = Session.CountEntries(), j = 0; j < i; j++)
 			{
 				System.String n = Session.y(j);
 				if (AttributeMatcher.gh(name, n))

@@ -12,7 +12,7 @@ namespace SharePointConnector {
 
         public ZipArchiveWriter() {
             zip = new ZipPackage(this, new object());
-            zip.K(true);
+            zip.SetOverwrite(true);
         }
 
         /// <summary>
@@ -60,15 +60,15 @@ namespace SharePointConnector {
         /// Finish the writing process.
         /// </summary>
         public void Finish() {
-            this.zip.G();
+            this.zip.Reset();
         }
 
         /// <summary>
         /// Save the archive to a file.
         /// </summary>
         public void SaveToFile(string fileName) {
-            this.zip.zW(fileName);
-            this.zip.Rl();
+            this.zip.SetArchiveFile(fileName);
+            this.zip.ReadEntries();
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace SharePointConnector {
         /// </summary>
         public void SaveAsFile(string fileName) {
             this.zip.h("WriteToFile=true");
-            this.zip.zW(fileName);
+            this.zip.SetArchiveFile(fileName);
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace SharePointConnector {
             this.zip.f();
 
             // The entry added last is at the end, so its index is the entry count minus one.
-            int index = this.zip.RS() - 1;
+            int index = this.zip.CountEntries() - 1;
 
             this.zip.C(index, entryName);
             this.zip.a(index, data);
@@ -134,7 +134,7 @@ namespace SharePointConnector {
 
             this.zip.C(index, entryName);
             this.zip.a(index, data);
-            this.zip.K();
+            this.zip.Append();
         }
 
         /// <summary> Returns true if the entry 'entryName' is found in the zip file; otherwise
@@ -144,7 +144,7 @@ namespace SharePointConnector {
         /// the name of the entry to search
         /// </param>
         public bool ContainsEntry(string entryName) {
-            int entryCount = this.zip.RS();
+            int entryCount = this.zip.CountEntries();
 
             for (int i = 0; i < entryCount; ++i) {
                 if (this.zip.y(i).Equals(entryName)) {

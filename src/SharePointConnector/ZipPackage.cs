@@ -50,15 +50,15 @@ namespace SharePointConnector {
     /// <summary>Registers the object that receives extracted bytes.</summary>
     public void D(ZipCallbacks callbacks) { listener = callbacks; }
     /// <summary>Allows replacing existing files.</summary>
-    public void K(bool value) { overwrite = value; }
+    public void SetOverwrite(bool value) { overwrite = value; }
 
     /// <summary>The archive file.</summary>
-    public void zW(string path) { archivePath = path; }
+    public void SetArchiveFile(string path) { archivePath = path; }
     /// <summary>The archive stream (read from, or written to when no file is set).</summary>
     public void e(Stream stream) { archiveStream = stream; }
 
     /// <summary>Reads the list of entries of the archive.</summary>
-    public void Rl() {
+    public void ReadEntries() {
       entries.Clear();
       using (ZipArchive zip = OpenRead()) {
         if (zip == null) return;
@@ -81,7 +81,7 @@ namespace SharePointConnector {
     }
 
     // ---- the entry list
-    public int RS() { return entries.Count; }
+    public int CountEntries() { return entries.Count; }
     /// <summary>Adds an empty entry at the end of the list.</summary>
     public void f() { entries.Add(new Entry { Pending = true }); }
     /// <summary>The uncompressed size of entry index.</summary>
@@ -97,13 +97,13 @@ namespace SharePointConnector {
     /// <summary>Empties the entry list.</summary>
     public void q() { entries.Clear(); }
     /// <summary>Empties the entry list and forgets the archive.</summary>
-    public void G() {
+    public void Reset() {
       entries.Clear();
       archivePath = null;
     }
 
     /// <summary>Sends the bytes of an entry to the registered callbacks, in chunks (nothing when the archive has no such entry).</summary>
-    public void zX(string name) {
+    public void ExtractEntry(string name) {
       using (ZipArchive zip = OpenRead()) {
         ZipArchiveEntry z = zip == null ? null : zip.GetEntry(name);
         if (z == null) return;
@@ -132,7 +132,7 @@ namespace SharePointConnector {
     }
 
     /// <summary>Adds the pending entries to the archive, replacing entries of the same name.</summary>
-    public void K() {
+    public void Append() {
       using (ZipArchive zip = OpenUpdate()) {
         foreach (Entry x in entries) {
           if (!x.Pending) continue;
