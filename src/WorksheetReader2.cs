@@ -156,7 +156,7 @@ using System;namespace SharePointConnector{
                 {
                     // Row numbers in the file are one-based; the stored row is zero-based, so
                     // r="1" becomes 0.
-                    this.currentRow = AttributeMatcher.go(this.settings.gf("r"), 0) - 1;
+                    this.currentRow = AttributeMatcher.go(this.settings.GetAttribute("r"), 0) - 1;
                 }
                 catch (System.Exception ex)
                 {
@@ -167,14 +167,14 @@ using System;namespace SharePointConnector{
             {
                 // Clears text left from the previous cell so values never run into each other.
                 this.buffer.K(0);
-                this.currentColumn = SpreadsheetHelpers.ColumnNameToIndex(this.settings.gf("r"));
-                this.cellType = this.settings.gf("t");
+                this.currentColumn = SpreadsheetHelpers.ColumnNameToIndex(this.settings.GetAttribute("r"));
+                this.cellType = this.settings.GetAttribute("t");
                 if (AttributeMatcher.DT(this.cellType))
                 {
                     // A cell with no type attribute is numeric.
                     this.cellType = "n";
                 }
-                this.cellStyleId = this.settings.gf("s");
+                this.cellStyleId = this.settings.GetAttribute("s");
             }
             else if (name.Equals("v"))
             {
@@ -182,13 +182,13 @@ using System;namespace SharePointConnector{
             }
             else if (name.Equals("dimension"))
             {
-                this.dimension = this.settings.gf("ref");
+                this.dimension = this.settings.GetAttribute("ref");
             }
             else if (name.Equals("col"))
             {
-                string style = this.settings.gf("style");
-                string min = this.settings.gf("min");
-                string max = this.settings.gf("max");
+                string style = this.settings.GetAttribute("style");
+                string min = this.settings.GetAttribute("min");
+                string max = this.settings.GetAttribute("max");
                 if (!style.Equals("") && !min.Equals("") && !max.Equals(""))
                 {
                     // Clamps the span to columns 1 to 16384 before converting to zero-based

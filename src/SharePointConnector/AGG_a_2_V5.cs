@@ -1926,8 +1926,8 @@ namespace SharePointConnector
             this.source = source;
             this.settings = new IncrementalXmlParser ( this , source );
 
-            this.settings.go ( "CacheContent=false" );
-            this.settings.go ( "CheckPendingException=false" );
+            this.settings.Config ( "CacheContent=false" );
+            this.settings.Config ( "CheckPendingException=false" );
             this.settings.y ( false );
             this.settings.T ( false );
 
@@ -1947,7 +1947,7 @@ namespace SharePointConnector
 
         public void SetOption ( String option )
         {
-            this.settings.gK ( option );
+            this.settings.FeedText ( option );
         }
 
         void IQuery.W ( String text ) { SetOption ( text ); }

@@ -98,7 +98,7 @@ namespace SharePointConnector
 				{
 					for (int i = Parser.v(), t = 0; t < i; t++)
 					{
-						CurrentNode.f(Parser.K(t), Parser.e(t));
+						CurrentNode.f(Parser.GetAttributeName(t), Parser.e(t));
 					}
 				}
 			}

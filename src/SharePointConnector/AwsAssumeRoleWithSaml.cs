@@ -52,16 +52,16 @@ namespace SharePointConnector
                 string response = new HttpResponseReader().D(call, "POST");
                 IncrementalXmlParser reader = new IncrementalXmlParser();
                 reader.y(true);
-                reader.gK(response);
+                reader.FeedText(response);
                 // Each credential field is read by its own path from the response; a missing node
                 // leaves the decoded value of an empty read.
-                reader.gy("/AssumeRoleWithSAMLResponse/AssumeRoleWithSAMLResult/Credentials/AccessKeyId");
+                reader.Select("/AssumeRoleWithSAMLResponse/AssumeRoleWithSAMLResult/Credentials/AccessKeyId");
                 this.accessKeyId = AttributeMatcher.Ne(reader.h(), true);
-                reader.gy("/AssumeRoleWithSAMLResponse/AssumeRoleWithSAMLResult/Credentials/SecretAccessKey");
+                reader.Select("/AssumeRoleWithSAMLResponse/AssumeRoleWithSAMLResult/Credentials/SecretAccessKey");
                 this.secretAccessKey = AttributeMatcher.Ne(reader.h(), true);
-                reader.gy("/AssumeRoleWithSAMLResponse/AssumeRoleWithSAMLResult/Credentials/SessionToken");
+                reader.Select("/AssumeRoleWithSAMLResponse/AssumeRoleWithSAMLResult/Credentials/SessionToken");
                 this.sessionToken = AttributeMatcher.Ne(reader.h(), true);
-                reader.gy("/AssumeRoleWithSAMLResponse/AssumeRoleWithSAMLResult/Credentials/Expiration");
+                reader.Select("/AssumeRoleWithSAMLResponse/AssumeRoleWithSAMLResult/Credentials/Expiration");
                 this.expiration = AttributeMatcher.Ne(reader.h(), true);
             } finally {
                 call.o();

@@ -408,13 +408,13 @@ namespace SharePointConnector {
     private static ItemList<string[]> ExtractRoleArns(String samlResponse) {
       ItemList<string[]> arns = new ItemList<string[]>();
       IncrementalXmlParser reader = new IncrementalXmlParser(null);
-      reader.gK(samlResponse);
+      reader.FeedText(samlResponse);
 
       string root = null;
       string[] roots = { "/samlp:Response","/saml2p:Response"};
 
       foreach(string candidate in roots) {
-        if(reader.gT(candidate)) {
+        if(reader.HasElement(candidate)) {
           root = candidate;
           break;
         }
@@ -423,14 +423,14 @@ namespace SharePointConnector {
         throw new ConnectorException("AmazonAdoUtilsV2", "Getting Arn is failed. The XPath is not found.");
       }
       bool found = false;
-      reader.gy(root + "/Assertion/AttributeStatement");
-      int statementCount = reader.K();
+      reader.Select(root + "/Assertion/AttributeStatement");
+      int statementCount = reader.CountChildren();
       int statement = 0;
       for(; statement < statementCount; statement++) {
-        reader.gy(root + "/Assertion/AttributeStatement/[" + (statement + 1) + "]");
+        reader.Select(root + "/Assertion/AttributeStatement/[" + (statement + 1) + "]");
         int attributeCount = reader.v();
         for(int attribute = 0; attribute < attributeCount; attribute++) {
-          if(AttributeMatcher.gh("Name", reader.K(attribute)) && AttributeMatcher.gh("https://aws.amazon.com/SAML/Attributes/Role", reader.e(attribute))) {
+          if(AttributeMatcher.gh("Name", reader.GetAttributeName(attribute)) && AttributeMatcher.gh("https://aws.amazon.com/SAML/Attributes/Role", reader.e(attribute))) {
             found = true;
             break;
           }
@@ -443,10 +443,10 @@ namespace SharePointConnector {
         throw new ConnectorException("AmazonAdoUtilsV2", "Getting Arn failed. The Arn Attribute was not found.");
       }
 
-      reader.gy(root + "/Assertion/AttributeStatement/[" + (statement + 1) + "]");
-      int valueCount = reader.K();
+      reader.Select(root + "/Assertion/AttributeStatement/[" + (statement + 1) + "]");
+      int valueCount = reader.CountChildren();
       for(int value = 0; value < valueCount; value++) {
-        reader.gy(root + "/Assertion/AttributeStatement/[" + (statement + 1) + "]/[" + (value + 1) + "]");
+        reader.Select(root + "/Assertion/AttributeStatement/[" + (statement + 1) + "]/[" + (value + 1) + "]");
         string text = reader.h();
         string[] parts = AttributeMatcher.NZ(text, ",");
         if(parts == null || parts.Length != 2) {

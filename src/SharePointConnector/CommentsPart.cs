@@ -93,13 +93,13 @@ namespace SharePointConnector {
     public string MarkPreserved() { return GetWriter(); }
 
     // ---- reading the part
-    void IQuery.W(string xml) { parser.gK(xml); }
+    void IQuery.W(string xml) { parser.FeedText(xml); }
     void IXmlEventSink.ReadStartElement(string uri, string qName, string localName, bool isEmpty) {
       if (localName == "t") inText = !isEmpty;
       else if (localName == "author") author = new StringBuilder();
       else if (localName == "comment") {
-        currentKey = SpreadsheetHelpers.ParseCellAddress(parser.gf("ref"));
-        currentAuthorId = parser.gf("authorId");
+        currentKey = SpreadsheetHelpers.ParseCellAddress(parser.GetAttribute("ref"));
+        currentAuthorId = parser.GetAttribute("authorId");
         text = new StringBuilder();
       }
     }

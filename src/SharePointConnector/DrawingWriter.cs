@@ -258,10 +258,10 @@ namespace SharePointConnector
             {
                 this.elementPath = new ItemList<string>();
                 this.reader = new IncrementalXmlParser(this, new object());
-                this.reader.go("CacheContent=false");
+                this.reader.Config("CacheContent=false");
                 this.reader.y(true);
-                this.reader.go("CheckPendingException=false");
-                this.reader.gK(DrawingWriter.DrawingHeader() + xml + DrawingWriter.DrawingFooter());
+                this.reader.Config("CheckPendingException=false");
+                this.reader.FeedText(DrawingWriter.DrawingHeader() + xml + DrawingWriter.DrawingFooter());
             }
 
             public void Close()
@@ -284,16 +284,16 @@ namespace SharePointConnector
 
             public string GetEmbedId()
             {
-                if (this.reader == null || this.blipPath == null || !this.reader.gT(this.blipPath))
+                if (this.reader == null || this.blipPath == null || !this.reader.HasElement(this.blipPath))
                 {
                     return null;
                 }
-                this.reader.gy(this.blipPath);
+                this.reader.Select(this.blipPath);
                 this.attributes = new ItemList<DrawingWriter.AttributeEntry>();
                 for (int i = 0; i < this.reader.v(); i++)
                 {
                     string text = this.reader.J(i);
-                    string text2 = this.reader.K(i);
+                    string text2 = this.reader.GetAttributeName(i);
                     string text3 = this.reader.h(i);
                     string value = this.reader.e(i);
                     this.attributes.Add(new DrawingWriter.AttributeEntry(text, text2, text3, value));
@@ -311,7 +311,7 @@ namespace SharePointConnector
 
             public void SetEmbedId(string id)
             {
-                if (this.reader == null || this.blipPath == null || !this.reader.gT(this.blipPath))
+                if (this.reader == null || this.blipPath == null || !this.reader.HasElement(this.blipPath))
                 {
                     return;
                 }
@@ -342,8 +342,8 @@ namespace SharePointConnector
                     return "";
                 }
                 TextBuffer builder = new TextBuffer();
-                this.reader.gy("");
-                this.reader.gy(this.reader.q() + "/[1]");
+                this.reader.Select("");
+                this.reader.Select(this.reader.q() + "/[1]");
                 string p = this.reader.r();
                 builder.jFF("<").jFF(p);
                 for (int i = 0; i < this.reader.x(); i++)
@@ -361,7 +361,7 @@ namespace SharePointConnector
                     {
                         builder.jFF(this.reader.J(j)).jFF(":");
                     }
-                    builder.jFF(this.reader.K(j)).jFF("=\"").jFF(this.reader.e(j)).jFF("\"");
+                    builder.jFF(this.reader.GetAttributeName(j)).jFF("=\"").jFF(this.reader.e(j)).jFF("\"");
                 }
                 builder.jFF(">");
                 this.WriteChildren(builder, 1, source, target);
@@ -483,11 +483,11 @@ namespace SharePointConnector
             {
                 string text = this.reader.q();
                 string text2 = text + "/[" + position + "]";
-                if (!this.reader.gT(text2))
+                if (!this.reader.HasElement(text2))
                 {
                     return;
                 }
-                this.reader.gy(text2);
+                this.reader.Select(text2);
                 string p = this.reader.r();
                 builder.jFF("<").jFF(p);
                 text2 = this.reader.q();
@@ -513,14 +513,14 @@ namespace SharePointConnector
                         {
                             builder.jFF(this.reader.J(j)).jFF(":");
                         }
-                        builder.jFF(this.reader.K(j)).jFF("=\"").jFF(this.reader.e(j)).jFF("\"");
+                        builder.jFF(this.reader.GetAttributeName(j)).jFF("=\"").jFF(this.reader.e(j)).jFF("\"");
                     }
                 }
                 builder.jFF(">");
                 this.WriteNodeValue(builder, text2, source, target);
                 this.WriteChildren(builder, 1, source, target);
                 builder.jFF("</").jFF(p).jFF(">");
-                this.reader.gy(text);
+                this.reader.Select(text);
                 this.WriteChildren(builder, position + 1, source, target);
             }
 

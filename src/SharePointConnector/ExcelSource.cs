@@ -469,17 +469,17 @@ internal sealed class TableReader : TextNode,IXmlEventSink
 {
 public override void Add(string a)
 {
-this.parser.gK(a);
+this.parser.FeedText(a);
 base.Add(a);
 }
 public override void Accept(LineReaderBase a)
 {
 this.parser = new IncrementalXmlParser(this,new object());
-this.parser.go("CacheContent=false");
+this.parser.Config("CacheContent=false");
 this.parser.y(false);
-this.parser.go("TreatEntityAsText=true");
+this.parser.Config("TreatEntityAsText=true");
 this.parser.T(false);
-this.parser.go("PreserveWhitespace=true");
+this.parser.Config("PreserveWhitespace=true");
 a.SetSink(this);
 base.Accept(a);
 }
@@ -531,8 +531,8 @@ b = StringHelper.f(b,e + 1);
 }
 if (b.Equals("table"))
 {
-this.displayName = this.parser.gf("displayName");
-this.refRange = this.parser.gf("ref");
+this.displayName = this.parser.GetAttribute("displayName");
+this.refRange = this.parser.GetAttribute("ref");
 }
 }
 public void u(string a,string b)

@@ -62,32 +62,32 @@ namespace SharePointConnector {
         private static string[] SignIn(HttpRequest request, string siteUrl, string response)
         {
             IncrementalXmlParser reader = new IncrementalXmlParser();
-            reader.gK(response);
-            if (!reader.gT("/Envelope/Body/RequestSecurityTokenResponse/RequestedSecurityToken/Assertion"))
+            reader.FeedText(response);
+            if (!reader.HasElement("/Envelope/Body/RequestSecurityTokenResponse/RequestedSecurityToken/Assertion"))
             {
-                if (reader.gT("/Envelope/Body/Fault/Detail/Text"))
+                if (reader.HasElement("/Envelope/Body/Fault/Detail/Text"))
                 {
-                    reader.gy("/Envelope/Body/Fault/Detail/Text");
+                    reader.Select("/Envelope/Body/Fault/Detail/Text");
                     throw new ParseException("500", reader.h());
                 }
 
                 throw new ParseException("500", "0 Unrecognized response when getting Federated Active Directory authentication, please check your credentials.");
             }
 
-            if (!reader.gT("/Envelope/Body/RequestSecurityTokenResponse/Lifetime/Expires"))
+            if (!reader.HasElement("/Envelope/Body/RequestSecurityTokenResponse/Lifetime/Expires"))
             {
-                if (reader.gT("/Envelope/Body/Fault/Detail/Text"))
+                if (reader.HasElement("/Envelope/Body/Fault/Detail/Text"))
                 {
-                    reader.gy("/Envelope/Body/Fault/Detail/Text");
+                    reader.Select("/Envelope/Body/Fault/Detail/Text");
                     throw new ParseException("500", reader.h());
                 }
 
                 throw new ParseException("500", "0 Unrecognized response when getting Federated Active Directory authentication, please check your credentials.");
             }
 
-            reader.gy("/Envelope/Body/RequestSecurityTokenResponse/Lifetime/Expires");
+            reader.Select("/Envelope/Body/RequestSecurityTokenResponse/Lifetime/Expires");
             string expires = reader.h();
-            reader.gy("/Envelope/Body/RequestSecurityTokenResponse");
+            reader.Select("/Envelope/Body/RequestSecurityTokenResponse");
             request.Kp("application/x-www-form-urlencoded");
             request.mi(siteUrl + "/_trust/");
             HttpCall call = new HttpCall(request);

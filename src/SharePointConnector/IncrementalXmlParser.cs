@@ -5,11 +5,11 @@ using System.Xml;
 
 namespace SharePointConnector {
   /// <summary>
-  /// An incremental XML parser: text is fed in pieces (gK, D) and each complete construct raises
+  /// An incremental XML parser: text is fed in pieces (FeedText, D) and each complete construct raises
   /// an event on the sink. Text and attribute values are passed as written (entities are not
-  /// expanded). The attributes of the element last started are readable through gf, v, K and e;
-  /// go("RawText") gives the text of the construct last reported. Text fed through gK is also
-  /// kept, so gT/gy/h/w can query it by path once it is complete (also called AttributeReader by
+  /// expanded). The attributes of the element last started are readable through GetAttribute, v, GetAttributeName and e;
+  /// Config("RawText") gives the text of the construct last reported. Text fed through FeedText is also
+  /// kept, so HasElement/Select/h/w can query it by path once it is complete (also called AttributeReader by
   /// some callers). While events are raised, h and C give the text of the element being ended
   /// and the name of its parent.
   /// </summary>
@@ -32,7 +32,7 @@ namespace SharePointConnector {
     public IncrementalXmlParser(IXmlEventSink sink, object syncRoot) : this(sink) { }
 
     /// <summary>Sets an option ("Name=Value") and returns "", or returns the value of one ("RawText").</summary>
-    public string go(string config) {
+    public string Config(string config) {
       int eq = config.IndexOf('=');
       if (eq > 0) {
         options[config.Substring(0, eq).Trim()] = config.Substring(eq + 1).Trim();
@@ -48,7 +48,7 @@ namespace SharePointConnector {
     public void T(bool on) { buildDom = on; }
 
     /// <summary>Feeds text.</summary>
-    public void gK(string text) {
+    public void FeedText(string text) {
       if (text == null) return;
       document.Append(text);
       dom = null;
@@ -62,7 +62,7 @@ namespace SharePointConnector {
     }
 
     // ---- attributes of the element last started
-    public string gf(string name) {
+    public string GetAttribute(string name) {
       foreach (KeyValuePair<string, string> a in attributes) {
         if (a.Key == name || LocalName(a.Key) == name) return a.Value;
       }
@@ -70,7 +70,7 @@ namespace SharePointConnector {
     }
     public int v() { return current != null ? DomAttributes().Count : attributes.Count; }
     /// <summary>The local name of attribute index.</summary>
-    public string K(int index) { return LocalName(AttributeName(index)); }
+    public string GetAttributeName(int index) { return LocalName(AttributeName(index)); }
     /// <summary>The prefix of attribute index ("" when it has none).</summary>
     public string J(int index) {
       string name = AttributeName(index);
@@ -112,17 +112,17 @@ namespace SharePointConnector {
     /// <summary>The name of the parent of the element being ended.</summary>
     public string C() { return open.Count > 1 ? open[open.Count - 2].Key : ""; }
 
-    // ---- path queries over the text fed through gK (local names, "/a/b/c")
+    // ---- path queries over the text fed through FeedText (local names, "/a/b/c")
     /// <summary>True when an element exists at the path.</summary>
-    public bool gT(string path) { return Find(path) != null; }
-    /// <summary>The number of child elements of the current element (after gy).</summary>
-    public int K() {
+    public bool HasElement(string path) { return Find(path) != null; }
+    /// <summary>The number of child elements of the current element (after Select).</summary>
+    public int CountChildren() {
       int count = 0;
       if (current != null) foreach (XmlNode child in current.ChildNodes) if (child is System.Xml.XmlElement) count++;
       return count;
     }
     /// <summary>Makes the element at the path the current one ("" is the document).</summary>
-    public void gy(string path) {
+    public void Select(string path) {
       if (path.Length == 0) { Find(path); current = null; return; }
       current = Find(path);
       if (current == null) throw new ParseException("500", "The XPath '" + path + "' does not exist.");

@@ -143,19 +143,19 @@ namespace SharePointConnector
 					// The index segment is pushed before the attribute name, so two pops are
 					// needed to restore the element path.
 					PathBuilder.p(this.PathSegments.CurrentCount());
-					PathBuilder.a(Parser.K(c));
+					PathBuilder.a(Parser.GetAttributeName(c));
 					d = PathBuilder.ToString();
 					PathBuilder.i();
 					PathBuilder.i();
 				}
 				else
 				{
-					PathBuilder.a(Parser.K(c));
+					PathBuilder.a(Parser.GetAttributeName(c));
 					d = PathBuilder.ToString();
 					PathBuilder.i();
 				}
 				base.ProcessRepeatAttributes(d, c);
-				WriteAttribute(d, Parser.K(c), Parser.e(c));
+				WriteAttribute(d, Parser.GetAttributeName(c), Parser.e(c));
 			}
 		}
 		protected internal override void HandleText(string a)

@@ -100,7 +100,7 @@ namespace SharePointConnector
 			bool a = !valueStack.q();
 			for (int b = XmlSource.v(), c = 0; c < b; c++)
 			{
-				string d = XmlSource.K(c);
+				string d = XmlSource.GetAttributeName(c);
 				string e = XmlSource.e(c);
 				if (a)
 				{

@@ -84,10 +84,10 @@ namespace SharePointConnector
 			{
 				text = this.SendSoapRequest(request, requestPacket);
 				var reader = new IncrementalXmlParser();
-				reader.gK(text);
-				if (reader.gT("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/BinarySecurityToken"))
+				reader.FeedText(text);
+				if (reader.HasElement("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/BinarySecurityToken"))
 				{
-					reader.gy("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/BinarySecurityToken");
+					reader.Select("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/BinarySecurityToken");
 					value = reader.h();
 				}
 			}
@@ -101,12 +101,12 @@ namespace SharePointConnector
 				else
 				{
 					var faultReader = new IncrementalXmlParser();
-					faultReader.gK(text);
-					if (faultReader.gT("/Envelope/Body/Fault/Code/Value"))
+					faultReader.FeedText(text);
+					if (faultReader.HasElement("/Envelope/Body/Fault/Code/Value"))
 					{
-						faultReader.gy("/Envelope/Body/Fault/Code/Value");
+						faultReader.Select("/Envelope/Body/Fault/Code/Value");
 						text2 = "Code: " + faultReader.h();
-						faultReader.gy("/Envelope/Body/Fault/Reason/Text");
+						faultReader.Select("/Envelope/Body/Fault/Reason/Text");
 						text2 = text2 + ", Message:" + faultReader.h();
 					}
 				}

@@ -15,7 +15,7 @@ namespace SharePointConnector{
         {
             if (name.Equals("Relationship"))
             {
-                this.targets.J(this.settings.gf("Id").ToUpper(), this.settings.gf("Target"));
+                this.targets.J(this.settings.GetAttribute("Id").ToUpper(), this.settings.GetAttribute("Target"));
             }
         }
         public string ResolveTargetPath(string relationId)

@@ -284,7 +284,7 @@ namespace SharePointConnector
 			for(int i=0;i<size;i++)
 			{
 				// The last attribute with a matching name wins.
-				if(a.Equals(attributeSource.K(i)))
+				if(a.Equals(attributeSource.GetAttributeName(i)))
 				{
 					attribute=attributeSource.e(i);
 				}

@@ -31,12 +31,12 @@ namespace SharePointConnector
             }
             else if (this.section == 1 && name.Equals("numFmt"))
             {
-                this.numberFormats.J(this.settings.gf("numFmtId"), this.settings.gf("formatCode"));
+                this.numberFormats.J(this.settings.GetAttribute("numFmtId"), this.settings.GetAttribute("formatCode"));
             }
             else if (this.section == 2 && name.Equals("xf"))
             {
                 // The position in this list is the cell style index that worksheet cells refer to.
-                this.cellFormatIds.y(this.settings.gf("numFmtId"));
+                this.cellFormatIds.y(this.settings.GetAttribute("numFmtId"));
             }
         }
         public override void ClearFlag(string name, bool selfClosing)

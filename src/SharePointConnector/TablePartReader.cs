@@ -33,7 +33,7 @@ namespace SharePointConnector {
         /*方法*/public override void OnStartElement(string /*参数*/ elementName, bool /*参数*/ isEmpty) {
             // For example, sheet "Data" with ref "A1:C10" gives a value like Data!A1:C10, with the
             // sheet name quoted as SheetUtils.QuoteSheetName decides.
-            if (elementName.Equals("table")) tableNames.MI(reader.gf("displayName"), SheetUtils.QuoteSheetName(sheetName) + "!" + reader.gf("ref"));
+            if (elementName.Equals("table")) tableNames.MI(reader.GetAttribute("displayName"), SheetUtils.QuoteSheetName(sheetName) + "!" + reader.GetAttribute("ref"));
         }
     }
 }

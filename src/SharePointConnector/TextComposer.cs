@@ -36,7 +36,7 @@ namespace SharePointConnector
         {
             for (int i = 0; i < a.v(); i++)
             {
-                this.pairs.Set(a.K(i), a.e(i));
+                this.pairs.Set(a.GetAttributeName(i), a.e(i));
             }
         }
 

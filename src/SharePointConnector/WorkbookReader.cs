@@ -48,16 +48,16 @@ namespace SharePointConnector{
             {
                 // All three lists get one entry per sheet element, which keeps the same index
                 // pointing at the same sheet in each list.
-                this.sheetNames.Add(SpreadsheetHelpers.UnescapeXml(this.settings.gf("name")).ToUpper());
-                this.sheetIds.Add(this.settings.gf("sheetId"));
-                this.relationIds.Add(this.settings.gf("id"));
+                this.sheetNames.Add(SpreadsheetHelpers.UnescapeXml(this.settings.GetAttribute("name")).ToUpper());
+                this.sheetIds.Add(this.settings.GetAttribute("sheetId"));
+                this.relationIds.Add(this.settings.GetAttribute("id"));
                 return;
             }
             if (name.Equals("workbookPr"))
             {
                 // Only the literal "1" turns on the 1904 date system; a missing attribute or any
                 // other value leaves the 1900 system in place.
-                if ("1".Equals(this.settings.gf("date1904")))
+                if ("1".Equals(this.settings.GetAttribute("date1904")))
                 {
                     this.date1904 = true;
                     this.engine.isInitialized = true;
@@ -66,9 +66,9 @@ namespace SharePointConnector{
             }
             else if (name.Equals("definedName"))
             {
-                this.definedName = this.settings.gf("name");
-                this.definedNameSheetId = this.settings.gf("localSheetId");
-                this.definedNameHidden = this.settings.gf("hidden");
+                this.definedName = this.settings.GetAttribute("name");
+                this.definedNameSheetId = this.settings.GetAttribute("localSheetId");
+                this.definedNameHidden = this.settings.GetAttribute("hidden");
                 // Starts collecting the element text, which holds the formula of the defined name;
                 // it is read in full when the element closes.
                 this.capturing = true;

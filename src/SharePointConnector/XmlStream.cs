@@ -46,11 +46,11 @@ namespace SharePointConnector
 			this.Parser = new IncrementalXmlParser(this);
 			this.Parser.y(false);
 			this.Parser.T(false);
-			this.Parser.go("CacheContent=False");
-			this.Parser.go("Charset=" + this.CharsetName);
-			this.Parser.go("StringProcessingOptions=1");
-			this.Parser.go("DisableEvalEntityEvent=True");
-			this.Parser.go("PreserveWhitespace=" + this.preserveWhitespace);
+			this.Parser.Config("CacheContent=False");
+			this.Parser.Config("Charset=" + this.CharsetName);
+			this.Parser.Config("StringProcessingOptions=1");
+			this.Parser.Config("DisableEvalEntityEvent=True");
+			this.Parser.Config("PreserveWhitespace=" + this.preserveWhitespace);
 			// With no paths given, the document root "/" is the only group, so the whole document
 			// forms one row.
 			if (paths.uI() == 0)
@@ -127,7 +127,7 @@ namespace SharePointConnector
 			this.Validate();
 			try
 			{
-				this.Parser.gK(xml);
+				this.Parser.FeedText(xml);
 			}
 			catch (global::System.Exception ex)
 			{
@@ -565,11 +565,11 @@ namespace SharePointConnector
 		{
 			for (int i = 0; i < this.Parser.v(); i++)
 			{
-				this.CurrentPath.a(this.Parser.K(i));
+				this.CurrentPath.a(this.Parser.GetAttributeName(i));
 				string text = this.CurrentPath.ToString();
 				this.CurrentPath.i();
 				this.ProcessRepeatAttributes(text, i);
-				this.WriteAttribute(text, this.Parser.K(i), this.Parser.e(i));
+				this.WriteAttribute(text, this.Parser.GetAttributeName(i), this.Parser.e(i));
 			}
 		}
 
@@ -584,7 +584,7 @@ namespace SharePointConnector
 						string text = string.Concat(new string[]
 						{
 							"[@",
-							this.Parser.K(i),
+							this.Parser.GetAttributeName(i),
 							"=",
 							this.Parser.e(i),
 							"]"
@@ -592,7 +592,7 @@ namespace SharePointConnector
 						string predicatePath = path + text;
 						if (this.PathLookup.ContainsKey(predicatePath))
 						{
-							this.WriteElementValue(predicatePath, this.Parser.K(index), this.Parser.e(index), true);
+							this.WriteElementValue(predicatePath, this.Parser.GetAttributeName(index), this.Parser.e(index), true);
 						}
 					}
 				}

@@ -183,7 +183,7 @@ namespace SharePointConnector
 						{
 							for (int count = this.Parser.v(), i = 0; i < count; i++)
 							{
-								this.valueStack.K(this.Parser.K(i), this.Parser.e(i));
+								this.valueStack.K(this.Parser.GetAttributeName(i), this.Parser.e(i));
 							}
 						}
 					}
@@ -501,7 +501,7 @@ namespace SharePointConnector
 						this.attributeValues.Clear();
 						for (int j = 0; j < this.Parser.v(); j++)
 						{
-							this.attributeNames.Add(this.Parser.K(j));
+							this.attributeNames.Add(this.Parser.GetAttributeName(j));
 							this.attributeValues.Add(this.Parser.e(j));
 						}
 					}
@@ -544,8 +544,8 @@ namespace SharePointConnector
 							this.attributeValues.Clear();
 							for (int count = this.Parser.v(), i = 0; i < count; i++)
 							{
-								this.currentSection.w(this.Parser.K(i), this.Parser.e(i));
-								this.attributeNames.Add(this.Parser.K(i));
+								this.currentSection.w(this.Parser.GetAttributeName(i), this.Parser.e(i));
+								this.attributeNames.Add(this.Parser.GetAttributeName(i));
 								this.attributeValues.Add(this.Parser.e(i));
 							}
 						}
@@ -556,7 +556,7 @@ namespace SharePointConnector
 						this.attributeValues.Clear();
 						for (int j = 0; j < this.Parser.v(); j++)
 						{
-							this.attributeNames.Add(this.Parser.K(j));
+							this.attributeNames.Add(this.Parser.GetAttributeName(j));
 							this.attributeValues.Add(this.Parser.e(j));
 						}
 					}
@@ -568,7 +568,7 @@ namespace SharePointConnector
 					{
 						for (int j = 0; j < this.Parser.v(); j++)
 						{
-							this.valueStack.K(this.Parser.K(j), this.Parser.e(j));
+							this.valueStack.K(this.Parser.GetAttributeName(j), this.Parser.e(j));
 						}
 					}
 				}

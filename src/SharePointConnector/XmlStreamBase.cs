@@ -272,7 +272,7 @@ namespace SharePointConnector
 				string[] array = new string[num];
 				for (int i = 0; i < num; i++)
 				{
-					array[i] = "[@" + parser.K(i) + "=" + parser.e(i) + "]";
+					array[i] = "[@" + parser.GetAttributeName(i) + "=" + parser.e(i) + "]";
 				}
 				this.predicates.MI(path, array);
 			}

@@ -12,17 +12,17 @@ namespace SharePointConnector {
 
         public virtual void Initialize(LineReaderBase reader) {
             this.xmlWriter = new IncrementalXmlParser(this, new object());
-            this.xmlWriter.go("CacheContent=false");
+            this.xmlWriter.Config("CacheContent=false");
             this.xmlWriter.y(false);
-            this.xmlWriter.go("TreatEntityAsText=true");
+            this.xmlWriter.Config("TreatEntityAsText=true");
             this.xmlWriter.T(false);
-            this.xmlWriter.go("PreserveWhitespace=true");
+            this.xmlWriter.Config("PreserveWhitespace=true");
 
             // The option is read from a field that defaults to true.
             if (this.checkPendingException) {
-                xmlWriter.go("CheckPendingException=true");
+                xmlWriter.Config("CheckPendingException=true");
             } else {
-                this.xmlWriter.go("CheckPendingException=false");
+                this.xmlWriter.Config("CheckPendingException=false");
             }
 
             reader.SetSink(this);
@@ -34,7 +34,7 @@ namespace SharePointConnector {
         }
 
         public string GetOptionValue(string name) {
-            return xmlWriter.gf(name);
+            return xmlWriter.GetAttribute(name);
         }
 
         /// <summary>
@@ -140,12 +140,12 @@ namespace SharePointConnector {
 
             element.SetEnabled(enabled);
             element.LoadPairs(this.xmlWriter);
-            element.SetHeader(this.xmlWriter.go("RawText"));
+            element.SetHeader(this.xmlWriter.Config("RawText"));
             this.elements.Add(element);
 
             // The preserve flag holds until the next end element, and only then are character
             // events collected.
-            if (this.xmlWriter.gf("space").Equals("preserve")) {
+            if (this.xmlWriter.GetAttribute("space").Equals("preserve")) {
                 this.preserveSpace = true;
             }
 
@@ -166,7 +166,7 @@ namespace SharePointConnector {
             TextComposer element = (TextComposer) this.elements.T(this.elements.o() - 1);
 
             // An empty element ("<a/>") was all in its header: it has no end tag of its own.
-            element.SetFooter(empty ? "" : this.xmlWriter.go("RawText"));
+            element.SetFooter(empty ? "" : this.xmlWriter.Config("RawText"));
             this.OnEndElement(uri, qName, localName, empty);
             // The element is popped after OnEndElement, so subclasses still see it as the current
             // element there.
@@ -191,16 +191,16 @@ namespace SharePointConnector {
         private void AppendRawText() {
             if (this.elements.o() == 0) {
                 // Text with no open element is read out and dropped.
-                this.xmlWriter.go("RawText");
+                this.xmlWriter.Config("RawText");
 
                 return;
             }
 
-            ((TextComposer) this.elements.T(this.elements.o() - 1)).Append(this.xmlWriter.go("RawText"));
+            ((TextComposer) this.elements.T(this.elements.o() - 1)).Append(this.xmlWriter.Config("RawText"));
         }
 
         public void SetRawText(string text) {
-            this.xmlWriter.gK(text);
+            this.xmlWriter.FeedText(text);
         }
 
         void IQuery.W(string text) { SetRawText(text); }

@@ -26,8 +26,8 @@ namespace SharePointConnector {
             this.source.SetSink(this);
             this.state = state;
             this.reader = new IncrementalXmlParser((IXmlEventSink) this);
-            this.reader.go("CacheContent=false");
-            this.reader.go("CheckPendingException=false");
+            this.reader.Config("CacheContent=false");
+            this.reader.Config("CheckPendingException=false");
             this.reader.y(false);
             this.reader.T(false);
             this.textBuffer = new TextBuffer();
@@ -228,10 +228,10 @@ namespace SharePointConnector {
         {
             if (name.Equals("sheet"))
             {
-                string sheetName = AttributeMatcher.DJ(this.reader.gf("name"));
-                string sheetId = this.reader.gf("sheetId");
-                string relationId = this.reader.gf("id");
-                string visibility = this.reader.gf("state");
+                string sheetName = AttributeMatcher.DJ(this.reader.GetAttribute("name"));
+                string sheetId = this.reader.GetAttribute("sheetId");
+                string relationId = this.reader.GetAttribute("id");
+                string visibility = this.reader.GetAttribute("state");
                 WorkbookSheetReader.SheetInfo sheet = new WorkbookSheetReader.SheetInfo();
                 sheet.name = sheetName;
                 sheet.sheetId = sheetId;
@@ -249,16 +249,16 @@ namespace SharePointConnector {
             }
             else if (name.Equals("workbookPr"))
             {
-                if ("1".Equals(this.reader.gf("date1904")))
+                if ("1".Equals(this.reader.GetAttribute("date1904")))
                 {
                     this.date1904 = true;
                 }
             }
             else if (name.Equals("definedName"))
             {
-                this.definedName = this.reader.gf("name");
-                this.localSheetId = this.reader.gf("localSheetId");
-                this.hiddenFlag = this.reader.gf("hidden");
+                this.definedName = this.reader.GetAttribute("name");
+                this.localSheetId = this.reader.GetAttribute("localSheetId");
+                this.hiddenFlag = this.reader.GetAttribute("hidden");
                 this.captureText = true;
             }
         }
@@ -552,7 +552,7 @@ namespace SharePointConnector {
         {
             if (name.Equals("Relationship"))
             {
-                this.relationships.J(this.reader.gf("Id").ToUpper(), this.reader.gf("Target"));
+                this.relationships.J(this.reader.GetAttribute("Id").ToUpper(), this.reader.GetAttribute("Target"));
             }
         }
 
@@ -608,11 +608,11 @@ namespace SharePointConnector {
             }
             else if (this.section == 1 && name.Equals("numFmt"))
             {
-                this.numberFormats.J(this.reader.gf("numFmtId"), AttributeMatcher.yN(this.reader.gf("formatCode")));
+                this.numberFormats.J(this.reader.GetAttribute("numFmtId"), AttributeMatcher.yN(this.reader.GetAttribute("formatCode")));
             }
             else if (this.section == 2 && name.Equals("xf"))
             {
-                this.cellFormats.y((object) this.reader.gf("numFmtId"));
+                this.cellFormats.y((object) this.reader.GetAttribute("numFmtId"));
             }
         }
 
