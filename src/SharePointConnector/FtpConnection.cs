@@ -25,7 +25,7 @@ namespace SharePointConnector
             T(int.Parse(session.GetPropertyOrDefault("port", "21")));
             if ("true".Equals(session.GetStringOrDefault("secure", "").ToLower()))
             {
-                K(0);
+                SetSslStartMode(0);
             }
 
             p(session.GetProperty("user"));
@@ -34,7 +34,7 @@ namespace SharePointConnector
 			if (session.GetStorageType() == StorageKind.FTP)
 			{
 				// Plain FTP skips all SSL mode handling.
-				K(3);
+				SetSslStartMode(3);
 			}
 			else
 			{
@@ -82,12 +82,12 @@ namespace SharePointConnector
 
 		public void SetUploadSource(ByteSource2 a)
 		{
-			gy((Stream)a);
+			SetDownloadStream((Stream)a);
 		}
 
         public void SetDownloadTarget(ByteSource2 a)
 		{
-			gf((Stream)a);
+			SetUploadStream((Stream)a);
 		}
     }
 
@@ -138,7 +138,7 @@ namespace SharePointConnector
             {
                 notifier.Abort();
             }
-			this.connection.gR();
+			this.connection.Interrupt();
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace SharePointConnector
 			}			
 			bool removedFolder = false;
 			try{
-				this.connection.gD(fullPath);
+				this.connection.DeleteDirectory(fullPath);
 				removedFolder = true;
 			} catch (Exception e)
 			{
@@ -182,9 +182,9 @@ namespace SharePointConnector
 				string fullPath = file.GetUri ();
 				// Parent folders are created first; a path with no slash has the root as parent.
 				this.CreateDirectories(StringHelper.f(fullPath, 0, Math.Max(0, fullPath.LastIndexOf ("/"))));
-                this.connection.zl(GetAbsolutePath(file));
+                this.connection.SetRemoteFile(GetAbsolutePath(file));
 				this.connection.SetDownloadTarget(content);
-				this.connection.gz();
+				this.connection.Upload();
 			}
 			catch(Exception e) 
 			{
@@ -243,7 +243,7 @@ namespace SharePointConnector
 				file = this.ResolvePath(file);
 				int index = file.LastIndexOf ("/");
 				RequestDescriptor fi = new RequestDescriptor(StorageKind.FTP, StringHelper.f(file, 0, index));
-				this.connection.zl("");
+				this.connection.SetRemoteFile("");
 				FilteredFileList flist = this.ListFiles(fi, true);
 				string fn = StringHelper.f(file, index+1);
 				// An empty name means the path ends in "/", which is taken as existing.
@@ -267,8 +267,8 @@ namespace SharePointConnector
 			}
 			finally
 			{
-				this.connection.zj(!AttributeMatcher.DT(initialDirectory)?initialDirectory:"/");
-				this.connection.zl(!AttributeMatcher.DT(currentDir)?currentDir:"");
+				this.connection.SetRemotePath(!AttributeMatcher.DT(initialDirectory)?initialDirectory:"/");
+				this.connection.SetRemoteFile(!AttributeMatcher.DT(currentDir)?currentDir:"");
 			}
 			return exists;
 		}

@@ -57,7 +57,7 @@ namespace SharePointConnector
             transferMode = mode;
         }
 
-        public void K(int mode)
+        public void SetSslStartMode(int mode)
         {
             sslStartMode = mode;
         }
@@ -90,7 +90,7 @@ namespace SharePointConnector
             return remotePath;
         }
 
-        public void zj(string path)
+        public void SetRemotePath(string path)
         {
             remotePath = path ?? "";
         }
@@ -100,7 +100,7 @@ namespace SharePointConnector
             return remoteFile;
         }
 
-        public void zl(string file)
+        public void SetRemoteFile(string file)
         {
             remoteFile = file ?? "";
         }
@@ -113,7 +113,7 @@ namespace SharePointConnector
         /// <summary>
         /// The stream a download writes to when the listener takes no transfer events.
         /// </summary>
-        public void gy(Stream stream)
+        public void SetDownloadStream(Stream stream)
         {
             downloadStream = stream;
         }
@@ -121,7 +121,7 @@ namespace SharePointConnector
         /// <summary>
         /// The stream an upload reads.
         /// </summary>
-        public void gf(Stream stream)
+        public void SetUploadStream(Stream stream)
         {
             uploadStream = stream;
         }
@@ -245,14 +245,14 @@ namespace SharePointConnector
         /// <summary>
         /// Uploads the upload stream as the remote file.
         /// </summary>
-        public void gz()
+        public void Upload()
         {
             Connection().UploadStream(uploadStream ?? new MemoryStream(), RemotePath(remoteFile), FtpRemoteExists.Overwrite, true);
         }
 
         public void ResetTransfer()
         {
-            gz();
+            Upload();
         }
 
         public void U(string path)
@@ -260,7 +260,7 @@ namespace SharePointConnector
             Connection().DeleteFile(path);
         }
 
-        public void gD(string path)
+        public void DeleteDirectory(string path)
         {
             Connection().DeleteDirectory(path);
         }
@@ -273,7 +273,7 @@ namespace SharePointConnector
         /// <summary>
         /// Interrupts the transfer in progress.
         /// </summary>
-        public void gR()
+        public void Interrupt()
         {
             interrupted = true;
         }
