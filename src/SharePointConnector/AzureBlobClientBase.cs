@@ -110,7 +110,7 @@ namespace SharePointConnector
             overwrite = value;
         }
 
-        public void By(Stream stream)
+        public void SetUploadStream(Stream stream)
         {
             uploadStream = stream;
             data = null;
@@ -204,18 +204,18 @@ namespace SharePointConnector
         }
 
         /// <summary>
-        /// The size of a listed blob, or of the blob whose properties Bo() read (index 0).
+        /// The size of a listed blob, or of the blob whose properties ReadProperties() read (index 0).
         /// </summary>
-        public long K(int index)
+        public long GetSize(int index)
         {
             return long.Parse(AttributeMatcher.gB(blobs.Ic(index)[3], "0"), CultureInfo.InvariantCulture);
         }
 
         // Blobs.
         /// <summary>
-        /// Reads a blob's properties; its size is then K(0).
+        /// Reads a blob's properties; its size is then GetSize(0).
         /// </summary>
-        public void Bo(string blob)
+        public void ReadProperties(string blob)
         {
             Send("HEAD", blob, "", new PropertyDictionary(), null, false);
             blobs.Clear();
@@ -232,7 +232,7 @@ namespace SharePointConnector
         /// <summary>
         /// Downloads a blob (the range set with i()) to the listener.
         /// </summary>
-        public void BT(string blob)
+        public void Download(string blob)
         {
             PropertyDictionary headers = new PropertyDictionary();
             if (!AttributeMatcher.DT(range))

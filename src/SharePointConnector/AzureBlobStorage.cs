@@ -58,8 +58,8 @@ namespace SharePointConnector
             // Determine size if this is the first attempt
             if (totalBytes == 0)
             {
-                client.Bo(objectKey);
-                totalBytes = client.K(0) - 1;
+                client.ReadProperties(objectKey);
+                totalBytes = client.GetSize(0) - 1;
             }
 
             // download content
@@ -70,7 +70,7 @@ namespace SharePointConnector
                     long startByte = nextByte;
                     long endByte = System.Math.Min(nextByte + MAX_RANGE_BYTES - 1, totalBytes);
                     client.i(startByte + "-" + endByte);
-                    client.BT(objectKey);
+                    client.Download(objectKey);
                     nextByte = endByte + 1;
                 }
             } catch (Exception)
@@ -219,7 +219,7 @@ namespace SharePointConnector
                 AzureBlobClient properties = new AzureBlobClient(props);
                 properties.h(container);
                 properties.v(true);
-                properties.By(new System.IO.BufferedStream(@in));
+                properties.SetUploadStream(new System.IO.BufferedStream(@in));
                 properties.n(objectKey, 0, 0L);
             }
             else
