@@ -286,7 +286,7 @@ namespace SharePointConnector
 						});
 						if (!c.U())
 						{
-							WriteValue(a, c.f().Ic(0));
+							WriteValue(a, c.f().Get(0));
 							this.WriteAttributes(a, c);
 							return;
 						}
@@ -324,9 +324,9 @@ namespace SharePointConnector
 			// Attribute columns use the form "path@name", written only when attributes are enabled
 			// and the entry has some.
 			if (!AttributesEnabled || !c.K()) return;
-			for (int d = c.h().uI(), e = 0; e < d; e++)
+			for (int d = c.h().GetCount(), e = 0; e < d; e++)
 			{
-				WriteValue(a + "@" + c.h().Ic(e), c.J().Ic(e));
+				WriteValue(a + "@" + c.h().Get(e), c.J().Get(e));
 			}
 		}
 		private bool IsIndexingEnabled()

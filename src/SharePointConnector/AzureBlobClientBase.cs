@@ -46,11 +46,11 @@ namespace SharePointConnector
                 string name = setting.Trim();
                 if (AttributeMatcher.gh(name, "PrefixCount"))
                 {
-                    return prefixes.uI().ToString(CultureInfo.InvariantCulture);
+                    return prefixes.GetCount().ToString(CultureInfo.InvariantCulture);
                 }
                 if (name.StartsWith("Prefix[", StringComparison.OrdinalIgnoreCase))
                 {
-                    return prefixes.Ic(int.Parse(name.Substring(7, name.Length - 8), CultureInfo.InvariantCulture));
+                    return prefixes.Get(int.Parse(name.Substring(7, name.Length - 8), CultureInfo.InvariantCulture));
                 }
             }
             return base.RB(setting);
@@ -185,22 +185,22 @@ namespace SharePointConnector
 
         public int s()
         {
-            return blobs.uI();
+            return blobs.GetCount();
         }
 
         public string s(int index)
         {
-            return blobs.Ic(index)[0];
+            return blobs.Get(index)[0];
         }
 
         public string q(int index)
         {
-            return blobs.Ic(index)[1];
+            return blobs.Get(index)[1];
         }
 
         public string U(int index)
         {
-            return blobs.Ic(index)[2];
+            return blobs.Get(index)[2];
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace SharePointConnector
         /// </summary>
         public long GetSize(int index)
         {
-            return long.Parse(AttributeMatcher.gB(blobs.Ic(index)[3], "0"), CultureInfo.InvariantCulture);
+            return long.Parse(AttributeMatcher.gB(blobs.Get(index)[3], "0"), CultureInfo.InvariantCulture);
         }
 
         // Blobs.
@@ -270,9 +270,9 @@ namespace SharePointConnector
         public void f(string blob, string contentType)
         {
             StringBuilder list = new StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?><BlockList>");
-            for (int index = 0; index < blockIds.uI(); index++)
+            for (int index = 0; index < blockIds.GetCount(); index++)
             {
-                list.Append("<Latest>").Append(blockIds.Ic(index)).Append("</Latest>");
+                list.Append("<Latest>").Append(blockIds.Get(index)).Append("</Latest>");
             }
             list.Append("</BlockList>");
             PropertyDictionary headers = new PropertyDictionary();

@@ -86,17 +86,17 @@ namespace SharePointConnector
 
         public int L()
         {
-            return entries.uI();
+            return entries.GetCount();
         }
 
         public string K(int index)
         {
-            return entries.Ic(index)[0];
+            return entries.Get(index)[0];
         }
 
         public string T(int index)
         {
-            return entries.Ic(index)[1];
+            return entries.Get(index)[1];
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace SharePointConnector
         /// </summary>
         public int h(int index)
         {
-            return int.Parse(entries.Ic(index)[2], CultureInfo.InvariantCulture);
+            return int.Parse(entries.Get(index)[2], CultureInfo.InvariantCulture);
         }
 
         /// <summary>

@@ -220,9 +220,9 @@ namespace SharePointConnector
 							//First iteration (no parent ID), or found the parent we're looking for in the collection.
 							if (AttributeMatcher.DT(parentFolderID) || rootIndex != -1)
 							{
-								for (int j = (rootIndex != -1 ? rootIndex + 1 : 0); j < last.uI(); j++)
+								for (int j = (rootIndex != -1 ? rootIndex + 1 : 0); j < last.GetCount(); j++)
 								{
-									PathEntry item = last.Ic(j);
+									PathEntry item = last.Get(j);
 
 									if (!AttributeMatcher.gh(path[j], item.Name))
 									{
@@ -254,7 +254,7 @@ namespace SharePointConnector
 						ancestorParameter.Value = parentFolderID;
 					}
 
-				} while (response.uI() >= 200);
+				} while (response.GetCount() >= 200);
 			}
 			catch (HttpStatusException e)
 			{

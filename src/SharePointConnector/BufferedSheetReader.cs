@@ -23,7 +23,7 @@ namespace SharePointConnector
                 this.currentValues[0] = this.currentRow + 1;
                 return this.currentValues;
             }
-            return this.rows.Ic(this.bufferIndex);
+            return this.rows.Get(this.bufferIndex);
         }
         /// <summary>
         /// Each AdvanceRow call pushes rows through SetRow and SetFlagAt, and the loop stops at
@@ -36,7 +36,7 @@ namespace SharePointConnector
             do
             {
             }
-            while (this.rows.uI() < this.readOptions.BatchSize && this.context.AdvanceRow());
+            while (this.rows.GetCount() < this.readOptions.BatchSize && this.context.AdvanceRow());
         }
         private void SkipRows(int count)
         {

@@ -32,9 +32,9 @@ namespace SharePointConnector
 			this.repeatPaths.L(this.subRepeatPaths);
 			Writer.SetAggregatePaths(aggregateMap);
 			Writer.SetPathMap(this.elementMap);
-			if (this.repeatPaths.uI() == 1)
+			if (this.repeatPaths.GetCount() == 1)
 			{
-				Writer.Initialize(this.repeatPaths.Ic(0));
+				Writer.Initialize(this.repeatPaths.Get(0));
 				return;
 			}
 			Writer.ConfigurePaths(this.repeatPaths);

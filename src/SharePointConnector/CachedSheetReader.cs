@@ -26,11 +26,11 @@ namespace SharePointConnector
                 this.currentValues[0] = this.currentRow + 1;
                 return this.currentValues;
             }
-            return this.rows.Ic(this.currentRow);
+            return this.rows.Get(this.currentRow);
         }
         public override void SeekStart()
         {
-            if (this.rows.uI() == 0)
+            if (this.rows.GetCount() == 0)
             {
                 this.context.OpenSheet(this.sheetName, this);
                 for (int i = this.readOptions.Skip; i > 0; i--)

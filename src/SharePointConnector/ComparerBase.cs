@@ -18,16 +18,16 @@ namespace SharePointConnector
 
 		public int r()
 		{
-			return A.uI();
+			return A.GetCount();
 		}
 
 		public T x(int index)
 		{
-			if (index < 0 || index >= A.uI())
+			if (index < 0 || index >= A.GetCount())
 			{
 				jSB(index);
 			}
-			return A.Ic(index);
+			return A.Get(index);
 		}
 
 		public bool n(string name)
@@ -42,14 +42,14 @@ namespace SharePointConnector
 			{
 				jSg(name);
 			}
-			return A.Ic(i);
+			return A.Get(i);
 		}
 
 		private int Find(string name)
 		{
-			for (int i = 0; i < A.uI(); i++)
+			for (int i = 0; i < A.GetCount(); i++)
 			{
-				if (AttributeMatcher.gh(jSV(A.Ic(i)), name))
+				if (AttributeMatcher.gh(jSV(A.Get(i)), name))
 				{
 					return i;
 				}

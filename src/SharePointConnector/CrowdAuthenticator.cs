@@ -106,7 +106,7 @@ namespace SharePointConnector
 			handler.v(true);
 			handler.D(null, "/json", true);
 			handler.a(json);
-			return handler.L().Ic(0).jlu(name);
+			return handler.L().Get(0).jlu(name);
 		}
 
 		private static string GetBaseUrl(string url)

@@ -75,9 +75,9 @@ namespace SharePointConnector {
     public static string un(ItemList<NameValuePair2> query) { return T(query, true); }
     /// <summary>Query parameters as "a=b&amp;c=d", with a leading "?" when withQuestionMark.</summary>
     public static string T(ItemList<NameValuePair2> query, bool withQuestionMark) {
-      if (query == null || query.uI() == 0) return "";
+      if (query == null || query.GetCount() == 0) return "";
       System.Text.StringBuilder sb = new System.Text.StringBuilder(withQuestionMark ? "?" : "");
-      for (int i = 0; i < query.uI(); i++) {
+      for (int i = 0; i < query.GetCount(); i++) {
         if (i > 0) sb.Append('&');
         NameValuePair2 p = query.Get(i);
         sb.Append(AttributeMatcher.DS(p.Name)).Append('=').Append(AttributeMatcher.DS(p.Value));

@@ -22,15 +22,15 @@ namespace SharePointConnector
 		{
 			FilteredFileList listing = this.Source.ListChildren(request);
 			// An empty listing is returned as is.
-			if (listing.uI() == 0)
+			if (listing.GetCount() == 0)
 			{
 				this.files = listing;
 				return;
 			}
 			this.files = ConnectionStringParser2.CreateEmptyFilter();
-			for (int i = 0; i < listing.uI(); i++)
+			for (int i = 0; i < listing.GetCount(); i++)
 			{
-				RequestDescriptor entry = listing.Ic(i);
+				RequestDescriptor entry = listing.Get(i);
 				this.files.Add(entry);
 				ArchiveTraverser.ArchiveType archiveType = ArchiveTraverser.GetArchiveType(entry.GetFileName());
 				if (entry.IsCachingEnabled() && archiveType != ArchiveTraverser.ArchiveType.NOT_SET)

@@ -298,9 +298,9 @@ namespace SharePointConnector
                     string value = this.reader.e(i);
                     this.attributes.Add(new DrawingWriter.AttributeEntry(text, text2, text3, value));
                 }
-                for (int j = 0; j < this.attributes.uI(); j++)
+                for (int j = 0; j < this.attributes.GetCount(); j++)
                 {
-                    DrawingWriter.AttributeEntry entry = this.attributes.Ic(j);
+                    DrawingWriter.AttributeEntry entry = this.attributes.Get(j);
                     if (entry.LocalName.Equals("embed"))
                     {
                         return entry.Value;
@@ -316,9 +316,9 @@ namespace SharePointConnector
                     return;
                 }
                 bool flag = false;
-                for (int i = 0; i < this.attributes.uI(); i++)
+                for (int i = 0; i < this.attributes.GetCount(); i++)
                 {
-                    DrawingWriter.AttributeEntry entry = this.attributes.Ic(i);
+                    DrawingWriter.AttributeEntry entry = this.attributes.Get(i);
                     if (entry.LocalName.Equals("embed"))
                     {
                         flag = true;
@@ -493,10 +493,10 @@ namespace SharePointConnector
                 text2 = this.reader.q();
                 if (text2.Equals(this.blipPath) && this.attributes != null)
                 {
-                    for (int i = 0; i < this.attributes.uI(); i++)
+                    for (int i = 0; i < this.attributes.GetCount(); i++)
                     {
                         builder.jFF(" ");
-                        DrawingWriter.AttributeEntry entry = this.attributes.Ic(i);
+                        DrawingWriter.AttributeEntry entry = this.attributes.Get(i);
                         if (!AttributeMatcher.DT(entry.Prefix))
                         {
                             builder.jFF(entry.Prefix).jFF(":");

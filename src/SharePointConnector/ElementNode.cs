@@ -49,14 +49,14 @@ namespace SharePointConnector
 		/// <summary>Opens an entry for the element at path a, inside the open entry that contains it.</summary>
 		public void y(string a, string name)
 		{
-			while (open.uI() > 0 && !a.StartsWith(open.Ic(open.uI() - 1).D() + "/"))
+			while (open.GetCount() > 0 && !a.StartsWith(open.Get(open.GetCount() - 1).D() + "/"))
 			{
-				open.h(open.uI() - 1);
+				open.h(open.GetCount() - 1);
 			}
 			NodeEntry entry = new NodeEntry(a, name);
-			if (open.uI() > 0)
+			if (open.GetCount() > 0)
 			{
-				open.Ic(open.uI() - 1).Z().Add(entry);
+				open.Get(open.GetCount() - 1).Z().Add(entry);
 			}
 			else
 			{
@@ -68,20 +68,20 @@ namespace SharePointConnector
 		/// <summary>Adds an attribute to the entry opened last, or to the row itself when none is open.</summary>
 		public void f(string name, string value)
 		{
-			(open.uI() > 0 ? open.Ic(open.uI() - 1) : self).AddAttribute(name, value);
+			(open.GetCount() > 0 ? open.Get(open.GetCount() - 1) : self).AddAttribute(name, value);
 		}
 
 		/// <summary>Sets the text of the open entry at path a and closes it.</summary>
 		public void o(string a, string value)
 		{
-			for (int i = open.uI() - 1; i >= 0; i--)
+			for (int i = open.GetCount() - 1; i >= 0; i--)
 			{
-				if (open.Ic(i).D() == a)
+				if (open.Get(i).D() == a)
 				{
-					open.Ic(i).SetValue(value);
-					while (open.uI() > i)
+					open.Get(i).SetValue(value);
+					while (open.GetCount() > i)
 					{
-						open.h(open.uI() - 1);
+						open.h(open.GetCount() - 1);
 					}
 					return;
 				}
@@ -90,7 +90,7 @@ namespace SharePointConnector
 
 		public bool y()
 		{
-			return children.uI() > 0;
+			return children.GetCount() > 0;
 		}
 
 		public ItemList<ElementNode> f()
@@ -127,12 +127,12 @@ namespace SharePointConnector
 
 		public int K()
 		{
-			return entries.uI();
+			return entries.GetCount();
 		}
 
 		public NodeEntry f(int index)
 		{
-			return entries.Ic(index);
+			return entries.Get(index);
 		}
 
 		public ValueMap<string, int> T()

@@ -31,9 +31,9 @@ namespace SharePointConnector
 			Writer.K(true);
 			Writer.G(false);
 			LoadSettings(context);
-			if (this.subRepeatPaths.uI() == 1)
+			if (this.subRepeatPaths.GetCount() == 1)
 			{
-				Writer.D(this.subRepeatPaths.Ic(0));
+				Writer.D(this.subRepeatPaths.Get(0));
 			}
 			else
 			{
@@ -69,9 +69,9 @@ namespace SharePointConnector
 		///</summary>
 		public override void WriteRecords()
 		{
-			if (this.repeatPaths.uI() == 1)
+			if (this.repeatPaths.GetCount() == 1)
 			{
-				Writer.D(this.elementMap, this.repeatPaths.Ic(0), true);
+				Writer.D(this.elementMap, this.repeatPaths.Get(0), true);
 				return;
 			}
 			Writer.y(this.elementMap, this.repeatPaths, true);

@@ -259,7 +259,7 @@ namespace SharePointConnector
 		/// <summary>The number of rows so far.</summary>
 		public int K()
 		{
-			return rows.uI();
+			return rows.GetCount();
 		}
 
 		public ItemList<JsonNodeBuilder> L()
@@ -397,7 +397,7 @@ namespace SharePointConnector
 				}
 			}
 			// Only a reply with values mapped outside its rows is read a second time.
-			if (outerPaths.Count == 0 || rows.uI() == 0)
+			if (outerPaths.Count == 0 || rows.GetCount() == 0)
 			{
 				return;
 			}

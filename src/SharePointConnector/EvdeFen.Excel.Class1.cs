@@ -561,7 +561,7 @@ namespace SharePointConnector {
                 }
                 throw new ParseException(this.errorCode.ToString(), msg);
             }
-            if (this.responseHandler.L().uI() == this.rowCount) {
+            if (this.responseHandler.L().GetCount() == this.rowCount) {
                 string nextPageKey = "rows@next";
                 string nextMarker = obj.jlu("next_marker");
                 if (!AttributeMatcher.DT(obj.cP("chunk_size", 0))) {
@@ -572,7 +572,7 @@ namespace SharePointConnector {
                     } else {
                         this.url = this.url + "&stream_position=" + obj.cP("next_stream_position", 0);
                     }
-                    if (this.responseHandler.L().uI() <= int.Parse(obj.cP("chunk_size", 0))) {
+                    if (this.responseHandler.L().GetCount() <= int.Parse(obj.cP("chunk_size", 0))) {
                         request.SetOutput(nextPageKey, "|" + this.url + "|" + (this.rowCount + this.resultsSoFar));
                     }
                 } else if (!AttributeMatcher.DT(obj.cP("total_count", 0))) {

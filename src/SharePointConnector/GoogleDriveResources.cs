@@ -178,7 +178,7 @@ namespace SharePointConnector {
 		}
 		protected internal JsonNodeBuilder GetFile(string fileId, string fields) {
 			// A single-file request returns one object, so only the first result is used.
-			return QueryAll("/files/" + fileId + "?fields=" + fields + "&supportsAllDrives=true", "/json").Ic(0);
+			return QueryAll("/files/" + fileId + "?fields=" + fields + "&supportsAllDrives=true", "/json").Get(0);
 		}
 		/// <summary>
 		/// 100 is the largest page size drives.list allows. Further pages come through QueryAll.
@@ -229,7 +229,7 @@ namespace SharePointConnector {
 				this.handler.o();
 				ItemList<JsonNodeBuilder> page = errorHandler.L();
 				results.L(page);
-				pageToken = page.uI() > 0 ? page.Ic(0).jlu("nextPageToken") : null;
+				pageToken = page.GetCount() > 0 ? page.Get(0).jlu("nextPageToken") : null;
 			} while (pageToken != null);
 			return results;
 		}
@@ -295,21 +295,21 @@ namespace SharePointConnector {
 			}
 			public ItemList<GoogleDriveResources.FolderNode> QueryFolders() {
 				ItemList<string> queries = new ItemList<string>();
-				if (parentIds != null && parentIds.uI() > 0) {
+				if (parentIds != null && parentIds.GetCount() > 0) {
 					// Parent ids go 50 to a query to keep q short. For example, 120 ids give three
 					// queries of 50, 50 and 20 ids.
 					int batchSize = 50;
 					int start = 0;
-					while (start < parentIds.uI()) {
+					while (start < parentIds.GetCount()) {
 						TextBuffer condition = new TextBuffer();
-						for (int index = start; index < start + batchSize && index < parentIds.uI(); index++) {
+						for (int index = start; index < start + batchSize && index < parentIds.GetCount(); index++) {
 							// The SharedWithMe marker is not a Drive id, so it is left out. A
 							// batch holding only the marker produces no query.
-							if (!AttributeMatcher.gh(parentIds.Ic(index), "SharedWithMe")) {
+							if (!AttributeMatcher.gh(parentIds.Get(index), "SharedWithMe")) {
 								if (condition.m() > 0) {
 									condition.jFF(" or ");
 								}
-								condition.jFF("'").jFF(parentIds.Ic(index)).jFF("' in parents");
+								condition.jFF("'").jFF(parentIds.Get(index)).jFF("' in parents");
 							}
 						}
 						if (condition.m() > 0) {
@@ -327,12 +327,12 @@ namespace SharePointConnector {
 				}
 				ConcurrentTransferQueue queue = new ConcurrentTransferQueue(this, AttributeMatcher.go(this.properties.jlu("MaxThreads"), 5));
 				try {
-					int jobCount = queries.uI();
+					int jobCount = queries.GetCount();
 					// The Drive API requires driveId when corpora is "drive", and Execute adds it
 					// whenever one is set.
 					string corpora = allDrives ? AttributeMatcher.DT(driveId) ? "allDrives" : "drive" : "user";
-					for (int index = 0; index < queries.uI(); index++) {
-						queue.n(new GoogleDriveResources.ResourceQueryRunner.ParentQueryJob(this.connection, index, queries.Ic(index), context, this.properties, results, corpora, driveId));
+					for (int index = 0; index < queries.GetCount(); index++) {
+						queue.n(new GoogleDriveResources.ResourceQueryRunner.ParentQueryJob(this.connection, index, queries.Get(index), context, this.properties, results, corpora, driveId));
 					}
 					do {
 						AttributeMatcher.f(new object(), 20);

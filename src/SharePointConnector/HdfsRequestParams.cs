@@ -188,7 +188,7 @@ namespace SharePointConnector
 				fullUrl = fullUrl + (relativePath.StartsWith("/") ? "" : "/") + relativePath + (relativePath.EndsWith("/") ? "" : "/");
 			}
 			// No query string is added when the list is null or empty.
-			if(query != null && query.uI() != 0)
+			if(query != null && query.GetCount() != 0)
 			{
 				fullUrl += DataTypeConverter.T(query, true);
 			}

@@ -278,7 +278,7 @@ namespace SharePointConnector
 
         private bool HasBody()
         {
-            return body != null || formVariables.uI() > 0 || fileParts.uI() > 0;
+            return body != null || formVariables.GetCount() > 0 || fileParts.GetCount() > 0;
         }
 
         private HttpWebRequest CreateWebRequest(string verb)
@@ -457,18 +457,18 @@ namespace SharePointConnector
         {
             string contentType = request.GetContentType();
             byte[] content = body;
-            if (fileParts.uI() > 0)
+            if (fileParts.GetCount() > 0)
             {
                 string boundary = "----" + Guid.NewGuid().ToString("N");
                 contentType = "multipart/form-data; boundary=" + boundary;
                 content = BuildMultipart(boundary);
             }
-            else if (content == null && formVariables.uI() > 0)
+            else if (content == null && formVariables.GetCount() > 0)
             {
                 StringBuilder form = new StringBuilder();
-                for (int index = 0; index < formVariables.uI(); index++)
+                for (int index = 0; index < formVariables.GetCount(); index++)
                 {
-                    string[] variable = formVariables.Ic(index);
+                    string[] variable = formVariables.Get(index);
                     form.Append(index > 0 ? "&" : "").Append(Uri.EscapeDataString(variable[0])).Append('=').Append(Uri.EscapeDataString(variable[1]));
                 }
                 content = Encoding.UTF8.GetBytes(form.ToString());
@@ -491,14 +491,14 @@ namespace SharePointConnector
         private byte[] BuildMultipart(string boundary)
         {
             MemoryStream stream = new MemoryStream();
-            for (int index = 0; index < formVariables.uI(); index++)
+            for (int index = 0; index < formVariables.GetCount(); index++)
             {
-                string[] variable = formVariables.Ic(index);
+                string[] variable = formVariables.Get(index);
                 Write(stream, "--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + variable[0] + "\"\r\n\r\n" + variable[1] + "\r\n");
             }
-            for (int index = 0; index < fileParts.uI(); index++)
+            for (int index = 0; index < fileParts.GetCount(); index++)
             {
-                object[] part = fileParts.Ic(index);
+                object[] part = fileParts.Get(index);
                 Write(stream, "--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + part[0] + "\"; filename=\"" + part[1] + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
                 byte[] data = (byte[]) part[2];
                 stream.Write(data, 0, data.Length);
@@ -643,7 +643,7 @@ namespace SharePointConnector
         /// </summary>
         internal static string FindValue(byte[] reply, ItemList<string> paths)
         {
-            if (reply == null || reply.Length == 0 || paths.uI() == 0)
+            if (reply == null || reply.Length == 0 || paths.GetCount() == 0)
             {
                 return null;
             }
@@ -669,9 +669,9 @@ namespace SharePointConnector
             {
                 return null;
             }
-            for (int index = paths.uI() - 1; index >= 0; index--)
+            for (int index = paths.GetCount() - 1; index >= 0; index--)
             {
-                string path = paths.Ic(index);
+                string path = paths.Get(index);
                 if (json)
                 {
                     path = path.StartsWith("/json") ? "/root" + path.Substring(5) : path;

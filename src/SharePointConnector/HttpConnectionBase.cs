@@ -299,17 +299,17 @@ namespace SharePointConnector
 
         public int r()
         {
-            return objectNames.uI();
+            return objectNames.GetCount();
         }
 
         public string gD(int index)
         {
-            return objectNames.Ic(index);
+            return objectNames.Get(index);
         }
 
         public string Z(int index)
         {
-            return objectModified.Ic(index);
+            return objectModified.Get(index);
         }
 
         public void NT(string key)

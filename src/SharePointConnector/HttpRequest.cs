@@ -363,9 +363,9 @@ namespace SharePointConnector
         public string GetOption(string name)
         {
             string value = null;
-            for (int index = 0; index < options.uI(); index++)
+            for (int index = 0; index < options.GetCount(); index++)
             {
-                string option = options.Ic(index);
+                string option = options.Get(index);
                 int equals = option.IndexOf('=');
                 if (equals > 0 && AttributeMatcher.gh(option.Substring(0, equals).Trim(), name))
                 {
@@ -554,9 +554,9 @@ namespace SharePointConnector
             {
                 return text;
             }
-            for (int index = 0; index < names.uI(); index++)
+            for (int index = 0; index < names.GetCount(); index++)
             {
-                string name = System.Text.RegularExpressions.Regex.Escape(names.Ic(index));
+                string name = System.Text.RegularExpressions.Regex.Escape(names.Get(index));
                 text = System.Text.RegularExpressions.Regex.Replace(text, "(\"" + name + "\"\\s*:\\s*\")[^\"]*", "$1[HIDDEN]");
                 text = System.Text.RegularExpressions.Regex.Replace(text, "((^|[&?])" + name + "=)[^&]*", "$1[HIDDEN]");
                 text = System.Text.RegularExpressions.Regex.Replace(text, "(^" + name + ":\\s*).*$", "$1[HIDDEN]", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);

@@ -28,11 +28,11 @@ namespace SharePointConnector
         handler.D((PropertyDictionary) null, "/json", true);
         handler.a(responseText);
         ItemList<JsonNodeBuilder> rows = handler.L();
-        if (rows.uI() <= 0)
+        if (rows.GetCount() <= 0)
           return;
-        string accessToken = rows.Ic(0).jlu("access_token");
-        string refreshToken = rows.Ic(0).jlu("refresh_token");
-        string expiresIn = rows.Ic(0).jlu("expires_in");
+        string accessToken = rows.Get(0).jlu("access_token");
+        string refreshToken = rows.Get(0).jlu("refresh_token");
+        string expiresIn = rows.Get(0).jlu("expires_in");
         context.SetOutput("OAuthAccessToken", accessToken);
         context.SetOutput("OAuthRefreshToken", refreshToken);
         context.SetOutput("ExpiresIn", expiresIn);

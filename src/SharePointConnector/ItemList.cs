@@ -25,7 +25,6 @@ namespace SharePointConnector {
 
     public TItem this[int index] { get { return items[index]; } set { items[index] = value; } }
     public TItem Get(int index) { return items[index]; }
-    public TItem Ic(int index) { return items[index]; }
     public TItem o(int index) { return items[index]; }
     public TItem T(int index) { return items[index]; }
     /// <summary>Replaces the item at index.</summary>
@@ -39,7 +38,6 @@ namespace SharePointConnector {
     public TItem[] f() { return items.ToArray(); }
 
     public int Count { get { return items.Count; } }
-    public int uI() { return items.Count; }
     public int D() { return items.Count; }
     public int Size() { return items.Count; }
     public int GetCount() { return items.Count; }

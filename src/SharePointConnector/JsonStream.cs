@@ -56,7 +56,7 @@ namespace SharePointConnector {
       ConfigureParser();
       // With no paths given, the root itself is the one repeating element and a whole document
       // becomes a single record.
-      if (c.uI() == 0) {
+      if (c.GetCount() == 0) {
         knownNames.Add((Object)"/json");
       }
       else {

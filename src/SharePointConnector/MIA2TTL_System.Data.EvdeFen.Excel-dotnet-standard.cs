@@ -35,7 +35,7 @@ namespace SharePointConnector
 
         public void AddAll(ItemList<RequestDescriptor> items)
         {
-            if (items.uI() > 0)
+            if (items.GetCount() > 0)
             {
                 ItemEnumerator<RequestDescriptor> enumerator = items.v();
                 try
@@ -58,7 +58,7 @@ namespace SharePointConnector
 
         private bool Matches(RequestDescriptor item, ItemList<FilterRule> rules)
         {
-            if (rules == null || rules.uI() == 0)
+            if (rules == null || rules.GetCount() == 0)
             {
                 return false;
             }

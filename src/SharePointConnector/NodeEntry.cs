@@ -43,7 +43,7 @@ namespace SharePointConnector
 
 		public bool U()
 		{
-			return children.uI() > 0;
+			return children.GetCount() > 0;
 		}
 
 		public ItemList<NodeEntry> Z()
@@ -53,7 +53,7 @@ namespace SharePointConnector
 
 		public bool K()
 		{
-			return attributeNames.uI() > 0;
+			return attributeNames.GetCount() > 0;
 		}
 
 		public ItemList<string> h()

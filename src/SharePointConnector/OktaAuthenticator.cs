@@ -382,9 +382,9 @@ namespace SharePointConnector
 				text2 = "OKTA";
 			}
 
-			for (int i = 0; i < state.factors.uI(); i++)
+			for (int i = 0; i < state.factors.GetCount(); i++)
 			{
-				var factor = state.factors.Ic(i);
+				var factor = state.factors.Get(i);
 				if (AttributeMatcher.gh(text, factor.factorType) && AttributeMatcher.gh(factor.provider, text2))
 				{
 					return factor;

@@ -9,6 +9,6 @@ namespace SharePointConnector {
 
     public void Add(SpInfo procedure) { procedures.Add(procedure); }
     /// <summary>The number of procedures found.</summary>
-    public int r() { return procedures.uI(); }
+    public int r() { return procedures.GetCount(); }
   }
 }

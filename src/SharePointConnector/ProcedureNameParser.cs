@@ -19,7 +19,7 @@ namespace SharePointConnector {
         tokenizer.NextToken();
         token = tokenizer.NextToken();
       }
-      if (parts.uI() == 0) throw new ParseException("ProcedureNameParser", "No procedure name in: " + tokenizer.GetText());
+      if (parts.GetCount() == 0) throw new ParseException("ProcedureNameParser", "No procedure name in: " + tokenizer.GetText());
       return parts.f();
     }
 

@@ -144,7 +144,7 @@ namespace SharePointConnector
                 {
                     // An empty folder has no files to remove, so the folder itself is deleted
                     // instead.
-                    if (flist.uI()==0)
+                    if (flist.GetCount()==0)
                         return inner.DeleteNode(dir);
                     foreach (RequestDescriptor f in flist)
                     {

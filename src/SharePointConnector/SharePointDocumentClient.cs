@@ -644,8 +644,8 @@ namespace SharePointConnector {
                     encodedNames.Add(fieldName);
                 }
             }
-            for (int row = 0; row < attachments.uI(); row++) {
-                pendingPart = attachments.Ic(row);
+            for (int row = 0; row < attachments.GetCount(); row++) {
+                pendingPart = attachments.Get(row);
                 FieldMap rowFields = new FieldMap();
                 currentFields.b();
                 for (int field = 0; field < encodedNames.Count(); field++) {
@@ -793,8 +793,8 @@ namespace SharePointConnector {
             SetProperty("query", camlQuery.GetText());
             SetAttachmentsEnabled(true);
             base.SendRequestWithPaths(ListsEndpoint.GetText(), "/soap:Envelope/soap:Body/GetListItemsResponse/GetListItemsResult/listitems/rs:data/*/");
-            if ((attachments.uI()) > 0) {
-                JsonNodeBuilder item = attachments.Ic(0);
+            if ((attachments.GetCount()) > 0) {
+                JsonNodeBuilder item = attachments.Get(0);
                 result.MI("Id", item.jlu("ows_ID"));
                 string fileRef = item.jlu("ows_FileRef");
                 // Strips a "N;#" lookup prefix from the file reference.
@@ -855,9 +855,9 @@ namespace SharePointConnector {
             AddHttpHeader("fileName", fileName.GetText());
             SetAttachmentsEnabled(true);
             base.SendRequestWithPaths(VersionsEndpoint.GetText(), method.GetText() + "/results;" + method.GetText() + "/results/result");
-            for (int index = 0; index < attachments.uI(); index++) {
+            for (int index = 0; index < attachments.GetCount(); index++) {
                 VersionRecord version = new VersionRecord();
-                pendingPart = attachments.Ic(index);
+                pendingPart = attachments.Get(index);
                 version.U(base.GetResponseValue("version"));
                 version.r(base.GetResponseValue("url"));
                 version.T(base.GetResponseValue("createdBy"));
@@ -984,8 +984,8 @@ namespace SharePointConnector {
                 BuildSoapRequest("GetListCollection", method);
                 SetAttachmentsEnabled(true);
                 base.SendRequestWithPaths(ListsEndpoint.GetText(), method.GetText() + "/Lists/*/");
-                for (int index = 0; index < attachments.uI(); index++) {
-                    pendingPart = attachments.Ic(index);
+                for (int index = 0; index < attachments.GetCount(); index++) {
+                    pendingPart = attachments.Get(index);
                     viewUrl.Set(base.GetResponseValue("DefaultViewUrl"));
                     title.Set(base.GetResponseValue("Title"));
                     if ((viewUrl.IndexOf("/Forms/")) > 0) {

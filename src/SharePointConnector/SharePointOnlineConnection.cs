@@ -415,8 +415,8 @@ namespace SharePointConnector {
 
 		public string GetResponseValue(string k) {
 			string m = "";
-			if (pendingPart == null && attachments.uI() > 0) {
-				pendingPart = attachments.Ic(0);
+			if (pendingPart == null && attachments.GetCount() > 0) {
+				pendingPart = attachments.Get(0);
 			}
 			if (pendingPart != null) {
 				m = pendingPart.jlu(k);
@@ -675,11 +675,11 @@ namespace SharePointConnector {
 				SetAttachmentsEnabled(true);
 				AddPath("/RealmInfo/");
 				ReceiveResponse("post", m, k); 
-				if (AttributeMatcher.DT(attachments.Ic(0).jlu("stsauthurl"))) {
+				if (AttributeMatcher.DT(attachments.Get(0).jlu("stsauthurl"))) {
 					throw new SoapException(913,"Unrecognized response when getting SharePoint online SSO authentication URL, please check your credentials.");
 				}
 				TextBuilder bp = new TextBuilder();
-				bp.Set(attachments.Ic(0).jlu("stsauthurl"));
+				bp.Set(attachments.Get(0).jlu("stsauthurl"));
 				if (GetUsername().Length != 0 && GetEndpoint().Length == 0) {
 					TextBuilder bu = new TextBuilder();
 					TextBuilder bv = new TextBuilder();
@@ -794,14 +794,14 @@ namespace SharePointConnector {
 				AddPath("/Envelope/Body/RequestSecurityTokenResponse/"); 
 				ReceiveResponse("post", m, k); 
 			}
-			if (AttributeMatcher.DT(attachments.Ic(0).jlu("requestedsecuritytoken.binarysecuritytoken"))) {
+			if (AttributeMatcher.DT(attachments.Get(0).jlu("requestedsecuritytoken.binarysecuritytoken"))) {
 				throw new SoapException(913,"Unrecognized response when getting SharePoint online security cookies, please check your credentials.");
 			}
 			TextBuilder cf = new TextBuilder();
 			cf.AppendText("BPOSIDCRL ");
-			cf.AppendText(attachments.Ic(0).jlu("requestedsecuritytoken.binarysecuritytoken"));
-			if (!AttributeMatcher.DT(attachments.Ic(0).jlu("lifetime.expires"))) {
-				SecurityCookiesExpiry.AppendText(attachments.Ic(0).jlu("lifetime.expires"));
+			cf.AppendText(attachments.Get(0).jlu("requestedsecuritytoken.binarysecuritytoken"));
+			if (!AttributeMatcher.DT(attachments.Get(0).jlu("lifetime.expires"))) {
+				SecurityCookiesExpiry.AppendText(attachments.Get(0).jlu("lifetime.expires"));
 			}
 			if (AttributeMatcher.gS(context.GetInput("isofflinetestrequest"),false)) {
 				DateTimeValue2 cg = DateTimeValue2.T();

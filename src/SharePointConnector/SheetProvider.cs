@@ -26,11 +26,11 @@ namespace SharePointConnector
             SheetProvider.ProviderEntry entry = null;
             SheetProvider.CacheKey key = new SheetProvider.CacheKey(scope, sheet);
             // The loop does not stop early, so if there are duplicate keys the last match wins.
-            for (int i = 0; i < this.entries.uI(); i++)
+            for (int i = 0; i < this.entries.GetCount(); i++)
             {
-                if (AttributeMatcher.gh(key.Id, this.entries.Ic(i).Key.Id))
+                if (AttributeMatcher.gh(key.Id, this.entries.Get(i).Key.Id))
                 {
-                    entry = this.entries.Ic(i);
+                    entry = this.entries.Get(i);
                 }
             }
             if (entry != null)
@@ -55,9 +55,9 @@ namespace SharePointConnector
         /// </summary>
         public void Close()
         {
-            for (int i = 0; i < this.entries.uI(); i++)
+            for (int i = 0; i < this.entries.GetCount(); i++)
             {
-                SheetProvider.ProviderEntry entry = this.entries.Ic(i);
+                SheetProvider.ProviderEntry entry = this.entries.Get(i);
                 entry.Reader.Reset();
                 if (entry.Reader is CachedSheetReader)
                 {

@@ -46,17 +46,17 @@ namespace SharePointConnector
 
             ColumnInfo4 info = new ColumnInfo4(column);
             info.SetWidth(width);
-            if (column == this.columnList.uI())
+            if (column == this.columnList.GetCount())
             {
                 this.columnList.Add(info);
                 return;
             }
-            if (column < this.columnList.uI())
+            if (column < this.columnList.GetCount())
             {
                 this.columnList.y(column, info);
                 return;
             }
-            int start = this.columnList.uI();
+            int start = this.columnList.GetCount();
             for (int i = 0; i < column - start; i++)
             {
                 ColumnInfo4 filler = new ColumnInfo4(start + i);
@@ -86,9 +86,9 @@ namespace SharePointConnector
 
         public virtual ColumnInfo4[] GetColumns()
         {
-            if (!this.fixedColumns && this.columnList.uI() > 0)
+            if (!this.fixedColumns && this.columnList.GetCount() > 0)
             {
-                this.columns = new ColumnInfo4[this.columnList.uI()];
+                this.columns = new ColumnInfo4[this.columnList.GetCount()];
                 this.columns = this.columnList.f();
             }
             return this.columns;
@@ -111,15 +111,15 @@ namespace SharePointConnector
         /// </summary>
         public virtual bool HasCurrentData()
         {
-            return this.rowFlags.Ic(this.currentRow);
+            return this.rowFlags.Get(this.currentRow);
         }
         protected bool HasRowFlag(int index)
         {
-            return this.rowFlags.Ic(index);
+            return this.rowFlags.Get(index);
         }
         protected int GetRowCount()
         {
-            return this.rowFlags.uI();
+            return this.rowFlags.GetCount();
         }
         public abstract void SetRow(object[] row);
         public abstract object[] GetCurrentRow();

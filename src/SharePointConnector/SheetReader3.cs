@@ -95,9 +95,9 @@ namespace SharePointConnector {
             if (workbook != null) {
                 ItemList<WorkbookSheetReader.SheetInfo> sheets = workbook.GetSheets();
                 if (sheets != null) {
-                    SheetInfo[] array = new SheetInfo[sheets.uI()];
-                    for (int i = 0; i < sheets.uI(); i++) {
-                        WorkbookSheetReader.SheetInfo sheet = sheets.Ic(i);
+                    SheetInfo[] array = new SheetInfo[sheets.GetCount()];
+                    for (int i = 0; i < sheets.GetCount(); i++) {
+                        WorkbookSheetReader.SheetInfo sheet = sheets.Get(i);
                         SheetInfo info = new SheetInfo();
                         info.SheetName = sheet.name;
                         info.IsHidden = sheet.isHidden;
@@ -363,7 +363,7 @@ namespace SharePointConnector {
                 workbook.Complete();
             }
             if (tableReaders == null) {
-                this.tableReaders = new TablePartReader[workbook.GetSheets().uI()];
+                this.tableReaders = new TablePartReader[workbook.GetSheets().GetCount()];
                 for (int i = 0; i < tableReaders.Length; i++) {
                     // Sheet relations are found by position, so the i-th sheet in the workbook
                     // list is read from sheet{i+1}.xml.rels.
@@ -371,14 +371,14 @@ namespace SharePointConnector {
                     sheetRelations.Complete();
                     ItemList<string> targets = sheetRelations.GetAllTargets();
                     ItemList<string> tablePaths = new ItemList<string>();
-                    for (int k = 0; k < targets.uI(); k++) {
-                        string text = targets.Ic(k);
+                    for (int k = 0; k < targets.GetCount(); k++) {
+                        string text = targets.Get(k);
                         string text2 = sheetRelations.ResolveTarget(text);
                         // Only targets under tables/ are kept. Removing "../" turns xl/../tables/x
                         // into xl/tables/x and ../tables/x into tables/x.
                         if (text2.StartsWith("xl/../tables/") || text2.StartsWith("../tables/")) tablePaths.Add(text2.Replace("../", ""));
                     }
-                    this.tableReaders[i] = session.CreateTableReader(workbook.GetSheets().Ic(i).name, tablePaths);
+                    this.tableReaders[i] = session.CreateTableReader(workbook.GetSheets().Get(i).name, tablePaths);
                     tableReaders[i].Complete();
                 }
             }
@@ -407,15 +407,15 @@ namespace SharePointConnector {
                 workbook.Complete();
             }
             if (loadTables) {
-                this.tableReaders = new TablePartReader[workbook.GetSheets().uI()];
+                this.tableReaders = new TablePartReader[workbook.GetSheets().GetCount()];
                 for (int i = 0; i < tableReaders.Length; i++) {
-                    WorkbookSheetReader.SheetInfo sheet = workbook.GetSheets().Ic(i);
+                    WorkbookSheetReader.SheetInfo sheet = workbook.GetSheets().Get(i);
                     RelationshipsReader2 sheetRelations = session.CreateSheetRelations((i + 1) + "");
                     sheetRelations.Complete();
                     ItemList<string> targets = sheetRelations.GetAllTargets();
                     ItemList<string> tablePaths = new ItemList<string>();
-                    for (int k = 0; k < targets.uI(); k++) {
-                        string text = targets.Ic(k);
+                    for (int k = 0; k < targets.GetCount(); k++) {
+                        string text = targets.Get(k);
                         string text2 = sheetRelations.ResolveTarget(text);
                         if (text2.StartsWith("xl/../tables/") || text2.StartsWith("../tables/")) tablePaths.Add(text2.Replace("../", ""));
                     }
@@ -441,15 +441,15 @@ namespace SharePointConnector {
             }
             // Growing mode: a column past the end pads the list with nulls. For example, a list of
             // count 2 and column 5 adds three nulls, then the value.
-            if (column == this.rowList.uI()) {
+            if (column == this.rowList.GetCount()) {
                 this.rowList.Add(value);
                 return;
             }
-            if (column < this.rowList.uI()) {
+            if (column < this.rowList.GetCount()) {
                 this.rowList.y(column, value);
                 return;
             }
-            int missing = column - this.rowList.uI();
+            int missing = column - this.rowList.GetCount();
             for (int i = 0; i < missing; i++) this.rowList.Add(null);
             this.rowList.Add(value);
         }

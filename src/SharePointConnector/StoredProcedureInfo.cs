@@ -24,7 +24,7 @@ namespace SharePointConnector
         /// <summary>The parameter list itself.</summary>
         public ItemList<SpParameterInfo> a() { return parameters; }
         /// <summary>The number of parameters.</summary>
-        public int r() { return parameters.uI(); }
+        public int r() { return parameters.GetCount(); }
         /// <summary>The parameter at a position.</summary>
         public SpParameterInfo x(int index) { return parameters.Get(index); }
         /// <summary>Adds a parameter at the end.</summary>

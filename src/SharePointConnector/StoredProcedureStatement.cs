@@ -401,9 +401,9 @@ namespace SharePointConnector
 	  protected internal SpParameterInfo FindStatementParameter(string name, int delim)
 	  {
 		ItemList<SqlValueExpression> parameterList = GetBoundExpressions();
-		for (int k = 0; k < parameterList.uI(); k++)
+		for (int k = 0; k < parameterList.GetCount(); k++)
 		{
-		  if (AttributeMatcher.o((parameterList.Ic(k)).GetParameterName(), 1, name, delim))
+		  if (AttributeMatcher.o((parameterList.Get(k)).GetParameterName(), 1, name, delim))
 		  {
 			StoredProcedureInfo parameters = GetBoundParameters();
 			if (k < parameters.r())

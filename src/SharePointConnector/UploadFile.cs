@@ -104,10 +104,10 @@ namespace SharePointConnector {
 			// response.
 			context.GetOutput().jlF("*");
 			errorHandler.D(response, "/json/entries/");
-			context.SetOutput("ID", errorHandler.L().Ic(0).jlu("id"));
-			context.SetOutput("VersionID", errorHandler.L().Ic(0).jlu("file_version_id"));
-			context.SetOutput("Etag", errorHandler.L().Ic(0).jlu("etag"));
-			context.SetOutput("Hash", errorHandler.L().Ic(0).jlu("file_version_sha1"));
+			context.SetOutput("ID", errorHandler.L().Get(0).jlu("id"));
+			context.SetOutput("VersionID", errorHandler.L().Get(0).jlu("file_version_id"));
+			context.SetOutput("Etag", errorHandler.L().Get(0).jlu("etag"));
+			context.SetOutput("Hash", errorHandler.L().Get(0).jlu("file_version_sha1"));
 			context.SetOutput("Success", "true");
 			context.PushRecord();
 		}

@@ -279,13 +279,13 @@ namespace SharePointConnector
             }
          }
          TextBuffer output = new TextBuffer();
-         int count = entries.uI();
+         int count = entries.GetCount();
          if (count > 0)
          {
             output.jFF("<dataValidations count=\"" + count + "\">");
             for (int k = 0; k < count; k++)
             {
-               output.jFF(entries.Ic(k).GetXml());
+               output.jFF(entries.Get(k).GetXml());
             }
             output.jFF("</dataValidations>");
          }

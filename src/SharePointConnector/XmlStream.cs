@@ -53,7 +53,7 @@ namespace SharePointConnector
 			this.Parser.Config("PreserveWhitespace=" + this.preserveWhitespace);
 			// With no paths given, the document root "/" is the only group, so the whole document
 			// forms one row.
-			if (paths.uI() == 0)
+			if (paths.GetCount() == 0)
 			{
 				this.GroupPaths.Add("/");
 			}

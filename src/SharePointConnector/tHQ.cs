@@ -176,9 +176,9 @@ namespace SharePointConnector {
 
         public string FindSheetTarget(string name)
         {
-            for (int i = 0; i < this.sheets.uI(); i++)
+            for (int i = 0; i < this.sheets.GetCount(); i++)
             {
-                WorkbookSheetReader.SheetInfo sheet = this.sheets.Ic(i);
+                WorkbookSheetReader.SheetInfo sheet = this.sheets.Get(i);
                 if (AttributeMatcher.gh(sheet.name, name))
                 {
                     return sheet.relationId;
@@ -198,9 +198,9 @@ namespace SharePointConnector {
                     return target;
                 }
 
-                for (int i = 0; i < this.definedNames.uI(); i++)
+                for (int i = 0; i < this.definedNames.GetCount(); i++)
                 {
-                    WorkbookSheetReader.DefinedNameInfo info = this.definedNames.Ic(i);
+                    WorkbookSheetReader.DefinedNameInfo info = this.definedNames.Get(i);
                     if (AttributeMatcher.gh(info.name, name))
                     {
                         int separator = info.reference.IndexOf("!");
@@ -296,15 +296,15 @@ namespace SharePointConnector {
                 }
             }
 
-            for (int i = 0; i < this.definedNames.uI(); i++)
+            for (int i = 0; i < this.definedNames.GetCount(); i++)
             {
-                WorkbookSheetReader.DefinedNameInfo info = this.definedNames.Ic(i);
+                WorkbookSheetReader.DefinedNameInfo info = this.definedNames.Get(i);
                 if (AttributeMatcher.gh(info.name, localName))
                 {
                     if (sheetName != null)
                     {
                         int sheetIndex = AttributeMatcher.go(info.localSheetId, -1);
-                        if (sheetIndex != -1 && sheetIndex < this.sheets.uI() && AttributeMatcher.gh(sheetName, this.sheets.Ic(sheetIndex).name))
+                        if (sheetIndex != -1 && sheetIndex < this.sheets.GetCount() && AttributeMatcher.gh(sheetName, this.sheets.Get(sheetIndex).name))
                         {
                             return info.reference;
                         }
@@ -324,9 +324,9 @@ namespace SharePointConnector {
             ValueMap<string, string> names = new ValueMap<string, string>();
             if (this.definedNames != null)
             {
-                for (int i = 0; i < this.definedNames.uI(); i++)
+                for (int i = 0; i < this.definedNames.GetCount(); i++)
                 {
-                    WorkbookSheetReader.DefinedNameInfo info = this.definedNames.Ic(i);
+                    WorkbookSheetReader.DefinedNameInfo info = this.definedNames.Get(i);
                     TextBuffer key = new TextBuffer();
                     if (!info.isHiddenFlag && this.IsValidReference(info.reference, info.localSheetId))
                     {
@@ -350,9 +350,9 @@ namespace SharePointConnector {
 
         private string FindSheetNameById(string sheetId)
         {
-            for (int i = 0; i < this.sheets.uI(); i++)
+            for (int i = 0; i < this.sheets.GetCount(); i++)
             {
-                WorkbookSheetReader.SheetInfo sheet = this.sheets.Ic(i);
+                WorkbookSheetReader.SheetInfo sheet = this.sheets.Get(i);
                 if (AttributeMatcher.gh(sheet.sheetId, sheetId))
                 {
                     return sheet.name;
@@ -370,7 +370,7 @@ namespace SharePointConnector {
                 if (separator != -1 && !reference.Contains("#REF!"))
                 {
                     string sheetName = SheetUtils.UnquoteSheetName(StringHelper.f(reference, 0, separator));
-                    if (!AttributeMatcher.DT(localSheetId) && !AttributeMatcher.gh(sheetName, this.sheets.Ic(AttributeMatcher.NJ(localSheetId)).name))
+                    if (!AttributeMatcher.DT(localSheetId) && !AttributeMatcher.gh(sheetName, this.sheets.Get(AttributeMatcher.NJ(localSheetId)).name))
                     {
                         return false;
                     }

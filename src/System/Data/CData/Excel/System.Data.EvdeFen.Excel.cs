@@ -572,7 +572,7 @@ namespace System.Data.CData.Excel {
 			if (_adoStatement is SharePointConnector.StoredProcedureStatement && Parameters.Count > 0 && SharePointConnector.AttributeMatcher.IC(Parameters[0].Fd(), "?", false))
 			{
 				SharePointConnector.StoredProcedureInfo slp = ((SharePointConnector.StoredProcedureStatement)_adoStatement).GetAllParameters();
-				int parameterCount = slp.a().uI();
+				int parameterCount = slp.a().GetCount();
 				int[] parameterIndexes = new int[parameterCount];
 				for (int i = 0; i < parameterCount; i++)
 				{
