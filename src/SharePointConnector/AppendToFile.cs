@@ -130,7 +130,7 @@ namespace SharePointConnector
 				content = AttributeMatcher.fA(parameters.GetContent());
 				done = SendChunk(context, parameters, content);
 			}
-			context.GetOutput().jlF("*");
+			context.GetOutput().Remove("*");
 			context.SetOutput("Success", AttributeMatcher.Dy(done));
 			context.PushRecord();
 		}

@@ -46,7 +46,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
                         batchClient.o(i, j);
                         String fieldName = context.cd("fieldname", j);
                         batchClient.T(i, fieldName);
-                        if (context.GetInput().jlE("attr_" + fieldName).Length != 0) {
+                        if (context.GetInput().GetNames("attr_" + fieldName).Length != 0) {
                             fieldName = "attr_" + fieldName;
                         }
                         String fieldValue = context.cd(fieldName, i);

@@ -442,7 +442,7 @@ namespace SharePointConnector
 
 						for (int i = 1; i < pathCollectionEntries; i++)
 						{
-							collection.Add(new PathEntry(result.cP(baseKey + "id", i), result.cP(baseKey + "name", i)));
+							collection.Add(new PathEntry(result.Get(baseKey + "id", i), result.Get(baseKey + "name", i)));
 						}
 
 						collection.Add(new PathEntry(id, name));

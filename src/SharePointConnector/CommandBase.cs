@@ -174,9 +174,9 @@ namespace SharePointConnector
 						JsonNodeBuilder aZq3 = array2[j];
 						// The inner loop covers every column of one row; each column must exist in
 						// the table's column map or the whole bulk operation fails.
-						for (int num = 0; num < aZq3.jlE("*").Length; num++)
+						for (int num = 0; num < aZq3.GetNames("*").Length; num++)
 						{
-							string text3 = aZq3.jlE("*")[num].ToString().ToLower();
+							string text3 = aZq3.GetNames("*")[num].ToString().ToLower();
 							ColumnDescriptor val = (ColumnDescriptor)iHByte.G(text3);
 							if (val == null)
 							{
@@ -215,7 +215,7 @@ namespace SharePointConnector
 							// After each full batch, the attributes are cleared and re-seeded from
 							// Request, and the column list restarts, so the next batch repeats its
 							// field headers.
-							aZq2.jlF("*");
+							aZq2.Remove("*");
 							AttributeMatcher.JF(Request, aZq2, false);
 						}
 					}

@@ -28,7 +28,7 @@ namespace SharePointConnector
 
 			// The output always reports "True" here. A failed request raises an error from
 			// ExecuteWithHandling before this point.
-			context.GetOutput().jlF("*");
+			context.GetOutput().Remove("*");
 			context.SetOutput("Success", "True");
 			context.PushRecord();
 		}

@@ -75,7 +75,7 @@ namespace SharePointConnector {
     /// </summary>
     public void PushRecord() {
       JsonNodeBuilder record = output.Clone();
-      output.jlF("*");
+      output.Remove("*");
       if (onRecord != null) onRecord(record);
       else records.Add(record);
     }

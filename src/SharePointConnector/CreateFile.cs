@@ -134,7 +134,7 @@ namespace SharePointConnector
 				context.cN(new AppendToFile(fileInputStream), json);
 			}
 
-			context.GetOutput().jlF("*");
+			context.GetOutput().Remove("*");
 			context.SetOutput("Success", AttributeMatcher.Dy(toContinue));
 			context.PushRecord();
 		}

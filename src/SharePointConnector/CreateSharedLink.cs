@@ -89,7 +89,7 @@ namespace SharePointConnector {
 		/// gh.
 		/// </summary>
 		public void FilterResponseFields(ConnectionContext context) {
-			foreach (string name in context.GetOutput().RN()) {
+			foreach (string name in context.GetOutput().GetNames()) {
 				bool keep = false;
 				foreach (string resultField in resultFields) {
 					if (AttributeMatcher.gh(name, resultField)) {
@@ -98,7 +98,7 @@ namespace SharePointConnector {
 					}
 				}
 				if (!keep) {
-					context.GetOutput().jlF(name);
+					context.GetOutput().Remove(name);
 				}
 			}
 		}

@@ -26,7 +26,7 @@ namespace SharePointConnector
 			request.ExecuteWithHandling("put");
 
 			// Success is always "True" because a failure raises an error first.
-			context.GetOutput().jlF("*");
+			context.GetOutput().Remove("*");
 			context.SetOutput("Success", "True");
 			context.PushRecord();
 		}

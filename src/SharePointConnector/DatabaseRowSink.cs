@@ -96,8 +96,8 @@ namespace SharePointConnector
 				try
 				{
 					JsonNodeBuilder adapter = Connection.GetOutput();
-					adapter.jlO(true);
-					adapter.jlA(ColumnMap);
+					adapter.SetTabular(true);
+					adapter.SetColumns(ColumnMap);
 					adapter.AddRow(Fields);
 					Connection.PushRecord();
 				}

@@ -40,7 +40,7 @@ namespace SharePointConnector
 		{
 			// A missing or unreadable "boolean" in the reply counts as false.
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
-			currentContext.GetOutput().jlA(new PropertyDictionary());
+			currentContext.GetOutput().SetColumns(new PropertyDictionary());
 			currentContext.SetOutput("Success", done.ToString());
 			currentContext.PushRecord();
 		}

@@ -27,7 +27,7 @@ namespace SharePointConnector
 
 			// Success is set to "True" without checking anything, because errors surface as
 			// exceptions before this point.
-			context.GetOutput().jlF("*");
+			context.GetOutput().Remove("*");
 			context.SetOutput("Success", "True");
 			context.PushRecord();
 		}

@@ -12,7 +12,7 @@ namespace SharePointConnector {
 			this.showEmptyRows = AttributeMatcher.gS(context.GetInput("showemptyrows"), false);
 		}
 		public override void CountRow(JsonNodeBuilder row) {
-			rowsEmpty = row.RN().Length == 0;
+			rowsEmpty = row.GetNames().Length == 0;
 		}
 		public override void ProcessRow(JsonNodeBuilder row) {
 		}

@@ -192,10 +192,10 @@ namespace SharePointConnector {
         void ResultReceiver.jjP(ConnectionContext request) { RemoveNonIdFields(request); }
 
         public void RemoveNonIdFields(ConnectionContext request) {
-            string[] colNames = request.GetOutput().RN();
+            string[] colNames = request.GetOutput().GetNames();
             for (int i = 0; (i < colNames.Length); i = (i + 1)) {
                 if (!AttributeMatcher.gh(colNames[i], "id")) {
-                    request.GetOutput().jlF(colNames[i]);
+                    request.GetOutput().Remove(colNames[i]);
                 }
             }
         }
@@ -280,10 +280,10 @@ namespace SharePointConnector {
         void ResultReceiver.jjP(ConnectionContext request) { RemoveNonIdFields(request); }
 
         public void RemoveNonIdFields(ConnectionContext request) {
-            string[] colNames = request.GetOutput().RN();
+            string[] colNames = request.GetOutput().GetNames();
             for (int i = 0; (i < colNames.Length); i = (i + 1)) {
                 if (!AttributeMatcher.gh(colNames[i], "id")) {
-                    request.GetOutput().jlF(colNames[i]);
+                    request.GetOutput().Remove(colNames[i]);
                 }
             }
         }
@@ -423,7 +423,7 @@ namespace SharePointConnector {
                         new object[0]);
                 }
             }
-            request.GetOutput().jlF("*");
+            request.GetOutput().Remove("*");
             if (((RESULT != null) 
                         && (RESULT.Length != 0))) {
                 request.SetOutput("FileData",
@@ -536,12 +536,12 @@ namespace SharePointConnector {
                 if (((!AttributeMatcher.gh(obj.jlu("status"), "404"))
                             || AttributeMatcher.DT(request.GetInput("recurring")))) {
                     string messageToOuput = "";
-                    if (!AttributeMatcher.DT(request.GetOutput().cP("context_info_errors_message", 0))) {
+                    if (!AttributeMatcher.DT(request.GetOutput().Get("context_info_errors_message", 0))) {
                         int i = 0;
-                        while (!AttributeMatcher.DT(request.GetOutput().cP("context_info_errors_message", i))) {
-                            messageToOuput = (messageToOuput + request.GetOutput().cP("context_info_errors_message", i));
+                        while (!AttributeMatcher.DT(request.GetOutput().Get("context_info_errors_message", i))) {
+                            messageToOuput = (messageToOuput + request.GetOutput().Get("context_info_errors_message", i));
                             i = (i + 1);
-                            if (!AttributeMatcher.DT(request.GetOutput().cP("context_info_errors_message", i))) {
+                            if (!AttributeMatcher.DT(request.GetOutput().Get("context_info_errors_message", i))) {
                                 messageToOuput = (messageToOuput + ", ");
                             }
                         }
@@ -564,18 +564,18 @@ namespace SharePointConnector {
             if (this.responseHandler.L().GetCount() == this.rowCount) {
                 string nextPageKey = "rows@next";
                 string nextMarker = obj.jlu("next_marker");
-                if (!AttributeMatcher.DT(obj.cP("chunk_size", 0))) {
+                if (!AttributeMatcher.DT(obj.Get("chunk_size", 0))) {
                     if (this.url.Contains("stream_position=")) {
                         int start = this.url.IndexOf("stream_position=") + "stream_position=".Length;
                         long position = long.Parse(StringHelper.f(this.url, start));
-                        this.url = AttributeMatcher.JL(this.url, "stream_position=" + position, "stream_position=" + obj.cP("next_stream_position", 0));
+                        this.url = AttributeMatcher.JL(this.url, "stream_position=" + position, "stream_position=" + obj.Get("next_stream_position", 0));
                     } else {
-                        this.url = this.url + "&stream_position=" + obj.cP("next_stream_position", 0);
+                        this.url = this.url + "&stream_position=" + obj.Get("next_stream_position", 0);
                     }
-                    if (this.responseHandler.L().GetCount() <= int.Parse(obj.cP("chunk_size", 0))) {
+                    if (this.responseHandler.L().GetCount() <= int.Parse(obj.Get("chunk_size", 0))) {
                         request.SetOutput(nextPageKey, "|" + this.url + "|" + (this.rowCount + this.resultsSoFar));
                     }
-                } else if (!AttributeMatcher.DT(obj.cP("total_count", 0))) {
+                } else if (!AttributeMatcher.DT(obj.Get("total_count", 0))) {
                     if (this.url.Contains("offset=")) {
                         int start = this.url.IndexOf("offset=");
                         start = start + 7;
@@ -584,7 +584,7 @@ namespace SharePointConnector {
                     } else {
                         this.url = this.url + "&offset=" + (this.rowCount + this.resultsSoFar);
                     }
-                    if (this.rowCount + this.resultsSoFar < int.Parse(obj.cP("total_count", 0))) {
+                    if (this.rowCount + this.resultsSoFar < int.Parse(obj.Get("total_count", 0))) {
                         request.SetOutput(nextPageKey, "|" + this.url + "|" + (this.rowCount + this.resultsSoFar));
                     }
                 } else if (!AttributeMatcher.DT(nextMarker)) {

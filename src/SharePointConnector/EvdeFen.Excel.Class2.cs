@@ -213,7 +213,7 @@ namespace SharePointConnector {
             } finally {
                 connection.o();
             }
-            request.GetOutput().jlF("*");
+            request.GetOutput().Remove("*");
             request.GetOutput().cB("Success", "true");
 
             // Indicate we're done

@@ -327,12 +327,12 @@ namespace SharePointConnector
 
       for (int index = 0; index < count; index++)
       {
-        var value = settings.cP(name, index);
+        var value = settings.Get(name, index);
 
         // Entries equal to that sentinel object are left null in the result.
         if (NoValueMarker.Value != (object)value)
         {
-          headers[index] = settings.cP(name, index);
+          headers[index] = settings.Get(name, index);
         }
       }
 

@@ -97,7 +97,7 @@ namespace SharePointConnector {
 				ap[bl] = SheetUtils.ColumnIndexOf(bm);
 			}
 			JsonNodeBuilder aq = c.GetOutput();
-			aq.jlO(true);
+			aq.SetTabular(true);
 			ValueMap<string, int> @as = new ValueMap<string, int>();
 			int au = 1;
 			for (int bn = 0; bn < ao.Length; bn++) {
@@ -105,7 +105,7 @@ namespace SharePointConnector {
 				@as.MI(bo, bn + au);
 			}
 			@as.MI("rowid", 0);
-			aq.jlA(@as);
+			aq.SetColumns(@as);
 
 			int av = 0;
 			int ba = al;
@@ -144,7 +144,7 @@ namespace SharePointConnector {
 									}
 								}
 
-								aq.jlN(br);
+								aq.SetRow(br);
 								c.PushRecord();
 
 								av++;

@@ -434,14 +434,14 @@ namespace SharePointConnector {
 					} else if (parentCount > 0) {
 						parents = new string[parentCount];
 						for (int position = 0; position < parentCount; position++) {
-							parents[position] = values.cP("parents", position);
+							parents[position] = values.Get("parents", position);
 						}
 					}
 					node.SetParentIds(parents);
 					lock (this.results) {
 						this.results.Add(node);
 					}
-					values.jlF(null);
+					values.Remove(null);
 				}
 				public string GetJobName() {
 					return "GetGoogleDriveResources-" + this.index;

@@ -58,16 +58,16 @@ namespace SharePointConnector
 		{
 			// Get the json document as string
 			JsonNodeBuilder json = context.CreateInput();
-			json.jlO(true);
+			json.SetTabular(true);
 			// The current record is copied before the reader and output are cleared, because
 			// clearing them would lose it.
 			AttributeMatcher.JF(context.GetOutput(), json, false);
 
 			// Clear the record currently stored with reader
-			context.GetOutput().jlN(new ObjectList());
+			context.GetOutput().SetRow(new ObjectList());
 
 			// Clear the output that is auto-created
-			context.GetOutput().jlA(new PropertyDictionary());
+			context.GetOutput().SetColumns(new PropertyDictionary());
 
 			string emails = "";
 			// The count is read again on each pass. A profile with no emails gives an empty
@@ -76,11 +76,11 @@ namespace SharePointConnector
 			{
 				if (i != (json.jlk("emailAddresses.value") - 1))
 				{
-					emails += json.cP("emailAddresses.value", i) + ",";
+					emails += json.Get("emailAddresses.value", i) + ",";
 				}
 				else
 				{
-					emails += json.cP("emailAddresses.value", i);
+					emails += json.Get("emailAddresses.value", i);
 				}
 			}
 

@@ -19,7 +19,7 @@ namespace SharePointConnector
             {
                 for (int index = 0; index < input.jlk(name); index++)
                 {
-                    settings.dS(name, input.cP(name, index), index);
+                    settings.dS(name, input.Get(name, index), index);
                 }
             }
             return T(context, settings);

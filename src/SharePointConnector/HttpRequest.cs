@@ -484,11 +484,11 @@ namespace SharePointConnector
             }
             for (int index = 0; index < settings.jlk("errormessagepath"); index++)
             {
-                Kf(settings.cP("errormessagepath", index));
+                Kf(settings.Get("errormessagepath", index));
             }
             for (int index = 0; index < settings.jlk("errorcodepath"); index++)
             {
-                Kl(settings.cP("errorcodepath", index));
+                Kl(settings.Get("errorcodepath", index));
             }
         }
 

@@ -58,9 +58,9 @@ namespace SharePointConnector
 				try
 				{
 					// Default attribute
-					Request.jlF("name");
-					Request.jlF("value");
-					Request.jlF("format");
+					Request.Remove("name");
+					Request.Remove("value");
+					Request.Remove("format");
 					// Table metadata
 					ColumnInfo[] list = DataTypeConverter.GetColumnInfos(Connection, cList);
 					// columns of the insert statement

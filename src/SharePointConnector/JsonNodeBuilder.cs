@@ -6,7 +6,7 @@ namespace SharePointConnector {
   /// <summary>
   /// One record of named attributes, each holding one or more string values (value #0 is the
   /// plain value). Names compare without case and keep their insertion order. A record can also
-  /// be filled from a column map and a row of values (jlA/jlN), as the fast readers do.
+  /// be filled from a column map and a row of values (SetColumns/SetRow), as the fast readers do.
   /// </summary>
   internal class JsonNodeBuilder {
     private readonly List<string> names = new List<string>();
@@ -20,7 +20,7 @@ namespace SharePointConnector {
 
     // ---- reading
     public string jlu(string name) { return GetValueAt(name, 0); }
-    /// <summary>The value at a position of the row given with jlN; null when out of range.</summary>
+    /// <summary>The value at a position of the row given with SetRow; null when out of range.</summary>
     public string jlu(int index) {
       if (rowValues == null || index < 0 || index >= rowValues.o()) return null;
       object v = rowValues.T(index);
@@ -31,7 +31,6 @@ namespace SharePointConnector {
     public string Get(string name) { return GetValueAt(name, 0); }
     public string zH(string name) { return GetValueAt(name, 0); }
     public string Get(string name, int index) { return GetValueAt(name, index); }
-    public string cP(string name, int index) { return GetValueAt(name, index); }
     public string GetValueAt(string name, int index) {
       List<string> list;
       if (name == null || !values.TryGetValue(name, out list) || index < 0 || index >= list.Count) return null;
@@ -44,17 +43,16 @@ namespace SharePointConnector {
     public bool Has(string name) { return jlk(name) > 0; }
 
     public string[] GetNames() { return names.ToArray(); }
-    public string[] RN() { return names.ToArray(); }
     public string[] GetAttributeNames() { return names.ToArray(); }
     public string[] jlE() { return names.ToArray(); }
     /// <summary>The names matching a pattern ("*" is any run of characters).</summary>
-    public string[] jlE(string pattern) {
+    public string[] GetNames(string pattern) {
       if (pattern == null || pattern == "*") return names.ToArray();
       Regex re = new Regex("^" + Regex.Escape(pattern).Replace("\\*", ".*") + "$", RegexOptions.IgnoreCase);
       return names.FindAll(n => re.IsMatch(n)).ToArray();
     }
     /// <summary>True when the record holds no attribute.</summary>
-    public bool RX() { return names.Count == 0; }
+    public bool IsEmpty() { return names.Count == 0; }
 
     // ---- writing
     public void cB(string name, string value) { SetValueAt(name, value, 0); }
@@ -79,15 +77,14 @@ namespace SharePointConnector {
       list[index] = value;
     }
     /// <summary>Removes the attributes matching a pattern; "*" or null removes all.</summary>
-    public void Remove(string pattern) { jlF(pattern); }
-    public void jlF(string pattern) {
-      foreach (string n in jlE(pattern)) {
+    public void Remove(string pattern) {
+      foreach (string n in GetNames(pattern)) {
         values.Remove(n);
         names.Remove(n);
       }
     }
     /// <summary>Copies every attribute of another record into this one.</summary>
-    public void jld(JsonNodeBuilder other) {
+    public void CopyFrom(JsonNodeBuilder other) {
       if (other == null) return;
       foreach (string n in other.names) {
         List<string> list = other.values[n];
@@ -95,12 +92,12 @@ namespace SharePointConnector {
       }
     }
     public void Reset(JsonNodeBuilder source) {
-      jlF("*");
-      jld(source);
+      Remove("*");
+      CopyFrom(source);
     }
     public JsonNodeBuilder Clone() {
       JsonNodeBuilder copy = new JsonNodeBuilder();
-      copy.jld(this);
+      copy.CopyFrom(this);
       copy.arrayMode = arrayMode;
       copy.columnMap = columnMap;
       copy.rowValues = rowValues;
@@ -108,16 +105,16 @@ namespace SharePointConnector {
     }
 
     // ---- row mode: a column map (name to position) and a row of values
-    public void jlO(bool on) { arrayMode = on; }
+    public void SetTabular(bool on) { arrayMode = on; }
     public bool IsArrayMode() { return arrayMode; }
     /// <summary>Takes a column map; a row already given is filled in through it.</summary>
-    public void jlA(object map) {
+    public void SetColumns(object map) {
       columnMap = map;
-      if (rowValues != null) jlN(rowValues);
+      if (rowValues != null) SetRow(rowValues);
     }
-    public object Rc() { return columnMap; }
+    public object GetColumns() { return columnMap; }
     /// <summary>Takes a row of values; with a column map each mapped position becomes an attribute.</summary>
-    public void jlN(ObjectList row) {
+    public void SetRow(ObjectList row) {
       rowValues = row;
       if (row == null) return;
       foreach (KeyValuePair<string, int> entry in MapEntries()) {
@@ -127,14 +124,12 @@ namespace SharePointConnector {
         }
       }
     }
-    public ObjectList Rt() { return rowValues; }
-    public void SetTabular(bool on) { jlO(on); }
-    public void SetColumns(object map) { jlA(map); }
-    /// <summary>Takes a row given as a MessageList (as jlN).</summary>
+    public ObjectList GetRow() { return rowValues; }
+    /// <summary>Takes a row given as a MessageList (as SetRow).</summary>
     public void AddRow(MessageList row) {
       ObjectList values = new ObjectList();
       foreach (object v in row) values.Add(v);
-      jlN(values);
+      SetRow(values);
     }
     private IEnumerable<KeyValuePair<string, int>> MapEntries() {
       ValueMap<string, int> vm = columnMap as ValueMap<string, int>;

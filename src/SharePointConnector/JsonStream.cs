@@ -491,9 +491,9 @@ namespace SharePointConnector {
       while (elementState.o()) {
         RequestPage();
         JsonNodeBuilder k = context.GetOutput();
-        k.jlO(true);
-        k.jlN(elementState.T());
-        k.jlA(elementState.y());
+        k.SetTabular(true);
+        k.SetRow(elementState.T());
+        k.SetColumns(elementState.y());
         c = true;
         if (resultHandler == null) {
           context.PushRecord();
@@ -508,9 +508,9 @@ namespace SharePointConnector {
         JsonNodeBuilder t = context.GetOutput();
         elementState.D("/json/@isoutervalue", "@isoutervalue", "true");
         elementState.J();
-        t.jlO(true);
-        t.jlA(elementState.y());
-        t.jlN(elementState.T());
+        t.SetTabular(true);
+        t.SetColumns(elementState.y());
+        t.SetRow(elementState.T());
         if (resultHandler == null) {
           context.PushRecord();
         }

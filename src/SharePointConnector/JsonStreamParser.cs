@@ -316,9 +316,9 @@ namespace SharePointConnector
 			while (JsonOutput.o())
 			{
 				JsonNodeBuilder a = OutputContext.GetOutput();
-				a.jlO(true);
-				a.jlN(JsonOutput.T());
-				a.jlA(JsonOutput.y());
+				a.SetTabular(true);
+				a.SetRow(JsonOutput.T());
+				a.SetColumns(JsonOutput.y());
 				if (ResultSink == null)
 				{
 					OutputContext.PushRecord();

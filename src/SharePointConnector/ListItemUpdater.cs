@@ -52,8 +52,8 @@ namespace SharePointConnector {
       }
       
       public void ParseResponse(ResultEntry feed) {
-         this._command.GetOutput().jlO(true);
-         this._command.GetOutput().jlA(this._oDataValueTableIndexMap);
+         this._command.GetOutput().SetTabular(true);
+         this._command.GetOutput().SetColumns(this._oDataValueTableIndexMap);
          ObjectList row = new ObjectList();
          row.D(this._oDataValueTableIndexMap.D());
          for (int i = 0; (i < feed.Names.o()); i = (i + 1)) {
@@ -61,7 +61,7 @@ namespace SharePointConnector {
             object value = feed.Values.T(i);
             this.SetValue(row, key, value);
          }
-         this._command.GetOutput().jlN(row);
+         this._command.GetOutput().SetRow(row);
          this._command.PushRecord();
       }
       

@@ -37,7 +37,7 @@ namespace SharePointConnector
 			// A missing "boolean" value in the reply is reported as "False".
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
 			// The output row is reset so that only the Success value is returned.
-			currentContext.GetOutput().jlA(new PropertyDictionary());
+			currentContext.GetOutput().SetColumns(new PropertyDictionary());
 			currentContext.SetOutput("Success", done.ToString());
 			currentContext.PushRecord();
 		}

@@ -61,8 +61,8 @@ namespace SharePointConnector
 					client.GetOptionValue(movedDocument.Key);
 					client.ClearPaths();
 					ValueMap<string, string> metadata = client.GetDocumentByLinkFilename(movedDocument.Value);
-					context.GetOutput().jlA(new PropertyDictionary());
-					context.GetOutput().jlF("*");
+					context.GetOutput().SetColumns(new PropertyDictionary());
+					context.GetOutput().Remove("*");
 					IDataValueProvider keys = metadata.f();
 					while (keys.HasValue())
 					{

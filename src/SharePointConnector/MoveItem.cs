@@ -57,7 +57,7 @@ namespace SharePointConnector {
 			string id = row.jlu("id");
 			// All fields returned by the service are cleared, and the output keeps only Success,
 			// Id and ParentId.
-			row.jlF("*");
+			row.Remove("*");
 			context.SetOutput("Success", "true");
 			context.SetOutput("Id", id);
 			context.SetOutput("ParentId", parentId);

@@ -196,16 +196,16 @@ namespace SharePointConnector
             {
                 RequestPage();
                 JsonNodeBuilder row = context.GetOutput();
-                row.jlO(true);
-                row.jlN(elementState.T());
-                row.jlA(elementState.y());
+                row.SetTabular(true);
+                row.SetRow(elementState.T());
+                row.SetColumns(elementState.y());
                 // With id naming and a prefix, a row whose id column is missing or empty is held
                 // back; the last such row is kept for the outer-value row below.
                 if (NamingMode == 2 && !AttributeMatcher.DT(idPrefix))
                 {
                     if (idColumnIndex < 0 || AttributeMatcher.DT(row.jlu(idColumnIndex)))
                     {
-                        lastRow = row.Rt() as ObjectList;
+                        lastRow = row.GetRow() as ObjectList;
                         continue;
                     }
                 }
@@ -224,7 +224,7 @@ namespace SharePointConnector
             if (!emitted && isRootClosed && base.emitOuterValue)
             {
                 JsonNodeBuilder outer = context.GetOutput();
-                outer.jlO(true);
+                outer.SetTabular(true);
                 if (lastRow != null)
                 {
                     PropertyDictionary columns = elementState.y();
@@ -243,15 +243,15 @@ namespace SharePointConnector
                         lastRow.Add(null);
                     }
                     lastRow.f(outerIndex, "true");
-                    outer.jlN(lastRow);
+                    outer.SetRow(lastRow);
                 }
                 else
                 {
                     elementState.D("/json/@isoutervalue", "@isoutervalue", "true");
                     elementState.J();
-                    outer.jlN(elementState.T());
+                    outer.SetRow(elementState.T());
                 }
-                outer.jlA(elementState.y());
+                outer.SetColumns(elementState.y());
                 if (resultHandler == null)
                 {
                     context.PushRecord();
@@ -980,9 +980,9 @@ namespace SharePointConnector
             while (ObjectScope.o())
             {
                 JsonNodeBuilder row = OutputSink.GetOutput();
-                row.jlO(true);
-                row.jlN(ObjectScope.T());
-                row.jlA(ObjectScope.y());
+                row.SetTabular(true);
+                row.SetRow(ObjectScope.T());
+                row.SetColumns(ObjectScope.y());
                 if (RowHandler == null)
                 {
                     OutputSink.PushRecord();
@@ -1000,8 +1000,8 @@ namespace SharePointConnector
                 while (this.RowScope.o())
                 {
                     JsonNodeBuilder row = OutputSink.GetOutput();
-                    row.jlO(true);
-                    row.jlN(this.RowScope.T());
+                    row.SetTabular(true);
+                    row.SetRow(this.RowScope.T());
                     // In column mode the header is rebuilt from ColumnNames, and mapped columns
                     // beyond that list are added from the row scope.
                     if (mode == ModeColumns)
@@ -1024,10 +1024,10 @@ namespace SharePointConnector
                                 }
                             }
                         }
-                        row.jlA(columns);
+                        row.SetColumns(columns);
                         this.RowScope.K(columns);
                     }
-                    row.jlA(this.RowScope.y());
+                    row.SetColumns(this.RowScope.y());
                     if (RowHandler == null)
                     {
                         OutputSink.PushRecord();

@@ -35,7 +35,7 @@ namespace SharePointConnector
 		{
 			// A missing or unreadable reply gives "False".
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
-			currentContext.GetOutput().jlA(new PropertyDictionary());
+			currentContext.GetOutput().SetColumns(new PropertyDictionary());
 			currentContext.SetOutput("Success", done.ToString());
 			currentContext.PushRecord();
 		}

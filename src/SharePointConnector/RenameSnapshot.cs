@@ -27,7 +27,7 @@ namespace SharePointConnector
 
 			// "True" is set without checking anything, because failures are thrown before this
 			// point.
-			context.GetOutput().jlF("*");
+			context.GetOutput().Remove("*");
 			context.SetOutput("Success", "True");
 			context.PushRecord();
 		}

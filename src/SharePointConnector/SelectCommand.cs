@@ -47,7 +47,7 @@ namespace SharePointConnector {
 		/// Collects every attribute name that starts with "map:", keeping the prefix on.
 		/// </summary>
 		private MessageList CollectMappings(ConnectionContext context) {
-			string[] array = context.GetInput().jlE("*");
+			string[] array = context.GetInput().GetNames("*");
 			MessageList mappings = new MessageList();
 			int num = 0;
 			while (num < array.Length) {

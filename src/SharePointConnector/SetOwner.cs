@@ -25,7 +25,7 @@ namespace SharePointConnector
 			request.ExecuteWithHandling("put");
 
 			// Success is always "True" here, because errors are thrown earlier.
-			context.GetOutput().jlF("*");
+			context.GetOutput().Remove("*");
 			context.SetOutput("Success", "True");
 			context.PushRecord();
 		}

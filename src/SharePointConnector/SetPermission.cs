@@ -26,7 +26,7 @@ namespace SharePointConnector
 
 			// "True" is reported without checking, because request errors are thrown before this
 			// point.
-			context.GetOutput().jlF("*");
+			context.GetOutput().Remove("*");
 			context.SetOutput("Success", "True");
 			context.PushRecord();
 		}

@@ -1301,9 +1301,9 @@ namespace SharePointConnector
 			{
 				return;
 			}
-			if (source.RX())
+			if (source.IsEmpty())
 			{
-				IDataValueProvider names = AttributeMatcher.fB(source.Rc());
+				IDataValueProvider names = AttributeMatcher.fB(source.GetColumns());
 				while (names.HasValue())
 				{
 					string name = (string) names.GetValue();
@@ -1311,12 +1311,12 @@ namespace SharePointConnector
 				}
 				return;
 			}
-			foreach (string name in source.RN())
+			foreach (string name in source.GetNames())
 			{
 				for (int count = source.jlk(name), index = 0; index < count; index++)
 				{
 					string suffix = index != 0 ? "#" + (index + 1) : "";
-					bag.HX(name + suffix, source.cP(name, index));
+					bag.HX(name + suffix, source.Get(name, index));
 				}
 			}
 		}
@@ -1482,7 +1482,7 @@ namespace SharePointConnector
 
 		public string GetIndexedProperty(string name, int index)
 		{
-			return properties.cP(name, index);
+			return properties.Get(name, index);
 		}
 
 		public string GetStringOrDefault(string name, string defaultValue)

@@ -120,7 +120,7 @@ namespace SharePointConnector {
             throw new ParseException("SharePoint Exception", AttributeMatcher.fy(ex), ex);
          }
          JsonNodeBuilder commonInfo = command.CreateInput();
-         commonInfo.jld(command.GetInput());
+         commonInfo.CopyFrom(command.GetInput());
          commonInfo.cB("authscheme", "NONE");
          string loginUrl = command.GetInput("SSOLoginUrl");
          if (AttributeMatcher.DT(loginUrl)) {

@@ -309,7 +309,7 @@ namespace SharePointConnector
             MapItemFields(result);
             if (fieldMap == null)
             {
-                fieldMap = (PropertyDictionary)(object)result.GetOutput().Rc();
+                fieldMap = (PropertyDictionary)(object)result.GetOutput().GetColumns();
             }
         }
         public virtual void MapItemFields(ConnectionContext result)

@@ -734,7 +734,7 @@ namespace SharePointConnector
 			else
 			{
 				JsonNodeBuilder dataChanges = d1.CreateInput();
-				dataChanges.jlO(true);
+				dataChanges.SetTabular(true);
 				AttributeMatcher.JF(d1.GetOutput(), dataChanges, false);
 				attachments.Add(dataChanges);
 			}

@@ -37,7 +37,7 @@ namespace SharePointConnector
 			// The value is false when the reply has no boolean.
 			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
 			// The output row is cleared so that only Success is returned.
-			currentContext.GetOutput().jlA(new PropertyDictionary());
+			currentContext.GetOutput().SetColumns(new PropertyDictionary());
 			currentContext.SetOutput("Success", done.ToString());
 			currentContext.PushRecord();
 		}

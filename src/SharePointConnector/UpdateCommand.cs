@@ -77,9 +77,9 @@ namespace SharePointConnector
 					ColumnInfo[] list = DataTypeConverter.kt(Connection, iTable.GetCatalog(), iTable.GetSchema(), iTable.GetName());
 
 					// Default attribute values
-					Request.jlF("name");
-					Request.jlF("value");
-					Request.jlF("format");
+					Request.Remove("name");
+					Request.Remove("value");
+					Request.Remove("format");
 
 					// Update statement column collection
 					SqlCollection<SqlColumn> columns = Parser.GetStatement().GetColumns();

@@ -74,10 +74,10 @@ namespace SharePointConnector {
 		public void FilterResponseFields(ConnectionContext context) {
 			// Output is produced only when the status is 200, keeping just id and adding Success.
 			if (this.statusCode == 200) {
-				string[] names = context.GetOutput().RN();
+				string[] names = context.GetOutput().GetNames();
 				for (int i = 0; i < names.Length; i++) {
 					if (!AttributeMatcher.gh(names[i], "id")) {
-						context.GetOutput().jlF(names[i]);
+						context.GetOutput().Remove(names[i]);
 					}
 				}
 				context.SetOutput("Success", "true");

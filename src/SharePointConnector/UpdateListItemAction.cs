@@ -37,7 +37,7 @@ namespace SharePointConnector
 							client.o(item, field);
 							string fieldName = context.cd("fieldname", field);
 							client.T(item, fieldName);
-							if (context.GetInput().jlE("attr_" + fieldName).Length > 0)
+							if (context.GetInput().GetNames("attr_" + fieldName).Length > 0)
 							{
 								fieldName = "attr_" + fieldName;
 							}

@@ -45,7 +45,7 @@ client.o(item, field);
 System.String fieldName = ((System.String) context.cd("fieldname", field));
 client.T(item, fieldName);
 // When an "attr_" prefixed input exists, it supplies the value in place of the plain field name.
-if((context.GetInput().jlE("attr_" + fieldName)).Length != 0) {
+if((context.GetInput().GetNames("attr_" + fieldName)).Length != 0) {
 fieldName = "attr_" + fieldName;
 }
 System.String value = ((System.String) ActionHelper.o(((System.String) context.cd(fieldName, item)), AttributeMatcher.gB(((System.String) context.cd("format", field)), (System.String) "String")));

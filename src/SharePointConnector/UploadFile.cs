@@ -102,7 +102,7 @@ namespace SharePointConnector {
 			}
 			// The output row is cleared before the fields are read from the first entry of the
 			// response.
-			context.GetOutput().jlF("*");
+			context.GetOutput().Remove("*");
 			errorHandler.D(response, "/json/entries/");
 			context.SetOutput("ID", errorHandler.L().Get(0).jlu("id"));
 			context.SetOutput("VersionID", errorHandler.L().Get(0).jlu("file_version_id"));
@@ -112,9 +112,9 @@ namespace SharePointConnector {
 			context.PushRecord();
 		}
 		public void FilterResponseFields(ConnectionContext context) {
-			foreach (string name in context.GetOutput().RN()) {
+			foreach (string name in context.GetOutput().GetNames()) {
 				if (!AttributeMatcher.gh(name, "id")) {
-					context.GetOutput().jlF(name);
+					context.GetOutput().Remove(name);
 				}
 			}
 		}

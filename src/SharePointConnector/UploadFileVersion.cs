@@ -23,11 +23,11 @@ namespace SharePointConnector {
 		public void PrepareRows(ItemList<JsonNodeBuilder> rows) {
 		}
 		public void FilterResponseFields(ConnectionContext context) {
-			string[] names = context.GetOutput().RN();
+			string[] names = context.GetOutput().GetNames();
 			for (int i = 0; i < names.Length; i++) {
 				// Unlike UploadFile, the name is compared with exact case here.
 				if (names[i] != "id") {
-					context.GetOutput().jlF(names[i]);
+					context.GetOutput().Remove(names[i]);
 				}
 			}
 		}

@@ -673,9 +673,9 @@ namespace SharePointConnector
 			{
 				this.EnsurePageProvider();
 				JsonNodeBuilder builder = this.Context.GetOutput();
-				builder.jlO(true);
-				builder.jlN(this.Writer.T());
-				builder.jlA(this.Writer.y());
+				builder.SetTabular(true);
+				builder.SetRow(this.Writer.T());
+				builder.SetColumns(this.Writer.y());
 				flag = true;
 				if (this.Handler == null)
 				{
@@ -691,9 +691,9 @@ namespace SharePointConnector
 				JsonNodeBuilder outerBuilder = this.Context.GetOutput();
 				this.Writer.D("/@isoutervalue", "@isoutervalue", "true");
 				this.Writer.J();
-				outerBuilder.jlO(true);
-				outerBuilder.jlA(this.Writer.y());
-				outerBuilder.jlN(this.Writer.T());
+				outerBuilder.SetTabular(true);
+				outerBuilder.SetColumns(this.Writer.y());
+				outerBuilder.SetRow(this.Writer.T());
 				if (this.Handler == null)
 				{
 					this.Context.PushRecord();
