@@ -434,7 +434,7 @@ namespace SharePointConnector
 			JsonParser jsonParser = new JsonParser();
 			jsonParser.L(true);
 			jsonParser.x("StringProcessingOptions=3");
-			jsonParser.G(input);
+			jsonParser.SetText(input);
 			jsonParser.U();
 
 			return jsonParser;

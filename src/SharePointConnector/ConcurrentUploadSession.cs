@@ -135,7 +135,7 @@ namespace SharePointConnector
 			string resp = restAPI.h(new HttpCall(m));
             JsonParser j = new JsonParser();
 			j.L(true);
-			j.G(resp);
+			j.SetText(resp);
 			j.U();
 			j.w("/json/session_id");
 			return AttributeMatcher.Ne(j.p(), true);

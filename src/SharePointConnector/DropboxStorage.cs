@@ -64,7 +64,7 @@ namespace SharePointConnector
 				{
                     JsonParser j = new JsonParser();
 					j.L(true);
-					j.G(resp);
+					j.SetText(resp);
 					j.U();
 					// Success needs both a 2xx status and the deleted item's metadata id in the
 					// body.
@@ -219,7 +219,7 @@ namespace SharePointConnector
                 string resp = restAPI.D(new HttpCall(post),"POST");
                 JsonParser j = new JsonParser();
                 j.L(true);
-                j.G(resp);
+                j.SetText(resp);
                 j.U();
                 j.w("/json/root_info/root_namespace_id");
                 namespc = AttributeMatcher.Ne(j.p(), true);

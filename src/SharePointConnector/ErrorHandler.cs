@@ -403,7 +403,7 @@ namespace SharePointConnector
 			}
 			using (JsonParser reader = new JsonParser())
 			{
-				reader.G(jsonText.ToString());
+				reader.SetText(jsonText.ToString());
 				reader.U();
 				foreach (string path in outerPaths)
 				{

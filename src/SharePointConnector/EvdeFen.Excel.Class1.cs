@@ -59,7 +59,7 @@ namespace SharePointConnector {
                 }
                 JsonParser result = new JsonParser();
                 result.L(true);
-                result.G(jsonContent);
+                result.SetText(jsonContent);
                 try {
                     result.U();
                 } catch (Exception exception) {

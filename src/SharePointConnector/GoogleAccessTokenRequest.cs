@@ -117,7 +117,7 @@ namespace SharePointConnector
 						string ret = new HttpResponseReader().n(req);
 						JsonParser reader = new JsonParser();
 						reader.L(true);
-						reader.G(ret);
+						reader.SetText(ret);
 						reader.U();
 
 						reader.w("/json/access_token");

@@ -160,7 +160,7 @@ namespace SharePointConnector {
 				string response = new HttpResponseReader().h(httpCall);
 				JsonParser reader = new JsonParser();
 				reader.L(true);
-				reader.G(response);
+				reader.SetText(response);
 				reader.U();
 				reader.w("/json/done");
 				done = AttributeMatcher.gS(AttributeMatcher.Ne(reader.p(), true), false);

@@ -120,7 +120,7 @@ namespace SharePointConnector {
 			string response = new HttpResponseReader().h(call);
 			JsonParser reader = new JsonParser();
 			reader.L(true);
-			reader.G(response);
+			reader.SetText(response);
 			reader.U();
 			reader.w("/json/id");
 			string folderId = AttributeMatcher.Ne(reader.p(), true);
@@ -174,7 +174,7 @@ namespace SharePointConnector {
 				string json = StringHelper.f(part, part.IndexOf("{"));
 				JsonParser reader = new JsonParser();
 				reader.L(true);
-				reader.G(json);
+				reader.SetText(json);
 				reader.U();
 				if (reader.a("/json/error/code") && reader.a("/json/error/message")) {
 					reader.w("/json/error/code");

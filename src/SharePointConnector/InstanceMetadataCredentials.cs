@@ -90,7 +90,7 @@ namespace SharePointConnector
 				if (!AttributeMatcher.DT(iAMroles) && iAMroles.Trim().StartsWith("{"))
 				{
 					JsonParser jsonParser = new JsonParser();
-					jsonParser.G(iAMroles);
+					jsonParser.SetText(iAMroles);
 					jsonParser.U();
 
 					if (jsonParser.y("/json/InstanceProfileArn"))
@@ -129,7 +129,7 @@ namespace SharePointConnector
 				//Parse our response JSON
 				JsonParser jsonParser = new JsonParser();
 				jsonParser.L(true);
-				jsonParser.G(iAMroles);
+				jsonParser.SetText(iAMroles);
 				jsonParser.U();
 
 				//For some reason this operation can return a 200 status code with an

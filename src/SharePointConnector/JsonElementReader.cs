@@ -4,7 +4,7 @@ namespace SharePointConnector
     /// Reads a JSON reply as elements, the way ODataResponseParser's states expect it: the root is
     /// the element "json", an object member is an element of its name, an element of an array is
     /// an element named "" and objects and arrays themselves raise no element. Text is given in
-    /// pieces (G) and read as far as it is complete (U); the events go to the handler.
+    /// pieces (SetText) and read as far as it is complete (U); the events go to the handler.
     /// </summary>
     internal class JsonElementReader : IJsonParserHandler
     {
@@ -20,7 +20,7 @@ namespace SharePointConnector
             this.tokenizer = new JsonParser(this);
         }
 
-        public void G(string text)
+        public void SetText(string text)
         {
             this.text = text ?? "";
         }
@@ -35,7 +35,7 @@ namespace SharePointConnector
         // The entry below the newest one on the tokenizer's name stack.
         private string Parent()
         {
-            return tokenizer.K() > 1 ? tokenizer.f(tokenizer.K() - 2) : "";
+            return tokenizer.CountNames() > 1 ? tokenizer.f(tokenizer.CountNames() - 2) : "";
         }
 
         void IJsonParserHandler.kz(string name)
@@ -52,7 +52,7 @@ namespace SharePointConnector
 
         void IJsonParserHandler.kg(string value)
         {
-            if (tokenizer.K() > 0 && tokenizer.f(tokenizer.K() - 1) == "[") handler.kz("");
+            if (tokenizer.CountNames() > 0 && tokenizer.f(tokenizer.CountNames() - 1) == "[") handler.kz("");
             handler.kg(value);
         }
 

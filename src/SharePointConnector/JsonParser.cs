@@ -5,11 +5,11 @@ using System.Xml;
 namespace SharePointConnector
 {
     /// <summary>
-    /// JSON document reader: the text is given (G) and parsed (U), then a path such as
+    /// JSON document reader: the text is given (SetText) and parsed (U), then a path such as
     /// "/json/error/message" or "/json/items/[2]/name" (children counted from 1) selects a node
     /// (w); p() is the node's JSON text as written (strings keep their quotes), o() its name,
     /// T() its number of children; a() and y() tell whether a path exists.
-    /// Made with a handler it is a streaming tokenizer instead: text fed through p (or G and U)
+    /// Made with a handler it is a streaming tokenizer instead: text fed through p (or SetText and U)
     /// raises kz/kg/kR events as each part is complete; see the streaming members below.
     /// </summary>
     internal class JsonParser : IDisposable
@@ -24,7 +24,7 @@ namespace SharePointConnector
             buildDom = value;
         }
 
-        public void G(string text)
+        public void SetText(string text)
         {
             if (handler != null)
             {
@@ -228,7 +228,7 @@ namespace SharePointConnector
         }
 
         // ---- streaming: the document is a root entry "json" holding the value; every named
-        // member, every "{" and "[" is an entry of the name stack (K entries, f(i) the name, o(i)
+        // member, every "{" and "[" is an entry of the name stack (CountNames entries, f(i) the name, o(i)
         // for a "[" the position of its current element, otherwise the entry's position in its
         // array). kz(name) fires after an entry is pushed, kR(name) before it is popped; a value
         // is reported by kg(text) (strings without their quotes, escapes kept) and, in an array,
@@ -286,7 +286,7 @@ namespace SharePointConnector
             Tokenize(false);
         }
 
-        public int K() { return names.Count; }
+        public int CountNames() { return names.Count; }
 
         public string f(int index) { return names[index]; }
 

@@ -109,7 +109,7 @@ namespace SharePointConnector {
       // Rethrows any error stored by an earlier event handler before more input is parsed.
       this.ThrowIfError();
       ValidateMarkup();
-      parser.G(markup);
+      parser.SetText(markup);
       // The content type is checked again after handing over the markup; ValidateMarkup has
       // already cleared it, so this only fires if it was set again in between.
       if (base.contentType != null && !base.contentType.Contains(AttributeMatcher.gB(contentPrefix, "json"))) {
@@ -269,7 +269,7 @@ namespace SharePointConnector {
       bool k = false;
       // t is the depth of the element that is ending; because end events fire before the stack
       // pops, t == 0 means the root is closing.
-      int t = parser.K() - 1;
+      int t = parser.CountNames() - 1;
       if (c.Equals("}") || c.Equals("]") || t == 0) {
         if (arrayOpened) {
           // An array that closes with no value in it stores an empty string, so the mapped column
@@ -330,7 +330,7 @@ namespace SharePointConnector {
         }
         // A container with no value of its own that matches a repeat path marks a record boundary
         // instead of being stored as a value.
-        if (currentValue == null && !k && this.TryStartRecord(GetPathAt(parser.K() - 1, null))) {
+        if (currentValue == null && !k && this.TryStartRecord(GetPathAt(parser.CountNames() - 1, null))) {
           if (this.emitRepeats) {
             OnRepeatBoundary();
           }
@@ -401,7 +401,7 @@ namespace SharePointConnector {
             TextBuffer to = new TextBuffer();
             // Rebuilds the concrete path, skipping bracket entries, so each record can carry both
             // its real path and the wildcard pattern it matched.
-            for (int i = 0; i < parser.K(); i++) {
+            for (int i = 0; i < parser.CountNames(); i++) {
               string f = GetPathAt(i, parser.f(i));
               if (!f.Equals("[") && !f.Equals("{")) {
                 to.jFF("/").jFF(f);
@@ -415,7 +415,7 @@ namespace SharePointConnector {
           }
           this.pathStack.m(t);
           if (hasNameElementMap && NameElementMap.ContainsKey((Object)t)) {
-            int j = parser.K() - 2;
+            int j = parser.CountNames() - 2;
             string n = parser.f(j);
             // Walks up past bracket entries to the nearest named parent; that parent's name
             // becomes the value of the name column.
@@ -523,7 +523,7 @@ namespace SharePointConnector {
       if (!AttributeMatcher.DT(c)) {
         return c;
       }
-      return JsonStreamBase.GetPathSegment(parser, parser.K() - 1, c);
+      return JsonStreamBase.GetPathSegment(parser, parser.CountNames() - 1, c);
     }
     protected internal string GetPathAt(int c, string k) {
       return JsonStreamBase.GetPathSegment(parser, c, k);

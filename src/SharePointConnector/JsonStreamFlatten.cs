@@ -67,7 +67,7 @@ namespace SharePointConnector {
             }
             if (IsDepthLimited()) {
               if (flattenStack.y() > 0) {
-                flattenStack.f((GetPathAt(parser.K() - 2, null)));
+                flattenStack.f((GetPathAt(parser.CountNames() - 2, null)));
               }
               else {
                 flattenStack.o(a);
@@ -77,7 +77,7 @@ namespace SharePointConnector {
         }
         else if (flattenStack.y() > 0) {
           if (isArray || isObject) {
-            int j = parser.K() - 2;
+            int j = parser.CountNames() - 2;
             // Skips array levels to find the nearest named ancestor and its index.
             while (JsonStreamBase.IsArrayAt(parser, j)) {
               j--;
@@ -119,10 +119,10 @@ namespace SharePointConnector {
         }
         if (!flattenTracker.h()) {
           if (isArray) {
-            flattenTracker.L(GetPathAt(parser.K() - 2, null));
+            flattenTracker.L(GetPathAt(parser.CountNames() - 2, null));
           }
           else if (isObject) {
-            flattenTracker.q(GetPathAt(parser.K() - 2, null));
+            flattenTracker.q(GetPathAt(parser.CountNames() - 2, null));
           }
         }
       }
@@ -158,7 +158,7 @@ namespace SharePointConnector {
               if (t) {
                 // An anonymous array entry is stored under its index, and the index is popped
                 // again afterwards.
-                int i = parser.o(parser.K() - 1);
+                int i = parser.o(parser.CountNames() - 1);
                 if (WithinDepth(i)) {
                   this.flattenStack.p(i);
                   StoreFlatValue(this.flattenStack.ToString(), this.currentValue);
@@ -175,7 +175,7 @@ namespace SharePointConnector {
           }
         }
         else if (t && this.pathStack.y() == elementState.D().Length) {
-          int v = parser.o(parser.K() - 1);
+          int v = parser.o(parser.CountNames() - 1);
           if (WithinDepth(v)) {
             this.pathStack.p(v);
             StoreFlatValue(this.pathStack.ToString(), this.currentValue);

@@ -97,7 +97,7 @@ namespace SharePointConnector {
           return;
         }
         // The array that holds the repeating elements themselves is not tracked as a value.
-        if (isArray && this.pathStack.y() == elementState.D().Length && !JsonStreamBase.IsArrayAt(parser, parser.K() - 1))
+        if (isArray && this.pathStack.y() == elementState.D().Length && !JsonStreamBase.IsArrayAt(parser, parser.CountNames() - 1))
         {
           return;
         }
@@ -118,7 +118,7 @@ namespace SharePointConnector {
               {
                 // The indexed form of the primary path is pushed only to look it up, then popped
                 // again so the path is unchanged.
-                this.PrimaryPath.p(parser.o(parser.K() - 1));
+                this.PrimaryPath.p(parser.o(parser.CountNames() - 1));
                 this.SelectAltElement(this.PrimaryPath.ToString(), false);
                 this.PrimaryPath.i();
               }
@@ -223,7 +223,7 @@ namespace SharePointConnector {
       {
         if (trackElements && this.HasTrailingIndex)
         {
-          int t = parser.K() - 1;
+          int t = parser.CountNames() - 1;
           this.PrimaryPath.p(parser.o(t));
           string v = this.PrimaryPath.ToString();
           this.PrimaryPath.i();
@@ -231,7 +231,7 @@ namespace SharePointConnector {
           {
             elementState.D(v, (String)ElementMap.G(v), currentValue);
           }
-          t = parser.K() - 1;
+          t = parser.CountNames() - 1;
           this.SecondaryPath.p(parser.o(t));
           string z = this.SecondaryPath.ToString();
           this.SecondaryPath.i();
@@ -296,7 +296,7 @@ namespace SharePointConnector {
       }
       else if (t || indexTracker.h())
       {
-        if (isObject || JsonStreamBase.IsArrayAt(parser, parser.K() - 1))
+        if (isObject || JsonStreamBase.IsArrayAt(parser, parser.CountNames() - 1))
         {
           if (ElementMap.ContainsKey((Object)(k + "/" + JsonStreamBase.WildcardChar)))
           {
@@ -340,12 +340,12 @@ namespace SharePointConnector {
         if (isArray)
         {
           // The parent name is read two levels up because the current level is the bracket itself.
-          indexTracker.L(GetPathAt(parser.K() - 2, null));
+          indexTracker.L(GetPathAt(parser.CountNames() - 2, null));
           return;
         }
         if (isObject)
         {
-          indexTracker.q(GetPathAt(parser.K() - 2, null));
+          indexTracker.q(GetPathAt(parser.CountNames() - 2, null));
         }
       }
     }

@@ -68,7 +68,7 @@ namespace SharePointConnector
 				var text = new HttpResponseReader().h(call);
 				var reader = new JsonParser();
 				reader.L(true);
-				reader.G(text);
+				reader.SetText(text);
 				reader.U();
 				reader.w("/json/data");
 				result = AttributeMatcher.Ne(reader.p(), true);
@@ -95,7 +95,7 @@ namespace SharePointConnector
 				var text = new HttpResponseReader().h(call);
 				var reader = new JsonParser();
 				reader.L(true);
-				reader.G(text);
+				reader.SetText(text);
 				reader.U();
 				reader.w("/json/access_token");
 				result = AttributeMatcher.Ne(reader.p(), true);

@@ -47,7 +47,7 @@ namespace SharePointConnector
 			JsonParser reader=new JsonParser();
 			// Lenient parsing accepts key files that are not strictly valid JSON.
 			reader.L(true);
-			reader.G(json);
+			reader.SetText(json);
 			try
 			{
 				reader.U();

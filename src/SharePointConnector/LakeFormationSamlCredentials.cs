@@ -66,7 +66,7 @@ namespace SharePointConnector
 				//Parse our JSON response for our credentials
 				JsonParser jsonParser = new JsonParser();
 				jsonParser.L(true);
-				jsonParser.G(response);
+				jsonParser.SetText(response);
 				jsonParser.U();
 
 				// Parse the access key ID

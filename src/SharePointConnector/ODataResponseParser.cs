@@ -25,7 +25,7 @@ internal class ODataResponseParser {
 		if (!AttributeMatcher.DT(errorMessage)) {
 			throw new ConnectorException("", errorMessage);
 		}
-		jsonReader.G(chunk);
+		jsonReader.SetText(chunk);
 		jsonReader.U();
 	}
 

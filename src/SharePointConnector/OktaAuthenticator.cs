@@ -114,7 +114,7 @@ namespace SharePointConnector
 			var text = this.SendRequest("https://" + this.authority + "/api/v1/authn", this.BuildAuthBody(), "POST", request);
 			var reader = new JsonParser();
 			reader.L(true);
-			reader.G(text);
+			reader.SetText(text);
 			reader.U();
 			try
 			{
@@ -258,7 +258,7 @@ namespace SharePointConnector
 			try
 			{
 				reader.L(true);
-				reader.G(text);
+				reader.SetText(text);
 				reader.U();
 				if (reader.y("/json/status"))
 				{

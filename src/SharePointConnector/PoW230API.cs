@@ -120,7 +120,7 @@ namespace SharePointConnector
                 // For a value inside an array, the position of the enclosing token is added as an
                 // index so that keys such as "a[2]" in the element map can match; the segment is
                 // removed right after building the key.
-                int position = parser.K() - 1;
+                int position = parser.CountNames() - 1;
                 this.PrimaryPath.p(parser.o(position));
                 string indexedKey = this.PrimaryPath.ToString();
                 this.PrimaryPath.i();
@@ -270,7 +270,7 @@ namespace SharePointConnector
                 if (arrayStart | objectStart)
                 {
                     // Position K()-2 is the parent token, one above the container just opened.
-                    int position = parser.K() - 2;
+                    int position = parser.CountNames() - 2;
                     if (parser.f(position).Equals("["))
                     {
                         this.PrimaryPath.p(parser.o(position));
@@ -284,9 +284,9 @@ namespace SharePointConnector
             }
             // An array opened directly inside another array has no name, so it is identified by
             // its position.
-            if (arrayStart && JsonStreamBase.IsNestedArrayAt(parser, parser.K() - 1))
+            if (arrayStart && JsonStreamBase.IsNestedArrayAt(parser, parser.CountNames() - 1))
             {
-                int parentPosition = parser.K() - 2;
+                int parentPosition = parser.CountNames() - 2;
                 if (parser.f(parentPosition).Equals("["))
                 {
                     this.PrimaryPath.p(parser.o(parentPosition));
@@ -300,9 +300,9 @@ namespace SharePointConnector
         }
         private void UpdateSecondaryPath(string name, bool arrayStart, bool objectStart)
         {
-            if (arrayStart && JsonStreamBase.IsNestedArrayAt(parser, parser.K() - 1))
+            if (arrayStart && JsonStreamBase.IsNestedArrayAt(parser, parser.CountNames() - 1))
             {
-                int position = parser.K() - 2;
+                int position = parser.CountNames() - 2;
                 if (parser.f(position).Equals("["))
                 {
                     this.SecondaryPath.p(parser.o(position));
@@ -313,7 +313,7 @@ namespace SharePointConnector
             }
             if (arrayStart | objectStart)
             {
-                int parentPosition = parser.K() - 2;
+                int parentPosition = parser.CountNames() - 2;
                 if (parser.f(parentPosition).Equals("["))
                 {
                     this.SecondaryPath.p(parser.o(parentPosition));
@@ -660,12 +660,12 @@ namespace SharePointConnector
                             this.RowScope.h(path);
                             // Row depth is the index of the token that holds the rows; an object
                             // sits one level deeper than its array, hence the extra decrement.
-                            RowDepth = TokenReader.K() - 1;
+                            RowDepth = TokenReader.CountNames() - 1;
                             if (IsObjectOpen)
                             {
                                 RowDepth--;
                             }
-                            if (this.indexTracker.h() && JsonStreamBase.IsNestedArrayAt(TokenReader, TokenReader.K() - 1))
+                            if (this.indexTracker.h() && JsonStreamBase.IsNestedArrayAt(TokenReader, TokenReader.CountNames() - 1))
                             {
                                 this.indexTracker.J(path);
                                 ColumnIndex++;
@@ -686,11 +686,11 @@ namespace SharePointConnector
                     {
                         if (IsArrayStarting)
                         {
-                            this.indexTracker.L(JsonStreamBase.GetPathSegment(TokenReader, TokenReader.K() - 2, null));
+                            this.indexTracker.L(JsonStreamBase.GetPathSegment(TokenReader, TokenReader.CountNames() - 2, null));
                         }
                         else if (IsObjectOpen)
                         {
-                            this.indexTracker.q(JsonStreamBase.GetPathSegment(TokenReader, TokenReader.K() - 2, null));
+                            this.indexTracker.q(JsonStreamBase.GetPathSegment(TokenReader, TokenReader.CountNames() - 2, null));
                         }
                     }
                 }
@@ -708,7 +708,7 @@ namespace SharePointConnector
                 return;
             }
             bool isValueEnd = false;
-            int depth = TokenReader.K() - 1;
+            int depth = TokenReader.CountNames() - 1;
             string path;
             try
             {

@@ -96,7 +96,7 @@ namespace App.Licensing
 
 			public override void OnEnd(string c) {
 				if (this.Error == null) {
-					string top = parser.f(parser.K() - 1);
+					string top = parser.f(parser.CountNames() - 1);
 					if (valueKind >= 0)
 						Add(new Node(Kinds[valueKind], top == "[" ? null : c, value), false);
 					else if (top == "{" || top == "[")
