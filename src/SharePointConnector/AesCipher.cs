@@ -4,7 +4,7 @@ using System.Text;
 namespace SharePointConnector
 {
     /// <summary>
-    /// AES cipher component as CryptoHelper calls it: the key as bytes (G) or text (U), the mode by
+    /// AES cipher component as CryptoHelper calls it: the key as bytes (SetKey) or text (U), the mode by
     /// index (s: 0 CBC, 1 ECB, 3 CFB), the padding by index (q: 0 PKCS7, 1 zeros, 2 none,
     /// 3 ANSI X.923, 4 ISO 10126), the input (L); f() encrypts, y() decrypts and D() returns the
     /// output. The component SslComponentHotel in IPWorksEDI_AS2Sender.cs (out of the build) has
@@ -21,7 +21,7 @@ namespace SharePointConnector
         private byte[] input = new byte[0];
         private byte[] output;
 
-        public void G(byte[] data, int offset, int length)
+        public void SetKey(byte[] data, int offset, int length)
         {
             key = new byte[length];
             System.Array.Copy(data, offset, key, 0, length);

@@ -76,7 +76,7 @@ try {
 String stringToSign = BuildStringToSign(account, url, verb, contentLength, contentType, headers);
 HashCalculator hmac = new HashCalculator();
 hmac.D(13);
-hmac.K(false);
+hmac.SetBase64Output(false);
 hmac.C(AttributeMatcher.yl(accessKey));
 hmac.q(AttributeMatcher.fA(stringToSign));
 hmac.D();

@@ -44,7 +44,7 @@ namespace SharePointConnector
 			});
 			var writer = new CompressionCodec();
 			writer.x(0);
-			writer.K(text3);
+			writer.SetInput(text3);
 			writer.y();
 			var text4 = AttributeMatcher.yI(writer.D());
 			var text5 = this.properties.jlu("SSOLoginUrl") + "?SAMLRequest=" + AttributeMatcher.DS(text4);

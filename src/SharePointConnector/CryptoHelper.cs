@@ -22,7 +22,7 @@ internal class CryptoHelper
 		{
 			AesCipher i = new AesCipher();
 			byte[] e = AttributeMatcher.DW(a, "utf-8");
-			i.G(e, 0, e.Length);
+			i.SetKey(e, 0, e.Length);
 			i.s(1);
 			i.q(0);
 			i.L(b);
@@ -42,7 +42,7 @@ internal class CryptoHelper
 			HashCalculator c = new HashCalculator();
 			c.L("SHA256");
 			c.q(a);
-			c.K(false);
+			c.SetBase64Output(false);
 			c.D();
 			return c.J();
 		}
@@ -145,7 +145,7 @@ internal class CryptoHelper
 			{
 				a = "SHA512";
 			}
-			d.K(false);
+			d.SetBase64Output(false);
 			d.L(a);
 			d.q(b);
 			d.D();
@@ -180,7 +180,7 @@ internal class CryptoHelper
 
 		HashCalculator l = new HashCalculator();
 
-		l.K(false);
+		l.SetBase64Output(false);
 		l.L(a);
 
 		byte[] g = new byte[n + c.Length];
@@ -214,7 +214,7 @@ internal class CryptoHelper
 			HashCalculator d = new HashCalculator();
 			d.L(a);
 			d.q(b);
-			d.K(false);
+			d.SetBase64Output(false);
 			d.D();
 			//digest;
 			b = d.J();

@@ -38,7 +38,7 @@ namespace SharePointConnector
         /// <summary>
         /// Whether the digest is returned base64-encoded (as ASCII bytes) instead of raw.
         /// </summary>
-        public void K(bool value)
+        public void SetBase64Output(bool value)
         {
             encode = value;
         }

@@ -844,7 +844,7 @@ namespace SharePointConnector {
 			k.T();
 			string m = "/Envelope/Body/RequestSecurityTokenResponse/RequestedSecurityToken/Assertion";
 			if (k.n(m)) {
-				k.K(m);
+				k.Select(m);
 				return k.f();
 			}
 			return null;

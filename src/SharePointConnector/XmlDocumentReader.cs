@@ -6,7 +6,7 @@ namespace SharePointConnector
     /// <summary>
     /// An XML document component: the text is given (f(text)) and parsed (T()); a path of local
     /// names such as "/Envelope/Body/Response" (steps may carry a position, "item[2]", counted from 1)
-    /// is tested (n) and selected (K); f() is the selected element's XML.
+    /// is tested (n) and selected (Select); f() is the selected element's XML.
     /// </summary>
     internal class XmlDocumentReader
     {
@@ -38,7 +38,7 @@ namespace SharePointConnector
 
         public bool n(string path) { return Find(path) != null; }
 
-        public void K(string path)
+        public void Select(string path)
         {
             System.Xml.XmlElement found = Find(path);
             if (found == null) throw new ParseException("500", "The XPath '" + path + "' does not exist.");
