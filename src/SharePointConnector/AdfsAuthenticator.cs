@@ -41,8 +41,8 @@ namespace SharePointConnector
 		{
 			var request = DataTypeConverter.uD(this.connection);
 			request.s(null);
-			request.Kp("application/x-www-form-urlencoded");
-			request.mi(this.GetLoginUrl());
+			request.SetContentType("application/x-www-form-urlencoded");
+			request.SetUrl(this.GetLoginUrl());
 			request.Ky(1);
 			request.Ki(true);
 			request.TM().Add("Password");
@@ -72,7 +72,7 @@ namespace SharePointConnector
 		private string LoginWithWindows()
 		{
 			var request = DataTypeConverter.uD(this.connection);
-			request.mi(this.GetLoginUrl());
+			request.SetUrl(this.GetLoginUrl());
 			var text = ProviderSettings.ExtractAssertion(this.SendNegotiateRequest(request));
 			if (AttributeMatcher.DT(text))
 			{

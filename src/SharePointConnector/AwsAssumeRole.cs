@@ -34,13 +34,13 @@ namespace SharePointConnector
             // The same timestamp is sent in x-amz-date and used in the signature, so both must
             // come from this one value.
             DateTimeValue2 date = DateTimeValue2.D();
-            request.K("x-amz-date", date.jSI("yyyyMMdd'T'HHmmssZ"));
+            request.AddHeader("x-amz-date", date.jSI("yyyyMMdd'T'HHmmssZ"));
             string text5 = AwsRegionMapper.BuildAuthorizationHeader("sts", a.GetInput("AccessKey"), a.GetInput("SecretKey"), date, text, "GET", text4, "", request.yj());
             request.s(text5);
-            request.mi(text4);
+            request.SetUrl(text4);
             // The security token header is added after signing.
             if (!AttributeMatcher.DT(a.GetInput("SecurityToken"))) {
-                request.K("x-amz-security-token", a.GetInput("SecurityToken"));
+                request.AddHeader("x-amz-security-token", a.GetInput("SecurityToken"));
             }
             string response = new HttpResponseReader().D(call, "GET");
             ErrorHandler mapper = new ErrorHandler(a);

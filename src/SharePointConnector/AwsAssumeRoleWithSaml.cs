@@ -22,7 +22,7 @@ namespace SharePointConnector
             AttributeMatcher.JT(errorSettings, AmazonErrorPaths.ErrorMessageXPaths, AmazonErrorPaths.ErrorCodeXPaths);
             HttpRequest request = new HttpRequest(c, a.GetLogger());
             request.f("application/xml");
-            request.Kp("application/x-www-form-urlencoded; charset=utf-8");
+            request.SetContentType("application/x-www-form-urlencoded; charset=utf-8");
             request.Kw(errorSettings);
             HttpCall call = new HttpCall(request);
             // Parameters are sent as a form-encoded POST body instead of a query string.
@@ -40,7 +40,7 @@ namespace SharePointConnector
                     call.D("Policy", text5);
                 }
                 DateTimeValue2 date = DateTimeValue2.D();
-                request.K("x-amz-date", date.jSI("yyyyMMdd'T'HHmmssZ"));
+                request.AddHeader("x-amz-date", date.jSI("yyyyMMdd'T'HHmmssZ"));
                 string text6 = c.jlu("Region");
                 // A region without its own key is resolved first, as in the GET-based STS
                 // commands.
@@ -48,7 +48,7 @@ namespace SharePointConnector
                     text6 = AwsRegionMapper.ResolveRegion(text6);
                 }
                 string text7 = "https://sts." + AwsRegionMapper.BuildEndpoint(text6) + "/";
-                request.mi(text7);
+                request.SetUrl(text7);
                 string response = new HttpResponseReader().D(call, "POST");
                 IncrementalXmlParser reader = new IncrementalXmlParser();
                 reader.y(true);

@@ -27,10 +27,10 @@ namespace SharePointConnector
             string text2 = "https://sts." + AwsRegionMapper.BuildEndpoint(text) + "/?Action=GetSessionToken&DurationSeconds=" + ((!AttributeMatcher.DT(a.GetInput("Duration"))) ? AttributeMatcher.DS(a.GetInput("Duration")) : "3600") + ((!AttributeMatcher.DT(a.GetInput("MfaSerial"))) ? ("&SerialNumber=" + AttributeMatcher.Ny(a.GetInput("MfaSerial"), true)) : "") + ((!AttributeMatcher.DT(a.GetInput("MfaToken"))) ? ("&TokenCode=" + AttributeMatcher.Ny(a.GetInput("MfaToken"), true)) : "") + "&Version=2011-06-15";
             // The timestamp signs the request and goes in x-amz-date, so both use this one value.
             DateTimeValue2 date = DateTimeValue2.D();
-            request.K("x-amz-date", date.jSI("yyyyMMdd'T'HHmmssZ"));
+            request.AddHeader("x-amz-date", date.jSI("yyyyMMdd'T'HHmmssZ"));
             string text3 = AwsRegionMapper.BuildAuthorizationHeader("sts", a.GetInput("AccessKey"), a.GetInput("SecretKey"), date, text, "GET", text2, "", request.yj());
             request.s(text3);
-            request.mi(text2);
+            request.SetUrl(text2);
             string response = new HttpResponseReader().D(call, "GET");
             ErrorHandler mapper = new ErrorHandler(a);
             mapper.w(false);

@@ -643,7 +643,7 @@ namespace SharePointConnector
                 while (names.HasValue())
                 {
                     string name = (string)names.GetValue();
-                    request.K(name, (string)headers.G(name));
+                    request.AddHeader(name, (string)headers.G(name));
                 }
             }
         }

@@ -10,8 +10,8 @@ namespace SharePointConnector {
 internal class AzureRequestSigner {
 public static HttpRequest CreateAuthorizedRequest(EvdeFen.Sql.IDataConnection connection, JsonNodeBuilder input, String url, String account, String verb, PropertyDictionary headers, int contentLength) {
 HttpRequest request = new HttpRequest(input, connection.GetLogger());
-request.mi(url);
-request.Kp(null);
+request.SetUrl(url);
+request.SetContentType(null);
 request.mD(10000000);
 String authScheme = connection.GetConnectionProperty("authscheme");
 String token = input.jlu("token");
@@ -53,7 +53,7 @@ url = url + "?";
 }
 url = url + sharedAccessSignature;
 // The URL is reset because the signature now lives in the query string.
-request.mi(url);
+request.SetUrl(url);
 }
 // Headers are copied onto the request after signing, so the sent headers match the ones that were
 // signed.
@@ -61,7 +61,7 @@ if(headers != null) {
 IDataValueProvider headerNames = AttributeMatcher.fB(headers);
 while(headerNames.HasValue()) {
 String headerName = (System.String) headerNames.GetValue();
-request.K(headerName, (String) headers.G(headerName));
+request.AddHeader(headerName, (String) headers.G(headerName));
 }
 }
 return request;

@@ -348,7 +348,7 @@ namespace SharePointConnector
 		private string Execute(String url, String path, ResultReceiver handler, ResponseHandler timeoutMonitor, String method)
 		{
 			HttpRequest request = new HttpRequest(conn.GetProperties(), conn.GetLogger());
-			request.mi(url);
+			request.SetUrl(url);
 			request.s("Bearer " + conn.GetProperty("token"));
 			request.f("application/json");
 			//Described through our experiments, Box API will return in such weird format,

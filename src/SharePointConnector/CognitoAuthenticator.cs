@@ -467,7 +467,7 @@ namespace SharePointConnector
 		private HttpCall CreateRequest(string aTargetHeader)
 		{
 			HttpRequest requestCreator = new HttpRequest(settings, connection.GetLogger());
-			requestCreator.Kp("application/x-amz-json-1.1");
+			requestCreator.SetContentType("application/x-amz-json-1.1");
 			if (AttributeMatcher.gh(aTargetHeader, "AWSCognitoIdentityService.GetId") ||
 				AttributeMatcher.gh(aTargetHeader, "AWSCognitoIdentityService.GetCredentialsForIdentity"))
 			{
@@ -475,16 +475,16 @@ namespace SharePointConnector
 				requestCreator.s(null);
 
 				//Url needs to have an extra identity value
-				requestCreator.mi(AttributeMatcher.DX("https://cognito-identity.{0}.amazonaws.com/", new string[] { settings.jlu("CognitoResolvedRegion") }));
+				requestCreator.SetUrl(AttributeMatcher.DX("https://cognito-identity.{0}.amazonaws.com/", new string[] { settings.jlu("CognitoResolvedRegion") }));
 			}
 			else
 			{
-				requestCreator.mi(AttributeMatcher.DX("https://cognito-idp.{0}.amazonaws.com/", new string[] { settings.jlu("CognitoResolvedRegion") }));
+				requestCreator.SetUrl(AttributeMatcher.DX("https://cognito-idp.{0}.amazonaws.com/", new string[] { settings.jlu("CognitoResolvedRegion") }));
 			}
 
 			if (!AttributeMatcher.DT(aTargetHeader))
 			{
-				requestCreator.K("x-amz-target", aTargetHeader);
+				requestCreator.AddHeader("x-amz-target", aTargetHeader);
 			}
 
 			return new HttpCall(requestCreator);

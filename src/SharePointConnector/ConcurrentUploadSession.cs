@@ -109,7 +109,7 @@ namespace SharePointConnector
 
 		private static void FinishSession(string path, HttpRequest m, string session_id, long file_pos)
 		{
-			m.mi("https://content.dropboxapi.com/2/files/upload_session/finish");
+			m.SetUrl("https://content.dropboxapi.com/2/files/upload_session/finish");
 			JsonBodyBuilder json = new JsonBodyBuilder();
 			json.p(false);
             json.h("/json/cursor/session_id", session_id, JsonValueWriters<JsonConstants>.imo);
@@ -117,20 +117,20 @@ namespace SharePointConnector
             json.h("/json/commit/path", path, JsonValueWriters<JsonConstants>.imo);
 			// Overwrite mode replaces an existing file at the target path.
 			json.h("/json/commit/mode", "overwrite", JsonValueWriters<JsonConstants>.imo);
-			m.K("Dropbox-API-Arg", json.ToString());
+			m.AddHeader("Dropbox-API-Arg", json.ToString());
 			HttpClient restAPI = new HttpClient();
 			restAPI.h(new HttpCall(m));
 		}
 
 		private static string StartSession(HttpRequest m)
 		{
-			m.mi("https://content.dropboxapi.com/2/files/upload_session/start");
-			m.Kp("application/octet-stream");
+			m.SetUrl("https://content.dropboxapi.com/2/files/upload_session/start");
+			m.SetContentType("application/octet-stream");
 			JsonBodyBuilder json = new JsonBodyBuilder();
 			json.p(false);
 			// The session must be opened as concurrent, or parallel appends at arbitrary offsets
 			// are refused.
-			m.K("Dropbox-API-Arg", "{\"session_type\":\"concurrent\"}");
+			m.AddHeader("Dropbox-API-Arg", "{\"session_type\":\"concurrent\"}");
 			HttpClient restAPI = new HttpClient();
 			string resp = restAPI.h(new HttpCall(m));
             JsonParser j = new JsonParser();
@@ -166,8 +166,8 @@ namespace SharePointConnector
         public void Execute(JobContext thread)
         {
             HttpRequest m = DropboxRequests.CreateRequest(this.settings, false);
-            m.mi("https://content.dropboxapi.com/2/files/upload_session/append_v2");
-            m.Kp("application/octet-stream");
+            m.SetUrl("https://content.dropboxapi.com/2/files/upload_session/append_v2");
+            m.SetContentType("application/octet-stream");
             JsonBodyBuilder json = new JsonBodyBuilder();
             json.p(false);
             json.h("/json/cursor/session_id", this.sessionId, JsonValueWriters<JsonConstants>.imo);
@@ -178,7 +178,7 @@ namespace SharePointConnector
             {
                 json.h("/json/close", AttributeMatcher.Dy(close), JsonValueWriters<JsonConstants>.imp);
             }
-            m.K("Dropbox-API-Arg", json.ToString());
+            m.AddHeader("Dropbox-API-Arg", json.ToString());
             HttpCall httpMethod = new HttpCall(m);
 			try
 			{

@@ -48,11 +48,11 @@ namespace SharePointConnector {
 				url = this.FilesUrl;
 			}
 			url += itemId;
-			request.mi(url);
+			request.SetUrl(url);
 			// This flag has to be set before the field loop because AddLinkProperty reads it.
 			collaboratorsAccess = AttributeMatcher.gh(context.GetOutput().jlu("access"), "collaborators");
 			if (!AttributeMatcher.DT(asUserId)) {
-				request.K("As-User", asUserId);
+				request.AddHeader("As-User", asUserId);
 			}
 			HttpClient client;
 			HttpCall call;
@@ -63,7 +63,7 @@ namespace SharePointConnector {
 					AddLinkProperty(body, "/json/shared_link/" + field, context.GetOutput().jlu(field));
 				}
 			}
-			request.KV("application/json");
+			request.SetContentType("application/json");
 			client = new HttpClient();
 			call = new HttpCall(request);
 			call.f(client);

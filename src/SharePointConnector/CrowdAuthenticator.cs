@@ -48,7 +48,7 @@ namespace SharePointConnector
 			writer.y();
 			var text4 = AttributeMatcher.yI(writer.D());
 			var text5 = this.properties.jlu("SSOLoginUrl") + "?SAMLRequest=" + AttributeMatcher.DS(text4);
-			this.request.mi(text5);
+			this.request.SetUrl(text5);
 			this.request.s(null);
 			this.request.L(cookieName, token);
 			var call = new HttpCall(this.request);
@@ -66,7 +66,7 @@ namespace SharePointConnector
 			var body = new JsonBodyBuilder();
 			body.h("/json/username", this.properties.jlu("SSOUser"), JsonValueWriters<JsonConstants>.imo);
 			body.h("/json/password", this.properties.jlu("SSOPassword"), JsonValueWriters<JsonConstants>.imo);
-			this.request.mi(CrowdAuthenticator.GetBaseUrl(this.properties.jlu("SSOLoginUrl")) + "/crowd/rest/usermanagement/1/session");
+			this.request.SetUrl(CrowdAuthenticator.GetBaseUrl(this.properties.jlu("SSOLoginUrl")) + "/crowd/rest/usermanagement/1/session");
 			this.request.s("Basic: " + AttributeMatcher.yR(AttributeMatcher.gB(this.properties.jlu("AppName"), this.connection.GetConnectionProperty("SSOAppName")) + ":" + AttributeMatcher.gB(this.properties.jlu("AppPassword"), this.connection.GetConnectionProperty("SSOAppPassword"))));
 			var call = new HttpCall(this.request);
 			call.n(body.ToString());
@@ -93,7 +93,7 @@ namespace SharePointConnector
 				throw LocalizedErrors.CreateException("CROWD", "AppPassword is required in SSOProperties when using CROWD auth scheme!");
 			}
 
-			this.request.mi(CrowdAuthenticator.GetBaseUrl(this.properties.jlu("SSOLoginUrl")) + "/crowd/rest/usermanagement/1/config/cookie");
+			this.request.SetUrl(CrowdAuthenticator.GetBaseUrl(this.properties.jlu("SSOLoginUrl")) + "/crowd/rest/usermanagement/1/config/cookie");
 			this.request.s("Basic: " + AttributeMatcher.yR(text + ":" + text2));
 			var call = new HttpCall(this.request);
 			var text3 = new HttpClient().n(call);

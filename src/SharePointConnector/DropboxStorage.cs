@@ -23,7 +23,7 @@ namespace SharePointConnector
             HttpRequest m = DropboxRequests.CreateRequest(this.settings, true);
 			// The path is spliced into the JSON unescaped, so a quote or backslash in it changes
 			// the request.
-			m.K("Dropbox-API-Arg", "{\"path\": \"" + NormalizePath(parent.GetUri()) + "\"}");
+			m.AddHeader("Dropbox-API-Arg", "{\"path\": \"" + NormalizePath(parent.GetUri()) + "\"}");
             this.call = new HttpCall(m);
 			this.call.f(notifier);
 			this.call.L();
@@ -54,7 +54,7 @@ namespace SharePointConnector
 			try
 			{
 				HttpRequest m = DropboxRequests.CreateRequest(this.settings, false);
-				m.mi("https://api.dropboxapi.com/2/files/delete_v2");
+				m.SetUrl("https://api.dropboxapi.com/2/files/delete_v2");
 				this.call = new HttpCall(m);
 				this.call.n("{\"path\": \"" + NormalizePath(file.GetUri()) + "\"}");
 				HttpClient restAPI = new HttpClient();
@@ -82,7 +82,7 @@ namespace SharePointConnector
 		public void CopyNode(RequestDescriptor source, RequestDescriptor target)
 		{
             HttpRequest m = DropboxRequests.CreateRequest(this.settings, false);
-			m.mi("https://api.dropboxapi.com/2/files/copy_v2");
+			m.SetUrl("https://api.dropboxapi.com/2/files/copy_v2");
 			this.call = new HttpCall(m);
 			this.call.n("{\"from_path\": \"" + NormalizePath(source.GetUri()) +
 			         "\",\"to_path\": \"" + NormalizePath(target.GetUri() + "/" + source.GetFileName()) + "\"}");
@@ -91,7 +91,7 @@ namespace SharePointConnector
 		public void MoveNode(RequestDescriptor source, RequestDescriptor target)
 		{
             HttpRequest m = DropboxRequests.CreateRequest(this.settings, false);
-			m.mi("https://api.dropboxapi.com/2/files/move_v2");
+			m.SetUrl("https://api.dropboxapi.com/2/files/move_v2");
 			this.call =new HttpCall(m);
 			this.call.n("{\"from_path\": \"" + NormalizePath(source.GetUri()) +
 			         "\",\"to_path\": \"" + NormalizePath(target.GetUri()+"/"+source.GetFileName()) + "\"}");
@@ -106,13 +106,13 @@ namespace SharePointConnector
             if (chunkSize == -1)//Multiple chunks upload are disabled
             {
                 HttpRequest m = DropboxRequests.CreateRequest(this.settings, false);
-                m.mi("https://content.dropboxapi.com/2/files/upload");
-                m.Kp("application/octet-stream");
+                m.SetUrl("https://content.dropboxapi.com/2/files/upload");
+                m.SetContentType("application/octet-stream");
                 JsonBodyBuilder json = new JsonBodyBuilder();
                 json.p(false);
                 json.h("/json/path", NormalizePath(file.GetUri()), JsonValueWriters<JsonConstants>.imo);
 				json.h("/json/mode", "overwrite", JsonValueWriters<JsonConstants>.imo);
-                m.K("Dropbox-API-Arg", json.ToString());
+                m.AddHeader("Dropbox-API-Arg", json.ToString());
                 this.call =new HttpCall(m);
                 // The single-request path reads the whole content into memory first.
                 this.call.T(AttributeMatcher.T(content));
@@ -182,10 +182,10 @@ namespace SharePointConnector
 				// Download requests raise the limit passed to mD and use the fixed download
 				// endpoint; the file path is then sent in Dropbox-API-Arg.
 				m.mD(10000000);
-				m.mi("https://content.dropboxapi.com/2/files/download");
+				m.SetUrl("https://content.dropboxapi.com/2/files/download");
 			} else
 			{
-				m.Kp("application/json");
+				m.SetContentType("application/json");
 			}
 			ValueMap<string,string[]> errorpaths=new ValueMap<string,string[]>();
 			errorpaths.MI("errorcodepath",new string[]{"/json/error/.tag","/json/error/path/.tag"});
@@ -195,7 +195,7 @@ namespace SharePointConnector
             {
                 // With team resources on, paths resolve against the team root namespace instead of
                 // the user's own.
-                m.K("Dropbox-API-Path-Root", "{\".tag\": \"namespace_id\", \"namespace_id\": \"" + GetTeamNamespaceId(session) + "\"}");
+                m.AddHeader("Dropbox-API-Path-Root", "{\".tag\": \"namespace_id\", \"namespace_id\": \"" + GetTeamNamespaceId(session) + "\"}");
             }
             return m;
 		}
@@ -212,9 +212,9 @@ namespace SharePointConnector
             if (AttributeMatcher.DT(namespc) && !AttributeMatcher.DT(session.GetProperty("token")))
             {
                 HttpRequest post = new HttpRequest(session.GetProperties(),session.GetLogger());
-                post.mi("https://api.dropboxapi.com/2/users/get_current_account");
+                post.SetUrl("https://api.dropboxapi.com/2/users/get_current_account");
                 post.s("Bearer "+session.GetProperty("token"));
-                post.Kp("");
+                post.SetContentType("");
                 HttpClient restAPI = new HttpClient();
                 string resp = restAPI.D(new HttpCall(post),"POST");
                 JsonParser j = new JsonParser();

@@ -43,7 +43,7 @@ namespace SharePointConnector
 		}
 		public void SetBody(byte[] body)
 		{
-			ItemList<string> messagePaths = request == null ? new ItemList<string>() : request.yn();
+			ItemList<string> messagePaths = request == null ? new ItemList<string>() : request.GetErrorPaths();
 			ItemList<string> codePaths = request == null ? new ItemList<string>() : request.yM();
 			errorMessage = HttpCall.FindValue(body, messagePaths) ?? "";
 			errorCode = HttpCall.FindValue(body, codePaths) ?? "";

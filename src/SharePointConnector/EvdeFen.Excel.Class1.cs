@@ -130,12 +130,12 @@ namespace SharePointConnector {
             HttpRequest client = new HttpRequest(record, DataTypeConverter.oL(request));
             client.s(("Bearer " + record.jlu("accesstoken")));
             client.f("*/*");
-            client.K("Expect", "100-Continue");
-            client.K("Proxy-Connection", "Keep-Alive");
+            client.AddHeader("Expect", "100-Continue");
+            client.AddHeader("Proxy-Connection", "Keep-Alive");
 
             string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
-                client.K("As-User", asUserId);
+                client.AddHeader("As-User", asUserId);
             }
 
             string srcFileId = request.GetOutput().jlu("FileID");
@@ -165,7 +165,7 @@ namespace SharePointConnector {
             }
 
             string urlPath = "https://api.box.com/2.0/files/" + srcFileId + "/copy";
-            client.mi(urlPath);
+            client.SetUrl(urlPath);
 
             HttpClient response = new HttpClient();
             HttpCall connection = new HttpCall(client);
@@ -224,12 +224,12 @@ namespace SharePointConnector {
             HttpRequest client = new HttpRequest(record, DataTypeConverter.oL(request));
             client.s(("Bearer " + record.jlu("accesstoken")));
             client.f("*/*");
-            client.K("Expect", "100-Continue");
-            client.K("Proxy-Connection", "Keep-Alive");
+            client.AddHeader("Expect", "100-Continue");
+            client.AddHeader("Proxy-Connection", "Keep-Alive");
 
             string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
-                client.K("As-User", asUserId);
+                client.AddHeader("As-User", asUserId);
             }
 
             string srcFolderId = request.GetOutput().jlu("FolderID");
@@ -253,7 +253,7 @@ namespace SharePointConnector {
             }
 
             string urlPath = "https://api.box.com/2.0/folders/" + srcFolderId + "/copy";
-            client.mi(urlPath);
+            client.SetUrl(urlPath);
 
             HttpClient response = new HttpClient();
             HttpCall connection = new HttpCall(client);
@@ -367,18 +367,18 @@ namespace SharePointConnector {
             HttpRequest client = new HttpRequest(record, DataTypeConverter.oL(request));
             client.s(("Bearer " + record.jlu("accesstoken")));
             client.f("*/*");
-            client.K("Expect", "100-Continue");
-            client.K("Proxy-Connection", "Keep-Alive");
+            client.AddHeader("Expect", "100-Continue");
+            client.AddHeader("Proxy-Connection", "Keep-Alive");
             client.KR("CloseStreamAfterTransfer=FALSE");
 
             string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
-                client.K("As-User", asUserId);
+                client.AddHeader("As-User", asUserId);
             }
             string fileVersionID = request.GetInput("FileVersionID");
             fileVersionID = (AttributeMatcher.DT(fileVersionID) ? "" : ("?version=" + fileVersionID));
             string urlPath = (("https://api.box.com/2.0/files/" + request.GetInput("FileID")) + ("/content" + fileVersionID));
-            client.mi(urlPath);
+            client.SetUrl(urlPath);
             HttpResponseReader resp = new HttpResponseReader();
             // Check if using the Stream is specified
             this.stream = ((ByteSource2)(request.GetObject("stream:FileStream")));
@@ -627,9 +627,9 @@ namespace SharePointConnector {
             client.s(("Bearer " + request.GetInput("accesstoken")));
             string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
-                client.K("As-User", asUserId);
+                client.AddHeader("As-User", asUserId);
             }
-            client.mi(this.url);
+            client.SetUrl(this.url);
 
             PropertyDictionary colPaths2 = new PropertyDictionary();
 
@@ -648,7 +648,7 @@ namespace SharePointConnector {
                 password = request.GetInput("sharedlinkpassword");
             }
             if (!AttributeMatcher.DT(request.GetInput("sharedlink"))) {
-                client.K("BoxApi", ("shared_link=" + (request.GetInput("sharedlink") + (AttributeMatcher.DT(password) ? "" : ("&shared_link_password=" + password)))));
+                client.AddHeader("BoxApi", ("shared_link=" + (request.GetInput("sharedlink") + (AttributeMatcher.DT(password) ? "" : ("&shared_link_password=" + password)))));
             }
             else if (AttributeMatcher.gh("shareditems", table)) {
                 SearchErrorFactory.ValidateTableQuery(table);
@@ -710,19 +710,19 @@ namespace SharePointConnector {
                 applyMapping = true;
             }
             else if (requestType.Equals("POST")) {
-                client.Kp(SearchAction.JsonContentType);
+                client.SetContentType(SearchAction.JsonContentType);
                 bodyToWrite = request.GetInput("postdata");
                 applyMapping = true;
             }
             else if (requestType.Equals("PUT")) {
                 if (isJsonPatch) {
-                    client.Kp(SearchAction.JsonPatchContentType);
+                    client.SetContentType(SearchAction.JsonPatchContentType);
                 }
                 else {
-                    client.Kp(SearchAction.JsonContentType);
+                    client.SetContentType(SearchAction.JsonContentType);
                 }
                 bodyToWrite = request.GetInput("postdata");
-                client.mi(this.url);
+                client.SetUrl(this.url);
                 applyMapping = true;
             }
             else if (requestType.Equals("DELETE")) {
@@ -908,9 +908,9 @@ namespace SharePointConnector {
             client.s(("Bearer " + request.GetInput("accesstoken")));
             string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
-                client.K("As-User", asUserId);
+                client.AddHeader("As-User", asUserId);
             }
-            client.mi(AttributeMatcher.DM(permRemovalUrl, id));
+            client.SetUrl(AttributeMatcher.DM(permRemovalUrl, id));
 
             HttpCall connection = new HttpCall(client);
             try {

@@ -201,9 +201,9 @@ namespace SharePointConnector {
             client.s(("Bearer " + request.GetInput("accesstoken")));
             string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
-                client.K("As-User", asUserId);
+                client.AddHeader("As-User", asUserId);
             }
-            client.mi(thisFileUrl);
+            client.SetUrl(thisFileUrl);
 
             HttpCall connection = new HttpCall(client);
             try {

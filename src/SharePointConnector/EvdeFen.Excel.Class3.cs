@@ -35,7 +35,7 @@ namespace SharePointConnector {
             HttpCall httpRequestHandler = new HttpCall(httpRequest);
             httpRequestHandler.n(urlParams);
 
-            httpRequest.mi(accessTokenUrl);
+            httpRequest.SetUrl(accessTokenUrl);
             HttpClient httpResponseHandler = new HttpClient();
             string RESULT = httpResponseHandler.D(httpRequestHandler, "POST");
             ErrorHandler responseHandler = new ErrorHandler(request);
@@ -99,13 +99,13 @@ namespace SharePointConnector {
             HttpRequest client = new HttpRequest(record, DataTypeConverter.oL(context));
             client.s(("Bearer " + record.jlu("accesstoken")));
             client.f("*/*");
-            client.K("Expect", "100-Continue");
-            client.K("Proxy-Connection", "Keep-Alive");
-            client.mi(url);
+            client.AddHeader("Expect", "100-Continue");
+            client.AddHeader("Proxy-Connection", "Keep-Alive");
+            client.SetUrl(url);
 
             string asUserId = context.GetInput("AsUserId");
             if (!AttributeMatcher.DT(asUserId)) {
-                client.K("As-User", asUserId);
+                client.AddHeader("As-User", asUserId);
             }
 
             response = new HttpClient();

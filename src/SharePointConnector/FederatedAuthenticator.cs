@@ -5,7 +5,7 @@ namespace SharePointConnector {
             HttpRequest request = new HttpRequest(settings, logger);
             string host = new UriParts(siteUrl).GetHost();
             siteUrl = "https://" + host;
-            request.mi(siteUrl);
+            request.SetUrl(siteUrl);
             string tokenResponse = FederatedAuthenticator.RequestToken(request, stsUrl, realm, userName, password);
             string[] result = FederatedAuthenticator.SignIn(request, siteUrl, tokenResponse);
             return new string[]{result[0], result[1]};
@@ -13,7 +13,7 @@ namespace SharePointConnector {
 
         private static string RequestToken(HttpRequest request, string stsUrl, string realm, string userName, string password)
         {
-            request.Kp("application/soap+xml");
+            request.SetContentType("application/soap+xml");
             DateTimeValue2 now = DateTimeValue2.D();
             string format = "yyyy-MM-dd\'T\'HH:mm:sszzz";
             string created = now.jSI(format);
@@ -53,7 +53,7 @@ namespace SharePointConnector {
             envelope.jFF("\r\n</s:Envelope>");
             HttpCall call = new HttpCall(request);
             call.n(envelope.ToString());
-            request.mi(stsUrl);
+            request.SetUrl(stsUrl);
             request.Ki(true);
             HttpClient client = new HttpClient();
             return client.D(call, "POST");
@@ -88,8 +88,8 @@ namespace SharePointConnector {
             reader.Select("/Envelope/Body/RequestSecurityTokenResponse/Lifetime/Expires");
             string expires = reader.h();
             reader.Select("/Envelope/Body/RequestSecurityTokenResponse");
-            request.Kp("application/x-www-form-urlencoded");
-            request.mi(siteUrl + "/_trust/");
+            request.SetContentType("application/x-www-form-urlencoded");
+            request.SetUrl(siteUrl + "/_trust/");
             HttpCall call = new HttpCall(request);
             call.D("wresult", reader.w());
             call.D("wctx", siteUrl);

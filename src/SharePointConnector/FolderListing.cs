@@ -39,7 +39,7 @@ namespace SharePointConnector
                     json.h("/json/path", targetPath, JsonValueWriters<JsonConstants>.imo);
                     json.h("/json/recursive", AttributeMatcher.Dy(includeSubFolders).ToLower(), JsonValueWriters<JsonConstants>.imp);
 				}
-				m.mi(url);
+				m.SetUrl(url);
 				JsonStream stream = new JsonStream(session.GetContext());
 				stream.SetResultHandler(this);
                 ItemList<string> list = new ItemList<string>();

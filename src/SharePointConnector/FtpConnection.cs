@@ -392,10 +392,10 @@ namespace SharePointConnector
 		private void UploadChunk(string loc, byte[] content, string contentRange)
 		{
 			HttpRequest m = new HttpRequest(this.settings.GetProperties(), this.settings.GetLogger());
-			m.mi(loc);
+			m.SetUrl(loc);
 			m.s("Bearer " + this.settings.GetProperty("token"));
-			m.K("Content-Range", contentRange);
-			m.Kp("application/octet-stream");
+			m.AddHeader("Content-Range", contentRange);
+			m.SetContentType("application/octet-stream");
 			HttpCall httpPut = new HttpCall(m);
 			httpPut.T(content);
 			try
@@ -423,9 +423,9 @@ namespace SharePointConnector
 		{
 			HttpRequest m = new HttpRequest(this.settings.GetProperties(), this.settings.GetLogger());
 			m.s("Bearer " + this.settings.GetProperty("token"));
-			m.mi("https://storage.googleapis.com/upload/storage/v1/b/"
+			m.SetUrl("https://storage.googleapis.com/upload/storage/v1/b/"
 					+ (AttributeMatcher.DB(bucket) + ("/o?uploadType=resumable&name="+(AttributeMatcher.DB(path)))));
-			m.Kp("application/json");
+			m.SetContentType("application/json");
 			HttpCall httpPost = new HttpCall(m);
 			try
 			{

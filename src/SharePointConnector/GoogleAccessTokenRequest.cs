@@ -104,11 +104,11 @@ namespace SharePointConnector
 				if (AttributeMatcher.gh(authScheme, "GCPInstanceAccount"))
 				{
 					HttpRequest driver = new HttpRequest(context.GetInput(), DataTypeConverter.oL(context));
-					driver.mi("http://metadata.google.internal/computeMetadata/v1/instance/service-accounts/default/token");
-					driver.Kp("application/json");
+					driver.SetUrl("http://metadata.google.internal/computeMetadata/v1/instance/service-accounts/default/token");
+					driver.SetContentType("application/json");
 					driver.f("application/json");
 					// The metadata server needs this header on every request.
-					driver.K("Metadata-Flavor", "Google");
+					driver.AddHeader("Metadata-Flavor", "Google");
 					driver.KH(true);
 					driver.xs("access_token,refresh_token");
 					HttpCall req = new HttpCall(driver, true);

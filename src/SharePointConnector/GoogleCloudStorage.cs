@@ -27,7 +27,7 @@ namespace SharePointConnector {
 			httpCall = new HttpCall(request);
 			request.s("Bearer " + settings.GetProperty("token"));
 			request.mD(10000000);
-			request.mi(url);
+			request.SetUrl(url);
 			httpCall.f(responseHandler);
 			httpCall.L();
 		}
@@ -78,7 +78,7 @@ namespace SharePointConnector {
 				HttpRequest request = new HttpRequest(settings.GetProperties(), settings.GetLogger());
 				httpCall = new HttpCall(request);
 				request.s("Bearer " + settings.GetProperty("token"));
-				request.mi(url);
+				request.SetUrl(url);
 				httpCall.x();
 				return ConnectionStringParser2.IsSuccessStatusCode(httpCall.Z());
 			} catch (System.Exception e) {
@@ -142,7 +142,7 @@ namespace SharePointConnector {
 			HttpRequest request = new HttpRequest(settings.GetProperties(), settings.GetLogger());
 			httpCall = new HttpCall(request);
 			request.s("Bearer " + settings.GetProperty("token"));
-			request.Kp("application/json");
+			request.SetContentType("application/json");
 			JsonBodyBuilder body = new JsonBodyBuilder();
 			// The body is metadata for the new object. Both holds are set false so the copy is
 			// written without them.
@@ -156,7 +156,7 @@ namespace SharePointConnector {
 				if (!AttributeMatcher.DT(rewriteToken)) {
 					callUrl += "&rewriteToken=" + AttributeMatcher.DS(rewriteToken);
 				}
-				request.mi(callUrl);
+				request.SetUrl(callUrl);
 				string response = new HttpResponseReader().h(httpCall);
 				JsonParser reader = new JsonParser();
 				reader.L(true);
@@ -177,10 +177,10 @@ namespace SharePointConnector {
 		/// </summary>
 		private static string FetchPage(ConnectionSettings3 connectionSettings, string url, string itemsPath, ResultReceiver receiver) {
 			HttpRequest request = new HttpRequest(connectionSettings.GetProperties(), connectionSettings.GetLogger());
-			request.mi(url);
+			request.SetUrl(url);
 			request.s("Bearer " + connectionSettings.GetProperties().jlu("token"));
 			request.f("application/json");
-			request.Kp("application/json");
+			request.SetContentType("application/json");
 			string response = new HttpResponseReader().D(new HttpCall(request), "GET");
 			JsonStream stream = new JsonStream(connectionSettings.GetContext());
 			stream.SetTargetPath("/json/nextPageToken");

@@ -222,7 +222,7 @@ namespace SharePointConnector {
 			ItemList<JsonNodeBuilder> results = new ItemList<JsonNodeBuilder>();
 			string pageToken = null;
 			do {
-				request.mi(pageToken == null ? url : url + (url.Contains("?") ? "&" : "?") + "pageToken=" + pageToken);
+				request.SetUrl(pageToken == null ? url : url + (url.Contains("?") ? "&" : "?") + "pageToken=" + pageToken);
 				ErrorHandler errorHandler = new ErrorHandler(context);
 				errorHandler.D(pagePaths, rootPath, true);
 				this.handler = new HttpCallHandler(request, errorHandler);
@@ -406,7 +406,7 @@ namespace SharePointConnector {
 						// The first page uses the URL that CreateRequest set. Only later pages add
 						// the token.
 						if (pageToken != null) {
-							request.mi(url + "&pageToken=" + AttributeMatcher.DS(pageToken));
+							request.SetUrl(url + "&pageToken=" + AttributeMatcher.DS(pageToken));
 						}
 						JsonStream stream = new JsonStream(context);
 						stream.ReadPathInput("/json/files");

@@ -142,9 +142,9 @@ namespace SharePointConnector {
 			// bodies come out the same on every run.
 			bool fixedBoundary = !AttributeMatcher.DT(AttributeMatcher.gB(settings.GetConnectionProperty("HTTPTestFile"), settings.GetConnectionProperty("GenerateHTTPTestFile")));
 			HttpRequest request = CreateRequest(settings.GetConnection(), "", settings.GetProperties());
-			request.mi("https://www.googleapis.com/batch/drive/v3");
+			request.SetUrl("https://www.googleapis.com/batch/drive/v3");
 			string boundary = fixedBoundary ? "guid" : AttributeMatcher.K();
-			request.Kp("multipart/mixed; boundary=batch_" + boundary);
+			request.SetContentType("multipart/mixed; boundary=batch_" + boundary);
 			string folderId = folder.GetHeader("GoogleDriveInternalId");
 			int contentId = 1;
 			string token = settings.GetProperties().jlu("token");
@@ -203,9 +203,9 @@ namespace SharePointConnector {
 		/// </summary>
 		protected internal static HttpRequest CreateRequest(EvdeFen.Sql.IDataConnection connection, string path, JsonNodeBuilder properties) {
 			HttpRequest request = new HttpRequest(properties, connection.GetLogger());
-			request.mi("https://www.googleapis.com/drive/v3" + path);
+			request.SetUrl("https://www.googleapis.com/drive/v3" + path);
 			request.s("Bearer " + properties.jlu("token"));
-			request.Kp("application/json");
+			request.SetContentType("application/json");
 			request.Kf("/json/error/message");
 			request.Kl("/json/error/code");
 			return request;

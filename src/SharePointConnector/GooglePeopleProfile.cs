@@ -24,13 +24,13 @@ namespace SharePointConnector
 
 			// Set the authorization and the content type
 			domTreeDriver.s("Bearer " + context.GetInput("token"));
-			domTreeDriver.Kp("application/json");
+			domTreeDriver.SetContentType("application/json");
 
 			// Set the doc json path to find error message
-			domTreeDriver.yn().Add("/json/error/message");
+			domTreeDriver.GetErrorPaths().Add("/json/error/message");
 
 			//Set the request endpoint
-			domTreeDriver.mi(url_of_get_authenticated_user_info + AttributeMatcher.DS("emailAddresses,names,photos"));
+			domTreeDriver.SetUrl(url_of_get_authenticated_user_info + AttributeMatcher.DS("emailAddresses,names,photos"));
 
 			HttpCall dom_tree_request = new HttpCall(domTreeDriver);
 

@@ -80,7 +80,7 @@ namespace SharePointConnector
 			// earlier, such as the redirect limit, are kept.
 			settings.D(base.context.GetInput(), DataTypeConverter.oL(base.context));
 
-			settings.mi(url);
+			settings.SetUrl(url);
 
 			settings.Ki(true);
 

@@ -621,7 +621,7 @@ namespace SharePointConnector
         /// </summary>
         private string ErrorMessage(byte[] reply)
         {
-            string message = FindValue(reply, request.yn());
+            string message = FindValue(reply, request.GetErrorPaths());
             string code = FindValue(reply, request.yM());
             StringBuilder text = new StringBuilder("HTTP protocol error. ").Append(statusCode).Append(' ').Append(statusDescription);
             if (!AttributeMatcher.DT(message))

@@ -59,7 +59,7 @@ namespace SharePointConnector
         protected HttpRequest NewRequest(string url, PropertyDictionary headers)
         {
             HttpRequest request = new HttpRequest();
-            request.mi(url);
+            request.SetUrl(url);
             request.mp(timeoutSeconds);
             request.Ks(true);
             request.xz(clientCert);
@@ -81,11 +81,11 @@ namespace SharePointConnector
                 string name = (string) names.GetValue();
                 if (AttributeMatcher.gh(name, "Content-Type"))
                 {
-                    request.Kp((string) headers.G(name));
+                    request.SetContentType((string) headers.G(name));
                 }
                 else
                 {
-                    request.K(name, (string) headers.G(name));
+                    request.AddHeader(name, (string) headers.G(name));
                 }
             }
             return request;

@@ -31,8 +31,8 @@ namespace SharePointConnector
             requestParams.AddParams(new string[0], new string[0]);
 
             HttpRequest request = new HttpRequest(props.GetProperties(), DataTypeConverter.oL(props.GetContext()));
-            request.mi(requestParams.BuildUrl());
-            request.Kp(null);
+            request.SetUrl(requestParams.BuildUrl());
+            request.SetContentType(null);
             request.mD(10000000);
 
             HttpCall call = new HttpCall(request);

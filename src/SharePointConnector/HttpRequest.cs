@@ -134,14 +134,9 @@ namespace SharePointConnector
         }
 
         // URL, method-independent headers and body description.
-        public void mi(string value)
-        {
-            url = value ?? "";
-        }
-
         public void SetUrl(string value)
         {
-            mi(value);
+            url = value ?? "";
         }
 
         public string GetUrl()
@@ -150,11 +145,6 @@ namespace SharePointConnector
         }
 
         public string h()
-        {
-            return url;
-        }
-
-        public string To()
         {
             return url;
         }
@@ -177,7 +167,7 @@ namespace SharePointConnector
         /// <summary>
         /// Adds a request header; an empty value removes it.
         /// </summary>
-        public void K(string name, string value)
+        public void AddHeader(string name, string value)
         {
             if (AttributeMatcher.DT(value))
             {
@@ -187,22 +177,12 @@ namespace SharePointConnector
             headers.Put(name, value);
         }
 
-        public void AddHeader(string name, string value)
-        {
-            K(name, value);
-        }
-
         /// <summary>
         /// The redirect mode (0 never followed, 1 always, 2 within the same scheme).
         /// </summary>
         public void Ky(int mode)
         {
             redirectMode = mode;
-        }
-
-        public int TI()
-        {
-            return redirectMode;
         }
 
         /// <summary>
@@ -244,19 +224,9 @@ namespace SharePointConnector
             return headers;
         }
 
-        public void Kp(string value)
-        {
-            contentType = value;
-        }
-
         public void SetContentType(string value)
         {
-            Kp(value);
-        }
-
-        public void KV(string value)
-        {
-            Kp(value);
+            contentType = value;
         }
 
         public string GetContentType()
@@ -445,11 +415,6 @@ namespace SharePointConnector
             }
         }
 
-        public ItemList<string> yn()
-        {
-            return errorMessagePaths;
-        }
-
         public ItemList<string> GetErrorPaths()
         {
             return errorMessagePaths;
@@ -578,11 +543,6 @@ namespace SharePointConnector
         public string TT()
         {
             return sslClientCert;
-        }
-
-        public string Tf()
-        {
-            return sslServerCert;
         }
 
         public string nG()
@@ -714,19 +674,9 @@ namespace SharePointConnector
             proxyPort = colon > 0 ? AttributeMatcher.go(text.Substring(colon + 1), 80) : 80;
         }
 
-        public string nS()
-        {
-            return proxyServer;
-        }
-
         public string nh()
         {
             return proxySslType;
-        }
-
-        public string na()
-        {
-            return proxyUser;
         }
 
         public string GetProxyServer()

@@ -101,7 +101,7 @@ using EvdeFen.Sql;
 				return true;
 			}
 			
-			if ((!AttributeMatcher.DT(request.Tf())) && (AttributeMatcher.Z(request.Tf()))) {
+			if ((!AttributeMatcher.DT(request.GetServerCert())) && (AttributeMatcher.Z(request.GetServerCert()))) {
 				return true;
 			}
 			
@@ -127,7 +127,7 @@ using EvdeFen.Sql;
 			
 			HttpRequest request = new HttpRequest(settings.GetProperties(), settings.GetLogger());
 			request.mD(10000000);
-			request.mi(url);
+			request.SetUrl(url);
 			request.f(settings.GetStringOrDefault("accept", ""));
 			request.Kf(settings.GetIndexedProperty("errormsgxpath", 0));
 			
@@ -175,7 +175,7 @@ using EvdeFen.Sql;
 					}
 				}
 				
-				request.mi(url);
+				request.SetUrl(url);
 				
 				if (method.Equals("GET") && (! AttributeMatcher.DT(data))) {
 					body = data;
@@ -200,7 +200,7 @@ using EvdeFen.Sql;
 				body = parameters.ToString();
 			}
 			
-			request.Kp(contentType);
+			request.SetContentType(contentType);
 			
 			bool signedWithOAuth = false;
 			

@@ -8,15 +8,15 @@ namespace SharePointConnector
     public void Execute(ConnectionContext context)
     {
         HttpRequest request = new HttpRequest(context.GetInput(), DataTypeConverter.oL(context));
-        request.mi("https://iam.bluemix.net/identity/token");
+        request.SetUrl("https://iam.bluemix.net/identity/token");
         request.s("Basic " + AttributeMatcher.yR(""));
-        request.Kp("application/x-www-form-urlencoded");
+        request.SetContentType("application/x-www-form-urlencoded");
         request.Ki(true);
         request.TM().Add("refresh_token");
         request.KH(true);
         request.Ty().Add("access_token");
         request.Ty().Add("refresh_token");
-        request.yn().Add("/json/errorMessage");
+        request.GetErrorPaths().Add("/json/errorMessage");
         request.yM().Add("/json/errorCode");
         HttpCall call = new HttpCall(request);
         if (AttributeMatcher.gS(context.GetInput("isRefreshToken"), false))

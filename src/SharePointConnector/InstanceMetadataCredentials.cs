@@ -59,7 +59,7 @@ namespace SharePointConnector
 				string aToken = GetMetadataToken(aSettings);
 				if (aToken != null)
 				{
-					requestCreator.K(tokenHeader, aToken.Trim());
+					requestCreator.AddHeader(tokenHeader, aToken.Trim());
 				}
 			}
 
@@ -67,7 +67,7 @@ namespace SharePointConnector
 			try
 			{
 				//Set our Url to the location where we retrieve credentials from an IAM Role
-				requestCreator.mi("http://169.254.169.254/latest/meta-data/iam/security-credentials");
+				requestCreator.SetUrl("http://169.254.169.254/latest/meta-data/iam/security-credentials");
 				iAMroles = new HttpResponseReader().D(request, "GET");
 			}
 			catch (Exception)
@@ -76,7 +76,7 @@ namespace SharePointConnector
 				//even if they aren't in an EC2 instance.
 				try
 				{
-					requestCreator.mi("http://169.254.169.254/latest/meta-data/iam/info");
+					requestCreator.SetUrl("http://169.254.169.254/latest/meta-data/iam/info");
 					iAMroles = new HttpResponseReader().D(request, "GET");
 				}
 				catch (Exception) 
@@ -114,7 +114,7 @@ namespace SharePointConnector
 			{
 				//Allow 404 status code from now, we'll want to handle this differently
 				requestCreator.Ks(true);
-				requestCreator.mi("http://169.254.169.254/latest/meta-data/iam/security-credentials/" + AttributeMatcher.yK(iAMroles));
+				requestCreator.SetUrl("http://169.254.169.254/latest/meta-data/iam/security-credentials/" + AttributeMatcher.yK(iAMroles));
 				iAMroles = new HttpResponseReader().D(request, "GET");
 			}
 			catch (Exception)
@@ -181,7 +181,7 @@ namespace SharePointConnector
 			HttpRequest requestCreator = new HttpRequest(aSettings, connection.GetLogger());
 
 			//The base URL for IMDSv1 requests.
-			requestCreator.mi("");
+			requestCreator.SetUrl("");
 
 			bool requestStatus;
 			try
@@ -209,9 +209,9 @@ namespace SharePointConnector
 			{
 				connection.SH("Attempting to retrieve an IMDSv2 Metadata Token.", 1);
 				HttpRequest requestCreator = new HttpRequest(aSettings, connection.GetLogger());
-				requestCreator.K(tokenTtlHeader, "300");
+				requestCreator.AddHeader(tokenTtlHeader, "300");
 				requestCreator.Ks(true);
-				requestCreator.mi("");
+				requestCreator.SetUrl("");
 
 				//Send out our request and log the response
 				return new HttpResponseReader().D(new HttpCall(requestCreator), "PUT");

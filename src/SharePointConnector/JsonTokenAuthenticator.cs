@@ -50,8 +50,8 @@ namespace SharePointConnector
 
 		private string GetSamlResponse(HttpRequest request, string accessToken)
 		{
-			request.mi(this.loginUrl);
-			request.Kp("application/json");
+			request.SetUrl(this.loginUrl);
+			request.SetContentType("application/json");
 			request.f("application/json");
 			request.s("bearer:" + accessToken);
 			var call = new HttpCall(request);
@@ -84,9 +84,9 @@ namespace SharePointConnector
 		private string GetAccessToken(HttpRequest request)
 		{
 			request.s("Basic: " + AttributeMatcher.yR(this.clientId + ":" + this.clientSecret));
-			request.Kp("application/json");
+			request.SetContentType("application/json");
 			request.f("application/json");
-			request.mi(this.tokenUrl);
+			request.SetUrl(this.tokenUrl);
 			var call = new HttpCall(request);
 			string result;
 			try

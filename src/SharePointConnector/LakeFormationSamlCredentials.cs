@@ -34,7 +34,7 @@ namespace SharePointConnector
 
 			var connectionSettings = new HttpRequest(aSettings, aConnection.GetLogger());
 			connectionSettings.f("application/json");
-			connectionSettings.Kp("application/json");
+			connectionSettings.SetContentType("application/json");
 			connectionSettings.Kw(metadataHeaders);
 
 			JsonBodyBuilder jsonBody = new JsonBodyBuilder();
@@ -49,7 +49,7 @@ namespace SharePointConnector
 				request.n(jsonBody.ToString());
 
 				//Set our request url and headers to use during the operation
-				connectionSettings.K("x-amz-date", DateTimeValue2.D().jSI("yyyyMMdd'T'HHmmssZ"));
+				connectionSettings.AddHeader("x-amz-date", DateTimeValue2.D().jSI("yyyyMMdd'T'HHmmssZ"));
 
 				//Set up the Service Authentication endpoint that is specific to AWS Lake Formation
 				string configuredRegion = aSettings.jlu("Region");
@@ -58,7 +58,7 @@ namespace SharePointConnector
 
 				string serviceUrl = "https://lakeformation." + AwsRegionMapper.BuildEndpoint(configuredRegion) + 
 					"/AssumeDecoratedRoleWithSAML";
-				connectionSettings.mi(serviceUrl);
+				connectionSettings.SetUrl(serviceUrl);
 
 				//Send the request needed to generate temporary credentials
 				string response = new HttpResponseReader().D(request, "POST");

@@ -944,10 +944,10 @@ namespace SharePointConnector
             httpCall = new HttpCall(request);
             request.s("Bearer " + this.settings.GetProperty("token"));
             request.mD(10000000);
-            request.Kp("application/");
+            request.SetContentType("application/");
             string baseUrl = GetBaseResourceUrl(descriptor.GetUri());
             string path = new SharePointGraphStorage.PathSplitter(descriptor.GetUri(), usesCustomDrive).Split().GetRelativePath();
-            request.mi(baseUrl + BuildItemPath(path) + ":/content");
+            request.SetUrl(baseUrl + BuildItemPath(path) + ":/content");
             httpCall.f(responseHandler);
             httpCall.L();
         }
@@ -977,7 +977,7 @@ namespace SharePointConnector
                 request.s("Bearer " + this.settings.GetProperty("token"));
                 string baseUrl = GetBaseResourceUrl(descriptor.GetUri());
                 string path = new SharePointGraphStorage.PathSplitter(descriptor.GetUri(), usesCustomDrive).Split().GetRelativePath();
-                request.mi(baseUrl + BuildItemPath(path));
+                request.SetUrl(baseUrl + BuildItemPath(path));
                 httpCall = new HttpCall(request);
                 httpCall.x();
                 return ConnectionStringParser2.IsSuccessStatusCode(httpCall.Z());
@@ -1121,10 +1121,10 @@ namespace SharePointConnector
         private string FetchPage(string url, string path, ResultReceiver handler)
         {
             HttpRequest request = new HttpRequest(this.settings.GetProperties(), this.settings.GetLogger());
-            request.mi(url);
+            request.SetUrl(url);
             request.s("Bearer " + this.settings.GetProperties().jlu("token"));
             request.f("application/json");
-            request.Kp("application/json");
+            request.SetContentType("application/json");
             string response = new HttpResponseReader().D(new HttpCall(request), "GET");
             JsonStream stream = new JsonStream(this.settings.GetContext());
             stream.SetTargetPath("/json/[@odata.nextLink]");

@@ -36,7 +36,7 @@ namespace SharePointConnector {
 			string url = "https://api.box.com/2.0/" + itemType.ToLower() + "/" + itemId;
 			HttpRequest request = new HttpRequest(input, DataTypeConverter.oL(context));
 			request.s("Bearer " + input.jlu("accesstoken"));
-			request.mi(url);
+			request.SetUrl(url);
 			request.f("*/*");
 			HttpClient client = new HttpClient();
 			HttpCall call = new HttpCall(request);

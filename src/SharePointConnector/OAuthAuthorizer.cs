@@ -82,7 +82,7 @@ namespace SharePointConnector {
          HttpCall headReq = new HttpCall(http);
          try {
             http.s("Bearer");
-            http.mi(siteUrl);
+            http.SetUrl(siteUrl);
             headReq.L();
          }
          catch (System.Exception ) {

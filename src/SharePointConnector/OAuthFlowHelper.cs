@@ -156,9 +156,9 @@ namespace SharePointConnector
                 }
             }
             HttpRequest request = source.GetRequest();
-            request.mi(source.GetTokenUrl());
+            request.SetUrl(source.GetTokenUrl());
             request.f("application/json");
-            request.Kp("application/x-www-form-urlencoded");
+            request.SetContentType("application/x-www-form-urlencoded");
             request.Ks(true);
             request.Ki(source.IsRequestHidden());
             request.TM().Add("client_secret");

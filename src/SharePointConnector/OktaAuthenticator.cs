@@ -324,7 +324,7 @@ namespace SharePointConnector
 
 		private string SendRequest(string url, string text, string method, HttpRequest request)
 		{
-			request.mi(url);
+			request.SetUrl(url);
 			request.y("None");
 			if (!AttributeMatcher.DT(this.apiToken))
 			{
@@ -335,7 +335,7 @@ namespace SharePointConnector
 			if (!AttributeMatcher.DT(text))
 			{
 				call.n(text);
-				request.Kp("application/json");
+				request.SetContentType("application/json");
 			}
 
 			string result;

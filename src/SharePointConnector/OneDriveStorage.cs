@@ -29,7 +29,7 @@ namespace SharePointConnector
 			request.s("Bearer " + settings.GetProperty("token"));
 			request.mD(10000000);
 			
-			request.mi(BuildItemUrl(node) + "/content");
+			request.SetUrl(BuildItemUrl(node) + "/content");
 			
 			call.f(handler);
 			call.L();
@@ -83,7 +83,7 @@ namespace SharePointConnector
 				node = ResolveSharedNode(node);
 				HttpRequest request = new HttpRequest(settings.GetProperties(), settings.GetLogger());
 				request.s("Bearer " + settings.GetProperty("token"));
-				request.mi(BuildItemUrl(node));
+				request.SetUrl(BuildItemUrl(node));
 				call = new HttpCall(request);
 				call.x();
 				return ConnectionStringParser2.IsSuccessStatusCode(call.Z());
@@ -97,8 +97,8 @@ namespace SharePointConnector
 		{
 			HttpRequest request = new HttpRequest(settings.GetProperties(), settings.GetLogger());
 			request.s("Bearer " + settings.GetProperty("token"));
-			request.mi(BuildItemUrl(source) + "/copy");
-			request.Kp("application/json");
+			request.SetUrl(BuildItemUrl(source) + "/copy");
+			request.SetContentType("application/json");
 			
 			JsonBodyBuilder body = new JsonBodyBuilder();
 			
@@ -114,8 +114,8 @@ namespace SharePointConnector
 		{
 			HttpRequest request = new HttpRequest(settings.GetProperties(), settings.GetLogger());
 			request.s("Bearer " + settings.GetProperty("token"));
-			request.mi(BuildItemUrl(source));
-			request.Kp("application/json");
+			request.SetUrl(BuildItemUrl(source));
+			request.SetContentType("application/json");
 			
 			JsonBodyBuilder body = new JsonBodyBuilder();
 			
@@ -221,10 +221,10 @@ namespace SharePointConnector
 		{
 			HttpRequest request = new HttpRequest(settings.GetProperties(), settings.GetLogger());
 			
-			request.mi(url);
+			request.SetUrl(url);
 			request.s("Bearer " + settings.GetProperties().jlu("token"));
 			request.f("application/json");
-			request.Kp("application/json");
+			request.SetContentType("application/json");
 			
 			string data = (new HttpResponseReader()).D(new HttpCall(request), "GET");
 			

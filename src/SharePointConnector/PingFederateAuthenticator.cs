@@ -56,8 +56,8 @@ namespace SharePointConnector
 				tokenType
 			});
 			var requestPacket = DataTypeConverter.uD(this.connection);
-			requestPacket.mi(this.loginUrl);
-			requestPacket.Kp("application/soap+xml");
+			requestPacket.SetUrl(this.loginUrl);
+			requestPacket.SetContentType("application/soap+xml");
 			requestPacket.Ki(true);
 			if (AttributeMatcher.gh(this.scheme, "Basic"))
 			{

@@ -96,7 +96,7 @@ namespace SharePointConnector
     public static void SignRequest(HttpRequest request, string url, string accessKey, string secretKey, string region)
     {
       DateTimeValue2 now = DateTimeValue2.D();
-      request.K("x-amz-date", now.jSI("yyyyMMdd'T'HHmmssZ"));
+      request.AddHeader("x-amz-date", now.jSI("yyyyMMdd'T'HHmmssZ"));
       request.s(AwsRegionMapper.BuildAuthorizationHeader("s3", accessKey, secretKey, now, region, "get", url, "", request.yj()));
     }
   }

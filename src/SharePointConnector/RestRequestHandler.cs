@@ -64,20 +64,20 @@ namespace SharePointConnector
         if (!AttributeMatcher.DT(this.context.GetInput("token")))
           this.settings.s("Bearer " + this.context.GetInput("token"));
         else if (!AttributeMatcher.DT(this.context.GetInput("AccessKey")) && !AttributeMatcher.DT(this.context.GetInput("SecretKey")) && !AttributeMatcher.DT(this.context.GetInput("Region")))
-          RegionEndpointResolver.SignRequest(this.settings, this.settings.To(), this.context.GetInput("AccessKey"), this.context.GetInput("SecretKey"), this.context.GetInput("Region"));
+          RegionEndpointResolver.SignRequest(this.settings, this.settings.GetUrl(), this.context.GetInput("AccessKey"), this.context.GetInput("SecretKey"), this.context.GetInput("Region"));
         else
           throw ValidationErrorFactory.CreateError("500", "Access Token is null.", Array.Empty<object>());
         if (AttributeMatcher.DT(this.context.GetInput("ibm-service-instance-id")))
           return;
-        this.settings.K("ibm-service-instance-id", this.context.GetInput("ibm-service-instance-id"));
+        this.settings.AddHeader("ibm-service-instance-id", this.context.GetInput("ibm-service-instance-id"));
     }
 
       public override void ApplyContentType()
     {
         if (AttributeMatcher.gS(this.context.GetInput("isJobs"), false))
-          this.settings.Kp("application/json");
+          this.settings.SetContentType("application/json");
         else
-          this.settings.Kp("application/xml");
+          this.settings.SetContentType("application/xml");
     }
 
       public override void ThrowIfError(Exception error)

@@ -141,7 +141,7 @@ namespace SharePointConnector
 			errorPaths.MI("errorcodepath", new string[] { "/json/code" });
 			request.Ko(errorPaths);
 			
-			request.mi(url);
+			request.SetUrl(url);
 			
 			if (scheme.Equals(AuthScheme.Hmac)) {
 				RegionEndpointResolver.SignRequest(request, url, accessKey, secretKey, region);

@@ -155,8 +155,8 @@ internal class SharePointClientBase : FileSource, IClientListener {
 			CookieParser cookieParser = CookieParser.T(cookies);
 			request.L(cookieParser.G(), cookieParser.o());
 		}
-		request.K("Accept", "application/json; odata=verbose");
-		request.mi(url);
+		request.AddHeader("Accept", "application/json; odata=verbose");
+		request.SetUrl(url);
 		return request;
 	}
 

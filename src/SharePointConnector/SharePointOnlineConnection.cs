@@ -498,12 +498,12 @@ namespace SharePointConnector {
 			TextBuilder af = new TextBuilder();
 			TextBuilder aj = new TextBuilder();
 			k.mp(GetTimeoutSeconds());
-			k.mi(SiteRoot.GetText());
+			k.SetUrl(SiteRoot.GetText());
 			k.Ky(1);
 			t.Set(SiteRoot.GetText());
 			Exception ak = null;
 			try {
-				k.K("X-IDCRL_ACCEPTED","t");
+				k.AddHeader("X-IDCRL_ACCEPTED","t");
 				ReceiveResponse("get", m, k); 
 			}
 			catch(Exception ce) {
@@ -574,14 +574,14 @@ namespace SharePointConnector {
 			}
 			z.Set(t.GetText());
 			z.AppendText(aj.GetText());
-			k.mi("");
+			k.SetUrl("");
 			SecurityCookies.Clear();
 			SecurityCookiesExpiry.Clear();
 			string ap = an.GetHost();
-			if (!AttributeMatcher.DT(base.request.nS())) {
+			if (!AttributeMatcher.DT(base.request.GetProxyServer())) {
 				if (!AttributeMatcher.gh(base.request.nh(),"TUNNEL")) {
-					if (AttributeMatcher.DT(base.request.na())) {
-						ap = base.request.nS();
+					if (AttributeMatcher.DT(base.request.GetProxyUser())) {
+						ap = base.request.GetProxyServer();
 					}
 				}
 			}
@@ -639,8 +639,8 @@ namespace SharePointConnector {
 				aa.ReplaceFirst("PARAM_IDCRL_SERVICE_TARGET",af.GetText());
 				aa.ReplaceFirst("PARAM_IDCRL_POLICY",ac.GetText());
 				k.y(GetAuthSchemeName(0));
-				k.Kp("application/soap+xml; charset=utf-8");
-				k.mi(StsEndpoint.GetText());
+				k.SetContentType("application/soap+xml; charset=utf-8");
+				k.SetUrl(StsEndpoint.GetText());
 				m.n(aa.GetText());
 				SetAttachmentsEnabled(true);
 				AddPath("/Envelope/Body/RequestSecurityTokenResponse/"); 
@@ -669,8 +669,8 @@ namespace SharePointConnector {
 					aa.AppendNormalized(SsoDomain.GetText());
 				}
 				aa.AppendText("");
-				k.Kp("application/x-www-form-urlencoded");
-				k.mi(aq);
+				k.SetContentType("application/x-www-form-urlencoded");
+				k.SetUrl(aq);
 				m.n(aa.GetText());
 				SetAttachmentsEnabled(true);
 				AddPath("/RealmInfo/");
@@ -684,7 +684,7 @@ namespace SharePointConnector {
 					TextBuilder bu = new TextBuilder();
 					TextBuilder bv = new TextBuilder();
 					bool by = false;
-					k.mi(bp.GetText());
+					k.SetUrl(bp.GetText());
 					bu.Set(an.GetHost());
 					LookupStoredUser(bu.GetText(),bv);
 					if (bv.GetLength() != 0) {
@@ -699,7 +699,7 @@ namespace SharePointConnector {
 						throw new SoapException(913,"Found another user in credential manager, please check your credentials.");
 					}
 				}
-				k.Kp("application/soap+xml");
+				k.SetContentType("application/soap+xml");
 				TextBuilder bq = new TextBuilder();
 				TextBuilder br = new TextBuilder();
 				GetTimestamps(bq,br);
@@ -743,7 +743,7 @@ namespace SharePointConnector {
 				aa.ReplaceFirst("PARAM_CREATEDTIME",bq.GetText());
 				aa.ReplaceFirst("PARAM_EXPIREDTIME",br.GetText());
 				m.n(aa.GetText());
-				k.mi(bp.GetText());
+				k.SetUrl(bp.GetText());
 				shouldParseResponse = false;
 				ReceiveResponse("post", m, k); 
 				string bs = ReadAssertion();
@@ -786,8 +786,8 @@ namespace SharePointConnector {
 				aa.ReplaceFirst("PARAM_IDCRL_SERVICE_TARGET",af.GetText());
 				aa.ReplaceFirst("PARAM_IDCRL_POLICY",ac.GetText());
 				k.y(GetAuthSchemeName(0));
-				k.Kp("application/soap+xml; charset=utf-8");
-				k.mi(StsEndpoint.GetText());
+				k.SetContentType("application/soap+xml; charset=utf-8");
+				k.SetUrl(StsEndpoint.GetText());
 				m.n(aa.GetText());
 				SetAttachmentsEnabled(true);
 				pathList.Clear();
@@ -810,9 +810,9 @@ namespace SharePointConnector {
 				SecurityCookiesExpiry.AppendText(cg.jSI("yyyy-MM-dd'T'HH:mm:ssZ"));
 			}
 			m = new HttpCall(k);
-			k.Kp("");
+			k.SetContentType("");
 			k.s(cf.GetText());
-			k.mi(z.GetText());
+			k.SetUrl(z.GetText());
 			k.Ky(GetHttpStatusCode());
 			try {
 				m.L();
@@ -922,9 +922,9 @@ namespace SharePointConnector {
 				z.AppendText("/");
 			}
 			z.AppendText(AuthenticationEndpoint.GetText());
-			ao.mi(z.GetText());
-			ao.Kp("text/xml; charset='UTF-8'");
-			ao.K("SOAPAction","http://schemas.microsoft.com/sharepoint/soap/Login");
+			ao.SetUrl(z.GetText());
+			ao.SetContentType("text/xml; charset='UTF-8'");
+			ao.AddHeader("SOAPAction","http://schemas.microsoft.com/sharepoint/soap/Login");
 			k.n(aa.GetText());
 			t = m.h(k);
 			ab.Set(t);

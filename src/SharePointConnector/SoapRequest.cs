@@ -126,7 +126,7 @@ namespace SharePointConnector
 		public void SetSoapAction(String action)
 		{
 			soap_action = action != null ? action : "";
-			request.K("SOAPAction", soap_action);
+			request.AddHeader("SOAPAction", soap_action);
 		}//SetSoapAction
 
 		public void SetMethodName(string t)
@@ -195,7 +195,7 @@ namespace SharePointConnector
 
 		internal int GetStatusValue()
 		{
-			return request.TI();
+			return request.GetRedirectMode();
 		}//GetStatusValue
 
 		public void SetTimeout(int value)
@@ -268,7 +268,7 @@ namespace SharePointConnector
 
 		internal void SetDomain(string d1)
 		{
-			request.mi(d1);
+			request.SetUrl(d1);
 		}//SetDomain
 
 		internal string GetEndpoint()
@@ -278,7 +278,7 @@ namespace SharePointConnector
 
 		internal void SetContentType(string c)
 		{
-			request.Kp(c);
+			request.SetContentType(c);
 		}//SetContentType
 
 		protected internal void SendBytes(byte[] m)
@@ -429,7 +429,7 @@ namespace SharePointConnector
 		{
 			HttpRequest soap = new HttpRequest();
 			soap.D(context.GetInput(), DataTypeConverter.oL(this.context));
-			soap.Kp(GetContentType());
+			soap.SetContentType(GetContentType());
 			soap.Ko(GetFaultCodeAndMessagePath());
 			return soap;
 		}//CreateRequest
@@ -467,7 +467,7 @@ namespace SharePointConnector
 
 		public void AddRequestHeader(string p_s, string d_s)
 		{
-			request.K(p_s,d_s);
+			request.AddHeader(p_s,d_s);
 		}//AddRequestHeader
 
 		public int GetHttpStatusCode()

@@ -69,25 +69,25 @@ namespace SharePointConnector {
 				attributes.AddPath("/json/content_modified_at", modifiedAt.T((string)null, true), JsonPatchOperation.A);
 			}
 			request = new HttpRequest(input, DataTypeConverter.oL(context));
-			request.mi(url);
+			request.SetUrl(url);
 			request.s("Bearer " + input.jlu("accesstoken"));
 			request.f("*/*");
-			request.K("Expect", "100-Continue");
-			request.K("Timeout", "0");
-			request.K("Proxy-Connection", "Keep-Alive");
+			request.AddHeader("Expect", "100-Continue");
+			request.AddHeader("Timeout", "0");
+			request.AddHeader("Proxy-Connection", "Keep-Alive");
 			asUserId = context.GetInput("AsUserId");
 			if (!AttributeMatcher.DT(asUserId)) {
-				request.K("As-User", asUserId);
+				request.AddHeader("As-User", asUserId);
 			}
 			hash = context.GetInput("Hash");
 			if (!AttributeMatcher.DT(hash)) {
-				request.K("content-md5", hash);
+				request.AddHeader("content-md5", hash);
 			}
 			ifMatch = context.GetInput("IfMatch");
 			// if-match is sent only for new versions, so the upload applies only when the current
 			// version matches.
 			if (isNewVersion && !AttributeMatcher.DT(ifMatch)) {
-				request.K("if-match", ifMatch);
+				request.AddHeader("if-match", ifMatch);
 			}
 			call = new HttpCall(request);
 			call.D("attributes", attributes.ToString());
