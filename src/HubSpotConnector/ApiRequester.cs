@@ -136,7 +136,7 @@ namespace HubSpotConnector
             }
             List<string> names = new List<string>();
             foreach (IResponse row in rows)
-                foreach (DictionaryEntry entry in row.wh())
+                foreach (DictionaryEntry entry in row.GetNames())
                     if (!names.Contains((string)entry.Key, StringComparer.OrdinalIgnoreCase)) names.Add((string)entry.Key);
             ColumnInfo[] metadata = names.Select((n, i) => new ColumnInfo(n, (int)DataType.VARCHAR, 2000)).ToArray();
             int affected = query.IsStoredProcedure() ? -1 : rows.Count(r => !StringUtil.EqualsIgnoreCase(r.GetValue("Success"), "false"));
@@ -212,7 +212,7 @@ namespace HubSpotConnector
         private static Hashtable Values(IResponse row)
         {
             Hashtable values = new Hashtable(StringComparer.OrdinalIgnoreCase);
-            foreach (DictionaryEntry entry in row.wh()) values[entry.Key] = row.GetValue((string)entry.Key);
+            foreach (DictionaryEntry entry in row.GetNames()) values[entry.Key] = row.GetValue((string)entry.Key);
             return values;
         }
 

@@ -157,8 +157,8 @@ namespace HubSpotConnector
         {
             if (names == null) return;
             foreach (IResponse row in results)
-                foreach (DictionaryEntry entry in new Hashtable(row.wh()))
-                    if (!StringUtil.em(names, (string)entry.Key, true)) row.wM((string)entry.Key);
+                foreach (DictionaryEntry entry in new Hashtable(row.GetNames()))
+                    if (!StringUtil.em(names, (string)entry.Key, true)) row.ClearValue((string)entry.Key);
         }
     }
 }

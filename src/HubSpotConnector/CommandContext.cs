@@ -55,8 +55,8 @@ namespace HubSpotConnector
             Parameters.SetValue("requesttype", StringUtil.Coalesce(V, "GET"));
             Parameters.SetValue("postdata", A.Body);
             Parameters.SetValue("repeatelement", StringUtil.Coalesce(j, StringUtil.Coalesce(A.RepeatPath(), "/json")));
-            Parameters.wM("staticxpaths");
-            Parameters.wM("staticnames");
+            Parameters.ClearValue("staticxpaths");
+            Parameters.ClearValue("staticnames");
             int count = 0;
             foreach (KeyValuePair<string, string> source in A.Sources())
             {
@@ -72,7 +72,7 @@ namespace HubSpotConnector
         {
             foreach (IResponse row in rows)
             {
-                foreach (System.Collections.DictionaryEntry entry in row.wh())
+                foreach (System.Collections.DictionaryEntry entry in row.GetNames())
                     Context.SetColumnValue((string)entry.Key, row.GetValue((string)entry.Key));
                 Context.WriteRow();
             }

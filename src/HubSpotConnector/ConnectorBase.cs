@@ -123,11 +123,11 @@ namespace HubSpotConnector
         protected void WriteNestedRows(IResponse row, IConnectionSettings output)
         {
             int count = 1;
-            foreach (DictionaryEntry entry in row.wh()) count = System.Math.Max(count, row.ws((string)entry.Key));
+            foreach (DictionaryEntry entry in row.GetNames()) count = System.Math.Max(count, row.GetValueCount((string)entry.Key));
             for (int i = 0; i < count; i++)
             {
-                foreach (DictionaryEntry entry in row.wh())
-                    output.SetColumnValue((string)entry.Key, row.ws((string)entry.Key) > 1 ? row.Rw((string)entry.Key, i) : row.GetValue((string)entry.Key));
+                foreach (DictionaryEntry entry in row.GetNames())
+                    output.SetColumnValue((string)entry.Key, row.GetValueCount((string)entry.Key) > 1 ? row.GetIndexedValue((string)entry.Key, i) : row.GetValue((string)entry.Key));
                 output.WriteRow();
             }
         }
@@ -163,7 +163,7 @@ namespace HubSpotConnector
         /// <summary>Writes the values of the row as an output row.</summary>
         protected void P(IResponse row, IConnectionSettings output)
         {
-            foreach (DictionaryEntry entry in row.wh()) output.SetColumnValue((string)entry.Key, row.GetValue((string)entry.Key));
+            foreach (DictionaryEntry entry in row.GetNames()) output.SetColumnValue((string)entry.Key, row.GetValue((string)entry.Key));
             output.WriteRow();
         }
 
@@ -181,10 +181,10 @@ namespace HubSpotConnector
             IResponse input = (IResponse)d.Nc("input");
             Response copy = new Response();
             if (input == null) return copy;
-            foreach (DictionaryEntry entry in input.wh())
+            foreach (DictionaryEntry entry in input.GetNames())
             {
                 string name = (string)entry.Key;
-                for (int i = 0; i < input.ws(name); i++) copy.SetIndexedValue(name, input.Rw(name, i), i);
+                for (int i = 0; i < input.GetValueCount(name); i++) copy.SetIndexedValue(name, input.GetIndexedValue(name, i), i);
             }
             return copy;
         }
@@ -208,7 +208,7 @@ namespace HubSpotConnector
         /// <summary>Trims the value of the name at the index.</summary>
         public static void q(string name, IResponse row, int index)
         {
-            string value = row.Rw(name, index);
+            string value = row.GetIndexedValue(name, index);
             if (value != null) row.SetIndexedValue(name, value.Trim(), index);
         }
 

@@ -54,8 +54,8 @@ namespace HubSpotConnector
 			
 			bool isDeltaEngine = (this.engineKind == EndpointCatalog.EndpointKind.Delta);
 			if (isDeltaEngine) {
-				requestRow.wM("aggregatexpaths");
-				requestRow.wM("aggregatenames");
+				requestRow.ClearValue("aggregatexpaths");
+				requestRow.ClearValue("aggregatenames");
 			}
 
 			ColumnInfo[] columns = ColumnMapper.q(iDataConnection, sqlQueryStatement.GetTableName());
@@ -66,8 +66,8 @@ namespace HubSpotConnector
 				 if (isagg) {
 				 	bool flag = (this.engineKind == EndpointCatalog.EndpointKind.Delta);
 				 	if (flag) {
-				 		requestRow.RT("aggregatexpaths", prefix + columns[i].GetExtraInfo("other:relativexpath"));
-				 		requestRow.RT("aggregatenames", columns[i].GetColumnName());
+				 		requestRow.AddValue("aggregatexpaths", prefix + columns[i].GetExtraInfo("other:relativexpath"));
+				 		requestRow.AddValue("aggregatenames", columns[i].GetColumnName());
 				 	}
 				 } else {
 				 	bool relexistx =  StringUtil.IsNullOrEmpty(columns[i].GetExtraInfo("other:relativexpath"));
@@ -116,7 +116,7 @@ namespace HubSpotConnector
 
 				request.SetValue("url", restUrl);
 				request.SetValue("repeatelement", engineType);
-				this.paramIndex = request.ws("paramnames");
+				this.paramIndex = request.GetValueCount("paramnames");
 				this.limitParamName = EndpointCatalog.W(engine);
 				bool unavail = StringUtil.IsNullOrEmpty(this.limitParamName);
 				if (!unavail) {
@@ -172,8 +172,8 @@ namespace HubSpotConnector
 			
 			// The paging parameters used to collect ids must not leak into the by-id requests that
 			// follow.
-			request.wM("paramnames");
-			request.wM("paramvalues");
+			request.ClearValue("paramnames");
+			request.ClearValue("paramvalues");
 			
 			bool isauthed = !StringUtil.IsNullOrEmpty(iDataConnection.GetConnectionProperty("oauthaccesstoken"));
 			if (!isauthed) {
@@ -256,7 +256,7 @@ namespace HubSpotConnector
 
 		private void AddStaticColumns(string prefix, ColumnInfo[] columns) {
 			
-			int num = request.ws("staticnames");
+			int num = request.GetValueCount("staticnames");
 			ColumnInfo ci;
 			ColumnInfo[] array = columns;
 			for (int i = 0; i < array.Length; i++) {
@@ -316,14 +316,14 @@ namespace HubSpotConnector
 		}
 		
 		public void HandleResponse(IResponse response) {
-			context.GetRow().wY(true);
+			context.GetRow().SetMarked(true);
 			bool hasTimestamp = this.timestamps.RK() > 0;
 			if (hasTimestamp) {
 				response.SetValue("LastUpdatedTime", this.timestamps.hB(0));
 			}
-			FormParameters envHashTable = (FormParameters)response.wh();
+			FormParameters envHashTable = (FormParameters)response.GetNames();
 			IKeyEnumerator keys = envHashTable.n();
-			ValueList alEnv = (ValueList)response.wR();
+			ValueList alEnv = (ValueList)response.GetValues();
 			ValueList alData = null;
 			// For the non-Delta engines, response values are placed into a row laid out by
 			// columnIndexes, and unmapped columns stay null. For Delta, the response layout is
@@ -345,8 +345,8 @@ namespace HubSpotConnector
 				this.columnIndexes = envHashTable;
 				alData = alEnv;
 			}
-			context.GetRow().wh((System.Collections.ArrayList)alData);
-			context.GetRow().wX((System.Collections.Hashtable)columnIndexes);
+			context.GetRow().SetValues((System.Collections.ArrayList)alData);
+			context.GetRow().SetNames((System.Collections.Hashtable)columnIndexes);
 			// When the engine is not Delta, rowCount grows once per fetch, because FetchPage
 			// clears rowCounted. Delta counts every response.
 			bool flag = this.rowCounted && this.engineKind != EndpointCatalog.EndpointKind.Delta;
@@ -409,10 +409,10 @@ namespace HubSpotConnector
 			{
 				string key; string val;
 				staticPaths = new LookupTable<string,string>();
-				for (int i = 0; i < request.ws("staticxpaths"); ++i)
+				for (int i = 0; i < request.GetValueCount("staticxpaths"); ++i)
 				{
-					key = request.Rw("staticnames", i);
-					val = request.Rw("staticxpaths", i);
+					key = request.GetIndexedValue("staticnames", i);
+					val = request.GetIndexedValue("staticxpaths", i);
 					val = StringUtil.eU(val, "/json/*/", "");
 					staticPaths.L(key.ToLower(), val.ToLower());
 				}

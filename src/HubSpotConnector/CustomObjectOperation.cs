@@ -128,26 +128,26 @@ namespace HubSpotConnector
         /// </summary>
         private void AddValue(string d, string f, PayloadBuilder r, bool w, bool y = false)
         {
-            if (w && Parameters.ws(f) < 1)
+            if (w && Parameters.GetValueCount(f) < 1)
             {
                 throw new ConnectorException("500", "At least ObjectName, ObjectLabelSingular, ObjectLabelPlural, PropertyName, PropertyLabel and PrimaryDisplayProperty are required when creating a Custom Object.");
             }
 
-            for (int aq = 0; aq < Parameters.ws(f); aq++)
+            for (int aq = 0; aq < Parameters.GetValueCount(f); aq++)
             {
                 ConnectorBase.q(f, Parameters, aq);
                 // Empty rows are skipped, so indexes in the JSON can have gaps where rows were
                 // blank.
-                if (StringUtil.IsNullOrEmpty(Parameters.Rw(f, aq)))
+                if (StringUtil.IsNullOrEmpty(Parameters.GetIndexedValue(f, aq)))
                 {
                     continue;
                 }
 
                 if (StringUtil.eX(d, "[{1}]", true))
                 {
-                    for (int ar = 0; ar < StringUtil.nR(Parameters.Rw(f, aq), ",").Length; ar++)
+                    for (int ar = 0; ar < StringUtil.nR(Parameters.GetIndexedValue(f, aq), ",").Length; ar++)
                     {
-                        string @as = StringUtil.nR(Parameters.Rw(f, aq), ",")[ar];
+                        string @as = StringUtil.nR(Parameters.GetIndexedValue(f, aq), ",")[ar];
                         // Each list item is trimmed and blank items are dropped, so "a,,b"
                         // produces entries at indexes 0 and 2.
                         string ax = StringUtil.Yt(@as);
@@ -160,7 +160,7 @@ namespace HubSpotConnector
                 }
                 else
                 {
-                    r.k("/json" + StringUtil.nd(d, aq.ToString()), y ? Parameters.Rw(f, aq).ToLower() : Parameters.Rw(f, aq), ParamSource<ValueKind>.W);
+                    r.k("/json" + StringUtil.nd(d, aq.ToString()), y ? Parameters.GetIndexedValue(f, aq).ToLower() : Parameters.GetIndexedValue(f, aq), ParamSource<ValueKind>.W);
                 }
             }
         }
@@ -177,10 +177,10 @@ namespace HubSpotConnector
         public void HandleResponse(IResponse d)
         {
             IResponse f = Context.NF();
-            f.wY(true);
+            f.SetMarked(true);
             // Both the new row and the current result row are flagged before filling, and their
             // contents are then copied into the current row.
-            Context.GetRow().wY(true);
+            Context.GetRow().SetMarked(true);
             if (StringUtil.EqualsIgnoreCase(d.GetValue("status"), "error"))
             {
                 f.SetValue("Success", "false");
@@ -202,8 +202,8 @@ namespace HubSpotConnector
                     f.SetValue("Success", d.GetValue("success"));
                 }
             }
-            Context.GetRow().wX(f.wh());
-            Context.GetRow().wh(f.wR());
+            Context.GetRow().SetNames(f.GetNames());
+            Context.GetRow().SetValues(f.GetValues());
             Context.WriteRow();
         }
 

@@ -118,18 +118,18 @@ namespace HubSpotConnector
         /// </summary>
         private void AddValue(string d, string f, PayloadBuilder r, bool w, bool y = false)
         {
-            if (w && Parameters.ws(f) < 1)
+            if (w && Parameters.GetValueCount(f) < 1)
             {
                 throw new ConnectorException("500",
                     "At least ObjectFullyQualifiedName or TableName, PropertyName, PropertyLabel, PropertyGroupName, PropertyType and PropertyFieldType are required when creating a Custom Property.");
             }
 
-            for (int aq = 0; aq < Parameters.ws(f); aq++)
+            for (int aq = 0; aq < Parameters.GetValueCount(f); aq++)
             {
                 ConnectorBase.q(f, Parameters, aq);
-                if (!StringUtil.IsNullOrEmpty(Parameters.Rw(f, aq)))
+                if (!StringUtil.IsNullOrEmpty(Parameters.GetIndexedValue(f, aq)))
                 {
-                    r.k("/json" + StringUtil.nd(d, aq.ToString()), y ? Parameters.Rw(f, aq).ToLower() : Parameters.Rw(f, aq), ParamSource<ValueKind>.W);
+                    r.k("/json" + StringUtil.nd(d, aq.ToString()), y ? Parameters.GetIndexedValue(f, aq).ToLower() : Parameters.GetIndexedValue(f, aq), ParamSource<ValueKind>.W);
                 }
             }
         }
@@ -146,8 +146,8 @@ namespace HubSpotConnector
         public void HandleResponse(IResponse d)
         {
             IResponse f = Context.NF();
-            f.wY(true);
-            Context.GetRow().wY(true);
+            f.SetMarked(true);
+            Context.GetRow().SetMarked(true);
             if (StringUtil.EqualsIgnoreCase(d.GetValue("status"), "error"))
             {
                 f.SetValue("Success", "false");
@@ -166,8 +166,8 @@ namespace HubSpotConnector
                     f.SetValue("Success", d.GetValue("success"));
                 }
             }
-            Context.GetRow().wX(f.wh());
-            Context.GetRow().wh(f.wR());
+            Context.GetRow().SetNames(f.GetNames());
+            Context.GetRow().SetValues(f.GetValues());
             Context.WriteRow();
         }
 

@@ -25,7 +25,7 @@ namespace HubSpotConnector
             return new ParameterSets(settings.Access.Run(SqlParser.Parse("SELECT * FROM [" + table.GetName() + "]"), null).Select(row =>
             {
                 QueryParameterCollection values = new QueryParameterCollection();
-                foreach (DictionaryEntry entry in row.wh()) values.Add(new QueryParameter((string)entry.Key, row.GetValue((string)entry.Key)));
+                foreach (DictionaryEntry entry in row.GetNames()) values.Add(new QueryParameter((string)entry.Key, row.GetValue((string)entry.Key)));
                 return values;
             }));
         }

@@ -97,7 +97,7 @@ namespace HubSpotConnector
 		{
 			row.SetValue("ErrorMessage", row.GetValue("message"));
 			// A row is marked a success only when the response has no "message" field.
-			row.SetValue("Success", row.ws("message") == 0 ? "true" : "false");
+			row.SetValue("Success", row.GetValueCount("message") == 0 ? "true" : "false");
 			row.SetValue("AffectedRows", "1");
 
 			this.b.Add((object)row);

@@ -135,9 +135,9 @@ namespace HubSpotConnector
 
 					// Extra attributes from the previous column are cleared so they don't carry
 					// into the next row.
-					if (base.Context.GetRow().wX())
+					if (base.Context.GetRow().HasNames())
 					{
-						base.Context.GetRow().wh().Clear();
+						base.Context.GetRow().GetNames().Clear();
 					}
 
 					// Table, schema and catalog default to the current table and connection when

@@ -15,34 +15,34 @@ namespace HubSpotConnector
         void SetValue(string name, string value);
 
         /// <summary>Appends a value to the name.</summary>
-        void RT(string name, string value);
+        void AddValue(string name, string value);
 
         /// <summary>Sets the value of the name at the index.</summary>
         void SetIndexedValue(string name, string value, int index);
 
         /// <summary>The value of the name at the index.</summary>
-        string Rw(string name, int index);
+        string GetIndexedValue(string name, int index);
 
         /// <summary>How many values the name holds.</summary>
-        int ws(string name);
+        int GetValueCount(string name);
 
-        void wM(string name);
+        void ClearValue(string name);
 
         /// <summary>The name to position table.</summary>
-        FormParameters wh();
+        FormParameters GetNames();
 
-        void wh(ArrayList values);
+        void SetValues(ArrayList values);
 
         /// <summary>The values by position.</summary>
-        ValueList wR();
+        ValueList GetValues();
 
-        void wX(Hashtable names);
+        void SetNames(Hashtable names);
 
         /// <summary>True when the row holds any name.</summary>
-        bool wX();
+        bool HasNames();
 
         /// <summary>Marks the row as holding output.</summary>
-        void wY(bool value);
+        void SetMarked(bool value);
 
         string GetId();
 

@@ -51,7 +51,7 @@ namespace HubSpotConnector
                         if (TextHelper.i(A, "ContactPropertiesHistory") || TextHelper.i(A, "dealpropertieshistory") || TextHelper.i(A, "companypropertieshistory"))
                         {
                             AddPropertyHistoryElements(repeatElement);
-                            if (base.Parameters.ws("propertyrepeatelement") == 0)
+                            if (base.Parameters.GetValueCount("propertyrepeatelement") == 0)
                                 return;
                         }
                         else
@@ -330,9 +330,9 @@ namespace HubSpotConnector
                                 break;
                             previousToken = nextPageToken;
                             bool replaced = false;
-                            for (int index = 0; index < base.Parameters.ws("paramnames"); index++)
+                            for (int index = 0; index < base.Parameters.GetValueCount("paramnames"); index++)
                             {
-                                if (base.Parameters.Rw("paramnames", index).Equals(pagingParam))
+                                if (base.Parameters.GetIndexedValue("paramnames", index).Equals(pagingParam))
                                 {
                                     base.Parameters.SetIndexedValue("paramvalues", nextPageToken, index);
                                     replaced = true;
@@ -341,8 +341,8 @@ namespace HubSpotConnector
                             }
                             if (!replaced)
                             {
-                                base.Parameters.RT("paramnames", pagingParam);
-                                base.Parameters.RT("paramvalues", nextPageToken);
+                                base.Parameters.AddValue("paramnames", pagingParam);
+                                base.Parameters.AddValue("paramvalues", nextPageToken);
                             }
                             nextPageToken = null;
                             settings.VA(new HubSpotPagedExecutor(), base.Parameters, this, settings.NF());
@@ -550,7 +550,7 @@ namespace HubSpotConnector
             }
             if (isFirstRow || endpoint == EndpointCatalog.EndpointKind.CompanyContacts)
             {
-                rowColumns = (FormParameters)row.wh();
+                rowColumns = (FormParameters)row.GetNames();
                 if (columns != null)
                 {
                     foreach (ColumnInfo column in columns)
@@ -607,9 +607,9 @@ namespace HubSpotConnector
                 row.SetValue("companyId", lastCompanyId);
                 MergePropertyValue(row, sharedParams);
             }
-            base.Context.GetRow().wY(true);
-            base.Context.GetRow().wh(row.wR());
-            base.Context.GetRow().wX(row.wh());
+            base.Context.GetRow().SetMarked(true);
+            base.Context.GetRow().SetValues(row.GetValues());
+            base.Context.GetRow().SetNames(row.GetNames());
             if (StringUtil.EqualsIgnoreCase(A, "Pages") && "0".Equals(row.GetValue("DeletedAt")))
             {
                 base.Context.SetColumnValue("DeletedAt", null);
@@ -722,8 +722,8 @@ namespace HubSpotConnector
         }
         public static void MergePropertyValue(IResponse row, LookupTable<string, string> propertyNames)
         {
-            FormParameters rowColumns = (FormParameters)row.wh();
-            ValueList values = (ValueList)row.wR();
+            FormParameters rowColumns = (FormParameters)row.GetNames();
+            ValueList values = (ValueList)row.GetValues();
             if (rowColumns.ContainsKey("propertyname"))
             {
                 int index = (int)rowColumns.f("propertyname");

@@ -88,7 +88,7 @@ namespace HubSpotConnector
             for (int i = 0; i < W.v(); i++)
             {
                 string name = W.i(i).GetColumnName();
-                string value = row.wh().ContainsKey(name) ? row.GetValue(name) : row.GetValue(StringUtil.Coalesce(A.Source(name), name));
+                string value = row.GetNames().ContainsKey(name) ? row.GetValue(name) : row.GetValue(StringUtil.Coalesce(A.Source(name), name));
                 base.Context.SetColumnValue(name, value);
             }
             t++;

@@ -29,9 +29,9 @@ namespace HubSpotConnector
 
         public string GetProperty(string name) => input.GetValue(name);
 
-        public string hB(string name, int index) => input.Rw(name, index);
+        public string hB(string name, int index) => input.GetIndexedValue(name, index);
 
-        public int Np(string name) => input.ws(name);
+        public int Np(string name) => input.GetValueCount(name);
 
         /// <summary>The named object; "input" is this context's own input row.</summary>
         public object Nc(string name) => name == "input" ? input : objects[name];

@@ -12,14 +12,14 @@ namespace HubSpotConnector
 
         internal bool Marked { get; private set; }
 
-        public string GetValue(string name) => Rw(name, 0);
+        public string GetValue(string name) => GetIndexedValue(name, 0);
 
         /// <summary>Sets the (first) value of the name; a name ending in "#" adds one more value to the name without it.</summary>
         public void SetValue(string name, string value)
         {
             if (name.EndsWith("#"))
             {
-                RT(name.Substring(0, name.Length - 1), value);
+                AddValue(name.Substring(0, name.Length - 1), value);
                 return;
             }
             object index = names.f(name);
@@ -34,11 +34,11 @@ namespace HubSpotConnector
             }
         }
 
-        public void RT(string name, string value) => SetIndexedValue(name, value, ws(name));
+        public void AddValue(string name, string value) => SetIndexedValue(name, value, GetValueCount(name));
 
         public void SetIndexedValue(string name, string value, int index)
         {
-            if (index == 0 && ws(name) <= 1)
+            if (index == 0 && GetValueCount(name) <= 1)
             {
                 SetValue(name, value);
                 return;
@@ -55,7 +55,7 @@ namespace HubSpotConnector
             slot.D(index, value);
         }
 
-        public string Rw(string name, int index)
+        public string GetIndexedValue(string name, int index)
         {
             object position = names.f(name);
             if (position == null) return null;
@@ -65,7 +65,7 @@ namespace HubSpotConnector
             return index == 0 ? (string)value : null;
         }
 
-        public int ws(string name)
+        public int GetValueCount(string name)
         {
             object position = names.f(name);
             if (position == null) return 0;
@@ -74,23 +74,23 @@ namespace HubSpotConnector
             return slot != null ? slot.Count : (value == null ? 0 : 1);
         }
 
-        public void wM(string name)
+        public void ClearValue(string name)
         {
             object position = names.f(name);
             if (position != null) values.D((int)position, null);
         }
 
-        public FormParameters wh() => names;
+        public FormParameters GetNames() => names;
 
-        public void wh(ArrayList list)
+        public void SetValues(ArrayList list)
         {
             values = list as ValueList ?? new ValueList();
             if (!(list is ValueList)) values.AddRange(list);
         }
 
-        public ValueList wR() => values;
+        public ValueList GetValues() => values;
 
-        public void wX(Hashtable table)
+        public void SetNames(Hashtable table)
         {
             names = table as FormParameters;
             if (names == null)
@@ -100,9 +100,9 @@ namespace HubSpotConnector
             }
         }
 
-        public bool wX() => names.Count > 0;
+        public bool HasNames() => names.Count > 0;
 
-        public void wY(bool value) => Marked = value;
+        public void SetMarked(bool value) => Marked = value;
 
         public string GetId() => GetValue("id");
 
@@ -119,7 +119,7 @@ namespace HubSpotConnector
         {
             if (name != "*")
             {
-                wM(name);
+                ClearValue(name);
                 return;
             }
             names = new FormParameters();

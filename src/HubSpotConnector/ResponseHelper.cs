@@ -16,8 +16,8 @@ namespace HubSpotConnector
             {
                 if (i > 0)
                 {
-                    settings.GetRow().wX((System.Collections.Hashtable)row.wh().Clone());
-                    settings.GetRow().wh((System.Collections.ArrayList)row.wR().Clone());
+                    settings.GetRow().SetNames((System.Collections.Hashtable)row.GetNames().Clone());
+                    settings.GetRow().SetValues((System.Collections.ArrayList)row.GetValues().Clone());
                 }
                 settings.WriteRow();
             }

@@ -183,8 +183,8 @@ namespace HubSpotConnector
             foreach (object value in H) any |= value != null;
             if (!any && !pushEmptyRows) return;
             // The rows share the column table, so names a consumer adds to it hold for every row.
-            cmd.GetRow().wX(aqm);
-            cmd.GetRow().wh(H);
+            cmd.GetRow().SetNames(aqm);
+            cmd.GetRow().SetValues(H);
             cmd.WriteRow();
         }
 

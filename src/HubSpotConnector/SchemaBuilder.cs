@@ -468,8 +468,8 @@ namespace HubSpotConnector
 		public override void ProcessRecord(IResponse row)
 		{
 			if (s == null)
-				ColumnMapper.R((FormParameters)(object)row.wh(), ((CommandContext)this).W, Query.GetStatement(), V, "other:mirrortooutput");
-			ColumnMapper.k((FormParameters)(object)row.wh(), (ValueList)(object)row.wR(), V);
+				ColumnMapper.R((FormParameters)(object)row.GetNames(), ((CommandContext)this).W, Query.GetStatement(), V, "other:mirrortooutput");
+			ColumnMapper.k((FormParameters)(object)row.GetNames(), (ValueList)(object)row.GetValues(), V);
 			base.ProcessRecord(row);
 		}
 
