@@ -85,7 +85,7 @@ namespace HubSpotConnector
         public static bool hO(IConnectionSettings d)
         {
             string wanted = d.GetProperty("schemaname");
-            IDataConnection connection = d.Nc("connection") as IDataConnection;
+            IDataConnection connection = d.GetObject("connection") as IDataConnection;
             return StringUtil.IsNullOrEmpty(wanted) || connection == null || StringUtil.EqualsIgnoreCase(wanted, connection.GetSchemaName());
         }
 
@@ -108,7 +108,7 @@ namespace HubSpotConnector
             return new RequestContext(new Response(), objects, new List<IResponse>());
         }
 
-        private static IDataConnection Connection(IConnectionSettings d) => (IDataConnection)d.Nc("connection");
+        private static IDataConnection Connection(IConnectionSettings d) => (IDataConnection)d.GetObject("connection");
 
         /// <summary>The table of the operation's connection.</summary>
         public static TableInfo P(IConnectionSettings d, string table, bool required)

@@ -21,9 +21,9 @@ namespace HubSpotConnector
         protected void Prepare(IConnectionSettings d)
         {
             LoadSettings(d);
-            s = (RequestBuilder)d.Nc("requestbuilder");
-            H = (TableInfo)d.Nc("table");
-            ColumnCollection columns = (ColumnCollection)d.Nc("columns");
+            s = (RequestBuilder)d.GetObject("requestbuilder");
+            H = (TableInfo)d.GetObject("table");
+            ColumnCollection columns = (ColumnCollection)d.GetObject("columns");
             if (columns != null) W = columns;
         }
 

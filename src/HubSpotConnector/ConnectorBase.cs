@@ -171,14 +171,14 @@ namespace HubSpotConnector
         {
             Context = d;
             Parameters = Copy(d);
-            DataConnection = (ConnectionSettings)d.Nc("connection");
-            Query = (EvdeFen.Sql.SqlParser)d.Nc("query");
+            DataConnection = (ConnectionSettings)d.GetObject("connection");
+            Query = (EvdeFen.Sql.SqlParser)d.GetObject("query");
             TableName = d.GetProperty("tablename");
         }
 
         private static IResponse Copy(IConnectionSettings d)
         {
-            IResponse input = (IResponse)d.Nc("input");
+            IResponse input = (IResponse)d.GetObject("input");
             Response copy = new Response();
             if (input == null) return copy;
             foreach (DictionaryEntry entry in input.GetNames())

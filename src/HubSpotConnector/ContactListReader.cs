@@ -33,10 +33,10 @@ namespace HubSpotConnector
 			
         	string prefix = EndpointCatalog.k(engineKind);
 
-			IDataConnection iDataConnection = (IDataConnection) settings.Nc("connection");
+			IDataConnection iDataConnection = (IDataConnection) settings.GetObject("connection");
 			
 			PagingFetcher fetcher = new PagingFetcher(iDataConnection, this);
-			SqlParser sqlParser = (SqlParser) settings.Nc("query");
+			SqlParser sqlParser = (SqlParser) settings.GetObject("query");
 			SqlQueryStatement sqlQueryStatement = sqlParser.GetSelect();
 			
 			this.limit = sqlQueryStatement.GetLimit();
@@ -87,7 +87,7 @@ namespace HubSpotConnector
 			this.nextRows = context.GetProperty("rows@next");
         	string cont = "";
 			EvaluationContext agoHelper = new EvaluationContext();
-			SqlParser queryParser = (SqlParser)settings.Nc("query");
+			SqlParser queryParser = (SqlParser)settings.GetObject("query");
 			var tableMeta = ColumnMapper.Z(settings, queryParser.GetStatement().GetTableName());
 			agoHelper.i(tableMeta);
 			bool showlistmetasetting = ((ConnectionSettings)iDataConnection).Vz("ShowListMemberships", true);
@@ -448,7 +448,7 @@ namespace HubSpotConnector
 			this.rowCounted = false;
 		    bool flag9 = this.mode.Equals("getids");
 	        if (flag9) {
-		        IResponse[] rows = context.ud((ConnectorBase2)new HubSpotPagedExecutor(), request, context.NF());
+		        IResponse[] rows = context.ExecuteForRows((ConnectorBase2)new HubSpotPagedExecutor(), request, context.NewRow());
 		        foreach (IResponse row in rows) {
 		        	long longval = StringUtil.ParseLong(row.GetValue("lastUpdatedTime"), -1L);
 		        	bool flag = this.modifiedSince > 0;

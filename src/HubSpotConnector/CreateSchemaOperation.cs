@@ -13,7 +13,7 @@ namespace HubSpotConnector
     {
         public void Execute(IConnectionSettings d)
         {
-            ConnectionSettings connection = (ConnectionSettings)d.Nc("connection");
+            ConnectionSettings connection = (ConnectionSettings)d.GetObject("connection");
             string table = d.GetProperty("TableName");
             if (StringUtil.IsNullOrEmpty(table)) throw new ConnectorException("500", "TableName is required to create a schema file.");
             string file = d.GetProperty("FileName");

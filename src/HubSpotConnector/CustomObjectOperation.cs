@@ -176,7 +176,7 @@ namespace HubSpotConnector
         /// <param name="d">Object containing the response from the API.</param>
         public void HandleResponse(IResponse d)
         {
-            IResponse f = Context.NF();
+            IResponse f = Context.NewRow();
             f.SetMarked(true);
             // Both the new row and the current result row are flagged before filling, and their
             // contents are then copied into the current row.

@@ -145,7 +145,7 @@ namespace HubSpotConnector
         /// <param name="d">Object containing the response from the API.</param>
         public void HandleResponse(IResponse d)
         {
-            IResponse f = Context.NF();
+            IResponse f = Context.NewRow();
             f.SetMarked(true);
             Context.GetRow().SetMarked(true);
             if (StringUtil.EqualsIgnoreCase(d.GetValue("status"), "error"))

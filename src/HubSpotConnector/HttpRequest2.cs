@@ -32,7 +32,7 @@ namespace HubSpotConnector
             if (!StringUtil.IsNullOrEmpty(token)) H.x("Authorization: Bearer " + token);
         }
 
-        private string Property(string name) => (settings.Nc("connection") as EvdeFen.Sql.IDataConnection)?.GetConnectionProperty(name);
+        private string Property(string name) => (settings.GetObject("connection") as EvdeFen.Sql.IDataConnection)?.GetConnectionProperty(name);
 
         /// <summary>The URL with the scheme, host and port of the URL property, when it is set.</summary>
         internal string Rebase(string url)

@@ -123,7 +123,7 @@ namespace HubSpotConnector
 
 		public static void ApplyOAuthScopes(IConnectionSettings settings, HttpClientRequest request)
 		{
-			ConnectionSettings connection = (ConnectionSettings)settings.Nc("connection");
+			ConnectionSettings connection = (ConnectionSettings)settings.GetObject("connection");
 
 			// Scope sources are tried in order: the RequiredScopes setting, then the
 			// OAuthRequiredScopes property with commas turned to spaces, then the built-in list.

@@ -17,18 +17,18 @@ namespace HubSpotConnector
         /// <param name="res">The <see cref="IConnectionSettings" /> to see information for the request being executed.</param>
         public void Execute(IConnectionSettings res)
         {
-            HttpRequest @oauth = new HttpRequest(res.NO());
+            HttpRequest @oauth = new HttpRequest(res.GetRequestOptions());
             this.url = res.GetProperty("url");
             // Names and values are paired by index, so unequal counts are rejected before any URL
             // text is built.
-            if ((res.Np("paramnames") != res.Np("paramvalues")))
+            if ((res.GetPropertyCount("paramnames") != res.GetPropertyCount("paramvalues")))
             {
                 throw ErrorMessageCatalog.CreateError("ExecuteRequest", "The number of input parameter names must match the number of parameter values.");
             }
             // Only the first appended parameter adds "?" and only when the URL has none; later
             // ones are joined with "&".
             bool @addquestionmark = (this.url.IndexOf("?") == -1);
-            for (int @i = 0; (@i < res.Np("paramnames")); @i++)
+            for (int @i = 0; (@i < res.GetPropertyCount("paramnames")); @i++)
             {
                 if (@addquestionmark)
                 {
@@ -44,7 +44,7 @@ namespace HubSpotConnector
                         this.url = (this.url + "&");
                     }
                 }
-                this.url = (this.url + (StringUtil.UrlEncode(res.hB("paramnames", @i)) + ("=" + StringUtil.UrlEncode(res.hB("paramvalues", @i)))));
+                this.url = (this.url + (StringUtil.UrlEncode(res.GetProperty("paramnames", @i)) + ("=" + StringUtil.UrlEncode(res.GetProperty("paramvalues", @i)))));
             }
             // Drops a trailing "?" or "&" left on the base URL when no parameters follow, so "a?"
             // is sent as "a".
@@ -52,7 +52,7 @@ namespace HubSpotConnector
             {
                 this.url = TextHelper.v(this.url, 0, (this.url.Length - 1));
             }
-            HttpClientRequest @info = HttpClientRequest.pC(res.NO());
+            HttpClientRequest @info = HttpClientRequest.pC(res.GetRequestOptions());
             @info.o("2.0");
             // The token is requested by default; only an explicit false for requireaccesstoken
             // sends the request without it.
@@ -73,18 +73,18 @@ namespace HubSpotConnector
             @paths.a("/json/total", "total");
             @paths.a("/json/has-more", "has-more");
             @paths.a("/json/hasMore", "has-more");
-            for (int @i = 0; (@i < res.Np("staticxpaths")); @i++)
+            for (int @i = 0; (@i < res.GetPropertyCount("staticxpaths")); @i++)
             {
-                @paths.a(res.hB("staticxpaths", @i), res.hB("staticnames", @i));
+                @paths.a(res.GetProperty("staticxpaths", @i), res.GetProperty("staticnames", @i));
             }
-            for (int @i = 0; (@i < res.Np("elementmap:path")); @i++)
+            for (int @i = 0; (@i < res.GetPropertyCount("elementmap:path")); @i++)
             {
-                @paths.a(res.hB("elementmap:path", @i), res.hB("elementmap:name", @i));
+                @paths.a(res.GetProperty("elementmap:path", @i), res.GetProperty("elementmap:name", @i));
             }
             FormParameters @metaPaths = new FormParameters();
-            for (int @i = 0; (@i < res.Np("aggregatexpaths")); @i++)
+            for (int @i = 0; (@i < res.GetPropertyCount("aggregatexpaths")); @i++)
             {
-                @metaPaths.a(res.hB("aggregatexpaths", @i), res.hB("aggregatenames", @i));
+                @metaPaths.a(res.GetProperty("aggregatexpaths", @i), res.GetProperty("aggregatenames", @i));
             }
             // The row builder is created here and read by the data callbacks and SendRequest, so
             // it must be set before the request is sent.
@@ -104,12 +104,12 @@ namespace HubSpotConnector
             this.rowBuilder.x(@metaPaths);
             this.rowBuilder.VV(StringUtil.Coalesce(res.GetProperty("aggregateformat"), "json"));
             this.rowBuilder.b(RowWriter.apf);
-            if ((res.Np("subrepeatpath") > 0))
+            if ((res.GetPropertyCount("subrepeatpath") > 0))
             {
                 SchemaList<String> @subrepeatpath = new SchemaList<string>();
-                for (int @i = 0; (@i < res.Np("subrepeatpath")); @i++)
+                for (int @i = 0; (@i < res.GetPropertyCount("subrepeatpath")); @i++)
                 {
-                    @subrepeatpath.Add(res.hB("subrepeatpath", @i));
+                    @subrepeatpath.Add(res.GetProperty("subrepeatpath", @i));
                 }
                 this.rowBuilder.t(@subrepeatpath);
                 this.rowBuilder.Vd(false);
@@ -156,15 +156,15 @@ namespace HubSpotConnector
             SchemaList<string> @pars = new SchemaList<string>();
             // IsSinkEnabled is only valid here because Execute turns sink mode on before it calls
             // this method.
-            if (((res.Np("propertyrepeatelement") > 0) && this.rowBuilder.IsSinkEnabled()))
+            if (((res.GetPropertyCount("propertyrepeatelement") > 0) && this.rowBuilder.IsSinkEnabled()))
             {
-                for (int @i = 0; (@i < res.Np("propertyrepeatelement")); @i++)
+                for (int @i = 0; (@i < res.GetPropertyCount("propertyrepeatelement")); @i++)
                 {
-                    String @propRepeatElement = res.hB("propertyrepeatelement", @i);
+                    String @propRepeatElement = res.GetProperty("propertyrepeatelement", @i);
                     /* Build combined repeat elements/ID combinations */
-                    if (res.Np("idlist") > 0) {
-                        for (int @j = 0; (@j < res.Np("idlist")); @j++) {
-                            String @id = res.hB("idlist", @j);
+                    if (res.GetPropertyCount("idlist") > 0) {
+                        for (int @j = 0; (@j < res.GetPropertyCount("idlist")); @j++) {
+                            String @id = res.GetProperty("idlist", @j);
                             // The contacts and deals prefixes are swapped for the id as a whole,
                             // so "/json/contacts/x" becomes "/json/<id>/x"; any other path only
                             // has the id added after "/json".
@@ -183,9 +183,9 @@ namespace HubSpotConnector
             }
             else
             {
-                for (int @i = 0; (@i < res.Np("repeatelement")); @i++)
+                for (int @i = 0; (@i < res.GetPropertyCount("repeatelement")); @i++)
                 {
-                    @pars.Add(res.hB("repeatelement", @i));
+                    @pars.Add(res.GetProperty("repeatelement", @i));
                 }
             }
             return @pars;

@@ -10,18 +10,18 @@ namespace HubSpotConnector
         string GetProperty(string name);
 
         /// <summary>The input value of the name at the index.</summary>
-        string hB(string name, int index);
+        string GetProperty(string name, int index);
 
         /// <summary>How many input values the name has.</summary>
-        int Np(string name);
+        int GetPropertyCount(string name);
 
         /// <summary>The named object ("connection", "query", "stream:content", ...).</summary>
-        object Nc(string name);
+        object GetObject(string name);
 
-        void hg(string name, object value);
+        void SetObject(string name, object value);
 
         /// <summary>The request options set as "opsettings".</summary>
-        object NO();
+        object GetRequestOptions();
 
         /// <summary>Sets a value of the current output row.</summary>
         void SetColumnValue(string name, string value);
@@ -30,7 +30,7 @@ namespace HubSpotConnector
         void WriteRow();
 
         /// <summary>A new empty row.</summary>
-        IResponse NF();
+        IResponse NewRow();
 
         /// <summary>The current output row.</summary>
         IResponse GetRow();
@@ -39,12 +39,12 @@ namespace HubSpotConnector
         void ExecuteRequest(ConnectorBase2 executor, IResponse request, IPageConsumer consumer);
 
         /// <summary>As ExecuteRequest, with the row the executor starts writing to.</summary>
-        void VA(ConnectorBase2 executor, IResponse request, IPageConsumer consumer, IResponse row);
+        void ExecuteRequest(ConnectorBase2 executor, IResponse request, IPageConsumer consumer, IResponse row);
 
         /// <summary>Runs the executor with the request's settings and returns the rows of the answer.</summary>
-        IResponse[] ud(ConnectorBase2 executor, IResponse request, IResponse row);
+        IResponse[] ExecuteForRows(ConnectorBase2 executor, IResponse request, IResponse row);
 
         /// <summary>Runs another handler with the given input values, writing to the same output.</summary>
-        void hI(ConnectorBase2 handler, IResponse input);
+        void RunHandler(ConnectorBase2 handler, IResponse input);
     }
 }

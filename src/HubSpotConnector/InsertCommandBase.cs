@@ -16,7 +16,7 @@ namespace HubSpotConnector
         public void Execute(IConnectionSettings d)
         {
             Prepare(d);
-            IResultSet2 batch = d.Nc("batch") as IResultSet2;
+            IResultSet2 batch = d.GetObject("batch") as IResultSet2;
             if (batch != null)
             {
                 EJ();

@@ -16,7 +16,7 @@ namespace HubSpotConnector
             StringUtil.RequireValue(id, "The key of the record to delete must be given as " + (key == null ? "its key" : key.GetColumnName()) + " = value.");
             Parameters.SetValue("url", LegacyDeleteOperation.Url(DataConnection, TableName) + "/" + StringUtil.UrlEncode(id));
             Parameters.SetValue("requesttype", "DELETE");
-            Context.ud(new HubSpotPagedExecutor(), Parameters, Context.NF());
+            Context.ExecuteForRows(new HubSpotPagedExecutor(), Parameters, Context.NewRow());
             Context.SetColumnValue(key.GetColumnName(), id);
             Context.SetColumnValue("Success", "true");
             Context.WriteRow();

@@ -14,11 +14,11 @@ namespace HubSpotConnector
             if (StringUtil.EqualsIgnoreCase(operation, "ContactStatistics"))
             {
                 Parameters.SetValue("tablename", operation);
-                d.hI(new ListRequestBuilder(), Parameters);
+                d.RunHandler(new ListRequestBuilder(), Parameters);
                 return;
             }
             // GetTotalCountFromRecent: the total a list endpoint gives for EndpointUrl (TotalCountReader).
-            d.hI(StringUtil.EqualsIgnoreCase(operation, "GetTotalCountFromRecent") ? (ConnectorBase2)new TotalCountReader() : new OperationDispatcher(), Parameters);
+            d.RunHandler(StringUtil.EqualsIgnoreCase(operation, "GetTotalCountFromRecent") ? (ConnectorBase2)new TotalCountReader() : new OperationDispatcher(), Parameters);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace HubSpotConnector
         {
             LoadSettings(settings);
             this.t();
-            pageProvider = (PageProvider)settings.Nc("pageprovider");
+            pageProvider = (PageProvider)settings.GetObject("pageprovider");
             if (E.GetStatementType() == StatementType.SELECT)
             {
                 b();
@@ -322,7 +322,7 @@ namespace HubSpotConnector
                             base.Parameters.SetValue("requesttype", "POST");
                             base.Parameters.SetValue("postdata", dky.sn());
                         }
-                        settings.VA(new HubSpotPagedExecutor(), base.Parameters, this, settings.NF());
+                        settings.ExecuteRequest(new HubSpotPagedExecutor(), base.Parameters, this, settings.NewRow());
                         string previousToken = null;
                         while (!StringUtil.IsNullOrEmpty(nextPageToken) && pageRowCount == 0)
                         {
@@ -345,7 +345,7 @@ namespace HubSpotConnector
                                 base.Parameters.AddValue("paramvalues", nextPageToken);
                             }
                             nextPageToken = null;
-                            settings.VA(new HubSpotPagedExecutor(), base.Parameters, this, settings.NF());
+                            settings.ExecuteRequest(new HubSpotPagedExecutor(), base.Parameters, this, settings.NewRow());
                         }
                     }
                 }
@@ -373,7 +373,7 @@ namespace HubSpotConnector
                 repeatElement = EndpointCatalog.k(kind);
                 base.Parameters.SetValue("url", url);
                 base.Parameters.SetValue("repeatelement", repeatElement);
-                IResponse[] results = settings.ud(new HubSpotPagedExecutor(), base.Parameters, settings.NF());
+                IResponse[] results = settings.ExecuteForRows(new HubSpotPagedExecutor(), base.Parameters, settings.NewRow());
                 if (kind == EndpointCatalog.EndpointKind.ContactStatistics && results.Length > 0)
                 {
                     IResponse statistics = results[0];
@@ -403,7 +403,7 @@ namespace HubSpotConnector
                 }
             }
             base.Parameters.SetValue("url", url);
-            settings.VA(new HubSpotPagedExecutor(), base.Parameters, this, settings.NF());
+            settings.ExecuteRequest(new HubSpotPagedExecutor(), base.Parameters, this, settings.NewRow());
         }
         private void AddPropertyHistoryElements(string repeatElement)
         {

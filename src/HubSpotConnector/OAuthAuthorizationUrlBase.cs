@@ -14,7 +14,7 @@ namespace HubSpotConnector
 
         public void Execute(IConnectionSettings d)
         {
-            ConnectionSettings connection = (ConnectionSettings)d.Nc("connection");
+            ConnectionSettings connection = (ConnectionSettings)d.GetObject("connection");
             HttpClientRequest request = new HttpClientRequest();
             request.eW().a("client_id", StringUtil.Coalesce(d.GetProperty("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
             BuildAuthorizationParams(d, request);

@@ -9,7 +9,7 @@ namespace HubSpotConnector
     {
         public override void BuildTokenParams(IConnectionSettings c, HttpClientRequest d)
         {
-            ConnectionSettings connection = (ConnectionSettings)c.Nc("connection");
+            ConnectionSettings connection = (ConnectionSettings)c.GetObject("connection");
             FormParameters form = d.eW();
             form.a("grant_type", "refresh_token");
             form.Remove("code");

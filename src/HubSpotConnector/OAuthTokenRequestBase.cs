@@ -16,7 +16,7 @@ namespace HubSpotConnector
 
         public void Execute(IConnectionSettings d)
         {
-            ConnectionSettings connection = (ConnectionSettings)d.Nc("connection");
+            ConnectionSettings connection = (ConnectionSettings)d.GetObject("connection");
             HttpClientRequest request = new HttpClientRequest();
             FormParameters form = request.eW();
             form.a("grant_type", "authorization_code");

@@ -25,47 +25,47 @@ namespace HubSpotConnector
             if (StringUtil.EqualsIgnoreCase(name, "GetOAuthAccessToken"))
             {
                 // OAuth GetOAuthAccessToken
-                d.hI(new OAuthTokenRequest(), Parameters);
+                d.RunHandler(new OAuthTokenRequest(), Parameters);
             }
             else if (StringUtil.EqualsIgnoreCase(name, "GetOAuthAuthorizationURL"))
             {
                 // Proceed GetOAuthAuthorizationURL
-                d.hI(new OAuthAuthorizationUrlRequest(), Parameters);
+                d.RunHandler(new OAuthAuthorizationUrlRequest(), Parameters);
             }
             else if (StringUtil.EqualsIgnoreCase(name, "RefreshOAuthAccessToken"))
             {
                 // Proceed RefreshOAuthAccessToken
-                d.hI(new StateCleanupFilter(), Parameters);
+                d.RunHandler(new StateCleanupFilter(), Parameters);
             }
             else if (StringUtil.EqualsIgnoreCase(name, "GetTotalCountForQuery"))
             {
                 // Proceed to GetTotalCountForQuery
-                d.hI(new TotalCountOperation(), Parameters);
+                d.RunHandler(new TotalCountOperation(), Parameters);
             }
             else if (StringUtil.EqualsIgnoreCase(name, "CreateSchema"))
             {
                 // Proceed to CreateSchema
-                d.hI(new CreateSchemaOperation(), Parameters);
+                d.RunHandler(new CreateSchemaOperation(), Parameters);
             }
             else if (StringUtil.EqualsIgnoreCase(name, "UploadFile"))
             {
                 // Proceed to UploadFile
-                d.hI(new FileUploadHandler(), Parameters);
+                d.RunHandler(new FileUploadHandler(), Parameters);
             }
             else if (StringUtil.em(new string[] { "CreateCustomObject", "UpdateCustomObject", "DeleteCustomObject" }, name, true))
             {
                 // Proceed to Manager Custom Objects
-                d.hI(new CustomObjectOperation(), Parameters);
+                d.RunHandler(new CustomObjectOperation(), Parameters);
             }
             else if (StringUtil.em(new string[] { "CreateCustomProperty", "UpdateCustomProperty", "DeleteCustomProperty" }, name, true))
             {
                 // Proceed to Manager Custom Properties
-                d.hI(new CustomPropertyOperation(), Parameters);
+                d.RunHandler(new CustomPropertyOperation(), Parameters);
             }
             else if (StringUtil.EqualsIgnoreCase(name, "DeleteFile"))
             {
                 // Proceed to delete files
-                d.hI(new FileGdprDeleteOperation(), Parameters);
+                d.RunHandler(new FileGdprDeleteOperation(), Parameters);
             }
             else
             {

@@ -30,7 +30,7 @@ namespace HubSpotConnector
             Parameters.SetValue("url", LegacyDeleteOperation.Url(DataConnection, TableName) + (contacts ? "/vid/" + StringUtil.UrlEncode(id) + "/profile" : "/" + StringUtil.UrlEncode(id)));
             Parameters.SetValue("requesttype", contacts ? "POST" : "PUT");
             Parameters.SetValue("postdata", body.ToString());
-            Context.ud(new HubSpotPagedExecutor(), Parameters, Context.NF());
+            Context.ExecuteForRows(new HubSpotPagedExecutor(), Parameters, Context.NewRow());
             Context.SetColumnValue(key.GetColumnName(), id);
             Context.SetColumnValue("Success", "true");
             Context.WriteRow();

@@ -133,8 +133,8 @@ namespace HubSpotConnector
                 row.SetValue("from.id", Text(k.Select(item, "/id")));
                 row.SetValue("to.id", Text(k.Select(link, "/id")));
             }
-            for (int i = 0; i < M.Np("staticxpaths"); i++)
-                row.SetValue(M.hB("staticnames", i), Text(k.Select(root, M.hB("staticxpaths", i))));
+            for (int i = 0; i < M.GetPropertyCount("staticxpaths"); i++)
+                row.SetValue(M.GetProperty("staticnames", i), Text(k.Select(root, M.GetProperty("staticxpaths", i))));
             M.WriteRow();
         }
 

@@ -29,16 +29,16 @@ namespace HubSpotConnector
 
         public string GetProperty(string name) => input.GetValue(name);
 
-        public string hB(string name, int index) => input.GetIndexedValue(name, index);
+        public string GetProperty(string name, int index) => input.GetIndexedValue(name, index);
 
-        public int Np(string name) => input.GetValueCount(name);
+        public int GetPropertyCount(string name) => input.GetValueCount(name);
 
         /// <summary>The named object; "input" is this context's own input row.</summary>
-        public object Nc(string name) => name == "input" ? input : objects[name];
+        public object GetObject(string name) => name == "input" ? input : objects[name];
 
-        public void hg(string name, object value) => objects[name] = value;
+        public void SetObject(string name, object value) => objects[name] = value;
 
-        public object NO() => objects["opsettings"] ?? new HttpClientRequest { Connection = objects["connection"] as EvdeFen.Sql.IDataConnection };
+        public object GetRequestOptions() => objects["opsettings"] ?? new HttpClientRequest { Connection = objects["connection"] as EvdeFen.Sql.IDataConnection };
 
         public void SetColumnValue(string name, string value) => current.SetValue(name, value);
 
@@ -48,7 +48,7 @@ namespace HubSpotConnector
             current = new Response();
         }
 
-        public IResponse NF() => new Response();
+        public IResponse NewRow() => new Response();
 
         public IResponse GetRow() => current;
 
@@ -57,14 +57,14 @@ namespace HubSpotConnector
             executor.Execute(new RequestContext(request, objects, consumer.HandleResponse));
         }
 
-        public void VA(ConnectorBase2 executor, IResponse request, IPageConsumer consumer, IResponse row)
+        public void ExecuteRequest(ConnectorBase2 executor, IResponse request, IPageConsumer consumer, IResponse row)
         {
             RequestContext context = new RequestContext(request, objects, consumer.HandleResponse);
             context.current = row ?? new Response();
             executor.Execute(context);
         }
 
-        public IResponse[] ud(ConnectorBase2 executor, IResponse request, IResponse row)
+        public IResponse[] ExecuteForRows(ConnectorBase2 executor, IResponse request, IResponse row)
         {
             List<IResponse> rows = new List<IResponse>();
             RequestContext context = new RequestContext(request, objects, rows);
@@ -73,7 +73,7 @@ namespace HubSpotConnector
             return rows.ToArray();
         }
 
-        public void hI(ConnectorBase2 handler, IResponse request)
+        public void RunHandler(ConnectorBase2 handler, IResponse request)
         {
             handler.Execute(new RequestContext(request, objects, sink));
         }

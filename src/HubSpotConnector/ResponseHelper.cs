@@ -6,7 +6,7 @@ namespace HubSpotConnector
     internal static class ResponseHelper
     {
         /// <summary>Tells the settings how many rows the operation changed (the named object "@affectedrows").</summary>
-        public static void SetAffectedRows(IConnectionSettings settings, int rows) => settings.hg("@affectedrows", rows);
+        public static void SetAffectedRows(IConnectionSettings settings, int rows) => settings.SetObject("@affectedrows", rows);
 
         /// <summary>Hands on the settings' current row as the given number of answer rows.</summary>
         public static void q(IConnectionSettings settings, int rows)

@@ -589,7 +589,7 @@ namespace HubSpotConnector
 			LoadSettings(UnitOptions);
 			string location = UnitOptions.GetProperty("fileLocation");
 			string content = UnitOptions.GetProperty("encodedFileData");
-			FileContentStream binaryStreamContent = (FileContentStream)UnitOptions.Nc("stream:content");
+			FileContentStream binaryStreamContent = (FileContentStream)UnitOptions.GetObject("stream:content");
 			string name = UnitOptions.GetProperty("fileName");
 			if (!StringUtil.IsNullOrEmpty(location))
 			{
@@ -631,7 +631,7 @@ namespace HubSpotConnector
 			//The file request is a multipart form upload
 			E = "https://api.hubapi.com" + (StringUtil.EqualsIgnoreCase(GetSchemaSetting(), "HubSpotv3") ? "/files/v3/files" : "/filemanager/api/v3/files/upload");
 
-			UnitOptions.hg("opsettings", A);
+			UnitOptions.SetObject("opsettings", A);
 			dgb = new RequestExecutor(UnitOptions);
 			dgb.b(null, E);
 			AddFormFields(dgb.dhi, realContent, name, UnitOptions);

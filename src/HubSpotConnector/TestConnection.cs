@@ -11,7 +11,7 @@ namespace HubSpotConnector
             LoadSettings(d);
             Parameters.SetValue("url", EndpointCatalog.C(EndpointCatalog.EndpointKind.Owners));
             Parameters.SetValue("repeatelement", EndpointCatalog.k(EndpointCatalog.EndpointKind.Owners));
-            Context.ud(new HubSpotPagedExecutor(), Parameters, Context.NF());
+            Context.ExecuteForRows(new HubSpotPagedExecutor(), Parameters, Context.NewRow());
             Context.SetColumnValue("Success", "true");
             Context.WriteRow();
         }
