@@ -64,7 +64,7 @@ namespace HubSpotConnector
             if (query.IsStoredProcedure())
             {
                 Response input = new Response();
-                input.SetValue("operationName", StringUtil.nR(statement.GetTableName(), ".").Last().Trim('[', ']'));
+                input.SetValue("operationName", StringUtil.Split(statement.GetTableName(), ".").Last().Trim('[', ']'));
                 foreach (SqlColumn column in statement.GetColumns())
                 {
                     SqlExpression value = column.GetValueExpr();
@@ -188,7 +188,7 @@ namespace HubSpotConnector
             {
                 string type = StringUtil.Coalesce(row.GetValue("TableType"), "TABLE");
                 if (!StringUtil.IsNullOrEmpty(table) && !StringUtil.EqualsIgnoreCase(row.GetValue("TableName"), table)) continue;
-                if (types != null && types.Length > 0 && !StringUtil.em(types, type, true)) continue;
+                if (types != null && types.Length > 0 && !StringUtil.ContainsItem(types, type, true)) continue;
                 tables.Add(new TableInfo(connection.GetCatalogName(), connection.GetSchemaName(), row.GetValue("TableName"), type, row.GetValue("Description"), null, false, Values(row)));
             }
             return tables.ToArray();

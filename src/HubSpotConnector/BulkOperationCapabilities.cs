@@ -15,7 +15,7 @@ namespace HubSpotConnector
         public string[] GetBulkOperations(string @scope, string @providerName, string @tableName)
         {
             // Standard and custom objects support bulk insert, delete and update.
-            if ((StringUtil.EqualsIgnoreCase(@providerName, "HubspotV3") && (StringUtil.em(HubSpotApiHelpers.StandardObjectNames, @tableName, true) || StringUtil.ef(@tableName, "__c", true))))
+            if ((StringUtil.EqualsIgnoreCase(@providerName, "HubspotV3") && (StringUtil.ContainsItem(HubSpotApiHelpers.StandardObjectNames, @tableName, true) || StringUtil.EndsWith(@tableName, "__c", true))))
             {
                 return new string[] { "BULK_INSERT", "BULK_DELETE", "BULK_UPDATE"};
             }

@@ -51,7 +51,7 @@ namespace HubSpotConnector
         public static bool IC(string supported, ComparisonType op)
         {
             string symbol;
-            return Symbols.TryGetValue(op, out symbol) && StringUtil.eJ(supported, true, ',').Any(s => StringUtil.EqualsIgnoreCase(s, symbol));
+            return Symbols.TryGetValue(op, out symbol) && StringUtil.SplitList(supported, true, ',').Any(s => StringUtil.EqualsIgnoreCase(s, symbol));
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace HubSpotConnector
             if (names == null) return;
             foreach (IResponse row in results)
                 foreach (DictionaryEntry entry in new Hashtable(row.GetNames()))
-                    if (!StringUtil.em(names, (string)entry.Key, true)) row.ClearValue((string)entry.Key);
+                    if (!StringUtil.ContainsItem(names, (string)entry.Key, true)) row.ClearValue((string)entry.Key);
         }
     }
 }

@@ -60,7 +60,7 @@ namespace HubSpotConnector
             int count = 0;
             foreach (KeyValuePair<string, string> source in A.Sources())
             {
-                if (!StringUtil.eT(source.Value, "/json", true)) continue;
+                if (!StringUtil.StartsWith(source.Value, "/json", true)) continue;
                 Parameters.SetIndexedValue("staticxpaths", source.Value, count);
                 Parameters.SetIndexedValue("staticnames", source.Key, count++);
             }

@@ -57,10 +57,10 @@ namespace HubSpotConnector
         {
             string granted = StringUtil.Coalesce(GetConnectionProperty("ProviderPermissions"), "All");
             if (StringUtil.EqualsIgnoreCase(granted, "All")) return;
-            string[] grantedList = StringUtil.eJ(granted, true, ',');
-            foreach (string needed in StringUtil.eJ(permissions, true, ','))
+            string[] grantedList = StringUtil.SplitList(granted, true, ',');
+            foreach (string needed in StringUtil.SplitList(permissions, true, ','))
             {
-                if (!StringUtil.em(grantedList, needed, true))
+                if (!StringUtil.ContainsItem(grantedList, needed, true))
                     throw new ConnectorException("403", "The operation " + operation + " needs the permission " + needed + ", which ProviderPermissions does not grant.");
             }
         }

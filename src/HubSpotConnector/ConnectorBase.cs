@@ -117,7 +117,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>{"vids": [ids]} of a comma-separated id list.</summary>
-        protected string BuildContactIdsBody(string ids) => "{\"vids\":[" + string.Join(",", StringUtil.eJ(ids, true, ',')) + "]}";
+        protected string BuildContactIdsBody(string ids) => "{\"vids\":[" + string.Join(",", StringUtil.SplitList(ids, true, ',')) + "]}";
 
         /// <summary>Writes the values of an answer row as output rows, one per value of its most repeated name.</summary>
         protected void WriteNestedRows(IResponse row, IConnectionSettings output)
@@ -156,7 +156,7 @@ namespace HubSpotConnector
         protected string S(string value, EvdeFen.Sql.ColumnInfo column, bool multiple)
         {
             FormParameters labels = j(column.GetExtraInfo("other:optionvalues"));
-            string[] parts = multiple ? StringUtil.ng(value, ';') : new[] { value };
+            string[] parts = multiple ? StringUtil.Split(value, ';') : new[] { value };
             return string.Join(";", parts.Select(part => (string)labels.f(part) ?? part));
         }
 
@@ -222,7 +222,7 @@ namespace HubSpotConnector
         public static FormParameters j(string text)
         {
             FormParameters map = new FormParameters();
-            foreach (string pair in StringUtil.eJ(text, true, ','))
+            foreach (string pair in StringUtil.SplitList(text, true, ','))
             {
                 int at = pair.IndexOf('=');
                 if (at > 0) map.a(pair.Substring(0, at), pair.Substring(at + 1));
@@ -235,7 +235,7 @@ namespace HubSpotConnector
         {
             label = (label ?? "").Trim();
             if (title && label.Length > 0) label = char.ToUpperInvariant(label[0]) + label.Substring(1);
-            if (custom && !StringUtil.ef(label, "__c", true)) label += "__c";
+            if (custom && !StringUtil.EndsWith(label, "__c", true)) label += "__c";
             return label;
         }
     }

@@ -107,7 +107,7 @@ namespace HubSpotConnector
 				// text after '?' with every '&' removed is split on "vid=", so "?vid=1&vid=2"
 				// gives the ids 1 and 2.
 				string limitstr = TextHelper.v(restUrl, restUrl.IndexOf('?') + 1).Replace("&", "");
-				this.idList = StringUtil.tY(StringUtil.ey(limitstr, true, "vid="));
+				this.idList = StringUtil.tY(StringUtil.SplitList(limitstr, true, "vid="));
 			} else if (StringUtil.IsNullOrEmpty(this.nextRows)) {
 
 	       		EndpointCatalog.EndpointKind engine = EndpointCatalog.G(tableKind);
@@ -162,11 +162,11 @@ namespace HubSpotConnector
 				// tail is split off, and 15 skips ";TimestampList" plus the '='.
 				string funcCont = TextHelper.v(this.nextRows, 7);
 				if (funcCont.IndexOf(";TimestampList=")>0) {
-					string[] ts = StringUtil.eJ(TextHelper.v(funcCont, funcCont.IndexOf(";TimestampList")+15), true, ',');
+					string[] ts = StringUtil.SplitList(TextHelper.v(funcCont, funcCont.IndexOf(";TimestampList")+15), true, ',');
 					this.timestamps = StringUtil.tY(ts);
 					funcCont = TextHelper.v(funcCont, 0, funcCont.IndexOf(";TimestampList"));
 				}
-				string[] idlist = StringUtil.eJ(funcCont, true, ',');
+				string[] idlist = StringUtil.SplitList(funcCont, true, ',');
 				idList = StringUtil.tY(idlist);
 			}
 			

@@ -107,7 +107,7 @@ namespace HubSpotConnector
                         d.SetColumnValue("Success", "false");
                         d.WriteRow();
                     }
-                    else if (StringUtil.eX(e.v(), "Unable to infer object type from:", true))
+                    else if (StringUtil.Contains(e.v(), "Unable to infer object type from:", true))
                     {
                         // The object type could not be inferred; the error is ignored.
                     }
@@ -143,11 +143,11 @@ namespace HubSpotConnector
                     continue;
                 }
 
-                if (StringUtil.eX(d, "[{1}]", true))
+                if (StringUtil.Contains(d, "[{1}]", true))
                 {
-                    for (int ar = 0; ar < StringUtil.nR(Parameters.GetIndexedValue(f, aq), ",").Length; ar++)
+                    for (int ar = 0; ar < StringUtil.Split(Parameters.GetIndexedValue(f, aq), ",").Length; ar++)
                     {
-                        string @as = StringUtil.nR(Parameters.GetIndexedValue(f, aq), ",")[ar];
+                        string @as = StringUtil.Split(Parameters.GetIndexedValue(f, aq), ",")[ar];
                         // Each list item is trimmed and blank items are dropped, so "a,,b"
                         // produces entries at indexes 0 and 2.
                         string ax = StringUtil.Yt(@as);

@@ -94,7 +94,7 @@ namespace HubSpotConnector
                 {
                     // These messages are checked before the not-found case, so a not-found error
                     // carrying either message is ignored rather than reported as Success false.
-                    if (StringUtil.eX(e.v(), "Unable to infer object type from:", true) || StringUtil.eX(e.v(), "Couldn't find a Property with the given name", true))
+                    if (StringUtil.Contains(e.v(), "Unable to infer object type from:", true) || StringUtil.Contains(e.v(), "Couldn't find a Property with the given name", true))
                     {
                         // The object type could not be inferred or the property was not found; the error is ignored.
                     }

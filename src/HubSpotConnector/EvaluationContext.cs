@@ -85,7 +85,7 @@ namespace HubSpotConnector
             }
             string name = lhs.Column.GetColumnName().ToLower();
             ComparisonType op = comparison.GetOperator();
-            if ((op == ComparisonType.BIGGER || op == ComparisonType.BIGGER_EQUAL) && StringUtil.eT(name, "last", true) && name.Contains("modified"))
+            if ((op == ComparisonType.BIGGER || op == ComparisonType.BIGGER_EQUAL) && StringUtil.StartsWith(name, "last", true) && name.Contains("modified"))
             {
                 DateTimeParser time = DateTimeParser.i(rhs.Text);
                 since = time == null ? 0 : (long)(time.Value.ToUniversalTime() - new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).TotalMilliseconds;
@@ -123,9 +123,9 @@ namespace HubSpotConnector
 
         public string L() => StringUtil.Coalesce(criteria.i("offset"), "");
 
-        public bool j() => showListMemberships && selected.Any(c => StringUtil.eT(c.GetExtraInfo("other:relativexpath"), "/list-memberships", true));
+        public bool j() => showListMemberships && selected.Any(c => StringUtil.StartsWith(c.GetExtraInfo("other:relativexpath"), "/list-memberships", true));
 
-        public bool D() => selected.Any(c => StringUtil.eT(c.GetExtraInfo("other:relativexpath"), "/form-submissions", true));
+        public bool D() => selected.Any(c => StringUtil.StartsWith(c.GetExtraInfo("other:relativexpath"), "/form-submissions", true));
 
         /// <summary>The names of the selected columns.</summary>
         public SchemaList<string> i()

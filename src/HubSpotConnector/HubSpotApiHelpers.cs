@@ -167,7 +167,7 @@ namespace HubSpotConnector
 
 			// A paging token that is already a full default-base URL is reused, with only limit
 			// and archived added when absent.
-			bool isFullUrl = StringUtil.eX(next, HubSpotApiHelpers.GetBaseUrl(false), true);
+			bool isFullUrl = StringUtil.Contains(next, HubSpotApiHelpers.GetBaseUrl(false), true);
 			if (isFullUrl)
 			{
 				url = HubSpotApiHelpers.AppendPagingParameters(next, pageSize, archived);
@@ -269,15 +269,15 @@ namespace HubSpotConnector
 			UrlBuilder builder = new UrlBuilder(url);
 			// "limit" is added with "?" or "&" as needed. "archived" always uses "&", on the view
 			// that a URL given here already has a query.
-			string separator = StringUtil.eX(url, "?", false) ? "&" : "?";
+			string separator = StringUtil.Contains(url, "?", false) ? "&" : "?";
 
-			bool hasLimit = StringUtil.eX(url, "limit=", true);
+			bool hasLimit = StringUtil.Contains(url, "limit=", true);
 			if (!hasLimit)
 			{
 				builder.wJ(separator).wJ("limit=").wJ((object)pageSize);
 			}
 
-			bool hasArchived = StringUtil.eX(url, "archived=", true);
+			bool hasArchived = StringUtil.Contains(url, "archived=", true);
 			if (!hasArchived)
 			{
 				builder.wJ("&archived=").wJ(archived ? "true" : "false");

@@ -62,7 +62,7 @@ namespace HubSpotConnector
 				} catch (ConnectorException error) {
 					pendingError = error;
 				}
-				string[] array = StringUtil.ng(csv, ',');
+				string[] array = StringUtil.Split(csv, ',');
 				string[] array2 = array;
 				for (int i = 0; i < array2.Length; i++) {
 					string text2 = array2[i];

@@ -436,8 +436,8 @@ namespace HubSpotConnector
                             path = StringUtil.eU(path, "/json/", "");
                             path = StringUtil.eU(path, "/json", "");
                             // A vid is kept as the row id only when the parent path is empty,
-                            // contains "contacts", or passes StringUtil.tc.
-                            if (StringUtil.IsNullOrEmpty(path) || TextHelper.i(@path, "contacts") || StringUtil.tc(path)) {
+                            // contains "contacts", or passes StringUtil.IsRootPath.
+                            if (StringUtil.IsNullOrEmpty(path) || TextHelper.i(@path, "contacts") || StringUtil.IsRootPath(path)) {
                                 id = aqq.ToString();
                             }
                         } else if (!are) {

@@ -36,7 +36,7 @@ namespace HubSpotConnector
 			}
 			catch (ConnectorException exception)
 			{
-				bool isScopeError = StringUtil.eX(exception.v(), "This app hasn't been granted all required scopes to make this call. Read more about required scopes here: https://developers.hubspot.com/scopes. One or more of the following scopes are required.", true) || StringUtil.eX(exception.v(), "The scope needed for this API call isn't available for public use. If you have questions, contact support or post in our developer forum.", true);
+				bool isScopeError = StringUtil.Contains(exception.v(), "This app hasn't been granted all required scopes to make this call. Read more about required scopes here: https://developers.hubspot.com/scopes. One or more of the following scopes are required.", true) || StringUtil.Contains(exception.v(), "The scope needed for this API call isn't available for public use. If you have questions, contact support or post in our developer forum.", true);
 				if (isScopeError)
 				{
 					if (this.DataConnection.GetLogger() != null)
@@ -61,7 +61,7 @@ namespace HubSpotConnector
 
 			// "custom" and "static" tables get columns from the properties endpoint of their
 			// internal name, or the lowercased table name when none is set.
-			bool isPropertiesTable = StringUtil.em(new string[]
+			bool isPropertiesTable = StringUtil.ContainsItem(new string[]
 			{
 				"custom",
 				"static"
@@ -104,7 +104,7 @@ namespace HubSpotConnector
 		{
 			FormParameters sharedColumns = new FormParameters();
 
-			bool isPropertiesTable = StringUtil.em(new string[]
+			bool isPropertiesTable = StringUtil.ContainsItem(new string[]
 			{
 				"custom",
 				"static"
@@ -274,7 +274,7 @@ namespace HubSpotConnector
 			{
 				// Expects "from|to" in other:associatedTable; a value without "|" makes index 1
 				// fail.
-				string[] tableNames = StringUtil.nR(associatedTable, "|");
+				string[] tableNames = StringUtil.Split(associatedTable, "|");
 				targetName = this.schemaInfo.MB(tableNames[1], "InternalTableName");
 				if (StringUtil.EqualsIgnoreCase(targetName, "line_items"))
 				{

@@ -205,7 +205,7 @@ namespace HubSpotConnector
                         if (!StringUtil.IsNullOrEmpty(extraUrlParameters))
                         {
                             extraValues.L("ExtraUrlParameters", extraUrlParameters);
-                            string[] pairs = StringUtil.ng(extraUrlParameters, ',');
+                            string[] pairs = StringUtil.Split(extraUrlParameters, ',');
                             foreach (string pair in pairs)
                             {
                                 int separator = pair.IndexOf('=');
@@ -230,7 +230,7 @@ namespace HubSpotConnector
                         }
                         if (!StringUtil.IsNullOrEmpty(settings.GetProperty("rows@next")))
                         {
-                            string[] nextParts = StringUtil.nR(settings.GetProperty("rows@next"), "|");
+                            string[] nextParts = StringUtil.Split(settings.GetProperty("rows@next"), "|");
                             if (!StringUtil.EqualsIgnoreCase(A, "dealpropertieshistory") && !StringUtil.EqualsIgnoreCase(A, "companypropertieshistory"))
                             {
                                 rowCount = StringUtil.ParseInt(nextParts[0]);
@@ -388,7 +388,7 @@ namespace HubSpotConnector
             string url = baseUrl;
             if (!StringUtil.IsNullOrEmpty(dky.sp()))
             {
-                string[] nextParts = StringUtil.nR(settings.GetProperty("rows@next"), "|");
+                string[] nextParts = StringUtil.Split(settings.GetProperty("rows@next"), "|");
                 url = nextParts[0];
                 base.Parameters.SetValue("paramnames#", "offset");
                 base.Parameters.SetValue("paramvalues#", nextParts[1] ?? "");
@@ -495,7 +495,7 @@ namespace HubSpotConnector
             }
             if (!StringUtil.IsNullOrEmpty(companyIds))
             {
-                foreach (string companyId in StringUtil.nH(companyIds, true))
+                foreach (string companyId in StringUtil.SplitList(companyIds, true))
                 {
                     base.Context.SetColumnValue("dealid", dealId);
                     base.Context.SetColumnValue("AssociatedId", companyId);
@@ -518,7 +518,7 @@ namespace HubSpotConnector
             }
             if (!StringUtil.IsNullOrEmpty(contactIds))
             {
-                foreach (string contactId in StringUtil.nH(contactIds, true))
+                foreach (string contactId in StringUtil.SplitList(contactIds, true))
                 {
                     base.Context.SetColumnValue("dealid", dealId);
                     base.Context.SetColumnValue("AssociatedId", contactId);
@@ -701,7 +701,7 @@ namespace HubSpotConnector
                     int nextOffset = 100;
                     if (!StringUtil.IsNullOrEmpty(base.Context.GetProperty("rows@next")))
                     {
-                        nextOffset = StringUtil.ParseInt(StringUtil.nR(base.Context.GetProperty("rows@next"), "|")[1]) + messagePageSize;
+                        nextOffset = StringUtil.ParseInt(StringUtil.Split(base.Context.GetProperty("rows@next"), "|")[1]) + messagePageSize;
                     }
                     base.Context.SetColumnValue("rows@next", messagePageSize + "|" + nextOffset);
                 }
@@ -740,7 +740,7 @@ namespace HubSpotConnector
         private void AddPropertiesFromFile(string file, string propertyParam)
         {
             string content = ResourceLoader.W(base.Context, file, 2);
-            string[] properties = StringUtil.ng(content, ',');
+            string[] properties = StringUtil.Split(content, ',');
             foreach (string property in properties)
             {
                 base.Parameters.SetValue("paramnames#", propertyParam);
@@ -951,7 +951,7 @@ namespace HubSpotConnector
         {
             if (row.GetValue("results") != null)
             {
-                string[] results = StringUtil.nR(row.GetValue("results"), ",");
+                string[] results = StringUtil.Split(row.GetValue("results"), ",");
                 foreach (string result in results)
                 {
                     base.Context.SetColumnValue("results", result);

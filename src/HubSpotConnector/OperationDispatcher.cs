@@ -52,12 +52,12 @@ namespace HubSpotConnector
                 // Proceed to UploadFile
                 d.RunHandler(new FileUploadHandler(), Parameters);
             }
-            else if (StringUtil.em(new string[] { "CreateCustomObject", "UpdateCustomObject", "DeleteCustomObject" }, name, true))
+            else if (StringUtil.ContainsItem(new string[] { "CreateCustomObject", "UpdateCustomObject", "DeleteCustomObject" }, name, true))
             {
                 // Proceed to Manager Custom Objects
                 d.RunHandler(new CustomObjectOperation(), Parameters);
             }
-            else if (StringUtil.em(new string[] { "CreateCustomProperty", "UpdateCustomProperty", "DeleteCustomProperty" }, name, true))
+            else if (StringUtil.ContainsItem(new string[] { "CreateCustomProperty", "UpdateCustomProperty", "DeleteCustomProperty" }, name, true))
             {
                 // Proceed to Manager Custom Properties
                 d.RunHandler(new CustomPropertyOperation(), Parameters);

@@ -54,7 +54,7 @@ namespace HubSpotConnector
             {
                 // Only a single ORDER BY item on the analytics table without joins is decided
                 // here; everything else falls to the base rule.
-                if (this.statement.GetOrderBy().Size() == 1 && this.statement.GetJoins().Size() == 0 && StringUtil.eT(this.statement.GetTableName(), "analytics", true))
+                if (this.statement.GetOrderBy().Size() == 1 && this.statement.GetJoins().Size() == 0 && StringUtil.StartsWith(this.statement.GetTableName(), "analytics", true))
                 {
                     resolvedColumnName = p.GetResolvedColumnName();
                     flag1 = false;
@@ -77,7 +77,7 @@ namespace HubSpotConnector
                     }
                     // A granularity starting with "summarize/" never keeps the order; otherwise
                     // pseudocolumns and dimension columns are excluded.
-                    if (StringUtil.IsNullOrEmpty(str) || !StringUtil.eT(str, "summarize/", true))
+                    if (StringUtil.IsNullOrEmpty(str) || !StringUtil.StartsWith(str, "summarize/", true))
                     {
                         flag = (StringUtil.ParseBool(this.columns.MB(p.GetResolvedColumnName(), "ISPSEUDOCOLUMN"), false) ? false : !StringUtil.ParseBool(this.columns.MB(p.GetResolvedColumnName(), "other:isdimension"), false));
                     }

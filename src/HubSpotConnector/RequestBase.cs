@@ -92,7 +92,7 @@ namespace HubSpotConnector
         private void WriteRows(string text, string repeat)
         {
             object root = k.Parse(text);
-            string[] paths = StringUtil.eJ(repeat, true, ',');
+            string[] paths = StringUtil.SplitList(repeat, true, ',');
             string path = paths.FirstOrDefault(p => k.Select(root, p) is IList) ?? (paths.Length > 0 ? paths[0] : "/json");
             object node = k.Select(root, path);
             if (node == null || node is string || node is k.JsonLiteral)

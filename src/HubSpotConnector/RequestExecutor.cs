@@ -56,7 +56,7 @@ namespace HubSpotConnector
 
             // Only a 401 carrying this exact message text is turned into an invalid credentials
             // error; other 401s go to the base handler.
-            bool missingCredentials = HttpContext.G() == 401 && StringUtil.eX(message, "Authentication credentials not found. This API supports ", true);
+            bool missingCredentials = HttpContext.G() == 401 && StringUtil.Contains(message, "Authentication credentials not found. This API supports ", true);
             // The method is stored by SetMethod, so a 204 is only treated as success for POST or
             // DELETE.
             bool emptySuccess = HttpContext.G() == 204 && (StringUtil.EqualsIgnoreCase(method, "post") || StringUtil.EqualsIgnoreCase(method, "delete"));

@@ -982,7 +982,7 @@ namespace HubSpotConnector
             }
             else
             {
-                strArray = StringUtil.nR(dgg.GetExtraInfo("other:selectXPaths"), ",");
+                strArray = StringUtil.Split(dgg.GetExtraInfo("other:selectXPaths"), ",");
             }
             string[] strArrays = strArray;
             return strArrays;
@@ -1057,10 +1057,10 @@ namespace HubSpotConnector
 
         private void ResolveAfterUrl()
         {
-            var value = (!AssociationReader.IsAssociationTable(dgg) ? false : StringUtil.eX(base.M, HubSpotApiHelpers.GetBaseUrl(false), true));
+            var value = (!AssociationReader.IsAssociationTable(dgg) ? false : StringUtil.Contains(base.M, HubSpotApiHelpers.GetBaseUrl(false), true));
             if (value)
             {
-                base.M = StringUtil.nR(base.M, "|")[0];
+                base.M = StringUtil.Split(base.M, "|")[0];
                 useRootSelectPath = true;
             }
         }

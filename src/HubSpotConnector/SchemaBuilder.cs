@@ -402,7 +402,7 @@ namespace HubSpotConnector
 			{
 				Parameters.SetValue("generalAssociationsSelect", "true");
 				Parameters.SetValue("generalAssociationsSelectID", statement.GetIdFilterValue());
-				parts = StringUtil.nR(base.H.GetExtraInfo("other:associatedTable"), "|");
+				parts = StringUtil.Split(base.H.GetExtraInfo("other:associatedTable"), "|");
 				Parameters.SetValue("generalAssociationsSelectType", (parts.Length == 2 ? parts[1] : statement.GetTypeFilterValue()));
 				A.a("/json");
 			}
@@ -449,7 +449,7 @@ namespace HubSpotConnector
 				string filterVal = PagedObjectQuery.ConvertPropertyValue(filter.S(), ((CommandContext)this).W.f(filter.v()).GetDataType());
 				if (StringUtil.EqualsIgnoreCase(internalPropName, "ObjectProperty"))
 				{
-					string[] vals = StringUtil.nR(filterVal, "=");
+					string[] vals = StringUtil.Split(filterVal, "=");
 					if (vals.Length != 2)
 					{
 						throw ErrorFactory.m("500", "Please specify the value of ObjectProperty column in the correct format : 'propertyName=propertyValue'");
@@ -532,7 +532,7 @@ namespace HubSpotConnector
 		public override void FinishRecord(IResponse row)
 		{
 			if (isAssociationTypes)
-				((CommandContext)this).Context.SetColumnValue("type", StringUtil.nR(row.GetValue("type"), "_to_")[1]);
+				((CommandContext)this).Context.SetColumnValue("type", StringUtil.Split(row.GetValue("type"), "_to_")[1]);
 			((CommandContext)this).Context.WriteRow();
 		}
 	}

@@ -18,16 +18,16 @@ namespace HubSpotConnector
 
         private static StringComparison Cmp(bool ignoreCase) => ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
 
-        public static bool eX(string s, string part, bool ignoreCase) => s != null && part != null && s.IndexOf(part, Cmp(ignoreCase)) >= 0;
+        public static bool Contains(string s, string part, bool ignoreCase) => s != null && part != null && s.IndexOf(part, Cmp(ignoreCase)) >= 0;
 
-        public static bool eT(string s, string prefix, bool ignoreCase) => s != null && prefix != null && s.StartsWith(prefix, Cmp(ignoreCase));
+        public static bool StartsWith(string s, string prefix, bool ignoreCase) => s != null && prefix != null && s.StartsWith(prefix, Cmp(ignoreCase));
 
-        public static bool ef(string s, string suffix, bool ignoreCase) => s != null && suffix != null && s.EndsWith(suffix, Cmp(ignoreCase));
+        public static bool EndsWith(string s, string suffix, bool ignoreCase) => s != null && suffix != null && s.EndsWith(suffix, Cmp(ignoreCase));
 
-        public static bool em(string[] items, string value, bool ignoreCase) => items != null && items.Any(x => string.Equals(x, value, Cmp(ignoreCase)));
+        public static bool ContainsItem(string[] items, string value, bool ignoreCase) => items != null && items.Any(x => string.Equals(x, value, Cmp(ignoreCase)));
 
         /// <summary>True when the path names the document root, "/json" or "/".</summary>
-        public static bool tc(string path) => path == "/" || EqualsIgnoreCase(path, "/json") || EqualsIgnoreCase(path, "/json/");
+        public static bool IsRootPath(string path) => path == "/" || EqualsIgnoreCase(path, "/json") || EqualsIgnoreCase(path, "/json/");
 
         public static bool ParseBool(string s, bool def)
         {
@@ -56,21 +56,19 @@ namespace HubSpotConnector
 
         public static string BoolToString(bool b) => b ? "true" : "false";
 
-        public static string[] nR(string s, string sep) => s == null ? new string[0] : s.Split(new string[] { sep }, StringSplitOptions.None);
+        public static string[] Split(string s, string sep) => s == null ? new string[0] : s.Split(new string[] { sep }, StringSplitOptions.None);
 
-        public static string[] ng(string s, char sep) => s == null ? new string[0] : s.Split(sep);
+        public static string[] Split(string s, char sep) => s == null ? new string[0] : s.Split(sep);
 
         /// <summary>Splits on the separator; with trim set, items are trimmed and empty ones dropped.</summary>
-        public static string[] eJ(string s, bool trim, char sep) => Clean(ng(s, sep), trim);
+        public static string[] SplitList(string s, bool trim, char sep) => Clean(Split(s, sep), trim);
 
-        public static string[] ey(string s, bool trim, string sep) => Clean(nR(s, sep), trim);
+        public static string[] SplitList(string s, bool trim, string sep) => Clean(Split(s, sep), trim);
 
-        public static string[] SplitList(string s, bool trim) => eJ(s, trim, ',');
+        public static string[] SplitList(string s, bool trim) => SplitList(s, trim, ',');
 
         /// <summary>Splits each item of a list on commas.</summary>
-        public static string[] nH(string list, bool trim) => eJ(list, trim, ',');
-
-        public static string[] nH(IEnumerable<string> items, bool trim) => items == null ? new string[0] : items.SelectMany(x => eJ(x, trim, ',')).ToArray();
+        public static string[] SplitList(IEnumerable<string> items, bool trim) => items == null ? new string[0] : items.SelectMany(x => SplitList(x, trim, ',')).ToArray();
 
         private static string[] Clean(string[] parts, bool trim) => trim ? parts.Select(p => p.Trim()).Where(p => p.Length > 0).ToArray() : parts;
 

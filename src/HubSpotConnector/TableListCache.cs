@@ -22,7 +22,7 @@ namespace HubSpotConnector
             foreach (TableInfo info in tables)
             {
                 if (!StringUtil.IsNullOrEmpty(table) && !StringUtil.EqualsIgnoreCase(info.GetTableName(), table)) continue;
-                if (types != null && types.Length > 0 && !StringUtil.em(types, info.GetTableType(), true)) continue;
+                if (types != null && types.Length > 0 && !StringUtil.ContainsItem(types, info.GetTableType(), true)) continue;
                 found.Add(info);
             }
             return found.ToArray();
