@@ -213,7 +213,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>A table as "key=value" pairs joined by commas.</summary>
-        public static string C(FormParameters map) => string.Join(",", StringUtil.f(map, true).Select(key => key + "=" + map.f(key)));
+        public static string C(FormParameters map) => string.Join(",", StringUtil.GetKeys(map, true).Select(key => key + "=" + map.f(key)));
 
         /// <summary>Name pairs as "name=value" joined by commas.</summary>
         public static string n(SchemaList<string[]> pairs) => string.Join(",", pairs.Select(pair => pair[0] + "=" + pair[1]));

@@ -107,7 +107,7 @@ namespace HubSpotConnector
 				// text after '?' with every '&' removed is split on "vid=", so "?vid=1&vid=2"
 				// gives the ids 1 and 2.
 				string limitstr = TextHelper.v(restUrl, restUrl.IndexOf('?') + 1).Replace("&", "");
-				this.idList = StringUtil.tY(StringUtil.SplitList(limitstr, true, "vid="));
+				this.idList = StringUtil.ToSchemaList(StringUtil.SplitList(limitstr, true, "vid="));
 			} else if (StringUtil.IsNullOrEmpty(this.nextRows)) {
 
 	       		EndpointCatalog.EndpointKind engine = EndpointCatalog.G(tableKind);
@@ -163,11 +163,11 @@ namespace HubSpotConnector
 				string funcCont = TextHelper.v(this.nextRows, 7);
 				if (funcCont.IndexOf(";TimestampList=")>0) {
 					string[] ts = StringUtil.SplitList(TextHelper.v(funcCont, funcCont.IndexOf(";TimestampList")+15), true, ',');
-					this.timestamps = StringUtil.tY(ts);
+					this.timestamps = StringUtil.ToSchemaList(ts);
 					funcCont = TextHelper.v(funcCont, 0, funcCont.IndexOf(";TimestampList"));
 				}
 				string[] idlist = StringUtil.SplitList(funcCont, true, ',');
-				idList = StringUtil.tY(idlist);
+				idList = StringUtil.ToSchemaList(idlist);
 			}
 			
 			// The paging parameters used to collect ids must not leak into the by-id requests that
@@ -413,7 +413,7 @@ namespace HubSpotConnector
 				{
 					key = request.GetIndexedValue("staticnames", i);
 					val = request.GetIndexedValue("staticxpaths", i);
-					val = StringUtil.eU(val, "/json/*/", "");
+					val = StringUtil.Replace(val, "/json/*/", "");
 					staticPaths.L(key.ToLower(), val.ToLower());
 				}
 				ColumnMapper.Iu(columnIndexes, staticPaths);

@@ -150,17 +150,17 @@ namespace HubSpotConnector
                         string @as = StringUtil.Split(Parameters.GetIndexedValue(f, aq), ",")[ar];
                         // Each list item is trimmed and blank items are dropped, so "a,,b"
                         // produces entries at indexes 0 and 2.
-                        string ax = StringUtil.Yt(@as);
+                        string ax = StringUtil.Trim(@as);
 
                         if (!StringUtil.IsNullOrEmpty(ax))
                         {
-                            r.k("/json" + StringUtil.ny(d, new string[] { aq.ToString(), ar.ToString() }), y ? ax.ToLower() : ax, ParamSource<ValueKind>.W);
+                            r.k("/json" + StringUtil.Format(d, new string[] { aq.ToString(), ar.ToString() }), y ? ax.ToLower() : ax, ParamSource<ValueKind>.W);
                         }
                     }
                 }
                 else
                 {
-                    r.k("/json" + StringUtil.nd(d, aq.ToString()), y ? Parameters.GetIndexedValue(f, aq).ToLower() : Parameters.GetIndexedValue(f, aq), ParamSource<ValueKind>.W);
+                    r.k("/json" + StringUtil.Format(d, aq.ToString()), y ? Parameters.GetIndexedValue(f, aq).ToLower() : Parameters.GetIndexedValue(f, aq), ParamSource<ValueKind>.W);
                 }
             }
         }

@@ -129,7 +129,7 @@ namespace HubSpotConnector
                 ConnectorBase.q(f, Parameters, aq);
                 if (!StringUtil.IsNullOrEmpty(Parameters.GetIndexedValue(f, aq)))
                 {
-                    r.k("/json" + StringUtil.nd(d, aq.ToString()), y ? Parameters.GetIndexedValue(f, aq).ToLower() : Parameters.GetIndexedValue(f, aq), ParamSource<ValueKind>.W);
+                    r.k("/json" + StringUtil.Format(d, aq.ToString()), y ? Parameters.GetIndexedValue(f, aq).ToLower() : Parameters.GetIndexedValue(f, aq), ParamSource<ValueKind>.W);
                 }
             }
         }

@@ -7,6 +7,6 @@ namespace HubSpotConnector
     {
         public static ConnectorException m(string code, string message) => new ConnectorException(code, message);
 
-        public static ConnectorException j(string code, string format, string[] args) => new ConnectorException(code, StringUtil.ny(format, args));
+        public static ConnectorException j(string code, string format, string[] args) => new ConnectorException(code, StringUtil.Format(format, args));
     }
 }

@@ -69,10 +69,10 @@ namespace HubSpotConnector
 			{
 				if (!keepPlaceholders)
 				{
-					endpoint = StringUtil.eU(endpoint, "{fromObjectType}", table.GetExtraInfo("other:objectType"));
+					endpoint = StringUtil.Replace(endpoint, "{fromObjectType}", table.GetExtraInfo("other:objectType"));
 					// Throws if the "type" parameter is missing, since S() is called on the lookup
 					// result.
-					endpoint = StringUtil.eU(endpoint, "{toObjectType}", parameters.i("type").S().ToLower());
+					endpoint = StringUtil.Replace(endpoint, "{toObjectType}", parameters.i("type").S().ToLower());
 				}
 
 				url = HubSpotApiHelpers.GetBaseUrl(useCustomBaseUrl) + endpoint;
@@ -131,7 +131,7 @@ namespace HubSpotConnector
 			bool hasValue = !StringUtil.IsNullOrEmpty(requiredScopes);
 			if (!hasValue)
 			{
-				requiredScopes = StringUtil.eU(connection.GetConnectionProperty("OAuthRequiredScopes"), ",", " ");
+				requiredScopes = StringUtil.Replace(connection.GetConnectionProperty("OAuthRequiredScopes"), ",", " ");
 			}
 			hasValue = !StringUtil.IsNullOrEmpty(requiredScopes);
 			if (!hasValue)
@@ -143,7 +143,7 @@ namespace HubSpotConnector
 			hasValue = !StringUtil.IsNullOrEmpty(optionalScopes);
 			if (!hasValue)
 			{
-				optionalScopes = StringUtil.eU(connection.GetConnectionProperty("OAuthOptionalScopes"), ",", " ");
+				optionalScopes = StringUtil.Replace(connection.GetConnectionProperty("OAuthOptionalScopes"), ",", " ");
 			}
 			hasValue = !StringUtil.IsNullOrEmpty(optionalScopes);
 			if (!hasValue)
@@ -335,7 +335,7 @@ namespace HubSpotConnector
 						}
 					}
 
-					builder.v("properties", StringUtil.no(",", properties));
+					builder.v("properties", StringUtil.JoinItems(",", properties));
 				}
 			}
 

@@ -169,11 +169,11 @@ namespace HubSpotConnector
                             // so "/json/contacts/x" becomes "/json/<id>/x"; any other path only
                             // has the id added after "/json".
                             if (@propRepeatElement.StartsWith("/json/contacts")) {
-                                @pars.Add(StringUtil.eU(@propRepeatElement, "/json/contacts", "/json/" + @id));
+                                @pars.Add(StringUtil.Replace(@propRepeatElement, "/json/contacts", "/json/" + @id));
                             } else if (@propRepeatElement.StartsWith("/json/deals")) {
-                                @pars.Add(StringUtil.eU(@propRepeatElement, "/json/deals", "/json/" + @id));
+                                @pars.Add(StringUtil.Replace(@propRepeatElement, "/json/deals", "/json/" + @id));
                             } else {
-                                @pars.Add(StringUtil.eU(@propRepeatElement, "/json", "/json/" + @id));
+                                @pars.Add(StringUtil.Replace(@propRepeatElement, "/json", "/json/" + @id));
                             }
                         }
                     } else {
@@ -432,9 +432,9 @@ namespace HubSpotConnector
                             }
                         }
                         if (!are && path.EndsWith("/vid")) {
-                            path = StringUtil.eU(path, "/vid", "");
-                            path = StringUtil.eU(path, "/json/", "");
-                            path = StringUtil.eU(path, "/json", "");
+                            path = StringUtil.Replace(path, "/vid", "");
+                            path = StringUtil.Replace(path, "/json/", "");
+                            path = StringUtil.Replace(path, "/json", "");
                             // A vid is kept as the row id only when the parent path is empty,
                             // contains "contacts", or passes StringUtil.IsRootPath.
                             if (StringUtil.IsNullOrEmpty(path) || TextHelper.i(@path, "contacts") || StringUtil.IsRootPath(path)) {

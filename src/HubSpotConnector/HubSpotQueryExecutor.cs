@@ -329,7 +329,7 @@ namespace HubSpotConnector
 			try
 			{
 				// Key column names count toward the base length, joined by commas.
-				int keysLength = StringUtil.nb(",", StringUtil.ToArray(keyColumns)).Length;
+				int keysLength = StringUtil.Join(",", StringUtil.ToArray(keyColumns)).Length;
 				int baseLength = this.GetBaseUrlLength(tableName) + keysLength;
 				int urlLength = baseLength;
 				int count = 0;

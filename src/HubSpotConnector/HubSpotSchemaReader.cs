@@ -256,7 +256,7 @@ namespace HubSpotConnector
 			column.H(description);
 			column.G(true);
 			column.V = StringUtil.ParseBool(property.GetValue("modificationmetadata.readonlyvalue"), false);
-			column.e(StringUtil.G((IList<string>)this.reservedColumns, column.D(), true));
+			column.e(StringUtil.UniqueName((IList<string>)this.reservedColumns, column.D(), true));
 			this.l.Add(column);
 		}
 
@@ -289,8 +289,8 @@ namespace HubSpotConnector
 				}
 				// "__c" is stripped from the column name but kept in the reference and
 				// description.
-				this.AddColumnDefinition(StringUtil.eU(tableNames[0], "__c", "") + "Id", "long", true, false, false, true, true, "", tableNames[0] + ".Id", tableNames[0] + " ID", "/from/id", "");
-				this.AddColumnDefinition(StringUtil.eU(tableNames[1], "__c", "") + "Id", "long", true, false, false, true, true, "", tableNames[1] + ".Id", tableNames[1] + " ID", "/to/id", targetName);
+				this.AddColumnDefinition(StringUtil.Replace(tableNames[0], "__c", "") + "Id", "long", true, false, false, true, true, "", tableNames[0] + ".Id", tableNames[0] + " ID", "/from/id", "");
+				this.AddColumnDefinition(StringUtil.Replace(tableNames[1], "__c", "") + "Id", "long", true, false, false, true, true, "", tableNames[1] + ".Id", tableNames[1] + " ID", "/to/id", targetName);
 			}
 		}
 

@@ -428,7 +428,7 @@ namespace HubSpotConnector
                     {
                         sharedParams.L(selectName, columnName);
                     }
-                    xpath = repeatElement + StringUtil.eU(xpath, "/value", "/versions");
+                    xpath = repeatElement + StringUtil.Replace(xpath, "/value", "/versions");
                     selectedColumns.Add(column);
                     base.Parameters.SetValue("propertyrepeatelement#", xpath);
                 }
@@ -903,7 +903,7 @@ namespace HubSpotConnector
             int granularityIndex = AnalyticsQueryCheck.GetGranularityIndex(granularity);
             AnalyticsQueryCheck.SetDimension(dimensionIndex, dimension);
             AnalyticsQueryCheck.CheckDrilldowns(dimensionIndex, granularityIndex, criteriaNames);
-            string analyticsUrl = StringUtil.ny(url, new string[] { dimension, granularity });
+            string analyticsUrl = StringUtil.Format(url, new string[] { dimension, granularity });
             SqlCollection<SqlOrderSpec> orderBy = parser.GetSelect().GetOrderBy();
             if (orderBy.Size() == 1)
             {

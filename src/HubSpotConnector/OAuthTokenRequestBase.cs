@@ -36,6 +36,6 @@ namespace HubSpotConnector
 
         /// <summary>The fields (without empty values) as an encoded query string, sorted by name.</summary>
         internal static string Encode(FormParameters form) =>
-            string.Join("&", StringUtil.f(form, true).Where(key => !StringUtil.IsNullOrEmpty((string)form.f(key))).Select(key => StringUtil.UrlEncode(key) + "=" + StringUtil.UrlEncode((string)form.f(key))));
+            string.Join("&", StringUtil.GetKeys(form, true).Where(key => !StringUtil.IsNullOrEmpty((string)form.f(key))).Select(key => StringUtil.UrlEncode(key) + "=" + StringUtil.UrlEncode((string)form.f(key))));
     }
 }

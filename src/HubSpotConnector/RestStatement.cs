@@ -632,7 +632,7 @@ namespace HubSpotConnector
                         }
                     }
                     string str = column.GetExtraInfo("other:internalname");
-                    var str1 = (customAssociations ? TextHelper.v(str, str.LastIndexOf(".") + 1) : StringUtil.eU(str, ".", "/"));
+                    var str1 = (customAssociations ? TextHelper.v(str, str.LastIndexOf(".") + 1) : StringUtil.Replace(str, ".", "/"));
                     builder.k(insertXPath + str1, val, valueKind);
                 }
             }
@@ -857,7 +857,7 @@ namespace HubSpotConnector
                 string key = (string)keys.wc();
                 strArray[num++] = key;
             }
-            string[] strArrays = StringUtil.tk(strArray);
+            string[] strArrays = StringUtil.SortIgnoreCase(strArray);
             return strArrays;
         }
 
@@ -1051,7 +1051,7 @@ namespace HubSpotConnector
         {
             ComparisonSide rhs = new ComparisonSide();
             ColumnMapper.ResolveComparison(criteria, new ComparisonSide(), rhs, dge, EvdeFen.Sql.ComparisonType.IN, "other:internalname");
-            string str = (StringUtil.IsNullOrEmpty(rhs.Text) ? StringUtil.no(",", rhs.Values) : rhs.Text);
+            string str = (StringUtil.IsNullOrEmpty(rhs.Text) ? StringUtil.JoinItems(",", rhs.Values) : rhs.Text);
             return str;
         }
 

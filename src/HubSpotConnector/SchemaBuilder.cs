@@ -37,7 +37,7 @@ namespace HubSpotConnector
 			v.a("meetings", new ObjectTableInfo("meetings", "meetings", "Meeting", "0-47", null, "static", "EngagementsMeetings"));
 			v.a("calls", new ObjectTableInfo("calls", "calls", "Call", "0-48", null, "static", "EngagementsCalls"));
 			v.a("notes", new ObjectTableInfo("notes", "notes", "Note", "0-46", null, "static", "EngagementsNotes"));
-			standardNames.f(StringUtil.tY(HubSpotApiHelpers.StandardObjectNames));
+			standardNames.f(StringUtil.ToSchemaList(HubSpotApiHelpers.StandardObjectNames));
 			return v;
 		}
 		/// <summary>
@@ -71,7 +71,7 @@ namespace HubSpotConnector
 		{
 			string key;
 			ObjectTableInfo table;
-			string[] keys = StringUtil.f(this.tables, true);
+			string[] keys = StringUtil.GetKeys(this.tables, true);
 			for (int n = 0; n < keys.Length; n++)
 			{
 				key = keys[n];
@@ -84,7 +84,7 @@ namespace HubSpotConnector
 		/// </summary>
 		private void RegisterTables(FormParameters definitions, IConnectionSettings d)
 		{
-			string[] keys = StringUtil.f(definitions, true);
+			string[] keys = StringUtil.GetKeys(definitions, true);
 			string key, associatedKey, tableName, internalName;
 			string[] pairNames;
 			ObjectTableInfo table;
@@ -114,7 +114,7 @@ namespace HubSpotConnector
 								if (registeredAssociations.Contains(pairNames[0]) == false && registeredAssociations.Contains(pairNames[1]) == false)
 								{
 									registeredAssociations.Add(pairNames[0]);
-									tableName = StringUtil.eU(table.PluralLabel, "__c", "") + "To" + StringUtil.eU(associated.PluralLabel, "__c", "") + "Associations";
+									tableName = StringUtil.Replace(table.PluralLabel, "__c", "") + "To" + StringUtil.Replace(associated.PluralLabel, "__c", "") + "Associations";
 									internalName = associationNameMap.ContainsKey(pairNames[0]) ? (string)associationNameMap.f(pairNames[0]) : pairNames[0];
 									WriteAssociationSettings(d, associatedKey);
 									RegisterTable(d, tableName, schemaName, catalogName, "/associations/" + table.ApiName + "/" + associated.ApiName + "/batch/create", "/json/", "", "/associations/" + table.ApiName + "/" + associated.ApiName + "/batch/archive", "", "/json, /json/results, /json/results/associations", false, false, "", "Retrieve the IDs of all the " + associated.PluralLabel + " objects associated to specific " + table.PluralLabel + " objects in HubSpot.", false, "associations", table.ApiName, table.SingularName, internalName, table.GetAssociationLabel() + "|" + associated.GetAssociationLabel(), false);
@@ -131,7 +131,7 @@ namespace HubSpotConnector
 					}
 					else
 					{
-						tableName = (table.IsCustom ? StringUtil.eU(table.PluralLabel, "__c", "") : StringUtil.eU(table.SingularName, "_", "")) + "Associations";
+						tableName = (table.IsCustom ? StringUtil.Replace(table.PluralLabel, "__c", "") : StringUtil.Replace(table.SingularName, "_", "")) + "Associations";
 						WriteAssociationSettings(d, table.JoinAssociationNames());
 						RegisterTable(d, tableName, schemaName, catalogName, "/associations/{fromObjectType}/{toObjectType}/batch/create", "/json/", "", "/associations/{fromObjectType}/{toObjectType}/batch/archive", "", "/json, /json/results, /json/results/associations", false, false, "", "Retrieve the IDs of all the objects associated to specific " + table.PluralLabel + " objects in HubSpot.", false, "associations", table.ApiName, table.SingularName, tableName, table.PluralLabel, false);
 					}
@@ -207,7 +207,7 @@ namespace HubSpotConnector
 		/// </summary>
 		private void LinkAssociations()
 		{
-			string[] keys = StringUtil.f(associationDefinitions, true);
+			string[] keys = StringUtil.GetKeys(associationDefinitions, true);
 			for (int v = 0, loopTo = keys.Length; v < loopTo; v++)
 			{
 				var key = keys[v];
@@ -290,7 +290,7 @@ namespace HubSpotConnector
 			IsCustom = StringUtil.EqualsIgnoreCase(ObjectKind, "custom");
 			if (associations != null)
 			{
-				AssociatedNames = StringUtil.tY(associations);
+				AssociatedNames = StringUtil.ToSchemaList(associations);
 			}
 		}
 		public void AddAssociationName(string name)
@@ -299,7 +299,7 @@ namespace HubSpotConnector
 		}
 		public string JoinAssociationNames()
 		{
-			string joined = StringUtil.nb(",", StringUtil.ToArray(AssociatedNames));
+			string joined = StringUtil.Join(",", StringUtil.ToArray(AssociatedNames));
 			return joined;
 		}
 		public void ApplyNameFormatting(SchemaList<string> reservedNames, bool simplify)
@@ -308,7 +308,7 @@ namespace HubSpotConnector
 			{
 				if (IsCustom)
 				{
-					PluralLabel = StringUtil.G(reservedNames, simplify ? StringUtil.NormalizeName(PluralLabel) : PluralLabel, true);
+					PluralLabel = StringUtil.UniqueName(reservedNames, simplify ? StringUtil.NormalizeName(PluralLabel) : PluralLabel, true);
 				}
 
 				PluralLabel = ConnectorBase.D(PluralLabel, true, IsCustom);
@@ -611,11 +611,11 @@ namespace HubSpotConnector
 
 				if (!StringUtil.IsNullOrEmpty(content))
 				{
-					realContent = StringUtil.YL(content); //This was b64 encoded
+					realContent = StringUtil.FromBase64(content); //This was b64 encoded
 				}
 				else
 				{
-					realContent = StringUtil.q(binaryStreamContent); //From a stream, no need to deceode
+					realContent = StringUtil.ReadAllBytes(binaryStreamContent); //From a stream, no need to deceode
 				}
 			}
 			else
@@ -713,7 +713,7 @@ namespace HubSpotConnector
 			reader.q(response);
 			reader.m();
 			reader.a(idPath);
-			string fileid = StringUtil.nL(reader.N(), true);
+			string fileid = StringUtil.TrimQuotes(reader.N(), true);
 			Context.SetColumnValue("FileId", fileid);
 			Context.SetColumnValue("Success", string.Concat(!StringUtil.IsNullOrEmpty(fileid)));
 		}

@@ -72,17 +72,17 @@ namespace HubSpotConnector
 
         private static string[] Clean(string[] parts, bool trim) => trim ? parts.Select(p => p.Trim()).Where(p => p.Length > 0).ToArray() : parts;
 
-        public static string nb(string sep, string[] items) => items == null ? "" : string.Join(sep, items);
+        public static string Join(string sep, string[] items) => items == null ? "" : string.Join(sep, items);
 
-        public static string no(string sep, IEnumerable items) => items == null ? "" : string.Join(sep, items.Cast<object>());
+        public static string JoinItems(string sep, IEnumerable items) => items == null ? "" : string.Join(sep, items.Cast<object>());
 
-        public static string eU(string s, string from, string to) => s == null || IsNullOrEmpty(from) ? s : s.Replace(from, to ?? "");
+        public static string Replace(string s, string from, string to) => s == null || IsNullOrEmpty(from) ? s : s.Replace(from, to ?? "");
 
-        public static string nd(string format, string arg) => ny(format, new string[] { arg });
+        public static string Format(string format, string arg) => Format(format, new string[] { arg });
 
-        public static string ny(string format, string[] args) => string.Format(format, args);
+        public static string Format(string format, string[] args) => string.Format(format, args);
 
-        public static string Yt(string s) => s?.Trim();
+        public static string Trim(string s) => s?.Trim();
 
         public static string ToLower(string s) => s?.ToLowerInvariant();
 
@@ -92,7 +92,7 @@ namespace HubSpotConnector
         public static string NormalizeName(string s) => s == null ? null : new string(s.Select(c => char.IsLetterOrDigit(c) ? c : '_').ToArray());
 
         /// <summary>Text as it stands, or, with trim set, trimmed and without enclosing quotes.</summary>
-        public static string nL(string s, bool trim)
+        public static string TrimQuotes(string s, bool trim)
         {
             if (s == null || !trim) return s;
             s = s.Trim();
@@ -100,7 +100,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>A name not yet in the list: the name itself, else the name with the first free number appended.</summary>
-        public static string G(IList<string> taken, string name, bool ignoreCase)
+        public static string UniqueName(IList<string> taken, string name, bool ignoreCase)
         {
             string candidate = name;
             for (int i = 1; taken.Any(t => string.Equals(t, candidate, Cmp(ignoreCase))); i++)
@@ -114,7 +114,7 @@ namespace HubSpotConnector
             return value;
         }
 
-        public static SchemaList<string> tY(string[] items)
+        public static SchemaList<string> ToSchemaList(string[] items)
         {
             SchemaList<string> list = new SchemaList<string>();
             if (items != null) list.AddRange(items);
@@ -123,7 +123,7 @@ namespace HubSpotConnector
 
         public static string[] ToArray(IEnumerable<string> items) => items == null ? new string[0] : items.ToArray();
 
-        public static string[] tk(string[] items)
+        public static string[] SortIgnoreCase(string[] items)
         {
             string[] sorted = (string[])items.Clone();
             Array.Sort(sorted, StringComparer.OrdinalIgnoreCase);
@@ -131,17 +131,17 @@ namespace HubSpotConnector
         }
 
         /// <summary>The keys of a table as strings, sorted when asked.</summary>
-        public static string[] f(FormParameters table, bool sort)
+        public static string[] GetKeys(FormParameters table, bool sort)
         {
             string[] keys = table.Keys.Cast<object>().Select(k => Convert.ToString(k)).ToArray();
-            return sort ? tk(keys) : keys;
+            return sort ? SortIgnoreCase(keys) : keys;
         }
 
         public static string GetMessage(Exception e) => e == null ? "" : (e is ConnectorException ? ((ConnectorException)e).v() : e.Message);
 
-        public static byte[] YL(string base64) => Convert.FromBase64String(base64);
+        public static byte[] FromBase64(string base64) => Convert.FromBase64String(base64);
 
-        public static byte[] q(Stream stream)
+        public static byte[] ReadAllBytes(Stream stream)
         {
             MemoryStream buffer = new MemoryStream();
             stream.CopyTo(buffer);
