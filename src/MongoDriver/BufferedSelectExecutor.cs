@@ -3,7 +3,7 @@ using dgp220t;
 
 namespace MongoDriver
 {
-    internal sealed class BufferedSelectExecutor : UeG
+    internal sealed class BufferedSelectExecutor : StatementHandler
     {
         public BufferedSelectExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
             : base(connection, session, statement, parameters)

@@ -2,7 +2,7 @@ using dgp220t;
 
 namespace MongoDriver
 {
-    internal sealed class CountedDeleteExecutor : UeG
+    internal sealed class CountedDeleteExecutor : StatementHandler
     {
         private readonly UNU emptyData = new UNU(new EvdeFen.Sql.ColumnInfo[0]);
 

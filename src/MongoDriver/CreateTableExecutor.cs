@@ -2,7 +2,7 @@ using dgp220t;
 
 namespace MongoDriver
 {
-    internal sealed class CreateTableExecutor : UeG
+    internal sealed class CreateTableExecutor : StatementHandler
     {
 
         private static readonly EvdeFen.Sql.IResultSet EmptyResult = new UxN(new EvdeFen.Sql.ColumnInfo[0]);

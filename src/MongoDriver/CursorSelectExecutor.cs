@@ -3,7 +3,7 @@ using dgp220t;
 
 namespace MongoDriver
 {
-    internal sealed class CursorSelectExecutor : UeG
+    internal sealed class CursorSelectExecutor : StatementHandler
     {
         public CursorSelectExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
             : base(connection, session, statement, parameters)

@@ -3,7 +3,7 @@ using dgp220t;
 
 namespace MongoDriver
 {
-    internal sealed class EvalExecutor : UeG
+    internal sealed class EvalExecutor : StatementHandler
     {
         protected internal EvalExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
             : base(connection, session, statement, parameters)

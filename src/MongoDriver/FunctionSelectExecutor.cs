@@ -9,13 +9,13 @@ namespace MongoDriver
     /// A SELECT whose list holds scalar functions: the source handler fetches the fields they read
     /// with the statement's WHERE, ORDER BY and LIMIT, and the functions are evaluated on each row.
     /// </summary>
-    internal sealed class FunctionSelectExecutor : UeG
+    internal sealed class FunctionSelectExecutor : StatementHandler
     {
         private static readonly OperationRank[] DoneBySource = { OperationRank.Where, OperationRank.OrderBy, OperationRank.Limit, OperationRank.Offset };
 
-        private readonly UeG source;
+        private readonly StatementHandler source;
 
-        public FunctionSelectExecutor(IDataConnection connection, ServerConnection session, SqlStatement statement, UeG source)
+        public FunctionSelectExecutor(IDataConnection connection, ServerConnection session, SqlStatement statement, StatementHandler source)
             : base(connection, session, statement, new QueryParameterCollection())
         {
             this.source = source;

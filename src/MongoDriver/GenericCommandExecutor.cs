@@ -2,7 +2,7 @@ using dgp220t;
 
 namespace MongoDriver
 {
-    internal sealed class GenericCommandExecutor : UeG
+    internal sealed class GenericCommandExecutor : StatementHandler
     {
         protected internal GenericCommandExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
             : base(connection, session, statement, parameters)

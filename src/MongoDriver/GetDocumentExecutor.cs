@@ -2,7 +2,7 @@ using dgp220t;
 
 namespace MongoDriver
 {
-    internal sealed class GetDocumentExecutor : UeG
+    internal sealed class GetDocumentExecutor : StatementHandler
     {
         protected internal GetDocumentExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
             : base(connection, session, statement, parameters)
@@ -30,7 +30,7 @@ namespace MongoDriver
             EvdeFen.Sql.SqlConditionNode criteria = new EvdeFen.Sql.SqlCriteria(new EvdeFen.Sql.SqlGeneralColumn("_id"), EvdeFen.Sql.ComparisonType.EQUAL, idParameter);
             selectStatement.SetCriteria(criteria);
 
-            UeG executor = a.cqh ? (UeG)new Uep(L, q, selectStatement) : new UeL(L, q, selectStatement, new EvdeFen.Sql.QueryParameterCollection());
+            StatementHandler executor = a.cqh ? (StatementHandler)new Uep(L, q, selectStatement) : new UeL(L, q, selectStatement, new EvdeFen.Sql.QueryParameterCollection());
             EvdeFen.Sql.IResultSet result = executor.DG();
 
             return result;

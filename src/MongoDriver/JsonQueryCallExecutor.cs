@@ -2,7 +2,7 @@ using dgp220t;
 
 namespace MongoDriver
 {
-    internal sealed class JsonQueryCallExecutor : UeG
+    internal sealed class JsonQueryCallExecutor : StatementHandler
     {
         protected internal JsonQueryCallExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
             : base(connection, session, statement, parameters)
@@ -19,7 +19,7 @@ namespace MongoDriver
             EvdeFen.Sql.SqlValueExpression queryParameter = b.GetParameterList().Get(1);
             EvdeFen.Sql.SqlValueExpression optionsParameter = b.GetParameterList().Get(2);
             UxV querySpec = new Uxo(collections, queryParameter.Evaluate().GetValueAsString("{}"), optionsParameter.Evaluate().GetValueAsString("{}"));
-            UeG executor = new UeW(L, q, querySpec);
+            StatementHandler executor = new UeW(L, q, querySpec);
             
             EvdeFen.Sql.IResultSet result = executor.DG();
             return result;

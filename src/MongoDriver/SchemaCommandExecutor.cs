@@ -2,7 +2,7 @@ using dgp220t;
 
 namespace MongoDriver
 {
-    internal sealed class SchemaCommandExecutor : UeG
+    internal sealed class SchemaCommandExecutor : StatementHandler
     {
         private readonly UNU emptyData = new UNU(new EvdeFen.Sql.ColumnInfo[0]);
 

@@ -2,7 +2,7 @@ using dgp220t;
 
 namespace MongoDriver
 {
-    internal sealed class UpdateExecutor : UeG
+    internal sealed class UpdateExecutor : StatementHandler
     {
         private readonly mo resultUtil;
         private readonly UNU emptyData = new UNU(new EvdeFen.Sql.ColumnInfo[0]);

@@ -5,7 +5,7 @@ using EvdeFen.Sql;
 
 namespace dgp220t {
 // Reads documents with a query.
-internal sealed class UeL : UeG {
+internal sealed class UeL : StatementHandler {
     private readonly bool readerOption;
     private readonly bool useCursorReader;
 
@@ -92,7 +92,7 @@ internal sealed class UeL : UeG {
   }
 
   // Reads the server information.
-  internal sealed class Uep : UeG {
+  internal sealed class Uep : StatementHandler {
     public Uep(IDataConnection connection, ServerConnection context, SqlStatement statement): base(connection, context, statement, null) { }
 
     protected internal override IResultSet DG() {
@@ -194,7 +194,7 @@ internal sealed class UeL : UeG {
   }
 
   // Supports simple aggregations such as count(*).
-  internal sealed class Uem : UeG {
+  internal sealed class Uem : StatementHandler {
     public Uem(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
       base(connection, context, statement, parameters) { }
 
@@ -289,7 +289,7 @@ internal sealed class UeL : UeG {
   }
 
   // Lists the databases.
-  internal sealed class UeJ : UeG {
+  internal sealed class UeJ : StatementHandler {
     private static FieldPathNode[] StatusFields = FieldPathNode.k("ok, code, errmsg, cursor.id",
                                    "ok, code, errmsg, cursor.id");
     private static FieldPathNode FirstBatch = FieldPathNode.g("cursor.firstBatch", "cursor.firstBatch");
@@ -519,7 +519,7 @@ internal sealed class UeL : UeG {
   }
 
   // Counts documents with the count command; the reply is { n : 3, ok : 1 }.
-  internal sealed class Ueq : UeG {
+  internal sealed class Ueq : StatementHandler {
     public Ueq(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
       base(connection, context, statement, parameters) { }
 
@@ -564,7 +564,7 @@ internal sealed class UeL : UeG {
   }
 
   // Reads the documents of a collection view, filtered to its columns.
-  internal sealed class UeW : UeG {
+  internal sealed class UeW : StatementHandler {
     private readonly UxV view;
 
     public UeW (IDataConnection connection, ServerConnection context, UxV collectionView): base(connection, context, null, null) {
@@ -671,7 +671,7 @@ internal sealed class UeL : UeG {
   }
 
   // Reads the documents of a nested table of a collection view.
-  internal sealed class UeF : UeG {
+  internal sealed class UeF : StatementHandler {
     private readonly UxV view;
 
     public UeF (IDataConnection connection, ServerConnection context, UxV collectionView): base(connection, context, null, null) {
@@ -700,7 +700,7 @@ internal sealed class UeL : UeG {
   }
 
   // Inserts one document and returns its _id.
-  internal sealed class Ued : UeG {
+  internal sealed class Ued : StatementHandler {
     private static ColumnInfo IdColumn = null;
     private static SqlColumnMeta IdColumnMeta = null;
 
@@ -807,7 +807,7 @@ internal sealed class UeL : UeG {
   }
 
   // Runs a write command and returns an empty result.
-  internal sealed class UeV : UeG {
+  internal sealed class UeV : StatementHandler {
     private readonly UNU emptyResult = new UNU(new ColumnInfo[0]);
 
     protected internal UeV(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
@@ -838,7 +838,7 @@ internal sealed class UeL : UeG {
   }
 
   // Inserts the rows of the last result and collects the write errors.
-  internal sealed class Ueo : UeG {
+  internal sealed class Ueo : StatementHandler {
     private readonly mo resultStore;
     private readonly UNU emptyResult = new UNU(new EvdeFen.Sql.MetaInfo[0]);
     private static readonly UNA WriteErrorsQuery = UNA.k(SqlParser.Parse

@@ -177,7 +177,7 @@ namespace dgp220t
 				Uxd shell = new Uxd(text);
 				shell.V();
 				UxV query = shell.n();
-				UeG handler = query.W().Mx() > 1 ? (UeG)new UeF(this, session, query) : new UeW(this, session, query);
+				StatementHandler handler = query.W().Mx() > 1 ? (StatementHandler)new UeF(this, session, query) : new UeW(this, session, query);
 				return handler.DG();
 			}
 			SqlParser parsed = SqlParser.Parse(text);
@@ -276,7 +276,7 @@ namespace dgp220t
 			}
 		}
 
-		private UeG Handler(SqlStatement statement, QueryParameterCollection parameters)
+		private StatementHandler Handler(SqlStatement statement, QueryParameterCollection parameters)
 		{
 			if (statement is SqlSelectStatement)
 			{
@@ -289,7 +289,7 @@ namespace dgp220t
 				if (select.GetGroupBy().Size() > 0 || UUW.R(select, UUW.E))
 				{
 					return select.GetColumns().Size() == 1 && StringUtil.wQ("COUNT", select.GetColumns().Get(0).GetColumnName()) && select.GetGroupBy().Size() == 0 && select.GetHavingClause() == null
-						? (UeG)new Ueq(this, session, select, parameters) : new UeJ(this, session, select, parameters);
+						? (StatementHandler)new Ueq(this, session, select, parameters) : new UeJ(this, session, select, parameters);
 				}
 				if (UUW.R(select, UUW.cqy))
 				{
@@ -352,7 +352,7 @@ namespace dgp220t
 		/// collection), GetDocument (a document by _id), JsonQuery (a find with JSON filter and
 		/// projection) and CreateSchema (a schema file of a collection).
 		/// </summary>
-		private UeG Procedure(SqlStatement call, QueryParameterCollection parameters)
+		private StatementHandler Procedure(SqlStatement call, QueryParameterCollection parameters)
 		{
 			if (call.GetParameterList().Size() == 0)
 			{

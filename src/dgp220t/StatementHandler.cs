@@ -7,7 +7,7 @@ namespace dgp220t
 	/// database (U) and table (x), plus the command builder (s), request (u), column reader (P)
 	/// and reply parser factory (cqu) a handler sets up in DG.
 	/// </summary>
-	internal abstract class UeG
+	internal abstract class StatementHandler
 	{
 		protected internal readonly IDataConnection L;
 
@@ -31,7 +31,7 @@ namespace dgp220t
 
 		protected internal Uxp cqu;
 
-		protected internal UeG(IDataConnection connection, ServerConnection session, SqlStatement statement, QueryParameterCollection parameters)
+		protected internal StatementHandler(IDataConnection connection, ServerConnection session, SqlStatement statement, QueryParameterCollection parameters)
 		{
 			L = connection;
 			q = session;
