@@ -45,7 +45,7 @@ namespace MongoDriver
             private readonly ServerConnection session;
 
             private readonly UxL requestTracker;
-            private readonly ezU builder;
+            private readonly CommandBuilder builder;
             private readonly string databaseName;
 
             private UkW iterator;
@@ -53,7 +53,7 @@ namespace MongoDriver
 
             private readonly byte[] buffer = new byte[4096];
 
-            public EvalCursor(ServerConnection session, ezU builder, string databaseName)
+            public EvalCursor(ServerConnection session, CommandBuilder builder, string databaseName)
             {
                 this.session = session;
                 requestTracker = session.W();

@@ -23,7 +23,7 @@ namespace dgp220t
 
 		protected internal readonly SqlTable x;
 
-		protected internal ezU s;
+		protected internal CommandBuilder s;
 
 		protected internal UxA u;
 

@@ -25,7 +25,7 @@ namespace dgp220t
 			statement.SetColumns(v);
 			// The table has no database part here; the database only goes into the request.
 			statement.SetTable(new SqlTable(crj));
-			ezU writer = new dgp220t.ezV(null, this.b);
+			CommandBuilder writer = new dgp220t.ezV(null, this.b);
 			writer.Dt(statement);
 			byte[] request;
 			if (this.b.ServerVersion.Major <= 5 && (this.b.ServerVersion.Major != 5 || this.b.ServerVersion.Minor < 3))

@@ -7,7 +7,7 @@ namespace dgp220t
 	/// Builds a delete command with one entry per row, each matching a single _id. With no rows it
 	/// sends one entry that uses the statement's own criteria.
 	/// </summary>
-	internal sealed class ezH : ezU
+	internal sealed class ezH : CommandBuilder
 	{
 
 		private readonly eAG[] rows;
@@ -99,7 +99,7 @@ namespace dgp220t
 	/// Builds an update command that $sets every non-_id column for each row, matched on that row's
 	/// _id.
 	/// </summary>
-	internal sealed class ezq : ezU
+	internal sealed class ezq : CommandBuilder
 	{
 
 		private readonly eAG[] rows;
@@ -255,7 +255,7 @@ namespace dgp220t
 	/// Builds an update that adds the column values to an array field through $addToSet. It always
 	/// upserts, so a missing document is created.
 	/// </summary>
-	internal sealed class ezW : ezU
+	internal sealed class ezW : CommandBuilder
 	{
 
 		private readonly eAG[] rows;
@@ -477,7 +477,7 @@ namespace dgp220t
 	}
 
 
-	internal sealed class ezS : ezU
+	internal sealed class ezS : CommandBuilder
 	{
 
 		protected internal ezS(IDataConnection connection, EngineSettings settings) : base(connection, settings, new TextBuffer())
@@ -503,7 +503,7 @@ namespace dgp220t
 	/// Builds an insert from two statement parameters: the collection name at index 0 and the JSON
 	/// text of a single document at index 1.
 	/// </summary>
-	internal sealed class ezF : ezU
+	internal sealed class ezF : CommandBuilder
 	{
 
 		protected internal ezF(IDataConnection connection, EngineSettings settings) : base(connection, settings, new TextBuffer())
@@ -535,7 +535,7 @@ namespace dgp220t
 	}
 
 
-	internal sealed class ezd : ezU
+	internal sealed class ezd : CommandBuilder
 	{
 
 		protected internal ezd(IDataConnection connection, EngineSettings settings) : base(connection, settings, new TextBuffer())
@@ -561,7 +561,7 @@ namespace dgp220t
 	}
 
 
-	internal class ezV : ezU
+	internal class ezV : CommandBuilder
 	{
 
 		private SqlCollection<SqlOrderSpec> orderBy = new SqlCollection<SqlOrderSpec>();

@@ -3,7 +3,7 @@ namespace dgp220t {
 	/// <summary>
 	/// Builds a count command using only the WHERE filter.
 	/// </summary>
-	internal sealed class ezA : ezU {
+	internal sealed class ezA : CommandBuilder {
 		// Constructors
 
 		public ezA (IDataConnection connection, EngineSettings statement) : base(connection, statement, new TextBuffer()) {

@@ -6,7 +6,7 @@ namespace dgp220t {
 	/// Streams a batched insert into the shared writer passed in. Di returns an empty array because
 	/// the bytes stay in that writer.
 	/// </summary>
-	internal sealed class ezJ : ezU {
+	internal sealed class ezJ : CommandBuilder {
 		// Fields
 
 		private readonly eAG[] rows;

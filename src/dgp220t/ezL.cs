@@ -5,7 +5,7 @@ namespace dgp220t {
 	/// Runs raw JSON filter and projection text. Input that is not Uxo, or text that fails to
 	/// parse, returns coh and is logged only when a logger exists.
 	/// </summary>
-	internal sealed class ezL : ezU {
+	internal sealed class ezL : CommandBuilder {
 		// Fields
 
 		private UxV input;

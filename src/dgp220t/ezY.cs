@@ -4,7 +4,7 @@ namespace dgp220t {
 	/// Base for find commands: keeps ORDER BY, HAVING and GROUP BY, and writes the $query/$orderby
 	/// form.
 	/// </summary>
-	internal class ezY : ezU {
+	internal class ezY : CommandBuilder {
 		// Fields
 
 		protected internal SqlConditionNode M;

@@ -5,7 +5,7 @@ namespace dgp220t {
 	/// Builds an insert command, either from the row array or from the one VALUES row in the
 	/// statement.
 	/// </summary>
-	internal sealed class ezm : ezU {
+	internal sealed class ezm : CommandBuilder {
 		// Fields
 
 		private readonly eAG[] rows;

@@ -2,7 +2,7 @@ using System;
 using EvdeFen.Sql;
 namespace dgp220t
 {
-	abstract class ezU : eoF
+	abstract class CommandBuilder : eoF
 	{
 		/// <summary>
 		/// The table of the statement
@@ -58,7 +58,7 @@ namespace dgp220t
 		/// <summary>
 		/// For query
 		/// </summary>
-		protected internal ezU(IDataConnection connection, EngineSettings properties, TextBuffer messages)
+		protected internal CommandBuilder(IDataConnection connection, EngineSettings properties, TextBuffer messages)
 		{
 			q = connection;
 			O = properties;
