@@ -15,7 +15,7 @@ namespace MongoDriver
             s = new ezV(L, a);
             s.Dt(b);
 
-            u = new UxA(U, b.GetTableName(), a.y);
+            u = new QueryRequest(U, b.GetTableName(), a.y);
             u.U = s.Di();
             u.Q = s.DN();
             u.j = -1;

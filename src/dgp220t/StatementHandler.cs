@@ -25,7 +25,7 @@ namespace dgp220t
 
 		protected internal CommandBuilder s;
 
-		protected internal UxA u;
+		protected internal QueryRequest u;
 
 		protected internal ezb P;
 

@@ -62,13 +62,13 @@ namespace dgp220t
 
 		protected internal override TableInfo[] DK( string database )
 		{
-			UxA command;
+			QueryRequest command;
 			// Servers older than 3.4 return an empty list, with no request sent.
 			if (base.Y.ServerVersion.Major < 3 || (base.Y.ServerVersion.Major == 3 && base.Y.ServerVersion.Minor < 4))
 			{
 				return new TableInfo[0];
 			}
-			command = new UxA(database, dgp220t.UkV.cpr, base.Y.y);
+			command = new QueryRequest(database, dgp220t.UkV.cpr, base.Y.y);
 			if (base.Y.ServerVersion.Major <= 5 && (base.Y.ServerVersion.Major != 5 || base.Y.ServerVersion.Minor < 3))
 			{
 				command.U = dgp220t.UkV.Q(base.Y.ServerVersion.Major);

@@ -26,7 +26,7 @@ internal sealed class UeL : StatementHandler {
       SqlQueryStatement query = (SqlQueryStatement) this.b;
       TextBuffer errors = new TextBuffer();
       s = new ezY(L, a, errors);
-      u = new UxA(U, base.x.GetName(), a.y, a.cpu);
+      u = new QueryRequest(U, base.x.GetName(), a.y, a.cpu);
 
       // A value of -1 means no limit or offset was given, and the command default is kept.
       if(! query.GetLimit().Equals(-1)) {
@@ -116,7 +116,7 @@ internal sealed class UeL : StatementHandler {
       command.SetLimitExpr(((SqlSelectStatement) b).GetLimitExpr());
       command.SetOffsetExpr(((SqlSelectStatement) b).GetOffsetExpr());
       s.Dt(command);
-      u = new UxA(U, b.GetTableName(), a.y);
+      u = new QueryRequest(U, b.GetTableName(), a.y);
       u.U = s.Di();
       u.Q = s.DN();
 
@@ -151,7 +151,7 @@ internal sealed class UeL : StatementHandler {
       // This is sent to the server.
       TextBuffer errors = new TextBuffer();
       s = new ezY(L, a, errors);
-      u = new UxA(U, x.GetName(), a.y, a.cpu);
+      u = new QueryRequest(U, x.GetName(), a.y, a.cpu);
 
       if(! query.GetLimit().Equals(-1)) {
         u.j = query.GetLimit();
@@ -222,7 +222,7 @@ internal sealed class UeL : StatementHandler {
         // Newer servers and command mode use the aggregate command with a
         // cursor; older servers read the result directly.
         UNA fields = UNA.k(this.b);
-        u = new UxA(U, table.s, a.y);
+        u = new QueryRequest(U, table.s, a.y);
 
         // Aggregates go through the aggregate command with a cursor when in command mode or when
         // the version pair is at least 5.3, compared as major and then minor. For example, 5.2
@@ -302,7 +302,7 @@ internal sealed class UeL : StatementHandler {
     protected internal override IResultSet DG() {
       TextBuffer errors = new TextBuffer();
       s = new ezp(L, a, errors);
-      u = new UxA(U, UkV.cpr, a.y);
+      u = new QueryRequest(U, UkV.cpr, a.y);
 
       // Do not use any query.
       u.j = -1;
@@ -525,7 +525,7 @@ internal sealed class UeL : StatementHandler {
 
     protected internal override IResultSet DG() {
       s = new ezA(L, a);
-      u = new UxA(U, UkV.cpr, a.y);
+      u = new QueryRequest(U, UkV.cpr, a.y);
       // Do not use any query.
       u.j = -1;
 
@@ -574,10 +574,10 @@ internal sealed class UeL : StatementHandler {
     protected internal override IResultSet DG() {
       s = new ezL(L, a, q, view);
       ezb columnReader = new Uxz(q, L.GetCatalogName(), view);
-      UxA command;
+      QueryRequest command;
 
       SqlTable table = new SqlTable(view.W().lb(0));
-      command = new UxA(U, table.GetName(), a.y);
+      command = new QueryRequest(U, table.GetName(), a.y);
       ColumnInfo[] columns = null;
 
       // In document mode the view is exposed as one DOCUMENT column that holds the whole document.
@@ -682,11 +682,11 @@ internal sealed class UeL : StatementHandler {
       s = new ezL(L, a, q, view);
       ezb columnReader = new Uxz(q, L.GetCatalogName(), view);
       ColumnInfo[] columns = columnReader.iE(U, view);
-      UxA command;
+      QueryRequest command;
 
       SqlTable table = UeS.I(view.W(), a.cpx);
       UNY tableInfo = UNY.B(table);
-      command = new UxA(U, tableInfo.s, a.y);
+      command = new QueryRequest(U, tableInfo.s, a.y);
 
       UNA fields = UNA.k(UeS.g(columns, table));
       cqu = new UxH(a, tableInfo.y, fields.R, fields.u);
@@ -756,7 +756,7 @@ internal sealed class UeL : StatementHandler {
       s = new ezm(L, a, new eAG[0], errors);
       s.Dt(this.b);
 
-      UxA command = new UxA(U, UkV.cpr, a.y);
+      QueryRequest command = new QueryRequest(U, UkV.cpr, a.y);
       command.j = -1;
       command.U = s.Di();
       command.Q = s.DN();
@@ -817,7 +817,7 @@ internal sealed class UeL : StatementHandler {
       s = new ezW(L, a, new eAG[0]);
       s.Dt(this.b);
 
-      UxA command = new UxA(base.U, UkV.cpr, a.y);
+      QueryRequest command = new QueryRequest(base.U, UkV.cpr, a.y);
       command.j = -1;
       command.U = s.Di();
       command.Q = s.DN();
@@ -895,7 +895,7 @@ internal sealed class UeL : StatementHandler {
       // writer and sent as the command body.
       s.Di();
 
-      UxA command = new UxA(base.U, UkV.cpr, a.y);
+      QueryRequest command = new QueryRequest(base.U, UkV.cpr, a.y);
       command.j = -1;
       command.h = documents;
       command.Q = s.DN();

@@ -43,12 +43,12 @@ namespace dgp220t
 		/// <summary>
 		/// OP_QUERY of a request; a body collected in the request's writer (h) goes before U.
 		/// </summary>
-		public static byte[] T(int requestId, UxA request)
+		public static byte[] T(int requestId, QueryRequest request)
 		{
 			return l(requestId, request.o, request.x, Body(request), request.Q, request.l, request.j, request.R, request.s);
 		}
 
-		private static byte[] Body(UxA request)
+		private static byte[] Body(QueryRequest request)
 		{
 			return request.h != null ? request.h.ToArray() : request.U;
 		}
@@ -147,7 +147,7 @@ namespace dgp220t
 		/// <summary>
 		/// OP_MSG of a request; a command without "$db" gets the request's database.
 		/// </summary>
-		public static byte[] g(int requestId, UxA request)
+		public static byte[] g(int requestId, QueryRequest request)
 		{
 			return R(requestId, WithDb(Body(request), request.o));
 		}

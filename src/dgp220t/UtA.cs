@@ -12,7 +12,7 @@ namespace dgp220t
 	{
 		private readonly ServerConnection connection;
 
-		private readonly UxA query;
+		private readonly QueryRequest query;
 
 		private readonly UxL pendingReplies;
 
@@ -26,7 +26,7 @@ namespace dgp220t
 
 		private INextPageWatcher pageWatcher;
 
-		public UtA(ServerConnection connection, UxA query, Uxp parserFactory, int cursorIdColumn) : base(connection.Y())
+		public UtA(ServerConnection connection, QueryRequest query, Uxp parserFactory, int cursorIdColumn) : base(connection.Y())
 		{
 			this.cursorIdColumn = cursorIdColumn;
 			this.rowIndex = -1;
@@ -38,7 +38,7 @@ namespace dgp220t
 			this.SendQuery(query);
 		}
 
-		private void SendQuery(UxA request)
+		private void SendQuery(QueryRequest request)
 		{
 			int requestId = this.connection.d();
 			byte[] message = UkV.P(requestId, this.query.o, UkV.cpr, request.U, request.Q, request.l, request.j, request.R);

@@ -11,7 +11,7 @@ namespace dgp220t
 	{
 		private readonly ServerConnection connection;
 
-		private readonly UxA query;
+		private readonly QueryRequest query;
 
 		private readonly UxL pendingReplies;
 
@@ -29,11 +29,11 @@ namespace dgp220t
 
 		private UtW rows;
 
-		public UtL(ServerConnection connection, UxA query, Uxp firstBatchParserFactory, Uxp nextBatchParserFactory, int cursorIdColumn) : this(connection, query, query.x, firstBatchParserFactory, nextBatchParserFactory, cursorIdColumn)
+		public UtL(ServerConnection connection, QueryRequest query, Uxp firstBatchParserFactory, Uxp nextBatchParserFactory, int cursorIdColumn) : this(connection, query, query.x, firstBatchParserFactory, nextBatchParserFactory, cursorIdColumn)
 		{
 		}
 
-		public UtL(ServerConnection connection, UxA query, string collectionName, Uxp firstBatchParserFactory, Uxp nextBatchParserFactory, int cursorIdColumn) : base(connection.Y())
+		public UtL(ServerConnection connection, QueryRequest query, string collectionName, Uxp firstBatchParserFactory, Uxp nextBatchParserFactory, int cursorIdColumn) : base(connection.Y())
 		{
 			this.collectionName = collectionName;
 			this.cursorIdColumn = cursorIdColumn;
@@ -48,7 +48,7 @@ namespace dgp220t
 			this.SendQuery(query);
 		}
 
-		private void SendQuery(UxA request)
+		private void SendQuery(QueryRequest request)
 		{
 			int requestId = this.connection.d();
 			byte[] message = null;

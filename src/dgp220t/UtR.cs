@@ -27,7 +27,7 @@ namespace dgp220t
 
 		private readonly Uxp parserFactory;
 
-		private readonly UxA query;
+		private readonly QueryRequest query;
 
 		/// <summary>
 		/// Rows still wanted when the query has a limit; 0 with a zero query limit means no limit.
@@ -36,7 +36,7 @@ namespace dgp220t
 
 		private INextPageWatcher pageWatcher;
 
-        public UtR(ServerConnection connection, UxA query, Uxp parserFactory) : this(connection, query, parserFactory, null)
+        public UtR(ServerConnection connection, QueryRequest query, Uxp parserFactory) : this(connection, query, parserFactory, null)
         {
         }
 
@@ -44,7 +44,7 @@ namespace dgp220t
         /// Without a token the first query is sent; with one the cursor is resumed from the token's
         /// id and remaining count.
         /// </summary>
-        public UtR(ServerConnection connection, UxA query, Uxp parserFactory, UtY token) : base(connection.Y())
+        public UtR(ServerConnection connection, QueryRequest query, Uxp parserFactory, UtY token) : base(connection.Y())
         {
             this.rowIndex = -1;
             this.currentPage = null;

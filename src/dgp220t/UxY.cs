@@ -13,18 +13,18 @@ namespace dgp220t
 		private BatchInfo mCurrentBatchInfo;
 		private readonly ServerConnection mDocDb;
 		private readonly EngineSettings mConfig;
-		private readonly UxA mDocCommand;
+		private readonly QueryRequest mDocCommand;
 		private readonly UxL mStream;
 		private readonly Uxp mHandler;
 		private readonly int mResponseTo;
 		private readonly bool mWatch;
 		private int cursorLimit;
 
-		public UxY(ServerConnection mDbReader, UxA requestInfo, Uxp handler) : this(mDbReader, requestInfo, handler, false)
+		public UxY(ServerConnection mDbReader, QueryRequest requestInfo, Uxp handler) : this(mDbReader, requestInfo, handler, false)
 		{
 		}
 
-		public UxY(ServerConnection mDbReader, UxA requestInfo, Uxp handler, bool watch) : base(mDbReader.Y())
+		public UxY(ServerConnection mDbReader, QueryRequest requestInfo, Uxp handler, bool watch) : base(mDbReader.Y())
 		{
 			this.mCursorId = -1L;
 			this.mRowIndex = -1;
@@ -217,7 +217,7 @@ namespace dgp220t
 		/// Sends the first query, pre-sends a follow-up request for the next batch if the cursor
 		/// stays open, then reads this response into a new table.
 		/// </summary>
-		private void Send(UxA requestInfo, byte[] queryByte)
+		private void Send(QueryRequest requestInfo, byte[] queryByte)
 		{
 			int requestID = mResponseTo;
 

@@ -973,7 +973,7 @@ namespace dgp220t
 		private ItemList<System.String> ListNamespaceCollections(System.String database)
 		{
 			System.String collection = "system.namespaces";
-			UxA request = new UxA(database, collection, Y.Y().y);
+			QueryRequest request = new QueryRequest(database, collection, Y.Y().y);
 			ItemList<System.String> names = new ItemList<System.String>();
 			try
 			{
@@ -1010,7 +1010,7 @@ namespace dgp220t
 		private ItemList<System.String> ListCollections(System.String database)
 		{
 			ItemList<System.String> names = new ItemList<System.String>();
-			UxA request = new UxA(database, UkV.cpr, Y.Y().y);
+			QueryRequest request = new QueryRequest(database, UkV.cpr, Y.Y().y);
 			// Chooses the request built by UkV.Q when ServerVersion.Major is below 5, or is 5 with Minor below 3.
 			// Otherwise UkV.A builds it for the database.
 			if (Y.Y().ServerVersion.Major <= 5 && (Y.Y().ServerVersion.Major != 5 || Y.Y().ServerVersion.Minor < 3))

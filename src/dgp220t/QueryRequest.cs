@@ -3,7 +3,7 @@ namespace dgp220t
 	/// <summary>
 	/// Query request settings; a new request asks for no row limit (0) and sets f to 1.
 	/// </summary>
-	internal sealed class UxA
+	internal sealed class QueryRequest
 	{
 		public readonly string o;
 
@@ -25,7 +25,7 @@ namespace dgp220t
 
 		public byte[] Q = new byte[0];
 
-		protected internal UxA(string db, string col, bool one)
+		protected internal QueryRequest(string db, string col, bool one)
 		{
 			o = db;
 			x = col;
@@ -36,7 +36,7 @@ namespace dgp220t
 			j = 0;
 		}
 
-		protected internal UxA(string db, string col, bool one, bool bShell)
+		protected internal QueryRequest(string db, string col, bool one, bool bShell)
 		{
 			o = db;
 			x = col;
