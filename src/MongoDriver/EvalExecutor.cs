@@ -16,7 +16,7 @@ namespace MongoDriver
             s.Dt(b);
             EvalCursor cursor = new EvalCursor(q, s, U);
 
-            ezb columnReader = new ezi(q, L.GetCatalogName());
+            ColumnReader columnReader = new SampledColumnReader(q, L.GetCatalogName());
             columnReader.T(cursor);
             EvdeFen.Sql.ColumnInfo[] columns = columnReader.iy(U, "EVAL");
             eAG row = kie.s();

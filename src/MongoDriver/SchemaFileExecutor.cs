@@ -39,7 +39,7 @@ namespace MongoDriver
             {
                 mapping = UNY.R(new EvdeFen.Sql.SqlTable(L.GetCatalogName(), schemaName, collectionName), L);
 
-                ezb columnReader;
+                ColumnReader columnReader;
                 if (null != mapping)
                 {
                     columnReader = new UNR(q, L.GetCatalogName());
@@ -72,7 +72,7 @@ namespace MongoDriver
                     }
                     else
                     {
-                        columnReader = new ezi(q, L.GetCatalogName());
+                        columnReader = new SampledColumnReader(q, L.GetCatalogName());
                     }
                 }
 

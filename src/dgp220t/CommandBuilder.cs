@@ -281,7 +281,7 @@ namespace dgp220t
 			}else{
 				b = column.GetMetadata() != null;
 				if (b){
-					type = ezb.V(column.GetMetadata().GetInfo().GetDataType());
+					type = ColumnReader.V(column.GetMetadata().GetInfo().GetDataType());
 				}else{
 					b = O.cqo != Uek.MULTIPLE;
 					if (!b) {

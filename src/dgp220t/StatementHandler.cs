@@ -27,7 +27,7 @@ namespace dgp220t
 
 		protected internal QueryRequest u;
 
-		protected internal ezb P;
+		protected internal ColumnReader P;
 
 		protected internal Uxp cqu;
 

@@ -9,13 +9,13 @@ namespace dgp220t
 	/// Chooses a cursor reader for schema discovery and lists views through the server's collection
 	/// listing.
 	/// </summary>
-	internal sealed class UNH : ezb
+	internal sealed class UNH : ColumnReader
 	{
-		private readonly ezb schemaReader;
+		private readonly ColumnReader schemaReader;
 
 		public UNH( ServerConnection connection, string name ) : base(connection, name)
 		{
-			schemaReader = new ezi(o, l);
+			schemaReader = new SampledColumnReader(o, l);
 		}
 
 		protected internal override ColumnInfo[] iy( string database, string table )
@@ -113,7 +113,7 @@ namespace dgp220t
 			for (int i = 0; i < tables.Length; i++)
 			{
 				string viewName = views.lb(i);
-				TableInfo table = new TableInfo(l, database, viewName, "VIEW", null, null, false, ezb.w);
+				TableInfo table = new TableInfo(l, database, viewName, "VIEW", null, null, false, ColumnReader.w);
 				tables[i] = table;
 			}
 			return tables;

@@ -8,7 +8,7 @@ namespace dgp220t
 	/// element's 1-based position) and the fields of the elements; an array of plain values gives
 	/// one column named after the array.
 	/// </summary>
-	internal class UNR : ezi
+	internal class UNR : SampledColumnReader
 	{
 		private string path = "";
 

@@ -51,7 +51,7 @@ namespace dgp220t
 			{
 				return 7;
 			}
-			return ezb.V(column.GetDataType());
+			return ColumnReader.V(column.GetDataType());
 		}
 
 		/// <summary>
@@ -71,7 +71,7 @@ namespace dgp220t
 					}
 				}
 			}
-			return ezb.V(dataType);
+			return ColumnReader.V(dataType);
 		}
 
 		/// <summary>

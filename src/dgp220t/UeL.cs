@@ -402,7 +402,7 @@ internal sealed class UeL : StatementHandler {
   }
 
   // Builds the column information of the database list.
-  internal sealed class UeH: ezb {
+  internal sealed class UeH: ColumnReader {
     private IDataConnection connection;
     private string schemaName;
 
@@ -573,7 +573,7 @@ internal sealed class UeL : StatementHandler {
 
     protected internal override IResultSet DG() {
       s = new ezL(L, a, q, view);
-      ezb columnReader = new Uxz(q, L.GetCatalogName(), view);
+      ColumnReader columnReader = new Uxz(q, L.GetCatalogName(), view);
       QueryRequest command;
 
       SqlTable table = new SqlTable(view.W().lb(0));
@@ -680,7 +680,7 @@ internal sealed class UeL : StatementHandler {
 
     protected internal override IResultSet DG() {
       s = new ezL(L, a, q, view);
-      ezb columnReader = new Uxz(q, L.GetCatalogName(), view);
+      ColumnReader columnReader = new Uxz(q, L.GetCatalogName(), view);
       ColumnInfo[] columns = columnReader.iE(U, view);
       QueryRequest command;
 

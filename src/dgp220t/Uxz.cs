@@ -6,7 +6,7 @@ namespace dgp220t
 	/// Finds column metadata from a parsed find command; for an expression alone it returns no
 	/// columns.
 	/// </summary>
-	internal sealed class Uxz : ezb
+	internal sealed class Uxz : ColumnReader
 	{
 		protected internal Uxz(ServerConnection kkxDoc, string pfx, UxV segs) : base(kkxDoc, pfx)
 		{
@@ -25,7 +25,7 @@ namespace dgp220t
 				return new MetaInfo[0];
 			}
 			Uxo json = (Uxo)argus;
-			ezb p;
+			ColumnReader p;
 			// Two or more segments use one parser type, a single segment the other.
 			if (((UxV)json).W().Mx() > 1)
 			{
@@ -33,7 +33,7 @@ namespace dgp220t
 			}
 			else
 			{
-				p = new ezi(o, l);
+				p = new SampledColumnReader(o, l);
 			}
 
 			if (coj != null)

@@ -1035,7 +1035,7 @@ namespace dgp220t
 				{
 					// A batch with a failed status reports its code and message, and reading
 					// continues.
-					if (!ezb.A(reader, 0))
+					if (!ColumnReader.A(reader, 0))
 					{
 						Y.ih(UkF.n("Error code: [{0}] - \"{1}\".", reader.Dx(1), reader.Dx(2)), 0);
 					}

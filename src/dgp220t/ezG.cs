@@ -97,7 +97,7 @@ namespace dgp220t {
 			String tableName = column.GetTable () != null ? column.GetTable ().GetName () : p.GetValidName ();
 			int dataType;
 			if (column.GetMetadata () != null) {
-				dataType = ezb.V (column.GetMetadata ().GetInfo ().GetDataType ());
+				dataType = ColumnReader.V (column.GetMetadata ().GetInfo ().GetDataType ());
 			} else {
 				dataType = UNi.R (q, schema, tableName, column.GetColumnName (), valueType);
 			}

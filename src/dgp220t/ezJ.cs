@@ -99,7 +99,7 @@ namespace dgp220t {
 				dataType = 10;
 			} else {
 				if (column.GetMetadata() != null) {
-					dataType = ezb.V( column.GetMetadata().GetInfo().GetDataType());
+					dataType = ColumnReader.V( column.GetMetadata().GetInfo().GetDataType());
 				} else {
 					dataType = UNi.R (q, schema, p.GetName (), column.GetColumnName (), value.GetDataType ());
 				}

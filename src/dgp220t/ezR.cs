@@ -6,7 +6,7 @@ namespace dgp220t
 	/// Columns of a select, taken from the connection's description of its table: each selected
 	/// field with its position, name and alias; a wildcard selects every column.
 	/// </summary>
-	internal class ezR : ezb
+	internal class ezR : ColumnReader
 	{
 		private readonly IDataConnection connection;
 

@@ -492,7 +492,7 @@ namespace dgp220t
 			ColumnInfo[] columns;
 			if (!columnCache.TryGetValue(key, out columns))
 			{
-				ezb reader = table.IndexOf(settings.cpx, StringComparison.Ordinal) > 0 ? (ezb)new UNR(session, GetCatalogName()) : new UNH(session, GetCatalogName());
+				ColumnReader reader = table.IndexOf(settings.cpx, StringComparison.Ordinal) > 0 ? (ColumnReader)new UNR(session, GetCatalogName()) : new UNH(session, GetCatalogName());
 				columns = reader.iy(database, table);
 				columnCache[key] = columns;
 			}

@@ -9,7 +9,7 @@ namespace dgp220t
 	/// DK the views of a database. o is the session, l the catalog, Y the settings and coj the
 	/// document source set with T.
 	/// </summary>
-	internal abstract class ezb
+	internal abstract class ColumnReader
 	{
 		/// <summary>Extra information of view tables.</summary>
 		public static readonly ItemList<string> w = new ItemList<string> { "____INTERNAL_TYPE", "____VIEW" };
@@ -22,7 +22,7 @@ namespace dgp220t
 
 		protected internal UtS coj;
 
-		protected internal ezb(ServerConnection session, string catalog)
+		protected internal ColumnReader(ServerConnection session, string catalog)
 		{
 			o = session;
 			l = catalog;

@@ -8,9 +8,9 @@ namespace dgp220t
 	/// columns named by their path, arrays become one text column, and a field whose values have
 	/// different types takes the widest, or text when they can't be joined.
 	/// </summary>
-	internal class ezi : ezb
+	internal class SampledColumnReader : ColumnReader
 	{
-		public ezi(ServerConnection session, string catalog) : base(session, catalog)
+		public SampledColumnReader(ServerConnection session, string catalog) : base(session, catalog)
 		{
 		}
 
