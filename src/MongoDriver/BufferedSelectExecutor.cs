@@ -36,7 +36,7 @@ namespace MongoDriver
                 columnPaths[index] = path;
             }
 
-            Uxp firstBatchReader = new UxH(a, firstBatchPath, columnPaths, headerFields);
+            ReplyParserFactory firstBatchReader = new UxH(a, firstBatchPath, columnPaths, headerFields);
 
             // Create a cursor and construct a RSD object with all records in the cursor.
             EvdeFen.Sql.IResultSet result = new Uxb(resultColumns, new UtA(q, u, firstBatchReader, headerFields.Length - 1), headerFields.Length, a);

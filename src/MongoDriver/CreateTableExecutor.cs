@@ -67,7 +67,7 @@ namespace MongoDriver
             command.U = s.Di();
             command.Q = s.DN();
 
-            Uxp responseReader = new Uxm(a, FieldPathNode.g("ok,n", "ok,n"));
+            ReplyParserFactory responseReader = new Uxm(a, FieldPathNode.g("ok,n", "ok,n"));
             UxY insertReader = new UxY(q, command, responseReader);
             insertReader.DP();
             insertReader.Dt();

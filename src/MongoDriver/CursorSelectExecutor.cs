@@ -37,8 +37,8 @@ namespace MongoDriver
                 columnPaths[index] = path;
             }
 
-            Uxp firstBatchReader = new UxH(a, firstBatchPath, columnPaths, headerFields);
-            Uxp nextBatchReader = new UxH(a, nextBatchPath, columnPaths, headerFields);
+            ReplyParserFactory firstBatchReader = new UxH(a, firstBatchPath, columnPaths, headerFields);
+            ReplyParserFactory nextBatchReader = new UxH(a, nextBatchPath, columnPaths, headerFields);
 
             // Create a cursor and construct a RSD object with records in the cursor.
             EvdeFen.Sql.IResultSet result = new Uxb(resultColumns, new UtL(q, u, firstBatchReader, nextBatchReader, headerFields.Length - 1), headerFields.Length, a);

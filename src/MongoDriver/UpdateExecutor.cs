@@ -26,7 +26,7 @@ namespace MongoDriver
             command.U = s.Di();
             command.Q = s.DN();
 
-            Uxp responseReader = new Uxm(a, FieldPathNode.g("ok,n", "ok,n"));
+            ReplyParserFactory responseReader = new Uxm(a, FieldPathNode.g("ok,n", "ok,n"));
 
             UxY reader = new UxY(q, command, responseReader);
             reader.DP();

@@ -29,7 +29,7 @@ namespace dgp220t
 
 		protected internal ColumnReader P;
 
-		protected internal Uxp cqu;
+		protected internal ReplyParserFactory cqu;
 
 		protected internal StatementHandler(IDataConnection connection, ServerConnection session, SqlStatement statement, QueryParameterCollection parameters)
 		{

@@ -10,7 +10,7 @@ namespace dgp220t
 	/// Turns each parsed document into one row per element of the array at arrayPath, with the
 	/// parent columns copied into every row.
 	/// </summary>
-	internal class UNG : dgp220t.Utm, eoY
+	internal class UNG : dgp220t.ReplyParser, eoY
 	{
 		private readonly object[] rowValues;
 

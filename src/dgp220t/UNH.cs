@@ -86,8 +86,8 @@ namespace dgp220t
 			// The four leading empty names keep slots 0 to 3 for the status values, so name lands
 			// at 4 and type at 5.
 			FieldPathNode[] columns = FieldPathNode.k(",,,,name,type", ",,,,name,type");
-			Uxp firstReader = new UxH(base.Y, firstBatch, columns, statusColumns);
-			Uxp nextReader = new UxH(base.Y, nextBatch, columns, statusColumns);
+			ReplyParserFactory firstReader = new UxH(base.Y, firstBatch, columns, statusColumns);
+			ReplyParserFactory nextReader = new UxH(base.Y, nextBatch, columns, statusColumns);
 			// The status column count minus one is passed to the reader.
 			Uti results = new UtL(o, command, firstReader, nextReader, statusColumns.Length - 1);
 			while (results.DP())

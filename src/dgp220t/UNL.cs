@@ -11,7 +11,7 @@ namespace dgp220t
 	/// Streaming variant that walks the array path through nested objects and arrays and emits one
 	/// row per element it reaches.
 	/// </summary>
-	internal sealed class UNL : dgp220t.Utm, eoY
+	internal sealed class UNL : dgp220t.ReplyParser, eoY
 	{
 		private readonly eoG parser;
 

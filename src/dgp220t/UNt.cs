@@ -7,7 +7,7 @@ namespace dgp220t
 	/// Stream that turns parsed documents into rows filled from the sub-projections; only the end
 	/// of a top-level document does any work.
 	/// </summary>
-	internal sealed class UNt : Utm, eoY
+	internal sealed class UNt : ReplyParser, eoY
 	{
 		private readonly eoG mParser;
 		private readonly FieldPathNode[] mSubProjects;

@@ -135,8 +135,8 @@ internal sealed class UeL : StatementHandler {
       // With four status fields the root document sits at position 4.
       fields[0].ColumnIndex = status.Length;
 
-      Uxp firstReader = new UxH(a, firstBatch, fields, status);
-      Uxp nextReader = new UxH(a, nextBatch, fields, status);
+      ReplyParserFactory firstReader = new UxH(a, firstBatch, fields, status);
+      ReplyParserFactory nextReader = new UxH(a, nextBatch, fields, status);
 
       // The cursor id is the last status field, so its index is status.Length - 1.
       IResultSet reader = new Uxb(columns, new UtL(q, u, firstReader, nextReader, status.Length - 1),
@@ -278,8 +278,8 @@ internal sealed class UeL : StatementHandler {
         field.ColumnIndex += status.Length;
       }
 
-      Uxp firstReader = new Uxq(a, firstBatch, table.y, fields.R, fields.u, status);
-      Uxp nextReader = new Uxq(a, nextBatch, table.y, fields.R, fields.u, status);
+      ReplyParserFactory firstReader = new Uxq(a, firstBatch, table.y, fields.R, fields.u, status);
+      ReplyParserFactory nextReader = new Uxq(a, nextBatch, table.y, fields.R, fields.u, status);
 
       IResultSet reader = new Uxb
         (columns, new UtL(q, u, firstReader, nextReader, status.Length - 1), status.Length, a);
@@ -372,8 +372,8 @@ internal sealed class UeL : StatementHandler {
           fields.R[index].ColumnIndex = index + StatusFields.Length;
         }
 
-        Uxp firstReader = new UxH(a, FirstBatch, fields.R, StatusFields);
-        Uxp nextReader = new UxH(a, NextBatch, fields.R, StatusFields);
+        ReplyParserFactory firstReader = new UxH(a, FirstBatch, fields.R, StatusFields);
+        ReplyParserFactory nextReader = new UxH(a, NextBatch, fields.R, StatusFields);
         Uti reader = null;
 
         if(useCursor) {
@@ -533,7 +533,7 @@ internal sealed class UeL : StatementHandler {
       u.U = s.Di();
       u.Q = s.DN();
       FieldPathNode fields = FieldPathNode.g("ok, code, errmsg,n", "ok, code, errmsg,n");
-      Uxp fieldReader = new Uxm(a, fields);
+      ReplyParserFactory fieldReader = new Uxm(a, fields);
       UxY reader = new UxY(q, u, fieldReader);
       // The count reply has one document. Field "n" is read from it and then the reader is closed.
       reader.DP();
@@ -619,8 +619,8 @@ internal sealed class UeL : StatementHandler {
           fields[index] = field;
         }
 
-        Uxp firstReader = new UxH(a, firstBatch, fields, status);
-        Uxp nextReader = new UxH(a, nextBatch, fields, status);
+        ReplyParserFactory firstReader = new UxH(a, firstBatch, fields, status);
+        ReplyParserFactory nextReader = new UxH(a, nextBatch, fields, status);
 
         reader = new Uxb(columns, new UtL(q, command, firstReader, nextReader, status.Length - 1),
                     status.Length, a);
@@ -775,7 +775,7 @@ internal sealed class UeL : StatementHandler {
       // rows is an instance field, so every call to DG on the same object adds one more row.
       this.rows.s.Add(record);
 
-      Uxp fieldReader = new Uxm(a, FieldPathNode.g("ok,n,writeErrors.0.index,writeErrors.0." +
+      ReplyParserFactory fieldReader = new Uxm(a, FieldPathNode.g("ok,n,writeErrors.0.index,writeErrors.0." +
                                  "code,writeErrors.0.errmsg",
                                  "ok,n,writeErrors.0.index,writeErrors.0." +
                                  "code,writeErrors.0.errmsg"));
@@ -822,7 +822,7 @@ internal sealed class UeL : StatementHandler {
       command.U = s.Di();
       command.Q = s.DN();
 
-      Uxp fieldReader = new Uxm(a, FieldPathNode.g("ok,n", "ok,n"));
+      ReplyParserFactory fieldReader = new Uxm(a, FieldPathNode.g("ok,n", "ok,n"));
       UxY reader = new UxY(q, command, fieldReader);
       // The reply is read and then closed. Only the fact that it succeeded matters here.
       reader.DP();
@@ -900,7 +900,7 @@ internal sealed class UeL : StatementHandler {
       command.h = documents;
       command.Q = s.DN();
 
-      Uxp fieldReader = new UxH(a, WriteErrorsTable.y, WriteErrorsQuery.R, WriteErrorsQuery.u);
+      ReplyParserFactory fieldReader = new UxH(a, WriteErrorsTable.y, WriteErrorsQuery.R, WriteErrorsQuery.u);
       UxY reader = new UxY(q, command, fieldReader);
       ItemList<eAG> writeErrors = new ItemList<eAG>();
       // The write errors are read from the reply and then matched against the source records.

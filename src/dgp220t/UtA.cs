@@ -16,7 +16,7 @@ namespace dgp220t
 
 		private readonly UxL pendingReplies;
 
-		private readonly Uxp parserFactory;
+		private readonly ReplyParserFactory parserFactory;
 
 		private readonly int cursorIdColumn;
 
@@ -26,7 +26,7 @@ namespace dgp220t
 
 		private INextPageWatcher pageWatcher;
 
-		public UtA(ServerConnection connection, QueryRequest query, Uxp parserFactory, int cursorIdColumn) : base(connection.Y())
+		public UtA(ServerConnection connection, QueryRequest query, ReplyParserFactory parserFactory, int cursorIdColumn) : base(connection.Y())
 		{
 			this.cursorIdColumn = cursorIdColumn;
 			this.rowIndex = -1;
@@ -54,7 +54,7 @@ namespace dgp220t
 			this.page = new UtC();
 			this.page.a = new Ukt();
 			this.page.R = requestId;
-			Utm parser = this.parserFactory.Dc(this.page.a);
+			ReplyParser parser = this.parserFactory.Dc(this.page.a);
 			this.hM(reply, parser, header);
 			// An empty reply is treated as a closed cursor, so no resume token follows.
 			if (this.page.a.Do() > 0)

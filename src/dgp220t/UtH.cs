@@ -5,7 +5,7 @@ namespace dgp220t
 	/// <summary>
 	/// Parser that maps document fields onto row columns by walking a column tree.
 	/// </summary>
-	internal sealed class UtH : Utm, eoY
+	internal sealed class UtH : ReplyParser, eoY
 	{
 		private object[] row;
 

@@ -6,7 +6,7 @@ namespace dgp220t
 	/// <summary>
 	/// Parser that turns each top-level document into one row holding its JSON text.
 	/// </summary>
-	internal sealed class UtJ : Utm, eoY
+	internal sealed class UtJ : ReplyParser, eoY
 	{
 		private readonly eoJ reader;
 

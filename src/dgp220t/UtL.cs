@@ -15,9 +15,9 @@ namespace dgp220t
 
 		private readonly UxL pendingReplies;
 
-		private readonly Uxp firstBatchParserFactory;
+		private readonly ReplyParserFactory firstBatchParserFactory;
 
-		private readonly Uxp nextBatchParserFactory;
+		private readonly ReplyParserFactory nextBatchParserFactory;
 
 		private readonly int cursorIdColumn;
 
@@ -29,11 +29,11 @@ namespace dgp220t
 
 		private UtW rows;
 
-		public UtL(ServerConnection connection, QueryRequest query, Uxp firstBatchParserFactory, Uxp nextBatchParserFactory, int cursorIdColumn) : this(connection, query, query.x, firstBatchParserFactory, nextBatchParserFactory, cursorIdColumn)
+		public UtL(ServerConnection connection, QueryRequest query, ReplyParserFactory firstBatchParserFactory, ReplyParserFactory nextBatchParserFactory, int cursorIdColumn) : this(connection, query, query.x, firstBatchParserFactory, nextBatchParserFactory, cursorIdColumn)
 		{
 		}
 
-		public UtL(ServerConnection connection, QueryRequest query, string collectionName, Uxp firstBatchParserFactory, Uxp nextBatchParserFactory, int cursorIdColumn) : base(connection.Y())
+		public UtL(ServerConnection connection, QueryRequest query, string collectionName, ReplyParserFactory firstBatchParserFactory, ReplyParserFactory nextBatchParserFactory, int cursorIdColumn) : base(connection.Y())
 		{
 			this.collectionName = collectionName;
 			this.cursorIdColumn = cursorIdColumn;
@@ -72,7 +72,7 @@ namespace dgp220t
 			Uxt header = Uxt.e(reply, requestId);
 			this.R(reply, header);
 			this.rows = new Ukt();
-			Utm parser = this.firstBatchParserFactory.Dc(this.rows);
+			ReplyParser parser = this.firstBatchParserFactory.Dc(this.rows);
 			this.hM(reply, parser, header);
 			if (this.rows.Do() > 0)
 			{
@@ -111,7 +111,7 @@ namespace dgp220t
 				this.connection.a(requestId, this.query.o, this.query.x, cursor, 0);
 			}
 			UtW batch = new Ukt();
-			Utm parser = this.nextBatchParserFactory.Dc(batch);
+			ReplyParser parser = this.nextBatchParserFactory.Dc(batch);
 			Uxt header = Uxt.e(reply, requestId);
 			this.R(reply, header);
 			this.hM(reply, parser, header);

@@ -25,7 +25,7 @@ namespace dgp220t
 
 		private readonly UxL pendingReplies;
 
-		private readonly Uxp parserFactory;
+		private readonly ReplyParserFactory parserFactory;
 
 		private readonly QueryRequest query;
 
@@ -36,7 +36,7 @@ namespace dgp220t
 
 		private INextPageWatcher pageWatcher;
 
-        public UtR(ServerConnection connection, QueryRequest query, Uxp parserFactory) : this(connection, query, parserFactory, null)
+        public UtR(ServerConnection connection, QueryRequest query, ReplyParserFactory parserFactory) : this(connection, query, parserFactory, null)
         {
         }
 
@@ -44,7 +44,7 @@ namespace dgp220t
         /// Without a token the first query is sent; with one the cursor is resumed from the token's
         /// id and remaining count.
         /// </summary>
-        public UtR(ServerConnection connection, QueryRequest query, Uxp parserFactory, UtY token) : base(connection.Y())
+        public UtR(ServerConnection connection, QueryRequest query, ReplyParserFactory parserFactory, UtY token) : base(connection.Y())
         {
             this.rowIndex = -1;
             this.currentPage = null;
@@ -183,7 +183,7 @@ namespace dgp220t
 			page.a = new Ukt();
 			page.R = requestId;
 			page.n = this.cursorId;
-			Utm parser = this.parserFactory.Dc(page.a);
+			ReplyParser parser = this.parserFactory.Dc(page.a);
 			this.currentPage = page;
 			this.hM(reply, parser, header);
 			// The reply is removed from the pending list only after it has been fully parsed.
@@ -225,7 +225,7 @@ namespace dgp220t
 			this.cursorId = header.DZ();
 			page.a = new Ukt();
 			page.n = this.cursorId;
-			Utm parser = this.parserFactory.Dc(page.a);
+			ReplyParser parser = this.parserFactory.Dc(page.a);
 			this.hM(page.t, parser, header);
 			this.pendingReplies.R(header.U().m());
 		}

@@ -22,7 +22,7 @@ namespace dgp220t
 			this.settings = settings;
 		}
 
-		protected internal void hM(Uto reply, Utm parser, Uxt header)
+		protected internal void hM(Uto reply, ReplyParser parser, Uxt header)
 		{
 			int read;
 			// Reads until the reply signals -1; a zero read is skipped rather than ending the

@@ -73,7 +73,7 @@ namespace dgp220t
             uxA.j = -1;
             uxA.h = this.N;
             uxA.Q = new byte[0];
-            Uxp handler = new Uxm(this.y, FieldPathNode.g("ok,n", "ok,n"));
+            ReplyParserFactory handler = new Uxm(this.y, FieldPathNode.g("ok,n", "ok,n"));
             UxY uxY = new UxY(this.n, uxA, handler);
             uxY.DP();
             uxY.Dt();

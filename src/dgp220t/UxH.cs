@@ -4,7 +4,7 @@ namespace dgp220t
 	/// Picks the stream type by the in-memory schema's flag; with no schema the second type is
 	/// always used.
 	/// </summary>
-	internal sealed class UxH : Uxp
+	internal sealed class UxH : ReplyParserFactory
 	{
 		private readonly FieldPathNode mQueryMeta;
 
@@ -30,9 +30,9 @@ namespace dgp220t
 		{
 		}
 
-		internal override Utm Dc(UtW fromRS)
+		internal override ReplyParser Dc(UtW fromRS)
 		{
-			Utm stream;
+			ReplyParser stream;
 			if (!(this.mSchema == null || false == this.mSchema.j()))
 			{
 				stream = new UNL(c, fromRS, mQueryMeta, mProjects, this.mSubProjects);

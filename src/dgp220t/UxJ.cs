@@ -3,7 +3,7 @@ namespace dgp220t
 	/// <summary>
 	/// Creates streams that fill rows by sub-projection.
 	/// </summary>
-	internal sealed class UxJ : Uxp
+	internal sealed class UxJ : ReplyParserFactory
 	{
 		private readonly FieldPathNode[] mSubProjects;
 
@@ -13,9 +13,9 @@ namespace dgp220t
 			this.mSubProjects = subprojects;
 		}
 
-		internal override Utm Dc(UtW fromRS)
+		internal override ReplyParser Dc(UtW fromRS)
 		{
-			Utm stream = new UNt(c, fromRS, this.mSubProjects);
+			ReplyParser stream = new UNt(c, fromRS, this.mSubProjects);
 			return stream;
 		}
 	}

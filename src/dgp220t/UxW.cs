@@ -3,16 +3,16 @@ namespace dgp220t
 	/// <summary>
 	/// Creates the plain stream type, which needs no metadata.
 	/// </summary>
-	internal sealed class UxW : Uxp
+	internal sealed class UxW : ReplyParserFactory
 	{
 		public UxW(EngineSettings m)
 		{
 			c = m;
 		}
 
-		internal override Utm Dc(UtW fromRS)
+		internal override ReplyParser Dc(UtW fromRS)
 		{
-			Utm stream = new UtJ(c, fromRS);
+			ReplyParser stream = new UtJ(c, fromRS);
 			return stream;
 		}
 

@@ -15,16 +15,16 @@ namespace dgp220t
 		private readonly EngineSettings mConfig;
 		private readonly QueryRequest mDocCommand;
 		private readonly UxL mStream;
-		private readonly Uxp mHandler;
+		private readonly ReplyParserFactory mHandler;
 		private readonly int mResponseTo;
 		private readonly bool mWatch;
 		private int cursorLimit;
 
-		public UxY(ServerConnection mDbReader, QueryRequest requestInfo, Uxp handler) : this(mDbReader, requestInfo, handler, false)
+		public UxY(ServerConnection mDbReader, QueryRequest requestInfo, ReplyParserFactory handler) : this(mDbReader, requestInfo, handler, false)
 		{
 		}
 
-		public UxY(ServerConnection mDbReader, QueryRequest requestInfo, Uxp handler, bool watch) : base(mDbReader.Y())
+		public UxY(ServerConnection mDbReader, QueryRequest requestInfo, ReplyParserFactory handler, bool watch) : base(mDbReader.Y())
 		{
 			this.mCursorId = -1L;
 			this.mRowIndex = -1;
@@ -273,7 +273,7 @@ namespace dgp220t
 			pInfo.mCursorId = mCursorId;
 			cursors.O(("" + requestID), pInfo);
 
-			Utm stream = mHandler.Dc(pInfo.mTable);
+			ReplyParser stream = mHandler.Dc(pInfo.mTable);
 			mCurrentBatchInfo = pInfo;
 
 			//Fetch the inner packet into the handler from ResponseStream.
@@ -349,7 +349,7 @@ namespace dgp220t
 			ptInfo.mTable = new Ukt();
 			ptInfo.mCursorId = mCursorId;
 
-			Utm stream = mHandler.Dc(ptInfo.mTable);
+			ReplyParser stream = mHandler.Dc(ptInfo.mTable);
 			hM(ptInfo.mStream, stream, serverResponse);
 			mCurrentBatchInfo = ptInfo;
 			mStream.R(serverResponse.U().m());

@@ -4,7 +4,7 @@ namespace dgp220t
 	/// Creates streams that read rows into a table using one query metadata object and a state
 	/// shared by all its streams.
 	/// </summary>
-	internal sealed class Uxm : Uxp
+	internal sealed class Uxm : ReplyParserFactory
 	{
 		private readonly FieldPathNode mMeta;
 		private readonly eod mState;
@@ -16,9 +16,9 @@ namespace dgp220t
 			mState = new eod();
 		}
 
-		internal override Utm Dc(UtW fromRS)
+		internal override ReplyParser Dc(UtW fromRS)
 		{
-			Utm stream = new UtH(c, fromRS, mMeta, mState);
+			ReplyParser stream = new UtH(c, fromRS, mMeta, mState);
 			return stream;
 		}
 

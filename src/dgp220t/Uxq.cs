@@ -3,7 +3,7 @@ namespace dgp220t
 	/// <summary>
 	/// Creates streams for body, remaining, ignored and sharding metadata.
 	/// </summary>
-	internal sealed class Uxq : Uxp
+	internal sealed class Uxq : ReplyParserFactory
 	{
 		private readonly FieldPathNode mBodyMeta;
 		private readonly FieldPathNode mRemainMeta;
@@ -24,9 +24,9 @@ namespace dgp220t
 			mShardingUniqueMetas = shardingUniqueMetas;
 		}
 
-		internal override Utm Dc(UtW fromRS)
+		internal override ReplyParser Dc(UtW fromRS)
 		{
-			Utm stream = new UNp(c, fromRS, mBodyMeta, mRemainMeta, mIgnoreMetas, mShardingMetas, mShardingUniqueMetas);
+			ReplyParser stream = new UNp(c, fromRS, mBodyMeta, mRemainMeta, mIgnoreMetas, mShardingMetas, mShardingUniqueMetas);
 			return stream;
 		}
 

@@ -3,7 +3,7 @@ namespace dgp220t
 	/// <summary>
 	/// Base for reply parsers; each fills the shared row collection with parsed documents.
 	/// </summary>
-	internal abstract class Utm
+	internal abstract class ReplyParser
 	{
 		protected internal readonly UtW n;
 
@@ -11,7 +11,7 @@ namespace dgp220t
 
 		public abstract void hM(byte[] buffer, int offset, int count);
 
-		protected internal Utm(EngineSettings settings, UtW rows)
+		protected internal ReplyParser(EngineSettings settings, UtW rows)
 		{
 			this.n = rows;
 			this.B = settings;

@@ -3,9 +3,9 @@ namespace dgp220t
 	/// <summary>
 	/// Factory that builds the stream filling a result table; every subclass sets c.
 	/// </summary>
-	internal abstract class Uxp
+	internal abstract class ReplyParserFactory
 	{
 		protected internal EngineSettings c;
-		internal abstract Utm Dc(UtW fromRS);
+		internal abstract ReplyParser Dc(UtW fromRS);
 	}
 }
