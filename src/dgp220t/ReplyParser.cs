@@ -5,13 +5,13 @@ namespace dgp220t
 	/// </summary>
 	internal abstract class ReplyParser
 	{
-		protected internal readonly UtW n;
+		protected internal readonly IRowTable n;
 
 		protected internal readonly EngineSettings B;
 
 		public abstract void hM(byte[] buffer, int offset, int count);
 
-		protected internal ReplyParser(EngineSettings settings, UtW rows)
+		protected internal ReplyParser(EngineSettings settings, IRowTable rows)
 		{
 			this.n = rows;
 			this.B = settings;

@@ -6,6 +6,6 @@ namespace dgp220t
 	internal abstract class ReplyParserFactory
 	{
 		protected internal EngineSettings c;
-		internal abstract ReplyParser Dc(UtW fromRS);
+		internal abstract ReplyParser Dc(IRowTable fromRS);
 	}
 }

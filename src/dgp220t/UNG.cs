@@ -22,7 +22,7 @@ namespace dgp220t
 
 		private FieldPathNode[] childColumns;
 
-		public UNG( EngineSettings settings, UtW sink, FieldPathNode arrayPath, FieldPathNode[] childColumns, FieldPathNode[] parentColumns ) : base(settings, sink)
+		public UNG( EngineSettings settings, IRowTable sink, FieldPathNode arrayPath, FieldPathNode[] childColumns, FieldPathNode[] parentColumns ) : base(settings, sink)
 		{
 			this.arrayPath = arrayPath;
 			this.parser = new eoG(this);
@@ -92,7 +92,7 @@ namespace dgp220t
 		/// Builds one row from a copy of the parent values, so rows already sent never share an
 		/// array with later ones.
 		/// </summary>
-		public virtual void r( BsonNode item, int index, UtW sink, FieldPathNode[] columns, object[] parentValues )
+		public virtual void r( BsonNode item, int index, IRowTable sink, FieldPathNode[] columns, object[] parentValues )
 		{
 			object[] row = new object[parentValues.Length];
 			eLA.L(parentValues, 0, row, 0, row.Length);
@@ -120,7 +120,7 @@ namespace dgp220t
 			{
 				UUS.R(row, item, columns[i], base.B.cpw, base.B.cqi, base.B.cqs);
 			}
-			sink.Dr(row);
+			sink.AddRow(row);
 		}
 
 		public void MS( int type, string name )

@@ -31,7 +31,7 @@ namespace dgp220t
 
 		private BsonNode currentDocument = null;
 
-		public UNL( EngineSettings settings, UtW sink, FieldPathNode arrayPath, FieldPathNode[] childColumns, FieldPathNode[] parentColumns ) : base(settings, sink)
+		public UNL( EngineSettings settings, IRowTable sink, FieldPathNode arrayPath, FieldPathNode[] childColumns, FieldPathNode[] parentColumns ) : base(settings, sink)
 		{
 			this.arrayPath = arrayPath;
 			this.parentColumns = parentColumns;
@@ -122,7 +122,7 @@ namespace dgp220t
 								UUS.R(row, item, childColumns[k], base.B.cpw, base.B.cqi, base.B.cqs);
 							}
 						}
-						base.n.Dr(row);
+						base.n.AddRow(row);
 					}
 					return;
 				}

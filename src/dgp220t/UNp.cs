@@ -21,7 +21,7 @@ namespace dgp220t
 		/// <summary>
 		/// The base gets no child columns, so its row buffer only holds document values.
 		/// </summary>
-		public UNp( EngineSettings settings, UtW sink, FieldPathNode arrayPath, FieldPathNode nestedPath, FieldPathNode[] nestedColumns, FieldPathNode[] itemColumns, FieldPathNode[] documentColumns ) : base(settings, sink, arrayPath, new FieldPathNode[0], documentColumns)
+		public UNp( EngineSettings settings, IRowTable sink, FieldPathNode arrayPath, FieldPathNode nestedPath, FieldPathNode[] nestedColumns, FieldPathNode[] itemColumns, FieldPathNode[] documentColumns ) : base(settings, sink, arrayPath, new FieldPathNode[0], documentColumns)
 		{
 			this.nestedPath = nestedPath;
 			this.itemColumns = itemColumns;
@@ -33,7 +33,7 @@ namespace dgp220t
 		/// Outer item values are filled first, then the document values are copied over the front
 		/// of the same buffer.
 		/// </summary>
-		public override void r( BsonNode item, int index, UtW sink, FieldPathNode[] columns, object[] parentValues )
+		public override void r( BsonNode item, int index, IRowTable sink, FieldPathNode[] columns, object[] parentValues )
 		{
 			C(item, itemColumns, rowValues);
 			eLA.L(parentValues, 0, rowValues, 0, parentValues.Length);

@@ -12,7 +12,7 @@ namespace dgp220t
 		private readonly eoG mParser;
 		private readonly FieldPathNode[] mSubProjects;
 
-		protected internal UNt(EngineSettings mDoc, UtW fromRS, FieldPathNode[] subprojects) : base(mDoc, fromRS)
+		protected internal UNt(EngineSettings mDoc, IRowTable fromRS, FieldPathNode[] subprojects) : base(mDoc, fromRS)
 		{
 			mParser = new eoG(this);
 			mSubProjects = subprojects;
@@ -43,7 +43,7 @@ namespace dgp220t
 				UUS.R(elements, lst, m, B.cpw, B.cqi, B.cqs);
 			}
 
-			n.Dr(elements);
+			n.AddRow(elements);
 			lst.g();
 			// The document is removed from the parser once copied, so the parser's list doesn't
 			// keep growing.

@@ -52,14 +52,14 @@ namespace dgp220t
 			Uxt header = Uxt.e(reply, requestId);
 			this.R(reply, header);
 			this.page = new UtC();
-			this.page.a = new Ukt();
+			this.page.a = new MemoryRowTable();
 			this.page.R = requestId;
 			ReplyParser parser = this.parserFactory.Dc(this.page.a);
 			this.hM(reply, parser, header);
 			// An empty reply is treated as a closed cursor, so no resume token follows.
-			if (this.page.a.Do() > 0)
+			if (this.page.a.RowCount() > 0)
 			{
-				this.page.n = (long)this.page.a.Du(0)[this.cursorIdColumn];
+				this.page.n = (long)this.page.a.GetRow(0)[this.cursorIdColumn];
 			}
 			else
 			{
@@ -68,21 +68,21 @@ namespace dgp220t
 			this.pendingReplies.R(header.U().m());
 			if (this.connection.Y().WireVersion >= 3)
 			{
-				this.connection.Ec(header.U().g(), header.U().m(), this.page.n, this.page.a.Do());
+				this.connection.Ec(header.U().g(), header.U().m(), this.page.n, this.page.a.RowCount());
 			}
 		}
 
 		public bool DP()
 		{
 			bool flag;
-			if (this.rowIndex + 1 < this.page.a.Do())
+			if (this.rowIndex + 1 < this.page.a.RowCount())
 			{
 				this.rowIndex++;
 				flag = true;
 			}
 			else
 			{
-				this.page.a.Dx();
+				this.page.a.Clear();
 				// Any non-zero cursor id ends the page with a cursor-mode token; remaining is
 				// always 0 here.
 				if (this.page.n != 0L)
@@ -110,19 +110,19 @@ namespace dgp220t
 
 		public object Dx(int column)
 		{
-			return this.page.a.Du(this.rowIndex)[column];
+			return this.page.a.GetRow(this.rowIndex)[column];
 		}
 
 		public int Dv()
 		{
-			return this.page.a.Do();
+			return this.page.a.RowCount();
 		}
 
 		public void Dt()
 		{
 			if (this.page != null)
 			{
-				this.page.a.Dx();
+				this.page.a.Clear();
 				this.page = null;
 			}
 		}

@@ -9,7 +9,7 @@ namespace dgp220t
 	{
 		public Uto t;
 
-		public UtW a;
+		public IRowTable a;
 
 		public int R;
 

@@ -27,7 +27,7 @@ namespace dgp220t
 
 		private bool capturing = false;
 
-		public UtH(EngineSettings settings, UtW rows, FieldPathNode root, eod options) : base(settings, rows)
+		public UtH(EngineSettings settings, IRowTable rows, FieldPathNode root, eod options) : base(settings, rows)
 		{
 			this.columnStack = new ColumnStack();
 			this.columns = root.R();
@@ -114,7 +114,7 @@ namespace dgp220t
 			else if (this.n != null)
 			{
 				// A null name marks the end of the top-level document, which completes the row.
-				this.n.Dr(this.row);
+				this.n.AddRow(this.row);
 			}
 		}
 

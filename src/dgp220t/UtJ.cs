@@ -18,7 +18,7 @@ namespace dgp220t
 
 		private readonly kqi dateSettings;
 
-		public UtJ(EngineSettings settings, UtW rows) : base(settings, rows)
+		public UtJ(EngineSettings settings, IRowTable rows) : base(settings, rows)
 		{
 			this.reader = new eoJ(this);
 			this.frames = new FrameStack();
@@ -217,7 +217,7 @@ namespace dgp220t
 			{
 				Frame frame = this.frames.Pop();
 				this.row[0] = "{" + frame.builder.ToString() + "}";
-				this.n.Dr(this.row);
+				this.n.AddRow(this.row);
 				frame.builder = null;
 			}
 			else

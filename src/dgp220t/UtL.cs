@@ -27,7 +27,7 @@ namespace dgp220t
 
 		private int rowIndex;
 
-		private UtW rows;
+		private IRowTable rows;
 
 		public UtL(ServerConnection connection, QueryRequest query, ReplyParserFactory firstBatchParserFactory, ReplyParserFactory nextBatchParserFactory, int cursorIdColumn) : this(connection, query, query.x, firstBatchParserFactory, nextBatchParserFactory, cursorIdColumn)
 		{
@@ -71,14 +71,14 @@ namespace dgp220t
 			}
 			Uxt header = Uxt.e(reply, requestId);
 			this.R(reply, header);
-			this.rows = new Ukt();
+			this.rows = new MemoryRowTable();
 			ReplyParser parser = this.firstBatchParserFactory.Dc(this.rows);
 			this.hM(reply, parser, header);
-			if (this.rows.Do() > 0)
+			if (this.rows.RowCount() > 0)
 			{
 				// The cursor id is taken from the first row's cursor column; an empty batch ends
 				// iteration.
-				this.cursorId = (long)this.rows.Du(0)[this.cursorIdColumn];
+				this.cursorId = (long)this.rows.GetRow(0)[this.cursorIdColumn];
 			}
 			else
 			{
@@ -87,7 +87,7 @@ namespace dgp220t
 			this.pendingReplies.R(header.U().m());
 			if (this.connection.Y().WireVersion >= 3)
 			{
-				this.connection.Ec(header.U().g(), header.U().m(), this.cursorId, this.rows.Do());
+				this.connection.Ec(header.U().g(), header.U().m(), this.cursorId, this.rows.RowCount());
 			}
 		}
 
@@ -110,14 +110,14 @@ namespace dgp220t
 			{
 				this.connection.a(requestId, this.query.o, this.query.x, cursor, 0);
 			}
-			UtW batch = new Ukt();
+			IRowTable batch = new MemoryRowTable();
 			ReplyParser parser = this.nextBatchParserFactory.Dc(batch);
 			Uxt header = Uxt.e(reply, requestId);
 			this.R(reply, header);
 			this.hM(reply, parser, header);
-			if (batch.Do() > 0)
+			if (batch.RowCount() > 0)
 			{
-				this.cursorId = (long)batch.Du(0)[this.cursorIdColumn];
+				this.cursorId = (long)batch.GetRow(0)[this.cursorIdColumn];
 			}
 			else
 			{
@@ -129,14 +129,14 @@ namespace dgp220t
 			this.pendingReplies.R(header.U().m());
 			if (this.connection.Y().WireVersion >= 3)
 			{
-				this.connection.Ec(header.U().g(), header.U().m(), this.cursorId, this.rows.Do());
+				this.connection.Ec(header.U().g(), header.U().m(), this.cursorId, this.rows.RowCount());
 			}
 		}
 
 		public bool DP()
 		{
 			bool result;
-			if (this.rowIndex + 1 < this.rows.Do())
+			if (this.rowIndex + 1 < this.rows.RowCount())
 			{
 				this.rowIndex++;
 				result = true;
@@ -157,19 +157,19 @@ namespace dgp220t
 
 		public object Dx(int column)
 		{
-			return this.rows.Du(this.rowIndex)[column];
+			return this.rows.GetRow(this.rowIndex)[column];
 		}
 
 		public int Dv()
 		{
-			return this.rows.Do();
+			return this.rows.RowCount();
 		}
 
 		public void Dt()
 		{
 			if (this.rows != null)
 			{
-				this.rows.Dx();
+				this.rows.Clear();
 				this.rows = null;
 			}
 		}

@@ -92,7 +92,7 @@ namespace dgp220t
 		public bool DP()
 		{
 			bool flag;
-			if (this.rowIndex + 1 < this.currentPage.a.Do())
+			if (this.rowIndex + 1 < this.currentPage.a.RowCount())
 			{
 				this.rowIndex++;
 				flag = true;
@@ -100,7 +100,7 @@ namespace dgp220t
 			else
 			{
 				// The finished page's rows are released before the token is handed out.
-				this.currentPage.a.Dx();
+				this.currentPage.a.Clear();
 				// A token is issued only while the cursor is open and rows are still wanted or the
 				// query has no limit.
 				if (this.cursorId != 0L && (this.remaining > 0 || this.query.j == 0))
@@ -127,19 +127,19 @@ namespace dgp220t
 
 		public object Dx(int column)
 		{
-			return this.currentPage.a.Du(this.rowIndex)[column];
+			return this.currentPage.a.GetRow(this.rowIndex)[column];
 		}
 
 		public int Dv()
 		{
-			return this.currentPage.a.Do();
+			return this.currentPage.a.RowCount();
 		}
 
 		public void Dt()
 		{
 			if (this.currentPage != null)
 			{
-				this.currentPage.a.Dx();
+				this.currentPage.a.Clear();
 				this.currentPage = null;
 			}
 		}
@@ -180,7 +180,7 @@ namespace dgp220t
 			UtC page = new UtC();
 			this.cursorId = header.DZ();
 			page.t = reply;
-			page.a = new Ukt();
+			page.a = new MemoryRowTable();
 			page.R = requestId;
 			page.n = this.cursorId;
 			ReplyParser parser = this.parserFactory.Dc(page.a);
@@ -223,7 +223,7 @@ namespace dgp220t
 				this.remaining -= header.Dq();
 			}
 			this.cursorId = header.DZ();
-			page.a = new Ukt();
+			page.a = new MemoryRowTable();
 			page.n = this.cursorId;
 			ReplyParser parser = this.parserFactory.Dc(page.a);
 			this.hM(page.t, parser, header);

@@ -58,14 +58,14 @@ namespace dgp220t
 		/// </summary>
 		protected internal void R(Uto reply, Uxt header)
 		{
-			UtW errors = new Ukt();
+			IRowTable errors = new MemoryRowTable();
 			FieldPathNode[] columns = FieldPathNode.k("code, $err, errmsg", "code, $err, errmsg");
 			UNt errorParser = new UNt(settings, errors, columns);
 			int position = reply.Q();
 			this.hM(reply, errorParser, header);
-			if (errors.Do() != 0)
+			if (errors.RowCount() != 0)
 			{
-				object[] error = errors.Du(0);
+				object[] error = errors.GetRow(0);
 				object code = error[0];
 				string errText = (string)error[1];
 				string errMessage = (string)error[2];

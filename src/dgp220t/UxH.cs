@@ -30,7 +30,7 @@ namespace dgp220t
 		{
 		}
 
-		internal override ReplyParser Dc(UtW fromRS)
+		internal override ReplyParser Dc(IRowTable fromRS)
 		{
 			ReplyParser stream;
 			if (!(this.mSchema == null || false == this.mSchema.j()))

@@ -13,7 +13,7 @@ namespace dgp220t
 			this.mSubProjects = subprojects;
 		}
 
-		internal override ReplyParser Dc(UtW fromRS)
+		internal override ReplyParser Dc(IRowTable fromRS)
 		{
 			ReplyParser stream = new UNt(c, fromRS, this.mSubProjects);
 			return stream;

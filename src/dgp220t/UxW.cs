@@ -10,7 +10,7 @@ namespace dgp220t
 			c = m;
 		}
 
-		internal override ReplyParser Dc(UtW fromRS)
+		internal override ReplyParser Dc(IRowTable fromRS)
 		{
 			ReplyParser stream = new UtJ(c, fromRS);
 			return stream;

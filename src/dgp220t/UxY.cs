@@ -60,7 +60,7 @@ namespace dgp220t
 			bool result = false;
 
 			// In case there are more rows left in this batch
-			if (mRowIndex + 1 < mCurrentBatchInfo.mTable.Do())
+			if (mRowIndex + 1 < mCurrentBatchInfo.mTable.RowCount())
 			{
 				mRowIndex++;
 				result = true;
@@ -71,7 +71,7 @@ namespace dgp220t
 				if (!mWatch)
 				{
 					// Drop the finished batch from the cache.
-					mCurrentBatchInfo.mTable.Dx();
+					mCurrentBatchInfo.mTable.Clear();
 					cursors.V(("" + mCurrentBatchInfo.mRequestID));
 				}
 				// In case no more rows exist to fetch
@@ -106,7 +106,7 @@ namespace dgp220t
 
 		public object Dx(int index)
 		{
-			object val = mCurrentBatchInfo.mTable.Du(mRowIndex)[index];
+			object val = mCurrentBatchInfo.mTable.GetRow(mRowIndex)[index];
 			return val;
 		}
 
@@ -122,7 +122,7 @@ namespace dgp220t
 				AddGetMoreRequest(mCurrentBatchInfo);
 			}
 
-			int rowCount = mCurrentBatchInfo.mTable.Do();
+			int rowCount = mCurrentBatchInfo.mTable.RowCount();
 
 			return rowCount;
 		}
@@ -136,7 +136,7 @@ namespace dgp220t
 			if (mCurrentBatchInfo != null)
 			{
 				// Rewind the first request cursor here.
-				mCurrentBatchInfo.mTable.Dx();
+				mCurrentBatchInfo.mTable.Clear();
 				mCurrentBatchInfo = null;
 			}
 
@@ -150,7 +150,7 @@ namespace dgp220t
 				// In case the rows for the batch are not fetched yet
 				if (info.mTable != null)
 				{
-					info.mTable.Dx();
+					info.mTable.Clear();
 				}
 			}
 
@@ -268,7 +268,7 @@ namespace dgp220t
 			}
 
 			pInfo.mStream = queryFuture;
-			pInfo.mTable = new Ukt();
+			pInfo.mTable = new MemoryRowTable();
 			pInfo.mRequestID = requestID;
 			pInfo.mCursorId = mCursorId;
 			cursors.O(("" + requestID), pInfo);
@@ -346,7 +346,7 @@ namespace dgp220t
 				AddGetMoreRequestInternal(ptInfo.mResponseTo, mCursorId, GetBatchSize);
 			}
 
-			ptInfo.mTable = new Ukt();
+			ptInfo.mTable = new MemoryRowTable();
 			ptInfo.mCursorId = mCursorId;
 
 			ReplyParser stream = mHandler.Dc(ptInfo.mTable);
@@ -358,7 +358,7 @@ namespace dgp220t
 		private sealed class BatchInfo
 		{
 			public Uto mStream;
-			public UtW mTable;
+			public IRowTable mTable;
 			public int mRequestID;
 			public long mCursorId;
 			public int mResponseTo;

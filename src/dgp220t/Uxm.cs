@@ -16,7 +16,7 @@ namespace dgp220t
 			mState = new eod();
 		}
 
-		internal override ReplyParser Dc(UtW fromRS)
+		internal override ReplyParser Dc(IRowTable fromRS)
 		{
 			ReplyParser stream = new UtH(c, fromRS, mMeta, mState);
 			return stream;

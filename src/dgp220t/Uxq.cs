@@ -24,7 +24,7 @@ namespace dgp220t
 			mShardingUniqueMetas = shardingUniqueMetas;
 		}
 
-		internal override ReplyParser Dc(UtW fromRS)
+		internal override ReplyParser Dc(IRowTable fromRS)
 		{
 			ReplyParser stream = new UNp(c, fromRS, mBodyMeta, mRemainMeta, mIgnoreMetas, mShardingMetas, mShardingUniqueMetas);
 			return stream;

@@ -5,26 +5,26 @@ namespace dgp220t
 	/// <summary>
 	/// Row table kept in memory.
 	/// </summary>
-	internal sealed class Ukt : UtW
+	internal sealed class MemoryRowTable : IRowTable
 	{
 		private readonly List<object[]> rows = new List<object[]>();
 
-		public int Do()
+		public int RowCount()
 		{
 			return rows.Count;
 		}
 
-		public object[] Du(int index)
+		public object[] GetRow(int index)
 		{
 			return rows[index];
 		}
 
-		public void Dr(object[] row)
+		public void AddRow(object[] row)
 		{
 			rows.Add(row);
 		}
 
-		public void Dx()
+		public void Clear()
 		{
 			rows.Clear();
 		}
