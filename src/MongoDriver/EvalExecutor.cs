@@ -44,7 +44,7 @@ namespace MongoDriver
         {
             private readonly ServerConnection session;
 
-            private readonly UxL requestTracker;
+            private readonly ReplyDispatcher requestTracker;
             private readonly CommandBuilder builder;
             private readonly string databaseName;
 
@@ -69,7 +69,7 @@ namespace MongoDriver
                 }
                 
                 int requestId = session.d();
-                Uto waiter = Uto.X(1, session);
+                ReplyReceiver waiter = ReplyReceiver.X(1, session);
                 requestTracker.s(requestId, waiter);
                 byte[] message = UkV.P(requestId, databaseName, UkV.cpr, builder.Di(), builder.DN(), 0, -1, false);
                 session.X(message);

@@ -10,7 +10,7 @@ namespace MongoDriver
 		/// <summary>
 		/// Feeds the reply's bytes to the collector until the reply ends.
 		/// </summary>
-		public static void ReadDocuments(Uto reply, eoG collector, byte[] buffer)
+		public static void ReadDocuments(ReplyReceiver reply, eoG collector, byte[] buffer)
 		{
 			int read;
 			while ((read = reply.DG(buffer)) != -1)

@@ -15,7 +15,7 @@ namespace dgp220t
 	{
 		private readonly EngineSettings settings;
 
-		private readonly UxL dispatcher = new UxL();
+		private readonly ReplyDispatcher dispatcher = new ReplyDispatcher();
 
 		private readonly SecureTransport transport;
 
@@ -263,7 +263,7 @@ namespace dgp220t
 			{
 				request = UkV.P(id, db, UkV.cpr, command, null, 0, -1, settings.y);
 			}
-			Uto reply = Uto.X(1, this);
+			ReplyReceiver reply = ReplyReceiver.X(1, this);
 			dispatcher.s(id, reply);
 			X(request);
 			Uxt.e(reply, id);
@@ -295,7 +295,7 @@ namespace dgp220t
 			return Interlocked.Increment(ref requestId);
 		}
 
-		public UxL W()
+		public ReplyDispatcher W()
 		{
 			return dispatcher;
 		}

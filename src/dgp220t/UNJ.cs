@@ -36,7 +36,7 @@ namespace dgp220t
 			{
 				request = dgp220t.UkV.R(requestId, writer.Di());
 			}
-			Uto response = Uto.X(1, J);
+			ReplyReceiver response = ReplyReceiver.X(1, J);
 			K.s(requestId, response);
 			J.X(request);
 			if (J.Y().WireVersion >= 3)
@@ -79,7 +79,7 @@ namespace dgp220t
 					{
 						request = dgp220t.UkV.f(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
 					}
-					response = Uto.X(1, J);
+					response = ReplyReceiver.X(1, J);
 					K.s(requestId, response);
 					J.X(request);
 					if (J.Y().WireVersion >= 3)

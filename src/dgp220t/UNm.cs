@@ -22,7 +22,7 @@ namespace dgp220t
 
 		protected internal readonly EngineSettings b;
 
-		protected internal readonly UxL K;
+		protected internal readonly ReplyDispatcher K;
 
 		protected internal readonly EvdeFen.Sql.SqlCollection<SqlColumn> v;
 
@@ -70,7 +70,7 @@ namespace dgp220t
 			{
 				request = dgp220t.UkV.R(requestId, writer.Di());
 			}
-			Uto response = Uto.X(1, J);
+			ReplyReceiver response = ReplyReceiver.X(1, J);
 			// The response is registered under its request id before sending, so a reply arriving
 			// at once still finds it.
 			K.s(requestId, response);
@@ -113,7 +113,7 @@ namespace dgp220t
 				{
 					request = dgp220t.UkV.f(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
 				}
-				response = Uto.X(1, J);
+				response = ReplyReceiver.X(1, J);
 				K.s(requestId, response);
 				J.X(request);
 				if (J.Y().WireVersion >= 3)
@@ -188,7 +188,7 @@ namespace dgp220t
 		/// Feeds the response to the parser until the stream returns -1; a count of 0 only loops
 		/// again.
 		/// </summary>
-		protected internal void U( Uto stream, eoG parser )
+		protected internal void U( ReplyReceiver stream, eoG parser )
 		{
 			while (true)
 			{

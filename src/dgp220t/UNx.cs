@@ -7,7 +7,7 @@ namespace dgp220t
 	/// Receiver that holds a whole message in one buffer; writers append at a, readers read from
 	/// U+1.
 	/// </summary>
-	internal sealed class UNx : Uto
+	internal sealed class UNx : ReplyReceiver
 	{
 		private static byte[] EmptyBuffer = new byte[0];
 
@@ -30,7 +30,7 @@ namespace dgp220t
 			{
 				eLA.L(buff, b, mBuffer, a, length);
 				a += length;
-				Uto.f(y);
+				ReplyReceiver.f(y);
 			}
 
 			return length;
@@ -48,12 +48,12 @@ namespace dgp220t
 			lock (y)
 			{
 				long lFetchTime = eLA.B();
-				long lMaxFetchTime = lFetchTime + Uto.s;
+				long lMaxFetchTime = lFetchTime + ReplyReceiver.s;
 				// Waits in 100 ms steps while no data is unread and the timeout hasn't passed; a
 				// timeout of 0 waits with no limit.
-				while ((a - U - 1 <= 0) && ((0 == Uto.s) || (lFetchTime <= lMaxFetchTime)) && (this.N.DS()))
+				while ((a - U - 1 <= 0) && ((0 == ReplyReceiver.s) || (lFetchTime <= lMaxFetchTime)) && (this.N.DS()))
 				{
-					Uto.Q(y, 100);
+					ReplyReceiver.Q(y, 100);
 					lFetchTime = eLA.B();
 				}
 				allocLen = a - U - 1;

@@ -14,7 +14,7 @@ namespace dgp220t
 
 		private readonly QueryRequest query;
 
-		private readonly UxL pendingReplies;
+		private readonly ReplyDispatcher pendingReplies;
 
 		private readonly ReplyParserFactory parserFactory;
 
@@ -42,7 +42,7 @@ namespace dgp220t
 		{
 			int requestId = this.connection.d();
 			byte[] message = UkV.P(requestId, this.query.o, UkV.cpr, request.U, request.Q, request.l, request.j, request.R);
-			Uto reply = Uto.X(request.f, this.connection);
+			ReplyReceiver reply = ReplyReceiver.X(request.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
 			this.connection.X(message);
 			if (this.connection.Y().WireVersion >= 3)

@@ -7,7 +7,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UtC
 	{
-		public Uto t;
+		public ReplyReceiver t;
 
 		public IRowTable a;
 

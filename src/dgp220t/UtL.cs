@@ -13,7 +13,7 @@ namespace dgp220t
 
 		private readonly QueryRequest query;
 
-		private readonly UxL pendingReplies;
+		private readonly ReplyDispatcher pendingReplies;
 
 		private readonly ReplyParserFactory firstBatchParserFactory;
 
@@ -62,7 +62,7 @@ namespace dgp220t
 			{
 				message = UkV.g(requestId, request);
 			}
-			Uto reply = Uto.X(request.f, this.connection);
+			ReplyReceiver reply = ReplyReceiver.X(request.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
 			this.connection.X(message);
 			if (this.connection.Y().WireVersion >= 3)
@@ -103,7 +103,7 @@ namespace dgp220t
 			{
 				message = UkV.f(requestId, this.query.o, this.collectionName, cursor, this.connection.Y().y, this.connection.Y().BatchSize);
 			}
-			Uto reply = Uto.X(this.query.f, this.connection);
+			ReplyReceiver reply = ReplyReceiver.X(this.query.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
 			this.connection.X(message);
 			if (this.connection.Y().WireVersion >= 3)

@@ -23,7 +23,7 @@ namespace dgp220t
 
 		private readonly EngineSettings settings;
 
-		private readonly UxL pendingReplies;
+		private readonly ReplyDispatcher pendingReplies;
 
 		private readonly ReplyParserFactory parserFactory;
 
@@ -163,7 +163,7 @@ namespace dgp220t
 		{
 			int requestId = this.connection.d();
 			byte[] message = UkV.l(requestId, this.query.o, this.query.x, selector, fields, this.query.l, this.query.j, this.query.R, this.query.s);
-			Uto reply = Uto.X(this.query.f, this.connection);
+			ReplyReceiver reply = ReplyReceiver.X(this.query.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
 			this.connection.X(message);
 			if (this.connection.Y().WireVersion >= 3)
@@ -197,7 +197,7 @@ namespace dgp220t
 		private void SendGetMore(int requestId, long cursor, int batchSize)
 		{
 			byte[] message = UkV.Q(requestId, this.query.o, this.query.x, batchSize, cursor);
-			Uto reply = Uto.X(this.query.f, this.connection);
+			ReplyReceiver reply = ReplyReceiver.X(this.query.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
 			this.connection.X(message);
 			if (this.connection.Y().WireVersion >= 3)

@@ -20,7 +20,7 @@ namespace dgp220t
 
 		private readonly byte[] mBuffer = new byte[4096];
 		private Uxt mResponse = null;
-		private Uto mReceiver = null;
+		private ReplyReceiver mReceiver = null;
 
 		public UxF(ServerConnection docCn, string dbName, string colName, SqlCollection<SqlColumn> retCols)
 		{
@@ -58,7 +58,7 @@ namespace dgp220t
 					queryByte = UkV.R(requestID, chkPred.Di());
 				}
 
-				mReceiver = Uto.X(1, this.mDocConnection);
+				mReceiver = ReplyReceiver.X(1, this.mDocConnection);
 				this.mDocConnection.W().s(requestID, mReceiver);
 				this.mDocConnection.X(queryByte);
 				if ((this.mDocConnection.Y().WireVersion >= 3))
@@ -84,7 +84,7 @@ namespace dgp220t
 			int responseTo = this.mDocConnection.d();
 			// A batch size of 0 leaves the number of returned rows to the server.
 			byte[] buff = UkV.Q(responseTo, mDbName, mColName, 0, mResponse.DZ());
-			mReceiver = Uto.X(1, this.mDocConnection);
+			mReceiver = ReplyReceiver.X(1, this.mDocConnection);
 			this.mDocConnection.W().s(responseTo, mReceiver);
 
 			this.mDocConnection.X(buff);
@@ -103,7 +103,7 @@ namespace dgp220t
 		/// Reads until one document is done or the message ends; at the end of the message its
 		/// receiver is unregistered.
 		/// </summary>
-		private void ReadAll(Uto receiver)
+		private void ReadAll(ReplyReceiver receiver)
 		{
 			while (true)
 			{

@@ -14,7 +14,7 @@ namespace dgp220t
 		private readonly ServerConnection mDocDb;
 		private readonly EngineSettings mConfig;
 		private readonly QueryRequest mDocCommand;
-		private readonly UxL mStream;
+		private readonly ReplyDispatcher mStream;
 		private readonly ReplyParserFactory mHandler;
 		private readonly int mResponseTo;
 		private readonly bool mWatch;
@@ -233,7 +233,7 @@ namespace dgp220t
 				query = UkV.g(requestID, requestInfo);
 			}
 
-			Uto queryFuture = Uto.X(mDocCommand.f, mDocDb);
+			ReplyReceiver queryFuture = ReplyReceiver.X(mDocCommand.f, mDocDb);
 			mStream.s(requestID, queryFuture);
 			mDocDb.X(query);
 
@@ -297,7 +297,7 @@ namespace dgp220t
 		private void AddGetMoreRequestInternal(int pRequestId, long docCursorId, int BatchSize)
 		{
 			byte[] buff = UkV.Q(pRequestId, this.mDocCommand.o, this.mDocCommand.x, BatchSize, docCursorId);
-			Uto contReceiver = Uto.X(this.mDocCommand.f, this.mDocDb);
+			ReplyReceiver contReceiver = ReplyReceiver.X(this.mDocCommand.f, this.mDocDb);
 			this.mStream.s(pRequestId, contReceiver);
 
 			this.mDocDb.X(buff);
@@ -357,7 +357,7 @@ namespace dgp220t
 
 		private sealed class BatchInfo
 		{
-			public Uto mStream;
+			public ReplyReceiver mStream;
 			public IRowTable mTable;
 			public int mRequestID;
 			public long mCursorId;

@@ -14,7 +14,7 @@ namespace dgp220t
 
 		private int count = 1;
 
-		public static Uxt e(Uto reply, int requestId)
+		public static Uxt e(ReplyReceiver reply, int requestId)
 		{
 			Uxt result = new Uxt();
 			result.header = new Ukk(Read(reply, 16), 0);
@@ -31,7 +31,7 @@ namespace dgp220t
 			return result;
 		}
 
-		private static byte[] Read(Uto reply, int length)
+		private static byte[] Read(ReplyReceiver reply, int length)
 		{
 			byte[] data = new byte[length];
 			int done = 0;

@@ -68,7 +68,7 @@ namespace dgp220t
 			settings.cqr = StringUtil.ww(GetConnectionProperty("WriteConcernTimeout"), 0);
 			settings.cqj = StringUtil.wQ("IMPLICIT", GetConnectionProperty("ObjectIDFormat")) ? UeU.NORMAL : UeU.M;
 			settings.cqo = StringUtil.wQ("None", GetConnectionProperty("TypeDetectionScheme")) ? Uek.SINGLE : Uek.MULTIPLE;
-			Uto.s = StringUtil.ww(GetConnectionProperty("Timeout"), 60) * 1000;
+			ReplyReceiver.s = StringUtil.ww(GetConnectionProperty("Timeout"), 60) * 1000;
 		}
 
 		/// <summary>

@@ -6,7 +6,7 @@ namespace dgp220t
 	/// Receiver of one reply message: the dispatcher writes into it (hi) while a reader takes the
 	/// bytes out (DG), waiting until they arrive.
 	/// </summary>
-	internal abstract class Uto
+	internal abstract class ReplyReceiver
 	{
 		/// <summary>Milliseconds a read waits for data; 0 waits without limit.</summary>
 		public static int s = 60000;
@@ -21,12 +21,12 @@ namespace dgp220t
 
 		protected internal readonly UkU N;
 
-		protected Uto(UkU connection)
+		protected ReplyReceiver(UkU connection)
 		{
 			N = connection;
 		}
 
-		public static Uto X(int kind, ServerConnection session)
+		public static ReplyReceiver X(int kind, ServerConnection session)
 		{
 			return new UNx(session);
 		}

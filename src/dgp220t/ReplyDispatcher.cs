@@ -4,22 +4,22 @@ namespace dgp220t
 	/// Splits an incoming byte stream into response messages and hands each to the receiver
 	/// registered for its response-to ID.
 	/// </summary>
-	internal class UxL : UxG
+	internal class ReplyDispatcher : UxG
 	{
 		private int mRemaining;
 
-		private kzL<string, Uto> mReceivers = new kzL<string, Uto>();
+		private kzL<string, ReplyReceiver> mReceivers = new kzL<string, ReplyReceiver>();
 		private Ukk mHeader = null;
 		private epY mPending = new epY();
 
-		private Uto mReceiver = null;
+		private ReplyReceiver mReceiver = null;
 
-		public UxL()
+		public ReplyDispatcher()
 		{
 			Reset();
 		}
 
-		public void s(int ResponseTo, Uto receiver)
+		public void s(int ResponseTo, ReplyReceiver receiver)
 		{
 			this.mReceivers.O(("" + ResponseTo), receiver);
 		}
