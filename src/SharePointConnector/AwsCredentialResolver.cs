@@ -296,7 +296,7 @@ namespace SharePointConnector {
         command = new AwsAssumeRole();
       }
 
-      JsonNodeBuilder[] results = context.cc(command, request);
+      JsonNodeBuilder[] results = context.ExecuteForRecords(command, request);
       if(results.Length > 0) {
         string accessKey = results[0].jlu("accesskeyid");
         string secretKey = results[0].jlu("secretaccesskey");

@@ -104,15 +104,15 @@ namespace SharePointConnector
       }
 
       public static void RunRujRequest(ConnectionContext context, JsonNodeBuilder settings) {
-         context.cN(new GetAuthorizeUrlAction(), settings);
+         context.Invoke(new GetAuthorizeUrlAction(), settings);
       }
 
       public static void RunRvzRequest(ConnectionContext context, JsonNodeBuilder settings) {
-         context.cN(new OAuthTokenAction(), settings);
+         context.Invoke(new OAuthTokenAction(), settings);
       }
 
       public static void RunRuBRequest(ConnectionContext context, JsonNodeBuilder settings) {
-        context.cN(new RefreshTokenAction(), settings);
+        context.Invoke(new RefreshTokenAction(), settings);
       }
 
       public static void ApplyPrimarySettings(JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {
@@ -224,11 +224,11 @@ namespace SharePointConnector
     }
 
     public static void RunXoRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-      context.cN(new SharePointGraphStorage.ItemPostAction(), settings);
+      context.Invoke(new SharePointGraphStorage.ItemPostAction(), settings);
     }
 
     public static void RunXcRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
-      context.cN(new SharePointGraphStorage.ItemGetAction(), settings);
+      context.Invoke(new SharePointGraphStorage.ItemGetAction(), settings);
     }
 
     public static void ApplyOAuthSessionSettings(ConnectionContext context, JsonNodeBuilder settings) {

@@ -100,23 +100,21 @@ namespace SharePointConnector {
         if (receiver != null) receiver.ReceiveRow(record);
       });
       command.Execute(child);
-      // An output record the command filled but did not push is pushed when it ends (as cc does).
+      // An output record the command filled but did not push is pushed when it ends (as ExecuteForRecords does).
       if (child.output.GetNames().Length > 0) child.PushRecord();
     }
     public void ExecuteCommand(ICommand command, JsonNodeBuilder props, IConnectionCommand receiver) { ExecuteTransferProcedure(command, props, receiver); }
     public void Invoke(ICommand command, JsonNodeBuilder props, IConnectionCommand receiver) { ExecuteTransferProcedure(command, props, receiver); }
-    /// <summary>Runs a command whose records become this context's records (as cN).</summary>
-    public void Invoke(ICommand command, JsonNodeBuilder props) { cN(command, props); }
 
     /// <summary>Runs a command on a child context whose input is props and returns its records.</summary>
-    public JsonNodeBuilder[] cc(ICommand command, JsonNodeBuilder props) {
+    public JsonNodeBuilder[] ExecuteForRecords(ICommand command, JsonNodeBuilder props) {
       ConnectionContext child = new ConnectionContext(this, props, null);
       command.Execute(child);
       if (child.output.GetNames().Length > 0) child.PushRecord();
       return child.records.ToArray();
     }
     /// <summary>Runs a command on a child context whose records become this context's records.</summary>
-    public void cN(ICommand command, JsonNodeBuilder props) {
+    public void Invoke(ICommand command, JsonNodeBuilder props) {
       ConnectionContext child = new ConnectionContext(this, props, record => { output = record.Clone(); PushRecord(); });
       command.Execute(child);
     }

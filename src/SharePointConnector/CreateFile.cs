@@ -131,7 +131,7 @@ namespace SharePointConnector
 			{
 				JsonNodeBuilder json = context.CreateInput();
 				AttributeMatcher.JF(context.GetInput(), json, false);
-				context.cN(new AppendToFile(fileInputStream), json);
+				context.Invoke(new AppendToFile(fileInputStream), json);
 			}
 
 			context.GetOutput().Remove("*");

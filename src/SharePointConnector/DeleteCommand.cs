@@ -83,7 +83,7 @@ namespace SharePointConnector
 				}
 
 				Request.cB("list", cInternalList);
-				((ContextWrapper)cStatement).cN(new UpdateListItemAction(), Request);
+				((ContextWrapper)cStatement).Invoke(new UpdateListItemAction(), Request);
 			}
 				else
 				{

@@ -25,7 +25,7 @@ namespace SharePointConnector
 				json.cB("jwt_cert_store_type", "PEMKEY_BLOB");
 				json.cB("use_google_json_key", "true");
 			}
-			context.cN(command, json);
+			context.Invoke(command, json);
 		}
 
 		/// <summary>The context of the operation being run.</summary>

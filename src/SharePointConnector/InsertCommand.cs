@@ -106,7 +106,7 @@ namespace SharePointConnector
 				}
 
 				// Exec
-				((ContextWrapper)cStatement).cN(new UpdateListItemsCommand(), Request);
+				((ContextWrapper)cStatement).Invoke(new UpdateListItemsCommand(), Request);
 			}
 			else
 			{

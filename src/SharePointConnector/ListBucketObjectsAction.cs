@@ -14,7 +14,7 @@ namespace SharePointConnector
       settings.cB("repeatelementxpath", "/ListBucketResult/Contents");
       settings.cB("requesttype", "get");
       settings.cB("defaultcontenttype", "xml");
-      context.cN(new RestRequestHandler(), settings);
+      context.Invoke(new RestRequestHandler(), settings);
     }
   }
 }

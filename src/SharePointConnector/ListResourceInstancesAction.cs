@@ -15,7 +15,7 @@ namespace SharePointConnector
       settings.cB("url", url);
       settings.cB("defaultcontenttype", "json");
       settings.cB("requesttype", "get");
-      context.cN(new RestRequestHandler(), settings);
+      context.Invoke(new RestRequestHandler(), settings);
     }
   }
 }

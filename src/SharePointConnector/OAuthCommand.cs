@@ -206,14 +206,14 @@ namespace SharePointConnector
 			{
 				if (bauth)
 				{
-					op.cN(new OAuthRedirectFlow(), connectionProps);
+					op.Invoke(new OAuthRedirectFlow(), connectionProps);
 					return;
 				}
 				if (!AttributeMatcher.DT(connectionProps.jlu("grant_type")) && connectionProps.jlu("grant_type").Equals("REFRESH"))
 				{
 					connectionProps.cB("GrantType", "REFRESH");
 				}
-				op.cN(new OAuthAuthCodeFlow(), connectionProps);
+				op.Invoke(new OAuthAuthCodeFlow(), connectionProps);
 			}
 		}
 

@@ -30,7 +30,7 @@ namespace SharePointConnector
 			this.input.Set("from_path",this.fromPath);
 			this.input.Set("to_path",this.BuildTargetPath());
 			// Reads the success flag from the first row MoveCommand pushes.
-			string success=this.context.cc(new MoveCommand(),this.input)[0].Get("success");
+			string success=this.context.ExecuteForRecords(new MoveCommand(),this.input)[0].Get("success");
 			// Move output is cleared so only Success is returned.
 			context.GetItem().Remove("*");
 			context.SetOutput("Success",AttributeMatcher.ToLower(success));

@@ -131,7 +131,7 @@ namespace SharePointConnector
 				Request.cB("itemid", cId);
 
 				// Exec
-				((ContextWrapper)cStatement).cN(new BatchItemOperation(), Request);
+				((ContextWrapper)cStatement).Invoke(new BatchItemOperation(), Request);
 			}
 			else
 			{
