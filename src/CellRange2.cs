@@ -22,7 +22,7 @@ using System;namespace SharePointConnector{
         /// </summary>
         public static void ParseReference(string reference, CellRange2 range)
         {
-            if (AttributeMatcher.DT(reference))
+            if (AttributeMatcher.IsNullOrEmpty(reference))
             {
                 throw new EngineException(502, "Cell name is null or empty");
             }
@@ -34,7 +34,7 @@ using System;namespace SharePointConnector{
             {
                 string start = StringHelper.f(reference, 0, colon);
                 end = StringHelper.f(reference, colon + 1);
-                if (AttributeMatcher.DT(start) || AttributeMatcher.DT(end))
+                if (AttributeMatcher.IsNullOrEmpty(start) || AttributeMatcher.IsNullOrEmpty(end))
                 {
                     throw new EngineException(502, "Invalid cell name: " + reference + ".");
                 }

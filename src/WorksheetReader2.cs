@@ -76,7 +76,7 @@ using System;namespace SharePointConnector{
             if ("n".Equals(this.currentCell.Type))
             {
                 string format = null;
-                if (!AttributeMatcher.DT(this.currentCell.StyleId))
+                if (!AttributeMatcher.IsNullOrEmpty(this.currentCell.StyleId))
                 {
                     try
                     {
@@ -97,7 +97,7 @@ using System;namespace SharePointConnector{
                         format = styles.GetFormatCodeAt((int)style);
                     }
                 }
-                if (!AttributeMatcher.DT(format) && SpreadsheetHelpers.IsDateFormat(format))
+                if (!AttributeMatcher.IsNullOrEmpty(format) && SpreadsheetHelpers.IsDateFormat(format))
                 {
                     return "date";
                 }
@@ -110,7 +110,7 @@ using System;namespace SharePointConnector{
             string value;
             // Only shared-string cells are looked up in the table; for every other type the stored
             // text is already the value.
-            if ("s".Equals(this.currentCell.Type) && !AttributeMatcher.DT(this.currentCell.Value))
+            if ("s".Equals(this.currentCell.Type) && !AttributeMatcher.IsNullOrEmpty(this.currentCell.Value))
             {
                 try
                 {
@@ -131,7 +131,7 @@ using System;namespace SharePointConnector{
         {
             this.EnsureCurrentCell();
             string value;
-            if ("s".Equals(this.currentCell.Type) && !AttributeMatcher.DT(this.currentCell.Value))
+            if ("s".Equals(this.currentCell.Type) && !AttributeMatcher.IsNullOrEmpty(this.currentCell.Value))
             {
                 try
                 {
@@ -169,7 +169,7 @@ using System;namespace SharePointConnector{
                 this.buffer.K(0);
                 this.currentColumn = SpreadsheetHelpers.ColumnNameToIndex(this.settings.GetAttribute("r"));
                 this.cellType = this.settings.GetAttribute("t");
-                if (AttributeMatcher.DT(this.cellType))
+                if (AttributeMatcher.IsNullOrEmpty(this.cellType))
                 {
                     // A cell with no type attribute is numeric.
                     this.cellType = "n";
@@ -278,7 +278,7 @@ using System;namespace SharePointConnector{
         private string ResolveSheetPath(string sheetName, WorkbookReader workbook, RelationshipsReader relationships)
         {
             string relationId = workbook.GetSheetRelationId(sheetName);
-            if (AttributeMatcher.DT(relationId))
+            if (AttributeMatcher.IsNullOrEmpty(relationId))
             {
                 throw new EngineException(553, "The sheetId could not be found in workbook: " + sheetName + ".");
             }

@@ -47,20 +47,20 @@ namespace SharePointConnector {
 
     /// <summary>VerifyNotEmpty: the input must have a value.</summary>
     public static void h(string name, ConnectionContext context) {
-      if (AttributeMatcher.DT(context.GetInput(name)))
+      if (AttributeMatcher.IsNullOrEmpty(context.GetInput(name)))
         throw new ProviderException("MissingParameter", "The parameter '" + name + "' is required.");
     }
 
     /// <summary>VerifyHasValues: the input must have at least one non-empty value.</summary>
     public static void J(string name, ConnectionContext context) {
-      for (int i = 0; i < context.GetCount(name); i++) if (!AttributeMatcher.DT(context.cd(name, i))) return;
+      for (int i = 0; i < context.GetCount(name); i++) if (!AttributeMatcher.IsNullOrEmpty(context.cd(name, i))) return;
       throw new ProviderException("MissingParameter", "The parameter '" + name + "' requires at least one value.");
     }
 
     /// <summary>GetParameterDefaultValue: the input's value, or the default when it is empty.</summary>
     public static string f(string name, ConnectionContext context, string defaultValue) {
       string value = context.GetInput(name);
-      return AttributeMatcher.DT(value) ? defaultValue : value;
+      return AttributeMatcher.IsNullOrEmpty(value) ? defaultValue : value;
     }
 
     /// <summary>A result-type input normalized: empty gives "", otherwise trimmed.</summary>

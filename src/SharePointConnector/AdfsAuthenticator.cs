@@ -16,7 +16,7 @@ namespace SharePointConnector
 		{
 			this.connection = connection;
 			this.relyingParty = relyingParty;
-			if (AttributeMatcher.DT(relyingParty))
+			if (AttributeMatcher.IsNullOrEmpty(relyingParty))
 			{
 				throw new ProviderException("[ADFS] Login failed: You must provide a relyingParty for authenticating with ADFS.");
 			}
@@ -29,7 +29,7 @@ namespace SharePointConnector
 
 		public string FormatValue(ConnectionContext context)
 		{
-			if (AttributeMatcher.DT(this.user) && AttributeMatcher.DT(this.password))
+			if (AttributeMatcher.IsNullOrEmpty(this.user) && AttributeMatcher.IsNullOrEmpty(this.password))
 			{
 				return this.LoginWithWindows();
 			}
@@ -61,7 +61,7 @@ namespace SharePointConnector
 			}
 
 			var assertion = ProviderSettings.ExtractAssertion(text);
-			if (AttributeMatcher.DT(assertion))
+			if (AttributeMatcher.IsNullOrEmpty(assertion))
 			{
 				throw new ParseException("", "Failed to parse SAML assertion response.");
 			}
@@ -74,7 +74,7 @@ namespace SharePointConnector
 			var request = DataTypeConverter.uD(this.connection);
 			request.SetUrl(this.GetLoginUrl());
 			var text = ProviderSettings.ExtractAssertion(this.SendNegotiateRequest(request));
-			if (AttributeMatcher.DT(text))
+			if (AttributeMatcher.IsNullOrEmpty(text))
 			{
 				throw new ParseException("", "Failed to parse SAML assertion response.");
 			}

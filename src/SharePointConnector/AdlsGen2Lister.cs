@@ -77,16 +77,16 @@ namespace SharePointConnector
 			parameters.Add(new NameValuePair2("timeout", "901"));
 
 			// Both path and continuation:
-			if (!AttributeMatcher.DT(p_path) && !AttributeMatcher.DT(continuation))
+			if (!AttributeMatcher.IsNullOrEmpty(p_path) && !AttributeMatcher.IsNullOrEmpty(continuation))
 			{
 				parameters.Add(new NameValuePair2("continuation", continuation));
 				parameters.Add(new NameValuePair2("directory", p_path));
 			}
-			else if (!AttributeMatcher.DT(p_path)) // Not the continuation but path
+			else if (!AttributeMatcher.IsNullOrEmpty(p_path)) // Not the continuation but path
 			{
 				parameters.Add(new NameValuePair2("directory", AdlsUrlHelper.TrimTrailingSlash(p_path)));
 			}
-			else if (!AttributeMatcher.DT(continuation)) // Not the path but continuation
+			else if (!AttributeMatcher.IsNullOrEmpty(continuation)) // Not the path but continuation
 			{
 				parameters.Add(new NameValuePair2("continuation", continuation));
 			}
@@ -108,7 +108,7 @@ namespace SharePointConnector
 			string name = split[split.Length - 1];
 
 			long lastmodifiedTime = -1;
-			if (!AttributeMatcher.DT(r.jlu("lastmodified")))
+			if (!AttributeMatcher.IsNullOrEmpty(r.jlu("lastmodified")))
 				lastmodifiedTime = DateTimeValue2.G(r.jlu("lastmodified")).jv();
 
 			results.Add(new RequestDescriptor(StorageKind.ADLSGen2, path + (isDir ? "/" : ""), name, !isDir, lastmodifiedTime));

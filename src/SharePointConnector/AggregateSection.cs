@@ -40,7 +40,7 @@ namespace SharePointConnector
 
         public void f(string value)
         {
-            if (AttributeMatcher.DT(value)) return;
+            if (AttributeMatcher.IsNullOrEmpty(value)) return;
             CloseTag();
             text.jFF(value);
         }

@@ -13,7 +13,7 @@ namespace SharePointConnector {
 				throw ExcelMessages.CreateException("AppendException", "This Excel file version is not supported.");
 			}
 			string text = c.GetInput("sheet");
-			if (AttributeMatcher.DT(text)) {
+			if (AttributeMatcher.IsNullOrEmpty(text)) {
 				throw ExcelMessages.CreateException("AppendException", "You must specify a sheet");
 			}
 			bool allowFormula = AttributeMatcher.gS(c.GetInput("allowformula"), true);

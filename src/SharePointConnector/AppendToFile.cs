@@ -37,7 +37,7 @@ namespace SharePointConnector
 		{
 			// At least one of FilePath, Content or Stream must be set. All three empty means there
 			// is nothing to append, so the call fails before any request is built.
-			if (AttributeMatcher.DT(Convert.ToString(context.GetInput("FilePath"))) && AttributeMatcher.DT(Convert.ToString(context.GetInput("Content"))) && context.GetObject("stream:Stream") == null)
+			if (AttributeMatcher.IsNullOrEmpty(Convert.ToString(context.GetInput("FilePath"))) && AttributeMatcher.IsNullOrEmpty(Convert.ToString(context.GetInput("Content"))) && context.GetObject("stream:Stream") == null)
 			{
 				throw new ParseException("", "FilePath, Content or Stream is required when calling AppendToFile procedure.");
 			}
@@ -55,7 +55,7 @@ namespace SharePointConnector
 			parameters.AddParams(scx, ssx);
 
 			// authorize the account one time only when a file path was provided.
-			if (!AttributeMatcher.DT(parameters.GetFilePath()))
+			if (!AttributeMatcher.IsNullOrEmpty(parameters.GetFilePath()))
 			{
 				((ConnectionContext2)context.GetObject("connection")).f(LogLevel.F, context.GetInput("operationName"));
 			}

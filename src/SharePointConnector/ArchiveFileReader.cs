@@ -39,7 +39,7 @@ namespace SharePointConnector
 			}
 			finally
 			{
-				if (!AttributeMatcher.DT(extractedPath))
+				if (!AttributeMatcher.IsNullOrEmpty(extractedPath))
 				{
 					this.DeleteExtracted(extractedPath);
 				}
@@ -60,7 +60,7 @@ namespace SharePointConnector
 		}
 		private void ReadLocalFile(string path, string sourceUri)
 		{
-			if (AttributeMatcher.DT(path))
+			if (AttributeMatcher.IsNullOrEmpty(path))
 			{
 				throw new ProviderException("Unable to find the file located in '" + sourceUri + "'");
 			}
@@ -154,7 +154,7 @@ namespace SharePointConnector
 			// extracted tree is removed.
 			string relative = StringHelper.f(path, AttributeMatcher.D().Length);
 			string topFolder = relative.Contains(ConfigFile.e()) ? StringHelper.f(relative, 0, relative.IndexOf(ConfigFile.e())) : relative;
-			if (!AttributeMatcher.DT(topFolder))
+			if (!AttributeMatcher.IsNullOrEmpty(topFolder))
 			{
 				string folder = AttributeMatcher.h(AttributeMatcher.D(), topFolder);
 				if (AttributeMatcher.Z(folder))

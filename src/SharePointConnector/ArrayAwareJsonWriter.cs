@@ -90,7 +90,7 @@ namespace SharePointConnector
 				{
 					CurrentNode = CurrentNode.D(CurrentPath.ToString(), LocalName);
 				}
-				else if (!e || AttributeMatcher.DT(base.PendingText))
+				else if (!e || AttributeMatcher.IsNullOrEmpty(base.PendingText))
 				{
 					CurrentNode.y(CurrentPath.ToString(), LocalName);
 				}
@@ -120,7 +120,7 @@ namespace SharePointConnector
 					{
 						CurrentNode.y(CurrentPath.ToString(), c.IndexOf(':') > 0 ? StringHelper.f(c, c.IndexOf(':') + 1) : c);
 					}
-					if (!e || AttributeMatcher.DT(base.PendingText))
+					if (!e || AttributeMatcher.IsNullOrEmpty(base.PendingText))
 					{
 						CurrentNode.o(CurrentPath.ToString(), emptyAsNull && IsEmptyElement ? null : ValueText2.ToString());
 					}

@@ -11,16 +11,15 @@ namespace SharePointConnector {
   /// </summary>
   internal static class AttributeMatcher {
     // ---- null / empty tests
-    public static bool DT(string s) { return s == null || s.Length == 0; }
-    public static bool IsNullOrEmpty(string s) { return DT(s); }
-    public static bool NT(string s) { return DT(s); }
-    public static bool Z(string path) { return !DT(path) && File.Exists(path); }
-    public static bool IsDirectory(string path) { return !DT(path) && Directory.Exists(path); }
+    public static bool IsNullOrEmpty(string s) { return s == null || s.Length == 0; }
+    public static bool NT(string s) { return IsNullOrEmpty(s); }
+    public static bool Z(string path) { return !IsNullOrEmpty(path) && File.Exists(path); }
+    public static bool IsDirectory(string path) { return !IsNullOrEmpty(path) && Directory.Exists(path); }
     public static bool IsQuestionMark(string s) { return "?".Equals(s); }
     /// <summary>True for a value that is set and not false ("false", "0"): a flag that is on, a path that was found.</summary>
-    public static bool IsTrue(string s) { return !DT(s) && !gh(s.Trim(), "false") && s.Trim() != "0"; }
-    public static bool IsHidden(string name) { return !DT(name) && name.StartsWith("_"); }
-    public static bool fI(string s) { double d; return !DT(s) && double.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d); }
+    public static bool IsTrue(string s) { return !IsNullOrEmpty(s) && !gh(s.Trim(), "false") && s.Trim() != "0"; }
+    public static bool IsHidden(string name) { return !IsNullOrEmpty(name) && name.StartsWith("_"); }
+    public static bool fI(string s) { double d; return !IsNullOrEmpty(s) && double.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d); }
     public static bool Nh(char c) { return char.IsLetter(c); }
 
     // ---- comparisons
@@ -68,13 +67,13 @@ namespace SharePointConnector {
     public static bool gc(string[] values, string s) { return Iw(values, s, true); }
 
     // ---- defaults and conversions
-    public static string gB(string s, string def) { return DT(s) ? def : s; }
-    public static string Coalesce(string a, string b) { return DT(a) ? b : a; }
+    public static string gB(string s, string def) { return IsNullOrEmpty(s) ? def : s; }
+    public static string Coalesce(string a, string b) { return IsNullOrEmpty(a) ? b : a; }
     public static bool gS(string s, bool def) { return ToBoolean(s, def); }
     public static bool ParseBool(string s, bool def) { return ToBoolean(s, def); }
     public static bool ToBool(string s, bool def) { return ToBoolean(s, def); }
     public static bool ToBoolean(string s, bool def) {
-      if (DT(s)) return def;
+      if (IsNullOrEmpty(s)) return def;
       s = s.Trim();
       if (gh(s, "true") || gh(s, "yes") || s == "1" || gh(s, "on")) return true;
       if (gh(s, "false") || gh(s, "no") || s == "0" || gh(s, "off")) return false;
@@ -82,7 +81,7 @@ namespace SharePointConnector {
     }
     public static int go(string s, int def) {
       int v;
-      return !DT(s) && int.TryParse(s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out v) ? v : def;
+      return !IsNullOrEmpty(s) && int.TryParse(s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out v) ? v : def;
     }
     public static int ParseInt(string s, int def) { return go(s, def); }
     public static int gT(string s, int def) { return go(s, def); }
@@ -178,7 +177,7 @@ namespace SharePointConnector {
 
     // ---- replace / format / split
     public static string JL(string s, string oldText, string newText) {
-      if (DT(s) || DT(oldText)) return s;
+      if (IsNullOrEmpty(s) || IsNullOrEmpty(oldText)) return s;
       return s.Replace(oldText, newText ?? "");
     }
     public static string Replace(string s, string oldText, string newText) { return JL(s, oldText, newText); }
@@ -293,7 +292,7 @@ namespace SharePointConnector {
       stream.CopyTo(buffer);
       return buffer.ToArray();
     }
-    public static string NormalizeEncodingName(string name) { return DT(name) ? "utf-8" : name.Trim(); }
+    public static string NormalizeEncodingName(string name) { return IsNullOrEmpty(name) ? "utf-8" : name.Trim(); }
 
     // ---- exceptions
     /// <summary>The first exception of the given type in the chain of inner exceptions.</summary>
@@ -332,7 +331,7 @@ namespace SharePointConnector {
     public static string GetTempDirectory() { return Path.GetTempPath(); }
     public static string NewGuid() { return Guid.NewGuid().ToString(); }
     public static string GetFileName(string path) { return Path.GetFileName((path ?? "").TrimEnd('/', '\\')); }
-    public static string U(string path) { return DT(path) ? "" : Path.GetExtension(path); }
+    public static string U(string path) { return IsNullOrEmpty(path) ? "" : Path.GetExtension(path); }
     /// <summary>Deletes a file; true when it is gone.</summary>
     public static bool gp(string path) { if (File.Exists(path)) File.Delete(path); return !File.Exists(path); }
     public static void DeleteFile(string path) { gp(path); }
@@ -352,11 +351,11 @@ namespace SharePointConnector {
     public static string gN(byte[] b) { return fN(b); }
     public static int go(string s) { return go(s, 0); }
     /// <summary>Trims the given characters from both ends.</summary>
-    public static string DK(string s, string chars) { return s == null ? null : (DT(chars) ? s.Trim() : s.Trim(chars.ToCharArray())); }
+    public static string DK(string s, string chars) { return s == null ? null : (IsNullOrEmpty(chars) ? s.Trim() : s.Trim(chars.ToCharArray())); }
     /// <summary>The name (text) of an object; "" for null.</summary>
     public static string fS(object o) { return o == null ? "" : Convert.ToString(o, CultureInfo.InvariantCulture); }
     /// <summary>Files of a folder that match a pattern.</summary>
-    public static string[] p(string folder, string pattern) { return Directory.Exists(folder) ? Directory.GetFiles(folder, DT(pattern) ? "*" : pattern) : new string[0]; }
+    public static string[] p(string folder, string pattern) { return Directory.Exists(folder) ? Directory.GetFiles(folder, IsNullOrEmpty(pattern) ? "*" : pattern) : new string[0]; }
     /// <summary>The last-modified time of a file, in milliseconds since 1970 (UTC).</summary>
     public static long y(string path) { return new DateTimeOffset(File.GetLastWriteTimeUtc(path)).ToUnixTimeMilliseconds(); }
     /// <summary>
@@ -489,7 +488,7 @@ namespace SharePointConnector {
     }
     /// <summary>The first value that is neither null nor empty, else null.</summary>
     public static string gB(string[] values) {
-      foreach (string v in values ?? new string[0]) if (!DT(v)) return v;
+      foreach (string v in values ?? new string[0]) if (!IsNullOrEmpty(v)) return v;
       return null;
     }
     /// <summary>The keys of a property map.</summary>

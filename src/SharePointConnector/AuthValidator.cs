@@ -12,7 +12,7 @@ namespace SharePointConnector
         /// </summary>
         public static bool K(bool schemeGiven, string scheme, string authScheme, string credential)
         {
-            return schemeGiven ? AttributeMatcher.gh(authScheme, scheme) : !AttributeMatcher.DT(credential);
+            return schemeGiven ? AttributeMatcher.gh(authScheme, scheme) : !AttributeMatcher.IsNullOrEmpty(credential);
         }
 
         /// <summary>
@@ -22,7 +22,7 @@ namespace SharePointConnector
         {
             if (!schemeGiven)
             {
-                return !AttributeMatcher.DT(credential);
+                return !AttributeMatcher.IsNullOrEmpty(credential);
             }
             foreach (string scheme in schemes)
             {
@@ -39,7 +39,7 @@ namespace SharePointConnector
         /// </summary>
         public static void q(string credential, string property)
         {
-            if (AttributeMatcher.DT(credential))
+            if (AttributeMatcher.IsNullOrEmpty(credential))
             {
                 throw new ProviderException("The " + property + " property is required for the selected authentication.");
             }

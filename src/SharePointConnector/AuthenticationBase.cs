@@ -203,9 +203,9 @@ namespace SharePointConnector
 
 			// If the property is absent, a connect-time check without a default throws error 500.
 			// Otherwise the default is stored, or false is returned when there is none.
-			if (AttributeMatcher.DT(Connection.GetConnectionProperty(attrname)))
+			if (AttributeMatcher.IsNullOrEmpty(Connection.GetConnectionProperty(attrname)))
 			{
-				if (isduringConnecting && AttributeMatcher.DT(defval))
+				if (isduringConnecting && AttributeMatcher.IsNullOrEmpty(defval))
 				{
 					// Required attribute missing
 					string errorCode = "500";
@@ -213,7 +213,7 @@ namespace SharePointConnector
 					object[] objs = new string[]{attrname};
 					throw ErrorMessages.CreateErrorWithArgs(errorCode, cString, objs);
 				}
-				else if (!AttributeMatcher.DT(defval))
+				else if (!AttributeMatcher.IsNullOrEmpty(defval))
 				{
 					Parameters.cB(MapPropertyName(attrname), defval);
 				}
@@ -226,7 +226,7 @@ namespace SharePointConnector
 			}
 			// With cUseParameterValue true, a non-empty value already in Parameters wins over the
 			// connection property.
-			string url = cUseParameterValue && !AttributeMatcher.DT(Parameters.jlu(attrname)) ? Parameters.jlu(attrname) : Connection.GetConnectionProperty(attrname);
+			string url = cUseParameterValue && !AttributeMatcher.IsNullOrEmpty(Parameters.jlu(attrname)) ? Parameters.jlu(attrname) : Connection.GetConnectionProperty(attrname);
 			url = NormalizeUrl(url, sethasinterface);
 
 			// The value is validated after normalization, so a trailing slash removed by

@@ -19,7 +19,7 @@ namespace SharePointConnector
             string text;
             // When the given region has no key of its own, it is resolved to one before building
             // the endpoint and signature.
-            if (AttributeMatcher.DT(AwsRegionMapper.ToRegionKey(a.GetInput("Region")))) {
+            if (AttributeMatcher.IsNullOrEmpty(AwsRegionMapper.ToRegionKey(a.GetInput("Region")))) {
                 text = AwsRegionMapper.ResolveRegion(a.GetInput("Region"));
             } else {
                 text = a.GetInput("Region");
@@ -27,10 +27,10 @@ namespace SharePointConnector
             string text2 = a.GetInput("AwsExternalId");
             // The session name defaults to an encoded name built from a generated suffix when none
             // is supplied.
-            string text3 = AttributeMatcher.gB((!AttributeMatcher.DT(a.GetInput("_role_session_name"))) ? AttributeMatcher.Ny(a.GetInput("_role_session_name"), true) : a.GetInput("_role_session_name"), AttributeMatcher.Ny("EvdeFen_" + AttributeMatcher.K(), true));
+            string text3 = AttributeMatcher.gB((!AttributeMatcher.IsNullOrEmpty(a.GetInput("_role_session_name"))) ? AttributeMatcher.Ny(a.GetInput("_role_session_name"), true) : a.GetInput("_role_session_name"), AttributeMatcher.Ny("EvdeFen_" + AttributeMatcher.K(), true));
             // Query parameters are written in alphabetical order, the order used for the canonical
             // query in signing; Duration defaults to 3600 seconds.
-            string text4 = "https://sts." + AwsRegionMapper.BuildEndpoint(text) + "/?Action=AssumeRole&DurationSeconds=" + ((!AttributeMatcher.DT(a.GetInput("Duration"))) ? AttributeMatcher.DS(a.GetInput("Duration")) : "3600") + ((!AttributeMatcher.DT(text2)) ? ("&ExternalId=" + AttributeMatcher.Ny(text2, true)) : "") + "&RoleArn=" + AttributeMatcher.Ny(a.GetInput("RoleArn"), true) + "&RoleSessionName=" + text3 + ((!AttributeMatcher.DT(a.GetInput("MfaSerial"))) ? ("&SerialNumber=" + AttributeMatcher.Ny(a.GetInput("MfaSerial"), true)) : "") + ((!AttributeMatcher.DT(a.GetInput("MfaToken"))) ? ("&TokenCode=" + AttributeMatcher.Ny(a.GetInput("MfaToken"), true)) : "") + "&Version=2011-06-15";
+            string text4 = "https://sts." + AwsRegionMapper.BuildEndpoint(text) + "/?Action=AssumeRole&DurationSeconds=" + ((!AttributeMatcher.IsNullOrEmpty(a.GetInput("Duration"))) ? AttributeMatcher.DS(a.GetInput("Duration")) : "3600") + ((!AttributeMatcher.IsNullOrEmpty(text2)) ? ("&ExternalId=" + AttributeMatcher.Ny(text2, true)) : "") + "&RoleArn=" + AttributeMatcher.Ny(a.GetInput("RoleArn"), true) + "&RoleSessionName=" + text3 + ((!AttributeMatcher.IsNullOrEmpty(a.GetInput("MfaSerial"))) ? ("&SerialNumber=" + AttributeMatcher.Ny(a.GetInput("MfaSerial"), true)) : "") + ((!AttributeMatcher.IsNullOrEmpty(a.GetInput("MfaToken"))) ? ("&TokenCode=" + AttributeMatcher.Ny(a.GetInput("MfaToken"), true)) : "") + "&Version=2011-06-15";
             // The same timestamp is sent in x-amz-date and used in the signature, so both must
             // come from this one value.
             DateTimeValue2 date = DateTimeValue2.D();
@@ -39,7 +39,7 @@ namespace SharePointConnector
             request.s(text5);
             request.SetUrl(text4);
             // The security token header is added after signing.
-            if (!AttributeMatcher.DT(a.GetInput("SecurityToken"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(a.GetInput("SecurityToken"))) {
                 request.AddHeader("x-amz-security-token", a.GetInput("SecurityToken"));
             }
             string response = new HttpResponseReader().D(call, "GET");

@@ -17,7 +17,7 @@ namespace SharePointConnector
             string text2 = c.jlu("RoleARN");
             string text3 = c.jlu("PrincipalARN");
             // Duration defaults to 3600 seconds when empty.
-            string text4 = (!AttributeMatcher.DT(c.jlu("Duration"))) ? c.jlu("Duration") : "3600";
+            string text4 = (!AttributeMatcher.IsNullOrEmpty(c.jlu("Duration"))) ? c.jlu("Duration") : "3600";
             JsonNodeBuilder errorSettings = JsonObjectFactory.T();
             AttributeMatcher.JT(errorSettings, AmazonErrorPaths.ErrorMessageXPaths, AmazonErrorPaths.ErrorCodeXPaths);
             HttpRequest request = new HttpRequest(c, a.GetLogger());
@@ -36,7 +36,7 @@ namespace SharePointConnector
                 string text5 = a.GetConnectionProperty("Policy");
                 // The optional session policy comes from the connection property, not from the
                 // settings builder.
-                if (!AttributeMatcher.DT(text5)) {
+                if (!AttributeMatcher.IsNullOrEmpty(text5)) {
                     call.D("Policy", text5);
                 }
                 DateTimeValue2 date = DateTimeValue2.D();
@@ -44,7 +44,7 @@ namespace SharePointConnector
                 string text6 = c.jlu("Region");
                 // A region without its own key is resolved first, as in the GET-based STS
                 // commands.
-                if (AttributeMatcher.DT(AwsRegionMapper.ToRegionKey(text6))) {
+                if (AttributeMatcher.IsNullOrEmpty(AwsRegionMapper.ToRegionKey(text6))) {
                     text6 = AwsRegionMapper.ResolveRegion(text6);
                 }
                 string text7 = "https://sts." + AwsRegionMapper.BuildEndpoint(text6) + "/";

@@ -61,7 +61,7 @@ namespace SharePointConnector
             foreach (string key in import.GetSectionNames())
             {
                 // Sections with an empty name are skipped.
-                if (!AttributeMatcher.DT(key))
+                if (!AttributeMatcher.IsNullOrEmpty(key))
                 {
                     ProfileSettings settings = new ProfileSettings();
                     foreach (string item in import.GetKeys(key))

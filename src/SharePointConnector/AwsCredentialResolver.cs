@@ -30,7 +30,7 @@ namespace SharePointConnector {
 
       foreach(string property in CredentialProperties) {
         CopyProperty(connection, null, settings, "AWS" + property, property);
-        if(AttributeMatcher.DT(settings.jlu(property))) {
+        if(AttributeMatcher.IsNullOrEmpty(settings.jlu(property))) {
           CopyProperty(connection, profile, settings, property, property);
         }
       }
@@ -43,7 +43,7 @@ namespace SharePointConnector {
       AuthMode authMode = ProviderSettings.GetProviderType(connection);
       bool useOriginalCredentials = AttributeMatcher.gS(settings.jlu("UseOriginalCredentials"), false);
       if(AttributeMatcher.gh(authScheme, "AwsEC2Roles") || GetProfileBool(connection, profile, "UseEC2Roles", false)) {
-       bool hasSessionToken = !AttributeMatcher.DT(connection.GetConnectionProperty("_sessiontoken"));
+       bool hasSessionToken = !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("_sessiontoken"));
 
         if (useOriginalCredentials || !hasSessionToken)
         {
@@ -51,7 +51,7 @@ namespace SharePointConnector {
           ApplyEc2Credentials(connection, settings);
         }
       } else if(authMode == AuthMode.Okta || authMode == AuthMode.Adfs || authMode == AuthMode.AzureAd || authMode == AuthMode.PingFederate) {
-        if(!AttributeMatcher.DT(GetProfileValue(connection, profile, "TemporaryTokenDuration"))) {
+        if(!AttributeMatcher.IsNullOrEmpty(GetProfileValue(connection, profile, "TemporaryTokenDuration"))) {
           settings.cB("Duration", GetProfileValue(connection, profile, "TemporaryTokenDuration"));
          }
 
@@ -61,65 +61,65 @@ namespace SharePointConnector {
       } else if(AttributeMatcher.gh(authScheme, "AwsCognitoBasic") || AttributeMatcher.gh(authScheme, "AwsCognitoSrp")) {
         ApplyCognitoCredentials(connection);
       } else {
-        if(AttributeMatcher.DT(settings.jlu("AccessKey")) && !AttributeMatcher.DT(connection.GetConnectionProperty("user"))) {
+        if(AttributeMatcher.IsNullOrEmpty(settings.jlu("AccessKey")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("user"))) {
           settings.cB("AccessKey", connection.GetConnectionProperty("user"));
         }
-        else if(AttributeMatcher.DT(settings.jlu("AccessKey"))) {
+        else if(AttributeMatcher.IsNullOrEmpty(settings.jlu("AccessKey"))) {
           throw DynamoDbErrorMessages.CreateException("Connection Exception", "An Access Key must be specified.");
         }
 
-        if(AttributeMatcher.DT(settings.jlu("SecretKey")) && !AttributeMatcher.DT(connection.GetConnectionProperty("password"))) {
+        if(AttributeMatcher.IsNullOrEmpty(settings.jlu("SecretKey")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("password"))) {
           settings.cB("SecretKey", connection.GetConnectionProperty("password"));
         }
-        else if(AttributeMatcher.DT(settings.jlu("SecretKey"))) {
+        else if(AttributeMatcher.IsNullOrEmpty(settings.jlu("SecretKey"))) {
           throw DynamoDbErrorMessages.CreateException("Connection Exception", "A Secret Key must be specified.");
         }
 
-        if(!AttributeMatcher.DT(GetProfileValue(connection, profile, "SecurityToken"))) {
+        if(!AttributeMatcher.IsNullOrEmpty(GetProfileValue(connection, profile, "SecurityToken"))) {
           settings.cB("SecurityToken", GetProfileValue(connection, profile, "SecurityToken"));
           settings.cB("TemporaryCredentials", "true");
         }
-        else if(!AttributeMatcher.DT(connection.GetConnectionProperty("AwsSessionToken")))
+        else if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("AwsSessionToken")))
         {
           settings.cB("SecurityToken", GetProfileValue(connection, profile, "AwsSessionToken"));
           settings.cB("TemporaryCredentials", "true");
         }
         else {
-          if(!AttributeMatcher.DT(GetProfileValue(connection, profile, "MfaSerialNumber"))) {
+          if(!AttributeMatcher.IsNullOrEmpty(GetProfileValue(connection, profile, "MfaSerialNumber"))) {
             settings.cB("MfaSerial", GetProfileValue(connection, profile, "MfaSerialNumber"));
           }
 
-          if(!AttributeMatcher.DT(GetProfileValue(connection, profile, "MfaToken"))) {
+          if(!AttributeMatcher.IsNullOrEmpty(GetProfileValue(connection, profile, "MfaToken"))) {
             settings.cB("MfaToken", GetProfileValue(connection, profile, "MfaToken"));
           }
 
-          if(!AttributeMatcher.DT(GetProfileValue(connection, profile, "TemporaryTokenDuration"))) {
+          if(!AttributeMatcher.IsNullOrEmpty(GetProfileValue(connection, profile, "TemporaryTokenDuration"))) {
             settings.cB("Duration", GetProfileValue(connection, profile, "TemporaryTokenDuration"));
           }
         }
       }
 
-      if(!AttributeMatcher.DT(connection.GetConnectionProperty("ServerSideEncryption"))) {
+      if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("ServerSideEncryption"))) {
         settings.cB("ServerSideEncryption", connection.GetConnectionProperty("ServerSideEncryption"));
       }
 
-      if(!AttributeMatcher.DT(connection.GetConnectionProperty("_role_session_name"))) {
+      if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("_role_session_name"))) {
         settings.cB("_role_session_name", connection.GetConnectionProperty("_role_session_name"));
       }
 
       if(!useOriginalCredentials)
       {
-        if (!AttributeMatcher.DT(connection.GetConnectionProperty("_accesskey")))
+        if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("_accesskey")))
         {
           settings.cB("AccessKey", connection.GetConnectionProperty("_accesskey"));
         }
 
-        if (!AttributeMatcher.DT(connection.GetConnectionProperty("_secretkey")))
+        if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("_secretkey")))
         {
           settings.cB("SecretKey", connection.GetConnectionProperty("_secretkey"));
         }
 
-        if (!AttributeMatcher.DT(connection.GetConnectionProperty("_sessiontoken")))
+        if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("_sessiontoken")))
         {
           settings.cB("SecurityToken", connection.GetConnectionProperty("_sessiontoken"));
         }
@@ -134,13 +134,13 @@ namespace SharePointConnector {
     public static AwsConfigFileReader.ProfileSettings LoadCredentialsProfile(ConnectionContext2 connection) {
       String credentialsFile = connection.GetConnectionProperty("AWSCredentialsFile");
       string authScheme = connection.GetConnectionProperty("authscheme");
-      if(AttributeMatcher.DT(credentialsFile) && AttributeMatcher.gh(authScheme, "AWSCredentialsFile")) {
+      if(AttributeMatcher.IsNullOrEmpty(credentialsFile) && AttributeMatcher.gh(authScheme, "AWSCredentialsFile")) {
         credentialsFile = System.IO.Directory.GetParent(Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData)).FullName;
         if(Environment.OSVersion.Version.Major >= 6) {
           credentialsFile = System.IO.Directory.GetParent(credentialsFile).ToString();
         }
 
-        if(!AttributeMatcher.DT(credentialsFile)) {
+        if(!AttributeMatcher.IsNullOrEmpty(credentialsFile)) {
           if(credentialsFile.IndexOf("/") > -1) {
             credentialsFile = credentialsFile + (credentialsFile.EndsWith("/") ? "" : "/") + ".aws/credentials";
           }
@@ -150,7 +150,7 @@ namespace SharePointConnector {
         }
       }
 
-      if(!AttributeMatcher.DT(credentialsFile)) {
+      if(!AttributeMatcher.IsNullOrEmpty(credentialsFile)) {
         string profileName = AttributeMatcher.gB(connection.GetConnectionProperty("AWSCredentialsFileProfile"), "default");
         AwsConfigFileReader reader = new AwsConfigFileReader(credentialsFile);
         if(reader.GetProfiles().ContainsKey(profileName)) {
@@ -202,12 +202,12 @@ namespace SharePointConnector {
     }
     
     private static void CopyProperty(EvdeFen.Sql.IDataConnection connection, AwsConfigFileReader.ProfileSettings config, JsonNodeBuilder settings, string prop, string attr) {
-      if(config != null && !AttributeMatcher.DT(config.GetValue(prop))) {
+      if(config != null && !AttributeMatcher.IsNullOrEmpty(config.GetValue(prop))) {
         settings.cB(attr, config.GetValue(prop));
         return;
       }
 
-      if(!AttributeMatcher.DT(connection.GetConnectionProperty(prop))) {
+      if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty(prop))) {
         settings.cB(attr, connection.GetConnectionProperty(prop));
       }
      }
@@ -226,11 +226,11 @@ namespace SharePointConnector {
             settings.cB("usehttpkeepalive", "false");
             InstanceMetadataCredentials metadata = new InstanceMetadataCredentials(connection);
             metadata.LoadCredentials(settings);
-            if(!AttributeMatcher.DT(savedValue)) {
+            if(!AttributeMatcher.IsNullOrEmpty(savedValue)) {
               settings.cB("", savedValue);
             }
 
-            if(!AttributeMatcher.DT(metadata.GetToken())) {
+            if(!AttributeMatcher.IsNullOrEmpty(metadata.GetToken())) {
               connection.SetConnectionProperty("_accesskey", metadata.GetAccessKeyId());
               connection.SetConnectionProperty("_secretkey", metadata.GetSecretKey());
               connection.SetConnectionProperty("_sessiontoken", metadata.GetToken());
@@ -261,19 +261,19 @@ namespace SharePointConnector {
       catch(ConnectorException) {
       }
 
-      if(!AttributeMatcher.DT(connection.GetConnectionProperty("MfaSerialNumber")) && !AttributeMatcher.DT(connection.GetConnectionProperty("MfaToken"))) {
+      if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("MfaSerialNumber")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("MfaToken"))) {
         return true;
       }
       try {
         AwsConfigFileReader.ProfileSettings profile = LoadCredentialsProfile(connection);
-        if(profile != null && !AttributeMatcher.DT(profile.GetValue("RoleARN"))) {
+        if(profile != null && !AttributeMatcher.IsNullOrEmpty(profile.GetValue("RoleARN"))) {
           return true;
         }
       }
       catch(ConnectorException) {
       }
 
-      return !AttributeMatcher.DT(AttributeMatcher.gB(connection.GetConnectionProperty("AWSRoleARN"), connection.GetConnectionProperty("RoleARN")));
+      return !AttributeMatcher.IsNullOrEmpty(AttributeMatcher.gB(connection.GetConnectionProperty("AWSRoleARN"), connection.GetConnectionProperty("RoleARN")));
     }
 
     public static void ApplyRoleCredentials(ConnectionContext context, ConnectionContext2 connection, JsonNodeBuilder settings) {
@@ -292,7 +292,7 @@ namespace SharePointConnector {
       request.cB("sensitiveresponseattributes", "AccessKeyId,SecretAccessKey,SessionToken");
       
       ICommand command = new AwsGetSessionToken();
-      if(!AttributeMatcher.DT(roleArn)) {
+      if(!AttributeMatcher.IsNullOrEmpty(roleArn)) {
         command = new AwsAssumeRole();
       }
 
@@ -306,7 +306,7 @@ namespace SharePointConnector {
         connection.SetConnectionProperty("_secretkey", secretKey);
         connection.SetConnectionProperty("_sessiontoken", sessionToken);
         connection.SetConnectionProperty("_expires", expiration);
-        if(!AttributeMatcher.DT(expiration)) {
+        if(!AttributeMatcher.IsNullOrEmpty(expiration)) {
           long expiresAt = DateTimeValue2.y(expiration, "").ja();
           long now = DateTimeValue2.T().ja();
           context.GetOutput().cB("credentialsexpiresin", Convert.ToString(expiresAt - now));
@@ -343,11 +343,11 @@ namespace SharePointConnector {
         else if(authMode == AuthMode.PingFederate) {
           samlResponse = new PingFederateAuthenticator(connection, connection.GetConnectionProperty("SSOExchangeUrl")).FormatValue(null);
         }
-        if(!AttributeMatcher.DT(samlResponse)) {
+        if(!AttributeMatcher.IsNullOrEmpty(samlResponse)) {
           settings.cB("", samlResponse);
           StsClientBase credentialsClient;
 
-          if(AttributeMatcher.DT(settings.jlu("RoleARN")) || AttributeMatcher.DT(settings.jlu("PrincipalARN"))) {
+          if(AttributeMatcher.IsNullOrEmpty(settings.jlu("RoleARN")) || AttributeMatcher.IsNullOrEmpty(settings.jlu("PrincipalARN"))) {
             if(connection.GetLogger() != null) {
               connection.GetLogger().Log(LogLevel.INFO, LogModules.j, "The AWSPrincipalARN or AWSRoleARN connection property is empty. Trying to extract them from the SAML response.");
             }
@@ -372,7 +372,7 @@ namespace SharePointConnector {
           }
           credentialsClient.RequestCredentials(connection, settings);
 
-          if(!AttributeMatcher.DT(credentialsClient.GetSessionToken())) {
+          if(!AttributeMatcher.IsNullOrEmpty(credentialsClient.GetSessionToken())) {
             connection.SetConnectionProperty("_accesskey", credentialsClient.GetAccessKeyId());
             connection.SetConnectionProperty("_secretkey", credentialsClient.GetSecretAccessKey());
             connection.SetConnectionProperty("_sessiontoken", credentialsClient.GetSessionToken());
@@ -397,7 +397,7 @@ namespace SharePointConnector {
     }
 
     private static bool IsExpired(ConnectionContext2 connection, string format) {
-      if(AttributeMatcher.DT(connection.GetConnectionProperty("_expires")))
+      if(AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("_expires")))
         return true;
 
       DateTimeValue2 expires = DateTimeValue2.y(connection.GetConnectionProperty("_expires"), format);
@@ -419,7 +419,7 @@ namespace SharePointConnector {
           break;
         }
       }
-      if(AttributeMatcher.DT(root)) {
+      if(AttributeMatcher.IsNullOrEmpty(root)) {
         throw new ConnectorException("AmazonAdoUtilsV2", "Getting Arn is failed. The XPath is not found.");
       }
       bool found = false;
@@ -476,7 +476,7 @@ namespace SharePointConnector {
           if(IsExpired(connection, "UNIX")) {
             CognitoAuthenticator cognito = new CognitoAuthenticator(connection);
             cognito.FetchCredentials();
-            if(!AttributeMatcher.DT(cognito.GetSessionToken())) {
+            if(!AttributeMatcher.IsNullOrEmpty(cognito.GetSessionToken())) {
               connection.SetConnectionProperty("_accesskey", cognito.GetAccessKeyId());
               connection.SetConnectionProperty("_secretkey", cognito.GetSecretKey());
               connection.SetConnectionProperty("_sessiontoken", cognito.GetSessionToken());

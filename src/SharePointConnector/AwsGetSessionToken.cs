@@ -17,14 +17,14 @@ namespace SharePointConnector
             AttributeMatcher.JT(settings, AmazonErrorPaths.ErrorMessageXPaths, AmazonErrorPaths.ErrorCodeXPaths);
             request.Kw(settings);
             string text;
-            if (AttributeMatcher.DT(AwsRegionMapper.ToRegionKey(a.GetInput("Region")))) {
+            if (AttributeMatcher.IsNullOrEmpty(AwsRegionMapper.ToRegionKey(a.GetInput("Region")))) {
                 text = AwsRegionMapper.ResolveRegion(a.GetInput("Region"));
             } else {
                 text = a.GetInput("Region");
             }
             // Parameters follow alphabetical order for the canonical query; Duration defaults to
             // 3600 seconds.
-            string text2 = "https://sts." + AwsRegionMapper.BuildEndpoint(text) + "/?Action=GetSessionToken&DurationSeconds=" + ((!AttributeMatcher.DT(a.GetInput("Duration"))) ? AttributeMatcher.DS(a.GetInput("Duration")) : "3600") + ((!AttributeMatcher.DT(a.GetInput("MfaSerial"))) ? ("&SerialNumber=" + AttributeMatcher.Ny(a.GetInput("MfaSerial"), true)) : "") + ((!AttributeMatcher.DT(a.GetInput("MfaToken"))) ? ("&TokenCode=" + AttributeMatcher.Ny(a.GetInput("MfaToken"), true)) : "") + "&Version=2011-06-15";
+            string text2 = "https://sts." + AwsRegionMapper.BuildEndpoint(text) + "/?Action=GetSessionToken&DurationSeconds=" + ((!AttributeMatcher.IsNullOrEmpty(a.GetInput("Duration"))) ? AttributeMatcher.DS(a.GetInput("Duration")) : "3600") + ((!AttributeMatcher.IsNullOrEmpty(a.GetInput("MfaSerial"))) ? ("&SerialNumber=" + AttributeMatcher.Ny(a.GetInput("MfaSerial"), true)) : "") + ((!AttributeMatcher.IsNullOrEmpty(a.GetInput("MfaToken"))) ? ("&TokenCode=" + AttributeMatcher.Ny(a.GetInput("MfaToken"), true)) : "") + "&Version=2011-06-15";
             // The timestamp signs the request and goes in x-amz-date, so both use this one value.
             DateTimeValue2 date = DateTimeValue2.D();
             request.AddHeader("x-amz-date", date.jSI("yyyyMMdd'T'HHmmssZ"));

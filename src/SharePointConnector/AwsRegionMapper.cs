@@ -203,7 +203,7 @@ namespace SharePointConnector
         public static string ToRegionKey(string regionCode)
         {
             string ret_ = "";
-            if (AttributeMatcher.DT(regionCode))
+            if (AttributeMatcher.IsNullOrEmpty(regionCode))
             {
                 // Null or empty input falls back to the default region in upper case.
                 return "NORTHERNVIRGINIA";
@@ -556,7 +556,7 @@ namespace SharePointConnector
             {
                 UriParts uri = new UriParts(url);
                 string host = uri.GetHost() ;
-                if (!AttributeMatcher.DT(host))
+                if (!AttributeMatcher.IsNullOrEmpty(host))
                 {
                     // A non-default port must appear in the signed host value, for example
                     // "example:8443".
@@ -593,7 +593,7 @@ namespace SharePointConnector
         /// </summary>
         public static void SignRequest(HttpRequest request, string accessKey, string secretKey, string url, string method, string payload)
         {
-            if (!AttributeMatcher.DT(accessKey) && !AttributeMatcher.DT(secretKey))
+            if (!AttributeMatcher.IsNullOrEmpty(accessKey) && !AttributeMatcher.IsNullOrEmpty(secretKey))
             {
                 DateTimeValue2 now = DateTimeValue2.D();
                 PropertyDictionary headers = new PropertyDictionary();

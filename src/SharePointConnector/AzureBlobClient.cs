@@ -84,7 +84,7 @@ namespace SharePointConnector
                 if (statusListener != null)
                 {
                     string statusLine = RB("StatusLine");
-                    if (!AttributeMatcher.DT(statusLine))
+                    if (!AttributeMatcher.IsNullOrEmpty(statusLine))
                     {
                         string[] a = AttributeMatcher.J(statusLine, false, ' ', false);
                         ((IChunkSink) statusListener).OnNamedIndex(a[0], AttributeMatcher.NJ(a[1]), AttributeMatcher.e(" ", a, 2, a.Length));
@@ -113,7 +113,7 @@ namespace SharePointConnector
             string oAuthToken = props.GetProperty("token");
             string authScheme = props.GetProperty("");
 
-            if (AttributeMatcher.DT(acctName))
+            if (AttributeMatcher.IsNullOrEmpty(acctName))
             {
                 throw new ProviderException("AzureStorageAccount is required to connect to Azure Blob Storage.");
             }

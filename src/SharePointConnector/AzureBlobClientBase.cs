@@ -158,7 +158,7 @@ namespace SharePointConnector
         // Listing.
         public void w()
         {
-            string query = "restype=container&comp=list&prefix=" + Uri.EscapeDataString(prefix) + (AttributeMatcher.DT(delimiter) ? "" : "&delimiter=" + Uri.EscapeDataString(delimiter)) + (AttributeMatcher.DT(marker) ? "" : "&marker=" + Uri.EscapeDataString(marker));
+            string query = "restype=container&comp=list&prefix=" + Uri.EscapeDataString(prefix) + (AttributeMatcher.IsNullOrEmpty(delimiter) ? "" : "&delimiter=" + Uri.EscapeDataString(delimiter)) + (AttributeMatcher.IsNullOrEmpty(marker) ? "" : "&marker=" + Uri.EscapeDataString(marker));
             XmlDocument reply = new XmlDocument();
             reply.LoadXml(Encoding.UTF8.GetString(Send("GET", "", query, new PropertyDictionary(), null, false)));
             blobs.Clear();
@@ -235,7 +235,7 @@ namespace SharePointConnector
         public void Download(string blob)
         {
             PropertyDictionary headers = new PropertyDictionary();
-            if (!AttributeMatcher.DT(range))
+            if (!AttributeMatcher.IsNullOrEmpty(range))
             {
                 headers.Put("x-ms-range", "bytes=" + range);
             }
@@ -276,7 +276,7 @@ namespace SharePointConnector
             }
             list.Append("</BlockList>");
             PropertyDictionary headers = new PropertyDictionary();
-            if (!AttributeMatcher.DT(contentType))
+            if (!AttributeMatcher.IsNullOrEmpty(contentType))
             {
                 headers.Put("x-ms-blob-content-type", contentType);
             }
@@ -368,7 +368,7 @@ namespace SharePointConnector
 
         private string BlobUrl(string blob)
         {
-            return BaseUrl() + "/" + container + (AttributeMatcher.DT(blob) ? "" : "/" + EncodePath(blob));
+            return BaseUrl() + "/" + container + (AttributeMatcher.IsNullOrEmpty(blob) ? "" : "/" + EncodePath(blob));
         }
 
         internal static string EncodePath(string path)
@@ -387,11 +387,11 @@ namespace SharePointConnector
         internal static string Query(string query, string sas)
         {
             string fullQuery = query;
-            if (!AttributeMatcher.DT(sas))
+            if (!AttributeMatcher.IsNullOrEmpty(sas))
             {
-                fullQuery = (AttributeMatcher.DT(query) ? "" : query + "&") + sas.TrimStart('?');
+                fullQuery = (AttributeMatcher.IsNullOrEmpty(query) ? "" : query + "&") + sas.TrimStart('?');
             }
-            return AttributeMatcher.DT(fullQuery) ? "" : "?" + fullQuery;
+            return AttributeMatcher.IsNullOrEmpty(fullQuery) ? "" : "?" + fullQuery;
         }
 
         private byte[] Send(string method, string blob, string query, PropertyDictionary headers, byte[] body, bool toListener)
@@ -400,11 +400,11 @@ namespace SharePointConnector
             string url = BlobUrl(blob) + Query(query, sas);
             headers.Put("x-ms-version", Version);
             headers.Put("x-ms-date", DateTime.UtcNow.ToString("R", CultureInfo.InvariantCulture));
-            if (!AttributeMatcher.DT(authorization))
+            if (!AttributeMatcher.IsNullOrEmpty(authorization))
             {
                 headers.Put("Authorization", authorization);
             }
-            else if (!AttributeMatcher.DT(accessKey) && AttributeMatcher.DT(sas))
+            else if (!AttributeMatcher.IsNullOrEmpty(accessKey) && AttributeMatcher.IsNullOrEmpty(sas))
             {
                 headers.Put("Authorization", "SharedKey " + account + ":" + Sign(account, accessKey, method, new Uri(url), headers, body == null ? 0 : body.Length));
             }

@@ -39,13 +39,13 @@ namespace SharePointConnector
             string originalPath = wSo.GetUri();
 
             string container = StoragePathHelper.GetContainerName(originalPath, props.GetConnection());
-            if (AttributeMatcher.DT(container))
+            if (AttributeMatcher.IsNullOrEmpty(container))
             {
                 throw new ProviderException("Could not find Blob container!");
             }
 
             string objectKey = AttributeMatcher.DQ(originalPath.Substring(container.Length), '/');
-            if (AttributeMatcher.DT(objectKey))
+            if (AttributeMatcher.IsNullOrEmpty(objectKey))
             {
                 throw new ProviderException("Could not find Blob path!");
             }
@@ -88,7 +88,7 @@ namespace SharePointConnector
 
             string container = StoragePathHelper.GetContainerName(path, props.GetConnection());
 
-            if (AttributeMatcher.DT(container))
+            if (AttributeMatcher.IsNullOrEmpty(container))
             {
                 throw new ProviderException("Could not find Blob container!");
             }
@@ -120,13 +120,13 @@ namespace SharePointConnector
                     {
                         string objectRelKey = objectKey != null ? client.s(i).Substring(objectKey.Length) : client.s(i);
 
-                        if (AttributeMatcher.DT(objectRelKey))
+                        if (AttributeMatcher.IsNullOrEmpty(objectRelKey))
                         {
                             continue;
                         }
 
-                        long created = !AttributeMatcher.DT(client.q(i)) ? DateTimeValue2.G(client.q(i)).jv() : -1;
-                        long modified = !AttributeMatcher.DT(client.U(i)) ? DateTimeValue2.G(client.U(i)).jv() : -1;
+                        long created = !AttributeMatcher.IsNullOrEmpty(client.q(i)) ? DateTimeValue2.G(client.q(i)).jv() : -1;
+                        long modified = !AttributeMatcher.IsNullOrEmpty(client.U(i)) ? DateTimeValue2.G(client.U(i)).jv() : -1;
 
                         fileList.Add(new RequestDescriptor(props.GetStorageType(), (container + "/" + client.s(i)), objectRelKey, true, created, modified));
                     }
@@ -136,13 +136,13 @@ namespace SharePointConnector
                         string prefix = client.RB("Prefix[" + i + "]");
                         string prefixRelKey = objectKey != null ? prefix.Substring(objectKey.Length) : prefix;
 
-                        if (AttributeMatcher.DT(prefixRelKey))
+                        if (AttributeMatcher.IsNullOrEmpty(prefixRelKey))
                         {
                             continue;
                         }
                         fileList.Add(new RequestDescriptor(props.GetStorageType(), (container + "/" + prefix), prefixRelKey, false));
                     }
-                } while (!AttributeMatcher.DT(client.p()));
+                } while (!AttributeMatcher.IsNullOrEmpty(client.p()));
             }
             finally
             {

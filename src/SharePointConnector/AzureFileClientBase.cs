@@ -65,7 +65,7 @@ namespace SharePointConnector
         /// </summary>
         public void U(string directory)
         {
-            string query = "restype=directory&comp=list&include=Timestamps" + (AttributeMatcher.DT(marker) ? "" : "&marker=" + Uri.EscapeDataString(marker));
+            string query = "restype=directory&comp=list&include=Timestamps" + (AttributeMatcher.IsNullOrEmpty(marker) ? "" : "&marker=" + Uri.EscapeDataString(marker));
             XmlDocument reply = new XmlDocument();
             reply.LoadXml(Encoding.UTF8.GetString(Send("GET", directory, query, false)));
             entries.Clear();
@@ -136,7 +136,7 @@ namespace SharePointConnector
             PropertyDictionary headers = new PropertyDictionary();
             headers.Put("x-ms-version", Version);
             headers.Put("x-ms-date", DateTime.UtcNow.ToString("R", CultureInfo.InvariantCulture));
-            if (!AttributeMatcher.DT(accessKey) && AttributeMatcher.DT(sas))
+            if (!AttributeMatcher.IsNullOrEmpty(accessKey) && AttributeMatcher.IsNullOrEmpty(sas))
             {
                 headers.Put("Authorization", "SharedKey " + account + ":" + AzureBlobClientBase.Sign(account, accessKey, method, new Uri(url), headers, 0));
             }

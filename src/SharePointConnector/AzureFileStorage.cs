@@ -19,14 +19,14 @@ namespace SharePointConnector
 		{
 			String commandPath = node.GetUri();
 			String fileShareName = StoragePathHelper.GetContainerName(commandPath, conn.GetConnection());
-			if (AttributeMatcher.DT(fileShareName))
+			if (AttributeMatcher.IsNullOrEmpty(fileShareName))
 			{
 				throw new ProviderException("Could not find Azure file share!");
 			}
 			// Resource path will be the portion of the string after the share name
 			String resourcePath = AttributeMatcher.DQ(StringHelper.f(commandPath, fileShareName.Length), '/');
 
-			if (AttributeMatcher.DT(resourcePath))
+			if (AttributeMatcher.IsNullOrEmpty(resourcePath))
 			{
 				throw new ProviderException("Could not find resource path!");
 			}
@@ -40,7 +40,7 @@ namespace SharePointConnector
 		{
 			String commandPath = node.GetUri();
 			String fileShareName = StoragePathHelper.GetContainerName(commandPath, conn.GetConnection());
-			if (AttributeMatcher.DT(fileShareName))
+			if (AttributeMatcher.IsNullOrEmpty(fileShareName))
 			{
 				throw new ProviderException("Could not find Azure file share!");
 			}
@@ -67,13 +67,13 @@ namespace SharePointConnector
 					{
 						String name = api.K(i);
 						
-						if (!AttributeMatcher.DT(name))
+						if (!AttributeMatcher.IsNullOrEmpty(name))
 						{
-							long lastModifiedDate = !AttributeMatcher.DT(api.T(i)) ? DateTimeValue2.G(api.T(i)).jv() : -1;
+							long lastModifiedDate = !AttributeMatcher.IsNullOrEmpty(api.T(i)) ? DateTimeValue2.G(api.T(i)).jv() : -1;
 							storageNodes.Add(new RequestDescriptor(conn.GetStorageType(), path + name, name, api.h(i) == 0, lastModifiedDate));
 						}
 					}
-				} while (!AttributeMatcher.DT(api.D()));
+				} while (!AttributeMatcher.IsNullOrEmpty(api.D()));
 			}
 			catch (Exception x)
 			{
@@ -154,7 +154,7 @@ namespace SharePointConnector
 
 			bool isSAS = AttributeMatcher.Iw(new string[] { "AzureStorageSAS", "AccessKey" }, authType, true);
 
-			if (AttributeMatcher.DT(account))
+			if (AttributeMatcher.IsNullOrEmpty(account))
 			{
 				throw new ProviderException("AzureStorageAccount is required to connect to Azure File Storage.");
 			}

@@ -126,11 +126,11 @@ AppendHeader(buffer, canonicalHeaders.Current.Name, canonicalHeaders.Current.Val
 }
 String path = new UriParts(url).GetLocalPath();
 // The leading slash is dropped so the path is not doubled after "/account/".
-if(!AttributeMatcher.DT(path) && path.StartsWith("/")) {
+if(!AttributeMatcher.IsNullOrEmpty(path) && path.StartsWith("/")) {
 path = StringHelper.f(path, 1);
 }
 buffer.jFF("/").jFF(account);
-if(!AttributeMatcher.DT(path)) {
+if(!AttributeMatcher.IsNullOrEmpty(path)) {
 buffer.jFF("/").jFF(AttributeMatcher.DB(path));
 } else {
 // An empty path still yields "/account/", never "/account".
@@ -150,7 +150,7 @@ return buffer.ToString();
 /// </summary>
 static ItemList<NameValuePair2> ParseQueryParameters(String url) {
 ItemList<NameValuePair2> parameters = new ItemList<NameValuePair2>();
-if(AttributeMatcher.DT(url)) {
+if(AttributeMatcher.IsNullOrEmpty(url)) {
 return parameters;
 }
 int queryStart = url.IndexOf('?');

@@ -10,10 +10,10 @@ namespace SharePointConnector
 		public override void Run(ConnectionContext context, EvdeFen.Sql.IDataConnection connection, JsonNodeBuilder settings)
 		{
 			base.Run(context, connection, settings);
-			if (!AttributeMatcher.DT(AttributeMatcher.gB(settings.jlu("SharedAccessSignature"), connection.GetConnectionProperty("SharedAccessSignature"))))
+			if (!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.gB(settings.jlu("SharedAccessSignature"), connection.GetConnectionProperty("SharedAccessSignature"))))
 			{
 				string sensitiveParams = settings.jlu("sensitiveurlparams");
-				settings.cB("sensitiveurlparams", AttributeMatcher.DT(sensitiveParams) ? "sig" : sensitiveParams + ",sig");
+				settings.cB("sensitiveurlparams", AttributeMatcher.IsNullOrEmpty(sensitiveParams) ? "sig" : sensitiveParams + ",sig");
 			}
 		}
 
@@ -39,7 +39,7 @@ namespace SharePointConnector
 			CheckProperty("AccessKey");
 			CheckProperty("FileSystem");
 			this.CheckProperty("AzureEnvironment", AttributeMatcher.DD(",", new string[]{"GLOBAL", "CHINA", "USGOVT", "USGOVTDOD", "GERMANY"}));
-			if (!AttributeMatcher.DT(Connection.GetConnectionProperty("SharedAccessSignature")))
+			if (!AttributeMatcher.IsNullOrEmpty(Connection.GetConnectionProperty("SharedAccessSignature")))
 			{
 				string signature = Connection.GetConnectionProperty("SharedAccessSignature");
 				if (signature.StartsWith("?"))

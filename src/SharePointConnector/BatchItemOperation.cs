@@ -20,7 +20,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
         }
         try {
             batchClient.h(context.GetInput("list"));
-            if (!AttributeMatcher.DT(context.GetInput("continueonerror"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("continueonerror"))) {
                 batchClient.e("ContinueOnError=" + context.GetInput("continueonerror"));
             }
         } catch (SoapException soapError) {
@@ -37,7 +37,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
         }
         try {
             int i;
-            if (!AttributeMatcher.DT(context.GetInput("itemcount"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("itemcount"))) {
                 this.itemCount = AttributeMatcher.go(context.GetInput("itemcount"), -1);
                 for (i = 0; i < itemCount; i++) {
                     batchClient.y();
@@ -50,11 +50,11 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
                             fieldName = "attr_" + fieldName;
                         }
                         String fieldValue = context.cd(fieldName, i);
-                        fieldValue = !AttributeMatcher.DT(fieldValue) ? AttributeMatcher.Dh(fieldValue) : "";
+                        fieldValue = !AttributeMatcher.IsNullOrEmpty(fieldValue) ? AttributeMatcher.Dh(fieldValue) : "";
                         String format = AttributeMatcher.gB(context.cd("format", j), "String");
-                        if (!AttributeMatcher.DT(format)) {
+                        if (!AttributeMatcher.IsNullOrEmpty(format)) {
                             format = format.ToLower();
-                            if (format.Equals("datetime") && !AttributeMatcher.DT(fieldValue)) {
+                            if (format.Equals("datetime") && !AttributeMatcher.IsNullOrEmpty(fieldValue)) {
                                 fieldValue = ActionHelper.y(fieldValue);
                             } else if (format.Equals("boolean")) {
                                 fieldValue = AttributeMatcher.gS(fieldValue, false) ? "1" : "0";
@@ -86,7 +86,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
             }
         } catch (SoapException soapError) {
             ActionHelper.D(context, batchClient, soapError);
-            if (AttributeMatcher.DT(context.GetInput("itemcount")) || soapError.GetErrorCode() != 909) {
+            if (AttributeMatcher.IsNullOrEmpty(context.GetInput("itemcount")) || soapError.GetErrorCode() != 909) {
                 ActionHelper.T(context, soapError);
             }
         } catch (ConnectorException error) {
@@ -107,7 +107,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
         JsonNodeBuilder row = context.GetOutput();
         context.SetOutput("id", context.GetOutput().jlu("ows_id"));
         if (itemCount > -1) {
-            if (AttributeMatcher.DT(row.jlu("errortext"))) {
+            if (AttributeMatcher.IsNullOrEmpty(row.jlu("errortext"))) {
                 context.SetOutput("Success", "true");
             } else {
                 context.SetOutput("Success", "false");

@@ -94,26 +94,26 @@ namespace SharePointConnector
             this.BuildSoapRequest("GetListItems", this.resultPath);
             this.AddHttpHeader("listName", this.listName);
             this.AddHttpHeader("viewName", this.Setting("ViewId"));
-            this.SetProperty("query", AttributeMatcher.DT(this.query) ? "" : "<Query>" + this.query + "</Query>");
+            this.SetProperty("query", AttributeMatcher.IsNullOrEmpty(this.query) ? "" : "<Query>" + this.query + "</Query>");
             TextBuilder viewFields = new TextBuilder();
             this.BuildViewFields(viewFields, false);
             this.SetProperty("viewFields", viewFields.GetText());
             this.AddHttpHeader("rowLimit", this.Setting("RowLimit"));
             TextBuilder options = new TextBuilder();
             options.Set("<QueryOptions>");
-            if (!AttributeMatcher.DT(this.Setting("Subfolder")))
+            if (!AttributeMatcher.IsNullOrEmpty(this.Setting("Subfolder")))
             {
                 options.AppendText("<Folder>" + AttributeMatcher.Dh(this.Setting("Subfolder")) + "</Folder>");
             }
-            if (!AttributeMatcher.DT(this.Setting("ExpandRecurrence")))
+            if (!AttributeMatcher.IsNullOrEmpty(this.Setting("ExpandRecurrence")))
             {
                 options.AppendText("<ExpandRecurrence>" + AttributeMatcher.Dh(this.Setting("ExpandRecurrence")).ToUpper() + "</ExpandRecurrence>");
             }
-            if (!AttributeMatcher.DT(this.Setting("Scope")))
+            if (!AttributeMatcher.IsNullOrEmpty(this.Setting("Scope")))
             {
                 options.AppendText("<ViewAttributes Scope=\"" + AttributeMatcher.Dh(this.Setting("Scope")) + "\" />");
             }
-            if (!AttributeMatcher.DT(this.position))
+            if (!AttributeMatcher.IsNullOrEmpty(this.position))
             {
                 options.AppendText("<Paging ListItemCollectionPositionNext=\"" + AttributeMatcher.Dh(this.position) + "\" />");
             }
@@ -192,7 +192,7 @@ namespace SharePointConnector
             this.AddHttpHeader("listName", this.listName);
             TextBuilder batch = new TextBuilder();
             batch.Set("<Batch OnError=\"" + (AttributeMatcher.gS(this.Setting("ContinueOnError"), false) ? "Continue" : "Return") + "\"");
-            if (!AttributeMatcher.DT(this.Setting("Subfolder")))
+            if (!AttributeMatcher.IsNullOrEmpty(this.Setting("Subfolder")))
             {
                 batch.AppendText(" RootFolder=\"" + AttributeMatcher.Dh(this.Setting("Subfolder")) + "\"");
             }
@@ -273,7 +273,7 @@ namespace SharePointConnector
 
         private void RequireList()
         {
-            if (AttributeMatcher.DT(this.listName))
+            if (AttributeMatcher.IsNullOrEmpty(this.listName))
             {
                 throw new SoapException(903, "List not specified.");
             }

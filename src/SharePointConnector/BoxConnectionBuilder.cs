@@ -32,7 +32,7 @@ namespace SharePointConnector
 		public static void ApplyBoxConnection(EvdeFen.Sql.IDataConnection connection, JsonNodeBuilder settings)
 		{
 			DataTypeConverter.J(settings, connection);
-			bool noClientCredentials = AttributeMatcher.DT(connection.GetConnectionProperty("OAuthClientId")) && AttributeMatcher.DT(connection.GetConnectionProperty("OAuthClientSecret"));
+			bool noClientCredentials = AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("OAuthClientId")) && AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("OAuthClientSecret"));
 			if (AttributeMatcher.gS(settings.jlu("IsEvdeFenApp"), false) || noClientCredentials)
 			{
 				settings.cB("UseEvdeFenCallback", "true");
@@ -45,9 +45,9 @@ namespace SharePointConnector
 			string[] properties = new string[]{"OAuthAccessToken", "OAuthJWTSubjectType", "OAuthJWTPublicKeyId", "IncludeCustomFields", "ExposeCollectionViews", "ImpersonateUserMode"};
 			foreach (string property in properties)
 			{
-				bool alreadySet = !AttributeMatcher.DT(settings.jlu(property));
+				bool alreadySet = !AttributeMatcher.IsNullOrEmpty(settings.jlu(property));
 				string value = connection.GetConnectionProperty(property);
-				bool hasValue = !AttributeMatcher.DT(value);
+				bool hasValue = !AttributeMatcher.IsNullOrEmpty(value);
 				if (!alreadySet & hasValue)
 				{
 					if (AttributeMatcher.gh(property, "OAuthAccessToken"))

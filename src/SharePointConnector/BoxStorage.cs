@@ -127,7 +127,7 @@ namespace SharePointConnector
 		private RequestDescriptor ResolveNode(RequestDescriptor node)
 		{
 			// Root directory.
-			if (AttributeMatcher.DT(node.GetUri()))
+			if (AttributeMatcher.IsNullOrEmpty(node.GetUri()))
 			{
 				node = new RequestDescriptor(StorageKind.Box, "", "", false);
 				node.SetHeader("Id", "0");
@@ -135,7 +135,7 @@ namespace SharePointConnector
 			}
 
 			// if the ID is empty, try to locate the node.
-			if (AttributeMatcher.DT(node.GetHeader("Id")))
+			if (AttributeMatcher.IsNullOrEmpty(node.GetHeader("Id")))
 			{
 				ConnectionSettings3.Trace("Updating StorageNode's extra info by listing resources. BoxStorageSource.ID_EXTRA_INFO is missing. Ensure that you are using StorageNode(Storage storageSourceType, String absolutePath, Hashtable extraInfo) as the StorageNode's constructor.");
 
@@ -177,7 +177,7 @@ namespace SharePointConnector
 
 			String type = node.IsCachingEnabled() ? "file" : (node.IsCachingDisabled() ? "folder" : null);
 
-			if (!AttributeMatcher.DT(type))
+			if (!AttributeMatcher.IsNullOrEmpty(type))
 			{
 				urlParameters.Add(new NameValuePair2("type", type));
 			}
@@ -197,7 +197,7 @@ namespace SharePointConnector
 
 				do
 				{
-					if (!AttributeMatcher.DT(parentFolderID) && !urlParameters.Contains(ancestorParameter))
+					if (!AttributeMatcher.IsNullOrEmpty(parentFolderID) && !urlParameters.Contains(ancestorParameter))
 					{
 						urlParameters.Add(ancestorParameter);
 					}
@@ -218,7 +218,7 @@ namespace SharePointConnector
 							int rootIndex = last.IndexOf(rootItem);
 
 							//First iteration (no parent ID), or found the parent we're looking for in the collection.
-							if (AttributeMatcher.DT(parentFolderID) || rootIndex != -1)
+							if (AttributeMatcher.IsNullOrEmpty(parentFolderID) || rootIndex != -1)
 							{
 								for (int j = (rootIndex != -1 ? rootIndex + 1 : 0); j < last.GetCount(); j++)
 								{
@@ -303,7 +303,7 @@ namespace SharePointConnector
 						}
 					}
 
-				} while (!AttributeMatcher.DT(cursor) && matchedItem == null);
+				} while (!AttributeMatcher.IsNullOrEmpty(cursor) && matchedItem == null);
 
 				index++;
 
@@ -323,14 +323,14 @@ namespace SharePointConnector
 				urlParameters.Add(new NameValuePair2("fields", "id,name,type,created_at,modified_at"));
 				urlParameters.Add(new NameValuePair2("limit", "1000"));
 
-				if (!AttributeMatcher.DT(cursorID))
+				if (!AttributeMatcher.IsNullOrEmpty(cursorID))
 					urlParameters.Add(new NameValuePair2("marker", cursorID));
 
 				String url = "https://api.box.com/2.0/folders/" + folderID + "/items" + DataTypeConverter.un(urlParameters);
 
 				cursorID = Execute(url, "/json/entries", handler, null, "GET");
 
-			} while (p_list_once && !AttributeMatcher.DT(cursorID));
+			} while (p_list_once && !AttributeMatcher.IsNullOrEmpty(cursorID));
 
 			return cursorID;
 		}
@@ -425,15 +425,15 @@ namespace SharePointConnector
 
 					long lm_time = -1, cr_time = -1;
 
-					if (!AttributeMatcher.DT(result.jlu("modified_at")))
+					if (!AttributeMatcher.IsNullOrEmpty(result.jlu("modified_at")))
 						lm_time = DateTimeValue2.G(result.jlu("modified_at")).jv();
-					if (!AttributeMatcher.DT(result.jlu("created_at")))
+					if (!AttributeMatcher.IsNullOrEmpty(result.jlu("created_at")))
 						cr_time = DateTimeValue2.G(result.jlu("created_at")).jv();
 
 					ItemList<PathEntry> collection = null;
 					String pathCount = result.jlu("path_collection.total_count");
 
-					if (!AttributeMatcher.DT(pathCount))
+					if (!AttributeMatcher.IsNullOrEmpty(pathCount))
 					{
 						String baseKey = "path_collection.entries.";
 						int pathCollectionEntries = AttributeMatcher.NJ(pathCount);

@@ -118,7 +118,7 @@ namespace SharePointConnector
 			if (sheet != -1)
 			{
 				string sheetName = engine.host.GetSheetNameById(sheet);
-				if (AttributeMatcher.DT(sheetName))
+				if (AttributeMatcher.IsNullOrEmpty(sheetName))
 				{
 					return ErrorValue.InvalidReference.GetText();
 				}
@@ -145,7 +145,7 @@ namespace SharePointConnector
 				}
 				buffer.jFF("!");
 			}
-			else if (!AttributeMatcher.DT(engine.host.GetSheetNameById(currentSheet)))
+			else if (!AttributeMatcher.IsNullOrEmpty(engine.host.GetSheetNameById(currentSheet)))
 			{
 				if (absRow >= engine.host.GetMaxRowCount(currentSheet) || absColumn >= engine.host.GetMaxColumnCount(currentSheet))
 				{

@@ -34,7 +34,7 @@ namespace SharePointConnector
         private static bool ValidateCertificateChain(string acceptedCert, EvdeFen.Sql.ILogger logger, byte[] certData, bool result)
         {
             bool accepted = result;
-            if (!AttributeMatcher.DT(acceptedCert) && !acceptedCert.Trim().Equals("trusted", StringComparison.OrdinalIgnoreCase))
+            if (!AttributeMatcher.IsNullOrEmpty(acceptedCert) && !acceptedCert.Trim().Equals("trusted", StringComparison.OrdinalIgnoreCase))
             {
                 accepted = acceptedCert.Trim() == "*" || Matches(acceptedCert, certData);
             }

@@ -12,7 +12,7 @@ namespace SharePointConnector
             ConnectionContext2 connection = context.GetObject("connection") as ConnectionContext2;
             if (connection == null) return;
             string handle = connection.GetConnectionProperty("_excelFileHandle");
-            if (!AttributeMatcher.DT(handle))
+            if (!AttributeMatcher.IsNullOrEmpty(handle))
             {
                 JsonNodeBuilder close = new JsonNodeBuilder();
                 close.SetAttribute("handle", handle);

@@ -73,11 +73,11 @@ namespace SharePointConnector
             source.refreshToken = First(context, "refresh_token", "OAuthRefreshToken");
             source.pkceVerifier = First(context, "pkceverifier");
             string grant = First(context, "GrantType", "grant_type", "OAuthGrantType");
-            if (!AttributeMatcher.DT(grant))
+            if (!AttributeMatcher.IsNullOrEmpty(grant))
             {
                 source.SetGrantType(grant);
             }
-            if (!AttributeMatcher.DT(source.scope))
+            if (!AttributeMatcher.IsNullOrEmpty(source.scope))
             {
                 source.parameters.Put("scope", source.scope);
             }
@@ -94,7 +94,7 @@ namespace SharePointConnector
             foreach (string name in names)
             {
                 string value = context.GetInput(name);
-                if (!AttributeMatcher.DT(value))
+                if (!AttributeMatcher.IsNullOrEmpty(value))
                 {
                     return value;
                 }
@@ -361,7 +361,7 @@ namespace SharePointConnector
         /// </summary>
         public string uK()
         {
-            if (pkce && AttributeMatcher.DT(pkceVerifier))
+            if (pkce && AttributeMatcher.IsNullOrEmpty(pkceVerifier))
             {
                 byte[] random = new byte[48];
                 using (RandomNumberGenerator generator = RandomNumberGenerator.Create())
@@ -429,7 +429,7 @@ namespace SharePointConnector
             {
                 AddQueryPairs(pairs, url.Substring(query + 1));
             }
-            if (!AttributeMatcher.DT(signBody) && AttributeMatcher.gh(signContentType, "application/x-www-form-urlencoded"))
+            if (!AttributeMatcher.IsNullOrEmpty(signBody) && AttributeMatcher.gh(signContentType, "application/x-www-form-urlencoded"))
             {
                 AddQueryPairs(pairs, signBody);
             }
@@ -585,11 +585,11 @@ namespace SharePointConnector
             header.Append('}');
             StringBuilder claims = new StringBuilder("{");
             claims.Append("\"iss\":").Append(Quote(AttributeMatcher.gB(jwtIssuer, AttributeMatcher.gB(certSubject, clientId))));
-            if (!AttributeMatcher.DT(jwtSubject))
+            if (!AttributeMatcher.IsNullOrEmpty(jwtSubject))
             {
                 claims.Append(",\"sub\":").Append(Quote(jwtSubject));
             }
-            if (!AttributeMatcher.DT(scope))
+            if (!AttributeMatcher.IsNullOrEmpty(scope))
             {
                 claims.Append(",\"scope\":").Append(Quote(scope));
             }
@@ -615,7 +615,7 @@ namespace SharePointConnector
         /// </summary>
         private RSA LoadKey()
         {
-            if (AttributeMatcher.DT(certStore))
+            if (AttributeMatcher.IsNullOrEmpty(certStore))
             {
                 throw new ParseException("500", "A certificate store is required for the JWT grant.");
             }

@@ -62,7 +62,7 @@ namespace SharePointConnector
 			//Compute a Secret based on the Username, Client Id and Client Secret assigned to a User Pool. This Secret is 
 			//used in every request during authentication
 			String userPoolClientAppSecret = settings.jlu("AwsUserPoolClientAppSecret");
-			if (!AttributeMatcher.DT(userPoolClientAppSecret))
+			if (!AttributeMatcher.IsNullOrEmpty(userPoolClientAppSecret))
 			{
 				//Compute concatenated data
 				byte[] concatenatedData = AttributeMatcher.DW(settings.jlu("user") + settings.jlu("AwsUserPoolClientAppId"), "utf-8");
@@ -142,7 +142,7 @@ namespace SharePointConnector
 			JsonBodyBuilder jsonBody = new JsonBodyBuilder();
 			jsonBody.h("/json/AuthFlow", "REFRESH_TOKEN_AUTH", JsonValueKind.String);
 			jsonBody.h("/json/AuthParameters/REFRESH_TOKEN", refreshToken, JsonValueKind.String);
-			if (!AttributeMatcher.DT(settings.jlu("AwsUserPoolClientAppSecret")))
+			if (!AttributeMatcher.IsNullOrEmpty(settings.jlu("AwsUserPoolClientAppSecret")))
 			{
 				jsonBody.h("/json/AuthParameters/SECRET_HASH",
 					settings.jlu("SecretHashBase64Encoded"), JsonValueKind.String);
@@ -178,7 +178,7 @@ namespace SharePointConnector
 				}
 				//This occurs on a Refresh Token flow. If the Refresh Token response isn't defined, set our 
 				//Refresh Token to the one that we used initally (since it is still valid)
-				else if (!AttributeMatcher.DT(aPreviousRefreshToken))
+				else if (!AttributeMatcher.IsNullOrEmpty(aPreviousRefreshToken))
 				{
 					refreshToken = aPreviousRefreshToken;
 				}
@@ -204,7 +204,7 @@ namespace SharePointConnector
 				jsonBody.h("/json/AuthParameters/SRP_A", anAuthChallengeResponse, JsonValueKind.String);
 			}
 
-			if (!AttributeMatcher.DT(settings.jlu("AwsUserPoolClientAppSecret")))
+			if (!AttributeMatcher.IsNullOrEmpty(settings.jlu("AwsUserPoolClientAppSecret")))
 			{
 				jsonBody.h("/json/AuthParameters/SECRET_HASH",
 					settings.jlu("SecretHashBase64Encoded"), JsonValueKind.String);
@@ -267,7 +267,7 @@ namespace SharePointConnector
 			jsonBody.h("/json/ChallengeResponses/PASSWORD_CLAIM_SIGNATURE", AttributeMatcher.yI(signature), JsonValueKind.String);
 			jsonBody.h("/json/ChallengeResponses/TIMESTAMP", timestamp, JsonValueKind.String);
 			jsonBody.h("/json/ChallengeResponses/USERNAME", settings.jlu("Username"), JsonValueKind.String);
-			if (!AttributeMatcher.DT(settings.jlu("SecretHashBase64Encoded")))
+			if (!AttributeMatcher.IsNullOrEmpty(settings.jlu("SecretHashBase64Encoded")))
 			{
 				jsonBody.h("/json/ChallengeResponses/SECRET_HASH", settings.jlu("SecretHashBase64Encoded"), JsonValueKind.String);
 			}
@@ -482,7 +482,7 @@ namespace SharePointConnector
 				requestCreator.SetUrl(AttributeMatcher.DX("https://cognito-idp.{0}.amazonaws.com/", new string[] { settings.jlu("CognitoResolvedRegion") }));
 			}
 
-			if (!AttributeMatcher.DT(aTargetHeader))
+			if (!AttributeMatcher.IsNullOrEmpty(aTargetHeader))
 			{
 				requestCreator.AddHeader("x-amz-target", aTargetHeader);
 			}

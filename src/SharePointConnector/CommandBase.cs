@@ -90,7 +90,7 @@ namespace SharePointConnector
 				s = "update";
 				// A continueonerror value set on the calling command overrides the one already in
 				// Request, but only when it is not empty.
-				if (!AttributeMatcher.DT(((UpdateCommand)cRow).Request.jlu("continueonerror")))
+				if (!AttributeMatcher.IsNullOrEmpty(((UpdateCommand)cRow).Request.jlu("continueonerror")))
 				{
 					Request.cB("continueonerror", ((UpdateCommand)cRow).Request.jlu("continueonerror"));
 				}
@@ -99,7 +99,7 @@ namespace SharePointConnector
 			else if (cString.Equals("spsDelete"))
 			{
 				s = "delete";
-				if (!AttributeMatcher.DT(((DeleteCommand)cRow).Request.jlu("continueonerror")))
+				if (!AttributeMatcher.IsNullOrEmpty(((DeleteCommand)cRow).Request.jlu("continueonerror")))
 				{
 					Request.cB("continueonerror", ((DeleteCommand)cRow).Request.jlu("continueonerror"));
 				}
@@ -108,7 +108,7 @@ namespace SharePointConnector
 			else if (cString.Equals("spsInsert"))
 			{
 				s = "insert";
-				if (!AttributeMatcher.DT(((InsertCommand)cRow).Request.jlu("continueonerror")))
+				if (!AttributeMatcher.IsNullOrEmpty(((InsertCommand)cRow).Request.jlu("continueonerror")))
 				{
 					Request.cB("continueonerror", ((InsertCommand)cRow).Request.jlu("continueonerror"));
 				}

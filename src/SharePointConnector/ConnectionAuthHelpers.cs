@@ -12,31 +12,31 @@ namespace SharePointConnector
       /// <param name="settings">Command properties</param>
       /// <param name="connection">Connection Properties</param>
       public static void ApplyOAuthSettings(JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {
-        if(!AttributeMatcher.DT(settings.jlu("OAuthVersion"))) {
+        if(!AttributeMatcher.IsNullOrEmpty(settings.jlu("OAuthVersion"))) {
           settings.cB("version", settings.jlu("OAuthVersion"));
-        } else if(AttributeMatcher.DT(settings.jlu("version")) || settings.jlu("version").ToLower().Equals("disabled")) {
-           if(!AttributeMatcher.DT(connection.GetConnectionProperty("OAuthVersion")) && !connection.GetConnectionProperty("OAuthVersion").ToLower().Equals("disabled")) {
+        } else if(AttributeMatcher.IsNullOrEmpty(settings.jlu("version")) || settings.jlu("version").ToLower().Equals("disabled")) {
+           if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("OAuthVersion")) && !connection.GetConnectionProperty("OAuthVersion").ToLower().Equals("disabled")) {
               settings.cB("version", connection.GetConnectionProperty("OAuthVersion"));
            }
         }
 
-        if(AttributeMatcher.DT(settings.jlu("token")) && !AttributeMatcher.DT(connection.GetConnectionProperty("OAuthAccessToken"))) {
+        if(AttributeMatcher.IsNullOrEmpty(settings.jlu("token")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("OAuthAccessToken"))) {
           settings.cB("token", connection.GetConnectionProperty("OAuthAccessToken"));
         }
 
-        if(AttributeMatcher.DT(settings.jlu("token_secret")) && !AttributeMatcher.DT(connection.GetConnectionProperty("OAuthAccessTokenSecret"))) {
+        if(AttributeMatcher.IsNullOrEmpty(settings.jlu("token_secret")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("OAuthAccessTokenSecret"))) {
           settings.cB("token_secret", connection.GetConnectionProperty("OAuthAccessTokenSecret"));
         }
 
-        if(AttributeMatcher.DT(settings.jlu("client_id")) && !AttributeMatcher.DT(connection.GetConnectionProperty("OAuthClientId"))) {
+        if(AttributeMatcher.IsNullOrEmpty(settings.jlu("client_id")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("OAuthClientId"))) {
           settings.cB("client_id", connection.GetConnectionProperty("OAuthClientId"));
         }
 
-        if(AttributeMatcher.DT(settings.jlu("client_secret")) && !AttributeMatcher.DT(connection.GetConnectionProperty("OAuthClientSecret"))) {
+        if(AttributeMatcher.IsNullOrEmpty(settings.jlu("client_secret")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("OAuthClientSecret"))) {
           settings.cB("client_secret", connection.GetConnectionProperty("OAuthClientSecret"));
         }
 
-        if(AttributeMatcher.DT(settings.jlu("launch_browser_cmd")) && !AttributeMatcher.DT(connection.GetConnectionProperty("OAuthLaunchBrowserCmd"))) {
+        if(AttributeMatcher.IsNullOrEmpty(settings.jlu("launch_browser_cmd")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("OAuthLaunchBrowserCmd"))) {
           settings.cB("launch_browser_cmd", connection.GetConnectionProperty("OAuthLaunchBrowserCmd"));
         }
       }
@@ -48,15 +48,15 @@ namespace SharePointConnector
     /// <param name="connection">Connection being used.</param>
       public static void ApplyRegionSettings(JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {
          /* special processing for connection variations with AmazonS3Region */
-         if(AttributeMatcher.DT(settings.jlu("AmazonS3Region")) && !AttributeMatcher.DT(connection.GetConnectionProperty("AmazonS3Region"))) {
+         if(AttributeMatcher.IsNullOrEmpty(settings.jlu("AmazonS3Region")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("AmazonS3Region"))) {
            settings.cB("Region", connection.GetConnectionProperty("AmazonS3Region"));
          }
          AwsCredentialResolver.ApplyAwsCredentials(settings, (ConnectionContext2)connection);
          /*set the client region to the S3 bucket locale*/
-         if(!AttributeMatcher.DT(settings.jlu("AWSResolvedRegion"))) {
+         if(!AttributeMatcher.IsNullOrEmpty(settings.jlu("AWSResolvedRegion"))) {
           settings.cB("Region", settings.jlu("AWSResolvedRegion"));
         }
-        else if(!AttributeMatcher.DT(settings.jlu("Region"))) {
+        else if(!AttributeMatcher.IsNullOrEmpty(settings.jlu("Region"))) {
           settings.cB("Region", AwsRegionMapper.ResolveRegion(settings.jlu("Region")));
         }
          
@@ -74,7 +74,7 @@ namespace SharePointConnector
         string defaultRegion = null;
         if(providerType == StorageKind.Oracle) {
           defaultRegion = "us-ashburn-1";
-          if(AttributeMatcher.DT(settings.jlu("OracleNamespace")) && !AttributeMatcher.DT(connection.GetConnectionProperty("OracleNamespace"))) {
+          if(AttributeMatcher.IsNullOrEmpty(settings.jlu("OracleNamespace")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("OracleNamespace"))) {
               settings.cB("OracleNamespace", connection.GetConnectionProperty("OracleNamespace"));
           }
         }
@@ -85,11 +85,11 @@ namespace SharePointConnector
         if(defaultRegion != null) {
           settings.cB("Region", AttributeMatcher.gB(connection.GetConnectionProperty("Region"), defaultRegion));
         }
-        else if(!AttributeMatcher.DT(connection.GetConnectionProperty("Region"))) {
+        else if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("Region"))) {
           settings.cB("Region", connection.GetConnectionProperty("Region"));
         }
       
-      if(AttributeMatcher.DT(settings.jlu("UseVirtualHosting"))) {
+      if(AttributeMatcher.IsNullOrEmpty(settings.jlu("UseVirtualHosting"))) {
         settings.cB("UseVirtualHosting", AttributeMatcher.gB(connection.GetConnectionProperty("UseVirtualHosting"), "true"));
       }
      }
@@ -160,20 +160,20 @@ namespace SharePointConnector
     private static void ApplyAzureStorageSettings(JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {
         settings.cB("account", AttributeMatcher.gB(settings.jlu("account"), AttributeMatcher.gB(connection.GetConnectionProperty("AzureStorageAccount"), AttributeMatcher.gB(connection.GetConnectionProperty("AzureAccount"), connection.GetConnectionProperty("Account")))));
 
-        if(AttributeMatcher.DT(settings.jlu("accesskey"))) {
-          if(!AttributeMatcher.DT(connection.GetConnectionProperty("AzureAccessKey"))) {
+        if(AttributeMatcher.IsNullOrEmpty(settings.jlu("accesskey"))) {
+          if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("AzureAccessKey"))) {
             settings.cB("accesskey", connection.GetConnectionProperty("AzureAccessKey"));
           }
-          else if(!AttributeMatcher.DT(connection.GetConnectionProperty("accesskey"))) {
+          else if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("accesskey"))) {
             settings.cB("accesskey", connection.GetConnectionProperty("accesskey"));
           }
         }
 
-        if(AttributeMatcher.DT(settings.jlu("AzureSharedAccessSignature"))) {
-          if(!AttributeMatcher.DT(connection.GetConnectionProperty("AzureSharedAccessSignature"))) {
+        if(AttributeMatcher.IsNullOrEmpty(settings.jlu("AzureSharedAccessSignature"))) {
+          if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("AzureSharedAccessSignature"))) {
             settings.cB("AzureSharedAccessSignature", connection.GetConnectionProperty("AzureSharedAccessSignature"));
           }
-          else if(!AttributeMatcher.DT(connection.GetConnectionProperty("SharedAccessSignature"))) {
+          else if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("SharedAccessSignature"))) {
             settings.cB("AzureSharedAccessSignature", connection.GetConnectionProperty("SharedAccessSignature"));
           }
         }
@@ -196,19 +196,19 @@ namespace SharePointConnector
     /// <param name="connection"></param> 
     public static void ApplyAzureDataLakeSettings(JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {      
         ApplyAzureStorageSettings(settings, connection); 
-        if(AttributeMatcher.DT(settings.jlu("generation"))) {
-          if(!AttributeMatcher.DT(connection.GetConnectionProperty("AzureDataLakeStoreGeneration"))) { 
+        if(AttributeMatcher.IsNullOrEmpty(settings.jlu("generation"))) {
+          if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("AzureDataLakeStoreGeneration"))) { 
             settings.cB("generation", connection.GetConnectionProperty("AzureDataLakeStoreGeneration"));
           }
-          else if(!AttributeMatcher.DT(connection.GetConnectionProperty("generation"))) {
+          else if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("generation"))) {
             settings.cB("generation", connection.GetConnectionProperty("generation"));
           }
       }
-      if(AttributeMatcher.DT(settings.jlu("filesystem"))) {
-          if(!AttributeMatcher.DT(connection.GetConnectionProperty("AzureFileSystem"))) {
+      if(AttributeMatcher.IsNullOrEmpty(settings.jlu("filesystem"))) {
+          if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("AzureFileSystem"))) {
             settings.cB("filesystem", connection.GetConnectionProperty("AzureFileSystem"));
           }
-          else if(!AttributeMatcher.DT(connection.GetConnectionProperty("filesystem"))) {
+          else if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("filesystem"))) {
             settings.cB("filesystem", connection.GetConnectionProperty("filesystem"));
           }
       }

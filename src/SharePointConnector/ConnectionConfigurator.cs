@@ -94,8 +94,8 @@ namespace SharePointConnector
 						path += "/";
 					}
 
-					long lastModifiedDate = !AttributeMatcher.DT(p_api.GetModifiedAt(i)) ? DateTimeValue2.G(p_api.GetModifiedAt(i)).jv() : -1;
-					long creationDate = !AttributeMatcher.DT(p_api.GetCreatedAt(i)) ? DateTimeValue2.G(p_api.GetCreatedAt(i)).jv() : -1;
+					long lastModifiedDate = !AttributeMatcher.IsNullOrEmpty(p_api.GetModifiedAt(i)) ? DateTimeValue2.G(p_api.GetModifiedAt(i)).jv() : -1;
+					long creationDate = !AttributeMatcher.IsNullOrEmpty(p_api.GetCreatedAt(i)) ? DateTimeValue2.G(p_api.GetCreatedAt(i)).jv() : -1;
 
 					nodeList.Add(new RequestDescriptor(p_conn.GetStorageType(), path, name, !isDir, lastModifiedDate, creationDate));
 				}
@@ -155,7 +155,7 @@ namespace SharePointConnector
 			// Firewall
 			String firewall_host = p_conn.GetProperty("firewall_server");
 
-			if (!AttributeMatcher.DT(firewall_host))
+			if (!AttributeMatcher.IsNullOrEmpty(firewall_host))
 			{
 				int firewall_port = p_conn.GetIntProperty("firewall_port", 0);
 				String firewall_user = p_conn.GetProperty("firewall_user");
@@ -166,7 +166,7 @@ namespace SharePointConnector
 				p_api.SetFirewallHost(firewall_host);
 				p_api.SetFirewallPort(firewall_port);
 
-				if (!AttributeMatcher.DT(firewall_user))
+				if (!AttributeMatcher.IsNullOrEmpty(firewall_user))
 				{
 					p_api.SetFirewallUser(firewall_user);
 					p_api.SetFirewallPassword(firewall_password);
@@ -216,7 +216,7 @@ namespace SharePointConnector
 
 			string trustStore = AttributeMatcher.gB(p_conn.GetProperty("SSLServerCert"), p_conn.GetProperty("SSLCert"));
 
-			if (!AttributeMatcher.DT(trustStore))
+			if (!AttributeMatcher.IsNullOrEmpty(trustStore))
 			{
 				if (trustStore.Equals("*"))
 				{
@@ -276,7 +276,7 @@ namespace SharePointConnector
 			}
 
 			string SSLClientCert = p_conn.GetProperty("SSLClientCert");
-			if (!AttributeMatcher.DT(SSLClientCert))
+			if (!AttributeMatcher.IsNullOrEmpty(SSLClientCert))
 			{
 				int SSLClientCertType = AttributeMatcher.fl(p_conn.GetProperty("SSLClientCertType"));
 				string SSLClientCertPassword = p_conn.GetStringOrDefault("SSLClientCertPassword", "");
@@ -299,7 +299,7 @@ namespace SharePointConnector
 			String proxy_host = AttributeMatcher.gB(p_conn.GetProperty("proxy_server"), p_conn.GetProperty("ProxyServer"));
 			String proxy_auto = p_conn.GetStringOrDefault("proxy_auto", "false").ToLower();
 
-			if (!AttributeMatcher.DT(proxy_host) && !proxy_auto.Equals("true"))
+			if (!AttributeMatcher.IsNullOrEmpty(proxy_host) && !proxy_auto.Equals("true"))
 			{
 				String proxy_user = p_conn.GetProperty("proxy_user");
 				String proxy_password = p_conn.GetProperty("proxy_password");
@@ -314,22 +314,22 @@ namespace SharePointConnector
 
 				p_api.SetProxyServer(proxy_host, AttributeMatcher.go(AttributeMatcher.gB(p_conn.GetProperty("proxy_port"), p_conn.GetProperty("ProxyPort")), 0));
 
-				if (!AttributeMatcher.DT(proxy_scheme))
+				if (!AttributeMatcher.IsNullOrEmpty(proxy_scheme))
 				{
 					p_api.SetProxyType(proxy_scheme.ToUpper());
 				}
 
-				if (!AttributeMatcher.DT(proxy_user))
+				if (!AttributeMatcher.IsNullOrEmpty(proxy_user))
 				{
 					p_api.SetProxyUser(proxy_user);
 				}
 
-				if (!AttributeMatcher.DT(proxy_password))
+				if (!AttributeMatcher.IsNullOrEmpty(proxy_password))
 				{
 					p_api.SetProxyPassword(proxy_password);
 				}
 
-				if (!AttributeMatcher.DT(proxy_authtoken))
+				if (!AttributeMatcher.IsNullOrEmpty(proxy_authtoken))
 				{
 					p_api.AddOption("ProxyAuthorization=" + proxy_authtoken);
 				}
@@ -410,7 +410,7 @@ namespace SharePointConnector
 		public static ItemList<string> GetSensitiveUrlParams(ConnectionSettings3 p_conn)
 		{
 			ItemList<string> SensitiveURLParams;
-			if (!AttributeMatcher.DT(p_conn.GetProperty("sensitiveurlparams")))
+			if (!AttributeMatcher.IsNullOrEmpty(p_conn.GetProperty("sensitiveurlparams")))
 			{
 				SensitiveURLParams = AttributeMatcher.yX(AttributeMatcher.NZ(p_conn.GetProperty("sensitiveurlparams"), ","));
 			}

@@ -102,7 +102,7 @@ namespace SharePointConnector {
     /// <summary>Opens the session: a local workbook named by ExcelFile or URI must exist; the session gets its id.</summary>
     public virtual void Open() {
       string file = GetWorkbookPath();
-      if (AttributeMatcher.DT(file)) {
+      if (AttributeMatcher.IsNullOrEmpty(file)) {
         throw ExcelMessages.CreateException("ExcelException", "You must specify an Excel file: Set the URI property to an .xlsx file or .xlsm file.", Array.Empty<object>());
       }
       // A remote workbook (sp://, s3://, ...) is fetched by the first command; only a local one must exist now.
@@ -110,7 +110,7 @@ namespace SharePointConnector {
         throw new EngineException(501, "Error loading file: the file " + file + " was not found.");
       }
       // The workbook host keeps the session's open workbook under the session's id (_userconnection).
-      if (AttributeMatcher.DT(GetConnectionProperty("_userconnection"))) SetConnectionProperty("_userconnection", Guid.NewGuid().ToString("N"));
+      if (AttributeMatcher.IsNullOrEmpty(GetConnectionProperty("_userconnection"))) SetConnectionProperty("_userconnection", Guid.NewGuid().ToString("N"));
       open = true;
     }
     /// <summary>Closes the session; an open one first disconnects its data access chain (which saves buffered changes).</summary>
@@ -120,7 +120,7 @@ namespace SharePointConnector {
       if (wasOpen && dataAccess != null) dataAccess.Disconnect();
       // The local copy of a remote workbook (ExcelCommandBase.DownloadFile) goes with the session.
       string copy = (string) DataTypeConverter.dn(HK(), "TemporaryExcelFilePath");
-      if (!AttributeMatcher.DT(copy)) { File.Delete(copy); DataTypeConverter.J(HK(), "TemporaryExcelFilePath", null); }
+      if (!AttributeMatcher.IsNullOrEmpty(copy)) { File.Delete(copy); DataTypeConverter.J(HK(), "TemporaryExcelFilePath", null); }
     }
     public void TestConnection() {
       Open();
@@ -199,7 +199,7 @@ namespace SharePointConnector {
     // ---- log
     public ILogger GetLogger() {
       string file = GetConnectionProperty("Logfile");
-      return AttributeMatcher.DT(file) ? null : Logger.GetLogger(file);
+      return AttributeMatcher.IsNullOrEmpty(file) ? null : Logger.GetLogger(file);
     }
     public void Log(int level, string message) {
       ILogger logger = GetLogger();
@@ -310,9 +310,9 @@ namespace SharePointConnector {
     private string GetWorkbookPath() {
       // A remote workbook is read from the local copy the first command downloaded (ExcelCommandBase.DownloadFile).
       string downloaded = (string) DataTypeConverter.dn(HK(), "TemporaryExcelFilePath");
-      if (!AttributeMatcher.DT(downloaded)) return downloaded;
+      if (!AttributeMatcher.IsNullOrEmpty(downloaded)) return downloaded;
       string file = GetConnectionProperty("ExcelFile");
-      if (AttributeMatcher.DT(file)) file = GetConnectionProperty("URI");
+      if (AttributeMatcher.IsNullOrEmpty(file)) file = GetConnectionProperty("URI");
       if (file != null && file.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) file = new Uri(file).LocalPath;
       return file;
     }

@@ -32,7 +32,7 @@ namespace SharePointConnector
 			if (source.Equals(ResourceHelper.F))
 			{
 				string found = response.D(message);
-				if (!AttributeMatcher.DT(found))
+				if (!AttributeMatcher.IsNullOrEmpty(found))
 				{
 					res = found;
 				}

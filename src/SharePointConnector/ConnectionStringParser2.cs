@@ -235,7 +235,7 @@ internal class ConnectionStringParser2
 	public static ItemList<FilterRule> BuildFilterRules(string filter, ConnectionContext2 connection)
 	{
 		ItemList<FilterRule> rules = new ItemList<FilterRule>();
-		if (!AttributeMatcher.DT(filter))
+		if (!AttributeMatcher.IsNullOrEmpty(filter))
 		{
 			using (ItemEnumerator<string> e = ConnectionStringParser2.SplitFilterList(filter).v())
 			{
@@ -367,7 +367,7 @@ internal class ConnectionStringParser2
 	/// </summary>
 	private static string EscapeUriCharacters(string uri)
 	{
-		if (AttributeMatcher.DT(uri))
+		if (AttributeMatcher.IsNullOrEmpty(uri))
 		{
 			return "";
 		}

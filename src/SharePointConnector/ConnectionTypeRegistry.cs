@@ -28,7 +28,7 @@ namespace SharePointConnector
 		public static StorageKind DetectConnectionType(string uri, IDataConnection connection)
 		{
 			StorageKind kind = StorageKind.OTHER;
-			if (AttributeMatcher.DT(uri))
+			if (AttributeMatcher.IsNullOrEmpty(uri))
 			{
 				return kind;
 			}
@@ -61,7 +61,7 @@ namespace SharePointConnector
 						 connection.GetConnectionProperty("StorageBaseURL"),
 						connection.GetConnectionProperty("CustomURL")
 					});
-					if (!AttributeMatcher.DT(baseUrl))
+					if (!AttributeMatcher.IsNullOrEmpty(baseUrl))
 					{
 						kind = StorageKind.S3_COMPATIBLE;
 						foreach (string item in new string[]
@@ -149,7 +149,7 @@ namespace SharePointConnector
 		/// </summary>
 		private StorageKind FindKind(string name)
 		{
-			if (AttributeMatcher.DT(name))
+			if (AttributeMatcher.IsNullOrEmpty(name))
 			{
 				return StorageKind.OTHER;
 			}

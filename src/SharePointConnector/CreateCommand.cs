@@ -44,7 +44,7 @@ namespace SharePointConnector
         String columnNames = context.GetInput("columnnames");
         var names = new String[0];
 
-        if (!AttributeMatcher.DT(columnNames))
+        if (!AttributeMatcher.IsNullOrEmpty(columnNames))
         {
           names = AttributeMatcher.NZ(columnNames, ",");
         }
@@ -52,7 +52,7 @@ namespace SharePointConnector
         String columnFormats = context.GetInput("columnformats");
         var formats = new String[0];
 
-        if (!AttributeMatcher.DT(columnFormats))
+        if (!AttributeMatcher.IsNullOrEmpty(columnFormats))
         {
           formats = AttributeMatcher.NZ(columnFormats, ",");
         }

@@ -25,7 +25,7 @@ namespace SharePointConnector
 		{
 			// FilePath, Content or Stream must be set. Without any of them there is nothing to
 			// upload.
-			if (AttributeMatcher.DT(Convert.ToString(context.GetInput("FilePath"))) && AttributeMatcher.DT(Convert.ToString(context.GetInput("Content"))) && context.GetObject("stream:Stream") == null)
+			if (AttributeMatcher.IsNullOrEmpty(Convert.ToString(context.GetInput("FilePath"))) && AttributeMatcher.IsNullOrEmpty(Convert.ToString(context.GetInput("Content"))) && context.GetObject("stream:Stream") == null)
 			{
 				throw new ParseException("", "FilePath, Content or Stream is required when calling UploadFile procedure.");
 			}
@@ -41,7 +41,7 @@ namespace SharePointConnector
 			parameters.AddParams(scx, ssx);
 
 			// authorize the account one time only
-			if (!AttributeMatcher.DT(parameters.GetFilePath()))
+			if (!AttributeMatcher.IsNullOrEmpty(parameters.GetFilePath()))
 			{
 				((ConnectionContext2)context.GetObject("connection")).f(LogLevel.F, context.GetInput("operationName"));
 			}

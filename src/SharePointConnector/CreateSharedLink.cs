@@ -7,7 +7,7 @@ namespace SharePointConnector {
 		private string itemType;
 		private bool collaboratorsAccess;
 		private void AddLinkProperty(JsonXPathBuilder builder, string path, string value) {
-			if (AttributeMatcher.DT(value)) {
+			if (AttributeMatcher.IsNullOrEmpty(value)) {
 				return;
 			}
 			string permission = null;
@@ -19,7 +19,7 @@ namespace SharePointConnector {
 			} else if (path.Contains("can_preview")) {
 				permission = "can_preview";
 			}
-			if (!AttributeMatcher.DT(permission)) {
+			if (!AttributeMatcher.IsNullOrEmpty(permission)) {
 				builder.AddPath("/json/shared_link/permissions/" + permission, value, JsonPatchOperation.N);
 				return;
 			}
@@ -51,7 +51,7 @@ namespace SharePointConnector {
 			request.SetUrl(url);
 			// This flag has to be set before the field loop because AddLinkProperty reads it.
 			collaboratorsAccess = AttributeMatcher.gh(context.GetOutput().jlu("access"), "collaborators");
-			if (!AttributeMatcher.DT(asUserId)) {
+			if (!AttributeMatcher.IsNullOrEmpty(asUserId)) {
 				request.AddHeader("As-User", asUserId);
 			}
 			HttpClient client;

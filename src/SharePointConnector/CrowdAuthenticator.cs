@@ -83,12 +83,12 @@ namespace SharePointConnector
 		{
 			var text = AttributeMatcher.gB(this.properties.jlu("AppName"), this.connection.GetConnectionProperty("SSOAppName"));
 			var text2 = AttributeMatcher.gB(this.properties.jlu("AppPassword"), this.connection.GetConnectionProperty("SSOAppPassword"));
-			if (AttributeMatcher.DT(text))
+			if (AttributeMatcher.IsNullOrEmpty(text))
 			{
 				throw LocalizedErrors.CreateException("CROWD", "AppName is required in SSOProperties when using CROWD auth scheme!");
 			}
 
-			if (AttributeMatcher.DT(text2))
+			if (AttributeMatcher.IsNullOrEmpty(text2))
 			{
 				throw LocalizedErrors.CreateException("CROWD", "AppPassword is required in SSOProperties when using CROWD auth scheme!");
 			}

@@ -110,13 +110,13 @@ namespace SharePointConnector
 		{
 			// An empty or null field delimiter falls back to a comma. An empty row delimiter means
 			// a bare '\r', '\n' or "\r\n" ends a row.
-			if (AttributeMatcher.DT(d))
+			if (AttributeMatcher.IsNullOrEmpty(d))
 			{
 				d = ",";
 			}
 
 			this.FieldDelimiter = d;
-			this.rowDelimiter = AttributeMatcher.DT(i) ? null : i;
+			this.rowDelimiter = AttributeMatcher.IsNullOrEmpty(i) ? null : i;
 			sink = c;
 			// The flag passed in is a trim flag, so it is inverted here; passing true drops
 			// surrounding whitespace.
@@ -243,7 +243,7 @@ namespace SharePointConnector
 			if (state != 0)
 			{
 				// If this is true, then we didn't end in state 0
-				if (!AttributeMatcher.DT(rowDelimiter))
+				if (!AttributeMatcher.IsNullOrEmpty(rowDelimiter))
 				{
 					ProcessString(rowDelimiter);
 				}
@@ -611,7 +611,7 @@ namespace SharePointConnector
 				lastRowChar = (char)c;
 				// A single-character or default delimiter ends the row at once. With the default,
 				// '\r' and '\n' each end a row, and state 0 absorbs the '\n' of "\r\n".
-				if (AttributeMatcher.DT(rowDelimiter) || rowDelimiter.Length == 1)
+				if (AttributeMatcher.IsNullOrEmpty(rowDelimiter) || rowDelimiter.Length == 1)
 				{
 					HandleRowDelimiter(c);
 					return;

@@ -32,11 +32,11 @@ namespace SharePointConnector
 			{
 				settings.cB("scope", "https://datalake.azure.net//.default");
 			}
-			else if (AttributeMatcher.DT(context.GetInput("scope")) && AttributeMatcher.gh(authUrlType, "AdminAuthURL"))
+			else if (AttributeMatcher.IsNullOrEmpty(context.GetInput("scope")) && AttributeMatcher.gh(authUrlType, "AdminAuthURL"))
 			{
 				settings.cB("scope", "https://datalake.azure.net//.default");
 			}
-			else if (AttributeMatcher.DT(context.GetInput("scope")))
+			else if (AttributeMatcher.IsNullOrEmpty(context.GetInput("scope")))
 			{
 				settings.cB("scope", "https://datalake.azure.net//user_impersonation offline_access");
 			}

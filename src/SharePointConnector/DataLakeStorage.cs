@@ -61,7 +61,7 @@ namespace SharePointConnector
                     continuation = null;
                     string urlAdl = AdlsUrlHelper.BuildPath(props.GetPathPart("ADLGen2FileSystem"), path, false);
                     string targetEndpoint = props.GetPathPart("ADLGen2Domain") + urlAdl + "?recursive=true";
-                    if (!AttributeMatcher.DT(props.GetProperty("Timeout")))
+                    if (!AttributeMatcher.IsNullOrEmpty(props.GetProperty("Timeout")))
                     {
                         targetEndpoint += "&timeout=" + props.GetProperty("Timeout");
                     }

@@ -53,7 +53,7 @@ namespace SharePointConnector {
             DateValue parsedDateContainer;
             
             // All specific format.
-            if (!AttributeMatcher.DT(dateTimeFormat)) {
+            if (!AttributeMatcher.IsNullOrEmpty(dateTimeFormat)) {
                 try {
                     if ((parsedDateContainer = DateValue.ParseExact(value, dateTimeFormat, locale)) != null) {
                         return parsedDateContainer;

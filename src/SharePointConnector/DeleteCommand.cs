@@ -77,7 +77,7 @@ namespace SharePointConnector
 				Request.cB("itemid", cValue);
 
 				// Login info
-				if (!AttributeMatcher.DT(cStatement.GetInput("fileref")))
+				if (!AttributeMatcher.IsNullOrEmpty(cStatement.GetInput("fileref")))
 				{
 					Request.cB("fileref", cStatement.GetInput("fileref"));
 				}

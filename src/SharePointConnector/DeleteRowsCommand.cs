@@ -23,7 +23,7 @@ namespace SharePointConnector
         throw ExcelMessages.CreateException("DeleteRowException", "The stream data could not be modified", System.Array.Empty<object>());
       }
 
-      if (AttributeMatcher.DT(sheet))
+      if (AttributeMatcher.IsNullOrEmpty(sheet))
       {
         throw ExcelMessages.CreateException("DeleteRowException", "You must specify a sheet", System.Array.Empty<object>());
       }

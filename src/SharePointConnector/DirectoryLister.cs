@@ -17,7 +17,7 @@ namespace SharePointConnector
 			properties.cB("Path", (basePath.Length == 0) ? "/" : basePath);
 			properties.cB("repeatelementxpath", "/json/FileStatuses/FileStatus");
 			
-			if ((! AttributeMatcher.DT(basePath)) && (! basePath.EndsWith("/"))) {
+			if ((! AttributeMatcher.IsNullOrEmpty(basePath)) && (! basePath.EndsWith("/"))) {
 				this.basePath += "/";
 			}
 			
@@ -31,7 +31,7 @@ namespace SharePointConnector
 			string pathSuffix = entry.jlu("pathSuffix");
 			bool isFile = AttributeMatcher.gh(entry.jlu("type"), "FILE");
 			
-			if ((isFile) && (AttributeMatcher.DT(pathSuffix))) {
+			if ((isFile) && (AttributeMatcher.IsNullOrEmpty(pathSuffix))) {
 				return;
 			}
 			

@@ -293,7 +293,7 @@ namespace SharePointConnector
 
     public void OnError(int code, String message)
     {
-      if (!AttributeMatcher.DT(this.options.FileName))
+      if (!AttributeMatcher.IsNullOrEmpty(this.options.FileName))
       {
         LogManager.p(this.options.FileName).q(1, "Error: {0}", new[] { message });
       }

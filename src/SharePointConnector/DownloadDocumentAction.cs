@@ -21,12 +21,12 @@ namespace SharePointConnector
 			object downloadStream = context.GetObject("FileDownloadStream");
 			StringTriple document = ActionHelper.y(context.GetInput("siteurl"), context.GetInput("library"), context.GetInput("remotefile"));
 			bool hasStream = context.GetObject("FileDownloadStream") != null;
-			if (AttributeMatcher.DT(document.Value))
+			if (AttributeMatcher.IsNullOrEmpty(document.Value))
 			{
 				// The remotefile is missing.
 				throw ErrorMessages3.CreateException("SharePoint Exception", "The remote file must be specified.");
 			}
-			if (!AttributeMatcher.DT(localFile))
+			if (!AttributeMatcher.IsNullOrEmpty(localFile))
 			{
 				((ConnectionContext2)context.GetObject("connection")).f(LogLevel.F, "DownloadDocument");
 			}
@@ -44,13 +44,13 @@ namespace SharePointConnector
 				{
 					client.SetUserName(localFile);
 				}
-				if (!hasStream && AttributeMatcher.DT(localFile))
+				if (!hasStream && AttributeMatcher.IsNullOrEmpty(localFile))
 				{
 					client.SetParseResponse(false);
 				}
 				client.DownloadFile(document.Value);
 				ActionHelper.y(context, client);
-				if (!hasStream && AttributeMatcher.DT(localFile))
+				if (!hasStream && AttributeMatcher.IsNullOrEmpty(localFile))
 				{
 					context.SetOutput("filedata", AttributeMatcher.yR(((SoapRequest)client).GetResponseBody()));
 				}

@@ -71,7 +71,7 @@ namespace SharePointConnector
             num = this.relationships.GetCurrentText();
             for (int j = 0; j < num; j++)
             {
-                if (!AttributeMatcher.DT(this.relationships.GetTargetAt(j, 10)))
+                if (!AttributeMatcher.IsNullOrEmpty(this.relationships.GetTargetAt(j, 10)))
                 {
                     string text = this.relationships.GetIdAt(j);
                     builder.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"{0}\" Target=\"{2}\" Type=\"{1}\"/>", new string[]
@@ -94,7 +94,7 @@ namespace SharePointConnector
             for (int i = 0; i < num; i++)
             {
                 string text = this.relationships.GetTargetAt(i, 9);
-                if (!AttributeMatcher.DT(text))
+                if (!AttributeMatcher.IsNullOrEmpty(text))
                 {
                     text = "xl/charts" + StringHelper.f(text, text.LastIndexOf("/"));
                     if (zip.ContainsEntry(text))
@@ -109,7 +109,7 @@ namespace SharePointConnector
                 else
                 {
                     string text2 = this.relationships.GetTargetAt(i, 10);
-                    if (!AttributeMatcher.DT(text2))
+                    if (!AttributeMatcher.IsNullOrEmpty(text2))
                     {
                         text2 = "xl/media/" + StringHelper.f(text2, text2.LastIndexOf("/") + 1);
                         this.worksheet.GetWorkbook().GetExternalLinks().AddImage(zip, text2);
@@ -357,7 +357,7 @@ namespace SharePointConnector
                 for (int j = 0; j < this.reader.v(); j++)
                 {
                     builder.jFF(" ");
-                    if (!AttributeMatcher.DT(this.reader.J(j)))
+                    if (!AttributeMatcher.IsNullOrEmpty(this.reader.J(j)))
                     {
                         builder.jFF(this.reader.J(j)).jFF(":");
                     }
@@ -497,7 +497,7 @@ namespace SharePointConnector
                     {
                         builder.jFF(" ");
                         DrawingWriter.AttributeEntry entry = this.attributes.Get(i);
-                        if (!AttributeMatcher.DT(entry.Prefix))
+                        if (!AttributeMatcher.IsNullOrEmpty(entry.Prefix))
                         {
                             builder.jFF(entry.Prefix).jFF(":");
                         }
@@ -509,7 +509,7 @@ namespace SharePointConnector
                     for (int j = 0; j < this.reader.v(); j++)
                     {
                         builder.jFF(" ");
-                        if (!AttributeMatcher.DT(this.reader.J(j)))
+                        if (!AttributeMatcher.IsNullOrEmpty(this.reader.J(j)))
                         {
                             builder.jFF(this.reader.J(j)).jFF(":");
                         }

@@ -38,7 +38,7 @@ namespace SharePointConnector
 			{
 				OAuthHelper.U(connection, settings, defaultClientId, defaultClientSecret, null);
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("SupportsAllDrives")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("SupportsAllDrives")))
 			{
 				settings.cB("SupportsAllDrives", connection.GetConnectionProperty("SupportsAllDrives").ToLower());
 			}
@@ -46,11 +46,11 @@ namespace SharePointConnector
 			{
 				settings.cB("SupportsAllDrives", "false");
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("oauthaccesstoken")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("oauthaccesstoken")))
 			{
 				settings.cB("oauthaccesstoken", connection.GetConnectionProperty("oauthaccesstoken"));
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("OfflineTestsTcl")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("OfflineTestsTcl")))
 			{
 				settings.cB("OfflineTestsTcl", connection.GetConnectionProperty("OfflineTestsTcl"));
 			}
@@ -58,7 +58,7 @@ namespace SharePointConnector
 			{
 				settings.cB("OfflineTestsTcl", "false");
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("RandomTclServerPort")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("RandomTclServerPort")))
 			{
 				settings.cB("RandomTclServerPort", connection.GetConnectionProperty("RandomTclServerPort"));
 			}
@@ -66,7 +66,7 @@ namespace SharePointConnector
 			{
 				settings.cB("RandomTclServerPort", "2000");
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("MaximumRequestRetries")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("MaximumRequestRetries")))
 			{
 				settings.cB("MaximumRequestRetries", connection.GetConnectionProperty("MaximumRequestRetries"));
 			}
@@ -74,7 +74,7 @@ namespace SharePointConnector
 			{
 				settings.cB("MaximumRequestRetries", "5");
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("RetryWaitTime")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("RetryWaitTime")))
 			{
 				settings.cB("RetryWaitTime", connection.GetConnectionProperty("RetryWaitTime"));
 			}

@@ -60,7 +60,7 @@ namespace SharePointConnector
 				HttpClient restAPI = new HttpClient();
 				string resp = restAPI.h(this.call);
 				// An empty response counts as failure.
-				if (!AttributeMatcher.DT(resp))
+				if (!AttributeMatcher.IsNullOrEmpty(resp))
 				{
                     JsonParser j = new JsonParser();
 					j.L(true);
@@ -146,7 +146,7 @@ namespace SharePointConnector
 
         private string NormalizePath(string path)
         {
-            if (!AttributeMatcher.DT(path))
+            if (!AttributeMatcher.IsNullOrEmpty(path))
             {
                 // Runs of slashes collapse to one and the trailing slash is dropped; for example,
                 // "a//b/" becomes "/a/b".
@@ -209,7 +209,7 @@ namespace SharePointConnector
             ConnectionContext2 iconnection = (ConnectionContext2) session.GetContext().GetObject("connection");
             string namespc = (string)DataTypeConverter.dn(iconnection.HK(),"TeamNamespaceID");
             // With no token, no lookup is made and the empty cached value is returned.
-            if (AttributeMatcher.DT(namespc) && !AttributeMatcher.DT(session.GetProperty("token")))
+            if (AttributeMatcher.IsNullOrEmpty(namespc) && !AttributeMatcher.IsNullOrEmpty(session.GetProperty("token")))
             {
                 HttpRequest post = new HttpRequest(session.GetProperties(),session.GetLogger());
                 post.SetUrl("https://api.dropboxapi.com/2/users/get_current_account");
@@ -223,7 +223,7 @@ namespace SharePointConnector
                 j.U();
                 j.w("/json/root_info/root_namespace_id");
                 namespc = AttributeMatcher.Ne(j.p(), true);
-                if (AttributeMatcher.DT(namespc))
+                if (AttributeMatcher.IsNullOrEmpty(namespc))
                     throw new ParseException("500", "Unable to obtain team namespace id!");
                 DataTypeConverter.J(iconnection.HK(), "TeamNamespaceID", namespc);
                 

@@ -62,9 +62,9 @@ namespace SharePointConnector
             if (locale.Equals(ResourceHelper.F))
             {
                 string translated = this.translations.D(text) ;
-                // An entry that comes back empty under AttributeMatcher.DT leaves the original
+                // An entry that comes back empty under AttributeMatcher.IsNullOrEmpty leaves the original
                 // text in place.
-                if (!AttributeMatcher.DT(translated))
+                if (!AttributeMatcher.IsNullOrEmpty(translated))
                 {
                     ret_ = translated ;
                 }

@@ -64,7 +64,7 @@ namespace SharePointConnector
             rowPath = path ?? "";
             row = new ObjectList();
             open = true;
-            if (!AttributeMatcher.DT(elementName))
+            if (!AttributeMatcher.IsNullOrEmpty(elementName))
             {
                 Set(row, elementName, LastStep(rowPath));
             }

@@ -39,7 +39,7 @@ namespace SharePointConnector
 		public HttpStatusException D(byte[] body)
 		{
 			SetBody(body);
-			return AttributeMatcher.DT(errorMessage) ? null : new HttpStatusException(AttributeMatcher.gB(errorCode, statusCode > 0 ? statusCode.ToString() : ""), errorMessage);
+			return AttributeMatcher.IsNullOrEmpty(errorMessage) ? null : new HttpStatusException(AttributeMatcher.gB(errorCode, statusCode > 0 ? statusCode.ToString() : ""), errorMessage);
 		}
 		public void SetBody(byte[] body)
 		{
@@ -47,7 +47,7 @@ namespace SharePointConnector
 			ItemList<string> codePaths = request == null ? new ItemList<string>() : request.yM();
 			errorMessage = HttpCall.FindValue(body, messagePaths) ?? "";
 			errorCode = HttpCall.FindValue(body, codePaths) ?? "";
-			if (AttributeMatcher.DT(errorMessage) && includeBody && body != null)
+			if (AttributeMatcher.IsNullOrEmpty(errorMessage) && includeBody && body != null)
 			{
 				errorMessage = System.Text.Encoding.UTF8.GetString(body).Trim();
 			}

@@ -186,7 +186,7 @@ namespace SharePointConnector
 		public void D(PropertyDictionary elementMap, string repeatPath, bool lowerCase)
 		{
 			ItemList<string> paths = new ItemList<string>();
-			if (!AttributeMatcher.DT(repeatPath))
+			if (!AttributeMatcher.IsNullOrEmpty(repeatPath))
 			{
 				paths.Add(repeatPath);
 			}
@@ -418,7 +418,7 @@ namespace SharePointConnector
 					}
 					foreach (JsonNodeBuilder row in rows)
 					{
-						if (AttributeMatcher.DT(row.jlu((string) elementMap.G(path))))
+						if (AttributeMatcher.IsNullOrEmpty(row.jlu((string) elementMap.G(path))))
 						{
 							row.cB((string) elementMap.G(path), value);
 						}

@@ -39,7 +39,7 @@ namespace SharePointConnector
 			if (code.Equals(ResourceHelper.F))
 			{
 				string localized = messages.D(message);
-				if (!AttributeMatcher.DT(localized))
+				if (!AttributeMatcher.IsNullOrEmpty(localized))
 				{
 					result = localized;
 				}

@@ -70,7 +70,7 @@ namespace SharePointConnector
             if (language.Equals(ResourceHelper.F))
             {
                 string lmstr = translations.D(message);
-                if (!AttributeMatcher.DT(lmstr))
+                if (!AttributeMatcher.IsNullOrEmpty(lmstr))
                 {
                     localstr = lmstr;
                 }

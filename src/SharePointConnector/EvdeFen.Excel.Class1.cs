@@ -40,7 +40,7 @@ namespace SharePointConnector {
         }
 
         private static JsonParser LoadCertificate(string certificate, bool isBlob) {
-            if (AttributeMatcher.DT(certificate)) {
+            if (AttributeMatcher.IsNullOrEmpty(certificate)) {
                 throw SearchErrorFactory.CreateError("GetOAuthAccessTokenException", "The OAuthJWTCert must be specified.", new object[0]);
             } else {
                 string jsonContent;
@@ -134,31 +134,31 @@ namespace SharePointConnector {
             client.AddHeader("Proxy-Connection", "Keep-Alive");
 
             string asUserId = request.GetInput("AsUserId");
-            if (!AttributeMatcher.DT(asUserId)) {
+            if (!AttributeMatcher.IsNullOrEmpty(asUserId)) {
                 client.AddHeader("As-User", asUserId);
             }
 
             string srcFileId = request.GetOutput().jlu("FileID");
-            if (AttributeMatcher.DT(srcFileId)) {
+            if (AttributeMatcher.IsNullOrEmpty(srcFileId)) {
                 throw new ParseException("500", "FileID input is required.");
             }
             string destinationFolderId = request.GetOutput().jlu("DestinationFolderId");
             string fileVersionID = request.GetOutput().jlu("FileVersionID");
             string newName = request.GetOutput().jlu("NewName");
             JsonXPathBuilder reqJson = new JsonXPathBuilder();
-            if (!AttributeMatcher.DT(destinationFolderId)) {
+            if (!AttributeMatcher.IsNullOrEmpty(destinationFolderId)) {
                 reqJson.AddPath("/json/parent/id",
                     destinationFolderId,
                     JsonPatchOperation.A);
             } else {
                 throw new ParseException("500", "DestinationFolderId input is required.");
             }
-            if (!AttributeMatcher.DT(fileVersionID)) {
+            if (!AttributeMatcher.IsNullOrEmpty(fileVersionID)) {
                 reqJson.AddPath("/json/version",
                     fileVersionID,
                     JsonPatchOperation.A);
             }
-            if (!AttributeMatcher.DT(newName)) {
+            if (!AttributeMatcher.IsNullOrEmpty(newName)) {
                 reqJson.AddPath("/json/name",
                     newName,
                     JsonPatchOperation.A);
@@ -228,25 +228,25 @@ namespace SharePointConnector {
             client.AddHeader("Proxy-Connection", "Keep-Alive");
 
             string asUserId = request.GetInput("AsUserId");
-            if (!AttributeMatcher.DT(asUserId)) {
+            if (!AttributeMatcher.IsNullOrEmpty(asUserId)) {
                 client.AddHeader("As-User", asUserId);
             }
 
             string srcFolderId = request.GetOutput().jlu("FolderID");
-            if (AttributeMatcher.DT(srcFolderId)) {
+            if (AttributeMatcher.IsNullOrEmpty(srcFolderId)) {
                 throw new ParseException("500", "folderID input is required.");
             }
             string destinationFolderId = request.GetOutput().jlu("DestinationFolderId");
             string newName = request.GetOutput().jlu("NewName");
             JsonXPathBuilder reqJson = new JsonXPathBuilder();
-            if (!AttributeMatcher.DT(destinationFolderId)) {
+            if (!AttributeMatcher.IsNullOrEmpty(destinationFolderId)) {
                 reqJson.AddPath("/json/parent/id",
                     destinationFolderId,
                     JsonPatchOperation.A);
             } else {
                 throw new ParseException("500", "DestinationFolderId input is required.");
             }
-            if (!AttributeMatcher.DT(newName)) {
+            if (!AttributeMatcher.IsNullOrEmpty(newName)) {
                 reqJson.AddPath("/json/name",
                     newName,
                     JsonPatchOperation.A);
@@ -305,7 +305,7 @@ namespace SharePointConnector {
             httpReq.SetMethod("DELETE");
             httpReq.SetEndpoint(("files/" + this.fileId));
             httpReq.SetRequestBody("");
-            if (AttributeMatcher.DT(this.fileId)) {
+            if (AttributeMatcher.IsNullOrEmpty(this.fileId)) {
                 throw SearchErrorFactory.CreateError("Box | DeleteResource",
                     "Column {0} is required",
                     new object[] {
@@ -349,12 +349,12 @@ namespace SharePointConnector {
 
         public void Execute(ConnectionContext request) {
             this.context = request;
-            if (AttributeMatcher.DT(request.GetInput("FileID"))) {
+            if (AttributeMatcher.IsNullOrEmpty(request.GetInput("FileID"))) {
                 throw new ParseException("", "FileId is required.");
             }
             ConnectionContext2 conn = ((ConnectionContext2)(request.GetObject("connection")));
             string downloadTo = request.GetInput("DownloadTo");
-            bool downloadFile = !AttributeMatcher.DT(downloadTo);
+            bool downloadFile = !AttributeMatcher.IsNullOrEmpty(downloadTo);
             if (downloadFile) {
                 conn.f(EvdeFen.Sql.LogLevel.F, "DownloadFile");
             }
@@ -372,11 +372,11 @@ namespace SharePointConnector {
             client.KR("CloseStreamAfterTransfer=FALSE");
 
             string asUserId = request.GetInput("AsUserId");
-            if (!AttributeMatcher.DT(asUserId)) {
+            if (!AttributeMatcher.IsNullOrEmpty(asUserId)) {
                 client.AddHeader("As-User", asUserId);
             }
             string fileVersionID = request.GetInput("FileVersionID");
-            fileVersionID = (AttributeMatcher.DT(fileVersionID) ? "" : ("?version=" + fileVersionID));
+            fileVersionID = (AttributeMatcher.IsNullOrEmpty(fileVersionID) ? "" : ("?version=" + fileVersionID));
             string urlPath = (("https://api.box.com/2.0/files/" + request.GetInput("FileID")) + ("/content" + fileVersionID));
             client.SetUrl(urlPath);
             HttpResponseReader resp = new HttpResponseReader();
@@ -390,7 +390,7 @@ namespace SharePointConnector {
                 //   to determine filename
                 // However, if Name must be set, known in advance.
                 string name = request.GetInput("Name");
-                if (!AttributeMatcher.DT(name)) {
+                if (!AttributeMatcher.IsNullOrEmpty(name)) {
                     // Check for whether to strip bad chars from filename
                     if (AttributeMatcher.gS(request.GetInput("UseSimpleName"), false)) {
                         name = SanitizeFileName(name);
@@ -463,7 +463,7 @@ namespace SharePointConnector {
 
         private static bool IsWithinFolder(string folder, string path) {
             try {
-                string basePath = System.IO.Path.GetFullPath(AttributeMatcher.DT(folder) ? "." : folder);
+                string basePath = System.IO.Path.GetFullPath(AttributeMatcher.IsNullOrEmpty(folder) ? "." : folder);
                 if (!basePath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())
                         && !basePath.EndsWith(System.IO.Path.AltDirectorySeparatorChar.ToString())) {
                     basePath = basePath + System.IO.Path.DirectorySeparatorChar;
@@ -531,17 +531,17 @@ namespace SharePointConnector {
         public void ProcessResponse(ConnectionContext request) {
             this.rowCount = (this.rowCount + 1);
             JsonNodeBuilder obj = request.GetOutput();
-            if (((!AttributeMatcher.DT(obj.jlu("type")))
+            if (((!AttributeMatcher.IsNullOrEmpty(obj.jlu("type")))
                         && AttributeMatcher.gh(obj.jlu("type"), "error"))) {
                 if (((!AttributeMatcher.gh(obj.jlu("status"), "404"))
-                            || AttributeMatcher.DT(request.GetInput("recurring")))) {
+                            || AttributeMatcher.IsNullOrEmpty(request.GetInput("recurring")))) {
                     string messageToOuput = "";
-                    if (!AttributeMatcher.DT(request.GetOutput().Get("context_info_errors_message", 0))) {
+                    if (!AttributeMatcher.IsNullOrEmpty(request.GetOutput().Get("context_info_errors_message", 0))) {
                         int i = 0;
-                        while (!AttributeMatcher.DT(request.GetOutput().Get("context_info_errors_message", i))) {
+                        while (!AttributeMatcher.IsNullOrEmpty(request.GetOutput().Get("context_info_errors_message", i))) {
                             messageToOuput = (messageToOuput + request.GetOutput().Get("context_info_errors_message", i));
                             i = (i + 1);
-                            if (!AttributeMatcher.DT(request.GetOutput().Get("context_info_errors_message", i))) {
+                            if (!AttributeMatcher.IsNullOrEmpty(request.GetOutput().Get("context_info_errors_message", i))) {
                                 messageToOuput = (messageToOuput + ", ");
                             }
                         }
@@ -554,7 +554,7 @@ namespace SharePointConnector {
             }
             if (this.hasError) {
                 string msg;
-                if ((!AttributeMatcher.DT(request.GetOutput().jlu("message")))) {
+                if ((!AttributeMatcher.IsNullOrEmpty(request.GetOutput().jlu("message")))) {
                     msg = request.GetOutput().jlu("message");
                 } else {
                     msg = this.errorMessage;
@@ -564,7 +564,7 @@ namespace SharePointConnector {
             if (this.responseHandler.L().GetCount() == this.rowCount) {
                 string nextPageKey = "rows@next";
                 string nextMarker = obj.jlu("next_marker");
-                if (!AttributeMatcher.DT(obj.Get("chunk_size", 0))) {
+                if (!AttributeMatcher.IsNullOrEmpty(obj.Get("chunk_size", 0))) {
                     if (this.url.Contains("stream_position=")) {
                         int start = this.url.IndexOf("stream_position=") + "stream_position=".Length;
                         long position = long.Parse(StringHelper.f(this.url, start));
@@ -575,7 +575,7 @@ namespace SharePointConnector {
                     if (this.responseHandler.L().GetCount() <= int.Parse(obj.Get("chunk_size", 0))) {
                         request.SetOutput(nextPageKey, "|" + this.url + "|" + (this.rowCount + this.resultsSoFar));
                     }
-                } else if (!AttributeMatcher.DT(obj.Get("total_count", 0))) {
+                } else if (!AttributeMatcher.IsNullOrEmpty(obj.Get("total_count", 0))) {
                     if (this.url.Contains("offset=")) {
                         int start = this.url.IndexOf("offset=");
                         start = start + 7;
@@ -587,7 +587,7 @@ namespace SharePointConnector {
                     if (this.rowCount + this.resultsSoFar < int.Parse(obj.Get("total_count", 0))) {
                         request.SetOutput(nextPageKey, "|" + this.url + "|" + (this.rowCount + this.resultsSoFar));
                     }
-                } else if (!AttributeMatcher.DT(nextMarker)) {
+                } else if (!AttributeMatcher.IsNullOrEmpty(nextMarker)) {
                     if (this.url.Contains("&marker=")) {
                         string marker = StringHelper.f(this.url, this.url.IndexOf("&marker=") + 8);
                         this.url = AttributeMatcher.JL(this.url, "&marker=" + marker, "&marker=" + nextMarker);
@@ -602,7 +602,7 @@ namespace SharePointConnector {
 
         public void Execute(ConnectionContext request) {
             this.context = request;
-            if (AttributeMatcher.DT(request.GetInput("accesstoken"))) {
+            if (AttributeMatcher.IsNullOrEmpty(request.GetInput("accesstoken"))) {
                 throw SearchErrorFactory.CreateError("500",
                     "You must provide the OAuth access token. Refer to the help documentation to obtain the access token.",
                     new object[0]);
@@ -626,7 +626,7 @@ namespace SharePointConnector {
             client.f(SearchAction.JsonContentType);
             client.s(("Bearer " + request.GetInput("accesstoken")));
             string asUserId = request.GetInput("AsUserId");
-            if (!AttributeMatcher.DT(asUserId)) {
+            if (!AttributeMatcher.IsNullOrEmpty(asUserId)) {
                 client.AddHeader("As-User", asUserId);
             }
             client.SetUrl(this.url);
@@ -644,18 +644,18 @@ namespace SharePointConnector {
 
             // Look for optional column inputs
             string password = "";
-            if (!AttributeMatcher.DT(request.GetInput("sharedlinkpassword"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(request.GetInput("sharedlinkpassword"))) {
                 password = request.GetInput("sharedlinkpassword");
             }
-            if (!AttributeMatcher.DT(request.GetInput("sharedlink"))) {
-                client.AddHeader("BoxApi", ("shared_link=" + (request.GetInput("sharedlink") + (AttributeMatcher.DT(password) ? "" : ("&shared_link_password=" + password)))));
+            if (!AttributeMatcher.IsNullOrEmpty(request.GetInput("sharedlink"))) {
+                client.AddHeader("BoxApi", ("shared_link=" + (request.GetInput("sharedlink") + (AttributeMatcher.IsNullOrEmpty(password) ? "" : ("&shared_link_password=" + password)))));
             }
             else if (AttributeMatcher.gh("shareditems", table)) {
                 SearchErrorFactory.ValidateTableQuery(table);
             }
 
             bool isJsonPatch = false;
-            if (!AttributeMatcher.DT(request.GetInput("isjsonpatch"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(request.GetInput("isjsonpatch"))) {
                 isJsonPatch = AttributeMatcher.gS(request.GetInput("isjsonpatch"), true);
             }
 
@@ -663,10 +663,10 @@ namespace SharePointConnector {
 
             bool applyMapping = false;
             if (requestType.Equals("GET")) {
-                if (!AttributeMatcher.DT(request.GetInput("limit"))) {
+                if (!AttributeMatcher.IsNullOrEmpty(request.GetInput("limit"))) {
                     this.limit = int.Parse(request.GetInput("limit"));
                 }
-                if (!AttributeMatcher.DT(request.GetInput("resultsSoFar"))) {
+                if (!AttributeMatcher.IsNullOrEmpty(request.GetInput("resultsSoFar"))) {
                     this.resultsSoFar = int.Parse(request.GetInput("resultsSoFar"));
                 }
 
@@ -686,10 +686,10 @@ namespace SharePointConnector {
                     }
                 }
 
-                if (!AttributeMatcher.DT(request.GetInput("subRepeatElement"))) {
+                if (!AttributeMatcher.IsNullOrEmpty(request.GetInput("subRepeatElement"))) {
                     this.responseHandler.e(request.GetInput("subRepeatElement"));
                 }
-                if (!AttributeMatcher.DT(request.GetInput("repeatElementXpath"))) {
+                if (!AttributeMatcher.IsNullOrEmpty(request.GetInput("repeatElementXpath"))) {
                     repeatElement = request.GetInput("repeatElementXpath");
                 }
 
@@ -782,7 +782,7 @@ namespace SharePointConnector {
                     "Access denied - insufficient permission",
                     "User must accept custom terms of service before action can be taken.",
                     "User needs to complete email confirmation"};
-            if (!AttributeMatcher.DT(asUserId)) {
+            if (!AttributeMatcher.IsNullOrEmpty(asUserId)) {
                 foreach (string str in lockFriendlyCodes) {
                     if (AttributeMatcher.Ia(fullMsg, str, true)) {
                         isLocked = true;
@@ -860,7 +860,7 @@ namespace SharePointConnector {
     internal class EmptyTrashAction : ICommand {
         public void Execute(ConnectionContext request) {
             string sqlQuery = "SELECT Id, type FROM TrashedItems";
-            if ((!AttributeMatcher.DT(request.GetInput("AsUserId")))) {
+            if ((!AttributeMatcher.IsNullOrEmpty(request.GetInput("AsUserId")))) {
                 string escapedUserId = request.GetInput("AsUserId").Replace("'", "''");
                 // Gets the user with the same id as present in AsUserId
                 JsonNodeBuilder[] userItem = ConnectionHelper.QueryRecords(
@@ -907,7 +907,7 @@ namespace SharePointConnector {
             HttpRequest client = new HttpRequest(request.GetInput(), DataTypeConverter.oL(request));
             client.s(("Bearer " + request.GetInput("accesstoken")));
             string asUserId = request.GetInput("AsUserId");
-            if (!AttributeMatcher.DT(asUserId)) {
+            if (!AttributeMatcher.IsNullOrEmpty(asUserId)) {
                 client.AddHeader("As-User", asUserId);
             }
             client.SetUrl(AttributeMatcher.DM(permRemovalUrl, id));

@@ -103,7 +103,7 @@ namespace SharePointConnector {
                 string inputAuthMode = AttributeMatcher.gB(
                     request.GetInput("authmode"),
                     "WEB").ToUpper();
-                if (!AttributeMatcher.DT(inputAuthMode) 
+                if (!AttributeMatcher.IsNullOrEmpty(inputAuthMode) 
                         && inputAuthMode.Equals("APP")) {
                     OAuthFlowHelper.T(OAuthInfo,
                         request,
@@ -156,7 +156,7 @@ namespace SharePointConnector {
             if (AttributeMatcher.gh(request.GetInput("ImpersonateUserMode"), "ADMIN")) {
                 OAuthInfo.ua().J("scope", "gcm");
             }
-            if (!AttributeMatcher.DT(request.GetInput("grant_type"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(request.GetInput("grant_type"))) {
                 OAuthInfo.ua().J("grant_type", request.GetInput("grant_type"));
             }
 
@@ -175,7 +175,7 @@ namespace SharePointConnector {
 
         public void Execute(ConnectionContext request) {
             string fileId = request.GetInput("FileId");
-            if (AttributeMatcher.DT(fileId)) {
+            if (AttributeMatcher.IsNullOrEmpty(fileId)) {
                 throw new ParseException("", "FileId is required.");
             }
 
@@ -184,7 +184,7 @@ namespace SharePointConnector {
 
             JsonBodyBuilder request2 = new JsonBodyBuilder();
             request2.h("/json/lock/type", "lock", JsonValueWriters<JsonConstants>.imo);
-            if (!AttributeMatcher.DT(expiresAt)) {
+            if (!AttributeMatcher.IsNullOrEmpty(expiresAt)) {
                 string expiresAt2 = DateTimeValue2.G(expiresAt).jjN().jSI(("yyyy-MM-dd\'T\'HH:mm:ssZ"));
                 request2.h("/json/lock/expires_at", expiresAt2, JsonValueWriters<JsonConstants>.imo);
             }
@@ -200,7 +200,7 @@ namespace SharePointConnector {
             client.f("application/json");
             client.s(("Bearer " + request.GetInput("accesstoken")));
             string asUserId = request.GetInput("AsUserId");
-            if (!AttributeMatcher.DT(asUserId)) {
+            if (!AttributeMatcher.IsNullOrEmpty(asUserId)) {
                 client.AddHeader("As-User", asUserId);
             }
             client.SetUrl(thisFileUrl);

@@ -104,7 +104,7 @@ namespace SharePointConnector {
             client.SetUrl(url);
 
             string asUserId = context.GetInput("AsUserId");
-            if (!AttributeMatcher.DT(asUserId)) {
+            if (!AttributeMatcher.IsNullOrEmpty(asUserId)) {
                 client.AddHeader("As-User", asUserId);
             }
 

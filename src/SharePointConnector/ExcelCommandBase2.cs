@@ -13,7 +13,7 @@ namespace SharePointConnector
       // A cached handle or a stream input skips the file-extension check.
       String handle = context.GetInput("handle");
 
-      if (!AttributeMatcher.DT(handle) && WorkbookSessions.IsCached(handle))
+      if (!AttributeMatcher.IsNullOrEmpty(handle) && WorkbookSessions.IsCached(handle))
       {
         return true;
       }
@@ -26,7 +26,7 @@ namespace SharePointConnector
       var version = ExcelCommandBase2.GetOrDefault(context, "version", "AUTO");
       var extension = AttributeMatcher.U(context.GetInput("file"));
 
-      if (AttributeMatcher.DT(extension))
+      if (AttributeMatcher.IsNullOrEmpty(extension))
       {
         throw ExcelMessages.CreateException("ExcelException", "You must specify an Excel file: Set the URI property to an .xlsx file or .xlsm file.", System.Array.Empty<object>());
       }
@@ -150,7 +150,7 @@ namespace SharePointConnector
       var emptyValueMode = context.GetInput("emptyvaluemode");
 
       // "readasnull" makes readers turn empty strings into null.
-      if (!AttributeMatcher.DT(emptyValueMode) && emptyValueMode.ToLower().Equals("readasnull"))
+      if (!AttributeMatcher.IsNullOrEmpty(emptyValueMode) && emptyValueMode.ToLower().Equals("readasnull"))
       {
         options.EnableOleDb = true;
       }
@@ -158,7 +158,7 @@ namespace SharePointConnector
       var nullValueMode = context.GetInput("nullvaluemode");
 
       // "readasempty" makes readers turn null cells into empty strings.
-      if (!AttributeMatcher.DT(nullValueMode) && nullValueMode.ToLower().Equals("readasempty"))
+      if (!AttributeMatcher.IsNullOrEmpty(nullValueMode) && nullValueMode.ToLower().Equals("readasempty"))
       {
         options.ShowEmptyRows = true;
       }
@@ -185,7 +185,7 @@ namespace SharePointConnector
       var values = new ValueMap<String, String>();
 
       // An empty or null text gives an empty table.
-      if (AttributeMatcher.DT(text))
+      if (AttributeMatcher.IsNullOrEmpty(text))
       {
         return values;
       }
@@ -201,7 +201,7 @@ namespace SharePointConnector
 
         // A bare entry with no value is stored under the default key, holding the name as its
         // value.
-        if (AttributeMatcher.DT(value))
+        if (AttributeMatcher.IsNullOrEmpty(value))
         {
           values.MI("default_property_key_name", name);
         }
@@ -237,7 +237,7 @@ namespace SharePointConnector
     {
       var result = new String[columns.Length];
 
-      if (!AttributeMatcher.DT(names))
+      if (!AttributeMatcher.IsNullOrEmpty(names))
       {
         String[] nameParts = AttributeMatcher.NZ(names, ";");
         String[] valueParts = AttributeMatcher.NZ(values, ";");
@@ -356,7 +356,7 @@ namespace SharePointConnector
       {
         String reference = session.ResolveName(name);
 
-        if (!AttributeMatcher.DT(reference))
+        if (!AttributeMatcher.IsNullOrEmpty(reference))
         {
           position = reference.IndexOf("!");
 
@@ -379,7 +379,7 @@ namespace SharePointConnector
       var sheetName = parts[0];
       var sheet = session.GetSheet(sheetName);
 
-      if (!AttributeMatcher.DT(parts[1]))
+      if (!AttributeMatcher.IsNullOrEmpty(parts[1]))
       {
         sheet.SetRange(parts[1]);
       }
@@ -439,7 +439,7 @@ namespace SharePointConnector
     {
       var value = context.GetInput(name);
 
-      if (AttributeMatcher.DT(value))
+      if (AttributeMatcher.IsNullOrEmpty(value))
       {
         value = defaultValue;
       }
@@ -512,7 +512,7 @@ namespace SharePointConnector
       options.SkipTop = -1;
       String scheme = ExcelCommandBase2.GetOrDefault(context, "typedetectionscheme", "");
 
-      if (!AttributeMatcher.DT(scheme))
+      if (!AttributeMatcher.IsNullOrEmpty(scheme))
       {
         if (AttributeMatcher.gh(scheme, "none"))
         {
@@ -532,7 +532,7 @@ namespace SharePointConnector
 
     private static CultureInfo ResolveCulture(String name, CultureInfo fallback)
     {
-      if (!AttributeMatcher.DT(name))
+      if (!AttributeMatcher.IsNullOrEmpty(name))
       {
         if (StringHelper.o(name, "Current"))
         {

@@ -124,7 +124,7 @@ namespace SharePointConnector {
 		}
 
 		public static string MapToSchemaType(string c) {
-			if (AttributeMatcher.DT(c)) {
+			if (AttributeMatcher.IsNullOrEmpty(c)) {
 				return "string";
 			} else if (c.Equals("date")) {
 				return "datetime";
@@ -163,7 +163,7 @@ namespace SharePointConnector {
 		}
 
 		public static int GetSchemaTypeCode(string c) {
-			if (AttributeMatcher.DT(c)) {
+			if (AttributeMatcher.IsNullOrEmpty(c)) {
 				return 0;
 			} else if (AttributeMatcher.gh(c, "double") || AttributeMatcher.gh(c, "datetime")) {
 				return 1; // NUMERIC
@@ -293,13 +293,13 @@ namespace SharePointConnector {
 		}
 
 		public static void RequireSheet(string c, ConnectionContext d) {
-			if (AttributeMatcher.DT(d.GetInput(c))) {
+			if (AttributeMatcher.IsNullOrEmpty(d.GetInput(c))) {
 				throw new ConnectorException("CoreException", "A value must be specified for [" + c + "]");
 			}
 		}
 
 		public static void RequireFile(string c, JsonNodeBuilder d) {
-			if (AttributeMatcher.DT(d.jlu(c))) {
+			if (AttributeMatcher.IsNullOrEmpty(d.jlu(c))) {
 				throw new ConnectorException("CoreException", "A value must be specified for [" + c + "]");
 			}
 		}

@@ -54,7 +54,7 @@ namespace SharePointConnector {
 			string c = b;
 			if (a.Equals(ResourceHelper.F)) {
 				string d = translations.D(b);
-				if (!AttributeMatcher.DT(d)) {
+				if (!AttributeMatcher.IsNullOrEmpty(d)) {
 					c = d;
 				}
 			}

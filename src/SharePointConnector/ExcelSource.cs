@@ -262,11 +262,11 @@ TextBuffer a = new TextBuffer();
 a.jFF("<xml xmlns:o=\"urn:schemas-microsoft-com:office:office\" xmlns:v=\"urn:schemas-microsoft-com:vml\" xmlns:x=\"urn:schemas-microsoft-com:office:excel\">");
 // shapelayout and shapetype are written back exactly as read. Shapes are not, because the sheet
 // rebuilds them from its own comments.
-if (!AttributeMatcher.DT(this.shapeLayoutXml))
+if (!AttributeMatcher.IsNullOrEmpty(this.shapeLayoutXml))
 {
 a.jFF(this.shapeLayoutXml);
 }
-if (!AttributeMatcher.DT(this.shapeTypeXml))
+if (!AttributeMatcher.IsNullOrEmpty(this.shapeTypeXml))
 {
 a.jFF(this.shapeTypeXml);
 }
@@ -399,40 +399,40 @@ public string ToXml()
 {
 TextBuffer c = new TextBuffer();
 c.jFF("<v:shape");
-if (!AttributeMatcher.DT(this.fillColor))
+if (!AttributeMatcher.IsNullOrEmpty(this.fillColor))
 {
 c.jFF(SpreadsheetHelpers.FormatWith(" fillcolor=\"{0}\"",new string[]{this.fillColor}));
 }
-if (!AttributeMatcher.DT(this.id))
+if (!AttributeMatcher.IsNullOrEmpty(this.id))
 {
 c.jFF(SpreadsheetHelpers.FormatWith(" id=\"{0}\"",new string[]{this.id}));
 }
-if (!AttributeMatcher.DT(this.insetMode))
+if (!AttributeMatcher.IsNullOrEmpty(this.insetMode))
 {
 c.jFF(SpreadsheetHelpers.FormatWith(" o:insetmode=\"{0}\"",new string[]{this.insetMode}));
 }
-if (!AttributeMatcher.DT(this.style))
+if (!AttributeMatcher.IsNullOrEmpty(this.style))
 {
 c.jFF(SpreadsheetHelpers.FormatWith(" style=\"{0}\"",new string[]{this.style}));
 }
-if (!AttributeMatcher.DT(this.type))
+if (!AttributeMatcher.IsNullOrEmpty(this.type))
 {
 c.jFF(SpreadsheetHelpers.FormatWith(" type=\"{0}\"",new string[]{this.type}));
 }
 c.jFF(">");
-if (!AttributeMatcher.DT(this.fillXml))
+if (!AttributeMatcher.IsNullOrEmpty(this.fillXml))
 {
 c.jFF(this.fillXml);
 }
-if (!AttributeMatcher.DT(this.shadowXml))
+if (!AttributeMatcher.IsNullOrEmpty(this.shadowXml))
 {
 c.jFF(this.shadowXml);
 }
-if (!AttributeMatcher.DT(this.pathXml))
+if (!AttributeMatcher.IsNullOrEmpty(this.pathXml))
 {
 c.jFF(this.pathXml);
 }
-if (!AttributeMatcher.DT(this.textboxXml))
+if (!AttributeMatcher.IsNullOrEmpty(this.textboxXml))
 {
 c.jFF(this.textboxXml);
 }
@@ -446,7 +446,7 @@ c.jFF((object)this.anchor.firstColumn).jFF(", ").jFF((object)this.anchorEnd.firs
 c.jFF((object)this.anchor.lastColumn).jFF(", ").jFF((object)this.anchorEnd.lastColumn).jFF(", ").jFF((object)this.anchor.lastRow).jFF(", ").jFF((object)this.anchorEnd.lastRow);
 c.jFF("</x:Anchor>");
 }
-if (!AttributeMatcher.DT(this.autoFillXml))
+if (!AttributeMatcher.IsNullOrEmpty(this.autoFillXml))
 {
 c.jFF(this.autoFillXml);
 }

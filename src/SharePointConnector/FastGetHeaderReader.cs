@@ -164,7 +164,7 @@ namespace SharePointConnector {
 				int[] bl = GetColumnTypes(bf, aj.GetColumns(), j, v, z);
 				string[] bm = new string[0];
 				string bn = c.GetInput("headernames");
-				if (!AttributeMatcher.DT(bn)) {
+				if (!AttributeMatcher.IsNullOrEmpty(bn)) {
 					bm = AttributeMatcher.NZ(bn, ",");
 				}
 
@@ -203,7 +203,7 @@ namespace SharePointConnector {
 						if (bs < bm.Length) {
 							bv = bm[bs];
 						} else {
-							bv = AttributeMatcher.DT(bk[bs]) ? bu : bk[bs];
+							bv = AttributeMatcher.IsNullOrEmpty(bk[bs]) ? bu : bk[bs];
 						}
 
 						string by = AttributeMatcher.DA(bv);

@@ -55,7 +55,7 @@ namespace SharePointConnector
         /// </summary>
         public void BeginSheet(string name, ItemList<string> columns, int startRow)
         {
-            if (AttributeMatcher.DT(name))
+            if (AttributeMatcher.IsNullOrEmpty(name))
             {
                 throw new ParseException("ExcelFastWriter", "The sheetName must be specified when using the ExcelFastWriter");
             }
@@ -166,7 +166,7 @@ namespace SharePointConnector
             // A dimension ref was found. The bytes up to its value are already copied, the old
             // value is replaced by the expanded one, and scanning resumes just after the old
             // value.
-            if (!AttributeMatcher.DT(result.Name))
+            if (!AttributeMatcher.IsNullOrEmpty(result.Name))
             {
                 int nameLength = AttributeMatcher.DW(result.Name, this.encodingName).Length;
                 this.dimensionRef = result.Name;
@@ -287,7 +287,7 @@ namespace SharePointConnector
         private string GetSheetPartPath(string name)
         {
             string path = "";
-            if (!AttributeMatcher.DT(name) && this.relationships != null && this.workbookReader != null)
+            if (!AttributeMatcher.IsNullOrEmpty(name) && this.relationships != null && this.workbookReader != null)
             {
                 path = this.relationships.ResolveTarget(this.workbookReader.ResolveSheetTarget(name, true));
             }
@@ -324,7 +324,7 @@ namespace SharePointConnector
             int length = chars.Length;
             int state = 0;
             int tagStart = 0;
-            while (pos < length && !result.IsComplete && AttributeMatcher.DT(result.Name))
+            while (pos < length && !result.IsComplete && AttributeMatcher.IsNullOrEmpty(result.Name))
             {
                 switch (state)
                 {
@@ -535,7 +535,7 @@ namespace SharePointConnector
         {
             for (int i = 0; i < columns.D(); i++)
             {
-                if (!AttributeMatcher.DT(columns.T(i)))
+                if (!AttributeMatcher.IsNullOrEmpty(columns.T(i)))
                 {
                     int column = ExcelHelper.ColumnNameToIndex(columns.T(i));
                     this.maxColumn = Math.Max(this.maxColumn, column);
@@ -577,7 +577,7 @@ namespace SharePointConnector
         public int GetRowCount()
         {
             int result = 0;
-            if (!AttributeMatcher.DT(this.dimensionRef))
+            if (!AttributeMatcher.IsNullOrEmpty(this.dimensionRef))
             {
                 int[] bounds = SheetUtils.ParseDimension(this.dimensionRef);
                 result = bounds[3];

@@ -34,7 +34,7 @@ namespace SharePointConnector
         /// </summary>
         protected string RemoteDirectory()
         {
-            return AttributeMatcher.DT(remotePath) ? "/" : remotePath;
+            return AttributeMatcher.IsNullOrEmpty(remotePath) ? "/" : remotePath;
         }
 
         protected string RemotePath(string name)
@@ -52,7 +52,7 @@ namespace SharePointConnector
         /// </summary>
         protected string DownloadPath()
         {
-            if (AttributeMatcher.DT(remoteFile))
+            if (AttributeMatcher.IsNullOrEmpty(remoteFile))
             {
                 throw new ConnectorException("", "Please specify a remote file.");
             }

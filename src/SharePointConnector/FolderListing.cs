@@ -83,7 +83,7 @@ namespace SharePointConnector
 			{
 				bool d="folder".Equals(j.jlu(".tag"));			
                 // -1 marks an entry with no server_modified; folders have none.
-                long modDate = !AttributeMatcher.DT(j.jlu("server_modified")) ? DateTimeValue2.G(j.jlu("server_modified")).jv() : -1;
+                long modDate = !AttributeMatcher.IsNullOrEmpty(j.jlu("server_modified")) ? DateTimeValue2.G(j.jlu("server_modified")).jv() : -1;
                 // Entries are stored with paths lower-cased by the server and without the leading
                 // slash.
                 this.files.Add(new RequestDescriptor(StorageKind.Dropbox, StripLeadingSlash(j.jlu("path_lower")), j.jlu("name"), !d, modDate));
@@ -92,7 +92,7 @@ namespace SharePointConnector
 
         private static string NormalizeFolderPath(string path)
 		{
-            if (!AttributeMatcher.DT(path))
+            if (!AttributeMatcher.IsNullOrEmpty(path))
 			{
 				if (path[0] != '/')
 					path = "/" + path;

@@ -210,7 +210,7 @@ namespace SharePointConnector
 		private string GetAbsolutePath(RequestDescriptor parent)
 		{
 			string path = parent.GetUri ();
-			if (!AttributeMatcher.DT (path) && !path.StartsWith ("/"))
+			if (!AttributeMatcher.IsNullOrEmpty (path) && !path.StartsWith ("/"))
 				path = "/" + path;
 			return path;
 		}
@@ -225,7 +225,7 @@ namespace SharePointConnector
 			if (file.StartsWith("/"))
 				return file;
 			string rawroot = this.connection.y();
-			rawroot = AttributeMatcher.DT(rawroot)?"/" : rawroot;
+			rawroot = AttributeMatcher.IsNullOrEmpty(rawroot)?"/" : rawroot;
 			rawroot = (rawroot.StartsWith("/") ? "" : "/") + rawroot + (rawroot.EndsWith("/") ? "" : "/");
 			return rawroot + file;
 		}
@@ -247,7 +247,7 @@ namespace SharePointConnector
 				FilteredFileList flist = this.ListFiles(fi, true);
 				string fn = StringHelper.f(file, index+1);
 				// An empty name means the path ends in "/", which is taken as existing.
-				if (AttributeMatcher.DT(fn))
+				if (AttributeMatcher.IsNullOrEmpty(fn))
 				{
 					exists=true;
 				} else
@@ -267,8 +267,8 @@ namespace SharePointConnector
 			}
 			finally
 			{
-				this.connection.SetRemotePath(!AttributeMatcher.DT(initialDirectory)?initialDirectory:"/");
-				this.connection.SetRemoteFile(!AttributeMatcher.DT(currentDir)?currentDir:"");
+				this.connection.SetRemotePath(!AttributeMatcher.IsNullOrEmpty(initialDirectory)?initialDirectory:"/");
+				this.connection.SetRemoteFile(!AttributeMatcher.IsNullOrEmpty(currentDir)?currentDir:"");
 			}
 			return exists;
 		}
@@ -282,10 +282,10 @@ namespace SharePointConnector
 			path = this.ResolvePath(path);
 			string ppath = (path.StartsWith("/") ? "" : "/")+path + (path.EndsWith("/") ? "" : "/");
 			string ppath2 = this.FindExistingParent(ppath);
-			if (!AttributeMatcher.DT(ppath2))
+			if (!AttributeMatcher.IsNullOrEmpty(ppath2))
 			{
 				ppath = AttributeMatcher.JL(ppath, ppath2, "");
-				if (AttributeMatcher.DT(ppath))
+				if (AttributeMatcher.IsNullOrEmpty(ppath))
 					return;
 			}			
 			string[] dirs = AttributeMatcher.In(ppath,true,"/");
@@ -305,7 +305,7 @@ namespace SharePointConnector
 			// is found; returns "" if none exists.
 			do{
 				path = StringHelper.f (path,0,pathIndex);
-				if (this.Exists(AttributeMatcher.DT(path)?"/":path))
+				if (this.Exists(AttributeMatcher.IsNullOrEmpty(path)?"/":path))
 					return path;
 				k = path.LastIndexOf("/");
 				pathIndex = k;
@@ -382,7 +382,7 @@ namespace SharePointConnector
 			} else
 				upper = chunk_size * 1024 * 1024;
 			// ChunkSizeB is taken as an exact byte count and overrides ChunkSize, including -1.
-			if (!AttributeMatcher.DT(this.settings.GetProperty("ChunkSizeB")))
+			if (!AttributeMatcher.IsNullOrEmpty(this.settings.GetProperty("ChunkSizeB")))
 				upper = int.Parse(this.settings.GetProperty("ChunkSizeB"));
 			return upper;
 		}
@@ -440,7 +440,7 @@ namespace SharePointConnector
                     if (AttributeMatcher.Iw(allowedAttributes, key, false))
                     {
                         string val = (string)attributes.G(key);
-                        if (AttributeMatcher.DT(val)==false)
+                        if (AttributeMatcher.IsNullOrEmpty(val)==false)
 							json.h("/json/" + key, val, JsonValueWriters<JsonConstants>.imo);
                     }
                 }

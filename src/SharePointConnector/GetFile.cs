@@ -24,7 +24,7 @@ namespace SharePointConnector
 			parameters.AddParams(scx, ssx);
 
 			// authorize the account one time only, if we are trying to save the file content to a file or to a memory stream.
-			if (!AttributeMatcher.DT(parameters.GetWriteToFile()))
+			if (!AttributeMatcher.IsNullOrEmpty(parameters.GetWriteToFile()))
 			{
 				((ConnectionContext2)context.GetObject("connection")).f(LogLevel.F, context.GetInput("operationName"));
 			}
@@ -32,13 +32,13 @@ namespace SharePointConnector
 			// if the tempfileStream has already been initiated, no need to
 			// redefine it.
 
-			bool httpRequest = !AttributeMatcher.DT(parameters.GetWriteToFile()) || outputStream != null;
+			bool httpRequest = !AttributeMatcher.IsNullOrEmpty(parameters.GetWriteToFile()) || outputStream != null;
 
 			HdfsRequest request;
 
 			if (httpRequest)
 			{
-				if (!AttributeMatcher.DT(parameters.GetWriteToFile()))
+				if (!AttributeMatcher.IsNullOrEmpty(parameters.GetWriteToFile()))
 				{
 					try
 					{

@@ -12,7 +12,7 @@ namespace SharePointConnector {
 				throw ExcelMessages.CreateException("GetHeaderException", "This Excel file version is not supported.");
 			}
 			string text = c.GetInput("sheet");
-			if (AttributeMatcher.DT(text)) {
+			if (AttributeMatcher.IsNullOrEmpty(text)) {
 				throw ExcelMessages.CreateException("GetHeaderException", "You must specify a sheet");
 			}
 			ItemList<ColumnInfo3> columns = ExcelCommandBase2.ReadTable(c, text);
@@ -21,7 +21,7 @@ namespace SharePointConnector {
 			string[] array3 = new string[columns.D()];
 			string[] array4 = new string[0];
 			string value = c.GetInput("headernames");
-			if (! AttributeMatcher.DT(value)) {
+			if (! AttributeMatcher.IsNullOrEmpty(value)) {
 				array4 = AttributeMatcher.NZ(value, ",");
 			}
 			int num = 0;
@@ -35,7 +35,7 @@ namespace SharePointConnector {
 					array[num] = column.HeaderText;
 				}
 				array2[num] = column.SheetColumnName;
-				if (AttributeMatcher.DT(array[num])) {
+				if (AttributeMatcher.IsNullOrEmpty(array[num])) {
 					array[num] = array2[num];
 				}
 				array3[num] = column.DataType;

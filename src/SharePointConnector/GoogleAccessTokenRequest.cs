@@ -32,7 +32,7 @@ namespace SharePointConnector
 			bool useOauthPKCE = AttributeMatcher.gh(authScheme, "OAuthPKCE");
 			// Client id and secret are both needed for every flow that does not use a JWT,
 			// including the instance-account flow.
-			if ((AttributeMatcher.DT(context.GetInput("client_id")) || AttributeMatcher.DT(context.GetInput("client_secret"))) && !useJWT)
+			if ((AttributeMatcher.IsNullOrEmpty(context.GetInput("client_id")) || AttributeMatcher.IsNullOrEmpty(context.GetInput("client_secret"))) && !useJWT)
 			{
 				throw GoogleAuthMessages.CreateException("GetOAuthAccessTokenException", "Both the OAuth Client Id and Client Secret must be specified.", System.Array.Empty<object>());
 			}
@@ -70,11 +70,11 @@ namespace SharePointConnector
 
 				// Add scopes
 				string scope = conn.GetConnectionProperty("scope");
-				if (AttributeMatcher.DT(scope))
+				if (AttributeMatcher.IsNullOrEmpty(scope))
 				{
 					scope = context.GetInput("scope");
 				}
-				if (!AttributeMatcher.DT(scope))
+				if (!AttributeMatcher.IsNullOrEmpty(scope))
 				{
 					domTreeDriver.Jf(scope);
 				}
@@ -167,7 +167,7 @@ namespace SharePointConnector
 				{
 					GoogleAuthorizationSetup.ApplyAuthorizationParams(domTreeDriver, context);
 					string callbackURL = context.GetInput("callback_url");
-					if (AttributeMatcher.DT(callbackURL))
+					if (AttributeMatcher.IsNullOrEmpty(callbackURL))
 					{
 						// When no callback_url is given, APP mode uses the loopback address as the
 						// redirect.
@@ -189,7 +189,7 @@ namespace SharePointConnector
 						domTreeDriver.dv(context.GetInput("PKCEVerifier"));
 
 						// check for the required PKCEVerifier
-						if (AttributeMatcher.DT(domTreeDriver.uK()))
+						if (AttributeMatcher.IsNullOrEmpty(domTreeDriver.uK()))
 						{
 							throw GoogleAuthMessages.CreateException("GetOAuthAccessTokenException", "A PKCEVerifier is required when calling the GetOAuthAccessToken procedure with the OAuthPKCE AuthScheme.", System.Array.Empty<object>());
 						}
@@ -227,12 +227,12 @@ namespace SharePointConnector
 			}
 			// An empty token is an error only for the JWT flow. The other flows return an empty
 			// authtoken.
-			if (AttributeMatcher.DT(accessToken) & useJWT)
+			if (AttributeMatcher.IsNullOrEmpty(accessToken) & useJWT)
 			{
 				throw GoogleAuthMessages.CreateException("GetOAuthAccessTokenException", "No access token received. Check that your scopes correct and space-separated. Current scopes: '{0}'", new object[] { domTreeDriver.qS() });
 			}
 			context.SetOutput("authtoken", accessToken);
-			if (!AttributeMatcher.DT(refreshToken2))
+			if (!AttributeMatcher.IsNullOrEmpty(refreshToken2))
 			{
 				// A refresh token the driver holds overrides any refresh_token taken from the
 				// extra parameters above.

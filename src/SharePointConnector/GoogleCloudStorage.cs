@@ -51,7 +51,7 @@ namespace SharePointConnector {
 				// needed for paging.
 				parameters.Add(new NameValuePair2("fields", "items(name,updated,timeCreated),nextPageToken"));
 				parameters.Add(new NameValuePair2("project", settings.GetProperty("ProjectId")));
-				if (!AttributeMatcher.DT(prefix)) {
+				if (!AttributeMatcher.IsNullOrEmpty(prefix)) {
 					// No delimiter is sent, so the result holds every object under the prefix at
 					// any depth, not just direct children.
 					parameters.Add(new NameValuePair2("prefix", prefix));
@@ -61,7 +61,7 @@ namespace SharePointConnector {
 				}
 				string url = "https://storage.googleapis.com/storage/v1/b/" + AttributeMatcher.DB(bucketName) + "/o" + DataTypeConverter.un(parameters);
 				pageToken = FetchPage(settings, url, "/json/items", collector);
-			} while (!AttributeMatcher.DT(pageToken));
+			} while (!AttributeMatcher.IsNullOrEmpty(pageToken));
 			return collector.GetItems();
 		}
 		public void Close() {
@@ -153,7 +153,7 @@ namespace SharePointConnector {
 			bool done;
 			do {
 				string callUrl = url;
-				if (!AttributeMatcher.DT(rewriteToken)) {
+				if (!AttributeMatcher.IsNullOrEmpty(rewriteToken)) {
 					callUrl += "&rewriteToken=" + AttributeMatcher.DS(rewriteToken);
 				}
 				request.SetUrl(callUrl);
@@ -208,8 +208,8 @@ namespace SharePointConnector {
 				bool isFile = ! name.EndsWith("/");
 				string fileName = slash != -1 ? StringHelper.f(name, slash + 1) : name;
 				// -1 stands for a timestamp the API did not return.
-				long updated = ! AttributeMatcher.DT(values.jlu("updated")) ? DateTimeValue2.G(values.jlu("updated")).jv() : -1;
-				long created = ! AttributeMatcher.DT(values.jlu("timeCreated")) ? DateTimeValue2.G(values.jlu("timeCreated")).jv() : -1;
+				long updated = ! AttributeMatcher.IsNullOrEmpty(values.jlu("updated")) ? DateTimeValue2.G(values.jlu("updated")).jv() : -1;
+				long created = ! AttributeMatcher.IsNullOrEmpty(values.jlu("timeCreated")) ? DateTimeValue2.G(values.jlu("timeCreated")).jv() : -1;
 				items.Add(new RequestDescriptor(StorageKind.GoogleCloudStorage, name, fileName, isFile, updated, created));
 			}
 			public FilteredFileList GetItems() {

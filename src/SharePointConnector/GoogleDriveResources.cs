@@ -36,7 +36,7 @@ namespace SharePointConnector {
 			}
 			this.rootId = GetFile("root", "id").jlu("id");
 			string folderId = settings.GetConnectionProperty("FolderId");
-			if (!AttributeMatcher.DT(folderId)) {
+			if (!AttributeMatcher.IsNullOrEmpty(folderId)) {
 				bool ownedByMe;
 				// Both spellings of each alias are accepted.
 				if (AttributeMatcher.Iw(new string[] { "root", "my-drive" }, folderId, false)) {
@@ -55,7 +55,7 @@ namespace SharePointConnector {
 				}
 				// Items in a shared drive belong to the drive, not the user. That is why this
 				// check comes before the ownership check.
-				if (!AttributeMatcher.DT(driveId)) {
+				if (!AttributeMatcher.IsNullOrEmpty(driveId)) {
 					scope = FolderScope.SharedDrive;
 					return;
 				}
@@ -79,7 +79,7 @@ namespace SharePointConnector {
 		/// content.
 		/// </summary>
 		protected internal void Download(string path, string fileId, ResponseHandler output, ConnectionContext2 connection) {
-			if (AttributeMatcher.DT(fileId)) {
+			if (AttributeMatcher.IsNullOrEmpty(fileId)) {
 				throw new ParseException("404", "The file " + path + " could not be found.");
 			}
 			HttpRequest request = GoogleDriveStorageSource.CreateRequest(connection, "/files/" + fileId + "?alt=media&supportsAllDrives=true", this.properties);
@@ -114,7 +114,7 @@ namespace SharePointConnector {
 				drives.Add(new GoogleDriveResources.FolderNode("SharedWithMe", "SharedWithMe", new string[] { this.rootId }));
 				// A non-empty path whose first segment names no shared drive lies in My Drive. The
 				// query is then limited to the user's corpus.
-				if (driveId == null && !AttributeMatcher.DT(path)) {
+				if (driveId == null && !AttributeMatcher.IsNullOrEmpty(path)) {
 					allDrives = false;
 				}
 			}
@@ -149,8 +149,8 @@ namespace SharePointConnector {
 		/// Throws when nothing matches.
 		/// </summary>
 		protected internal RequestDescriptor ResolveNode(RequestDescriptor node, bool needParents) {
-			if (!AttributeMatcher.DT(node.GetHeader("GoogleDriveInternalId"))) {
-				if (!needParents || !AttributeMatcher.DT(node.GetHeader("Parents"))) {
+			if (!AttributeMatcher.IsNullOrEmpty(node.GetHeader("GoogleDriveInternalId"))) {
+				if (!needParents || !AttributeMatcher.IsNullOrEmpty(node.GetHeader("Parents"))) {
 					return node;
 				}
 			}
@@ -195,7 +195,7 @@ namespace SharePointConnector {
 			return drives;
 		}
 		private string FindDriveId(string path, ItemList<GoogleDriveResources.FolderNode> drives) {
-			if (AttributeMatcher.DT(path)) {
+			if (AttributeMatcher.IsNullOrEmpty(path)) {
 				return null;
 			}
 			string firstSegment = AttributeMatcher.NZ(path, "/")[0];
@@ -330,7 +330,7 @@ namespace SharePointConnector {
 					int jobCount = queries.GetCount();
 					// The Drive API requires driveId when corpora is "drive", and Execute adds it
 					// whenever one is set.
-					string corpora = allDrives ? AttributeMatcher.DT(driveId) ? "allDrives" : "drive" : "user";
+					string corpora = allDrives ? AttributeMatcher.IsNullOrEmpty(driveId) ? "allDrives" : "drive" : "user";
 					for (int index = 0; index < queries.GetCount(); index++) {
 						queue.n(new GoogleDriveResources.ResourceQueryRunner.ParentQueryJob(this.connection, index, queries.Get(index), context, this.properties, results, corpora, driveId));
 					}
@@ -395,7 +395,7 @@ namespace SharePointConnector {
 					parameters.Add(new NameValuePair2("pageSize", "1000"));
 					parameters.Add(new NameValuePair2("includeItemsFromAllDrives", "true"));
 					parameters.Add(new NameValuePair2("q", this.query));
-					if (!AttributeMatcher.DT(driveId)) {
+					if (!AttributeMatcher.IsNullOrEmpty(driveId)) {
 						parameters.Add(new NameValuePair2("driveId", driveId));
 					}
 					string path = "/files" + DataTypeConverter.un(parameters);
@@ -417,12 +417,12 @@ namespace SharePointConnector {
 						call.o();
 						pageToken = stream.GetResult();
 						stream.FinishInput();
-					} while (!AttributeMatcher.DT(pageToken));
+					} while (!AttributeMatcher.IsNullOrEmpty(pageToken));
 				}
 				public void jjP(ConnectionContext item) {
 					JsonNodeBuilder values = item.GetOutput();
-					long modified = ! AttributeMatcher.DT(values.jlu("modifiedTime")) ? DateTimeValue2.G(values.jlu("modifiedTime")).jv() : -1;
-					long created = ! AttributeMatcher.DT(values.jlu("createdTime")) ? DateTimeValue2.G(values.jlu("createdTime")).jv() : -1;
+					long modified = ! AttributeMatcher.IsNullOrEmpty(values.jlu("modifiedTime")) ? DateTimeValue2.G(values.jlu("modifiedTime")).jv() : -1;
+					long created = ! AttributeMatcher.IsNullOrEmpty(values.jlu("createdTime")) ? DateTimeValue2.G(values.jlu("createdTime")).jv() : -1;
 					GoogleDriveResources.FolderNode node = new GoogleDriveResources.FolderNode(values.jlu("id"), values.jlu("name"), ! AttributeMatcher.gh(values.jlu("mimeType"), "application/vnd.google-apps.folder"), null, modified, created);
 					bool shared = AttributeMatcher.gS(values.jlu("shared"), false);
 					int parentCount = values.jlk("parents");
@@ -560,7 +560,7 @@ namespace SharePointConnector {
 				queue.Add(root);
 				while (queue.D() > 0) {
 					GoogleDriveResources.FolderNode current = queue.J(0);
-					if (level == segments.Length || AttributeMatcher.DT(path)) {
+					if (level == segments.Length || AttributeMatcher.IsNullOrEmpty(path)) {
 						subtree = new GoogleDriveResources.FolderTree(current);
 						break;
 					}
@@ -600,7 +600,7 @@ namespace SharePointConnector {
 				using (ItemEnumerator<GoogleDriveResources.FolderNode> e = parent.GetChildren().v()) {
 					while (e.MoveNext()) {
 						GoogleDriveResources.FolderNode child = e.Current;
-						string path = ! AttributeMatcher.DT(parentPath) ? parentPath + "/" + child.GetName() : child.GetName();
+						string path = ! AttributeMatcher.IsNullOrEmpty(parentPath) ? parentPath + "/" + child.GetName() : child.GetName();
 						RequestDescriptor node = new RequestDescriptor(StorageKind.GoogleDrive, path, child.GetName(), child.IsFile(), child.GetModifiedTime(), child.GetCreatedTime());
 						node.SetHeader("GoogleDriveInternalId", child.GetId());
 						node.SetHeader("Parents", AttributeMatcher.DD(",", child.GetParentIds()));

@@ -31,7 +31,7 @@ namespace SharePointConnector {
 			try {
 				string fileId = resources.ResolveNode(node, false).GetHeader("GoogleDriveInternalId");
 				// An unresolved id reports failure instead of throwing.
-				if (AttributeMatcher.DT(fileId)) {
+				if (AttributeMatcher.IsNullOrEmpty(fileId)) {
 					return false;
 				}
 				HttpCall call = new HttpCall(CreateRequest(settings.GetConnection(), "/files/" + fileId + "?supportsAllDrives=true", settings.GetProperties()));
@@ -140,7 +140,7 @@ namespace SharePointConnector {
 		private void CopyFilesInBatch(RequestDescriptor folder, ItemList<RequestDescriptor> files) {
 			// The boundary is fixed when an HTTP test file setting is present, so that the request
 			// bodies come out the same on every run.
-			bool fixedBoundary = !AttributeMatcher.DT(AttributeMatcher.gB(settings.GetConnectionProperty("HTTPTestFile"), settings.GetConnectionProperty("GenerateHTTPTestFile")));
+			bool fixedBoundary = !AttributeMatcher.IsNullOrEmpty(AttributeMatcher.gB(settings.GetConnectionProperty("HTTPTestFile"), settings.GetConnectionProperty("GenerateHTTPTestFile")));
 			HttpRequest request = CreateRequest(settings.GetConnection(), "", settings.GetProperties());
 			request.SetUrl("https://www.googleapis.com/batch/drive/v3");
 			string boundary = fixedBoundary ? "guid" : AttributeMatcher.K();

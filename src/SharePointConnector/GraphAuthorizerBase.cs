@@ -52,7 +52,7 @@ namespace SharePointConnector
             }
             Default(settings, "authorization_url", host + "/" + tenant + "/oauth2/v2.0/authorize");
             Default(settings, "access_token_url", host + "/" + tenant + "/oauth2/v2.0/token");
-            if (!AttributeMatcher.DT(GetResourceUrl()))
+            if (!AttributeMatcher.IsNullOrEmpty(GetResourceUrl()))
             {
                 Default(settings, "scope", GetResourceUrl() + ".default offline_access");
             }
@@ -61,7 +61,7 @@ namespace SharePointConnector
 
         private static void Default(JsonNodeBuilder settings, string name, string value)
         {
-            if (AttributeMatcher.DT(settings.jlu(name)) && !AttributeMatcher.DT(value))
+            if (AttributeMatcher.IsNullOrEmpty(settings.jlu(name)) && !AttributeMatcher.IsNullOrEmpty(value))
             {
                 settings.cB(name, value);
             }

@@ -88,7 +88,7 @@ namespace SharePointConnector
 			ApplyContentType();
 
 			// add the bearer token if one was provided.
-			if (!AttributeMatcher.DT(base.context.GetInput("token")))
+			if (!AttributeMatcher.IsNullOrEmpty(base.context.GetInput("token")))
 			{
 				settings.s("Bearer " + base.context.GetInput("token"));
 			}

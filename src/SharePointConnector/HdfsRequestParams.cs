@@ -178,7 +178,7 @@ namespace SharePointConnector
 		public static string JoinUrl(string baseUrl, string relativePath, ItemList<NameValuePair2> query)
 		{
 			string fullUrl = baseUrl;
-			if (!AttributeMatcher.DT(relativePath))
+			if (!AttributeMatcher.IsNullOrEmpty(relativePath))
 			{
 				// Each path segment is encoded while the slashes are kept: the encoded form of "/"
 				// is turned back into "/".
@@ -202,7 +202,7 @@ namespace SharePointConnector
 		/// </summary>
 		public static void AddParam(ItemList<NameValuePair2> list, string name, string value)
 		{ // Format the string
-			if (!AttributeMatcher.DT(value))
+			if (!AttributeMatcher.IsNullOrEmpty(value))
 			{
 				list.Add(new NameValuePair2(name, value));
 			}

@@ -114,7 +114,7 @@ namespace SharePointConnector {
 		/// giving the zero-based index.
 		/// </summary>
 		public int ParseReference(string reference) {
-			if (AttributeMatcher.DT(reference)) {
+			if (AttributeMatcher.IsNullOrEmpty(reference)) {
 				throw ExcelMessages.CreateException("ExcelException", "Sheet is invalid: {0}", reference);
 			}
 			string text = AttributeMatcher.Dg(reference);

@@ -292,19 +292,19 @@ namespace SharePointConnector
             web.ReadWriteTimeout = web.Timeout;
             web.ServicePoint.Expect100Continue = false;
             web.Proxy = CreateProxy();
-            if (!AttributeMatcher.DT(request.GetAccept()))
+            if (!AttributeMatcher.IsNullOrEmpty(request.GetAccept()))
             {
                 web.Accept = request.GetAccept();
             }
-            if (!AttributeMatcher.DT(request.GetUserAgent()))
+            if (!AttributeMatcher.IsNullOrEmpty(request.GetUserAgent()))
             {
                 web.UserAgent = request.GetUserAgent();
             }
-            if (!AttributeMatcher.DT(request.GetAuthorization()))
+            if (!AttributeMatcher.IsNullOrEmpty(request.GetAuthorization()))
             {
                 web.Headers["Authorization"] = request.GetAuthorization();
             }
-            else if (!AttributeMatcher.DT(request.GetUser()))
+            else if (!AttributeMatcher.IsNullOrEmpty(request.GetUser()))
             {
                 string scheme = AttributeMatcher.gB(request.GetAuthScheme(), "Basic");
                 if (AttributeMatcher.gh(scheme, "Basic"))
@@ -404,15 +404,15 @@ namespace SharePointConnector
         {
             string server = request.GetProxyServer();
             int port = request.GetProxyPort();
-            if (AttributeMatcher.DT(server) && AttributeMatcher.gh(request.GetFirewallType(), "tunnel"))
+            if (AttributeMatcher.IsNullOrEmpty(server) && AttributeMatcher.gh(request.GetFirewallType(), "tunnel"))
             {
                 server = request.GetFirewallHost();
                 port = request.GetFirewallPort();
             }
-            if (!AttributeMatcher.DT(server))
+            if (!AttributeMatcher.IsNullOrEmpty(server))
             {
                 WebProxy proxy = new WebProxy(server, port > 0 ? port : 80);
-                if (!AttributeMatcher.DT(request.GetProxyUser()))
+                if (!AttributeMatcher.IsNullOrEmpty(request.GetProxyUser()))
                 {
                     proxy.Credentials = new NetworkCredential(request.GetProxyUser(), request.GetProxyPassword());
                 }
@@ -424,7 +424,7 @@ namespace SharePointConnector
         private X509Certificate2 LoadClientCertificate()
         {
             string store = request.TT();
-            if (AttributeMatcher.DT(store) || !File.Exists(store))
+            if (AttributeMatcher.IsNullOrEmpty(store) || !File.Exists(store))
             {
                 return null;
             }
@@ -481,7 +481,7 @@ namespace SharePointConnector
                 request.GetUploadStream().CopyTo(joined);
                 content = joined.ToArray();
             }
-            if (content != null && !AttributeMatcher.DT(contentType))
+            if (content != null && !AttributeMatcher.IsNullOrEmpty(contentType))
             {
                 web.ContentType = contentType;
             }
@@ -581,7 +581,7 @@ namespace SharePointConnector
                 }
             }
             RaiseTransferEnd();
-            if (!AttributeMatcher.DT(request.GetDownloadFile()))
+            if (!AttributeMatcher.IsNullOrEmpty(request.GetDownloadFile()))
             {
                 File.WriteAllBytes(request.GetDownloadFile(), replyBody.ToArray());
             }
@@ -624,11 +624,11 @@ namespace SharePointConnector
             string message = FindValue(reply, request.GetErrorPaths());
             string code = FindValue(reply, request.yM());
             StringBuilder text = new StringBuilder("HTTP protocol error. ").Append(statusCode).Append(' ').Append(statusDescription);
-            if (!AttributeMatcher.DT(message))
+            if (!AttributeMatcher.IsNullOrEmpty(message))
             {
                 text.Append(" - ").Append(message);
             }
-            if (!AttributeMatcher.DT(code))
+            if (!AttributeMatcher.IsNullOrEmpty(code))
             {
                 text.Append(" [").Append(code).Append(']');
             }

@@ -169,7 +169,7 @@ namespace SharePointConnector
 				}
 				return (ConnectorException)ex;
 			}
-			return new ProviderException(!AttributeMatcher.DT(AttributeMatcher.fy(ex)) ? AttributeMatcher.fy(ex) : AttributeMatcher.ff(ex));
+			return new ProviderException(!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.fy(ex)) ? AttributeMatcher.fy(ex) : AttributeMatcher.ff(ex));
 		}
 
 		/// <summary>

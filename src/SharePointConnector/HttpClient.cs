@@ -43,7 +43,7 @@ namespace SharePointConnector
         {
             Encoding encoding = Encoding.UTF8;
             string charset = AttributeMatcher.gB(GetCharset(), defaultCharset);
-            if (!AttributeMatcher.DT(charset))
+            if (!AttributeMatcher.IsNullOrEmpty(charset))
             {
                 try
                 {

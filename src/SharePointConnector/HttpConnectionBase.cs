@@ -264,7 +264,7 @@ namespace SharePointConnector
         public void NK(string key)
         {
             PropertyDictionary headers = new PropertyDictionary();
-            if (!AttributeMatcher.DT(range))
+            if (!AttributeMatcher.IsNullOrEmpty(range))
             {
                 headers.Put("Range", range.StartsWith("bytes=") ? range : "bytes=" + range);
             }
@@ -276,7 +276,7 @@ namespace SharePointConnector
         /// </summary>
         public void vf()
         {
-            string query = "prefix=" + Encode(prefix, false) + (AttributeMatcher.DT(marker) ? "" : "&marker=" + Encode(marker, false));
+            string query = "prefix=" + Encode(prefix, false) + (AttributeMatcher.IsNullOrEmpty(marker) ? "" : "&marker=" + Encode(marker, false));
             XmlDocument reply = Xml(Send("GET", "", query, new PropertyDictionary(), null, null));
             XmlNamespaceManager names = Names(reply);
             string last = null;
@@ -411,7 +411,7 @@ namespace SharePointConnector
             {
                 headers.Put("x-amz-acl", acls[accessPolicy]);
             }
-            if (!AttributeMatcher.DT(contentType))
+            if (!AttributeMatcher.IsNullOrEmpty(contentType))
             {
                 headers.Put("Content-Type", contentType);
             }
@@ -468,7 +468,7 @@ namespace SharePointConnector
         {
             string url = Option("URL");
             bucketInHost = false;
-            if (!AttributeMatcher.DT(url))
+            if (!AttributeMatcher.IsNullOrEmpty(url))
             {
                 return url.TrimEnd('/');
             }
@@ -481,7 +481,7 @@ namespace SharePointConnector
             {
                 return scheme + Option("OracleNamespace") + ".compat.objectstorage." + Region() + ".oraclecloud.com";
             }
-            bucketInHost = virtualHosting && !AttributeMatcher.DT(bucket) && bucket.IndexOf('.') < 0;
+            bucketInHost = virtualHosting && !AttributeMatcher.IsNullOrEmpty(bucket) && bucket.IndexOf('.') < 0;
             return scheme + (bucketInHost ? bucket + "." : "") + "s3." + Region() + ".amazonaws.com";
         }
 
@@ -490,11 +490,11 @@ namespace SharePointConnector
             bool bucketInHost;
             string endpoint = Endpoint(out bucketInHost);
             string path = (bucketInHost ? "" : "/" + bucket) + "/" + Encode(key ?? "", true);
-            if (!bucketInHost && AttributeMatcher.DT(key))
+            if (!bucketInHost && AttributeMatcher.IsNullOrEmpty(key))
             {
                 path = "/" + bucket + "/";
             }
-            string url = endpoint + path + (AttributeMatcher.DT(query) ? "" : "?" + query);
+            string url = endpoint + path + (AttributeMatcher.IsNullOrEmpty(query) ? "" : "?" + query);
             foreach (string line in otherHeaders.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
             {
                 int colon = line.IndexOf(':');
@@ -509,13 +509,13 @@ namespace SharePointConnector
             {
                 request.xT("*");
             }
-            else if (!AttributeMatcher.DT(serverCert))
+            else if (!AttributeMatcher.IsNullOrEmpty(serverCert))
             {
                 request.xT(serverCert);
             }
             request.mK(clientCertSubject);
             request.mx(clientCertType);
-            if (!AttributeMatcher.DT(Option("UserAgent")))
+            if (!AttributeMatcher.IsNullOrEmpty(Option("UserAgent")))
             {
                 request.mo(Option("UserAgent"));
             }
@@ -550,11 +550,11 @@ namespace SharePointConnector
             string payloadHash = Hex(SHA256(body));
             headers.Put("x-amz-date", date);
             headers.Put("x-amz-content-sha256", payloadHash);
-            if (!AttributeMatcher.DT(Option("SessionToken")))
+            if (!AttributeMatcher.IsNullOrEmpty(Option("SessionToken")))
             {
                 headers.Put("x-amz-security-token", Option("SessionToken"));
             }
-            if (AttributeMatcher.DT(accessKey))
+            if (AttributeMatcher.IsNullOrEmpty(accessKey))
             {
                 return;
             }
@@ -585,7 +585,7 @@ namespace SharePointConnector
 
         private static string CanonicalQuery(string query)
         {
-            if (AttributeMatcher.DT(query))
+            if (AttributeMatcher.IsNullOrEmpty(query))
             {
                 return "";
             }

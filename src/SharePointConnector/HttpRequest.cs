@@ -169,7 +169,7 @@ namespace SharePointConnector
         /// </summary>
         public void AddHeader(string name, string value)
         {
-            if (AttributeMatcher.DT(value))
+            if (AttributeMatcher.IsNullOrEmpty(value))
             {
                 headers.Remove(name);
                 return;
@@ -401,7 +401,7 @@ namespace SharePointConnector
 
         public void Kf(string path)
         {
-            if (!AttributeMatcher.DT(path))
+            if (!AttributeMatcher.IsNullOrEmpty(path))
             {
                 errorMessagePaths.Add(path);
             }
@@ -409,7 +409,7 @@ namespace SharePointConnector
 
         public void Kl(string path)
         {
-            if (!AttributeMatcher.DT(path))
+            if (!AttributeMatcher.IsNullOrEmpty(path))
             {
                 errorCodePaths.Add(path);
             }
@@ -465,7 +465,7 @@ namespace SharePointConnector
             }
             foreach (string value in values)
             {
-                if (!AttributeMatcher.DT(value))
+                if (!AttributeMatcher.IsNullOrEmpty(value))
                 {
                     list.Add(value);
                 }
@@ -496,7 +496,7 @@ namespace SharePointConnector
         public void xs(string names)
         {
             sensitiveOutputs.Clear();
-            if (AttributeMatcher.DT(names))
+            if (AttributeMatcher.IsNullOrEmpty(names))
             {
                 return;
             }
@@ -663,7 +663,7 @@ namespace SharePointConnector
         /// </summary>
         public void U(string proxy)
         {
-            if (AttributeMatcher.DT(proxy))
+            if (AttributeMatcher.IsNullOrEmpty(proxy))
             {
                 proxyServer = null;
                 return;

@@ -33,7 +33,7 @@ namespace SharePointConnector
         {
             byte[] bytes = y(call, method);
             Encoding encoding = Encoding.UTF8;
-            if (!AttributeMatcher.DT(charset))
+            if (!AttributeMatcher.IsNullOrEmpty(charset))
             {
                 try
                 {

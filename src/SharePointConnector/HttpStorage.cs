@@ -85,27 +85,27 @@ using EvdeFen.Sql;
 		
 		private bool HasLocalReference(HttpRequest request)
 		{
-			if (! AttributeMatcher.DT(settings.GetProperty(""))) {
+			if (! AttributeMatcher.IsNullOrEmpty(settings.GetProperty(""))) {
 				return true;
 			}
 			
-			if (! AttributeMatcher.DT(request.nM())) {
+			if (! AttributeMatcher.IsNullOrEmpty(request.nM())) {
 				return true;
 			}
 			
-			if (! AttributeMatcher.DT(request.yZ())) {
+			if (! AttributeMatcher.IsNullOrEmpty(request.yZ())) {
 				return true;
 			}
 			
-			if ((!AttributeMatcher.DT(request.TT())) && (AttributeMatcher.Z(request.TT()))) {
+			if ((!AttributeMatcher.IsNullOrEmpty(request.TT())) && (AttributeMatcher.Z(request.TT()))) {
 				return true;
 			}
 			
-			if ((!AttributeMatcher.DT(request.GetServerCert())) && (AttributeMatcher.Z(request.GetServerCert()))) {
+			if ((!AttributeMatcher.IsNullOrEmpty(request.GetServerCert())) && (AttributeMatcher.Z(request.GetServerCert()))) {
 				return true;
 			}
 			
-			if (! AttributeMatcher.DT(request.nG())) {
+			if (! AttributeMatcher.IsNullOrEmpty(request.nG())) {
 				return true;
 			}
 			
@@ -133,8 +133,8 @@ using EvdeFen.Sql;
 			
 			TextBuffer parameters = new TextBuffer();
 			
-			if (AttributeMatcher.DT(data)) {
-				if (! AttributeMatcher.DT(settings.GetProperty("customurlparams"))) {
+			if (AttributeMatcher.IsNullOrEmpty(data)) {
+				if (! AttributeMatcher.IsNullOrEmpty(settings.GetProperty("customurlparams"))) {
 					parameters.jFF(settings.GetProperty("customurlparams"));
 				}
 				
@@ -157,7 +157,7 @@ using EvdeFen.Sql;
 						parameters.jFF(name);
 						parameters.jFF("=");
 						
-						if ((!AttributeMatcher.DT(version)) && (version.Equals("1.0"))) {
+						if ((!AttributeMatcher.IsNullOrEmpty(version)) && (version.Equals("1.0"))) {
 							parameters.jFF(AttributeMatcher.DB(value));
 						} else {
 							parameters.jFF(AttributeMatcher.DS(value));
@@ -177,17 +177,17 @@ using EvdeFen.Sql;
 				
 				request.SetUrl(url);
 				
-				if (method.Equals("GET") && (! AttributeMatcher.DT(data))) {
+				if (method.Equals("GET") && (! AttributeMatcher.IsNullOrEmpty(data))) {
 					body = data;
 				}
 			} else if (method.Equals("POST") || method.Equals("PUT") || (method.Equals("PATCH"))) {
-				if (AttributeMatcher.DT(contentType)) {
+				if (AttributeMatcher.IsNullOrEmpty(contentType)) {
 					contentType = "application/x-www-form-urlencoded";
 				}
 				
-				if (! AttributeMatcher.DT(data)) {
+				if (! AttributeMatcher.IsNullOrEmpty(data)) {
 					if (encodePostData && contentType.Equals("application/x-www-form-urlencoded")) {
-						if ((! AttributeMatcher.DT(version)) && (version.Equals("1.0"))) {
+						if ((! AttributeMatcher.IsNullOrEmpty(version)) && (version.Equals("1.0"))) {
 							parameters.jFF(AttributeMatcher.DB(data));
 						} else {
 							parameters.jFF(AttributeMatcher.DS(data));
@@ -204,9 +204,9 @@ using EvdeFen.Sql;
 			
 			bool signedWithOAuth = false;
 			
-			if (! AttributeMatcher.DT(version)) {
+			if (! AttributeMatcher.IsNullOrEmpty(version)) {
 				if ((version.Equals("1.0")) || (version.Equals("2.0"))) {
-					if (! AttributeMatcher.DT(token)) {
+					if (! AttributeMatcher.IsNullOrEmpty(token)) {
 						CodeChallengeSource signer = CodeChallengeSource.OZ(settings.GetContext());
 						
 						signer.dZ(contentType);
@@ -224,7 +224,7 @@ using EvdeFen.Sql;
 				}
 			}
 			
-			if ((! signedWithOAuth) && !AttributeMatcher.DT(settings.GetProperty("AccessKey")) && !AttributeMatcher.DT(settings.GetProperty("SecretKey"))) {
+			if ((! signedWithOAuth) && !AttributeMatcher.IsNullOrEmpty(settings.GetProperty("AccessKey")) && !AttributeMatcher.IsNullOrEmpty(settings.GetProperty("SecretKey"))) {
 				if (body != null) {
 					AwsRegionMapper.SignRequest(request, settings.GetProperty("AccessKey"), settings.GetProperty("SecretKey"), url, method, body);
 				} else {
@@ -232,14 +232,14 @@ using EvdeFen.Sql;
 				}
 			}
 			
-			if ((! AttributeMatcher.DT(body)) && (body.StartsWith("file://")) || HasLocalReference(request)) {
+			if ((! AttributeMatcher.IsNullOrEmpty(body)) && (body.StartsWith("file://")) || HasLocalReference(request)) {
 				settings.GetConnection().f(LogLevel.F, "ReadFromLocalFile");
 			}
 			
 			call = new HttpCall(request);
 			call.f(handler);
 			
-			if (! AttributeMatcher.DT(body)) {
+			if (! AttributeMatcher.IsNullOrEmpty(body)) {
 				call.n(body);
 			} else if ((request.a() != null) && request.a().Equals("multipartformdata") && (settings.GetPropertyCount("formvarname") > 0)) {
 				int nameCount = settings.GetPropertyCount("formvarname");

@@ -97,7 +97,7 @@ internal class IniFile
 	/// </summary>
 	public static IniFile LoadFromSource(ConnectionContext a, string c)
 	{
-		if (AttributeMatcher.DT(c))
+		if (AttributeMatcher.IsNullOrEmpty(c))
 		{
 			throw new ProviderException("Filename must be set.");
 		}

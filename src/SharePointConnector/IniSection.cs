@@ -30,7 +30,7 @@ internal sealed class IniSection
 			IniEntry d = this.entries.T(c);
 			if (d.Kind == 0)
 			{
-				if (AttributeMatcher.DT(a) || a.Equals("*") || GlobMatcher.MatchesPattern(d.Key.ToLower(), a.ToLower()))
+				if (AttributeMatcher.IsNullOrEmpty(a) || a.Equals("*") || GlobMatcher.MatchesPattern(d.Key.ToLower(), a.ToLower()))
 				{
 					b.Add(d.Key);
 				}
@@ -64,7 +64,7 @@ internal sealed class IniSection
 	{
 		a = AttributeMatcher.Dc(a);
 		IniEntry b = new IniEntry();
-		if (AttributeMatcher.DT(a))
+		if (AttributeMatcher.IsNullOrEmpty(a))
 		{
 			b.Kind = 2;
 			b.Value = a;

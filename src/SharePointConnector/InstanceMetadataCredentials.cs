@@ -87,7 +87,7 @@ namespace SharePointConnector
 				//If the above request returned a 200 status code, check if the response
 				//has an enabled IAM role with an InstanceProfileArn key present. If not,
 				//terminate the operation
-				if (!AttributeMatcher.DT(iAMroles) && iAMroles.Trim().StartsWith("{"))
+				if (!AttributeMatcher.IsNullOrEmpty(iAMroles) && iAMroles.Trim().StartsWith("{"))
 				{
 					JsonParser jsonParser = new JsonParser();
 					jsonParser.SetText(iAMroles);
@@ -124,7 +124,7 @@ namespace SharePointConnector
 
 			//if not empty, we have a response from our fetch for temporary credentails (200 status code)
 			// this response has to start with { to be valid
-			if (!AttributeMatcher.DT(iAMroles) && iAMroles.Trim().StartsWith("{"))
+			if (!AttributeMatcher.IsNullOrEmpty(iAMroles) && iAMroles.Trim().StartsWith("{"))
 			{
 				//Parse our response JSON
 				JsonParser jsonParser = new JsonParser();

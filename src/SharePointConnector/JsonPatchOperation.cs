@@ -69,7 +69,7 @@ namespace SharePointConnector
             {
                 buffer.jFF('{');
                 int written = 0;
-                bool named = AttributeMatcher.DT(value);
+                bool named = AttributeMatcher.IsNullOrEmpty(value);
                 for (int index = 0; index < children.o(); index++)
                 {
                     JsonPatchOperation child = D(index);
@@ -88,7 +88,7 @@ namespace SharePointConnector
             }
             if (kind == JsonPatchOperation.N)
             {
-                buffer.jFF(AttributeMatcher.DT(value) ? "null" : value);
+                buffer.jFF(AttributeMatcher.IsNullOrEmpty(value) ? "null" : value);
                 return;
             }
             buffer.jFF(value == null ? "null" : Quote(value));

@@ -316,7 +316,7 @@ namespace SharePointConnector {
         }
         return;
       }
-      if (AttributeMatcher.DT(c)) {
+      if (AttributeMatcher.IsNullOrEmpty(c)) {
         k = true;
       }
       try {
@@ -387,7 +387,7 @@ namespace SharePointConnector {
       // Wildcard patterns are tried first; exact names are used only when no pattern matches the
       // current path.
       string t = hasRepeatPaths ? MatchRepeatPath(k) : null;
-      if (hasRepeatPaths && !AttributeMatcher.DT(t)) {
+      if (hasRepeatPaths && !AttributeMatcher.IsNullOrEmpty(t)) {
         // The record is restarted only when the matched pattern differs from the open record path,
         // so siblings under one pattern do not reopen it.
         if (!PathBuilder.o(elementState.D(), t)) {
@@ -520,7 +520,7 @@ namespace SharePointConnector {
       }
     }
     protected internal string SetContentType(string c) {
-      if (!AttributeMatcher.DT(c)) {
+      if (!AttributeMatcher.IsNullOrEmpty(c)) {
         return c;
       }
       return JsonStreamBase.GetPathSegment(parser, parser.CountNames() - 1, c);
@@ -531,7 +531,7 @@ namespace SharePointConnector {
     protected internal virtual void RequestPage() {
       // A page is requested only once per stream, and only after a non-empty result has been
       // captured from the target path.
-      if (!this.pageRequested && !AttributeMatcher.DT(result)) {
+      if (!this.pageRequested && !AttributeMatcher.IsNullOrEmpty(result)) {
         this.pageRequested = true;
         if (autoPaging) {
           ((IPageProvider)context.GetObject("PAGEPROVIDER")).jSk(AttributeMatcher.DM(pageUrlFormat, result));

@@ -333,7 +333,7 @@ namespace SharePointConnector {
       }
       // An empty name directly inside an object is replaced by a fixed constant so it still forms
       // a path segment.
-      if ("{".Equals(indexes.f(index - 1)) && AttributeMatcher.DT(value)) {
+      if ("{".Equals(indexes.f(index - 1)) && AttributeMatcher.IsNullOrEmpty(value)) {
         return JsonConstants.A;
       }
       return value;

@@ -134,7 +134,7 @@ namespace SharePointConnector {
     public override void OnEnd(string c) {
       try {
         string k = SetContentType(c);
-        bool t = AttributeMatcher.DT(k);
+        bool t = AttributeMatcher.IsNullOrEmpty(k);
         if (!flattenTracker.h()) {
           if (k.Equals("]")) {
             flattenTracker.e();

@@ -187,7 +187,7 @@ namespace SharePointConnector {
               indexTracker.m();
             }
           }
-          else if (AttributeMatcher.DT(t) || (parser.y() != 0 && parser.y() != 1))
+          else if (AttributeMatcher.IsNullOrEmpty(t) || (parser.y() != 0 && parser.y() != 1))
           {
             // A named scalar inside a tracked container is added with the value buffered by
             // OnValue.
@@ -219,7 +219,7 @@ namespace SharePointConnector {
     {
       // While a key is pending, the value goes to the mapped column of the indexed path form
       // instead of the plain path.
-      if (isKeyPending && AttributeMatcher.DT(k))
+      if (isKeyPending && AttributeMatcher.IsNullOrEmpty(k))
       {
         if (trackElements && this.HasTrailingIndex)
         {

@@ -54,7 +54,7 @@ namespace SharePointConnector
 				//Set up the Service Authentication endpoint that is specific to AWS Lake Formation
 				string configuredRegion = aSettings.jlu("Region");
 				//If region is already resolved, we won't have to resolve it again
-				if (AttributeMatcher.DT(AwsRegionMapper.ToRegionKey(configuredRegion))){configuredRegion = AwsRegionMapper.ResolveRegion(configuredRegion);}
+				if (AttributeMatcher.IsNullOrEmpty(AwsRegionMapper.ToRegionKey(configuredRegion))){configuredRegion = AwsRegionMapper.ResolveRegion(configuredRegion);}
 
 				string serviceUrl = "https://lakeformation." + AwsRegionMapper.BuildEndpoint(configuredRegion) + 
 					"/AssumeDecoratedRoleWithSAML";

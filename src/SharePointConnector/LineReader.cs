@@ -11,7 +11,7 @@ namespace SharePointConnector
 
         public LineReader(string text, string separator)
         {
-            parts = AttributeMatcher.DT(text) ? new string[0] : text.Split(new string[] { separator }, System.StringSplitOptions.None);
+            parts = AttributeMatcher.IsNullOrEmpty(text) ? new string[0] : text.Split(new string[] { separator }, System.StringSplitOptions.None);
         }
 
         public bool a() { return next < parts.Length; }

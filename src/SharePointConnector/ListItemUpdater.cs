@@ -15,11 +15,11 @@ namespace SharePointConnector {
          SharePointClientBase commonSharePoint = new SharePointClientBase(command, handler);
          commonSharePoint.Initialize();
          string listName = command.GetInput("originaltablename");
-         if (AttributeMatcher.DT(listName)) {
+         if (AttributeMatcher.IsNullOrEmpty(listName)) {
             throw ErrorMessages3.CreateException("SharePointException", "A list name must be specified.");
          }
          string itemId = command.GetInput("itemid");
-         if (AttributeMatcher.DT(itemId)) {
+         if (AttributeMatcher.IsNullOrEmpty(itemId)) {
             throw ErrorMessages3.CreateException("SharePointException", "A item id must be specified.");
          }
          this._oDataValueTableIndexMap = new PropertyDictionary();

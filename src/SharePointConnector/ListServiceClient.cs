@@ -42,11 +42,11 @@ namespace SharePointConnector
 
         public void w()
         {
-            if (!AttributeMatcher.DT(this.userGroup))
+            if (!AttributeMatcher.IsNullOrEmpty(this.userGroup))
             {
                 this.Call("GetUserCollectionFromGroup", "groupName", this.userGroup, "/Users/*/");
             }
-            else if (!AttributeMatcher.DT(this.userRole))
+            else if (!AttributeMatcher.IsNullOrEmpty(this.userRole))
             {
                 this.Call("GetUserCollectionFromRole", "roleName", this.userRole, "/Users/*/");
             }

@@ -12,51 +12,51 @@ internal class ListSettingsOperation : ICommand {
         }
         String listName = context.GetInput("list");
         try {
-            if (!AttributeMatcher.DT(context.GetInput("allowmultiresponses"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("allowmultiresponses"))) {
                 listClient.y(listName, "AllowMultiResponses", context.GetInput("allowmultiresponses"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.GetInput("description"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("description"))) {
                 listClient.y(listName, "Description", context.GetInput("description"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.GetInput("direction"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("direction"))) {
                 listClient.y(listName, "Direction", context.GetInput("direction"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.GetInput("enableassignedtoemail"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("enableassignedtoemail"))) {
                 listClient.y(listName, "EnableAssignedToEmail", context.GetInput("enableassignedtoemail"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.GetInput("enableattachments"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("enableattachments"))) {
                 listClient.y(listName, "EnableAttachments", context.GetInput("enableattachments"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.GetInput("enablemoderation"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("enablemoderation"))) {
                 listClient.y(listName, "EnableModeration", context.GetInput("enablemoderation"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.GetInput("enableversioning"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("enableversioning"))) {
                 listClient.y(listName, "EnableVersioning", context.GetInput("enableversioning"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.GetInput("hidden"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("hidden"))) {
                 listClient.y(listName, "Hidden", context.GetInput("hidden"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.GetInput("multipledatalist"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("multipledatalist"))) {
                 listClient.y(listName, "MultipleDataList", context.GetInput("multipledatalist"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.GetInput("ordered"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("ordered"))) {
                 listClient.y(listName, "Ordered", context.GetInput("ordered"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.GetInput("showuser"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("showuser"))) {
                 listClient.y(listName, "ShowUser", context.GetInput("showuser"));
                 ActionHelper.y(context, listClient);
             }
-            if (!AttributeMatcher.DT(context.GetInput("title"))) {
+            if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("title"))) {
                 listClient.y(listName, "Title", context.GetInput("title"));
             }
             ActionHelper.y(context, listClient);

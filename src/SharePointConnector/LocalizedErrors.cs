@@ -21,7 +21,7 @@ namespace SharePointConnector
 			if (language.Equals(ResourceHelper.F))
 			{
 				var text = this.messages.D(message);
-				if (!AttributeMatcher.DT(text))
+				if (!AttributeMatcher.IsNullOrEmpty(text))
 				{
 					localizedMessage = text;
 				}

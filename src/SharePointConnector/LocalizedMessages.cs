@@ -103,9 +103,9 @@ namespace SharePointConnector
 			if(a.Equals(ResourceHelper.F))
 			{
 				string d=messages.D(b);
-				// A lookup result that AttributeMatcher.DT accepts is discarded, and the original
+				// A lookup result that AttributeMatcher.IsNullOrEmpty accepts is discarded, and the original
 				// message is kept.
-				if(!AttributeMatcher.DT(d))
+				if(!AttributeMatcher.IsNullOrEmpty(d))
 				{
 					c=d;
 				}

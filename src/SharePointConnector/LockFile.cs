@@ -8,7 +8,7 @@ namespace SharePointConnector {
 		}
 		public void Execute(ConnectionContext context) {
 			string fileId = context.GetInput("FileId");
-			if (AttributeMatcher.DT(fileId)) {
+			if (AttributeMatcher.IsNullOrEmpty(fileId)) {
 				throw new ParseException("", "FileId is required.");
 			}
 			LockFileAction.SendLockRequest("{\"lock\":null}", context, fileId);

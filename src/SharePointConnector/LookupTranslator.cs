@@ -19,7 +19,7 @@ namespace SharePointConnector
 			if (key.Equals(ResourceHelper.F))
 			{
 				string translated = translations.D(text);
-				if (!AttributeMatcher.DT(translated))
+				if (!AttributeMatcher.IsNullOrEmpty(translated))
 				{
 					result = translated;
 				}

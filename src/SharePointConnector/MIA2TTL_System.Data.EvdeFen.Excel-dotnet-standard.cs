@@ -344,7 +344,7 @@ namespace SharePointConnector
                 AttributeMatcher.yD(config.GetContext(), (string[])null);
                 this.AddOption("UsePlatformHTTPClient=true");
             }
-            if (!AttributeMatcher.DT(config.GetProperty("EncryptionPassword")))
+            if (!AttributeMatcher.IsNullOrEmpty(config.GetProperty("EncryptionPassword")))
             {
                 K(config.GetProperty("EncryptionPassword"));
             }
@@ -382,7 +382,7 @@ namespace SharePointConnector
             if (config.GetStorageType() == StorageKind.Awsstorage)
             {
                 gU(0);
-                if (!AttributeMatcher.DT(url))
+                if (!AttributeMatcher.IsNullOrEmpty(url))
                 {
                     this.AddOption("URL=" + url);
                     return;
@@ -395,7 +395,7 @@ namespace SharePointConnector
                     gU(255);
                     this.AddOption("URL=" + url);
                     this.Ny(url.StartsWith("https://"));
-                    this.AddOption("AutoDetectSigningRegion=" + AttributeMatcher.DT(config.GetConnectionProperty("region")));
+                    this.AddOption("AutoDetectSigningRegion=" + AttributeMatcher.IsNullOrEmpty(config.GetConnectionProperty("region")));
                     return;
                 }
                 if (config.GetStorageType() == StorageKind.Digitalocean)
@@ -419,7 +419,7 @@ namespace SharePointConnector
         private void CopySetting(string name, string option)
         {
             string value = settings.GetProperty(name);
-            if (!AttributeMatcher.DT(value))
+            if (!AttributeMatcher.IsNullOrEmpty(value))
             {
                 this.AddOption(option + "=" + value);
             }
@@ -427,7 +427,7 @@ namespace SharePointConnector
 
         private void AddHeader(string name, string value)
         {
-            if (!AttributeMatcher.DT(value))
+            if (!AttributeMatcher.IsNullOrEmpty(value))
             {
                 TextBuffer headers = new TextBuffer(e());
                 if (headers.m() > 0)
@@ -620,7 +620,7 @@ namespace SharePointConnector
                 {
                     throw new ConnectorException("S3Storage", "The download operation is not supported for the GAE platform.");
                 }
-                if (!AttributeMatcher.DT(settings.GetProperty("Range")))
+                if (!AttributeMatcher.IsNullOrEmpty(settings.GetProperty("Range")))
                 {
                     connection.gJ(settings.GetProperty("Range"));
                 }
@@ -652,7 +652,7 @@ namespace SharePointConnector
             do
             {
                 connection.vf();
-            } while (!AttributeMatcher.DT(connection.G()));
+            } while (!AttributeMatcher.IsNullOrEmpty(connection.G()));
             for (int index = 0; index < connection.r(); index++)
             {
                 string name = connection.gD(index);
@@ -664,7 +664,7 @@ namespace SharePointConnector
                 {
                     name = StringHelper.f(name, name.LastIndexOf('/') + 1);
                 }
-                long modified = (!AttributeMatcher.DT(connection.Z(index))) ? DateTimeValue2.G(connection.Z(index)).jv() : -1L;
+                long modified = (!AttributeMatcher.IsNullOrEmpty(connection.Z(index))) ? DateTimeValue2.G(connection.Z(index)).jv() : -1L;
                 files.Add(new RequestDescriptor(settings.GetStorageType(), connection.gD(index), name, !connection.gD(index).EndsWith("/"), modified));
             }
             return files;
@@ -750,7 +750,7 @@ namespace SharePointConnector
             string authMode = config.GetConnectionProperty("SSHAuthMode");
             if (!AttributeMatcher.gh(authMode, "None"))
             {
-                if (AttributeMatcher.gh(authMode, "Public_Key") && !AttributeMatcher.DT(config.GetConnectionProperty("SSHClientCert")))
+                if (AttributeMatcher.gh(authMode, "Public_Key") && !AttributeMatcher.IsNullOrEmpty(config.GetConnectionProperty("SSHClientCert")))
                 {
                     int certType = AttributeMatcher.fl(config.GetConnectionProperty("SSHClientCertType"));
                     if (certType == -1)
@@ -803,7 +803,7 @@ namespace SharePointConnector
 
         public override void WriteLog(int level, string message, string data)
         {
-            if (!AttributeMatcher.DT(logFile))
+            if (!AttributeMatcher.IsNullOrEmpty(logFile))
             {
                 LogManager.p(logFile).f(ConnectionConfigurator.MapLogSeverity(level), message, "SFTP", null);
             }
@@ -913,7 +913,7 @@ namespace SharePointConnector
         private string GetRemotePath(RequestDescriptor descriptor)
         {
             string path = descriptor.GetUri();
-            if (!AttributeMatcher.DT(path) && !path.StartsWith("/"))
+            if (!AttributeMatcher.IsNullOrEmpty(path) && !path.StartsWith("/"))
             {
                 path = "/" + path;
             }
@@ -1020,7 +1020,7 @@ namespace SharePointConnector
         {
             TextBuffer url = new TextBuffer().jFF(GetBaseResourceUrl(path));
             string relativePath = new SharePointGraphStorage.PathSplitter(path, usesCustomDrive).Split().GetRelativePath();
-            if (!AttributeMatcher.DT(relativePath) && !IsDocumentsRoot(relativePath))
+            if (!AttributeMatcher.IsNullOrEmpty(relativePath) && !IsDocumentsRoot(relativePath))
             {
                 url.jFF(BuildItemPath(relativePath)).jFF(":/children");
             }
@@ -1030,7 +1030,7 @@ namespace SharePointConnector
             }
             SharePointGraphStorage.ChildListCollector collector = new SharePointGraphStorage.ChildListCollector(path, this.settings);
             string next = url.ToString();
-            while (!AttributeMatcher.DT(next))
+            while (!AttributeMatcher.IsNullOrEmpty(next))
             {
                 next = FetchPage(next, "/json/value", collector);
             }
@@ -1049,7 +1049,7 @@ namespace SharePointConnector
             string[] parts = AttributeMatcher.NZ(path.ToLower(), "/");
             for (int index = 0; index < parts.Length; index++)
             {
-                if (!AttributeMatcher.DT(parts[index]))
+                if (!AttributeMatcher.IsNullOrEmpty(parts[index]))
                 {
                     if (index != 0 || !parts[0].Equals("documents"))
                     {
@@ -1064,19 +1064,19 @@ namespace SharePointConnector
         {
             ConfigStore store = this.settings.GetConnection().HK();
             string baseUrl = (string)ConnectionHelper.GetSettingValue(store, "base_sp_resource_url");
-            if (!AttributeMatcher.DT(baseUrl))
+            if (!AttributeMatcher.IsNullOrEmpty(baseUrl))
             {
                 return baseUrl;
             }
             lock(store)
             {
                 baseUrl = (string)ConnectionHelper.GetSetting(this.settings.GetContext(), "base_sp_resource_url");
-                if (!AttributeMatcher.DT(baseUrl))
+                if (!AttributeMatcher.IsNullOrEmpty(baseUrl))
                 {
                     return baseUrl;
                 }
                 string storageBaseUrl = this.settings.GetProperty("StorageBaseURL");
-                if (!AttributeMatcher.DT(storageBaseUrl))
+                if (!AttributeMatcher.IsNullOrEmpty(storageBaseUrl))
                 {
                     string template = "https://graph.microsoft.com/v1.0/sites/{0}:/{1}";
                     string host = AttributeMatcher.Nf(storageBaseUrl, false);
@@ -1088,7 +1088,7 @@ namespace SharePointConnector
                     string siteUrl = AttributeMatcher.DX(template, new string[]{host, sitePath});
                     SharePointGraphStorage.SiteIdReader siteReader = new SharePointGraphStorage.SiteIdReader();
                     FetchPage(siteUrl, "/json/", siteReader);
-                    if (!AttributeMatcher.DT(siteReader.GetSiteId()))
+                    if (!AttributeMatcher.IsNullOrEmpty(siteReader.GetSiteId()))
                     {
                         baseUrl = "https://graph.microsoft.com/v1.0/sites/" + siteReader.GetSiteId() + "/drives/";
                     }
@@ -1098,7 +1098,7 @@ namespace SharePointConnector
                     }
                     SharePointGraphStorage.DriveIdReader driveReader = new SharePointGraphStorage.DriveIdReader(new SharePointGraphStorage.PathSplitter(path, true).Split().GetSiteId());
                     FetchPage(baseUrl, "/json/value", driveReader);
-                    if (!AttributeMatcher.DT(driveReader.GetDriveId()))
+                    if (!AttributeMatcher.IsNullOrEmpty(driveReader.GetDriveId()))
                     {
                         usesCustomDrive = true;
                         DataTypeConverter.J(this.settings.GetConnection().HK(), "SharepointBaseUrlPointsToCustomDrive", (object)"true");
@@ -1196,7 +1196,7 @@ namespace SharePointConnector
             public ChildListCollector(string path, ConnectionSettings3 config)
             {
                 items = ConnectionStringParser2.BuildFileFilter(config);
-                if (!AttributeMatcher.DT(path))
+                if (!AttributeMatcher.IsNullOrEmpty(path))
                 {
                     this.prefix = path;
                     if (!this.prefix.EndsWith("/"))
@@ -1214,9 +1214,9 @@ namespace SharePointConnector
                 string name = row.jlu("name");
                 string fullPath = this.prefix + name;
                 row.jlu("size");
-                bool isFile = AttributeMatcher.DT(row.jlu("folder.childCount"));
-                long modified = (!AttributeMatcher.DT(row.jlu("lastmodifieddatetime"))) ? DateTimeValue2.G(row.jlu("lastmodifieddatetime")).jv() : -1L;
-                long created = (!AttributeMatcher.DT(row.jlu("createdDateTime"))) ? DateTimeValue2.G(row.jlu("createdDateTime")).jv() : -1L;
+                bool isFile = AttributeMatcher.IsNullOrEmpty(row.jlu("folder.childCount"));
+                long modified = (!AttributeMatcher.IsNullOrEmpty(row.jlu("lastmodifieddatetime"))) ? DateTimeValue2.G(row.jlu("lastmodifieddatetime")).jv() : -1L;
+                long created = (!AttributeMatcher.IsNullOrEmpty(row.jlu("createdDateTime"))) ? DateTimeValue2.G(row.jlu("createdDateTime")).jv() : -1L;
                 items.Add(new RequestDescriptor(StorageKind.OneDrive, fullPath, name, isFile, modified, created));
             }
         }
@@ -1331,7 +1331,7 @@ namespace SharePointConnector
             string user = settings.GetProperty("user");
             string password = settings.GetProperty("password");
             string siteUrl = settings.GetProperty("StorageBaseURL");
-            if (AttributeMatcher.DT(siteUrl))
+            if (AttributeMatcher.IsNullOrEmpty(siteUrl))
             {
                 throw new ConnectorException("", "StorageBaseURL is required to connect to SharePoint SOAP service!");
             }
@@ -1385,7 +1385,7 @@ namespace SharePointConnector
                 session.AddOption("FollowRedirects=1");
             }
             string cookies = settings.GetProperty("cookies");
-            if (!AttributeMatcher.DT(cookies))
+            if (!AttributeMatcher.IsNullOrEmpty(cookies))
             {
                 if (AttributeMatcher.gh(edition, "SharepointOnPremise") & useSso)
                 {

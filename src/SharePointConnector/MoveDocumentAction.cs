@@ -17,7 +17,7 @@ namespace SharePointConnector
 			{
 				string siteUrl = context.GetInput("siteurl");
 				string documentName = context.GetInput("documentname");
-				string newDocumentName = AttributeMatcher.DT(context.GetInput("newdocumentname")) ? documentName : context.GetInput("newdocumentname");
+				string newDocumentName = AttributeMatcher.IsNullOrEmpty(context.GetInput("newdocumentname")) ? documentName : context.GetInput("newdocumentname");
 				StringTriple source = ActionHelper.y(siteUrl, context.GetInput("DocumentLibrary"), documentName);
 				StringTriple target = ActionHelper.y(siteUrl, context.GetInput("NewDocumentLibrary"), newDocumentName);
 				siteUrl = source.Name;

@@ -19,18 +19,18 @@ namespace SharePointConnector {
 			string newParentId = input.jlu("newParentId");
 			// Each field is added only when it is non-empty, so an empty body can go out when
 			// neither newName nor newParentId is given.
-			if (!AttributeMatcher.DT(newName)) {
+			if (!AttributeMatcher.IsNullOrEmpty(newName)) {
 				body.y("/json/name", AttributeMatcher.DX(newName));
 			}
-			if (!AttributeMatcher.DT(newParentId)) {
+			if (!AttributeMatcher.IsNullOrEmpty(newParentId)) {
 				body.y("/json/parent/id", AttributeMatcher.DX(newParentId));
 			}
 			// ItemType is matched case-insensitively against "files" and "folders" and then
 			// lower-cased, because it becomes a segment of the request path.
-			if (AttributeMatcher.DT(itemType) || !AttributeMatcher.Iw(new string[]{"files", "folders"}, itemType, true)) {
+			if (AttributeMatcher.IsNullOrEmpty(itemType) || !AttributeMatcher.Iw(new string[]{"files", "folders"}, itemType, true)) {
 				throw SearchErrorFactory.CreateError("500", "ItemType is required and the allowed values are Files and Folders", System.Array.Empty<object>());
 			}
-			if (AttributeMatcher.DT(itemId)) {
+			if (AttributeMatcher.IsNullOrEmpty(itemId)) {
 				throw SearchErrorFactory.CreateError("500", "Column {0} is required", new object[]{"ItemId"});
 			}
 			string url = "https://api.box.com/2.0/" + itemType.ToLower() + "/" + itemId;

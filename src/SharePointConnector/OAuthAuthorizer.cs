@@ -36,10 +36,10 @@ namespace SharePointConnector {
          CodeChallengeSource http = OAuthAuthorizer.CreateAuthorizationContext(command);
          string tenantId = OAuthAuthorizer.ExtractHostName(command.GetInput("siteURL"));
          string clientRealm = OAuthAuthorizer.RetrieveRealm(command, command.GetInput("siteURL"));
-         if (AttributeMatcher.DT(tenantId)) {
+         if (AttributeMatcher.IsNullOrEmpty(tenantId)) {
             throw new ParseException("SharePoint Exception", "Retrieving SharePoint host name failed.");
          }
-         if (AttributeMatcher.DT(clientRealm)) {
+         if (AttributeMatcher.IsNullOrEmpty(clientRealm)) {
             throw new ParseException("SharePoint Exception", "Retrieving SharePoint realm failed.");
          }
          http.p(AttributeMatcher.DX(OAuthAuthorizer.authorizeUrlFormat, new string[] {
@@ -97,7 +97,7 @@ namespace SharePointConnector {
                wwwAuthenticate = ((string)(headers.G(key)));
             }
          }
-         if ((AttributeMatcher.DT(wwwAuthenticate) == false)) {
+         if ((AttributeMatcher.IsNullOrEmpty(wwwAuthenticate) == false)) {
             string[] parts = StringHelper.D(wwwAuthenticate, ",");
             if (((parts != null) 
                         && (0 < parts.Length))) {

@@ -13,7 +13,7 @@ namespace SharePointConnector
 			string[] names = { "OAuthAccessToken", "authtoken", "OAuthRefreshToken", "refresh_token", "ExpiresIn", "expires_in" };
 			for (int i = 0; i < names.Length; i += 2)
 			{
-				if (AttributeMatcher.DT(props.jlu(names[i])) && !AttributeMatcher.DT(props.jlu(names[i + 1])))
+				if (AttributeMatcher.IsNullOrEmpty(props.jlu(names[i])) && !AttributeMatcher.IsNullOrEmpty(props.jlu(names[i + 1])))
 				{
 					props.cB(names[i], props.jlu(names[i + 1]));
 					context.SetOutput(names[i], props.jlu(names[i + 1]));
@@ -83,7 +83,7 @@ namespace SharePointConnector
 			{
 				ConnectionAuthHelpers.ApplyRPASettings(op, connectionProps, conn);
 			}
-			else if (!AttributeMatcher.DT(conn.GetConnectionProperty("SSOProperties")))
+			else if (!AttributeMatcher.IsNullOrEmpty(conn.GetConnectionProperty("SSOProperties")))
 			{
 				ProviderSettings.LoadSsoProperties(conn, connectionProps);
 				AuthMode ssoType = ProviderSettings.GetProviderType(conn);
@@ -102,7 +102,7 @@ namespace SharePointConnector
 				{
 					ConnectionAuthHelpers.RunRujRequest(op, connectionProps);
 				}
-				else if (!AttributeMatcher.DT(connectionProps.jlu("grant_type")) && connectionProps.jlu("grant_type").Equals("REFRESH"))
+				else if (!AttributeMatcher.IsNullOrEmpty(connectionProps.jlu("grant_type")) && connectionProps.jlu("grant_type").Equals("REFRESH"))
 				{
 					connectionProps.cB("refresh_token", connectionProps.jlu("oauthrefreshtoken"));
 					ConnectionAuthHelpers.RunRuBRequest(op, connectionProps);
@@ -209,7 +209,7 @@ namespace SharePointConnector
 					op.Invoke(new OAuthRedirectFlow(), connectionProps);
 					return;
 				}
-				if (!AttributeMatcher.DT(connectionProps.jlu("grant_type")) && connectionProps.jlu("grant_type").Equals("REFRESH"))
+				if (!AttributeMatcher.IsNullOrEmpty(connectionProps.jlu("grant_type")) && connectionProps.jlu("grant_type").Equals("REFRESH"))
 				{
 					connectionProps.cB("GrantType", "REFRESH");
 				}
@@ -219,15 +219,15 @@ namespace SharePointConnector
 
 		private static void ApplyGoogleDefaults(JsonNodeBuilder p)
 		{
-			if (AttributeMatcher.DT(p.jlu("authmode")))
+			if (AttributeMatcher.IsNullOrEmpty(p.jlu("authmode")))
 			{
 				p.cB("authmode", "WEB");
 			}
-			if (AttributeMatcher.DT(p.jlu("scope")))
+			if (AttributeMatcher.IsNullOrEmpty(p.jlu("scope")))
 			{
 				p.cB("scope", "https://www.googleapis.com/auth/drive https://www.googleapis.com/auth/devstorage.full_control");
 			}
-			if (AttributeMatcher.DT(p.jlu("access_type")))
+			if (AttributeMatcher.IsNullOrEmpty(p.jlu("access_type")))
 			{
 				p.cB("access_type", "OFFLINE");
 			}

@@ -17,21 +17,21 @@ namespace SharePointConnector
 			OAuthHelper.U(connection, settings, "efmrNWaJUWOaNjecMUfpNwv7SiDyGguIhDUm6629MQW7xVV1ekmSKt8/fl+a7ZF6AiWf4KYRqFRsTurHXE4VUaf8SPubnT/E63NbJcVQ5j1=", "Kc7+YliAmcg3rrox4/UqfTJR0rgUdqAa6WlwAl7VVNM=", null);
 			string clientId = connection.GetConnectionProperty("oauthclientid");
 			string clientSecret = connection.GetConnectionProperty("oauthclientsecret");
-			if (AttributeMatcher.DT(clientId) && AttributeMatcher.DT(clientSecret))
+			if (AttributeMatcher.IsNullOrEmpty(clientId) && AttributeMatcher.IsNullOrEmpty(clientSecret))
 			{
 				string callbackUrl = settings.jlu("CallbackUrl");
-				if (AttributeMatcher.DT(callbackUrl))
+				if (AttributeMatcher.IsNullOrEmpty(callbackUrl))
 				{
 					callbackUrl = connection.GetConnectionProperty("CallbackUrl");
 				}
-				if (AttributeMatcher.DT(callbackUrl) || AttributeMatcher.gh("http://127.0.0.1/", callbackUrl))
+				if (AttributeMatcher.IsNullOrEmpty(callbackUrl) || AttributeMatcher.gh("http://127.0.0.1/", callbackUrl))
 				{
 					callbackUrl = "http://127.0.0.1:33332";
 				}
 				settings.cB("callback_url", "https://oauth.example/oauth/");
 				settings.cB("state", callbackUrl);
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("ProjectId")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("ProjectId")))
 			{
 				settings.cB("ProjectId", connection.GetConnectionProperty("ProjectId"));
 			}
@@ -39,11 +39,11 @@ namespace SharePointConnector
 			{
 				throw ErrorMessages2.CreateException("OAuthException", "Connection property {0} is required", new object[]{"ProjectId"});
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("oauthaccesstoken")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("oauthaccesstoken")))
 			{
 				settings.cB("oauthaccesstoken", connection.GetConnectionProperty("oauthaccesstoken"));
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("SimpleUploadLimit")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("SimpleUploadLimit")))
 			{
 				settings.cB("SimpleUploadLimit", connection.GetConnectionProperty("SimpleUploadLimit"));
 			}

@@ -15,14 +15,14 @@ namespace SharePointConnector
     {
         public static string GetAuthorizationUrl(CodeChallengeSource source, ConnectionContext context, bool raiseErrors)
         {
-            if (AttributeMatcher.DT(source.GetAuthorizationUrl()))
+            if (AttributeMatcher.IsNullOrEmpty(source.GetAuthorizationUrl()))
             {
                 throw new ParseException("500", "The OAuth authorization URL is required.");
             }
             StringBuilder url = new StringBuilder(source.GetAuthorizationUrl());
             PropertyDictionary query = new PropertyDictionary();
             query.Put("client_id", source.GetClientId() ?? "");
-            if (!AttributeMatcher.DT(source.GetReturnUrl()))
+            if (!AttributeMatcher.IsNullOrEmpty(source.GetReturnUrl()))
             {
                 query.Put("redirect_uri", source.GetReturnUrl());
             }
@@ -88,7 +88,7 @@ namespace SharePointConnector
                 }
                 form.Put("grant_type", "authorization_code");
                 form.Put("code", source.GetAuthCode() ?? "");
-                if (!AttributeMatcher.DT(source.GetReturnUrl()))
+                if (!AttributeMatcher.IsNullOrEmpty(source.GetReturnUrl()))
                 {
                     form.Put("redirect_uri", source.GetReturnUrl());
                 }
@@ -126,7 +126,7 @@ namespace SharePointConnector
 
         private static void AddScope(CodeChallengeSource source, PropertyDictionary form)
         {
-            if (!AttributeMatcher.DT(source.qS()))
+            if (!AttributeMatcher.IsNullOrEmpty(source.qS()))
             {
                 form.Put("scope", source.qS());
             }
@@ -134,15 +134,15 @@ namespace SharePointConnector
 
         private static void RequestToken(CodeChallengeSource source, PropertyDictionary form)
         {
-            if (AttributeMatcher.DT(source.GetTokenUrl()))
+            if (AttributeMatcher.IsNullOrEmpty(source.GetTokenUrl()))
             {
                 throw new ParseException("500", "The OAuth access token URL is required.");
             }
-            if (!AttributeMatcher.DT(source.GetClientId()))
+            if (!AttributeMatcher.IsNullOrEmpty(source.GetClientId()))
             {
                 form.Put("client_id", source.GetClientId());
             }
-            if (!AttributeMatcher.DT(source.GetClientSecret()))
+            if (!AttributeMatcher.IsNullOrEmpty(source.GetClientSecret()))
             {
                 form.Put("client_secret", source.GetClientSecret());
             }
@@ -178,10 +178,10 @@ namespace SharePointConnector
             source.ReplyText = text;
             source.SetResponse(reply);
             string error = (string) reply.G("error");
-            if (call.Z() >= 400 || !AttributeMatcher.DT(error) || AttributeMatcher.DT((string) reply.G("access_token")))
+            if (call.Z() >= 400 || !AttributeMatcher.IsNullOrEmpty(error) || AttributeMatcher.IsNullOrEmpty((string) reply.G("access_token")))
             {
                 string description = (string) reply.G("error_description");
-                string message = AttributeMatcher.DT(error) ? "No access token was returned (HTTP " + call.Z() + ")." : error + (AttributeMatcher.DT(description) ? "" : " : " + description);
+                string message = AttributeMatcher.IsNullOrEmpty(error) ? "No access token was returned (HTTP " + call.Z() + ")." : error + (AttributeMatcher.IsNullOrEmpty(description) ? "" : " : " + description);
                 throw new ParseException(call.Z().ToString(), message);
             }
             source.SetTokenReply(reply);
@@ -233,7 +233,7 @@ namespace SharePointConnector
         private static void WaitForCode(CodeChallengeSource source, ConnectionContext context)
         {
             string callback = source.GetReturnUrl();
-            if (AttributeMatcher.DT(callback))
+            if (AttributeMatcher.IsNullOrEmpty(callback))
             {
                 System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
                 probe.Start();
@@ -250,7 +250,7 @@ namespace SharePointConnector
             {
                 string url = GetAuthorizationUrl(source, context, true);
                 string command = context.GetInput("launch_browser_cmd");
-                if (!AttributeMatcher.DT(command))
+                if (!AttributeMatcher.IsNullOrEmpty(command))
                 {
                     int space = command.IndexOf(' ');
                     string arguments = (space < 0 ? "" : command.Substring(space + 1) + " ") + "\"" + url + "\"";
@@ -277,11 +277,11 @@ namespace SharePointConnector
                 }
                 source.SetResponse(reply);
                 source.f((string) reply.G("code"));
-                byte[] page = Encoding.UTF8.GetBytes(source.GetPageText(!AttributeMatcher.DT(source.GetAuthCode())));
+                byte[] page = Encoding.UTF8.GetBytes(source.GetPageText(!AttributeMatcher.IsNullOrEmpty(source.GetAuthCode())));
                 callbackContext.Response.ContentType = "text/plain; charset=utf-8";
                 callbackContext.Response.OutputStream.Write(page, 0, page.Length);
                 callbackContext.Response.Close();
-                if (AttributeMatcher.DT(source.GetAuthCode()))
+                if (AttributeMatcher.IsNullOrEmpty(source.GetAuthCode()))
                 {
                     throw new ParseException("500", AttributeMatcher.gB((string) reply.G("error"), "No authorization code was returned."));
                 }

@@ -45,7 +45,7 @@ namespace SharePointConnector
             Copy(connection, settings, "verifier", "OAuthVerifier");
             Copy(connection, settings, "scope", "Scope");
             Copy(connection, settings, "settings_location", "OAuthSettingsLocation");
-            if (!AttributeMatcher.DT(callbackPort) && AttributeMatcher.DT(settings.jlu("callback_url")))
+            if (!AttributeMatcher.IsNullOrEmpty(callbackPort) && AttributeMatcher.IsNullOrEmpty(settings.jlu("callback_url")))
             {
                 settings.cB("callback_url", "http://127.0.0.1:" + callbackPort + "/");
             }
@@ -53,7 +53,7 @@ namespace SharePointConnector
 
         private static void Copy(IDataConnection connection, JsonNodeBuilder settings, string name, string property)
         {
-            if (connection != null && AttributeMatcher.DT(settings.jlu(name)) && !AttributeMatcher.DT(connection.GetConnectionProperty(property)))
+            if (connection != null && AttributeMatcher.IsNullOrEmpty(settings.jlu(name)) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty(property)))
             {
                 settings.cB(name, connection.GetConnectionProperty(property));
             }
@@ -76,7 +76,7 @@ namespace SharePointConnector
 
         private static void Alias(JsonNodeBuilder settings, string name, string source)
         {
-            if (AttributeMatcher.DT(settings.jlu(name)) && !AttributeMatcher.DT(settings.jlu(source)))
+            if (AttributeMatcher.IsNullOrEmpty(settings.jlu(name)) && !AttributeMatcher.IsNullOrEmpty(settings.jlu(source)))
             {
                 settings.cB(name, settings.jlu(source));
             }
@@ -89,14 +89,14 @@ namespace SharePointConnector
         public static void m(JsonNodeBuilder result)
         {
             string location = AttributeMatcher.gB(result.jlu("settings_location"), result.jlu("OAuthSettingsLocation"));
-            if (AttributeMatcher.DT(location) || AttributeMatcher.DT(result.jlu("OAuthAccessToken")))
+            if (AttributeMatcher.IsNullOrEmpty(location) || AttributeMatcher.IsNullOrEmpty(result.jlu("OAuthAccessToken")))
             {
                 return;
             }
             System.Text.StringBuilder text = new System.Text.StringBuilder();
             foreach (string name in new string[] { "OAuthAccessToken", "OAuthRefreshToken", "ExpiresIn" })
             {
-                if (!AttributeMatcher.DT(result.jlu(name)))
+                if (!AttributeMatcher.IsNullOrEmpty(result.jlu(name)))
                 {
                     text.Append(name).Append('=').Append(result.jlu(name)).Append("\r\n");
                 }

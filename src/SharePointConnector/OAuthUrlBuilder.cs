@@ -13,11 +13,11 @@ namespace SharePointConnector {
       
       public void Execute(ConnectionContext command) {
          CodeChallengeSource http = OAuthAuthorizer.CreateAuthorizationContext(command);
-         if ((AttributeMatcher.DT(command.GetInput("scope")) 
+         if ((AttributeMatcher.IsNullOrEmpty(command.GetInput("scope")) 
                      == false)) {
             http.ua().J("scope", command.GetInput("scope"));
          }
-         if ((AttributeMatcher.DT(command.GetInput("grant_type")) 
+         if ((AttributeMatcher.IsNullOrEmpty(command.GetInput("grant_type")) 
                      == false)) {
             http.ua().J("response_type", command.GetInput("grant_type"));
          }

@@ -22,7 +22,7 @@ internal class ODataResponseParser {
 	}
 
 	public void FeedChunk(string chunk) {
-		if (!AttributeMatcher.DT(errorMessage)) {
+		if (!AttributeMatcher.IsNullOrEmpty(errorMessage)) {
 			throw new ConnectorException("", errorMessage);
 		}
 		jsonReader.SetText(chunk);
@@ -30,7 +30,7 @@ internal class ODataResponseParser {
 	}
 
 	public ConnectorException GetError() {
-		if (!AttributeMatcher.DT(errorCode) || !AttributeMatcher.DT(errorMessage)) {
+		if (!AttributeMatcher.IsNullOrEmpty(errorCode) || !AttributeMatcher.IsNullOrEmpty(errorMessage)) {
 			return ErrorMessages3.CreateException(errorCode, errorMessage);
 		}
 		return null;
@@ -263,7 +263,7 @@ internal class ODataResponseParser {
 				owner.stateStack.J();
 			}
 			catch (ConnectorException parseError) {
-				if (AttributeMatcher.DT(owner.errorMessage)) {
+				if (AttributeMatcher.IsNullOrEmpty(owner.errorMessage)) {
 					owner.errorMessage = AttributeMatcher.DX("The XML could not be parsed: {0}", AttributeMatcher.fy(parseError));
 				}
 			}
@@ -287,7 +287,7 @@ internal class ODataResponseParser {
 				owner.OnStateChanged(state, owner.currentName);
 				owner.stateStack.G(state);
 			} catch (ConnectorException parseError) {
-				if (AttributeMatcher.DT(owner.errorMessage)) {
+				if (AttributeMatcher.IsNullOrEmpty(owner.errorMessage)) {
 					owner.errorMessage = AttributeMatcher.DX("The XML could not be parsed: {0}", AttributeMatcher.fy(parseError));
 				}
 			}

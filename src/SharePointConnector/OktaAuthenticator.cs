@@ -24,7 +24,7 @@ namespace SharePointConnector
 			this.connection = connection;
 			var settings = ProviderSettings.ReadSsoProperties(connection);
 			this.loginUrl = loginUrl;
-			if (AttributeMatcher.DT(this.loginUrl))
+			if (AttributeMatcher.IsNullOrEmpty(this.loginUrl))
 			{
 				throw new ParseException("OKTA", "The SSO Login URL must be specified when using OKTA.");
 			}
@@ -41,12 +41,12 @@ namespace SharePointConnector
 			this.apiToken = AttributeMatcher.gB(settings.o("OktaApiToken"), settings.o("APIToken"));
 			this.user = ProviderSettings.GetUserName(connection, settings);
 			this.password = ProviderSettings.GetPassword(connection, settings);
-			if (AttributeMatcher.DT(this.user))
+			if (AttributeMatcher.IsNullOrEmpty(this.user))
 			{
 				throw LocalizedErrors.CreateException("OKTA", "User is required when using OKTA authentication scheme!");
 			}
 
-			if (AttributeMatcher.DT(this.password))
+			if (AttributeMatcher.IsNullOrEmpty(this.password))
 			{
 				throw LocalizedErrors.CreateException("OKTA", "Password is required when using OKTA authentication scheme!");
 			}
@@ -58,7 +58,7 @@ namespace SharePointConnector
 
 		public string FormatValue(ConnectionContext context)
 		{
-			if (!AttributeMatcher.DT((string)OktaAuthenticator.GetStoredValue(this.connection.HK(), "OKTA_SAML_RESPONSE")))
+			if (!AttributeMatcher.IsNullOrEmpty((string)OktaAuthenticator.GetStoredValue(this.connection.HK(), "OKTA_SAML_RESPONSE")))
 			{
 				return (string)OktaAuthenticator.GetStoredValue(this.connection.HK(), "OKTA_SAML_RESPONSE");
 			}
@@ -121,7 +121,7 @@ namespace SharePointConnector
 				reader.w("/json/sessionToken");
 				var text2 = AttributeMatcher.Ne(reader.p(), true);
 				reader.w("/json/expiresAt");
-				if (!AttributeMatcher.DT(AttributeMatcher.Ne(reader.p(), true)))
+				if (!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.Ne(reader.p(), true)))
 				{
 					this.expiresAt = DateTimeValue2.G(AttributeMatcher.Ne(reader.p(), true));
 				}
@@ -158,7 +158,7 @@ namespace SharePointConnector
 		private string GetDeviceToken()
 		{
 			var text = "00000000";
-			if (!AttributeMatcher.DT(this.connection.GetConnectionProperty("HTTPTestFile")))
+			if (!AttributeMatcher.IsNullOrEmpty(this.connection.GetConnectionProperty("HTTPTestFile")))
 			{
 				return text;
 			}
@@ -273,7 +273,7 @@ namespace SharePointConnector
 					}
 				}
 
-				if (AttributeMatcher.DT(result))
+				if (AttributeMatcher.IsNullOrEmpty(result))
 				{
 					throw new ParseException("[OKTA MFA Login]", "Unable to initiate MFA challenge.");
 				}
@@ -326,13 +326,13 @@ namespace SharePointConnector
 		{
 			request.SetUrl(url);
 			request.y("None");
-			if (!AttributeMatcher.DT(this.apiToken))
+			if (!AttributeMatcher.IsNullOrEmpty(this.apiToken))
 			{
 				request.s("SSWS " + this.apiToken);
 			}
 
 			var call = new HttpCall(request, true);
-			if (!AttributeMatcher.DT(text))
+			if (!AttributeMatcher.IsNullOrEmpty(text))
 			{
 				call.n(text);
 				request.SetContentType("application/json");

@@ -42,9 +42,9 @@ namespace SharePointConnector
 			if (AttributeMatcher.gh(node.GetUri(), "SharedWithMe") || AttributeMatcher.gh(node.GetUri(), "SharedWithMe/")) {
 				list.AddAll(ListSharedWithMe());
 			} else {
-				if (AttributeMatcher.DT(node.GetUri())) {
+				if (AttributeMatcher.IsNullOrEmpty(node.GetUri())) {
 					list.AddAll(ListSharedWithMe());
-				} else if (node.GetUri().StartsWith("SharedWithMe/") && AttributeMatcher.DT(node.GetHeader("DriveId"))) {
+				} else if (node.GetUri().StartsWith("SharedWithMe/") && AttributeMatcher.IsNullOrEmpty(node.GetHeader("DriveId"))) {
 					node = new RequestDescriptor(StorageKind.OneDrive, StripFirstSegment(node.GetUri()));
 					
 					string driveId = FindSharedDriveId(node);
@@ -52,7 +52,7 @@ namespace SharePointConnector
 					node.SetHeader("DriveId", driveId);
 					node.SetHeader("IsSharedResource", "true");
 					
-					if (AttributeMatcher.DT(driveId)) {
+					if (AttributeMatcher.IsNullOrEmpty(driveId)) {
 						return ConnectionStringParser2.BuildFileFilter(settings);
 					}
 					
@@ -102,7 +102,7 @@ namespace SharePointConnector
 			
 			JsonBodyBuilder body = new JsonBodyBuilder();
 			
-			body.h("/json/parentReference/path", (AttributeMatcher.DT(target.GetUri())) ? "/" : target.GetUri(), JsonValueWriters<JsonConstants>.imo);
+			body.h("/json/parentReference/path", (AttributeMatcher.IsNullOrEmpty(target.GetUri())) ? "/" : target.GetUri(), JsonValueWriters<JsonConstants>.imo);
 			body.h("/json/name", source.GetFileName(), JsonValueWriters<JsonConstants>.imo);
 			
 			call = new HttpCall(request);
@@ -119,7 +119,7 @@ namespace SharePointConnector
 			
 			JsonBodyBuilder body = new JsonBodyBuilder();
 			
-			body.h("/json/parentReference/path", (AttributeMatcher.DT(target.GetUri())) ? "/" : target.GetUri(), JsonValueWriters<JsonConstants>.imo);
+			body.h("/json/parentReference/path", (AttributeMatcher.IsNullOrEmpty(target.GetUri())) ? "/" : target.GetUri(), JsonValueWriters<JsonConstants>.imo);
 			body.h("/json/name", source.GetFileName(), JsonValueWriters<JsonConstants>.imo);
 			
 			call = new HttpCall(request);
@@ -150,12 +150,12 @@ namespace SharePointConnector
 		
 		private RequestDescriptor ResolveSharedNode(RequestDescriptor node)
 		{
-			if (node.GetUri().StartsWith("SharedWithMe/") && AttributeMatcher.DT(node.GetHeader("DriveId")))	{
+			if (node.GetUri().StartsWith("SharedWithMe/") && AttributeMatcher.IsNullOrEmpty(node.GetHeader("DriveId")))	{
 				node = new RequestDescriptor(StorageKind.OneDrive, StripFirstSegment(node.GetUri()));
 				
 				string driveId = FindSharedDriveId(node);
 				
-				if (AttributeMatcher.DT(driveId)) {
+				if (AttributeMatcher.IsNullOrEmpty(driveId)) {
 					throw new ProviderException("Unable to find the drive ID of the shared resource: " + node.GetUri());
 				}
 				
@@ -173,7 +173,7 @@ namespace SharePointConnector
 			
 			string nextLink = childrenUrl;
 			
-			while (! AttributeMatcher.DT(nextLink)) {
+			while (! AttributeMatcher.IsNullOrEmpty(nextLink)) {
 				nextLink = FetchPage(settings, nextLink, "/json/value", collector);
 			}
 			
@@ -188,7 +188,7 @@ namespace SharePointConnector
 			
 			string nextLink = url;
 			
-			while (! AttributeMatcher.DT(nextLink)) {
+			while (! AttributeMatcher.IsNullOrEmpty(nextLink)) {
 				nextLink = FetchPage(settings, nextLink, "/json/value", collector);
 			}
 			
@@ -245,13 +245,13 @@ namespace SharePointConnector
 			
 			string path = node.GetUri();
 			
-			if ((!AttributeMatcher.DT(node.GetHeader("DriveId"))) && (!AttributeMatcher.DT(node.GetHeader("ResourceId"))))	{
+			if ((!AttributeMatcher.IsNullOrEmpty(node.GetHeader("DriveId"))) && (!AttributeMatcher.IsNullOrEmpty(node.GetHeader("ResourceId"))))	{
 				url = "https://graph.microsoft.com/v1.0/drives/" + node.GetHeader("DriveId") + "/items/" + node.GetHeader("ResourceId");
-			} else if (! AttributeMatcher.DT(node.GetHeader("DriveId"))) {
-				url = "https://graph.microsoft.com/v1.0/drives/" + node.GetHeader("DriveId") + "/" + ((!AttributeMatcher.DT(path)) ? (BuildRootPath(path) + ":") : "root");
+			} else if (! AttributeMatcher.IsNullOrEmpty(node.GetHeader("DriveId"))) {
+				url = "https://graph.microsoft.com/v1.0/drives/" + node.GetHeader("DriveId") + "/" + ((!AttributeMatcher.IsNullOrEmpty(path)) ? (BuildRootPath(path) + ":") : "root");
 			} else {
 				ConnectionSettings3.Trace("OneDriveStorageSource.DRIVE_ID_EXTRA_INFO or/and OneDriveStorageSource.RESOURCE_ID_EXTRA_INFO is missing. Ensure that you are using StorageNode(Storage storageSourceType, String absolutePath, Hashtable extraInfo) as the StorageNode's constructor") ;
-				url = MyDriveUrl + ((!AttributeMatcher.DT(path)) ? (BuildRootPath(path) + ":") : "root");
+				url = MyDriveUrl + ((!AttributeMatcher.IsNullOrEmpty(path)) ? (BuildRootPath(path) + ":") : "root");
 			}
 			
 			return url;
@@ -262,7 +262,7 @@ namespace SharePointConnector
 			TextBuffer buffer = new TextBuffer().jFF("root:");
 			
 			foreach (string str in AttributeMatcher.NZ(path.ToLower(), "/")) {
-				if (! AttributeMatcher.DT(str)) {
+				if (! AttributeMatcher.IsNullOrEmpty(str)) {
 					buffer.jFF("/").jFF(AttributeMatcher.DV(str));
 				}
 			}
@@ -302,14 +302,14 @@ namespace SharePointConnector
 				string driveId = AttributeMatcher.gB(item.jlu("parentReference.driveId"), item.jlu("remoteItem.parentReference.driveId"));
 				
 				string path = ! AttributeMatcher.gh(this.parentPath, "/") ? parentPath + name : name;
-				bool isFile = AttributeMatcher.DT(item.jlu("folder.childCount"));
+				bool isFile = AttributeMatcher.IsNullOrEmpty(item.jlu("folder.childCount"));
 				
 				if (shared && isFile) {
 					path = "SharedWithMe/" + path;
 				}
 				
-				long modificationTime = (! AttributeMatcher.DT(item.jlu("lastModifiedDateTime"))) ? DateTimeValue2.G(item.jlu("lastModifiedDateTime")).jv() : - 1L;
-				long creationTime = (!AttributeMatcher.DT(item.jlu("createdDateTime"))) ? DateTimeValue2.G(item.jlu("createdDateTime")).jv() : - 1L;
+				long modificationTime = (! AttributeMatcher.IsNullOrEmpty(item.jlu("lastModifiedDateTime"))) ? DateTimeValue2.G(item.jlu("lastModifiedDateTime")).jv() : - 1L;
+				long creationTime = (!AttributeMatcher.IsNullOrEmpty(item.jlu("createdDateTime"))) ? DateTimeValue2.G(item.jlu("createdDateTime")).jv() : - 1L;
 				
 				RequestDescriptor node = new RequestDescriptor(StorageKind.OneDrive, path, name, isFile, modificationTime, creationTime);
 				

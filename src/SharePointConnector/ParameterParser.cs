@@ -94,7 +94,7 @@ namespace SharePointConnector
             // Peeked rather than read, so a "(" or a quote is still there for ReadList or the
             // quoted branch to consume.
             var token = tokenizer.PeekToken();
-            if (AttributeMatcher.DT(token))
+            if (AttributeMatcher.IsNullOrEmpty(token))
             {
                 return null;
             }
@@ -120,7 +120,7 @@ namespace SharePointConnector
                     // The tokenizer skips whitespace, so the value is copied from the input as
                     // written. Any = ( or ) inside the quotes is taken as text.
                     token = tokenizer.PeekToken();
-                    if (AttributeMatcher.DT(token))
+                    if (AttributeMatcher.IsNullOrEmpty(token))
                     {
                         // Reports a missing closing quote: Expect throws unless the next token is
                         // a quote.

@@ -18,7 +18,7 @@ namespace SharePointConnector {
 					string name = enumerator.Current;
 					string value = row.jlu(name);
 					// Empty values are skipped, so the "%" replacement only runs on present text.
-					if (!AttributeMatcher.DT(value)) {
+					if (!AttributeMatcher.IsNullOrEmpty(value)) {
 						row.cB(name, AttributeMatcher.JL(value, "%", ""));
 					}
 				}

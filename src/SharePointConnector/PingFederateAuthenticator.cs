@@ -43,7 +43,7 @@ namespace SharePointConnector
 		{
 			var tokenType = "urn:oasis:names:tc:SAML:2.0:profiles:SSO:browser";
 			var array = PingFederateAuthenticator.GetTimestamps();
-			var flag = AttributeMatcher.DT(this.connection.GetConnectionProperty("HTTPTestFile"));
+			var flag = AttributeMatcher.IsNullOrEmpty(this.connection.GetConnectionProperty("HTTPTestFile"));
 			var request = string.Format("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:wsa=\"http://www.w3.org/2005/08/addressing\">\n  <soap:Header>\n    <wsa:Action xmlns:wsu=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\" wsu:Id=\"iF2x9uA9W1rO8zVxnV_6X4bWGckk\">http://docs.oasis-open.org/ws-sx/ws-trust/200512/RST/Issue</wsa:Action>\n    <wsa:MessageID>urn:uuid:{5}</wsa:MessageID>\n    <wsa:To soap:mustUnderstand=\"1\">{6}</wsa:To>\n    <wsse:Security xmlns:wsse=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\" soap:mustUnderstand=\"1\">\n      <wsu:Timestamp xmlns:wsu=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\" wsu:Id=\"iHHqo9RfGQqZXBhuXUxTZGZoEvlc\">\n        <wsu:Created>{0}Z</wsu:Created>\n        <wsu:Expires>{1}Z</wsu:Expires>\n      </wsu:Timestamp>\n      <wsse:UsernameToken xmlns:wsu=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\" wsu:Id=\"iA7TPCWEdE5l38Q0z1SNSU8z_zSg\">\n        <wsse:Username>{2}</wsse:Username>\n        <wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">{3}</wsse:Password>\n      </wsse:UsernameToken>\n    </wsse:Security>\n  </soap:Header>\n  <soap:Body xmlns:wsu=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\" wsu:Id=\"i8ZlrxQI7mKby70RpUUoo6JDA8rk\">\n    <wst:RequestSecurityToken xmlns:wst=\"http://docs.oasis-open.org/ws-sx/ws-trust/200512/\">\n      <wst:TokenType>{7}</wst:TokenType>\n      <wst:RequestType>http://docs.oasis-open.org/ws-sx/ws-trust/200512/Issue</wst:RequestType>\n      <wsp:AppliesTo xmlns:wsp=\"http://schemas.xmlsoap.org/ws/2004/09/policy\">\n        <wsa:EndpointReference xmlns:wsa=\"http://www.w3.org/2005/08/addressing\">\n          <wsa:Address>{4}</wsa:Address>\n        </wsa:EndpointReference>\n      </wsp:AppliesTo>\n      <wst:OnBehalfOf>\n        <wsse:SecurityTokenReference xmlns:wsse=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">\n          <wsse:Reference URI=\"#iA7TPCWEdE5l38Q0z1SNSU8z_zSg\" ValueType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#UsernameToken\" />\n        </wsse:SecurityTokenReference>\n      </wst:OnBehalfOf>\n    </wst:RequestSecurityToken>\n  </soap:Body>\n</soap:Envelope>", new object[]
 			{
 				flag ? array[0] : "1970-01-01T00:00:00.000",
@@ -70,11 +70,11 @@ namespace SharePointConnector
 				requestPacket.s(null);
 			}
 
-			if (!AttributeMatcher.DT(this.clientCert))
+			if (!AttributeMatcher.IsNullOrEmpty(this.clientCert))
 			{
 				requestPacket.xz(this.clientCert);
 				requestPacket.mN(this.clientCertPassword);
-				requestPacket.mK(AttributeMatcher.DT(this.clientCertSubject) ? "*" : this.clientCertSubject);
+				requestPacket.mK(AttributeMatcher.IsNullOrEmpty(this.clientCertSubject) ? "*" : this.clientCertSubject);
 				requestPacket.mR(this.clientCertType);
 			}
 
@@ -94,7 +94,7 @@ namespace SharePointConnector
 			catch (Exception ex)
 			{
 				var text2 = "";
-				if (AttributeMatcher.DT(text))
+				if (AttributeMatcher.IsNullOrEmpty(text))
 				{
 					text2 = AttributeMatcher.fy(ex);
 				}
@@ -114,7 +114,7 @@ namespace SharePointConnector
 				throw new ParseException("PingFederate", "Failed to get SAMLResponse Assertion: '" + text2 + "'");
 			}
 
-			if (AttributeMatcher.DT(value))
+			if (AttributeMatcher.IsNullOrEmpty(value))
 			{
 				throw new ParseException("PingFederate", "Failed to get SAMLResponse Assertion: 'Assertion is null.'");
 			}

@@ -92,14 +92,14 @@ namespace SharePointConnector
                 // An empty name closing at or above the current element depth still has to be
                 // added to the primary path, so that the value's key is built before base.OnEnd
                 // stores it.
-                if (AttributeMatcher.DT(name) && this.PrimaryPath.y() <= elementState.D().Length)
+                if (AttributeMatcher.IsNullOrEmpty(name) && this.PrimaryPath.y() <= elementState.D().Length)
                 {
                     this.UpdatePrimaryPath(name, false, false);
                 }
                 base.OnEnd(token);
                 // Named tokens pop one level here; empty names are values whose segment was
                 // already removed in StoreElement.
-                if (!AttributeMatcher.DT(name))
+                if (!AttributeMatcher.IsNullOrEmpty(name))
                 {
                     this.PrimaryPath.i();
                     if (UseSecondary)
@@ -115,7 +115,7 @@ namespace SharePointConnector
         }
         protected internal override void StoreElement(string value)
         {
-            if (this.HasTrailingIndex && AttributeMatcher.DT(value))
+            if (this.HasTrailingIndex && AttributeMatcher.IsNullOrEmpty(value))
             {
                 // For a value inside an array, the position of the enclosing token is added as an
                 // index so that keys such as "a[2]" in the element map can match; the segment is
@@ -201,9 +201,9 @@ namespace SharePointConnector
                 row.SetColumns(elementState.y());
                 // With id naming and a prefix, a row whose id column is missing or empty is held
                 // back; the last such row is kept for the outer-value row below.
-                if (NamingMode == 2 && !AttributeMatcher.DT(idPrefix))
+                if (NamingMode == 2 && !AttributeMatcher.IsNullOrEmpty(idPrefix))
                 {
-                    if (idColumnIndex < 0 || AttributeMatcher.DT(row.jlu(idColumnIndex)))
+                    if (idColumnIndex < 0 || AttributeMatcher.IsNullOrEmpty(row.jlu(idColumnIndex)))
                     {
                         lastRow = row.GetRow() as ObjectList;
                         continue;
@@ -357,7 +357,7 @@ namespace SharePointConnector
                         if (pathText.Length + (nested ? 2 : 0) == elementState.D().Length)
                         {
                             string idKey;
-                            if (!AttributeMatcher.DT(idPrefix))
+                            if (!AttributeMatcher.IsNullOrEmpty(idPrefix))
                             {
                                 path.f(idPrefix + IdSuffix);
                                 string prefixKey = path.ToString();
@@ -406,7 +406,7 @@ namespace SharePointConnector
                             if (PathBuilder.o(elementState.D(), parentPath))
                             {
                                 string idPath;
-                                if (!AttributeMatcher.DT(idPrefix))
+                                if (!AttributeMatcher.IsNullOrEmpty(idPrefix))
                                 {
                                     string prefixPath = elementState.D() + "/" + PathBuilder.D(idPrefix + IdSuffix, escapePaths);
                                     if (ElementMap.ContainsKey(prefixPath))
@@ -736,7 +736,7 @@ namespace SharePointConnector
                             return;
                         }
                     }
-                    else if (AttributeMatcher.DT(token) || TokenReader.y() != 0 && TokenReader.y() != 1)
+                    else if (AttributeMatcher.IsNullOrEmpty(token) || TokenReader.y() != 0 && TokenReader.y() != 1)
                     {
                         if (!this.indexTracker.b())
                         {
@@ -789,7 +789,7 @@ namespace SharePointConnector
                         // Without an element name, or on a "]", the row scope closes and the
                         // column index resets to -1. On "}" with an element name, the column index
                         // moves forward while it stays below the count at the row depth.
-                        if (AttributeMatcher.DT(ElementName) || !token.Equals("}"))
+                        if (AttributeMatcher.IsNullOrEmpty(ElementName) || !token.Equals("}"))
                         {
                             this.RowScope.h();
                             ColumnIndex = - 1;
@@ -822,7 +822,7 @@ namespace SharePointConnector
                 }
                 return;
             }
-            if (AttributeMatcher.DT(token))
+            if (AttributeMatcher.IsNullOrEmpty(token))
             {
                 isValueEnd = true;
                 if (ObjectScope.K() && PathBuilder.o(path, ObjectScope.D()))
@@ -843,7 +843,7 @@ namespace SharePointConnector
                     ColumnIndex++;
                 }
             }
-            else if (this.RowScope.K() && !AttributeMatcher.DT(ElementName))
+            else if (this.RowScope.K() && !AttributeMatcher.IsNullOrEmpty(ElementName))
             {
                 if (UseColumnPrefix && AttributeMatcher.Jq(ElementName, path, true))
                 {
@@ -928,7 +928,7 @@ namespace SharePointConnector
                     {
                         name = (string) ColumnAliasMap.G(name);
                     }
-                    else if (!AttributeMatcher.DT(this.namespacePrefix))
+                    else if (!AttributeMatcher.IsNullOrEmpty(this.namespacePrefix))
                     {
                         name = this.namespacePrefix + ":" + name;
                     }
@@ -961,7 +961,7 @@ namespace SharePointConnector
                         {
                             throw new ParseException("JsonStreamRow", "Invalid column index (" + ColumnIndex + ") for the identified columns (size = " + ColumnNames.D() + ").");
                         }
-                        if (UseColumnPrefix && !AttributeMatcher.DT(ElementName))
+                        if (UseColumnPrefix && !AttributeMatcher.IsNullOrEmpty(ElementName))
                         {
                             this.RowScope.D(ElementName + "[" + ColumnIndex + "]", ColumnNames.T(ColumnIndex), value);
                         }
@@ -1131,7 +1131,7 @@ namespace SharePointConnector
                 string[] segments = AttributeMatcher.IG(path, false, '/');
                 string text = value;
                 // Empty or null values skip both decoding and trimming.
-                if (!AttributeMatcher.DT(text))
+                if (!AttributeMatcher.IsNullOrEmpty(text))
                 {
                     if (kind == JsonPatchOperation.imh)
                     {
@@ -1339,7 +1339,7 @@ namespace SharePointConnector
                                 if (isLast && kind == JsonPatchOperation.imi && text != null)
                                 {
                                     this.current.a(JsonPatchOperation.y);
-                                    if (wrapValue || AttributeMatcher.DT(text))
+                                    if (wrapValue || AttributeMatcher.IsNullOrEmpty(text))
                                     {
                                         created = new JsonPatchOperation(name, "", kind);
                                         JsonPatchOperation leaf = new JsonPatchOperation("", text);

@@ -24,13 +24,13 @@ namespace SharePointConnector
 			{
 				if (!text2.Equals("SSOProvider") || AttributeMatcher.gS(connection.GetConnectionProperty("usesso"), false))
 				{
-					if (!AttributeMatcher.DT(settings.o(text2)))
+					if (!AttributeMatcher.IsNullOrEmpty(settings.o(text2)))
 					{
 						text = settings.o(text2);
 						break;
 					}
 
-					if (!AttributeMatcher.DT(connection.GetConnectionProperty(text2)))
+					if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty(text2)))
 					{
 						text = connection.GetConnectionProperty(text2);
 						break;
@@ -38,13 +38,13 @@ namespace SharePointConnector
 				}
 			}
 
-			if (AttributeMatcher.DT(text))
+			if (AttributeMatcher.IsNullOrEmpty(text))
 			{
 				text = connection.GetConnectionProperty("authscheme");
 			}
 
 			var mode = AuthMode.None;
-			if (!AttributeMatcher.DT(text))
+			if (!AttributeMatcher.IsNullOrEmpty(text))
 			{
 				if (AttributeMatcher.gh(text, "OKTA"))
 				{
@@ -100,7 +100,7 @@ namespace SharePointConnector
 
 		public static void LoadSsoProperties(IDataConnection connection, JsonNodeBuilder properties)
 		{
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("SSOProperties")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("SSOProperties")))
 			{
 				try
 				{
@@ -128,12 +128,12 @@ namespace SharePointConnector
 			};
 			foreach (string text in array)
 			{
-				if (!AttributeMatcher.DT(settings.o(text)))
+				if (!AttributeMatcher.IsNullOrEmpty(settings.o(text)))
 				{
 					return settings.o(text);
 				}
 
-				if (!AttributeMatcher.DT(connection.GetConnectionProperty(text)))
+				if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty(text)))
 				{
 					return connection.GetConnectionProperty(text);
 				}
@@ -152,12 +152,12 @@ namespace SharePointConnector
 			};
 			foreach (string text in array)
 			{
-				if (!AttributeMatcher.DT(settings.o(text)))
+				if (!AttributeMatcher.IsNullOrEmpty(settings.o(text)))
 				{
 					return settings.o(text);
 				}
 
-				if (!AttributeMatcher.DT(connection.GetConnectionProperty(text)))
+				if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty(text)))
 				{
 					return connection.GetConnectionProperty(text);
 				}
@@ -188,12 +188,12 @@ namespace SharePointConnector
 
 			foreach (string text in array)
 			{
-				if (!AttributeMatcher.DT(settings.o(text)))
+				if (!AttributeMatcher.IsNullOrEmpty(settings.o(text)))
 				{
 					return settings.o(text);
 				}
 
-				if (!AttributeMatcher.DT(connection.GetConnectionProperty(text)))
+				if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty(text)))
 				{
 					return connection.GetConnectionProperty(text);
 				}
@@ -222,7 +222,7 @@ namespace SharePointConnector
 			{
 				var connectionProperty = connection.GetConnectionProperty("SSOProperties");
 				var settings = new SettingsMap();
-				if (!AttributeMatcher.DT(connectionProperty))
+				if (!AttributeMatcher.IsNullOrEmpty(connectionProperty))
 				{
 					var parser = new ConnectionStringParser(connectionProperty);
 					ConnectionStringPair pair;

@@ -88,7 +88,7 @@ namespace SharePointConnector
 			if (t1 != - 1 && t2 != - 1 && t1 != t2)
 				return CellRange.Empty;
 			
-			if (AttributeMatcher.DT(Context.host.GetSheetNameById(t1)))
+			if (AttributeMatcher.IsNullOrEmpty(Context.host.GetSheetNameById(t1)))
 				return CellRange.Empty;
 			
 			lo_sheet = y1.GetRowRange().GetEffectiveWeight(row);

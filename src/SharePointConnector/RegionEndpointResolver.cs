@@ -76,11 +76,11 @@ namespace SharePointConnector
 
     public static string BuildEndpointUrl(string region, string bucket, string key, string query)
     {
-      if (AttributeMatcher.DT(region))
+      if (AttributeMatcher.IsNullOrEmpty(region))
         throw ValidationErrorFactory.CreateError("500", "A region could not be resolved for this bucket.", Array.Empty<object>());
       string host = (-1 == region.IndexOf('.') ? RegionEndpointResolver.ResolveHostName(region) : region);
       string baseUrl = "https://" + host;
-      bucket = !AttributeMatcher.DT(bucket) ? "/" + bucket : "";
+      bucket = !AttributeMatcher.IsNullOrEmpty(bucket) ? "/" + bucket : "";
       string resourcePath = bucket + "/" + key;
       return baseUrl + resourcePath + query;
     }

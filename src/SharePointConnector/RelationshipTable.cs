@@ -42,7 +42,7 @@ namespace SharePointConnector
         /// </summary>
         public string GetTargetById(string a)
         {
-            if (AttributeMatcher.DT(a))
+            if (AttributeMatcher.IsNullOrEmpty(a))
             {
                 throw new EngineException(0x1f5, "The sheet relationship Id is null or empty.");
             }
@@ -59,7 +59,7 @@ namespace SharePointConnector
 
         public string GetTypeById(string a)
         {
-            if (AttributeMatcher.DT(a))
+            if (AttributeMatcher.IsNullOrEmpty(a))
             {
                 throw new EngineException(0x1f5, "The sheet relationship Id is null or empty.");
             }

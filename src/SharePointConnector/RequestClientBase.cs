@@ -53,13 +53,13 @@ internal abstract class RequestClientBase {
    }
 
    /// <summary>
-   /// A stored collection error is rethrown before any decoding. When AttributeMatcher.DT accepts
+   /// A stored collection error is rethrown before any decoding. When AttributeMatcher.IsNullOrEmpty accepts
    /// the encoding, the body decodes itself; otherwise the given encoding is applied first.
    /// </summary>
    public string ReadString(string encoding) {
       if (this.Error != null) {
          throw this.Error;
-      } else if (AttributeMatcher.DT(encoding)) {
+      } else if (AttributeMatcher.IsNullOrEmpty(encoding)) {
          return this.Body.ExtractCompleteText();
       } else {
          this.Body.SetEncoding(encoding);

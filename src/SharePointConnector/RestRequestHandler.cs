@@ -10,7 +10,7 @@ namespace SharePointConnector
 
       public override ResponseDialect CreateDialect()
     {
-        return !AttributeMatcher.DT(this.context.GetInput("defaultcontenttype")) && !AttributeMatcher.DT(this.context.GetInput("")) ? this.CreateDialectFor(this.context.GetInput("defaultcontenttype")) : base.CreateDialect();
+        return !AttributeMatcher.IsNullOrEmpty(this.context.GetInput("defaultcontenttype")) && !AttributeMatcher.IsNullOrEmpty(this.context.GetInput("")) ? this.CreateDialectFor(this.context.GetInput("defaultcontenttype")) : base.CreateDialect();
     }
 
     public override void OnHeaderReceived(string name, string value)
@@ -61,13 +61,13 @@ namespace SharePointConnector
 
       public override void ApplyAuthorization()
     {
-        if (!AttributeMatcher.DT(this.context.GetInput("token")))
+        if (!AttributeMatcher.IsNullOrEmpty(this.context.GetInput("token")))
           this.settings.s("Bearer " + this.context.GetInput("token"));
-        else if (!AttributeMatcher.DT(this.context.GetInput("AccessKey")) && !AttributeMatcher.DT(this.context.GetInput("SecretKey")) && !AttributeMatcher.DT(this.context.GetInput("Region")))
+        else if (!AttributeMatcher.IsNullOrEmpty(this.context.GetInput("AccessKey")) && !AttributeMatcher.IsNullOrEmpty(this.context.GetInput("SecretKey")) && !AttributeMatcher.IsNullOrEmpty(this.context.GetInput("Region")))
           RegionEndpointResolver.SignRequest(this.settings, this.settings.GetUrl(), this.context.GetInput("AccessKey"), this.context.GetInput("SecretKey"), this.context.GetInput("Region"));
         else
           throw ValidationErrorFactory.CreateError("500", "Access Token is null.", Array.Empty<object>());
-        if (AttributeMatcher.DT(this.context.GetInput("ibm-service-instance-id")))
+        if (AttributeMatcher.IsNullOrEmpty(this.context.GetInput("ibm-service-instance-id")))
           return;
         this.settings.AddHeader("ibm-service-instance-id", this.context.GetInput("ibm-service-instance-id"));
     }

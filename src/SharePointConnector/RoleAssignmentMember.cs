@@ -13,17 +13,17 @@ namespace SharePointConnector {
          SharePointClientBase commonSharePoint = new SharePointClientBase(command, handler);
          commonSharePoint.Initialize();
          string commandString = command.GetInput("memberdeferred");
-         if (AttributeMatcher.DT(commandString)) {
+         if (AttributeMatcher.IsNullOrEmpty(commandString)) {
             string listName = command.GetInput("listname");
             string itemId = command.GetInput("itemid");
             string principalId = command.GetInput("principalId");
-            if (AttributeMatcher.DT(listName)) {
+            if (AttributeMatcher.IsNullOrEmpty(listName)) {
                throw ErrorMessages3.CreateException("SharePointException", "An list name must be specified.");
             }
-            if (AttributeMatcher.DT(principalId)) {
+            if (AttributeMatcher.IsNullOrEmpty(principalId)) {
                throw ErrorMessages3.CreateException("SharePointException", "An RoleAssignment principal id must be specified.");
             }
-            if (AttributeMatcher.DT(itemId)) {
+            if (AttributeMatcher.IsNullOrEmpty(itemId)) {
                commandString = AttributeMatcher.DX((commonSharePoint.GetWebApiUrl() 
                               + "/lists/getbytitle(\'{0}\')/roleassignments/getbyprincipalid({1})/member"), commonSharePoint.EncodeUrlParts(new string[] {
                               listName, 

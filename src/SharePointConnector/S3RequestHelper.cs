@@ -34,14 +34,14 @@ namespace SharePointConnector
 			anAWSContext.RB("UserAgent=EvdeFen Data Provider Engine - www.evdefen.com - Accepts: gzip");
 
 			string sul = aSettings.jlu("SimpleUploadLimit");
-			if (!AttributeMatcher.DT(sul))
+			if (!AttributeMatcher.IsNullOrEmpty(sul))
 			{
 				anAWSContext.RB("SimpleUploadLimit=" + sul);
 			}
 
 			string firewallHost = aSettings.jlu("firewall_server");
 
-			if (!AttributeMatcher.DT(firewallHost))
+			if (!AttributeMatcher.IsNullOrEmpty(firewallHost))
 			{
 				anAWSContext.gP();
 				string firewallType = aSettings.jlu("firewall_type").ToLower();
@@ -63,22 +63,22 @@ namespace SharePointConnector
 				}
 				if (anAWSContext.v() != 0)
 				{
-					if (!AttributeMatcher.DT(firewallHost))
+					if (!AttributeMatcher.IsNullOrEmpty(firewallHost))
 					{
 						anAWSContext.RA(firewallHost);
 					}
 					string firewallPort = aSettings.jlu("firewall_port");
-					if (!AttributeMatcher.DT(firewallPort))
+					if (!AttributeMatcher.IsNullOrEmpty(firewallPort))
 					{
 						anAWSContext.RX(ValueParser.C(firewallPort));
 					}
 					string firewallUser = aSettings.jlu("firewall_user");
-					if (!AttributeMatcher.DT(firewallUser))
+					if (!AttributeMatcher.IsNullOrEmpty(firewallUser))
 					{
 						anAWSContext.Rc(firewallUser);
 					}
 					string firewallPassword = aSettings.jlu("firewall_password");
-					if (!AttributeMatcher.DT(firewallPassword))
+					if (!AttributeMatcher.IsNullOrEmpty(firewallPassword))
 					{
 						anAWSContext.RN(firewallPassword);
 					}
@@ -86,35 +86,35 @@ namespace SharePointConnector
 			}
 
 			string proxyHost = AttributeMatcher.gB(aSettings.jlu("proxy_server"), aSettings.jlu("ProxyServer"));
-			if (!AttributeMatcher.DT(proxyHost))
+			if (!AttributeMatcher.IsNullOrEmpty(proxyHost))
 			{
 				anAWSContext.K();
 
 				anAWSContext.gK(proxyHost);
 
 				string proxyPort = AttributeMatcher.gB(aSettings.jlu("proxy_port"), aSettings.jlu("ProxyPort"));
-				if (!AttributeMatcher.DT(proxyPort))
+				if (!AttributeMatcher.IsNullOrEmpty(proxyPort))
 				{
 					anAWSContext.gT(ValueParser.C(proxyPort));
 				}
 				string proxyUser = aSettings.jlu("proxy_user");
-				if (!AttributeMatcher.DT(proxyUser))
+				if (!AttributeMatcher.IsNullOrEmpty(proxyUser))
 				{
 					anAWSContext.RM(proxyUser);
 				}
 				string proxyExceptions = aSettings.jlu("proxy_exceptions");
-				if (!AttributeMatcher.DT(proxyExceptions))
+				if (!AttributeMatcher.IsNullOrEmpty(proxyExceptions))
 				{
 					anAWSContext.RB("ProxyExceptionsList=" + proxyExceptions);
 				}
 
 				string proxyPassword = aSettings.jlu("proxy_password");
-				if (!AttributeMatcher.DT(proxyPassword))
+				if (!AttributeMatcher.IsNullOrEmpty(proxyPassword))
 				{
 					anAWSContext.RV(proxyPassword);
 				}
 				string proxyAuth = aSettings.jlu("proxy_auth");
-				if (!AttributeMatcher.DT(proxyAuth))
+				if (!AttributeMatcher.IsNullOrEmpty(proxyAuth))
 				{
 					anAWSContext.RB("ProxyAuthorization=" + proxyAuth);
 				}
@@ -123,17 +123,17 @@ namespace SharePointConnector
 			bool useVirtualHosting = AttributeMatcher.gS(aSettings.jlu("usevirtualhosting"), true);
 			anAWSContext.Nf(useVirtualHosting);
 
-			if (AttributeMatcher.DT(aSettings.jlu("proxy_ssltype")))
+			if (AttributeMatcher.IsNullOrEmpty(aSettings.jlu("proxy_ssltype")))
 			{
 				anAWSContext.RH(3);
 			}
 
 			string sslServerCert = aSettings.jlu("sslcert");
-			if (AttributeMatcher.DT(sslServerCert))
+			if (AttributeMatcher.IsNullOrEmpty(sslServerCert))
 			{
 				sslServerCert = aSettings.jlu("sslservercert");
 			}
-			if (!AttributeMatcher.DT(sslServerCert))
+			if (!AttributeMatcher.IsNullOrEmpty(sslServerCert))
 			{
 				if (sslServerCert.Equals("*"))
 				{
@@ -155,7 +155,7 @@ namespace SharePointConnector
 			}
 
 			string url = aSettings.jlu("localhost");
-			if (!AttributeMatcher.DT(url))
+			if (!AttributeMatcher.IsNullOrEmpty(url))
 			{
 				anAWSContext.e(url);
 			}
@@ -168,7 +168,7 @@ namespace SharePointConnector
 			}
 
 			string region = aSettings.jlu("Region");
-			if (!AttributeMatcher.DT(region))
+			if (!AttributeMatcher.IsNullOrEmpty(region))
 			{
 				anAWSContext.ge(region);
 			}
@@ -259,7 +259,7 @@ namespace SharePointConnector
 			//preceed the list with wildcard (i.e., <ALL>, <UNKNOWN>)
 			//and specific (i.e. .TXT, .JPG) values and allow for user specification
 			//format would look like "<UNKNOWN>=text/csv,<ALL>=text/plain,.PNG=image/png,.HTML=image/jpeg(G),.JPG=image/jpeg(G),.JPEG=image/jpeg(G),.GIF=image/gif,.TXT=text/plain,.HTM=text/html,.HTML=text/html"
-			if (!AttributeMatcher.DT(aContentTypesString))
+			if (!AttributeMatcher.IsNullOrEmpty(aContentTypesString))
 			{
 				foreach (string aString in AttributeMatcher.In(aContentTypesString, false, ","))
 				{
@@ -280,7 +280,7 @@ namespace SharePointConnector
 		{
 			try
 			{
-				if (AttributeMatcher.DT(aConnection.GetInput("Logfile")))
+				if (AttributeMatcher.IsNullOrEmpty(aConnection.GetInput("Logfile")))
 				{
 					return;
 				}
@@ -299,7 +299,7 @@ namespace SharePointConnector
 				bool aHidingResponse = AttributeMatcher.gS(aConnection.GetInput("hidingresponse"), false);
 				bool aHidingRequest = AttributeMatcher.gS(aConnection.GetInput("hidingrequest"), false);
 
-				if (AttributeMatcher.DT(theLogFile) || (aSender == 0 & aHidingRequest) || (aSender == 1 & aHidingResponse))
+				if (AttributeMatcher.IsNullOrEmpty(theLogFile) || (aSender == 0 & aHidingRequest) || (aSender == 1 & aHidingResponse))
 				{
 					return;
 				}

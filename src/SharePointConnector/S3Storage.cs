@@ -49,7 +49,7 @@ namespace SharePointConnector
 			ObjectListCollector collector = new ObjectListCollector(ConnectionStringParser2.BuildFileFilter(settings));
 			
 			string prefix = node.GetUri();
-			bool hasPrefix = ! AttributeMatcher.DT(prefix);
+			bool hasPrefix = ! AttributeMatcher.IsNullOrEmpty(prefix);
 			
 			if ((hasPrefix) && (! prefix.EndsWith("/"))) {
 				prefix += "/";
@@ -66,7 +66,7 @@ namespace SharePointConnector
 					query.Add(new NameValuePair2("prefix", prefix));
 				}
 				
-				if (! AttributeMatcher.DT(continuationToken)) {
+				if (! AttributeMatcher.IsNullOrEmpty(continuationToken)) {
 					query.Add(new NameValuePair2("continuation-token", continuationToken));
 				}
 				
@@ -84,7 +84,7 @@ namespace SharePointConnector
 				context.ExecuteCommand(new ListBucketObjectsAction(), properties, collector);
 				
 				continuationToken = collector.GetNextToken();
-			} while (! AttributeMatcher.DT(continuationToken));
+			} while (! AttributeMatcher.IsNullOrEmpty(continuationToken));
 			
 			return collector.GetResults();
 		}
@@ -164,12 +164,12 @@ namespace SharePointConnector
 		
 		private AuthScheme ResolveAuthScheme()
 		{
-			if (AttributeMatcher.DT(region)) {
+			if (AttributeMatcher.IsNullOrEmpty(region)) {
 				throw new ParseException("500", "A region could not be resolved for this bucket.");
 			}
 			
 			if (AttributeMatcher.gh(settings.GetConnectionProperty("authscheme"), "OAUTH")) {
-				if (AttributeMatcher.DT(settings.GetProperty("token"))) {
+				if (AttributeMatcher.IsNullOrEmpty(settings.GetProperty("token"))) {
 					throw new ParseException("500", "Access Token is null.");
 				}
 				
@@ -177,11 +177,11 @@ namespace SharePointConnector
 			}
 			
 			if (AttributeMatcher.gh(settings.GetConnectionProperty("authscheme"), "HMAC")) {
-				if (AttributeMatcher.DT(accessKey)) {
+				if (AttributeMatcher.IsNullOrEmpty(accessKey)) {
 					throw DynamoDbErrorMessages.CreateException("500", "An Access Key must be specified.", System.Array.Empty<object>());
 				}
 				
-				if (AttributeMatcher.DT(secretKey)) {
+				if (AttributeMatcher.IsNullOrEmpty(secretKey)) {
 					throw DynamoDbErrorMessages.CreateException("500", "A Secret Key must be specified.", System.Array.Empty<object>());
 				}
 				

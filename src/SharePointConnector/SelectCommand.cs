@@ -17,7 +17,7 @@ namespace SharePointConnector {
 				throw ExcelMessages.CreateException("QueryException", "This Excel file version is not supported.");
 			}
 			string text = context.GetInput("sheet");
-			if (AttributeMatcher.DT(text)) {
+			if (AttributeMatcher.IsNullOrEmpty(text)) {
 				throw ExcelMessages.CreateException("QueryException", "You must specify a sheet");
 			}
 			ConnectionOptions options = ExcelCommandBase2.BuildOptions(context);
@@ -69,7 +69,7 @@ namespace SharePointConnector {
 				string text = (string) mappings.T(num);
 				string text2 = context.GetInput(text);
 				text = StringHelper.f(text, "map:".Length);
-				if (!AttributeMatcher.DT(text2)) {
+				if (!AttributeMatcher.IsNullOrEmpty(text2)) {
 					if (text2.IndexOf(":") < 0) {
 						text2 = this.ResolveMapping(text2, session);
 					}
@@ -110,7 +110,7 @@ namespace SharePointConnector {
 			string criteria = context.GetInput("criteria");
 			string orderby = context.GetInput("orderby");
 			bool showEmptyRows = AttributeMatcher.gS(context.GetInput("ShowEmptyRows"), false);
-			if (!AttributeMatcher.DT(criteria) || !AttributeMatcher.DT(orderby)) {
+			if (!AttributeMatcher.IsNullOrEmpty(criteria) || !AttributeMatcher.IsNullOrEmpty(orderby)) {
 				if (!AttributeMatcher.gS(context.GetInput("SupportEnhancedSQL"), false)) {
 					throw ExcelMessages.CreateException("QueryException", "Enable SupportEnhancedSQL to support queries.");
 				}
@@ -120,7 +120,7 @@ namespace SharePointConnector {
 			}
 			string[] columns;
 			string[] columnTypes;
-			if (AttributeMatcher.DT(context.GetInput("internalcolumns"))) {
+			if (AttributeMatcher.IsNullOrEmpty(context.GetInput("internalcolumns"))) {
 				ItemList<ColumnInfo3> infos = ExcelCommandBase2.ReadTable(context, sheet.GetName());
 				int size = infos.D();
 				columns = new string[size];
@@ -203,7 +203,7 @@ namespace SharePointConnector {
 				}
 				// Once a cell in a row has text, the row stays non-empty.
 				if (rowEmpty) {
-					rowEmpty = AttributeMatcher.DT(text);
+					rowEmpty = AttributeMatcher.IsNullOrEmpty(text);
 				}
 				context.SetOutput(columns[index], text);
 			}
@@ -229,7 +229,7 @@ namespace SharePointConnector {
 		protected string ResolveMapping(string text, WorkbookSession2 session) {
 			int num = -1;
 			string text2 = session.ResolveName(text);
-			if (!AttributeMatcher.DT(text2)) {
+			if (!AttributeMatcher.IsNullOrEmpty(text2)) {
 				num = text2.IndexOf("!");
 				if (num > 0) {
 					return AttributeMatcher.JL(StringHelper.f(text2, num + 1), "$", "");

@@ -55,11 +55,11 @@ namespace SharePointConnector {
       // "RowCount"/"ColumnCount" are the sheet's capacity; the used range ("RefDimension") bounds the scan.
       string dimension = book.Configure("RefDimension");
       CellRange2 used = new CellRange2(0, 0);
-      if (!AttributeMatcher.DT(dimension)) CellRange2.ParseReference(dimension, used);
-      for (int r = used.firstRow; !AttributeMatcher.DT(dimension) && r <= used.lastRow; r++) {
+      if (!AttributeMatcher.IsNullOrEmpty(dimension)) CellRange2.ParseReference(dimension, used);
+      for (int r = used.firstRow; !AttributeMatcher.IsNullOrEmpty(dimension) && r <= used.lastRow; r++) {
         for (int c = used.firstColumn; c <= used.lastColumn; c++) {
           book.SetRegion(r, c, 1, 1);
-          if (!AttributeMatcher.DT(book.GetRange())) cells.Add(new[] { r, c });
+          if (!AttributeMatcher.IsNullOrEmpty(book.GetRange())) cells.Add(new[] { r, c });
         }
       }
       position = -1;

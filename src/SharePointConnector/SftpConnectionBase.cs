@@ -107,12 +107,12 @@ namespace SharePointConnector
                 return client;
             }
             List<AuthenticationMethod> methods = new List<AuthenticationMethod>();
-            if (!AttributeMatcher.DT(keyFile))
+            if (!AttributeMatcher.IsNullOrEmpty(keyFile))
             {
                 Stream key = File.Exists(keyFile) ? (Stream) File.OpenRead(keyFile) : new MemoryStream(System.Text.Encoding.UTF8.GetBytes(keyFile));
                 using (key)
                 {
-                    methods.Add(new PrivateKeyAuthenticationMethod(user, AttributeMatcher.DT(keyPassword) ? new PrivateKeyFile(key) : new PrivateKeyFile(key, keyPassword)));
+                    methods.Add(new PrivateKeyAuthenticationMethod(user, AttributeMatcher.IsNullOrEmpty(keyPassword) ? new PrivateKeyFile(key) : new PrivateKeyFile(key, keyPassword)));
                 }
             }
             if (password != null)

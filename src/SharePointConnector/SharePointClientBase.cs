@@ -21,31 +21,31 @@ internal class SharePointClientBase : FileSource, IClientListener {
 
 	public void Initialize() {
 		String siteUrlValue = context.GetInput("SiteURL");
-		if (AttributeMatcher.DT(siteUrlValue)) {
+		if (AttributeMatcher.IsNullOrEmpty(siteUrlValue)) {
 			throw ErrorMessages3.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
 		}
 		SetSiteUrl(siteUrlValue);
 		String userValue = context.GetInput("user");
-		if (AttributeMatcher.DT(userValue)) {
+		if (AttributeMatcher.IsNullOrEmpty(userValue)) {
 			throw ErrorMessages3.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
 		}
 		SetUserName(userValue);
 		String passwordValue = context.GetInput("password");
-		if (AttributeMatcher.DT(passwordValue)) {
+		if (AttributeMatcher.IsNullOrEmpty(passwordValue)) {
 			throw ErrorMessages3.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
 		}
 		SetPassword(passwordValue);
 		String domain = context.GetInput("SSODomain");
-		if (!AttributeMatcher.DT(domain)) {
+		if (!AttributeMatcher.IsNullOrEmpty(domain)) {
 			SetSsoDomain(domain);
 		}
 		String edition = context.GetInput("edition");
-		SetOnlineEdition(!AttributeMatcher.DT(edition) && (edition.Equals("sharepointonline") || edition.Equals("online")));
+		SetOnlineEdition(!AttributeMatcher.IsNullOrEmpty(edition) && (edition.Equals("sharepointonline") || edition.Equals("online")));
 		SetUseSso(AttributeMatcher.gS(context.GetInput("UseSSO"), false));
 	}
 
 	public void SetSiteUrl(string url) {
-		if (!AttributeMatcher.DT(url) && url.EndsWith("/")) {
+		if (!AttributeMatcher.IsNullOrEmpty(url) && url.EndsWith("/")) {
 			siteUrl = StringHelper.f(url, 0, url.Length - 1);
 		} else {
 			siteUrl = url;
@@ -95,7 +95,7 @@ internal class SharePointClientBase : FileSource, IClientListener {
 		}
 		catch (ConnectorException error) {
 			if (call.Z() == 400) {
-				if (AttributeMatcher.DT(error.J()) && pendingError != null) {
+				if (AttributeMatcher.IsNullOrEmpty(error.J()) && pendingError != null) {
 					throw pendingError;
 				}
 				throw;
@@ -121,7 +121,7 @@ internal class SharePointClientBase : FileSource, IClientListener {
 	private HttpRequest CreateRequest(ConnectionContext requestContext, String url) {
 		HttpRequest request = new HttpRequest(requestContext.GetInput(), DataTypeConverter.oL(requestContext));
         request.KR("SSLIncludeCertChain=True");
-		String authScheme = !AttributeMatcher.DT(requestContext.GetInput("")) ? requestContext.GetInput("").ToLower() : "none";
+		String authScheme = !AttributeMatcher.IsNullOrEmpty(requestContext.GetInput("")) ? requestContext.GetInput("").ToLower() : "none";
 		if (authScheme.Equals("negotiate")) {
 			request.KR("AllowNTLMFallback=True");
 			request.KR("PreAuthenticate=True");
@@ -129,18 +129,18 @@ internal class SharePointClientBase : FileSource, IClientListener {
 		} else if (authScheme.Equals("forms")) {
 			request.KR("FormBasedAuth=True");
 		}
-		if (!AttributeMatcher.DT(requestContext.GetInput("accesstoken"))) {
+		if (!AttributeMatcher.IsNullOrEmpty(requestContext.GetInput("accesstoken"))) {
             request.KR("Authorization=" + requestContext.GetInput("accesstoken"));
 		}
-		if (!AttributeMatcher.DT(requestContext.GetInput("kerberostoken"))) {
+		if (!AttributeMatcher.IsNullOrEmpty(requestContext.GetInput("kerberostoken"))) {
             request.KR("KerberosToken=" + requestContext.GetInput("kerberostoken"));
 		}
 		string spn = requestContext.GetInput("kerberosspn");
-		if (!AttributeMatcher.DT(spn)) {
+		if (!AttributeMatcher.IsNullOrEmpty(spn)) {
             request.KR("KerberosSPN=\"" + spn + "\"");
 		}
 		String edition = requestContext.GetInput("edition");
-		if (!AttributeMatcher.DT(edition)) {
+		if (!AttributeMatcher.IsNullOrEmpty(edition)) {
 			if (edition.Equals("sharepointonline") || edition.Equals("online")) {
 				if (AttributeMatcher.gS(requestContext.GetInput("usesso"), false)) {
 					request.KR("FollowRedirects=1");
@@ -148,7 +148,7 @@ internal class SharePointClientBase : FileSource, IClientListener {
 			}
 		}
 		String cookies = requestContext.GetInput("cookies");
-		if (!AttributeMatcher.DT(cookies)) {
+		if (!AttributeMatcher.IsNullOrEmpty(cookies)) {
 			if (cookies.Equals("*")) {
 				cookies = GetCookies(requestContext.GetInput("siteurl"));
 			}
@@ -161,7 +161,7 @@ internal class SharePointClientBase : FileSource, IClientListener {
 	}
 
 	private static string GetCookies(string url) {
-		if (AttributeMatcher.DT(url)) {
+		if (AttributeMatcher.IsNullOrEmpty(url)) {
 			return "";
 		}
 		return CookieHelper.s(url);

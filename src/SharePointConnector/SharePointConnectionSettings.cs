@@ -18,7 +18,7 @@ namespace SharePointConnector
 		{
 			bool useSso;
 			bool hasPassword = false;
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("url")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("url")))
 			{
 				settings.cB("siteurl", connection.GetConnectionProperty("url"));
 			}
@@ -26,21 +26,21 @@ namespace SharePointConnector
 			{
 				throw ErrorMessages3.CreateException("SharePoint Exception", "The site URL cannot be empty.");
 			}
-			if (AttributeMatcher.DT(settings.jlu("stsurl")) && !AttributeMatcher.DT(connection.GetConnectionProperty("stsurl")))
+			if (AttributeMatcher.IsNullOrEmpty(settings.jlu("stsurl")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("stsurl")))
 			{
 				settings.cB("stsurl", connection.GetConnectionProperty("stsurl"));
 			}
-			if (AttributeMatcher.DT(settings.jlu("user")) && !AttributeMatcher.DT(connection.GetConnectionProperty("user")))
+			if (AttributeMatcher.IsNullOrEmpty(settings.jlu("user")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("user")))
 			{
 				settings.cB("user", connection.GetConnectionProperty("user"));
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("ssodomain")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("ssodomain")))
 			{
 				settings.cB("ssodomain", connection.GetConnectionProperty("ssodomain"));
 			}
 			useSso = IsSsoScheme(connection);
 			settings.cB("UseSSO", AttributeMatcher.Dy(useSso));
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("authscheme")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("authscheme")))
 			{
 				string authScheme = connection.GetConnectionProperty("authscheme").ToUpper();
 				if (authScheme.Equals("OAUTH"))
@@ -53,11 +53,11 @@ namespace SharePointConnector
 				}
 				settings.cB("authscheme", authScheme);
 			}
-			if (!AttributeMatcher.DT(settings.jlu("password")))
+			if (!AttributeMatcher.IsNullOrEmpty(settings.jlu("password")))
 			{
 				hasPassword = true;
 			}
-			else if (!AttributeMatcher.DT(connection.GetConnectionProperty("password")))
+			else if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("password")))
 			{
 				settings.cB("password", connection.GetConnectionProperty("password"));
 				hasPassword = true;
@@ -66,27 +66,27 @@ namespace SharePointConnector
 			{
 				settings.cB("authscheme", "NONE");
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("kerberosspn")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("kerberosspn")))
 			{
 				settings.cB("kerberosspn", connection.GetConnectionProperty("kerberosspn"));
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("accesstoken")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("accesstoken")))
 			{
 				settings.cB("accesstoken", connection.GetConnectionProperty("accesstoken"));
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("oauthclientid")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("oauthclientid")))
 			{
 				settings.cB("client_id", connection.GetConnectionProperty("oauthclientid"));
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("oauthclientsecret")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("oauthclientsecret")))
 			{
 				settings.cB("client_secret", connection.GetConnectionProperty("oauthclientsecret"));
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("CallbackUrl")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("CallbackUrl")))
 			{
 				settings.cB("CallbackUrl", connection.GetConnectionProperty("CallbackUrl"));
 			}
-			if (AttributeMatcher.DT(connection.GetConnectionProperty("folderoption")))
+			if (AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("folderoption")))
 			{
 				settings.cB("folderoption", "RecursiveAll");
 			}
@@ -94,7 +94,7 @@ namespace SharePointConnector
 			{
 				settings.cB("folderoption", connection.GetConnectionProperty("folderoption"));
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("usentlmv1")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("usentlmv1")))
 			{
 				if (AttributeMatcher.gS(connection.GetConnectionProperty("usentlmv1"), false))
 				{
@@ -105,25 +105,25 @@ namespace SharePointConnector
 					settings.cB("usentlmv2", "true");
 				}
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("usedisplaynames")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("usedisplaynames")))
 			{
 				settings.cB("usedisplaynames", connection.GetConnectionProperty("usedisplaynames"));
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("_subsite")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("_subsite")))
 			{
 				settings.cB("_subsite", connection.GetConnectionProperty("_subsite"));
 			}
 			DataTypeConverter.J(settings, connection);
 			string userConnection = connection.GetConnectionProperty("_userconnection");
-			if (!AttributeMatcher.DT(userConnection))
+			if (!AttributeMatcher.IsNullOrEmpty(userConnection))
 			{
 				settings.cB("ConnectionId", userConnection);
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("isofflinetestrequest")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("isofflinetestrequest")))
 			{
 				settings.cB("isofflinetestrequest", connection.GetConnectionProperty("isofflinetestrequest"));
 			}
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("sharepointedition")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("sharepointedition")))
 			{
 				string edition = connection.GetConnectionProperty("sharepointedition").ToLower();
 				edition = edition.Replace(" ", "");
@@ -131,13 +131,13 @@ namespace SharePointConnector
 				bool onPremiseSso = edition.Equals("sharepointonpremise") && (AttributeMatcher.gh(connection.GetConnectionProperty("authscheme"), "ADFS") || AttributeMatcher.gS(connection.GetConnectionProperty("usesso"), false));
 				if ((edition.Equals("sharepointonline") || edition.Equals("online")) || onPremiseSso)
 				{
-					if (AttributeMatcher.DT(connection.GetConnectionProperty("authscheme")) || connection.GetConnectionProperty("authscheme").Equals("NTLM"))
+					if (AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("authscheme")) || connection.GetConnectionProperty("authscheme").Equals("NTLM"))
 					{
 						settings.cB("authscheme", "BASIC");
 					}
-					if (AttributeMatcher.DT(connection.GetConnectionProperty("authcookie")))
+					if (AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("authcookie")))
 					{
-						if (!useSso && (AttributeMatcher.DT(connection.GetConnectionProperty("user")) || !hasPassword))
+						if (!useSso && (AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("user")) || !hasPassword))
 						{
 							throw ErrorMessages3.CreateException("SharePoint Exception", "You must either set an auth cookie or specify a username and password to connect to SharePoint Online.");
 						}
@@ -194,7 +194,7 @@ namespace SharePointConnector
 		{
 			ConnectionContext2 connection = (ConnectionContext2)context.GetObject("connection");
 			string mode = "old";
-			if (!AttributeMatcher.DT(connection.GetConnectionProperty("_persist_expires")))
+			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("_persist_expires")))
 			{
 				long expires = long.Parse(connection.GetConnectionProperty("_persist_expires"));
 				long now = (long)System.TimeSpan.FromTicks(System.DateTime.UtcNow.Ticks - new System.DateTime(1970, 1, 1).Ticks).TotalMinutes;

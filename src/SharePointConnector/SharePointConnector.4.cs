@@ -96,21 +96,21 @@ namespace SharePointConnector
 		{
 			SplitLibraryPath(this, true);
 			GetOptionValue(libraryName);
-			DownloadFile(AttributeMatcher.DT(remoteDirectory) ? remoteFileName : remoteDirectory + "/" + remoteFileName);
+			DownloadFile(AttributeMatcher.IsNullOrEmpty(remoteDirectory) ? remoteFileName : remoteDirectory + "/" + remoteFileName);
 		}
 
 		public void ResetTransfer()
 		{
 			SplitLibraryPath(this, true);
 			GetOptionValue(libraryName);
-			SetDomain(AttributeMatcher.DT(remoteDirectory) ? remoteFileName : remoteDirectory + "/" + remoteFileName);
+			SetDomain(AttributeMatcher.IsNullOrEmpty(remoteDirectory) ? remoteFileName : remoteDirectory + "/" + remoteFileName);
 		}
 
 		public void ExportFile(string fileName)
 		{
 			SplitLibraryPath(this, true);
 			GetOptionValue(libraryName);
-			DeleteDocument(AttributeMatcher.DT(remoteDirectory) ? fileName : remoteDirectory + "/" + fileName);
+			DeleteDocument(AttributeMatcher.IsNullOrEmpty(remoteDirectory) ? fileName : remoteDirectory + "/" + fileName);
 		}
 
 		public void SetUploadSource(ByteSource2 source)
@@ -333,7 +333,7 @@ namespace SharePointConnector
 			this.storageKind = kind;
 			this.uri = uri;
 			isLocal = kind == StorageKind.FILE;
-			if (AttributeMatcher.DT(fileName))
+			if (AttributeMatcher.IsNullOrEmpty(fileName))
 			{
 				string[] parts = AttributeMatcher.h(uri, true, GetSeparator(), true);
 				this.fileName = parts.Length == 0 ? "" : parts[parts.Length - 1];
@@ -485,7 +485,7 @@ namespace SharePointConnector
 				string code = details.C();
 				if (statusError != null)
 				{
-					if (!AttributeMatcher.DT(AttributeMatcher.fy(statusError)))
+					if (!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.fy(statusError)))
 					{
 						return statusError;
 					}
@@ -493,9 +493,9 @@ namespace SharePointConnector
 					wrapped.J(statusError);
 					return wrapped;
 				}
-				else if (!AttributeMatcher.DT(detailMessage) && !AttributeMatcher.Ia(message, detailMessage, true))
+				else if (!AttributeMatcher.IsNullOrEmpty(detailMessage) && !AttributeMatcher.Ia(message, detailMessage, true))
 				{
-					string combined = AttributeMatcher.Ia(detailMessage, message, true) ? detailMessage : (AttributeMatcher.DT(message) ? "" : message + " ") + detailMessage;
+					string combined = AttributeMatcher.Ia(detailMessage, message, true) ? detailMessage : (AttributeMatcher.IsNullOrEmpty(message) ? "" : message + " ") + detailMessage;
 					return new ParseException(code, combined);
 				}
 			}
@@ -1005,7 +1005,7 @@ namespace SharePointConnector
 
 		private AuthScheme ParseAuthScheme(string scheme)
 		{
-			if (!AttributeMatcher.DT(scheme))
+			if (!AttributeMatcher.IsNullOrEmpty(scheme))
 			{
 				if (AttributeMatcher.gh(scheme, "None"))
 				{
@@ -1330,10 +1330,10 @@ namespace SharePointConnector
 			storageKind = ConnectionTypeRegistry.DetectConnectionType(uri, conn);
 			if (storageKind == StorageKind.AZUREFILE || storageKind == StorageKind.AZUREBLOB || storageKind == StorageKind.ABFS || storageKind == StorageKind.ABFSS)
 			{
-				if (!AttributeMatcher.DT(AttributeMatcher.gB(GetProperty("AzureSharedAccessSignature"), GetConnectionProperty("AzureSharedAccessSignature"))))
+				if (!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.gB(GetProperty("AzureSharedAccessSignature"), GetConnectionProperty("AzureSharedAccessSignature"))))
 				{
 					string sensitiveParams = GetProperty("sensitiveurlparams");
-					SetProperty("sensitiveurlparams", AttributeMatcher.DT(sensitiveParams) ? "sig" : sensitiveParams + ",sig");
+					SetProperty("sensitiveurlparams", AttributeMatcher.IsNullOrEmpty(sensitiveParams) ? "sig" : sensitiveParams + ",sig");
 				}
 			}
 			try
@@ -1418,11 +1418,11 @@ namespace SharePointConnector
 					fileSystem = match.q(1);
 					remotePath = match.q(2);
 				}
-				if (AttributeMatcher.DT(fileSystem))
+				if (AttributeMatcher.IsNullOrEmpty(fileSystem))
 				{
 					throw new ProviderException("Please specify the filesystem for the URI (e.g. abfss://myfilesystem/myuri)");
 				}
-				if (AttributeMatcher.DT(account))
+				if (AttributeMatcher.IsNullOrEmpty(account))
 				{
 					throw new ProviderException("The AzureAccount connection property is required for connecting to Azure Data Lake Gen2 storage.");
 				}
@@ -1435,7 +1435,7 @@ namespace SharePointConnector
 				string root = StoragePathHelper.GetRootPrefix(uriText);
 				string prefix = ConnectionTypeRegistry.UriPrefixOf(kind);
 				string bucket = StringHelper.f(root, prefix.Length);
-				if (AttributeMatcher.DT(bucket))
+				if (AttributeMatcher.IsNullOrEmpty(bucket))
 				{
 					throw new ProviderException("The bucket name is required for connecting to storage.");
 				}

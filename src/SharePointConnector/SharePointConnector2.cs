@@ -26,14 +26,14 @@ namespace SharePointConnector {
          string siteEdition = AttributeMatcher.JL(command.GetInput("edition"), " ", "");
          bool useSSO = AttributeMatcher.gS(command.GetInput("usesso"), false);
          if ((useSSO == false)) {
-            if (((AttributeMatcher.DT(user) 
-                        || (AttributeMatcher.DT(password) 
-                        || AttributeMatcher.DT(siteURL))))) {
+            if (((AttributeMatcher.IsNullOrEmpty(user) 
+                        || (AttributeMatcher.IsNullOrEmpty(password) 
+                        || AttributeMatcher.IsNullOrEmpty(siteURL))))) {
                throw ErrorMessages3.CreateException("SharePoint Exception", "The user, password, or site URL cannot be empty.");
             }
          }
          if (((useSSO == true) 
-                     && AttributeMatcher.DT(siteURL))) {
+                     && AttributeMatcher.IsNullOrEmpty(siteURL))) {
             throw ErrorMessages3.CreateException("SharePoint Exception", "The site URL cannot be empty.");
          }
          string[] authInfo = null;
@@ -62,7 +62,7 @@ namespace SharePointConnector {
          client.e("SPOnlineAuth=true");
          client.f(password);
          string stsURL = command.GetInput("stsURL");
-         if ((!AttributeMatcher.DT(stsURL) 
+         if ((!AttributeMatcher.IsNullOrEmpty(stsURL) 
                      == true)) {
             client.e("SPOnlineSTS=" 
                         + stsURL);
@@ -70,7 +70,7 @@ namespace SharePointConnector {
          if ((useSSO == true)) {
             client.e("SPOnlineSSO=true");
             client.e("FollowRedirects=1");
-            string auth = (!AttributeMatcher.DT(command.GetInput("")) 
+            string auth = (!AttributeMatcher.IsNullOrEmpty(command.GetInput("")) 
                         ? command.GetInput("").ToLower() : "none");
             if ((((auth.Equals("negotiate") == true) 
                         || (auth.Equals("kerberos") == true)))) {
@@ -84,10 +84,10 @@ namespace SharePointConnector {
             client.e("UseSystemSSPI=True");
          }
          try {
-            if ((AttributeMatcher.DT(command.GetInput("logfile")) 
+            if ((AttributeMatcher.IsNullOrEmpty(command.GetInput("logfile")) 
                         == false)) {
                string log = client.e("RecordToString");
-               if ((AttributeMatcher.DT(log) == false)) {
+               if ((AttributeMatcher.IsNullOrEmpty(log) == false)) {
                   string id = command.GetInput("ConnectionId");
                   this._logger.Log(2, LogModules.N.L(id), (AttributeMatcher.fD(log) 
                               + "\r\n"));
@@ -123,10 +123,10 @@ namespace SharePointConnector {
          commonInfo.CopyFrom(command.GetInput());
          commonInfo.cB("authscheme", "NONE");
          string loginUrl = command.GetInput("SSOLoginUrl");
-         if (AttributeMatcher.DT(loginUrl)) {
+         if (AttributeMatcher.IsNullOrEmpty(loginUrl)) {
             throw new ParseException("SharePoint Exception", "The SSOLoginUrl must be specified to use SharePoint premise ADFS Authentication.");
          }
-         if (AttributeMatcher.DT(relyingParty)) {
+         if (AttributeMatcher.IsNullOrEmpty(relyingParty)) {
             throw new ParseException("SharePoint Exception", "The RelyingParty must be specified to use SharePoint premise ADFS Authentication.");
          }
          return FederatedAuthenticator.FetchSecurityTokens(user, password, siteURL, commonInfo, loginUrl, 
@@ -135,7 +135,7 @@ namespace SharePointConnector {
       
       private void WriteCookie(ConnectionContext command, string cookie, string expires) {
          command.SetOutput("cookie", cookie);
-         if (AttributeMatcher.DT(expires)) {
+         if (AttributeMatcher.IsNullOrEmpty(expires)) {
             command.SetOutput("expires", "");
          }
          else {

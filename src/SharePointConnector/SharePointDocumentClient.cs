@@ -822,7 +822,7 @@ namespace SharePointConnector {
                 }
                 else {
                     string docIdUrl = item.jlu("ows__dlc_DocIdUrl");
-                    if (!(AttributeMatcher.DT(docIdUrl)) && AttributeMatcher.Ia(docIdUrl, ", ", false)) {
+                    if (!(AttributeMatcher.IsNullOrEmpty(docIdUrl)) && AttributeMatcher.Ia(docIdUrl, ", ", false)) {
                         // The field holds "url, id", so the first part is the URL and the second
                         // the ID.
                         string[] parts = AttributeMatcher.NZ(docIdUrl, ", ");

@@ -218,7 +218,7 @@ namespace SharePointConnector {
 		}
 
 		internal void SplitTokens(string k,string m,StringList t) {
-			if (!AttributeMatcher.DT(k)) {
+			if (!AttributeMatcher.IsNullOrEmpty(k)) {
 				TextBuilder z = new TextBuilder();
 				LineReader aa = new LineReader(k,m);
 				t.Clear(); 
@@ -361,7 +361,7 @@ namespace SharePointConnector {
 		}
 
 		protected internal void SendRequestWithPaths(string k,string m) {
-			if (!AttributeMatcher.DT(m)) {
+			if (!AttributeMatcher.IsNullOrEmpty(m)) {
 				foreach (string af in AttributeMatcher.NZ(m,";")) {
 					AddPath(af);
 				}
@@ -403,7 +403,7 @@ namespace SharePointConnector {
 					}
 					throw new SoapException(909,aa.GetText());
 				}
-				else if (!AttributeMatcher.DT(base.GetResponseBody()) && ab is SoapException && ((SoapException) ab).GetErrorCode() == 201) {
+				else if (!AttributeMatcher.IsNullOrEmpty(base.GetResponseBody()) && ab is SoapException && ((SoapException) ab).GetErrorCode() == 201) {
 					throw new SoapException(910,"The response did not contain valid XML.");
 				}
 				else {
@@ -578,9 +578,9 @@ namespace SharePointConnector {
 			SecurityCookies.Clear();
 			SecurityCookiesExpiry.Clear();
 			string ap = an.GetHost();
-			if (!AttributeMatcher.DT(base.request.GetProxyServer())) {
+			if (!AttributeMatcher.IsNullOrEmpty(base.request.GetProxyServer())) {
 				if (!AttributeMatcher.gh(base.request.nh(),"TUNNEL")) {
-					if (AttributeMatcher.DT(base.request.GetProxyUser())) {
+					if (AttributeMatcher.IsNullOrEmpty(base.request.GetProxyUser())) {
 						ap = base.request.GetProxyServer();
 					}
 				}
@@ -675,7 +675,7 @@ namespace SharePointConnector {
 				SetAttachmentsEnabled(true);
 				AddPath("/RealmInfo/");
 				ReceiveResponse("post", m, k); 
-				if (AttributeMatcher.DT(attachments.Get(0).jlu("stsauthurl"))) {
+				if (AttributeMatcher.IsNullOrEmpty(attachments.Get(0).jlu("stsauthurl"))) {
 					throw new SoapException(913,"Unrecognized response when getting SharePoint online SSO authentication URL, please check your credentials.");
 				}
 				TextBuilder bp = new TextBuilder();
@@ -747,7 +747,7 @@ namespace SharePointConnector {
 				shouldParseResponse = false;
 				ReceiveResponse("post", m, k); 
 				string bs = ReadAssertion();
-				if (AttributeMatcher.DT(bs)) {
+				if (AttributeMatcher.IsNullOrEmpty(bs)) {
 					throw new SoapException(913,"0 Unrecognized response when getting Federated Active Directory authentication, please check your credentials.");
 				}
 				aa.Clear();
@@ -794,13 +794,13 @@ namespace SharePointConnector {
 				AddPath("/Envelope/Body/RequestSecurityTokenResponse/"); 
 				ReceiveResponse("post", m, k); 
 			}
-			if (AttributeMatcher.DT(attachments.Get(0).jlu("requestedsecuritytoken.binarysecuritytoken"))) {
+			if (AttributeMatcher.IsNullOrEmpty(attachments.Get(0).jlu("requestedsecuritytoken.binarysecuritytoken"))) {
 				throw new SoapException(913,"Unrecognized response when getting SharePoint online security cookies, please check your credentials.");
 			}
 			TextBuilder cf = new TextBuilder();
 			cf.AppendText("BPOSIDCRL ");
 			cf.AppendText(attachments.Get(0).jlu("requestedsecuritytoken.binarysecuritytoken"));
-			if (!AttributeMatcher.DT(attachments.Get(0).jlu("lifetime.expires"))) {
+			if (!AttributeMatcher.IsNullOrEmpty(attachments.Get(0).jlu("lifetime.expires"))) {
 				SecurityCookiesExpiry.AppendText(attachments.Get(0).jlu("lifetime.expires"));
 			}
 			if (AttributeMatcher.gS(context.GetInput("isofflinetestrequest"),false)) {
@@ -1125,11 +1125,11 @@ namespace SharePointConnector {
 			if (request == null) {
 				SetHttpRequest(CreateRequest());
 			}
-			string url = AttributeMatcher.DT(Setting(context, "SiteURL")) ? Setting(context, "URL") : Setting(context, "SiteURL");
-			if (!AttributeMatcher.DT(url)) {
+			string url = AttributeMatcher.IsNullOrEmpty(Setting(context, "SiteURL")) ? Setting(context, "URL") : Setting(context, "SiteURL");
+			if (!AttributeMatcher.IsNullOrEmpty(url)) {
 				SetSoapAction(url);
 			}
-			if (!AttributeMatcher.DT(Setting(context, "User"))) {
+			if (!AttributeMatcher.IsNullOrEmpty(Setting(context, "User"))) {
 				SetUsername(Setting(context, "User"));
 				SetPassword2(Setting(context, "Password"));
 			}
@@ -1137,7 +1137,7 @@ namespace SharePointConnector {
 
 		private static string Setting(ConnectionContext context, string name) {
 			string value = context.GetInput(name);
-			return AttributeMatcher.DT(value) ? context.ConnProps().jlu(name) : value;
+			return AttributeMatcher.IsNullOrEmpty(value) ? context.ConnProps().jlu(name) : value;
 		}
 
 		string IActionClient.GetLastRequest() {

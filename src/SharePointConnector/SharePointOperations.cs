@@ -12,7 +12,7 @@ namespace SharePointConnector
             SharePointClientBase cache = new SharePointClientBase(result, http);
             cache.Initialize();
             string listStr = result.GetInput("list");
-            if (AttributeMatcher.DT(listStr))
+            if (AttributeMatcher.IsNullOrEmpty(listStr))
             {
                 throw ErrorMessages3.CreateException("SharePointException", "A list name must be specified.");
             }
@@ -149,7 +149,7 @@ namespace SharePointConnector
             }
             // When no list is given, the library name is used instead. Both may be empty, and then
             // the empty value is passed on.
-            if (AttributeMatcher.DT(result.GetInput("list")))
+            if (AttributeMatcher.IsNullOrEmpty(result.GetInput("list")))
             {
                 webSearch.ApplyUsername(result.GetInput("library"));
             }
@@ -158,43 +158,43 @@ namespace SharePointConnector
                 webSearch.ApplyUsername(result.GetInput("list"));
             }
             string fields = result.GetInput("fields");
-            if (!AttributeMatcher.DT(fields))
+            if (!AttributeMatcher.IsNullOrEmpty(fields))
             {
                 // "*" means all fields and is sent as an empty IncludedFields. Otherwise spaces
                 // become underscores to match internal names, so "Due Date" becomes "Due_Date". A
                 // null or empty fields input is sent as is.
                 fields = fields.Equals("*") ? "" : result.GetInput("fields").Replace(" ", "_");
             }
-            if (!AttributeMatcher.DT(result.GetInput("viewid")))
+            if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("viewid")))
             {
                 webSearch.ApplySiteRoot("ViewId=" + result.GetInput("viewid"));
             }
-            if (!AttributeMatcher.DT(result.GetInput("queryoptions")))
+            if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("queryoptions")))
             {
                 webSearch.ApplySiteRoot("QueryOptions=" + result.GetInput("queryoptions"));
             }
-            if (!AttributeMatcher.DT(result.GetInput("subfolder")))
+            if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("subfolder")))
             {
                 webSearch.ApplySiteRoot("Subfolder=" + result.GetInput("subfolder"));
             }
-            if (!AttributeMatcher.DT(result.GetInput("expandrecurrence")))
+            if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("expandrecurrence")))
             {
                 webSearch.ApplySiteRoot("ExpandRecurrence=" + (AttributeMatcher.gS(result.GetInput("expandrecurrence"), false)).ToString());
             }
-            if (!AttributeMatcher.DT(result.GetInput("itemmarker")))
+            if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("itemmarker")))
             {
                 // The itemmarker input is the paging position returned in the itemmarker output of
                 // an earlier call. Passing it back continues from that page.
                 webSearch.SetMethodName(AttributeMatcher.DJ(result.GetInput("itemmarker")));
             }
-            if (!AttributeMatcher.DT(result.GetInput("filter")))
+            if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("filter")))
             {
                 webSearch.q(result.GetInput("filter"));
             }
             maxResults = -1;
             // maxresults only applies when no viewid is given, because a view carries its own row
             // limit. The value -1 means no RowLimit option is added.
-            if (!AttributeMatcher.DT(result.GetInput("maxresults")) && AttributeMatcher.DT(result.GetInput("viewid")))
+            if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("maxresults")) && AttributeMatcher.IsNullOrEmpty(result.GetInput("viewid")))
             {
                 maxResults = AttributeMatcher.NJ(result.GetInput("maxresults"));
             }
@@ -209,7 +209,7 @@ namespace SharePointConnector
 
             webSearch.ApplySiteRoot("IncludedFields=" + fields);
 
-            if (!AttributeMatcher.DT(result.GetInput("folderoption")))
+            if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("folderoption")))
             {
                 string tmpStr;
                 // An unknown folderoption value, like "filesandfolders", adds no Scope option. The
@@ -233,7 +233,7 @@ namespace SharePointConnector
             }
             try
             {
-                if (!AttributeMatcher.DT(httpCookie))
+                if (!AttributeMatcher.IsNullOrEmpty(httpCookie))
                 {
                     webSearch.ApplySiteRoot("HttpCookies=" + httpCookie);
                 }
@@ -263,7 +263,7 @@ namespace SharePointConnector
                 for (int j = 0; j < i1; j++)
                 {
                     string column = "ows_" + context.cd("internalname", j);
-                    if (!AttributeMatcher.DT(context.cd("internalname", j)) && fieldMap.ContainsKey(column.ToLower()))
+                    if (!AttributeMatcher.IsNullOrEmpty(context.cd("internalname", j)) && fieldMap.ContainsKey(column.ToLower()))
                     {
                         fieldMap.J(context.cd("internalname", j).ToLower(), fieldMap.G(column.ToLower()));
                     }
@@ -289,7 +289,7 @@ namespace SharePointConnector
         /// </summary>
         internal static string StripVersionSuffix(string value)
         {
-            if (AttributeMatcher.DT(value))
+            if (AttributeMatcher.IsNullOrEmpty(value))
             {
                 return value;
             }
@@ -323,7 +323,7 @@ namespace SharePointConnector
 
             // Moderation status 0, 1 and 2 map to Approved, Rejected and Pending. A non-numeric
             // value parses to -1, and that or any other number leaves moderationstatus unset.
-            if (!AttributeMatcher.DT(r2.jlu("ows__moderationstatus")))
+            if (!AttributeMatcher.IsNullOrEmpty(r2.jlu("ows__moderationstatus")))
             {
                 int moderationType = AttributeMatcher.go(r2.jlu("ows__moderationstatus"), -1);
 
@@ -442,7 +442,7 @@ namespace SharePointConnector
             string listname = result.GetInput("listname");
             string itemid = result.GetInput("itemid");
 
-            if (AttributeMatcher.DT(listname))
+            if (AttributeMatcher.IsNullOrEmpty(listname))
             {
                 throw ErrorMessages3.CreateException("SharePointException", "An list name must be specified.");
             }
@@ -450,7 +450,7 @@ namespace SharePointConnector
 
             // Without an item id, the assignments are read from the list itself. With one, they
             // are read from that item.
-            if (AttributeMatcher.DT(itemid))
+            if (AttributeMatcher.IsNullOrEmpty(itemid))
             {
                 relativeUrl = AttributeMatcher.DX(cache.GetWebApiUrl() + "/lists/getbytitle('{0}')/roleassignments", cache.EncodeUrlParts(new string[] { listname }));
             }
@@ -515,7 +515,7 @@ namespace SharePointConnector
             {
                 throw new SharePointException("07007", "SharePointException", "An ObjectType value must be one of web/list.");
             }
-            if (AttributeMatcher.DT(objectName) && AttributeMatcher.gh("list", objectType))
+            if (AttributeMatcher.IsNullOrEmpty(objectName) && AttributeMatcher.gh("list", objectType))
             {
                 throw ErrorMessages3.CreateException("SharePointException", "An ObjectName must be specified when the ObjectType is list.");
             }
@@ -591,24 +591,24 @@ namespace SharePointConnector
             // is. listname and principalId are then neither required nor checked.
             string deferred = result.GetInput("RoleDefinitionBindingsDeferred");
 
-            if (AttributeMatcher.DT(deferred))
+            if (AttributeMatcher.IsNullOrEmpty(deferred))
             {
                 string listname = result.GetInput("listname");
                 string itemid = result.GetInput("itemid");
                 string principalId = result.GetInput("principalId");
 
-                if (AttributeMatcher.DT(listname))
+                if (AttributeMatcher.IsNullOrEmpty(listname))
                 {
                     throw ErrorMessages3.CreateException("SharePointException", "An list name must be specified.");
                 }
-                if (AttributeMatcher.DT(principalId))
+                if (AttributeMatcher.IsNullOrEmpty(principalId))
                 {
                     throw ErrorMessages3.CreateException("SharePointException", "An RoleAssignment principal id must be specified.");
                 }
 
                 // The item path is used only when itemid is given. Otherwise the bindings are
                 // looked up on the list's role assignments.
-                if (AttributeMatcher.DT(itemid))
+                if (AttributeMatcher.IsNullOrEmpty(itemid))
                 {
                     deferred = AttributeMatcher.DX(cache.GetWebApiUrl() + "/lists/getbytitle('{0}')/roleassignments/getbyprincipalid({1})/RoleDefinitionBindings", cache.EncodeUrlParts(new string[] { listname, principalId }));
                 }
@@ -684,11 +684,11 @@ namespace SharePointConnector
                 client.SetFallbackSink(this);
                 // username takes precedence over groupname. When neither is given, the roles for
                 // the whole site are requested.
-                if (!AttributeMatcher.DT(result.GetInput("username")))
+                if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("username")))
                 {
                     client.gh(result.GetInput("username"));
                 }
-                else if (!AttributeMatcher.DT(result.GetInput("groupname")))
+                else if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("groupname")))
                 {
                     client.gJ(result.GetInput("groupname"));
                 }
@@ -863,11 +863,11 @@ namespace SharePointConnector
             }
             try
             {
-                if (!AttributeMatcher.DT(result.GetInput("group")))
+                if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("group")))
                 {
                     client.GetOptionValue("UserGroup=" + result.GetInput("group"));
                 }
-                if (!AttributeMatcher.DT(result.GetInput("role")))
+                if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("role")))
                 {
                     client.GetOptionValue("UserRole=" + result.GetInput("role"));
                 }
@@ -894,7 +894,7 @@ namespace SharePointConnector
         {
             JsonNodeBuilder r2 = result.GetOutput();
             r2.cB("isindomaingroup", r2.jlu("isdomaingroup"));
-            if (!AttributeMatcher.DT(r2.jlu("sid")))
+            if (!AttributeMatcher.IsNullOrEmpty(r2.jlu("sid")))
             {
                 r2.cB("securityid", r2.jlu("sid"));
             }
@@ -981,7 +981,7 @@ namespace SharePointConnector
             context = result;
             listName = result.GetInput("list");
             string viewid = result.GetInput("viewid");
-            if (AttributeMatcher.DT(listName))
+            if (AttributeMatcher.IsNullOrEmpty(listName))
             {
                 throw new SharePointException("07007", "SharePointException", ErrorMessages3.Format("The List must be specified to return Views."));
             }
@@ -998,13 +998,13 @@ namespace SharePointConnector
                 so.SetListName(listName);
                 // With a viewid, a single view is fetched, and the request object itself is added
                 // to views. Without one, the collection call reports each view through SinkValue.
-                if (!AttributeMatcher.DT(viewid))
+                if (!AttributeMatcher.IsNullOrEmpty(viewid))
                 {
                     so.SetMethodName(viewid);
                     so.GetView();
                     views.Add(so);
                 }
-                else if (!AttributeMatcher.DT(listName))
+                else if (!AttributeMatcher.IsNullOrEmpty(listName))
                 {
                     so.GetViewCollection();
                 }
@@ -1047,11 +1047,11 @@ namespace SharePointConnector
             result.SetOutput("name", r2.jlu("displayname"));
             // Fields and query are written only when present, so those columns may be absent from
             // a row.
-            if (!AttributeMatcher.DT(r2.jlu("viewfields")))
+            if (!AttributeMatcher.IsNullOrEmpty(r2.jlu("viewfields")))
             {
                 result.SetOutput("fields", r2.jlu("viewfields"));
             }
-            if (!AttributeMatcher.DT(r2.jlu("query")))
+            if (!AttributeMatcher.IsNullOrEmpty(r2.jlu("query")))
             {
                 result.SetOutput("query", r2.jlu("query"));
             }
@@ -1076,11 +1076,11 @@ namespace SharePointConnector
                 // even when the host name could not be extracted.
                 string realmcacheIdentifier = OAuthAuthorizer.RetrieveRealm(result, result.GetInput("siteURL"));
 
-                if (AttributeMatcher.DT(sharepointHostname))
+                if (AttributeMatcher.IsNullOrEmpty(sharepointHostname))
                 {
                     throw new ConnectorException("SharePoint Exception", "Retrieving SharePoint host name failed.");
                 }
-                if (AttributeMatcher.DT(realmcacheIdentifier))
+                if (AttributeMatcher.IsNullOrEmpty(realmcacheIdentifier))
                 {
                     throw new ConnectorException("SharePoint Exception", "Retrieving SharePoint realm failed.");
                 }

@@ -274,7 +274,7 @@ namespace SharePointConnector {
             } else {
                 string sheetName = this.host.GetSheetNameById(sheetIndex);
 
-                if (!AttributeMatcher.DT(sheetName)) {
+                if (!AttributeMatcher.IsNullOrEmpty(sheetName)) {
                     // A name scoped to a sheet is keyed as "SHEET!NAME", the same form DefineName
                     // writes.
                     key = (sheetName + "!" + name).ToUpper();
@@ -374,7 +374,7 @@ namespace SharePointConnector {
                             // Names whose text is empty or whose formula holds the invalid
                             // reference error are left out, so the three lists keep the same
                             // length.
-                            if (!AttributeMatcher.DT(name) && !AttributeMatcher.DT(formula) && !formula.Contains(ErrorValue.InvalidReference.GetText())) {
+                            if (!AttributeMatcher.IsNullOrEmpty(name) && !AttributeMatcher.IsNullOrEmpty(formula) && !formula.Contains(ErrorValue.InvalidReference.GetText())) {
                                 nameList.y(name);
                                 formulaList.y(formula);
                                 addressList.y(((NameReferenceNode)node).GetAddress());
@@ -486,10 +486,10 @@ namespace SharePointConnector {
             string key = name.ToUpper();
 
             // Names scoped to a sheet are keyed with the sheet name as prefix
-            if (!AttributeMatcher.DT(sheet)) {
+            if (!AttributeMatcher.IsNullOrEmpty(sheet)) {
                 string sheetName = host.GetSheetNameByIndex(SpreadsheetHelpers.ParseIntOrDefault(sheet, 0));
 
-                if (!AttributeMatcher.DT(sheetName)) {
+                if (!AttributeMatcher.IsNullOrEmpty(sheetName)) {
                     key = (sheetName + "!" + name).ToUpper();
                 }
             }

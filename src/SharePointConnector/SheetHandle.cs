@@ -127,7 +127,7 @@ namespace SharePointConnector {
 					}
 					num = this.cursor.CurrentRow();
 					num3 = this.cursor.CurrentColumn() - this.cursor.bounds.FirstColumn;
-					if (AttributeMatcher.DT(array[num3])) {
+					if (AttributeMatcher.IsNullOrEmpty(array[num3])) {
 						array[num3] = str;
 					} else if (!AttributeMatcher.gh(array[num3], str)) {
 						array[num3] = "string";
@@ -168,7 +168,7 @@ namespace SharePointConnector {
 			}
 			bool vertical = AttributeMatcher.gh(value, "vertical");
 			CellRange3 bounds;
-			if (AttributeMatcher.DT(this.options.MetadataFile)) {
+			if (AttributeMatcher.IsNullOrEmpty(this.options.MetadataFile)) {
 				bounds = CellRange3.Parse(this.driver.GetDimension());
 			} else {
 				CellRange3 configured = CellRange3.Parse(this.options.MetadataFile);
@@ -183,7 +183,7 @@ namespace SharePointConnector {
 				}
 				bounds = configured;
 			}
-			if (!AttributeMatcher.DT(this.range)) {
+			if (!AttributeMatcher.IsNullOrEmpty(this.range)) {
 				bounds = ExcelHelper.MergeSettings(CellRange3.Parse(this.range), bounds);
 			}
 			RangeCursor rangeCursor;

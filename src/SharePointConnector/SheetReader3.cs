@@ -84,9 +84,9 @@ namespace SharePointConnector {
             string text = name;
             // Resolves to a defined name only when the name is not a sheet name. A sheet name
             // wins, and an empty result keeps the input.
-            if (workbook != null && AttributeMatcher.DT(workbook.FindSheetTarget(name))) {
+            if (workbook != null && AttributeMatcher.IsNullOrEmpty(workbook.FindSheetTarget(name))) {
                 string text2 = workbook.ResolveDefinedName(name);
-                if (!AttributeMatcher.DT(text2)) text = text2;
+                if (!AttributeMatcher.IsNullOrEmpty(text2)) text = text2;
             }
             return text;
         }
@@ -134,7 +134,7 @@ namespace SharePointConnector {
         }
         
         /*方法*/public void SetDimensionRef(string reference) {
-            if (!AttributeMatcher.DT(reference)) {
+            if (!AttributeMatcher.IsNullOrEmpty(reference)) {
                 int[] array = SheetUtils.ParseDimension(reference);
                 this.dimension = new SheetDimension(array[0], array[1], array[2], array[3]);
             }
@@ -145,7 +145,7 @@ namespace SharePointConnector {
             // at a time.
             if (sheetReader != null) sheetReader.Close();
             string text = workbook.FindSheetTarget(sheetName);
-            if (AttributeMatcher.DT(text)) throw ExcelMessages.CreateException("", "Sheet is invalid: {0}", new object[] {
+            if (AttributeMatcher.IsNullOrEmpty(text)) throw ExcelMessages.CreateException("", "Sheet is invalid: {0}", new object[] {
                 sheetName
             });
             string target = relations.ResolveTarget(text);

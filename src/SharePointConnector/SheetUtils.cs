@@ -396,7 +396,7 @@ namespace SharePointConnector
         /// </summary>
         public static bool IsErrorCode(string text, string value)
         {
-            if (!AttributeMatcher.DT(text))
+            if (!AttributeMatcher.IsNullOrEmpty(text))
             {
                 string[] codes = SheetUtils.ErrorCodes;
                 for (int i = 0; i < codes.Length; i++)

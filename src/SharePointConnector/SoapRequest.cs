@@ -339,13 +339,13 @@ namespace SharePointConnector
 
 		public void HandleFault(ParseException e)
 		{
-			if (AttributeMatcher.DT(AttributeMatcher.fy(e)) || AttributeMatcher.gh("SuccessWithError",AttributeMatcher.fy(e)))
+			if (AttributeMatcher.IsNullOrEmpty(AttributeMatcher.fy(e)) || AttributeMatcher.gh("SuccessWithError",AttributeMatcher.fy(e)))
 			{
 				ErrorDetails soapfe = new ErrorDetails(request.h(),request);
 				soapfe.x(true);
 				soapfe.D(AttributeMatcher.fA(responseBuffer.GetAsciiString()));
 				string testc = soapfe.D();
-				if (AttributeMatcher.DT(testc))
+				if (AttributeMatcher.IsNullOrEmpty(testc))
 				{
 					if (AttributeMatcher.gh("SuccessWithError",AttributeMatcher.fy(e)))
 						return;
@@ -390,9 +390,9 @@ namespace SharePointConnector
 			connection.y(type);
 			try
 			{
-			if (pendingError == null && !AttributeMatcher.DT(svLocalFileName))
+			if (pendingError == null && !AttributeMatcher.IsNullOrEmpty(svLocalFileName))
 			{
-				if (AttributeMatcher.DT(AttributeMatcher.U(svLocalFileName)))
+				if (AttributeMatcher.IsNullOrEmpty(AttributeMatcher.U(svLocalFileName)))
 					svLocalFileName = AttributeMatcher.h(context.GetInput("localfile"), AttributeMatcher.D(context.GetInput("remotefile")));
 				DownloadOutputStreamToFile(svLocalFileName);
 			}
@@ -618,7 +618,7 @@ namespace SharePointConnector
 				throw new SoapException(171,"No method name. Please specify a valid MethodName.");
         	if (this.soap_methodUri.Length == 0)
 				throw new SoapException(172,"No method URI. Please specify a valid MethodURI.");
-			 if (AttributeMatcher.DT(GetEndpoint()))
+			 if (AttributeMatcher.IsNullOrEmpty(GetEndpoint()))
          		this.SetContentType(this.GetContentType());
 
 			string soap_prefix = this.GetSoapPrefix();
@@ -832,7 +832,7 @@ namespace SharePointConnector
 
 		public void AddPath(string d1)
 		{
-			if (!AttributeMatcher.DT(d1)){this.pathList.Add(d1);}
+			if (!AttributeMatcher.IsNullOrEmpty(d1)){this.pathList.Add(d1);}
 		}//AddPath
 
 		public void ClearPaths()

@@ -61,7 +61,7 @@ namespace SharePointConnector {
     /// <summary>Reads a date text into a serial number of the 1900 (or 1904) date system.</summary>
     public static bool TryParseDateValue(string text, double[] result, bool date1904) {
       DateTime value;
-      if (AttributeMatcher.DT(text)) return false;
+      if (AttributeMatcher.IsNullOrEmpty(text)) return false;
       if (!DateTime.TryParse(text.Trim(), CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out value)
           && !DateTime.TryParse(text.Trim(), CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out value)) {
         return false;
@@ -87,7 +87,7 @@ namespace SharePointConnector {
 
     // ---- cell types
     public static int ParseCellType(string name) {
-      if (AttributeMatcher.DT(name) || name == "number" || name == "general") return 1;
+      if (AttributeMatcher.IsNullOrEmpty(name) || name == "number" || name == "general") return 1;
       if (name == "date") return 6;
       if (name == "text") return 0;
       int i = Array.IndexOf(CellTypes, name);
@@ -113,7 +113,7 @@ namespace SharePointConnector {
       return struck ? 1 : 0;
     }
     private static int IndexOf(string[] names, string name) {
-      if (AttributeMatcher.DT(name)) return 0;
+      if (AttributeMatcher.IsNullOrEmpty(name)) return 0;
       for (int i = 1; i < names.Length; i++) if (names[i].Equals(name, StringComparison.OrdinalIgnoreCase)) return i;
       return 0;
     }

@@ -8,7 +8,7 @@ namespace SharePointConnector
         public static string[] ResolveFiles(string uri, JsonNodeBuilder connectionProps, bool hasExtension, char fileSeparator)
 		{
 			string[] result = null;
-			if (AttributeMatcher.DT(uri))
+			if (AttributeMatcher.IsNullOrEmpty(uri))
 			{
 				return result;
 			}
@@ -233,7 +233,7 @@ namespace SharePointConnector
 
 		public static string GetContainerName(string uri, IDataConnection conn)
 		{
-			if (AttributeMatcher.DT(uri))
+			if (AttributeMatcher.IsNullOrEmpty(uri))
 			{
 				return uri;
 			}
@@ -241,7 +241,7 @@ namespace SharePointConnector
 			StorageKind ds = ConnectionTypeRegistry.DetectConnectionType(fileDSN, conn);
 			string DSN = ConnectionTypeRegistry.UriPrefixOf(ds);
 			int dsnLength = DSN.Length;
-			if (!AttributeMatcher.DT(DSN) && AttributeMatcher.StartsWith(fileDSN, DSN, true))
+			if (!AttributeMatcher.IsNullOrEmpty(DSN) && AttributeMatcher.StartsWith(fileDSN, DSN, true))
 			{
 				uri = StringHelper.f(uri, dsnLength);
 			}
@@ -255,7 +255,7 @@ namespace SharePointConnector
 
         public static bool IsRemoteLocation(string U)
 		{
-			if (AttributeMatcher.DT(U))
+			if (AttributeMatcher.IsNullOrEmpty(U))
 			{
 				return false;
 			}
@@ -276,7 +276,7 @@ namespace SharePointConnector
 		{
 			DataTypeConverter.J(p, conn);
 			string uri = ResolveUri(conn, p);
-			bool bset = AttributeMatcher.DT(p.jlu("URI"));
+			bool bset = AttributeMatcher.IsNullOrEmpty(p.jlu("URI"));
 			if (uri.StartsWith("file://"))
 			{
 				uri = uri.Replace("file://", "");
@@ -296,7 +296,7 @@ namespace SharePointConnector
 			CopyProperty(conn, p, "user");
 			CopyProperty(conn, p, "password");
 			CopyProperty(conn, p, "StorageBaseURL");
-			if (AttributeMatcher.DT(p.jlu("StorageBaseURL")) && !AttributeMatcher.DT(conn.GetConnectionProperty("url")))
+			if (AttributeMatcher.IsNullOrEmpty(p.jlu("StorageBaseURL")) && !AttributeMatcher.IsNullOrEmpty(conn.GetConnectionProperty("url")))
 			{
 				p.cB("StorageBaseURL", conn.GetConnectionProperty("url"));
 			}
@@ -308,10 +308,10 @@ namespace SharePointConnector
 			CopyProperty(conn, p, "kerberostoken");
 			CopyProperty(conn, p, "QuoteCharacter");
 			CopyProperty(conn, p, "QuoteEscapeCharacter");
-			if (AttributeMatcher.DT(p.jlu("")))
+			if (AttributeMatcher.IsNullOrEmpty(p.jlu("")))
 			{
 				string authScheme = conn.GetConnectionProperty("authscheme");
-				if (!AttributeMatcher.DT(authScheme))
+				if (!AttributeMatcher.IsNullOrEmpty(authScheme))
 				{
 					if (authScheme.ToUpper().Equals("KERBEROSDELEGATION"))
 					{
@@ -345,22 +345,22 @@ namespace SharePointConnector
 			}
 			else if (bd == StorageKind.EXSharepointLiveTenant)
 			{
-				if (AttributeMatcher.DT(p.jlu("StorageBaseURL")) && !AttributeMatcher.DT(conn.GetConnectionProperty("SharepointUrl")))
+				if (AttributeMatcher.IsNullOrEmpty(p.jlu("StorageBaseURL")) && !AttributeMatcher.IsNullOrEmpty(conn.GetConnectionProperty("SharepointUrl")))
 				{
 					p.cB("StorageBaseURL", conn.GetConnectionProperty("SharepointUrl"));
 				}
 			}
 			else if (bd == StorageKind.EXSharepointOnline)
 			{
-				if (AttributeMatcher.DT(p.jlu("StorageBaseURL")) && !AttributeMatcher.DT(conn.GetConnectionProperty("SharepointUrl")))
+				if (AttributeMatcher.IsNullOrEmpty(p.jlu("StorageBaseURL")) && !AttributeMatcher.IsNullOrEmpty(conn.GetConnectionProperty("SharepointUrl")))
 				{
 					p.cB("StorageBaseURL", conn.GetConnectionProperty("SharepointUrl"));
 				}
-				if (AttributeMatcher.DT(p.jlu("sharepointedition")) && !AttributeMatcher.DT(conn.GetConnectionProperty("sharepointedition")))
+				if (AttributeMatcher.IsNullOrEmpty(p.jlu("sharepointedition")) && !AttributeMatcher.IsNullOrEmpty(conn.GetConnectionProperty("sharepointedition")))
 				{
 					p.cB("sharepointedition", conn.GetConnectionProperty("sharepointedition"));
 				}
-				if (AttributeMatcher.DT(p.jlu("StorageBaseURL")) || AttributeMatcher.DT(p.jlu("user")) || AttributeMatcher.DT(p.jlu("password")))
+				if (AttributeMatcher.IsNullOrEmpty(p.jlu("StorageBaseURL")) || AttributeMatcher.IsNullOrEmpty(p.jlu("user")) || AttributeMatcher.IsNullOrEmpty(p.jlu("password")))
 				{
 					throw new ParseException("500", "StorageBaseURL, User and Password are required to connect to Sharepoint SOAP service.");
 				}
@@ -371,7 +371,7 @@ namespace SharePointConnector
 				p.cB("URI", uri);
 				if (AttributeMatcher.gh(p.jlu(""), "OKTA") || AttributeMatcher.gh(p.jlu(""), "ADFS") || AttributeMatcher.gh(p.jlu(""), "OneLogin") || AttributeMatcher.gh(p.jlu(""), "PingFederate"))
 				{
-					if (!AttributeMatcher.DT(conn.GetConnectionProperty("SSOProperties")))
+					if (!AttributeMatcher.IsNullOrEmpty(conn.GetConnectionProperty("SSOProperties")))
 					{
 						ProviderSettings.LoadSsoProperties(conn, p);
 					}
@@ -413,7 +413,7 @@ namespace SharePointConnector
 			}
 			if (bd != StorageKind.EXUnknown && bd != StorageKind.EXLocalFile && bd != StorageKind.EXOpenStack && bd != StorageKind.EXOSS)
 			{
-				if (buri && !AttributeMatcher.DT(conn.GetConnectionProperty("_URI")))
+				if (buri && !AttributeMatcher.IsNullOrEmpty(conn.GetConnectionProperty("_URI")))
 				{
 					p.cB("URI", conn.GetConnectionProperty("_URI"));
 				}
@@ -432,7 +432,7 @@ namespace SharePointConnector
         private static void CopyProperty(IDataConnection conn, JsonNodeBuilder p, string kp)
 		{
 			string kv = conn.GetConnectionProperty(kp);
-			if (AttributeMatcher.DT(p.jlu(kp)) && !AttributeMatcher.DT(kv))
+			if (AttributeMatcher.IsNullOrEmpty(p.jlu(kp)) && !AttributeMatcher.IsNullOrEmpty(kv))
 			{
 				p.cB(kp, kv);
 			}
@@ -446,7 +446,7 @@ namespace SharePointConnector
         public static string[] ListFilesWithFilter(string uri, ConnectionContext op, JsonNodeBuilder connectionProps, bool hasExtension, char fileSep)
 		{
 			string[] results = ResolveFiles(uri, connectionProps, hasExtension, fileSep);
-			if (results != null || AttributeMatcher.DT(uri))
+			if (results != null || AttributeMatcher.IsNullOrEmpty(uri))
 			{
 				return results;
 			}
@@ -571,7 +571,7 @@ namespace SharePointConnector
 		{
 			string uriseparator = p.jlu("uriseparator");
 			string path = AttributeMatcher.JL(p.jlu("URI"), ConfigFile.e(), "/");
-			string[] uripart = (!AttributeMatcher.DT(uriseparator)) ? AttributeMatcher.NZ(path, uriseparator) : new string[1]
+			string[] uripart = (!AttributeMatcher.IsNullOrEmpty(uriseparator)) ? AttributeMatcher.NZ(path, uriseparator) : new string[1]
 			{
 				path
 			};
@@ -592,7 +592,7 @@ namespace SharePointConnector
 					{
 						string ext = ConnectionStringParser2.NormalizePathSeparators(cur);
 						start.jFF(ext);
-						if (!(AttributeMatcher.DT(ext) || ext.IndexOf('.') >= 0 || ext.EndsWith(ConfigFile.e()) || ext.EndsWith(ConfigFile.e() + "*")))
+						if (!(AttributeMatcher.IsNullOrEmpty(ext) || ext.IndexOf('.') >= 0 || ext.EndsWith(ConfigFile.e()) || ext.EndsWith(ConfigFile.e() + "*")))
 						{
 							start.jFF(AttributeMatcher.gZ(ext) ? ConfigFile.e() : "");
 						}
@@ -615,7 +615,7 @@ namespace SharePointConnector
 							}
 						}
 						start.jFF(cur);
-						if (!AttributeMatcher.DT(cur) && !bfile && !cur.EndsWith("/") && !cur.EndsWith("/*") && IsDirectoryPath(cur, op, p))
+						if (!AttributeMatcher.IsNullOrEmpty(cur) && !bfile && !cur.EndsWith("/") && !cur.EndsWith("/*") && IsDirectoryPath(cur, op, p))
 						{
 							start.jFF("/");
 						}
@@ -644,7 +644,7 @@ namespace SharePointConnector
 		public static bool IsDirectoryPath(string p, ConnectionContext t, JsonNodeBuilder connectionProperties)
 		{
 			p = AttributeMatcher.Dc(p);
-			if (AttributeMatcher.DT(p) || AttributeMatcher.IL(p, "/", false))
+			if (AttributeMatcher.IsNullOrEmpty(p) || AttributeMatcher.IL(p, "/", false))
 			{
 				return true;
 			}
@@ -696,7 +696,7 @@ namespace SharePointConnector
 
 		public static bool HasTrailingSeparator(string uri)
 		{
-			if (AttributeMatcher.DT(uri))
+			if (AttributeMatcher.IsNullOrEmpty(uri))
 			{
 				return false;
 			}
@@ -705,7 +705,7 @@ namespace SharePointConnector
 
 		public static bool HasLeadingSeparator(string uri)
 		{
-			if (AttributeMatcher.DT(uri))
+			if (AttributeMatcher.IsNullOrEmpty(uri))
 			{
 				return false;
 			}
@@ -719,7 +719,7 @@ namespace SharePointConnector
 
 		public static string AppendTrailingSlash(string uri, string fileSep)
 		{
-			if (AttributeMatcher.DT(uri))
+			if (AttributeMatcher.IsNullOrEmpty(uri))
 			{
 				return fileSep;
 			}

@@ -689,7 +689,7 @@ namespace SharePointConnector
 		{
 		  // Only the first column decides between named and positional form. Mixing forms is
 		  // rejected later.
-		  usesIndexParameters = AttributeMatcher.DT(((SqlGeneralColumn)columns.Get(0)).GetColumnName());
+		  usesIndexParameters = AttributeMatcher.IsNullOrEmpty(((SqlGeneralColumn)columns.Get(0)).GetColumnName());
 		}
 		if (usesIndexParameters)
 		{
@@ -698,7 +698,7 @@ namespace SharePointConnector
 		ValueMap<string, SqlValueExpression> paramsByName = new ValueMap<string, SqlValueExpression>();
 		foreach (SqlColumn col in columns)
 		{
-		  if (AttributeMatcher.DT(col.GetColumnName()))
+		  if (AttributeMatcher.IsNullOrEmpty(col.GetColumnName()))
 		  {
 			throw MessageFormatter.D("", "Error converting EXEC query to CALL syntax: {0}", new object[] {"Cannot mix named and positional EXEC parameters"});
 		  }
@@ -766,7 +766,7 @@ namespace SharePointConnector
 		  if (paramSize != 0)
 		  {
 			paramSize--;
-			if (!AttributeMatcher.DT(col.GetColumnName()))
+			if (!AttributeMatcher.IsNullOrEmpty(col.GetColumnName()))
 			{
 			  throw MessageFormatter.D("", "Error converting EXEC query to CALL syntax: {0}", new object[] {"Cannot mix named and positional EXEC parameters"});
 			}

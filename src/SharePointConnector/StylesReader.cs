@@ -53,7 +53,7 @@ namespace SharePointConnector
         public string GetFormatCodeAt(int index)
         {
             string formatId = (string)this.cellFormatIds.T(index);
-            if (AttributeMatcher.DT(formatId))
+            if (AttributeMatcher.IsNullOrEmpty(formatId))
             {
                 return null;
             }

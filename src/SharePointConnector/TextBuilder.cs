@@ -12,7 +12,7 @@ internal class TextBuilder{
 
 		public void Set(string s){
 			wbBuffer.K(0);
-			if (!AttributeMatcher.DT(s))
+			if (!AttributeMatcher.IsNullOrEmpty(s))
 				wbBuffer.jFF(s);
 		}//Set
 

@@ -16,7 +16,7 @@ namespace SharePointConnector {
         public string Detect(string value) {
             // Values for which DT returns true leave every flag unchanged and only report the
             // current type, so they never narrow a column.
-            if (!AttributeMatcher.DT(value)) {
+            if (!AttributeMatcher.IsNullOrEmpty(value)) {
                 
                 if (this.trackLength) {
                     if (value.Length > this.longestValue) {
@@ -563,7 +563,7 @@ namespace SharePointConnector {
         }
 
         private static CultureInfo ResolveCulture(string cultureName, CultureInfo fallback) {
-            if (!AttributeMatcher.DT(cultureName)) {
+            if (!AttributeMatcher.IsNullOrEmpty(cultureName)) {
                 // "Current" selects the current culture and "invariant" the invariant culture; any
                 // other name must be a valid culture name.
                 if (StringHelper.o(cultureName, "Current")) {

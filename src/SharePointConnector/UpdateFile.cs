@@ -18,15 +18,15 @@ namespace SharePointConnector {
 			description = context.GetInput("description");
 			canDownload = context.GetInput("CanDownload");
 			this.tags = context.GetInput("tags");
-			if (AttributeMatcher.DT(fileId)) {
+			if (AttributeMatcher.IsNullOrEmpty(fileId)) {
 				throw SearchErrorFactory.CreateError("Box | UpdateResource", "Column {0} is required", new object[]{"FileID"});
 			}
 			// At least one updatable field must be present, otherwise the request would carry an
 			// empty body.
-			if (AttributeMatcher.DT(newName) && AttributeMatcher.DT(parentId) && AttributeMatcher.DT(description) && AttributeMatcher.DT(canDownload) && AttributeMatcher.DT(this.tags)) {
+			if (AttributeMatcher.IsNullOrEmpty(newName) && AttributeMatcher.IsNullOrEmpty(parentId) && AttributeMatcher.IsNullOrEmpty(description) && AttributeMatcher.IsNullOrEmpty(canDownload) && AttributeMatcher.IsNullOrEmpty(this.tags)) {
 				throw new ParseException("UpdateFile", "At least 1 parameter needs to be specified to execute this operation!");
 			}
-			if (!AttributeMatcher.DT(this.tags)) {
+			if (!AttributeMatcher.IsNullOrEmpty(this.tags)) {
 				// Tags are given as a comma-separated string and are sent as an indexed array.
 				tagList = AttributeMatcher.NZ(this.tags, ",");
 			}
@@ -42,17 +42,17 @@ namespace SharePointConnector {
 		}
 		private string BuildBody() {
 			JsonBodyBuilder body = new JsonBodyBuilder();
-			if (!AttributeMatcher.DT(newName)) {
+			if (!AttributeMatcher.IsNullOrEmpty(newName)) {
 				// Values are wrapped in quotes, with backslashes and double quotes escaped.
 				body.h("/json/name", "\"" + EscapeJson(newName) + "\"", JsonPatchOperation.A);
 			}
-			if (!AttributeMatcher.DT(description)) {
+			if (!AttributeMatcher.IsNullOrEmpty(description)) {
 				body.h("/json/description", "\"" + EscapeJson(description) + "\"", JsonPatchOperation.A);
 			}
-			if (!AttributeMatcher.DT(parentId)) {
+			if (!AttributeMatcher.IsNullOrEmpty(parentId)) {
 				body.h("/json/parent/id", "\"" + parentId + "\"", JsonPatchOperation.A);
 			}
-			if (!AttributeMatcher.DT(canDownload)) {
+			if (!AttributeMatcher.IsNullOrEmpty(canDownload)) {
 				body.h("/json/permissions/can_download", "\"" + canDownload + "\"", JsonPatchOperation.A);
 			}
 			if (tagList != null && tagList.Length != 0) {

@@ -21,11 +21,11 @@ namespace SharePointConnector
 			try
 			{
 				client.h(context.GetInput("list"));
-				if (!AttributeMatcher.DT(context.GetInput("continueonerror")))
+				if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("continueonerror")))
 				{
 					client.e("ContinueOnError=" + context.GetInput("continueonerror"));
 				}
-				if (!AttributeMatcher.DT(context.GetInput("itemcount")))
+				if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("itemcount")))
 				{
 					this.itemCount = AttributeMatcher.NJ(context.GetInput("itemcount"));
 					for (int item = 0; item < this.itemCount; item++)
@@ -54,7 +54,7 @@ namespace SharePointConnector
 					client.o(item, 0);
 					client.T(item, "ID");
 					client.K(item, context.GetInput("itemid"));
-					if (!AttributeMatcher.DT(context.GetInput("fileref")))
+					if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("fileref")))
 					{
 						client.f(item, 2);
 						client.o(item, 1);
@@ -69,7 +69,7 @@ namespace SharePointConnector
 			catch (SoapException e)
 			{
 				ActionHelper.D(context, client, e);
-				if (AttributeMatcher.DT(context.GetInput("itemcount")) || e.GetErrorCode() != 909) ActionHelper.T(context, e);
+				if (AttributeMatcher.IsNullOrEmpty(context.GetInput("itemcount")) || e.GetErrorCode() != 909) ActionHelper.T(context, e);
 			}
 			catch (ConnectorException e) { ActionHelper.D(context, client, e); throw; }
 			ActionHelper.y(context, client);
@@ -83,7 +83,7 @@ namespace SharePointConnector
 			JsonNodeBuilder result = context.GetOutput();
 			if (this.itemCount > -1)
 			{
-				if (AttributeMatcher.DT(result.jlu("errortext")))
+				if (AttributeMatcher.IsNullOrEmpty(result.jlu("errortext")))
 				{
 					context.SetOutput("Success", "true");
 				}
@@ -95,7 +95,7 @@ namespace SharePointConnector
 			}
 			else
 			{
-				if (!AttributeMatcher.DT(result.jlu("errortext")))
+				if (!AttributeMatcher.IsNullOrEmpty(result.jlu("errortext")))
 				{
 					throw new ConnectorException("400", result.jlu("errortext"));
 				}

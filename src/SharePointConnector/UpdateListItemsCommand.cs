@@ -17,7 +17,7 @@ client.e("UsePlatformHTTPClient=true");
 ActionHelper.h("list", context);
 try {
 client.h(((System.String) context.GetInput("list")));
-if(!AttributeMatcher.DT(((System.String) context.GetInput("continueonerror")))) {
+if(!AttributeMatcher.IsNullOrEmpty(((System.String) context.GetInput("continueonerror")))) {
 client.e("ContinueOnError=" + ((System.String) context.GetInput("continueonerror")));
 }
 } catch(Exception ex) {
@@ -31,10 +31,10 @@ if(nameCount != valueCount) {
 throw ErrorMessages3.CreateException((System.String) "SharePoint Exception", (System.String) "Your parameter names and values must contain the same number of entries.");
 }
 try {
-if(!AttributeMatcher.DT(((System.String) context.GetInput("subfolder")))) {
+if(!AttributeMatcher.IsNullOrEmpty(((System.String) context.GetInput("subfolder")))) {
 client.e("Subfolder=" + ((System.String) context.GetInput("subfolder")));
 }
-if(!AttributeMatcher.DT(((System.String) context.GetInput("itemcount")))) {
+if(!AttributeMatcher.IsNullOrEmpty(((System.String) context.GetInput("itemcount")))) {
 // A non-numeric item count falls back to -1, which builds no items.
 itemCount = AttributeMatcher.go(((System.String) context.GetInput("itemcount")), -1);
 for(int item = 0; item < itemCount; item++) {
@@ -69,7 +69,7 @@ client.o();
 } catch(SoapException ex) {
 ActionHelper.D(context, client, ex);
 // In item-count mode a 909 fault is tolerated so per-item errors can be reported in the rows.
-if(AttributeMatcher.DT(((System.String) context.GetInput("itemcount"))) || ex.GetErrorCode() != 909) {
+if(AttributeMatcher.IsNullOrEmpty(((System.String) context.GetInput("itemcount"))) || ex.GetErrorCode() != 909) {
 ActionHelper.T(context, ex);
 }
 } catch(ParseException ex) {
@@ -86,7 +86,7 @@ JsonNodeBuilder item = context.GetOutput();
 context.SetOutput((System.String) "id", ((System.String) item.jlu("ows_id")));
 // itemCount stays -1 in single-item mode, which picks the simpler response below.
 if(itemCount > -1) {
-if(AttributeMatcher.DT(((System.String) item.jlu("errortext")))) {
+if(AttributeMatcher.IsNullOrEmpty(((System.String) item.jlu("errortext")))) {
 context.SetOutput((System.String) "Success", "true");
 }else{
 context.SetOutput((System.String) "Success", "false");

@@ -5,7 +5,7 @@ namespace SharePointConnector {
 	internal class UploadFile : ICommand, IAuthOperation {
 		public void Execute(ConnectionContext context) {
 			ConnectionContext2 connection = (ConnectionContext2)context.GetObject("connection");
-			if (!AttributeMatcher.DT(context.GetInput("FilePath"))) {
+			if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("FilePath"))) {
 				connection.f(EvdeFen.Sql.LogLevel.F, "UploadFile");
 			}
 			string url = "https://upload.box.com/api/2.0/files/content";
@@ -35,23 +35,23 @@ namespace SharePointConnector {
 			if (isNewVersion) {
 				// For a new version either source is enough, and a name is sent only when NewName
 				// is given.
-				if (AttributeMatcher.DT(filePath) && content == null) {
+				if (AttributeMatcher.IsNullOrEmpty(filePath) && content == null) {
 					throw SearchErrorFactory.CreateError("Box | UploadFile", "FilePath or Content must be specified to upload file.", System.Array.Empty<object>());
 				}
 				fileName = AttributeMatcher.gB(context.GetInput("NewName"), "");
-				if (!AttributeMatcher.DT(fileName)) {
+				if (!AttributeMatcher.IsNullOrEmpty(fileName)) {
 					attributes.AddPath("/json/name", fileName, JsonPatchOperation.A);
 				}
 			} else {
 				fileName = AttributeMatcher.gB(context.GetInput("FileName"), "");
 				// Without a FilePath, both Content and FileName are required, since a stream has
 				// no name of its own.
-				if (AttributeMatcher.DT(filePath)) {
-					if (content == null || AttributeMatcher.DT(fileName)) {
+				if (AttributeMatcher.IsNullOrEmpty(filePath)) {
+					if (content == null || AttributeMatcher.IsNullOrEmpty(fileName)) {
 						throw new ParseException("500", "FilePath, or FileName and Content must be specified to upload file.");
 					}
 				}
-				if (AttributeMatcher.DT(fileName) && !AttributeMatcher.DT(filePath)) {
+				if (AttributeMatcher.IsNullOrEmpty(fileName) && !AttributeMatcher.IsNullOrEmpty(filePath)) {
 					// When FileName is empty, the name is taken from the local path.
 					fileName = new ConfigFile(filePath).y();
 				}
@@ -76,23 +76,23 @@ namespace SharePointConnector {
 			request.AddHeader("Timeout", "0");
 			request.AddHeader("Proxy-Connection", "Keep-Alive");
 			asUserId = context.GetInput("AsUserId");
-			if (!AttributeMatcher.DT(asUserId)) {
+			if (!AttributeMatcher.IsNullOrEmpty(asUserId)) {
 				request.AddHeader("As-User", asUserId);
 			}
 			hash = context.GetInput("Hash");
-			if (!AttributeMatcher.DT(hash)) {
+			if (!AttributeMatcher.IsNullOrEmpty(hash)) {
 				request.AddHeader("content-md5", hash);
 			}
 			ifMatch = context.GetInput("IfMatch");
 			// if-match is sent only for new versions, so the upload applies only when the current
 			// version matches.
-			if (isNewVersion && !AttributeMatcher.DT(ifMatch)) {
+			if (isNewVersion && !AttributeMatcher.IsNullOrEmpty(ifMatch)) {
 				request.AddHeader("if-match", ifMatch);
 			}
 			call = new HttpCall(request);
 			call.D("attributes", attributes.ToString());
 			// A local FilePath takes precedence over the Content stream.
-			stream = AttributeMatcher.DT(filePath) ? content : (ByteSource2)FileSaver.o(context, filePath, 2);
+			stream = AttributeMatcher.IsNullOrEmpty(filePath) ? content : (ByteSource2)FileSaver.o(context, filePath, 2);
 			call.q("file", fileName, AttributeMatcher.T(stream));
 			try {
 				HttpResponseReader reader = new HttpResponseReader();

@@ -5,11 +5,11 @@ namespace SharePointConnector {
 	internal class UploadFileVersion : ICommand, IAuthOperation {
 		public void Execute(ConnectionContext context) {
 			ConnectionContext2 connection = (ConnectionContext2)context.GetObject("connection");
-			if (!AttributeMatcher.DT(context.GetInput("FilePath"))) {
+			if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("FilePath"))) {
 				connection.f(EvdeFen.Sql.LogLevel.F, "UploadFileVersion");
 			}
 			string fileId = context.GetInput("FileId");
-			if (AttributeMatcher.DT(fileId)) {
+			if (AttributeMatcher.IsNullOrEmpty(fileId)) {
 				throw new ParseException("500", "FileId is required.");
 			}
 			string url = AttributeMatcher.JL("https://upload.box.com/api/2.0/files/{file_id}/content", "{file_id}", fileId);

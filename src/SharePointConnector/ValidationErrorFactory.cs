@@ -23,7 +23,7 @@ namespace SharePointConnector
       if (code.Equals(ResourceHelper.F))
       {
         string localized = this.messages.D(message);
-        if (!AttributeMatcher.DT(localized))
+        if (!AttributeMatcher.IsNullOrEmpty(localized))
           result = localized;
       }
       return result;

@@ -579,7 +579,7 @@ namespace SharePointConnector {
 			// when the engine holds named formulas.
 			if (!this.fullSaveMode) {
 				// Another file than the one open gets a copy of it, rewritten in the same way.
-				System.Boolean copy = !AttributeMatcher.DT(fileName) && fileName != this.fileName;
+				System.Boolean copy = !AttributeMatcher.IsNullOrEmpty(fileName) && fileName != this.fileName;
 				if (copy) {
 					System.IO.File.Copy(this.fileName, fileName, true);
 					this.archive.SaveToFile(fileName);
@@ -739,7 +739,7 @@ namespace SharePointConnector {
 					System.Int32 ai = 0;
 					for (; (ai < name.o()); ai++) {
 						System.String s = "";
-						if (!AttributeMatcher.DT(((System.String)sheetNum.T(ai)))) {
+						if (!AttributeMatcher.IsNullOrEmpty(((System.String)sheetNum.T(ai)))) {
 							s = (("localSheetId=\"" + sheetNum.T(ai).ToString()) + "\" ");
 						}
 						// Name and formula text are XML-escaped, since either may hold &, < or
@@ -1500,9 +1500,9 @@ namespace SharePointConnector {
 			{
 				System.Int32 ai = 0;
 				for (; (ai < name.o()); ai++) {
-					if (!AttributeMatcher.DT(((System.String)sheetNum.T(ai)))) {
+					if (!AttributeMatcher.IsNullOrEmpty(((System.String)sheetNum.T(ai)))) {
 						System.String t = this.GetSheetName(SpreadsheetHelpers.ParseIntOrDefault(((System.String)sheetNum.T(ai)), 0));
-						if (!AttributeMatcher.DT(t)) {
+						if (!AttributeMatcher.IsNullOrEmpty(t)) {
 							sb.jFF(t);
 							sb.jFF("!");
 						}

@@ -31,7 +31,7 @@ namespace SharePointConnector{
         {
             // Sheet names are stored upper-cased, so the lookup ignores case; "Sheet1" and
             // "SHEET1" resolve to the same relationship id.
-            if (AttributeMatcher.DT(sheetName))
+            if (AttributeMatcher.IsNullOrEmpty(sheetName))
             {
                 throw new EngineException(553, "You must specify a sheet name");
             }

@@ -128,7 +128,7 @@ namespace SharePointConnector
         namedRanges = new ValueMap<String, String>();
         String list = this.driver.Configure("ListNamedRanges");
 
-        if (!AttributeMatcher.DT(list))
+        if (!AttributeMatcher.IsNullOrEmpty(list))
         {
           foreach (var entry in AttributeMatcher.NZ(list, ";"))
           {
@@ -376,7 +376,7 @@ namespace SharePointConnector
 
     public void OnFormulaError(int code, String message)
     {
-      if (!AttributeMatcher.DT(options.FileName))
+      if (!AttributeMatcher.IsNullOrEmpty(options.FileName))
       {
         LogManager.p(options.FileName).q(3, "Formula Error: {0}", new[] { message });
       }
@@ -384,7 +384,7 @@ namespace SharePointConnector
 
     public void OnCustomFunction(String name, String parameter, String[] arguments)
     {
-      if (!AttributeMatcher.DT(options.FileName))
+      if (!AttributeMatcher.IsNullOrEmpty(options.FileName))
       {
         LogManager.p(options.FileName).q(3, "Custom function: {0}, function parameter: {1}", new[] { name, parameter });
       }

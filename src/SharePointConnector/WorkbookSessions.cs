@@ -17,7 +17,7 @@ namespace SharePointConnector {
 			WorkbookSession2 session = null;
 			ConnectionOptions sessionOptions = options;
 			bool flag = alternateEngine;
-			if (!AttributeMatcher.DT(options.SheetName) && WorkbookSessions.sessions.ContainsKey(options.SheetName)) {
+			if (!AttributeMatcher.IsNullOrEmpty(options.SheetName) && WorkbookSessions.sessions.ContainsKey(options.SheetName)) {
 				session = WorkbookSessions.sessions.D(options.SheetName);
 			}
 			// A cached session on the alternate engine is replaced when the default engine is
@@ -30,7 +30,7 @@ namespace SharePointConnector {
 			if (session == null) {
 				session = WorkbookSessions.CreateSession(sessionOptions, flag);
 			}
-			if (!AttributeMatcher.DT(options.SheetName)) {
+			if (!AttributeMatcher.IsNullOrEmpty(options.SheetName)) {
 				// The session is registered under the handle from sessionOptions, which can differ
 				// from options.SheetName once the old options are reused.
 				WorkbookSessions.sessions.MI(sessionOptions.SheetName, session);
@@ -40,7 +40,7 @@ namespace SharePointConnector {
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		public static bool IsCached(string handle) {
-			return ! AttributeMatcher.DT(handle) && WorkbookSessions.sessions.ContainsKey(handle);
+			return ! AttributeMatcher.IsNullOrEmpty(handle) && WorkbookSessions.sessions.ContainsKey(handle);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]

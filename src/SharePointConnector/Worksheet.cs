@@ -1026,7 +1026,7 @@ namespace SharePointConnector
             this.relationships.Initialize(package.CreateEntryWriter(relationshipsPath));
          }
          string commentsPath = this.relationships.GetTargetByType( 4);
-         if (!AttributeMatcher.DT(commentsPath))
+         if (!AttributeMatcher.IsNullOrEmpty(commentsPath))
          {
             commentsPath = "xl" + StringHelper.f(commentsPath, commentsPath.LastIndexOf("/"));
             if (package.ContainsEntry(commentsPath))
@@ -1035,7 +1035,7 @@ namespace SharePointConnector
             }
          }
          string vmlPath = this.relationships.GetTargetByType( 6);
-         if (!AttributeMatcher.DT(vmlPath))
+         if (!AttributeMatcher.IsNullOrEmpty(vmlPath))
          {
             vmlPath = "xl/drawings" + StringHelper.f(vmlPath, vmlPath.LastIndexOf("/"));
             if (package.ContainsEntry(vmlPath))
@@ -1044,7 +1044,7 @@ namespace SharePointConnector
             }
          }
          string printerPath = this.relationships.GetTargetByType( 7);
-         if (!AttributeMatcher.DT(printerPath))
+         if (!AttributeMatcher.IsNullOrEmpty(printerPath))
          {
             printerPath = "xl/printerSettings" + StringHelper.f(printerPath, printerPath.LastIndexOf("/"));
             if (package.ContainsEntry(printerPath))
@@ -1064,7 +1064,7 @@ namespace SharePointConnector
             }
          }
          string drawingPath = this.relationships.GetTargetByType( 8);
-         if (!AttributeMatcher.DT(drawingPath))
+         if (!AttributeMatcher.IsNullOrEmpty(drawingPath))
          {
             drawingPath = "xl/drawings" + StringHelper.f(drawingPath, drawingPath.LastIndexOf("/"));
             if (package.ContainsEntry(drawingPath))
@@ -2130,7 +2130,7 @@ namespace SharePointConnector
                   string typeName = this.GetCurrentElementValue("t");
                   object sharedString = null;
                   int cellType = SpreadsheetHelpers.ParseCellType(typeName);
-                  if ((cellType ==  0) && (!AttributeMatcher.DT(this.cellValue)))
+                  if ((cellType ==  0) && (!AttributeMatcher.IsNullOrEmpty(this.cellValue)))
                   {
                      sharedString = this.sharedStrings.GetCell(int.Parse(this.cellValue));
                   }
@@ -2242,7 +2242,7 @@ namespace SharePointConnector
                   output.jFF(this.sheet.GetDataValidationsXml());
                }
                string pageMargins = this.GetElementXml("pageMargins");
-               if (AttributeMatcher.DT(pageMargins))
+               if (AttributeMatcher.IsNullOrEmpty(pageMargins))
                {
                   output.jFF("  <pageMargins left=\"0.7\" right=\"0.7\" top=\"0.75\" bottom=\"0.75\" header=\"0.3\" footer=\"0.3\" />");
                }
@@ -2366,7 +2366,7 @@ namespace SharePointConnector
                }
                string value = (string) this.sheet.values.GetValueAt(rowIndex[0], columnIndex[0]);
                CellFormat2 style;
-               if (AttributeMatcher.DT(value))
+               if (AttributeMatcher.IsNullOrEmpty(value))
                {
                   style = this.sheet.GetCellStyle(rowIndex[0], columnIndex[0]);
                }
@@ -2550,79 +2550,79 @@ namespace SharePointConnector
             if (this.GetElementXml("pageSetup").Length > 0)
             {
                output.jFF("<pageSetup");
-               if (!AttributeMatcher.DT(this.blackAndWhite))
+               if (!AttributeMatcher.IsNullOrEmpty(this.blackAndWhite))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" blackAndWhite=\"{0}\"", new string[] { this.blackAndWhite }));
                }
-               if (!AttributeMatcher.DT(this.cellComments))
+               if (!AttributeMatcher.IsNullOrEmpty(this.cellComments))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" cellComments=\"{0}\"", new string[] { this.cellComments }));
                }
-               if (!AttributeMatcher.DT(this.copies))
+               if (!AttributeMatcher.IsNullOrEmpty(this.copies))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" copies=\"{0}\"", new string[] { this.copies }));
                }
-               if (!AttributeMatcher.DT(this.draft))
+               if (!AttributeMatcher.IsNullOrEmpty(this.draft))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" draft=\"{0}\"", new string[] { this.draft }));
                }
-               if (!AttributeMatcher.DT(this.errors))
+               if (!AttributeMatcher.IsNullOrEmpty(this.errors))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" errors=\"{0}\"", new string[] { this.errors }));
                }
-               if (!AttributeMatcher.DT(this.firstPageNumber))
+               if (!AttributeMatcher.IsNullOrEmpty(this.firstPageNumber))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" firstPageNumber=\"{0}\"", new string[] { this.firstPageNumber }));
                }
-               if (!AttributeMatcher.DT(this.fitToHeight))
+               if (!AttributeMatcher.IsNullOrEmpty(this.fitToHeight))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" fitToHeight=\"{0}\"", new string[] { this.fitToHeight }));
                }
-               if (!AttributeMatcher.DT(this.fitToWidth))
+               if (!AttributeMatcher.IsNullOrEmpty(this.fitToWidth))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" fitToWidth=\"{0}\"", new string[] { this.fitToWidth }));
                }
-               if (!AttributeMatcher.DT(this.horizontalDpi))
+               if (!AttributeMatcher.IsNullOrEmpty(this.horizontalDpi))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" horizontalDpi=\"{0}\"", new string[] { this.horizontalDpi }));
                }
-               if (!AttributeMatcher.DT(this.pageSetupRelId))
+               if (!AttributeMatcher.IsNullOrEmpty(this.pageSetupRelId))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" r:id=\"{0}\"", new string[] { this.pageSetupRelId }));
                }
-               if (!AttributeMatcher.DT(this.orientation))
+               if (!AttributeMatcher.IsNullOrEmpty(this.orientation))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" orientation=\"{0}\"", new string[] { this.orientation }));
                }
-               if (!AttributeMatcher.DT(this.pageOrder))
+               if (!AttributeMatcher.IsNullOrEmpty(this.pageOrder))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" pageOrder=\"{0}\"", new string[] { this.pageOrder }));
                }
-               if (!AttributeMatcher.DT(this.paperHeight))
+               if (!AttributeMatcher.IsNullOrEmpty(this.paperHeight))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" paperHeight=\"{0}\"", new string[] { this.paperHeight }));
                }
-               if (!AttributeMatcher.DT(this.paperSize))
+               if (!AttributeMatcher.IsNullOrEmpty(this.paperSize))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" paperSize=\"{0}\"", new string[] { this.paperSize }));
                }
-               if (!AttributeMatcher.DT(this.paperWidth))
+               if (!AttributeMatcher.IsNullOrEmpty(this.paperWidth))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" paperWidth=\"{0}\"", new string[] { this.paperWidth }));
                }
-               if (!AttributeMatcher.DT(this.scale))
+               if (!AttributeMatcher.IsNullOrEmpty(this.scale))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" scale=\"{0}\"", new string[] { this.scale }));
                }
-               if (!AttributeMatcher.DT(this.useFirstPageNumber))
+               if (!AttributeMatcher.IsNullOrEmpty(this.useFirstPageNumber))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" useFirstPageNumber=\"{0}\"", new string[] { this.useFirstPageNumber }));
                }
-               if (!AttributeMatcher.DT(this.usePrinterDefaults))
+               if (!AttributeMatcher.IsNullOrEmpty(this.usePrinterDefaults))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" usePrinterDefaults=\"{0}\"", new string[] { this.usePrinterDefaults }));
                }
-               if (!AttributeMatcher.DT(this.verticalDpi))
+               if (!AttributeMatcher.IsNullOrEmpty(this.verticalDpi))
                {
                   output.jFF(SpreadsheetHelpers.FormatWith(" verticalDpi=\"{0}\"", new string[] { this.verticalDpi }));
                }

@@ -328,7 +328,7 @@ namespace SharePointConnector
 					// A new wildcard row starts only when the wildcard path differs from the row
 					// currently open. Any waiting row is flushed first so rows come out in
 					// document order.
-					if (!AttributeMatcher.DT(wildcardPath) && !PathBuilder.o(this.Writer.D(), wildcardPath))
+					if (!AttributeMatcher.IsNullOrEmpty(wildcardPath) && !PathBuilder.o(this.Writer.D(), wildcardPath))
 					{
 						this.FlushPending();
 						this.Writer.h(wildcardPath);
@@ -709,7 +709,7 @@ namespace SharePointConnector
 		/// </summary>
 		protected internal void EnsurePageProvider()
 		{
-			if (!this.PageProviderSet && !AttributeMatcher.DT(this.ValueText))
+			if (!this.PageProviderSet && !AttributeMatcher.IsNullOrEmpty(this.ValueText))
 			{
 				((IPageProvider)this.Context.GetObject("PAGEPROVIDER")).jSk(AttributeMatcher.DM(this.PageFormat, this.ValueText));
 				this.PageProviderSet = true;

@@ -300,7 +300,7 @@ namespace SharePointConnector
 				TextBuffer buffer = new TextBuffer();
 				// Each list is joined with no separator, and a non-empty wrapperElement wraps the
 				// whole result in one element.
-				bool flag = !AttributeMatcher.DT(this.wrapperElement);
+				bool flag = !AttributeMatcher.IsNullOrEmpty(this.wrapperElement);
 				if (flag)
 				{
 					buffer.jFF("<").jFF(this.wrapperElement).jFF(">");

@@ -32,7 +32,7 @@ namespace SharePointConnector
 
 		public static string NormalizePathSegments(string path, bool removeZeroIndex)
 		{
-			if (AttributeMatcher.DT(path))
+			if (AttributeMatcher.IsNullOrEmpty(path))
 			{
 				return "";
 			}
@@ -58,7 +58,7 @@ namespace SharePointConnector
 			path = "";
 			for (int i = 0; i < array.Length; i++)
 			{
-				if (!AttributeMatcher.DT(array[i]))
+				if (!AttributeMatcher.IsNullOrEmpty(array[i]))
 				{
 					int num = array[i].IndexOf(':');
 					string str = array[i];

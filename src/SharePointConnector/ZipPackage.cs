@@ -69,7 +69,7 @@ namespace SharePointConnector {
     }
 
     private ZipArchive OpenRead() {
-      if (!AttributeMatcher.DT(archivePath)) {
+      if (!AttributeMatcher.IsNullOrEmpty(archivePath)) {
         if (!File.Exists(archivePath)) throw new EngineException(501, "File not found: " + archivePath);
         return new ZipArchive(new FileStream(archivePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), ZipArchiveMode.Read, false);
       }
@@ -148,7 +148,7 @@ namespace SharePointConnector {
     public void i() {
       Stream target;
       bool close = true;
-      if (!AttributeMatcher.DT(archivePath)) {
+      if (!AttributeMatcher.IsNullOrEmpty(archivePath)) {
         if (File.Exists(archivePath) && !overwrite) throw new EngineException(514, "The specified file exists and Overwrite is set to False.");
         target = new FileStream(archivePath, FileMode.Create, FileAccess.Write);
       } else if (archiveStream != null) {
@@ -167,7 +167,7 @@ namespace SharePointConnector {
     }
 
     private ZipArchive OpenUpdate() {
-      if (!AttributeMatcher.DT(archivePath)) {
+      if (!AttributeMatcher.IsNullOrEmpty(archivePath)) {
         return new ZipArchive(new FileStream(archivePath, FileMode.OpenOrCreate, FileAccess.ReadWrite), ZipArchiveMode.Update, false);
       }
       if (archiveStream != null) return new ZipArchive(archiveStream, ZipArchiveMode.Update, true);

@@ -45,11 +45,11 @@ namespace SharePointConnector
 
 			// Add scopes
 			string scope = conn.GetConnectionProperty("scope");
-			if (AttributeMatcher.DT(scope))
+			if (AttributeMatcher.IsNullOrEmpty(scope))
 			{
 				scope = context.GetInput("scope");
 			}
-			if (!AttributeMatcher.DT(scope))
+			if (!AttributeMatcher.IsNullOrEmpty(scope))
 			{
 				jWTMessageBuildingDriver.ua().J("scope", scope);
 			}
@@ -172,16 +172,16 @@ namespace SharePointConnector
 			{
 				//Check precondition Document has <AttributeName> element
 				string attributeValue = coreProperties.jlu(this.name);
-				if (AttributeMatcher.DT(attributeValue))
+				if (AttributeMatcher.IsNullOrEmpty(attributeValue))
 				{
 					// An empty value is accepted when there is a default, and it is not checked
 					// against the list.
-					if (AttributeMatcher.DT(this.defaultValue))
+					if (AttributeMatcher.IsNullOrEmpty(this.defaultValue))
 					{
 						throw new ParseException("300", AttributeMatcher.DM("The attribute {0} is required by GetOAuthAuthorizationURL.", this.name));
 					}
 				}
-				else if (!AttributeMatcher.DT(this.allowedValues))
+				else if (!AttributeMatcher.IsNullOrEmpty(this.allowedValues))
 				{
 					bool find = false;
 					IEnumerator<string> it = ((IEnumerable<string>)AttributeMatcher.In(this.allowedValues, true, ",")).GetEnumerator();

@@ -193,7 +193,7 @@ namespace SharePointConnector {
             if (includeDefinedNames)
             {
                 string target = this.FindSheetTarget(name);
-                if (!AttributeMatcher.DT(target))
+                if (!AttributeMatcher.IsNullOrEmpty(target))
                 {
                     return target;
                 }
@@ -236,7 +236,7 @@ namespace SharePointConnector {
                 sheet.name = sheetName;
                 sheet.sheetId = sheetId;
                 sheet.relationId = relationId;
-                if (!AttributeMatcher.DT(visibility) && AttributeMatcher.gh(visibility, "hidden"))
+                if (!AttributeMatcher.IsNullOrEmpty(visibility) && AttributeMatcher.gh(visibility, "hidden"))
                 {
                     sheet.isHidden = true;
                 }
@@ -309,7 +309,7 @@ namespace SharePointConnector {
                             return info.reference;
                         }
                     }
-                    else if (AttributeMatcher.DT(info.localSheetId))
+                    else if (AttributeMatcher.IsNullOrEmpty(info.localSheetId))
                     {
                         return info.reference;
                     }
@@ -330,7 +330,7 @@ namespace SharePointConnector {
                     TextBuffer key = new TextBuffer();
                     if (!info.isHiddenFlag && this.IsValidReference(info.reference, info.localSheetId))
                     {
-                        if (AttributeMatcher.DT(info.localSheetId))
+                        if (AttributeMatcher.IsNullOrEmpty(info.localSheetId))
                         {
                             key.jFF(info.name);
                         }
@@ -370,7 +370,7 @@ namespace SharePointConnector {
                 if (separator != -1 && !reference.Contains("#REF!"))
                 {
                     string sheetName = SheetUtils.UnquoteSheetName(StringHelper.f(reference, 0, separator));
-                    if (!AttributeMatcher.DT(localSheetId) && !AttributeMatcher.gh(sheetName, this.sheets.Get(AttributeMatcher.NJ(localSheetId)).name))
+                    if (!AttributeMatcher.IsNullOrEmpty(localSheetId) && !AttributeMatcher.gh(sheetName, this.sheets.Get(AttributeMatcher.NJ(localSheetId)).name))
                     {
                         return false;
                     }
@@ -631,7 +631,7 @@ namespace SharePointConnector {
         public string GetNumberFormat(int styleIndex)
         {
             string formatId = (string) this.cellFormats.T(styleIndex);
-            if (AttributeMatcher.DT(formatId))
+            if (AttributeMatcher.IsNullOrEmpty(formatId))
             {
                 return null;
             }
@@ -647,7 +647,7 @@ namespace SharePointConnector {
         public int GetFormatType(int styleIndex)
         {
             string formatId = (string) this.cellFormats.T(styleIndex);
-            if (AttributeMatcher.DT(formatId))
+            if (AttributeMatcher.IsNullOrEmpty(formatId))
             {
                 return 16;
             }
