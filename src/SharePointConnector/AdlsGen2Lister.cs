@@ -47,7 +47,7 @@ namespace SharePointConnector
 
 			/* If we attempted to list the 'path' as a file and it exists in our results,
 			return the original list. Otherwise it results in duplicate entries. */
-			if (results.GetCount() == 1 && !results.Get(0).IsCachingDisabled() && AttributeMatcher.gh(results.Get(0).GetUri(), p_path))
+			if (results.GetCount() == 1 && !results.Get(0).IsCachingDisabled() && AttributeMatcher.EqualsIgnoreCase(results.Get(0).GetUri(), p_path))
 			{
 				return ConnectionStringParser2.BuildFileFilter(connection);
 			}

@@ -32,7 +32,7 @@ namespace SharePointConnector
 
 		private static string GetDfsDomain(string p_endpoint)
 		{
-			if (AttributeMatcher.gh(p_endpoint, "USGOVT"))
+			if (AttributeMatcher.EqualsIgnoreCase(p_endpoint, "USGOVT"))
 			{
 				return "dfs.core.usgovcloudapi.net";
 			}

@@ -17,15 +17,14 @@ namespace SharePointConnector {
     public static bool IsDirectory(string path) { return !IsNullOrEmpty(path) && Directory.Exists(path); }
     public static bool IsQuestionMark(string s) { return "?".Equals(s); }
     /// <summary>True for a value that is set and not false ("false", "0"): a flag that is on, a path that was found.</summary>
-    public static bool IsTrue(string s) { return !IsNullOrEmpty(s) && !gh(s.Trim(), "false") && s.Trim() != "0"; }
+    public static bool IsTrue(string s) { return !IsNullOrEmpty(s) && !EqualsIgnoreCase(s.Trim(), "false") && s.Trim() != "0"; }
     public static bool IsHidden(string name) { return !IsNullOrEmpty(name) && name.StartsWith("_"); }
     public static bool fI(string s) { double d; return !IsNullOrEmpty(s) && double.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d); }
     public static bool Nh(char c) { return char.IsLetter(c); }
 
     // ---- comparisons
-    public static bool gh(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
-    public static bool EqualsIgnoreCase(string a, string b) { return gh(a, b); }
-    public static bool AreEqual(string a, string b) { return gh(a, b); }
+    public static bool EqualsIgnoreCase(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
+    public static bool AreEqual(string a, string b) { return EqualsIgnoreCase(a, b); }
     public static bool gJ(string a, string b) { return string.Equals(a, b, StringComparison.Ordinal); }
     public static bool gX(string a, string b) { return gJ(a, b); }
     public static int NU(string a, string b) { return string.CompareOrdinal(a, b); }
@@ -75,8 +74,8 @@ namespace SharePointConnector {
     public static bool ToBoolean(string s, bool def) {
       if (IsNullOrEmpty(s)) return def;
       s = s.Trim();
-      if (gh(s, "true") || gh(s, "yes") || s == "1" || gh(s, "on")) return true;
-      if (gh(s, "false") || gh(s, "no") || s == "0" || gh(s, "off")) return false;
+      if (EqualsIgnoreCase(s, "true") || EqualsIgnoreCase(s, "yes") || s == "1" || EqualsIgnoreCase(s, "on")) return true;
+      if (EqualsIgnoreCase(s, "false") || EqualsIgnoreCase(s, "no") || s == "0" || EqualsIgnoreCase(s, "off")) return false;
       return def;
     }
     public static int go(string s, int def) {

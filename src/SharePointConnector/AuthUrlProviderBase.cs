@@ -25,7 +25,7 @@ namespace SharePointConnector
             ConnectionContext exchange = new ConnectionContext(profile.Authorize(context));
             exchange.SetObject("connection", context.GetObject("connection"));
             CodeChallengeSource source = CodeChallengeSource.OZ(exchange);
-            source.dJ(AttributeMatcher.gh(exchange.GetInput("AuthScheme"), "OAuthPKCE"));
+            source.dJ(AttributeMatcher.EqualsIgnoreCase(exchange.GetInput("AuthScheme"), "OAuthPKCE"));
             source.df("SHA256");
             context.SetOutput("url", OAuthFlowHelper.GetAuthorizationUrl(source, exchange, true));
             if (source.IsPkce())

@@ -12,7 +12,7 @@ namespace SharePointConnector
         /// </summary>
         public static bool K(bool schemeGiven, string scheme, string authScheme, string credential)
         {
-            return schemeGiven ? AttributeMatcher.gh(authScheme, scheme) : !AttributeMatcher.IsNullOrEmpty(credential);
+            return schemeGiven ? AttributeMatcher.EqualsIgnoreCase(authScheme, scheme) : !AttributeMatcher.IsNullOrEmpty(credential);
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace SharePointConnector
             }
             foreach (string scheme in schemes)
             {
-                if (AttributeMatcher.gh(authScheme, scheme))
+                if (AttributeMatcher.EqualsIgnoreCase(authScheme, scheme))
                 {
                     return true;
                 }

@@ -271,7 +271,7 @@ namespace SharePointConnector
 				// allows any value.
 				foreach (string text in AttributeMatcher.NZ(allowedValues, ","))
 				{
-					flag = flag || AttributeMatcher.gh(text, url);
+					flag = flag || AttributeMatcher.EqualsIgnoreCase(text, url);
 				}
 
 				if (!flag)

@@ -70,7 +70,7 @@ namespace SharePointConnector
                         {
                             settings.SetValue(AwsConfigFileReader.PropertyNames.D(item), import.GetValue(key, item));
                         }
-                        else if ("credential_source".Equals(item) && AttributeMatcher.gh("Ec2InstanceMetadata", import.GetValue(key, item)))
+                        else if ("credential_source".Equals(item) && AttributeMatcher.EqualsIgnoreCase("Ec2InstanceMetadata", import.GetValue(key, item)))
                         {
                             settings.SetValue("UseEC2Roles", "true");
                         }

@@ -42,7 +42,7 @@ namespace SharePointConnector {
       AttributeMatcher.f(settings, new string[]{}, new string[]{ }, new string[]{"/json/__type",}, new string[]{"ExpiredTokenException",}, "CONTAINS");
       AuthMode authMode = ProviderSettings.GetProviderType(connection);
       bool useOriginalCredentials = AttributeMatcher.gS(settings.jlu("UseOriginalCredentials"), false);
-      if(AttributeMatcher.gh(authScheme, "AwsEC2Roles") || GetProfileBool(connection, profile, "UseEC2Roles", false)) {
+      if(AttributeMatcher.EqualsIgnoreCase(authScheme, "AwsEC2Roles") || GetProfileBool(connection, profile, "UseEC2Roles", false)) {
        bool hasSessionToken = !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("_sessiontoken"));
 
         if (useOriginalCredentials || !hasSessionToken)
@@ -58,7 +58,7 @@ namespace SharePointConnector {
         settings.cB("RoleArn", settings.jlu("RoleARN"));
         settings.cB("TemporaryCredentials", "true");
         ApplySamlCredentials(connection, settings);
-      } else if(AttributeMatcher.gh(authScheme, "AwsCognitoBasic") || AttributeMatcher.gh(authScheme, "AwsCognitoSrp")) {
+      } else if(AttributeMatcher.EqualsIgnoreCase(authScheme, "AwsCognitoBasic") || AttributeMatcher.EqualsIgnoreCase(authScheme, "AwsCognitoSrp")) {
         ApplyCognitoCredentials(connection);
       } else {
         if(AttributeMatcher.IsNullOrEmpty(settings.jlu("AccessKey")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("user"))) {
@@ -134,7 +134,7 @@ namespace SharePointConnector {
     public static AwsConfigFileReader.ProfileSettings LoadCredentialsProfile(ConnectionContext2 connection) {
       String credentialsFile = connection.GetConnectionProperty("AWSCredentialsFile");
       string authScheme = connection.GetConnectionProperty("authscheme");
-      if(AttributeMatcher.IsNullOrEmpty(credentialsFile) && AttributeMatcher.gh(authScheme, "AWSCredentialsFile")) {
+      if(AttributeMatcher.IsNullOrEmpty(credentialsFile) && AttributeMatcher.EqualsIgnoreCase(authScheme, "AWSCredentialsFile")) {
         credentialsFile = System.IO.Directory.GetParent(Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData)).FullName;
         if(Environment.OSVersion.Version.Major >= 6) {
           credentialsFile = System.IO.Directory.GetParent(credentialsFile).ToString();
@@ -430,7 +430,7 @@ namespace SharePointConnector {
         reader.Select(root + "/Assertion/AttributeStatement/[" + (statement + 1) + "]");
         int attributeCount = reader.v();
         for(int attribute = 0; attribute < attributeCount; attribute++) {
-          if(AttributeMatcher.gh("Name", reader.GetAttributeName(attribute)) && AttributeMatcher.gh("https://aws.amazon.com/SAML/Attributes/Role", reader.e(attribute))) {
+          if(AttributeMatcher.EqualsIgnoreCase("Name", reader.GetAttributeName(attribute)) && AttributeMatcher.EqualsIgnoreCase("https://aws.amazon.com/SAML/Attributes/Role", reader.e(attribute))) {
             found = true;
             break;
           }

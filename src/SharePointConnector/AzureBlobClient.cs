@@ -156,15 +156,15 @@ namespace SharePointConnector
             string environment = AttributeMatcher.gB(props.GetProperty("AzureEnvironment"), "GLOBAL");
             string endpoint = ".core.windows.net";
 
-            if (AttributeMatcher.gh(environment, "USGOVT") || AttributeMatcher.gh(environment, "USGOVTDOD"))
+            if (AttributeMatcher.EqualsIgnoreCase(environment, "USGOVT") || AttributeMatcher.EqualsIgnoreCase(environment, "USGOVTDOD"))
             {
                 endpoint = ".core.usgovcloudapi.net";
             }
-            else if (AttributeMatcher.gh(environment, "GERMANY"))
+            else if (AttributeMatcher.EqualsIgnoreCase(environment, "GERMANY"))
             {
                 endpoint = ".core.cloudapi.de";
             }
-            else if (AttributeMatcher.gh(environment, "CHINA"))
+            else if (AttributeMatcher.EqualsIgnoreCase(environment, "CHINA"))
             {
                 endpoint = ".core.chinacloudapi.cn";
             }

@@ -44,7 +44,7 @@ namespace SharePointConnector
             if (setting.IndexOf('=') < 0)
             {
                 string name = setting.Trim();
-                if (AttributeMatcher.gh(name, "PrefixCount"))
+                if (AttributeMatcher.EqualsIgnoreCase(name, "PrefixCount"))
                 {
                     return prefixes.GetCount().ToString(CultureInfo.InvariantCulture);
                 }
@@ -490,7 +490,7 @@ namespace SharePointConnector
             while (names.HasValue())
             {
                 string candidate = (string) names.GetValue();
-                if (AttributeMatcher.gh(candidate, name))
+                if (AttributeMatcher.EqualsIgnoreCase(candidate, name))
                 {
                     return (string) headers.G(candidate);
                 }

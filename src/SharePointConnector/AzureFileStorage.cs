@@ -200,15 +200,15 @@ namespace SharePointConnector
 			string env = AttributeMatcher.gB(p_conn.GetProperty("AzureEnvironment"), "GLOBAL");
 			string endpoint = ".core.windows.net";
 
-			if (AttributeMatcher.gh(env, "USGOVT") || AttributeMatcher.gh(env, "USGOVTDOD"))
+			if (AttributeMatcher.EqualsIgnoreCase(env, "USGOVT") || AttributeMatcher.EqualsIgnoreCase(env, "USGOVTDOD"))
 			{
 				endpoint = ".core.usgovcloudapi.net";
 			}
-			else if (AttributeMatcher.gh(env, "GERMANY"))
+			else if (AttributeMatcher.EqualsIgnoreCase(env, "GERMANY"))
 			{
 				endpoint = ".core.cloudapi.de";
 			}
-			else if (AttributeMatcher.gh(env, "CHINA"))
+			else if (AttributeMatcher.EqualsIgnoreCase(env, "CHINA"))
 			{
 				endpoint = ".core.chinacloudapi.cn";
 			}

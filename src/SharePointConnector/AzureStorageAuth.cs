@@ -19,7 +19,7 @@ namespace SharePointConnector
 
 		public override void ApplyAuthParameters()
 		{
-			if (AttributeMatcher.gh(Connection.GetConnectionProperty("AuthScheme"), "AzureAD"))
+			if (AttributeMatcher.EqualsIgnoreCase(Connection.GetConnectionProperty("AuthScheme"), "AzureAD"))
 			{
 				AuthMode = AuthMode2.Azure;
 				Provider = "VREHtfbbca+Lnl647zvAqSLHOhZQt8/x3L2uusAH0dNH3QmFhbAwMscvWzLJONg6";

@@ -8,7 +8,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
     public void ExecuteBatchItemOperation(ConnectionContext context) {
         BatchServiceClient batchClient = new BatchServiceClient(this);
         String operationName = context.GetOutput().jlu("operationname");
-        bool isMoveOrRename = AttributeMatcher.gh(operationName, "spsMoveAttachmentOrDocument") || AttributeMatcher.gh(operationName, "spsRenameAttachmentOrDocument");
+        bool isMoveOrRename = AttributeMatcher.EqualsIgnoreCase(operationName, "spsMoveAttachmentOrDocument") || AttributeMatcher.EqualsIgnoreCase(operationName, "spsRenameAttachmentOrDocument");
         ActionHelper.D(context, batchClient);
         if (AttributeMatcher.f()) {
             AttributeMatcher.yD(context, (string[]) null);

@@ -50,7 +50,7 @@ namespace SharePointConnector
 				bool hasValue = !AttributeMatcher.IsNullOrEmpty(value);
 				if (!alreadySet & hasValue)
 				{
-					if (AttributeMatcher.gh(property, "OAuthAccessToken"))
+					if (AttributeMatcher.EqualsIgnoreCase(property, "OAuthAccessToken"))
 					{
 						settings.cB("accesstoken", value);
 					}
@@ -63,13 +63,13 @@ namespace SharePointConnector
 			settings.cB("authorize_url", "https://app.box.com/api/oauth2/authorize");
 			settings.cB("access_token_url", "https://app.box.com/api/oauth2/token");
 			string storeType = settings.jlu("jwt_cert_store_type");
-			if (AttributeMatcher.gh(storeType, "BOXJSON"))
+			if (AttributeMatcher.EqualsIgnoreCase(storeType, "BOXJSON"))
 			{
 				settings.cB("jwt_cert_store_type", "PEMKEY_BLOB");
 				settings.cB("is_jwt_json", "true");
 				settings.cB("is_blob", "false");
 			}
-			else if (AttributeMatcher.gh(storeType, "BOXJSONBLOB"))
+			else if (AttributeMatcher.EqualsIgnoreCase(storeType, "BOXJSONBLOB"))
 			{
 				settings.cB("jwt_cert_store_type", "PEMKEY_BLOB");
 				settings.cB("is_jwt_json", "true");

@@ -224,7 +224,7 @@ namespace SharePointConnector
 								{
 									PathEntry item = last.Get(j);
 
-									if (!AttributeMatcher.gh(path[j], item.Name))
+									if (!AttributeMatcher.EqualsIgnoreCase(path[j], item.Name))
 									{
 										break;
 									}
@@ -244,7 +244,7 @@ namespace SharePointConnector
 						}
 					}
 
-					if (AttributeMatcher.gh(ancestorParameter.Value, parentFolderID))
+					if (AttributeMatcher.EqualsIgnoreCase(ancestorParameter.Value, parentFolderID))
 					{
 						offsetParameter.Value = AttributeMatcher.Df(AttributeMatcher.NJ(offsetParameter.Value) + 200);
 					}
@@ -258,7 +258,7 @@ namespace SharePointConnector
 			}
 			catch (HttpStatusException e)
 			{
-				if (!AttributeMatcher.gh("429", e.G()))
+				if (!AttributeMatcher.EqualsIgnoreCase("429", e.G()))
 				{
 					throw;
 				}
@@ -294,7 +294,7 @@ namespace SharePointConnector
 						{
 							RequestDescriptor folder = folders.Current;
 
-							if (AttributeMatcher.gh(path[index], folder.GetFileName()))
+							if (AttributeMatcher.EqualsIgnoreCase(path[index], folder.GetFileName()))
 							{
 								currentID = folder.GetHeader("Id");
 								matchedItem = folder;
@@ -415,8 +415,8 @@ namespace SharePointConnector
 				JsonNodeBuilder result = element.GetOutput();
 
 				// the search API doesn't support listing only folders, but 'folder_upload_email' type has no corresponding children
-				if (AttributeMatcher.gh(result.jlu("type"), "file") ||
-					AttributeMatcher.gh(result.jlu("type"), "folder"))
+				if (AttributeMatcher.EqualsIgnoreCase(result.jlu("type"), "file") ||
+					AttributeMatcher.EqualsIgnoreCase(result.jlu("type"), "folder"))
 				{
 
 					String id = result.jlu("Id");
@@ -448,7 +448,7 @@ namespace SharePointConnector
 						collection.Add(new PathEntry(id, name));
 					}
 
-					RequestDescriptor node = new RequestDescriptor(StorageKind.Box, path, name, AttributeMatcher.gh(result.jlu("type"), "file"), lm_time, cr_time);
+					RequestDescriptor node = new RequestDescriptor(StorageKind.Box, path, name, AttributeMatcher.EqualsIgnoreCase(result.jlu("type"), "file"), lm_time, cr_time);
 					node.SetHeader("Id", id);
 
 					if (collection != null)
@@ -483,7 +483,7 @@ namespace SharePointConnector
 					return false;
 
 				PathEntry val = (PathEntry)obj;
-				return AttributeMatcher.gh(Id, val.Id);
+				return AttributeMatcher.EqualsIgnoreCase(Id, val.Id);
 			}
 		}
 		#endregion

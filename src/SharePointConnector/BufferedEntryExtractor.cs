@@ -19,7 +19,7 @@ namespace SharePointConnector {
             bool flag = false;
             for (int i = 0; i < num; i++) {
                 string name = Archive.y(i);
-                if (AttributeMatcher.gh(entry, name)) {
+                if (AttributeMatcher.EqualsIgnoreCase(entry, name)) {
                     Archive.w(i, Archive.T(i));
                     // MemoryStream capacity is an int, so an entry larger than int.MaxValue bytes
                     // is rejected before any buffer is made.

@@ -343,7 +343,7 @@ namespace SharePointConnector
         /// </summary>
         public void df(string method)
         {
-            pkceMethod = AttributeMatcher.gh(method, "SHA256") || AttributeMatcher.gh(method, "S256") ? 1 : 0;
+            pkceMethod = AttributeMatcher.EqualsIgnoreCase(method, "SHA256") || AttributeMatcher.EqualsIgnoreCase(method, "S256") ? 1 : 0;
         }
 
         public int ui()
@@ -429,7 +429,7 @@ namespace SharePointConnector
             {
                 AddQueryPairs(pairs, url.Substring(query + 1));
             }
-            if (!AttributeMatcher.IsNullOrEmpty(signBody) && AttributeMatcher.gh(signContentType, "application/x-www-form-urlencoded"))
+            if (!AttributeMatcher.IsNullOrEmpty(signBody) && AttributeMatcher.EqualsIgnoreCase(signContentType, "application/x-www-form-urlencoded"))
             {
                 AddQueryPairs(pairs, signBody);
             }

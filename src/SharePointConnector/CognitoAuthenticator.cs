@@ -81,7 +81,7 @@ namespace SharePointConnector
 			string password = settings.jlu("password");
 
 			string response;
-			if (AttributeMatcher.gh(settings.jlu("authscheme"), "AwsCognitoSrp"))
+			if (AttributeMatcher.EqualsIgnoreCase(settings.jlu("authscheme"), "AwsCognitoSrp"))
 			{
 				//Go through SRP Authentication flow
 				response = RunSrpAuthentication();
@@ -195,11 +195,11 @@ namespace SharePointConnector
 			jsonBody.h("/json/AuthFlow", anAuthFlow, JsonValueKind.String);
 			jsonBody.h("/json/AuthParameters/USERNAME", settings.jlu("user"), JsonValueKind.String);
 
-			if (AttributeMatcher.gh(anAuthFlow, "USER_PASSWORD_AUTH"))
+			if (AttributeMatcher.EqualsIgnoreCase(anAuthFlow, "USER_PASSWORD_AUTH"))
 			{
 				jsonBody.h("/json/AuthParameters/PASSWORD", anAuthChallengeResponse, JsonValueKind.String);
 			}
-			else if (AttributeMatcher.gh(anAuthFlow, "USER_SRP_AUTH"))
+			else if (AttributeMatcher.EqualsIgnoreCase(anAuthFlow, "USER_SRP_AUTH"))
 			{
 				jsonBody.h("/json/AuthParameters/SRP_A", anAuthChallengeResponse, JsonValueKind.String);
 			}
@@ -450,7 +450,7 @@ namespace SharePointConnector
 				foreach(var v in values){
 					string aKey = StringHelper.f(v, 0, v.IndexOf('='));
 					string aValue = StringHelper.f(v, v.IndexOf('=') + 1);
-					if (AttributeMatcher.gh(aKey, "_refreshToken"))
+					if (AttributeMatcher.EqualsIgnoreCase(aKey, "_refreshToken"))
 					{
 						return aValue;
 					}
@@ -468,8 +468,8 @@ namespace SharePointConnector
 		{
 			HttpRequest requestCreator = new HttpRequest(settings, connection.GetLogger());
 			requestCreator.SetContentType("application/x-amz-json-1.1");
-			if (AttributeMatcher.gh(aTargetHeader, "AWSCognitoIdentityService.GetId") ||
-				AttributeMatcher.gh(aTargetHeader, "AWSCognitoIdentityService.GetCredentialsForIdentity"))
+			if (AttributeMatcher.EqualsIgnoreCase(aTargetHeader, "AWSCognitoIdentityService.GetId") ||
+				AttributeMatcher.EqualsIgnoreCase(aTargetHeader, "AWSCognitoIdentityService.GetCredentialsForIdentity"))
 			{
 				//We are making a call to the Identity Service, no need for a Secret value 
 				requestCreator.s(null);

@@ -49,7 +49,7 @@ namespace SharePointConnector
 		{
 			for (int i = 0; i < A.GetCount(); i++)
 			{
-				if (AttributeMatcher.gh(jSV(A.Get(i)), name))
+				if (AttributeMatcher.EqualsIgnoreCase(jSV(A.Get(i)), name))
 				{
 					return i;
 				}
@@ -77,11 +77,11 @@ namespace SharePointConnector
 			switch ((ComparisonType)c)
 			{
 				case ComparisonType.NOT_EQUAL:
-					return !AttributeMatcher.gh(value, d);
+					return !AttributeMatcher.EqualsIgnoreCase(value, d);
 				case ComparisonType.LIKE:
 					return AttributeMatcher.Jq(d, value, true);
 				default:
-					return AttributeMatcher.gh(value, d);
+					return AttributeMatcher.EqualsIgnoreCase(value, d);
 			}
 		}
 

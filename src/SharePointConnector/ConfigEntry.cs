@@ -117,7 +117,7 @@ namespace SharePointConnector
 		}
 		virtual public bool MatchesKey(System.String key)
 		{
-			return AttributeMatcher.gh(_name, key);
+			return AttributeMatcher.EqualsIgnoreCase(_name, key);
 		}
 		virtual public System.String GetText()
 		{

@@ -381,8 +381,8 @@ namespace SharePointConnector
 				bool hideres = AttributeMatcher.gS(p_conn.GetConnectionProperty("hidingresponse"), false);
 
 				// Do not log hidden requests / responses
-				if (hidereq && AttributeMatcher.gh(p_category, "RequestBody") ||
-					hideres && AttributeMatcher.gh(p_category, "ResponseBody"))
+				if (hidereq && AttributeMatcher.EqualsIgnoreCase(p_category, "RequestBody") ||
+					hideres && AttributeMatcher.EqualsIgnoreCase(p_category, "ResponseBody"))
 				{
 					return;
 				}
@@ -390,11 +390,11 @@ namespace SharePointConnector
 				bool sensitive = AttributeMatcher.gS(p_conn.GetConnectionProperty("encodingsensitiveattributes"), false);
 				bool postdata = AttributeMatcher.gS(p_conn.GetConnectionProperty("encodingsensitivepostdata"), false);
 
-				if (AttributeMatcher.gh(p_category, "Info") ||
-					AttributeMatcher.gh(p_category, "RequestHeaders") ||
-					AttributeMatcher.gh(p_category, "ResponseHeaders") ||
-					(AttributeMatcher.gh(p_category, "RequestBody") & postdata) ||
-					(AttributeMatcher.gh(p_category, "ResponseBody") & sensitive))
+				if (AttributeMatcher.EqualsIgnoreCase(p_category, "Info") ||
+					AttributeMatcher.EqualsIgnoreCase(p_category, "RequestHeaders") ||
+					AttributeMatcher.EqualsIgnoreCase(p_category, "ResponseHeaders") ||
+					(AttributeMatcher.EqualsIgnoreCase(p_category, "RequestBody") & postdata) ||
+					(AttributeMatcher.EqualsIgnoreCase(p_category, "ResponseBody") & sensitive))
 				{
 					p_msg = AttributeMatcher.gy(p_SensitiveURLParams, p_msg, null, false);
 				}

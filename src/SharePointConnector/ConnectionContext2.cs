@@ -92,7 +92,7 @@ namespace SharePointConnector {
     public static PropertyDefinition[] e(string filter) {
       string[] names = { "ExcelFile", "URI", "Header", "AllowFormula", "Recalculate", "Orientation", "DefineTables", "Logfile", "Verbosity" };
       List<PropertyDefinition> list = new List<PropertyDefinition>();
-      foreach (string n in names) if (filter == null || AttributeMatcher.gh(filter, n)) list.Add(new PropertyDefinition(n));
+      foreach (string n in names) if (filter == null || AttributeMatcher.EqualsIgnoreCase(filter, n)) list.Add(new PropertyDefinition(n));
       return list.ToArray();
     }
 
@@ -182,7 +182,7 @@ namespace SharePointConnector {
     /// </summary>
     public JsonNodeBuilder GetSettings(string name) {
       JsonNodeBuilder settings = new JsonNodeBuilder();
-      if (!AttributeMatcher.gh(name, "_connection")) return settings;
+      if (!AttributeMatcher.EqualsIgnoreCase(name, "_connection")) return settings;
       DataTypeConverter.J(settings, this);
       settings.SetAttribute("connectionobject", GetConnectionProperty("_userconnection"));
       return settings;
@@ -233,7 +233,7 @@ namespace SharePointConnector {
           book.SetLimit(i);
           string name = book.GetFormat();
           // The table's "sheet" extra info names the sheet the commands read and write.
-          if (table == null || AttributeMatcher.gh(table, name)) tables.Add(new TableInfo(GetCatalogName(), GetSchemaName(), name, "TABLE", null, null, false, new Hashtable { { "sheet", name } }));
+          if (table == null || AttributeMatcher.EqualsIgnoreCase(table, name)) tables.Add(new TableInfo(GetCatalogName(), GetSchemaName(), name, "TABLE", null, null, false, new Hashtable { { "sheet", name } }));
         }
       } finally {
         book.Clear();
@@ -255,7 +255,7 @@ namespace SharePointConnector {
       List<ColumnInfo> columns = new List<ColumnInfo>();
       foreach (JsonNodeBuilder c in new CoreDataAccess(this, null).Run("MELMETRO.EXCELADOOPS.LISTCOLUMNS", input, null).GetRecords()) {
         string name = c.jlu("ColumnName");
-        if (AttributeMatcher.gh(name, "RowId")) continue;
+        if (AttributeMatcher.EqualsIgnoreCase(name, "RowId")) continue;
         // The column letter is the column's internal name, the name the sheet commands read and write it under.
         int type = TicksOffset.GetDataType(c.jlu("DataTypeName"));
         columns.Add(new ColumnInfo(columns.Count, GetCatalogName(), GetSchemaName(), table, name, type, type, 255, 0, 0, false, false, false, true, false, false, false, null, null, new Hashtable { { "internalcolumnname", c.jlu("InternalColumnName") } }));
@@ -276,7 +276,7 @@ namespace SharePointConnector {
       SpInfo[] found = dataAccess == null ? GetProcedures(catalog, schema, procedure) : dataAccess.GetProcedures(catalog, schema, procedure);
       ProcedureInfo procedures = new ProcedureInfo();
       foreach (SpInfo info in found ?? new SpInfo[0]) {
-        if (!exact || AttributeMatcher.gh(info.GetProcedureName(), procedure)) procedures.Add(info);
+        if (!exact || AttributeMatcher.EqualsIgnoreCase(info.GetProcedureName(), procedure)) procedures.Add(info);
       }
       return procedures;
     }
@@ -288,15 +288,15 @@ namespace SharePointConnector {
     public DataTable GetSchemaTable(string collection, string[] restrictions) {
       DataTable result = new DataTable(collection);
       string table = restrictions != null && restrictions.Length > 2 ? restrictions[2] : null;
-      if (AttributeMatcher.gh(collection, MetaDataCollectionNames.MetaDataCollections)) {
+      if (AttributeMatcher.EqualsIgnoreCase(collection, MetaDataCollectionNames.MetaDataCollections)) {
         foreach (string c in new[] { "CollectionName", "NumberOfRestrictions", "NumberOfIdentifierParts" }) result.Columns.Add(c);
         result.Rows.Add(MetaDataCollectionNames.MetaDataCollections, 0, 0);
         result.Rows.Add(MetaDataCollectionNames.Tables, 3, 3);
         result.Rows.Add(MetaDataCollectionNames.Columns, 3, 4);
-      } else if (AttributeMatcher.gh(collection, "Tables")) {
+      } else if (AttributeMatcher.EqualsIgnoreCase(collection, "Tables")) {
         foreach (string c in new[] { "TABLE_CATALOG", "TABLE_SCHEMA", "TABLE_NAME", "TABLE_TYPE" }) result.Columns.Add(c);
         foreach (TableInfo t in GetTables(null, null, table)) result.Rows.Add(t.GetCatalogName(), t.GetSchemaName(), t.GetTableName(), t.GetTableType());
-      } else if (AttributeMatcher.gh(collection, "Columns")) {
+      } else if (AttributeMatcher.EqualsIgnoreCase(collection, "Columns")) {
         foreach (string c in new[] { "TABLE_CATALOG", "TABLE_SCHEMA", "TABLE_NAME", "COLUMN_NAME", "ORDINAL_POSITION", "DATA_TYPE" }) result.Columns.Add(c);
         foreach (TableInfo t in GetTables(null, null, table)) {
           foreach (ColumnInfo c in GetColumns(null, null, t.GetTableName())) result.Rows.Add(c.GetCatalogName(), c.GetSchemaName(), c.GetTableName(), c.GetColumnName(), c.GetOrdinal() + 1, c.GetDataTypeName().ToLowerInvariant());

@@ -14,7 +14,7 @@ namespace SharePointConnector {
 			// The download permission is written under permissions only for items that are not
 			// bookmarks and whose access is not "collaborators"; the preview permission is always
 			// written there.
-			if (path.Contains("can_download") && !AttributeMatcher.gh(itemType, "bookmark") && !collaboratorsAccess) {
+			if (path.Contains("can_download") && !AttributeMatcher.EqualsIgnoreCase(itemType, "bookmark") && !collaboratorsAccess) {
 				permission = "can_download";
 			} else if (path.Contains("can_preview")) {
 				permission = "can_preview";
@@ -40,9 +40,9 @@ namespace SharePointConnector {
 			itemType = context.GetInput("ItemType");
 			string url;
 			// ItemType values other than folder or bookmark fall back to the files endpoint.
-			if (AttributeMatcher.gh(itemType, "folder")) {
+			if (AttributeMatcher.EqualsIgnoreCase(itemType, "folder")) {
 				url = FoldersUrl;
-			} else if (AttributeMatcher.gh(itemType, "bookmark")) {
+			} else if (AttributeMatcher.EqualsIgnoreCase(itemType, "bookmark")) {
 				url = WebLinksUrl;
 			} else {
 				url = this.FilesUrl;
@@ -50,7 +50,7 @@ namespace SharePointConnector {
 			url += itemId;
 			request.SetUrl(url);
 			// This flag has to be set before the field loop because AddLinkProperty reads it.
-			collaboratorsAccess = AttributeMatcher.gh(context.GetOutput().jlu("access"), "collaborators");
+			collaboratorsAccess = AttributeMatcher.EqualsIgnoreCase(context.GetOutput().jlu("access"), "collaborators");
 			if (!AttributeMatcher.IsNullOrEmpty(asUserId)) {
 				request.AddHeader("As-User", asUserId);
 			}
@@ -59,7 +59,7 @@ namespace SharePointConnector {
 			foreach (string field in linkFields) {
 				// can_download is skipped when access is "collaborators", so the request never
 				// carries both.
-				if (!AttributeMatcher.gh(field, "can_download") || !collaboratorsAccess) {
+				if (!AttributeMatcher.EqualsIgnoreCase(field, "can_download") || !collaboratorsAccess) {
 					AddLinkProperty(body, "/json/shared_link/" + field, context.GetOutput().jlu(field));
 				}
 			}
@@ -92,7 +92,7 @@ namespace SharePointConnector {
 			foreach (string name in context.GetOutput().GetNames()) {
 				bool keep = false;
 				foreach (string resultField in resultFields) {
-					if (AttributeMatcher.gh(name, resultField)) {
+					if (AttributeMatcher.EqualsIgnoreCase(name, resultField)) {
 						keep = true;
 						break;
 					}

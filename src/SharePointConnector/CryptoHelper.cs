@@ -129,19 +129,19 @@ internal class CryptoHelper
 		try
 		{
 			HashCalculator d = new HashCalculator();
-			if (AttributeMatcher.gh(a, "SHA-1"))
+			if (AttributeMatcher.EqualsIgnoreCase(a, "SHA-1"))
 			{
 				a = "SHA1";
 			}
-			else if (AttributeMatcher.gh(a, "SHA-256"))
+			else if (AttributeMatcher.EqualsIgnoreCase(a, "SHA-256"))
 			{
 				a = "SHA256";
 			}
-			else if (AttributeMatcher.gh(a, "SHA-384"))
+			else if (AttributeMatcher.EqualsIgnoreCase(a, "SHA-384"))
 			{
 				a = "SHA384";
 			}
-			else if (AttributeMatcher.gh(a, "SHA-512"))
+			else if (AttributeMatcher.EqualsIgnoreCase(a, "SHA-512"))
 			{
 				a = "SHA512";
 			}
@@ -229,7 +229,7 @@ internal class CryptoHelper
 
 	private static int GetBlockSize(string a)
 	{
-		if (AttributeMatcher.gh(a, "SHA384") || AttributeMatcher.gh(a, "SHA-384") || AttributeMatcher.gh(a, "SHA512") || AttributeMatcher.gh(a, "SHA-512"))
+		if (AttributeMatcher.EqualsIgnoreCase(a, "SHA384") || AttributeMatcher.EqualsIgnoreCase(a, "SHA-384") || AttributeMatcher.EqualsIgnoreCase(a, "SHA512") || AttributeMatcher.EqualsIgnoreCase(a, "SHA-512"))
 		{
 			return 128;
 		}

@@ -28,11 +28,11 @@ namespace SharePointConnector
 			string grantType = connection.GetConnectionProperty("oauthgranttype");
 			settings.cB("oauthendpointversion", "2.0");
 			settings.cB("useEvdeFenCallback", "true");
-			if (AttributeMatcher.gh(connection.GetConnectionProperty("authscheme"), "AzureServicePrincipal") || AttributeMatcher.gh(connection.GetConnectionProperty("authscheme"), "AzureServicePrincipalCert") || AttributeMatcher.gh(grantType, "CLIENT"))
+			if (AttributeMatcher.EqualsIgnoreCase(connection.GetConnectionProperty("authscheme"), "AzureServicePrincipal") || AttributeMatcher.EqualsIgnoreCase(connection.GetConnectionProperty("authscheme"), "AzureServicePrincipalCert") || AttributeMatcher.EqualsIgnoreCase(grantType, "CLIENT"))
 			{
 				settings.cB("scope", "https://datalake.azure.net//.default");
 			}
-			else if (AttributeMatcher.IsNullOrEmpty(context.GetInput("scope")) && AttributeMatcher.gh(authUrlType, "AdminAuthURL"))
+			else if (AttributeMatcher.IsNullOrEmpty(context.GetInput("scope")) && AttributeMatcher.EqualsIgnoreCase(authUrlType, "AdminAuthURL"))
 			{
 				settings.cB("scope", "https://datalake.azure.net//.default");
 			}

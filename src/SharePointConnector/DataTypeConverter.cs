@@ -126,7 +126,7 @@ namespace SharePointConnector {
     /// <summary>The text of the value an UPDATE's SET list gives the named column; null when it gives none.</summary>
     public static string dp(SqlCollection<SqlColumn> columns, string name) {
       foreach (SqlColumn column in columns) {
-        if (AttributeMatcher.gh(column.GetColumnName(), name)) return column.GetValueExpr() == null ? null : column.GetValueExpr().Evaluate().GetValueAsString(null);
+        if (AttributeMatcher.EqualsIgnoreCase(column.GetColumnName(), name)) return column.GetValueExpr() == null ? null : column.GetValueExpr().Evaluate().GetValueAsString(null);
       }
       return null;
     }

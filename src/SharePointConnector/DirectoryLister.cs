@@ -29,7 +29,7 @@ namespace SharePointConnector
 		public void ReceiveRow(JsonNodeBuilder entry)
 		{
 			string pathSuffix = entry.jlu("pathSuffix");
-			bool isFile = AttributeMatcher.gh(entry.jlu("type"), "FILE");
+			bool isFile = AttributeMatcher.EqualsIgnoreCase(entry.jlu("type"), "FILE");
 			
 			if ((isFile) && (AttributeMatcher.IsNullOrEmpty(pathSuffix))) {
 				return;

@@ -94,7 +94,7 @@ namespace SharePointConnector
     /// </summary>
     public void SelectSheet(String name)
     {
-      if (!AttributeMatcher.gh(currentSheet, name))
+      if (!AttributeMatcher.EqualsIgnoreCase(currentSheet, name))
       {
         session.f(name);
         // An empty sheet is marked at its end straight away.

@@ -311,7 +311,7 @@ namespace SharePointConnector
 
 		private void Open(bool startsWithMarkup)
 		{
-			bool isXml = format != null ? AttributeMatcher.gh(format, "xml") : contentType != null && contentType.ToLowerInvariant().Contains("xml") || contentType == null && startsWithMarkup;
+			bool isXml = format != null ? AttributeMatcher.EqualsIgnoreCase(format, "xml") : contentType != null && contentType.ToLowerInvariant().Contains("xml") || contentType == null && startsWithMarkup;
 			ItemList<string> paths = new ItemList<string>(repeatPaths);
 			paths.AddAll(subRepeatPaths);
 			ConnectionContext rowContext = new ConnectionContext(context.GetInput(), this);

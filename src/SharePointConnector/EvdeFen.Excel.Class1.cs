@@ -194,7 +194,7 @@ namespace SharePointConnector {
         public void RemoveNonIdFields(ConnectionContext request) {
             string[] colNames = request.GetOutput().GetNames();
             for (int i = 0; (i < colNames.Length); i = (i + 1)) {
-                if (!AttributeMatcher.gh(colNames[i], "id")) {
+                if (!AttributeMatcher.EqualsIgnoreCase(colNames[i], "id")) {
                     request.GetOutput().Remove(colNames[i]);
                 }
             }
@@ -282,7 +282,7 @@ namespace SharePointConnector {
         public void RemoveNonIdFields(ConnectionContext request) {
             string[] colNames = request.GetOutput().GetNames();
             for (int i = 0; (i < colNames.Length); i = (i + 1)) {
-                if (!AttributeMatcher.gh(colNames[i], "id")) {
+                if (!AttributeMatcher.EqualsIgnoreCase(colNames[i], "id")) {
                     request.GetOutput().Remove(colNames[i]);
                 }
             }
@@ -437,7 +437,7 @@ namespace SharePointConnector {
 
         public override void OnHeaderReceived(string name, string value) {
             base.OnHeaderReceived(name, value);
-            if (AttributeMatcher.gh(name, "content-disposition")) {
+            if (AttributeMatcher.EqualsIgnoreCase(name, "content-disposition")) {
                 try {
                     string downloadTo = this.context.GetInput("DownloadTo");
                     string filenameToSave = ParseFileName(value);
@@ -532,8 +532,8 @@ namespace SharePointConnector {
             this.rowCount = (this.rowCount + 1);
             JsonNodeBuilder obj = request.GetOutput();
             if (((!AttributeMatcher.IsNullOrEmpty(obj.jlu("type")))
-                        && AttributeMatcher.gh(obj.jlu("type"), "error"))) {
-                if (((!AttributeMatcher.gh(obj.jlu("status"), "404"))
+                        && AttributeMatcher.EqualsIgnoreCase(obj.jlu("type"), "error"))) {
+                if (((!AttributeMatcher.EqualsIgnoreCase(obj.jlu("status"), "404"))
                             || AttributeMatcher.IsNullOrEmpty(request.GetInput("recurring")))) {
                     string messageToOuput = "";
                     if (!AttributeMatcher.IsNullOrEmpty(request.GetOutput().Get("context_info_errors_message", 0))) {
@@ -611,7 +611,7 @@ namespace SharePointConnector {
             string requestType = request.GetInput("requesttype");
             string table = request.GetInput("query:table");
             string repeatElement = "/json";
-            bool metadataQuery = AttributeMatcher.gh(table, "filemetadatainstances");
+            bool metadataQuery = AttributeMatcher.EqualsIgnoreCase(table, "filemetadatainstances");
 
             this.responseHandler = new ErrorHandler(request);
             if (metadataQuery) {
@@ -650,7 +650,7 @@ namespace SharePointConnector {
             if (!AttributeMatcher.IsNullOrEmpty(request.GetInput("sharedlink"))) {
                 client.AddHeader("BoxApi", ("shared_link=" + (request.GetInput("sharedlink") + (AttributeMatcher.IsNullOrEmpty(password) ? "" : ("&shared_link_password=" + password)))));
             }
-            else if (AttributeMatcher.gh("shareditems", table)) {
+            else if (AttributeMatcher.EqualsIgnoreCase("shareditems", table)) {
                 SearchErrorFactory.ValidateTableQuery(table);
             }
 
@@ -771,7 +771,7 @@ namespace SharePointConnector {
             string[] weirdCases = new string[] {
                         "[400] Bad Request. 'file_version' is required.",
                         "[400] Invalid metadata scope."};
-            if ((AttributeMatcher.gh("404", code)
+            if ((AttributeMatcher.EqualsIgnoreCase("404", code)
                         || AttributeMatcher.Iw(weirdCases,
                             fullMsg.Trim(),
                             true))) {
@@ -902,7 +902,7 @@ namespace SharePointConnector {
 
         private static bool DeleteFromTrash(ConnectionContext request, string id, string type) {
             // Removes the item from the trash
-            string permRemovalUrl = AttributeMatcher.gh(type, "file") ? "https://api.box.com/2.0/files/{0}/trash" : (AttributeMatcher.gh(type, "folder") ? "https://api.box.com/2.0/folders/{0}/trash" : "https://api.box.com/2.0/web_links/{0}/trash");
+            string permRemovalUrl = AttributeMatcher.EqualsIgnoreCase(type, "file") ? "https://api.box.com/2.0/files/{0}/trash" : (AttributeMatcher.EqualsIgnoreCase(type, "folder") ? "https://api.box.com/2.0/folders/{0}/trash" : "https://api.box.com/2.0/web_links/{0}/trash");
 
             HttpRequest client = new HttpRequest(request.GetInput(), DataTypeConverter.oL(request));
             client.s(("Bearer " + request.GetInput("accesstoken")));

@@ -36,7 +36,7 @@ namespace SharePointConnector {
             AttributeMatcher.JF(request.GetInput(), reccordInfo, false);
 
             CodeChallengeSource OAuthInfo = this.BuildTokenRequest(request);
-            if (AttributeMatcher.gh(request.GetInput("ImpersonateUserMode"), "ADMIN")) {
+            if (AttributeMatcher.EqualsIgnoreCase(request.GetInput("ImpersonateUserMode"), "ADMIN")) {
                 OAuthInfo.ua().J("scope", "gcm");
             }
             // Enterprise App Auth enabled
@@ -153,7 +153,7 @@ namespace SharePointConnector {
             OAuthInfo.L("2.0");
             OAuthInfo.v(request.GetInput("authorize_url"));
 
-            if (AttributeMatcher.gh(request.GetInput("ImpersonateUserMode"), "ADMIN")) {
+            if (AttributeMatcher.EqualsIgnoreCase(request.GetInput("ImpersonateUserMode"), "ADMIN")) {
                 OAuthInfo.ua().J("scope", "gcm");
             }
             if (!AttributeMatcher.IsNullOrEmpty(request.GetInput("grant_type"))) {

@@ -25,7 +25,7 @@ namespace SharePointConnector {
 			// quoting off in the same way.
 			string escapeChar = AttributeMatcher.gB(context.GetInput("QuoteEscapeChar"), "\0");
 			bool ignoreComments = AttributeMatcher.gS(context.GetInput("IgnoreCommentsAtStartOfFile"), true);
-			if (AttributeMatcher.gh(AttributeMatcher.gB(context.GetInput("QuoteChar"), "\""), "NONE")) {
+			if (AttributeMatcher.EqualsIgnoreCase(AttributeMatcher.gB(context.GetInput("QuoteChar"), "\""), "NONE")) {
 				quoteChar = "\0";
 			}
 			// The parser is built only once, so a second call does not reset the parse state.

@@ -257,7 +257,7 @@ namespace SharePointConnector
           {
             // First matching column wins; names with no matching column are skipped and leave
             // null.
-            if (AttributeMatcher.gh(name, columns[column]))
+            if (AttributeMatcher.EqualsIgnoreCase(name, columns[column]))
             {
               result[column] = valueParts[index];
 
@@ -289,7 +289,7 @@ namespace SharePointConnector
         {
           var info = columns.T(column);
 
-          if (AttributeMatcher.gh(info.SheetColumnName, names[index]))
+          if (AttributeMatcher.EqualsIgnoreCase(info.SheetColumnName, names[index]))
           {
             indexes[index] = info.ColumnIndex;
             found = true;
@@ -300,7 +300,7 @@ namespace SharePointConnector
 
         // Unmatched names fall back to a sheet lookup, except "RowId", which is no cell: -1, the
         // index WriteRow skips.
-        if (!found && !AttributeMatcher.gh("RowId", names[index]))
+        if (!found && !AttributeMatcher.EqualsIgnoreCase("RowId", names[index]))
         {
           indexes[index] = sheet.IndexOfColumn(names[index]);
         }
@@ -489,7 +489,7 @@ namespace SharePointConnector
             hasHeader = false;
           }
 
-          if (AttributeMatcher.gh("default_property_key_name", key))
+          if (AttributeMatcher.EqualsIgnoreCase("default_property_key_name", key))
           {
             options.DimensionText = direction;
             options.UseHeader = hasHeader;
@@ -514,16 +514,16 @@ namespace SharePointConnector
 
       if (!AttributeMatcher.IsNullOrEmpty(scheme))
       {
-        if (AttributeMatcher.gh(scheme, "none"))
+        if (AttributeMatcher.EqualsIgnoreCase(scheme, "none"))
         {
           options.SkipTop = 0;
         }
-        else if (AttributeMatcher.gh(scheme, "rowscan"))
+        else if (AttributeMatcher.EqualsIgnoreCase(scheme, "rowscan"))
         {
           // A missing or bad "rowScanDepth" gives -1, which is the same as column-format mode.
           options.SkipTop = AttributeMatcher.go(context.GetInput("rowScandepth"), -1);
         }
-        else if (AttributeMatcher.gh(scheme, "columnformat"))
+        else if (AttributeMatcher.EqualsIgnoreCase(scheme, "columnformat"))
         {
           options.SkipTop = -1;
         }

@@ -165,9 +165,9 @@ namespace SharePointConnector {
 		public static int GetSchemaTypeCode(string c) {
 			if (AttributeMatcher.IsNullOrEmpty(c)) {
 				return 0;
-			} else if (AttributeMatcher.gh(c, "double") || AttributeMatcher.gh(c, "datetime")) {
+			} else if (AttributeMatcher.EqualsIgnoreCase(c, "double") || AttributeMatcher.EqualsIgnoreCase(c, "datetime")) {
 				return 1; // NUMERIC
-			} else if (AttributeMatcher.gh(c, "bool")) {
+			} else if (AttributeMatcher.EqualsIgnoreCase(c, "bool")) {
 				return 2; // BOOLEAN
 			} else { // STRING
 				return 0;
@@ -190,21 +190,21 @@ namespace SharePointConnector {
 		/// </summary>
 		public static string FormatValue(string c, string d, bool j, CultureInfo k) {
 			double[] l = new double[1];
-			if (AttributeMatcher.gh(d, "double")) {
+			if (AttributeMatcher.EqualsIgnoreCase(d, "double")) {
 				if (TryParseNumber(c, l)) {
 					IFormatProvider m = k.NumberFormat;
 					return ((IFormattable)l[0]).ToString(null, m);
 				} else {
 					return c;
 				}
-			} else if (AttributeMatcher.gh(d, "bool")) {
+			} else if (AttributeMatcher.EqualsIgnoreCase(d, "bool")) {
 				// Only "0" reads as false. Any other text, even empty, reads as TRUE.
 				if (c.Equals("0")) {
 					return "FALSE";
 				} else {
 					return "TRUE";
 				}
-			} else if (AttributeMatcher.gh(d, "datetime")) {
+			} else if (AttributeMatcher.EqualsIgnoreCase(d, "datetime")) {
 				if (TryParseNumber(c, l)) {
 					DateTime p = ToDateTime(l[0], j);
 					return dateTimeFormat.Format(p);

@@ -22,7 +22,7 @@ namespace SharePointConnector {
 			try {
 				// The columns of the workbook itself are read from its recalculated copy, as FastGetReader reads its rows, when
 				// their types are scanned from the values or a buffered session holds changes; names and styles are the file's.
-				if (g == c.GetInput("file") && ReadsCopy(c) && (AttributeMatcher.gh(ab, "rowscan") || AttributeMatcher.gh(ab, "columnstyle") || WorkbookSessions.IsCached(c.GetInput("handle")))) {
+				if (g == c.GetInput("file") && ReadsCopy(c) && (AttributeMatcher.EqualsIgnoreCase(ab, "rowscan") || AttributeMatcher.EqualsIgnoreCase(ab, "columnstyle") || WorkbookSessions.IsCached(c.GetInput("handle")))) {
 					copy = g = WriteCopy(c, g);
 				}
 				h = Host.OpenPath(d.GetConnectionProperty("_userconnection"), e, g);
@@ -42,16 +42,16 @@ namespace SharePointConnector {
 			bool z = false;
 			bool aa = false;
 			int ac = AttributeMatcher.go(d.GetConnectionProperty("skipTop"), 0);
-			if (AttributeMatcher.gh(ab, "rowscan")) {
+			if (AttributeMatcher.EqualsIgnoreCase(ab, "rowscan")) {
 				v = true;
 				t = AttributeMatcher.go(c.GetInput("rowScandepth"), 1);
 				// The header row is not counted in the scan depth, so it needs one more row.
 				if (j) {
 					t++;
 				}
-			} else if (AttributeMatcher.gh(ab, "none")) {
+			} else if (AttributeMatcher.EqualsIgnoreCase(ab, "none")) {
 				z = true;
-			} else if (AttributeMatcher.gh(ab, "columnstyle")) {
+			} else if (AttributeMatcher.EqualsIgnoreCase(ab, "columnstyle")) {
 				v = true;
 				aa = true;
 				t = AttributeMatcher.go(c.GetInput("rowScandepth"), 1);

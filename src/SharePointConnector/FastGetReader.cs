@@ -31,8 +31,8 @@ namespace SharePointConnector {
 			string j = c.GetInput("sheet");
 			string[] k = AttributeMatcher.DA(c.GetInput("nullvalues"), ',');
 			bool l = AttributeMatcher.gS(d.GetConnectionProperty("Header"), true);
-			bool m = AttributeMatcher.gh(d.GetConnectionProperty("emptyvaluemode"), "readasnull");
-			bool p = AttributeMatcher.gh(d.GetConnectionProperty("nullvaluemode"), "readasempty");
+			bool m = AttributeMatcher.EqualsIgnoreCase(d.GetConnectionProperty("emptyvaluemode"), "readasnull");
+			bool p = AttributeMatcher.EqualsIgnoreCase(d.GetConnectionProperty("nullvaluemode"), "readasempty");
 			bool t = AttributeMatcher.gS(d.GetConnectionProperty("showemptyrows"), false);
 			bool v = AttributeMatcher.gS(d.GetConnectionProperty("ignorecalcerror"), false);
 			bool z = AttributeMatcher.gS(c.GetInput("includecustomnames"), true);

@@ -156,7 +156,7 @@ namespace SharePointConnector
             int next = 0;
             // For non-UTF-8 encodings an odd trailing byte is held back, so that a two-byte
             // character is not split when the bytes are decoded.
-            if (!AttributeMatcher.gh(this.encodingName, "utf-8") && (count & 1) != 0)
+            if (!AttributeMatcher.EqualsIgnoreCase(this.encodingName, "utf-8") && (count & 1) != 0)
             {
                 length = count - 1;
             }
@@ -210,7 +210,7 @@ namespace SharePointConnector
         private FastSheetWriter.ScanResult ScanContinuation(byte[] buffer, int start, int count, int offset, ByteSource2 output)
         {
             int length = count;
-            if (!AttributeMatcher.gh(this.encodingName, "utf-8") && (count & 1) != 0)
+            if (!AttributeMatcher.EqualsIgnoreCase(this.encodingName, "utf-8") && (count & 1) != 0)
             {
                 length = count - 1;
             }
@@ -450,7 +450,7 @@ namespace SharePointConnector
                     value = AttributeMatcher.Dh(values.T(this.columnMap.D(column)));
                 }
                 builder.jFF("<c t = \"").jFF(cellType).jFF("\">");
-                if (AttributeMatcher.gh(cellType, "inlineStr"))
+                if (AttributeMatcher.EqualsIgnoreCase(cellType, "inlineStr"))
                 {
                     if (FastSheetWriter.IsEmptyValue(value))
                     {

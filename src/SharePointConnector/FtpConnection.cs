@@ -40,7 +40,7 @@ namespace SharePointConnector
 			{
 				string sslMode = AttributeMatcher.gB(session.GetProperty("SSLMode"), AttributeMatcher.gB(session.GetConnectionProperty("SSLMode"), "Automatic"));
 				// Implicit SSL overrides any port given in the settings.
-				if (AttributeMatcher.gh(sslMode, "IMPLICIT"))
+				if (AttributeMatcher.EqualsIgnoreCase(sslMode, "IMPLICIT"))
 					T(990);
 				this.h(sslMode);
 				ConnectionConfigurator.ApplySslSettings(this, session);
@@ -254,7 +254,7 @@ namespace SharePointConnector
 				{
 					foreach (RequestDescriptor f in flist)
 					{
-						if (AttributeMatcher.gh(f.GetFileName(), fn))
+						if (AttributeMatcher.EqualsIgnoreCase(f.GetFileName(), fn))
 						{
 							exists = true;
 							break;

@@ -67,15 +67,15 @@ namespace SharePointConnector
         /// </summary>
         public void h(string mode)
         {
-            if (AttributeMatcher.gh(mode, "IMPLICIT"))
+            if (AttributeMatcher.EqualsIgnoreCase(mode, "IMPLICIT"))
             {
                 sslStartMode = 1;
             }
-            else if (AttributeMatcher.gh(mode, "EXPLICIT"))
+            else if (AttributeMatcher.EqualsIgnoreCase(mode, "EXPLICIT"))
             {
                 sslStartMode = 2;
             }
-            else if (AttributeMatcher.gh(mode, "NONE"))
+            else if (AttributeMatcher.EqualsIgnoreCase(mode, "NONE"))
             {
                 sslStartMode = 3;
             }
@@ -154,7 +154,7 @@ namespace SharePointConnector
             client.Config.ConnectTimeout = timeoutSeconds * 1000;
             client.Config.ReadTimeout = timeoutSeconds * 1000;
             client.Config.DataConnectionReadTimeout = timeoutSeconds * 1000;
-            client.Config.ValidateAnyCertificate = AttributeMatcher.gh(serverCert, "*") || AttributeMatcher.gS(AddOption("AcceptAnyServerCert"), false);
+            client.Config.ValidateAnyCertificate = AttributeMatcher.EqualsIgnoreCase(serverCert, "*") || AttributeMatcher.gS(AddOption("AcceptAnyServerCert"), false);
             client.ValidateCertificate += (control, args) =>
             {
                 bool[] accept = new bool[] { args.PolicyErrors == System.Net.Security.SslPolicyErrors.None };

@@ -79,7 +79,7 @@ namespace SharePointConnector
 			{
 				byte[] response = request.ReadBytes("get");
 				// Encoding defaults to NONE. Only BASE64 switches the Output to base64 text.
-				string content = AttributeMatcher.gh(parameters.GetEncoding(), "BASE64") ? AttributeMatcher.yI(response) : AttributeMatcher.fN(response);
+				string content = AttributeMatcher.EqualsIgnoreCase(parameters.GetEncoding(), "BASE64") ? AttributeMatcher.yI(response) : AttributeMatcher.fN(response);
 				context.SetOutput("Output", content);
 			}
 

@@ -29,7 +29,7 @@ namespace SharePointConnector
 			// authentication scheme required for PKCE
 			string authScheme = context.GetInput("AuthScheme");
 			ConnectionContext2 conn = (ConnectionContext2)context.GetObject("connection");
-			bool useOauthPKCE = AttributeMatcher.gh(authScheme, "OAuthPKCE");
+			bool useOauthPKCE = AttributeMatcher.EqualsIgnoreCase(authScheme, "OAuthPKCE");
 			// Client id and secret are both needed for every flow that does not use a JWT,
 			// including the instance-account flow.
 			if ((AttributeMatcher.IsNullOrEmpty(context.GetInput("client_id")) || AttributeMatcher.IsNullOrEmpty(context.GetInput("client_secret"))) && !useJWT)
@@ -84,7 +84,7 @@ namespace SharePointConnector
 				{
 					// PEMKEY_BLOB means jwt_cert_store holds the JSON text itself and not a file
 					// path.
-					bool useContent = AttributeMatcher.gh(context.GetInput("jwt_cert_store_type"), "PEMKEY_BLOB");
+					bool useContent = AttributeMatcher.EqualsIgnoreCase(context.GetInput("jwt_cert_store_type"), "PEMKEY_BLOB");
 					// tell driver to only get the service_account_id from the json file.
 					JwtKeyLoader jsonParser = new JwtKeyLoader(domTreeDriver, context.GetInput("jwt_cert_store"), useContent);
 					jsonParser.LoadServiceAccountKey();
@@ -101,7 +101,7 @@ namespace SharePointConnector
 			{
 				// The metadata server gives a token directly, so this flow sets the outputs and
 				// returns without touching the OAuth driver.
-				if (AttributeMatcher.gh(authScheme, "GCPInstanceAccount"))
+				if (AttributeMatcher.EqualsIgnoreCase(authScheme, "GCPInstanceAccount"))
 				{
 					HttpRequest driver = new HttpRequest(context.GetInput(), DataTypeConverter.oL(context));
 					driver.SetUrl("http://metadata.google.internal/computeMetadata/v1/instance/service-accounts/default/token");

@@ -13,14 +13,14 @@ namespace SharePointConnector
 			JsonNodeBuilder json = context.CreateInput();
 			AttributeMatcher.JF(context.GetInput(), json, false);
 			string storeType = json.jlu("jwt_cert_store_type");
-			if (AttributeMatcher.gh(storeType, "GOOGLEJSON"))
+			if (AttributeMatcher.EqualsIgnoreCase(storeType, "GOOGLEJSON"))
 			{
 				// GOOGLEJSON refers to a key file and GOOGLEJSONBLOB to key content given inline.
 				// Both also set use_google_json_key so that the key is read from the JSON.
 				json.cB("jwt_cert_store_type", "PEMKEY_FILE");
 				json.cB("use_google_json_key", "true");
 			}
-			else if (AttributeMatcher.gh(storeType, "GOOGLEJSONBLOB"))
+			else if (AttributeMatcher.EqualsIgnoreCase(storeType, "GOOGLEJSONBLOB"))
 			{
 				json.cB("jwt_cert_store_type", "PEMKEY_BLOB");
 				json.cB("use_google_json_key", "true");

@@ -136,7 +136,7 @@ namespace SharePointConnector {
 			}
 			// Shared-with-me files are fetched only when they can appear in the result: in that
 			// scope, when the listed folder is the marker, or when a deeper listing contains it.
-			if (scope == FolderScope.SharedWithMe || AttributeMatcher.gh("SharedWithMe", tree.GetRoot().GetId()) || depth != 0 && tree.ContainsId("SharedWithMe")) {
+			if (scope == FolderScope.SharedWithMe || AttributeMatcher.EqualsIgnoreCase("SharedWithMe", tree.GetRoot().GetId()) || depth != 0 && tree.ContainsId("SharedWithMe")) {
 				ItemList<GoogleDriveResources.FolderNode> shared = new GoogleDriveResources.ResourceQueryRunner(settings.GetConnection(), context, this.properties, null, true, false, null).QueryFolders();
 				tree.AttachNodes(shared);
 			}
@@ -169,7 +169,7 @@ namespace SharePointConnector {
 			using (ItemEnumerator<RequestDescriptor> e = ListNodes(parentPath, 0).v()) {
 				while (e.MoveNext()) {
 					RequestDescriptor candidate = e.Current;
-					if (AttributeMatcher.gh(candidate.GetUri(), path)) {
+					if (AttributeMatcher.EqualsIgnoreCase(candidate.GetUri(), path)) {
 						return candidate;
 					}
 				}
@@ -305,7 +305,7 @@ namespace SharePointConnector {
 						for (int index = start; index < start + batchSize && index < parentIds.GetCount(); index++) {
 							// The SharedWithMe marker is not a Drive id, so it is left out. A
 							// batch holding only the marker produces no query.
-							if (!AttributeMatcher.gh(parentIds.Get(index), "SharedWithMe")) {
+							if (!AttributeMatcher.EqualsIgnoreCase(parentIds.Get(index), "SharedWithMe")) {
 								if (condition.m() > 0) {
 									condition.jFF(" or ");
 								}
@@ -423,7 +423,7 @@ namespace SharePointConnector {
 					JsonNodeBuilder values = item.GetOutput();
 					long modified = ! AttributeMatcher.IsNullOrEmpty(values.jlu("modifiedTime")) ? DateTimeValue2.G(values.jlu("modifiedTime")).jv() : -1;
 					long created = ! AttributeMatcher.IsNullOrEmpty(values.jlu("createdTime")) ? DateTimeValue2.G(values.jlu("createdTime")).jv() : -1;
-					GoogleDriveResources.FolderNode node = new GoogleDriveResources.FolderNode(values.jlu("id"), values.jlu("name"), ! AttributeMatcher.gh(values.jlu("mimeType"), "application/vnd.google-apps.folder"), null, modified, created);
+					GoogleDriveResources.FolderNode node = new GoogleDriveResources.FolderNode(values.jlu("id"), values.jlu("name"), ! AttributeMatcher.EqualsIgnoreCase(values.jlu("mimeType"), "application/vnd.google-apps.folder"), null, modified, created);
 					bool shared = AttributeMatcher.gS(values.jlu("shared"), false);
 					int parentCount = values.jlk("parents");
 					string[] parents = new string[0];
@@ -567,7 +567,7 @@ namespace SharePointConnector {
 					using (ItemEnumerator<GoogleDriveResources.FolderNode> e = current.GetChildren().v()) {
 						while (e.MoveNext()) {
 							GoogleDriveResources.FolderNode child = e.Current;
-							if (AttributeMatcher.gh(child.GetName(), segments[level])) {
+							if (AttributeMatcher.EqualsIgnoreCase(child.GetName(), segments[level])) {
 								queue.Add(child);
 								level++;
 								break;

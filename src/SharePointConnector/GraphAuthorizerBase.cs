@@ -39,7 +39,7 @@ namespace SharePointConnector
             {
                 tenant = AttributeMatcher.gB(connection.GetConnectionProperty("AzureTenant"), tenant);
                 string environment = AttributeMatcher.gB(connection.GetConnectionProperty("AzureEnvironment"), "GLOBAL");
-                if (AttributeMatcher.gh(environment, "CHINA"))
+                if (AttributeMatcher.EqualsIgnoreCase(environment, "CHINA"))
                 {
                     host = "https://login.chinacloudapi.cn";
                 }

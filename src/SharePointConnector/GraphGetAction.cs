@@ -27,8 +27,8 @@ namespace SharePointConnector
             ConnectionContext exchange = new ConnectionContext(profile.Authorize(context));
             exchange.SetObject("connection", context.GetObject("connection"));
             CodeChallengeSource source = CodeChallengeSource.OZ(exchange);
-            source.dJ(AttributeMatcher.gh(exchange.GetInput("AuthScheme"), "OAuthPKCE"));
-            int mode = AttributeMatcher.gh(exchange.GetInput("AuthMode"), "APP") ? 1 : 0;
+            source.dJ(AttributeMatcher.EqualsIgnoreCase(exchange.GetInput("AuthScheme"), "OAuthPKCE"));
+            int mode = AttributeMatcher.EqualsIgnoreCase(exchange.GetInput("AuthMode"), "APP") ? 1 : 0;
             OAuthFlowHelper.Authorize(source, exchange, raiseErrors, mode);
             context.SetOutput("OAuthAccessToken", source.GetAccessToken());
             context.SetOutput("OAuthRefreshToken", source.GetRefreshToken());

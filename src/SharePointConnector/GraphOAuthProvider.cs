@@ -76,11 +76,11 @@ namespace SharePointConnector
 			string grantType = connection.GetConnectionProperty("oauthgranttype");
 			settings.cB("useEvdeFenCallback", "true");
 			settings.cB("oauthendpointversion", "2.0");
-			if ((!AttributeMatcher.IsNullOrEmpty(grantType) && AttributeMatcher.gh(grantType, "CLIENT")) || AttributeMatcher.gh(connection.GetConnectionProperty("authscheme"), "azureServicePrincipal") || AttributeMatcher.gh(connection.GetConnectionProperty("authscheme"), "azureServicePrincipalcert"))
+			if ((!AttributeMatcher.IsNullOrEmpty(grantType) && AttributeMatcher.EqualsIgnoreCase(grantType, "CLIENT")) || AttributeMatcher.EqualsIgnoreCase(connection.GetConnectionProperty("authscheme"), "azureServicePrincipal") || AttributeMatcher.EqualsIgnoreCase(connection.GetConnectionProperty("authscheme"), "azureServicePrincipalcert"))
 			{
 				settings.cB("scope", "https://graph.microsoft.com/.default");
 			}
-			else if (AttributeMatcher.IsNullOrEmpty(context.GetInput("scope")) && AttributeMatcher.gh(this.authUrlType, "AdminAuthURL"))
+			else if (AttributeMatcher.IsNullOrEmpty(context.GetInput("scope")) && AttributeMatcher.EqualsIgnoreCase(this.authUrlType, "AdminAuthURL"))
 			{
 				settings.cB("scope", "https://graph.microsoft.com/files.readwrite.all");
 			}

@@ -94,7 +94,7 @@ namespace SharePointConnector
 			}
 
 			// check if it is a Kerberos authenticated request.
-			if (AttributeMatcher.gh(base.context.GetInput("AuthScheme"), "Negotiate") || AttributeMatcher.gh(base.context.GetInput("AuthScheme"), "Kerberos"))
+			if (AttributeMatcher.EqualsIgnoreCase(base.context.GetInput("AuthScheme"), "Negotiate") || AttributeMatcher.EqualsIgnoreCase(base.context.GetInput("AuthScheme"), "Kerberos"))
 			{
 				settings.xN(true);
 			}

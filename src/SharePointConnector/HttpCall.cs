@@ -307,7 +307,7 @@ namespace SharePointConnector
             else if (!AttributeMatcher.IsNullOrEmpty(request.GetUser()))
             {
                 string scheme = AttributeMatcher.gB(request.GetAuthScheme(), "Basic");
-                if (AttributeMatcher.gh(scheme, "Basic"))
+                if (AttributeMatcher.EqualsIgnoreCase(scheme, "Basic"))
                 {
                     web.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(request.GetUser() + ":" + request.GetPassword()));
                 }
@@ -404,7 +404,7 @@ namespace SharePointConnector
         {
             string server = request.GetProxyServer();
             int port = request.GetProxyPort();
-            if (AttributeMatcher.IsNullOrEmpty(server) && AttributeMatcher.gh(request.GetFirewallType(), "tunnel"))
+            if (AttributeMatcher.IsNullOrEmpty(server) && AttributeMatcher.EqualsIgnoreCase(request.GetFirewallType(), "tunnel"))
             {
                 server = request.GetFirewallHost();
                 port = request.GetFirewallPort();
@@ -433,7 +433,7 @@ namespace SharePointConnector
 
         private bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
         {
-            if (AttributeMatcher.gh(request.GetServerCert(), "*"))
+            if (AttributeMatcher.EqualsIgnoreCase(request.GetServerCert(), "*"))
             {
                 return true;
             }

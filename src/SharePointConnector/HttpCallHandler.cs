@@ -215,7 +215,7 @@ namespace SharePointConnector
 		/// <param name="value"> Header field value. </param>
 		public virtual void Xt(string name, string value)
 		{
-			if (AttributeMatcher.gh(name, "Content-Type"))
+			if (AttributeMatcher.EqualsIgnoreCase(name, "Content-Type"))
 			{
 				if (Handler != null)
 				{
@@ -232,7 +232,7 @@ namespace SharePointConnector
 						cCharset = StringHelper.f(cCharset, 0, cCharset.IndexOf(";"));
 					}
 					// windows-31j is mapped to shift_jis before the decoder is built.
-					if (AttributeMatcher.gh(cCharset, "windows-31j"))
+					if (AttributeMatcher.EqualsIgnoreCase(cCharset, "windows-31j"))
 					{
 						cCharset = "shift_jis";
 					}

@@ -79,7 +79,7 @@ namespace SharePointConnector
             while (names.HasValue())
             {
                 string name = (string) names.GetValue();
-                if (AttributeMatcher.gh(name, "Content-Type"))
+                if (AttributeMatcher.EqualsIgnoreCase(name, "Content-Type"))
                 {
                     request.SetContentType((string) headers.G(name));
                 }

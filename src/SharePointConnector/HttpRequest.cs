@@ -337,7 +337,7 @@ namespace SharePointConnector
             {
                 string option = options.Get(index);
                 int equals = option.IndexOf('=');
-                if (equals > 0 && AttributeMatcher.gh(option.Substring(0, equals).Trim(), name))
+                if (equals > 0 && AttributeMatcher.EqualsIgnoreCase(option.Substring(0, equals).Trim(), name))
                 {
                     value = option.Substring(equals + 1);
                 }

@@ -77,7 +77,7 @@ namespace SharePointConnector
 
         void IClientListener.Xt(string field, string value)
         {
-            if (AttributeMatcher.gh(field, "Content-Type"))
+            if (AttributeMatcher.EqualsIgnoreCase(field, "Content-Type"))
             {
                 int start = value.IndexOf("charset=", StringComparison.OrdinalIgnoreCase);
                 if (start >= 0)

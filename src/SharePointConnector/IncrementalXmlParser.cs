@@ -38,7 +38,7 @@ namespace SharePointConnector {
         options[config.Substring(0, eq).Trim()] = config.Substring(eq + 1).Trim();
         return "";
       }
-      if (AttributeMatcher.gh(config, "RawText")) return rawText;
+      if (AttributeMatcher.EqualsIgnoreCase(config, "RawText")) return rawText;
       string value;
       return options.TryGetValue(config, out value) ? value : "";
     }

@@ -74,7 +74,7 @@ namespace SharePointConnector
 					foreach (SqlColumn column in columns)
 					{
 							// only General column
-						if (column is SqlGeneralColumn && AttributeMatcher.gh(s, column.GetColumnName()) && column.GetValueExpr() != null)
+						if (column is SqlGeneralColumn && AttributeMatcher.EqualsIgnoreCase(s, column.GetColumnName()) && column.GetValueExpr() != null)
 						{
 								// value expression is full value and NULL
 								if (column.IsValueNull())

@@ -94,7 +94,7 @@ namespace SharePointConnector {
                      && ((values != null) 
                      && (properties.o() == values.o()))))) {
             for (int i = 0; (i < properties.o()); i = (i + 1)) {
-               if (AttributeMatcher.gh(key, ((string)(properties.T(i))))) {
+               if (AttributeMatcher.EqualsIgnoreCase(key, ((string)(properties.T(i))))) {
                   object val = values.T(i);
                   if ((val is string)) {
                      return ((string)(val));
@@ -141,19 +141,19 @@ namespace SharePointConnector {
       }
       
       private void SetComplexValue(ObjectList row, int index, string name, string type, ResultEntry value) {
-         if (AttributeMatcher.gh("SP.ContentTypeId", type)) {
+         if (AttributeMatcher.EqualsIgnoreCase("SP.ContentTypeId", type)) {
             this.AppendValue(row, index, this.FindPropertyValue("StringValue", value.Names, value.Values));
             return;
          }
-         if (AttributeMatcher.gh("SP.Taxonomy.TaxonomyFieldValue", type)) {
+         if (AttributeMatcher.EqualsIgnoreCase("SP.Taxonomy.TaxonomyFieldValue", type)) {
             this.AppendValue(row, index, this.FindPropertyValue("Label", value.Names, value.Values));
             int id = this.FindColumnIndex((name + "_id"));
             if ((id != -1)) {
                this.AppendValue(row, id, this.FindPropertyValue("WssId", value.Names, value.Values));
             }
          }
-         else if ((AttributeMatcher.gh("SP.FieldUserValue", type) 
-                     || AttributeMatcher.gh("SP.FieldLookupValue", type))) {
+         else if ((AttributeMatcher.EqualsIgnoreCase("SP.FieldUserValue", type) 
+                     || AttributeMatcher.EqualsIgnoreCase("SP.FieldLookupValue", type))) {
             this.AppendValue(row, index, this.FindPropertyValue("LookupValue", value.Names, value.Values));
             int id = this.FindColumnIndex((name + "_id"));
             if ((id != -1)) {

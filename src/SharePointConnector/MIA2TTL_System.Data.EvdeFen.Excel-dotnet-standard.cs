@@ -114,7 +114,7 @@ namespace SharePointConnector
                     string pattern = (string)rule.ruleValue;
                     if (!nameMatches)
                     {
-                        if (AttributeMatcher.gh(pattern, "NOEXT"))
+                        if (AttributeMatcher.EqualsIgnoreCase(pattern, "NOEXT"))
                         {
                             nameMatches = item.GetFileName().IndexOf('.') == -1;
                         }
@@ -301,11 +301,11 @@ namespace SharePointConnector
             this.AddOption("SimpleUploadLimit=-1");
             if (applyEncryption)
             {
-                if (AttributeMatcher.gh(encryption, "S3-Managed Keys"))
+                if (AttributeMatcher.EqualsIgnoreCase(encryption, "S3-Managed Keys"))
                 {
                     this.AddOption("UseServerSideEncryption=true");
                 }
-                else if (AttributeMatcher.gh(encryption, "Key Management Service Keys"))
+                else if (AttributeMatcher.EqualsIgnoreCase(encryption, "Key Management Service Keys"))
                 {
                     this.AddHeader("x-amz-server-side-encryption", "aws:kms");
                     this.AddHeader("x-amz-server-side-encryption-aws-kms-key-id", config.GetConnectionProperty("SSEKey"));
@@ -748,9 +748,9 @@ namespace SharePointConnector
             K(int.Parse(config.GetPropertyOrDefault("port", "22")));
             h(AttributeMatcher.gB(AttributeMatcher.gB(config.GetConnectionProperty("user"), config.GetConnectionProperty("SSHUser")), "anonymous"));
             string authMode = config.GetConnectionProperty("SSHAuthMode");
-            if (!AttributeMatcher.gh(authMode, "None"))
+            if (!AttributeMatcher.EqualsIgnoreCase(authMode, "None"))
             {
-                if (AttributeMatcher.gh(authMode, "Public_Key") && !AttributeMatcher.IsNullOrEmpty(config.GetConnectionProperty("SSHClientCert")))
+                if (AttributeMatcher.EqualsIgnoreCase(authMode, "Public_Key") && !AttributeMatcher.IsNullOrEmpty(config.GetConnectionProperty("SSHClientCert")))
                 {
                     int certType = AttributeMatcher.fl(config.GetConnectionProperty("SSHClientCertType"));
                     if (certType == -1)
@@ -1040,7 +1040,7 @@ namespace SharePointConnector
         private bool IsDocumentsRoot(string path)
         {
             string[] parts = AttributeMatcher.h(path, true, "/", true);
-            return parts.Length == 1 && AttributeMatcher.gh(parts[0], "Documents");
+            return parts.Length == 1 && AttributeMatcher.EqualsIgnoreCase(parts[0], "Documents");
         }
 
         private string BuildItemPath(string path)
@@ -1257,7 +1257,7 @@ namespace SharePointConnector
 
             public void ReadDrive(ConnectionContext context)
             {
-                if (AttributeMatcher.gh(context.GetOutput().jlu("name"), driveName))
+                if (AttributeMatcher.EqualsIgnoreCase(context.GetOutput().jlu("name"), driveName))
                 {
                     driveId = context.GetOutput().jlu("id");
                 }
@@ -1338,7 +1338,7 @@ namespace SharePointConnector
             bool useSso = AttributeMatcher.gS(settings.GetProperty("UseSSO"), false);
             string edition = AttributeMatcher.gB(settings.GetProperty("sharepointedition"), "SharepointOnline");
             string authScheme = AttributeMatcher.gB(settings.GetConnectionProperty(""), "None").ToLower();
-            if (AttributeMatcher.gh(edition, "SharepointOnPremise"))
+            if (AttributeMatcher.EqualsIgnoreCase(edition, "SharepointOnPremise"))
             {
                 if (authScheme.Equals("basic"))
                 {
@@ -1387,7 +1387,7 @@ namespace SharePointConnector
             string cookies = settings.GetProperty("cookies");
             if (!AttributeMatcher.IsNullOrEmpty(cookies))
             {
-                if (AttributeMatcher.gh(edition, "SharepointOnPremise") & useSso)
+                if (AttributeMatcher.EqualsIgnoreCase(edition, "SharepointOnPremise") & useSso)
                 {
                     session.AddOption("httpcookies=" + cookies);
                 }

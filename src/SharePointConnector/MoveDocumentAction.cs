@@ -26,7 +26,7 @@ namespace SharePointConnector
 				target.Name = targetSite.EndsWith("/") ? targetSite.Substring(0, targetSite.Length - 1) : targetSite;
 				client.SetSoapAction(source.Name);
 				client.GetOptionValue(source.Key);
-				if (AttributeMatcher.gh(source.Name, target.Name))
+				if (AttributeMatcher.EqualsIgnoreCase(source.Name, target.Name))
 				{
 					client.SetAttachmentsEnabled(true);
 					client.MoveDocument(source.Value, target.Key, target.Value);

@@ -93,7 +93,7 @@ namespace SharePointConnector {
          string realm = null;
          while (headersKeys.HasValue()) {
             string key = ((string)(headersKeys.GetValue()));
-            if (AttributeMatcher.gh("www-authenticate", key)) {
+            if (AttributeMatcher.EqualsIgnoreCase("www-authenticate", key)) {
                wwwAuthenticate = ((string)(headers.G(key)));
             }
          }

@@ -95,7 +95,7 @@ namespace SharePointConnector
 			// The operation's inputs win over the connection's properties, which the sign-in setups above copy again.
 			AttributeMatcher.JF(op.GetInput(), connectionProps, true);
 			string operation = op.GetInput("operation");
-			bool bauth = AttributeMatcher.gh(operation, "GetOAuthAuthorizationURL");
+			bool bauth = AttributeMatcher.EqualsIgnoreCase(operation, "GetOAuthAuthorizationURL");
 			if (bt == StorageKind.EXAWS)
 			{
 				if (bauth)
@@ -131,7 +131,7 @@ namespace SharePointConnector
 				{
 					ConnectionAuthHelpers.RunRtFRequest(op, connectionProps, ua);
 				}
-				else if (AttributeMatcher.gh(operation, "RefreshOAuthAccessToken"))
+				else if (AttributeMatcher.EqualsIgnoreCase(operation, "RefreshOAuthAccessToken"))
 				{
 					ConnectionAuthHelpers.RunRVDRequest(op, connectionProps, ua);
 				}
@@ -197,7 +197,7 @@ namespace SharePointConnector
 			}
 			else if (bt == StorageKind.EXGoogleCloud)
 			{
-				if (AttributeMatcher.gh(operation, "GetOAuthAccessToken"))
+				if (AttributeMatcher.EqualsIgnoreCase(operation, "GetOAuthAccessToken"))
 				{
 					ConnectionAuthHelpers.RunRVuRequest(op, connectionProps, ua);
 				}

@@ -24,7 +24,7 @@ namespace SharePointConnector
 				{
 					callbackUrl = connection.GetConnectionProperty("CallbackUrl");
 				}
-				if (AttributeMatcher.IsNullOrEmpty(callbackUrl) || AttributeMatcher.gh("http://127.0.0.1/", callbackUrl))
+				if (AttributeMatcher.IsNullOrEmpty(callbackUrl) || AttributeMatcher.EqualsIgnoreCase("http://127.0.0.1/", callbackUrl))
 				{
 					callbackUrl = "http://127.0.0.1:33332";
 				}

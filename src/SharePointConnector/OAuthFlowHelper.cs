@@ -26,7 +26,7 @@ namespace SharePointConnector
             {
                 query.Put("redirect_uri", source.GetReturnUrl());
             }
-            query.Put("response_type", AttributeMatcher.gh(source.GetGrantType(), "implicit") ? "token" : "code");
+            query.Put("response_type", AttributeMatcher.EqualsIgnoreCase(source.GetGrantType(), "implicit") ? "token" : "code");
             query.PutAll(source.ua());
             if (source.IsPkce())
             {

@@ -40,15 +40,15 @@ internal class ODataResponseParser {
 		int nextState = 0xff;
 		switch (state) {
 			case 0:
-				if (AttributeMatcher.gh(name, "json")) {
+				if (AttributeMatcher.EqualsIgnoreCase(name, "json")) {
 					nextState = 1;
 				}
 				break;
 			case 1:
-				if (AttributeMatcher.gh(name, "error")) {
+				if (AttributeMatcher.EqualsIgnoreCase(name, "error")) {
 					nextState = 18;
 				} else {
-					if (AttributeMatcher.gh(name, "d")) {
+					if (AttributeMatcher.EqualsIgnoreCase(name, "d")) {
 						nextState = 17;
 					}
 					if (singleEntry) {
@@ -58,14 +58,14 @@ internal class ODataResponseParser {
 				}
 				break;
 			case 17:
-				if (AttributeMatcher.gh(name, "results")) {
+				if (AttributeMatcher.EqualsIgnoreCase(name, "results")) {
 					nextState = 33;
 				}
 				break;
 			case 18:
-				if (AttributeMatcher.gh(name, "message")) {
+				if (AttributeMatcher.EqualsIgnoreCase(name, "message")) {
 					nextState = 34;
-				} else if (AttributeMatcher.gh(name, "code")) {
+				} else if (AttributeMatcher.EqualsIgnoreCase(name, "code")) {
 					nextState = 35;
 				}
 				break;
@@ -78,7 +78,7 @@ internal class ODataResponseParser {
 				nextState = 50;
 				break;
 			case 49:
-				if (AttributeMatcher.gh(name, "__metadata")) {
+				if (AttributeMatcher.EqualsIgnoreCase(name, "__metadata")) {
 					nextState = 65;
 				} else {
 					nextState = 66;
@@ -88,17 +88,17 @@ internal class ODataResponseParser {
 				nextState = 81;
 				break;
 			case 66:
-				if (AttributeMatcher.gh(name, "__metadata")) {
+				if (AttributeMatcher.EqualsIgnoreCase(name, "__metadata")) {
 					nextState = 82;
 					if (nestedEntry == null) {
 						nestedEntry = new ResultEntry();
 					}
-				} else if (AttributeMatcher.gh(name, "__deferred")) {
+				} else if (AttributeMatcher.EqualsIgnoreCase(name, "__deferred")) {
 					nextState = 84;
 					if (nestedEntry == null) {
 						nestedEntry = new ResultEntry();
 					}
-				} else if (AttributeMatcher.gh(name, "results")) {
+				} else if (AttributeMatcher.EqualsIgnoreCase(name, "results")) {
 					if (nestedEntry == null) {
 						nestedEntry = new ResultEntry();
 					}
@@ -131,7 +131,7 @@ internal class ODataResponseParser {
 	}
 
 	protected internal void ApplyValue(int state, String name, String value) {
-		if (AttributeMatcher.gh("null", value)) {
+		if (AttributeMatcher.EqualsIgnoreCase("null", value)) {
 			value = null;
 		} else {
 			value = AttributeMatcher.Ne(value, true);
@@ -146,12 +146,12 @@ internal class ODataResponseParser {
 				}
 				break;
 			case 35:
-				if (AttributeMatcher.gh("code", name)) {
+				if (AttributeMatcher.EqualsIgnoreCase("code", name)) {
 					errorCode = value;
 				}
 				break;
 			case 50:
-				if (AttributeMatcher.gh("value", name)) {
+				if (AttributeMatcher.EqualsIgnoreCase("value", name)) {
 					errorMessage = value;
 				}
 				break;
@@ -164,15 +164,15 @@ internal class ODataResponseParser {
 				}
 				break;
 			case 81:
-				if (AttributeMatcher.gh("id", name)) {
+				if (AttributeMatcher.EqualsIgnoreCase("id", name)) {
 					currentEntry.Id = value;
 					break;
 				}
-				if (AttributeMatcher.gh("uri", name)) {
+				if (AttributeMatcher.EqualsIgnoreCase("uri", name)) {
 					currentEntry.Uri = value;
 					break;
 				}
-				if (AttributeMatcher.gh("type", name)) {
+				if (AttributeMatcher.EqualsIgnoreCase("type", name)) {
 					currentEntry.EntryType = value;
 				}
 				break;
@@ -194,20 +194,20 @@ internal class ODataResponseParser {
 				}
 				break;
 			case 97:
-				if (AttributeMatcher.gh("id", name)) {
+				if (AttributeMatcher.EqualsIgnoreCase("id", name)) {
 					nestedEntry.Id = value;
 					break;
 				}
-				if (AttributeMatcher.gh("uri", name)) {
+				if (AttributeMatcher.EqualsIgnoreCase("uri", name)) {
 					nestedEntry.MetadataUri = value;
 					break;
 				}
-				if (AttributeMatcher.gh("type", name)) {
+				if (AttributeMatcher.EqualsIgnoreCase("type", name)) {
 					nestedEntry.EntryType = value;
 				}
 				break;
 			case 98:
-				if (AttributeMatcher.gh("uri", name)) {
+				if (AttributeMatcher.EqualsIgnoreCase("uri", name)) {
 					nestedEntry.MetadataUri = value;
 				}
 				break;

@@ -262,7 +262,7 @@ namespace SharePointConnector
 				reader.U();
 				if (reader.y("/json/status"))
 				{
-					if (AttributeMatcher.gh(AttributeMatcher.Ne(reader.p(), true), "MFA_CHALLENGE"))
+					if (AttributeMatcher.EqualsIgnoreCase(AttributeMatcher.Ne(reader.p(), true), "MFA_CHALLENGE"))
 					{
 						throw LocalizedErrors.CreateException("[OKTA MFA Login]", "MFA challenge initiated. We could not retrieve an access token, but we have executed a request for your MFA code. Please check your MFA device, extract the pass code and re-initiate the connection with pass code provided via MFAPassCode connection property.");
 					}
@@ -361,22 +361,22 @@ namespace SharePointConnector
 		{
 			var text = "";
 			string text2 = "";
-			if (AttributeMatcher.gh(this.mfaType, "OktaVerify"))
+			if (AttributeMatcher.EqualsIgnoreCase(this.mfaType, "OktaVerify"))
 			{
 				text = "token:software:totp";
 				text2 = "OKTA";
 			}
-			else if (AttributeMatcher.gh(this.mfaType, "GoogleAuthenticator"))
+			else if (AttributeMatcher.EqualsIgnoreCase(this.mfaType, "GoogleAuthenticator"))
 			{
 				text = "token:software:totp";
 				text2 = "GOOGLE";
 			}
-			else if (AttributeMatcher.gh(this.mfaType, "Email"))
+			else if (AttributeMatcher.EqualsIgnoreCase(this.mfaType, "Email"))
 			{
 				text = "email";
 				text2 = "OKTA";
 			}
-			else if (AttributeMatcher.gh(this.mfaType, "SMS"))
+			else if (AttributeMatcher.EqualsIgnoreCase(this.mfaType, "SMS"))
 			{
 				text = "sms";
 				text2 = "OKTA";
@@ -385,7 +385,7 @@ namespace SharePointConnector
 			for (int i = 0; i < state.factors.GetCount(); i++)
 			{
 				var factor = state.factors.Get(i);
-				if (AttributeMatcher.gh(text, factor.factorType) && AttributeMatcher.gh(factor.provider, text2))
+				if (AttributeMatcher.EqualsIgnoreCase(text, factor.factorType) && AttributeMatcher.EqualsIgnoreCase(factor.provider, text2))
 				{
 					return factor;
 				}

@@ -39,7 +39,7 @@ namespace SharePointConnector
 		{
 			FilteredFileList list = ConnectionStringParser2.BuildFileFilter(settings);
 			
-			if (AttributeMatcher.gh(node.GetUri(), "SharedWithMe") || AttributeMatcher.gh(node.GetUri(), "SharedWithMe/")) {
+			if (AttributeMatcher.EqualsIgnoreCase(node.GetUri(), "SharedWithMe") || AttributeMatcher.EqualsIgnoreCase(node.GetUri(), "SharedWithMe/")) {
 				list.AddAll(ListSharedWithMe());
 			} else {
 				if (AttributeMatcher.IsNullOrEmpty(node.GetUri())) {
@@ -207,7 +207,7 @@ namespace SharePointConnector
 				while (en.MoveNext()) {
 					RequestDescriptor item = en.Current;
 					
-					if (AttributeMatcher.gh(item.GetFileName(), firstSegment)) {
+					if (AttributeMatcher.EqualsIgnoreCase(item.GetFileName(), firstSegment)) {
 						driveId = item.GetHeader("DriveId");
 						break;
 					}
@@ -301,7 +301,7 @@ namespace SharePointConnector
 				
 				string driveId = AttributeMatcher.gB(item.jlu("parentReference.driveId"), item.jlu("remoteItem.parentReference.driveId"));
 				
-				string path = ! AttributeMatcher.gh(this.parentPath, "/") ? parentPath + name : name;
+				string path = ! AttributeMatcher.EqualsIgnoreCase(this.parentPath, "/") ? parentPath + name : name;
 				bool isFile = AttributeMatcher.IsNullOrEmpty(item.jlu("folder.childCount"));
 				
 				if (shared && isFile) {

@@ -59,7 +59,7 @@ namespace SharePointConnector
 			requestPacket.SetUrl(this.loginUrl);
 			requestPacket.SetContentType("application/soap+xml");
 			requestPacket.Ki(true);
-			if (AttributeMatcher.gh(this.scheme, "Basic"))
+			if (AttributeMatcher.EqualsIgnoreCase(this.scheme, "Basic"))
 			{
 				requestPacket.y("Basic");
 				requestPacket.s("Basic " + AttributeMatcher.yR(this.user + ":" + this.password));

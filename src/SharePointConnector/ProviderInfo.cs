@@ -112,80 +112,80 @@ namespace SharePointConnector
         /// </summary>
         public static string GetProperty(string name)
         {
-            if (AttributeMatcher.gh("Product", name))
+            if (AttributeMatcher.EqualsIgnoreCase("Product", name))
             {
                 return ProductName;
             }
-            else if (AttributeMatcher.gh("Edition", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("Edition", name))
             {
                 return EditionName;
             }
-            else if (AttributeMatcher.gh("Version", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("Version", name))
             {
                 // This literal must be kept equal to VersionNumber when the version changes.
                 return "23.0.8839.0";
             }
-            else if (AttributeMatcher.gh("Datasource", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("Datasource", name))
             {
                 return DataSourceName;
             }
-            else if (AttributeMatcher.gh("NodeId", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("NodeId", name))
             {
                 return NodeIdProvider.f();
             }
-            else if (AttributeMatcher.gh("HelpURL", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("HelpURL", name))
             {
                 return "https://docs.example/help/RXJ/ado/default.htm";
             }
-            else if (AttributeMatcher.gh("SKU", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("SKU", name))
             {
                 return "RXJ";
             }
-            else if (AttributeMatcher.gh("Lang", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("Lang", name))
             {
                 return "en";
             }
-            else if (AttributeMatcher.gh("License", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("License", name))
             {
                 return LicenseProvider.f();
             }
-            else if (AttributeMatcher.gh("Location", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("Location", name))
             {
                 return System.Reflection.Assembly.GetExecutingAssembly().Location;
             }
-            else if (AttributeMatcher.gh("Environment", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("Environment", name))
             {
                 return Environment.Version.ToString();
             }
-            else if (AttributeMatcher.gh("DataSyncVersion", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("DataSyncVersion", name))
             {
                 return "Starter";
             }
-            else if (AttributeMatcher.gh("DataSyncCategory", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("DataSyncCategory", name))
             {
                 return "Source";
             }
-            else if (AttributeMatcher.gh("AppCfg", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("AppCfg", name))
             {
                 return "";
             }
-            else if (AttributeMatcher.gh("DefaultLocation", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("DefaultLocation", name))
             {
                 return GetDefaultLocation();
             }
-            else if (AttributeMatcher.gh("RealDB", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("RealDB", name))
             {
                 return "false";
             }
-            else if (AttributeMatcher.gh("MarketingCategory", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("MarketingCategory", name))
             {
                 return "file";
             }
-            else if (AttributeMatcher.gh("WhiteLabel", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("WhiteLabel", name))
             {
                 return "false";
             }
-            else if (AttributeMatcher.gh("SNO", name))
+            else if (AttributeMatcher.EqualsIgnoreCase("SNO", name))
             {
                 // If the licence call fails, the exception is swallowed and SNO returns null, the
                 // same as an unknown name.

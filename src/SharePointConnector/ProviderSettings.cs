@@ -46,23 +46,23 @@ namespace SharePointConnector
 			var mode = AuthMode.None;
 			if (!AttributeMatcher.IsNullOrEmpty(text))
 			{
-				if (AttributeMatcher.gh(text, "OKTA"))
+				if (AttributeMatcher.EqualsIgnoreCase(text, "OKTA"))
 				{
 					mode = AuthMode.Okta;
 				}
-				else if (AttributeMatcher.gh(text, "ADFS"))
+				else if (AttributeMatcher.EqualsIgnoreCase(text, "ADFS"))
 				{
 					mode = AuthMode.Adfs;
 				}
-				else if (AttributeMatcher.gh(text, "AzureAD"))
+				else if (AttributeMatcher.EqualsIgnoreCase(text, "AzureAD"))
 				{
 					mode = AuthMode.AzureAD;
 				}
-				else if (AttributeMatcher.gh(text, "OneLogin"))
+				else if (AttributeMatcher.EqualsIgnoreCase(text, "OneLogin"))
 				{
 					mode = AuthMode.OneLogin;
 				}
-				else if (AttributeMatcher.gh(text, "PingFederate"))
+				else if (AttributeMatcher.EqualsIgnoreCase(text, "PingFederate"))
 				{
 					mode = AuthMode.PingFederate;
 				}

@@ -17,7 +17,7 @@ namespace SharePointConnector
     {
         try
         {
-          if (AttributeMatcher.gh(name, "content-type"))
+          if (AttributeMatcher.EqualsIgnoreCase(name, "content-type"))
             this.dialect = this.CreateDialectFor(value);
         }
         catch (ParseException ex)

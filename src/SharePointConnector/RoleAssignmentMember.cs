@@ -51,16 +51,16 @@ namespace SharePointConnector {
          for (int i = 0; (i < feed.Names.o()); i = (i + 1)) {
             string key = ((string)(feed.Names.T(i)));
             object val = feed.Values.T(i);
-            if (AttributeMatcher.gh("id", key)) {
+            if (AttributeMatcher.EqualsIgnoreCase("id", key)) {
                this._command.SetOutput("id", ((string)(val)));
             }
-            else if (AttributeMatcher.gh("loginname", key)) {
+            else if (AttributeMatcher.EqualsIgnoreCase("loginname", key)) {
                this._command.SetOutput("loginname", ((string)(val)));
             }
-            else if (AttributeMatcher.gh("title", key)) {
+            else if (AttributeMatcher.EqualsIgnoreCase("title", key)) {
                this._command.SetOutput("title", ((string)(val)));
             }
-            else if (AttributeMatcher.gh("description", key)) {
+            else if (AttributeMatcher.EqualsIgnoreCase("description", key)) {
                this._command.SetOutput("description", ((string)(val)));
             }
          }

@@ -168,7 +168,7 @@ namespace SharePointConnector
 				throw new ParseException("500", "A region could not be resolved for this bucket.");
 			}
 			
-			if (AttributeMatcher.gh(settings.GetConnectionProperty("authscheme"), "OAUTH")) {
+			if (AttributeMatcher.EqualsIgnoreCase(settings.GetConnectionProperty("authscheme"), "OAUTH")) {
 				if (AttributeMatcher.IsNullOrEmpty(settings.GetProperty("token"))) {
 					throw new ParseException("500", "Access Token is null.");
 				}
@@ -176,7 +176,7 @@ namespace SharePointConnector
 				return AuthScheme.OAuth;
 			}
 			
-			if (AttributeMatcher.gh(settings.GetConnectionProperty("authscheme"), "HMAC")) {
+			if (AttributeMatcher.EqualsIgnoreCase(settings.GetConnectionProperty("authscheme"), "HMAC")) {
 				if (AttributeMatcher.IsNullOrEmpty(accessKey)) {
 					throw DynamoDbErrorMessages.CreateException("500", "An Access Key must be specified.", System.Array.Empty<object>());
 				}

@@ -195,7 +195,7 @@ namespace SharePointConnector {
 				// own attribute as well.
 				if (rtfColumns[index] == null) {
 					text = cursor.GetColumnValue(columnTypes[index]);
-				} else if (AttributeMatcher.gh(rtfColumns[index], columns[index])) {
+				} else if (AttributeMatcher.EqualsIgnoreCase(rtfColumns[index], columns[index])) {
 					text = cursor.GetValue();
 				} else {
 					context.SetOutput(rtfColumns[index], cursor.GetValue());

@@ -37,8 +37,8 @@ namespace SharePointConnector {
 
     /// <summary>A workbook setting: Dimension, Use1904, NamedRange=name, or any setting of the component.</summary>
     public string D(string setting) {
-      if (AttributeMatcher.gh(setting, "Dimension")) return book.Configure("RefDimension");
-      if (AttributeMatcher.gh(setting, "Use1904")) return book.Configure("Use1904Dates");
+      if (AttributeMatcher.EqualsIgnoreCase(setting, "Dimension")) return book.Configure("RefDimension");
+      if (AttributeMatcher.EqualsIgnoreCase(setting, "Use1904")) return book.Configure("Use1904Dates");
       return book.Configure(setting);
     }
 
@@ -47,7 +47,7 @@ namespace SharePointConnector {
       int count = book.GetOffset();
       for (int i = 0; i < count; i++) {
         book.SetLimit(i);
-        if (AttributeMatcher.gh(book.GetFormat(), sheet)) break;
+        if (AttributeMatcher.EqualsIgnoreCase(book.GetFormat(), sheet)) break;
       }
       book.Configure("LoadSelectedSheet");
       book.ResetFlag();

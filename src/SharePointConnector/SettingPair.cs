@@ -88,7 +88,7 @@ namespace SharePointConnector
 
 		public bool NameIs(string name)
 		{
-			return AttributeMatcher.gh(this.name, name);
+			return AttributeMatcher.EqualsIgnoreCase(this.name, name);
 		} //NameIs
 
 		public string GetName()

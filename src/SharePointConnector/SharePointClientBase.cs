@@ -84,9 +84,9 @@ internal class SharePointClientBase : FileSource, IClientListener {
 		call.f(this);
 		
 		try {
-			if (AttributeMatcher.gh("GET", method)) {
+			if (AttributeMatcher.EqualsIgnoreCase("GET", method)) {
 				call.y(method);
-			} else if (AttributeMatcher.gh("POST", method)) {
+			} else if (AttributeMatcher.EqualsIgnoreCase("POST", method)) {
 				call.n(body);
 				call.y("POST");
 			} else {

@@ -62,7 +62,7 @@ namespace SharePointConnector
 				settings.cB("password", connection.GetConnectionProperty("password"));
 				hasPassword = true;
 			}
-			if (AttributeMatcher.gh(settings.jlu(""), "NONE"))
+			if (AttributeMatcher.EqualsIgnoreCase(settings.jlu(""), "NONE"))
 			{
 				settings.cB("authscheme", "NONE");
 			}
@@ -128,7 +128,7 @@ namespace SharePointConnector
 				string edition = connection.GetConnectionProperty("sharepointedition").ToLower();
 				edition = edition.Replace(" ", "");
 				settings.cB("edition", edition);
-				bool onPremiseSso = edition.Equals("sharepointonpremise") && (AttributeMatcher.gh(connection.GetConnectionProperty("authscheme"), "ADFS") || AttributeMatcher.gS(connection.GetConnectionProperty("usesso"), false));
+				bool onPremiseSso = edition.Equals("sharepointonpremise") && (AttributeMatcher.EqualsIgnoreCase(connection.GetConnectionProperty("authscheme"), "ADFS") || AttributeMatcher.gS(connection.GetConnectionProperty("usesso"), false));
 				if ((edition.Equals("sharepointonline") || edition.Equals("online")) || onPremiseSso)
 				{
 					if (AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("authscheme")) || connection.GetConnectionProperty("authscheme").Equals("NTLM"))
@@ -218,7 +218,7 @@ namespace SharePointConnector
 		public static bool IsSsoScheme(EvdeFen.Sql.IDataConnection connection)
 		{
 			string authScheme = connection.GetConnectionProperty("authscheme");
-			return AttributeMatcher.gh(authScheme, "ADFS") || AttributeMatcher.gh(authScheme, "OneLogin") || AttributeMatcher.gh(authScheme, "OKTA") || AttributeMatcher.gh(authScheme, "PingFederate") || AttributeMatcher.gS(connection.GetConnectionProperty("usesso"), false);
+			return AttributeMatcher.EqualsIgnoreCase(authScheme, "ADFS") || AttributeMatcher.EqualsIgnoreCase(authScheme, "OneLogin") || AttributeMatcher.EqualsIgnoreCase(authScheme, "OKTA") || AttributeMatcher.EqualsIgnoreCase(authScheme, "PingFederate") || AttributeMatcher.gS(connection.GetConnectionProperty("usesso"), false);
 		}
 	}
 }

@@ -781,7 +781,7 @@ namespace SharePointConnector
 		{
 			try
 			{
-				if (AttributeMatcher.gh(name, "Content-Type") && !overrideCharset)
+				if (AttributeMatcher.EqualsIgnoreCase(name, "Content-Type") && !overrideCharset)
 				{
 					contentType = value;
 					int start = value.IndexOf("charset=");
@@ -1007,23 +1007,23 @@ namespace SharePointConnector
 		{
 			if (!AttributeMatcher.IsNullOrEmpty(scheme))
 			{
-				if (AttributeMatcher.gh(scheme, "None"))
+				if (AttributeMatcher.EqualsIgnoreCase(scheme, "None"))
 				{
 					return AuthScheme.NONE;
 				}
-				if (AttributeMatcher.gh(scheme, "Basic"))
+				if (AttributeMatcher.EqualsIgnoreCase(scheme, "Basic"))
 				{
 					return AuthScheme.BASIC;
 				}
-				if (AttributeMatcher.gh(scheme, "Digest"))
+				if (AttributeMatcher.EqualsIgnoreCase(scheme, "Digest"))
 				{
 					return AuthScheme.DIGEST;
 				}
-				if (AttributeMatcher.gh(scheme, "NTLM"))
+				if (AttributeMatcher.EqualsIgnoreCase(scheme, "NTLM"))
 				{
 					return AuthScheme.NTLM;
 				}
-				if (AttributeMatcher.gh(scheme, "Negotiate"))
+				if (AttributeMatcher.EqualsIgnoreCase(scheme, "Negotiate"))
 				{
 					return AuthScheme.NEGOTIATE;
 				}

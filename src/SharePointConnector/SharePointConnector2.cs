@@ -38,7 +38,7 @@ namespace SharePointConnector {
          }
          string[] authInfo = null;
          try {
-            if (AttributeMatcher.gh("SharePointOnPremise", siteEdition)) {
+            if (AttributeMatcher.EqualsIgnoreCase("SharePointOnPremise", siteEdition)) {
                authInfo = this.GetPremiseCookies(command, user, password, siteURL);
             }
             else {
@@ -109,8 +109,8 @@ namespace SharePointConnector {
             ConnectionStringPair propertyKey;
             for (propertyKey = decoder.y(); (propertyKey != null); 
                         propertyKey = decoder.y()) {
-               if ((AttributeMatcher.gh("URNAddress", propertyKey.K) 
-                           || AttributeMatcher.gh("RelyingParty", propertyKey.K))) {
+               if ((AttributeMatcher.EqualsIgnoreCase("URNAddress", propertyKey.K) 
+                           || AttributeMatcher.EqualsIgnoreCase("RelyingParty", propertyKey.K))) {
                   relyingParty = propertyKey.c;
                   break;
                }

@@ -46,27 +46,27 @@ namespace SharePointConnector
             string outputtype = null;
             for (int i = 0; i < element.Names.o(); i++)
             {
-                if (AttributeMatcher.gh("TypeAsString", (string)element.Names.T(i)))
+                if (AttributeMatcher.EqualsIgnoreCase("TypeAsString", (string)element.Names.T(i)))
                 {
                     type1 = (string)(element.Values.T(i));
                     context.SetOutput("type", (string)element.Values.T(i));
                 }
-                else if (AttributeMatcher.gh("MaxLength", (string)element.Names.T(i)))
+                else if (AttributeMatcher.EqualsIgnoreCase("MaxLength", (string)element.Names.T(i)))
                 {
                     context.SetOutput("columnsize", (string)element.Values.T(i));
                 }
-                else if (AttributeMatcher.gh("Title", (string)element.Names.T(i)))
+                else if (AttributeMatcher.EqualsIgnoreCase("Title", (string)element.Names.T(i)))
                 {
                     context.SetOutput("displayname", (string)element.Values.T(i));
                 }
-                else if (AttributeMatcher.gh("InternalName", (string)element.Names.T(i)))
+                else if (AttributeMatcher.EqualsIgnoreCase("InternalName", (string)element.Names.T(i)))
                 {
                     string _internalname = (string)element.Values.T(i);
                     context.SetOutput("name", _internalname);
                     // A field is flagged as the key only when its internal name matches "id".
                     // Every other field gets "false", so the iskey column is always set once
                     // InternalName is seen.
-                    if (AttributeMatcher.gh("id", _internalname) == true)
+                    if (AttributeMatcher.EqualsIgnoreCase("id", _internalname) == true)
                     {
                         context.SetOutput("iskey", "true");
                     }
@@ -75,48 +75,48 @@ namespace SharePointConnector
                         context.SetOutput("iskey", "false");
                     }
                 }
-                else if (AttributeMatcher.gh("Required", (string)element.Names.T(i)))
+                else if (AttributeMatcher.EqualsIgnoreCase("Required", (string)element.Names.T(i)))
                 {
                     context.SetOutput("isrequired", (string)element.Values.T(i));
                 }
-                else if (AttributeMatcher.gh("Hidden", (string)element.Names.T(i)))
+                else if (AttributeMatcher.EqualsIgnoreCase("Hidden", (string)element.Names.T(i)))
                 {
                     context.SetOutput("hidden", (string)element.Values.T(i));
                 }
-                else if (AttributeMatcher.gh("ReadOnlyField", (string)element.Names.T(i)))
+                else if (AttributeMatcher.EqualsIgnoreCase("ReadOnlyField", (string)element.Names.T(i)))
                 {
                     context.SetOutput("readonly", (string)element.Values.T(i));
                 }
-                else if (AttributeMatcher.gh("FromBaseType", (string)element.Names.T(i)))
+                else if (AttributeMatcher.EqualsIgnoreCase("FromBaseType", (string)element.Names.T(i)))
                 {
                     context.SetOutput("frombasetype", (string)element.Values.T(i));
                 }
-                else if (AttributeMatcher.gh("SspId", (string)element.Names.T(i)))
+                else if (AttributeMatcher.EqualsIgnoreCase("SspId", (string)element.Names.T(i)))
                 {
                     col_sspid = (string)element.Values.T(i);
                 }
-                else if (AttributeMatcher.gh("TermSetId", (string)element.Names.T(i)))
+                else if (AttributeMatcher.EqualsIgnoreCase("TermSetId", (string)element.Names.T(i)))
                 {
                     col_termsetid = (string)element.Values.T(i);
                 }
-                else if (AttributeMatcher.gh("AnchorId", (string)element.Names.T(i)))
+                else if (AttributeMatcher.EqualsIgnoreCase("AnchorId", (string)element.Names.T(i)))
                 {
                     col_anchorid = (string)element.Values.T(i);
                 }
-                else if (AttributeMatcher.gh("OutputType", (string)element.Names.T(i)))
+                else if (AttributeMatcher.EqualsIgnoreCase("OutputType", (string)element.Names.T(i)))
                 {
                     outputtype = (string)element.Values.T(i);
                 }
             }
             // The term store, term set and anchor ids are written only for taxonomy fields. For
             // other types they are dropped even if present.
-            if (AttributeMatcher.gh(type1, "TaxonomyFieldType"))
+            if (AttributeMatcher.EqualsIgnoreCase(type1, "TaxonomyFieldType"))
             {
                 context.SetOutput("termstoreid", col_sspid);
                 context.SetOutput("termsetid", col_termsetid);
                 context.SetOutput("anchorid", col_anchorid);
             }
-            else if (AttributeMatcher.gh(type1, "Calculated"))
+            else if (AttributeMatcher.EqualsIgnoreCase(type1, "Calculated"))
             {
                 // A calculated field's type becomes, for example, "Calculated(<name for
                 // OutputType>)". An OutputType that does not parse falls back to 2 before the name
@@ -480,15 +480,15 @@ namespace SharePointConnector
             {
                 string s = (string)element.Names.T(i);
                 object v = element.Values.T(i);
-                if (AttributeMatcher.gh("principalid", s))
+                if (AttributeMatcher.EqualsIgnoreCase("principalid", s))
                 {
                     context.SetOutput("principalid", (string)v);
                 }
-                else if (AttributeMatcher.gh("member", s))
+                else if (AttributeMatcher.EqualsIgnoreCase("member", s))
                 {
                     context.SetOutput("memberdeferred", ((ResultEntry)v).MetadataUri);
                 }
-                else if (AttributeMatcher.gh("roledefinitionbindings", s))
+                else if (AttributeMatcher.EqualsIgnoreCase("roledefinitionbindings", s))
                 {
                     context.SetOutput("roledefinitionbindingsdeferred", ((ResultEntry)v).MetadataUri);
                 }
@@ -511,11 +511,11 @@ namespace SharePointConnector
 
             // objectType must be "web" or "list". An object name is required only for "list", so
             // for "web" it may be empty.
-            if (!AttributeMatcher.gh("web", objectType) && !AttributeMatcher.gh("list", objectType))
+            if (!AttributeMatcher.EqualsIgnoreCase("web", objectType) && !AttributeMatcher.EqualsIgnoreCase("list", objectType))
             {
                 throw new SharePointException("07007", "SharePointException", "An ObjectType value must be one of web/list.");
             }
-            if (AttributeMatcher.IsNullOrEmpty(objectName) && AttributeMatcher.gh("list", objectType))
+            if (AttributeMatcher.IsNullOrEmpty(objectName) && AttributeMatcher.EqualsIgnoreCase("list", objectType))
             {
                 throw ErrorMessages3.CreateException("SharePointException", "An ObjectName must be specified when the ObjectType is list.");
             }
@@ -636,26 +636,26 @@ namespace SharePointConnector
                 object v = element.Values.T(i);
                 // BasePermissions is a nested entry holding the High and Low halves of the
                 // permission mask. Each half is written to its own column.
-                if (AttributeMatcher.gh("BasePermissions", s))
+                if (AttributeMatcher.EqualsIgnoreCase("BasePermissions", s))
                 {
                     ResultEntry element2 = (ResultEntry)v;
                     for (int j = 0; j < element2.Names.o(); j++)
                     {
                         String key2 = (String)element2.Names.T(j);
                         String value2 = (String)element2.Values.T(j);
-                        if (AttributeMatcher.gh("High", key2)) { context.SetOutput("PermissionHigh", value2); }
-                        else if (AttributeMatcher.gh("Low", key2)) { context.SetOutput("PermissionLow", value2); }
+                        if (AttributeMatcher.EqualsIgnoreCase("High", key2)) { context.SetOutput("PermissionHigh", value2); }
+                        else if (AttributeMatcher.EqualsIgnoreCase("Low", key2)) { context.SetOutput("PermissionLow", value2); }
                     }
                 }
-                else if (AttributeMatcher.gh("id", s))
+                else if (AttributeMatcher.EqualsIgnoreCase("id", s))
                 {
                     context.SetOutput("id", (string)v);
                 }
-                else if (AttributeMatcher.gh("name", s))
+                else if (AttributeMatcher.EqualsIgnoreCase("name", s))
                 {
                     context.SetOutput("name", (string)v);
                 }
-                else if (AttributeMatcher.gh("description", s))
+                else if (AttributeMatcher.EqualsIgnoreCase("description", s))
                 {
                     context.SetOutput("description", (string)v);
                 }
@@ -720,7 +720,7 @@ namespace SharePointConnector
             r2.cB("ishidden", r2.jlu("hidden"));
             // A "FullMask" permission is reported as "-1". Every other value passes through
             // unchanged.
-            r2.cB("permissions", (AttributeMatcher.gh(r2.jlu("basepermissions"), "FullMask") ? "-1" : r2.jlu("basepermissions")));
+            r2.cB("permissions", (AttributeMatcher.EqualsIgnoreCase(r2.jlu("basepermissions"), "FullMask") ? "-1" : r2.jlu("basepermissions")));
             result.PushRecord();
         }
     }

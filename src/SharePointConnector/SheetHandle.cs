@@ -129,7 +129,7 @@ namespace SharePointConnector {
 					num3 = this.cursor.CurrentColumn() - this.cursor.bounds.FirstColumn;
 					if (AttributeMatcher.IsNullOrEmpty(array[num3])) {
 						array[num3] = str;
-					} else if (!AttributeMatcher.gh(array[num3], str)) {
+					} else if (!AttributeMatcher.EqualsIgnoreCase(array[num3], str)) {
 						array[num3] = "string";
 					}
 				}
@@ -166,7 +166,7 @@ namespace SharePointConnector {
 			if (this.options.HeaderNames.ContainsKey(this.name)) {
 				value = this.options.HeaderNames.D(this.name);
 			}
-			bool vertical = AttributeMatcher.gh(value, "vertical");
+			bool vertical = AttributeMatcher.EqualsIgnoreCase(value, "vertical");
 			CellRange3 bounds;
 			if (AttributeMatcher.IsNullOrEmpty(this.options.MetadataFile)) {
 				bounds = CellRange3.Parse(this.driver.GetDimension());

@@ -28,7 +28,7 @@ namespace SharePointConnector
             // The loop does not stop early, so if there are duplicate keys the last match wins.
             for (int i = 0; i < this.entries.GetCount(); i++)
             {
-                if (AttributeMatcher.gh(key.Id, this.entries.Get(i).Key.Id))
+                if (AttributeMatcher.EqualsIgnoreCase(key.Id, this.entries.Get(i).Key.Id))
                 {
                     entry = this.entries.Get(i);
                 }

@@ -237,21 +237,21 @@ namespace SharePointConnector
 		internal int GetAuthSchemeIndex()
 		{
 			string schemeString=request.T();
-			if (AttributeMatcher.gh(schemeString, "BASIC"))
+			if (AttributeMatcher.EqualsIgnoreCase(schemeString, "BASIC"))
 				return 0;
-			if (AttributeMatcher.gh(schemeString, "DIGEST"))
+			if (AttributeMatcher.EqualsIgnoreCase(schemeString, "DIGEST"))
 				return 1;
-			if (AttributeMatcher.gh(schemeString, "PROPRIETARY"))
+			if (AttributeMatcher.EqualsIgnoreCase(schemeString, "PROPRIETARY"))
 				return 2;
-			if (AttributeMatcher.gh(schemeString, "NONE"))
+			if (AttributeMatcher.EqualsIgnoreCase(schemeString, "NONE"))
 				return 3;
-			if (AttributeMatcher.gh(schemeString, "NTLM"))
+			if (AttributeMatcher.EqualsIgnoreCase(schemeString, "NTLM"))
 				return 4;
-			if (AttributeMatcher.gh(schemeString, "NEGOTIATE"))
+			if (AttributeMatcher.EqualsIgnoreCase(schemeString, "NEGOTIATE"))
 				return 5;
-			if (AttributeMatcher.gh(schemeString, "FORM_BASED"))
+			if (AttributeMatcher.EqualsIgnoreCase(schemeString, "FORM_BASED"))
 				return 6;
-			if (AttributeMatcher.gh(schemeString, "SPONLINE"))
+			if (AttributeMatcher.EqualsIgnoreCase(schemeString, "SPONLINE"))
 				return 7;
 			throw new SoapException("The AuthScheme value '"+ schemeString +"' is invalid.");
 		}//GetAuthSchemeIndex
@@ -339,7 +339,7 @@ namespace SharePointConnector
 
 		public void HandleFault(ParseException e)
 		{
-			if (AttributeMatcher.IsNullOrEmpty(AttributeMatcher.fy(e)) || AttributeMatcher.gh("SuccessWithError",AttributeMatcher.fy(e)))
+			if (AttributeMatcher.IsNullOrEmpty(AttributeMatcher.fy(e)) || AttributeMatcher.EqualsIgnoreCase("SuccessWithError",AttributeMatcher.fy(e)))
 			{
 				ErrorDetails soapfe = new ErrorDetails(request.h(),request);
 				soapfe.x(true);
@@ -347,7 +347,7 @@ namespace SharePointConnector
 				string testc = soapfe.D();
 				if (AttributeMatcher.IsNullOrEmpty(testc))
 				{
-					if (AttributeMatcher.gh("SuccessWithError",AttributeMatcher.fy(e)))
+					if (AttributeMatcher.EqualsIgnoreCase("SuccessWithError",AttributeMatcher.fy(e)))
 						return;
 					else
 						throw e;
@@ -381,7 +381,7 @@ namespace SharePointConnector
 
 		private void ExecuteMethod(string type)
 		{
-			isDownload = AttributeMatcher.gh(this.context.GetInput("operationName"),"spsDownloadDocument") || AttributeMatcher.gh(this.context.GetInput("operationName"),"spsDownloadAttachment");
+			isDownload = AttributeMatcher.EqualsIgnoreCase(this.context.GetInput("operationName"),"spsDownloadDocument") || AttributeMatcher.EqualsIgnoreCase(this.context.GetInput("operationName"),"spsDownloadAttachment");
 			attachments = new ItemList<JsonNodeBuilder>();
 			svStreamWriter = new StreamingDecoder(request.G(), this);
 			connection.f(this.GetHandler());
@@ -768,7 +768,7 @@ namespace SharePointConnector
 
 		public void OnPair(string t, string v)
 		{
-			if (isDownload && AttributeMatcher.gh(t,"sharepointerror")&&int.Parse(v)==0) {
+			if (isDownload && AttributeMatcher.EqualsIgnoreCase(t,"sharepointerror")&&int.Parse(v)==0) {
 				pendingError = new SoapException("Unable to download the document.");
 			}
 		}//OnPair

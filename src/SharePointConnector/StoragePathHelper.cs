@@ -369,7 +369,7 @@ namespace SharePointConnector
 					uri = "sp://Documents/";
 				}
 				p.cB("URI", uri);
-				if (AttributeMatcher.gh(p.jlu(""), "OKTA") || AttributeMatcher.gh(p.jlu(""), "ADFS") || AttributeMatcher.gh(p.jlu(""), "OneLogin") || AttributeMatcher.gh(p.jlu(""), "PingFederate"))
+				if (AttributeMatcher.EqualsIgnoreCase(p.jlu(""), "OKTA") || AttributeMatcher.EqualsIgnoreCase(p.jlu(""), "ADFS") || AttributeMatcher.EqualsIgnoreCase(p.jlu(""), "OneLogin") || AttributeMatcher.EqualsIgnoreCase(p.jlu(""), "PingFederate"))
 				{
 					if (!AttributeMatcher.IsNullOrEmpty(conn.GetConnectionProperty("SSOProperties")))
 					{
@@ -602,7 +602,7 @@ namespace SharePointConnector
 						bool bfile = cur.Contains(".");
 						if (bd == StorageKind.EXS3Compatible || bd == StorageKind.EXObjectStorage || bd == StorageKind.EXIBMObjectStorage)
 						{
-							if (AttributeMatcher.gh(cur + "/", GetRootPrefix(cur)))
+							if (AttributeMatcher.EqualsIgnoreCase(cur + "/", GetRootPrefix(cur)))
 							{
 								cur += "/";
 							}
@@ -669,7 +669,7 @@ namespace SharePointConnector
 					{
 						RequestDescriptor f = n.Current;
 						string path = f.GetFileName();
-						if (AttributeMatcher.gh(fragment, path))
+						if (AttributeMatcher.EqualsIgnoreCase(fragment, path))
 						{
 							return f.IsCachingDisabled();
 						}

@@ -441,7 +441,7 @@ namespace SharePointConnector
 			{
 			  // Configured names may carry ".rsb", which is stripped before comparing with the
 			  // procedure name.
-			  if (AttributeMatcher.gh(sp.GetName(), StripScriptExtension(createschemaprocedures[i])))
+			  if (AttributeMatcher.EqualsIgnoreCase(sp.GetName(), StripScriptExtension(createschemaprocedures[i])))
 			  {
 				return true;
 			  }
@@ -462,7 +462,7 @@ namespace SharePointConnector
 			// Matching continues after a hit; the result stays 0 either way.
 			foreach (string item in internalProcedures)
 			{
-			  if (AttributeMatcher.gh(item, initProc.GetName()))
+			  if (AttributeMatcher.EqualsIgnoreCase(item, initProc.GetName()))
 			  {
 				executionMode = 0;
 			  }

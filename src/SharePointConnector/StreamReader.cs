@@ -18,7 +18,7 @@ namespace SharePointConnector
 			for (int i = Session.CountEntries(), j = 0; j < i; j++)
 			{
 				System.String n = Session.y(j);
-				if (AttributeMatcher.gh(name, n))
+				if (AttributeMatcher.EqualsIgnoreCase(name, n))
 				{
 					Session.w(j, Session.T(j));
 					source = (ByteSource2) Session.o(j);

@@ -111,23 +111,23 @@ namespace SharePointConnector
 
 		protected internal override string Qj(TableInfo b, string c)
 		{
-			if (AttributeMatcher.gh("CatalogName", c))
+			if (AttributeMatcher.EqualsIgnoreCase("CatalogName", c))
 			{
 				return b.GetCatalogName();
 			}
-			if (AttributeMatcher.gh("SchemaName", c))
+			if (AttributeMatcher.EqualsIgnoreCase("SchemaName", c))
 			{
 				return b.GetSchemaName();
 			}
-			if (AttributeMatcher.gh("TableName", c))
+			if (AttributeMatcher.EqualsIgnoreCase("TableName", c))
 			{
 				return b.GetTableName();
 			}
-			if (AttributeMatcher.gh("InternalTableName", c))
+			if (AttributeMatcher.EqualsIgnoreCase("InternalTableName", c))
 			{
 				return b.GetExtraInfo("InternalTableName");
 			}
-			if (AttributeMatcher.gh("TableType", c))
+			if (AttributeMatcher.EqualsIgnoreCase("TableType", c))
 			{
 				return b.GetTableType();
 			}

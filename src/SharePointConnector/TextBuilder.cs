@@ -118,7 +118,7 @@ internal class TextBuilder{
 
 		public bool EqualsIgnoreCase(string s)
 		{
-			return AttributeMatcher.gh(wbBuffer.ToString(),s);
+			return AttributeMatcher.EqualsIgnoreCase(wbBuffer.ToString(),s);
 		} //EqualsIgnoreCase
 
 		public int IndexOf(string s)

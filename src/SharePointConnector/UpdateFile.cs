@@ -76,7 +76,7 @@ namespace SharePointConnector {
 			if (this.statusCode == 200) {
 				string[] names = context.GetOutput().GetNames();
 				for (int i = 0; i < names.Length; i++) {
-					if (!AttributeMatcher.gh(names[i], "id")) {
+					if (!AttributeMatcher.EqualsIgnoreCase(names[i], "id")) {
 						context.GetOutput().Remove(names[i]);
 					}
 				}

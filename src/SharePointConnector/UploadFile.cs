@@ -113,7 +113,7 @@ namespace SharePointConnector {
 		}
 		public void FilterResponseFields(ConnectionContext context) {
 			foreach (string name in context.GetOutput().GetNames()) {
-				if (!AttributeMatcher.gh(name, "id")) {
+				if (!AttributeMatcher.EqualsIgnoreCase(name, "id")) {
 					context.GetOutput().Remove(name);
 				}
 			}

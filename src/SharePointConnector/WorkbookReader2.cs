@@ -204,12 +204,12 @@ namespace SharePointConnector
       }
       else
       {
-        bool isDate = AttributeMatcher.gh(this.driver.Configure("numberFormatCategory"), "Date&Time");
+        bool isDate = AttributeMatcher.EqualsIgnoreCase(this.driver.Configure("numberFormatCategory"), "Date&Time");
         String columnType = ExcelHelper.GetSchemaTypeName(this.driver.GetStyleIndex(columnIndex), isDate);
         String cellType = ExcelHelper.GetSchemaTypeName(driver.GetCount(), isDate);
 
         // A numeric cell in a text-formatted column is first formatted with the options culture.
-        if (this.useColumnFormat && AttributeMatcher.gh(cellType, "double") && AttributeMatcher.gh(columnType, "string"))
+        if (this.useColumnFormat && AttributeMatcher.EqualsIgnoreCase(cellType, "double") && AttributeMatcher.EqualsIgnoreCase(columnType, "string"))
         {
           value = ExcelHelper.FormatNumber(value, options.Culture);
         }
@@ -245,11 +245,11 @@ namespace SharePointConnector
       }
       else
       {
-        bool isDate = AttributeMatcher.gh(driver.Configure("numberFormatCategory"), "Date&Time");
+        bool isDate = AttributeMatcher.EqualsIgnoreCase(driver.Configure("numberFormatCategory"), "Date&Time");
         String columnType = ExcelHelper.GetSchemaTypeName(driver.GetStyleIndex(columnIndex), isDate);
         String cellType = ExcelHelper.GetSchemaTypeName(driver.GetCount(), isDate);
 
-        if (this.useColumnFormat && AttributeMatcher.gh(cellType, "double") && AttributeMatcher.gh(columnType, "string"))
+        if (this.useColumnFormat && AttributeMatcher.EqualsIgnoreCase(cellType, "double") && AttributeMatcher.EqualsIgnoreCase(columnType, "string"))
         {
           value = ExcelHelper.FormatNumber(value, options.Culture);
         }
@@ -262,7 +262,7 @@ namespace SharePointConnector
 
     public String GetCellType()
     {
-      return ExcelHelper.GetSchemaTypeName((this.useColumnFormat ? this.driver.GetStyleIndex(columnIndex) : this.driver.GetCount()), AttributeMatcher.gh(this.driver.Configure("numberFormatCategory"), "Date&Time"));
+      return ExcelHelper.GetSchemaTypeName((this.useColumnFormat ? this.driver.GetStyleIndex(columnIndex) : this.driver.GetCount()), AttributeMatcher.EqualsIgnoreCase(this.driver.Configure("numberFormatCategory"), "Date&Time"));
     }
 
     public void SetRowIndex(int row)
@@ -340,7 +340,7 @@ namespace SharePointConnector
 
       for (int index = 0; index < infos.Length; index++)
       {
-        if (AttributeMatcher.gh(name, infos[index].SheetName))
+        if (AttributeMatcher.EqualsIgnoreCase(name, infos[index].SheetName))
         {
           selected = index;
 

@@ -76,7 +76,7 @@ namespace SharePointConnector {
 				for (int i = 0; i < array.Length; i++) {
 					// The last sheet whose name matches wins; an unknown name throws whenever the
 					// sheet list is available.
-					if (AttributeMatcher.gh(sheetName, array[i].SheetName)) {
+					if (AttributeMatcher.EqualsIgnoreCase(sheetName, array[i].SheetName)) {
 						num = i;
 					}
 				}

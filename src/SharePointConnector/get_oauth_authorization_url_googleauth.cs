@@ -106,7 +106,7 @@ namespace SharePointConnector
 			CodeChallengeSource jWTMessageBuildingDriver = CodeChallengeSource.OZ(context);
 
 			// authentication scheme required for PKCE
-			bool useOauthPKCE = AttributeMatcher.gh(context.GetInput("AuthScheme"), "OAuthPKCE");
+			bool useOauthPKCE = AttributeMatcher.EqualsIgnoreCase(context.GetInput("AuthScheme"), "OAuthPKCE");
 			// PKCE must be turned on before the URL is built so that the challenge becomes part of
 			// it.
 			if (useOauthPKCE)
@@ -188,7 +188,7 @@ namespace SharePointConnector
 					while (it.MoveNext())
 					{
 						string eligibleValue = it.Current;
-						if (AttributeMatcher.gh(attributeValue, eligibleValue))
+						if (AttributeMatcher.EqualsIgnoreCase(attributeValue, eligibleValue))
 						{
 							find = true;
 							break;

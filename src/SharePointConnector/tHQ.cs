@@ -179,7 +179,7 @@ namespace SharePointConnector {
             for (int i = 0; i < this.sheets.GetCount(); i++)
             {
                 WorkbookSheetReader.SheetInfo sheet = this.sheets.Get(i);
-                if (AttributeMatcher.gh(sheet.name, name))
+                if (AttributeMatcher.EqualsIgnoreCase(sheet.name, name))
                 {
                     return sheet.relationId;
                 }
@@ -201,7 +201,7 @@ namespace SharePointConnector {
                 for (int i = 0; i < this.definedNames.GetCount(); i++)
                 {
                     WorkbookSheetReader.DefinedNameInfo info = this.definedNames.Get(i);
-                    if (AttributeMatcher.gh(info.name, name))
+                    if (AttributeMatcher.EqualsIgnoreCase(info.name, name))
                     {
                         int separator = info.reference.IndexOf("!");
                         if (separator != -1)
@@ -236,7 +236,7 @@ namespace SharePointConnector {
                 sheet.name = sheetName;
                 sheet.sheetId = sheetId;
                 sheet.relationId = relationId;
-                if (!AttributeMatcher.IsNullOrEmpty(visibility) && AttributeMatcher.gh(visibility, "hidden"))
+                if (!AttributeMatcher.IsNullOrEmpty(visibility) && AttributeMatcher.EqualsIgnoreCase(visibility, "hidden"))
                 {
                     sheet.isHidden = true;
                 }
@@ -272,7 +272,7 @@ namespace SharePointConnector {
                 info.name = this.definedName;
                 info.localSheetId = this.localSheetId;
                 info.reference = this.textBuffer.ToString();
-                info.isHiddenFlag = AttributeMatcher.gh(this.hiddenFlag, "1");
+                info.isHiddenFlag = AttributeMatcher.EqualsIgnoreCase(this.hiddenFlag, "1");
                 if (!AttributeMatcher.IC(this.definedName, "", true))
                 {
                     this.definedNames.Add(info);
@@ -299,12 +299,12 @@ namespace SharePointConnector {
             for (int i = 0; i < this.definedNames.GetCount(); i++)
             {
                 WorkbookSheetReader.DefinedNameInfo info = this.definedNames.Get(i);
-                if (AttributeMatcher.gh(info.name, localName))
+                if (AttributeMatcher.EqualsIgnoreCase(info.name, localName))
                 {
                     if (sheetName != null)
                     {
                         int sheetIndex = AttributeMatcher.go(info.localSheetId, -1);
-                        if (sheetIndex != -1 && sheetIndex < this.sheets.GetCount() && AttributeMatcher.gh(sheetName, this.sheets.Get(sheetIndex).name))
+                        if (sheetIndex != -1 && sheetIndex < this.sheets.GetCount() && AttributeMatcher.EqualsIgnoreCase(sheetName, this.sheets.Get(sheetIndex).name))
                         {
                             return info.reference;
                         }
@@ -353,7 +353,7 @@ namespace SharePointConnector {
             for (int i = 0; i < this.sheets.GetCount(); i++)
             {
                 WorkbookSheetReader.SheetInfo sheet = this.sheets.Get(i);
-                if (AttributeMatcher.gh(sheet.sheetId, sheetId))
+                if (AttributeMatcher.EqualsIgnoreCase(sheet.sheetId, sheetId))
                 {
                     return sheet.name;
                 }
@@ -370,7 +370,7 @@ namespace SharePointConnector {
                 if (separator != -1 && !reference.Contains("#REF!"))
                 {
                     string sheetName = SheetUtils.UnquoteSheetName(StringHelper.f(reference, 0, separator));
-                    if (!AttributeMatcher.IsNullOrEmpty(localSheetId) && !AttributeMatcher.gh(sheetName, this.sheets.Get(AttributeMatcher.NJ(localSheetId)).name))
+                    if (!AttributeMatcher.IsNullOrEmpty(localSheetId) && !AttributeMatcher.EqualsIgnoreCase(sheetName, this.sheets.Get(AttributeMatcher.NJ(localSheetId)).name))
                     {
                         return false;
                     }

@@ -792,14 +792,14 @@ namespace System.Data.CData.Excel
 			temp0.Add("RealDB", SharePointConnector.ProviderInfo.GetProperty("RealDB"));
 			// The cache options and the two DataSync keys are added only when gh returns true for
 			// "sync".
-			if (SharePointConnector.AttributeMatcher.gh("sync", platform)) {
+			if (SharePointConnector.AttributeMatcher.EqualsIgnoreCase("sync", platform)) {
 				temp0.Add(global::EvdeFen.Sql.DbOptions.PreferredCacheOptions.ToString(), SharePointConnector.ProviderSetup.OptionBuilder.GetConfigAsString(global::EvdeFen.Sql.DbOptions.PreferredCacheOptions));
 				temp0.Add("DataSyncVersion", SharePointConnector.ProviderInfo.GetProperty("DataSyncVersion"));
 				temp0.Add("DataSyncCategory", SharePointConnector.ProviderInfo.GetProperty("DataSyncCategory"));
 			}
 			// License is added only when gh returns false for all of "cloudhub", "enterprisehub"
 			// and "sync".
-			if ((!(SharePointConnector.AttributeMatcher.gh("cloudhub", platform) || SharePointConnector.AttributeMatcher.gh("enterprisehub", platform))) && !SharePointConnector.AttributeMatcher.gh("sync", platform)) {
+			if ((!(SharePointConnector.AttributeMatcher.EqualsIgnoreCase("cloudhub", platform) || SharePointConnector.AttributeMatcher.EqualsIgnoreCase("enterprisehub", platform))) && !SharePointConnector.AttributeMatcher.EqualsIgnoreCase("sync", platform)) {
 				temp0.Add("License", SharePointConnector.ProviderInfo.GetProperty("License"));
 			}
 			return temp0;
