@@ -66,7 +66,6 @@ namespace SharePointConnector {
     public static bool gc(string[] values, string s) { return Iw(values, s, true); }
 
     // ---- defaults and conversions
-    public static string gB(string s, string def) { return IsNullOrEmpty(s) ? def : s; }
     public static string Coalesce(string a, string b) { return IsNullOrEmpty(a) ? b : a; }
     public static bool gS(string s, bool def) { return ToBoolean(s, def); }
     public static bool ParseBool(string s, bool def) { return ToBoolean(s, def); }
@@ -486,7 +485,7 @@ namespace SharePointConnector {
       return charset;
     }
     /// <summary>The first value that is neither null nor empty, else null.</summary>
-    public static string gB(string[] values) {
+    public static string Coalesce(string[] values) {
       foreach (string v in values ?? new string[0]) if (!IsNullOrEmpty(v)) return v;
       return null;
     }

@@ -27,7 +27,7 @@ namespace SharePointConnector
             string text2 = a.GetInput("AwsExternalId");
             // The session name defaults to an encoded name built from a generated suffix when none
             // is supplied.
-            string text3 = AttributeMatcher.gB((!AttributeMatcher.IsNullOrEmpty(a.GetInput("_role_session_name"))) ? AttributeMatcher.Ny(a.GetInput("_role_session_name"), true) : a.GetInput("_role_session_name"), AttributeMatcher.Ny("EvdeFen_" + AttributeMatcher.K(), true));
+            string text3 = AttributeMatcher.Coalesce((!AttributeMatcher.IsNullOrEmpty(a.GetInput("_role_session_name"))) ? AttributeMatcher.Ny(a.GetInput("_role_session_name"), true) : a.GetInput("_role_session_name"), AttributeMatcher.Ny("EvdeFen_" + AttributeMatcher.K(), true));
             // Query parameters are written in alphabetical order, the order used for the canonical
             // query in signing; Duration defaults to 3600 seconds.
             string text4 = "https://sts." + AwsRegionMapper.BuildEndpoint(text) + "/?Action=AssumeRole&DurationSeconds=" + ((!AttributeMatcher.IsNullOrEmpty(a.GetInput("Duration"))) ? AttributeMatcher.DS(a.GetInput("Duration")) : "3600") + ((!AttributeMatcher.IsNullOrEmpty(text2)) ? ("&ExternalId=" + AttributeMatcher.Ny(text2, true)) : "") + "&RoleArn=" + AttributeMatcher.Ny(a.GetInput("RoleArn"), true) + "&RoleSessionName=" + text3 + ((!AttributeMatcher.IsNullOrEmpty(a.GetInput("MfaSerial"))) ? ("&SerialNumber=" + AttributeMatcher.Ny(a.GetInput("MfaSerial"), true)) : "") + ((!AttributeMatcher.IsNullOrEmpty(a.GetInput("MfaToken"))) ? ("&TokenCode=" + AttributeMatcher.Ny(a.GetInput("MfaToken"), true)) : "") + "&Version=2011-06-15";

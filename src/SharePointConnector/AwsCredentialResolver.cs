@@ -151,7 +151,7 @@ namespace SharePointConnector {
       }
 
       if(!AttributeMatcher.IsNullOrEmpty(credentialsFile)) {
-        string profileName = AttributeMatcher.gB(connection.GetConnectionProperty("AWSCredentialsFileProfile"), "default");
+        string profileName = AttributeMatcher.Coalesce(connection.GetConnectionProperty("AWSCredentialsFileProfile"), "default");
         AwsConfigFileReader reader = new AwsConfigFileReader(credentialsFile);
         if(reader.GetProfiles().ContainsKey(profileName)) {
           return reader.GetProfiles().D(profileName);
@@ -249,7 +249,7 @@ namespace SharePointConnector {
     }
 
     public static bool NeedsTemporaryCredentials(ConnectionContext2 connection) {
-      string authScheme = AttributeMatcher.gB(connection.GetConnectionProperty("authscheme"), "").ToLower();
+      string authScheme = AttributeMatcher.Coalesce(connection.GetConnectionProperty("authscheme"), "").ToLower();
       if("awsrootkeys".Equals(authScheme) || "awsokta".Equals(authScheme) || "awsadfs".Equals(authScheme)) {
         return false;
       }
@@ -273,16 +273,16 @@ namespace SharePointConnector {
       catch(ConnectorException) {
       }
 
-      return !AttributeMatcher.IsNullOrEmpty(AttributeMatcher.gB(connection.GetConnectionProperty("AWSRoleARN"), connection.GetConnectionProperty("RoleARN")));
+      return !AttributeMatcher.IsNullOrEmpty(AttributeMatcher.Coalesce(connection.GetConnectionProperty("AWSRoleARN"), connection.GetConnectionProperty("RoleARN")));
     }
 
     public static void ApplyRoleCredentials(ConnectionContext context, ConnectionContext2 connection, JsonNodeBuilder settings) {
       JsonNodeBuilder request = context.CreateInput();
       AttributeMatcher.JF(settings, request, false);
 
-      string commandRole = AttributeMatcher.gB(request.jlu("RoleARN"), request.jlu("AWSRoleARN"));
-      string connectionRole = AttributeMatcher.gB(connection.GetConnectionProperty("RoleARN"), connection.GetConnectionProperty("AWSRoleARN"));
-      string roleArn = AttributeMatcher.gB(commandRole, connectionRole);
+      string commandRole = AttributeMatcher.Coalesce(request.jlu("RoleARN"), request.jlu("AWSRoleARN"));
+      string connectionRole = AttributeMatcher.Coalesce(connection.GetConnectionProperty("RoleARN"), connection.GetConnectionProperty("AWSRoleARN"));
+      string roleArn = AttributeMatcher.Coalesce(commandRole, connectionRole);
 
       /* Setting aws specific connection properties */
       request.cB("RoleArn", roleArn);
@@ -338,7 +338,7 @@ namespace SharePointConnector {
         else if(authMode == AuthMode.AzureAd) {
           /* for OAuthv2 collection */
           OAuthHelper.p(connection, settings, null, null);
-          samlResponse = AttributeMatcher.gB(settings.jlu("Token"), settings.jlu("OAuthAccessToken"));
+          samlResponse = AttributeMatcher.Coalesce(settings.jlu("Token"), settings.jlu("OAuthAccessToken"));
         }
         else if(authMode == AuthMode.PingFederate) {
           samlResponse = new PingFederateAuthenticator(connection, connection.GetConnectionProperty("SSOExchangeUrl")).FormatValue(null);

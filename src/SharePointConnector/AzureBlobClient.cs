@@ -153,7 +153,7 @@ namespace SharePointConnector
 
         private static void ApplyEndpoint(AzureBlobClient conn, ConnectionSettings3 props)
         {
-            string environment = AttributeMatcher.gB(props.GetProperty("AzureEnvironment"), "GLOBAL");
+            string environment = AttributeMatcher.Coalesce(props.GetProperty("AzureEnvironment"), "GLOBAL");
             string endpoint = ".core.windows.net";
 
             if (AttributeMatcher.EqualsIgnoreCase(environment, "USGOVT") || AttributeMatcher.EqualsIgnoreCase(environment, "USGOVTDOD"))

@@ -208,7 +208,7 @@ namespace SharePointConnector
         /// </summary>
         public long GetSize(int index)
         {
-            return long.Parse(AttributeMatcher.gB(blobs.Get(index)[3], "0"), CultureInfo.InvariantCulture);
+            return long.Parse(AttributeMatcher.Coalesce(blobs.Get(index)[3], "0"), CultureInfo.InvariantCulture);
         }
 
         // Blobs.
@@ -293,7 +293,7 @@ namespace SharePointConnector
             string saved = container;
             try
             {
-                container = AttributeMatcher.gB(targetContainer, container);
+                container = AttributeMatcher.Coalesce(targetContainer, container);
                 Send("PUT", target, "", headers, null, false);
             }
             finally
@@ -363,7 +363,7 @@ namespace SharePointConnector
         // Requests.
         private string BaseUrl()
         {
-            return "https://" + account + ".blob" + AttributeMatcher.gB(Option("Endpoint"), ".core.windows.net");
+            return "https://" + account + ".blob" + AttributeMatcher.Coalesce(Option("Endpoint"), ".core.windows.net");
         }
 
         private string BlobUrl(string blob)
@@ -417,7 +417,7 @@ namespace SharePointConnector
             byte[] reply = relay.Reply.ToArray();
             if (call.Z() >= 300)
             {
-                string code = AttributeMatcher.gB((string) replyHeaders.G("x-ms-error-code"), call.Z().ToString(CultureInfo.InvariantCulture));
+                string code = AttributeMatcher.Coalesce((string) replyHeaders.G("x-ms-error-code"), call.Z().ToString(CultureInfo.InvariantCulture));
                 string message = "HTTP protocol error. " + call.Z();
                 try
                 {

@@ -132,7 +132,7 @@ namespace SharePointConnector
         {
             string sas = Option("SharedAccessSignature");
             string resource = AzureBlobClientBase.EncodePath((path ?? "").Trim('/'));
-            string url = "https://" + account + ".file" + AttributeMatcher.gB(Option("Endpoint"), ".core.windows.net") + "/" + share + (resource.Length > 0 ? "/" + resource : "") + AzureBlobClientBase.Query(query, sas);
+            string url = "https://" + account + ".file" + AttributeMatcher.Coalesce(Option("Endpoint"), ".core.windows.net") + "/" + share + (resource.Length > 0 ? "/" + resource : "") + AzureBlobClientBase.Query(query, sas);
             PropertyDictionary headers = new PropertyDictionary();
             headers.Put("x-ms-version", Version);
             headers.Put("x-ms-date", DateTime.UtcNow.ToString("R", CultureInfo.InvariantCulture));
@@ -148,7 +148,7 @@ namespace SharePointConnector
             byte[] reply = relay.Reply.ToArray();
             if (call.Z() >= 300)
             {
-                string code = AttributeMatcher.gB((string) call.G().G("x-ms-error-code"), call.Z().ToString(CultureInfo.InvariantCulture));
+                string code = AttributeMatcher.Coalesce((string) call.G().G("x-ms-error-code"), call.Z().ToString(CultureInfo.InvariantCulture));
                 throw new ConnectorException(code, "HTTP protocol error. " + call.Z() + " - " + code);
             }
             return reply;

@@ -197,7 +197,7 @@ namespace SharePointConnector
 		private static void ApplyEndpoint(AzureFileClient p_api, ConnectionSettings3 p_conn)
 		{
 			// The root endpoint depends on the Azure environment.
-			string env = AttributeMatcher.gB(p_conn.GetProperty("AzureEnvironment"), "GLOBAL");
+			string env = AttributeMatcher.Coalesce(p_conn.GetProperty("AzureEnvironment"), "GLOBAL");
 			string endpoint = ".core.windows.net";
 
 			if (AttributeMatcher.EqualsIgnoreCase(env, "USGOVT") || AttributeMatcher.EqualsIgnoreCase(env, "USGOVTDOD"))

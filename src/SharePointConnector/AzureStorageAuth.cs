@@ -10,7 +10,7 @@ namespace SharePointConnector
 		public override void Run(ConnectionContext context, EvdeFen.Sql.IDataConnection connection, JsonNodeBuilder settings)
 		{
 			base.Run(context, connection, settings);
-			if (!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.gB(settings.jlu("SharedAccessSignature"), connection.GetConnectionProperty("SharedAccessSignature"))))
+			if (!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.Coalesce(settings.jlu("SharedAccessSignature"), connection.GetConnectionProperty("SharedAccessSignature"))))
 			{
 				string sensitiveParams = settings.jlu("sensitiveurlparams");
 				settings.cB("sensitiveurlparams", AttributeMatcher.IsNullOrEmpty(sensitiveParams) ? "sig" : sensitiveParams + ",sig");

@@ -51,7 +51,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
                         }
                         String fieldValue = context.cd(fieldName, i);
                         fieldValue = !AttributeMatcher.IsNullOrEmpty(fieldValue) ? AttributeMatcher.Dh(fieldValue) : "";
-                        String format = AttributeMatcher.gB(context.cd("format", j), "String");
+                        String format = AttributeMatcher.Coalesce(context.cd("format", j), "String");
                         if (!AttributeMatcher.IsNullOrEmpty(format)) {
                             format = format.ToLower();
                             if (format.Equals("datetime") && !AttributeMatcher.IsNullOrEmpty(fieldValue)) {
@@ -71,7 +71,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
                 batchClient.T(i, "ID");
                 batchClient.K(i, context.GetInput("itemid"));
                 for (int k = 0; k < valueCount; k++) {
-                    string value = ActionHelper.o(context.cd("value", k), AttributeMatcher.gB(context.cd("format", k), "String"));
+                    string value = ActionHelper.o(context.cd("value", k), AttributeMatcher.Coalesce(context.cd("format", k), "String"));
                     batchClient.o(i, k + 1);
                     batchClient.T(i, context.cd("name", k));
                     batchClient.K(i, value);

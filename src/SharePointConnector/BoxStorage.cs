@@ -271,7 +271,7 @@ namespace SharePointConnector
 		/// Resolves the node by listing each folder along its path.
 		private RequestDescriptor manualItemResolution(String parentFolderID, RequestDescriptor node)
 		{
-			String currentID = AttributeMatcher.gB(parentFolderID, "0");
+			String currentID = AttributeMatcher.Coalesce(parentFolderID, "0");
 			String[] path = AttributeMatcher.In(node.GetUri(), true, "/");
 			RequestDescriptor matchedItem;
 
@@ -401,7 +401,7 @@ namespace SharePointConnector
 
 			public EntryCollector(String prependPath, ConnectionSettings3 conn)
 			{
-				this.prependPath = AttributeMatcher.gB(prependPath, "");
+				this.prependPath = AttributeMatcher.Coalesce(prependPath, "");
 				this.nodes = ConnectionStringParser2.BuildFileFilter(conn);
 			}
 

@@ -60,7 +60,7 @@ namespace SharePointConnector
         {
             CodeChallengeSource source = new CodeChallengeSource();
             source.context = context;
-            source.version = AttributeMatcher.gB(First(context, "version", "OAuthVersion"), "2.0");
+            source.version = AttributeMatcher.Coalesce(First(context, "version", "OAuthVersion"), "2.0");
             source.clientId = First(context, "client_id", "OAuthClientId");
             source.clientSecret = First(context, "client_secret", "OAuthClientSecret");
             source.authorizationUrl = First(context, "authorization_url", "authorize_url", "OAuthAuthorizationURL");
@@ -584,7 +584,7 @@ namespace SharePointConnector
             AppendJson(header, jwtHeaders);
             header.Append('}');
             StringBuilder claims = new StringBuilder("{");
-            claims.Append("\"iss\":").Append(Quote(AttributeMatcher.gB(jwtIssuer, AttributeMatcher.gB(certSubject, clientId))));
+            claims.Append("\"iss\":").Append(Quote(AttributeMatcher.Coalesce(jwtIssuer, AttributeMatcher.Coalesce(certSubject, clientId))));
             if (!AttributeMatcher.IsNullOrEmpty(jwtSubject))
             {
                 claims.Append(",\"sub\":").Append(Quote(jwtSubject));
@@ -593,7 +593,7 @@ namespace SharePointConnector
             {
                 claims.Append(",\"scope\":").Append(Quote(scope));
             }
-            claims.Append(",\"aud\":").Append(Quote(AttributeMatcher.gB(jwtAudience, tokenUrl)));
+            claims.Append(",\"aud\":").Append(Quote(AttributeMatcher.Coalesce(jwtAudience, tokenUrl)));
             claims.Append(",\"iat\":").Append(now).Append(",\"exp\":").Append(now + jwtValidity);
             if (jwtId)
             {

@@ -83,14 +83,14 @@ namespace SharePointConnector
         }
 
         if(defaultRegion != null) {
-          settings.cB("Region", AttributeMatcher.gB(connection.GetConnectionProperty("Region"), defaultRegion));
+          settings.cB("Region", AttributeMatcher.Coalesce(connection.GetConnectionProperty("Region"), defaultRegion));
         }
         else if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("Region"))) {
           settings.cB("Region", connection.GetConnectionProperty("Region"));
         }
       
       if(AttributeMatcher.IsNullOrEmpty(settings.jlu("UseVirtualHosting"))) {
-        settings.cB("UseVirtualHosting", AttributeMatcher.gB(connection.GetConnectionProperty("UseVirtualHosting"), "true"));
+        settings.cB("UseVirtualHosting", AttributeMatcher.Coalesce(connection.GetConnectionProperty("UseVirtualHosting"), "true"));
       }
      }
 
@@ -133,7 +133,7 @@ namespace SharePointConnector
 
       public static void ApplyDropboxTeamSettings(JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {
          new DropboxAuth().Run(null, connection, settings);
-         settings.cB("IncludeTeamResources", AttributeMatcher.gB(connection.GetConnectionProperty("IncludeDropboxTeamResources"), "false"));
+         settings.cB("IncludeTeamResources", AttributeMatcher.Coalesce(connection.GetConnectionProperty("IncludeDropboxTeamResources"), "false"));
       }
 
       public static void ApplyDropboxConnection(ConnectionContext context, JsonNodeBuilder settings) {
@@ -158,7 +158,7 @@ namespace SharePointConnector
     /// <param name="settings"></param>
     /// <param name="connection"></param>
     private static void ApplyAzureStorageSettings(JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {
-        settings.cB("account", AttributeMatcher.gB(settings.jlu("account"), AttributeMatcher.gB(connection.GetConnectionProperty("AzureStorageAccount"), AttributeMatcher.gB(connection.GetConnectionProperty("AzureAccount"), connection.GetConnectionProperty("Account")))));
+        settings.cB("account", AttributeMatcher.Coalesce(settings.jlu("account"), AttributeMatcher.Coalesce(connection.GetConnectionProperty("AzureStorageAccount"), AttributeMatcher.Coalesce(connection.GetConnectionProperty("AzureAccount"), connection.GetConnectionProperty("Account")))));
 
         if(AttributeMatcher.IsNullOrEmpty(settings.jlu("accesskey"))) {
           if(!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("AzureAccessKey"))) {
@@ -178,7 +178,7 @@ namespace SharePointConnector
           }
         }
 
-        settings.cB("AzureEnvironment", AttributeMatcher.gB(connection.GetConnectionProperty("AzureEnvironment"), "GLOBAL"));
+        settings.cB("AzureEnvironment", AttributeMatcher.Coalesce(connection.GetConnectionProperty("AzureEnvironment"), "GLOBAL"));
     }
 
     public static void RunRPKRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
@@ -213,7 +213,7 @@ namespace SharePointConnector
           }
       }
       settings.cB("OAuthVersion", "2.0");
-      settings.cB("GrantType", AttributeMatcher.gB(settings.jlu("grant_type"), settings.jlu("oauthgranttype")));
+      settings.cB("GrantType", AttributeMatcher.Coalesce(settings.jlu("grant_type"), settings.jlu("oauthgranttype")));
     }
 
     public static void ApplyOAuthFromConnection(JsonNodeBuilder settings, ConnectionContext context) {
@@ -257,14 +257,14 @@ namespace SharePointConnector
     
     public static void RunTyFRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       settings.cB("OAuthVersion", "2.0");
-      settings.cB("GrantType", AttributeMatcher.gB(settings.jlu("GrantType"), settings.jlu("grant_type")));
+      settings.cB("GrantType", AttributeMatcher.Coalesce(settings.jlu("GrantType"), settings.jlu("grant_type")));
       context.ExecuteCommand(new SharePointTokenProvider(true), settings, command);
     }
 
     public static void ApplyOAuthBasicSettings(JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {
       ApplyAzureStorageSettings(settings, connection);
         settings.cB("OAuthVersion", "2.0");
-      settings.cB("GrantType", AttributeMatcher.gB(settings.jlu("grant_type"), settings.jlu("oauthgranttype")));
+      settings.cB("GrantType", AttributeMatcher.Coalesce(settings.jlu("grant_type"), settings.jlu("oauthgranttype")));
     }
 
     public static void RunRMFRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {

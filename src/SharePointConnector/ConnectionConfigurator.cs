@@ -214,7 +214,7 @@ namespace SharePointConnector
 			// If the Engine requests the server's cert chain, pass it to it.
 			p_api.AddOption("SSLIncludeCertChain=true");
 
-			string trustStore = AttributeMatcher.gB(p_conn.GetProperty("SSLServerCert"), p_conn.GetProperty("SSLCert"));
+			string trustStore = AttributeMatcher.Coalesce(p_conn.GetProperty("SSLServerCert"), p_conn.GetProperty("SSLCert"));
 
 			if (!AttributeMatcher.IsNullOrEmpty(trustStore))
 			{
@@ -296,7 +296,7 @@ namespace SharePointConnector
 			// If the Proxy settings have been set -- _AND_ the ProxyAutoDetect setting
 			// is not true -- use the configured Proxy settings.
 			String ssltype = "auto";
-			String proxy_host = AttributeMatcher.gB(p_conn.GetProperty("proxy_server"), p_conn.GetProperty("ProxyServer"));
+			String proxy_host = AttributeMatcher.Coalesce(p_conn.GetProperty("proxy_server"), p_conn.GetProperty("ProxyServer"));
 			String proxy_auto = p_conn.GetStringOrDefault("proxy_auto", "false").ToLower();
 
 			if (!AttributeMatcher.IsNullOrEmpty(proxy_host) && !proxy_auto.Equals("true"))
@@ -312,7 +312,7 @@ namespace SharePointConnector
 					ssltype = proxy_ssl;
 				}
 
-				p_api.SetProxyServer(proxy_host, AttributeMatcher.go(AttributeMatcher.gB(p_conn.GetProperty("proxy_port"), p_conn.GetProperty("ProxyPort")), 0));
+				p_api.SetProxyServer(proxy_host, AttributeMatcher.go(AttributeMatcher.Coalesce(p_conn.GetProperty("proxy_port"), p_conn.GetProperty("ProxyPort")), 0));
 
 				if (!AttributeMatcher.IsNullOrEmpty(proxy_scheme))
 				{

@@ -56,7 +56,7 @@ namespace SharePointConnector
 				{
 					// A base or custom URL marks the connection as S3-compatible unless it
 					// contains one of the endpoint fragments listed below.
-					string baseUrl = AttributeMatcher.gB(new string[]
+					string baseUrl = AttributeMatcher.Coalesce(new string[]
 					{
 						 connection.GetConnectionProperty("StorageBaseURL"),
 						connection.GetConnectionProperty("CustomURL")

@@ -33,13 +33,13 @@ namespace SharePointConnector
 		{
 			var text = "<samlp:AuthnRequest xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" Version=\"2.0\" IssueInstant=\"{1}\" Destination=\"{2}\" ProtocolBinding=\"urn:oasis:names:tc:SAML:2.0:bindings:HTTP-POST\" AssertionConsumerServiceURL=\"{3}\"><saml:Issuer>{4}</saml:Issuer></samlp:AuthnRequest>";
 			var text2 = DateTimeValue2.D().jSI("yyyy-MM-dd'T'HH:mm:ssZ");
-			text2 = AttributeMatcher.gB(this.properties.jlu("SamlInstant"), text2);
+			text2 = AttributeMatcher.Coalesce(this.properties.jlu("SamlInstant"), text2);
 			var text3 = AttributeMatcher.DX(text, new string[]
 			{
 				AttributeMatcher.K(),
 				text2,
 				this.properties.jlu("SSOLoginUrl"),
-				AttributeMatcher.gB(this.connection.GetConnectionProperty("SSOExchangeUrl"), this.properties.jlu("ACSUrl")),
+				AttributeMatcher.Coalesce(this.connection.GetConnectionProperty("SSOExchangeUrl"), this.properties.jlu("ACSUrl")),
 				this.properties.jlu("url")
 			});
 			var writer = new CompressionCodec();
@@ -67,7 +67,7 @@ namespace SharePointConnector
 			body.h("/json/username", this.properties.jlu("SSOUser"), JsonValueWriters<JsonConstants>.imo);
 			body.h("/json/password", this.properties.jlu("SSOPassword"), JsonValueWriters<JsonConstants>.imo);
 			this.request.SetUrl(CrowdAuthenticator.GetBaseUrl(this.properties.jlu("SSOLoginUrl")) + "/crowd/rest/usermanagement/1/session");
-			this.request.s("Basic: " + AttributeMatcher.yR(AttributeMatcher.gB(this.properties.jlu("AppName"), this.connection.GetConnectionProperty("SSOAppName")) + ":" + AttributeMatcher.gB(this.properties.jlu("AppPassword"), this.connection.GetConnectionProperty("SSOAppPassword"))));
+			this.request.s("Basic: " + AttributeMatcher.yR(AttributeMatcher.Coalesce(this.properties.jlu("AppName"), this.connection.GetConnectionProperty("SSOAppName")) + ":" + AttributeMatcher.Coalesce(this.properties.jlu("AppPassword"), this.connection.GetConnectionProperty("SSOAppPassword"))));
 			var call = new HttpCall(this.request);
 			call.n(body.ToString());
 			var response = new HttpClient().h(call);
@@ -81,8 +81,8 @@ namespace SharePointConnector
 		// <returns>CROWD cookie name.</returns>
 		private string GetCookieName()
 		{
-			var text = AttributeMatcher.gB(this.properties.jlu("AppName"), this.connection.GetConnectionProperty("SSOAppName"));
-			var text2 = AttributeMatcher.gB(this.properties.jlu("AppPassword"), this.connection.GetConnectionProperty("SSOAppPassword"));
+			var text = AttributeMatcher.Coalesce(this.properties.jlu("AppName"), this.connection.GetConnectionProperty("SSOAppName"));
+			var text2 = AttributeMatcher.Coalesce(this.properties.jlu("AppPassword"), this.connection.GetConnectionProperty("SSOAppPassword"));
 			if (AttributeMatcher.IsNullOrEmpty(text))
 			{
 				throw LocalizedErrors.CreateException("CROWD", "AppName is required in SSOProperties when using CROWD auth scheme!");

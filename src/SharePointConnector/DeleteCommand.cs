@@ -41,7 +41,7 @@ namespace SharePointConnector
 					cInternalList = iEByte.Qk(cList, "internaltablename");
 						// If the list is unknown, cInternalList stays null and is still sent as
 						// list.
-						AttributeMatcher.gB(iEByte.Qk(cList, "basetemplate"), "");
+						AttributeMatcher.Coalesce(iEByte.Qk(cList, "basetemplate"), "");
 					}
 				}
 				catch (System.Exception ex3)

@@ -39,7 +39,7 @@ namespace SharePointConnector
 		public HttpStatusException D(byte[] body)
 		{
 			SetBody(body);
-			return AttributeMatcher.IsNullOrEmpty(errorMessage) ? null : new HttpStatusException(AttributeMatcher.gB(errorCode, statusCode > 0 ? statusCode.ToString() : ""), errorMessage);
+			return AttributeMatcher.IsNullOrEmpty(errorMessage) ? null : new HttpStatusException(AttributeMatcher.Coalesce(errorCode, statusCode > 0 ? statusCode.ToString() : ""), errorMessage);
 		}
 		public void SetBody(byte[] body)
 		{

@@ -58,7 +58,7 @@ namespace SharePointConnector {
 
                 jwtClaims.J(
                     "box_sub_type",
-                    AttributeMatcher.gB(
+                    AttributeMatcher.Coalesce(
                         request.GetInput("OAuthJWTSubjectType"),
                         ""));
 
@@ -66,7 +66,7 @@ namespace SharePointConnector {
                     "jti",
                     AttributeMatcher.K());
 
-                string pathName = AttributeMatcher.gB(
+                string pathName = AttributeMatcher.Coalesce(
                     request.GetInput("jwt_cert_store"),
                     "");
                 if (AttributeMatcher.gS(request.GetInput("is_jwt_json"), false)) {
@@ -87,7 +87,7 @@ namespace SharePointConnector {
                     OAuthInfo.JJ(request.GetInput("jwt_subject"));
                     OAuthInfo.Jd(request.GetInput("client_id"));
 
-                    jwtHdr.J("kid", AttributeMatcher.gB(
+                    jwtHdr.J("kid", AttributeMatcher.Coalesce(
                         request.GetInput("OAuthJWTPublicKeyId"),
                         ""));
                 }
@@ -100,7 +100,7 @@ namespace SharePointConnector {
                     request,
                     true);
             } else {
-                string inputAuthMode = AttributeMatcher.gB(
+                string inputAuthMode = AttributeMatcher.Coalesce(
                     request.GetInput("authmode"),
                     "WEB").ToUpper();
                 if (!AttributeMatcher.IsNullOrEmpty(inputAuthMode) 

@@ -17,15 +17,15 @@ namespace SharePointConnector {
 		public override void SetContentType(string contentType) {
 		}
 		public override void Initialize(ConnectionContext context) {
-			string delimiter = AttributeMatcher.gB(context.GetInput("Delimiter"), ",");
+			string delimiter = AttributeMatcher.Coalesce(context.GetInput("Delimiter"), ",");
 			bool trimSpaces = AttributeMatcher.gS(context.GetInput("TrimSpaces"), false);
 			string rowDelimiter = context.GetInput("RowDelimiter");
-			string quoteChar = AttributeMatcher.gB(context.GetInput("QuoteChar"), "\"");
+			string quoteChar = AttributeMatcher.Coalesce(context.GetInput("QuoteChar"), "\"");
 			// An escape character of "\0" means no escape is used, and a QuoteChar of "NONE" turns
 			// quoting off in the same way.
-			string escapeChar = AttributeMatcher.gB(context.GetInput("QuoteEscapeChar"), "\0");
+			string escapeChar = AttributeMatcher.Coalesce(context.GetInput("QuoteEscapeChar"), "\0");
 			bool ignoreComments = AttributeMatcher.gS(context.GetInput("IgnoreCommentsAtStartOfFile"), true);
-			if (AttributeMatcher.EqualsIgnoreCase(AttributeMatcher.gB(context.GetInput("QuoteChar"), "\""), "NONE")) {
+			if (AttributeMatcher.EqualsIgnoreCase(AttributeMatcher.Coalesce(context.GetInput("QuoteChar"), "\""), "NONE")) {
 				quoteChar = "\0";
 			}
 			// The parser is built only once, so a second call does not reset the parse state.

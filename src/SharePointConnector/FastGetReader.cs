@@ -36,7 +36,7 @@ namespace SharePointConnector {
 			bool t = AttributeMatcher.gS(d.GetConnectionProperty("showemptyrows"), false);
 			bool v = AttributeMatcher.gS(d.GetConnectionProperty("ignorecalcerror"), false);
 			bool z = AttributeMatcher.gS(c.GetInput("includecustomnames"), true);
-			string aa = AttributeMatcher.gB(d.GetConnectionProperty("Dimension"), h.GetValue(j));
+			string aa = AttributeMatcher.Coalesce(d.GetConnectionProperty("Dimension"), h.GetValue(j));
 
 			int ab = AttributeMatcher.go(d.GetConnectionProperty("skipTop"), 0);
 

@@ -77,7 +77,7 @@ namespace SharePointConnector {
 			int e = context.GetCount(c);
 			d.Clear();
 			for (int h = 0; h < e; h++) {
-				d.f(h, AttributeMatcher.gB(context.cd(c, h), ""));
+				d.f(h, AttributeMatcher.Coalesce(context.cd(c, h), ""));
 			}
 		}
 

@@ -101,7 +101,7 @@ namespace SharePointConnector
 			}
 			// The root is sent as an empty string, not "/", as Dropbox expects for the root
 			// folder.
-			return AttributeMatcher.gB(path, "");
+			return AttributeMatcher.Coalesce(path, "");
 		}
         private static string StripLeadingSlash(string path)
 		{

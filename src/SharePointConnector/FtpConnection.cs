@@ -38,7 +38,7 @@ namespace SharePointConnector
 			}
 			else
 			{
-				string sslMode = AttributeMatcher.gB(session.GetProperty("SSLMode"), AttributeMatcher.gB(session.GetConnectionProperty("SSLMode"), "Automatic"));
+				string sslMode = AttributeMatcher.Coalesce(session.GetProperty("SSLMode"), AttributeMatcher.Coalesce(session.GetConnectionProperty("SSLMode"), "Automatic"));
 				// Implicit SSL overrides any port given in the settings.
 				if (AttributeMatcher.EqualsIgnoreCase(sslMode, "IMPLICIT"))
 					T(990);

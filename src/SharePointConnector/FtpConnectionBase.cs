@@ -170,7 +170,7 @@ namespace SharePointConnector
             {
                 client.Dispose();
                 client = null;
-                throw new ConnectorException("", AttributeMatcher.gB(ex.InnerException == null ? null : ex.InnerException.Message, ex.Message), ex);
+                throw new ConnectorException("", AttributeMatcher.Coalesce(ex.InnerException == null ? null : ex.InnerException.Message, ex.Message), ex);
             }
             return client;
         }

@@ -157,7 +157,7 @@ namespace SharePointConnector
 
 				// authmode defaults to Web and is compared in upper case. APP runs the full flow
 				// locally, while WEB exchanges a code or refresh token.
-				string sAuthMode = AttributeMatcher.gB(context.GetInput("authmode"), "Web").ToUpper();
+				string sAuthMode = AttributeMatcher.Coalesce(context.GetInput("authmode"), "Web").ToUpper();
 				if (useOauthPKCE)
 				{
 					domTreeDriver.dJ(true);

@@ -140,7 +140,7 @@ namespace SharePointConnector {
 		private void CopyFilesInBatch(RequestDescriptor folder, ItemList<RequestDescriptor> files) {
 			// The boundary is fixed when an HTTP test file setting is present, so that the request
 			// bodies come out the same on every run.
-			bool fixedBoundary = !AttributeMatcher.IsNullOrEmpty(AttributeMatcher.gB(settings.GetConnectionProperty("HTTPTestFile"), settings.GetConnectionProperty("GenerateHTTPTestFile")));
+			bool fixedBoundary = !AttributeMatcher.IsNullOrEmpty(AttributeMatcher.Coalesce(settings.GetConnectionProperty("HTTPTestFile"), settings.GetConnectionProperty("GenerateHTTPTestFile")));
 			HttpRequest request = CreateRequest(settings.GetConnection(), "", settings.GetProperties());
 			request.SetUrl("https://www.googleapis.com/batch/drive/v3");
 			string boundary = fixedBoundary ? "guid" : AttributeMatcher.K();

@@ -37,8 +37,8 @@ namespace SharePointConnector
             string host = "https://login.microsoftonline.com";
             if (connection != null)
             {
-                tenant = AttributeMatcher.gB(connection.GetConnectionProperty("AzureTenant"), tenant);
-                string environment = AttributeMatcher.gB(connection.GetConnectionProperty("AzureEnvironment"), "GLOBAL");
+                tenant = AttributeMatcher.Coalesce(connection.GetConnectionProperty("AzureTenant"), tenant);
+                string environment = AttributeMatcher.Coalesce(connection.GetConnectionProperty("AzureEnvironment"), "GLOBAL");
                 if (AttributeMatcher.EqualsIgnoreCase(environment, "CHINA"))
                 {
                     host = "https://login.chinacloudapi.cn";

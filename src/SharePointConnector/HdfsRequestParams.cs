@@ -135,7 +135,7 @@ namespace SharePointConnector
 			createParent = req.GetInput("CreateParent");
 			destination = req.GetInput("Destination");
 			// Encoding defaults to "NONE" when it is empty.
-			encoding = AttributeMatcher.gB(req.GetInput("Encoding"), "NONE");
+			encoding = AttributeMatcher.Coalesce(req.GetInput("Encoding"), "NONE");
 			filePath = req.GetInput("FilePath");
 			fileStream = (ByteSource2)req.GetObject("stream:FileStream");
 			group = req.GetInput("Group");

@@ -306,7 +306,7 @@ namespace SharePointConnector
             }
             else if (!AttributeMatcher.IsNullOrEmpty(request.GetUser()))
             {
-                string scheme = AttributeMatcher.gB(request.GetAuthScheme(), "Basic");
+                string scheme = AttributeMatcher.Coalesce(request.GetAuthScheme(), "Basic");
                 if (AttributeMatcher.EqualsIgnoreCase(scheme, "Basic"))
                 {
                     web.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(request.GetUser() + ":" + request.GetPassword()));
@@ -472,7 +472,7 @@ namespace SharePointConnector
                     form.Append(index > 0 ? "&" : "").Append(Uri.EscapeDataString(variable[0])).Append('=').Append(Uri.EscapeDataString(variable[1]));
                 }
                 content = Encoding.UTF8.GetBytes(form.ToString());
-                contentType = AttributeMatcher.gB(contentType, "application/x-www-form-urlencoded");
+                contentType = AttributeMatcher.Coalesce(contentType, "application/x-www-form-urlencoded");
             }
             if (request.GetUploadStream() != null)
             {

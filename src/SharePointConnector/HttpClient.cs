@@ -42,7 +42,7 @@ namespace SharePointConnector
         public string GetText()
         {
             Encoding encoding = Encoding.UTF8;
-            string charset = AttributeMatcher.gB(GetCharset(), defaultCharset);
+            string charset = AttributeMatcher.Coalesce(GetCharset(), defaultCharset);
             if (!AttributeMatcher.IsNullOrEmpty(charset))
             {
                 try

@@ -324,7 +324,7 @@ namespace SharePointConnector
             string saved = bucket;
             try
             {
-                bucket = AttributeMatcher.gB(targetBucket, bucket);
+                bucket = AttributeMatcher.Coalesce(targetBucket, bucket);
                 Send("PUT", targetKey, "", headers, null, null);
             }
             finally
@@ -458,7 +458,7 @@ namespace SharePointConnector
         // Requests.
         private string Region()
         {
-            return AttributeMatcher.gB(Option("Region"), "us-east-1");
+            return AttributeMatcher.Coalesce(Option("Region"), "us-east-1");
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace SharePointConnector
             localFile = settings.jlu("localfile");
             cookieFile = settings.jlu("cookiefile");
             postType = settings.jlu("posttype");
-            charset = AttributeMatcher.gB(settings.jlu("charset"), charset);
+            charset = AttributeMatcher.Coalesce(settings.jlu("charset"), charset);
             int seconds = AttributeMatcher.go(settings.jlu("Timeout"), 0);
             if (seconds > 0)
             {
@@ -94,8 +94,8 @@ namespace SharePointConnector
             }
             if (!AttributeMatcher.gS(settings.jlu("proxy_auto"), false))
             {
-                proxyServer = AttributeMatcher.gB(settings.jlu("proxy_server"), settings.jlu("ProxyServer"));
-                proxyPort = AttributeMatcher.go(AttributeMatcher.gB(settings.jlu("proxy_port"), settings.jlu("ProxyPort")), 0);
+                proxyServer = AttributeMatcher.Coalesce(settings.jlu("proxy_server"), settings.jlu("ProxyServer"));
+                proxyPort = AttributeMatcher.go(AttributeMatcher.Coalesce(settings.jlu("proxy_port"), settings.jlu("ProxyPort")), 0);
                 proxyUser = settings.jlu("proxy_user");
                 proxyPassword = settings.jlu("proxy_password");
                 proxySslType = settings.jlu("proxy_ssltype");
@@ -109,7 +109,7 @@ namespace SharePointConnector
             firewallUser = settings.jlu("firewall_user");
             firewallPassword = settings.jlu("firewall_password");
             firewallType = settings.jlu("firewall_type");
-            sslServerCert = AttributeMatcher.gB(settings.jlu("SSLServerCert"), settings.jlu("SSLCert"));
+            sslServerCert = AttributeMatcher.Coalesce(settings.jlu("SSLServerCert"), settings.jlu("SSLCert"));
             sslClientCert = settings.jlu("SSLClientCert");
             sslClientCertPassword = settings.jlu("SSLClientCertPassword");
             sslClientCertSubject = settings.jlu("SSLClientCertSubject");

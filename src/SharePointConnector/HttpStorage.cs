@@ -210,7 +210,7 @@ using EvdeFen.Sql;
 						CodeChallengeSource signer = CodeChallengeSource.OZ(settings.GetContext());
 						
 						signer.dZ(contentType);
-						signer.dp(AttributeMatcher.gB(settings.GetProperty("sign_method"), "HMAC-SHA1"));
+						signer.dp(AttributeMatcher.Coalesce(settings.GetProperty("sign_method"), "HMAC-SHA1"));
 						signer.dZ(contentType);
 						
 						if (parameters.m() > 0) {

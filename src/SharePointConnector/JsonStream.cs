@@ -112,7 +112,7 @@ namespace SharePointConnector {
       parser.SetText(markup);
       // The content type is checked again after handing over the markup; ValidateMarkup has
       // already cleared it, so this only fires if it was set again in between.
-      if (base.contentType != null && !base.contentType.Contains(AttributeMatcher.gB(contentPrefix, "json"))) {
+      if (base.contentType != null && !base.contentType.Contains(AttributeMatcher.Coalesce(contentPrefix, "json"))) {
         throw XmlErrors.J("500", "Invalid JSON markup. Expected json, but instead found [{0}].", new Object[]{base.contentType});
       }
       try {

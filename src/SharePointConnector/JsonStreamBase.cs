@@ -342,7 +342,7 @@ namespace SharePointConnector {
 
     /// <summary>Checks that the content type is JSON and clears it.</summary>
     protected internal void ValidateMarkup() {
-      if (contentType != null && !contentType.Contains(AttributeMatcher.gB(contentPrefix, "json"))) {
+      if (contentType != null && !contentType.Contains(AttributeMatcher.Coalesce(contentPrefix, "json"))) {
         throw XmlErrors.J("500", "Invalid JSON markup. Expected json, but instead found [{0}].", new Object[]{contentType});
       }
       // The type is checked once per content type set, then cleared so later chunks of the same

@@ -378,7 +378,7 @@ namespace SharePointConnector
 
         private void ConfigureEndpoint(ConnectionSettings3 config)
         {
-            string url = AttributeMatcher.gB(config.GetProperty("StorageBaseURL"), config.GetProperty("CustomURL"));
+            string url = AttributeMatcher.Coalesce(config.GetProperty("StorageBaseURL"), config.GetProperty("CustomURL"));
             if (config.GetStorageType() == StorageKind.Awsstorage)
             {
                 gU(0);
@@ -746,7 +746,7 @@ namespace SharePointConnector
             f(true);
             this.o(config.GetPropertyOrDefault("host", ""));
             K(int.Parse(config.GetPropertyOrDefault("port", "22")));
-            h(AttributeMatcher.gB(AttributeMatcher.gB(config.GetConnectionProperty("user"), config.GetConnectionProperty("SSHUser")), "anonymous"));
+            h(AttributeMatcher.Coalesce(AttributeMatcher.Coalesce(config.GetConnectionProperty("user"), config.GetConnectionProperty("SSHUser")), "anonymous"));
             string authMode = config.GetConnectionProperty("SSHAuthMode");
             if (!AttributeMatcher.EqualsIgnoreCase(authMode, "None"))
             {
@@ -762,10 +762,10 @@ namespace SharePointConnector
                     {
                         config.GetConnection().f(LogLevel.F, "ReadFromLocalFile");
                     }
-                    string certPassword = AttributeMatcher.gB(config.GetConnectionProperty("SSHClientCertPassword"), "");
+                    string certPassword = AttributeMatcher.Coalesce(config.GetConnectionProperty("SSHClientCertPassword"), "");
                     kk(certType, cert, certPassword, "*");
                 }
-                T(AttributeMatcher.gB(AttributeMatcher.gB(config.GetConnectionProperty("password"), config.GetConnectionProperty("SSHPassword")), "anonymous"));
+                T(AttributeMatcher.Coalesce(AttributeMatcher.Coalesce(config.GetConnectionProperty("password"), config.GetConnectionProperty("SSHPassword")), "anonymous"));
             }
             J(AttributeMatcher.go(config.GetConnectionProperty("Timeout"), 60));
             this.AddOption("IgnoreEntries=.,..");
@@ -1336,8 +1336,8 @@ namespace SharePointConnector
                 throw new ConnectorException("", "StorageBaseURL is required to connect to SharePoint SOAP service!");
             }
             bool useSso = AttributeMatcher.gS(settings.GetProperty("UseSSO"), false);
-            string edition = AttributeMatcher.gB(settings.GetProperty("sharepointedition"), "SharepointOnline");
-            string authScheme = AttributeMatcher.gB(settings.GetConnectionProperty(""), "None").ToLower();
+            string edition = AttributeMatcher.Coalesce(settings.GetProperty("sharepointedition"), "SharepointOnline");
+            string authScheme = AttributeMatcher.Coalesce(settings.GetConnectionProperty(""), "None").ToLower();
             if (AttributeMatcher.EqualsIgnoreCase(edition, "SharepointOnPremise"))
             {
                 if (authScheme.Equals("basic"))

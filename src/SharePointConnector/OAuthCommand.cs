@@ -32,8 +32,8 @@ namespace SharePointConnector
 		{
 			context = qc;
 			IDataConnection conn = (IDataConnection)context.GetObject("connection");
-			string uri = AttributeMatcher.gB(conn.GetConnectionProperty("DataSource"), AttributeMatcher.gB(conn.GetConnectionProperty("URI"), qc.GetInput("URI")));
-			StorageKind t = ConnectionTypeRegistry.ResolveType(AttributeMatcher.gB(qc.GetInput("ConnectionType"), conn.GetConnectionProperty("ConnectionType")));
+			string uri = AttributeMatcher.Coalesce(conn.GetConnectionProperty("DataSource"), AttributeMatcher.Coalesce(conn.GetConnectionProperty("URI"), qc.GetInput("URI")));
+			StorageKind t = ConnectionTypeRegistry.ResolveType(AttributeMatcher.Coalesce(qc.GetInput("ConnectionType"), conn.GetConnectionProperty("ConnectionType")));
 			ConnectionTypeRegistry.ValidateUriPrefix(t, uri);
 			if (t == StorageKind.EXUnknown)
 			{

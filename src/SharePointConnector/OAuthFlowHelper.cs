@@ -283,7 +283,7 @@ namespace SharePointConnector
                 callbackContext.Response.Close();
                 if (AttributeMatcher.IsNullOrEmpty(source.GetAuthCode()))
                 {
-                    throw new ParseException("500", AttributeMatcher.gB((string) reply.G("error"), "No authorization code was returned."));
+                    throw new ParseException("500", AttributeMatcher.Coalesce((string) reply.G("error"), "No authorization code was returned."));
                 }
             }
             finally

@@ -88,7 +88,7 @@ namespace SharePointConnector
         /// </summary>
         public static void m(JsonNodeBuilder result)
         {
-            string location = AttributeMatcher.gB(result.jlu("settings_location"), result.jlu("OAuthSettingsLocation"));
+            string location = AttributeMatcher.Coalesce(result.jlu("settings_location"), result.jlu("OAuthSettingsLocation"));
             if (AttributeMatcher.IsNullOrEmpty(location) || AttributeMatcher.IsNullOrEmpty(result.jlu("OAuthAccessToken")))
             {
                 return;

@@ -38,7 +38,7 @@ namespace SharePointConnector
 				throw new ProviderException(AttributeMatcher.fy(ex));
 			}
 
-			this.apiToken = AttributeMatcher.gB(settings.o("OktaApiToken"), settings.o("APIToken"));
+			this.apiToken = AttributeMatcher.Coalesce(settings.o("OktaApiToken"), settings.o("APIToken"));
 			this.user = ProviderSettings.GetUserName(connection, settings);
 			this.password = ProviderSettings.GetPassword(connection, settings);
 			if (AttributeMatcher.IsNullOrEmpty(this.user))
@@ -51,7 +51,7 @@ namespace SharePointConnector
 				throw LocalizedErrors.CreateException("OKTA", "Password is required when using OKTA authentication scheme!");
 			}
 
-			this.mfaType = AttributeMatcher.gB(settings.o("MFAType"), "OktaVerify");
+			this.mfaType = AttributeMatcher.Coalesce(settings.o("MFAType"), "OktaVerify");
 			this.passCode = ProviderSettings.GetMfaPassCode(connection, settings);
 			this.rememberDevice = ProviderSettings.GetMfaRememberDevice(connection, settings);
 		}

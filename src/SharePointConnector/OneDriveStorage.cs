@@ -286,7 +286,7 @@ namespace SharePointConnector
 			public ItemCollector(bool shared, string path)
 			{
 				this.shared = shared;
-				parentPath = AttributeMatcher.gB(path, "");
+				parentPath = AttributeMatcher.Coalesce(path, "");
 				
 				if (! parentPath.EndsWith("/")) {
 					parentPath = parentPath + "/";
@@ -299,7 +299,7 @@ namespace SharePointConnector
 				
 				string name = item.jlu("name");
 				
-				string driveId = AttributeMatcher.gB(item.jlu("parentReference.driveId"), item.jlu("remoteItem.parentReference.driveId"));
+				string driveId = AttributeMatcher.Coalesce(item.jlu("parentReference.driveId"), item.jlu("remoteItem.parentReference.driveId"));
 				
 				string path = ! AttributeMatcher.EqualsIgnoreCase(this.parentPath, "/") ? parentPath + name : name;
 				bool isFile = AttributeMatcher.IsNullOrEmpty(item.jlu("folder.childCount"));

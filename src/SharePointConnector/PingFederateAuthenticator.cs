@@ -30,11 +30,11 @@ namespace SharePointConnector
 			this.relyingParty = relyingParty;
 			var settings = ProviderSettings.ReadSsoProperties(connection);
 			this.loginUrl = ProviderSettings.GetSsoLoginUrl(connection, settings, AuthMode.PingFederate);
-			this.scheme = AttributeMatcher.gB(settings.o(""), settings.o("IdPSystemScheme"));
-			this.clientCert = AttributeMatcher.gB(settings.o("SSLClientCert"), settings.o("IdPSystemSSLClientCert"));
-			this.clientCertType = AttributeMatcher.gB(settings.o("SSLClientCertType"), settings.o("IdPSystemSSLClientCertType"));
-			this.clientCertSubject = AttributeMatcher.gB(settings.o("SSLClientCertSubject"), settings.o("IdPSystemSSLClientCertSubject"));
-			this.clientCertPassword = AttributeMatcher.gB(settings.o("SSLClientCertPassword"), settings.o("IdPSystemSSLClientCertPassword"));
+			this.scheme = AttributeMatcher.Coalesce(settings.o(""), settings.o("IdPSystemScheme"));
+			this.clientCert = AttributeMatcher.Coalesce(settings.o("SSLClientCert"), settings.o("IdPSystemSSLClientCert"));
+			this.clientCertType = AttributeMatcher.Coalesce(settings.o("SSLClientCertType"), settings.o("IdPSystemSSLClientCertType"));
+			this.clientCertSubject = AttributeMatcher.Coalesce(settings.o("SSLClientCertSubject"), settings.o("IdPSystemSSLClientCertSubject"));
+			this.clientCertPassword = AttributeMatcher.Coalesce(settings.o("SSLClientCertPassword"), settings.o("IdPSystemSSLClientCertPassword"));
 			this.user = ProviderSettings.GetUserName(connection, settings);
 			this.password = ProviderSettings.GetPassword(connection, settings);
 		}

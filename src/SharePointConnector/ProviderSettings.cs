@@ -208,7 +208,7 @@ namespace SharePointConnector
 		}
 		public static string GetMfaPassCode(IDataConnection connection, SettingsMap settings)
 		{
-			return AttributeMatcher.gB(settings.o("MFAPassCode"), AttributeMatcher.gB(connection.GetConnectionProperty("MFAPassCode"), ""));
+			return AttributeMatcher.Coalesce(settings.o("MFAPassCode"), AttributeMatcher.Coalesce(connection.GetConnectionProperty("MFAPassCode"), ""));
 		}
 
 		public static bool GetMfaRememberDevice(IDataConnection connection, SettingsMap settings)

@@ -85,14 +85,14 @@ namespace SharePointConnector
 				}
 			}
 
-			string proxyHost = AttributeMatcher.gB(aSettings.jlu("proxy_server"), aSettings.jlu("ProxyServer"));
+			string proxyHost = AttributeMatcher.Coalesce(aSettings.jlu("proxy_server"), aSettings.jlu("ProxyServer"));
 			if (!AttributeMatcher.IsNullOrEmpty(proxyHost))
 			{
 				anAWSContext.K();
 
 				anAWSContext.gK(proxyHost);
 
-				string proxyPort = AttributeMatcher.gB(aSettings.jlu("proxy_port"), aSettings.jlu("ProxyPort"));
+				string proxyPort = AttributeMatcher.Coalesce(aSettings.jlu("proxy_port"), aSettings.jlu("ProxyPort"));
 				if (!AttributeMatcher.IsNullOrEmpty(proxyPort))
 				{
 					anAWSContext.gT(ValueParser.C(proxyPort));
@@ -204,7 +204,7 @@ namespace SharePointConnector
 
 		public static void ApplyAccessPolicy(ConnectionContext aConnection, HttpConnectionBase anAWSContext)
 		{
-			string acl = AttributeMatcher.gB(aConnection.GetInput("AccessPolicy"), "");
+			string acl = AttributeMatcher.Coalesce(aConnection.GetInput("AccessPolicy"), "");
 			acl = acl.ToLower();
 			if (acl.Equals("private"))
 			{

@@ -32,7 +32,7 @@ namespace SharePointConnector
 			SetHttpRequest(CreateRequest());
 			this.settings = settings;
 			this.sensitiveParams = ConnectionConfigurator.GetSensitiveUrlParams(this.settings);
-			this.sslServerCert = AttributeMatcher.gB(settings.GetProperty("SSLServerCert"), settings.GetProperty("SSLCert"));
+			this.sslServerCert = AttributeMatcher.Coalesce(settings.GetProperty("SSLServerCert"), settings.GetProperty("SSLCert"));
 			this.logger = settings.GetLogger();
 		}
 
@@ -481,7 +481,7 @@ namespace SharePointConnector
 				string message = AttributeMatcher.fy(error);
 				ErrorDetails details = CreateErrorDetails(properties, contentType);
 				HttpStatusException statusError = details.D(body);
-				string detailMessage = AttributeMatcher.gB(details.D(), "");
+				string detailMessage = AttributeMatcher.Coalesce(details.D(), "");
 				string code = details.C();
 				if (statusError != null)
 				{
@@ -555,7 +555,7 @@ namespace SharePointConnector
 			{
 				request.Kw(properties);
 			}
-			return new ErrorDetails(AttributeMatcher.gB(contentType, ""), request);
+			return new ErrorDetails(AttributeMatcher.Coalesce(contentType, ""), request);
 		}
 
 		internal static bool IsInterrupted(Exception error)
@@ -644,7 +644,7 @@ namespace SharePointConnector
 			authScheme = ParseAuthScheme(settings.GetProperty(""));
 			try
 			{
-				sslServerCert = AttributeMatcher.gB(settings.GetProperty("SSLServerCert"), settings.GetProperty("SSLCert"));
+				sslServerCert = AttributeMatcher.Coalesce(settings.GetProperty("SSLServerCert"), settings.GetProperty("SSLCert"));
 				logFile = settings.GetProperty("Logfile");
 			}
 			catch (ParseException)
@@ -1324,13 +1324,13 @@ namespace SharePointConnector
 		private void Initialize()
 		{
 			properties = context.GetInput();
-			charset = AttributeMatcher.gB(properties.jlu("charset"), "utf-8");
+			charset = AttributeMatcher.Coalesce(properties.jlu("charset"), "utf-8");
 			overrideCharset = AttributeMatcher.gS(properties.jlu("OverrideCharset"), false);
 			ConnectionContext2 conn = (ConnectionContext2) context.GetObject("connection");
 			storageKind = ConnectionTypeRegistry.DetectConnectionType(uri, conn);
 			if (storageKind == StorageKind.AZUREFILE || storageKind == StorageKind.AZUREBLOB || storageKind == StorageKind.ABFS || storageKind == StorageKind.ABFSS)
 			{
-				if (!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.gB(GetProperty("AzureSharedAccessSignature"), GetConnectionProperty("AzureSharedAccessSignature"))))
+				if (!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.Coalesce(GetProperty("AzureSharedAccessSignature"), GetConnectionProperty("AzureSharedAccessSignature"))))
 				{
 					string sensitiveParams = GetProperty("sensitiveurlparams");
 					SetProperty("sensitiveurlparams", AttributeMatcher.IsNullOrEmpty(sensitiveParams) ? "sig" : sensitiveParams + ",sig");
@@ -1487,7 +1487,7 @@ namespace SharePointConnector
 
 		public string GetStringOrDefault(string name, string defaultValue)
 		{
-			return AttributeMatcher.gB(GetProperty(name), defaultValue);
+			return AttributeMatcher.Coalesce(GetProperty(name), defaultValue);
 		}
 
 		public int GetPropertyCount(string name)
@@ -1512,7 +1512,7 @@ namespace SharePointConnector
 
 		public string GetPropertyOrDefault(string name, string defaultValue)
 		{
-			return AttributeMatcher.gB(pathParts.D(name), defaultValue);
+			return AttributeMatcher.Coalesce(pathParts.D(name), defaultValue);
 		}
 
 		public string GetConnectionProperty(string name)

@@ -544,7 +544,7 @@ namespace SharePointConnector
             JsonNodeBuilder r2 = result.GetOutput();
             // The role name is built from userlogin first and groupname second, so user and group
             // permission rows share one column.
-            r2.cB("rolename", AttributeMatcher.gB(r2.jlu("userlogin"), r2.jlu("groupname")));
+            r2.cB("rolename", AttributeMatcher.Coalesce(r2.jlu("userlogin"), r2.jlu("groupname")));
             result.PushRecord();
         }
     }
@@ -917,7 +917,7 @@ namespace SharePointConnector
                 throw ErrorMessages3.CreateException("SharePoint Exception", "This operation is not supported in the GAE platform.");
             }
             // The library defaults to "Shared Documents" when not given.
-            string library = AttributeMatcher.gB(result.GetInput("library"), "Shared Documents");
+            string library = AttributeMatcher.Coalesce(result.GetInput("library"), "Shared Documents");
             ActionHelper.h("file", result);
             dch.GetOptionValue(library);
             string file = result.GetInput("file");

@@ -16,7 +16,7 @@ namespace SharePointConnector
 			api = p_api;
 			logger = conn.GetLogger();
 			certificateValidator = conn.GetRetryPolicy();
-			trustStore = AttributeMatcher.gB(conn.GetProperty("SSLServerCert"), conn.GetProperty("SSLCert"));
+			trustStore = AttributeMatcher.Coalesce(conn.GetProperty("SSLServerCert"), conn.GetProperty("SSLCert"));
 		}
 
 		public void ValidateCertificate(byte[] buffer, String type, string stage, string action, bool[] bStop)

@@ -16,7 +16,7 @@ namespace SharePointConnector
 			{
 				return new string[]{ uri };
 			}
-			string[] include = AttributeMatcher.NZ(AttributeMatcher.gB(connectionProps.jlu("IncludeFiles"), "").ToLower(), ",");
+			string[] include = AttributeMatcher.NZ(AttributeMatcher.Coalesce(connectionProps.jlu("IncludeFiles"), "").ToLower(), ",");
 			char _fileSeparator = (uri.IndexOf('/', 1) > 0) ? '/' : '\\';
 			if (hasExtension)
 			{
@@ -228,7 +228,7 @@ namespace SharePointConnector
 					}
 				}
 			}
-			return AttributeMatcher.gB(baseDSN, "");
+			return AttributeMatcher.Coalesce(baseDSN, "");
 		}
 
 		public static string GetContainerName(string uri, IDataConnection conn)
@@ -378,7 +378,7 @@ namespace SharePointConnector
 					p.cB("SiteURL", p.jlu("StorageBaseURL"));
 					p.cB("UseSSO", "true");
 					p.cB("Edition", "SharepointOnline");
-					p.cB("SSODomain", AttributeMatcher.gB(p.jlu("SSODomain"), p.jlu("Domain")));
+					p.cB("SSODomain", AttributeMatcher.Coalesce(p.jlu("SSODomain"), p.jlu("Domain")));
 					SharePointConnectionSettings.PersistAuthCookie(op, p, conn);
 				}
 			}
@@ -408,8 +408,8 @@ namespace SharePointConnector
 			}
 			else if (bd == StorageKind.EXOSS || bd == StorageKind.EXOpenStack)
 			{
-				p.cB("AccessKey", AttributeMatcher.gB(conn.GetConnectionProperty("AWSAccessKey"), conn.GetConnectionProperty("AccessKey")));
-				p.cB("SecretKey", AttributeMatcher.gB(conn.GetConnectionProperty("AWSSecretKey"), conn.GetConnectionProperty("SecretKey")));
+				p.cB("AccessKey", AttributeMatcher.Coalesce(conn.GetConnectionProperty("AWSAccessKey"), conn.GetConnectionProperty("AccessKey")));
+				p.cB("SecretKey", AttributeMatcher.Coalesce(conn.GetConnectionProperty("AWSSecretKey"), conn.GetConnectionProperty("SecretKey")));
 			}
 			if (bd != StorageKind.EXUnknown && bd != StorageKind.EXLocalFile && bd != StorageKind.EXOpenStack && bd != StorageKind.EXOSS)
 			{
@@ -450,7 +450,7 @@ namespace SharePointConnector
 			{
 				return results;
 			}
-			string include = AttributeMatcher.gB(connectionProps.jlu("IncludeFiles"), "").ToLower();
+			string include = AttributeMatcher.Coalesce(connectionProps.jlu("IncludeFiles"), "").ToLower();
 			ItemList<string> filesList = new ItemList<string>();
 			ConnectionSettings3 p = new ConnectionSettings3(op, connectionProps, uri);
 			IDocumentEditor client = ConnectionFactory.GetInstance().CreateConnection(p);
@@ -579,7 +579,7 @@ namespace SharePointConnector
 			{
 				TextBuffer start = new TextBuffer();
 				ConnectionContext2 conn = (ConnectionContext2)op.GetObject("connection");
-				StorageKind type = ConnectionTypeRegistry.ResolveType(AttributeMatcher.gB(p.jlu("ConnectionType"), conn.GetConnectionProperty("ConnectionType")));
+				StorageKind type = ConnectionTypeRegistry.ResolveType(AttributeMatcher.Coalesce(p.jlu("ConnectionType"), conn.GetConnectionProperty("ConnectionType")));
 				for (int i = 0; i < uripart.Length; i++)
 				{
 					string cur = uripart[i];
@@ -634,9 +634,9 @@ namespace SharePointConnector
 				conntype = connectionProps.jlu("ConnectionType");
 				uri = connectionProps.jlu("URI");
 			}
-			uri = AttributeMatcher.gB(AttributeMatcher.gB(AttributeMatcher.gB(uri, connection.GetConnectionProperty("_URI")), connection.GetConnectionProperty("URI")), connection.GetConnectionProperty("DataSource"));
-			uri = AttributeMatcher.gB(uri, "");
-			conntype = AttributeMatcher.gB(conntype, connection.GetConnectionProperty("ConnectionType"));
+			uri = AttributeMatcher.Coalesce(AttributeMatcher.Coalesce(AttributeMatcher.Coalesce(uri, connection.GetConnectionProperty("_URI")), connection.GetConnectionProperty("URI")), connection.GetConnectionProperty("DataSource"));
+			uri = AttributeMatcher.Coalesce(uri, "");
+			conntype = AttributeMatcher.Coalesce(conntype, connection.GetConnectionProperty("ConnectionType"));
 			ConnectionTypeRegistry.ValidateUriPrefix(ConnectionTypeRegistry.ResolveType(conntype), uri);
 			return uri;
 		}

@@ -48,7 +48,7 @@ client.T(item, fieldName);
 if((context.GetInput().GetNames("attr_" + fieldName)).Length != 0) {
 fieldName = "attr_" + fieldName;
 }
-System.String value = ((System.String) ActionHelper.o(((System.String) context.cd(fieldName, item)), AttributeMatcher.gB(((System.String) context.cd("format", field)), (System.String) "String")));
+System.String value = ((System.String) ActionHelper.o(((System.String) context.cd(fieldName, item)), AttributeMatcher.Coalesce(((System.String) context.cd("format", field)), (System.String) "String")));
 client.K(item, value);
 }
 }

@@ -38,12 +38,12 @@ namespace SharePointConnector {
 				if (AttributeMatcher.IsNullOrEmpty(filePath) && content == null) {
 					throw SearchErrorFactory.CreateError("Box | UploadFile", "FilePath or Content must be specified to upload file.", System.Array.Empty<object>());
 				}
-				fileName = AttributeMatcher.gB(context.GetInput("NewName"), "");
+				fileName = AttributeMatcher.Coalesce(context.GetInput("NewName"), "");
 				if (!AttributeMatcher.IsNullOrEmpty(fileName)) {
 					attributes.AddPath("/json/name", fileName, JsonPatchOperation.A);
 				}
 			} else {
-				fileName = AttributeMatcher.gB(context.GetInput("FileName"), "");
+				fileName = AttributeMatcher.Coalesce(context.GetInput("FileName"), "");
 				// Without a FilePath, both Content and FileName are required, since a stream has
 				// no name of its own.
 				if (AttributeMatcher.IsNullOrEmpty(filePath)) {
@@ -56,7 +56,7 @@ namespace SharePointConnector {
 					fileName = new ConfigFile(filePath).y();
 				}
 				// ParentId defaults to "0" when it is not supplied.
-				string parentId = AttributeMatcher.gB(context.GetInput("ParentId"), "0");
+				string parentId = AttributeMatcher.Coalesce(context.GetInput("ParentId"), "0");
 				DateTimeValue2 createdAt = DateTimeValue2.y(context.GetInput("CreatedAt"), null);
 				attributes.AddPath("/json/name", fileName, JsonPatchOperation.A);
 				attributes.AddPath("/json/parent/id", parentId, JsonPatchOperation.A);

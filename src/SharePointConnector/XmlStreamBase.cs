@@ -121,7 +121,7 @@ namespace SharePointConnector
 		/// </summary>
 		protected internal void Validate()
 		{
-			if (this.PendingXml != null && !this.PendingXml.Contains(AttributeMatcher.gB(this.RootName, "xml")))
+			if (this.PendingXml != null && !this.PendingXml.Contains(AttributeMatcher.Coalesce(this.RootName, "xml")))
 			{
 				throw XmlErrors.J("500", "Invalid XML markup. Expected xml, but instead found [{0}].", new object[]
 				{

@@ -34,7 +34,7 @@ namespace SharePointConnector
 			jWTMessageBuildingDriver.m(context.GetInput("redirect_uri"));
 			// Any response_type other than "code", compared without case, becomes "implicit". It
 			// defaults to code.
-			if (AttributeMatcher.gB(context.GetInput("response_type"), "code").ToLower().Equals("code"))
+			if (AttributeMatcher.Coalesce(context.GetInput("response_type"), "code").ToLower().Equals("code"))
 			{
 				jWTMessageBuildingDriver.dL("code");
 			}
@@ -55,7 +55,7 @@ namespace SharePointConnector
 			}
 
 			// Add prompt
-			string prompt = AttributeMatcher.gB(context.GetInput("prompt"), "select_account").ToLower();
+			string prompt = AttributeMatcher.Coalesce(context.GetInput("prompt"), "select_account").ToLower();
 			// The default prompt, select_account, is sent as "select_account consent", which asks
 			// for the account and the consent together.
 			if (prompt.Equals("select_account"))
@@ -64,7 +64,7 @@ namespace SharePointConnector
 			}
 
 			// access_type defaults to "online" and is sent in lower case.
-			jWTMessageBuildingDriver.ua().J("access_type", AttributeMatcher.gB(context.GetInput("access_type"), "online").ToLower());
+			jWTMessageBuildingDriver.ua().J("access_type", AttributeMatcher.Coalesce(context.GetInput("access_type"), "online").ToLower());
 			jWTMessageBuildingDriver.ua().J("prompt", prompt);
 
 		}
