@@ -96,7 +96,7 @@ namespace SharePointConnector
 			request.Ky(1);
 			request.y("Negotiate");
 			request.mo("Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 10.0; WOW64; Trident/7.0; .NET4.0C; .NET4.0E)");
-			request.KR("UsePlatformSecurityAPI=" + AttributeMatcher.Dy(AttributeMatcher.gS(this.connection.GetConnectionProperty("UsePlatformSecurityAPI"), true)));
+			request.KR("UsePlatformSecurityAPI=" + AttributeMatcher.Dy(AttributeMatcher.ToBoolean(this.connection.GetConnectionProperty("UsePlatformSecurityAPI"), true)));
 			request.KR("PreAuthenticate=true");
 			var call = new HttpCall(request, false);
 			string result;

@@ -27,7 +27,7 @@ namespace SharePointConnector
 			{
 				string url =
 					connection.GetPathPart("ADLGen2Domain") + FS +
-					BuildQuery(p_path, continuation, AttributeMatcher.gS(connection.GetProperty("IncludeSubDirectories"), false));
+					BuildQuery(p_path, continuation, AttributeMatcher.ToBoolean(connection.GetProperty("IncludeSubDirectories"), false));
 
 				string auth = requestHelper.SendRequest(connection.GetConnection(), connection.GetProperties(), url, connection.GetPathPart("ADLGen2Account"), "GET", null);
 
@@ -100,7 +100,7 @@ namespace SharePointConnector
 		{
 			JsonNodeBuilder r = p_element.GetOutput();
 
-			bool isDir = AttributeMatcher.gS(r.jlu("isDirectory"), false);
+			bool isDir = AttributeMatcher.ToBoolean(r.jlu("isDirectory"), false);
 
 			string path = r.jlu("name");
 

@@ -16,7 +16,7 @@ namespace SharePointConnector {
 			if (AttributeMatcher.IsNullOrEmpty(text)) {
 				throw ExcelMessages.CreateException("AppendException", "You must specify a sheet");
 			}
-			bool allowFormula = AttributeMatcher.gS(c.GetInput("allowformula"), true);
+			bool allowFormula = AttributeMatcher.ToBoolean(c.GetInput("allowformula"), true);
 			ConnectionOptions options = ExcelCommandBase2.BuildOptions(c);
 			WorkbookSession2 conn = null;
 			try {
@@ -70,12 +70,12 @@ namespace SharePointConnector {
 					num2++;
 					i++;
 				}
-				if (AttributeMatcher.gS(c.GetInput("recalculate"), true)) {
+				if (AttributeMatcher.ToBoolean(c.GetInput("recalculate"), true)) {
 					conn.Recalculate();
 				}
 				// With CloseFile the workbook is saved now; otherwise the save waits for the
 				// session to close.
-				if (AttributeMatcher.gS(c.GetInput("CloseFile"), false)) {
+				if (AttributeMatcher.ToBoolean(c.GetInput("CloseFile"), false)) {
 					conn.Save(true);
 				} else {
 					conn.SetCommitPending(true);

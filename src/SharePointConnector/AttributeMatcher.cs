@@ -67,7 +67,6 @@ namespace SharePointConnector {
 
     // ---- defaults and conversions
     public static string Coalesce(string a, string b) { return IsNullOrEmpty(a) ? b : a; }
-    public static bool gS(string s, bool def) { return ToBoolean(s, def); }
     public static bool ParseBool(string s, bool def) { return ToBoolean(s, def); }
     public static bool ToBool(string s, bool def) { return ToBoolean(s, def); }
     public static bool ToBoolean(string s, bool def) {
@@ -90,7 +89,6 @@ namespace SharePointConnector {
       return long.Parse(s, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
     }
     public static string DR(long v) { return v.ToString(CultureInfo.InvariantCulture); }
-    public static bool gV(string s, bool def) { return ToBoolean(s, def); }
     public static string Df(object o) { return o == null ? "" : Convert.ToString(o, CultureInfo.InvariantCulture); }
     public static string Dy(bool b) { return b.ToString(); }
     public static string BoolToString(bool b) { return b.ToString(); }

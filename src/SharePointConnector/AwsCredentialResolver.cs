@@ -41,7 +41,7 @@ namespace SharePointConnector {
 
       AttributeMatcher.f(settings, new string[]{}, new string[]{ }, new string[]{"/json/__type",}, new string[]{"ExpiredTokenException",}, "CONTAINS");
       AuthMode authMode = ProviderSettings.GetProviderType(connection);
-      bool useOriginalCredentials = AttributeMatcher.gS(settings.jlu("UseOriginalCredentials"), false);
+      bool useOriginalCredentials = AttributeMatcher.ToBoolean(settings.jlu("UseOriginalCredentials"), false);
       if(AttributeMatcher.EqualsIgnoreCase(authScheme, "AwsEC2Roles") || GetProfileBool(connection, profile, "UseEC2Roles", false)) {
        bool hasSessionToken = !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("_sessiontoken"));
 
@@ -182,7 +182,7 @@ namespace SharePointConnector {
 
     private static bool GetProfileBool(ConnectionContext2 connection, AwsConfigFileReader.ProfileSettings config, string property, bool defaultValue) {
       if(config != null && config.GetValue(property) != null) {
-        return AttributeMatcher.gS(config.GetValue(property), defaultValue);
+        return AttributeMatcher.ToBoolean(config.GetValue(property), defaultValue);
       }
       else {
         return connection.SN(property, defaultValue);

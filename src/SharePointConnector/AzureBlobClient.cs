@@ -27,7 +27,7 @@ namespace SharePointConnector
             sensitiveParams = ConnectionConfigurator.GetSensitiveUrlParams(connProps);
 
             RB("FollowRedirects=1");
-            RB("KeepAlive=" + AttributeMatcher.Dy(AttributeMatcher.gS(connProps.GetConnectionProperty("UseHTTPKeepAlive"), true)));
+            RB("KeepAlive=" + AttributeMatcher.Dy(AttributeMatcher.ToBoolean(connProps.GetConnectionProperty("UseHTTPKeepAlive"), true)));
             RB("SimpleUploadLimit=-1");
             using (ItemEnumerator<string> enumerator = connProps.GetPathKeys().v())
             {

@@ -167,7 +167,7 @@ namespace SharePointConnector
             {
                 blobs.Add(new string[] { Text(blob, "Name"), Text(blob, "Properties/Creation-Time"), Text(blob, "Properties/Last-Modified"), Text(blob, "Properties/Content-Length") });
             }
-            if (AttributeMatcher.gS(Option("StorePrefixList"), false))
+            if (AttributeMatcher.ToBoolean(Option("StorePrefixList"), false))
             {
                 foreach (XmlNode blobPrefix in reply.SelectNodes("/EnumerationResults/Blobs/BlobPrefix"))
                 {
@@ -409,7 +409,7 @@ namespace SharePointConnector
                 headers.Put("Authorization", "SharedKey " + account + ":" + Sign(account, accessKey, method, new Uri(url), headers, body == null ? 0 : body.Length));
             }
             HttpRequest request = NewRequest(url, headers);
-            request.xT(AttributeMatcher.gS(Option("AcceptAnyServerCert"), false) ? "*" : serverCert);
+            request.xT(AttributeMatcher.ToBoolean(Option("AcceptAnyServerCert"), false) ? "*" : serverCert);
             Relay relay = new Relay(toListener ? listener as IChunkSink : null, UploadData, WriteLog, ReportStatus, line => RB("StatusLine=" + line));
             HttpCall call = new HttpCall(request);
             Run(call, relay, method, body);

@@ -144,7 +144,7 @@ namespace SharePointConnector
 
 			api.AddOption("FollowRedirects=1");
 			api.e(AttributeMatcher.go(conn.GetConnectionProperty("Timeout"), 60));
-			api.AddOption("KeepAlive=" + AttributeMatcher.Dy(AttributeMatcher.gS(conn.GetConnectionProperty("UseHTTPKeepAlive"), true)));
+			api.AddOption("KeepAlive=" + AttributeMatcher.Dy(AttributeMatcher.ToBoolean(conn.GetConnectionProperty("UseHTTPKeepAlive"), true)));
 			api.AddOption("TransferredDataLimit=10000000");
 
 			string authType = conn.GetConnectionProperty("AuthScheme");

@@ -57,7 +57,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
                             if (format.Equals("datetime") && !AttributeMatcher.IsNullOrEmpty(fieldValue)) {
                                 fieldValue = ActionHelper.y(fieldValue);
                             } else if (format.Equals("boolean")) {
-                                fieldValue = AttributeMatcher.gS(fieldValue, false) ? "1" : "0";
+                                fieldValue = AttributeMatcher.ToBoolean(fieldValue, false) ? "1" : "0";
                             }
                         }
                         batchClient.K(i, fieldValue);

@@ -191,7 +191,7 @@ namespace SharePointConnector
             this.BuildSoapRequest("UpdateListItems", this.resultPath);
             this.AddHttpHeader("listName", this.listName);
             TextBuilder batch = new TextBuilder();
-            batch.Set("<Batch OnError=\"" + (AttributeMatcher.gS(this.Setting("ContinueOnError"), false) ? "Continue" : "Return") + "\"");
+            batch.Set("<Batch OnError=\"" + (AttributeMatcher.ToBoolean(this.Setting("ContinueOnError"), false) ? "Continue" : "Return") + "\"");
             if (!AttributeMatcher.IsNullOrEmpty(this.Setting("Subfolder")))
             {
                 batch.AppendText(" RootFolder=\"" + AttributeMatcher.Dh(this.Setting("Subfolder")) + "\"");

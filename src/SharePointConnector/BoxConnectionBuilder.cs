@@ -33,7 +33,7 @@ namespace SharePointConnector
 		{
 			DataTypeConverter.J(settings, connection);
 			bool noClientCredentials = AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("OAuthClientId")) && AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("OAuthClientSecret"));
-			if (AttributeMatcher.gS(settings.jlu("IsEvdeFenApp"), false) || noClientCredentials)
+			if (AttributeMatcher.ToBoolean(settings.jlu("IsEvdeFenApp"), false) || noClientCredentials)
 			{
 				settings.cB("UseEvdeFenCallback", "true");
 				OAuthHelper.p(connection, settings, clientId, clientSecret);

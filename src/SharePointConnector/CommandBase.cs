@@ -117,7 +117,7 @@ namespace SharePointConnector
 			if (statement != null)
 			{
 				flag = true;
-				bool flag2 = AttributeMatcher.gS(Connection.GetConnectionProperty("UseDisplayNames"), false);
+				bool flag2 = AttributeMatcher.ToBoolean(Connection.GetConnectionProperty("UseDisplayNames"), false);
 					string text = "";
 					text = statement.GetTableName();
 					// A bulk statement must name the temporary table that holds its rows; an empty

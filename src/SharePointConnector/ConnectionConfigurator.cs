@@ -194,11 +194,11 @@ namespace SharePointConnector
 		public static void ApplySecurityOptions(ConnectionConfigurator.IOptionSink p_api, ConnectionSettings3 p_conn)
 		{
 			// UseInternalSecurityAPI or UseManagedSecurityAPI
-			if (AttributeMatcher.gS(p_conn.GetProperty("UseInternalSecurityAPI"), false))
+			if (AttributeMatcher.ToBoolean(p_conn.GetProperty("UseInternalSecurityAPI"), false))
 			{
 				p_api.AddOption("UseInternalSecurityAPI=true");
 			}
-			else if (AttributeMatcher.gS(p_conn.GetProperty("UseManagedSecurityAPI"), false))
+			else if (AttributeMatcher.ToBoolean(p_conn.GetProperty("UseManagedSecurityAPI"), false))
 			{
 				p_api.AddOption("UseManagedSecurityAPI=true");
 			}
@@ -377,8 +377,8 @@ namespace SharePointConnector
 
 			try
 			{
-				bool hidereq = AttributeMatcher.gS(p_conn.GetConnectionProperty("hidingrequest"), false);
-				bool hideres = AttributeMatcher.gS(p_conn.GetConnectionProperty("hidingresponse"), false);
+				bool hidereq = AttributeMatcher.ToBoolean(p_conn.GetConnectionProperty("hidingrequest"), false);
+				bool hideres = AttributeMatcher.ToBoolean(p_conn.GetConnectionProperty("hidingresponse"), false);
 
 				// Do not log hidden requests / responses
 				if (hidereq && AttributeMatcher.EqualsIgnoreCase(p_category, "RequestBody") ||
@@ -387,8 +387,8 @@ namespace SharePointConnector
 					return;
 				}
 
-				bool sensitive = AttributeMatcher.gS(p_conn.GetConnectionProperty("encodingsensitiveattributes"), false);
-				bool postdata = AttributeMatcher.gS(p_conn.GetConnectionProperty("encodingsensitivepostdata"), false);
+				bool sensitive = AttributeMatcher.ToBoolean(p_conn.GetConnectionProperty("encodingsensitiveattributes"), false);
+				bool postdata = AttributeMatcher.ToBoolean(p_conn.GetConnectionProperty("encodingsensitivepostdata"), false);
 
 				if (AttributeMatcher.EqualsIgnoreCase(p_category, "Info") ||
 					AttributeMatcher.EqualsIgnoreCase(p_category, "RequestHeaders") ||

@@ -17,7 +17,7 @@ namespace SharePointConnector
       }
 
       String file = context.GetInput("file");
-      var overwrite = AttributeMatcher.gS(context.GetInput("overwrite"), false);
+      var overwrite = AttributeMatcher.ToBoolean(context.GetInput("overwrite"), false);
       var options = ExcelCommandBase2.BuildOptions(context);
       // Loading all sheets makes sure the new sheet is added next to the existing ones.
       options.ColumnStyle = true;

@@ -39,7 +39,7 @@ namespace SharePointConnector
 		public void ReceiveRow(JsonNodeBuilder json)
 		{
 			// A missing or unreadable "boolean" in the reply counts as false.
-			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
+			bool done = AttributeMatcher.ToBoolean(json.jlu("boolean"), false);
 			currentContext.GetOutput().SetColumns(new PropertyDictionary());
 			currentContext.SetOutput("Success", done.ToString());
 			currentContext.PushRecord();

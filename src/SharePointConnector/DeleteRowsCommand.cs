@@ -59,7 +59,7 @@ namespace SharePointConnector
         }
       }
 
-      bool recalculate = AttributeMatcher.gS(context.GetInput("recalculate"), true);
+      bool recalculate = AttributeMatcher.ToBoolean(context.GetInput("recalculate"), true);
       var options = ExcelCommandBase2.BuildOptions(context);
       WorkbookSession2 session = null;
 
@@ -104,7 +104,7 @@ namespace SharePointConnector
         String file = context.GetInput("file");
 
         // Saves now only when CloseFile is true; otherwise the commit waits for the session.
-        if (AttributeMatcher.gS(context.GetInput("CloseFile"), false))
+        if (AttributeMatcher.ToBoolean(context.GetInput("CloseFile"), false))
         {
           session.Save(true);
         }

@@ -41,7 +41,7 @@ namespace SharePointConnector
         {
             if (wSotarget.IsCachingDisabled())
             {
-                bool includeSub = AttributeMatcher.gS(props.GetProperty("IncludeSubdirectories"), false);
+                bool includeSub = AttributeMatcher.ToBoolean(props.GetProperty("IncludeSubdirectories"), false);
                 int depth = AttributeMatcher.go(props.GetProperty("DirectoryRetrievalDepth"), -1);
 
                 ItemList<RequestDescriptor> list;

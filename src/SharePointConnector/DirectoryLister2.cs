@@ -14,7 +14,7 @@ namespace SharePointConnector
 		public DirectoryLister2(IDocumentEditor source, ConnectionSettings3 settings, ResponseHandler session) : base(source, settings, session)
 		{
 			this.files = ConnectionStringParser2.BuildFileFilter(settings);
-			bool includeSubdirectories = AttributeMatcher.gS(settings.GetProperty("IncludeSubdirectories"), false);
+			bool includeSubdirectories = AttributeMatcher.ToBoolean(settings.GetProperty("IncludeSubdirectories"), false);
 			// Depth 0 without subdirectories; -1 means unlimited.
 			this.maxDepth = (includeSubdirectories ? AttributeMatcher.go(settings.GetProperty("DirectoryRetrievalDepth"), -1) : 0);
 		}

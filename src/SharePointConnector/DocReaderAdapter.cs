@@ -288,7 +288,7 @@ namespace SharePointConnector
 
     public bool Uses1904Dates()
     {
-      return AttributeMatcher.gS(this.session.D("Use1904"), false);
+      return AttributeMatcher.ToBoolean(this.session.D("Use1904"), false);
     }
 
     public void OnError(int code, String message)

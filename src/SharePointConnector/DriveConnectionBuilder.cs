@@ -29,7 +29,7 @@ namespace SharePointConnector
 		public static void ApplySettings(EvdeFen.Sql.IDataConnection connection, JsonNodeBuilder settings)
 		{
 			DataTypeConverter.J(settings, connection);
-			if (AttributeMatcher.gS(settings.jlu("IsEvdeFenApp"), false))
+			if (AttributeMatcher.ToBoolean(settings.jlu("IsEvdeFenApp"), false))
 			{
 				settings.cB("UseEvdeFenCallback", "true");
 				OAuthHelper.U(connection, settings, "Ojq3DvAu3hS4Z/EvW2O7fG0rt1VpgppV9cRDVFPnW4acFXqdJwEX/lV1fmF3t56FWyTp4IFWrJWwKjnIVI7RLln8VSiqpI/T24MtLpFS7d6=", "HJjbO2iTB9vMQ4BaZNsjZ5ezYI56braN9TMBbC0MBt8=", null);

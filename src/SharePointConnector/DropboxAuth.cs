@@ -24,7 +24,7 @@ namespace SharePointConnector
 		public override void Prepare(ConnectionContext context, EvdeFen.Sql.IDataConnection connection, JsonNodeBuilder settings)
 		{
 			base.Prepare(context, connection, settings);
-			if (AttributeMatcher.gS(settings.jlu("IsEvdeFenApp"), false))
+			if (AttributeMatcher.ToBoolean(settings.jlu("IsEvdeFenApp"), false))
 			{
 				UseCallback = true;
 			}

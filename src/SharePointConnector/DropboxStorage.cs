@@ -191,7 +191,7 @@ namespace SharePointConnector
 			errorpaths.MI("errorcodepath",new string[]{"/json/error/.tag","/json/error/path/.tag"});
             errorpaths.MI("errormessagepath", new string[] {"/json/error_summary"});								
 			m.Ko(errorpaths);
-			if (AttributeMatcher.gS(session.GetProperty("IncludeTeamResources"), false))
+			if (AttributeMatcher.ToBoolean(session.GetProperty("IncludeTeamResources"), false))
             {
                 // With team resources on, paths resolve against the team root namespace instead of
                 // the user's own.

@@ -9,7 +9,7 @@ namespace SharePointConnector {
 		public EmptyRowsFilter() : base(true, true) {
 		}
 		public override void Initialize(ConnectionContext context) {
-			this.showEmptyRows = AttributeMatcher.gS(context.GetInput("showemptyrows"), false);
+			this.showEmptyRows = AttributeMatcher.ToBoolean(context.GetInput("showemptyrows"), false);
 		}
 		public override void CountRow(JsonNodeBuilder row) {
 			rowsEmpty = row.GetNames().Length == 0;

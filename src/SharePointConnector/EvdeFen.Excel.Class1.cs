@@ -14,7 +14,7 @@ namespace SharePointConnector {
         }
 
         public ValueMap<string, string> ReadCredentials() {
-            bool isBlob = AttributeMatcher.gS(this.context.GetInput("is_blob"), false);
+            bool isBlob = AttributeMatcher.ToBoolean(this.context.GetInput("is_blob"), false);
             JsonParser reader = LoadCertificate(this.certificate, isBlob);
 
             ValueMap<string, string> credentials = new ValueMap<string, string>();
@@ -392,7 +392,7 @@ namespace SharePointConnector {
                 string name = request.GetInput("Name");
                 if (!AttributeMatcher.IsNullOrEmpty(name)) {
                     // Check for whether to strip bad chars from filename
-                    if (AttributeMatcher.gS(request.GetInput("UseSimpleName"), false)) {
+                    if (AttributeMatcher.ToBoolean(request.GetInput("UseSimpleName"), false)) {
                         name = SanitizeFileName(name);
                     }
                     string PathName = AttributeMatcher.h(downloadTo, name);
@@ -441,7 +441,7 @@ namespace SharePointConnector {
                 try {
                     string downloadTo = this.context.GetInput("DownloadTo");
                     string filenameToSave = ParseFileName(value);
-                    if (AttributeMatcher.gS(this.context.GetInput("UseSimpleName"), false)) {
+                    if (AttributeMatcher.ToBoolean(this.context.GetInput("UseSimpleName"), false)) {
                         filenameToSave = SanitizeFileName(filenameToSave);
                     }
                     string PathName = AttributeMatcher.h(downloadTo, filenameToSave);
@@ -656,7 +656,7 @@ namespace SharePointConnector {
 
             bool isJsonPatch = false;
             if (!AttributeMatcher.IsNullOrEmpty(request.GetInput("isjsonpatch"))) {
-                isJsonPatch = AttributeMatcher.gS(request.GetInput("isjsonpatch"), true);
+                isJsonPatch = AttributeMatcher.ToBoolean(request.GetInput("isjsonpatch"), true);
             }
 
             string bodyToWrite = null;

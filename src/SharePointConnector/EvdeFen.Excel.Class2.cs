@@ -40,7 +40,7 @@ namespace SharePointConnector {
                 OAuthInfo.ua().J("scope", "gcm");
             }
             // Enterprise App Auth enabled
-            this.useJwt = AttributeMatcher.gS(request.GetInput("oauth_use_jwt"), false);
+            this.useJwt = AttributeMatcher.ToBoolean(request.GetInput("oauth_use_jwt"), false);
 
             // Enterprise App Auth setup
             if (this.useJwt) {
@@ -69,7 +69,7 @@ namespace SharePointConnector {
                 string pathName = AttributeMatcher.Coalesce(
                     request.GetInput("jwt_cert_store"),
                     "");
-                if (AttributeMatcher.gS(request.GetInput("is_jwt_json"), false)) {
+                if (AttributeMatcher.ToBoolean(request.GetInput("is_jwt_json"), false)) {
                     JwtCertificateReader engine = new JwtCertificateReader(request, pathName);
                     ValueMap<string, string> jsonMap = engine.ReadCredentials();
                     OAuthInfo.b(jsonMap.D("clientId"));
@@ -180,7 +180,7 @@ namespace SharePointConnector {
             }
 
             string expiresAt = request.GetInput("ExpiresAt");
-            bool preventDownload = AttributeMatcher.gS(request.GetInput("PreventDownload"), false);
+            bool preventDownload = AttributeMatcher.ToBoolean(request.GetInput("PreventDownload"), false);
 
             JsonBodyBuilder request2 = new JsonBodyBuilder();
             request2.h("/json/lock/type", "lock", JsonValueWriters<JsonConstants>.imo);

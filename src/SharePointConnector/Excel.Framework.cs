@@ -18,13 +18,13 @@ namespace SharePointConnector {
 		}
 		public override void Initialize(ConnectionContext context) {
 			string delimiter = AttributeMatcher.Coalesce(context.GetInput("Delimiter"), ",");
-			bool trimSpaces = AttributeMatcher.gS(context.GetInput("TrimSpaces"), false);
+			bool trimSpaces = AttributeMatcher.ToBoolean(context.GetInput("TrimSpaces"), false);
 			string rowDelimiter = context.GetInput("RowDelimiter");
 			string quoteChar = AttributeMatcher.Coalesce(context.GetInput("QuoteChar"), "\"");
 			// An escape character of "\0" means no escape is used, and a QuoteChar of "NONE" turns
 			// quoting off in the same way.
 			string escapeChar = AttributeMatcher.Coalesce(context.GetInput("QuoteEscapeChar"), "\0");
-			bool ignoreComments = AttributeMatcher.gS(context.GetInput("IgnoreCommentsAtStartOfFile"), true);
+			bool ignoreComments = AttributeMatcher.ToBoolean(context.GetInput("IgnoreCommentsAtStartOfFile"), true);
 			if (AttributeMatcher.EqualsIgnoreCase(AttributeMatcher.Coalesce(context.GetInput("QuoteChar"), "\""), "NONE")) {
 				quoteChar = "\0";
 			}

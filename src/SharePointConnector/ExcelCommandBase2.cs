@@ -49,7 +49,7 @@ namespace SharePointConnector
     /// does not have yet.
     /// </summary>
     protected static bool ReadsCopy(ConnectionContext c) {
-      return !IsStreamInput(c) && (AttributeMatcher.gS(c.GetInput("recalculate"), true) || WorkbookSessions.IsCached(c.GetInput("handle")));
+      return !IsStreamInput(c) && (AttributeMatcher.ToBoolean(c.GetInput("recalculate"), true) || WorkbookSessions.IsCached(c.GetInput("handle")));
     }
 
     /// <summary>Writes the workbook (the one open under the handle, else the file), recalculated when asked, to a temporary file.</summary>
@@ -63,7 +63,7 @@ namespace SharePointConnector
         // The sheet read is loaded (and so recalculated) in the workbook.
         SheetReference range = SheetReference.Parse(c.GetInput("sheet"));
         OpenSheet(session, range == null ? c.GetInput("sheet") : range.SheetName).Rewind();
-        if (AttributeMatcher.gS(c.GetInput("recalculate"), true)) {
+        if (AttributeMatcher.ToBoolean(c.GetInput("recalculate"), true)) {
           session.Recalculate();
         }
         string opened = session.GetOptions().NullValueText;
@@ -142,9 +142,9 @@ namespace SharePointConnector
 
       options.SheetName = context.GetInput("handle");
       // The "CloseFile" setting defaults to true here but to false in DeleteRowsCommand.
-      options.IgnoreCalcErrors = AttributeMatcher.gS(context.GetInput("CloseFile"), true);
+      options.IgnoreCalcErrors = AttributeMatcher.ToBoolean(context.GetInput("CloseFile"), true);
       options.FileName = ExcelCommandBase2.GetOrDefault(context, "logfile", "");
-      options.IsReadOnly = AttributeMatcher.gS(context.GetInput("overwrite"), false);
+      options.IsReadOnly = AttributeMatcher.ToBoolean(context.GetInput("overwrite"), false);
       options.EnableOleDb = false;
       options.ShowEmptyRows = false;
       var emptyValueMode = context.GetInput("emptyvaluemode");
@@ -163,11 +163,11 @@ namespace SharePointConnector
         options.ShowEmptyRows = true;
       }
 
-      options.RowScanEnabled = AttributeMatcher.gS(context.GetInput("ignorecalcerror"), false);
+      options.RowScanEnabled = AttributeMatcher.ToBoolean(context.GetInput("ignorecalcerror"), false);
 
       options.ColumnStyle = false;
 
-      if (AttributeMatcher.gS(context.GetInput("hascrosssheetreferences"), false))
+      if (AttributeMatcher.ToBoolean(context.GetInput("hascrosssheetreferences"), false))
       {
         options.ColumnStyle = true;
       }

@@ -13,7 +13,7 @@ namespace SharePointConnector {
 		/// </summary>
 		public void Execute(ConnectionContext c) {
 			IDataConnection d = (IDataConnection)c.GetObject("connection");
-			bool e = AttributeMatcher.gS(d.GetConnectionProperty("EnableOleDbCompatibility"), false);
+			bool e = AttributeMatcher.ToBoolean(d.GetConnectionProperty("EnableOleDbCompatibility"), false);
 			string g = c.GetInput("MetadataFile");
 			SheetProvider h = null;
 			string copy = null;
@@ -31,10 +31,10 @@ namespace SharePointConnector {
 				throw new ConnectorException("FastGetHeader", AttributeMatcher.fy(@as));
 			}
 
-			bool j = AttributeMatcher.gS(d.GetConnectionProperty("Header"), true);
-			bool k = AttributeMatcher.gS(d.GetConnectionProperty("ignorecalcerror"), false);
-			bool l = AttributeMatcher.gS(d.GetConnectionProperty("UseSimpleNames"), false);
-			bool m = AttributeMatcher.gS(c.GetInput("includecustomnames"), true);
+			bool j = AttributeMatcher.ToBoolean(d.GetConnectionProperty("Header"), true);
+			bool k = AttributeMatcher.ToBoolean(d.GetConnectionProperty("ignorecalcerror"), false);
+			bool l = AttributeMatcher.ToBoolean(d.GetConnectionProperty("UseSimpleNames"), false);
+			bool m = AttributeMatcher.ToBoolean(c.GetInput("includecustomnames"), true);
 
 			string p = d.GetConnectionProperty("Dimension");
 			int t = 1;

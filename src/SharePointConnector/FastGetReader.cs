@@ -11,7 +11,7 @@ namespace SharePointConnector {
 
 		public void Execute(ConnectionContext c) {
 			IDataConnection d = (IDataConnection)c.GetObject("connection");
-			bool e = AttributeMatcher.gS(d.GetConnectionProperty("EnableOleDbCompatibility"), false);
+			bool e = AttributeMatcher.ToBoolean(d.GetConnectionProperty("EnableOleDbCompatibility"), false);
 			string g = c.cd("file", AttributeMatcher.go(c.GetInput("CurrentFileIndex"), 0));
 			SheetProvider h = null;
 			string copy = null;
@@ -30,12 +30,12 @@ namespace SharePointConnector {
 			ExcelHelper.RequireSheet("sheet", c);
 			string j = c.GetInput("sheet");
 			string[] k = AttributeMatcher.DA(c.GetInput("nullvalues"), ',');
-			bool l = AttributeMatcher.gS(d.GetConnectionProperty("Header"), true);
+			bool l = AttributeMatcher.ToBoolean(d.GetConnectionProperty("Header"), true);
 			bool m = AttributeMatcher.EqualsIgnoreCase(d.GetConnectionProperty("emptyvaluemode"), "readasnull");
 			bool p = AttributeMatcher.EqualsIgnoreCase(d.GetConnectionProperty("nullvaluemode"), "readasempty");
-			bool t = AttributeMatcher.gS(d.GetConnectionProperty("showemptyrows"), false);
-			bool v = AttributeMatcher.gS(d.GetConnectionProperty("ignorecalcerror"), false);
-			bool z = AttributeMatcher.gS(c.GetInput("includecustomnames"), true);
+			bool t = AttributeMatcher.ToBoolean(d.GetConnectionProperty("showemptyrows"), false);
+			bool v = AttributeMatcher.ToBoolean(d.GetConnectionProperty("ignorecalcerror"), false);
+			bool z = AttributeMatcher.ToBoolean(c.GetInput("includecustomnames"), true);
 			string aa = AttributeMatcher.Coalesce(d.GetConnectionProperty("Dimension"), h.GetValue(j));
 
 			int ab = AttributeMatcher.go(d.GetConnectionProperty("skipTop"), 0);
@@ -76,7 +76,7 @@ namespace SharePointConnector {
 			}
 
 			int al = 0;
-			if (AttributeMatcher.gS(d.GetConnectionProperty("AggregateFiles"), false)) {
+			if (AttributeMatcher.ToBoolean(d.GetConnectionProperty("AggregateFiles"), false)) {
 				// When files are aggregated, row ids carry on from the previous file's last id.
 				al = AttributeMatcher.go(c.GetInput("AggregateFilesToken"), 0);
 			}

@@ -26,7 +26,7 @@ namespace SharePointConnector {
 				e = StripSheetSuffix(e);
 				ExcelHelper.RequireSheet("file", context);
 				d = new FastSheetWriter(context.GetInput("file"));
-				if (AttributeMatcher.gS(context.GetInput("batchInsert"), false)) {
+				if (AttributeMatcher.ToBoolean(context.GetInput("batchInsert"), false)) {
 					int h = context.GetCount("RowValueAttr");
 					ReadAttributes("dataType", dataTypes);
 					ReadAttributes("cell", cells);

@@ -14,7 +14,7 @@ namespace SharePointConnector
 		public FilteredFileList ListFolder(ConnectionSettings3 session, string targetPath)
 		{
 			this.files = ConnectionStringParser2.BuildFileFilter(session);
-			bool includeSubFolders = AttributeMatcher.gS(session.GetProperty("IncludeSubdirectories"), false);
+			bool includeSubFolders = AttributeMatcher.ToBoolean(session.GetProperty("IncludeSubdirectories"), false);
 			int depth = AttributeMatcher.go(session.GetProperty("DirectoryRetrievalDepth"), -1);
 			// Depth 0 means direct children only, which overrides IncludeSubdirectories.
 			if (depth == 0)
@@ -78,7 +78,7 @@ namespace SharePointConnector
 			// Called for the top-level object and for each entry; cursor and has_more are read
 			// from every object, so only the top-level values matter.
 			this.cursor= j.jlu("cursor");
-            hasMore = AttributeMatcher.gS(j.jlu("has_more"), false);
+            hasMore = AttributeMatcher.ToBoolean(j.jlu("has_more"), false);
 			if (j.jlu(".tag")!=null)
 			{
 				bool d="folder".Equals(j.jlu(".tag"));			

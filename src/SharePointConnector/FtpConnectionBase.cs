@@ -154,7 +154,7 @@ namespace SharePointConnector
             client.Config.ConnectTimeout = timeoutSeconds * 1000;
             client.Config.ReadTimeout = timeoutSeconds * 1000;
             client.Config.DataConnectionReadTimeout = timeoutSeconds * 1000;
-            client.Config.ValidateAnyCertificate = AttributeMatcher.EqualsIgnoreCase(serverCert, "*") || AttributeMatcher.gS(AddOption("AcceptAnyServerCert"), false);
+            client.Config.ValidateAnyCertificate = AttributeMatcher.EqualsIgnoreCase(serverCert, "*") || AttributeMatcher.ToBoolean(AddOption("AcceptAnyServerCert"), false);
             client.ValidateCertificate += (control, args) =>
             {
                 bool[] accept = new bool[] { args.PolicyErrors == System.Net.Security.SslPolicyErrors.None };

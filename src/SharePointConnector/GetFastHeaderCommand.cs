@@ -24,9 +24,9 @@ namespace SharePointConnector {
 			ExcelHelper.RequireSheet("sheet", c);
 			string text = c.GetInput("sheet");
 			SheetReader2 rs = null;
-			bool useHeader = AttributeMatcher.gS(con.GetConnectionProperty("Header"), true);
+			bool useHeader = AttributeMatcher.ToBoolean(con.GetConnectionProperty("Header"), true);
 			string dimension = con.GetConnectionProperty("Dimension");
-			bool ignoreCalcErrors = AttributeMatcher.gS(con.GetConnectionProperty("ignorecalcerror"), false);
+			bool ignoreCalcErrors = AttributeMatcher.ToBoolean(con.GetConnectionProperty("ignorecalcerror"), false);
 			string queryId = (string) c.GetObject("queryid");
 			ColumnInfo4[] array;
 			object[] array2;

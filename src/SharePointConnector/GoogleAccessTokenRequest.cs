@@ -24,7 +24,7 @@ namespace SharePointConnector
 			this.Connection = context;
 
 			// using the jwt
-			bool useJWT = AttributeMatcher.gS(context.GetInput("oauth_use_jwt"), false);
+			bool useJWT = AttributeMatcher.ToBoolean(context.GetInput("oauth_use_jwt"), false);
 
 			// authentication scheme required for PKCE
 			string authScheme = context.GetInput("AuthScheme");
@@ -48,7 +48,7 @@ namespace SharePointConnector
 			domTreeDriver.Jn("Google Authorization Successful!");
 			domTreeDriver.Jc("Google Authorization Failed!");
 			// Requests are kept out of the log file unless hiderequestfromlogfile is set to false.
-			if (AttributeMatcher.gS(context.GetInput("hiderequestfromlogfile"), true))
+			if (AttributeMatcher.ToBoolean(context.GetInput("hiderequestfromlogfile"), true))
 			{
 				domTreeDriver.JX(true);
 			}
@@ -80,7 +80,7 @@ namespace SharePointConnector
 				}
 
 				// if we will use the json that contains key and certificate to generate the jwt
-				if (AttributeMatcher.gS(context.GetInput("use_google_json_key"), false))
+				if (AttributeMatcher.ToBoolean(context.GetInput("use_google_json_key"), false))
 				{
 					// PEMKEY_BLOB means jwt_cert_store holds the JSON text itself and not a file
 					// path.

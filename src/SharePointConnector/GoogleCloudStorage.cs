@@ -163,7 +163,7 @@ namespace SharePointConnector {
 				reader.SetText(response);
 				reader.U();
 				reader.w("/json/done");
-				done = AttributeMatcher.gS(AttributeMatcher.Ne(reader.p(), true), false);
+				done = AttributeMatcher.ToBoolean(AttributeMatcher.Ne(reader.p(), true), false);
 				if (reader.a("/json/rewriteToken")) {
 					reader.w("/json/rewriteToken");
 					rewriteToken = AttributeMatcher.Ne(reader.p(), true);

@@ -51,7 +51,7 @@ namespace SharePointConnector {
 					JsonNodeBuilder file = GetFile(folderId, "ownedByMe,driveId");
 					this.rootId = folderId;
 					driveId = file.jlu("driveId");
-					ownedByMe = AttributeMatcher.gV(file.jlu("ownedByMe"), true);
+					ownedByMe = AttributeMatcher.ToBoolean(file.jlu("ownedByMe"), true);
 				}
 				// Items in a shared drive belong to the drive, not the user. That is why this
 				// check comes before the ownership check.
@@ -104,7 +104,7 @@ namespace SharePointConnector {
 			} else if (scope == FolderScope.MyDrive || scope == FolderScope.SharedWithMe) {
 				allDrives = false;
 			} else {
-				allDrives = AttributeMatcher.gS(settings.GetConnectionProperty("IncludeItemsFromAllDrives"), false);
+				allDrives = AttributeMatcher.ToBoolean(settings.GetConnectionProperty("IncludeItemsFromAllDrives"), false);
 				// With IncludeItemsFromAllDrives, shared drives become children of the root, so a
 				// drive name can serve as the first path segment.
 				drives = allDrives ? this.ListSharedDrives(this.rootId) : new ItemList<GoogleDriveResources.FolderNode>();
@@ -424,7 +424,7 @@ namespace SharePointConnector {
 					long modified = ! AttributeMatcher.IsNullOrEmpty(values.jlu("modifiedTime")) ? DateTimeValue2.G(values.jlu("modifiedTime")).jv() : -1;
 					long created = ! AttributeMatcher.IsNullOrEmpty(values.jlu("createdTime")) ? DateTimeValue2.G(values.jlu("createdTime")).jv() : -1;
 					GoogleDriveResources.FolderNode node = new GoogleDriveResources.FolderNode(values.jlu("id"), values.jlu("name"), ! AttributeMatcher.EqualsIgnoreCase(values.jlu("mimeType"), "application/vnd.google-apps.folder"), null, modified, created);
-					bool shared = AttributeMatcher.gS(values.jlu("shared"), false);
+					bool shared = AttributeMatcher.ToBoolean(values.jlu("shared"), false);
 					int parentCount = values.jlk("parents");
 					string[] parents = new string[0];
 					// Shared items the user cannot see a parent for are put under the SharedWithMe

@@ -415,7 +415,7 @@ namespace SharePointConnector
             {
                 headers.Put("Content-Type", contentType);
             }
-            if (AttributeMatcher.gS(Option("UseServerSideEncryption"), false))
+            if (AttributeMatcher.ToBoolean(Option("UseServerSideEncryption"), false))
             {
                 headers.Put("x-amz-server-side-encryption", "AES256");
             }
@@ -505,7 +505,7 @@ namespace SharePointConnector
             }
             Sign(method, new Uri(url), query, headers, body ?? new byte[0]);
             HttpRequest request = NewRequest(url, headers);
-            if (AttributeMatcher.gS(Option("AcceptAnyServerCert"), false))
+            if (AttributeMatcher.ToBoolean(Option("AcceptAnyServerCert"), false))
             {
                 request.xT("*");
             }

@@ -92,7 +92,7 @@ namespace SharePointConnector
             {
                 timeoutMillis = seconds * 1000;
             }
-            if (!AttributeMatcher.gS(settings.jlu("proxy_auto"), false))
+            if (!AttributeMatcher.ToBoolean(settings.jlu("proxy_auto"), false))
             {
                 proxyServer = AttributeMatcher.Coalesce(settings.jlu("proxy_server"), settings.jlu("ProxyServer"));
                 proxyPort = AttributeMatcher.go(AttributeMatcher.Coalesce(settings.jlu("proxy_port"), settings.jlu("ProxyPort")), 0);
@@ -701,7 +701,7 @@ namespace SharePointConnector
 
         public bool IsProxyAutoDetect()
         {
-            return AttributeMatcher.gS(proxyAutoDetect, false);
+            return AttributeMatcher.ToBoolean(proxyAutoDetect, false);
         }
 
         // Firewall (a tunnel or SOCKS host in front of the connection).

@@ -123,7 +123,7 @@ using EvdeFen.Sql;
 			
 			string data = settings.GetProperty("data");
 			
-			bool encodePostData = AttributeMatcher.gS(settings.GetProperty("encodepostdata"), true);
+			bool encodePostData = AttributeMatcher.ToBoolean(settings.GetProperty("encodepostdata"), true);
 			
 			HttpRequest request = new HttpRequest(settings.GetProperties(), settings.GetLogger());
 			request.mD(10000000);

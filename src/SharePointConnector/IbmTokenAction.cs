@@ -19,7 +19,7 @@ namespace SharePointConnector
         request.GetErrorPaths().Add("/json/errorMessage");
         request.yM().Add("/json/errorCode");
         HttpCall call = new HttpCall(request);
-        if (AttributeMatcher.gS(context.GetInput("isRefreshToken"), false))
+        if (AttributeMatcher.ToBoolean(context.GetInput("isRefreshToken"), false))
           call.n("refresh_token=" + context.GetInput("oauthrefreshtoken") + "&grant_type=refresh_token");
         else
           call.n("apikey=" + context.GetInput("apikey") + "&grant_type=urn:ibm:params:oauth:grant-type:apikey");

@@ -12,7 +12,7 @@ namespace SharePointConnector {
 			if (! ExcelCommandBase2.IsVersionSupported(c)) {
 				throw ExcelMessages.CreateException("ListSheetsException", "This Excel file version is not supported.");
 			}
-			bool flag = AttributeMatcher.gS(c.GetInput("includecustomnames"), false);
+			bool flag = AttributeMatcher.ToBoolean(c.GetInput("includecustomnames"), false);
 			ConnectionOptions options = ExcelCommandBase2.BuildOptions(c);
 			WorkbookSession2 session = null;
 			try {

@@ -297,7 +297,7 @@ namespace SharePointConnector
             string encryption = config.GetStringOrDefault("ServerSideEncryption", "");
             this.AddOption("UserAgent=CData Data Provider Engine - www.dataprovider.example - Accepts: gzip");
             this.AddOption("FollowRedirects=1");
-            this.AddOption("KeepAlive=" + AttributeMatcher.Dy(AttributeMatcher.gS(config.GetConnectionProperty("UseHTTPKeepAlive"), true)));
+            this.AddOption("KeepAlive=" + AttributeMatcher.Dy(AttributeMatcher.ToBoolean(config.GetConnectionProperty("UseHTTPKeepAlive"), true)));
             this.AddOption("SimpleUploadLimit=-1");
             if (applyEncryption)
             {
@@ -934,7 +934,7 @@ namespace SharePointConnector
             if (this.settings != null)
             {
                 AttributeMatcher.JT(this.settings.GetProperties(), new string[]{"/json/error/message"}, new string[]{"/json/error/code"});
-                usesCustomDrive = AttributeMatcher.gS((string)DataTypeConverter.dn(this.settings.GetConnection().HK(), "SharepointBaseUrlPointsToCustomDrive"), false);
+                usesCustomDrive = AttributeMatcher.ToBoolean((string)DataTypeConverter.dn(this.settings.GetConnection().HK(), "SharepointBaseUrlPointsToCustomDrive"), false);
             }
         }
 
@@ -1335,7 +1335,7 @@ namespace SharePointConnector
             {
                 throw new ConnectorException("", "StorageBaseURL is required to connect to SharePoint SOAP service!");
             }
-            bool useSso = AttributeMatcher.gS(settings.GetProperty("UseSSO"), false);
+            bool useSso = AttributeMatcher.ToBoolean(settings.GetProperty("UseSSO"), false);
             string edition = AttributeMatcher.Coalesce(settings.GetProperty("sharepointedition"), "SharepointOnline");
             string authScheme = AttributeMatcher.Coalesce(settings.GetConnectionProperty(""), "None").ToLower();
             if (AttributeMatcher.EqualsIgnoreCase(edition, "SharepointOnPremise"))

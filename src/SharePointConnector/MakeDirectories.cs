@@ -35,7 +35,7 @@ namespace SharePointConnector
 		public void ReceiveRow(JsonNodeBuilder json)
 		{
 			// A missing "boolean" value in the reply is reported as "False".
-			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
+			bool done = AttributeMatcher.ToBoolean(json.jlu("boolean"), false);
 			// The output row is reset so that only the Success value is returned.
 			currentContext.GetOutput().SetColumns(new PropertyDictionary());
 			currentContext.SetOutput("Success", done.ToString());

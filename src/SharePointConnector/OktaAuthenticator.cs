@@ -299,7 +299,7 @@ namespace SharePointConnector
 
 		private void ApplyRememberDevice(OktaAuthenticator.MfaFactor factor, OktaAuthenticator.SessionState state)
 		{
-			bool allowRememberDevice = AttributeMatcher.gS(state.policies.D("allowRememberDevice"), false);
+			bool allowRememberDevice = AttributeMatcher.ToBoolean(state.policies.D("allowRememberDevice"), false);
 			if (this.rememberDevice & allowRememberDevice)
 			{
 				factor.verifyUrl = factor.verifyUrl + (AttributeMatcher.Ia(factor.verifyUrl, "?", true) ? "&" : "?") + "rememberDevice=true";

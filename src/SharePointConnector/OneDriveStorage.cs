@@ -169,7 +169,7 @@ namespace SharePointConnector
 		{
 			string childrenUrl = BuildItemUrl(node) + "/children";
 			
-			ItemCollector collector = new ItemCollector(AttributeMatcher.gS(node.GetHeader("IsSharedResource"), false), node.GetUri());
+			ItemCollector collector = new ItemCollector(AttributeMatcher.ToBoolean(node.GetHeader("IsSharedResource"), false), node.GetUri());
 			
 			string nextLink = childrenUrl;
 			

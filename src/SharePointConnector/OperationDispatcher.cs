@@ -78,7 +78,7 @@ namespace SharePointConnector {
 					}
 				}
 			}
-			copyToOutput = AttributeMatcher.gS(context.GetInput("copyitemtooutputitem"), false);
+			copyToOutput = AttributeMatcher.ToBoolean(context.GetInput("copyitemtooutputitem"), false);
 		}
 		private bool IsAllowed(QueryKind kind) {
 			return !kind.Equals((object)QueryKind.Select) || !DataTypeConverter.ub(context);

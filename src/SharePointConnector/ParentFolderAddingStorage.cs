@@ -106,7 +106,7 @@ namespace SharePointConnector
         public FilteredFileList ListChildren(RequestDescriptor parent)
         {
 			FilteredFileList result = ConnectionStringParser2.CreateEmptyFilter();
-            bool list_sub_folders = AttributeMatcher.gS(settings.GetProperty("IncludeSubdirectories"), false);
+            bool list_sub_folders = AttributeMatcher.ToBoolean(settings.GetProperty("IncludeSubdirectories"), false);
             int depth = AttributeMatcher.go(settings.GetProperty("DirectoryRetrievalDepth"), -1);
             string ppath = parent.GetUri();
             

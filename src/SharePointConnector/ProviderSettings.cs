@@ -22,7 +22,7 @@ namespace SharePointConnector
 			};
 			foreach (string text2 in array)
 			{
-				if (!text2.Equals("SSOProvider") || AttributeMatcher.gS(connection.GetConnectionProperty("usesso"), false))
+				if (!text2.Equals("SSOProvider") || AttributeMatcher.ToBoolean(connection.GetConnectionProperty("usesso"), false))
 				{
 					if (!AttributeMatcher.IsNullOrEmpty(settings.o(text2)))
 					{
@@ -213,7 +213,7 @@ namespace SharePointConnector
 
 		public static bool GetMfaRememberDevice(IDataConnection connection, SettingsMap settings)
 		{
-			return AttributeMatcher.gS(settings.o("MFARememberDevice"), AttributeMatcher.gS(connection.GetConnectionProperty("MFARememberDevice"), true));
+			return AttributeMatcher.ToBoolean(settings.o("MFARememberDevice"), AttributeMatcher.ToBoolean(connection.GetConnectionProperty("MFARememberDevice"), true));
 		}
 
 		internal static SettingsMap ReadSsoProperties(IDataConnection connection)

@@ -23,7 +23,7 @@ namespace SharePointConnector
 		{
 			files = ConnectionStringParser2.CreateEmptyFilter();
 			
-			includeSubdirectories = AttributeMatcher.gS(settings.GetProperty("IncludeSubdirectories"), false);
+			includeSubdirectories = AttributeMatcher.ToBoolean(settings.GetProperty("IncludeSubdirectories"), false);
 			maxDepth = AttributeMatcher.go(settings.GetProperty("DirectoryRetrievalDepth"), -1);
 			AddNodes(inner.ListChildren(node), 0);
 			

@@ -61,7 +61,7 @@ namespace SharePointConnector
                 bool success = true;
                 // The listing filters are shared session state, so they are saved here and
                 // restored in the finally block even if the listing throws.
-                bool oldISubDirs = AttributeMatcher.gS(this.settings.GetProperty("IncludeSubdirectories"), false);
+                bool oldISubDirs = AttributeMatcher.ToBoolean(this.settings.GetProperty("IncludeSubdirectories"), false);
                 int oldDepth = AttributeMatcher.go(this.settings.GetProperty("DirectoryRetrievalDepth"), -1);
                 string oldIncludeFiles = this.settings.GetProperty("IncludeFiles");
                 string oldExcludeFiles = this.settings.GetProperty("ExcludeFiles");
@@ -119,7 +119,7 @@ namespace SharePointConnector
         {
             try
             {
-                bool oldISubDirs = AttributeMatcher.gS(this.settings.GetProperty("IncludeSubdirectories"), false);
+                bool oldISubDirs = AttributeMatcher.ToBoolean(this.settings.GetProperty("IncludeSubdirectories"), false);
                 int oldDepth = AttributeMatcher.go(this.settings.GetProperty("DirectoryRetrievalDepth"), -1);
                 string oldIncludeFiles = this.settings.GetProperty("IncludeFiles");
                 string oldExcludeFiles = this.settings.GetProperty("ExcludeFiles");

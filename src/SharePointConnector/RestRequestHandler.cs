@@ -29,7 +29,7 @@ namespace SharePointConnector
 
       private ResponseDialect CreateDialectFor(string contentType)
     {
-        if (this.context == null || this.context.GetObject("PAGEPROVIDER") == null || AttributeMatcher.gS(this.context.GetInput("disablePageProvider"), false))
+        if (this.context == null || this.context.GetObject("PAGEPROVIDER") == null || AttributeMatcher.ToBoolean(this.context.GetInput("disablePageProvider"), false))
           this.usePageProvider = false;
         if (AttributeMatcher.Ia(contentType, "xml", true))
         {
@@ -74,7 +74,7 @@ namespace SharePointConnector
 
       public override void ApplyContentType()
     {
-        if (AttributeMatcher.gS(this.context.GetInput("isJobs"), false))
+        if (AttributeMatcher.ToBoolean(this.context.GetInput("isJobs"), false))
           this.settings.SetContentType("application/json");
         else
           this.settings.SetContentType("application/xml");

@@ -120,7 +120,7 @@ namespace SharePointConnector
 				}
 			}
 
-			bool useVirtualHosting = AttributeMatcher.gS(aSettings.jlu("usevirtualhosting"), true);
+			bool useVirtualHosting = AttributeMatcher.ToBoolean(aSettings.jlu("usevirtualhosting"), true);
 			anAWSContext.Nf(useVirtualHosting);
 
 			if (AttributeMatcher.IsNullOrEmpty(aSettings.jlu("proxy_ssltype")))
@@ -149,7 +149,7 @@ namespace SharePointConnector
 				}
 			}
 
-			if (AttributeMatcher.gS(aSettings.jlu("forcefipscompliance"), false))
+			if (AttributeMatcher.ToBoolean(aSettings.jlu("forcefipscompliance"), false))
 			{
 				anAWSContext.RB("UseFipsCompliantAPI=true");
 			}
@@ -185,7 +185,7 @@ namespace SharePointConnector
 			}
 
 			string ka = aSettings.jlu("UseHTTPKeepAlive");
-			if (AttributeMatcher.gS(ka, false))
+			if (AttributeMatcher.ToBoolean(ka, false))
 			{
 				anAWSContext.RB("KeepAlive=True");
 			}
@@ -296,8 +296,8 @@ namespace SharePointConnector
 			try
 			{
 				string theLogFile = aConnection.GetInput("Logfile");
-				bool aHidingResponse = AttributeMatcher.gS(aConnection.GetInput("hidingresponse"), false);
-				bool aHidingRequest = AttributeMatcher.gS(aConnection.GetInput("hidingrequest"), false);
+				bool aHidingResponse = AttributeMatcher.ToBoolean(aConnection.GetInput("hidingresponse"), false);
+				bool aHidingRequest = AttributeMatcher.ToBoolean(aConnection.GetInput("hidingrequest"), false);
 
 				if (AttributeMatcher.IsNullOrEmpty(theLogFile) || (aSender == 0 & aHidingRequest) || (aSender == 1 & aHidingResponse))
 				{

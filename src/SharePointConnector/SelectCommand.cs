@@ -109,9 +109,9 @@ namespace SharePointConnector {
 			int nextRow = AttributeMatcher.go(context.GetInput("rows@next"), -1);
 			string criteria = context.GetInput("criteria");
 			string orderby = context.GetInput("orderby");
-			bool showEmptyRows = AttributeMatcher.gS(context.GetInput("ShowEmptyRows"), false);
+			bool showEmptyRows = AttributeMatcher.ToBoolean(context.GetInput("ShowEmptyRows"), false);
 			if (!AttributeMatcher.IsNullOrEmpty(criteria) || !AttributeMatcher.IsNullOrEmpty(orderby)) {
-				if (!AttributeMatcher.gS(context.GetInput("SupportEnhancedSQL"), false)) {
+				if (!AttributeMatcher.ToBoolean(context.GetInput("SupportEnhancedSQL"), false)) {
 					throw ExcelMessages.CreateException("QueryException", "Enable SupportEnhancedSQL to support queries.");
 				}
 				// With criteria or orderby set, the row limit is lifted so that filtering sees

@@ -113,7 +113,7 @@ namespace SharePointConnector
 
 		public bool GetValueAsBool()
 		{
-			return AttributeMatcher.gS(this.value.ToLower().Trim(),false);
+			return AttributeMatcher.ToBoolean(this.value.ToLower().Trim(),false);
 		} //GetValueAsBool
 
 		public int GetValueAsInt()

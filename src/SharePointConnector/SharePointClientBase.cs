@@ -41,7 +41,7 @@ internal class SharePointClientBase : FileSource, IClientListener {
 		}
 		String edition = context.GetInput("edition");
 		SetOnlineEdition(!AttributeMatcher.IsNullOrEmpty(edition) && (edition.Equals("sharepointonline") || edition.Equals("online")));
-		SetUseSso(AttributeMatcher.gS(context.GetInput("UseSSO"), false));
+		SetUseSso(AttributeMatcher.ToBoolean(context.GetInput("UseSSO"), false));
 	}
 
 	public void SetSiteUrl(string url) {
@@ -142,7 +142,7 @@ internal class SharePointClientBase : FileSource, IClientListener {
 		String edition = requestContext.GetInput("edition");
 		if (!AttributeMatcher.IsNullOrEmpty(edition)) {
 			if (edition.Equals("sharepointonline") || edition.Equals("online")) {
-				if (AttributeMatcher.gS(requestContext.GetInput("usesso"), false)) {
+				if (AttributeMatcher.ToBoolean(requestContext.GetInput("usesso"), false)) {
 					request.KR("FollowRedirects=1");
 				}
 			}

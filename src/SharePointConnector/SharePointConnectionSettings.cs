@@ -96,7 +96,7 @@ namespace SharePointConnector
 			}
 			if (!AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("usentlmv1")))
 			{
-				if (AttributeMatcher.gS(connection.GetConnectionProperty("usentlmv1"), false))
+				if (AttributeMatcher.ToBoolean(connection.GetConnectionProperty("usentlmv1"), false))
 				{
 					settings.cB("usentlmv2", "false");
 				}
@@ -128,7 +128,7 @@ namespace SharePointConnector
 				string edition = connection.GetConnectionProperty("sharepointedition").ToLower();
 				edition = edition.Replace(" ", "");
 				settings.cB("edition", edition);
-				bool onPremiseSso = edition.Equals("sharepointonpremise") && (AttributeMatcher.EqualsIgnoreCase(connection.GetConnectionProperty("authscheme"), "ADFS") || AttributeMatcher.gS(connection.GetConnectionProperty("usesso"), false));
+				bool onPremiseSso = edition.Equals("sharepointonpremise") && (AttributeMatcher.EqualsIgnoreCase(connection.GetConnectionProperty("authscheme"), "ADFS") || AttributeMatcher.ToBoolean(connection.GetConnectionProperty("usesso"), false));
 				if ((edition.Equals("sharepointonline") || edition.Equals("online")) || onPremiseSso)
 				{
 					if (AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("authscheme")) || connection.GetConnectionProperty("authscheme").Equals("NTLM"))
@@ -218,7 +218,7 @@ namespace SharePointConnector
 		public static bool IsSsoScheme(EvdeFen.Sql.IDataConnection connection)
 		{
 			string authScheme = connection.GetConnectionProperty("authscheme");
-			return AttributeMatcher.EqualsIgnoreCase(authScheme, "ADFS") || AttributeMatcher.EqualsIgnoreCase(authScheme, "OneLogin") || AttributeMatcher.EqualsIgnoreCase(authScheme, "OKTA") || AttributeMatcher.EqualsIgnoreCase(authScheme, "PingFederate") || AttributeMatcher.gS(connection.GetConnectionProperty("usesso"), false);
+			return AttributeMatcher.EqualsIgnoreCase(authScheme, "ADFS") || AttributeMatcher.EqualsIgnoreCase(authScheme, "OneLogin") || AttributeMatcher.EqualsIgnoreCase(authScheme, "OKTA") || AttributeMatcher.EqualsIgnoreCase(authScheme, "PingFederate") || AttributeMatcher.ToBoolean(connection.GetConnectionProperty("usesso"), false);
 		}
 	}
 }

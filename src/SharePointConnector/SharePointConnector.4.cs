@@ -1325,7 +1325,7 @@ namespace SharePointConnector
 		{
 			properties = context.GetInput();
 			charset = AttributeMatcher.Coalesce(properties.jlu("charset"), "utf-8");
-			overrideCharset = AttributeMatcher.gS(properties.jlu("OverrideCharset"), false);
+			overrideCharset = AttributeMatcher.ToBoolean(properties.jlu("OverrideCharset"), false);
 			ConnectionContext2 conn = (ConnectionContext2) context.GetObject("connection");
 			storageKind = ConnectionTypeRegistry.DetectConnectionType(uri, conn);
 			if (storageKind == StorageKind.AZUREFILE || storageKind == StorageKind.AZUREBLOB || storageKind == StorageKind.ABFS || storageKind == StorageKind.ABFSS)
@@ -1502,7 +1502,7 @@ namespace SharePointConnector
 
 		public bool GetBoolProperty(string name, bool defaultValue)
 		{
-			return AttributeMatcher.gS(properties.jlu(name), defaultValue);
+			return AttributeMatcher.ToBoolean(properties.jlu(name), defaultValue);
 		}
 
 		public string GetPathPart(string name)

@@ -24,7 +24,7 @@ namespace SharePointConnector {
          string password = command.GetInput("password");
          string siteURL = command.GetInput("siteurl");
          string siteEdition = AttributeMatcher.JL(command.GetInput("edition"), " ", "");
-         bool useSSO = AttributeMatcher.gS(command.GetInput("usesso"), false);
+         bool useSSO = AttributeMatcher.ToBoolean(command.GetInput("usesso"), false);
          if ((useSSO == false)) {
             if (((AttributeMatcher.IsNullOrEmpty(user) 
                         || (AttributeMatcher.IsNullOrEmpty(password) 
@@ -80,7 +80,7 @@ namespace SharePointConnector {
                client.e("SPOnlineADFSAuthScheme=4");
             }
          }
-         if ((AttributeMatcher.gS(command.GetInput("usesystemsspi"), false) == true)) {
+         if ((AttributeMatcher.ToBoolean(command.GetInput("usesystemsspi"), false) == true)) {
             client.e("UseSystemSSPI=True");
          }
          try {

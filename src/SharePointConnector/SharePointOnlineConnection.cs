@@ -803,7 +803,7 @@ namespace SharePointConnector {
 			if (!AttributeMatcher.IsNullOrEmpty(attachments.Get(0).jlu("lifetime.expires"))) {
 				SecurityCookiesExpiry.AppendText(attachments.Get(0).jlu("lifetime.expires"));
 			}
-			if (AttributeMatcher.gS(context.GetInput("isofflinetestrequest"),false)) {
+			if (AttributeMatcher.ToBoolean(context.GetInput("isofflinetestrequest"),false)) {
 				DateTimeValue2 cg = DateTimeValue2.T();
 				cg.r(1);
 				SecurityCookiesExpiry.Clear(); 

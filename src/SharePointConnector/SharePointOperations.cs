@@ -179,7 +179,7 @@ namespace SharePointConnector
             }
             if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("expandrecurrence")))
             {
-                webSearch.ApplySiteRoot("ExpandRecurrence=" + (AttributeMatcher.gS(result.GetInput("expandrecurrence"), false)).ToString());
+                webSearch.ApplySiteRoot("ExpandRecurrence=" + (AttributeMatcher.ToBoolean(result.GetInput("expandrecurrence"), false)).ToString());
             }
             if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("itemmarker")))
             {
@@ -1041,7 +1041,7 @@ namespace SharePointConnector
         {
             JsonNodeBuilder r2 = result.GetOutput();
             // A missing or unparsable defaultview value is reported as "False".
-            result.SetOutput("IsDefault", (AttributeMatcher.gS(r2.jlu("defaultview"), false)).ToString());
+            result.SetOutput("IsDefault", (AttributeMatcher.ToBoolean(r2.jlu("defaultview"), false)).ToString());
             result.SetOutput("list", listName);
             result.SetOutput("viewid", r2.jlu("name"));
             result.SetOutput("name", r2.jlu("displayname"));

@@ -21,7 +21,7 @@ namespace SharePointConnector {
 			SheetReader3 d = null;
 			try {
 				ExcelHelper.RequireSheet("MetadataFile", context);
-				bool e = AttributeMatcher.gS(context.GetInput("includecustomnames"), false);
+				bool e = AttributeMatcher.ToBoolean(context.GetInput("includecustomnames"), false);
 				d = new SheetReader3(context.GetInput("MetadataFile"), true, e);
 				SheetInfo[] g = d.GetSheetInfos();
 				for (int h = 0; h < g.Length; h++) {

@@ -21,7 +21,7 @@ namespace SharePointConnector
 
             SheetProvider provider;
             object file = context.GetObject("file");
-            bool oleDbCompatible = AttributeMatcher.gS(((IDataConnection)context.GetObject("connection")).GetConnectionProperty("EnableOleDbCompatibility"), false);
+            bool oleDbCompatible = AttributeMatcher.ToBoolean(((IDataConnection)context.GetObject("connection")).GetConnectionProperty("EnableOleDbCompatibility"), false);
             if (file is System.IO.Stream)
             {
                 provider = new StreamSheetProvider((ByteSource2)(System.IO.Stream)file, oleDbCompatible);

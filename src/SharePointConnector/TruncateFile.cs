@@ -35,7 +35,7 @@ namespace SharePointConnector
 		public void ReceiveRow(JsonNodeBuilder json)
 		{
 			// The value is false when the reply has no boolean.
-			bool done = AttributeMatcher.gS(json.jlu("boolean"), false);
+			bool done = AttributeMatcher.ToBoolean(json.jlu("boolean"), false);
 			// The output row is cleared so that only Success is returned.
 			currentContext.GetOutput().SetColumns(new PropertyDictionary());
 			currentContext.SetOutput("Success", done.ToString());

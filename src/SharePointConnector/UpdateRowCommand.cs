@@ -13,7 +13,7 @@ namespace SharePointConnector {
 			}
 			ExcelHelper.RequireSheet("sheet", c);
 			string value = c.GetInput("sheet");
-			bool allowFormula = AttributeMatcher.gS(c.GetInput("allowformula"), true);
+			bool allowFormula = AttributeMatcher.ToBoolean(c.GetInput("allowformula"), true);
 			ConnectionOptions options = ExcelCommandBase2.BuildOptions(c);
 			WorkbookSession2 conn = null;
 			try {
@@ -46,10 +46,10 @@ namespace SharePointConnector {
 					this.WriteRow(cursor, num2, array, array4, array2, allowFormula);
 					c.SetOutput("RowId#", string.Concat(num));
 				}
-				if (AttributeMatcher.gS(c.GetInput("recalculate"), true)) {
+				if (AttributeMatcher.ToBoolean(c.GetInput("recalculate"), true)) {
 					conn.Recalculate();
 				}
-				if (AttributeMatcher.gS(c.GetInput("CloseFile"), false)) {
+				if (AttributeMatcher.ToBoolean(c.GetInput("CloseFile"), false)) {
 					conn.Save(true);
 				} else {
 					conn.SetCommitPending(true);

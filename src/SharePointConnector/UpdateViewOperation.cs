@@ -19,7 +19,7 @@ internal class UpdateViewOperation : ICommand, IValueSink {
         viewRequest.SetPassword2(context.GetInput("name"));
         viewRequest.SetMethodName(context.GetInput("viewid"));
         viewRequest.SetViewFields(context.GetInput("fields"));
-        viewRequest.SetIsDefaultView(AttributeMatcher.gS(context.GetInput("isdefault"), false));
+        viewRequest.SetIsDefaultView(AttributeMatcher.ToBoolean(context.GetInput("isdefault"), false));
         viewRequest.SetUsername(context.GetInput("query"));
         viewRequest.SetSoapAction(context.GetInput("type"));
         

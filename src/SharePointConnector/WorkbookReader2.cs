@@ -363,7 +363,7 @@ namespace SharePointConnector
     {
       try
       {
-        return AttributeMatcher.gS(this.driver.Configure("Use1904Dates"), false);
+        return AttributeMatcher.ToBoolean(this.driver.Configure("Use1904Dates"), false);
       }
       catch (Exception)
       {
