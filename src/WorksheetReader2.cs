@@ -82,7 +82,7 @@ using System;namespace SharePointConnector{
                     {
                         // An unparsable style id falls back to format index 0 rather than failing
                         // the read.
-                        format = styles.GetFormatCodeAt(AttributeMatcher.go(this.currentCell.StyleId, 0));
+                        format = styles.GetFormatCodeAt(AttributeMatcher.ParseInt(this.currentCell.StyleId, 0));
                     }
                     catch (System.Exception)
                     {
@@ -114,7 +114,7 @@ using System;namespace SharePointConnector{
             {
                 try
                 {
-                    value = strings.GetPlainString(AttributeMatcher.go(this.currentCell.Value, 0));
+                    value = strings.GetPlainString(AttributeMatcher.ParseInt(this.currentCell.Value, 0));
                 }
                 catch (System.Exception)
                 {
@@ -135,7 +135,7 @@ using System;namespace SharePointConnector{
             {
                 try
                 {
-                    value = strings.GetFormattedString(AttributeMatcher.go(this.currentCell.Value, 0));
+                    value = strings.GetFormattedString(AttributeMatcher.ParseInt(this.currentCell.Value, 0));
                 }
                 catch (System.Exception)
                 {
@@ -156,7 +156,7 @@ using System;namespace SharePointConnector{
                 {
                     // Row numbers in the file are one-based; the stored row is zero-based, so
                     // r="1" becomes 0.
-                    this.currentRow = AttributeMatcher.go(this.settings.GetAttribute("r"), 0) - 1;
+                    this.currentRow = AttributeMatcher.ParseInt(this.settings.GetAttribute("r"), 0) - 1;
                 }
                 catch (System.Exception ex)
                 {

@@ -30,7 +30,7 @@ namespace SharePointConnector {
 				if (array.Length == 0) {
 					throw ExcelMessages.CreateException("AppendException", "No cells specified");
 				}
-				int num = AttributeMatcher.go(c.GetInput("rowid"), -1);
+				int num = AttributeMatcher.ParseInt(c.GetInput("rowid"), -1);
 				int num2;
 				// Without a rowid, an empty data range reuses its single placeholder row, while
 				// any other range appends after the last row.

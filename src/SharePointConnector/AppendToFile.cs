@@ -44,7 +44,7 @@ namespace SharePointConnector
 
 			// ChunkSize is read in megabytes and defaults to 64. With the default the buffer is 64
 			// * 1024 * 1024 = 67108864 bytes. Values of 2048 or more overflow int.
-			int chunkSize = AttributeMatcher.go(context.GetInput("ChunkSize"), 64) * 1024 * 1024;
+			int chunkSize = AttributeMatcher.ParseInt(context.GetInput("ChunkSize"), 64) * 1024 * 1024;
 
 			// prepare the request
 			parameters.Load(context, HdfsOperationNames.WebHdfsOperation.APPEND);

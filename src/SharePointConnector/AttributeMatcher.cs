@@ -76,12 +76,10 @@ namespace SharePointConnector {
       if (EqualsIgnoreCase(s, "false") || EqualsIgnoreCase(s, "no") || s == "0" || EqualsIgnoreCase(s, "off")) return false;
       return def;
     }
-    public static int go(string s, int def) {
+    public static int ParseInt(string s, int def) {
       int v;
       return !IsNullOrEmpty(s) && int.TryParse(s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out v) ? v : def;
     }
-    public static int ParseInt(string s, int def) { return go(s, def); }
-    public static int gT(string s, int def) { return go(s, def); }
     public static int NJ(string s) { return int.Parse(s.Trim(), CultureInfo.InvariantCulture); }
     public static long yg(string s) {
       s = s.Trim();
@@ -345,7 +343,7 @@ namespace SharePointConnector {
     /// <summary>Text of a byte range (UTF-8).</summary>
     public static string JM(byte[] b, int offset, int length) { return Encoding.UTF8.GetString(b, offset, length); }
     public static string gN(byte[] b) { return fN(b); }
-    public static int go(string s) { return go(s, 0); }
+    public static int ParseInt(string s) { return ParseInt(s, 0); }
     /// <summary>Trims the given characters from both ends.</summary>
     public static string DK(string s, string chars) { return s == null ? null : (IsNullOrEmpty(chars) ? s.Trim() : s.Trim(chars.ToCharArray())); }
     /// <summary>The name (text) of an object; "" for null.</summary>

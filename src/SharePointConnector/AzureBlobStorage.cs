@@ -108,7 +108,7 @@ namespace SharePointConnector
                 {
                     client.w();
                     int objectCount = client.s();
-                    int prefixCount = AttributeMatcher.go(client.RB("PrefixCount"), 0);
+                    int prefixCount = AttributeMatcher.ParseInt(client.RB("PrefixCount"), 0);
 
                     // Single file object - if the prefix equals the path of a file, do not list out prefixes
                     if (objectCount == 1 && prefixCount == 0 && objectKey != null && (client.s(0).Equals(objectKey) || (client.s(0) + "/").Equals(objectKey)))
@@ -210,7 +210,7 @@ namespace SharePointConnector
             string container = StoragePathHelper.GetContainerName(originalPath, props.GetConnection());
             string objectKey = AttributeMatcher.DQ(originalPath.Substring(container.Length), '/');
 
-            long chunkSize = AttributeMatcher.go(props.GetProperty("ChunkSize"), AttributeMatcher.go(props.GetConnectionProperty("ChunkSize"), 64));
+            long chunkSize = AttributeMatcher.ParseInt(props.GetProperty("ChunkSize"), AttributeMatcher.ParseInt(props.GetConnectionProperty("ChunkSize"), 64));
 
             // Do single upload operation (NOT CHUNKED)
             if (chunkSize == -1)

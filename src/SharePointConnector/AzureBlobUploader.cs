@@ -17,7 +17,7 @@ namespace SharePointConnector
 
         public void Upload(string container, string fileStr, ByteSource2 uploadStream)
         {
-            int chunkSize = AttributeMatcher.go(props.GetProperty("ChunkSize"), AttributeMatcher.go(props.GetConnectionProperty("ChunkSize"), 64)) * 1024 * 1024;  // Megabytes
+            int chunkSize = AttributeMatcher.ParseInt(props.GetProperty("ChunkSize"), AttributeMatcher.ParseInt(props.GetConnectionProperty("ChunkSize"), 64)) * 1024 * 1024;  // Megabytes
             byte[] uploadChunk;
 
             AzureBlobClient properties = new AzureBlobClient(props);
@@ -28,7 +28,7 @@ namespace SharePointConnector
             int id = 0;
 
             UploadJobListener2 monitor = new UploadJobListener2();
-            ConcurrentTransferQueue asyncMgr = new ConcurrentTransferQueue(monitor, AttributeMatcher.go(props.GetConnectionProperty("MaxThreads"), 5));
+            ConcurrentTransferQueue asyncMgr = new ConcurrentTransferQueue(monitor, AttributeMatcher.ParseInt(props.GetConnectionProperty("MaxThreads"), 5));
             try
             {
                 // Iterate through all configured upload parts

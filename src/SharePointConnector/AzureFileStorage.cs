@@ -143,7 +143,7 @@ namespace SharePointConnector
 			api = new AzureFileClient(conn);
 
 			api.AddOption("FollowRedirects=1");
-			api.e(AttributeMatcher.go(conn.GetConnectionProperty("Timeout"), 60));
+			api.e(AttributeMatcher.ParseInt(conn.GetConnectionProperty("Timeout"), 60));
 			api.AddOption("KeepAlive=" + AttributeMatcher.Dy(AttributeMatcher.ToBoolean(conn.GetConnectionProperty("UseHTTPKeepAlive"), true)));
 			api.AddOption("TransferredDataLimit=10000000");
 

@@ -38,7 +38,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
         try {
             int i;
             if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("itemcount"))) {
-                this.itemCount = AttributeMatcher.go(context.GetInput("itemcount"), -1);
+                this.itemCount = AttributeMatcher.ParseInt(context.GetInput("itemcount"), -1);
                 for (i = 0; i < itemCount; i++) {
                     batchClient.y();
                     batchClient.f(i, context.GetCount("fieldname"));

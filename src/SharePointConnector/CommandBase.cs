@@ -63,7 +63,7 @@ namespace SharePointConnector
 			Request.cB("preauthenticate", "true");
 
 			// batch size set
-			BatchSize = AttributeMatcher.go(Connection.GetConnectionProperty("batchsize"), 4000);
+			BatchSize = AttributeMatcher.ParseInt(Connection.GetConnectionProperty("batchsize"), 4000);
 			// Any configured batch size outside 1..4999 falls back to 4000, so a zero, a negative
 			// or an oversized value never reaches the loop.
 			if (BatchSize <= 0 || BatchSize > 4999)

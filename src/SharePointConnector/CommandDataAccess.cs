@@ -16,7 +16,7 @@ namespace SharePointConnector
         {
             if (statement.GetTimeout() <= 0)
             {
-                statement.SetTimeout(AttributeMatcher.go(_connObj.GetConnectionProperty("Timeout"), 0));
+                statement.SetTimeout(AttributeMatcher.ParseInt(_connObj.GetConnectionProperty("Timeout"), 0));
             }
             return _next.ExecuteQuery(statement, commandParameters, behavior);
         }

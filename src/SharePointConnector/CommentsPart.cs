@@ -107,7 +107,7 @@ namespace SharePointConnector {
       if (localName == "t") inText = false;
       else if (localName == "author" && author != null) { authors.Add(SpreadsheetHelpers.UnescapeXml(author.ToString())); author = null; }
       else if (localName == "comment" && text != null) {
-        int id = AttributeMatcher.go(currentAuthorId, -1);
+        int id = AttributeMatcher.ParseInt(currentAuthorId, -1);
         Comment c = new Comment { Author = id >= 0 && id < authors.Count ? authors[id] : "", Text = SpreadsheetHelpers.UnescapeXml(text.ToString()) };
         comments[currentKey] = c;
         text = null;

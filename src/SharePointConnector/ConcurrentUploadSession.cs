@@ -26,7 +26,7 @@ namespace SharePointConnector
 		{
             // ChunkSize is in megabytes; the request property wins over the connection property,
             // and 4 is the default.
-            int chunk_size = AttributeMatcher.go(this.settings.GetProperty("ChunkSize"), AttributeMatcher.go(this.settings.GetConnectionProperty("ChunkSize"), 4));
+            int chunk_size = AttributeMatcher.ParseInt(this.settings.GetProperty("ChunkSize"), AttributeMatcher.ParseInt(this.settings.GetConnectionProperty("ChunkSize"), 4));
 			// Every chunk except the last must be a multiple of 4 MB, so 0 and values like 6 are
 			// rejected before the session starts.
 			if (chunk_size == 0 || chunk_size % 4 != 0)
@@ -41,7 +41,7 @@ namespace SharePointConnector
             ConcurrentTransferQueue queue;
             UploadJobListener listener = new UploadJobListener();
             // MaxThreads caps the parallel append jobs, 5 by default.
-            queue = new ConcurrentTransferQueue(listener, AttributeMatcher.go(this.settings.GetConnectionProperty("MaxThreads"), 5));
+            queue = new ConcurrentTransferQueue(listener, AttributeMatcher.ParseInt(this.settings.GetConnectionProperty("MaxThreads"), 5));
 			try
 			{
 

@@ -204,7 +204,7 @@ namespace SharePointConnector
 			}
 
 			// EngineLogLevel
-			int loglevel = AttributeMatcher.go(p_conn.GetProperty("Verbosity"), -1);
+			int loglevel = AttributeMatcher.ParseInt(p_conn.GetProperty("Verbosity"), -1);
 			if (loglevel > -1)
 				p_api.AddOption("LogLevel=" + MapLogLevel(loglevel));
 		}
@@ -312,7 +312,7 @@ namespace SharePointConnector
 					ssltype = proxy_ssl;
 				}
 
-				p_api.SetProxyServer(proxy_host, AttributeMatcher.go(AttributeMatcher.Coalesce(p_conn.GetProperty("proxy_port"), p_conn.GetProperty("ProxyPort")), 0));
+				p_api.SetProxyServer(proxy_host, AttributeMatcher.ParseInt(AttributeMatcher.Coalesce(p_conn.GetProperty("proxy_port"), p_conn.GetProperty("ProxyPort")), 0));
 
 				if (!AttributeMatcher.IsNullOrEmpty(proxy_scheme))
 				{

@@ -65,7 +65,7 @@ namespace SharePointConnector {
     public object GetPropertyObject(string name) { return properties.Get(AttributeMatcher.NormalizeName(name)); }
     public bool GetBoolProperty(string name, bool def) { return AttributeMatcher.ToBoolean(GetConnectionProperty(name), def); }
     public bool GetBoolean(string name, bool def) { return GetBoolProperty(name, def); }
-    public int GetIntOption(string name, int def) { return AttributeMatcher.go(GetConnectionProperty(name), def); }
+    public int GetIntOption(string name, int def) { return AttributeMatcher.ParseInt(GetConnectionProperty(name), def); }
     public int GetIntegerOption(string name, int def) { return GetIntOption(name, def); }
     public int GetIntSetting(string name, int def) { return GetIntOption(name, def); }
     public bool GetBoolOption(DbOptions option, bool def) {

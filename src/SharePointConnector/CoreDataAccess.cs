@@ -247,7 +247,7 @@ namespace SharePointConnector
                 string count = record.jlu("@affectedrows");
                 if (count == null) continue;
                 reported = true;
-                affected += AttributeMatcher.go(count, 0);
+                affected += AttributeMatcher.ParseInt(count, 0);
             }
             return reported ? affected : records.Count;
         }

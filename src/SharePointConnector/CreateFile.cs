@@ -32,7 +32,7 @@ namespace SharePointConnector
 
 			// ChunkSize is in megabytes and defaults to 64, giving 67108864 bytes. It also sets
 			// how much of the file the first CREATE request carries.
-			int chunkSize = AttributeMatcher.go(context.GetInput("ChunkSize"), 64) * 1024 * 1024;
+			int chunkSize = AttributeMatcher.ParseInt(context.GetInput("ChunkSize"), 64) * 1024 * 1024;
 
 			// prepare the request
 			parameters.Load(context, HdfsOperationNames.WebHdfsOperation.CREATE);

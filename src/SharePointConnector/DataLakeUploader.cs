@@ -18,7 +18,7 @@ namespace SharePointConnector
 
         public void Upload(string ourp, ByteSource2 uploadStream)
         {
-            int chunkSize = AttributeMatcher.go(props.GetProperty("ChunkSize"), AttributeMatcher.go(props.GetConnectionProperty("ChunkSize"), 10)) * 1024 * 1024;  // Megabytes
+            int chunkSize = AttributeMatcher.ParseInt(props.GetProperty("ChunkSize"), AttributeMatcher.ParseInt(props.GetConnectionProperty("ChunkSize"), 10)) * 1024 * 1024;  // Megabytes
             byte[] c;
 
             string adlgFsUrl = AdlsUrlHelper.BuildPath(props.GetPathPart("ADLGen2FileSystem"), ourp, false);

@@ -31,7 +31,7 @@ namespace SharePointConnector
       var rowIds = new ObjectList();
       ExcelHelper.RequireSheet("count", context);
       // A missing or non-numeric count becomes -1 and is rejected.
-      int count = AttributeMatcher.go(context.GetInput("count"), -1);
+      int count = AttributeMatcher.ParseInt(context.GetInput("count"), -1);
 
       if (count <= 0)
       {
@@ -48,7 +48,7 @@ namespace SharePointConnector
         for (int index = 0; index < rowIdCount; index++)
         {
           // Row ids are 1-based; a missing or bad value gives -1 and is rejected.
-          rowId = AttributeMatcher.go(context.cd("RowId", index), -1);
+          rowId = AttributeMatcher.ParseInt(context.cd("RowId", index), -1);
 
           if (rowId < 0)
           {

@@ -42,7 +42,7 @@ namespace SharePointConnector
             if (wSotarget.IsCachingDisabled())
             {
                 bool includeSub = AttributeMatcher.ToBoolean(props.GetProperty("IncludeSubdirectories"), false);
-                int depth = AttributeMatcher.go(props.GetProperty("DirectoryRetrievalDepth"), -1);
+                int depth = AttributeMatcher.ParseInt(props.GetProperty("DirectoryRetrievalDepth"), -1);
 
                 ItemList<RequestDescriptor> list;
 

@@ -16,7 +16,7 @@ namespace SharePointConnector
 			this.files = ConnectionStringParser2.BuildFileFilter(settings);
 			bool includeSubdirectories = AttributeMatcher.ToBoolean(settings.GetProperty("IncludeSubdirectories"), false);
 			// Depth 0 without subdirectories; -1 means unlimited.
-			this.maxDepth = (includeSubdirectories ? AttributeMatcher.go(settings.GetProperty("DirectoryRetrievalDepth"), -1) : 0);
+			this.maxDepth = (includeSubdirectories ? AttributeMatcher.ParseInt(settings.GetProperty("DirectoryRetrievalDepth"), -1) : 0);
 		}
 		protected internal override void ProcessEntry(RequestDescriptor request)
 		{

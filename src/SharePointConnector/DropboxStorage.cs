@@ -102,7 +102,7 @@ namespace SharePointConnector
             // ChunkSize -1 turns off chunking and sends the whole content in one request; the
             // default here is 5, which UploadInChunks rejects unless the ChunkSize property or
             // connection property overrides it.
-            int chunkSize = AttributeMatcher.go(this.settings.GetProperty("ChunkSize"), AttributeMatcher.go(this.settings.GetConnectionProperty("ChunkSize"), 5));
+            int chunkSize = AttributeMatcher.ParseInt(this.settings.GetProperty("ChunkSize"), AttributeMatcher.ParseInt(this.settings.GetConnectionProperty("ChunkSize"), 5));
             if (chunkSize == -1)//Multiple chunks upload are disabled
             {
                 HttpRequest m = DropboxRequests.CreateRequest(this.settings, false);

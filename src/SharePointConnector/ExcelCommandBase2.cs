@@ -421,7 +421,7 @@ namespace SharePointConnector
             {
               // Types are parsed as integers with 16 (string) as the fallback, then mapped to a
               // cell type name.
-              type = ExcelCommandBase2.ToCellTypeName(AttributeMatcher.go(types[index], 16));
+              type = ExcelCommandBase2.ToCellTypeName(AttributeMatcher.ParseInt(types[index], 16));
             }
             else
             {
@@ -521,7 +521,7 @@ namespace SharePointConnector
         else if (AttributeMatcher.EqualsIgnoreCase(scheme, "rowscan"))
         {
           // A missing or bad "rowScanDepth" gives -1, which is the same as column-format mode.
-          options.SkipTop = AttributeMatcher.go(context.GetInput("rowScandepth"), -1);
+          options.SkipTop = AttributeMatcher.ParseInt(context.GetInput("rowScandepth"), -1);
         }
         else if (AttributeMatcher.EqualsIgnoreCase(scheme, "columnformat"))
         {

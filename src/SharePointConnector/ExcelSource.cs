@@ -218,8 +218,8 @@ string[] e = StringHelper.D(this.GetCurrentRawText(),",");
 // the Anchor element instead of the whole shape failing.
 try
 {
-CellRange2 f = new CellRange2(AttributeMatcher.go(e[2],0),AttributeMatcher.go(e[0],0),AttributeMatcher.go(e[6],0),AttributeMatcher.go(e[4],0));
-CellRange2 h = new CellRange2(AttributeMatcher.go(e[3],0),AttributeMatcher.go(e[1],0),AttributeMatcher.go(e[7],0),AttributeMatcher.go(e[5],0));
+CellRange2 f = new CellRange2(AttributeMatcher.ParseInt(e[2],0),AttributeMatcher.ParseInt(e[0],0),AttributeMatcher.ParseInt(e[6],0),AttributeMatcher.ParseInt(e[4],0));
+CellRange2 h = new CellRange2(AttributeMatcher.ParseInt(e[3],0),AttributeMatcher.ParseInt(e[1],0),AttributeMatcher.ParseInt(e[7],0),AttributeMatcher.ParseInt(e[5],0));
 this.currentShape.SetAnchor(f);
 this.currentShape.SetAnchorEnd(h);
 }
@@ -228,10 +228,10 @@ catch (System.Exception)
 }
 }else if (b.Equals("Row") && this.state == 4)
 {
-this.currentShape.SetRow(AttributeMatcher.go(this.GetCurrentRawText(),0));
+this.currentShape.SetRow(AttributeMatcher.ParseInt(this.GetCurrentRawText(),0));
 }else if (b.Equals("Column") && this.state == 4)
 {
-this.currentShape.SetColumn(AttributeMatcher.go(this.GetCurrentRawText(),0));
+this.currentShape.SetColumn(AttributeMatcher.ParseInt(this.GetCurrentRawText(),0));
 }else if (b.Equals("textbox") && this.state == 3)
 {
 this.currentShape.SetTextboxXml(this.GetCurrentText());

@@ -41,10 +41,10 @@ namespace SharePointConnector {
 			bool v = false;
 			bool z = false;
 			bool aa = false;
-			int ac = AttributeMatcher.go(d.GetConnectionProperty("skipTop"), 0);
+			int ac = AttributeMatcher.ParseInt(d.GetConnectionProperty("skipTop"), 0);
 			if (AttributeMatcher.EqualsIgnoreCase(ab, "rowscan")) {
 				v = true;
-				t = AttributeMatcher.go(c.GetInput("rowScandepth"), 1);
+				t = AttributeMatcher.ParseInt(c.GetInput("rowScandepth"), 1);
 				// The header row is not counted in the scan depth, so it needs one more row.
 				if (j) {
 					t++;
@@ -54,7 +54,7 @@ namespace SharePointConnector {
 			} else if (AttributeMatcher.EqualsIgnoreCase(ab, "columnstyle")) {
 				v = true;
 				aa = true;
-				t = AttributeMatcher.go(c.GetInput("rowScandepth"), 1);
+				t = AttributeMatcher.ParseInt(c.GetInput("rowScandepth"), 1);
 				if (j) {
 					t++;
 				}
@@ -108,7 +108,7 @@ namespace SharePointConnector {
 				// rows and saved back to the provider.
 				if (!SheetUtils.IsMultiCell(an)) {
 					ap = true;
-					t = AttributeMatcher.go(d.GetConnectionProperty("rowScandepth"), 1);
+					t = AttributeMatcher.ParseInt(d.GetConnectionProperty("rowScandepth"), 1);
 					if (j) {
 						t++;
 					}

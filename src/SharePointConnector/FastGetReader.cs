@@ -12,7 +12,7 @@ namespace SharePointConnector {
 		public void Execute(ConnectionContext c) {
 			IDataConnection d = (IDataConnection)c.GetObject("connection");
 			bool e = AttributeMatcher.ToBoolean(d.GetConnectionProperty("EnableOleDbCompatibility"), false);
-			string g = c.cd("file", AttributeMatcher.go(c.GetInput("CurrentFileIndex"), 0));
+			string g = c.cd("file", AttributeMatcher.ParseInt(c.GetInput("CurrentFileIndex"), 0));
 			SheetProvider h = null;
 			string copy = null;
 			try {
@@ -38,7 +38,7 @@ namespace SharePointConnector {
 			bool z = AttributeMatcher.ToBoolean(c.GetInput("includecustomnames"), true);
 			string aa = AttributeMatcher.Coalesce(d.GetConnectionProperty("Dimension"), h.GetValue(j));
 
-			int ab = AttributeMatcher.go(d.GetConnectionProperty("skipTop"), 0);
+			int ab = AttributeMatcher.ParseInt(d.GetConnectionProperty("skipTop"), 0);
 
 			int ac = -1;
 			SqlParser af = (SqlParser)c.GetObject("query");
@@ -78,7 +78,7 @@ namespace SharePointConnector {
 			int al = 0;
 			if (AttributeMatcher.ToBoolean(d.GetConnectionProperty("AggregateFiles"), false)) {
 				// When files are aggregated, row ids carry on from the previous file's last id.
-				al = AttributeMatcher.go(c.GetInput("AggregateFilesToken"), 0);
+				al = AttributeMatcher.ParseInt(c.GetInput("AggregateFilesToken"), 0);
 			}
 
 			int am = 0;

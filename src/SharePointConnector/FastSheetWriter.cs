@@ -446,7 +446,7 @@ namespace SharePointConnector
                 {
                     // A missing or unparsable format falls back to -99, which GetCellType maps to
                     // inlineStr.
-                    cellType = FastSheetWriter.GetCellType(AttributeMatcher.go(formats.T(this.columnMap.D(column)), -99));
+                    cellType = FastSheetWriter.GetCellType(AttributeMatcher.ParseInt(formats.T(this.columnMap.D(column)), -99));
                     value = AttributeMatcher.Dh(values.T(this.columnMap.D(column)));
                 }
                 builder.jFF("<c t = \"").jFF(cellType).jFF("\">");

@@ -15,7 +15,7 @@ namespace SharePointConnector
 		{
 			this.files = ConnectionStringParser2.BuildFileFilter(session);
 			bool includeSubFolders = AttributeMatcher.ToBoolean(session.GetProperty("IncludeSubdirectories"), false);
-			int depth = AttributeMatcher.go(session.GetProperty("DirectoryRetrievalDepth"), -1);
+			int depth = AttributeMatcher.ParseInt(session.GetProperty("DirectoryRetrievalDepth"), -1);
 			// Depth 0 means direct children only, which overrides IncludeSubdirectories.
 			if (depth == 0)
             {

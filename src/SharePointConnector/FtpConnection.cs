@@ -374,7 +374,7 @@ namespace SharePointConnector
 
 		private int GetChunkSize()
 		{
-			int chunk_size = AttributeMatcher.go(this.settings.GetProperty("ChunkSize"), AttributeMatcher.go(this.settings.GetConnectionProperty("ChunkSize"), 8));
+			int chunk_size = AttributeMatcher.ParseInt(this.settings.GetProperty("ChunkSize"), AttributeMatcher.ParseInt(this.settings.GetConnectionProperty("ChunkSize"), 8));
             int upper;
 			if (chunk_size == -1)//single transaction
 			{

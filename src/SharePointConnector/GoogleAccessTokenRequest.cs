@@ -57,7 +57,7 @@ namespace SharePointConnector
 			{
 				int validityTime;
 				// The JWT lifetime is given in seconds and defaults to 3600, which is one hour.
-				validityTime = AttributeMatcher.go(context.GetInput("jwt_validity_time"), 3600);
+				validityTime = AttributeMatcher.ParseInt(context.GetInput("jwt_validity_time"), 3600);
 				domTreeDriver.Jk(validityTime);
 				domTreeDriver.Jb(context.GetInput("jwt_cert_store_password"));
 				domTreeDriver.Jr(context.GetInput("jwt_cert_subject"));

@@ -325,7 +325,7 @@ namespace SharePointConnector {
 				} else {
 					queries.Add("trashed=false AND mimeType='application/vnd.google-apps.folder'");
 				}
-				ConcurrentTransferQueue queue = new ConcurrentTransferQueue(this, AttributeMatcher.go(this.properties.jlu("MaxThreads"), 5));
+				ConcurrentTransferQueue queue = new ConcurrentTransferQueue(this, AttributeMatcher.ParseInt(this.properties.jlu("MaxThreads"), 5));
 				try {
 					int jobCount = queries.GetCount();
 					// The Drive API requires driveId when corpora is "drive", and Execute adds it

@@ -520,7 +520,7 @@ namespace SharePointConnector
                 request.mo(Option("UserAgent"));
             }
             Relay relay = new Relay(target as IChunkSink, WriteData, WriteMessage);
-            HttpCall call = new HttpCall(request, followRedirects != 0 || AttributeMatcher.go(Option("FollowRedirects"), 0) != 0);
+            HttpCall call = new HttpCall(request, followRedirects != 0 || AttributeMatcher.ParseInt(Option("FollowRedirects"), 0) != 0);
             Run(call, relay, method, body);
             replyHeaders = call.G();
             byte[] reply = relay.Reply.ToArray();

@@ -87,7 +87,7 @@ namespace SharePointConnector
             cookieFile = settings.jlu("cookiefile");
             postType = settings.jlu("posttype");
             charset = AttributeMatcher.Coalesce(settings.jlu("charset"), charset);
-            int seconds = AttributeMatcher.go(settings.jlu("Timeout"), 0);
+            int seconds = AttributeMatcher.ParseInt(settings.jlu("Timeout"), 0);
             if (seconds > 0)
             {
                 timeoutMillis = seconds * 1000;
@@ -95,7 +95,7 @@ namespace SharePointConnector
             if (!AttributeMatcher.ToBoolean(settings.jlu("proxy_auto"), false))
             {
                 proxyServer = AttributeMatcher.Coalesce(settings.jlu("proxy_server"), settings.jlu("ProxyServer"));
-                proxyPort = AttributeMatcher.go(AttributeMatcher.Coalesce(settings.jlu("proxy_port"), settings.jlu("ProxyPort")), 0);
+                proxyPort = AttributeMatcher.ParseInt(AttributeMatcher.Coalesce(settings.jlu("proxy_port"), settings.jlu("ProxyPort")), 0);
                 proxyUser = settings.jlu("proxy_user");
                 proxyPassword = settings.jlu("proxy_password");
                 proxySslType = settings.jlu("proxy_ssltype");
@@ -105,7 +105,7 @@ namespace SharePointConnector
                 proxyAutoDetect = "true";
             }
             firewallHost = settings.jlu("firewall_server");
-            firewallPort = AttributeMatcher.go(settings.jlu("firewall_port"), 0);
+            firewallPort = AttributeMatcher.ParseInt(settings.jlu("firewall_port"), 0);
             firewallUser = settings.jlu("firewall_user");
             firewallPassword = settings.jlu("firewall_password");
             firewallType = settings.jlu("firewall_type");
@@ -671,7 +671,7 @@ namespace SharePointConnector
             string text = proxy.Contains("://") ? new System.Uri(proxy).Authority : proxy;
             int colon = text.LastIndexOf(':');
             proxyServer = colon > 0 ? text.Substring(0, colon) : text;
-            proxyPort = colon > 0 ? AttributeMatcher.go(text.Substring(colon + 1), 80) : 80;
+            proxyPort = colon > 0 ? AttributeMatcher.ParseInt(text.Substring(colon + 1), 80) : 80;
         }
 
         public string nh()

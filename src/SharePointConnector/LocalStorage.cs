@@ -91,7 +91,7 @@ using EvdeFen.Sql;
 				} else {
 					settings.GetConnection().f(LogLevel.F, "ReadFromLocalFile");
 					ConnectionStringParser2.ValidateFilePath(node.GetUri());
-					int rowScanDepth = AttributeMatcher.go(settings.GetProperty("RowScanDepth"), 1000);
+					int rowScanDepth = AttributeMatcher.ParseInt(settings.GetProperty("RowScanDepth"), 1000);
 					stream = StreamFactory.p(node.GetUri(), false, rowScanDepth * 2048);
 				}
 				

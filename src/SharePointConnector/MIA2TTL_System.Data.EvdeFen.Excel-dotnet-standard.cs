@@ -455,7 +455,7 @@ namespace SharePointConnector
 
         public void UploadChunked(string key, ByteSource2 source)
         {
-            int chunkSizeMb = AttributeMatcher.go(settings.GetProperty("ChunkSize"), AttributeMatcher.go(settings.GetConnectionProperty("ChunkSize"), 10));
+            int chunkSizeMb = AttributeMatcher.ParseInt(settings.GetProperty("ChunkSize"), AttributeMatcher.ParseInt(settings.GetConnectionProperty("ChunkSize"), 10));
             if (chunkSizeMb < 5)
             {
                 throw new ConnectorException("S3ConcurrentUploadManager", "The ChunkSize should be at least 5 MB.");
@@ -465,7 +465,7 @@ namespace SharePointConnector
             string uploadId = connection.NJ(key);
             int partCount = 0;
             PartJobListener listener = new PartJobListener();
-            ConcurrentTransferQueue queue = new ConcurrentTransferQueue(listener, AttributeMatcher.go(settings.GetConnectionProperty("MaxThreads"), 5));
+            ConcurrentTransferQueue queue = new ConcurrentTransferQueue(listener, AttributeMatcher.ParseInt(settings.GetConnectionProperty("MaxThreads"), 5));
             try
             {
                 while (true)
@@ -710,7 +710,7 @@ namespace SharePointConnector
 
         public void UploadNode(RequestDescriptor descriptor, ByteSource2 source)
         {
-            int chunkSize = AttributeMatcher.go(settings.GetProperty("ChunkSize"), AttributeMatcher.go(settings.GetConnectionProperty("ChunkSize"), 5));
+            int chunkSize = AttributeMatcher.ParseInt(settings.GetProperty("ChunkSize"), AttributeMatcher.ParseInt(settings.GetConnectionProperty("ChunkSize"), 5));
             string path = descriptor.GetUri();
             if (chunkSize == -1)
             {
@@ -767,7 +767,7 @@ namespace SharePointConnector
                 }
                 T(AttributeMatcher.Coalesce(AttributeMatcher.Coalesce(config.GetConnectionProperty("password"), config.GetConnectionProperty("SSHPassword")), "anonymous"));
             }
-            J(AttributeMatcher.go(config.GetConnectionProperty("Timeout"), 60));
+            J(AttributeMatcher.ParseInt(config.GetConnectionProperty("Timeout"), 60));
             this.AddOption("IgnoreEntries=.,..");
             this.AddOption("FileTimeFormat=yyyy-MM-dd'T'HH:mm:sszzzz");
             this.AddOption("LogSFTPFileData=true");

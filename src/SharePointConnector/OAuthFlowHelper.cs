@@ -260,7 +260,7 @@ namespace SharePointConnector
                 {
                     System.Diagnostics.Process.Start(url);
                 }
-                int timeout = AttributeMatcher.go(context.GetInput("timeout"), 60) * 1000;
+                int timeout = AttributeMatcher.ParseInt(context.GetInput("timeout"), 60) * 1000;
                 IAsyncResult pending = listener.BeginGetContext(null, null);
                 if (!pending.AsyncWaitHandle.WaitOne(timeout))
                 {

@@ -107,7 +107,7 @@ namespace SharePointConnector
         {
 			FilteredFileList result = ConnectionStringParser2.CreateEmptyFilter();
             bool list_sub_folders = AttributeMatcher.ToBoolean(settings.GetProperty("IncludeSubdirectories"), false);
-            int depth = AttributeMatcher.go(settings.GetProperty("DirectoryRetrievalDepth"), -1);
+            int depth = AttributeMatcher.ParseInt(settings.GetProperty("DirectoryRetrievalDepth"), -1);
             string ppath = parent.GetUri();
             
 			if (list_sub_folders == false)

@@ -24,7 +24,7 @@ namespace SharePointConnector
 			files = ConnectionStringParser2.CreateEmptyFilter();
 			
 			includeSubdirectories = AttributeMatcher.ToBoolean(settings.GetProperty("IncludeSubdirectories"), false);
-			maxDepth = AttributeMatcher.go(settings.GetProperty("DirectoryRetrievalDepth"), -1);
+			maxDepth = AttributeMatcher.ParseInt(settings.GetProperty("DirectoryRetrievalDepth"), -1);
 			AddNodes(inner.ListChildren(node), 0);
 			
 			return files;

@@ -62,7 +62,7 @@ namespace SharePointConnector
                 // The listing filters are shared session state, so they are saved here and
                 // restored in the finally block even if the listing throws.
                 bool oldISubDirs = AttributeMatcher.ToBoolean(this.settings.GetProperty("IncludeSubdirectories"), false);
-                int oldDepth = AttributeMatcher.go(this.settings.GetProperty("DirectoryRetrievalDepth"), -1);
+                int oldDepth = AttributeMatcher.ParseInt(this.settings.GetProperty("DirectoryRetrievalDepth"), -1);
                 string oldIncludeFiles = this.settings.GetProperty("IncludeFiles");
                 string oldExcludeFiles = this.settings.GetProperty("ExcludeFiles");
                 FilteredFileList flist;
@@ -120,7 +120,7 @@ namespace SharePointConnector
             try
             {
                 bool oldISubDirs = AttributeMatcher.ToBoolean(this.settings.GetProperty("IncludeSubdirectories"), false);
-                int oldDepth = AttributeMatcher.go(this.settings.GetProperty("DirectoryRetrievalDepth"), -1);
+                int oldDepth = AttributeMatcher.ParseInt(this.settings.GetProperty("DirectoryRetrievalDepth"), -1);
                 string oldIncludeFiles = this.settings.GetProperty("IncludeFiles");
                 string oldExcludeFiles = this.settings.GetProperty("ExcludeFiles");
                 FilteredFileList flist;

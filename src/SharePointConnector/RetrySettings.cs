@@ -10,13 +10,13 @@ namespace SharePointConnector
     {
         public static int GetRetryWaitTime(IDataConnection connection)
         {
-            int configured = AttributeMatcher.go(connection.GetConnectionProperty("RetryWaitTime"), -1);
+            int configured = AttributeMatcher.ParseInt(connection.GetConnectionProperty("RetryWaitTime"), -1);
             return configured > -1 ? configured : 2000;
         }
 
         public static int GetMaximumRequestRetries(IDataConnection connection)
         {
-            int configured = AttributeMatcher.go(connection.GetConnectionProperty("MaximumRequestRetries"), -1);
+            int configured = AttributeMatcher.ParseInt(connection.GetConnectionProperty("MaximumRequestRetries"), -1);
             return configured > -1 ? configured : 4;
         }
     }

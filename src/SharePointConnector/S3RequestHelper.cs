@@ -160,7 +160,7 @@ namespace SharePointConnector
 				anAWSContext.e(url);
 			}
 
-			int serviceProvider = AttributeMatcher.go(aSettings.jlu("ServiceProvider"), 0);
+			int serviceProvider = AttributeMatcher.ParseInt(aSettings.jlu("ServiceProvider"), 0);
 
 			if (serviceProvider != 0)
 			{
@@ -190,7 +190,7 @@ namespace SharePointConnector
 				anAWSContext.RB("KeepAlive=True");
 			}
 
-			anAWSContext.J(AttributeMatcher.go(aSettings.jlu("FollowRedirects"), 0));
+			anAWSContext.J(AttributeMatcher.ParseInt(aSettings.jlu("FollowRedirects"), 0));
 
 			if (useManagedSecurityAPI)
 			{

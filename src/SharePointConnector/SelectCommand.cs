@@ -104,9 +104,9 @@ namespace SharePointConnector {
 		/// rows have been counted overall.
 		/// </summary>
 		private void QueryRows(ConnectionContext context, SheetHandle sheet) {
-			int count = AttributeMatcher.go(context.GetInput("count"), 100);
-			int limit = AttributeMatcher.go(context.GetInput("limit"), int.MaxValue);
-			int nextRow = AttributeMatcher.go(context.GetInput("rows@next"), -1);
+			int count = AttributeMatcher.ParseInt(context.GetInput("count"), 100);
+			int limit = AttributeMatcher.ParseInt(context.GetInput("limit"), int.MaxValue);
+			int nextRow = AttributeMatcher.ParseInt(context.GetInput("rows@next"), -1);
 			string criteria = context.GetInput("criteria");
 			string orderby = context.GetInput("orderby");
 			bool showEmptyRows = AttributeMatcher.ToBoolean(context.GetInput("ShowEmptyRows"), false);

@@ -118,7 +118,7 @@ namespace SharePointConnector
 
 		public int GetValueAsInt()
 		{
-			return AttributeMatcher.go(this.value.ToLower().Trim(),0);
+			return AttributeMatcher.ParseInt(this.value.ToLower().Trim(),0);
 		} //GetValueAsInt
 
 		public long GetValueAsLong()

@@ -636,7 +636,7 @@ namespace SharePointConnector
 		public ResponseHandler(ConnectionSettings3 settings)
 		{
 			this.settings = settings;
-			verbosity = AttributeMatcher.go(settings.GetProperty("Verbosity"), 0);
+			verbosity = AttributeMatcher.ParseInt(settings.GetProperty("Verbosity"), 0);
 			outputStream = settings.GetActiveStream();
 			charset = settings.GetCharset();
 			overrideCharset = settings.IsOverrideCharset();
@@ -1278,7 +1278,7 @@ namespace SharePointConnector
 				SslConfigurator.LogInitializationFailure(logger, ex);
 				throw new ProviderException(ex);
 			}
-			maxThreads = AttributeMatcher.go(connection.GetConnectionProperty("MaxThreads"), 5);
+			maxThreads = AttributeMatcher.ParseInt(connection.GetConnectionProperty("MaxThreads"), 5);
 			Initialize();
 		}
 
@@ -1381,7 +1381,7 @@ namespace SharePointConnector
 				IBinaryStream stream = (IBinaryStream) store.juu("STREAM");
 				if (stream == null)
 				{
-					int scanDepth = AttributeMatcher.go(GetProperty("RowScanDepth"), 1000);
+					int scanDepth = AttributeMatcher.ParseInt(GetProperty("RowScanDepth"), 1000);
 					using (ItemEnumerator<string> names = new ItemEnumerator<string>(conn.ListConnectionPropertyNames()))
 					{
 						while (names.MoveNext())
@@ -1497,7 +1497,7 @@ namespace SharePointConnector
 
 		public int GetIntProperty(string name, int defaultValue)
 		{
-			return AttributeMatcher.go(properties.jlu(name), defaultValue);
+			return AttributeMatcher.ParseInt(properties.jlu(name), defaultValue);
 		}
 
 		public bool GetBoolProperty(string name, bool defaultValue)

@@ -121,7 +121,7 @@ namespace SharePointConnector
                 // A calculated field's type becomes, for example, "Calculated(<name for
                 // OutputType>)". An OutputType that does not parse falls back to 2 before the name
                 // lookup.
-                context.SetOutput("type", type1 + "(" + FieldTypeHelper.GetFieldTypeName(AttributeMatcher.go(outputtype, 2)) + ")");
+                context.SetOutput("type", type1 + "(" + FieldTypeHelper.GetFieldTypeName(AttributeMatcher.ParseInt(outputtype, 2)) + ")");
             }
             context.PushRecord();
         }
@@ -325,7 +325,7 @@ namespace SharePointConnector
             // value parses to -1, and that or any other number leaves moderationstatus unset.
             if (!AttributeMatcher.IsNullOrEmpty(r2.jlu("ows__moderationstatus")))
             {
-                int moderationType = AttributeMatcher.go(r2.jlu("ows__moderationstatus"), -1);
+                int moderationType = AttributeMatcher.ParseInt(r2.jlu("ows__moderationstatus"), -1);
 
                 if (moderationType == 0)
                 {

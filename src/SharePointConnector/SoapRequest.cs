@@ -185,7 +185,7 @@ namespace SharePointConnector
 
 		internal int ParseInt(string s)
 		{
-			return AttributeMatcher.go(s,0);
+			return AttributeMatcher.ParseInt(s,0);
 		}//ParseInt
 
 		public string GetResponseBody()

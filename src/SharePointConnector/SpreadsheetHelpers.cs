@@ -53,7 +53,7 @@ namespace SharePointConnector {
     }
 
     // ---- numbers and dates
-    public static int ParseIntOrDefault(string s, int def) { return AttributeMatcher.go(s, def); }
+    public static int ParseIntOrDefault(string s, int def) { return AttributeMatcher.ParseInt(s, def); }
     public static bool TryParseDouble(string s, double[] result) {
       return s != null && double.TryParse(s.Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result[0]);
     }

@@ -853,7 +853,7 @@ namespace SharePointConnector
 																																																				style.SetValue(formatCode);
 																																																				// go(text, 0) falls back to 0, so a missing or
 																																																				// unparsable fontId picks the first font.
-																																																				FontInfo font = (FontInfo)this.fonts.GetFont(AttributeMatcher.go(baseFormat.FontId, 0));
+																																																				FontInfo font = (FontInfo)this.fonts.GetFont(AttributeMatcher.ParseInt(baseFormat.FontId, 0));
 																																																				style.SetTitle(font.Name);
 																																																				// A one-element array serves as the out value for
 																																																				// the parsed size; the scale is left unchanged if
@@ -869,7 +869,7 @@ namespace SharePointConnector
 																																																				style.SetCapacity(SpreadsheetHelpers.ParseUnderline(font.Underline));
 																																																				if (baseFormat.FillId != null && baseFormat.FillId.Length > 0)
 																																																				{
-																																																					FillInfo fill = (FillInfo)this.fills.GetFill(AttributeMatcher.go(baseFormat.FillId, 0));
+																																																					FillInfo fill = (FillInfo)this.fills.GetFill(AttributeMatcher.ParseInt(baseFormat.FillId, 0));
 																																																					style.SetLabel(fill.BackgroundColor);
 																																																					style.SetComment(fill.ForegroundColor);
 																																																					if (!fill.PatternType.Equals(""))
@@ -879,7 +879,7 @@ namespace SharePointConnector
 																																																				}
 																																																				if (baseFormat.BorderId != null && baseFormat.BorderId.Length > 0)
 																																																				{
-																																																					BorderInfo border = (BorderInfo)this.borders.GetBorder(AttributeMatcher.go(baseFormat.BorderId, 0));
+																																																					BorderInfo border = (BorderInfo)this.borders.GetBorder(AttributeMatcher.ParseInt(baseFormat.BorderId, 0));
 																																																					style.SetFontId(SpreadsheetHelpers.ParseBorderStyle(border.Left.Style));
 																																																					style.SetForegroundColor(border.Left.Color);
 																																																					style.SetFillId(SpreadsheetHelpers.ParseBorderStyle(border.Right.Style));
@@ -890,7 +890,7 @@ namespace SharePointConnector
 																																																					style.SetDefaultText(border.Bottom.Color);
 																																																				}
 																																																				style.SetHidden(baseFormat.WrapText);
-																																																				style.SetRevisionCount(baseFormat.TextRotation.Equals("") ? 0 : AttributeMatcher.go(baseFormat.TextRotation, 0));
+																																																				style.SetRevisionCount(baseFormat.TextRotation.Equals("") ? 0 : AttributeMatcher.ParseInt(baseFormat.TextRotation, 0));
 																																																				style.SetKindName(baseFormat.ProtectionXml);
 																																																				style.SetGroupCount(SpreadsheetHelpers.ParseHorizontalAlign(baseFormat.HorizontalAlign));
 																																																				style.SetOutlineLevel(SpreadsheetHelpers.ParseVerticalAlign(baseFormat.VerticalAlign));
@@ -1339,7 +1339,7 @@ namespace SharePointConnector
 				// fields keep the values a new CellFormat2 starts with.
 				if (!cellFormat.FontId.Equals("0"))
 				{
-					FontInfo font = (FontInfo)this.fonts.GetFont(AttributeMatcher.go(cellFormat.FontId, 0));
+					FontInfo font = (FontInfo)this.fonts.GetFont(AttributeMatcher.ParseInt(cellFormat.FontId, 0));
 					format.SetTitle(font.Name);
 					double[] size = new double[1];
 					if (SpreadsheetHelpers.TryParseDouble(font.Size, size))
@@ -1353,7 +1353,7 @@ namespace SharePointConnector
 				}
 				if (!cellFormat.FillId.Equals("0"))
 				{
-					FillInfo fill = (FillInfo)this.fills.GetFill(AttributeMatcher.go(cellFormat.FillId, 0));
+					FillInfo fill = (FillInfo)this.fills.GetFill(AttributeMatcher.ParseInt(cellFormat.FillId, 0));
 					format.SetLabel(fill.BackgroundColor);
 					format.SetComment(fill.ForegroundColor);
 					if (!fill.PatternType.Equals(""))
@@ -1363,7 +1363,7 @@ namespace SharePointConnector
 				}
 				if (!cellFormat.BorderId.Equals("0"))
 				{
-					BorderInfo border = (BorderInfo)this.borders.GetBorder(AttributeMatcher.go(cellFormat.BorderId, 0));
+					BorderInfo border = (BorderInfo)this.borders.GetBorder(AttributeMatcher.ParseInt(cellFormat.BorderId, 0));
 					format.SetFontId(SpreadsheetHelpers.ParseBorderStyle(border.Left.Style));
 					format.SetForegroundColor(border.Left.Color);
 					format.SetFillId(SpreadsheetHelpers.ParseBorderStyle(border.Right.Style));
@@ -1374,7 +1374,7 @@ namespace SharePointConnector
 					format.SetDefaultText(border.Bottom.Color);
 				}
 				format.SetHidden(cellFormat.WrapText);
-				format.SetRevisionCount(cellFormat.TextRotation.Equals("") ? 0 : AttributeMatcher.go(cellFormat.TextRotation, 0));
+				format.SetRevisionCount(cellFormat.TextRotation.Equals("") ? 0 : AttributeMatcher.ParseInt(cellFormat.TextRotation, 0));
 				format.SetKindName(cellFormat.ProtectionXml);
 				format.SetGroupCount(SpreadsheetHelpers.ParseHorizontalAlign(cellFormat.HorizontalAlign));
 				format.SetOutlineLevel(SpreadsheetHelpers.ParseVerticalAlign(cellFormat.VerticalAlign));

@@ -29,7 +29,7 @@ internal class TextBuilder{
 		}//GetText
 
 		public int GetInt(){
-			return AttributeMatcher.go(wbBuffer.ToString(),0);
+			return AttributeMatcher.ParseInt(wbBuffer.ToString(),0);
 		}//GetInt
 
 		public byte[] GetByteArray(){

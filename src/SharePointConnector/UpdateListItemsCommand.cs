@@ -36,7 +36,7 @@ client.e("Subfolder=" + ((System.String) context.GetInput("subfolder")));
 }
 if(!AttributeMatcher.IsNullOrEmpty(((System.String) context.GetInput("itemcount")))) {
 // A non-numeric item count falls back to -1, which builds no items.
-itemCount = AttributeMatcher.go(((System.String) context.GetInput("itemcount")), -1);
+itemCount = AttributeMatcher.ParseInt(((System.String) context.GetInput("itemcount")), -1);
 for(int item = 0; item < itemCount; item++) {
 client.y();
 client.f(item, context.GetCount("fieldname"));

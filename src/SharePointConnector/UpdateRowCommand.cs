@@ -41,7 +41,7 @@ namespace SharePointConnector {
 					}
 					// Each value set reads its own rowid by position, so the row ids must line up
 					// with the value sets.
-					int num = AttributeMatcher.go(c.cd("rowid", i), -1);
+					int num = AttributeMatcher.ParseInt(c.cd("rowid", i), -1);
 					int num2 = ExcelCommandBase2.Decrement(num);
 					this.WriteRow(cursor, num2, array, array4, array2, allowFormula);
 					c.SetOutput("RowId#", string.Concat(num));

@@ -1672,7 +1672,7 @@ namespace SharePointConnector {
 					workbook.sheets.Add(sheet);
 				} else if (localName.Equals("workbookView")) {
 					try {
-						workbook.SetActiveTab(AttributeMatcher.go(this.GetOptionValue("activeTab"), 0));
+						workbook.SetActiveTab(AttributeMatcher.ParseInt(this.GetOptionValue("activeTab"), 0));
 					} catch (System.Exception exc) {
 						throw new EngineException(exc);
 					}

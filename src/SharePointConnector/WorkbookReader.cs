@@ -106,7 +106,7 @@ namespace SharePointConnector{
             {
                 if (index > -1)
                 {
-                    return AttributeMatcher.go(this.sheetIds.T(index), -1);
+                    return AttributeMatcher.ParseInt(this.sheetIds.T(index), -1);
                 }
             }
             catch (System.Exception)

@@ -303,7 +303,7 @@ namespace SharePointConnector {
                 {
                     if (sheetName != null)
                     {
-                        int sheetIndex = AttributeMatcher.go(info.localSheetId, -1);
+                        int sheetIndex = AttributeMatcher.ParseInt(info.localSheetId, -1);
                         if (sheetIndex != -1 && sheetIndex < this.sheets.GetCount() && AttributeMatcher.EqualsIgnoreCase(sheetName, this.sheets.Get(sheetIndex).name))
                         {
                             return info.reference;
