@@ -18,7 +18,7 @@ namespace SharePointConnector {
     /// <summary>LogException: logs the error with the last response of the client.</summary>
     public static void D(ConnectionContext context, object client, Exception e) {
       IActionClient c = client as IActionClient;
-      context.AddMessage("SharePoint error: " + AttributeMatcher.fy(e), c == null ? null : c.GetLastResponse());
+      context.AddMessage("SharePoint error: " + AttributeMatcher.GetMessage(e), c == null ? null : c.GetLastResponse());
     }
 
     /// <summary>LogStatementEvent: logs the last request and response of the client.</summary>
@@ -35,7 +35,7 @@ namespace SharePointConnector {
     /// </summary>
     public static void T(ConnectionContext context, Exception e) {
       if (AttributeMatcher.ToBoolean(context.GetInput("continueonerror"), false)) {
-        context.AddMessage("Warning: " + AttributeMatcher.fy(e), null);
+        context.AddMessage("Warning: " + AttributeMatcher.GetMessage(e), null);
         return;
       }
       if (e is ParseException || e is ConnectorException || e is ProviderException) throw e;

@@ -294,9 +294,8 @@ namespace SharePointConnector {
       for (; e != null; e = e.InnerException) if (type.IsInstanceOfType(e)) return e;
       return null;
     }
-    public static string fy(Exception e) { return e == null ? "" : (e.Message ?? e.GetType().Name); }
-    public static string GetMessage(Exception e) { return fy(e); }
-    public static string GetExceptionMessage(Exception e) { return fy(e); }
+    public static string GetMessage(Exception e) { return e == null ? "" : (e.Message ?? e.GetType().Name); }
+    public static string GetExceptionMessage(Exception e) { return GetMessage(e); }
     public static string ExceptionToString(Exception e) { return e == null ? "" : e.ToString(); }
 
     // ---- files

@@ -70,7 +70,7 @@ namespace SharePointConnector
                             // check results, and throw the exception if needed
                             if (monitor.GetError() != null)
                             {
-                                throw new ParseException("AzureBlobConcurrentUploadManager", AttributeMatcher.fy(monitor.GetError()));
+                                throw new ParseException("AzureBlobConcurrentUploadManager", AttributeMatcher.GetMessage(monitor.GetError()));
                             }
 
                             // Commit Blob
@@ -82,7 +82,7 @@ namespace SharePointConnector
                     {
                         ConnectionStringParser2.LogException(props.GetLogger(), ex);
 
-                        throw new ParseException("AzureBlobConcurrentUploadManager", AttributeMatcher.fy(ex));
+                        throw new ParseException("AzureBlobConcurrentUploadManager", AttributeMatcher.GetMessage(ex));
                     }
                 }
             }

@@ -78,7 +78,7 @@ namespace SharePointConnector
 			catch (Exception x)
 			{
 				ConnectionStringParser2.LogException(conn.GetLogger(), x);
-				if (AttributeMatcher.fy(x).Contains("ResourceNotFound"))
+				if (AttributeMatcher.GetMessage(x).Contains("ResourceNotFound"))
 				{
 					//ignore.
 				}

@@ -82,7 +82,7 @@ hmac.q(AttributeMatcher.fA(stringToSign));
 hmac.D();
 signature = AttributeMatcher.yI(hmac.J());
 } catch(Exception ex) {
-throw new ParseException("", AttributeMatcher.fy(ex), ex);
+throw new ParseException("", AttributeMatcher.GetMessage(ex), ex);
 }
 return "SharedKey " + account + ":" + signature;
 }

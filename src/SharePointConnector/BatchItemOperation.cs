@@ -90,7 +90,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
                 ActionHelper.T(context, soapError);
             }
         } catch (ConnectorException error) {
-            if (!AttributeMatcher.Ia(AttributeMatcher.fy(error), "[0x00000000]", true)) {
+            if (!AttributeMatcher.Ia(AttributeMatcher.GetMessage(error), "[0x00000000]", true)) {
                 ActionHelper.D(context, batchClient, error);
                 throw;
             }

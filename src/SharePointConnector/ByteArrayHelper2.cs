@@ -38,7 +38,7 @@ namespace SharePointConnector
             catch (Exception e)
 
             {
-                throw new ParseException("Converter2", AttributeMatcher.fy(e), e);
+                throw new ParseException("Converter2", AttributeMatcher.GetMessage(e), e);
 			}
 		}//ConvertSegment
 

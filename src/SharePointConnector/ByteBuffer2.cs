@@ -98,7 +98,7 @@ internal sealed class ByteBuffer2
 			try{
 				return AttributeMatcher.gN(data,0,offset,encoding_t);
 				} catch (Exception e) {
-					throw new ParseException("CustomByteBuffer2", AttributeMatcher.fy(e), e);
+					throw new ParseException("CustomByteBuffer2", AttributeMatcher.GetMessage(e), e);
 				}
 		}//ToText
 	}// ByteBuffer2

@@ -27,7 +27,7 @@ namespace SharePointConnector
       }
       catch (Exception e)
       {
-        throw new ConnectorException("Close", AttributeMatcher.fy(e));
+        throw new ConnectorException("Close", AttributeMatcher.GetMessage(e));
       }
 
       context.SetOutput("success", "true");

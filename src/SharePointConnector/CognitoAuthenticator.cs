@@ -127,7 +127,7 @@ namespace SharePointConnector
 			}
 			catch (ParseException e)
 			{
-				throw DynamoDbErrorMessages.CreateException("500", AttributeMatcher.fy(e));
+				throw DynamoDbErrorMessages.CreateException("500", AttributeMatcher.GetMessage(e));
 			}
 		}
 
@@ -185,7 +185,7 @@ namespace SharePointConnector
 			}
 			catch (ParseException e)
 			{
-				throw DynamoDbErrorMessages.CreateException("500", AttributeMatcher.fy(e));
+				throw DynamoDbErrorMessages.CreateException("500", AttributeMatcher.GetMessage(e));
 			}
 		}
 
@@ -308,7 +308,7 @@ namespace SharePointConnector
 			}
 			catch (ParseException e)
 			{
-				throw DynamoDbErrorMessages.CreateException("500", AttributeMatcher.fy(e));
+				throw DynamoDbErrorMessages.CreateException("500", AttributeMatcher.GetMessage(e));
 			}
 		}
 
@@ -330,7 +330,7 @@ namespace SharePointConnector
 			}
 			catch (Exception e)
 			{
-				throw DynamoDbErrorMessages.CreateException("500", AttributeMatcher.fy(e));
+				throw DynamoDbErrorMessages.CreateException("500", AttributeMatcher.GetMessage(e));
 			}
 		}
 

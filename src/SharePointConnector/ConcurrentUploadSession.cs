@@ -85,7 +85,7 @@ namespace SharePointConnector
 							// If any chunk failed, the upload stops here and the session is not
 							// finished.
 							if (listener.GetLastException() != null)
-								throw new ParseException("DropboxConcurrentUploadManager", AttributeMatcher.fy(listener.GetLastException()));
+								throw new ParseException("DropboxConcurrentUploadManager", AttributeMatcher.GetMessage(listener.GetLastException()));
 
 							// The final offset equals the total byte count, which the finish call
 							// uses to check the upload.
@@ -96,7 +96,7 @@ namespace SharePointConnector
 					catch (IOException e)
 					{
 						ConnectionStringParser2.LogException(this.settings.GetLogger(), e);
-						throw new ParseException("DropboxConcurrentUploadManager", AttributeMatcher.fy(e));
+						throw new ParseException("DropboxConcurrentUploadManager", AttributeMatcher.GetMessage(e));
 					}
 				}
             } finally

@@ -119,12 +119,12 @@ namespace SharePointConnector
 			}
 			catch (Exception x)
 			{
-				if (AttributeMatcher.fy(x).ToLower().Contains("please specify a remote file"))
+				if (AttributeMatcher.GetMessage(x).ToLower().Contains("please specify a remote file"))
 				{
 					throw new ParseException("", "Remote file was not found.");
 				}
 
-				throw new ParseException("", AttributeMatcher.fy(x));
+				throw new ParseException("", AttributeMatcher.GetMessage(x));
 			}
 		}
 
@@ -240,7 +240,7 @@ namespace SharePointConnector
 
 							if (p_conn.GetLogger() != null)
 							{
-								p_conn.GetLogger().Log(4, LogModules.E, "[FTP] SSLServerCert File: " + AttributeMatcher.fy(x));
+								p_conn.GetLogger().Log(4, LogModules.E, "[FTP] SSLServerCert File: " + AttributeMatcher.GetMessage(x));
 							}
 						}
 					}
@@ -255,7 +255,7 @@ namespace SharePointConnector
 						{
 							if (p_conn.GetLogger() != null)
 							{
-								p_conn.GetLogger().Log(4, "[FTP]", "[SSL |Certif] SSLServerCert Encoded: " + AttributeMatcher.fy(x), "SSL ", "Certif");
+								p_conn.GetLogger().Log(4, "[FTP]", "[SSL |Certif] SSLServerCert Encoded: " + AttributeMatcher.GetMessage(x), "SSL ", "Certif");
 							}
 						}
 					}
@@ -269,7 +269,7 @@ namespace SharePointConnector
 					{
 						if (p_conn.GetLogger() != null)
 						{
-							p_conn.GetLogger().Log(4, "[FTP]", "[SSL |Certif] SSLServerCACert: " + AttributeMatcher.fy(x), "SSL ", "Certif");
+							p_conn.GetLogger().Log(4, "[FTP]", "[SSL |Certif] SSLServerCACert: " + AttributeMatcher.GetMessage(x), "SSL ", "Certif");
 						}
 					}
 				}

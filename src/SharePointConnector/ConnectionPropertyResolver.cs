@@ -48,7 +48,7 @@ namespace SharePointConnector
 		{
 			// Every wrapped exception carries code 300, and the text comes from the original
 			// error.
-			return new ParseException("300", AttributeMatcher.fy(error));
+			return new ParseException("300", AttributeMatcher.GetMessage(error));
 		}
 
 		/// <summary>

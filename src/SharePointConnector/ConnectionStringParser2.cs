@@ -211,7 +211,7 @@ internal class ConnectionStringParser2
 	{
 		if (logger != null)
 		{
-			logger.Log(LogLevel.ERROR, "[Storage]", AttributeMatcher.fy(exception));
+			logger.Log(LogLevel.ERROR, "[Storage]", AttributeMatcher.GetMessage(exception));
 		}
 	}
 	/// <summary>

@@ -55,7 +55,7 @@ namespace SharePointConnector
 			catch (Exception e)
 			{
 				ConnectionStringParser2.LogException(this.conn.GetLogger(), e);
-				throw new ProviderException(AttributeMatcher.fy(e));
+				throw new ProviderException(AttributeMatcher.GetMessage(e));
 			}
 			finally
 			{
@@ -84,7 +84,7 @@ namespace SharePointConnector
 			catch (Exception e)
 			{
 				ConnectionStringParser2.LogException(this.conn.GetLogger(), e);
-				throw new ProviderException(AttributeMatcher.fy(e));
+				throw new ProviderException(AttributeMatcher.GetMessage(e));
 			}
 			finally
 			{

@@ -72,7 +72,7 @@ namespace SharePointConnector
                             // check results, and throw the exception if needed
                             if (monitor.GetError() != null)
                             {
-                                throw new ParseException("AzureDataLakeGen2ConcurrentUploadManager", AttributeMatcher.fy(monitor.GetError()));
+                                throw new ParseException("AzureDataLakeGen2ConcurrentUploadManager", AttributeMatcher.GetMessage(monitor.GetError()));
                             }
 
                             // flush the file
@@ -85,7 +85,7 @@ namespace SharePointConnector
                     {
                         ConnectionStringParser2.LogException(props.GetLogger(), ex);
 
-                        throw new ParseException("AzureDataLakeGen2ConcurrentUploadManager", AttributeMatcher.fy(ex));
+                        throw new ParseException("AzureDataLakeGen2ConcurrentUploadManager", AttributeMatcher.GetMessage(ex));
                     }
                 }
             } finally

@@ -17,7 +17,7 @@ namespace SharePointConnector
 		}
 		private static System.String MessageOf(System.Exception error)
 		{
-			return AttributeMatcher.fy(error);
+			return AttributeMatcher.GetMessage(error);
 		}
 
 		public EngineException(System.Exception e, int code, System.String message) : base(message, e)

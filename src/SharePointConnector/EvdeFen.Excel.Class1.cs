@@ -51,7 +51,7 @@ namespace SharePointConnector {
                         throw SearchErrorFactory.CreateErrorWithCause(exception, "GetOAuthAccessTokenException",
                             "Could not open JWT certificate file: {0}",
                             new object[] {
-                                AttributeMatcher.fy(exception)
+                                AttributeMatcher.GetMessage(exception)
                             });
                     }
                 } else {
@@ -66,7 +66,7 @@ namespace SharePointConnector {
                     throw SearchErrorFactory.CreateErrorWithCause(exception, "GetOAuthAccessTokenException",
                         "Could not read JWT certificate file: {0}",
                         new object[] {
-                            AttributeMatcher.fy(exception)
+                            AttributeMatcher.GetMessage(exception)
                         });
                 }
 
@@ -760,7 +760,7 @@ namespace SharePointConnector {
         }
 
         private void HandleError(ParseException exc, string asUserId) {
-            string fullMsg = AttributeMatcher.fy(exc);
+            string fullMsg = AttributeMatcher.GetMessage(exc);
             string code = exc.G();
 
             if ((AttributeMatcher.Ia(fullMsg, "401", true)

@@ -55,7 +55,7 @@ namespace SharePointConnector {
 				// as code 300.
 				parser.FinishRecord();
 			} catch (System.Exception ex) {
-				throw new ParseException("300", AttributeMatcher.fy(ex), ex);
+				throw new ParseException("300", AttributeMatcher.GetMessage(ex), ex);
 			}
 		}
 	}

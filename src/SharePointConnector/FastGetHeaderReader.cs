@@ -28,7 +28,7 @@ namespace SharePointConnector {
 				h = Host.OpenPath(d.GetConnectionProperty("_userconnection"), e, g);
 			}
 			catch (Exception @as) {
-				throw new ConnectorException("FastGetHeader", AttributeMatcher.fy(@as));
+				throw new ConnectorException("FastGetHeader", AttributeMatcher.GetMessage(@as));
 			}
 
 			bool j = AttributeMatcher.ToBoolean(d.GetConnectionProperty("Header"), true);
@@ -115,7 +115,7 @@ namespace SharePointConnector {
 				}
 			}
 			catch (Exception ba) {
-				throw new ConnectorException("FastGetHeader", AttributeMatcher.fy(ba));
+				throw new ConnectorException("FastGetHeader", AttributeMatcher.GetMessage(ba));
 			}
 
 			try {
@@ -224,7 +224,7 @@ namespace SharePointConnector {
 				}
 			}
 			catch (Exception cb) {
-				throw new ConnectorException("FastGetHeader", AttributeMatcher.fy(cb));
+				throw new ConnectorException("FastGetHeader", AttributeMatcher.GetMessage(cb));
 			}
 			finally {
 				if (aj != null) {

@@ -24,7 +24,7 @@ namespace SharePointConnector {
 				h = Host.OpenPath(d.GetConnectionProperty("_userconnection"), e, g);
 			}
 			catch (Exception bb) {
-				throw new ConnectorException("FastGet", AttributeMatcher.fy(bb));
+				throw new ConnectorException("FastGet", AttributeMatcher.GetMessage(bb));
 			}
 
 			ExcelHelper.RequireSheet("sheet", c);
@@ -65,14 +65,14 @@ namespace SharePointConnector {
 				aj = h.GetOrCreateReader(ak, j, -1, 0, aa, bc);
 			}
 			catch (Exception bj) {
-				throw new ConnectorException("FastGet", AttributeMatcher.fy(bj));
+				throw new ConnectorException("FastGet", AttributeMatcher.GetMessage(bj));
 			}
 
 			try {
 				aj.SeekStart();
 			}
 			catch (Exception bk) {
-				throw new ConnectorException("FastGet", AttributeMatcher.fy(bk));
+				throw new ConnectorException("FastGet", AttributeMatcher.GetMessage(bk));
 			}
 
 			int al = 0;
@@ -161,7 +161,7 @@ namespace SharePointConnector {
 				aj.Reset();
 			}
 			catch (Exception bu) {
-				throw new ConnectorException("FastGet", AttributeMatcher.fy(bu));
+				throw new ConnectorException("FastGet", AttributeMatcher.GetMessage(bu));
 			}
 			}
 			finally {

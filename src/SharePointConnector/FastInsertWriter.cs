@@ -63,7 +63,7 @@ namespace SharePointConnector {
 				d.Finish();
 				context.PushRecord();
 			} catch (Exception k) {
-				throw new ConnectorException("FastInsert", AttributeMatcher.fy(k), k);
+				throw new ConnectorException("FastInsert", AttributeMatcher.GetMessage(k), k);
 			} finally {
 				if (d != null) {
 					try {

@@ -56,7 +56,7 @@ namespace SharePointConnector
 				{
 					// A path that is not a folder ends the listing with whatever has been
 					// collected instead of failing.
-					if (AttributeMatcher.fy(e).Contains("not_folder"))
+					if (AttributeMatcher.GetMessage(e).Contains("not_folder"))
                     {
                         hasMore = false;
                     } else

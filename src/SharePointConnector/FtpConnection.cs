@@ -127,7 +127,7 @@ namespace SharePointConnector
 			{
 				// A missing directory gives an empty filtered list; with suppresserror set, the
 				// exception is wrapped and thrown for any error.
-				if (!AttributeMatcher.fy(e).Contains("directory not found") | suppresserror) throw new ProviderException(e);
+				if (!AttributeMatcher.GetMessage(e).Contains("directory not found") | suppresserror) throw new ProviderException(e);
 			}
 			return result;
 		}
@@ -189,7 +189,7 @@ namespace SharePointConnector
 			catch(Exception e) 
 			{
                 ConnectionStringParser2.LogException(settings.GetLogger(), e);
-				throw new ProviderException(AttributeMatcher.fy(e));
+				throw new ProviderException(AttributeMatcher.GetMessage(e));
 			}
 		}
         public void Release()
@@ -363,7 +363,7 @@ namespace SharePointConnector
             catch (IOException e)
 			{
 				ConnectionStringParser2.LogException(this.settings.GetLogger(), e);
-				throw new ParseException("GCloudMultiChunkUploadManager", AttributeMatcher.fy(e));
+				throw new ParseException("GCloudMultiChunkUploadManager", AttributeMatcher.GetMessage(e));
 			}
 		}
 
@@ -406,7 +406,7 @@ namespace SharePointConnector
 			{
 				// A 308 response means the server accepted the chunk and expects more, so it is
 				// not an error.
-				if (AttributeMatcher.Ia(AttributeMatcher.fy(e), "308 Resume Incomplete", true))
+				if (AttributeMatcher.Ia(AttributeMatcher.GetMessage(e), "308 Resume Incomplete", true))
 				{
 					return;
 				}

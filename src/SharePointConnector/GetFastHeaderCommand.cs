@@ -19,7 +19,7 @@ namespace SharePointConnector {
 			try {
 				provider = ExcelCommandBase2.Host.OpenFile(con.GetConnectionProperty("_userconnection"), c);
 			} catch (Exception ex) {
-				throw new ParseException("FastGetHeader", AttributeMatcher.fy(ex));
+				throw new ParseException("FastGetHeader", AttributeMatcher.GetMessage(ex));
 			}
 			ExcelHelper.RequireSheet("sheet", c);
 			string text = c.GetInput("sheet");
@@ -41,7 +41,7 @@ namespace SharePointConnector {
 				// The reader is reset even on failure, and any error from that reset is ignored.
 				array = rs.GetColumns();
 			} catch (Exception ex) {
-				throw new ParseException("FastGetHeader", AttributeMatcher.fy(ex));
+				throw new ParseException("FastGetHeader", AttributeMatcher.GetMessage(ex));
 			} finally {
 				if (rs != null) {
 					try {

@@ -138,7 +138,7 @@ namespace SharePointConnector
 					}
 					catch (System.Exception e)
 					{
-						throw new ParseException("CoreException", AttributeMatcher.fy(e));
+						throw new ParseException("CoreException", AttributeMatcher.GetMessage(e));
 					}
 					finally
 					{

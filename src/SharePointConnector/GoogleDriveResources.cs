@@ -340,7 +340,7 @@ namespace SharePointConnector {
 					// Only one failure is kept. When several jobs fail, the last one reported is
 					// thrown.
 					if (failure != null) {
-						throw new ParseException("", AttributeMatcher.fy(failure));
+						throw new ParseException("", AttributeMatcher.GetMessage(failure));
 					}
 				} finally {
 					// The queue is released whether the queries succeed or throw.

@@ -104,7 +104,7 @@ namespace SharePointConnector {
 					}
 				} catch (ParseException error) {
 					DeleteNode(folder);
-					throw new ProviderException("[GDrive Storage][COPY] Failed to copy from \"" + source.GetUri() + "\" to \"" + target.GetUri() + "\".\r\n" + AttributeMatcher.fy(error));
+					throw new ProviderException("[GDrive Storage][COPY] Failed to copy from \"" + source.GetUri() + "\" to \"" + target.GetUri() + "\".\r\n" + AttributeMatcher.GetMessage(error));
 				}
 			} else {
 				CopyFile(source, target);

@@ -155,7 +155,7 @@ namespace SharePointConnector
 			}
 			else if (ex is ConnectorException)
 			{
-				string message = AttributeMatcher.fy(ex);
+				string message = AttributeMatcher.GetMessage(ex);
 				// A connection reset becomes an HttpStatusException, and an HTTP 401 becomes an
 				// ExceptionBase with code 401.
 				if (AttributeMatcher.Ia(message, "Connection reset", true))
@@ -165,11 +165,11 @@ namespace SharePointConnector
 				// Handling if status of HTTP is 401
 				else if (AttributeMatcher.Ia(message, "HTTP protocol error. 401", true))
 				{
-					return new ExceptionBase("401", AttributeMatcher.fy(ex));
+					return new ExceptionBase("401", AttributeMatcher.GetMessage(ex));
 				}
 				return (ConnectorException)ex;
 			}
-			return new ProviderException(!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.fy(ex)) ? AttributeMatcher.fy(ex) : AttributeMatcher.ff(ex));
+			return new ProviderException(!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.GetMessage(ex)) ? AttributeMatcher.GetMessage(ex) : AttributeMatcher.ff(ex));
 		}
 
 		/// <summary>

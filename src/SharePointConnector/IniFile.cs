@@ -111,7 +111,7 @@ internal class IniFile
 			}
 			catch (FileNotFoundException e)
 			{
-				throw new ProviderException("Cannot open file: " + AttributeMatcher.fy(e));
+				throw new ProviderException("Cannot open file: " + AttributeMatcher.GetMessage(e));
 			}
 		}
 		else

@@ -192,7 +192,7 @@ namespace SharePointConnector
 			}
 			catch (ConnectorException e)
 			{
-				string anErrorMessage = AttributeMatcher.fy(e);
+				string anErrorMessage = AttributeMatcher.GetMessage(e);
 				connection.SH(AttributeMatcher.DM("Error retrieving instance metadata without a token: {0}.",
 					anErrorMessage), 1);
 				requestStatus = false;
@@ -218,7 +218,7 @@ namespace SharePointConnector
 			}
 			catch (ConnectorException e)
 			{
-				connection.SH(("Error getting IMDSv2 Metadata Token: " + AttributeMatcher.fy(e)), 1);
+				connection.SH(("Error getting IMDSv2 Metadata Token: " + AttributeMatcher.GetMessage(e)), 1);
 				return null;
 			}
 		}

@@ -121,10 +121,10 @@ namespace SharePointConnector {
       catch (System.Exception ex) {
         // Parser messages containing "Invalid JSON" are rewrapped with a note that JSON was
         // expected; every other failure becomes a plain ParseException with the same message.
-        if (AttributeMatcher.fy(ex).Contains("Invalid JSON")) {
-          throw XmlErrors.J("500", "{0} Expected json, but could not parse the response.", new Object[]{AttributeMatcher.fy(ex)});
+        if (AttributeMatcher.GetMessage(ex).Contains("Invalid JSON")) {
+          throw XmlErrors.J("500", "{0} Expected json, but could not parse the response.", new Object[]{AttributeMatcher.GetMessage(ex)});
         }
-        throw new ParseException("500", AttributeMatcher.fy(ex));
+        throw new ParseException("500", AttributeMatcher.GetMessage(ex));
       }
     }
 
@@ -136,10 +136,10 @@ namespace SharePointConnector {
         parser.p(markup, offSet, count);
       }
       catch (System.Exception ex) {
-        if (AttributeMatcher.fy(ex).Contains("Invalid JSON")) {
-          throw XmlErrors.J("500", "{0} Expected json, but could not parse the response.", new Object[]{AttributeMatcher.fy(ex)});
+        if (AttributeMatcher.GetMessage(ex).Contains("Invalid JSON")) {
+          throw XmlErrors.J("500", "{0} Expected json, but could not parse the response.", new Object[]{AttributeMatcher.GetMessage(ex)});
         }
-        throw new ParseException("500", AttributeMatcher.fy(ex));
+        throw new ParseException("500", AttributeMatcher.GetMessage(ex));
       }
     }
 

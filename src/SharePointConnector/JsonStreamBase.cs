@@ -20,7 +20,7 @@ namespace SharePointConnector {
         if (this.Error is ParseException) {
           throw (ParseException)this.Error;
         }
-        throw new ParseException("JSON parsing error.", AttributeMatcher.fy(this.Error));
+        throw new ParseException("JSON parsing error.", AttributeMatcher.GetMessage(this.Error));
       }
     }
 

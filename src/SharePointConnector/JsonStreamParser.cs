@@ -44,14 +44,14 @@ namespace SharePointConnector
 			{
 				// Parser failures reading "Invalid XML" get a message saying JSON was expected;
 				// any other failure keeps its own text under code 500.
-				if (AttributeMatcher.fy(d).Contains("Invalid XML"))
+				if (AttributeMatcher.GetMessage(d).Contains("Invalid XML"))
 				{
 					throw XmlErrors.J("500", "{0} Expected json, but could not parse the response.", new object[]
 												{
-							AttributeMatcher.fy(d)
+							AttributeMatcher.GetMessage(d)
 											});
 				}
-				throw new ParseException("500", AttributeMatcher.fy(d));
+				throw new ParseException("500", AttributeMatcher.GetMessage(d));
 			}
 		}
 		public void EndDocument()

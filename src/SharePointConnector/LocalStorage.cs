@@ -65,7 +65,7 @@ using EvdeFen.Sql;
 			try { 
 				result = (new ConfigFile(path)).gK();
 			} catch (Exception ex) {
-				error = new ParseException("", AttributeMatcher.fy(ex), ex);
+				error = new ParseException("", AttributeMatcher.GetMessage(ex), ex);
 			}
 			
 			if (result == null) {

@@ -247,11 +247,11 @@ namespace SharePointConnector
                 }
                 if (connection != null)
                 {
-                    string message = MessageFormat.Format("Retrying the request attempt number [{0}] after finding error: {1}", new object[]{this.attempt, AttributeMatcher.fy(error)});
+                    string message = MessageFormat.Format("Retrying the request attempt number [{0}] after finding error: {1}", new object[]{this.attempt, AttributeMatcher.GetMessage(error)});
                     connection.jE(message, 2, "INFO", "Connec");
                 }
             } while(!this.IsExhausted());
-            throw new ConnectorException("500", AttributeMatcher.fy(firstError));
+            throw new ConnectorException("500", AttributeMatcher.GetMessage(firstError));
         }
 
         private bool IsExhausted()
@@ -268,7 +268,7 @@ namespace SharePointConnector
             bool hasData = responseHandler.FlushBytes() != 0;
             if ((isFileFormat && !isDropBox) & hasData)
             {
-                throw new ConnectorException("500", AttributeMatcher.fy(error));
+                throw new ConnectorException("500", AttributeMatcher.GetMessage(error));
             }
             if (!isDropBox & hasData && responseHandler.GetOutputStream() != null)
             {
@@ -496,7 +496,7 @@ namespace SharePointConnector
                             } while(listener.GetCompletedCount() < partCount);
                             if (listener.GetFirstError() != null)
                             {
-                                throw new ConnectorException("S3ConcurrentUploadManager", AttributeMatcher.fy(listener.GetFirstError()));
+                                throw new ConnectorException("S3ConcurrentUploadManager", AttributeMatcher.GetMessage(listener.GetFirstError()));
                             }
                             S3Connection completion = new S3Connection(settings);
                             completion.D(key, uploadId);
@@ -506,7 +506,7 @@ namespace SharePointConnector
                     catch (IOException ex)
                     {
                         ConnectionStringParser2.LogException(settings.GetLogger(), ex);
-                        throw new ConnectorException("S3ConcurrentUploadManager", AttributeMatcher.fy(ex));
+                        throw new ConnectorException("S3ConcurrentUploadManager", AttributeMatcher.GetMessage(ex));
                     }
                 }
             }
@@ -841,7 +841,7 @@ namespace SharePointConnector
             }
             catch (Exception ex)
             {
-                if (!AttributeMatcher.fy(ex).Contains("path does not exist"))
+                if (!AttributeMatcher.GetMessage(ex).Contains("path does not exist"))
                 {
                     throw new ProviderException(ex);
                 }
@@ -893,7 +893,7 @@ namespace SharePointConnector
             catch (Exception ex)
             {
                 ConnectionStringParser2.LogException(settings.GetLogger(), ex);
-                throw new ProviderException(AttributeMatcher.fy(ex));
+                throw new ProviderException(AttributeMatcher.GetMessage(ex));
             }
         }
 

@@ -264,7 +264,7 @@ internal class ODataResponseParser {
 			}
 			catch (ConnectorException parseError) {
 				if (AttributeMatcher.IsNullOrEmpty(owner.errorMessage)) {
-					owner.errorMessage = AttributeMatcher.DX("The XML could not be parsed: {0}", AttributeMatcher.fy(parseError));
+					owner.errorMessage = AttributeMatcher.DX("The XML could not be parsed: {0}", AttributeMatcher.GetMessage(parseError));
 				}
 			}
 			owner.textBuffer.K(0);
@@ -288,7 +288,7 @@ internal class ODataResponseParser {
 				owner.stateStack.G(state);
 			} catch (ConnectorException parseError) {
 				if (AttributeMatcher.IsNullOrEmpty(owner.errorMessage)) {
-					owner.errorMessage = AttributeMatcher.DX("The XML could not be parsed: {0}", AttributeMatcher.fy(parseError));
+					owner.errorMessage = AttributeMatcher.DX("The XML could not be parsed: {0}", AttributeMatcher.GetMessage(parseError));
 				}
 			}
 		}

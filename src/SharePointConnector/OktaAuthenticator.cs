@@ -35,7 +35,7 @@ namespace SharePointConnector
 			}
 			catch (Exception ex)
 			{
-				throw new ProviderException(AttributeMatcher.fy(ex));
+				throw new ProviderException(AttributeMatcher.GetMessage(ex));
 			}
 
 			this.apiToken = AttributeMatcher.Coalesce(settings.o("OktaApiToken"), settings.o("APIToken"));

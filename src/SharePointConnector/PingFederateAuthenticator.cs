@@ -96,7 +96,7 @@ namespace SharePointConnector
 				var text2 = "";
 				if (AttributeMatcher.IsNullOrEmpty(text))
 				{
-					text2 = AttributeMatcher.fy(ex);
+					text2 = AttributeMatcher.GetMessage(ex);
 				}
 				else
 				{

@@ -552,11 +552,11 @@ namespace SharePointConnector
             {
                 // Parser messages containing "Invalid JSON" are reported as a response that could
                 // not be parsed as JSON; all other errors are passed on with their message.
-                if (AttributeMatcher.fy(ex).Contains("Invalid JSON"))
+                if (AttributeMatcher.GetMessage(ex).Contains("Invalid JSON"))
                 {
-                    throw XmlErrors.J("500", "{0} Expected json, but could not parse the response.", new object[]{AttributeMatcher.fy(ex)});
+                    throw XmlErrors.J("500", "{0} Expected json, but could not parse the response.", new object[]{AttributeMatcher.GetMessage(ex)});
                 }
-                throw new ParseException("500", AttributeMatcher.fy(ex));
+                throw new ParseException("500", AttributeMatcher.GetMessage(ex));
             }
         }
         public void Finish()

@@ -113,7 +113,7 @@ namespace SharePointConnector
 				}
 				catch (Exception ex)
 				{
-					throw new ParseException("", AttributeMatcher.fy(ex), ex);
+					throw new ParseException("", AttributeMatcher.GetMessage(ex), ex);
 				}
 			}
 		}
@@ -241,7 +241,7 @@ namespace SharePointConnector
 			}
 			catch (Exception ex)
 			{
-				throw new ParseException("", AttributeMatcher.fy(ex), ex);
+				throw new ParseException("", AttributeMatcher.GetMessage(ex), ex);
 			}
 		}
 	}

@@ -84,7 +84,7 @@ namespace SharePointConnector
     {
         if (this.transport.Z() == 404)
           throw new ItemNotFoundException("The resource you tried to select was not found");
-        if (error == null || AttributeMatcher.fy(error).Contains("Interrupted"))
+        if (error == null || AttributeMatcher.GetMessage(error).Contains("Interrupted"))
           return;
         base.ThrowIfError(error);
     }

@@ -478,14 +478,14 @@ namespace SharePointConnector
 		{
 			try
 			{
-				string message = AttributeMatcher.fy(error);
+				string message = AttributeMatcher.GetMessage(error);
 				ErrorDetails details = CreateErrorDetails(properties, contentType);
 				HttpStatusException statusError = details.D(body);
 				string detailMessage = AttributeMatcher.Coalesce(details.D(), "");
 				string code = details.C();
 				if (statusError != null)
 				{
-					if (!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.fy(statusError)))
+					if (!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.GetMessage(statusError)))
 					{
 						return statusError;
 					}
@@ -524,7 +524,7 @@ namespace SharePointConnector
 
 		private static HttpStatusException MapHttpStatusError(Exception error)
 		{
-			string message = AttributeMatcher.fy(error);
+			string message = AttributeMatcher.GetMessage(error);
 			if (AttributeMatcher.Ia(message, "HTTP protocol error. 429", true))
 			{
 				return new HttpStatusException("429", message);
@@ -560,7 +560,7 @@ namespace SharePointConnector
 
 		internal static bool IsInterrupted(Exception error)
 		{
-			string message = AttributeMatcher.DN(AttributeMatcher.fy(error));
+			string message = AttributeMatcher.DN(AttributeMatcher.GetMessage(error));
 			return message.Contains("interrupted") || message.Contains("aborted");
 		}
 
@@ -575,7 +575,7 @@ namespace SharePointConnector
 			{
 				return statusError;
 			}
-			return new ParseException("500", AttributeMatcher.fy(error));
+			return new ParseException("500", AttributeMatcher.GetMessage(error));
 		}
 	}
 

@@ -117,7 +117,7 @@ namespace SharePointConnector {
             }
          }
          catch (Exception ex) {
-            throw new ParseException("SharePoint Exception", AttributeMatcher.fy(ex), ex);
+            throw new ParseException("SharePoint Exception", AttributeMatcher.GetMessage(ex), ex);
          }
          JsonNodeBuilder commonInfo = command.CreateInput();
          commonInfo.CopyFrom(command.GetInput());

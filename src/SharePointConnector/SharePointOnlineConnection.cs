@@ -397,7 +397,7 @@ namespace SharePointConnector {
 			catch(Exception ab) {
 				z.Set(GetRawResponse());
 				if (z.IndexOf("xml") > -1) {
-					aa.Set(AttributeMatcher.fy(ab));
+					aa.Set(AttributeMatcher.GetMessage(ab));
 					if (aa.Contains("Guid should contain 32 digits with 4 dashes (xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx).")) {
 						aa.AppendText("  Please check the list name.");
 					}
@@ -560,7 +560,7 @@ namespace SharePointConnector {
 				an = new UriParts(SiteRoot.GetText()); 
 			}
 			catch(Exception bk) {
-				throw new ParseException("SPBase",AttributeMatcher.fy(bk),bk);
+				throw new ParseException("SPBase",AttributeMatcher.GetMessage(bk),bk);
 			}
 			string ao = an.GetAbsolutePath();
 			if (ao.Length > 0 && !ao.Equals("/")) {

@@ -1374,10 +1374,10 @@ namespace SharePointConnector {
                         // Parse errors are thrown unless errors are to be reported; when reported,
                         // parsed stays null and the cell formula is cleared.
                         owner.showFormulas = previous;
-                        throw new EngineException(508, AttributeMatcher.fy(ex));
+                        throw new EngineException(508, AttributeMatcher.GetMessage(ex));
                     }
 
-                    owner.messenger.GetContext().W(ex.GetErrorCode(), AttributeMatcher.fy(ex));
+                    owner.messenger.GetContext().W(ex.GetErrorCode(), AttributeMatcher.GetMessage(ex));
                 }
 
                 owner.showFormulas = previous;

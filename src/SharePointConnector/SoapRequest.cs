@@ -339,7 +339,7 @@ namespace SharePointConnector
 
 		public void HandleFault(ParseException e)
 		{
-			if (AttributeMatcher.IsNullOrEmpty(AttributeMatcher.fy(e)) || AttributeMatcher.EqualsIgnoreCase("SuccessWithError",AttributeMatcher.fy(e)))
+			if (AttributeMatcher.IsNullOrEmpty(AttributeMatcher.GetMessage(e)) || AttributeMatcher.EqualsIgnoreCase("SuccessWithError",AttributeMatcher.GetMessage(e)))
 			{
 				ErrorDetails soapfe = new ErrorDetails(request.h(),request);
 				soapfe.x(true);
@@ -347,7 +347,7 @@ namespace SharePointConnector
 				string testc = soapfe.D();
 				if (AttributeMatcher.IsNullOrEmpty(testc))
 				{
-					if (AttributeMatcher.EqualsIgnoreCase("SuccessWithError",AttributeMatcher.fy(e)))
+					if (AttributeMatcher.EqualsIgnoreCase("SuccessWithError",AttributeMatcher.GetMessage(e)))
 						return;
 					else
 						throw e;
@@ -366,7 +366,7 @@ namespace SharePointConnector
 			}
 			catch(ParseException e)
 			{
-				ActionHelper.f(context, new ParseException("ExecuteRequest","Unexpected Http error: " + AttributeMatcher.fy(e)));
+				ActionHelper.f(context, new ParseException("ExecuteRequest","Unexpected Http error: " + AttributeMatcher.GetMessage(e)));
 			}
 			try
 			{
@@ -374,7 +374,7 @@ namespace SharePointConnector
 			}
 			catch(ParseException e)
 			{
-				ActionHelper.f(context, new ParseException("ExecuteRequest","Unexpected Http error: " + AttributeMatcher.fy(e)));
+				ActionHelper.f(context, new ParseException("ExecuteRequest","Unexpected Http error: " + AttributeMatcher.GetMessage(e)));
 			}
 			SetParamCount(0);
 		}//Reset
@@ -404,7 +404,7 @@ namespace SharePointConnector
 			shouldParseResponse = true;
 			aggregateResults = false;
 			if (pendingError!=null)
-				throw new ParseException("400", AttributeMatcher.fy(pendingError));
+				throw new ParseException("400", AttributeMatcher.GetMessage(pendingError));
 		}//ExecuteMethod
 
 		public void ReceiveResponse(string d_i, HttpCall o, HttpRequest stream)
@@ -417,7 +417,7 @@ namespace SharePointConnector
 			o.y(d_i);
 			shouldParseResponse = true;
 			if (pendingError!=null)
-				throw new ParseException("400", AttributeMatcher.fy(pendingError));
+				throw new ParseException("400", AttributeMatcher.GetMessage(pendingError));
 			// check for soap faults
 			if ((o.Z()== 200 && AttributeMatcher.Ia(responseBuffer.GetAsciiString(), "invalid", true)) || AttributeMatcher.Ia(responseBuffer.GetAsciiString(), "error", true))
 			{

@@ -132,7 +132,7 @@ namespace SharePointConnector
 		  }
 		  catch (Exception ex)
 		  {
-			jeu.jE(3, LogModules.DA, "Resetting cache in CREATE SCHEMA procedure is failed. Error: " + AttributeMatcher.fy(ex), new object[0]);
+			jeu.jE(3, LogModules.DA, "Resetting cache in CREATE SCHEMA procedure is failed. Error: " + AttributeMatcher.GetMessage(ex), new object[0]);
 		  }
 		}
 		return rs;

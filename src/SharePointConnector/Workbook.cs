@@ -464,7 +464,7 @@ namespace SharePointConnector {
 				this.archive.SaveToFile(fileName);
 			} catch (EngineException e) {
 				// Load failures are rethrown as error 501.
-				throw new EngineException(501, ("Error loading file: " + AttributeMatcher.fy(e)));
+				throw new EngineException(501, ("Error loading file: " + AttributeMatcher.GetMessage(e)));
 			}
 			// workbook.xml must be read before the sheet and pivot-cache loops below, because
 			// parsing it creates the Worksheet and ReportState entries they iterate. The
@@ -656,7 +656,7 @@ namespace SharePointConnector {
 				this.archive.AddEntry("xl/styles.xml", AttributeMatcher.fA(this.styles.BuildStyleSheetXml()));
 				this.archive.EndProgressEvents();
 			} catch (System.Exception exc) {
-				throw new EngineException(507, ("Save document error: " + AttributeMatcher.fy(exc)));
+				throw new EngineException(507, ("Save document error: " + AttributeMatcher.GetMessage(exc)));
 			}
 		}
 

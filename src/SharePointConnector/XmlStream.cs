@@ -110,14 +110,14 @@ namespace SharePointConnector
 				// Parser failures whose message contains "Invalid XML" are rethrown with an
 				// "Expected xml" hint, and any other failure becomes a plain ParseException. Both
 				// use code "500".
-				if (AttributeMatcher.fy(ex).Contains("Invalid XML"))
+				if (AttributeMatcher.GetMessage(ex).Contains("Invalid XML"))
 				{
 					throw XmlErrors.J("500", "{0} Expected xml, but could not parse the response.", new object[]
 					{
-						AttributeMatcher.fy(ex)
+						AttributeMatcher.GetMessage(ex)
 					});
 				}
-				throw new ParseException("500", AttributeMatcher.fy(ex));
+				throw new ParseException("500", AttributeMatcher.GetMessage(ex));
 			}
 		}
 
@@ -131,14 +131,14 @@ namespace SharePointConnector
 			}
 			catch (global::System.Exception ex)
 			{
-				if (AttributeMatcher.fy(ex).Contains("Invalid XML"))
+				if (AttributeMatcher.GetMessage(ex).Contains("Invalid XML"))
 				{
 					throw XmlErrors.J("500", "{0} Expected xml, but could not parse the response.", new object[]
 					{
-						AttributeMatcher.fy(ex)
+						AttributeMatcher.GetMessage(ex)
 					});
 				}
-				throw new ParseException("500", AttributeMatcher.fy(ex));
+				throw new ParseException("500", AttributeMatcher.GetMessage(ex));
 			}
 		}
 

@@ -21,7 +21,7 @@ namespace SharePointConnector
 				{
 					throw (ParseException)this.Error;
 				}
-				throw new ParseException("XML parsing error.", AttributeMatcher.fy(this.Error));
+				throw new ParseException("XML parsing error.", AttributeMatcher.GetMessage(this.Error));
 			}
 		}
 
