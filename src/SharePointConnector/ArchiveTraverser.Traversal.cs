@@ -111,7 +111,7 @@ namespace SharePointConnector
 			}
 			if (this.IsRemote)
 			{
-				entry = AttributeMatcher.JL(entry, ConfigFile.e(), "/");
+				entry = AttributeMatcher.Replace(entry, ConfigFile.e(), "/");
 			}
 			if (!basePath.EndsWith(this.PathSeparator))
 			{

@@ -170,11 +170,10 @@ namespace SharePointConnector {
     public static string yN(string s) { return DJ(s); }
 
     // ---- replace / format / split
-    public static string JL(string s, string oldText, string newText) {
+    public static string Replace(string s, string oldText, string newText) {
       if (IsNullOrEmpty(s) || IsNullOrEmpty(oldText)) return s;
       return s.Replace(oldText, newText ?? "");
     }
-    public static string Replace(string s, string oldText, string newText) { return JL(s, oldText, newText); }
     public static string Ie(string s, string pattern, string replacement) { return s == null ? null : Regex.Replace(s, pattern, replacement); }
     public static string DX(string format, params string[] args) { return string.Format(CultureInfo.InvariantCulture, format, args); }
     public static string Format(string format, params object[] args) { return string.Format(CultureInfo.InvariantCulture, format, args); }
@@ -221,14 +220,13 @@ namespace SharePointConnector {
 
     // ---- copying attributes between records
     /// <summary>Copies every attribute of source into target; without overwrite target keeps the ones it has.</summary>
-    public static void JF(JsonNodeBuilder source, JsonNodeBuilder target, bool overwrite) {
+    public static void CopyAttributes(JsonNodeBuilder source, JsonNodeBuilder target, bool overwrite) {
       if (source == null || target == null) return;
       foreach (string name in source.GetNames()) {
         if (!overwrite && target.jlk(name) > 0) continue;
         for (int i = 0; i < source.jlk(name); i++) target.dS(name, source.GetValueAt(name, i), i);
       }
     }
-    public static void CopyAttributes(JsonNodeBuilder source, JsonNodeBuilder target, bool overwrite) { JF(source, target, overwrite); }
     /// <summary>Keeps where a response holds its error message and code (as "errormessagepath"/"errorcodepath").</summary>
     public static void JT(JsonNodeBuilder settings, string[] messagePaths, string[] codePaths) {
       for (int i = 0; messagePaths != null && i < messagePaths.Length; i++) settings.dS("errormessagepath", messagePaths[i], i);

@@ -9,7 +9,7 @@ namespace SharePointConnector
         public override void Execute(ConnectionContext context)
         {
             JsonNodeBuilder dest = context.CreateInput();
-            AttributeMatcher.JF(context.GetInput(), dest, false);
+            AttributeMatcher.CopyAttributes(context.GetInput(), dest, false);
             this.T(context, new AzureStorageOAuthProfile(dest));
         }
     }

@@ -278,7 +278,7 @@ namespace SharePointConnector {
 
     public static void ApplyRoleCredentials(ConnectionContext context, ConnectionContext2 connection, JsonNodeBuilder settings) {
       JsonNodeBuilder request = context.CreateInput();
-      AttributeMatcher.JF(settings, request, false);
+      AttributeMatcher.CopyAttributes(settings, request, false);
 
       string commandRole = AttributeMatcher.Coalesce(request.jlu("RoleARN"), request.jlu("AWSRoleARN"));
       string connectionRole = AttributeMatcher.Coalesce(connection.GetConnectionProperty("RoleARN"), connection.GetConnectionProperty("AWSRoleARN"));

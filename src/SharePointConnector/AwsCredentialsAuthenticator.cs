@@ -31,7 +31,7 @@ namespace SharePointConnector
 
                 JsonNodeBuilder dest = context.CreateInput();
                 
-                AttributeMatcher.JF(context.GetInput(), dest, false);
+                AttributeMatcher.CopyAttributes(context.GetInput(), dest, false);
                 dest.cB("UseOriginalCredentials", "true");
 
                 AwsCredentialResolver.ApplyAwsAuthentication(dest, connection);

@@ -571,7 +571,7 @@ namespace SharePointConnector
                     host = uri.GetAuthority();
                     if (uri.IsDefaultPort())
                     {
-                        host = AttributeMatcher.JL(host, ":" + uri.GetPort(), "");
+                        host = AttributeMatcher.Replace(host, ":" + uri.GetPort(), "");
                     }
                     result.J("host", host);
                 }

@@ -7,7 +7,7 @@ namespace SharePointConnector
         public override void Execute(ConnectionContext context)
         {
             JsonNodeBuilder dest = context.CreateInput();
-            AttributeMatcher.JF(context.GetInput(), dest, false);
+            AttributeMatcher.CopyAttributes(context.GetInput(), dest, false);
             this.p(context, new AzureStorageOAuthProfile(dest));
         }
     }

@@ -39,7 +39,7 @@ namespace SharePointConnector
 			Request = cInt.CreateInput();
 
 			// analyze query parameter
-			AttributeMatcher.JF(cInt.GetInput(), Request, false);
+			AttributeMatcher.CopyAttributes(cInt.GetInput(), Request, false);
 
 			// get connection from context
 			Connection = (ConnectionContext2)cInt.GetObject("connection");
@@ -165,7 +165,7 @@ namespace SharePointConnector
 					// The batch gets its own settings object seeded from Request, so per-row
 					// attributes never leak into Request itself.
 					aZq2 = Context.CreateInput();
-					AttributeMatcher.JF(Request, aZq2, false);
+					AttributeMatcher.CopyAttributes(Request, aZq2, false);
 					iCInt = 0;
 
 					// row loop
@@ -216,7 +216,7 @@ namespace SharePointConnector
 							// Request, and the column list restarts, so the next batch repeats its
 							// field headers.
 							aZq2.Remove("*");
-							AttributeMatcher.JF(Request, aZq2, false);
+							AttributeMatcher.CopyAttributes(Request, aZq2, false);
 						}
 					}
 					if (iCInt > 0)

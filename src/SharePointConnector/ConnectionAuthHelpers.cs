@@ -220,7 +220,7 @@ namespace SharePointConnector
       JsonNodeBuilder oauthSettings = new GraphAuthorizerBase().GetConnection(context);
       oauthSettings.cB("oauthversion", "2.0");
       oauthSettings.cB("granttype", oauthSettings.jlu("grant_type"));
-      AttributeMatcher.JF(oauthSettings, settings, false);
+      AttributeMatcher.CopyAttributes(oauthSettings, settings, false);
     }
 
     public static void RunXoRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
@@ -235,7 +235,7 @@ namespace SharePointConnector
       JsonNodeBuilder oauthSettings = new GraphAuthorizerBase().GetConnection(context);
       oauthSettings.cB("oauthversion", "2.0");
       oauthSettings.cB("granttype", oauthSettings.jlu("grant_type"));
-      AttributeMatcher.JF(oauthSettings, settings, false);
+      AttributeMatcher.CopyAttributes(oauthSettings, settings, false);
     }
 
     public static void RunRPLRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {

@@ -131,7 +131,7 @@ internal class ConnectionStringParser2
 		if (remotePath != null)
 		{
 			// Backslashes are stored as forward slashes in remotepath.
-			properties.MI("remotepath", AttributeMatcher.JL(remotePath, "\\", "/"));
+			properties.MI("remotepath", AttributeMatcher.Replace(remotePath, "\\", "/"));
 		}
 		if (remoteFile != null)
 		{

@@ -130,7 +130,7 @@ namespace SharePointConnector
 			if (fileInputStream != null)
 			{
 				JsonNodeBuilder json = context.CreateInput();
-				AttributeMatcher.JF(context.GetInput(), json, false);
+				AttributeMatcher.CopyAttributes(context.GetInput(), json, false);
 				context.Invoke(new AppendToFile(fileInputStream), json);
 			}
 

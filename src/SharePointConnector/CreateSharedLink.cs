@@ -28,7 +28,7 @@ namespace SharePointConnector {
 		}
 		public void Execute(ConnectionContext context) {
 			JsonNodeBuilder input = context.CreateInput();
-			AttributeMatcher.JF(context.GetInput(), input, false);
+			AttributeMatcher.CopyAttributes(context.GetInput(), input, false);
 			JsonXPathBuilder body = new JsonXPathBuilder();
 			// The shared_link object is created first so that an empty input still sends a
 			// shared_link node.

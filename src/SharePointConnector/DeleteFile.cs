@@ -21,7 +21,7 @@ namespace SharePointConnector
 
 			// send the request
 			JsonNodeBuilder json = context.CreateInput();
-			AttributeMatcher.JF(context.GetInput(), json, true);
+			AttributeMatcher.CopyAttributes(context.GetInput(), json, true);
 			// The context is stored before FR is called because ReceiveRow uses it to write the
 			// result.
 			currentContext = context;

@@ -445,17 +445,17 @@ namespace SharePointConnector
 			rows.Add(row);
 			if (observer is ResultReceiver)
 			{
-				AttributeMatcher.JF(row, context.GetOutput(), true);
+				AttributeMatcher.CopyAttributes(row, context.GetOutput(), true);
 				((ResultReceiver) observer).jjP(context);
 			}
 			else if (observer is IConnectionCommand)
 			{
-				AttributeMatcher.JF(row, context.GetOutput(), true);
+				AttributeMatcher.CopyAttributes(row, context.GetOutput(), true);
 				((IConnectionCommand) observer).ReceiveRow(row);
 			}
 			else if (observer == null && push)
 			{
-				AttributeMatcher.JF(row, context.GetOutput(), true);
+				AttributeMatcher.CopyAttributes(row, context.GetOutput(), true);
 				context.PushRecord();
 			}
 		}

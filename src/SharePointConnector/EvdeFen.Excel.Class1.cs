@@ -120,7 +120,7 @@ namespace SharePointConnector {
         
         public void Execute(ConnectionContext request) {
             JsonNodeBuilder record = request.CreateInput();
-            AttributeMatcher.JF(
+            AttributeMatcher.CopyAttributes(
                 request.GetInput(),
                 record,
                 false);
@@ -214,7 +214,7 @@ namespace SharePointConnector {
         
         public void Execute(ConnectionContext request) {
             JsonNodeBuilder record = request.CreateInput();
-            AttributeMatcher.JF(
+            AttributeMatcher.CopyAttributes(
                 request.GetInput(),
                 record,
                 false);
@@ -359,7 +359,7 @@ namespace SharePointConnector {
                 conn.f(EvdeFen.Sql.LogLevel.F, "DownloadFile");
             }
             JsonNodeBuilder record = request.CreateInput();
-            AttributeMatcher.JF(
+            AttributeMatcher.CopyAttributes(
                 request.GetInput(),
                 record,
                 false);
@@ -476,7 +476,7 @@ namespace SharePointConnector {
         }
 
         private static string ParseFileName(string val) {
-            return AttributeMatcher.Dl(AttributeMatcher.JL(AttributeMatcher.NZ(AttributeMatcher.DA(val, ';')[2], "''")[1], "\"", ""));
+            return AttributeMatcher.Dl(AttributeMatcher.Replace(AttributeMatcher.NZ(AttributeMatcher.DA(val, ';')[2], "''")[1], "\"", ""));
         }
 
         private static string SanitizeFileName(string value) {
@@ -491,7 +491,7 @@ namespace SharePointConnector {
                     "|"};
 
             for (int i = 0; (i < arry.Length); i = (i + 1)) {
-                value = AttributeMatcher.JL(value, arry[i], "");
+                value = AttributeMatcher.Replace(value, arry[i], "");
             }
             return value;
         }
@@ -568,7 +568,7 @@ namespace SharePointConnector {
                     if (this.url.Contains("stream_position=")) {
                         int start = this.url.IndexOf("stream_position=") + "stream_position=".Length;
                         long position = long.Parse(StringHelper.f(this.url, start));
-                        this.url = AttributeMatcher.JL(this.url, "stream_position=" + position, "stream_position=" + obj.Get("next_stream_position", 0));
+                        this.url = AttributeMatcher.Replace(this.url, "stream_position=" + position, "stream_position=" + obj.Get("next_stream_position", 0));
                     } else {
                         this.url = this.url + "&stream_position=" + obj.Get("next_stream_position", 0);
                     }
@@ -580,7 +580,7 @@ namespace SharePointConnector {
                         int start = this.url.IndexOf("offset=");
                         start = start + 7;
                         int offset = int.Parse(StringHelper.f(this.url, start));
-                        this.url = AttributeMatcher.JL(this.url, "offset=" + offset, "offset=" + (offset + Math.Max(this.rowCount, 30)));
+                        this.url = AttributeMatcher.Replace(this.url, "offset=" + offset, "offset=" + (offset + Math.Max(this.rowCount, 30)));
                     } else {
                         this.url = this.url + "&offset=" + (this.rowCount + this.resultsSoFar);
                     }
@@ -590,7 +590,7 @@ namespace SharePointConnector {
                 } else if (!AttributeMatcher.IsNullOrEmpty(nextMarker)) {
                     if (this.url.Contains("&marker=")) {
                         string marker = StringHelper.f(this.url, this.url.IndexOf("&marker=") + 8);
-                        this.url = AttributeMatcher.JL(this.url, "&marker=" + marker, "&marker=" + nextMarker);
+                        this.url = AttributeMatcher.Replace(this.url, "&marker=" + marker, "&marker=" + nextMarker);
                     } else {
                         this.url = this.url + "&marker=" + nextMarker;
                     }

@@ -33,7 +33,7 @@ namespace SharePointConnector {
 
         public void Execute(ConnectionContext request) {
             JsonNodeBuilder reccordInfo = request.CreateInput();
-            AttributeMatcher.JF(request.GetInput(), reccordInfo, false);
+            AttributeMatcher.CopyAttributes(request.GetInput(), reccordInfo, false);
 
             CodeChallengeSource OAuthInfo = this.BuildTokenRequest(request);
             if (AttributeMatcher.EqualsIgnoreCase(request.GetInput("ImpersonateUserMode"), "ADMIN")) {
@@ -145,7 +145,7 @@ namespace SharePointConnector {
 
         public String BuildAuthorizeUrl(CodeChallengeSource OAuthInfo, ConnectionContext request) {
             JsonNodeBuilder record = request.CreateInput();
-            AttributeMatcher.JF(
+            AttributeMatcher.CopyAttributes(
                 request.GetInput(),
                 record,
                 false);

@@ -91,7 +91,7 @@ namespace SharePointConnector {
         public BoxRequest(ConnectionContext request) {
             this.context = request;
             this.record = request.CreateInput();
-            AttributeMatcher.JF(this.context.GetInput(), record, false);
+            AttributeMatcher.CopyAttributes(this.context.GetInput(), record, false);
             AttributeMatcher.JT(record, ResponseStatusPaths, ResponseMessagePaths);
         }
 

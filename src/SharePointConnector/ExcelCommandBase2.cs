@@ -365,7 +365,7 @@ namespace SharePointConnector
           {
             sheet = StringHelper.f(reference, 0, position);
             sheet = SheetUtils.UnquoteSheetName(sheet);
-            range = AttributeMatcher.JL(StringHelper.f(reference, position + 1), "$", "");
+            range = AttributeMatcher.Replace(StringHelper.f(reference, position + 1), "$", "");
           }
         }
       }

@@ -284,7 +284,7 @@ namespace SharePointConnector
 			string ppath2 = this.FindExistingParent(ppath);
 			if (!AttributeMatcher.IsNullOrEmpty(ppath2))
 			{
-				ppath = AttributeMatcher.JL(ppath, ppath2, "");
+				ppath = AttributeMatcher.Replace(ppath, ppath2, "");
 				if (AttributeMatcher.IsNullOrEmpty(ppath))
 					return;
 			}			

@@ -11,7 +11,7 @@ namespace SharePointConnector
 		public static void ConfigureCertStore(ConnectionContext context, ICommand command)
 		{
 			JsonNodeBuilder json = context.CreateInput();
-			AttributeMatcher.JF(context.GetInput(), json, false);
+			AttributeMatcher.CopyAttributes(context.GetInput(), json, false);
 			string storeType = json.jlu("jwt_cert_store_type");
 			if (AttributeMatcher.EqualsIgnoreCase(storeType, "GOOGLEJSON"))
 			{

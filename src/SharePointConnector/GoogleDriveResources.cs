@@ -383,7 +383,7 @@ namespace SharePointConnector {
 					this.corpora = corpora;
 					this.driveId = driveId;
 					properties = JsonObjectFactory.Create();
-					AttributeMatcher.JF(sourceProperties, properties, false);
+					AttributeMatcher.CopyAttributes(sourceProperties, properties, false);
 				}
 				public void Execute(JobContext jobContext) {
 					ItemList<NameValuePair2> parameters = new ItemList<NameValuePair2>();

@@ -61,7 +61,7 @@ namespace SharePointConnector
 			json.SetTabular(true);
 			// The current record is copied before the reader and output are cleared, because
 			// clearing them would lose it.
-			AttributeMatcher.JF(context.GetOutput(), json, false);
+			AttributeMatcher.CopyAttributes(context.GetOutput(), json, false);
 
 			// Clear the record currently stored with reader
 			context.GetOutput().SetRow(new ObjectList());

@@ -54,7 +54,7 @@ namespace SharePointConnector
 						if (d.IndexOf("[0]") < d.Length - 3)
 						{
 							this.HasFirstIndex = true;
-							string g = AttributeMatcher.JL(d, "[0]", "");
+							string g = AttributeMatcher.Replace(d, "[0]", "");
 							// A trailing "[0]" is cut from the target, e.g. "a/b[0]" with
 							// "a/b[0]/c" elsewhere maps "a/b" to "a/b".
 							if (d.EndsWith("[0]"))

@@ -10,7 +10,7 @@ namespace SharePointConnector
     public void Execute(ConnectionContext context)
     {
       JsonNodeBuilder settings = context.CreateInput();
-      AttributeMatcher.JF(context.GetInput(), settings, false);
+      AttributeMatcher.CopyAttributes(context.GetInput(), settings, false);
       settings.cB("repeatelementxpath", "/ListBucketResult/Contents");
       settings.cB("requesttype", "get");
       settings.cB("defaultcontenttype", "xml");

@@ -13,7 +13,7 @@ namespace SharePointConnector
     {
         this.context = context;
         JsonNodeBuilder settings = context.CreateInput();
-        AttributeMatcher.JF(context.GetInput(), settings, false);
+        AttributeMatcher.CopyAttributes(context.GetInput(), settings, false);
         string region = AttributeMatcher.Coalesce(settings.jlu("Region"), "us-south");
         settings.cB("requesttype", "get");
         settings.cB("url", RegionEndpointResolver.BuildEndpointUrl(region, "", "", "?extended"));

@@ -10,7 +10,7 @@ namespace SharePointConnector
     public void Execute(ConnectionContext context)
     {
       JsonNodeBuilder settings = context.CreateInput();
-      AttributeMatcher.JF(context.GetInput(), settings, false);
+      AttributeMatcher.CopyAttributes(context.GetInput(), settings, false);
       string url = "https://resource-controller.cloud.ibm.com" + (context.GetInput("rows@next") != null ? settings.jlu("rows@next") : "/v2/resource_instances");
       settings.cB("url", url);
       settings.cB("defaultcontenttype", "json");

@@ -1269,7 +1269,7 @@ namespace SharePointConnector
             public override void Process(ConnectionContext context)
             {
                 JsonNodeBuilder connectionSettings = context.CreateInput();
-                AttributeMatcher.JF(context.GetInput(), connectionSettings, false);
+                AttributeMatcher.CopyAttributes(context.GetInput(), connectionSettings, false);
                 p(context, new SharePointGraphStorage.GraphAuthorizer(connectionSettings));
             }
         }
@@ -1279,7 +1279,7 @@ namespace SharePointConnector
             public override void Process(ConnectionContext context)
             {
                 JsonNodeBuilder connectionSettings = context.CreateInput();
-                AttributeMatcher.JF(context.GetInput(), connectionSettings, false);
+                AttributeMatcher.CopyAttributes(context.GetInput(), connectionSettings, false);
                 T(context, new SharePointGraphStorage.GraphAuthorizer(connectionSettings));
             }
         }

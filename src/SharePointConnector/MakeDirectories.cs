@@ -22,7 +22,7 @@ namespace SharePointConnector
 			// send the request
 			currentContext = context;
 			JsonNodeBuilder json = context.CreateInput();
-			AttributeMatcher.JF(context.GetInput(), json, true);
+			AttributeMatcher.CopyAttributes(context.GetInput(), json, true);
 			HdfsRequest request = new HdfsRequest(context, true);
 			json.cB("url", parameters.BuildUrl());
 			json.cB("requesttype", "put");

@@ -9,7 +9,7 @@ namespace SharePointConnector {
 		}
 		public void Execute(ConnectionContext context) {
 			JsonNodeBuilder input = context.CreateInput();
-			AttributeMatcher.JF(context.GetInput(), input, false);
+			AttributeMatcher.CopyAttributes(context.GetInput(), input, false);
 			AttributeMatcher.JT(input, ErrorPaths, StatusPaths);
 			ErrorHandler errorHandler = new ErrorHandler(context);
 			errorHandler.ga(this);

@@ -77,7 +77,7 @@ namespace SharePointConnector {
       
       protected internal static string RetrieveRealm(ConnectionContext command, string siteUrl) {
          JsonNodeBuilder commonInfo = command.CreateInput();
-         AttributeMatcher.JF(command.GetInput(), commonInfo, false);
+         AttributeMatcher.CopyAttributes(command.GetInput(), commonInfo, false);
          HttpRequest http = new HttpRequest(commonInfo, DataTypeConverter.oL(command));
          HttpCall headReq = new HttpCall(http);
          try {

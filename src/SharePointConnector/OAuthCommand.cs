@@ -46,7 +46,7 @@ namespace SharePointConnector
 		{
 			JsonNodeBuilder connectionProps = op.CreateInput();
 			DataTypeConverter.J(connectionProps, conn);
-			AttributeMatcher.JF(op.GetInput(), connectionProps, true);
+			AttributeMatcher.CopyAttributes(op.GetInput(), connectionProps, true);
 			if (bt == StorageKind.EXAWS)
 			{
 				ConnectionAuthHelpers.ApplyProviderSettings(op, connectionProps);
@@ -93,7 +93,7 @@ namespace SharePointConnector
 				}
 			}
 			// The operation's inputs win over the connection's properties, which the sign-in setups above copy again.
-			AttributeMatcher.JF(op.GetInput(), connectionProps, true);
+			AttributeMatcher.CopyAttributes(op.GetInput(), connectionProps, true);
 			string operation = op.GetInput("operation");
 			bool bauth = AttributeMatcher.EqualsIgnoreCase(operation, "GetOAuthAuthorizationURL");
 			if (bt == StorageKind.EXAWS)

@@ -19,7 +19,7 @@ namespace SharePointConnector {
 					string value = row.jlu(name);
 					// Empty values are skipped, so the "%" replacement only runs on present text.
 					if (!AttributeMatcher.IsNullOrEmpty(value)) {
-						row.cB(name, AttributeMatcher.JL(value, "%", ""));
+						row.cB(name, AttributeMatcher.Replace(value, "%", ""));
 					}
 				}
 			}

@@ -44,7 +44,7 @@ namespace SharePointConnector
 		{
 			JsonNodeBuilder properties = context.CreateInput();
 			
-			AttributeMatcher.JF(settings.GetProperties(), properties, false);
+			AttributeMatcher.CopyAttributes(settings.GetProperties(), properties, false);
 			
 			ObjectListCollector collector = new ObjectListCollector(ConnectionStringParser2.BuildFileFilter(settings));
 			

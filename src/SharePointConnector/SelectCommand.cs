@@ -232,7 +232,7 @@ namespace SharePointConnector {
 			if (!AttributeMatcher.IsNullOrEmpty(text2)) {
 				num = text2.IndexOf("!");
 				if (num > 0) {
-					return AttributeMatcher.JL(StringHelper.f(text2, num + 1), "$", "");
+					return AttributeMatcher.Replace(StringHelper.f(text2, num + 1), "$", "");
 				}
 			}
 			return text;

@@ -113,7 +113,7 @@ internal class SharePointClientBase : FileSource, IClientListener {
 			return parts;
 		}
 		for (int index = 0; index < parts.Length; index++) {
-			parts[index] = AttributeMatcher.JL(AttributeMatcher.DS(parts[index]), "+", "%20");
+			parts[index] = AttributeMatcher.Replace(AttributeMatcher.DS(parts[index]), "+", "%20");
 		}
 		return parts;
 	}

@@ -23,7 +23,7 @@ namespace SharePointConnector {
          string user = command.GetInput("user");
          string password = command.GetInput("password");
          string siteURL = command.GetInput("siteurl");
-         string siteEdition = AttributeMatcher.JL(command.GetInput("edition"), " ", "");
+         string siteEdition = AttributeMatcher.Replace(command.GetInput("edition"), " ", "");
          bool useSSO = AttributeMatcher.ToBoolean(command.GetInput("usesso"), false);
          if ((useSSO == false)) {
             if (((AttributeMatcher.IsNullOrEmpty(user) 

@@ -353,7 +353,7 @@ namespace SharePointConnector
 						throw e;
 				}
 				else
-					throw new ParseException(soapfe.C(), AttributeMatcher.JL(testc, "\n", ""));
+					throw new ParseException(soapfe.C(), AttributeMatcher.Replace(testc, "\n", ""));
 			}
 			throw e;
 		}//HandleFault
@@ -735,7 +735,7 @@ namespace SharePointConnector
 			{
 				JsonNodeBuilder dataChanges = d1.CreateInput();
 				dataChanges.SetTabular(true);
-				AttributeMatcher.JF(d1.GetOutput(), dataChanges, false);
+				AttributeMatcher.CopyAttributes(d1.GetOutput(), dataChanges, false);
 				attachments.Add(dataChanges);
 			}
 		}//jjP

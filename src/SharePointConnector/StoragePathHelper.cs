@@ -126,7 +126,7 @@ namespace SharePointConnector
 					{
 						if (include == null || include.Length == 0)
 						{
-							files.Add(AttributeMatcher.JL(fil, "\\", "/"));
+							files.Add(AttributeMatcher.Replace(fil, "\\", "/"));
 							continue;
 						}
 						string[] array3 = include;
@@ -134,7 +134,7 @@ namespace SharePointConnector
 						{
 							if (((AttributeMatcher.Ia(incl, "*", false) || AttributeMatcher.fh(incl)) && AttributeMatcher.yI(incl, fil.ToLower())) || fil.ToLower().EndsWith(incl))
 							{
-								files.Add(AttributeMatcher.JL(fil, "\\", "/"));
+								files.Add(AttributeMatcher.Replace(fil, "\\", "/"));
 								break;
 							}
 						}
@@ -570,7 +570,7 @@ namespace SharePointConnector
 		public static void BuildUriList(ConnectionContext op, JsonNodeBuilder p, StorageKind bd)
 		{
 			string uriseparator = p.jlu("uriseparator");
-			string path = AttributeMatcher.JL(p.jlu("URI"), ConfigFile.e(), "/");
+			string path = AttributeMatcher.Replace(p.jlu("URI"), ConfigFile.e(), "/");
 			string[] uripart = (!AttributeMatcher.IsNullOrEmpty(uriseparator)) ? AttributeMatcher.NZ(path, uriseparator) : new string[1]
 			{
 				path

@@ -19,7 +19,7 @@ namespace SharePointConnector {
 		/// </summary>
 		public static void UploadContent(ConnectionContext context, string url, bool isNewVersion, ErrorHandler errorHandler) {
 			JsonNodeBuilder input = context.CreateInput();
-			AttributeMatcher.JF(context.GetInput(), input, false);
+			AttributeMatcher.CopyAttributes(context.GetInput(), input, false);
 			// A timeout of 0 is set so that large uploads are not cut short.
 			input.cB("timeout", "0");
 			string filePath = context.GetInput("FilePath");

@@ -12,7 +12,7 @@ namespace SharePointConnector {
 			if (AttributeMatcher.IsNullOrEmpty(fileId)) {
 				throw new ParseException("500", "FileId is required.");
 			}
-			string url = AttributeMatcher.JL("https://upload.box.com/api/2.0/files/{file_id}/content", "{file_id}", fileId);
+			string url = AttributeMatcher.Replace("https://upload.box.com/api/2.0/files/{file_id}/content", "{file_id}", fileId);
 			ErrorHandler errorHandler = new ErrorHandler(context);
 			errorHandler.ga(this);
 			UploadFile.UploadContent(context, url, true, errorHandler);

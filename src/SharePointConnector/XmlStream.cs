@@ -340,7 +340,7 @@ namespace SharePointConnector
 								repeatPath.jFF("/").jFF(this.PathSegments.GetSegment(i));
 							}
 							this.Writer.D(wildcardPath + "[_repeatpath]", "_repeatpath", repeatPath.ToString());
-							this.Writer.D(wildcardPath + "[_wildcardrepeatpath]", "_wildcardrepeatpath", AttributeMatcher.JL(wildcardPath, "%", "*"));
+							this.Writer.D(wildcardPath + "[_wildcardrepeatpath]", "_wildcardrepeatpath", AttributeMatcher.Replace(wildcardPath, "%", "*"));
 						}
 						// The current path is replaced with the wildcard pattern, so children
 						// resolve against the pattern rather than the concrete element names.
@@ -656,7 +656,7 @@ namespace SharePointConnector
 					{
 						text = name;
 					}
-					path = AttributeMatcher.JL(path, XmlStreamBase.WildcardToken, "");
+					path = AttributeMatcher.Replace(path, XmlStreamBase.WildcardToken, "");
 				}
 				this.Writer.D(path, text, value);
 			}

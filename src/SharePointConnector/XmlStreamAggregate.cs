@@ -102,7 +102,7 @@ namespace SharePointConnector
 						if (text.IndexOf("[0]") < text.Length - 3)
 						{
 							this.HasFirstIndex2 = true;
-							string unindexed = AttributeMatcher.JL(text, "[0]", "");
+							string unindexed = AttributeMatcher.Replace(text, "[0]", "");
 							if (text.EndsWith("[0]"))
 							{
 								text = StringHelper.f(text, 0, text.Length - 3);

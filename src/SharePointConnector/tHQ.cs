@@ -519,7 +519,7 @@ namespace SharePointConnector {
             {
                 if (this.tokenizer.IsNewlineNormalized())
                 {
-                    text = AttributeMatcher.JL(text, "\r\n", "\n");
+                    text = AttributeMatcher.Replace(text, "\r\n", "\n");
                 }
 
                 this.currentText.jFF(text);
@@ -899,7 +899,7 @@ namespace SharePointConnector {
             {
                 if (this.tokenizer.IsNewlineNormalized())
                 {
-                    text = AttributeMatcher.JL(text, "\r\n", "\n");
+                    text = AttributeMatcher.Replace(text, "\r\n", "\n");
                 }
 
                 this.cell.Append(text);
