@@ -122,7 +122,7 @@ namespace SharePointConnector {
       return "%" + hex;
     }
     /// <summary>Decodes the escapes of a read JSON or XML value (\n, \uXXXX, &amp;amp; ...); trim drops outer blanks.</summary>
-    public static string Ne(string s, bool trim) {
+    public static string DecodeEscapes(string s, bool trim) {
       if (s == null) return null;
       if (s.IndexOf('\\') >= 0) {
         StringBuilder sb = new StringBuilder(s.Length);

@@ -56,13 +56,13 @@ namespace SharePointConnector
                 // Each credential field is read by its own path from the response; a missing node
                 // leaves the decoded value of an empty read.
                 reader.Select("/AssumeRoleWithSAMLResponse/AssumeRoleWithSAMLResult/Credentials/AccessKeyId");
-                this.accessKeyId = AttributeMatcher.Ne(reader.h(), true);
+                this.accessKeyId = AttributeMatcher.DecodeEscapes(reader.h(), true);
                 reader.Select("/AssumeRoleWithSAMLResponse/AssumeRoleWithSAMLResult/Credentials/SecretAccessKey");
-                this.secretAccessKey = AttributeMatcher.Ne(reader.h(), true);
+                this.secretAccessKey = AttributeMatcher.DecodeEscapes(reader.h(), true);
                 reader.Select("/AssumeRoleWithSAMLResponse/AssumeRoleWithSAMLResult/Credentials/SessionToken");
-                this.sessionToken = AttributeMatcher.Ne(reader.h(), true);
+                this.sessionToken = AttributeMatcher.DecodeEscapes(reader.h(), true);
                 reader.Select("/AssumeRoleWithSAMLResponse/AssumeRoleWithSAMLResult/Credentials/Expiration");
-                this.expiration = AttributeMatcher.Ne(reader.h(), true);
+                this.expiration = AttributeMatcher.DecodeEscapes(reader.h(), true);
             } finally {
                 call.o();
             }

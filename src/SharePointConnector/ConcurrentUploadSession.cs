@@ -138,7 +138,7 @@ namespace SharePointConnector
 			j.SetText(resp);
 			j.U();
 			j.w("/json/session_id");
-			return AttributeMatcher.Ne(j.p(), true);
+			return AttributeMatcher.DecodeEscapes(j.p(), true);
 		}
 	}
 

@@ -222,7 +222,7 @@ namespace SharePointConnector
                 j.SetText(resp);
                 j.U();
                 j.w("/json/root_info/root_namespace_id");
-                namespc = AttributeMatcher.Ne(j.p(), true);
+                namespc = AttributeMatcher.DecodeEscapes(j.p(), true);
                 if (AttributeMatcher.IsNullOrEmpty(namespc))
                     throw new ParseException("500", "Unable to obtain team namespace id!");
                 DataTypeConverter.J(iconnection.HK(), "TeamNamespaceID", namespc);

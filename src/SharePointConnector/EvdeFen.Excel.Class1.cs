@@ -19,22 +19,22 @@ namespace SharePointConnector {
 
             ValueMap<string, string> credentials = new ValueMap<string, string>();
             reader.w("/json/boxAppSettings/clientID");
-            string str = AttributeMatcher.Ne(reader.p(), true);
+            string str = AttributeMatcher.DecodeEscapes(reader.p(), true);
             credentials.MI("clientId", str);
             reader.w("/json/boxAppSettings/clientSecret");
-            string str2 = AttributeMatcher.Ne(reader.p(), true);
+            string str2 = AttributeMatcher.DecodeEscapes(reader.p(), true);
             credentials.MI("clientSecret", str2);
             reader.w("/json/boxAppSettings/appAuth/publicKeyID");
-            string str3 = AttributeMatcher.Ne(reader.p(), true);
+            string str3 = AttributeMatcher.DecodeEscapes(reader.p(), true);
             credentials.MI("publicKeyId", str3);
             reader.w("/json/boxAppSettings/appAuth/privateKey");
-            string str4 = AttributeMatcher.Ne(reader.p(), true);
+            string str4 = AttributeMatcher.DecodeEscapes(reader.p(), true);
             credentials.MI("privateKey", str4);
             reader.w("/json/boxAppSettings/appAuth/passphrase");
-            string str5 = AttributeMatcher.Ne(reader.p(), true);
+            string str5 = AttributeMatcher.DecodeEscapes(reader.p(), true);
             credentials.MI("passphrase", str5);
             reader.w("/json/enterpriseID");
-            string str6 = AttributeMatcher.Ne(reader.p(), true);
+            string str6 = AttributeMatcher.DecodeEscapes(reader.p(), true);
             credentials.MI("enterpriseId", str6);
             return credentials;
         }

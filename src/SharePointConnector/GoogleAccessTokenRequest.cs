@@ -121,9 +121,9 @@ namespace SharePointConnector
 						reader.U();
 
 						reader.w("/json/access_token");
-						string token = AttributeMatcher.Ne(reader.p(), true);
+						string token = AttributeMatcher.DecodeEscapes(reader.p(), true);
 						reader.w("/json/expires_in");
-						string expiresIn = AttributeMatcher.Ne(reader.p(), true);
+						string expiresIn = AttributeMatcher.DecodeEscapes(reader.p(), true);
 
 						context.SetOutput("authtoken", token);
 						context.SetOutput("expires_in", expiresIn);

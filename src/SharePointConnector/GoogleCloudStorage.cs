@@ -163,10 +163,10 @@ namespace SharePointConnector {
 				reader.SetText(response);
 				reader.U();
 				reader.w("/json/done");
-				done = AttributeMatcher.ToBoolean(AttributeMatcher.Ne(reader.p(), true), false);
+				done = AttributeMatcher.ToBoolean(AttributeMatcher.DecodeEscapes(reader.p(), true), false);
 				if (reader.a("/json/rewriteToken")) {
 					reader.w("/json/rewriteToken");
-					rewriteToken = AttributeMatcher.Ne(reader.p(), true);
+					rewriteToken = AttributeMatcher.DecodeEscapes(reader.p(), true);
 				}
 			} while (!done);
 		}

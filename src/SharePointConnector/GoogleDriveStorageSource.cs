@@ -123,7 +123,7 @@ namespace SharePointConnector {
 			reader.SetText(response);
 			reader.U();
 			reader.w("/json/id");
-			string folderId = AttributeMatcher.Ne(reader.p(), true);
+			string folderId = AttributeMatcher.DecodeEscapes(reader.p(), true);
 			RequestDescriptor folder = new RequestDescriptor(StorageKind.GoogleDrive, null, name, false);
 			folder.SetHeader("GoogleDriveInternalId", folderId);
 			return folder;
@@ -178,9 +178,9 @@ namespace SharePointConnector {
 				reader.U();
 				if (reader.a("/json/error/code") && reader.a("/json/error/message")) {
 					reader.w("/json/error/code");
-					string code = AttributeMatcher.Ne(reader.p(), true);
+					string code = AttributeMatcher.DecodeEscapes(reader.p(), true);
 					reader.w("/json/error/message");
-					string message = AttributeMatcher.Ne(reader.p(), true);
+					string message = AttributeMatcher.DecodeEscapes(reader.p(), true);
 					throw new ParseException(code, message);
 				}
 			}

@@ -95,7 +95,7 @@ namespace SharePointConnector
 
 					if (jsonParser.y("/json/InstanceProfileArn"))
 					{
-						iAMroles = AttributeMatcher.Ne(jsonParser.p(), true);
+						iAMroles = AttributeMatcher.DecodeEscapes(jsonParser.p(), true);
 						iAMroles = StringHelper.f(iAMroles, iAMroles.LastIndexOf('/') + 1);
 					}
 					else
@@ -139,10 +139,10 @@ namespace SharePointConnector
 				{
 					//Throw an error with the specified code text and error message
 					jsonParser.w("/json/Code");
-					string code = AttributeMatcher.Ne(jsonParser.p(), true);
+					string code = AttributeMatcher.DecodeEscapes(jsonParser.p(), true);
 
 					jsonParser.w("/json/Message");
-					string errorMessage = AttributeMatcher.Ne(jsonParser.p(), true);
+					string errorMessage = AttributeMatcher.DecodeEscapes(jsonParser.p(), true);
 
 					throw DynamoDbErrorMessages.CreateException(code, errorMessage);
 				}
@@ -151,16 +151,16 @@ namespace SharePointConnector
 					//If there was no error message, then this ouput is valid and can be set
 					//in our connection 
 					jsonParser.w("/json/AccessKeyId");
-					accessKeyId = AttributeMatcher.Ne(jsonParser.p(), true);
+					accessKeyId = AttributeMatcher.DecodeEscapes(jsonParser.p(), true);
 
 					jsonParser.w("/json/SecretAccessKey");
-					secretAccessKey = AttributeMatcher.Ne(jsonParser.p(), true);
+					secretAccessKey = AttributeMatcher.DecodeEscapes(jsonParser.p(), true);
 
 					jsonParser.w("/json/Token");
-					token = AttributeMatcher.Ne(jsonParser.p(), true);
+					token = AttributeMatcher.DecodeEscapes(jsonParser.p(), true);
 
 					jsonParser.w("/json/Expiration");
-					expiration = AttributeMatcher.Ne(jsonParser.p(), true);
+					expiration = AttributeMatcher.DecodeEscapes(jsonParser.p(), true);
 				}
 			}
 			else

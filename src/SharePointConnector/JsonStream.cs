@@ -206,7 +206,7 @@ namespace SharePointConnector {
             currentValue = c;
           }
           else {
-            currentValue = AttributeMatcher.Ne(c, true);
+            currentValue = AttributeMatcher.DecodeEscapes(c, true);
           }
         }
         else {

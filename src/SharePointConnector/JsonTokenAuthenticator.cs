@@ -71,7 +71,7 @@ namespace SharePointConnector
 				reader.SetText(text);
 				reader.U();
 				reader.w("/json/data");
-				result = AttributeMatcher.Ne(reader.p(), true);
+				result = AttributeMatcher.DecodeEscapes(reader.p(), true);
 			}
 			finally
 			{
@@ -98,7 +98,7 @@ namespace SharePointConnector
 				reader.SetText(text);
 				reader.U();
 				reader.w("/json/access_token");
-				result = AttributeMatcher.Ne(reader.p(), true);
+				result = AttributeMatcher.DecodeEscapes(reader.p(), true);
 			}
 			finally
 			{

@@ -63,11 +63,11 @@ namespace SharePointConnector
 				throw GoogleAuthMessages.CreateException("GetOAuthAccessTokenException","The JWT key file must contain a type, a private_key and a client_email.");
 			}
 			reader.w("/json/type");
-			string type=AttributeMatcher.Ne(reader.p(),true);
+			string type=AttributeMatcher.DecodeEscapes(reader.p(),true);
 			reader.w("/json/private_key");
-			string privateKey=AttributeMatcher.Ne(reader.p(),true);
+			string privateKey=AttributeMatcher.DecodeEscapes(reader.p(),true);
 			reader.w("/json/client_email");
-			string clientEmail=AttributeMatcher.Ne(reader.p(),true);
+			string clientEmail=AttributeMatcher.DecodeEscapes(reader.p(),true);
 			if(AttributeMatcher.IsNullOrEmpty(type)||AttributeMatcher.IsNullOrEmpty(privateKey)||AttributeMatcher.IsNullOrEmpty(clientEmail))
 			{
 				throw GoogleAuthMessages.CreateException("GetOAuthAccessTokenException","The JWT key file must contain a type, a private_key and a client_email.");

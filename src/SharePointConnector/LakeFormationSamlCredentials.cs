@@ -99,7 +99,7 @@ namespace SharePointConnector
 			if (aJSONParser.y(aPath))
 			{
 				aJSONParser.w(aPath);
-				return (AttributeMatcher.Ne(aJSONParser.p(), true));
+				return (AttributeMatcher.DecodeEscapes(aJSONParser.p(), true));
 			}
 
 			throw new ConnectorException("500", anErrorMessage);

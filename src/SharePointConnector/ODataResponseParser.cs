@@ -134,7 +134,7 @@ internal class ODataResponseParser {
 		if (AttributeMatcher.EqualsIgnoreCase("null", value)) {
 			value = null;
 		} else {
-			value = AttributeMatcher.Ne(value, true);
+			value = AttributeMatcher.DecodeEscapes(value, true);
 		}
 		switch (state) {
 			case 1:

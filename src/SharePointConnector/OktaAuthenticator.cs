@@ -119,11 +119,11 @@ namespace SharePointConnector
 			try
 			{
 				reader.w("/json/sessionToken");
-				var text2 = AttributeMatcher.Ne(reader.p(), true);
+				var text2 = AttributeMatcher.DecodeEscapes(reader.p(), true);
 				reader.w("/json/expiresAt");
-				if (!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.Ne(reader.p(), true)))
+				if (!AttributeMatcher.IsNullOrEmpty(AttributeMatcher.DecodeEscapes(reader.p(), true)))
 				{
-					this.expiresAt = DateTimeValue2.G(AttributeMatcher.Ne(reader.p(), true));
+					this.expiresAt = DateTimeValue2.G(AttributeMatcher.DecodeEscapes(reader.p(), true));
 				}
 
 				return new OktaAuthenticator.SessionState(null, text2);
@@ -133,7 +133,7 @@ namespace SharePointConnector
 			}
 
 			reader.w("/json/stateToken");
-			var state = new OktaAuthenticator.SessionState(AttributeMatcher.Ne(reader.p(), true), null);
+			var state = new OktaAuthenticator.SessionState(AttributeMatcher.DecodeEscapes(reader.p(), true), null);
 			this.ReadFactors(state, reader);
 			this.ReadPolicies(state, reader);
 			return state;
@@ -191,21 +191,21 @@ namespace SharePointConnector
 					i,
 					"]/provider"
 				}));
-				var text = AttributeMatcher.Ne(reader.p(), true);
+				var text = AttributeMatcher.DecodeEscapes(reader.p(), true);
 				reader.w(string.Concat(new object[]
 				{
 					"/json/_embedded/factors/[",
 					i,
 					"]/factorType"
 				}));
-				var text2 = AttributeMatcher.Ne(reader.p(), true);
+				var text2 = AttributeMatcher.DecodeEscapes(reader.p(), true);
 				reader.w(string.Concat(new object[]
 				{
 					"/json/_embedded/factors/[",
 					i,
 					"]/_links/verify/href"
 				}));
-				var text3 = AttributeMatcher.Ne(reader.p(), true);
+				var text3 = AttributeMatcher.DecodeEscapes(reader.p(), true);
 				state.factors.Add(new OktaAuthenticator.MfaFactor(text, text2, text3));
 			}
 		}
@@ -220,7 +220,7 @@ namespace SharePointConnector
 				{
 					reader.w("/json/_embedded/policy/[" + i + "]/");
 					var text = reader.o();
-					var text2 = AttributeMatcher.Ne(reader.p(), true);
+					var text2 = AttributeMatcher.DecodeEscapes(reader.p(), true);
 					state.policies.MI(text, text2);
 				}
 			}
@@ -262,14 +262,14 @@ namespace SharePointConnector
 				reader.U();
 				if (reader.y("/json/status"))
 				{
-					if (AttributeMatcher.EqualsIgnoreCase(AttributeMatcher.Ne(reader.p(), true), "MFA_CHALLENGE"))
+					if (AttributeMatcher.EqualsIgnoreCase(AttributeMatcher.DecodeEscapes(reader.p(), true), "MFA_CHALLENGE"))
 					{
 						throw LocalizedErrors.CreateException("[OKTA MFA Login]", "MFA challenge initiated. We could not retrieve an access token, but we have executed a request for your MFA code. Please check your MFA device, extract the pass code and re-initiate the connection with pass code provided via MFAPassCode connection property.");
 					}
 
 					if (reader.y("/json/sessionToken"))
 					{
-						result = AttributeMatcher.Ne(reader.p(), true);
+						result = AttributeMatcher.DecodeEscapes(reader.p(), true);
 					}
 				}
 

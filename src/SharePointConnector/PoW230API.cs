@@ -588,7 +588,7 @@ namespace SharePointConnector
                 }
                 else if (TokenReader.y() == 2)
                 {
-                    CurrentValue = AttributeMatcher.Ne(value, true);
+                    CurrentValue = AttributeMatcher.DecodeEscapes(value, true);
                 }
                 else
                 {
