@@ -104,7 +104,7 @@ namespace SharePointConnector
 
 			string path = r.jlu("name");
 
-			string[] split = AttributeMatcher.In(path, true, "/");
+			string[] split = AttributeMatcher.Split(path, true, "/");
 			string name = split[split.Length - 1];
 
 			long lastmodifiedTime = -1;

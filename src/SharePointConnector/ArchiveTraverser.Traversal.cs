@@ -21,7 +21,7 @@ namespace SharePointConnector
 		/// </summary>
 		public void ProcessRequest(RequestDescriptor request)
 		{
-			string[] segments = AttributeMatcher.In(request.GetUri(), true, this.PathSeparator);
+			string[] segments = AttributeMatcher.Split(request.GetUri(), true, this.PathSeparator);
 			// On non-Windows local paths, splitting drops the leading root, so an empty first
 			// segment restores the "/" when the path is rebuilt.
 			if (!AttributeMatcher.o().Equals("Windows") && !this.IsRemote)

@@ -178,17 +178,17 @@ namespace SharePointConnector {
     public static string DX(string format, params string[] args) { return string.Format(CultureInfo.InvariantCulture, format, args); }
     public static string Format(string format, params object[] args) { return string.Format(CultureInfo.InvariantCulture, format, args); }
     public static string DM(string format, params object[] args) { return Format(format, args); }
-    public static string[] NZ(string s, string separator) {
+    public static string[] Split(string s, string separator) {
       if (s == null) return new string[0];
       return s.Split(new string[] { separator }, StringSplitOptions.None);
     }
-    public static string[] In(string s, bool removeEmpty, string separator) {
+    public static string[] Split(string s, bool removeEmpty, string separator) {
       if (s == null) return new string[0];
       return s.Split(new string[] { separator }, removeEmpty ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
     }
-    public static string[] IG(string s, bool removeEmpty, char separator) { return In(s, removeEmpty, separator.ToString()); }
+    public static string[] Split(string s, bool removeEmpty, char separator) { return Split(s, removeEmpty, separator.ToString()); }
     public static string[] Split(string s, bool removeEmpty, string separator, bool trim) {
-      string[] parts = In(s, removeEmpty, separator);
+      string[] parts = Split(s, removeEmpty, separator);
       if (trim) for (int i = 0; i < parts.Length; i++) parts[i] = parts[i].Trim();
       return parts;
     }
@@ -202,7 +202,7 @@ namespace SharePointConnector {
     }
     /// <summary>Splits "a=1;b;c=3" into names and values (a value is null when the entry has none).</summary>
     public static void JV(string text, ObjectList names, ObjectList values) {
-      foreach (string entry in In(text, true, ";")) {
+      foreach (string entry in Split(text, true, ";")) {
         int eq = entry.IndexOf('=');
         names.Add(eq < 0 ? entry : entry.Substring(0, eq));
         values.Add(eq < 0 ? null : entry.Substring(eq + 1));

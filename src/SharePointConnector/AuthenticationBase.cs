@@ -269,7 +269,7 @@ namespace SharePointConnector
 				bool flag = false;
 				// The value is compared with each comma-separated allowed entry; a null list
 				// allows any value.
-				foreach (string text in AttributeMatcher.NZ(allowedValues, ","))
+				foreach (string text in AttributeMatcher.Split(allowedValues, ","))
 				{
 					flag = flag || AttributeMatcher.EqualsIgnoreCase(text, url);
 				}

@@ -448,7 +448,7 @@ namespace SharePointConnector {
       for(int value = 0; value < valueCount; value++) {
         reader.Select(root + "/Assertion/AttributeStatement/[" + (statement + 1) + "]/[" + (value + 1) + "]");
         string text = reader.h();
-        string[] parts = AttributeMatcher.NZ(text, ",");
+        string[] parts = AttributeMatcher.Split(text, ",");
         if(parts == null || parts.Length != 2) {
           throw new ConnectorException("AmazonAdoUtilsV2", "Getting Arn failed. The Arn format is incorrect. arns:" + text);
         }

@@ -514,7 +514,7 @@ namespace SharePointConnector
         private static string CanonicalizeQuery(string query)
         {
             TextBuffer sb = new TextBuffer();
-            string[] pairs = AttributeMatcher.IG(query, true, '&');
+            string[] pairs = AttributeMatcher.Split(query, true, '&');
             ItemList<string> sorted = new ItemList<string>();
             int i;
             foreach (string pair in pairs)
@@ -616,7 +616,7 @@ namespace SharePointConnector
                 // amazonaws is third from the end instead.
                 string hostPart = StringHelper.f(url, offset);
                 int hostEnd = hostPart.IndexOfAny(new char[] { '/', '?' });
-                string[] parts = AttributeMatcher.NZ(hostEnd == -1 ? hostPart : hostPart.Substring(0, hostEnd), ".");
+                string[] parts = AttributeMatcher.Split(hostEnd == -1 ? hostPart : hostPart.Substring(0, hostEnd), ".");
                 if (parts.Length < 4)
                 {
                     throw new ParseException("AmazonUtils", "If access key and secret key are set, you must set URI to a valid AWS Service Endpoint. http(s)://<service name>.<region name>.amazonaws.com(/<endpoint>)");

@@ -156,9 +156,9 @@ return parameters;
 int queryStart = url.IndexOf('?');
 if(queryStart > -1) {
 url = StringHelper.f(url, queryStart + 1);
-foreach (String pair in AttributeMatcher.IG(url, true, '&')) {
+foreach (String pair in AttributeMatcher.Split(url, true, '&')) {
 if(pair.IndexOf('=') > -1) {
-String[] parts = AttributeMatcher.IG(pair, true, '=');
+String[] parts = AttributeMatcher.Split(pair, true, '=');
 parameters.Add(new NameValuePair2(AttributeMatcher.Dl(parts[0].ToLower()), AttributeMatcher.Dl(parts[1])));
 }
 }

@@ -171,7 +171,7 @@ namespace SharePointConnector
 		private RequestDescriptor SearchNode(RequestDescriptor node)
 		{
 			String parentFolderID = null;
-			String[] path = AttributeMatcher.In(node.GetUri(), true, "/");
+			String[] path = AttributeMatcher.Split(node.GetUri(), true, "/");
 
 			ItemList<NameValuePair2> urlParameters = new ItemList<NameValuePair2>();
 
@@ -272,7 +272,7 @@ namespace SharePointConnector
 		private RequestDescriptor manualItemResolution(String parentFolderID, RequestDescriptor node)
 		{
 			String currentID = AttributeMatcher.Coalesce(parentFolderID, "0");
-			String[] path = AttributeMatcher.In(node.GetUri(), true, "/");
+			String[] path = AttributeMatcher.Split(node.GetUri(), true, "/");
 			RequestDescriptor matchedItem;
 
 			int index = 0;

@@ -50,7 +50,7 @@ namespace SharePointConnector
 			settings.cB("authscheme", anAwsConnection.GetConnectionProperty("authscheme"));
 
 			string aUserPoolId = settings.jlu("AwsUserPoolId");
-			string[] userPoolIdSplit = AttributeMatcher.In(aUserPoolId, true, "_");
+			string[] userPoolIdSplit = AttributeMatcher.Split(aUserPoolId, true, "_");
 			if (userPoolIdSplit.Length < 2) {
 				throw new ConnectorException("Connection", "User Pool Id must match the following format region_id, for example us-east-1_00000000");
 			}
@@ -446,7 +446,7 @@ namespace SharePointConnector
 			string credsToken = connection.GetConnectionProperty("_persist_credentialstoken");
 			if (credsToken.Length > 0)
 			{
-				string[] values = AttributeMatcher.IG(credsToken, true, ';');
+				string[] values = AttributeMatcher.Split(credsToken, true, ';');
 				foreach(var v in values){
 					string aKey = StringHelper.f(v, 0, v.IndexOf('='));
 					string aValue = StringHelper.f(v, v.IndexOf('=') + 1);

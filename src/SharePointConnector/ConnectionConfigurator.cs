@@ -412,7 +412,7 @@ namespace SharePointConnector
 			ItemList<string> SensitiveURLParams;
 			if (!AttributeMatcher.IsNullOrEmpty(p_conn.GetProperty("sensitiveurlparams")))
 			{
-				SensitiveURLParams = AttributeMatcher.yX(AttributeMatcher.NZ(p_conn.GetProperty("sensitiveurlparams"), ","));
+				SensitiveURLParams = AttributeMatcher.yX(AttributeMatcher.Split(p_conn.GetProperty("sensitiveurlparams"), ","));
 			}
 			else
 			{

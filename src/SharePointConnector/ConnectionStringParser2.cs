@@ -145,7 +145,7 @@ internal class ConnectionStringParser2
 		{
 			// The scheme is optional; without "://" the whole string is treated as path and query.
 			string text = connectionString.Contains("://") ? StringHelper.f(connectionString, connectionString.IndexOf("://") + 3) : connectionString;
-			string[] parts = AttributeMatcher.In(text, true, "?");
+			string[] parts = AttributeMatcher.Split(text, true, "?");
 			if (parts.Length != 0)
 			{
 				ConnectionStringParser2.ParseUrlAndPath(parts[0], properties);
@@ -158,12 +158,12 @@ internal class ConnectionStringParser2
 			}
 			if (parts.Length > 1)
 			{
-				string[] pairs = AttributeMatcher.In(parts[1], true, "&");
+				string[] pairs = AttributeMatcher.Split(parts[1], true, "&");
 				for (int i = 0; i < pairs.Length; i++)
 				{
 					// Each pair must contain "=". A pair without a value makes pair[1] fail, and
 					// the catch below reports the whole string as invalid.
-					string[] pair = AttributeMatcher.NZ(pairs[i], "=");
+					string[] pair = AttributeMatcher.Split(pairs[i], "=");
 					properties.MI(pair[0].ToLower(), pair[1]);
 				}
 			}
@@ -443,7 +443,7 @@ internal class ConnectionStringParser2
 			relative = node.GetFileName();
 		}
 		string separator = (node.GetStorageType() == StorageKind.LOCAL) ? ConfigFile.e() : "/";
-		string[] segments = AttributeMatcher.In(relative, !isKnownType, separator);
+		string[] segments = AttributeMatcher.Split(relative, !isKnownType, separator);
 		int depth = segments.Length - 1;
 		// A trailing separator on a folder uri would count one level too many.
 		if (isKnownType && ConnectionStringParser2.EndsWithEmptySegment(segments))

@@ -46,7 +46,7 @@ namespace SharePointConnector
 
         if (!AttributeMatcher.IsNullOrEmpty(columnNames))
         {
-          names = AttributeMatcher.NZ(columnNames, ",");
+          names = AttributeMatcher.Split(columnNames, ",");
         }
 
         String columnFormats = context.GetInput("columnformats");
@@ -54,7 +54,7 @@ namespace SharePointConnector
 
         if (!AttributeMatcher.IsNullOrEmpty(columnFormats))
         {
-          formats = AttributeMatcher.NZ(columnFormats, ",");
+          formats = AttributeMatcher.Split(columnFormats, ",");
         }
 
         // Headers go into row 0, one per column; a format applies only where one is given at that

@@ -117,7 +117,7 @@ namespace SharePointConnector
 					string entryUri = this.CombinePath(parentUri, entryName);
 					// Depth grows by one for each separator in the entry name, e.g. "a\b\c.csv"
 					// adds 2.
-					int entryDepth = depth + AttributeMatcher.In(entryName, true, ConfigFile.e()).Length - 1;
+					int entryDepth = depth + AttributeMatcher.Split(entryName, true, ConfigFile.e()).Length - 1;
 					if (this.maxDepth < 0 || entryDepth <= this.maxDepth)
 					{
 						ArchiveTraverser.ArchiveType entryType = ArchiveTraverser.GetArchiveType(entryName);
@@ -216,7 +216,7 @@ namespace SharePointConnector
 						if (pastEnd || entryName.StartsWith(prefix.ToString()))
 						{
 							string entryUri = this.CombinePath(basePath, entryName);
-							int entryDepth = Math.Max(0, depth + AttributeMatcher.In(StringHelper.f(entryName, prefix.m()), true, ConfigFile.e()).Length - 1);
+							int entryDepth = Math.Max(0, depth + AttributeMatcher.Split(StringHelper.f(entryName, prefix.m()), true, ConfigFile.e()).Length - 1);
 							if (this.maxDepth < 0 || entryDepth <= this.maxDepth)
 							{
 								ArchiveTraverser.ArchiveType entryType = ArchiveTraverser.GetArchiveType(entryName);
@@ -264,7 +264,7 @@ namespace SharePointConnector
 		/// </summary>
 		private static string LastSegment(string path, string separator)
 		{
-			string[] segments = AttributeMatcher.In(path, true, separator);
+			string[] segments = AttributeMatcher.Split(path, true, separator);
 			return segments[segments.Length - 1];
 		}
 		/// <summary>

@@ -476,7 +476,7 @@ namespace SharePointConnector {
         }
 
         private static string ParseFileName(string val) {
-            return AttributeMatcher.Dl(AttributeMatcher.Replace(AttributeMatcher.NZ(AttributeMatcher.DA(val, ';')[2], "''")[1], "\"", ""));
+            return AttributeMatcher.Dl(AttributeMatcher.Replace(AttributeMatcher.Split(AttributeMatcher.DA(val, ';')[2], "''")[1], "\"", ""));
         }
 
         private static string SanitizeFileName(string value) {

@@ -239,8 +239,8 @@ namespace SharePointConnector
 
       if (!AttributeMatcher.IsNullOrEmpty(names))
       {
-        String[] nameParts = AttributeMatcher.NZ(names, ";");
-        String[] valueParts = AttributeMatcher.NZ(values, ";");
+        String[] nameParts = AttributeMatcher.Split(names, ";");
+        String[] valueParts = AttributeMatcher.Split(values, ";");
 
         // A value count smaller than the name count throws IndexOutOfRange when the values are
         // read.

@@ -165,7 +165,7 @@ namespace SharePointConnector {
 				string[] bm = new string[0];
 				string bn = c.GetInput("headernames");
 				if (!AttributeMatcher.IsNullOrEmpty(bn)) {
-					bm = AttributeMatcher.NZ(bn, ",");
+					bm = AttributeMatcher.Split(bn, ",");
 				}
 
 				// In a reported dimension, the last column must fall inside the header width.

@@ -89,7 +89,7 @@ namespace SharePointConnector {
 			}
 
 
-			string[] ao = AttributeMatcher.NZ(c.GetInput("internalcolumns"), ";");
+			string[] ao = AttributeMatcher.Split(c.GetInput("internalcolumns"), ";");
 			int[] ap = new int[ao.Length];
 			for (int bl = 0; bl < ap.Length; bl++) {
 				string bm = ao[bl];

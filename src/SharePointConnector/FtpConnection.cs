@@ -288,7 +288,7 @@ namespace SharePointConnector
 				if (AttributeMatcher.IsNullOrEmpty(ppath))
 					return;
 			}			
-			string[] dirs = AttributeMatcher.In(ppath,true,"/");
+			string[] dirs = AttributeMatcher.Split(ppath,true,"/");
 			TextBuffer t=new TextBuffer(ppath2);
 			foreach(string i in dirs)
 			{

@@ -22,7 +22,7 @@ namespace SharePointConnector {
 			string[] array4 = new string[0];
 			string value = c.GetInput("headernames");
 			if (! AttributeMatcher.IsNullOrEmpty(value)) {
-				array4 = AttributeMatcher.NZ(value, ",");
+				array4 = AttributeMatcher.Split(value, ",");
 			}
 			int num = 0;
 			while (num < columns.D()) {

@@ -198,7 +198,7 @@ namespace SharePointConnector {
 			if (AttributeMatcher.IsNullOrEmpty(path)) {
 				return null;
 			}
-			string firstSegment = AttributeMatcher.NZ(path, "/")[0];
+			string firstSegment = AttributeMatcher.Split(path, "/")[0];
 			using (ItemEnumerator<GoogleDriveResources.FolderNode> e = drives.v()) {
 				while (e.MoveNext()) {
 					GoogleDriveResources.FolderNode drive = e.Current;
@@ -554,7 +554,7 @@ namespace SharePointConnector {
 			/// </summary>
 			private GoogleDriveResources.FolderTree FindSubtree(string path) {
 				GoogleDriveResources.FolderTree subtree = null;
-				string[] segments = AttributeMatcher.NZ(path, "/");
+				string[] segments = AttributeMatcher.Split(path, "/");
 				int level = 0;
 				ItemList<GoogleDriveResources.FolderNode> queue = new ItemList<GoogleDriveResources.FolderNode>();
 				queue.Add(root);

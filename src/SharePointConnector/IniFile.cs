@@ -133,7 +133,7 @@ internal class IniFile
 
 		// Input is always decoded as UTF-8 and split on newline only, so a carriage return left at
 		// a line end is removed by the per-line trim.
-		string[] d = AttributeMatcher.In(AttributeMatcher.De(AttributeMatcher.T(a), "utf-8"), false, "\n");
+		string[] d = AttributeMatcher.Split(AttributeMatcher.De(AttributeMatcher.T(a), "utf-8"), false, "\n");
 		// The section to put all the entries in. Starts by pointing to the default top section.
 		IniSection e = c.sections.T(0);
 		for (int f = 0; f < d.Length; f++)

@@ -1046,7 +1046,7 @@ namespace SharePointConnector
         private string BuildItemPath(string path)
         {
             TextBuffer builder = new TextBuffer().jFF("root:");
-            string[] parts = AttributeMatcher.NZ(path.ToLower(), "/");
+            string[] parts = AttributeMatcher.Split(path.ToLower(), "/");
             for (int index = 0; index < parts.Length; index++)
             {
                 if (!AttributeMatcher.IsNullOrEmpty(parts[index]))

@@ -197,7 +197,7 @@ namespace SharePointConnector
 		
 		private string FindSharedDriveId(RequestDescriptor node)
 		{
-			string firstSegment = AttributeMatcher.NZ(node.GetUri(), "/")[0];
+			string firstSegment = AttributeMatcher.Split(node.GetUri(), "/")[0];
 			
 			ItemList<RequestDescriptor> sharedItems = ListSharedWithMe();
 			
@@ -261,7 +261,7 @@ namespace SharePointConnector
 		{
 			TextBuffer buffer = new TextBuffer().jFF("root:");
 			
-			foreach (string str in AttributeMatcher.NZ(path.ToLower(), "/")) {
+			foreach (string str in AttributeMatcher.Split(path.ToLower(), "/")) {
 				if (! AttributeMatcher.IsNullOrEmpty(str)) {
 					buffer.jFF("/").jFF(AttributeMatcher.DV(str));
 				}

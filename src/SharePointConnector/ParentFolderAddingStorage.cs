@@ -31,7 +31,7 @@ namespace SharePointConnector
             {
                 result.Add(f);
                 checkedDirs.Add(f.GetUri());
-                string[] fname_parts = AttributeMatcher.In(f.GetUri(),acc_fwd_slash,"/");
+                string[] fname_parts = AttributeMatcher.Split(f.GetUri(),acc_fwd_slash,"/");
                 if (fname_parts != null)
                 {
                     string path_till_now = "";

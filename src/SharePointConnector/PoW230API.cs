@@ -1128,7 +1128,7 @@ namespace SharePointConnector
         {
             try
             {
-                string[] segments = AttributeMatcher.IG(path, false, '/');
+                string[] segments = AttributeMatcher.Split(path, false, '/');
                 string text = value;
                 // Empty or null values skip both decoding and trimming.
                 if (!AttributeMatcher.IsNullOrEmpty(text))

@@ -261,7 +261,7 @@ namespace SharePointConnector
 			//format would look like "<UNKNOWN>=text/csv,<ALL>=text/plain,.PNG=image/png,.HTML=image/jpeg(G),.JPG=image/jpeg(G),.JPEG=image/jpeg(G),.GIF=image/gif,.TXT=text/plain,.HTM=text/html,.HTML=text/html"
 			if (!AttributeMatcher.IsNullOrEmpty(aContentTypesString))
 			{
-				foreach (string aString in AttributeMatcher.In(aContentTypesString, false, ","))
+				foreach (string aString in AttributeMatcher.Split(aContentTypesString, false, ","))
 				{
 					string[] tokens = StringHelper.D(aString, "=");
 					if (tokens.Length >= 2)

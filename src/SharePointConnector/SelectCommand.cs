@@ -132,8 +132,8 @@ namespace SharePointConnector {
 					i++;
 				}
 			} else {
-				columns = AttributeMatcher.NZ(context.GetInput("internalcolumns"), ";");
-				columnTypes = AttributeMatcher.NZ(context.GetInput("columntypes"), ";");
+				columns = AttributeMatcher.Split(context.GetInput("internalcolumns"), ";");
+				columnTypes = AttributeMatcher.Split(context.GetInput("columntypes"), ";");
 			}
 			string[] rtfColumns = ExcelCommandBase2.MapValues(columns, context.GetInput("rtfcolumns"), context.GetInput("rtfmappingcolumns"));
 			sheet.Rewind();

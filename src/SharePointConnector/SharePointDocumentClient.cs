@@ -825,7 +825,7 @@ namespace SharePointConnector {
                     if (!(AttributeMatcher.IsNullOrEmpty(docIdUrl)) && AttributeMatcher.Ia(docIdUrl, ", ", false)) {
                         // The field holds "url, id", so the first part is the URL and the second
                         // the ID.
-                        string[] parts = AttributeMatcher.NZ(docIdUrl, ", ");
+                        string[] parts = AttributeMatcher.Split(docIdUrl, ", ");
                         result.MI("DocumentIdUrl", parts[0]);
                         result.MI("DocumentId", parts[1]);
                     }

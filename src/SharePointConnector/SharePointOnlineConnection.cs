@@ -362,7 +362,7 @@ namespace SharePointConnector {
 
 		protected internal void SendRequestWithPaths(string k,string m) {
 			if (!AttributeMatcher.IsNullOrEmpty(m)) {
-				foreach (string af in AttributeMatcher.NZ(m,";")) {
+				foreach (string af in AttributeMatcher.Split(m,";")) {
 					AddPath(af);
 				}
 			}
@@ -1101,7 +1101,7 @@ namespace SharePointConnector {
 				if (k.HasNoValue()) {
 					return SecurityCookies.GetText();
 				}
-				foreach (string m in AttributeMatcher.NZ(k.GetValueString(),";")) {
+				foreach (string m in AttributeMatcher.Split(k.GetValueString(),";")) {
 					int t = m.IndexOf('=');
 					if (t > 0) {
 						base.request.L(StringHelper.f(m,0,t),StringHelper.f(m,t + 1));	

@@ -36,7 +36,7 @@ namespace SharePointConnector
                     separator = text.IndexOf("!");
                 }
                 string sheetName = SheetUtils.UnquoteSheetName(StringHelper.f(text, 0, separator));
-                string[] parts = AttributeMatcher.NZ(StringHelper.f(text, separator + 1), ":");
+                string[] parts = AttributeMatcher.Split(StringHelper.f(text, separator + 1), ":");
                 int[] start = new int[2];
                 int startPart = 0;
                 int endPart = 1;

@@ -247,7 +247,7 @@ namespace SharePointConnector
         /// </summary>
         public static int[] ParseDimension(string dimension)
         {
-            string[] parts = AttributeMatcher.NZ(dimension, ":");
+            string[] parts = AttributeMatcher.Split(dimension, ":");
             int[] start = new int[]
             {
                 1,

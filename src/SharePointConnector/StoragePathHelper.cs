@@ -16,7 +16,7 @@ namespace SharePointConnector
 			{
 				return new string[]{ uri };
 			}
-			string[] include = AttributeMatcher.NZ(AttributeMatcher.Coalesce(connectionProps.jlu("IncludeFiles"), "").ToLower(), ",");
+			string[] include = AttributeMatcher.Split(AttributeMatcher.Coalesce(connectionProps.jlu("IncludeFiles"), "").ToLower(), ",");
 			char _fileSeparator = (uri.IndexOf('/', 1) > 0) ? '/' : '\\';
 			if (hasExtension)
 			{
@@ -76,11 +76,11 @@ namespace SharePointConnector
 						basePath = basePath.Substring(0, ci);
 						if (!fileNameFilter.Equals(fileSeparator.ToString() + ""))
 						{
-							subdirs = AttributeMatcher.IG(uri.Substring(ci + 1, fileNameIndex - ci - 1), true, _fileSeparator);
+							subdirs = AttributeMatcher.Split(uri.Substring(ci + 1, fileNameIndex - ci - 1), true, _fileSeparator);
 						}
 						else
 						{
-							subdirs = AttributeMatcher.IG(uri.Substring(ci + 1), true, _fileSeparator);
+							subdirs = AttributeMatcher.Split(uri.Substring(ci + 1), true, _fileSeparator);
 						}
 					}
 					else if (!isDir && fileNameFilter.IndexOf(fileSeparator) >= 0)
@@ -483,7 +483,7 @@ namespace SharePointConnector
 			{
 				client.Release();
 			}
-			return FilterListing(AttributeMatcher.NZ(include, ","), filesList, GetRootPrefix(uri));
+			return FilterListing(AttributeMatcher.Split(include, ","), filesList, GetRootPrefix(uri));
 		}
 
 		public static string[] FilterListing(string[] include, ItemList<string> filesList, string baseDSN)
@@ -571,7 +571,7 @@ namespace SharePointConnector
 		{
 			string uriseparator = p.jlu("uriseparator");
 			string path = AttributeMatcher.Replace(p.jlu("URI"), ConfigFile.e(), "/");
-			string[] uripart = (!AttributeMatcher.IsNullOrEmpty(uriseparator)) ? AttributeMatcher.NZ(path, uriseparator) : new string[1]
+			string[] uripart = (!AttributeMatcher.IsNullOrEmpty(uriseparator)) ? AttributeMatcher.Split(path, uriseparator) : new string[1]
 			{
 				path
 			};

@@ -28,7 +28,7 @@ namespace SharePointConnector {
 			}
 			if (!AttributeMatcher.IsNullOrEmpty(this.tags)) {
 				// Tags are given as a comma-separated string and are sent as an indexed array.
-				tagList = AttributeMatcher.NZ(this.tags, ",");
+				tagList = AttributeMatcher.Split(this.tags, ",");
 			}
 			BoxRequest request = new BoxRequest(context);
 			request.SetMethod("PUT");

@@ -130,9 +130,9 @@ namespace SharePointConnector
 
         if (!AttributeMatcher.IsNullOrEmpty(list))
         {
-          foreach (var entry in AttributeMatcher.NZ(list, ";"))
+          foreach (var entry in AttributeMatcher.Split(list, ";"))
           {
-            String[] parts = AttributeMatcher.NZ(entry, "=");
+            String[] parts = AttributeMatcher.Split(entry, "=");
 
             // Names whose target contains "#REF!" are dropped.
             if (parts.Length == 2 && !parts[1].Contains("#REF!"))

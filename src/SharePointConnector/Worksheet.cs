@@ -2773,7 +2773,7 @@ namespace SharePointConnector
          private RangeSet ParseRanges(Worksheet sheet, string reference)
          {
             RangeSet result = new RangeSet(sheet);
-            foreach (string part in AttributeMatcher.IG(reference, true, ' '))
+            foreach (string part in AttributeMatcher.Split(reference, true, ' '))
             {
                CellRange2 range = new CellRange2(0, 0);
                CellRange2.ParseReference(part, range);

@@ -54,7 +54,7 @@ namespace SharePointConnector
 			{
 				path = path.Replace("[0]", "");
 			}
-			string[] array = AttributeMatcher.NZ(path, "/");
+			string[] array = AttributeMatcher.Split(path, "/");
 			path = "";
 			for (int i = 0; i < array.Length; i++)
 			{

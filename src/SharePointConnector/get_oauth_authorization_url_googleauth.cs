@@ -184,7 +184,7 @@ namespace SharePointConnector
 				else if (!AttributeMatcher.IsNullOrEmpty(this.allowedValues))
 				{
 					bool find = false;
-					IEnumerator<string> it = ((IEnumerable<string>)AttributeMatcher.In(this.allowedValues, true, ",")).GetEnumerator();
+					IEnumerator<string> it = ((IEnumerable<string>)AttributeMatcher.Split(this.allowedValues, true, ",")).GetEnumerator();
 					while (it.MoveNext())
 					{
 						string eligibleValue = it.Current;

@@ -375,7 +375,7 @@ namespace SharePointConnector {
                         return false;
                     }
 
-                    string[] cells = AttributeMatcher.NZ(StringHelper.f(reference, separator + 1), ":");
+                    string[] cells = AttributeMatcher.Split(StringHelper.f(reference, separator + 1), ":");
                     if (cells.Length == 2)
                     {
                         SheetUtils.ParseCellRef(cells[0]);
