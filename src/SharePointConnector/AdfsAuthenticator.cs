@@ -43,7 +43,7 @@ namespace SharePointConnector
 			request.s(null);
 			request.SetContentType("application/x-www-form-urlencoded");
 			request.SetUrl(this.GetLoginUrl());
-			request.Ky(1);
+			request.SetRedirectMode(1);
 			request.Ki(true);
 			request.TM().Add("Password");
 			var call = new HttpCall(request, false);
@@ -93,11 +93,11 @@ namespace SharePointConnector
 
 		private string SendNegotiateRequest(HttpRequest request)
 		{
-			request.Ky(1);
+			request.SetRedirectMode(1);
 			request.y("Negotiate");
-			request.mo("Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 10.0; WOW64; Trident/7.0; .NET4.0C; .NET4.0E)");
-			request.KR("UsePlatformSecurityAPI=" + AttributeMatcher.Dy(AttributeMatcher.ToBoolean(this.connection.GetConnectionProperty("UsePlatformSecurityAPI"), true)));
-			request.KR("PreAuthenticate=true");
+			request.SetUserAgent("Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 10.0; WOW64; Trident/7.0; .NET4.0C; .NET4.0E)");
+			request.AddOption("UsePlatformSecurityAPI=" + AttributeMatcher.Dy(AttributeMatcher.ToBoolean(this.connection.GetConnectionProperty("UsePlatformSecurityAPI"), true)));
+			request.AddOption("PreAuthenticate=true");
 			var call = new HttpCall(request, false);
 			string result;
 			try

@@ -147,7 +147,7 @@ namespace SharePointConnector
 			request.ApplySettings("", p.BuildUrl());
 			// Turns off automatic redirects so that the 307 and its location header reach this
 			// code.
-			request.settings.Ky(0);
+			request.settings.SetRedirectMode(0);
 			try
 			{
 				request.ExecuteWithHandling("post");

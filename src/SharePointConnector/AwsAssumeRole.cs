@@ -15,7 +15,7 @@ namespace SharePointConnector
             HttpCall call = new HttpCall(request);
             JsonNodeBuilder settings = a.CreateInput();
             AttributeMatcher.JT(settings, AmazonErrorPaths.ErrorMessageXPaths, AmazonErrorPaths.ErrorCodeXPaths);
-            request.Kw(settings);
+            request.AddErrorPaths(settings);
             string text;
             // When the given region has no key of its own, it is resolved to one before building
             // the endpoint and signature.
@@ -35,7 +35,7 @@ namespace SharePointConnector
             // come from this one value.
             DateTimeValue2 date = DateTimeValue2.D();
             request.AddHeader("x-amz-date", date.jSI("yyyyMMdd'T'HHmmssZ"));
-            string text5 = AwsRegionMapper.BuildAuthorizationHeader("sts", a.GetInput("AccessKey"), a.GetInput("SecretKey"), date, text, "GET", text4, "", request.yj());
+            string text5 = AwsRegionMapper.BuildAuthorizationHeader("sts", a.GetInput("AccessKey"), a.GetInput("SecretKey"), date, text, "GET", text4, "", request.GetHeaders());
             request.s(text5);
             request.SetUrl(text4);
             // The security token header is added after signing.

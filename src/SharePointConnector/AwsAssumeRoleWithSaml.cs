@@ -23,7 +23,7 @@ namespace SharePointConnector
             HttpRequest request = new HttpRequest(c, a.GetLogger());
             request.f("application/xml");
             request.SetContentType("application/x-www-form-urlencoded; charset=utf-8");
-            request.Kw(errorSettings);
+            request.AddErrorPaths(errorSettings);
             HttpCall call = new HttpCall(request);
             // Parameters are sent as a form-encoded POST body instead of a query string.
             try {

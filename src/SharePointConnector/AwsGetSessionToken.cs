@@ -15,7 +15,7 @@ namespace SharePointConnector
             HttpCall call = new HttpCall(request);
             JsonNodeBuilder settings = a.CreateInput();
             AttributeMatcher.JT(settings, AmazonErrorPaths.ErrorMessageXPaths, AmazonErrorPaths.ErrorCodeXPaths);
-            request.Kw(settings);
+            request.AddErrorPaths(settings);
             string text;
             if (AttributeMatcher.IsNullOrEmpty(AwsRegionMapper.ToRegionKey(a.GetInput("Region")))) {
                 text = AwsRegionMapper.ResolveRegion(a.GetInput("Region"));
@@ -28,7 +28,7 @@ namespace SharePointConnector
             // The timestamp signs the request and goes in x-amz-date, so both use this one value.
             DateTimeValue2 date = DateTimeValue2.D();
             request.AddHeader("x-amz-date", date.jSI("yyyyMMdd'T'HHmmssZ"));
-            string text3 = AwsRegionMapper.BuildAuthorizationHeader("sts", a.GetInput("AccessKey"), a.GetInput("SecretKey"), date, text, "GET", text2, "", request.yj());
+            string text3 = AwsRegionMapper.BuildAuthorizationHeader("sts", a.GetInput("AccessKey"), a.GetInput("SecretKey"), date, text, "GET", text2, "", request.GetHeaders());
             request.s(text3);
             request.SetUrl(text2);
             string response = new HttpResponseReader().D(call, "GET");

@@ -12,7 +12,7 @@ public static HttpRequest CreateAuthorizedRequest(EvdeFen.Sql.IDataConnection co
 HttpRequest request = new HttpRequest(input, connection.GetLogger());
 request.SetUrl(url);
 request.SetContentType(null);
-request.mD(10000000);
+request.SetTimeoutMillis(10000000);
 String authScheme = connection.GetConnectionProperty("authscheme");
 String token = input.jlu("token");
 String accessKey = input.jlu("AccessKey");

@@ -359,7 +359,7 @@ namespace SharePointConnector
 			errorInfoLocations.MI("errorcodepath", new string[] { "/json/code" });
 			errorInfoLocations.MI("errormessagepath", new string[] { "/json/message" });
 
-			request.Ko(errorInfoLocations);
+			request.AddErrorPaths(errorInfoLocations);
 
 			tlsc = new HttpCall(request);
 

@@ -50,7 +50,7 @@ namespace SharePointConnector
 			request.ApplySettings("", parameters.BuildUrl());
 
 			// make sure there is no auto redirect.
-			request.settings.Ky(0);
+			request.settings.SetRedirectMode(0);
 			try
 			{
 				request.ExecuteWithHandling("put");

@@ -179,9 +179,9 @@ namespace SharePointConnector
 			m.s("Bearer " + token);
 			if (download)
 			{
-				// Download requests raise the limit passed to mD and use the fixed download
+				// Download requests raise the limit passed to SetTimeoutMillis and use the fixed download
 				// endpoint; the file path is then sent in Dropbox-API-Arg.
-				m.mD(10000000);
+				m.SetTimeoutMillis(10000000);
 				m.SetUrl("https://content.dropboxapi.com/2/files/download");
 			} else
 			{
@@ -190,7 +190,7 @@ namespace SharePointConnector
 			ValueMap<string,string[]> errorpaths=new ValueMap<string,string[]>();
 			errorpaths.MI("errorcodepath",new string[]{"/json/error/.tag","/json/error/path/.tag"});
             errorpaths.MI("errormessagepath", new string[] {"/json/error_summary"});								
-			m.Ko(errorpaths);
+			m.AddErrorPaths(errorpaths);
 			if (AttributeMatcher.ToBoolean(session.GetProperty("IncludeTeamResources"), false))
             {
                 // With team resources on, paths resolve against the team root namespace instead of

@@ -44,7 +44,7 @@ namespace SharePointConnector
 		public void SetBody(byte[] body)
 		{
 			ItemList<string> messagePaths = request == null ? new ItemList<string>() : request.GetErrorPaths();
-			ItemList<string> codePaths = request == null ? new ItemList<string>() : request.yM();
+			ItemList<string> codePaths = request == null ? new ItemList<string>() : request.GetErrorCodePaths();
 			errorMessage = HttpCall.FindValue(body, messagePaths) ?? "";
 			errorCode = HttpCall.FindValue(body, codePaths) ?? "";
 			if (AttributeMatcher.IsNullOrEmpty(errorMessage) && includeBody && body != null)

@@ -369,7 +369,7 @@ namespace SharePointConnector {
             client.f("*/*");
             client.AddHeader("Expect", "100-Continue");
             client.AddHeader("Proxy-Connection", "Keep-Alive");
-            client.KR("CloseStreamAfterTransfer=FALSE");
+            client.AddOption("CloseStreamAfterTransfer=FALSE");
 
             string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.IsNullOrEmpty(asUserId)) {
@@ -404,7 +404,7 @@ namespace SharePointConnector {
                     resp = this;
                 }
             }
-            client.xx(this.stream);
+            client.SetOutputStream(this.stream);
             // Set up the connection
             this.connection = new HttpCall(client);
             // Set up the request handler

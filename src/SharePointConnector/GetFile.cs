@@ -67,7 +67,7 @@ namespace SharePointConnector
 			// string is produced.
 			if (parameters.GetFileStream() != null)
 			{ // was there an output stream provided
-				request.settings.xx(parameters.GetFileStream());
+				request.settings.SetOutputStream(parameters.GetFileStream());
 				httpRequest = true;
 			}
 

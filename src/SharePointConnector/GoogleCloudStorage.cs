@@ -26,7 +26,7 @@ namespace SharePointConnector {
 			HttpRequest request = new HttpRequest(settings.GetProperties(), settings.GetLogger());
 			httpCall = new HttpCall(request);
 			request.s("Bearer " + settings.GetProperty("token"));
-			request.mD(10000000);
+			request.SetTimeoutMillis(10000000);
 			request.SetUrl(url);
 			httpCall.f(responseHandler);
 			httpCall.L();

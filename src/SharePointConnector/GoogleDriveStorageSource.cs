@@ -206,8 +206,8 @@ namespace SharePointConnector {
 			request.SetUrl("https://www.googleapis.com/drive/v3" + path);
 			request.s("Bearer " + properties.jlu("token"));
 			request.SetContentType("application/json");
-			request.Kf("/json/error/message");
-			request.Kl("/json/error/code");
+			request.AddErrorMessagePath("/json/error/message");
+			request.AddErrorCodePath("/json/error/code");
 			return request;
 		}
 	}

@@ -96,7 +96,7 @@ namespace SharePointConnector
 			// check if it is a Kerberos authenticated request.
 			if (AttributeMatcher.EqualsIgnoreCase(base.context.GetInput("AuthScheme"), "Negotiate") || AttributeMatcher.EqualsIgnoreCase(base.context.GetInput("AuthScheme"), "Kerberos"))
 			{
-				settings.xN(true);
+				settings.SetKerberos(true);
 			}
 
 		}

@@ -59,7 +59,7 @@ namespace SharePointConnector
         /// <summary>The stream the reply body goes to; a listener may set it when the headers arrive.</summary>
         public void yf(ByteSource2 stream)
         {
-            request.xx(stream);
+            request.SetOutputStream(stream);
         }
 
         // Body.
@@ -178,7 +178,7 @@ namespace SharePointConnector
             Encoding encoding = Encoding.UTF8;
             try
             {
-                encoding = Encoding.GetEncoding(request.G());
+                encoding = Encoding.GetEncoding(request.GetCharset());
             }
             catch (ArgumentException)
             {
@@ -316,11 +316,11 @@ namespace SharePointConnector
                     web.Credentials = new CredentialCache { { new Uri(request.GetUrl()), scheme, new NetworkCredential(request.GetUser(), request.GetPassword()) } };
                 }
             }
-            IDataValueProvider names = request.yj().K();
+            IDataValueProvider names = request.GetHeaders().K();
             while (names.HasValue())
             {
                 string name = (string) names.GetValue();
-                SetHeader(web, name, (string) request.yj().G(name));
+                SetHeader(web, name, (string) request.GetHeaders().G(name));
             }
             StringBuilder cookieHeader = new StringBuilder();
             IDataValueProvider cookieNames = request.GetCookies().K();
@@ -622,7 +622,7 @@ namespace SharePointConnector
         private string ErrorMessage(byte[] reply)
         {
             string message = FindValue(reply, request.GetErrorPaths());
-            string code = FindValue(reply, request.yM());
+            string code = FindValue(reply, request.GetErrorCodePaths());
             StringBuilder text = new StringBuilder("HTTP protocol error. ").Append(statusCode).Append(' ').Append(statusDescription);
             if (!AttributeMatcher.IsNullOrEmpty(message))
             {

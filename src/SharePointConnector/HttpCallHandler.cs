@@ -66,7 +66,7 @@ namespace SharePointConnector
 			charset = encoding;
 			// At first the decoder uses the request's encoding; a Content-Type charset in the
 			// response may replace it.
-			decoder = new StreamingDecoder(4096, request.G(), charset, this);
+			decoder = new StreamingDecoder(4096, request.GetCharset(), charset, this);
 		}
 
 		/// <summary>

@@ -60,8 +60,8 @@ namespace SharePointConnector
         {
             HttpRequest request = new HttpRequest();
             request.SetUrl(url);
-            request.mp(timeoutSeconds);
-            request.Ks(true);
+            request.SetTimeout(timeoutSeconds);
+            request.SetAcceptAnyStatus(true);
             request.xz(clientCert);
             request.mN(clientCertPassword);
             request.xU(proxyServer);

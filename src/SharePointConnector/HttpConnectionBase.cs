@@ -517,7 +517,7 @@ namespace SharePointConnector
             request.mx(clientCertType);
             if (!AttributeMatcher.IsNullOrEmpty(Option("UserAgent")))
             {
-                request.mo(Option("UserAgent"));
+                request.SetUserAgent(Option("UserAgent"));
             }
             Relay relay = new Relay(target as IChunkSink, WriteData, WriteMessage);
             HttpCall call = new HttpCall(request, followRedirects != 0 || AttributeMatcher.ParseInt(Option("FollowRedirects"), 0) != 0);

@@ -33,7 +33,7 @@ namespace SharePointConnector
             HttpRequest request = new HttpRequest(props.GetProperties(), DataTypeConverter.oL(props.GetContext()));
             request.SetUrl(requestParams.BuildUrl());
             request.SetContentType(null);
-            request.mD(10000000);
+            request.SetTimeoutMillis(10000000);
 
             HttpCall call = new HttpCall(request);
             call.f(handler);

@@ -128,7 +128,7 @@ namespace SharePointConnector
         /// <summary>
         /// The charset request bodies are written in and replies read with when they name none.
         /// </summary>
-        public string G()
+        public string GetCharset()
         {
             return charset;
         }
@@ -180,13 +180,13 @@ namespace SharePointConnector
         /// <summary>
         /// The redirect mode (0 never followed, 1 always, 2 within the same scheme).
         /// </summary>
-        public void Ky(int mode)
+        public void SetRedirectMode(int mode)
         {
             redirectMode = mode;
         }
 
         /// <summary>
-        /// The redirect mode set with Ky, -1 when none was set.
+        /// The redirect mode set with SetRedirectMode, -1 when none was set.
         /// </summary>
         public int GetRedirectMode()
         {
@@ -196,7 +196,7 @@ namespace SharePointConnector
         /// <summary>
         /// The HTTP status of the last reply to this request.
         /// </summary>
-        public int yE()
+        public int GetLastStatus()
         {
             return lastStatus;
         }
@@ -206,7 +206,7 @@ namespace SharePointConnector
             lastStatus = status;
         }
 
-        public void mH(bool value)
+        public void SetKeepAlive(bool value)
         {
             keepAlive = value;
         }
@@ -219,7 +219,7 @@ namespace SharePointConnector
         /// <summary>
         /// The request headers set so far (signers hash them).
         /// </summary>
-        public PropertyDictionary yj()
+        public PropertyDictionary GetHeaders()
         {
             return headers;
         }
@@ -249,7 +249,7 @@ namespace SharePointConnector
             return accept;
         }
 
-        public void mo(string value)
+        public void SetUserAgent(string value)
         {
             userAgent = value;
         }
@@ -268,7 +268,7 @@ namespace SharePointConnector
         }
 
         /// <summary>Kerberos: the user and password are sent with the Negotiate scheme.</summary>
-        public void xN(bool kerberos)
+        public void SetKerberos(bool kerberos)
         {
             if (kerberos)
             {
@@ -299,7 +299,7 @@ namespace SharePointConnector
         /// <summary>
         /// Timeout of one transfer in milliseconds.
         /// </summary>
-        public void mD(int millis)
+        public void SetTimeoutMillis(int millis)
         {
             timeoutMillis = millis;
         }
@@ -307,7 +307,7 @@ namespace SharePointConnector
         /// <summary>
         /// Timeout in seconds.
         /// </summary>
-        public void mp(int seconds)
+        public void SetTimeout(int seconds)
         {
             timeoutMillis = seconds * 1000;
         }
@@ -317,7 +317,7 @@ namespace SharePointConnector
             return timeoutMillis;
         }
 
-        public int Tb()
+        public int GetTimeout()
         {
             return timeoutMillis / 1000;
         }
@@ -325,7 +325,7 @@ namespace SharePointConnector
         /// <summary>
         /// A configuration option "Name=Value".
         /// </summary>
-        public void KR(string option)
+        public void AddOption(string option)
         {
             options.Add(option);
         }
@@ -351,7 +351,7 @@ namespace SharePointConnector
         }
 
         /// <summary>The stream the reply body is written to as it arrives.</summary>
-        public void xx(ByteSource2 stream)
+        public void SetOutputStream(ByteSource2 stream)
         {
             outputStream = stream;
         }
@@ -375,7 +375,7 @@ namespace SharePointConnector
         /// <summary>
         /// A local file the reply body is also written to; empty for none.
         /// </summary>
-        public void xR(string path)
+        public void SetDownloadFile(string path)
         {
             downloadFile = path;
         }
@@ -389,7 +389,7 @@ namespace SharePointConnector
         /// <summary>
         /// Replies with any status are returned to the caller instead of raising an error.
         /// </summary>
-        public void Ks(bool value)
+        public void SetAcceptAnyStatus(bool value)
         {
             acceptAnyStatus = value;
         }
@@ -399,7 +399,7 @@ namespace SharePointConnector
             return acceptAnyStatus;
         }
 
-        public void Kf(string path)
+        public void AddErrorMessagePath(string path)
         {
             if (!AttributeMatcher.IsNullOrEmpty(path))
             {
@@ -407,7 +407,7 @@ namespace SharePointConnector
             }
         }
 
-        public void Kl(string path)
+        public void AddErrorCodePath(string path)
         {
             if (!AttributeMatcher.IsNullOrEmpty(path))
             {
@@ -420,7 +420,7 @@ namespace SharePointConnector
             return errorMessagePaths;
         }
 
-        public ItemList<string> yM()
+        public ItemList<string> GetErrorCodePaths()
         {
             return errorCodePaths;
         }
@@ -428,7 +428,7 @@ namespace SharePointConnector
         /// <summary>
         /// Error paths from a map with the keys "errormessagepath" and "errorcodepath".
         /// </summary>
-        public void Ko(ValueMap<string, string[]> paths)
+        public void AddErrorPaths(ValueMap<string, string[]> paths)
         {
             if (paths == null)
             {
@@ -441,7 +441,7 @@ namespace SharePointConnector
         /// <summary>
         /// Error paths from the values of a settings node.
         /// </summary>
-        public void Kw(JsonNodeBuilder settings)
+        public void AddErrorPaths(JsonNodeBuilder settings)
         {
             if (settings == null)
             {
@@ -449,11 +449,11 @@ namespace SharePointConnector
             }
             for (int index = 0; index < settings.jlk("errormessagepath"); index++)
             {
-                Kf(settings.Get("errormessagepath", index));
+                AddErrorMessagePath(settings.Get("errormessagepath", index));
             }
             for (int index = 0; index < settings.jlk("errorcodepath"); index++)
             {
-                Kl(settings.Get("errorcodepath", index));
+                AddErrorCodePath(settings.Get("errorcodepath", index));
             }
         }
 

@@ -126,10 +126,10 @@ using EvdeFen.Sql;
 			bool encodePostData = AttributeMatcher.ToBoolean(settings.GetProperty("encodepostdata"), true);
 			
 			HttpRequest request = new HttpRequest(settings.GetProperties(), settings.GetLogger());
-			request.mD(10000000);
+			request.SetTimeoutMillis(10000000);
 			request.SetUrl(url);
 			request.f(settings.GetStringOrDefault("accept", ""));
-			request.Kf(settings.GetIndexedProperty("errormsgxpath", 0));
+			request.AddErrorMessagePath(settings.GetIndexedProperty("errormsgxpath", 0));
 			
 			TextBuffer parameters = new TextBuffer();
 			

@@ -17,7 +17,7 @@ namespace SharePointConnector
         request.Ty().Add("access_token");
         request.Ty().Add("refresh_token");
         request.GetErrorPaths().Add("/json/errorMessage");
-        request.yM().Add("/json/errorCode");
+        request.GetErrorCodePaths().Add("/json/errorCode");
         HttpCall call = new HttpCall(request);
         if (AttributeMatcher.ToBoolean(context.GetInput("isRefreshToken"), false))
           call.n("refresh_token=" + context.GetInput("oauthrefreshtoken") + "&grant_type=refresh_token");

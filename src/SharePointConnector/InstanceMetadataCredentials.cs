@@ -113,7 +113,7 @@ namespace SharePointConnector
 			try
 			{
 				//Allow 404 status code from now, we'll want to handle this differently
-				requestCreator.Ks(true);
+				requestCreator.SetAcceptAnyStatus(true);
 				requestCreator.SetUrl("http://169.254.169.254/latest/meta-data/iam/security-credentials/" + AttributeMatcher.yK(iAMroles));
 				iAMroles = new HttpResponseReader().D(request, "GET");
 			}
@@ -210,7 +210,7 @@ namespace SharePointConnector
 				connection.SH("Attempting to retrieve an IMDSv2 Metadata Token.", 1);
 				HttpRequest requestCreator = new HttpRequest(aSettings, connection.GetLogger());
 				requestCreator.AddHeader(tokenTtlHeader, "300");
-				requestCreator.Ks(true);
+				requestCreator.SetAcceptAnyStatus(true);
 				requestCreator.SetUrl("");
 
 				//Send out our request and log the response

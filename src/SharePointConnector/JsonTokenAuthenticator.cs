@@ -44,7 +44,7 @@ namespace SharePointConnector
 				"/json/statusCode",
 				"/json/status/code"
 			});
-			request.Ko(errorPaths);
+			request.AddErrorPaths(errorPaths);
 			return request;
 		}
 

@@ -35,7 +35,7 @@ namespace SharePointConnector
 			var connectionSettings = new HttpRequest(aSettings, aConnection.GetLogger());
 			connectionSettings.f("application/json");
 			connectionSettings.SetContentType("application/json");
-			connectionSettings.Kw(metadataHeaders);
+			connectionSettings.AddErrorPaths(metadataHeaders);
 
 			JsonBodyBuilder jsonBody = new JsonBodyBuilder();
 			jsonBody.p(true);

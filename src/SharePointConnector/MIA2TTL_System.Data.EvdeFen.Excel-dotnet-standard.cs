@@ -943,7 +943,7 @@ namespace SharePointConnector
             HttpRequest request = new HttpRequest(this.settings.GetProperties(), this.settings.GetLogger());
             httpCall = new HttpCall(request);
             request.s("Bearer " + this.settings.GetProperty("token"));
-            request.mD(10000000);
+            request.SetTimeoutMillis(10000000);
             request.SetContentType("application/");
             string baseUrl = GetBaseResourceUrl(descriptor.GetUri());
             string path = new SharePointGraphStorage.PathSplitter(descriptor.GetUri(), usesCustomDrive).Split().GetRelativePath();

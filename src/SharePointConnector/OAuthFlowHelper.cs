@@ -159,7 +159,7 @@ namespace SharePointConnector
             request.SetUrl(source.GetTokenUrl());
             request.f("application/json");
             request.SetContentType("application/x-www-form-urlencoded");
-            request.Ks(true);
+            request.SetAcceptAnyStatus(true);
             request.Ki(source.IsRequestHidden());
             request.TM().Add("client_secret");
             request.TM().Add("refresh_token");

@@ -406,7 +406,7 @@ namespace SharePointConnector
 			{
 				"/json/errorCode"
 			});
-			request.Ko(errorPaths);
+			request.AddErrorPaths(errorPaths);
 			string[] items = new string[]
 			{
 				"sessionToken",

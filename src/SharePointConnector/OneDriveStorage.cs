@@ -27,7 +27,7 @@ namespace SharePointConnector
 			call = new HttpCall(request);
 			
 			request.s("Bearer " + settings.GetProperty("token"));
-			request.mD(10000000);
+			request.SetTimeoutMillis(10000000);
 			
 			request.SetUrl(BuildItemUrl(node) + "/content");
 			

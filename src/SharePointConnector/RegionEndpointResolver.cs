@@ -97,7 +97,7 @@ namespace SharePointConnector
     {
       DateTimeValue2 now = DateTimeValue2.D();
       request.AddHeader("x-amz-date", now.jSI("yyyyMMdd'T'HHmmssZ"));
-      request.s(AwsRegionMapper.BuildAuthorizationHeader("s3", accessKey, secretKey, now, region, "get", url, "", request.yj()));
+      request.s(AwsRegionMapper.BuildAuthorizationHeader("s3", accessKey, secretKey, now, region, "get", url, "", request.GetHeaders()));
     }
   }
 }

@@ -139,7 +139,7 @@ namespace SharePointConnector
 			ValueMap<string, string[]> errorPaths = new ValueMap<string, string[]>();
 			errorPaths.MI("errormessagepath", new string[] { "/json/message" });
 			errorPaths.MI("errorcodepath", new string[] { "/json/code" });
-			request.Ko(errorPaths);
+			request.AddErrorPaths(errorPaths);
 			
 			request.SetUrl(url);
 			

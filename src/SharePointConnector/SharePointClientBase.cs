@@ -120,30 +120,30 @@ internal class SharePointClientBase : FileSource, IClientListener {
 
 	private HttpRequest CreateRequest(ConnectionContext requestContext, String url) {
 		HttpRequest request = new HttpRequest(requestContext.GetInput(), DataTypeConverter.oL(requestContext));
-        request.KR("SSLIncludeCertChain=True");
+        request.AddOption("SSLIncludeCertChain=True");
 		String authScheme = !AttributeMatcher.IsNullOrEmpty(requestContext.GetInput("")) ? requestContext.GetInput("").ToLower() : "none";
 		if (authScheme.Equals("negotiate")) {
-			request.KR("AllowNTLMFallback=True");
-			request.KR("PreAuthenticate=True");
-			request.KR("RetryErrorCodes=415");
+			request.AddOption("AllowNTLMFallback=True");
+			request.AddOption("PreAuthenticate=True");
+			request.AddOption("RetryErrorCodes=415");
 		} else if (authScheme.Equals("forms")) {
-			request.KR("FormBasedAuth=True");
+			request.AddOption("FormBasedAuth=True");
 		}
 		if (!AttributeMatcher.IsNullOrEmpty(requestContext.GetInput("accesstoken"))) {
-            request.KR("Authorization=" + requestContext.GetInput("accesstoken"));
+            request.AddOption("Authorization=" + requestContext.GetInput("accesstoken"));
 		}
 		if (!AttributeMatcher.IsNullOrEmpty(requestContext.GetInput("kerberostoken"))) {
-            request.KR("KerberosToken=" + requestContext.GetInput("kerberostoken"));
+            request.AddOption("KerberosToken=" + requestContext.GetInput("kerberostoken"));
 		}
 		string spn = requestContext.GetInput("kerberosspn");
 		if (!AttributeMatcher.IsNullOrEmpty(spn)) {
-            request.KR("KerberosSPN=\"" + spn + "\"");
+            request.AddOption("KerberosSPN=\"" + spn + "\"");
 		}
 		String edition = requestContext.GetInput("edition");
 		if (!AttributeMatcher.IsNullOrEmpty(edition)) {
 			if (edition.Equals("sharepointonline") || edition.Equals("online")) {
 				if (AttributeMatcher.ToBoolean(requestContext.GetInput("usesso"), false)) {
-					request.KR("FollowRedirects=1");
+					request.AddOption("FollowRedirects=1");
 				}
 			}
 		}

@@ -553,7 +553,7 @@ namespace SharePointConnector
 			HttpRequest request = new HttpRequest();
 			if (properties != null)
 			{
-				request.Kw(properties);
+				request.AddErrorPaths(properties);
 			}
 			return new ErrorDetails(AttributeMatcher.Coalesce(contentType, ""), request);
 		}

@@ -497,9 +497,9 @@ namespace SharePointConnector {
 			TextBuilder ac = new TextBuilder();
 			TextBuilder af = new TextBuilder();
 			TextBuilder aj = new TextBuilder();
-			k.mp(GetTimeoutSeconds());
+			k.SetTimeout(GetTimeoutSeconds());
 			k.SetUrl(SiteRoot.GetText());
-			k.Ky(1);
+			k.SetRedirectMode(1);
 			t.Set(SiteRoot.GetText());
 			Exception ak = null;
 			try {
@@ -813,7 +813,7 @@ namespace SharePointConnector {
 			k.SetContentType("");
 			k.s(cf.GetText());
 			k.SetUrl(z.GetText());
-			k.Ky(GetHttpStatusCode());
+			k.SetRedirectMode(GetHttpStatusCode());
 			try {
 				m.L();
 			}
@@ -906,7 +906,7 @@ namespace SharePointConnector {
 			TextBuilder z = new TextBuilder();
 			TextBuilder aa = new TextBuilder();
 			TextBuilder ab = new TextBuilder();
-			ao.mp(GetTimeoutSeconds());
+			ao.SetTimeout(GetTimeoutSeconds());
 			z.AppendText(GetSiteUrl());
 			aa.AppendText("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
 			aa.AppendText("<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">");

@@ -107,7 +107,7 @@ namespace SharePointConnector
 				{
 					if (setting.HasNoValue())
 						throw new ParseException("ExecuteRequest", "Cannot obtain '" + setting.GetName() + "' from HttpSettings");
-					request.KR(setting.GetRawText());
+					request.AddOption(setting.GetRawText());
 				}
 			}
 			return "";
@@ -200,7 +200,7 @@ namespace SharePointConnector
 
 		public void SetTimeout(int value)
 		{
-			request.mD(value);
+			request.SetTimeoutMillis(value);
 		}//SetTimeout
 
 		internal void SetAuthScheme(int value)
@@ -383,7 +383,7 @@ namespace SharePointConnector
 		{
 			isDownload = AttributeMatcher.EqualsIgnoreCase(this.context.GetInput("operationName"),"spsDownloadDocument") || AttributeMatcher.EqualsIgnoreCase(this.context.GetInput("operationName"),"spsDownloadAttachment");
 			attachments = new ItemList<JsonNodeBuilder>();
-			svStreamWriter = new StreamingDecoder(request.G(), this);
+			svStreamWriter = new StreamingDecoder(request.GetCharset(), this);
 			connection.f(this.GetHandler());
 			bodyWriter = CreateWriter(false);
 			responseBuffer = new ByteBuilder();
@@ -410,7 +410,7 @@ namespace SharePointConnector
 		public void ReceiveResponse(string d_i, HttpCall o, HttpRequest stream)
 		{
 			attachments = new ItemList<JsonNodeBuilder>();
-			svStreamWriter = new StreamingDecoder(stream.G(), this);
+			svStreamWriter = new StreamingDecoder(stream.GetCharset(), this);
 			o.f(GetHandler());
 			bodyWriter = CreateWriter(true);
 			responseBuffer = new ByteBuilder();
@@ -430,7 +430,7 @@ namespace SharePointConnector
 			HttpRequest soap = new HttpRequest();
 			soap.D(context.GetInput(), DataTypeConverter.oL(this.context));
 			soap.SetContentType(GetContentType());
-			soap.Ko(GetFaultCodeAndMessagePath());
+			soap.AddErrorPaths(GetFaultCodeAndMessagePath());
 			return soap;
 		}//CreateRequest
 
@@ -472,22 +472,22 @@ namespace SharePointConnector
 
 		public int GetHttpStatusCode()
 		{
-			return request.yE();
+			return request.GetLastStatus();
 		}//GetHttpStatusCode
 
 		internal void SetStatusValue(int d1)
 		{
-			request.Ky(d1);
+			request.SetRedirectMode(d1);
 		}//SetStatusValue
 
 		public virtual void SetTimeoutSeconds(int d1)
 		{
-			request.mp(d1);
+			request.SetTimeout(d1);
 		}//SetTimeoutSeconds
 
 		public int GetTimeoutSeconds()
 		{
-			return request.Tb();
+			return request.GetTimeout();
 		}//GetTimeoutSeconds
 
 		public void SetRequestStream(ByteSource2 d1)
@@ -502,7 +502,7 @@ namespace SharePointConnector
 
 		public void SetKeepAlive(bool d1)
 		{
-			request.mH(d1);
+			request.SetKeepAlive(d1);
 		}//SetKeepAlive
 
 		public void SetProxy(string d1)
@@ -532,13 +532,13 @@ namespace SharePointConnector
 		
 		public void SetLocalFilePath(string t)
 		{
-			request.xR("");
+			request.SetDownloadFile("");
 			svLocalFileName = t;
 		}//SetLocalFilePath
 		
 		public void SetResponseSink(ByteSource2 d1)
 		{
-			request.xx(d1);
+			request.SetOutputStream(d1);
 		}//SetResponseSink
 
 		public void SetSoapVersion(int aUseSoap11Or12)
