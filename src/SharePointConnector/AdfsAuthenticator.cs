@@ -44,8 +44,8 @@ namespace SharePointConnector
 			request.SetContentType("application/x-www-form-urlencoded");
 			request.SetUrl(this.GetLoginUrl());
 			request.SetRedirectMode(1);
-			request.Ki(true);
-			request.TM().Add("Password");
+			request.SetMaskInputs(true);
+			request.GetSensitiveInputs().Add("Password");
 			var call = new HttpCall(request, false);
 			call.D("UserName", this.user);
 			call.D("Password", this.password);

@@ -17,19 +17,19 @@ namespace SharePointConnector {
                             + ("&client_secret=" + clientSecret))));
 
             HttpRequest httpRequest = new HttpRequest(request.GetInput(), DataTypeConverter.oL(request));
-            httpRequest.TM().Add("client_id");
-            httpRequest.TM().Add("client_secret");
-            httpRequest.TM().Add("refresh_token");
-            httpRequest.TM().Add("code");
-            httpRequest.Ki(true);
+            httpRequest.GetSensitiveInputs().Add("client_id");
+            httpRequest.GetSensitiveInputs().Add("client_secret");
+            httpRequest.GetSensitiveInputs().Add("refresh_token");
+            httpRequest.GetSensitiveInputs().Add("code");
+            httpRequest.SetMaskInputs(true);
 
-            if (!httpRequest.Ty().Contains("access_token")) {
-                httpRequest.Ty().Add("access_token");
+            if (!httpRequest.GetSensitiveOutputs().Contains("access_token")) {
+                httpRequest.GetSensitiveOutputs().Add("access_token");
             }
-            if (!httpRequest.Ty().Contains("refresh_token")) {
-                httpRequest.Ty().Add("refresh_token");
+            if (!httpRequest.GetSensitiveOutputs().Contains("refresh_token")) {
+                httpRequest.GetSensitiveOutputs().Add("refresh_token");
             }
-            httpRequest.KH(true);
+            httpRequest.SetMaskOutputs(true);
             httpRequest.f("application/json");
 
             HttpCall httpRequestHandler = new HttpCall(httpRequest);

@@ -54,7 +54,7 @@ namespace SharePointConnector {
             HttpCall call = new HttpCall(request);
             call.n(envelope.ToString());
             request.SetUrl(stsUrl);
-            request.Ki(true);
+            request.SetMaskInputs(true);
             HttpClient client = new HttpClient();
             return client.D(call, "POST");
         }

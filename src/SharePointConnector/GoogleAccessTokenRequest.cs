@@ -109,7 +109,7 @@ namespace SharePointConnector
 					driver.f("application/json");
 					// The metadata server needs this header on every request.
 					driver.AddHeader("Metadata-Flavor", "Google");
-					driver.KH(true);
+					driver.SetMaskOutputs(true);
 					driver.xs("access_token,refresh_token");
 					HttpCall req = new HttpCall(driver, true);
 					try

@@ -82,7 +82,7 @@ namespace SharePointConnector
 
 			settings.SetUrl(url);
 
-			settings.Ki(true);
+			settings.SetMaskInputs(true);
 
 			// set the headers for the connection.
 			ApplyContentType();

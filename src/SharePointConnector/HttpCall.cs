@@ -423,7 +423,7 @@ namespace SharePointConnector
 
         private X509Certificate2 LoadClientCertificate()
         {
-            string store = request.TT();
+            string store = request.GetClientCert();
             if (AttributeMatcher.IsNullOrEmpty(store) || !File.Exists(store))
             {
                 return null;

@@ -473,22 +473,22 @@ namespace SharePointConnector
         }
 
         // Masking of sensitive values in logs.
-        public void Ki(bool value)
+        public void SetMaskInputs(bool value)
         {
             maskInputs = value;
         }
 
-        public ItemList<string> TM()
+        public ItemList<string> GetSensitiveInputs()
         {
             return sensitiveInputs;
         }
 
-        public void KH(bool value)
+        public void SetMaskOutputs(bool value)
         {
             maskOutputs = value;
         }
 
-        public ItemList<string> Ty()
+        public ItemList<string> GetSensitiveOutputs()
         {
             return sensitiveOutputs;
         }
@@ -530,22 +530,22 @@ namespace SharePointConnector
         }
 
         // Values of the settings that name local files.
-        public string nM()
+        public string GetAttachment()
         {
             return attachment;
         }
 
-        public string yZ()
+        public string GetLocalFile()
         {
             return localFile;
         }
 
-        public string TT()
+        public string GetClientCert()
         {
             return sslClientCert;
         }
 
-        public string nG()
+        public string GetCookieFile()
         {
             return cookieFile;
         }
@@ -555,12 +555,12 @@ namespace SharePointConnector
             return postType;
         }
 
-        public void mw(string value)
+        public void SetUser(string value)
         {
             user = value;
         }
 
-        public void xH(string value)
+        public void SetPassword(string value)
         {
             password = value;
         }

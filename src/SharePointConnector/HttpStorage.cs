@@ -89,15 +89,15 @@ using EvdeFen.Sql;
 				return true;
 			}
 			
-			if (! AttributeMatcher.IsNullOrEmpty(request.nM())) {
+			if (! AttributeMatcher.IsNullOrEmpty(request.GetAttachment())) {
 				return true;
 			}
 			
-			if (! AttributeMatcher.IsNullOrEmpty(request.yZ())) {
+			if (! AttributeMatcher.IsNullOrEmpty(request.GetLocalFile())) {
 				return true;
 			}
 			
-			if ((!AttributeMatcher.IsNullOrEmpty(request.TT())) && (AttributeMatcher.Z(request.TT()))) {
+			if ((!AttributeMatcher.IsNullOrEmpty(request.GetClientCert())) && (AttributeMatcher.Z(request.GetClientCert()))) {
 				return true;
 			}
 			
@@ -105,7 +105,7 @@ using EvdeFen.Sql;
 				return true;
 			}
 			
-			if (! AttributeMatcher.IsNullOrEmpty(request.nG())) {
+			if (! AttributeMatcher.IsNullOrEmpty(request.GetCookieFile())) {
 				return true;
 			}
 			

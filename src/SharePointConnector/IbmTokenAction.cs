@@ -11,11 +11,11 @@ namespace SharePointConnector
         request.SetUrl("https://iam.bluemix.net/identity/token");
         request.s("Basic " + AttributeMatcher.yR(""));
         request.SetContentType("application/x-www-form-urlencoded");
-        request.Ki(true);
-        request.TM().Add("refresh_token");
-        request.KH(true);
-        request.Ty().Add("access_token");
-        request.Ty().Add("refresh_token");
+        request.SetMaskInputs(true);
+        request.GetSensitiveInputs().Add("refresh_token");
+        request.SetMaskOutputs(true);
+        request.GetSensitiveOutputs().Add("access_token");
+        request.GetSensitiveOutputs().Add("refresh_token");
         request.GetErrorPaths().Add("/json/errorMessage");
         request.GetErrorCodePaths().Add("/json/errorCode");
         HttpCall call = new HttpCall(request);

@@ -44,10 +44,10 @@ namespace SharePointConnector
 			HttpRequest requestCreator = new HttpRequest(aSettings, connection.GetLogger());
 			HttpCall request = new HttpCall(requestCreator);
 
-			requestCreator.KH(true);
-			requestCreator.Ki(true);
+			requestCreator.SetMaskOutputs(true);
+			requestCreator.SetMaskInputs(true);
 
-			requestCreator.TM().Add(tokenHeader);
+			requestCreator.GetSensitiveInputs().Add(tokenHeader);
 			//A role has been configured, need to retrieve the available IAM roles
 			//To do so, we need to know if we are trying to implement IMDSv2 and if
 			//connectivity to http://169.254.169.254/latest/meta-data is available

@@ -26,13 +26,13 @@ namespace SharePointConnector
 		private HttpRequest CreateRequest()
 		{
 			var request = DataTypeConverter.uD(this.connection);
-			request.Ty().L(AttributeMatcher.yX(new string[]
+			request.GetSensitiveOutputs().L(AttributeMatcher.yX(new string[]
 			{
 				"access_token",
 				"refresh_token"
 			}));
-			request.Ki(true);
-			request.KH(true);
+			request.SetMaskInputs(true);
+			request.SetMaskOutputs(true);
 			var errorPaths = new ValueMap<string, string[]>();
 			errorPaths.MI("errormessagepath", new string[]
 			{

@@ -160,12 +160,12 @@ namespace SharePointConnector
             request.f("application/json");
             request.SetContentType("application/x-www-form-urlencoded");
             request.SetAcceptAnyStatus(true);
-            request.Ki(source.IsRequestHidden());
-            request.TM().Add("client_secret");
-            request.TM().Add("refresh_token");
-            request.TM().Add("code");
-            request.TM().Add("password");
-            request.TM().Add("assertion");
+            request.SetMaskInputs(source.IsRequestHidden());
+            request.GetSensitiveInputs().Add("client_secret");
+            request.GetSensitiveInputs().Add("refresh_token");
+            request.GetSensitiveInputs().Add("code");
+            request.GetSensitiveInputs().Add("password");
+            request.GetSensitiveInputs().Add("assertion");
             HttpCall call = new HttpCall(request);
             IDataValueProvider names = form.K();
             while (names.HasValue())

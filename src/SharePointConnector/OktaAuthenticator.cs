@@ -415,10 +415,10 @@ namespace SharePointConnector
 				"X-UserToken",
 				"deviceToken"
 			};
-			AttributeMatcher.Dc<string>(request.Ty(), items);
-			AttributeMatcher.Dc<string>(request.TM(), items);
-			request.Ki(true);
-			request.KH(true);
+			AttributeMatcher.Dc<string>(request.GetSensitiveOutputs(), items);
+			AttributeMatcher.Dc<string>(request.GetSensitiveInputs(), items);
+			request.SetMaskInputs(true);
+			request.SetMaskOutputs(true);
 			return request;
 		}
 

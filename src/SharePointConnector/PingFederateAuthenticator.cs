@@ -58,7 +58,7 @@ namespace SharePointConnector
 			var requestPacket = DataTypeConverter.uD(this.connection);
 			requestPacket.SetUrl(this.loginUrl);
 			requestPacket.SetContentType("application/soap+xml");
-			requestPacket.Ki(true);
+			requestPacket.SetMaskInputs(true);
 			if (AttributeMatcher.EqualsIgnoreCase(this.scheme, "Basic"))
 			{
 				requestPacket.y("Basic");

@@ -488,7 +488,7 @@ namespace SharePointConnector {
 
 		protected internal void AcquireOnlineCookies() {
 			HttpRequest k = CreateRequest();
-			k.Ki(true);
+			k.SetMaskInputs(true);
 			HttpCall m = new HttpCall(k);
 			TextBuilder t = new TextBuilder();
 			TextBuilder z = new TextBuilder();

@@ -258,12 +258,12 @@ namespace SharePointConnector
 
 		internal void SetUserName(string d1)
 		{ 
-			request.mw(d1);
+			request.SetUser(d1);
 		}//SetUserName
 
 		internal void SetPassword(string p1)
 		{
-			request.xH(p1);
+			request.SetPassword(p1);
 		}//SetPassword
 
 		internal void SetDomain(string d1)
