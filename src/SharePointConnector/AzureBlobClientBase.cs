@@ -409,7 +409,7 @@ namespace SharePointConnector
                 headers.Put("Authorization", "SharedKey " + account + ":" + Sign(account, accessKey, method, new Uri(url), headers, body == null ? 0 : body.Length));
             }
             HttpRequest request = NewRequest(url, headers);
-            request.xT(AttributeMatcher.ToBoolean(Option("AcceptAnyServerCert"), false) ? "*" : serverCert);
+            request.SetServerCert(AttributeMatcher.ToBoolean(Option("AcceptAnyServerCert"), false) ? "*" : serverCert);
             Relay relay = new Relay(toListener ? listener as IChunkSink : null, UploadData, WriteLog, ReportStatus, line => RB("StatusLine=" + line));
             HttpCall call = new HttpCall(request);
             Run(call, relay, method, body);

@@ -141,7 +141,7 @@ namespace SharePointConnector
                 headers.Put("Authorization", "SharedKey " + account + ":" + AzureBlobClientBase.Sign(account, accessKey, method, new Uri(url), headers, 0));
             }
             HttpRequest request = NewRequest(url, headers);
-            request.xT(AttributeMatcher.ToBoolean(Option("AcceptAnyServerCert"), false) ? "*" : serverCert);
+            request.SetServerCert(AttributeMatcher.ToBoolean(Option("AcceptAnyServerCert"), false) ? "*" : serverCert);
             Relay relay = new Relay(toListener ? listener as IChunkSink : null, ValidateCertificate, LogMessage);
             HttpCall call = new HttpCall(request);
             Run(call, relay, method, null);

@@ -62,18 +62,18 @@ namespace SharePointConnector
             request.SetUrl(url);
             request.SetTimeout(timeoutSeconds);
             request.SetAcceptAnyStatus(true);
-            request.xz(clientCert);
-            request.mN(clientCertPassword);
-            request.xU(proxyServer);
-            request.xc(proxyPort);
-            request.xA(proxyUser);
+            request.SetClientCert(clientCert);
+            request.SetClientCertPassword(clientCertPassword);
+            request.SetProxyServer(proxyServer);
+            request.SetProxyPort(proxyPort);
+            request.SetProxyUser(proxyUser);
             request.xf(proxyPassword);
-            request.xw(proxyAutoDetect ? "true" : "false");
+            request.SetProxyAutoDetect(proxyAutoDetect ? "true" : "false");
             if (firewallType == 1)
             {
-                request.KA(firewallHost);
-                request.Kg(firewallPort);
-                request.KB("tunnel");
+                request.SetFirewallHost(firewallHost);
+                request.SetFirewallPort(firewallPort);
+                request.SetFirewallType("tunnel");
             }
             IDataValueProvider names = headers.K();
             while (names.HasValue())

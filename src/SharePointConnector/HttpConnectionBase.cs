@@ -507,13 +507,13 @@ namespace SharePointConnector
             HttpRequest request = NewRequest(url, headers);
             if (AttributeMatcher.ToBoolean(Option("AcceptAnyServerCert"), false))
             {
-                request.xT("*");
+                request.SetServerCert("*");
             }
             else if (!AttributeMatcher.IsNullOrEmpty(serverCert))
             {
-                request.xT(serverCert);
+                request.SetServerCert(serverCert);
             }
-            request.mK(clientCertSubject);
+            request.SetClientCertSubject(clientCertSubject);
             request.mx(clientCertType);
             if (!AttributeMatcher.IsNullOrEmpty(Option("UserAgent")))
             {

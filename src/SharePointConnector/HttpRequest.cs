@@ -576,7 +576,7 @@ namespace SharePointConnector
         }
 
         // TLS.
-        public void xT(string certificate)
+        public void SetServerCert(string certificate)
         {
             sslServerCert = certificate;
         }
@@ -586,17 +586,17 @@ namespace SharePointConnector
             sslClientCertType = storeType;
         }
 
-        public void xz(string store)
+        public void SetClientCert(string store)
         {
             sslClientCert = store;
         }
 
-        public void mN(string value)
+        public void SetClientCertPassword(string value)
         {
             sslClientCertPassword = value;
         }
 
-        public void mK(string subject)
+        public void SetClientCertSubject(string subject)
         {
             sslClientCertSubject = subject;
         }
@@ -623,22 +623,22 @@ namespace SharePointConnector
         }
 
         // Proxy.
-        public void xU(string server)
+        public void SetProxyServer(string server)
         {
             proxyServer = server;
         }
 
-        public void xc(int port)
+        public void SetProxyPort(int port)
         {
             proxyPort = port;
         }
 
-        public void xo(string type)
+        public void SetProxyType(string type)
         {
             proxyType = type;
         }
 
-        public void xA(string value)
+        public void SetProxyUser(string value)
         {
             proxyUser = value;
         }
@@ -648,12 +648,12 @@ namespace SharePointConnector
             proxyPassword = value;
         }
 
-        public void xg(string sslType)
+        public void SetProxySslType(string sslType)
         {
             proxySslType = sslType;
         }
 
-        public void xw(string autoDetect)
+        public void SetProxyAutoDetect(string autoDetect)
         {
             proxyAutoDetect = autoDetect;
         }
@@ -674,7 +674,7 @@ namespace SharePointConnector
             proxyPort = colon > 0 ? AttributeMatcher.ParseInt(text.Substring(colon + 1), 80) : 80;
         }
 
-        public string nh()
+        public string GetProxySslType()
         {
             return proxySslType;
         }
@@ -705,27 +705,27 @@ namespace SharePointConnector
         }
 
         // Firewall (a tunnel or SOCKS host in front of the connection).
-        public void KA(string host)
+        public void SetFirewallHost(string host)
         {
             firewallHost = host;
         }
 
-        public void Kg(int port)
+        public void SetFirewallPort(int port)
         {
             firewallPort = port;
         }
 
-        public void Ke(string value)
+        public void SetFirewallUser(string value)
         {
             firewallUser = value;
         }
 
-        public void KU(string value)
+        public void SetFirewallPassword(string value)
         {
             firewallPassword = value;
         }
 
-        public void KB(string type)
+        public void SetFirewallType(string type)
         {
             firewallType = type;
         }

@@ -72,9 +72,9 @@ namespace SharePointConnector
 
 			if (!AttributeMatcher.IsNullOrEmpty(this.clientCert))
 			{
-				requestPacket.xz(this.clientCert);
-				requestPacket.mN(this.clientCertPassword);
-				requestPacket.mK(AttributeMatcher.IsNullOrEmpty(this.clientCertSubject) ? "*" : this.clientCertSubject);
+				requestPacket.SetClientCert(this.clientCert);
+				requestPacket.SetClientCertPassword(this.clientCertPassword);
+				requestPacket.SetClientCertSubject(AttributeMatcher.IsNullOrEmpty(this.clientCertSubject) ? "*" : this.clientCertSubject);
 				requestPacket.mR(this.clientCertType);
 			}
 

@@ -158,86 +158,86 @@ namespace SharePointConnector
 
 		public void SetFirewallHost(string host)
 		{
-			request.KA(host);
+			request.SetFirewallHost(host);
 		}
 
 		public void SetFirewallPort(int port)
 		{
-			request.Kg(port);
+			request.SetFirewallPort(port);
 		}
 
 		public void SetFirewallUser(string user)
 		{
-			request.Ke(user);
+			request.SetFirewallUser(user);
 		}
 
 		public void SetFirewallPassword(string password)
 		{
-			request.KU(password);
+			request.SetFirewallPassword(password);
 		}
 
 		public void SetFirewallType(int type)
 		{
 			if (type == 0)
 			{
-				request.KB("none");
+				request.SetFirewallType("none");
 				return;
 			}
 			else if (1 == type)
 			{
-				request.KB("tunnel");
+				request.SetFirewallType("tunnel");
 				return;
 			}
 			else if (2 == type)
 			{
-				request.KB("socks4");
+				request.SetFirewallType("socks4");
 				return;
 			}
 			else if (3 == type)
 			{
-				request.KB("socks5");
+				request.SetFirewallType("socks5");
 				return;
 			}
-			request.KB("none");
+			request.SetFirewallType("none");
 		}
 
 		public void SetClientCertificate(int storeType, string store, string password, string subject)
 		{
 			request.mx(storeType);
-			request.xz(store);
-			request.mN(password);
-			request.mK(subject);
+			request.SetClientCert(store);
+			request.SetClientCertPassword(password);
+			request.SetClientCertSubject(subject);
 		}
 
 		public void LoadServerCertificate(string certificate)
 		{
-			request.xT(certificate);
+			request.SetServerCert(certificate);
 		}
 
 		public void LoadServerCertificate(byte[] certificate)
 		{
-			request.xT(Convert.ToBase64String(certificate));
+			request.SetServerCert(Convert.ToBase64String(certificate));
 		}
 
 		public void ImportCertificate(int type, string data, string password, string subject)
 		{
-			request.xT(data);
+			request.SetServerCert(data);
 		}
 
 		public void SetProxyServer(string server, int port)
 		{
-			request.xU(server);
-			request.xc(port);
+			request.SetProxyServer(server);
+			request.SetProxyPort(port);
 		}
 
 		public void SetProxyType(string type)
 		{
-			request.xo(type);
+			request.SetProxyType(type);
 		}
 
 		public void SetProxyUser(string user)
 		{
-			request.xA(user);
+			request.SetProxyUser(user);
 		}
 
 		public void SetProxyPassword(string password)
@@ -249,28 +249,28 @@ namespace SharePointConnector
 		{
 			if (type == 0)
 			{
-				request.xg("auto");
+				request.SetProxySslType("auto");
 				return;
 			}
 			else if (1 == type)
 			{
-				request.xg("always");
+				request.SetProxySslType("always");
 				return;
 			}
 			else if (2 == type)
 			{
-				request.xg("never");
+				request.SetProxySslType("never");
 				return;
 			}
 			else if (3 == type)
 			{
-				request.xg("tunnel");
+				request.SetProxySslType("tunnel");
 			}
 		}
 
 		public void SetProxyAutoDetect(bool autoDetect)
 		{
-			request.xw(autoDetect ? "true" : "false");
+			request.SetProxyAutoDetect(autoDetect ? "true" : "false");
 		}
 
 		public string AddOption(string option)

@@ -579,7 +579,7 @@ namespace SharePointConnector {
 			SecurityCookiesExpiry.Clear();
 			string ap = an.GetHost();
 			if (!AttributeMatcher.IsNullOrEmpty(base.request.GetProxyServer())) {
-				if (!AttributeMatcher.EqualsIgnoreCase(base.request.nh(),"TUNNEL")) {
+				if (!AttributeMatcher.EqualsIgnoreCase(base.request.GetProxySslType(),"TUNNEL")) {
 					if (AttributeMatcher.IsNullOrEmpty(base.request.GetProxyUser())) {
 						ap = base.request.GetProxyServer();
 					}
