@@ -514,7 +514,7 @@ namespace SharePointConnector
                 request.SetServerCert(serverCert);
             }
             request.SetClientCertSubject(clientCertSubject);
-            request.mx(clientCertType);
+            request.SetClientCertType(clientCertType);
             if (!AttributeMatcher.IsNullOrEmpty(Option("UserAgent")))
             {
                 request.SetUserAgent(Option("UserAgent"));

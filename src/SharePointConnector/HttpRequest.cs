@@ -581,7 +581,7 @@ namespace SharePointConnector
             sslServerCert = certificate;
         }
 
-        public void mx(int storeType)
+        public void SetClientCertType(int storeType)
         {
             sslClientCertType = storeType;
         }
@@ -601,15 +601,10 @@ namespace SharePointConnector
             sslClientCertSubject = subject;
         }
 
-        public void mR(int storeType)
-        {
-            sslClientCertType = storeType;
-        }
-
         /// <summary>The client certificate's store type by name (USER, PFXFILE, ...; see AttributeMatcher.fl).</summary>
-        public void mR(string storeType)
+        public void SetClientCertType(string storeType)
         {
-            mR(AttributeMatcher.fl(storeType));
+            SetClientCertType(AttributeMatcher.fl(storeType));
         }
 
         public string GetServerCert()

@@ -75,7 +75,7 @@ namespace SharePointConnector
 				requestPacket.SetClientCert(this.clientCert);
 				requestPacket.SetClientCertPassword(this.clientCertPassword);
 				requestPacket.SetClientCertSubject(AttributeMatcher.IsNullOrEmpty(this.clientCertSubject) ? "*" : this.clientCertSubject);
-				requestPacket.mR(this.clientCertType);
+				requestPacket.SetClientCertType(this.clientCertType);
 			}
 
 			string text = null;

@@ -203,7 +203,7 @@ namespace SharePointConnector
 
 		public void SetClientCertificate(int storeType, string store, string password, string subject)
 		{
-			request.mx(storeType);
+			request.SetClientCertType(storeType);
 			request.SetClientCert(store);
 			request.SetClientCertPassword(password);
 			request.SetClientCertSubject(subject);
