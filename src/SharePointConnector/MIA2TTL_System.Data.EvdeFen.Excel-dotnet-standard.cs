@@ -276,7 +276,7 @@ namespace SharePointConnector
             }
         }
     }
-    internal class S3Connection : HttpConnectionBase, ConnectionConfigurator.IFirewallSettings, ConnectionConfigurator.IProxySettings, ConnectionConfigurator.IOptionSink, ConnectionConfigurator.ISslSettings
+    internal class S3Connection : S3ConnectionBase, ConnectionConfigurator.IFirewallSettings, ConnectionConfigurator.IProxySettings, ConnectionConfigurator.IOptionSink, ConnectionConfigurator.ISslSettings
     {
         private readonly EvdeFen.Sql.ILogger logger;
         private readonly SslCertificateHandler certificateHandler;

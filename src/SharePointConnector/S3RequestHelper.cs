@@ -12,14 +12,14 @@ namespace SharePointConnector
 		// Cached value indicating if the Secure Token Service Should be used
 		private static bool useManagedSecurityApi = false;
 
-		public static void ApplyConnectionSettings(ConnectionContext aConnection, HttpConnectionBase anAWSContext)
+		public static void ApplyConnectionSettings(ConnectionContext aConnection, S3ConnectionBase anAWSContext)
 		{
 			useManagedSecurityApi = ((ConnectionContext2)aConnection.GetObject("connection")).SN("UseManagedSecurityAPI", false);
 
 			ApplyRequestOptions(aConnection.GetInput(), anAWSContext, useManagedSecurityApi);
 		}
 
-		public static void ApplyRequestOptions(JsonNodeBuilder aSettings, HttpConnectionBase anAWSContext, bool useManagedSecurityAPI)
+		public static void ApplyRequestOptions(JsonNodeBuilder aSettings, S3ConnectionBase anAWSContext, bool useManagedSecurityAPI)
 		{
 			//If the user has specified a security token, pass it as the session token.
 			if (aSettings.jlu("securitytoken") != null)
@@ -202,7 +202,7 @@ namespace SharePointConnector
 			}
 		}
 
-		public static void ApplyAccessPolicy(ConnectionContext aConnection, HttpConnectionBase anAWSContext)
+		public static void ApplyAccessPolicy(ConnectionContext aConnection, S3ConnectionBase anAWSContext)
 		{
 			string acl = AttributeMatcher.Coalesce(aConnection.GetInput("AccessPolicy"), "");
 			acl = acl.ToLower();

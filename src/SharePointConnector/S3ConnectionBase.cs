@@ -14,7 +14,7 @@ namespace SharePointConnector
     /// download raises its transfer events to the listener; an error reply raises a
     /// ConnectorException with the S3 error code and message.
     /// </summary>
-    internal class HttpConnectionBase : HttpComponentBase, IDisposable
+    internal class S3ConnectionBase : HttpComponentBase, IDisposable
     {
         private string accessKey;
         private string secretKey;
@@ -39,11 +39,11 @@ namespace SharePointConnector
         private PropertyDictionary replyHeaders = new PropertyDictionary();
         private static readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.SortedDictionary<int, string>> uploadedParts = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.SortedDictionary<int, string>>();
 
-        public HttpConnectionBase()
+        public S3ConnectionBase()
         {
         }
 
-        public HttpConnectionBase(HttpHandlerBase listener)
+        public S3ConnectionBase(HttpHandlerBase listener)
         {
             this.listener = listener;
         }
