@@ -46,11 +46,6 @@ namespace SharePointConnector
         }
 
         // TLS.
-        public void RY(string certificate)
-        {
-            serverCert = certificate;
-        }
-
         public void LoadServerCertificate(string pathToCert)
         {
             serverCert = pathToCert;

@@ -166,39 +166,9 @@ namespace SharePointConnector
         }
 
         // Firewall, proxy and TLS.
-        public void gP()
-        {
-            ClearFirewall();
-        }
-
-        public void RO(int type)
-        {
-            firewallType = type;
-        }
-
         public int v()
         {
             return firewallType;
-        }
-
-        public void RA(string host)
-        {
-            firewallHost = host;
-        }
-
-        public void RX(int port)
-        {
-            firewallPort = port;
-        }
-
-        public void Rc(string user)
-        {
-            firewallUser = user;
-        }
-
-        public void RN(string password)
-        {
-            firewallPassword = password;
         }
 
         /// <summary>
@@ -235,11 +205,6 @@ namespace SharePointConnector
         public void RH(int type)
         {
             proxySslType = type;
-        }
-
-        public void RY(byte[] certificate)
-        {
-            serverCertData = certificate;
         }
 
         // Events.

@@ -43,44 +43,44 @@ namespace SharePointConnector
 
 			if (!AttributeMatcher.IsNullOrEmpty(firewallHost))
 			{
-				anAWSContext.gP();
+				anAWSContext.ClearFirewall();
 				string firewallType = aSettings.jlu("firewall_type").ToLower();
 				if (firewallType.Equals("tunnel"))
 				{
-					anAWSContext.RO(1);
+					anAWSContext.SetFirewallType(1);
 				}
 				else if (firewallType.Equals("socks4"))
 				{
-					anAWSContext.RO(2);
+					anAWSContext.SetFirewallType(2);
 				}
 				else if (firewallType.Equals("socks5"))
 				{
-					anAWSContext.RO(3);
+					anAWSContext.SetFirewallType(3);
 				}
 				else
 				{
-					anAWSContext.RO(0);
+					anAWSContext.SetFirewallType(0);
 				}
 				if (anAWSContext.v() != 0)
 				{
 					if (!AttributeMatcher.IsNullOrEmpty(firewallHost))
 					{
-						anAWSContext.RA(firewallHost);
+						anAWSContext.SetFirewallHost(firewallHost);
 					}
 					string firewallPort = aSettings.jlu("firewall_port");
 					if (!AttributeMatcher.IsNullOrEmpty(firewallPort))
 					{
-						anAWSContext.RX(ValueParser.C(firewallPort));
+						anAWSContext.SetFirewallPort(ValueParser.C(firewallPort));
 					}
 					string firewallUser = aSettings.jlu("firewall_user");
 					if (!AttributeMatcher.IsNullOrEmpty(firewallUser))
 					{
-						anAWSContext.Rc(firewallUser);
+						anAWSContext.SetFirewallUser(firewallUser);
 					}
 					string firewallPassword = aSettings.jlu("firewall_password");
 					if (!AttributeMatcher.IsNullOrEmpty(firewallPassword))
 					{
-						anAWSContext.RN(firewallPassword);
+						anAWSContext.SetFirewallPassword(firewallPassword);
 					}
 				}
 			}
@@ -141,11 +141,11 @@ namespace SharePointConnector
 				}
 				else if (AttributeMatcher.Z(sslServerCert))
 				{
-					anAWSContext.RY(sslServerCert);
+					anAWSContext.LoadServerCertificate(sslServerCert);
 				}
 				else
 				{
-					anAWSContext.RY(AttributeMatcher.fA(sslServerCert));
+					anAWSContext.LoadServerCertificate(AttributeMatcher.fA(sslServerCert));
 				}
 			}
 
