@@ -174,7 +174,7 @@ namespace SharePointConnector
         /// <summary>
         /// Forgets the proxy settings.
         /// </summary>
-        public void K()
+        public void ClearProxy()
         {
             proxyServer = null;
             proxyPort = 0;
@@ -182,29 +182,14 @@ namespace SharePointConnector
             proxyPassword = null;
         }
 
-        public void gK(string host)
+        public void SetProxyHost(string host)
         {
             proxyServer = host;
         }
 
-        public void gT(int port)
+        public void SetProxyPort(int port)
         {
             proxyPort = port;
-        }
-
-        public void RM(string user)
-        {
-            proxyUser = user;
-        }
-
-        public void RV(string password)
-        {
-            proxyPassword = password;
-        }
-
-        public void RH(int type)
-        {
-            proxySslType = type;
         }
 
         // Events.

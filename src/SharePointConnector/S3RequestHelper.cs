@@ -88,19 +88,19 @@ namespace SharePointConnector
 			string proxyHost = AttributeMatcher.Coalesce(aSettings.jlu("proxy_server"), aSettings.jlu("ProxyServer"));
 			if (!AttributeMatcher.IsNullOrEmpty(proxyHost))
 			{
-				anAWSContext.K();
+				anAWSContext.ClearProxy();
 
-				anAWSContext.gK(proxyHost);
+				anAWSContext.SetProxyHost(proxyHost);
 
 				string proxyPort = AttributeMatcher.Coalesce(aSettings.jlu("proxy_port"), aSettings.jlu("ProxyPort"));
 				if (!AttributeMatcher.IsNullOrEmpty(proxyPort))
 				{
-					anAWSContext.gT(ValueParser.C(proxyPort));
+					anAWSContext.SetProxyPort(ValueParser.C(proxyPort));
 				}
 				string proxyUser = aSettings.jlu("proxy_user");
 				if (!AttributeMatcher.IsNullOrEmpty(proxyUser))
 				{
-					anAWSContext.RM(proxyUser);
+					anAWSContext.SetProxyUser(proxyUser);
 				}
 				string proxyExceptions = aSettings.jlu("proxy_exceptions");
 				if (!AttributeMatcher.IsNullOrEmpty(proxyExceptions))
@@ -111,7 +111,7 @@ namespace SharePointConnector
 				string proxyPassword = aSettings.jlu("proxy_password");
 				if (!AttributeMatcher.IsNullOrEmpty(proxyPassword))
 				{
-					anAWSContext.RV(proxyPassword);
+					anAWSContext.SetProxyPassword(proxyPassword);
 				}
 				string proxyAuth = aSettings.jlu("proxy_auth");
 				if (!AttributeMatcher.IsNullOrEmpty(proxyAuth))
@@ -125,7 +125,7 @@ namespace SharePointConnector
 
 			if (AttributeMatcher.IsNullOrEmpty(aSettings.jlu("proxy_ssltype")))
 			{
-				anAWSContext.RH(3);
+				anAWSContext.SetProxySslType(3);
 			}
 
 			string sslServerCert = aSettings.jlu("sslcert");
