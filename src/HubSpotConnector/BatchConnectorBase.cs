@@ -51,11 +51,11 @@ namespace HubSpotConnector
             }
         }
 
-        /// <summary>Sends the payload to E with method V, hands the answer rows to the handler and starts a new payload.</summary>
+        /// <summary>Sends the payload to RequestUrl with method V, hands the answer rows to the handler and starts a new payload.</summary>
         protected void Qs(PayloadBuilder payload, IPageConsumer handler)
         {
-            A.y(payload.ToString());
-            Parameters.SetValue("postdata", A.Body);
+            RequestOptions.y(payload.ToString());
+            Parameters.SetValue("postdata", RequestOptions.Body);
             Send(handler);
             payload.t(true);
         }

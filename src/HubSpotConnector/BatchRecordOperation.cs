@@ -31,11 +31,11 @@ namespace HubSpotConnector
             }
 
             this.s.m();
-            E = this.s.k();
+            RequestUrl = this.s.k();
 
             if (isAssociation)
             {
-                A.y(((RestStatement)this.s).BuildRequestBody());
+                RequestOptions.y(((RestStatement)this.s).BuildRequestBody());
             }
         }
 
@@ -56,15 +56,15 @@ namespace HubSpotConnector
             PayloadBuilder requestReader = new PayloadBuilder();
             ((RestStatement)this.s).SetBatch(true);
             this.s.m();
-            E = this.s.k();
+            RequestUrl = this.s.k();
 
             V = "POST";
-            this.Parameters.SetValue("url", E);
+            this.Parameters.SetValue("url", RequestUrl);
             this.Parameters.SetValue("requestType", V);
 
             ResultSetReader reader = new ResultSetReader(repeatData, Query, (EvdeFen.Sql.IDataConnection)DataConnection);
             ProcessRecords(repeatData, reader, requestReader);
-            dgb = null;
+            Executor = null;
         }
 
         private void ProcessRecords(IResultSet2 results, ResultSetReader reader, PayloadBuilder d)

@@ -48,23 +48,23 @@ namespace HubSpotConnector
             }
         }
 
-        /// <summary>Sends the request E with method V, the body and paths of A, and hands the rows to the consumer.</summary>
+        /// <summary>Sends the request RequestUrl with method V, the body and paths of RequestOptions, and hands the rows to the consumer.</summary>
         protected void Send(IPageConsumer consumer)
         {
-            Parameters.SetValue("url", E);
+            Parameters.SetValue("url", RequestUrl);
             Parameters.SetValue("requesttype", StringUtil.Coalesce(V, "GET"));
-            Parameters.SetValue("postdata", A.Body);
-            Parameters.SetValue("repeatelement", StringUtil.Coalesce(j, StringUtil.Coalesce(A.RepeatPath(), "/json")));
+            Parameters.SetValue("postdata", RequestOptions.Body);
+            Parameters.SetValue("repeatelement", StringUtil.Coalesce(j, StringUtil.Coalesce(RequestOptions.RepeatPath(), "/json")));
             Parameters.ClearValue("staticxpaths");
             Parameters.ClearValue("staticnames");
             int count = 0;
-            foreach (KeyValuePair<string, string> source in A.Sources())
+            foreach (KeyValuePair<string, string> source in RequestOptions.Sources())
             {
                 if (!StringUtil.StartsWith(source.Value, "/json", true)) continue;
                 Parameters.SetIndexedValue("staticxpaths", source.Value, count);
                 Parameters.SetIndexedValue("staticnames", source.Key, count++);
             }
-            Context.ExecuteRequest(dgb ?? new RequestExecutor(), Parameters, consumer);
+            Context.ExecuteRequest(Executor ?? new RequestExecutor(), Parameters, consumer);
         }
 
         /// <summary>Writes the rows as output rows.</summary>

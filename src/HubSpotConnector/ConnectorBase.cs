@@ -18,17 +18,17 @@ namespace HubSpotConnector
         protected internal EvdeFen.Sql.SqlParser Query;
         protected internal string TableName;
         /// <summary>The request URL.</summary>
-        protected internal string E;
+        protected internal string RequestUrl;
         /// <summary>The request options.</summary>
-        protected internal HttpClientRequest A = new HttpClientRequest();
-        protected internal RequestExecutor dgb;
+        protected internal HttpClientRequest RequestOptions = new HttpClientRequest();
+        protected internal RequestExecutor Executor;
 
         // For the legacy handlers (ListRequestBuilder): t reads the table (g) and
-        // its columns (dkx; none for a stored procedure), b starts the plan of the statement (dky), dkw is its URL.
+        // its columns (dkx; none for a stored procedure), b starts the plan of the statement (Plan), PlanUrl is its URL.
         protected internal EvdeFen.Sql.TableInfo g;
         protected internal ColumnCollection dkx;
-        protected internal EvaluationContext dky;
-        protected internal string dkw;
+        protected internal EvaluationContext Plan;
+        protected internal string PlanUrl;
 
         protected void t()
         {
@@ -38,8 +38,8 @@ namespace HubSpotConnector
 
         protected void b()
         {
-            dky = new EvaluationContext();
-            dky.statement = Query.GetSelect();
+            Plan = new EvaluationContext();
+            Plan.statement = Query.GetSelect();
         }
 
         // The same under the names of ObjectImportRequestBuilder: Prepare takes the settings in,

@@ -32,9 +32,9 @@ namespace HubSpotConnector
 			}
 
 			((CommandContext)this).s.m();
-			this.E = ((CommandContext)this).s.k();
+			this.RequestUrl = ((CommandContext)this).s.k();
 
-			this.A.y(((RestStatement)((CommandContext)this).s).BuildRequestBody());
+			this.RequestOptions.y(((RestStatement)((CommandContext)this).s).BuildRequestBody());
 			((CommandContext)this).j = this.isAssociationTable ? "/json/results" : "/json/";
 		}
 		/// <summary>
@@ -69,18 +69,18 @@ namespace HubSpotConnector
 			((RestStatement)((CommandContext)this).s).SetBatch(true);
 			((CommandContext)this).s.m();
 
-			this.E = ((CommandContext)this).s.k();
+			this.RequestUrl = ((CommandContext)this).s.k();
 
 			this.V = "POST";
-			this.Parameters.SetValue("url", this.E);
+			this.Parameters.SetValue("url", this.RequestUrl);
 			this.Parameters.SetValue("requestType", this.V);
 
-			this.A.a("/json/results");
+			this.RequestOptions.a("/json/results");
 
-			// Runs the batch through t; dgb is cleared afterward.
+			// Runs the batch through t; Executor is cleared afterward.
 			this.t(batch, reader, payload, this);
 
-			this.dgb = null;
+			this.Executor = null;
 		}
 
 		public override void CollectRow(IResponse row)

@@ -69,8 +69,8 @@ namespace HubSpotConnector
 			if (isPropertiesTable)
 			{
 				string internalName = this.H.GetExtraInfo("InternalTableName");
-				this.E = "https://api.hubapi.com/crm/v3/properties/" + (StringUtil.IsNullOrEmpty(internalName) ? this.H.GetTableName().ToLower() : internalName);
-				this.A.a("/json/results");
+				this.RequestUrl = "https://api.hubapi.com/crm/v3/properties/" + (StringUtil.IsNullOrEmpty(internalName) ? this.H.GetTableName().ToLower() : internalName);
+				this.RequestOptions.a("/json/results");
 
 				this.useDisplayNames = this.DataConnection.Vz("UseDisplayNames", false);
 				this.useSimpleNames = this.DataConnection.Vz("UseSimpleNames", false);
@@ -88,7 +88,7 @@ namespace HubSpotConnector
 				{
 					// Other tables need an endpoint when a request is planned; without one the
 					// table cannot be read.
-					bool missingEndpoint = this.s && StringUtil.IsNullOrEmpty(this.E);
+					bool missingEndpoint = this.s && StringUtil.IsNullOrEmpty(this.RequestUrl);
 					if (missingEndpoint)
 					{
 						throw ErrorFactory.j("", "The endpoint for the '{0}' table could not be determined. Please check the selected schema, and use the fully qualified name (including the schema) when specifying tables/views or if writing a query.", new string[]

@@ -52,12 +52,12 @@ namespace HubSpotConnector
 
         public void HandleResponse(IResponse row) => CollectRow(row);
 
-        /// <summary>Sends the batch's parameter sets as the inputs of one request (E, method V) and hands each answer row to the handler.</summary>
+        /// <summary>Sends the batch's parameter sets as the inputs of one request (RequestUrl, method V) and hands each answer row to the handler.</summary>
         protected void t(IResultSet2 batch, ResultSetReader reader, PayloadBuilder payload, IPageConsumer handler)
         {
             int index = 0;
             while (batch.YR()) WriteInput(payload, reader, index++);
-            A.y(payload.ToString());
+            RequestOptions.y(payload.ToString());
             Send(handler);
         }
     }

@@ -24,30 +24,30 @@ namespace HubSpotConnector
                 b();
                 if (!StringUtil.IsNullOrEmpty(settings.GetProperty("rows@next")))
                 {
-                    dky.G(settings.GetProperty("rows@next"));
+                    Plan.G(settings.GetProperty("rows@next"));
                 }
-                dky.j(dkx);
+                Plan.j(dkx);
                 bool showListMemberships = DataConnection.Vz("ShowListMemberships", true);
-                dky.D(showListMemberships);
-                dky.n();
-                dkw = dky.e();
-                endpoint = dky.ss();
+                Plan.D(showListMemberships);
+                Plan.n();
+                PlanUrl = Plan.e();
+                endpoint = Plan.ss();
                 string contactPropertiesFile = DataConnection.GetConnectionProperty("ContactPropertiesFile");
                 string dealPropertiesFile = DataConnection.GetConnectionProperty("DealPropertiesFile");
                 string companyPropertiesFile = DataConnection.GetConnectionProperty("CompanyPropertiesFile");
                 string ticketPropertiesFile = DataConnection.GetConnectionProperty("TicketPropertiesFile");
                 if (!endpoint.Equals(EndpointCatalog.EndpointKind.None))
                 {
-                    if (IsIdOnlyQuery(endpoint, dkw, E.GetStatement()))
+                    if (IsIdOnlyQuery(endpoint, PlanUrl, E.GetStatement()))
                     {
-                        new ContactListReader().RunListQuery(endpoint, base.Context, base.Parameters, A, dky.sQ());
+                        new ContactListReader().RunListQuery(endpoint, base.Context, base.Parameters, A, Plan.sQ());
                     }
                     else
                     {
                         string pagingParam = EndpointCatalog.i(endpoint);
-                        AddFormSubmissionMode(A, DataConnection, base.Parameters, dky.D());
+                        AddFormSubmissionMode(A, DataConnection, base.Parameters, Plan.D());
                         string repeatElement = EndpointCatalog.k(endpoint);
-                        selectedColumns = dky.sX();
+                        selectedColumns = Plan.sX();
                         if (TextHelper.i(A, "ContactPropertiesHistory") || TextHelper.i(A, "dealpropertieshistory") || TextHelper.i(A, "companypropertieshistory"))
                         {
                             AddPropertyHistoryElements(repeatElement);
@@ -97,7 +97,7 @@ namespace HubSpotConnector
                             {
                                 propertyParam = "propertiesWithHistory";
                             }
-                            if (dky.j())
+                            if (Plan.j())
                             {
                                 base.Parameters.SetValue("paramnames#", "showListMemberships");
                                 base.Parameters.SetValue("paramvalues#", "true");
@@ -157,11 +157,11 @@ namespace HubSpotConnector
                                 {
                                     if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") || StringUtil.EqualsIgnoreCase(A, "CompanyPropertiesHistory"))
                                     {
-                                        QueueSplitRequests(settings, dkw, namedColumns, propertyParam);
+                                        QueueSplitRequests(settings, PlanUrl, namedColumns, propertyParam);
                                     }
                                     else
                                     {
-                                        new ContactListReader().RunWithSink(endpoint, base.Context, base.Parameters, A, dky.sQ(), sharedParams);
+                                        new ContactListReader().RunWithSink(endpoint, base.Context, base.Parameters, A, Plan.sQ(), sharedParams);
                                     }
                                     return;
                                 }
@@ -199,9 +199,9 @@ namespace HubSpotConnector
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.Analytics)
                         {
-                            dkw = BuildAnalyticsUrl(E, dkw);
+                            PlanUrl = BuildAnalyticsUrl(E, PlanUrl);
                         }
-                        string extraUrlParameters = (string)dky.sm().f("ExtraUrlParameters");
+                        string extraUrlParameters = (string)Plan.sm().f("ExtraUrlParameters");
                         if (!StringUtil.IsNullOrEmpty(extraUrlParameters))
                         {
                             extraValues.L("ExtraUrlParameters", extraUrlParameters);
@@ -219,8 +219,8 @@ namespace HubSpotConnector
                                 base.Parameters.SetValue("paramvalues#", StringUtil.UrlEncode(value));
                             }
                         }
-                        string pageValue = dky.L();
-                        if (dky.G() && E.GetSelect().GetLimit() > 0 && !StringUtil.ParseBool(base.g.GetExtraInfo("other:childtable"), false))
+                        string pageValue = Plan.L();
+                        if (Plan.G() && E.GetSelect().GetLimit() > 0 && !StringUtil.ParseBool(base.g.GetExtraInfo("other:childtable"), false))
                         {
                             rowLimit = E.GetSelect().GetLimit();
                         }
@@ -262,41 +262,41 @@ namespace HubSpotConnector
                         }
                         if (endpoint == EndpointCatalog.EndpointKind.ContactsInList)
                         {
-                            extraValues.L("listid", (string)dky.sm().f("listid"));
+                            extraValues.L("listid", (string)Plan.sm().f("listid"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.FormSubmissions)
                         {
-                            extraValues.L("formguid", (string)dky.sm().f("formguid"));
+                            extraValues.L("formguid", (string)Plan.sm().f("formguid"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.FormFields)
                         {
-                            extraValues.L("formguid", (string)dky.sm().f("formguid"));
+                            extraValues.L("formguid", (string)Plan.sm().f("formguid"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.CompanyContacts)
                         {
-                            string companyIdKey = !StringUtil.IsNullOrEmpty((string)dky.sm().f("associated company id")) ? "associated company id" : "associatedcompanyid";
-                            extraValues.L(companyIdKey, (string)dky.sm().f(companyIdKey));
+                            string companyIdKey = !StringUtil.IsNullOrEmpty((string)Plan.sm().f("associated company id")) ? "associated company id" : "associatedcompanyid";
+                            extraValues.L(companyIdKey, (string)Plan.sm().f(companyIdKey));
                             base.Parameters.SetValue("setUseSink", "true");
                             base.Parameters.SetValue("matchProperties", "true");
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.EmailSubscriptions)
                         {
-                            extraValues.L("email", (string)dky.sm().f("email"));
+                            extraValues.L("email", (string)Plan.sm().f("email"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.ContactSearch)
                         {
-                            extraValues.L("searchterms", (string)dky.sm().f("searchterms"));
+                            extraValues.L("searchterms", (string)Plan.sm().f("searchterms"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.Owners)
                         {
-                            extraValues.L("includeinactive", StringUtil.Coalesce((string)dky.sm().f("includeinactive"), "false"));
+                            extraValues.L("includeinactive", StringUtil.Coalesce((string)Plan.sm().f("includeinactive"), "false"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.CrmAssociations)
                         {
-                            extraValues.L("DefinitionId", dky.sc().i("definitionid"));
-                            extraValues.L("FromObjectId", dky.sc().i("fromobjectid"));
+                            extraValues.L("DefinitionId", Plan.sc().i("definitionid"));
+                            extraValues.L("FromObjectId", Plan.sc().i("fromobjectid"));
                         }
-                        base.Parameters.SetValue("url", dkw);
+                        base.Parameters.SetValue("url", PlanUrl);
                         if (!StringUtil.IsNullOrEmpty(settings.GetProperty("subrepeatpath")))
                         {
                             base.Parameters.SetValue("subrepeatpath", repeatElement + settings.GetProperty("subrepeatpath"));
@@ -320,7 +320,7 @@ namespace HubSpotConnector
                         if (endpoint == EndpointCatalog.EndpointKind.DealSearch)
                         {
                             base.Parameters.SetValue("requesttype", "POST");
-                            base.Parameters.SetValue("postdata", dky.sn());
+                            base.Parameters.SetValue("postdata", Plan.sn());
                         }
                         settings.ExecuteRequest(new HubSpotPagedExecutor(), base.Parameters, this, settings.NewRow());
                         string previousToken = null;
@@ -386,7 +386,7 @@ namespace HubSpotConnector
         private void QueueSplitRequests(IConnectionSettings settings, string baseUrl, SchemaList<ColumnInfo> namedColumns, string propertyParam)
         {
             string url = baseUrl;
-            if (!StringUtil.IsNullOrEmpty(dky.sp()))
+            if (!StringUtil.IsNullOrEmpty(Plan.sp()))
             {
                 string[] nextParts = StringUtil.Split(settings.GetProperty("rows@next"), "|");
                 url = nextParts[0];
@@ -413,8 +413,8 @@ namespace HubSpotConnector
             base.Parameters.SetValue("setUseSink", "true");
             base.Parameters.SetValue("paramnames#", "propertyMode");
             base.Parameters.SetValue("paramvalues#", "value_and_history");
-            SchemaList<string> excludedColumns = dky.b();
-            SchemaList<string> includedColumns = dky.i();
+            SchemaList<string> excludedColumns = Plan.b();
+            SchemaList<string> includedColumns = Plan.i();
             foreach (ColumnInfo column in parentColumns.i())
             {
                 string xpath = column.GetExtraInfo("other:relativexpath");
@@ -433,7 +433,7 @@ namespace HubSpotConnector
                     base.Parameters.SetValue("propertyrepeatelement#", xpath);
                 }
             }
-            SchemaList<string> ids = dky.m();
+            SchemaList<string> ids = Plan.m();
             using (ColumnEnumerator<string> enumerator = ids.L())
             {
                 while (enumerator.MoveNext())
@@ -616,7 +616,7 @@ namespace HubSpotConnector
             }
             else if (StringUtil.EqualsIgnoreCase(A, "EcommerceSyncErrors"))
             {
-                string appId = (string)dky.sm().f("appid");
+                string appId = (string)Plan.sm().f("appid");
                 if (!StringUtil.IsNullOrEmpty(appId))
                 {
                     base.Context.SetColumnValue("AppId", appId);
@@ -654,7 +654,7 @@ namespace HubSpotConnector
             }
             if (dimensionColumn != null)
             {
-                LookupTable<string, string> criteria = dky.sc();
+                LookupTable<string, string> criteria = Plan.sc();
                 string breakdown = row.GetValue("breakdown");
                 base.Context.SetColumnValue(dimensionColumn, breakdown);
                 if (isSummary)
@@ -837,7 +837,7 @@ namespace HubSpotConnector
             {
                 granularity = "total";
             }
-            LookupTable<string, string> criteria = dky.sc();
+            LookupTable<string, string> criteria = Plan.sc();
             SchemaList<string> criteriaNames = new SchemaList<string>();
             IKeyEnumerator keys = criteria.n();
             while (keys.wI())

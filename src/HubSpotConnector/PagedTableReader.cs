@@ -35,7 +35,7 @@ namespace HubSpotConnector
                 t = 0;
                 last = null;
                 if (base.s != null) base.s.W(T);
-                A.Reset();
+                RequestOptions.Reset();
                 PrepareRequest();
                 for (int i = 0; i < W.v(); i++) AddColumnParameter(W.i(i));
                 Send(this);
@@ -54,12 +54,12 @@ namespace HubSpotConnector
 
         public virtual void PrepareRequest()
         {
-            E = base.s?.k();
+            RequestUrl = base.s?.k();
         }
 
         public virtual void AddColumnParameter(ColumnInfo column)
         {
-            A.q(column.GetColumnName(), column.GetColumnName());
+            RequestOptions.q(column.GetColumnName(), column.GetColumnName());
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace HubSpotConnector
             for (int i = 0; i < W.v(); i++)
             {
                 string name = W.i(i).GetColumnName();
-                string value = row.GetNames().ContainsKey(name) ? row.GetValue(name) : row.GetValue(StringUtil.Coalesce(A.Source(name), name));
+                string value = row.GetNames().ContainsKey(name) ? row.GetValue(name) : row.GetValue(StringUtil.Coalesce(RequestOptions.Source(name), name));
                 base.Context.SetColumnValue(name, value);
             }
             t++;

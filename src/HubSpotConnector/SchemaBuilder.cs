@@ -365,7 +365,7 @@ namespace HubSpotConnector
 		public override void PrepareRequest()
 		{
 			RestStatement statement = (RestStatement)(object)((CommandContext)this).s;
-			E = statement.k();
+			RequestUrl = statement.k();
 			((CommandContext)this).j = null;
 			//Restriction definition
 			AddSelectPaths(statement);
@@ -375,7 +375,7 @@ namespace HubSpotConnector
 			{
 				((CommandContext)this).V = "post";
 				string body = statement.BuildSelectBody(Query, false);
-				A.y(body);
+				RequestOptions.y(body);
 			}
 			else
 			{
@@ -390,7 +390,7 @@ namespace HubSpotConnector
 			}
 
 			//Request for next page if there's more data
-			A.q("NextOffset", "/json/paging/next/after");
+			RequestOptions.q("NextOffset", "/json/paging/next/after");
 			WaitForRequestSlot();
 			lastRequestTime = ClockSource.x();
 		}
@@ -404,20 +404,20 @@ namespace HubSpotConnector
 				Parameters.SetValue("generalAssociationsSelectID", statement.GetIdFilterValue());
 				parts = StringUtil.Split(base.H.GetExtraInfo("other:associatedTable"), "|");
 				Parameters.SetValue("generalAssociationsSelectType", (parts.Length == 2 ? parts[1] : statement.GetTypeFilterValue()));
-				A.a("/json");
+				RequestOptions.a("/json");
 			}
 			else
 			{
 				string[] paths = statement.GetSelectPaths();
 				for (int b = 0, loopTo = paths.Length; b < loopTo; b++)
 				{
-					A.a(paths[b]);
+					RequestOptions.a(paths[b]);
 				}
 
 				if (statement.GetRequiresPostFilter() == true)
 				{
-					A.a("/json");
-					A.a("/json/properties");
+					RequestOptions.a("/json");
+					RequestOptions.a("/json/properties");
 				}
 
 			}
@@ -434,7 +434,7 @@ namespace HubSpotConnector
 		}
 		public override void AddColumnParameter(EvdeFen.Sql.ColumnInfo column)
 		{
-			A.q(column.GetColumnName(), StringUtil.Coalesce(column.GetExtraInfo("other:internalname"), StringUtil.Coalesce(column.GetExtraInfo("other:insertXPath"), "").Trim('/').Replace('/', '.')));
+			RequestOptions.q(column.GetColumnName(), StringUtil.Coalesce(column.GetExtraInfo("other:internalname"), StringUtil.Coalesce(column.GetExtraInfo("other:insertXPath"), "").Trim('/').Replace('/', '.')));
 		}
 		private void AddUrlFilters()
 		{
@@ -455,11 +455,11 @@ namespace HubSpotConnector
 						throw ErrorFactory.m("500", "Please specify the value of ObjectProperty column in the correct format : 'propertyName=propertyValue'");
 					}
 
-					E += (E.Contains("?") ? "&" : "?") + StringUtil.UrlEncode((internalPropName + "." + vals[0])) + "=" + StringUtil.UrlEncode(vals[1]);
+					RequestUrl += (RequestUrl.Contains("?") ? "&" : "?") + StringUtil.UrlEncode((internalPropName + "." + vals[0])) + "=" + StringUtil.UrlEncode(vals[1]);
 				}
 				else
 				{
-					E += (E.Contains("?") ? "&" : "?") + StringUtil.UrlEncode(internalPropName) + "=" + StringUtil.UrlEncode(filterVal);
+					RequestUrl += (RequestUrl.Contains("?") ? "&" : "?") + StringUtil.UrlEncode(internalPropName) + "=" + StringUtil.UrlEncode(filterVal);
 				}
 
 			}
@@ -541,7 +541,7 @@ namespace HubSpotConnector
 		public override void SetTestRequest()
 		{
 			V = "GET";
-			E = "https://api.hubapi.com/crm/v3/objects/contacts?limit=1&properties=id";
+			RequestUrl = "https://api.hubapi.com/crm/v3/objects/contacts?limit=1&properties=id";
 		}
 	}
 	internal class BatchWriteRequest : UpdateCommandBase
@@ -550,24 +550,24 @@ namespace HubSpotConnector
 		{
 			EJ();
 			s.m();
-			((CommandContext)this).E = s.k();
-			A.y(((RestStatement)(object)s).BuildRequestBody());
+			((CommandContext)this).RequestUrl = s.k();
+			RequestOptions.y(((RestStatement)(object)s).BuildRequestBody());
 		}
 		public override void SendBatch(IResultSet2 batch)
 		{
 			PayloadBuilder payload = new PayloadBuilder();
 			((RestStatement)(object)s).SetBatch(true);
 			s.m();
-			((CommandContext)this).E = s.k();
+			((CommandContext)this).RequestUrl = s.k();
 			V = "POST";
 			((CommandContext)this).j = "/json/results";
-			A.yW(((CommandContext)this).E);
-			A.n(V);
-			A.a("/json");
-			A.a(((CommandContext)this).j);
+			RequestOptions.yW(((CommandContext)this).RequestUrl);
+			RequestOptions.n(V);
+			RequestOptions.a("/json");
+			RequestOptions.a(((CommandContext)this).j);
 			ResultSetReader reader = new ResultSetReader(batch, Query, (EvdeFen.Sql.IDataConnection)DataConnection);
 			t(batch, reader, payload, this);
-			dgb = null;
+			Executor = null;
 		}
 		public override void CollectRecord(IResponse row)
 		{
@@ -629,15 +629,15 @@ namespace HubSpotConnector
 			}
 
 			//The file request is a multipart form upload
-			E = "https://api.hubapi.com" + (StringUtil.EqualsIgnoreCase(GetSchemaSetting(), "HubSpotv3") ? "/files/v3/files" : "/filemanager/api/v3/files/upload");
+			RequestUrl = "https://api.hubapi.com" + (StringUtil.EqualsIgnoreCase(GetSchemaSetting(), "HubSpotv3") ? "/files/v3/files" : "/filemanager/api/v3/files/upload");
 
-			UnitOptions.SetObject("opsettings", A);
-			dgb = new RequestExecutor(UnitOptions);
-			dgb.b(null, E);
-			AddFormFields(dgb.dhi, realContent, name, UnitOptions);
+			UnitOptions.SetObject("opsettings", RequestOptions);
+			Executor = new RequestExecutor(UnitOptions);
+			Executor.b(null, RequestUrl);
+			AddFormFields(Executor.dhi, realContent, name, UnitOptions);
 			try
 			{
-				ReadUploadResult(dgb.Tl("upload"));
+				ReadUploadResult(Executor.Tl("upload"));
 			}
 
 			catch (ConnectorException e)

@@ -4,7 +4,7 @@ namespace HubSpotConnector
 {
     /// <summary>
     /// Lists the columns of one table (TableName): Initialize takes in the settings, ResolveTable finds the
-    /// table (H) and the request that reads its fields (E, A; s is false when no request is
+    /// table (H) and the request that reads its fields (RequestUrl, RequestOptions; s is false when no request is
     /// needed), the shared columns its GetSharedColumns names come first, OpenSafely sends the
     /// request and AddColumn takes each field, WriteColumnMetadata writes the rows.
     /// </summary>
@@ -19,7 +19,7 @@ namespace HubSpotConnector
             Initialize(d);
             ResolveTable();
             AddSharedColumns();
-            if (s && !StringUtil.IsNullOrEmpty(E)) OpenSafely();
+            if (s && !StringUtil.IsNullOrEmpty(RequestUrl)) OpenSafely();
             WriteColumnMetadata();
         }
 
@@ -39,9 +39,9 @@ namespace HubSpotConnector
         /// <summary>Sends the request for the table's fields.</summary>
         public virtual void OpenSafely()
         {
-            Parameters.SetValue("url", E);
+            Parameters.SetValue("url", RequestUrl);
             Parameters.SetValue("requesttype", "GET");
-            Parameters.SetValue("repeatelement", A.RepeatPath());
+            Parameters.SetValue("repeatelement", RequestOptions.RepeatPath());
             Context.ExecuteRequest(new RequestExecutor(), Parameters, this);
         }
 

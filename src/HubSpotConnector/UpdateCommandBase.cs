@@ -38,13 +38,13 @@ namespace HubSpotConnector
             if (batchMode) RecordResult(row); else CollectRecord(row);
         }
 
-        /// <summary>Sends the batch's parameter sets as the inputs of one request (E, method V) and hands each answer row to the handler.</summary>
+        /// <summary>Sends the batch's parameter sets as the inputs of one request (RequestUrl, method V) and hands each answer row to the handler.</summary>
         protected void t(IResultSet2 batch, ResultSetReader reader, PayloadBuilder payload, IPageConsumer handler)
         {
             int index = 0;
             while (batch.YR()) WriteInput(payload, reader, index++);
-            A.y(payload.ToString());
-            A.q("status", "/json/status");
+            RequestOptions.y(payload.ToString());
+            RequestOptions.q("status", "/json/status");
             Send(handler);
         }
     }
