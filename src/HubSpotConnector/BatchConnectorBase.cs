@@ -2,7 +2,7 @@ namespace HubSpotConnector
 {
     /// <summary>
     /// Deletes rows. One statement: PrepareBatch sets the request, each answer row goes to
-    /// OnRecordProcessed (kept in dgc, the output). A batch of parameter sets ("batch"):
+    /// OnRecordProcessed (kept in Rows, the output). A batch of parameter sets ("batch"):
     /// ExecuteBatch puts records into a payload with b and sends it with Qs; each answer row goes
     /// to OnRecordProcessed and InitializeBatch, which keeps the output rows in S.
     /// </summary>
@@ -26,7 +26,7 @@ namespace HubSpotConnector
 
         public virtual void OnRecordProcessed(IResponse row)
         {
-            dgc.Add(row);
+            Rows.Add(row);
         }
 
         public virtual void InitializeBatch(IResponse row)
@@ -45,13 +45,13 @@ namespace HubSpotConnector
         {
             for (int c = 0; c < reader.n.Size(); c++)
             {
-                EvdeFen.Sql.ColumnInfo column = W.f(reader.n.Get(c).GetColumnName());
+                EvdeFen.Sql.ColumnInfo column = Columns.f(reader.n.Get(c).GetColumnName());
                 if (column != null && column.GetIsKey())
                     payload.k("/json/inputs[" + index + "]/id", reader.Value(column.GetColumnName()), ParamSource<ValueKind>.W);
             }
         }
 
-        /// <summary>Sends the payload to RequestUrl with method V, hands the answer rows to the handler and starts a new payload.</summary>
+        /// <summary>Sends the payload to RequestUrl with method HttpMethod, hands the answer rows to the handler and starts a new payload.</summary>
         protected void Qs(PayloadBuilder payload, IPageConsumer handler)
         {
             RequestOptions.y(payload.ToString());

@@ -18,24 +18,24 @@ namespace HubSpotConnector
         /// </summary>
         public override void PrepareBatch()
         {
-            EJ();
-            bool isAssociation = AssociationReader.IsAssociationTable(H);
+            SetUpBuilder();
+            bool isAssociation = AssociationReader.IsAssociationTable(Table);
 
             // Association tables are posted as one request whose body is built from the statement
             // after it is prepared.
             if (isAssociation)
             {
-                ((RestStatement)this.s).SetInsertMode(DataConnection.Vz("ExpandAssociations", false));
-                ((RestStatement)this.s).SetAssociationNames(ConnectorBase.j(Parameters.GetValue("customAssociationNameMaps")));
-                V = "post";
+                ((RestStatement)this.Builder).SetInsertMode(DataConnection.Vz("ExpandAssociations", false));
+                ((RestStatement)this.Builder).SetAssociationNames(ConnectorBase.j(Parameters.GetValue("customAssociationNameMaps")));
+                HttpMethod = "post";
             }
 
-            this.s.m();
-            RequestUrl = this.s.k();
+            this.Builder.m();
+            RequestUrl = this.Builder.k();
 
             if (isAssociation)
             {
-                RequestOptions.y(((RestStatement)this.s).BuildRequestBody());
+                RequestOptions.y(((RestStatement)this.Builder).BuildRequestBody());
             }
         }
 
@@ -46,21 +46,21 @@ namespace HubSpotConnector
         public override void ExecuteBatch(IResultSet2 repeatData)
         {
             // Association tables are rejected here because they cannot be sent in batches.
-            if (AssociationReader.IsAssociationTable(H))
+            if (AssociationReader.IsAssociationTable(Table))
             {
                 throw ErrorFactory.j("500", "Table [{0}] does not support batch operations.", new string[] { TableName });
             }
 
-            EJ();
+            SetUpBuilder();
 
             PayloadBuilder requestReader = new PayloadBuilder();
-            ((RestStatement)this.s).SetBatch(true);
-            this.s.m();
-            RequestUrl = this.s.k();
+            ((RestStatement)this.Builder).SetBatch(true);
+            this.Builder.m();
+            RequestUrl = this.Builder.k();
 
-            V = "POST";
+            HttpMethod = "POST";
             this.Parameters.SetValue("url", RequestUrl);
-            this.Parameters.SetValue("requestType", V);
+            this.Parameters.SetValue("requestType", HttpMethod);
 
             ResultSetReader reader = new ResultSetReader(repeatData, Query, (EvdeFen.Sql.IDataConnection)DataConnection);
             ProcessRecords(repeatData, reader, requestReader);
@@ -99,7 +99,7 @@ namespace HubSpotConnector
         public override void OnRecordProcessed(IResponse d)
         {
             d.SetValue("Success", "true");
-            dgc.Add(d);
+            Rows.Add(d);
         }
 
         /// <summary>

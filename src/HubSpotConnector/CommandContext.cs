@@ -5,41 +5,41 @@ namespace HubSpotConnector
 {
     /// <summary>
     /// Base of the handlers of a statement on one table. Besides what ConnectorBase takes in, it
-    /// holds the request builder (s, given as "requestbuilder"), the table (H) and its columns (W),
-    /// the HTTP method (V), the path of the answer's rows (j) and the rows collected (dgc).
+    /// holds the request builder (Builder, given as "requestbuilder"), the table (Table) and its columns (Columns),
+    /// the HTTP method (HttpMethod), the path of the answer's rows (RowsPath) and the rows collected (Rows).
     /// </summary>
     internal class CommandContext : ConnectorBase
     {
-        protected internal RequestBuilder s;
-        protected internal ColumnCollection W = new ColumnCollection();
-        protected internal TableInfo H;
-        protected internal string V;
-        protected internal string j;
-        protected internal SchemaList<IResponse> dgc = new SchemaList<IResponse>();
+        protected internal RequestBuilder Builder;
+        protected internal ColumnCollection Columns = new ColumnCollection();
+        protected internal TableInfo Table;
+        protected internal string HttpMethod;
+        protected internal string RowsPath;
+        protected internal SchemaList<IResponse> Rows = new SchemaList<IResponse>();
 
         /// <summary>Takes in the settings, the table and its columns.</summary>
         protected void Prepare(IConnectionSettings d)
         {
             LoadSettings(d);
-            s = (RequestBuilder)d.GetObject("requestbuilder");
-            H = (TableInfo)d.GetObject("table");
+            Builder = (RequestBuilder)d.GetObject("requestbuilder");
+            Table = (TableInfo)d.GetObject("table");
             ColumnCollection columns = (ColumnCollection)d.GetObject("columns");
-            if (columns != null) W = columns;
+            if (columns != null) Columns = columns;
         }
 
         /// <summary>Sets the request builder up for the statement, the table and its columns.</summary>
-        public void EJ()
+        public void SetUpBuilder()
         {
-            if (s == null) return;
-            s.C(Query.GetStatementType());
-            s.y(TableName);
-            s.D(Query.GetStatement());
-            s.n(H);
-            s.t(W);
+            if (Builder == null) return;
+            Builder.C(Query.GetStatementType());
+            Builder.y(TableName);
+            Builder.D(Query.GetStatement());
+            Builder.n(Table);
+            Builder.t(Columns);
         }
 
         /// <summary>Checks that every column of the statement is a column of the table.</summary>
-        public void QV(SqlCollection<SqlColumn> columns, ColumnCollection tableColumns)
+        public void CheckColumns(SqlCollection<SqlColumn> columns, ColumnCollection tableColumns)
         {
             for (int i = 0; i < columns.Size(); i++)
             {
@@ -48,13 +48,13 @@ namespace HubSpotConnector
             }
         }
 
-        /// <summary>Sends the request RequestUrl with method V, the body and paths of RequestOptions, and hands the rows to the consumer.</summary>
+        /// <summary>Sends the request RequestUrl with method HttpMethod, the body and paths of RequestOptions, and hands the rows to the consumer.</summary>
         protected void Send(IPageConsumer consumer)
         {
             Parameters.SetValue("url", RequestUrl);
-            Parameters.SetValue("requesttype", StringUtil.Coalesce(V, "GET"));
+            Parameters.SetValue("requesttype", StringUtil.Coalesce(HttpMethod, "GET"));
             Parameters.SetValue("postdata", RequestOptions.Body);
-            Parameters.SetValue("repeatelement", StringUtil.Coalesce(j, StringUtil.Coalesce(RequestOptions.RepeatPath(), "/json")));
+            Parameters.SetValue("repeatelement", StringUtil.Coalesce(RowsPath, StringUtil.Coalesce(RequestOptions.RepeatPath(), "/json")));
             Parameters.ClearValue("staticxpaths");
             Parameters.ClearValue("staticnames");
             int count = 0;
@@ -87,7 +87,7 @@ namespace HubSpotConnector
             for (int c = 0; c < reader.n.Size(); c++)
             {
                 string name = reader.n.Get(c).GetColumnName();
-                ColumnInfo column = W.f(name);
+                ColumnInfo column = Columns.f(name);
                 string value = reader.Value(name);
                 if (column != null && column.GetIsKey())
                     payload.k("/json/inputs[" + index + "]/id", value, ParamSource<ValueKind>.W);

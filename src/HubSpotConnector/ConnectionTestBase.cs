@@ -1,7 +1,7 @@
 namespace HubSpotConnector
 {
     /// <summary>
-    /// Tests the connection: SetTestRequest sets the request (RequestUrl, V); an answer without error
+    /// Tests the connection: SetTestRequest sets the request (RequestUrl, HttpMethod); an answer without error
     /// gives one row with Success true.
     /// </summary>
     internal class ConnectionTestBase : CommandContext, ConnectorBase2, IPageConsumer

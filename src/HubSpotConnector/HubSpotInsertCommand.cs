@@ -12,30 +12,30 @@ namespace HubSpotConnector
 		/// </summary>
 		public override void PrepareInsert()
 		{
-			// EJ runs first, as the column set W used below depends on it.
-			this.EJ();
+			// SetUpBuilder runs first, as the column set Columns used below depends on it.
+			this.SetUpBuilder();
 
 			EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> columns = this.Query.GetInsert().GetColumns();
 			// An INSERT with no column list skips value mapping and the required-column check.
 			bool noColumns = columns.Size() <= 0;
 			if (!noColumns)
 			{
-				this.QV(columns, ((CommandContext)this).W);
-				this.CheckRequiredColumns(columns, ((CommandContext)this).W);
+				this.CheckColumns(columns, ((CommandContext)this).Columns);
+				this.CheckRequiredColumns(columns, ((CommandContext)this).Columns);
 			}
 
-			this.isAssociationTable = AssociationReader.IsAssociationTable(((CommandContext)this).H);
+			this.isAssociationTable = AssociationReader.IsAssociationTable(((CommandContext)this).Table);
 			if (this.isAssociationTable)
 			{
-				((RestStatement)((CommandContext)this).s).SetInsertMode(this.DataConnection.Vz("ExpandAssociations", false));
-				((RestStatement)((CommandContext)this).s).SetAssociationNames(ConnectorBase.j(this.Parameters.GetValue("customAssociationNameMaps")));
+				((RestStatement)((CommandContext)this).Builder).SetInsertMode(this.DataConnection.Vz("ExpandAssociations", false));
+				((RestStatement)((CommandContext)this).Builder).SetAssociationNames(ConnectorBase.j(this.Parameters.GetValue("customAssociationNameMaps")));
 			}
 
-			((CommandContext)this).s.m();
-			this.RequestUrl = ((CommandContext)this).s.k();
+			((CommandContext)this).Builder.m();
+			this.RequestUrl = ((CommandContext)this).Builder.k();
 
-			this.RequestOptions.y(((RestStatement)((CommandContext)this).s).BuildRequestBody());
-			((CommandContext)this).j = this.isAssociationTable ? "/json/results" : "/json/";
+			this.RequestOptions.y(((RestStatement)((CommandContext)this).Builder).BuildRequestBody());
+			((CommandContext)this).RowsPath = this.isAssociationTable ? "/json/results" : "/json/";
 		}
 		/// <summary>
 		/// Executes the batch API calls.
@@ -47,7 +47,7 @@ namespace HubSpotConnector
 			PayloadBuilder payload;
 
 			// Association tables reject batches outright, before any request is built.
-			bool supportsBatch = !AssociationReader.IsAssociationTable(((CommandContext)this).H);
+			bool supportsBatch = !AssociationReader.IsAssociationTable(((CommandContext)this).Table);
 			if (!supportsBatch)
 			{
 				throw ErrorMessageCatalog.CreateError("500", "Table [{0}] does not support batch operations.", new string[]
@@ -61,19 +61,19 @@ namespace HubSpotConnector
 			bool isEmpty = batch.Yd() <= 0;
 			if (!isEmpty)
 			{
-				this.QV(reader.n, ((CommandContext)this).W);
+				this.CheckColumns(reader.n, ((CommandContext)this).Columns);
 			}
 
 			payload = new PayloadBuilder();
 
-			((RestStatement)((CommandContext)this).s).SetBatch(true);
-			((CommandContext)this).s.m();
+			((RestStatement)((CommandContext)this).Builder).SetBatch(true);
+			((CommandContext)this).Builder.m();
 
-			this.RequestUrl = ((CommandContext)this).s.k();
+			this.RequestUrl = ((CommandContext)this).Builder.k();
 
-			this.V = "POST";
+			this.HttpMethod = "POST";
 			this.Parameters.SetValue("url", this.RequestUrl);
-			this.Parameters.SetValue("requestType", this.V);
+			this.Parameters.SetValue("requestType", this.HttpMethod);
 
 			this.RequestOptions.a("/json/results");
 
@@ -86,10 +86,10 @@ namespace HubSpotConnector
 		public override void CollectRow(IResponse row)
 		{
 			// For association tables only the first response row is kept.
-			bool skip = this.isAssociationTable && this.dgc.RK() != 0;
+			bool skip = this.isAssociationTable && this.Rows.RK() != 0;
 			if (!skip)
 			{
-				this.dgc.Add(row);
+				this.Rows.Add(row);
 			}
 		}
 

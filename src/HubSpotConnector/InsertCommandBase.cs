@@ -6,7 +6,7 @@ namespace HubSpotConnector
     /// <summary>
     /// Inserts rows. One statement: PrepareInsert sets the request, each answer row goes to
     /// CollectRow. A batch of parameter sets ("batch"): ExecuteBatch sends them (through t), each
-    /// answer row goes to CollectRow. Then each kept row (dgc) goes to SetRowResult, which keeps
+    /// answer row goes to CollectRow. Then each kept row (Rows) goes to SetRowResult, which keeps
     /// the output rows in b.
     /// </summary>
     internal class InsertCommandBase : CommandContext, ConnectorBase2, IPageConsumer
@@ -19,16 +19,16 @@ namespace HubSpotConnector
             IResultSet2 batch = d.GetObject("batch") as IResultSet2;
             if (batch != null)
             {
-                EJ();
+                SetUpBuilder();
                 ExecuteBatch(batch);
             }
             else
             {
                 PrepareInsert();
-                V = StringUtil.Coalesce(V, "POST");
+                HttpMethod = StringUtil.Coalesce(HttpMethod, "POST");
                 Send(this);
             }
-            foreach (IResponse row in dgc) SetRowResult(row);
+            foreach (IResponse row in Rows) SetRowResult(row);
             WriteRows(b.Cast<IResponse>());
         }
 
@@ -42,7 +42,7 @@ namespace HubSpotConnector
 
         public virtual void CollectRow(IResponse row)
         {
-            dgc.Add(row);
+            Rows.Add(row);
         }
 
         public virtual void SetRowResult(IResponse row)
@@ -52,7 +52,7 @@ namespace HubSpotConnector
 
         public void HandleResponse(IResponse row) => CollectRow(row);
 
-        /// <summary>Sends the batch's parameter sets as the inputs of one request (RequestUrl, method V) and hands each answer row to the handler.</summary>
+        /// <summary>Sends the batch's parameter sets as the inputs of one request (RequestUrl, method HttpMethod) and hands each answer row to the handler.</summary>
         protected void t(IResultSet2 batch, ResultSetReader reader, PayloadBuilder payload, IPageConsumer handler)
         {
             int index = 0;

@@ -14,30 +14,30 @@ namespace HubSpotConnector
         protected internal int h;
         protected internal int I;
         protected internal int t;
-        protected internal new string T = "0";
+        protected internal string T = "0";
         protected internal PageProvider q = new PageProvider();
-        protected internal new object s;
-        protected internal new FormParameters V = new FormParameters();
+        protected internal object s;
+        protected internal FormParameters V = new FormParameters();
         private IResponse last;
         private int needed, read;
 
         public void Execute(IConnectionSettings d)
         {
             Prepare(d);
-            EJ();
+            SetUpBuilder();
             h = I = StringUtil.ParseInt(DataConnection == null ? null : DataConnection.GetConnectionProperty("Pagesize"), 100);
             ApplyQueryOptions();
-            if (base.s != null) base.s.m();
+            if (base.Builder != null) base.Builder.m();
             needed = RowsNeeded();
             while (true)
             {
                 string current = T;
                 t = 0;
                 last = null;
-                if (base.s != null) base.s.W(T);
+                if (base.Builder != null) base.Builder.W(T);
                 RequestOptions.Reset();
                 PrepareRequest();
-                for (int i = 0; i < W.v(); i++) AddColumnParameter(W.i(i));
+                for (int i = 0; i < Columns.v(); i++) AddColumnParameter(Columns.i(i));
                 Send(this);
                 if (last != null) ReadPage(last);
                 string next = q.Take();
@@ -49,12 +49,12 @@ namespace HubSpotConnector
 
         protected internal virtual void ApplyQueryOptions()
         {
-            if (base.s != null) base.s.a(I);
+            if (base.Builder != null) base.Builder.a(I);
         }
 
         public virtual void PrepareRequest()
         {
-            RequestUrl = base.s?.k();
+            RequestUrl = base.Builder?.k();
         }
 
         public virtual void AddColumnParameter(ColumnInfo column)
@@ -69,7 +69,7 @@ namespace HubSpotConnector
         private int RowsNeeded()
         {
             SqlQueryStatement select = Query == null ? null : Query.GetSelect();
-            if (select == null || select.GetLimit() <= 0 || base.s == null || base.s.dgl.RK() > 0) return 0;
+            if (select == null || select.GetLimit() <= 0 || base.Builder == null || base.Builder.dgl.RK() > 0) return 0;
             return select.GetLimit() + System.Math.Max(select.GetOffset(), 0);
         }
 
@@ -85,9 +85,9 @@ namespace HubSpotConnector
         /// <summary>Writes the values of the table's columns from the row into the output row.</summary>
         public virtual void ProcessRecord(IResponse row)
         {
-            for (int i = 0; i < W.v(); i++)
+            for (int i = 0; i < Columns.v(); i++)
             {
-                string name = W.i(i).GetColumnName();
+                string name = Columns.i(i).GetColumnName();
                 string value = row.GetNames().ContainsKey(name) ? row.GetValue(name) : row.GetValue(StringUtil.Coalesce(RequestOptions.Source(name), name));
                 base.Context.SetColumnValue(name, value);
             }

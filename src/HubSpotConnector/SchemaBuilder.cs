@@ -340,18 +340,18 @@ namespace HubSpotConnector
 			if ((this.h > 100))
 				this.h = this.I = 100;
 
-			if ((((CommandContext)this).s != null))
+			if ((((CommandContext)this).Builder != null))
 			{
-				bool archived = DataConnection.Vz("Archived", false), objectsApiTable = StringUtil.ParseBool(base.H.GetExtraInfo("other:isObjectsApiTable"), false);
-				isAssociationTable = AssociationReader.IsAssociationTable(base.H);
+				bool archived = DataConnection.Vz("Archived", false), objectsApiTable = StringUtil.ParseBool(base.Table.GetExtraInfo("other:isObjectsApiTable"), false);
+				isAssociationTable = AssociationReader.IsAssociationTable(base.Table);
 				if (isAssociationTable == true)
 				{
-					((RestStatement)(object)((CommandContext)this).s).SetMultiTable(true);
+					((RestStatement)(object)((CommandContext)this).Builder).SetMultiTable(true);
 				}
 
-				((RestStatement)(object)((CommandContext)this).s).SetSkipFilters(archived);
-				((RestStatement)(object)((CommandContext)this).s).SetCanPushdown(objectsApiTable == true && archived == false && Query.GetStatement().GetCriteria() != null);
-				((RestStatement)(object)((CommandContext)this).s).SetInsertMode(DataConnection.Vz("ExpandAssociations", false));
+				((RestStatement)(object)((CommandContext)this).Builder).SetSkipFilters(archived);
+				((RestStatement)(object)((CommandContext)this).Builder).SetCanPushdown(objectsApiTable == true && archived == false && Query.GetStatement().GetCriteria() != null);
+				((RestStatement)(object)((CommandContext)this).Builder).SetInsertMode(DataConnection.Vz("ExpandAssociations", false));
 				if (StringUtil.EqualsIgnoreCase(TableName, "AssociationsTypes"))
 				{
 					isAssociationTypes = true;
@@ -364,28 +364,28 @@ namespace HubSpotConnector
 		private bool isAssociationTable, isAssociationTypes;
 		public override void PrepareRequest()
 		{
-			RestStatement statement = (RestStatement)(object)((CommandContext)this).s;
+			RestStatement statement = (RestStatement)(object)((CommandContext)this).Builder;
 			RequestUrl = statement.k();
-			((CommandContext)this).j = null;
+			((CommandContext)this).RowsPath = null;
 			//Restriction definition
 			AddSelectPaths(statement);
 			//Check if the definition requires POST
 			usesPost = statement.GetCanPushdown();
 			if (usesPost == true)
 			{
-				((CommandContext)this).V = "post";
+				((CommandContext)this).HttpMethod = "post";
 				string body = statement.BuildSelectBody(Query, false);
 				RequestOptions.y(body);
 			}
 			else
 			{
-				if (StringUtil.ParseBool(base.H.GetExtraInfo("other:supportsUrlParameters"), false))
+				if (StringUtil.ParseBool(base.Table.GetExtraInfo("other:supportsUrlParameters"), false))
 				{
 					AddUrlFilters();
 				}
 				else
 				{ //Define it as truely a GET request
-					((CommandContext)this).V = "get";
+					((CommandContext)this).HttpMethod = "get";
 				}
 			}
 
@@ -402,7 +402,7 @@ namespace HubSpotConnector
 			{
 				Parameters.SetValue("generalAssociationsSelect", "true");
 				Parameters.SetValue("generalAssociationsSelectID", statement.GetIdFilterValue());
-				parts = StringUtil.Split(base.H.GetExtraInfo("other:associatedTable"), "|");
+				parts = StringUtil.Split(base.Table.GetExtraInfo("other:associatedTable"), "|");
 				Parameters.SetValue("generalAssociationsSelectType", (parts.Length == 2 ? parts[1] : statement.GetTypeFilterValue()));
 				RequestOptions.a("/json");
 			}
@@ -440,13 +440,13 @@ namespace HubSpotConnector
 		{
 			//Filtering (usually specific properties) 
 
-			LookupTable<string, PropertyValue> filters = ((CommandContext)this).s.L();
+			LookupTable<string, PropertyValue> filters = ((CommandContext)this).Builder.L();
 			IKeyEnumerator keys = filters.n();
 			while (keys.wI())
 			{
 				var filter = filters.i((string)(keys.wc()));
 				string internalPropName = filter.j().GetExtraInfo("other:internalname");
-				string filterVal = PagedObjectQuery.ConvertPropertyValue(filter.S(), ((CommandContext)this).W.f(filter.v()).GetDataType());
+				string filterVal = PagedObjectQuery.ConvertPropertyValue(filter.S(), ((CommandContext)this).Columns.f(filter.v()).GetDataType());
 				if (StringUtil.EqualsIgnoreCase(internalPropName, "ObjectProperty"))
 				{
 					string[] vals = StringUtil.Split(filterVal, "=");
@@ -468,7 +468,7 @@ namespace HubSpotConnector
 		public override void ProcessRecord(IResponse row)
 		{
 			if (s == null)
-				ColumnMapper.R((FormParameters)(object)row.GetNames(), ((CommandContext)this).W, Query.GetStatement(), V, "other:mirrortooutput");
+				ColumnMapper.R((FormParameters)(object)row.GetNames(), ((CommandContext)this).Columns, Query.GetStatement(), V, "other:mirrortooutput");
 			ColumnMapper.k((FormParameters)(object)row.GetNames(), (ValueList)(object)row.GetValues(), V);
 			base.ProcessRecord(row);
 		}
@@ -540,7 +540,7 @@ namespace HubSpotConnector
 	{
 		public override void SetTestRequest()
 		{
-			V = "GET";
+			HttpMethod = "GET";
 			RequestUrl = "https://api.hubapi.com/crm/v3/objects/contacts?limit=1&properties=id";
 		}
 	}
@@ -548,23 +548,23 @@ namespace HubSpotConnector
 	{
 		public override void PrepareBatch()
 		{
-			EJ();
-			s.m();
-			((CommandContext)this).RequestUrl = s.k();
-			RequestOptions.y(((RestStatement)(object)s).BuildRequestBody());
+			SetUpBuilder();
+			Builder.m();
+			((CommandContext)this).RequestUrl = Builder.k();
+			RequestOptions.y(((RestStatement)(object)Builder).BuildRequestBody());
 		}
 		public override void SendBatch(IResultSet2 batch)
 		{
 			PayloadBuilder payload = new PayloadBuilder();
-			((RestStatement)(object)s).SetBatch(true);
-			s.m();
-			((CommandContext)this).RequestUrl = s.k();
-			V = "POST";
-			((CommandContext)this).j = "/json/results";
+			((RestStatement)(object)Builder).SetBatch(true);
+			Builder.m();
+			((CommandContext)this).RequestUrl = Builder.k();
+			HttpMethod = "POST";
+			((CommandContext)this).RowsPath = "/json/results";
 			RequestOptions.yW(((CommandContext)this).RequestUrl);
-			RequestOptions.n(V);
+			RequestOptions.n(HttpMethod);
 			RequestOptions.a("/json");
-			RequestOptions.a(((CommandContext)this).j);
+			RequestOptions.a(((CommandContext)this).RowsPath);
 			ResultSetReader reader = new ResultSetReader(batch, Query, (EvdeFen.Sql.IDataConnection)DataConnection);
 			t(batch, reader, payload, this);
 			Executor = null;
@@ -572,7 +572,7 @@ namespace HubSpotConnector
 		public override void CollectRecord(IResponse row)
 		{
 			row.SetValue("Success", "true");
-			dgc.Add(row);
+			Rows.Add(row);
 		}
 		public override void RecordResult(IResponse d)
 		{

@@ -3,7 +3,7 @@ namespace HubSpotConnector
     /// <summary>
     /// Updates rows. One statement: PrepareBatch sets the request, each answer row goes to
     /// CollectRecord. A batch of parameter sets ("batch"): SendBatch sends them (through t), each
-    /// answer row goes to RecordResult. The rows kept (dgc, i) are the output.
+    /// answer row goes to RecordResult. The rows kept (Rows, i) are the output.
     /// </summary>
     internal class UpdateCommandBase : WriteCommandBase
     {
@@ -25,7 +25,7 @@ namespace HubSpotConnector
 
         public virtual void CollectRecord(IResponse row)
         {
-            dgc.Add(row);
+            Rows.Add(row);
         }
 
         public virtual void RecordResult(IResponse row)
@@ -38,7 +38,7 @@ namespace HubSpotConnector
             if (batchMode) RecordResult(row); else CollectRecord(row);
         }
 
-        /// <summary>Sends the batch's parameter sets as the inputs of one request (RequestUrl, method V) and hands each answer row to the handler.</summary>
+        /// <summary>Sends the batch's parameter sets as the inputs of one request (RequestUrl, method HttpMethod) and hands each answer row to the handler.</summary>
         protected void t(IResultSet2 batch, ResultSetReader reader, PayloadBuilder payload, IPageConsumer handler)
         {
             int index = 0;

@@ -2,8 +2,8 @@ namespace HubSpotConnector
 {
     /// <summary>
     /// Base of the commands that change rows. One statement: PrepareBatch sets the request, which
-    /// is sent with the method V (the command's own method when V is not set), and the rows kept in
-    /// dgc are the output. A batch of parameter sets ("batch"): SendRows sends them and gives the
+    /// is sent with the method HttpMethod (the command's own method when HttpMethod is not set), and the rows kept in
+    /// Rows are the output. A batch of parameter sets ("batch"): SendRows sends them and gives the
     /// output rows back.
     /// </summary>
     internal abstract class WriteCommandBase : CommandContext, ConnectorBase2, IPageConsumer
@@ -23,14 +23,14 @@ namespace HubSpotConnector
             if (batch != null)
             {
                 batchMode = true;
-                EJ();
+                SetUpBuilder();
                 WriteRows(SendRows(batch));
                 return;
             }
             PrepareBatch();
-            V = StringUtil.Coalesce(V, method);
+            HttpMethod = StringUtil.Coalesce(HttpMethod, method);
             Send(this);
-            WriteRows(dgc);
+            WriteRows(Rows);
         }
 
         public virtual void PrepareBatch()
