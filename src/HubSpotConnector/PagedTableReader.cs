@@ -3,21 +3,21 @@ using EvdeFen.Sql;
 namespace HubSpotConnector
 {
     /// <summary>
-    /// Reads a table page by page. h is the page size asked for and I the one used, T the token of
-    /// the page, t the rows read of it, q the next page. For each page PrepareRequest sets the
+    /// Reads a table page by page. RequestedPageSize is the page size asked for and PageSize the one used, PageToken the token of
+    /// the page, PageRowCount the rows read of it, NextPage the next page. For each page PrepareRequest sets the
     /// request and AddColumnParameter the source of each column; each row goes through
-    /// ProcessRecord (values into the output row, by V: answer field to column) and FinishRecord;
-    /// ReadPage sees the last row of a page and sets the next one through q.
+    /// ProcessRecord (values into the output row, by FieldMap: answer field to column) and FinishRecord;
+    /// ReadPage sees the last row of a page and sets the next one through NextPage.
     /// </summary>
     internal class PagedTableReader : CommandContext, ConnectorBase2, IPageConsumer
     {
-        protected internal int h;
-        protected internal int I;
-        protected internal int t;
-        protected internal string T = "0";
-        protected internal PageProvider q = new PageProvider();
-        protected internal object s;
-        protected internal FormParameters V = new FormParameters();
+        protected internal int RequestedPageSize;
+        protected internal int PageSize;
+        protected internal int PageRowCount;
+        protected internal string PageToken = "0";
+        protected internal PageProvider NextPage = new PageProvider();
+        protected internal object BuiltFieldMap;
+        protected internal FormParameters FieldMap = new FormParameters();
         private IResponse last;
         private int needed, read;
 
@@ -25,31 +25,31 @@ namespace HubSpotConnector
         {
             Prepare(d);
             SetUpBuilder();
-            h = I = StringUtil.ParseInt(DataConnection == null ? null : DataConnection.GetConnectionProperty("Pagesize"), 100);
+            RequestedPageSize = PageSize = StringUtil.ParseInt(DataConnection == null ? null : DataConnection.GetConnectionProperty("Pagesize"), 100);
             ApplyQueryOptions();
             if (base.Builder != null) base.Builder.m();
             needed = RowsNeeded();
             while (true)
             {
-                string current = T;
-                t = 0;
+                string current = PageToken;
+                PageRowCount = 0;
                 last = null;
-                if (base.Builder != null) base.Builder.W(T);
+                if (base.Builder != null) base.Builder.W(PageToken);
                 RequestOptions.Reset();
                 PrepareRequest();
                 for (int i = 0; i < Columns.v(); i++) AddColumnParameter(Columns.i(i));
                 Send(this);
                 if (last != null) ReadPage(last);
-                string next = q.Take();
+                string next = NextPage.Take();
                 if (needed > 0 && read >= needed) break;
                 if (StringUtil.IsNullOrEmpty(next) || next == current) break;
-                T = next;
+                PageToken = next;
             }
         }
 
         protected internal virtual void ApplyQueryOptions()
         {
-            if (base.Builder != null) base.Builder.a(I);
+            if (base.Builder != null) base.Builder.a(PageSize);
         }
 
         public virtual void PrepareRequest()
@@ -91,8 +91,8 @@ namespace HubSpotConnector
                 string value = row.GetNames().ContainsKey(name) ? row.GetValue(name) : row.GetValue(StringUtil.Coalesce(RequestOptions.Source(name), name));
                 base.Context.SetColumnValue(name, value);
             }
-            t++;
-            s = V;
+            PageRowCount++;
+            BuiltFieldMap = FieldMap;
         }
 
         public virtual void ReadPage(IResponse row)

@@ -337,8 +337,8 @@ namespace HubSpotConnector
 		private bool usesPost = false;
 		protected internal override void ApplyQueryOptions()
 		{
-			if ((this.h > 100))
-				this.h = this.I = 100;
+			if ((this.RequestedPageSize > 100))
+				this.RequestedPageSize = this.PageSize = 100;
 
 			if ((((CommandContext)this).Builder != null))
 			{
@@ -467,28 +467,28 @@ namespace HubSpotConnector
 		}
 		public override void ProcessRecord(IResponse row)
 		{
-			if (s == null)
-				ColumnMapper.R((FormParameters)(object)row.GetNames(), ((CommandContext)this).Columns, Query.GetStatement(), V, "other:mirrortooutput");
-			ColumnMapper.k((FormParameters)(object)row.GetNames(), (ValueList)(object)row.GetValues(), V);
+			if (BuiltFieldMap == null)
+				ColumnMapper.R((FormParameters)(object)row.GetNames(), ((CommandContext)this).Columns, Query.GetStatement(), FieldMap, "other:mirrortooutput");
+			ColumnMapper.k((FormParameters)(object)row.GetNames(), (ValueList)(object)row.GetValues(), FieldMap);
 			base.ProcessRecord(row);
 		}
 
 		public override void ReadPage(IResponse row)
 		{
 			//If the last page was not full, finish here
-			if (t != h || isAssociationTable == true)
+			if (PageRowCount != RequestedPageSize || isAssociationTable == true)
 				return;
 			if (!usesPost)
 			{
-				T = row.GetValue("NextOffset");
-				q.SetNext(T);
+				PageToken = row.GetValue("NextOffset");
+				NextPage.SetNext(PageToken);
 			}
 			else
 			{ //Delay in order not to exceed the allowed req/sec rate
 				long now = ClockSource.x();
 				if (now - lastRequestTime > 1000)
 				{
-					q.SetNext(string.Concat(int.Parse(T) + I));
+					NextPage.SetNext(string.Concat(int.Parse(PageToken) + PageSize));
 					lastRequestTime = ClockSource.x();
 				}
 				else
