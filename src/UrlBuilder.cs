@@ -2,8 +2,8 @@ using System;
 using System.Text;
 
 /// <summary>
-/// Builds a URL: wJ/Append add text, v adds a query parameter (encoded, with "?" or "&amp;"),
-/// P is the length and o cuts the text to a length.
+/// Builds a URL: Append adds text, AddQueryParameter adds a query parameter (encoded, with "?" or "&amp;"),
+/// GetLength is the length and SetLength cuts the text to a length.
 /// </summary>
 internal class UrlBuilder
 {
@@ -19,27 +19,23 @@ internal class UrlBuilder
         text = new StringBuilder(start ?? "");
     }
 
-    public UrlBuilder wJ(string s)
+    public UrlBuilder Append(string s)
     {
         text.Append(s);
         return this;
     }
 
-    public UrlBuilder wJ(object value) => wJ(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
+    public UrlBuilder Append(object value) => Append(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
 
-    public UrlBuilder Append(string s) => wJ(s);
-
-    public UrlBuilder Append(object value) => wJ(value);
-
-    public void v(string name, string value)
+    public void AddQueryParameter(string name, string value)
     {
         text.Append(text.ToString().IndexOf('?') < 0 ? '?' : '&');
         text.Append(Uri.EscapeDataString(name)).Append('=').Append(Uri.EscapeDataString(value ?? ""));
     }
 
-    public int P() => text.Length;
+    public int GetLength() => text.Length;
 
-    public void o(int length) => text.Length = length;
+    public void SetLength(int length) => text.Length = length;
 
     /// <summary>Puts the text in place of the characters from start to end (exclusive).</summary>
     public UrlBuilder Replace(int start, int end, string s)

@@ -281,15 +281,15 @@ namespace HubSpotConnector
 		    if (flag7) {
 		        result = EndpointCatalog.C(kind) + "/" + ids.hB(0) + "?";
 		    } else if (kind == EndpointCatalog.EndpointKind.Delta) {
-				this.urlBuilder.o(0);
+				this.urlBuilder.SetLength(0);
 				for (int i = 0; i < ids.RK() && i<batchSize; i++) {
-					bool num = this.urlBuilder.P() == 0;
+					bool num = this.urlBuilder.GetLength() == 0;
 					if (num) {
-					    this.urlBuilder.wJ(EndpointCatalog.C(kind)).wJ("?");
+					    this.urlBuilder.Append(EndpointCatalog.C(kind)).Append("?");
 					} else {
-					    this.urlBuilder.wJ("&");
+					    this.urlBuilder.Append("&");
 					}
-					this.urlBuilder.wJ("vid=" + ids.hB(i));
+					this.urlBuilder.Append("vid=" + ids.hB(i));
 					// This check compares tableKind, while the enclosing branch depends on the
 					// engine kind passed in.
 					bool bln = this.tableKind == EndpointCatalog.EndpointKind.ListMemberships;
@@ -309,7 +309,7 @@ namespace HubSpotConnector
 		private string JoinFrom(int start, SchemaList<string> ids) {
 			UrlBuilder builder = new UrlBuilder();
 			while (start < ids.RK()) {
-				builder.wJ((builder.P() > 0 ? "," : "") + ids.hB(start));
+				builder.Append((builder.GetLength() > 0 ? "," : "") + ids.hB(start));
 			    start++;
 			}
 			return builder.ToString();

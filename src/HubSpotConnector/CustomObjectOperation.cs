@@ -216,15 +216,15 @@ namespace HubSpotConnector
         {
             UrlBuilder f = new UrlBuilder();
 
-            f.wJ(HubSpotApiHelpers.GetBaseUrl(true));
+            f.Append(HubSpotApiHelpers.GetBaseUrl(true));
 
             // Update and delete share the same URL; only the HTTP method differs.
             if (isCreate)
-                f.wJ("/crm-object-schemas/v3/schemas");
+                f.Append("/crm-object-schemas/v3/schemas");
             else if (isUpdate)
-                f.wJ("/crm-object-schemas/v3/schemas/" + d);
+                f.Append("/crm-object-schemas/v3/schemas/" + d);
             else
-                f.wJ("/crm-object-schemas/v3/schemas/" + d);
+                f.Append("/crm-object-schemas/v3/schemas/" + d);
 
             string r = f.ToString();
             return r;

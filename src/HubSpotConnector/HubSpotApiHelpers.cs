@@ -274,13 +274,13 @@ namespace HubSpotConnector
 			bool hasLimit = StringUtil.Contains(url, "limit=", true);
 			if (!hasLimit)
 			{
-				builder.wJ(separator).wJ("limit=").wJ((object)pageSize);
+				builder.Append(separator).Append("limit=").Append((object)pageSize);
 			}
 
 			bool hasArchived = StringUtil.Contains(url, "archived=", true);
 			if (!hasArchived)
 			{
-				builder.wJ("&archived=").wJ(archived ? "true" : "false");
+				builder.Append("&archived=").Append(archived ? "true" : "false");
 			}
 
 			string result = builder.ToString();
@@ -291,16 +291,16 @@ namespace HubSpotConnector
 		{
 			global::UrlBuilder builder = new global::UrlBuilder(endpoint);
 
-			builder.v("limit", "" + pageSize);
+			builder.AddQueryParameter("limit", "" + pageSize);
 
 			// The token "0" means the first page, so no "after" is sent.
 			bool isFirstPage = StringUtil.EqualsIgnoreCase(next, "0");
 			if (!isFirstPage)
 			{
-				builder.v("after", next);
+				builder.AddQueryParameter("after", next);
 			}
 
-			builder.v("archived", archived ? "true" : "false");
+			builder.AddQueryParameter("archived", archived ? "true" : "false");
 
 			if (table != null)
 			{
@@ -335,7 +335,7 @@ namespace HubSpotConnector
 						}
 					}
 
-					builder.v("properties", StringUtil.JoinItems(",", properties));
+					builder.AddQueryParameter("properties", StringUtil.JoinItems(",", properties));
 				}
 			}
 

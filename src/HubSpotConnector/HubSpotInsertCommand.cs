@@ -132,12 +132,12 @@ namespace HubSpotConnector
 
 					if (!found)
 					{
-						missing.wJ(column.GetColumnName()).wJ(", ");
+						missing.Append(column.GetColumnName()).Append(", ");
 					}
 				}
 			}
 
-			bool hasMissing = missing.P() > 0;
+			bool hasMissing = missing.GetLength() > 0;
 			if (hasMissing)
 			{
 				// Removes the trailing ", " left after the last name.

@@ -133,12 +133,12 @@ namespace HubSpotConnector
                                         ColumnInfo column = enumerator.Current;
                                         if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:selectname")))
                                         {
-                                            selectParams.wJ("&" + propertyParam + "=" + column.GetExtraInfo("other:selectname"));
+                                            selectParams.Append("&" + propertyParam + "=" + column.GetExtraInfo("other:selectname"));
                                             namedColumns.Add(column);
                                         }
                                     }
                                 }
-                                if (selectParams.P() < maxUrlLength && selectedColumns.RK() <= maxSelectColumns)
+                                if (selectParams.GetLength() < maxUrlLength && selectedColumns.RK() <= maxSelectColumns)
                                 {
                                     using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.L())
                                     {
@@ -796,10 +796,10 @@ namespace HubSpotConnector
                     chunk = new UrlBuilder(urlPrefix);
                     chunkColumns = 1;
                 }
-                chunk.wJ(parameter);
+                chunk.Append(parameter);
                 chunkColumns++;
             }
-            if (chunk.P() > 0)
+            if (chunk.GetLength() > 0)
             {
                 chunks.Add(chunk.ToString());
             }

@@ -192,13 +192,13 @@ namespace HubSpotConnector
                             column = enumerator.Current;
                             if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:selectname")))
                             {
-                                urlBuilder.wJ(String.Concat("&property=", column.GetExtraInfo("other:selectname")));
+                                urlBuilder.Append(String.Concat("&property=", column.GetExtraInfo("other:selectname")));
                             }
                         }
                     }
                     // Past 7500 characters of property parameters or 250 selected columns, a
                     // filtered or sorted query is treated like an id-only one.
-                    if (urlBuilder.P() > 7500 || selectColumns.RK() > 250)
+                    if (urlBuilder.GetLength() > 7500 || selectColumns.RK() > 250)
                     {
                         if (this.statement.GetCriteria() != null || !(this.statement.GetOrderBy().Size() <= 0))
                         {
