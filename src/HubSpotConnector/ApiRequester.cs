@@ -77,7 +77,7 @@ namespace HubSpotConnector
             if (query.GetStatementType() == StatementType.SELECT) query = ExpandColumns(query);
             Hashtable objects = new Hashtable();
             objects["requestbuilder"] = new RestStatement();
-            objects["table"] = connection.y(connection.GetCatalogName(), connection.GetSchemaName(), table, false).v(table);
+            objects["table"] = connection.GetSchemaTables(connection.GetCatalogName(), connection.GetSchemaName(), table, false).v(table);
             objects["columns"] = new ColumnCollection(GetColumns(connection.GetCatalogName(), connection.GetSchemaName(), table));
             if (batch != null) objects["batch"] = batch;
             Response tableInput = new Response();

@@ -25,7 +25,7 @@ namespace HubSpotConnector
             // after it is prepared.
             if (isAssociation)
             {
-                ((RestStatement)this.Builder).SetInsertMode(DataConnection.Vz("ExpandAssociations", false));
+                ((RestStatement)this.Builder).SetInsertMode(DataConnection.GetBoolProperty("ExpandAssociations", false));
                 ((RestStatement)this.Builder).SetAssociationNames(ConnectorBase.j(Parameters.GetValue("customAssociationNameMaps")));
                 HttpMethod = "post";
             }

@@ -8,8 +8,8 @@ namespace HubSpotConnector
     /// <summary>
     /// The connection a handler runs on: its properties (names without regard to case), its
     /// engine options and its metadata, which it reads through its data access (ApiRequester).
-    /// Vz and Ms read a property as a boolean or a number; CheckPermissions checks an operation against the
-    /// ProviderPermissions property; y gives the tables of the schema.
+    /// GetBoolProperty and GetIntProperty read a property as a boolean or a number; CheckPermissions checks an operation against the
+    /// ProviderPermissions property; GetSchemaTables gives the tables of the schema.
     /// </summary>
     internal class ConnectionSettings : IDataConnection
     {
@@ -45,9 +45,9 @@ namespace HubSpotConnector
 
         public void SetConnectionProperty(string name, string value) => properties[name] = value;
 
-        public bool Vz(string name, bool def) => StringUtil.ParseBool(GetConnectionProperty(name), def);
+        public bool GetBoolProperty(string name, bool def) => StringUtil.ParseBool(GetConnectionProperty(name), def);
 
-        public int Ms(string name, int def) => StringUtil.ParseInt(GetConnectionProperty(name), def);
+        public int GetIntProperty(string name, int def) => StringUtil.ParseInt(GetConnectionProperty(name), def);
 
         /// <summary>
         /// Refuses the operation when ProviderPermissions (default All) does not list each of the
@@ -66,7 +66,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>The tables of the schema, read once through the data access.</summary>
-        public SchemaInfoProvider y(string catalog, string schema, string table, bool refresh)
+        public SchemaInfoProvider GetSchemaTables(string catalog, string schema, string table, bool refresh)
         {
             if (tables == null || refresh)
             {

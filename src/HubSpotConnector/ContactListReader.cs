@@ -26,12 +26,12 @@ namespace HubSpotConnector
 		public void RunListQuery(EndpointCatalog.EndpointKind kind, IConnectionSettings settings, IResponse requestRow, string tableName, long since)
 		{
 			this.tableKind = kind;
-			this.engineKind = EndpointCatalog.e(tableKind);
+			this.engineKind = EndpointCatalog.GetByIdKind(tableKind);
 			this.context = settings;
 			this.request = requestRow;
 			this.modifiedSince = since;
 			
-        	string prefix = EndpointCatalog.k(engineKind);
+        	string prefix = EndpointCatalog.GetRowElement(engineKind);
 
 			IDataConnection iDataConnection = (IDataConnection) settings.GetObject("connection");
 			
@@ -90,7 +90,7 @@ namespace HubSpotConnector
 			SqlParser queryParser = (SqlParser)settings.GetObject("query");
 			var tableMeta = ColumnMapper.Z(settings, queryParser.GetStatement().GetTableName());
 			agoHelper.i(tableMeta);
-			bool showlistmetasetting = ((ConnectionSettings)iDataConnection).Vz("ShowListMemberships", true);
+			bool showlistmetasetting = ((ConnectionSettings)iDataConnection).GetBoolProperty("ShowListMemberships", true);
 			agoHelper.D(showlistmetasetting);
 			agoHelper.m(queryParser.GetSelect());
 			string restUrl = agoHelper.e();//the URL this statement will call
@@ -110,17 +110,17 @@ namespace HubSpotConnector
 				this.idList = StringUtil.ToSchemaList(StringUtil.SplitList(limitstr, true, "vid="));
 			} else if (StringUtil.IsNullOrEmpty(this.nextRows)) {
 
-	       		EndpointCatalog.EndpointKind engine = EndpointCatalog.G(tableKind);
-				string engineType = EndpointCatalog.k(engine);
-				this.offsetParamName = EndpointCatalog.i(engine);
+	       		EndpointCatalog.EndpointKind engine = EndpointCatalog.GetIdListKind(tableKind);
+				string engineType = EndpointCatalog.GetRowElement(engine);
+				this.offsetParamName = EndpointCatalog.GetPagingParameter(engine);
 
 				request.SetValue("url", restUrl);
 				request.SetValue("repeatelement", engineType);
 				this.paramIndex = request.GetValueCount("paramnames");
-				this.limitParamName = EndpointCatalog.W(engine);
+				this.limitParamName = EndpointCatalog.GetPageSizeParameter(engine);
 				bool unavail = StringUtil.IsNullOrEmpty(this.limitParamName);
 				if (!unavail) {
-					this.pageSize = EndpointCatalog.o(engine);
+					this.pageSize = EndpointCatalog.GetPageSize(engine);
 				 	// When the LIMIT is smaller than the endpoint's page size, a single page is
 				 	// enough, for example LIMIT 10 with a page size of 100 requests only 10 ids.
 				 	bool lgtflag = (this.limit > 0 && this.limit < this.pageSize);
@@ -190,7 +190,7 @@ namespace HubSpotConnector
 
 			this.AddStaticColumns(prefix, ColumnMapper.q(iDataConnection, tableName));
 
-			this.offsetParamName = EndpointCatalog.i(engineKind);
+			this.offsetParamName = EndpointCatalog.GetPagingParameter(engineKind);
 			request.SetValue("repeatelement", prefix);
 			
 			// A non-empty offset resumes a paged listing directly from the endpoint URL. Without
@@ -201,7 +201,7 @@ namespace HubSpotConnector
 				request.SetValue("paramnames", this.offsetParamName);
 				request.SetValue("paramvalues", cont);
 				
-				request.SetValue("url", EndpointCatalog.C(engineKind));
+				request.SetValue("url", EndpointCatalog.GetReadUrl(engineKind));
 				context.ExecuteRequest((ConnectorBase2)new HubSpotPagedExecutor(), request, (IPageConsumer)this);
 			} else {
 				bool leftover = true;
@@ -279,13 +279,13 @@ namespace HubSpotConnector
 		        || kind == EndpointCatalog.EndpointKind.SubscriptionById
 		        || kind == EndpointCatalog.EndpointKind.SubscriptionTimelineById;
 		    if (flag7) {
-		        result = EndpointCatalog.C(kind) + "/" + ids.hB(0) + "?";
+		        result = EndpointCatalog.GetReadUrl(kind) + "/" + ids.hB(0) + "?";
 		    } else if (kind == EndpointCatalog.EndpointKind.Delta) {
 				this.urlBuilder.SetLength(0);
 				for (int i = 0; i < ids.RK() && i<batchSize; i++) {
 					bool num = this.urlBuilder.GetLength() == 0;
 					if (num) {
-					    this.urlBuilder.Append(EndpointCatalog.C(kind)).Append("?");
+					    this.urlBuilder.Append(EndpointCatalog.GetReadUrl(kind)).Append("?");
 					} else {
 					    this.urlBuilder.Append("&");
 					}
@@ -516,10 +516,10 @@ namespace HubSpotConnector
 		        bool flag6 = this.mode.Equals("getbyid");
 		        if (flag6) {
 		            request.SetValue("url", BuildByIdUrl(engineKind, idList));
-		            string property = EndpointCatalog.W(engineKind);
+		            string property = EndpointCatalog.GetPageSizeParameter(engineKind);
 		            bool flag7 = StringUtil.IsNullOrEmpty(property);
 		            if (!flag7) {
-		                int num = EndpointCatalog.o(engineKind);
+		                int num = EndpointCatalog.GetPageSize(engineKind);
 		                request.SetIndexedValue("paramnames", property, 0);
 		                request.SetIndexedValue("paramvalues", "" + num, 0);
 		            }

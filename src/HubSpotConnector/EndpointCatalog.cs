@@ -1,9 +1,9 @@
 namespace HubSpotConnector
 {
     /// <summary>
-    /// The endpoints of the legacy API: per kind its read URL (C), write URL (GetUrl), repeat
-    /// element of a listing (k) and of a write's answer (GetRepeatElement), paging parameter (i), page-size parameter (W) and page size (o, -1 = none),
-    /// sub-repeat path (U), the kind that loads records by id (e) and the kind that pages ids (G).
+    /// The endpoints of the legacy API: per kind its read URL (GetReadUrl), write URL (GetUrl), repeat
+    /// element of a listing (GetRowElement) and of a write's answer (GetRepeatElement), paging parameter (GetPagingParameter), page-size parameter (GetPageSizeParameter) and page size (GetPageSize, -1 = none),
+    /// sub-repeat path (GetSubRepeatPath), the kind that loads records by id (GetByIdKind) and the kind that pages ids (GetIdListKind).
     /// </summary>
     internal static class EndpointCatalog
     {
@@ -103,31 +103,31 @@ namespace HubSpotConnector
         private static string Url(string path) => StringUtil.IsNullOrEmpty(path) ? "" : Host + path;
 
         /// <summary>The URL the kind is read from.</summary>
-        public static string C(EndpointKind kind) => Url((string)Row(kind)[1]);
+        public static string GetReadUrl(EndpointKind kind) => Url((string)Row(kind)[1]);
 
         /// <summary>The URL rows of the kind are written to ({0}, {1}: the ids the caller formats in).</summary>
         public static string GetUrl(EndpointKind kind) => Url((string)Row(kind)[2]);
 
         /// <summary>The element of the answer that repeats once per row.</summary>
-        public static string k(EndpointKind kind) => (string)Row(kind)[3];
+        public static string GetRowElement(EndpointKind kind) => (string)Row(kind)[3];
 
         /// <summary>The element of a write's answer that holds the record written: the answer itself.</summary>
         public static string GetRepeatElement(EndpointKind kind) => "/json";
 
         /// <summary>The name of the paging (offset) parameter.</summary>
-        public static string i(EndpointKind kind) => (string)Row(kind)[4];
+        public static string GetPagingParameter(EndpointKind kind) => (string)Row(kind)[4];
 
         /// <summary>The name of the page-size parameter, empty when the endpoint takes none.</summary>
-        public static string W(EndpointKind kind) => (string)Row(kind)[5];
+        public static string GetPageSizeParameter(EndpointKind kind) => (string)Row(kind)[5];
 
         /// <summary>The page size, -1 when the endpoint takes none.</summary>
-        public static int o(EndpointKind kind) => (int)Row(kind)[6];
+        public static int GetPageSize(EndpointKind kind) => (int)Row(kind)[6];
 
         /// <summary>The path below the repeat element that repeats again (none of these kinds has one).</summary>
-        public static string U(EndpointKind kind) => "";
+        public static string GetSubRepeatPath(EndpointKind kind) => "";
 
         /// <summary>The kind that loads the records of the kind by their ids.</summary>
-        public static EndpointKind e(EndpointKind kind)
+        public static EndpointKind GetByIdKind(EndpointKind kind)
         {
             switch (kind)
             {
@@ -141,7 +141,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>The kind whose listing gives the ids of the kind's records.</summary>
-        public static EndpointKind G(EndpointKind kind)
+        public static EndpointKind GetIdListKind(EndpointKind kind)
         {
             switch (kind)
             {

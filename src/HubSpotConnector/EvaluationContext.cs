@@ -60,7 +60,7 @@ namespace HubSpotConnector
                 ColumnInfo info = columns.f(column.GetColumnName());
                 if (info != null && !selected.Contains(info)) selected.Add(info);
             }
-            url = EndpointCatalog.C(kind);
+            url = EndpointCatalog.GetReadUrl(kind);
             foreach (string name in criteria.Keys()) url = url.Replace("{" + name + "}", StringUtil.UrlEncode(criteria.Get(name)));
             if (url.Contains("{")) allPushed = false;
         }

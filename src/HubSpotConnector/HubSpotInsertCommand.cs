@@ -27,7 +27,7 @@ namespace HubSpotConnector
 			this.isAssociationTable = AssociationReader.IsAssociationTable(((CommandContext)this).Table);
 			if (this.isAssociationTable)
 			{
-				((RestStatement)((CommandContext)this).Builder).SetInsertMode(this.DataConnection.Vz("ExpandAssociations", false));
+				((RestStatement)((CommandContext)this).Builder).SetInsertMode(this.DataConnection.GetBoolProperty("ExpandAssociations", false));
 				((RestStatement)((CommandContext)this).Builder).SetAssociationNames(ConnectorBase.j(this.Parameters.GetValue("customAssociationNameMaps")));
 			}
 

@@ -33,7 +33,7 @@ namespace HubSpotConnector
 					((RestStatement)B).SetMultiTable(true);
 				}
 
-				((RestStatement)B).SetInsertMode(((ConnectionSettings)this.l).Vz("ExpandAssociations", false));
+				((RestStatement)B).SetInsertMode(((ConnectionSettings)this.l).GetBoolProperty("ExpandAssociations", false));
 			}
 			catch (ConnectorException exception)
 			{
@@ -235,7 +235,7 @@ namespace HubSpotConnector
 		/// <exclude />
 		protected internal override void ApplyQueryStatement(EvdeFen.Sql.SqlQueryStatement statement)
 		{
-			this.maxUrlLength = ((ConnectionSettings)this.l).Ms("MaxUrlLength", 16000);
+			this.maxUrlLength = ((ConnectionSettings)this.l).GetIntProperty("MaxUrlLength", 16000);
 			int index;
 
 			// With pushdown, join conditions, order columns, bindings and partial row counts are

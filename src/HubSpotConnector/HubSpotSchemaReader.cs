@@ -21,7 +21,7 @@ namespace HubSpotConnector
 		public override void Initialize(IConnectionSettings settings)
 		{
 			base.Initialize(settings);
-			this.schemaInfo = this.DataConnection.y(this.DataConnection.GetCatalogName(), this.DataConnection.GetSchemaName(), (string)null, false);
+			this.schemaInfo = this.DataConnection.GetSchemaTables(this.DataConnection.GetCatalogName(), this.DataConnection.GetSchemaName(), (string)null, false);
 		}
 
 		/// <summary>
@@ -72,8 +72,8 @@ namespace HubSpotConnector
 				this.RequestUrl = "https://api.hubapi.com/crm/v3/properties/" + (StringUtil.IsNullOrEmpty(internalName) ? this.H.GetTableName().ToLower() : internalName);
 				this.RequestOptions.a("/json/results");
 
-				this.useDisplayNames = this.DataConnection.Vz("UseDisplayNames", false);
-				this.useSimpleNames = this.DataConnection.Vz("UseSimpleNames", false);
+				this.useDisplayNames = this.DataConnection.GetBoolProperty("UseDisplayNames", false);
+				this.useSimpleNames = this.DataConnection.GetBoolProperty("UseSimpleNames", false);
 			}
 			else
 			{
@@ -82,7 +82,7 @@ namespace HubSpotConnector
 				{
 					// Association tables get fixed columns, so no request is made.
 					this.s = false;
-					this.AddAssociationColumns(this.DataConnection.Vz("ExpandAssociations", false));
+					this.AddAssociationColumns(this.DataConnection.GetBoolProperty("ExpandAssociations", false));
 				}
 				else
 				{

@@ -27,7 +27,7 @@ namespace HubSpotConnector
                     Plan.G(settings.GetProperty("rows@next"));
                 }
                 Plan.j(dkx);
-                bool showListMemberships = DataConnection.Vz("ShowListMemberships", true);
+                bool showListMemberships = DataConnection.GetBoolProperty("ShowListMemberships", true);
                 Plan.D(showListMemberships);
                 Plan.n();
                 PlanUrl = Plan.e();
@@ -44,9 +44,9 @@ namespace HubSpotConnector
                     }
                     else
                     {
-                        string pagingParam = EndpointCatalog.i(endpoint);
+                        string pagingParam = EndpointCatalog.GetPagingParameter(endpoint);
                         AddFormSubmissionMode(A, DataConnection, base.Parameters, Plan.D());
-                        string repeatElement = EndpointCatalog.k(endpoint);
+                        string repeatElement = EndpointCatalog.GetRowElement(endpoint);
                         selectedColumns = Plan.sX();
                         if (TextHelper.i(A, "ContactPropertiesHistory") || TextHelper.i(A, "dealpropertieshistory") || TextHelper.i(A, "companypropertieshistory"))
                         {
@@ -242,10 +242,10 @@ namespace HubSpotConnector
                             base.Parameters.SetValue("paramnames#", pagingParam);
                             base.Parameters.SetValue("paramvalues#", pageValue ?? "");
                         }
-                        pageSize = EndpointCatalog.o(endpoint);
+                        pageSize = EndpointCatalog.GetPageSize(endpoint);
                         if (pageSize >= 0)
                         {
-                            base.Parameters.SetValue("paramnames#", EndpointCatalog.W(endpoint));
+                            base.Parameters.SetValue("paramnames#", EndpointCatalog.GetPageSizeParameter(endpoint));
                             int requestSize = pageSize;
                             if (!TextHelper.i(A, "DealAssociations"))
                             {
@@ -301,7 +301,7 @@ namespace HubSpotConnector
                         {
                             base.Parameters.SetValue("subrepeatpath", repeatElement + settings.GetProperty("subrepeatpath"));
                         }
-                        string subRepeatPath = EndpointCatalog.U(endpoint);
+                        string subRepeatPath = EndpointCatalog.GetSubRepeatPath(endpoint);
                         if (!StringUtil.IsNullOrEmpty(subRepeatPath))
                         {
                             base.Parameters.SetValue("subrepeatpath", repeatElement + subRepeatPath);
@@ -364,13 +364,13 @@ namespace HubSpotConnector
                 if (TextHelper.i(tableName, "ContactStatistics"))
                 {
                     kind = EndpointCatalog.EndpointKind.ContactStatistics;
-                    url = EndpointCatalog.C(kind);
+                    url = EndpointCatalog.GetReadUrl(kind);
                 }
                 if (kind == EndpointCatalog.EndpointKind.None)
                 {
                     throw ErrorMessageCatalog.CreateError("Select", "Unable to execute the stored procedure {0}. There is a problem with the defined table name.", new object[] { E.GetOriginal() });
                 }
-                repeatElement = EndpointCatalog.k(kind);
+                repeatElement = EndpointCatalog.GetRowElement(kind);
                 base.Parameters.SetValue("url", url);
                 base.Parameters.SetValue("repeatelement", repeatElement);
                 IResponse[] results = settings.ExecuteForRows(new HubSpotPagedExecutor(), base.Parameters, settings.NewRow());
@@ -695,9 +695,9 @@ namespace HubSpotConnector
             }
             else
             {
-                if (StringUtil.EqualsIgnoreCase(A, "SocialMediaMessages") && endpoint == EndpointCatalog.EndpointKind.SocialMediaMessages && rowCount % EndpointCatalog.o(endpoint) == 0)
+                if (StringUtil.EqualsIgnoreCase(A, "SocialMediaMessages") && endpoint == EndpointCatalog.EndpointKind.SocialMediaMessages && rowCount % EndpointCatalog.GetPageSize(endpoint) == 0)
                 {
-                    int messagePageSize = EndpointCatalog.o(endpoint);
+                    int messagePageSize = EndpointCatalog.GetPageSize(endpoint);
                     int nextOffset = 100;
                     if (!StringUtil.IsNullOrEmpty(base.Context.GetProperty("rows@next")))
                     {
@@ -710,7 +710,7 @@ namespace HubSpotConnector
             {
                 base.Context.SetColumnValue("rows@next", rowCount + "|" + row.GetValue("offset"));
             }
-            if (StringUtil.EqualsIgnoreCase(A, "Tasks") && (rowCount == rowLimit || rowCount == EndpointCatalog.o(endpoint)))
+            if (StringUtil.EqualsIgnoreCase(A, "Tasks") && (rowCount == rowLimit || rowCount == EndpointCatalog.GetPageSize(endpoint)))
             {
                 base.Context.SetColumnValue("rows@next", string.Concat(rowCount, "|", StringUtil.ParseLong(row.GetValue("eventDate"), 0L) + 1, "|false"));
             }

@@ -33,7 +33,7 @@ namespace HubSpotConnector
                 this.context = new EvaluationContext();
                 this.columns = ColumnMapper.IO(base.d, this.statement.GetTableName());
                 this.context.i(this.columns);
-                bool flag = ((ConnectionSettings)base.d).Vz("ShowListMemberships", true);
+                bool flag = ((ConnectionSettings)base.d).GetBoolProperty("ShowListMemberships", true);
                 this.context.D(flag);
                 this.context.m(this.statement);
             }

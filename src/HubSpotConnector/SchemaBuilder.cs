@@ -52,10 +52,10 @@ namespace HubSpotConnector
 			LoadSettings(d);
 			schemaName = base.DataConnection.GetSchemaName();
 			catalogName = base.DataConnection.GetCatalogName();
-			useDisplayNames = base.DataConnection.Vz("UseDisplayNames", false);
-			useSimpleNames = base.DataConnection.Vz("UseSimpleNames", false);
-			includeCustomTables = base.DataConnection.Vz("IncludeCustomTables", true);
-			expandAssociations = base.DataConnection.Vz("ExpandAssociations", false);
+			useDisplayNames = base.DataConnection.GetBoolProperty("UseDisplayNames", false);
+			useSimpleNames = base.DataConnection.GetBoolProperty("UseSimpleNames", false);
+			includeCustomTables = base.DataConnection.GetBoolProperty("IncludeCustomTables", true);
+			expandAssociations = base.DataConnection.GetBoolProperty("ExpandAssociations", false);
 			tables = BuildObjectMap();
 			if (includeCustomTables)
 			{
@@ -342,7 +342,7 @@ namespace HubSpotConnector
 
 			if ((((CommandContext)this).Builder != null))
 			{
-				bool archived = DataConnection.Vz("Archived", false), objectsApiTable = StringUtil.ParseBool(base.Table.GetExtraInfo("other:isObjectsApiTable"), false);
+				bool archived = DataConnection.GetBoolProperty("Archived", false), objectsApiTable = StringUtil.ParseBool(base.Table.GetExtraInfo("other:isObjectsApiTable"), false);
 				isAssociationTable = AssociationReader.IsAssociationTable(base.Table);
 				if (isAssociationTable == true)
 				{
@@ -351,7 +351,7 @@ namespace HubSpotConnector
 
 				((RestStatement)(object)((CommandContext)this).Builder).SetSkipFilters(archived);
 				((RestStatement)(object)((CommandContext)this).Builder).SetCanPushdown(objectsApiTable == true && archived == false && Query.GetStatement().GetCriteria() != null);
-				((RestStatement)(object)((CommandContext)this).Builder).SetInsertMode(DataConnection.Vz("ExpandAssociations", false));
+				((RestStatement)(object)((CommandContext)this).Builder).SetInsertMode(DataConnection.GetBoolProperty("ExpandAssociations", false));
 				if (StringUtil.EqualsIgnoreCase(TableName, "AssociationsTypes"))
 				{
 					isAssociationTypes = true;

@@ -31,7 +31,7 @@ namespace HubSpotConnector
 
         public virtual void ResolveTable()
         {
-            H = DataConnection.y(DataConnection.GetCatalogName(), DataConnection.GetSchemaName(), TableName, false).v(TableName);
+            H = DataConnection.GetSchemaTables(DataConnection.GetCatalogName(), DataConnection.GetSchemaName(), TableName, false).v(TableName);
         }
 
         public virtual FormParameters GetSharedColumns() => new FormParameters();

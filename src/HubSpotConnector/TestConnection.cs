@@ -9,8 +9,8 @@ namespace HubSpotConnector
         public void Execute(IConnectionSettings d)
         {
             LoadSettings(d);
-            Parameters.SetValue("url", EndpointCatalog.C(EndpointCatalog.EndpointKind.Owners));
-            Parameters.SetValue("repeatelement", EndpointCatalog.k(EndpointCatalog.EndpointKind.Owners));
+            Parameters.SetValue("url", EndpointCatalog.GetReadUrl(EndpointCatalog.EndpointKind.Owners));
+            Parameters.SetValue("repeatelement", EndpointCatalog.GetRowElement(EndpointCatalog.EndpointKind.Owners));
             Context.ExecuteForRows(new HubSpotPagedExecutor(), Parameters, Context.NewRow());
             Context.SetColumnValue("Success", "true");
             Context.WriteRow();
