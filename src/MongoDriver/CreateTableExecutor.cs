@@ -37,7 +37,7 @@ namespace MongoDriver
                 }
 
                 // throw an exception
-                throw UkF.R(null, "The table [{0}] already exists.", existingTable.GetTableName());
+                throw ErrorFormatter.R(null, "The table [{0}] already exists.", existingTable.GetTableName());
             }
 
             s = new ezm(L, a, new eAG[0], new TextBuffer());

@@ -26,7 +26,7 @@ namespace MongoDriver
 		{
 			if (collector.Di().Mx() == 0)
 			{
-				throw UkF.R(null, "The reply holds no document.");
+				throw ErrorFormatter.R(null, "The reply holds no document.");
 			}
 		}
 	}

@@ -79,7 +79,7 @@ namespace MongoDriver
                 columns = columnReader.iy(schemaName, collectionName);
                 if (columns.Length == 0 && !isView && L.GetTables(null, schemaName, collectionName).Length == 0)
                 {
-                    throw UkF.R(null, "The table '{0}' doesn't exist.", collectionName);
+                    throw ErrorFormatter.R(null, "The table '{0}' doesn't exist.", collectionName);
                 }
             }
 

@@ -79,7 +79,7 @@ namespace dgp220t
 			SkipSpace(json, ref position);
 			if (position != json.Length)
 			{
-				throw UkF.R("JsonParser", "Unexpected text at position {0} in '{1}'.", position, json);
+				throw ErrorFormatter.R("JsonParser", "Unexpected text at position {0} in '{1}'.", position, json);
 			}
 			return node;
 		}
@@ -89,7 +89,7 @@ namespace dgp220t
 			SkipSpace(json, ref position);
 			if (position >= json.Length)
 			{
-				throw UkF.R("JsonParser", "Unexpected end of '{0}'.", json);
+				throw ErrorFormatter.R("JsonParser", "Unexpected end of '{0}'.", json);
 			}
 			char c = json[position];
 			if (c == '{' || c == '[')
@@ -179,7 +179,7 @@ namespace dgp220t
 				node.Value = decimal.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
 				break;
 			default:
-				throw UkF.R("JsonParser", "Unknown function '{0}'.", name);
+				throw ErrorFormatter.R("JsonParser", "Unknown function '{0}'.", name);
 			}
 		}
 
@@ -214,7 +214,7 @@ namespace dgp220t
 			}
 			else
 			{
-				throw UkF.R("JsonParser", "Unexpected value '{0}'.", word);
+				throw ErrorFormatter.R("JsonParser", "Unexpected value '{0}'.", word);
 			}
 		}
 
@@ -233,7 +233,7 @@ namespace dgp220t
 			}
 			if (start == position)
 			{
-				throw UkF.R("JsonParser", "Unexpected character '{0}' in '{1}'.", json[position], json);
+				throw ErrorFormatter.R("JsonParser", "Unexpected character '{0}' in '{1}'.", json[position], json);
 			}
 			return json.Substring(start, position - start);
 		}
@@ -271,7 +271,7 @@ namespace dgp220t
 		{
 			if (position >= json.Length || json[position] != c)
 			{
-				throw UkF.R("JsonParser", "Expected '{0}' at position {1} in '{2}'.", c, position, json);
+				throw ErrorFormatter.R("JsonParser", "Expected '{0}' at position {1} in '{2}'.", c, position, json);
 			}
 			position++;
 		}

@@ -46,7 +46,7 @@ namespace dgp220t
 					{
 						// A message for an ID with no registered receiver can't be routed and
 						// fails the whole read.
-						throw UkF.R("ResponseDispatcher", "Unable to find the requestID {0}.", mHeader.m());
+						throw ErrorFormatter.R("ResponseDispatcher", "Unable to find the requestID {0}.", mHeader.m());
 					}
 
 					mReceiver = mReceivers.T(("" + mHeader.m()));

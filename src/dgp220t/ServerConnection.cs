@@ -86,7 +86,7 @@ namespace dgp220t
 			bool sha256 = StringUtil.wQ("SCRAM-SHA-256", mechanism);
 			if (!sha256 && !StringUtil.wQ("SCRAM-SHA-1", mechanism))
 			{
-				throw UkF.R("Session", "The authentication mechanism '{0}' is not supported.", mechanism);
+				throw ErrorFormatter.R("Session", "The authentication mechanism '{0}' is not supported.", mechanism);
 			}
 			string database = StringUtil.pv(source) ? "admin" : source;
 			string nonce = Convert.ToBase64String(Guid.NewGuid().ToByteArray());
@@ -97,7 +97,7 @@ namespace dgp220t
 			string serverNonce = fields[0].Substring(2);
 			if (!serverNonce.StartsWith(nonce, StringComparison.Ordinal))
 			{
-				throw UkF.R("Session", "The server's SCRAM nonce does not extend the client's.");
+				throw ErrorFormatter.R("Session", "The server's SCRAM nonce does not extend the client's.");
 			}
 			byte[] salt = Convert.FromBase64String(fields[1].Substring(2));
 			int iterations = int.Parse(fields[2].Substring(2), CultureInfo.InvariantCulture);
@@ -118,7 +118,7 @@ namespace dgp220t
 			string expected = "v=" + Convert.ToBase64String(Mac(hmac, Mac(hmac, salted, "Server Key"), message));
 			if (Payload(reply) != expected)
 			{
-				throw UkF.R("Session", "The server's SCRAM signature is wrong.");
+				throw ErrorFormatter.R("Session", "The server's SCRAM signature is wrong.");
 			}
 			while (!(bool)Find(reply, "done").Value)
 			{
@@ -144,7 +144,7 @@ namespace dgp220t
 				byte[] offer = kerberos.Unwrap(Bytes(reply));
 				if (offer.Length != 4 || (offer[0] & 1) == 0)
 				{
-					throw UkF.R("Session", "The server offers no GSSAPI security layer the client takes.");
+					throw ErrorFormatter.R("Session", "The server offers no GSSAPI security layer the client takes.");
 				}
 				byte[] user = System.Text.Encoding.UTF8.GetBytes(authenticator.GetSettings().GetUser());
 				byte[] choice = new byte[4 + user.Length];
@@ -153,7 +153,7 @@ namespace dgp220t
 				reply = Command("$external", Sasl(null, kerberos.Wrap(choice), conversation), true);
 				if (!(bool)Find(reply, "done").Value)
 				{
-					throw UkF.R("Session", "The server did not end the GSSAPI conversation.");
+					throw ErrorFormatter.R("Session", "The server did not end the GSSAPI conversation.");
 				}
 			}
 			finally
@@ -325,22 +325,22 @@ namespace dgp220t
 					return;
 				}
 			}
-			throw new xL("Session", UkF.n("The database '{0}' doesn't exist.", database));
+			throw new xL("Session", ErrorFormatter.n("The database '{0}' doesn't exist.", database));
 		}
 
 		public void i(int id, string db, string collection, bool secondaryOk, int skip, int limit)
 		{
-			ih(UkF.n("QUERY #{0} {1}.{2} skip={3} limit={4}", id, db, collection, skip, limit), 3);
+			ih(ErrorFormatter.n("QUERY #{0} {1}.{2} skip={3} limit={4}", id, db, collection, skip, limit), 3);
 		}
 
 		public void a(int id, string db, string collection, long cursorId, int batchSize)
 		{
-			ih(UkF.n("GETMORE #{0} {1}.{2} cursor={3} batch={4}", id, db, collection, cursorId, batchSize), 3);
+			ih(ErrorFormatter.n("GETMORE #{0} {1}.{2} cursor={3} batch={4}", id, db, collection, cursorId, batchSize), 3);
 		}
 
 		public void Ec(int id, int responseTo, long cursorId, int count)
 		{
-			ih(UkF.n("REPLY #{0} to #{1} cursor={2} documents={3}", id, responseTo, cursorId, count), 3);
+			ih(ErrorFormatter.n("REPLY #{0} to #{1} cursor={2} documents={3}", id, responseTo, cursorId, count), 3);
 		}
 
 		public void ih(string message, int level)

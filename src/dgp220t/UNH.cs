@@ -96,7 +96,7 @@ namespace dgp220t
 				// next row.
 				if (!A(results, 0))
 				{
-					o.ih(dgp220t.UkF.n("Error code: [{0}] - \"{1}\".", results.Dx(1), results.Dx(2)), 0);
+					o.ih(dgp220t.ErrorFormatter.n("Error code: [{0}] - \"{1}\".", results.Dx(1), results.Dx(2)), 0);
 				}
 				else
 				{

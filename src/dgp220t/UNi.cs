@@ -133,7 +133,7 @@ namespace dgp220t
 			case "COUNT_DISTINCT": return "$addToSet";
 			case "COUNT":
 			case "COUNT_BIG": return "$push";
-			default: throw UkF.R(null, "The function '{0}' is not supported in an aggregation.", function);
+			default: throw ErrorFormatter.R(null, "The function '{0}' is not supported in an aggregation.", function);
 			}
 		}
 
@@ -255,7 +255,7 @@ namespace dgp220t
 		{
 			if (!right.IsEvaluatable() && !(right is SqlExpressionList))
 			{
-				throw UkF.R(null, "The comparison of '{0}' with '{1}' is not supported.", field, right);
+				throw ErrorFormatter.R(null, "The comparison of '{0}' with '{1}' is not supported.", field, right);
 			}
 			writer.BeginElement(field, 3);
 			switch (op)
@@ -306,7 +306,7 @@ namespace dgp220t
 			case ComparisonType.BIGGER_EQUAL: return "$gte";
 			case ComparisonType.SMALLER: return "$lt";
 			case ComparisonType.SMALLER_EQUAL: return "$lte";
-			default: throw UkF.R(null, "The operator '{0}' is not supported.", op);
+			default: throw ErrorFormatter.R(null, "The operator '{0}' is not supported.", op);
 			}
 		}
 

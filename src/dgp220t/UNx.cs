@@ -64,7 +64,7 @@ namespace dgp220t
 			{
 				if (this.N.DS())
 				{
-					throw new Exception(UkF.n("Receiving response packet has timed out."));
+					throw new Exception(ErrorFormatter.n("Receiving response packet has timed out."));
 				}
 				else
 				{

@@ -25,7 +25,7 @@ namespace dgp220t
 				error.Mb(UNe.w, Convert.ToString(reader.Dx(1), CultureInfo.InvariantCulture));
 				error.Mb(UNe.R, Convert.ToString(reader.Dx(2), CultureInfo.InvariantCulture));
 				errors.Add(error);
-				session.ih(UkF.n("Write error {0} at row {1}: {2}", reader.Dx(1), reader.Dx(0), reader.Dx(2)), 1);
+				session.ih(ErrorFormatter.n("Write error {0} at row {1}: {2}", reader.Dx(1), reader.Dx(0), reader.Dx(2)), 1);
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace dgp220t
 			{
 				int index = int.Parse(error.va(UNe.c), CultureInfo.InvariantCulture);
 				counts[index] = 0;
-				failures[index] = UkF.R(null, "Error code: [{0}] - \"{1}\".", error.va(UNe.w), error.va(UNe.R));
+				failures[index] = ErrorFormatter.R(null, "Error code: [{0}] - \"{1}\".", error.va(UNe.w), error.va(UNe.R));
 			}
 		}
 	}

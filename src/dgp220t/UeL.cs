@@ -73,7 +73,7 @@ internal sealed class UeL : StatementHandler {
 
         // Any error collected while writing the command aborts before anything is sent.
         if(0 < errors.s()) {
-          throw UkF.R(null, "Failed to write bson, {0}", errors.ToString());
+          throw ErrorFormatter.R(null, "Failed to write bson, {0}", errors.ToString());
         }
 
         reader = null;
@@ -182,7 +182,7 @@ internal sealed class UeL : StatementHandler {
         u.Q = s.DN();
 
         if(0 < errors.s()) {
-          throw UkF.R(null, "Failed to write bson, {0}",
+          throw ErrorFormatter.R(null, "Failed to write bson, {0}",
                       errors.ToString());
         }
 
@@ -354,7 +354,7 @@ internal sealed class UeL : StatementHandler {
       u.Q = s.DN();
 
       if(0 < errors.s()) {
-        throw UkF.R(null, "Failed to write bson, {0}",
+        throw ErrorFormatter.R(null, "Failed to write bson, {0}",
                     errors.ToString());
       }
 
@@ -762,7 +762,7 @@ internal sealed class UeL : StatementHandler {
       command.Q = s.DN();
 
       if(0 < errors.s()) {
-        throw UkF.R(null, "Failed to write bson, {0}", errors.ToString());
+        throw ErrorFormatter.R(null, "Failed to write bson, {0}", errors.ToString());
       }
 
       eAG record = kie.s();
@@ -790,7 +790,7 @@ internal sealed class UeL : StatementHandler {
       reader.Dt();
 
       if(!StringUtil.pv(errorIndex)) {
-        throw UkF.R(null, "Error Message: index:{0}, code:{1}, errmsg: \"{2}\".",
+        throw ErrorFormatter.R(null, "Error Message: index:{0}, code:{1}, errmsg: \"{2}\".",
                     errorIndex, errorCode, errorMessage);
       }
 
@@ -855,7 +855,7 @@ internal sealed class UeL : StatementHandler {
       SqlInsertStatement insert = (SqlInsertStatement) this.b;
       string tableName = insert.GetSelect().GetTableName();
       if(!tableName.EndsWith("#TEMP", StringComparison.OrdinalIgnoreCase)) {
-        throw UkF.R(null, "INSERT INTO {0} ... SELECT reads only the rows kept in a temporary table (name#TEMP), not {1}.", insert.GetTableName(), tableName);
+        throw ErrorFormatter.R(null, "INSERT INTO {0} ... SELECT reads only the rows kept in a temporary table (name#TEMP), not {1}.", insert.GetTableName(), tableName);
       }
       // "LastResultInfo" is passed to the result store before the rows of the source table are
       // read.

@@ -45,7 +45,7 @@ namespace dgp220t
 			while (-1 != read);
 			if (!reply.R())
 			{
-				throw UkF.R(null, "Unable to read the documents of reply message response to {0}.", new object[]
+				throw ErrorFormatter.R(null, "Unable to read the documents of reply message response to {0}.", new object[]
 				{
 					header.U().m()
 				});
@@ -73,7 +73,7 @@ namespace dgp220t
 				// is empty.
 				if (!StringUtil.pv(errText))
 				{
-					throw UkF.R("ReplyResultSet", "Error code: [{0}] - \"{1}\".", new object[]
+					throw ErrorFormatter.R("ReplyResultSet", "Error code: [{0}] - \"{1}\".", new object[]
 					{
 						code,
 						errText
@@ -81,7 +81,7 @@ namespace dgp220t
 				}
 				if (!StringUtil.pv(errMessage))
 				{
-					throw UkF.R("ReplyResultSet", "Error code: [{0}] - \"{1}\".", new object[]
+					throw ErrorFormatter.R("ReplyResultSet", "Error code: [{0}] - \"{1}\".", new object[]
 					{
 						code,
 						errMessage

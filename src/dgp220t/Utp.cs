@@ -60,7 +60,7 @@ namespace dgp220t
             }
             catch (xL)
             {
-                throw UkF.R("executeQuery", "The database '{0}' doesn't exist.", new object[]
+                throw ErrorFormatter.R("executeQuery", "The database '{0}' doesn't exist.", new object[]
                 {
                 this.Y
                 });

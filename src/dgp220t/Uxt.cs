@@ -41,7 +41,7 @@ namespace dgp220t
 				int read = reply.DG(part);
 				if (read < 0)
 				{
-					throw UkF.R(null, "The reply message ended after {0} bytes.", done);
+					throw ErrorFormatter.R(null, "The reply message ended after {0} bytes.", done);
 				}
 				Array.Copy(part, 0, data, done, read);
 				done += read;

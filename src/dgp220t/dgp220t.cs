@@ -828,7 +828,7 @@ namespace dgp220t
 			SqlConditionNode node = statement.GetCriteria();
 			if (!(node is SqlCriteria))
 			{
-				throw UkF.R(null, "The query '{0}' is not supported.", statement.ToString());
+				throw ErrorFormatter.R(null, "The query '{0}' is not supported.", statement.ToString());
 			}
 			SqlCriteria criteria = (SqlCriteria)(statement.GetCriteria());
 			SqlValueExpression expr = null;
@@ -845,7 +845,7 @@ namespace dgp220t
 			}
 			else
 			{
-				throw UkF.R(null, "The query '{0}' is not supported.", statement.ToString());
+				throw ErrorFormatter.R(null, "The query '{0}' is not supported.", statement.ToString());
 			}
 			N.BeginElement("q", 3);
 			// The _id type is resolved from the column metadata, so the column must carry metadata
@@ -1037,7 +1037,7 @@ namespace dgp220t
 					// continues.
 					if (!ColumnReader.A(reader, 0))
 					{
-						Y.ih(UkF.n("Error code: [{0}] - \"{1}\".", reader.Dx(1), reader.Dx(2)), 0);
+						Y.ih(ErrorFormatter.n("Error code: [{0}] - \"{1}\".", reader.Dx(1), reader.Dx(2)), 0);
 					}
 					else
 					{

@@ -30,7 +30,7 @@ namespace dgp220t {
 				filter = BsonNode.U (json.R());
 			} catch (Exception ex) {
 				if (null != log) {
-					String message = UkF.n("Unable to parse the json input, {0}, {1}.",json.R(), StringUtil.dY(ex));
+					String message = ErrorFormatter.n("Unable to parse the json input, {0}, {1}.",json.R(), StringUtil.dY(ex));
 					log.ih(message, 0);
 				}
 			}
@@ -84,7 +84,7 @@ namespace dgp220t {
 				projection = BsonNode.U (json.T());
 			} catch (Exception ex) {
 				if (null != log) {
-					String message = UkF.n("Unable to parse the json input, {0}, {1}.",json.R(), StringUtil.dY(ex));
+					String message = ErrorFormatter.n("Unable to parse the json input, {0}, {1}.",json.R(), StringUtil.dY(ex));
 					log.ih(message, 0);
 				}
 			}

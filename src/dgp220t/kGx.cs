@@ -7,7 +7,7 @@ namespace dgp220t
 	{
 		public static xL U(string title, string format, params object[] args)
 		{
-			return new xL(title, UkF.n(format, args));
+			return new xL(title, ErrorFormatter.n(format, args));
 		}
 	}
 }

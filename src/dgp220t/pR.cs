@@ -344,7 +344,7 @@ namespace dgp220t
 			{
 				return Procedure(statement, parameters);
 			}
-			throw UkF.R(null, "The query '{0}' is not supported.", statement.ToString());
+			throw ErrorFormatter.R(null, "The query '{0}' is not supported.", statement.ToString());
 		}
 
 		/// <summary>
@@ -376,7 +376,7 @@ namespace dgp220t
 			case "CREATESCHEMA":
 				return new MongoDriver.SchemaFileExecutor(this, session, call, parameters);
 			default:
-				throw UkF.R(null, "The procedure '{0}' does not exist.", call.GetTableName());
+				throw ErrorFormatter.R(null, "The procedure '{0}' does not exist.", call.GetTableName());
 			}
 		}
 

@@ -26,7 +26,7 @@ namespace dgp220t
 					return column;
 				}
 			}
-			throw UkF.R(null, "The column '{0}' was not found.", name);
+			throw ErrorFormatter.R(null, "The column '{0}' was not found.", name);
 		}
 	}
 }

@@ -5,7 +5,7 @@ namespace dgp220t
 	/// <summary>
 	/// Formats engine error messages and creates their exceptions.
 	/// </summary>
-	internal static class UkF
+	internal static class ErrorFormatter
 	{
 		public static string n(string format, params object[] args)
 		{
