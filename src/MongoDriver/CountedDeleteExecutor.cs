@@ -15,7 +15,7 @@ namespace MongoDriver
         {
             s = new ezH(L, a, new eAG[0]);
             s.Dt(b);
-            QueryRequest command = new QueryRequest(U, UkV.cpr, a.y);
+            QueryRequest command = new QueryRequest(U, WireMessageBuilder.cpr, a.y);
             command.j = -1;
             command.U = s.Di();
             command.Q = s.DN();

@@ -62,7 +62,7 @@ namespace MongoDriver
 
             s.Dt(insertStatement);
 
-            QueryRequest command = new QueryRequest(U, UkV.cpr, a.y);
+            QueryRequest command = new QueryRequest(U, WireMessageBuilder.cpr, a.y);
             command.j = -1;
             command.U = s.Di();
             command.Q = s.DN();

@@ -71,12 +71,12 @@ namespace MongoDriver
                 int requestId = session.d();
                 ReplyReceiver waiter = ReplyReceiver.X(1, session);
                 requestTracker.s(requestId, waiter);
-                byte[] message = UkV.P(requestId, databaseName, UkV.cpr, builder.Di(), builder.DN(), 0, -1, false);
+                byte[] message = WireMessageBuilder.P(requestId, databaseName, WireMessageBuilder.cpr, builder.Di(), builder.DN(), 0, -1, false);
                 session.X(message);
 
                 if (session.Y().WireVersion >= 3)
                 {
-                    session.i(requestId, databaseName, UkV.cpr, false, 0, -1);
+                    session.i(requestId, databaseName, WireMessageBuilder.cpr, false, 0, -1);
                 }
 
                 // read response.

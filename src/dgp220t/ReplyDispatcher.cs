@@ -9,7 +9,7 @@ namespace dgp220t
 		private int mRemaining;
 
 		private kzL<string, ReplyReceiver> mReceivers = new kzL<string, ReplyReceiver>();
-		private Ukk mHeader = null;
+		private MessageHeader mHeader = null;
 		private epY mPending = new epY();
 
 		private ReplyReceiver mReceiver = null;
@@ -41,7 +41,7 @@ namespace dgp220t
 			{
 				if (len >= 16)
 				{
-					mHeader = UkV.d(buff, offset);
+					mHeader = WireMessageBuilder.d(buff, offset);
 					if (false == mReceivers.ContainsKey(("" + mHeader.m())))
 					{
 						// A message for an ID with no registered receiver can't be routed and

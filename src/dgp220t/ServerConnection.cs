@@ -257,11 +257,11 @@ namespace dgp220t
 			byte[] request;
 			if (message && settings.WireVersion >= 6)
 			{
-				request = UkV.R(id, UkV.WithDb(command, db));
+				request = WireMessageBuilder.R(id, WireMessageBuilder.WithDb(command, db));
 			}
 			else
 			{
-				request = UkV.P(id, db, UkV.cpr, command, null, 0, -1, settings.y);
+				request = WireMessageBuilder.P(id, db, WireMessageBuilder.cpr, command, null, 0, -1, settings.y);
 			}
 			ReplyReceiver reply = ReplyReceiver.X(1, this);
 			dispatcher.s(id, reply);

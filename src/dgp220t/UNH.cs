@@ -68,14 +68,14 @@ namespace dgp220t
 			{
 				return new TableInfo[0];
 			}
-			command = new QueryRequest(database, dgp220t.UkV.cpr, base.Y.y);
+			command = new QueryRequest(database, dgp220t.WireMessageBuilder.cpr, base.Y.y);
 			if (base.Y.ServerVersion.Major <= 5 && (base.Y.ServerVersion.Major != 5 || base.Y.ServerVersion.Minor < 3))
 			{
-				command.U = dgp220t.UkV.Q(base.Y.ServerVersion.Major);
+				command.U = dgp220t.WireMessageBuilder.Q(base.Y.ServerVersion.Major);
 			}
 			else
 			{
-				command.U = dgp220t.UkV.A(base.Y.ServerVersion.Major, database);
+				command.U = dgp220t.WireMessageBuilder.A(base.Y.ServerVersion.Major, database);
 			}
 			// -1 is set on the command here in place of the default.
 			command.j = -1;

@@ -30,11 +30,11 @@ namespace dgp220t
 			byte[] request;
 			if (this.b.ServerVersion.Major <= 5 && (this.b.ServerVersion.Major != 5 || this.b.ServerVersion.Minor < 3))
 			{
-				request = dgp220t.UkV.P(requestId, E, UkV.cpr, writer.Di(), writer.DN(), 0, -1, this.b.y);
+				request = dgp220t.WireMessageBuilder.P(requestId, E, WireMessageBuilder.cpr, writer.Di(), writer.DN(), 0, -1, this.b.y);
 			}
 			else
 			{
-				request = dgp220t.UkV.R(requestId, writer.Di());
+				request = dgp220t.WireMessageBuilder.R(requestId, writer.Di());
 			}
 			ReplyReceiver response = ReplyReceiver.X(1, J);
 			K.s(requestId, response);
@@ -73,11 +73,11 @@ namespace dgp220t
 					requestId = J.d();
 					if (this.b.ServerVersion.Major <= 5 && (this.b.ServerVersion.Major != 5 || this.b.ServerVersion.Minor < 3))
 					{
-						request = dgp220t.UkV.P(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
+						request = dgp220t.WireMessageBuilder.P(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
 					}
 					else
 					{
-						request = dgp220t.UkV.f(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
+						request = dgp220t.WireMessageBuilder.f(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
 					}
 					response = ReplyReceiver.X(1, J);
 					K.s(requestId, response);

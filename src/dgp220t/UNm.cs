@@ -64,11 +64,11 @@ namespace dgp220t
 			// form.
 			if (this.b.ServerVersion.Major <= 5 && (this.b.ServerVersion.Major != 5 || this.b.ServerVersion.Minor < 3))
 			{
-				request = dgp220t.UkV.P(requestId, E, UkV.cpr, writer.Di(), writer.DN(), 0, -1, this.b.y);
+				request = dgp220t.WireMessageBuilder.P(requestId, E, WireMessageBuilder.cpr, writer.Di(), writer.DN(), 0, -1, this.b.y);
 			}
 			else
 			{
-				request = dgp220t.UkV.R(requestId, writer.Di());
+				request = dgp220t.WireMessageBuilder.R(requestId, writer.Di());
 			}
 			ReplyReceiver response = ReplyReceiver.X(1, J);
 			// The response is registered under its request id before sending, so a reply arriving
@@ -107,11 +107,11 @@ namespace dgp220t
 				requestId = J.d();
 				if (this.b.ServerVersion.Major <= 5 && (this.b.ServerVersion.Major != 5 || this.b.ServerVersion.Minor < 3))
 				{
-					request = dgp220t.UkV.P(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
+					request = dgp220t.WireMessageBuilder.P(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
 				}
 				else
 				{
-					request = dgp220t.UkV.f(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
+					request = dgp220t.WireMessageBuilder.f(requestId, E, crj, cursor, this.b.y, this.b.BatchSize);
 				}
 				response = ReplyReceiver.X(1, J);
 				K.s(requestId, response);

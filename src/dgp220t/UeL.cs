@@ -302,7 +302,7 @@ internal sealed class UeL : StatementHandler {
     protected internal override IResultSet DG() {
       TextBuffer errors = new TextBuffer();
       s = new ezp(L, a, errors);
-      u = new QueryRequest(U, UkV.cpr, a.y);
+      u = new QueryRequest(U, WireMessageBuilder.cpr, a.y);
 
       // Do not use any query.
       u.j = -1;
@@ -313,10 +313,10 @@ internal sealed class UeL : StatementHandler {
       // Version 3.5 or later, or any major version above 3, lists databases through a cursor
       // reply. Older versions read the "result" array instead.
       if(a.ServerVersion.Major == 3 && a.ServerVersion.Minor >= 5 || 3 < a.ServerVersion.Major) {
-        table = UNY.B(new SqlTable(UkV.cpr + ".cursor.firstBatch"));
+        table = UNY.B(new SqlTable(WireMessageBuilder.cpr + ".cursor.firstBatch"));
         useCursor = true;
       } else {
-        table = UNY.B(new SqlTable(UkV.cpr + ".result"));
+        table = UNY.B(new SqlTable(WireMessageBuilder.cpr + ".result"));
       }
 
       SqlSelectStatement select = new SqlSelectStatement(null);
@@ -525,7 +525,7 @@ internal sealed class UeL : StatementHandler {
 
     protected internal override IResultSet DG() {
       s = new ezA(L, a);
-      u = new QueryRequest(U, UkV.cpr, a.y);
+      u = new QueryRequest(U, WireMessageBuilder.cpr, a.y);
       // Do not use any query.
       u.j = -1;
 
@@ -756,7 +756,7 @@ internal sealed class UeL : StatementHandler {
       s = new ezm(L, a, new eAG[0], errors);
       s.Dt(this.b);
 
-      QueryRequest command = new QueryRequest(U, UkV.cpr, a.y);
+      QueryRequest command = new QueryRequest(U, WireMessageBuilder.cpr, a.y);
       command.j = -1;
       command.U = s.Di();
       command.Q = s.DN();
@@ -817,7 +817,7 @@ internal sealed class UeL : StatementHandler {
       s = new ezW(L, a, new eAG[0]);
       s.Dt(this.b);
 
-      QueryRequest command = new QueryRequest(base.U, UkV.cpr, a.y);
+      QueryRequest command = new QueryRequest(base.U, WireMessageBuilder.cpr, a.y);
       command.j = -1;
       command.U = s.Di();
       command.Q = s.DN();
@@ -895,7 +895,7 @@ internal sealed class UeL : StatementHandler {
       // writer and sent as the command body.
       s.Di();
 
-      QueryRequest command = new QueryRequest(base.U, UkV.cpr, a.y);
+      QueryRequest command = new QueryRequest(base.U, WireMessageBuilder.cpr, a.y);
       command.j = -1;
       command.h = documents;
       command.Q = s.DN();

@@ -41,7 +41,7 @@ namespace dgp220t
 		private void SendQuery(QueryRequest request)
 		{
 			int requestId = this.connection.d();
-			byte[] message = UkV.P(requestId, this.query.o, UkV.cpr, request.U, request.Q, request.l, request.j, request.R);
+			byte[] message = WireMessageBuilder.P(requestId, this.query.o, WireMessageBuilder.cpr, request.U, request.Q, request.l, request.j, request.R);
 			ReplyReceiver reply = ReplyReceiver.X(request.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
 			this.connection.X(message);

@@ -56,11 +56,11 @@ namespace dgp220t
 			// one. The same test appears in FetchMore and both must match.
 			if (this.connection.Y().ServerVersion.Major <= 5 && (this.connection.Y().ServerVersion.Major != 5 || this.connection.Y().ServerVersion.Minor < 3))
 			{
-				message = UkV.P(requestId, this.query.o, UkV.cpr, request.U, request.Q, request.l, request.j, request.R);
+				message = WireMessageBuilder.P(requestId, this.query.o, WireMessageBuilder.cpr, request.U, request.Q, request.l, request.j, request.R);
 			}
 			else
 			{
-				message = UkV.g(requestId, request);
+				message = WireMessageBuilder.g(requestId, request);
 			}
 			ReplyReceiver reply = ReplyReceiver.X(request.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
@@ -97,11 +97,11 @@ namespace dgp220t
 			byte[] message;
 			if (this.connection.Y().ServerVersion.Major <= 5 && (this.connection.Y().ServerVersion.Major != 5 || this.connection.Y().ServerVersion.Minor < 3))
 			{
-				message = UkV.P(requestId, this.query.o, this.collectionName, cursor, this.connection.Y().y, this.connection.Y().BatchSize);
+				message = WireMessageBuilder.P(requestId, this.query.o, this.collectionName, cursor, this.connection.Y().y, this.connection.Y().BatchSize);
 			}
 			else
 			{
-				message = UkV.f(requestId, this.query.o, this.collectionName, cursor, this.connection.Y().y, this.connection.Y().BatchSize);
+				message = WireMessageBuilder.f(requestId, this.query.o, this.collectionName, cursor, this.connection.Y().y, this.connection.Y().BatchSize);
 			}
 			ReplyReceiver reply = ReplyReceiver.X(this.query.f, this.connection);
 			this.pendingReplies.s(requestId, reply);

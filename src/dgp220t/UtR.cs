@@ -162,7 +162,7 @@ namespace dgp220t
 		private void SendQuery(byte[] selector, byte[] fields)
 		{
 			int requestId = this.connection.d();
-			byte[] message = UkV.l(requestId, this.query.o, this.query.x, selector, fields, this.query.l, this.query.j, this.query.R, this.query.s);
+			byte[] message = WireMessageBuilder.l(requestId, this.query.o, this.query.x, selector, fields, this.query.l, this.query.j, this.query.R, this.query.s);
 			ReplyReceiver reply = ReplyReceiver.X(this.query.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
 			this.connection.X(message);
@@ -196,7 +196,7 @@ namespace dgp220t
 
 		private void SendGetMore(int requestId, long cursor, int batchSize)
 		{
-			byte[] message = UkV.Q(requestId, this.query.o, this.query.x, batchSize, cursor);
+			byte[] message = WireMessageBuilder.Q(requestId, this.query.o, this.query.x, batchSize, cursor);
 			ReplyReceiver reply = ReplyReceiver.X(this.query.f, this.connection);
 			this.pendingReplies.s(requestId, reply);
 			this.connection.X(message);

@@ -69,7 +69,7 @@ namespace dgp220t
             // calling this without any AddBatch fails on the null builder.
             this.N.EndElement();
             this.N.d();
-            QueryRequest uxA = new QueryRequest(this.Y, UkV.cpr, this.y.y);
+            QueryRequest uxA = new QueryRequest(this.Y, WireMessageBuilder.cpr, this.y.y);
             uxA.j = -1;
             uxA.h = this.N;
             uxA.Q = new byte[0];

@@ -51,11 +51,11 @@ namespace dgp220t
 				byte[] queryByte;
 				if ((this.mDocConnection.Y().ServerVersion.Major < 5) || ((this.mDocConnection.Y().ServerVersion.Major == 5) && (this.mDocConnection.Y().ServerVersion.Minor < 3)))
 				{
-					queryByte = UkV.P(requestID, mDbName, mColName, chkPred.Di(), chkPred.DN(), 0, 0, this.mDocConnection.Y().y);
+					queryByte = WireMessageBuilder.P(requestID, mDbName, mColName, chkPred.Di(), chkPred.DN(), 0, 0, this.mDocConnection.Y().y);
 				}
 				else
 				{
-					queryByte = UkV.R(requestID, chkPred.Di());
+					queryByte = WireMessageBuilder.R(requestID, chkPred.Di());
 				}
 
 				mReceiver = ReplyReceiver.X(1, this.mDocConnection);
@@ -83,7 +83,7 @@ namespace dgp220t
 
 			int responseTo = this.mDocConnection.d();
 			// A batch size of 0 leaves the number of returned rows to the server.
-			byte[] buff = UkV.Q(responseTo, mDbName, mColName, 0, mResponse.DZ());
+			byte[] buff = WireMessageBuilder.Q(responseTo, mDbName, mColName, 0, mResponse.DZ());
 			mReceiver = ReplyReceiver.X(1, this.mDocConnection);
 			this.mDocConnection.W().s(responseTo, mReceiver);
 

@@ -226,11 +226,11 @@ namespace dgp220t
 			// other.
 			if ((mConfig.ServerVersion.Major < 5) || ((mConfig.ServerVersion.Major == 5) && (mConfig.ServerVersion.Minor < 3)))
 			{
-				query = UkV.T(requestID, requestInfo);
+				query = WireMessageBuilder.T(requestID, requestInfo);
 			}
 			else
 			{
-				query = UkV.g(requestID, requestInfo);
+				query = WireMessageBuilder.g(requestID, requestInfo);
 			}
 
 			ReplyReceiver queryFuture = ReplyReceiver.X(mDocCommand.f, mDocDb);
@@ -296,7 +296,7 @@ namespace dgp220t
 		/// </summary>
 		private void AddGetMoreRequestInternal(int pRequestId, long docCursorId, int BatchSize)
 		{
-			byte[] buff = UkV.Q(pRequestId, this.mDocCommand.o, this.mDocCommand.x, BatchSize, docCursorId);
+			byte[] buff = WireMessageBuilder.Q(pRequestId, this.mDocCommand.o, this.mDocCommand.x, BatchSize, docCursorId);
 			ReplyReceiver contReceiver = ReplyReceiver.X(this.mDocCommand.f, this.mDocDb);
 			this.mStream.s(pRequestId, contReceiver);
 

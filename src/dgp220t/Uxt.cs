@@ -8,7 +8,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class Uxt
 	{
-		private Ukk header;
+		private MessageHeader header;
 
 		private long cursorId;
 
@@ -17,7 +17,7 @@ namespace dgp220t
 		public static Uxt e(ReplyReceiver reply, int requestId)
 		{
 			Uxt result = new Uxt();
-			result.header = new Ukk(Read(reply, 16), 0);
+			result.header = new MessageHeader(Read(reply, 16), 0);
 			if (result.header.OpCode == 1)
 			{
 				byte[] prefix = Read(reply, 20);
@@ -49,7 +49,7 @@ namespace dgp220t
 			return data;
 		}
 
-		public Ukk U()
+		public MessageHeader U()
 		{
 			return header;
 		}

@@ -1010,16 +1010,16 @@ namespace dgp220t
 		private ItemList<System.String> ListCollections(System.String database)
 		{
 			ItemList<System.String> names = new ItemList<System.String>();
-			QueryRequest request = new QueryRequest(database, UkV.cpr, Y.Y().y);
-			// Chooses the request built by UkV.Q when ServerVersion.Major is below 5, or is 5 with Minor below 3.
-			// Otherwise UkV.A builds it for the database.
+			QueryRequest request = new QueryRequest(database, WireMessageBuilder.cpr, Y.Y().y);
+			// Chooses the request built by WireMessageBuilder.Q when ServerVersion.Major is below 5, or is 5 with Minor below 3.
+			// Otherwise WireMessageBuilder.A builds it for the database.
 			if (Y.Y().ServerVersion.Major <= 5 && (Y.Y().ServerVersion.Major != 5 || Y.Y().ServerVersion.Minor < 3))
 			{
-				request.U = UkV.Q(Y.Y().ServerVersion.Major);
+				request.U = WireMessageBuilder.Q(Y.Y().ServerVersion.Major);
 			}
 			else
 			{
-				request.U = UkV.A(Y.Y().ServerVersion.Major, database);
+				request.U = WireMessageBuilder.A(Y.Y().ServerVersion.Major, database);
 			}
 			request.j = -1;
 			try

@@ -8,13 +8,13 @@ namespace dgp220t
 	/// Builds wire messages: OP_QUERY (2004) and OP_GET_MORE (2005) for servers before 5.3, OP_MSG
 	/// (2013) from 5.3 on.
 	/// </summary>
-	internal static class UkV
+	internal static class WireMessageBuilder
 	{
 		public static readonly string cpr = "$cmd";
 
-		public static Ukk d(byte[] buffer, int offset)
+		public static MessageHeader d(byte[] buffer, int offset)
 		{
-			return new Ukk(buffer, offset);
+			return new MessageHeader(buffer, offset);
 		}
 
 		/// <summary>

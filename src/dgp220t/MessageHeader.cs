@@ -5,7 +5,7 @@ namespace dgp220t
 	/// <summary>
 	/// Wire message header: length, request id, response-to id and operation code.
 	/// </summary>
-	internal sealed class Ukk
+	internal sealed class MessageHeader
 	{
 		private readonly int length;
 
@@ -15,7 +15,7 @@ namespace dgp220t
 
 		public readonly int OpCode;
 
-		public Ukk(byte[] buffer, int offset)
+		public MessageHeader(byte[] buffer, int offset)
 		{
 			length = BitConverter.ToInt32(buffer, offset);
 			requestId = BitConverter.ToInt32(buffer, offset + 4);
