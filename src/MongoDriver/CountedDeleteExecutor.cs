@@ -13,7 +13,7 @@ namespace MongoDriver
 
         protected internal override EvdeFen.Sql.IResultSet DG()
         {
-            s = new ezH(L, a, new eAG[0]);
+            s = new ezH(L, a, new NamedRow[0]);
             s.Dt(b);
             QueryRequest command = new QueryRequest(U, WireMessageBuilder.cpr, a.y);
             command.j = -1;

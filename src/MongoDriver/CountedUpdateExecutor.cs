@@ -13,7 +13,7 @@ namespace MongoDriver
 
         protected internal override EvdeFen.Sql.IResultSet DG()
         {
-            s = new ezq(L, a, new eAG[0]);
+            s = new ezq(L, a, new NamedRow[0]);
             s.Dt(b);
 
             QueryRequest command = new QueryRequest(U, WireMessageBuilder.cpr, a.y);

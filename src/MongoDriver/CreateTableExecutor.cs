@@ -40,7 +40,7 @@ namespace MongoDriver
                 throw ErrorFormatter.R(null, "The table [{0}] already exists.", existingTable.GetTableName());
             }
 
-            s = new ezm(L, a, new eAG[0], new TextBuffer());
+            s = new ezm(L, a, new NamedRow[0], new TextBuffer());
 
             // Create the table with the columns
             EvdeFen.Sql.SqlInsertStatement insertStatement = new EvdeFen.Sql.SqlInsertStatement(null);
@@ -73,7 +73,7 @@ namespace MongoDriver
             insertReader.Dt();
 
             // Remove the placeholder object
-            s = new ezH(L, a, new eAG[0]);
+            s = new ezH(L, a, new NamedRow[0]);
 
             EvdeFen.Sql.SqlDeleteStatement deleteStatement = new EvdeFen.Sql.SqlDeleteStatement(null);
             deleteStatement.SetTable(x);

@@ -17,7 +17,7 @@ namespace MongoDriver
         {
             resultUtil.j("LastResultInfo");
             EvdeFen.Sql.SqlDeleteStatement deleteStatement = (EvdeFen.Sql.SqlDeleteStatement)b;
-            eAG[] columnInfos = resultUtil.s(deleteStatement.GetSelect().GetTableName());
+            NamedRow[] columnInfos = resultUtil.s(deleteStatement.GetSelect().GetTableName());
 
             s = new ezH(L, a, columnInfos);
             s.Dt(b);
@@ -31,7 +31,7 @@ namespace MongoDriver
             reader.DP();
             reader.Dt();
             
-            UUL.C(resultUtil, columnInfos, new ItemList<eAG>());
+            UUL.C(resultUtil, columnInfos, new ItemList<NamedRow>());
 
             EvdeFen.Sql.IResultSet result = new UNe(emptyData);
             return result;

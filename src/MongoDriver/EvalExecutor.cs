@@ -19,7 +19,7 @@ namespace MongoDriver
             ColumnReader columnReader = new SampledColumnReader(q, L.GetCatalogName());
             columnReader.T(cursor);
             EvdeFen.Sql.ColumnInfo[] columns = columnReader.iy(U, "EVAL");
-            eAG row = kie.s();
+            NamedRow row = kie.s();
             BsonNode document = cursor.GetValues().lb(0);
             object[] values = new object[columns.Length];
             for (int index = 0; index < columns.Length; index++)
@@ -31,7 +31,7 @@ namespace MongoDriver
                 UUS.R(values, document, path, a.cpw, a.cqi, a.cqs);
 
                 string name = StringUtil.CamelToLower(column.GetColumnName());
-                row.Mb(name, Convert.ToString(values[index], System.Globalization.CultureInfo.InvariantCulture));
+                row.Set(name, Convert.ToString(values[index], System.Globalization.CultureInfo.InvariantCulture));
             }
 
             UNU data = new UNU(columns);

@@ -17,7 +17,7 @@ namespace MongoDriver
         {
             resultUtil.j("LastResultInfo");
             EvdeFen.Sql.SqlUpdateStatement updateStatement = (EvdeFen.Sql.SqlUpdateStatement)b;
-            eAG[] columnInfos = resultUtil.s(updateStatement.GetSelect().GetTableName());
+            NamedRow[] columnInfos = resultUtil.s(updateStatement.GetSelect().GetTableName());
 
             s = new ezq(L, a, columnInfos);
             s.Dt(b);
@@ -32,7 +32,7 @@ namespace MongoDriver
             reader.DP();
             reader.Dt();
 
-            UUL.C(resultUtil, columnInfos, new ItemList<eAG>());
+            UUL.C(resultUtil, columnInfos, new ItemList<NamedRow>());
 
             EvdeFen.Sql.IResultSet result = new UNe(emptyData);
             return result;

@@ -3,12 +3,12 @@ using System;
 namespace dgp220t
 {
     /// <summary>
-    /// Compares two eAG records by their "ColumnName" value and returns that value as the key from
+    /// Compares two NamedRow records by their "ColumnName" value and returns that value as the key from
     /// hG.
     /// </summary>
-    internal class ColumnNameComparer : HC<eAG>
+    internal class ColumnNameComparer : HC<NamedRow>
     {
-        public override int wv(eAG left, eAG right)
+        public override int wv(NamedRow left, NamedRow right)
         {
             // If either side is null, the pair compares as equal, so null records neither sort
             // first nor throw.
@@ -20,8 +20,8 @@ namespace dgp220t
                 {
                     for (int i = 0; i < keys.Length; i++)
                     {
-                        string leftValue = left.va(keys[i]);
-                        string rightValue = right.va(keys[i]);
+                        string leftValue = left.Get(keys[i]);
+                        string rightValue = right.Get(keys[i]);
                         // A null leftValue would throw here, and that throw is not caught by the
                         // xL handler.
                         result = leftValue.CompareTo(rightValue);
@@ -34,17 +34,17 @@ namespace dgp220t
                 catch (xL)
                 {
                 }
-                // If va throws xL, result stays 0, so a record missing the field compares as
+                // If Get throws xL, result stays 0, so a record missing the field compares as
                 // equal.
                 return result;
             }
             return 0;
         }
-        protected internal override string hG(eAG row)
+        protected internal override string hG(NamedRow row)
         {
             try
             {
-                return row.va("ColumnName");
+                return row.Get("ColumnName");
             }
             catch (xL)
             {

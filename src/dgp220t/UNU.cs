@@ -8,7 +8,7 @@ namespace dgp220t
 	internal sealed class UNU
 	{
 		public readonly ColumnInfo[] F;
-		public ItemList<eAG> s = new ItemList<eAG>();
+		public ItemList<NamedRow> s = new ItemList<NamedRow>();
 
 		protected internal UNU(ColumnInfo[] meta)
 		{

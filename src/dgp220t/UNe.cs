@@ -70,12 +70,12 @@ namespace dgp220t
 
 		public object GetValue(int c, int vt)
 		{
-			eAG lst = mResult.s.lb(mRowIndex);
+			NamedRow lst = mResult.s.lb(mRowIndex);
 			ColumnInfo col = mResult.F[c];
 			// Values are looked up by the column name as transformed by pd, then converted to the
 			// requested type.
 			string fld = StringUtil.pd(col.GetColumnName());
-			string str = lst.va(fld);
+			string str = lst.Get(fld);
 			object rc = WF.bdk.Et(str, vt, 255);
 			return rc;
 		}

@@ -555,8 +555,8 @@ internal sealed class UeL : StatementHandler {
          null, null);
 
       UNU rows = new UNU(new MetaInfo[]{info});
-      eAG row = kie.s();
-      row.Mb(info.GetColumnName(), count);
+      NamedRow row = kie.s();
+      row.Set(info.GetColumnName(), count);
       rows.s.Add(row);
       IResultSet result = new UNe(rows, true);
       return result;
@@ -753,7 +753,7 @@ internal sealed class UeL : StatementHandler {
       }
 
       TextBuffer errors = new TextBuffer();
-      s = new ezm(L, a, new eAG[0], errors);
+      s = new ezm(L, a, new NamedRow[0], errors);
       s.Dt(this.b);
 
       QueryRequest command = new QueryRequest(U, WireMessageBuilder.cpr, a.y);
@@ -765,11 +765,11 @@ internal sealed class UeL : StatementHandler {
         throw ErrorFormatter.R(null, "Failed to write bson, {0}", errors.ToString());
       }
 
-      eAG record = kie.s();
+      NamedRow record = kie.s();
 
       // With no _id column and no generated one, the returned row has no _id value.
       if(null != idColumn) {
-        record.Mb("_id", idColumn.GetValueExpr().Evaluate().GetValueAsString(""));
+        record.Set("_id", idColumn.GetValueExpr().Evaluate().GetValueAsString(""));
       }
 
       // rows is an instance field, so every call to DG on the same object adds one more row.
@@ -814,7 +814,7 @@ internal sealed class UeL : StatementHandler {
       base(connection, context, statement, parameters) { }
 
     protected internal override IResultSet DG() {
-      s = new ezW(L, a, new eAG[0]);
+      s = new ezW(L, a, new NamedRow[0]);
       s.Dt(this.b);
 
       QueryRequest command = new QueryRequest(base.U, WireMessageBuilder.cpr, a.y);
@@ -860,7 +860,7 @@ internal sealed class UeL : StatementHandler {
       // "LastResultInfo" is passed to the result store before the rows of the source table are
       // read.
       resultStore.j("LastResultInfo");
-      eAG[] records = Where(resultStore.s(tableName), insert.GetSelect().GetCriteria());
+      NamedRow[] records = Where(resultStore.s(tableName), insert.GetSelect().GetCriteria());
       if(records.Length == 0) {
         return new UNe(emptyResult);
       }
@@ -879,8 +879,8 @@ internal sealed class UeL : StatementHandler {
         // is added, so that the rows and the columns match.
         if(!hasId) {
           for(int index = 0; index < records.Length; ++ index) {
-            eAG record = records[index];
-            record.Mb("_id", UUW.U());
+            NamedRow record = records[index];
+            record.Set("_id", UUW.U());
           }
 
           SqlColumn idColumn = new SqlGeneralColumn("_id");
@@ -902,7 +902,7 @@ internal sealed class UeL : StatementHandler {
 
       ReplyParserFactory fieldReader = new UxH(a, WriteErrorsTable.y, WriteErrorsQuery.R, WriteErrorsQuery.u);
       UxY reader = new UxY(q, command, fieldReader);
-      ItemList<eAG> writeErrors = new ItemList<eAG>();
+      ItemList<NamedRow> writeErrors = new ItemList<NamedRow>();
       // The write errors are read from the reply and then matched against the source records.
       UUL.H(q, reader, writeErrors);
       reader.Dt();
@@ -911,7 +911,7 @@ internal sealed class UeL : StatementHandler {
       // The rows written: all but the refused ones; an ordered insert stops at the first refusal.
       int written = records.Length - writeErrors.Count;
       if(!a.cpy && writeErrors.Count > 0) {
-        written = int.Parse(writeErrors[0].va(UNe.c));
+        written = int.Parse(writeErrors[0].Get(UNe.c));
       }
       for(int index = 0; index < written; ++ index) {
         emptyResult.s.Add(kie.s());
@@ -922,12 +922,12 @@ internal sealed class UeL : StatementHandler {
     }
 
     // The kept rows that the SELECT's WHERE takes, their values read as text.
-    private eAG[] Where(eAG[] rows, SqlConditionNode condition) {
+    private NamedRow[] Where(NamedRow[] rows, SqlConditionNode condition) {
       if(condition == null) {
         return rows;
       }
-      ItemList<eAG> taken = new ItemList<eAG>();
-      foreach(eAG row in rows) {
+      ItemList<NamedRow> taken = new ItemList<NamedRow>();
+      foreach(NamedRow row in rows) {
         ColumnInfo[] columns = new ColumnInfo[row.ty().Count];
         foreach(System.Collections.DictionaryEntry name in row.vZ()) {
           columns[(int) name.Value] = new ColumnInfo((string) name.Key, 16, 0);

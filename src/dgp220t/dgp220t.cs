@@ -10,9 +10,9 @@ namespace dgp220t
 	internal sealed class ezH : CommandBuilder
 	{
 
-		private readonly eAG[] rows;
+		private readonly NamedRow[] rows;
 
-		protected internal ezH(IDataConnection connection, EngineSettings settings, eAG[] rows) : base(connection, settings, new TextBuffer())
+		protected internal ezH(IDataConnection connection, EngineSettings settings, NamedRow[] rows) : base(connection, settings, new TextBuffer())
 		{
 			this.rows = rows;
 		}
@@ -36,7 +36,7 @@ namespace dgp220t
 					{
 						// Any failure reading _id is swallowed, so the row still gets a delete
 						// entry.
-						id = rows[i].va("_id");
+						id = rows[i].Get("_id");
 					}
 					catch (System.Exception)
 					{
@@ -102,9 +102,9 @@ namespace dgp220t
 	internal sealed class ezq : CommandBuilder
 	{
 
-		private readonly eAG[] rows;
+		private readonly NamedRow[] rows;
 
-		protected internal ezq(IDataConnection connection, EngineSettings settings, eAG[] rows) : base(connection, settings, new TextBuffer())
+		protected internal ezq(IDataConnection connection, EngineSettings settings, NamedRow[] rows) : base(connection, settings, new TextBuffer())
 		{
 			this.rows = rows;
 		}
@@ -154,7 +154,7 @@ namespace dgp220t
 						while (eNum.MoveNext())
 						{
 							SqlColumn sqlColumn = eNum.Current;
-							System.String value = (rows[i].va((System.String)(sqlColumn.GetColumnName())));
+							System.String value = (rows[i].Get((System.String)(sqlColumn.GetColumnName())));
 							SqlValueExpression sqlValueExpression2 = ((SqlValueExpression)(sqlColumn.GetValueExpr()));
 							// Values that UNi.s flags are sent as null rather than as strings.
 							if (UNi.s(value))
@@ -176,7 +176,7 @@ namespace dgp220t
 					}
 					if (sqlValueExpression != null)
 					{
-						System.String id = (rows[i].va((System.String)("_id")));
+						System.String id = (rows[i].Get((System.String)("_id")));
 						if (UNi.s(id))
 						{
 							sqlValueExpression.UpdateValue(SqlValue.GetNullValueInstance());
@@ -258,9 +258,9 @@ namespace dgp220t
 	internal sealed class ezW : CommandBuilder
 	{
 
-		private readonly eAG[] rows;
+		private readonly NamedRow[] rows;
 
-		public ezW(IDataConnection connection, EngineSettings settings, eAG[] rows) : base(connection, settings, new TextBuffer())
+		public ezW(IDataConnection connection, EngineSettings settings, NamedRow[] rows) : base(connection, settings, new TextBuffer())
 		{
 			this.rows = rows;
 		}
@@ -368,7 +368,7 @@ namespace dgp220t
 							// The row value is read under the name returned by StringUtil.pd, which can
 							// differ from the column name used as the map key.
 							System.String fieldName = StringUtil.pd(field.GetColumnName());
-							System.String value = (rows[i].va((System.String)(fieldName)));
+							System.String value = (rows[i].Get((System.String)(fieldName)));
 							SqlValue sqlValue = null;
 							if (UNi.s(value))
 							{

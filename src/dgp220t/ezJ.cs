@@ -9,12 +9,12 @@ namespace dgp220t {
 	internal sealed class ezJ : CommandBuilder {
 		// Fields
 
-		private readonly eAG[] rows;
+		private readonly NamedRow[] rows;
 		private readonly BsonWriter commandWriter;
 
 		// Constructors
 
-		public ezJ (IDataConnection connection, EngineSettings statement, eAG[] insertRows, TextBuffer options, BsonWriter writer) : base(connection, statement, options) {
+		public ezJ (IDataConnection connection, EngineSettings statement, NamedRow[] insertRows, TextBuffer options, BsonWriter writer) : base(connection, statement, options) {
 			rows = insertRows;
 			commandWriter = writer;
 		}
@@ -58,7 +58,7 @@ namespace dgp220t {
 			document.n = 3;
 			for (int rowIndex = 0; rowIndex < rows.Length; rowIndex++) {
 				document.a = String.Concat( (object)rowIndex);
-				eAG row = rows[rowIndex];
+				NamedRow row = rows[rowIndex];
 				ArrayList values = row.ty();
 				for (int columnIndex = 0; columnIndex < o.Size(); columnIndex++) {
 					SqlColumn column = o.Get(columnIndex);

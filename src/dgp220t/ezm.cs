@@ -8,11 +8,11 @@ namespace dgp220t {
 	internal sealed class ezm : CommandBuilder {
 		// Fields
 
-		private readonly eAG[] rows;
+		private readonly NamedRow[] rows;
 
 		// Constructors
 
-		protected internal ezm (IDataConnection connection, EngineSettings statement, eAG[] insertRows, TextBuffer options) : base(connection, statement, options) {
+		protected internal ezm (IDataConnection connection, EngineSettings statement, NamedRow[] insertRows, TextBuffer options) : base(connection, statement, options) {
 			rows = insertRows;
 		}
 
@@ -33,7 +33,7 @@ namespace dgp220t {
 					BsonNode document = new BsonNode();
 					document.a = String.Concat((object)rowIndex);
 					document.n = 3;
-					eAG row = rows[rowIndex];
+					NamedRow row = rows[rowIndex];
 					EvdeFen.Sql.SqlCollectionEnum<SqlColumn> columns = o.GetEnumerator();
 					try {
 						while(columns.MoveNext()) { SqlColumn column = columns.Current;
@@ -43,7 +43,7 @@ namespace dgp220t {
 								String alias = column.GetAlias();
 								// When the alias lookup throws, text stays empty and the column is
 								// stored as null.
-								text = row.va (alias);
+								text = row.Get (alias);
 							} catch(Exception) {
 							}
 							SqlValue value;

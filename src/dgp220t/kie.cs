@@ -5,9 +5,9 @@ namespace dgp220t
 	/// </summary>
 	internal static class kie
 	{
-		public static eAG s()
+		public static NamedRow s()
 		{
-			return new eAG();
+			return new NamedRow();
 		}
 	}
 }

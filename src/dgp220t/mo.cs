@@ -8,25 +8,25 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class mo
 	{
-		private readonly Dictionary<string, ItemList<eAG>> sets = new Dictionary<string, ItemList<eAG>>(System.StringComparer.OrdinalIgnoreCase);
+		private readonly Dictionary<string, ItemList<NamedRow>> sets = new Dictionary<string, ItemList<NamedRow>>(System.StringComparer.OrdinalIgnoreCase);
 
 		/// <summary>
 		/// Starts the named set anew, empty.
 		/// </summary>
 		public void j(string name)
 		{
-			sets[name] = new ItemList<eAG>();
+			sets[name] = new ItemList<NamedRow>();
 		}
 
 		/// <summary>
 		/// Adds a row to the named set, creating it when needed.
 		/// </summary>
-		public void O(string name, eAG row)
+		public void O(string name, NamedRow row)
 		{
-			ItemList<eAG> rows;
+			ItemList<NamedRow> rows;
 			if (!sets.TryGetValue(name, out rows))
 			{
-				rows = new ItemList<eAG>();
+				rows = new ItemList<NamedRow>();
 				sets[name] = rows;
 			}
 			rows.Add(row);
@@ -35,10 +35,10 @@ namespace dgp220t
 		/// <summary>
 		/// The rows of the named set; none when it was never filled.
 		/// </summary>
-		public eAG[] s(string name)
+		public NamedRow[] s(string name)
 		{
-			ItemList<eAG> rows;
-			return sets.TryGetValue(name, out rows) ? rows.ToArray() : new eAG[0];
+			ItemList<NamedRow> rows;
+			return sets.TryGetValue(name, out rows) ? rows.ToArray() : new NamedRow[0];
 		}
 	}
 }

@@ -244,10 +244,10 @@ namespace dgp220t
 		/// </summary>
 		private IResultSet Keep(SqlInsertStatement insert)
 		{
-			eAG row = kie.s();
+			NamedRow row = kie.s();
 			foreach (SqlColumn column in insert.GetColumns())
 			{
-				row.Mb(column.GetColumnName(), column.GetValueExpr().Evaluate().GetValueAsString(null));
+				row.Set(column.GetColumnName(), column.GetValueExpr().Evaluate().GetValueAsString(null));
 			}
 			results.O(insert.GetTableName(), row);
 			UNU kept = new UNU(new ColumnInfo[0]);

@@ -9,7 +9,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class zW
 	{
-		private readonly Dictionary<string, KeyValuePair<long, eAG[]>> tables = new Dictionary<string, KeyValuePair<long, eAG[]>>(StringComparer.OrdinalIgnoreCase);
+		private readonly Dictionary<string, KeyValuePair<long, NamedRow[]>> tables = new Dictionary<string, KeyValuePair<long, NamedRow[]>>(StringComparer.OrdinalIgnoreCase);
 
 		/// <summary>
 		/// The current time in milliseconds since 1970.
@@ -22,9 +22,9 @@ namespace dgp220t
 		/// <summary>
 		/// Records the first count rows as the table's last written rows at the given time.
 		/// </summary>
-		public void R(SqlTable table, long time, ItemList<eAG> rows, int count)
+		public void R(SqlTable table, long time, ItemList<NamedRow> rows, int count)
 		{
-			tables[table.GetFullName()] = new KeyValuePair<long, eAG[]>(time, rows.GetRange(0, count).ToArray());
+			tables[table.GetFullName()] = new KeyValuePair<long, NamedRow[]>(time, rows.GetRange(0, count).ToArray());
 		}
 
 	}

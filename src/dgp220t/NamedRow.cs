@@ -6,13 +6,13 @@ namespace dgp220t
 	/// <summary>
 	/// One row of named text values, kept in the order they were set; names match in any case.
 	/// </summary>
-	internal sealed class eAG
+	internal sealed class NamedRow
 	{
 		private readonly ArrayList names = new ArrayList();
 
 		private readonly ArrayList values = new ArrayList();
 
-		public void Mb(string name, string value)
+		public void Set(string name, string value)
 		{
 			int index = IndexOf(name);
 			if (index < 0)
@@ -26,7 +26,7 @@ namespace dgp220t
 			}
 		}
 
-		public string va(string name)
+		public string Get(string name)
 		{
 			int index = IndexOf(name);
 			return index < 0 ? null : (string)values[index];
