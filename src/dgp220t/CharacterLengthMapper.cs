@@ -5,7 +5,7 @@ namespace dgp220t
 	/// <summary>
 	/// CHARACTER_LENGTH(s) becomes CHAR_LENGTH(s); any other argument count is left unchanged.
 	/// </summary>
-	internal sealed class CharacterLengthMapper : ScalarFunctionMapper, kYx
+	internal sealed class CharacterLengthMapper : ScalarFunctionMapper, IFunctionMapper
 	{
 		public SqlExpression lG(SqlColumn column)
 		{

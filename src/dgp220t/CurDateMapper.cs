@@ -5,7 +5,7 @@ namespace dgp220t
 	/// <summary>
 	/// CURDATE() becomes CURRENT_DATE; a call with arguments is left unchanged.
 	/// </summary>
-	internal sealed class CurDateMapper : ScalarFunctionMapper, kYx
+	internal sealed class CurDateMapper : ScalarFunctionMapper, IFunctionMapper
 	{
 		public SqlExpression lG(SqlColumn column)
 		{

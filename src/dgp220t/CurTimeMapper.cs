@@ -5,7 +5,7 @@ namespace dgp220t
 	/// <summary>
 	/// CURTIME() becomes CURRENT_TIME; a call with arguments is left unchanged.
 	/// </summary>
-	internal sealed class CurTimeMapper : ScalarFunctionMapper, kYx
+	internal sealed class CurTimeMapper : ScalarFunctionMapper, IFunctionMapper
 	{
 		public SqlExpression lG(SqlColumn column)
 		{

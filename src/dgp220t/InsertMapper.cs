@@ -6,7 +6,7 @@ namespace dgp220t
 	/// INSERT(s, start, len, new) becomes CONCAT(SUBSTRING(s, 1, start-1), new, SUBSTRING(s,
 	/// start+len)). For example, INSERT('abcdef', 2, 3, 'X') gives 'a' + 'X' + 'ef' = 'aXef'.
 	/// </summary>
-	internal sealed class InsertMapper : ScalarFunctionMapper, kYx
+	internal sealed class InsertMapper : ScalarFunctionMapper, IFunctionMapper
 	{
 		public SqlExpression lG(SqlColumn column)
 		{

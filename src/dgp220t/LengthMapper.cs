@@ -5,7 +5,7 @@ namespace dgp220t
 	/// <summary>
 	/// LENGTH(s) becomes CHAR_LENGTH(RTRIM(s)), so trailing blanks are not counted: 'ab  ' gives 2.
 	/// </summary>
-	internal sealed class LengthMapper : ScalarFunctionMapper, kYx
+	internal sealed class LengthMapper : ScalarFunctionMapper, IFunctionMapper
 	{
 		public SqlExpression lG(SqlColumn column)
 		{

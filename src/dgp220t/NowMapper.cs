@@ -5,7 +5,7 @@ namespace dgp220t
 	/// <summary>
 	/// NOW() becomes CURRENT_TIMESTAMP; a call with arguments is left unchanged.
 	/// </summary>
-	internal sealed class NowMapper : ScalarFunctionMapper, kYx
+	internal sealed class NowMapper : ScalarFunctionMapper, IFunctionMapper
 	{
 		public SqlExpression lG(SqlColumn column)
 		{

@@ -5,7 +5,7 @@ namespace dgp220t
 	/// <summary>
 	/// REPEAT(s, n) becomes REPLICATE(s, n); only the two-argument form is rewritten.
 	/// </summary>
-	internal sealed class RepeatMapper : ScalarFunctionMapper, kYx
+	internal sealed class RepeatMapper : ScalarFunctionMapper, IFunctionMapper
 	{
 		public SqlExpression lG(SqlColumn column)
 		{

@@ -6,7 +6,7 @@ namespace dgp220t
 	/// TRUNCATE with one or two arguments becomes TRUNC with the same arguments; other counts are
 	/// left unchanged.
 	/// </summary>
-	internal sealed class TruncateMapper : ScalarFunctionMapper, kYx
+	internal sealed class TruncateMapper : ScalarFunctionMapper, IFunctionMapper
 	{
 		public SqlExpression lG(SqlColumn column)
 		{

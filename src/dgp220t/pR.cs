@@ -12,7 +12,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class pR : Yp, IDataMetadata, IDataAccess
 	{
-		private static readonly kYx[] Mappers =
+		private static readonly IFunctionMapper[] Mappers =
 		{
 			new LengthMapper(), new CharacterLengthMapper(), new CurDateMapper(), new CurTimeMapper(),
 			new NowMapper(), new InsertMapper(), new RepeatMapper(), new TruncateMapper()
@@ -393,7 +393,7 @@ namespace dgp220t
 			foreach (SqlColumn column in select.GetColumns())
 			{
 				SqlColumn mapped = column;
-				foreach (kYx mapper in Mappers)
+				foreach (IFunctionMapper mapper in Mappers)
 				{
 					if (mapper.lc(mapped))
 					{

@@ -6,7 +6,7 @@ namespace dgp220t
 	/// Rewrites one scalar function: lc tells whether a column is that function, lG gives the
 	/// column's replacement.
 	/// </summary>
-	internal interface kYx
+	internal interface IFunctionMapper
 	{
 		bool lc(SqlColumn column);
 
