@@ -81,7 +81,7 @@ namespace MongoDriver
 
                 // read response.
                 Uxt header = Uxt.e(waiter, requestId);
-                eoG collector = new eoG(null);
+                BsonTreeReader collector = new BsonTreeReader(null);
                 ReplyReader.ReadDocuments(waiter, collector, buffer);
                 ReplyReader.Complete(collector);
                 requestTracker.R(header.U().m());

@@ -10,7 +10,7 @@ namespace MongoDriver
 		/// <summary>
 		/// Feeds the reply's bytes to the collector until the reply ends.
 		/// </summary>
-		public static void ReadDocuments(ReplyReceiver reply, eoG collector, byte[] buffer)
+		public static void ReadDocuments(ReplyReceiver reply, BsonTreeReader collector, byte[] buffer)
 		{
 			int read;
 			while ((read = reply.DG(buffer)) != -1)
@@ -22,7 +22,7 @@ namespace MongoDriver
 		/// <summary>
 		/// Fails when the reply held no whole document.
 		/// </summary>
-		public static void Complete(eoG collector)
+		public static void Complete(BsonTreeReader collector)
 		{
 			if (collector.Di().Mx() == 0)
 			{

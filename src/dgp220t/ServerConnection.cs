@@ -267,7 +267,7 @@ namespace dgp220t
 			dispatcher.s(id, reply);
 			X(request);
 			Uxt.e(reply, id);
-			eoG parser = new eoG(null);
+			BsonTreeReader parser = new BsonTreeReader(null);
 			byte[] buffer = new byte[4096];
 			int read;
 			while ((read = reply.DG(buffer)) != -1)

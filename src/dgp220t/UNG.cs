@@ -10,11 +10,11 @@ namespace dgp220t
 	/// Turns each parsed document into one row per element of the array at arrayPath, with the
 	/// parent columns copied into every row.
 	/// </summary>
-	internal class UNG : dgp220t.ReplyParser, eoY
+	internal class UNG : dgp220t.ReplyParser, IBsonHandler
 	{
 		private readonly object[] rowValues;
 
-		private readonly eoG parser;
+		private readonly BsonTreeReader parser;
 
 		private readonly FieldPathNode arrayPath;
 
@@ -25,7 +25,7 @@ namespace dgp220t
 		public UNG( EngineSettings settings, IRowTable sink, FieldPathNode arrayPath, FieldPathNode[] childColumns, FieldPathNode[] parentColumns ) : base(settings, sink)
 		{
 			this.arrayPath = arrayPath;
-			this.parser = new eoG(this);
+			this.parser = new BsonTreeReader(this);
 			this.childColumns = childColumns;
 			this.parentColumns = parentColumns;
 			// The shared buffer holds child values followed by parent values, so its length is the

@@ -45,7 +45,7 @@ namespace dgp220t
 			}
 			ItemList<BsonNode> documents = new ItemList<BsonNode>();
 			Uxt reply = Uxt.e(response, requestId);
-			eoG parser = new eoG(null);
+			BsonTreeReader parser = new BsonTreeReader(null);
 			U(response, parser);
 			K.R(reply.U().m());
 			BsonNode firstBatch = UUS.f(parser.Di().lb(0), dgp220t.UNm.o);
@@ -87,7 +87,7 @@ namespace dgp220t
 						J.a(requestId, E, crj, cursor, 0);
 					}
 					reply = Uxt.e(response, requestId);
-					parser = new eoG(null);
+					parser = new BsonTreeReader(null);
 					U(response, parser);
 					K.R(reply.U().m());
 					BsonNode nextBatch = UUS.f(parser.Di().lb(0), dgp220t.UNm.R);

@@ -11,9 +11,9 @@ namespace dgp220t
 	/// Streaming variant that walks the array path through nested objects and arrays and emits one
 	/// row per element it reaches.
 	/// </summary>
-	internal sealed class UNL : dgp220t.ReplyParser, eoY
+	internal sealed class UNL : dgp220t.ReplyParser, IBsonHandler
 	{
-		private readonly eoG parser;
+		private readonly BsonTreeReader parser;
 
 		private readonly FieldPathNode arrayPath;
 
@@ -36,7 +36,7 @@ namespace dgp220t
 			this.arrayPath = arrayPath;
 			this.parentColumns = parentColumns;
 			this.childColumns = childColumns;
-			parser = new eoG(this);
+			parser = new BsonTreeReader(this);
 		}
 
 		public override void hM( byte[] buffer, int offset, int count )

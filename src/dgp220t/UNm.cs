@@ -80,7 +80,7 @@ namespace dgp220t
 				J.i(requestId, E, crj, this.b.y, 0, -1);
 			}
 			Uxt reply = Uxt.e(response, requestId);
-			eoG parser = new eoG(null);
+			BsonTreeReader parser = new BsonTreeReader(null);
 			U(response, parser);
 			K.R(reply.U().m());
 			// Only the first parsed document is read; it holds the batch and the cursor id.
@@ -121,7 +121,7 @@ namespace dgp220t
 					J.a(requestId, E, crj, cursor, 0);
 				}
 				reply = Uxt.e(response, requestId);
-				parser = new eoG(null);
+				parser = new BsonTreeReader(null);
 				U(response, parser);
 				K.R(reply.U().m());
 				BsonNode nextBatch = UUS.f(parser.Di().lb(0), R);
@@ -188,7 +188,7 @@ namespace dgp220t
 		/// Feeds the response to the parser until the stream returns -1; a count of 0 only loops
 		/// again.
 		/// </summary>
-		protected internal void U( ReplyReceiver stream, eoG parser )
+		protected internal void U( ReplyReceiver stream, BsonTreeReader parser )
 		{
 			while (true)
 			{

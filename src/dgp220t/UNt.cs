@@ -7,14 +7,14 @@ namespace dgp220t
 	/// Stream that turns parsed documents into rows filled from the sub-projections; only the end
 	/// of a top-level document does any work.
 	/// </summary>
-	internal sealed class UNt : ReplyParser, eoY
+	internal sealed class UNt : ReplyParser, IBsonHandler
 	{
-		private readonly eoG mParser;
+		private readonly BsonTreeReader mParser;
 		private readonly FieldPathNode[] mSubProjects;
 
 		protected internal UNt(EngineSettings mDoc, IRowTable fromRS, FieldPathNode[] subprojects) : base(mDoc, fromRS)
 		{
-			mParser = new eoG(this);
+			mParser = new BsonTreeReader(this);
 			mSubProjects = subprojects;
 		}
 

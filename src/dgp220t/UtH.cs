@@ -5,7 +5,7 @@ namespace dgp220t
 	/// <summary>
 	/// Parser that maps document fields onto row columns by walking a column tree.
 	/// </summary>
-	internal sealed class UtH : ReplyParser, eoY
+	internal sealed class UtH : ReplyParser, IBsonHandler
 	{
 		private object[] row;
 
@@ -17,7 +17,7 @@ namespace dgp220t
 
 		private readonly ColumnStack columnStack;
 
-		private readonly eoJ reader;
+		private readonly BsonEventReader reader;
 
 		private readonly FieldPathNode rootColumn;
 
@@ -31,7 +31,7 @@ namespace dgp220t
 		{
 			this.columnStack = new ColumnStack();
 			this.columns = root.R();
-			this.reader = new eoJ(this, options);
+			this.reader = new BsonEventReader(this, options);
 			this.rootColumn = root;
 			this.formatter = new Utd(this.B.cpw, this.B.cqi, this.B.cqs);
 		}

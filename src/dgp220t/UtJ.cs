@@ -6,9 +6,9 @@ namespace dgp220t
 	/// <summary>
 	/// Parser that turns each top-level document into one row holding its JSON text.
 	/// </summary>
-	internal sealed class UtJ : ReplyParser, eoY
+	internal sealed class UtJ : ReplyParser, IBsonHandler
 	{
-		private readonly eoJ reader;
+		private readonly BsonEventReader reader;
 
 		private readonly FrameStack frames;
 
@@ -20,7 +20,7 @@ namespace dgp220t
 
 		public UtJ(EngineSettings settings, IRowTable rows) : base(settings, rows)
 		{
-			this.reader = new eoJ(this);
+			this.reader = new BsonEventReader(this);
 			this.frames = new FrameStack();
 			this.dateSettings = settings.cqs;
 		}

@@ -31,7 +31,7 @@ namespace dgp220t
 			mColName = colName;
 		}
 
-		private eoA mReader;
+		private BsonDocumentReader mReader;
 		/// <summary>
 		/// The first call sends the query; later calls fetch the next batch. Returns false once a
 		/// fetch produces no document.
@@ -40,7 +40,7 @@ namespace dgp220t
 		{
 			if (mReader == null)
 			{
-				mReader = new eoA();
+				mReader = new BsonDocumentReader();
 
 				int requestID = this.mDocConnection.d();
 				SqlSelectStatement chkStmt = new SqlSelectStatement((Dialect)null);

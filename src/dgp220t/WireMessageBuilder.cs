@@ -157,7 +157,7 @@ namespace dgp220t
 		/// </summary>
 		internal static byte[] WithDb(byte[] command, string db)
 		{
-			eoG parser = new eoG(null);
+			BsonTreeReader parser = new BsonTreeReader(null);
 			parser.B(command, 0, command.Length);
 			BsonNode document = parser.Di().lb(0);
 			for (int i = 0; i < document.ChildCount(); i++)

@@ -4,21 +4,21 @@ namespace dgp220t
 	/// BSON reader that builds each top-level document as a node tree, adds it to Di() and then
 	/// tells the handler the document ended.
 	/// </summary>
-	internal sealed class eoG
+	internal sealed class BsonTreeReader
 	{
-		private readonly eoY handler;
+		private readonly IBsonHandler handler;
 
-		private readonly eoJ reader;
+		private readonly BsonEventReader reader;
 
 		private readonly ItemList<BsonNode> documents = new ItemList<BsonNode>();
 
 		private readonly Builder builder;
 
-		public eoG(eoY handler)
+		public BsonTreeReader(IBsonHandler handler)
 		{
 			this.handler = handler;
 			builder = new Builder(this);
-			reader = new eoJ(builder);
+			reader = new BsonEventReader(builder);
 		}
 
 		public void B(byte[] buffer, int offset, int count)
@@ -31,13 +31,13 @@ namespace dgp220t
 			return documents;
 		}
 
-		private sealed class Builder : eoY
+		private sealed class Builder : IBsonHandler
 		{
-			private readonly eoG owner;
+			private readonly BsonTreeReader owner;
 
 			private BsonNode current;
 
-			public Builder(eoG owner)
+			public Builder(BsonTreeReader owner)
 			{
 				this.owner = owner;
 			}

@@ -10,9 +10,9 @@ namespace dgp220t
 	/// Streaming BSON reader: bytes may arrive in any pieces; each whole document is walked and
 	/// reported to the handler as events.
 	/// </summary>
-	internal sealed class eoJ
+	internal sealed class BsonEventReader
 	{
-		private readonly eoY handler;
+		private readonly IBsonHandler handler;
 
 		private readonly MemoryStream pending = new MemoryStream();
 
@@ -24,11 +24,11 @@ namespace dgp220t
 
 		private int subtype;
 
-		public eoJ(eoY handler) : this(handler, null)
+		public BsonEventReader(IBsonHandler handler) : this(handler, null)
 		{
 		}
 
-		public eoJ(eoY handler, eod state)
+		public BsonEventReader(IBsonHandler handler, eod state)
 		{
 			this.handler = handler;
 		}

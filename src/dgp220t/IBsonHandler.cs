@@ -4,7 +4,7 @@ namespace dgp220t
 	/// Events of a BSON reader: MG opens an element (a null name opens a top-level document), one
 	/// value event follows for a scalar, and DM closes the element.
 	/// </summary>
-	internal interface eoY
+	internal interface IBsonHandler
 	{
 		void MG(string name, int type);
 

@@ -4,9 +4,9 @@ namespace dgp220t
 	/// BSON reader that hands out whole documents one by one: U feeds bytes, R tells whether a
 	/// document is ready, f takes it.
 	/// </summary>
-	internal sealed class eoA
+	internal sealed class BsonDocumentReader
 	{
-		private readonly eoG parser = new eoG(null);
+		private readonly BsonTreeReader parser = new BsonTreeReader(null);
 
 		public void U(byte[] buffer, int offset, int length)
 		{
