@@ -40,7 +40,7 @@ namespace MongoDriver
             return result;
         }
 
-        internal sealed class EvalCursor : UtS
+        internal sealed class EvalCursor : IDocumentSource
         {
             private readonly ServerConnection session;
 
@@ -119,7 +119,7 @@ namespace MongoDriver
                 return values;
             }
 
-            public bool Da()
+            public bool MoveNext()
             {
                 if (null == iterator)
                 {
@@ -129,7 +129,7 @@ namespace MongoDriver
                 return iterator.p();
             }
 
-            public BsonNode Dr()
+            public BsonNode Current()
             {
                 return iterator.A();
             }

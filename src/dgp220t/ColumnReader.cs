@@ -20,7 +20,7 @@ namespace dgp220t
 
 		protected internal readonly EngineSettings Y;
 
-		protected internal UtS coj;
+		protected internal IDocumentSource coj;
 
 		protected internal ColumnReader(ServerConnection session, string catalog)
 		{
@@ -29,7 +29,7 @@ namespace dgp220t
 			Y = session == null ? null : session.Y();
 		}
 
-		public void T(UtS source)
+		public void T(IDocumentSource source)
 		{
 			coj = source;
 		}
@@ -46,7 +46,7 @@ namespace dgp220t
 		/// <summary>
 		/// True when the reply row's status field at the index says ok (1).
 		/// </summary>
-		public static bool A(Uti reader, int index)
+		public static bool A(IReplyCursor reader, int index)
 		{
 			object ok = reader.Dx(index);
 			return ok != null && Convert.ToDouble(ok, CultureInfo.InvariantCulture) == 1;

@@ -16,12 +16,12 @@ namespace dgp220t
 
 		protected internal override ColumnInfo[] iy(string database, string table)
 		{
-			UtS source = coj ?? new UNm(o, database, table);
+			IDocumentSource source = coj ?? new UNm(o, database, table);
 			List<string> names = new List<string>();
 			Dictionary<string, int[]> types = new Dictionary<string, int[]>();
-			while (source.Da())
+			while (source.MoveNext())
 			{
-				Collect(Documents(source.Dr()), names, types);
+				Collect(Documents(source.Current()), names, types);
 			}
 			ColumnInfo[] columns = new ColumnInfo[names.Count];
 			for (int i = 0; i < columns.Length; i++)

@@ -20,7 +20,7 @@ namespace dgp220t
 
 		protected internal override ColumnInfo[] iy( string database, string table )
 		{
-			UtS source;
+			IDocumentSource source;
 			// A source that is already set is reused before any new one is made.
 			if (null != coj)
 			{
@@ -42,7 +42,7 @@ namespace dgp220t
 		protected internal override ColumnInfo[] iE( string database, object query )
 		{
 			SqlStatement statement = (SqlStatement)query;
-			UtS source;
+			IDocumentSource source;
 			if (null != coj)
 			{
 				source = coj;
@@ -89,7 +89,7 @@ namespace dgp220t
 			ReplyParserFactory firstReader = new UxH(base.Y, firstBatch, columns, statusColumns);
 			ReplyParserFactory nextReader = new UxH(base.Y, nextBatch, columns, statusColumns);
 			// The status column count minus one is passed to the reader.
-			Uti results = new UtL(o, command, firstReader, nextReader, statusColumns.Length - 1);
+			IReplyCursor results = new UtL(o, command, firstReader, nextReader, statusColumns.Length - 1);
 			while (results.DP())
 			{
 				// An error row is reported through the connection and the loop carries on to the

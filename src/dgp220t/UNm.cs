@@ -12,7 +12,7 @@ namespace dgp220t
 	/// Reads a collection through a server cursor, one batch per request, until the cursor id
 	/// returns to zero.
 	/// </summary>
-	internal class UNm : dgp220t.UtS
+	internal class UNm : dgp220t.IDocumentSource
 	{
 		protected internal readonly ServerConnection J;
 
@@ -170,7 +170,7 @@ namespace dgp220t
 		/// The first call runs the whole query and buffers all batches; later calls only move
 		/// through them.
 		/// </summary>
-		public bool Da()
+		public bool MoveNext()
 		{
 			if (null == batches)
 			{
@@ -179,7 +179,7 @@ namespace dgp220t
 			return batches.p();
 		}
 
-		public BsonNode Dr()
+		public BsonNode Current()
 		{
 			return batches.A();
 		}

@@ -12,7 +12,7 @@ namespace dgp220t
 		/// <summary>
 		/// Reads the write error rows (index, code, errmsg) of a reply.
 		/// </summary>
-		public static void H(ServerConnection session, Uti reader, ItemList<NamedRow> errors)
+		public static void H(ServerConnection session, IReplyCursor reader, ItemList<NamedRow> errors)
 		{
 			while (reader.DP())
 			{

@@ -374,7 +374,7 @@ internal sealed class UeL : StatementHandler {
 
         ReplyParserFactory firstReader = new UxH(a, FirstBatch, fields.R, StatusFields);
         ReplyParserFactory nextReader = new UxH(a, NextBatch, fields.R, StatusFields);
-        Uti reader = null;
+        IReplyCursor reader = null;
 
         if(useCursor) {
           reader = new UtL(q, u, this.b.GetTable().GetName(), firstReader, nextReader, StatusFields.Length - 1);

@@ -5,15 +5,15 @@ namespace dgp220t
 	/// each document is given as an unnamed root with its fields linked to it again, since the
 	/// scan walks up from them.
 	/// </summary>
-	internal sealed class UkS : UNm, UtS
+	internal sealed class UkS : UNm, IDocumentSource
 	{
 		public UkS(ServerConnection connection, string database, string collection) : base(connection, database, collection)
 		{
 		}
 
-		BsonNode UtS.Dr()
+		BsonNode IDocumentSource.Current()
 		{
-			BsonNode document = Dr();
+			BsonNode document = Current();
 			document.a = null;
 			for (int i = 0; i < document.ChildCount(); i++)
 			{

@@ -8,7 +8,7 @@ namespace dgp220t
 	/// Result set over a command reply where the cursor id is read from a column of the first
 	/// returned row.
 	/// </summary>
-	internal sealed class UtA : Utb, Uti
+	internal sealed class UtA : Utb, IReplyCursor
 	{
 		private readonly ServerConnection connection;
 

@@ -7,7 +7,7 @@ namespace dgp220t
 	/// Result set that fetches further batches itself, with separate parsers for the first and
 	/// later batches.
 	/// </summary>
-	internal sealed class UtL : Utb, Uti
+	internal sealed class UtL : Utb, IReplyCursor
 	{
 		private readonly ServerConnection connection;
 

@@ -15,7 +15,7 @@ namespace dgp220t
 
         private ItemList<string> tableNames;
 
-        private UtS documentReader;
+        private IDocumentSource documentReader;
 
         private TextBuffer pathBuilder = new TextBuffer();
 
@@ -48,7 +48,7 @@ namespace dgp220t
 			for (int i = 0; i < tableNames.Mx(); i++)
 			{
 				string tableName = tableNames.lb(i);
-				UtS reader = null;
+				IDocumentSource reader = null;
 				// When a reader was supplied, the same reader serves every collection in the loop.
 				if (documentReader != null)
 				{
@@ -110,11 +110,11 @@ namespace dgp220t
 			return array;
 		}
 
-		private void ScanDocuments(kzL<string, string> arrayTables, UtS reader, epk<string> path)
+		private void ScanDocuments(kzL<string, string> arrayTables, IDocumentSource reader, epk<string> path)
 		{
-			while (reader.Da())
+			while (reader.MoveNext())
 			{
-				BsonNode document = reader.Dr();
+				BsonNode document = reader.Current();
 				CollectArrayTables(document, arrayTables, path);
 			}
 		}

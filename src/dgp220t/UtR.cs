@@ -8,7 +8,7 @@ namespace dgp220t
 	/// Result set that pages a query through a server cursor and hands a resume token to the page
 	/// watcher when a page ends.
 	/// </summary>
-	internal sealed class UtR : Utb, Uti
+	internal sealed class UtR : Utb, IReplyCursor
 	{
 		/// <summary>
 		/// -1 means no reply yet; 0 means the server has closed the cursor.

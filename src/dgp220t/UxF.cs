@@ -6,7 +6,7 @@ namespace dgp220t
 	/// Pages through the whole result of a query on one collection, reading raw documents with a
 	/// 4096-byte buffer.
 	/// </summary>
-	internal sealed class UxF : UtS
+	internal sealed class UxF : IDocumentSource
 	{
 		private readonly SqlCollection<SqlColumn> mColumns;
 		private readonly ServerConnection mDocConnection;
@@ -36,7 +36,7 @@ namespace dgp220t
 		/// The first call sends the query; later calls fetch the next batch. Returns false once a
 		/// fetch produces no document.
 		/// </summary>
-		public bool Da()
+		public bool MoveNext()
 		{
 			if (mReader == null)
 			{
@@ -126,7 +126,7 @@ namespace dgp220t
 			}
 		}
 
-		public BsonNode Dr()
+		public BsonNode Current()
 		{
 			BsonNode lst = mReader.f();
 			return lst;

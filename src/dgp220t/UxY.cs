@@ -6,7 +6,7 @@ namespace dgp220t
 	/// Reads a query result batch by batch; each batch is kept in the cursors map under its request
 	/// ID, and the next batch's request is sent before the current one is consumed.
 	/// </summary>
-	internal sealed class UxY : Utb, Uti
+	internal sealed class UxY : Utb, IReplyCursor
 	{
 		private long mCursorId;
 		private int mRowIndex;

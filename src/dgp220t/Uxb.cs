@@ -8,7 +8,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class Uxb : Uxi
 	{
-		public Uxb(ColumnInfo[] columns, Uti cursor, int statusFields, EngineSettings settings) : base(columns, cursor, statusFields, settings)
+		public Uxb(ColumnInfo[] columns, IReplyCursor cursor, int statusFields, EngineSettings settings) : base(columns, cursor, statusFields, settings)
 		{
 		}
 	}

@@ -9,7 +9,7 @@ namespace dgp220t
 	{
 		private readonly ColumnInfo[] columns;
 
-		private readonly Uti cursor;
+		private readonly IReplyCursor cursor;
 
 		private readonly int offset;
 
@@ -17,11 +17,11 @@ namespace dgp220t
 
 		private int rows;
 
-		public Uxi(ColumnInfo[] columns, Uti cursor, EngineSettings settings) : this(columns, cursor, 0, settings)
+		public Uxi(ColumnInfo[] columns, IReplyCursor cursor, EngineSettings settings) : this(columns, cursor, 0, settings)
 		{
 		}
 
-		protected Uxi(ColumnInfo[] columns, Uti cursor, int offset, EngineSettings settings)
+		protected Uxi(ColumnInfo[] columns, IReplyCursor cursor, int offset, EngineSettings settings)
 		{
 			this.columns = columns;
 			this.cursor = cursor;

@@ -7,7 +7,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class Uxx : Uxi
 	{
-		public Uxx(ColumnInfo[] columns, Uti cursor, EngineSettings settings) : base(columns, cursor, settings)
+		public Uxx(ColumnInfo[] columns, IReplyCursor cursor, EngineSettings settings) : base(columns, cursor, settings)
 		{
 		}
 	}

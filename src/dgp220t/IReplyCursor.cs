@@ -3,7 +3,7 @@ namespace dgp220t
 	/// <summary>
 	/// Cursor over reply rows.
 	/// </summary>
-	internal interface Uti
+	internal interface IReplyCursor
 	{
 		bool DP();
 
