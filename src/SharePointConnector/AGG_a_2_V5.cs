@@ -346,7 +346,7 @@ namespace SharePointConnector
                         // The first quote of a pair only sets pendingQuote; the second is copied.
                         if ( pendingQuote )
                         {
-                            buffer.jFF ( c );
+                            buffer.Append ( c );
                             pendingQuote = false;
                         }
                         else
@@ -363,7 +363,7 @@ namespace SharePointConnector
                         throw new FormulaException ( 508 , "Invalid Name \"{0}\". The sheet name should use \"''\" instead of \"'\"." );
                     }
 
-                    buffer.jFF ( c );
+                    buffer.Append ( c );
                 }
             }
 
@@ -2037,7 +2037,7 @@ namespace SharePointConnector
         {
             if ( capturing )
             {
-                buffer.jFF ( text );
+                buffer.Append ( text );
             }
         }
 
@@ -2045,7 +2045,7 @@ namespace SharePointConnector
         {
             if ( capturing )
             {
-                buffer.jFF ( text );
+                buffer.Append ( text );
             }
         }
 
@@ -2257,7 +2257,7 @@ namespace SharePointConnector
             TextBuffer expression = new TextBuffer ( );
             if ( anchored )
             {
-                expression.jFF ( "^" );
+                expression.Append ( "^" );
             }
 
             bool hasWildcard = false;
@@ -2271,11 +2271,11 @@ namespace SharePointConnector
                 {
                     case '?':
                         hasWildcard = true;
-                        expression.jFF ( '.' );
+                        expression.Append ( '.' );
                         continue;
                     case '*':
                         hasWildcard = true;
-                        expression.jFF ( ".*" );
+                        expression.Append ( ".*" );
                         continue;
                     case '~':
                         if ( i + 1 < length )
@@ -2286,14 +2286,14 @@ namespace SharePointConnector
                                 // An escaped wildcard still sets the flag, so "a~*" gets a regex
                                 // that matches the literal text "a*".
                                 hasWildcard = true;
-                                expression.jFF ( "\\" ).jFF ( c );
+                                expression.Append ( "\\" ).Append ( c );
                                 ++i;
                                 continue;
                             }
                         }
 
                         // A '~' before any other character stays literal, so "~x" matches "~x".
-                        expression.jFF ( "~" );
+                        expression.Append ( "~" );
                         continue;
                         // these char must be escaped in the regular expression.
                     case '[':
@@ -2309,10 +2309,10 @@ namespace SharePointConnector
                     case '(':
                     case ')':
                     case '\\':
-                        expression.jFF ( "\\" ).jFF ( c );
+                        expression.Append ( "\\" ).Append ( c );
                         continue;
                     default:
-                        expression.jFF ( c );
+                        expression.Append ( c );
                         continue;
                 }
             }
@@ -2321,7 +2321,7 @@ namespace SharePointConnector
             {
                 if ( anchored )
                 {
-                    expression.jFF ( "\\z" );
+                    expression.Append ( "\\z" );
                 }
 
                 // Singleline lets '.' match newlines too, so '*' spans multi-line text.

@@ -28,21 +28,21 @@ namespace SharePointConnector
         public void v(string name)
         {
             CloseTag();
-            text.jFF("<").jFF(name);
+            text.Append("<").Append(name);
             open.Add(name);
             tagOpen = true;
         }
 
         public void w(string name, string value)
         {
-            if (tagOpen) text.jFF(" ").jFF(name).jFF("=\"").jFF(value).jFF("\"");
+            if (tagOpen) text.Append(" ").Append(name).Append("=\"").Append(value).Append("\"");
         }
 
         public void f(string value)
         {
             if (AttributeMatcher.IsNullOrEmpty(value)) return;
             CloseTag();
-            text.jFF(value);
+            text.Append(value);
         }
 
         public void r()
@@ -52,12 +52,12 @@ namespace SharePointConnector
             open.RemoveAt(open.Count - 1);
             if (tagOpen && compact)
             {
-                text.jFF("/>");
+                text.Append("/>");
                 tagOpen = false;
                 return;
             }
             CloseTag();
-            text.jFF("</").jFF(name).jFF(">");
+            text.Append("</").Append(name).Append(">");
         }
 
         public void p()
@@ -75,7 +75,7 @@ namespace SharePointConnector
         private void CloseTag()
         {
             if (!tagOpen) return;
-            text.jFF(">");
+            text.Append(">");
             tagOpen = false;
         }
     }

@@ -97,7 +97,7 @@ namespace SharePointConnector
 				{
 					reader.Prepare();
 					string entryName = reader.GetEntryName(0);
-					entryPath.jFF(entryName);
+					entryPath.Append(entryName);
 					innerType = ArchiveTraverser.GetArchiveType(entryName);
 				}
 				else
@@ -106,9 +106,9 @@ namespace SharePointConnector
 					{
 						if (entryPath.m() > 0)
 						{
-							entryPath.jFF(ConfigFile.e());
+							entryPath.Append(ConfigFile.e());
 						}
-						entryPath.jFF(segments[index]);
+						entryPath.Append(segments[index]);
 						innerType = ArchiveTraverser.GetArchiveType(segments[index]);
 						if (innerType != ArchiveTraverser.ArchiveType.NOT_SET)
 						{

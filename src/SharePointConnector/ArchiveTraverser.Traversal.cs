@@ -42,10 +42,10 @@ namespace SharePointConnector
 			{
 				if (index > 0)
 				{
-					path.jFF(this.PathSeparator);
+					path.Append(this.PathSeparator);
 				}
 				string segment = segments[index];
-				path.jFF(segment);
+				path.Append(segment);
 				archiveType = ArchiveTraverser.GetArchiveType(segment);
 				if (archiveType != ArchiveTraverser.ArchiveType.NOT_SET)
 				{

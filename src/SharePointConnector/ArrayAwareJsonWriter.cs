@@ -254,9 +254,9 @@ namespace SharePointConnector
 				// joined with CRLF, e.g. "a" and "b" become "a\r\nb".
 				if (separateWithNewLines && ab.m() > 0)
 				{
-					ab.jFF("\r\n");
+					ab.Append("\r\n");
 				}
-				ab.jFF(c.T());
+				ab.Append(c.T());
 				// Indexed columns only while nesting depth is below maxIndexDepth (1), so only the
 				// outermost repetition gets an index.
 				if (this.IsIndexingEnabled() && g < maxIndexDepth)

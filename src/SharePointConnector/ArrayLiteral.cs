@@ -20,33 +20,33 @@ namespace SharePointConnector
 			// Rows are separated by ";" and items by ",", e.g. {1,2;"x",3}. Strings are quoted
 			// with inner quotes doubled.
 			TextBuffer buffer = new TextBuffer();
-			buffer.jFF("{");
+			buffer.Append("{");
 			for (int i = 0; i < this.rows.Length; i++)
 			{
 				if (i > 0)
 				{
-					buffer.jFF(";");
+					buffer.Append(";");
 				}
 				object[] items = this.rows[i];
 				for (int j = 0; j < items.Length; j++)
 				{
 					if (j > 0)
 					{
-						buffer.jFF(",");
+						buffer.Append(",");
 					}
 					if (items[j] is string)
 					{
-						buffer.jFF("\"");
-						buffer.jFF(((string)items[j]).Replace("\"", "\"\""));
-						buffer.jFF("\"");
+						buffer.Append("\"");
+						buffer.Append(((string)items[j]).Replace("\"", "\"\""));
+						buffer.Append("\"");
 					}
 					else
 					{
-						buffer.jFF(FormulaHelpers.ToDisplayString(items[j]));
+						buffer.Append(FormulaHelpers.ToDisplayString(items[j]));
 					}
 				}
 			}
-			buffer.jFF("}");
+			buffer.Append("}");
 			return buffer.ToString();
 		}
 

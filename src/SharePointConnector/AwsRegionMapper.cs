@@ -338,8 +338,8 @@ namespace SharePointConnector
                 // Names are collected as the loop runs and it stops on a match, so the full comma
                 // list reaches the error message only when nothing matched.
                 if (sb.m() > 0)
-                    sb.jFF(",");
-                sb.jFF(k);
+                    sb.Append(",");
+                sb.Append(k);
                 if (lowered.Equals(k.ToLower()))
                 {
                     found = true;
@@ -374,17 +374,17 @@ namespace SharePointConnector
         public static string BuildAuthorizationHeader(string service, string accessKey, string secretKey, DateTimeValue2 date, string region, string method, string url, string payload, PropertyDictionary headers)
         {
             TextBuffer sb = new TextBuffer();
-            sb.jFF("AWS4-HMAC-SHA256");
-            sb.jFF(" Credential=");
-            sb.jFF(accessKey).jFF("/");
-            sb.jFF(AwsRegionMapper.BuildCredentialScope(service, date, region)).jFF(",");
+            sb.Append("AWS4-HMAC-SHA256");
+            sb.Append(" Credential=");
+            sb.Append(accessKey).Append("/");
+            sb.Append(AwsRegionMapper.BuildCredentialScope(service, date, region)).Append(",");
             // Signed header names come from the same PrepareHeaders output as the canonical
             // request, so the listed names and the hashed headers stay in step.
-            sb.jFF(" SignedHeaders=").jFF(AwsRegionMapper.GetSignedHeaders(AwsRegionMapper.PrepareHeaders(headers, url, AwsRegionMapper.HashPayload(payload))));
+            sb.Append(" SignedHeaders=").Append(AwsRegionMapper.GetSignedHeaders(AwsRegionMapper.PrepareHeaders(headers, url, AwsRegionMapper.HashPayload(payload))));
             string canonicalRequest = AwsRegionMapper.BuildCanonicalRequest(method, url, payload, headers);
             string stringToSign = AwsRegionMapper.BuildStringToSign(service, date, region, canonicalRequest);
             string signature = AwsRegionMapper.ComputeSignature(service, secretKey, date, region, stringToSign);
-            sb.jFF(", Signature=").jFF(signature);
+            sb.Append(", Signature=").Append(signature);
             return sb.ToString();
         }
 
@@ -395,7 +395,7 @@ namespace SharePointConnector
         public static string BuildCanonicalRequest(string method, string url, string payload, PropertyDictionary headers)
         {
             TextBuffer sb = new TextBuffer();
-            sb.jFF(method.ToUpper()).jFF("\n");
+            sb.Append(method.ToUpper()).Append("\n");
             ConnectionStringBuilder builder = new ConnectionStringBuilder();
             builder.NJ(url);
             string path = builder.yn();
@@ -413,8 +413,8 @@ namespace SharePointConnector
             {
                 path = StringHelper.f(path, 1);
             }
-            sb.jFF("/").jFF(path).jFF("\n");
-            sb.jFF(query).jFF("\n");
+            sb.Append("/").Append(path).Append("\n");
+            sb.Append(query).Append("\n");
             TextBuffer sendbuffer = new TextBuffer();
             string payloadHash = AwsRegionMapper.HashPayload(payload);
             PropertyDictionary signedHeaders = AwsRegionMapper.PrepareHeaders(headers, url, payloadHash);
@@ -425,13 +425,13 @@ namespace SharePointConnector
                 // may not be found under that key.
                 string value = (string)signedHeaders.G(name);
                 value = value.Trim();
-                sendbuffer.jFF(name.ToLower()).jFF(":").jFF(value).jFF("\n");
+                sendbuffer.Append(name.ToLower()).Append(":").Append(value).Append("\n");
             }
             // The header block already ends in a newline, so this adds the blank line that
             // separates it from the signed-header list.
-            sb.jFF(sendbuffer).jFF("\n");
-            sb.jFF(AwsRegionMapper.GetSignedHeaders(signedHeaders)).jFF("\n");
-            sb.jFF(payloadHash);
+            sb.Append(sendbuffer).Append("\n");
+            sb.Append(AwsRegionMapper.GetSignedHeaders(signedHeaders)).Append("\n");
+            sb.Append(payloadHash);
             return AwsRegionMapper.HashPayload(sb.ToString());
         }
 
@@ -460,8 +460,8 @@ namespace SharePointConnector
             foreach (string name in AttributeMatcher.go(headers))
             {
                 if (sb.m() > 0)
-                    sb.jFF(";");
-                sb.jFF(name.ToLower());
+                    sb.Append(";");
+                sb.Append(name.ToLower());
             }
             return sb.ToString();
         }
@@ -478,15 +478,15 @@ namespace SharePointConnector
                 char ch = value[ek];
                 if ((ch >= 'A' && ch <= 'Z') || (ch >= 'a' && ch <= 'z') || (ch >= '0' && ch <= '9') || ch == '_' || ch == '-' || ch == '~' || ch == '.')
                 {
-                    sb.jFF(ch);
+                    sb.Append(ch);
                 }
                 else if (ch == '/')
                 {
-                    sb.jFF(!encodeSlash ? Convert.ToString(ch) : "%2F");
+                    sb.Append(!encodeSlash ? Convert.ToString(ch) : "%2F");
                 }
                 else
                 {
-                    sb.jFF(AttributeMatcher.JX(ch, 1, false));
+                    sb.Append(AttributeMatcher.JX(ch, 1, false));
                 }
             }
             return sb.ToString();
@@ -541,7 +541,7 @@ namespace SharePointConnector
             i = 0;
             for (; i < sorted.D(); i++)
             {
-                sb.jFF(i > 0 ? "&" : "").jFF(sorted.T(i));
+                sb.Append(i > 0 ? "&" : "").Append(sorted.T(i));
             }
             return sb.ToString();
         }

@@ -129,17 +129,17 @@ String path = new UriParts(url).GetLocalPath();
 if(!AttributeMatcher.IsNullOrEmpty(path) && path.StartsWith("/")) {
 path = StringHelper.f(path, 1);
 }
-buffer.jFF("/").jFF(account);
+buffer.Append("/").Append(account);
 if(!AttributeMatcher.IsNullOrEmpty(path)) {
-buffer.jFF("/").jFF(AttributeMatcher.DB(path));
+buffer.Append("/").Append(AttributeMatcher.DB(path));
 } else {
 // An empty path still yields "/account/", never "/account".
-buffer.jFF("/");
+buffer.Append("/");
 }
 using(ItemEnumerator<NameValuePair2> parameters = ParseQueryParameters(url).v()) {
 while(parameters.MoveNext()) {
 NameValuePair2 parameter = parameters.Current;
-buffer.jFF('\n').jFF(parameter.Name).jFF(':').jFF(parameter.Value);
+buffer.Append('\n').Append(parameter.Name).Append(':').Append(parameter.Value);
 }
 }
 return buffer.ToString();
@@ -174,10 +174,10 @@ public QueryParamComparer() {
 }
 }
 static void AppendLine(TextBuffer buffer, String value) {
-buffer.jFF(value).jFF('\n');
+buffer.Append(value).Append('\n');
 }
 static void AppendHeader(TextBuffer buffer, String name, String value) {
-buffer.jFF(name).jFF(':').jFF(value).jFF('\n');
+buffer.Append(name).Append(':').Append(value).Append('\n');
 }
 }
 }

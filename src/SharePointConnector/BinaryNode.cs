@@ -49,9 +49,9 @@ namespace SharePointConnector
 		public override System.String ToFormula(int row, int column, int sheet)
 		{
 			TextBuffer strbuf = new TextBuffer();
-			strbuf.jFF(left.ToFormula(row, column, sheet));
-			strbuf.jFF(op.GetSymbol());
-			strbuf.jFF(right.ToFormula(row, column, sheet));
+			strbuf.Append(left.ToFormula(row, column, sheet));
+			strbuf.Append(op.GetSymbol());
+			strbuf.Append(right.ToFormula(row, column, sheet));
 			return strbuf.ToString();
 		}
 		

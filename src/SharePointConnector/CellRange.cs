@@ -62,11 +62,11 @@ namespace SharePointConnector
         public override string ToString()
         {
             TextBuffer builder = new TextBuffer();
-            builder.jFF(FormulaHelpers.IndexToColumnLetters(this.firstColumn));
-            builder.jFF(this.firstRow + 1);
-            builder.jFF(":");
-            builder.jFF(FormulaHelpers.IndexToColumnLetters(this.lastColumn));
-            builder.jFF(this.lastRow + 1);
+            builder.Append(FormulaHelpers.IndexToColumnLetters(this.firstColumn));
+            builder.Append(this.firstRow + 1);
+            builder.Append(":");
+            builder.Append(FormulaHelpers.IndexToColumnLetters(this.lastColumn));
+            builder.Append(this.lastRow + 1);
             return builder.ToString();
         }
 

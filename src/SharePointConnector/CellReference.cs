@@ -136,14 +136,14 @@ namespace SharePointConnector
 				}
 				if (!plain)
 				{
-					buffer.jFF("'");
+					buffer.Append("'");
 				}
-				buffer.jFF(name);
+				buffer.Append(name);
 				if (!plain)
 				{
-					buffer.jFF("'");
+					buffer.Append("'");
 				}
-				buffer.jFF("!");
+				buffer.Append("!");
 			}
 			else if (!AttributeMatcher.IsNullOrEmpty(engine.host.GetSheetNameById(currentSheet)))
 			{
@@ -157,36 +157,36 @@ namespace SharePointConnector
 			{
 				if (absRow >= 0)
 				{
-					buffer.jFF("R");
+					buffer.Append("R");
 					if (row.HasBonus())
 					{
 						if (row.GetWeight() != 0)
 						{
-							buffer.jFF("[");
-							buffer.jFF((object)row.GetWeight());
-							buffer.jFF("]");
+							buffer.Append("[");
+							buffer.Append((object)row.GetWeight());
+							buffer.Append("]");
 						}
 					}
 					else
 					{
-						buffer.jFF((object)(absRow + 1));
+						buffer.Append((object)(absRow + 1));
 					}
 				}
 				if (absColumn >= 0)
 				{
-					buffer.jFF("C");
+					buffer.Append("C");
 					if (column.HasBonus())
 					{
 						if (column.GetWeight() != 0)
 						{
-							buffer.jFF("[");
-							buffer.jFF((object)column.GetWeight());
-							buffer.jFF("]");
+							buffer.Append("[");
+							buffer.Append((object)column.GetWeight());
+							buffer.Append("]");
 						}
 					}
 					else
 					{
-						buffer.jFF((object)(absColumn + 1));
+						buffer.Append((object)(absColumn + 1));
 					}
 				}
 			}
@@ -196,18 +196,18 @@ namespace SharePointConnector
 				{
 					if (!column.HasBonus())
 					{
-						buffer.jFF("$");
+						buffer.Append("$");
 					}
-					buffer.jFF(FormulaHelpers.IndexToColumnLetters(absColumn));
+					buffer.Append(FormulaHelpers.IndexToColumnLetters(absColumn));
 				}
 				if (absRow >= 0)
 				{
 					if (!row.HasBonus())
 					{
-						buffer.jFF("$");
+						buffer.Append("$");
 					}
 					// Indices are zero-based, so the printed row is absRow + 1.
-					buffer.jFF((object)(absRow + 1));
+					buffer.Append((object)(absRow + 1));
 				}
 			}
 			return buffer.ToString();

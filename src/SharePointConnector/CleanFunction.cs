@@ -26,7 +26,7 @@ namespace SharePointConnector
 				// Drops every character below space. All others, including non-ASCII, are kept.
 				if (chr >= ' ')
 				{
-					buffer.jFF(chr);
+					buffer.Append(chr);
 				}
 			}
 			return buffer.ToString();

@@ -21,7 +21,7 @@ namespace SharePointConnector
 					{
 						return args[i];
 					}
-					buffer.jFF(FormulaHelpers.ToDisplayString(args[i]));
+					buffer.Append(FormulaHelpers.ToDisplayString(args[i]));
 				}
 				else
 				{
@@ -33,7 +33,7 @@ namespace SharePointConnector
 						{
 							return obj;
 						}
-						buffer.jFF(FormulaHelpers.ToDisplayString(obj));
+						buffer.Append(FormulaHelpers.ToDisplayString(obj));
 					}
 				}
 			}

@@ -57,17 +57,17 @@ namespace SharePointConnector
 							{
 								k++;
 								if (_value[k] == 'r')
-									sb.jFF('\r');
+									sb.Append('\r');
 								else if (_value[k] == 'n')
-									sb.jFF('\n');
+									sb.Append('\n');
 								else if (_value[k] == 't')
-									sb.jFF('\t');
+									sb.Append('\t');
 								else
-									sb.jFF(_value[k]);
+									sb.Append(_value[k]);
 							}
 							else
 							{
-								sb.jFF(_value[k]);
+								sb.Append(_value[k]);
 							}
 						}
 						_value = sb.ToString();

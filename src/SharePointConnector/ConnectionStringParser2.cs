@@ -345,7 +345,7 @@ internal class ConnectionStringParser2
 				}
 				else
 				{
-                    current.jFF(ch);
+                    current.Append(ch);
 					// Tracks only one level of nesting: the first ")" ends the protected span even
 					// inside nested parentheses.
 					if (ch == '(')
@@ -414,11 +414,11 @@ internal class ConnectionStringParser2
 			}
 			if (index >= 0)
 			{
-                result.jFF(escapes[index]);
+                result.Append(escapes[index]);
 			}
 			else
 			{
-                result.jFF(ch);
+                result.Append(ch);
 			}
 		}
 		return result.ToString();

@@ -13,21 +13,21 @@ namespace SharePointConnector
         public string BuildContentTypes(MessageList sheets, MessageList pivotCaches)
         {
             TextBuffer builder = new TextBuffer(2048);
-            builder.jFF("<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\">").jFF("\r\n");
-            builder.jFF("  <Default Extension=\"bin\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.printerSettings\" />").jFF("\r\n");
-            builder.jFF("  <Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\" />").jFF("\r\n");
-            builder.jFF("  <Default Extension=\"xml\" ContentType=\"application/xml\" />").jFF("\r\n");
-            builder.jFF("  <Override PartName=\"/xl/theme/theme1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.theme+xml\" />").jFF("\r\n");
-            builder.jFF("  <Override PartName=\"/xl/styles.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.styles+xml\" />").jFF("\r\n");
-            builder.jFF("  <Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\" />").jFF("\r\n");
-            builder.jFF("  <Override PartName=\"/docProps/app.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.extended-properties+xml\" />").jFF("\r\n");
+            builder.Append("<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\">").Append("\r\n");
+            builder.Append("  <Default Extension=\"bin\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.printerSettings\" />").Append("\r\n");
+            builder.Append("  <Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\" />").Append("\r\n");
+            builder.Append("  <Default Extension=\"xml\" ContentType=\"application/xml\" />").Append("\r\n");
+            builder.Append("  <Override PartName=\"/xl/theme/theme1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.theme+xml\" />").Append("\r\n");
+            builder.Append("  <Override PartName=\"/xl/styles.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.styles+xml\" />").Append("\r\n");
+            builder.Append("  <Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\" />").Append("\r\n");
+            builder.Append("  <Override PartName=\"/docProps/app.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.extended-properties+xml\" />").Append("\r\n");
             this.AppendSheetParts(sheets, builder);
             this.AppendPivotCacheParts(pivotCaches, builder);
-            builder.jFF("  <Override PartName=\"/xl/sharedStrings.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sharedStrings+xml\" />").jFF("\r\n");
-            builder.jFF("  <Override PartName=\"/docProps/core.xml\" ContentType=\"application/vnd.openxmlformats-package.core-properties+xml\" />").jFF("\r\n");
+            builder.Append("  <Override PartName=\"/xl/sharedStrings.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sharedStrings+xml\" />").Append("\r\n");
+            builder.Append("  <Override PartName=\"/docProps/core.xml\" ContentType=\"application/vnd.openxmlformats-package.core-properties+xml\" />").Append("\r\n");
             this.AppendDefaults(builder);
-            builder.jFF("  <Default Extension=\"vml\" ContentType=\"application/vnd.openxmlformats-officedocument.vmlDrawing\" />").jFF("\r\n");
-            builder.jFF("</Types>");
+            builder.Append("  <Default Extension=\"vml\" ContentType=\"application/vnd.openxmlformats-officedocument.vmlDrawing\" />").Append("\r\n");
+            builder.Append("</Types>");
             return builder.ToString();
         }
 
@@ -35,36 +35,36 @@ namespace SharePointConnector
         {
             for (int i = 0; i < sheets.o(); i++)
             {
-                builder.jFF(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/worksheets/sheet{0}.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/>", new string[]
+                builder.Append(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/worksheets/sheet{0}.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/>", new string[]
                 {
                     SpreadsheetHelpers.IntToText(i + 1)
                 }));
-                builder.jFF("\r\n");
+                builder.Append("\r\n");
                 Worksheet worksheet = (Worksheet)sheets.T(i);
                 if (worksheet.GetCommentCount() > 0)
                 {
-                    builder.jFF(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/comments{0}.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.comments+xml\"/>", new string[]
+                    builder.Append(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/comments{0}.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.comments+xml\"/>", new string[]
                     {
                         SpreadsheetHelpers.IntToText(i + 1)
                     }));
-                    builder.jFF("\r\n");
+                    builder.Append("\r\n");
                 }
                 if (worksheet.HasDrawing())
                 {
-                    builder.jFF(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/drawings/drawing{0}.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.drawing+xml\"/>", new string[]
+                    builder.Append(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/drawings/drawing{0}.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.drawing+xml\"/>", new string[]
                     {
                         SpreadsheetHelpers.IntToText(i + 1)
                     }));
-                    builder.jFF("\r\n");
+                    builder.Append("\r\n");
                     int num = worksheet.GetDrawingCount();
                     for (int j = 0; j < num; j++)
                     {
                         ChartPart chart = worksheet.GetDrawing(j);
-                        builder.jFF(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/charts/{0}\" ContentType=\"application/vnd.openxmlformats-officedocument.drawingml.chart+xml\"/>", new string[]
+                        builder.Append(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/charts/{0}\" ContentType=\"application/vnd.openxmlformats-officedocument.drawingml.chart+xml\"/>", new string[]
                         {
                             chart.GetLabel()
                         }));
-                        builder.jFF("\r\n");
+                        builder.Append("\r\n");
                     }
                 }
                 int num2 = worksheet.GetTableCount();
@@ -75,11 +75,11 @@ namespace SharePointConnector
                         int num3 = worksheet.GetTableRow(k);
                         if (num3 > 0)
                         {
-                            builder.jFF(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/tables/table{0}.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.table+xml\"/>", new string[]
+                            builder.Append(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/tables/table{0}.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.table+xml\"/>", new string[]
                             {
                                 SpreadsheetHelpers.IntToText(num3)
                             }));
-                            builder.jFF("\r\n");
+                            builder.Append("\r\n");
                         }
                     }
                 }
@@ -87,11 +87,11 @@ namespace SharePointConnector
                 for (int l = 0; l < pivotTables.o(); l++)
                 {
                     StyleSlotPair pivotTable = (StyleSlotPair)pivotTables.T(l);
-                    builder.jFF(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/pivotTables/{0}\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.pivotTable+xml\"/>", new string[]
+                    builder.Append(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/pivotTables/{0}\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.pivotTable+xml\"/>", new string[]
                     {
                         pivotTable.GetPrimaryName()
                     }));
-                    builder.jFF("\r\n");
+                    builder.Append("\r\n");
                 }
             }
         }
@@ -103,8 +103,8 @@ namespace SharePointConnector
                 string str = (string)this.extensions.T(i);
                 if (!str.Equals("bin") && !str.Equals("vml") && !str.Equals("rels") && !str.Equals("xml"))
                 {
-                    builder.jFF("  <Default Extension=\"").jFF(str).jFF("\" ContentType=\"");
-                    builder.jFF((string)this.contentTypes.T(i)).jFF("\" />").jFF("\r\n");
+                    builder.Append("  <Default Extension=\"").Append(str).Append("\" ContentType=\"");
+                    builder.Append((string)this.contentTypes.T(i)).Append("\" />").Append("\r\n");
                 }
             }
         }
@@ -114,16 +114,16 @@ namespace SharePointConnector
             for (int i = 0; i < pivotCaches.o(); i++)
             {
                 ReportState pivotCache = (ReportState)pivotCaches.T(i);
-                builder.jFF(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/pivotCache/{0}\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.pivotCacheDefinition+xml\"/>", new string[]
+                builder.Append(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/pivotCache/{0}\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.pivotCacheDefinition+xml\"/>", new string[]
                 {
                     pivotCache.GetPath()
                 }));
-                builder.jFF("\r\n");
-                builder.jFF(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/pivotCache/{0}\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.pivotCacheRecords+xml\"/>", new string[]
+                builder.Append("\r\n");
+                builder.Append(SpreadsheetHelpers.FormatWith("<Override PartName=\"/xl/pivotCache/{0}\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.pivotCacheRecords+xml\"/>", new string[]
                 {
                     pivotCache.GetNotes()
                 }));
-                builder.jFF("\r\n");
+                builder.Append("\r\n");
             }
         }
 

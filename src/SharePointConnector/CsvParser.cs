@@ -160,7 +160,7 @@ namespace SharePointConnector
 			// MaxFieldLength characters.
 			if (MaxFieldLength == -1 || fieldBuffer.m() < MaxFieldLength)
 			{
-				fieldBuffer.jFF(c);
+				fieldBuffer.Append(c);
 			}
 		}
 

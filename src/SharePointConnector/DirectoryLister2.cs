@@ -193,9 +193,9 @@ namespace SharePointConnector
 					{
 						if (prefix.m() > 0)
 						{
-							prefix.jFF(ConfigFile.e());
+							prefix.Append(ConfigFile.e());
 						}
-						prefix.jFF(segments[index]);
+						prefix.Append(segments[index]);
 						if (ArchiveTraverser.GetArchiveType(segments[index]) != ArchiveTraverser.ArchiveType.NOT_SET)
 						{
 							foundArchive = true;
@@ -208,7 +208,7 @@ namespace SharePointConnector
 					{
 						// A trailing separator makes the prefix match only entries inside that
 						// folder, not siblings with a longer name.
-						prefix.jFF(ConfigFile.e());
+						prefix.Append(ConfigFile.e());
 					}
 					for (int i = 0; i < reader.GetEntryCount(); i++)
 					{

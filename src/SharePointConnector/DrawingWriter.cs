@@ -43,25 +43,25 @@ namespace SharePointConnector
         public string GetCurrentRawText()
         {
             TextBuffer builder = new TextBuffer();
-            builder.jFF(DrawingWriter.DrawingHeader());
+            builder.Append(DrawingWriter.DrawingHeader());
             for (int i = 0; i < this.anchorNames.o(); i++)
             {
-                builder.jFF((string)this.anchorXml.T(i));
+                builder.Append((string)this.anchorXml.T(i));
             }
-            builder.jFF(DrawingWriter.DrawingFooter());
+            builder.Append(DrawingWriter.DrawingFooter());
             return builder.ToString();
         }
 
         public string BuildRelationshipsXml()
         {
             TextBuffer builder = new TextBuffer();
-            builder.jFF("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>");
-            builder.jFF("<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">");
+            builder.Append("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>");
+            builder.Append("<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">");
             int num = this.charts.o();
             for (int i = 0; i < num; i++)
             {
                 ChartPart chart = (ChartPart)this.charts.T(i);
-                builder.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"{0}\" Target=\"../charts/{1}\" Type=\"{2}\"/>", new string[]
+                builder.Append(SpreadsheetHelpers.FormatWith("<Relationship Id=\"{0}\" Target=\"../charts/{1}\" Type=\"{2}\"/>", new string[]
                 {
                     chart.GetReference(),
                     chart.GetLabel(),
@@ -74,7 +74,7 @@ namespace SharePointConnector
                 if (!AttributeMatcher.IsNullOrEmpty(this.relationships.GetTargetAt(j, 10)))
                 {
                     string text = this.relationships.GetIdAt(j);
-                    builder.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"{0}\" Target=\"{2}\" Type=\"{1}\"/>", new string[]
+                    builder.Append(SpreadsheetHelpers.FormatWith("<Relationship Id=\"{0}\" Target=\"{2}\" Type=\"{1}\"/>", new string[]
                     {
                         text,
                         "http://schemas.openxmlformats.org/officeDocument/2006/relationships/image",
@@ -82,7 +82,7 @@ namespace SharePointConnector
                     }));
                 }
             }
-            builder.jFF("</Relationships>");
+            builder.Append("</Relationships>");
             return builder.ToString();
         }
 
@@ -345,27 +345,27 @@ namespace SharePointConnector
                 this.reader.Select("");
                 this.reader.Select(this.reader.q() + "/[1]");
                 string p = this.reader.r();
-                builder.jFF("<").jFF(p);
+                builder.Append("<").Append(p);
                 for (int i = 0; i < this.reader.x(); i++)
                 {
                     string text = this.reader.f(i);
                     if (!text.Equals("a") && !text.Equals("xdr"))
                     {
-                        builder.jFF(" xmlns:").jFF(text).jFF("=\"").jFF(this.reader.o(i)).jFF("\"");
+                        builder.Append(" xmlns:").Append(text).Append("=\"").Append(this.reader.o(i)).Append("\"");
                     }
                 }
                 for (int j = 0; j < this.reader.v(); j++)
                 {
-                    builder.jFF(" ");
+                    builder.Append(" ");
                     if (!AttributeMatcher.IsNullOrEmpty(this.reader.J(j)))
                     {
-                        builder.jFF(this.reader.J(j)).jFF(":");
+                        builder.Append(this.reader.J(j)).Append(":");
                     }
-                    builder.jFF(this.reader.GetAttributeName(j)).jFF("=\"").jFF(this.reader.e(j)).jFF("\"");
+                    builder.Append(this.reader.GetAttributeName(j)).Append("=\"").Append(this.reader.e(j)).Append("\"");
                 }
-                builder.jFF(">");
+                builder.Append(">");
                 this.WriteChildren(builder, 1, source, target);
-                builder.jFF("</").jFF(p).jFF(">");
+                builder.Append("</").Append(p).Append(">");
                 return builder.ToString();
             }
 
@@ -489,37 +489,37 @@ namespace SharePointConnector
                 }
                 this.reader.Select(text2);
                 string p = this.reader.r();
-                builder.jFF("<").jFF(p);
+                builder.Append("<").Append(p);
                 text2 = this.reader.q();
                 if (text2.Equals(this.blipPath) && this.attributes != null)
                 {
                     for (int i = 0; i < this.attributes.GetCount(); i++)
                     {
-                        builder.jFF(" ");
+                        builder.Append(" ");
                         DrawingWriter.AttributeEntry entry = this.attributes.Get(i);
                         if (!AttributeMatcher.IsNullOrEmpty(entry.Prefix))
                         {
-                            builder.jFF(entry.Prefix).jFF(":");
+                            builder.Append(entry.Prefix).Append(":");
                         }
-                        builder.jFF(entry.LocalName).jFF("=\"").jFF(entry.Value).jFF("\"");
+                        builder.Append(entry.LocalName).Append("=\"").Append(entry.Value).Append("\"");
                     }
                 }
                 else
                 {
                     for (int j = 0; j < this.reader.v(); j++)
                     {
-                        builder.jFF(" ");
+                        builder.Append(" ");
                         if (!AttributeMatcher.IsNullOrEmpty(this.reader.J(j)))
                         {
-                            builder.jFF(this.reader.J(j)).jFF(":");
+                            builder.Append(this.reader.J(j)).Append(":");
                         }
-                        builder.jFF(this.reader.GetAttributeName(j)).jFF("=\"").jFF(this.reader.e(j)).jFF("\"");
+                        builder.Append(this.reader.GetAttributeName(j)).Append("=\"").Append(this.reader.e(j)).Append("\"");
                     }
                 }
-                builder.jFF(">");
+                builder.Append(">");
                 this.WriteNodeValue(builder, text2, source, target);
                 this.WriteChildren(builder, 1, source, target);
-                builder.jFF("</").jFF(p).jFF(">");
+                builder.Append("</").Append(p).Append(">");
                 this.reader.Select(text);
                 this.WriteChildren(builder, position + 1, source, target);
             }
@@ -532,10 +532,10 @@ namespace SharePointConnector
                     if (num != 0)
                     {
                         this.fromColumn = target.firstColumn;
-                        builder.jFF(target.firstColumn);
+                        builder.Append(target.firstColumn);
                         return;
                     }
-                    builder.jFF(this.fromColumn);
+                    builder.Append(this.fromColumn);
                     return;
                 }
                 else if (path.Equals(source.fromRowPath))
@@ -544,10 +544,10 @@ namespace SharePointConnector
                     if (num2 != 0)
                     {
                         this.fromRow = target.firstRow;
-                        builder.jFF(target.firstRow);
+                        builder.Append(target.firstRow);
                         return;
                     }
-                    builder.jFF(this.fromRow);
+                    builder.Append(this.fromRow);
                     return;
                 }
                 else if (path.Equals(source.toColumnPath))
@@ -555,10 +555,10 @@ namespace SharePointConnector
                     int num = target.firstColumn - source.fromColumn;
                     if (num != 0)
                     {
-                        builder.jFF(this.toColumn + num);
+                        builder.Append(this.toColumn + num);
                         return;
                     }
-                    builder.jFF(this.toColumn);
+                    builder.Append(this.toColumn);
                     return;
                 }
                 else if (path.Equals(source.toRowPath))
@@ -566,15 +566,15 @@ namespace SharePointConnector
                     int num2 = target.firstRow - source.fromRow;
                     if (num2 != 0)
                     {
-                        builder.jFF(this.toRow + num2);
+                        builder.Append(this.toRow + num2);
                         return;
                     }
-                    builder.jFF(this.toRow);
+                    builder.Append(this.toRow);
                     return;
                 }
                 else
                 {
-                    builder.jFF(this.reader.h());
+                    builder.Append(this.reader.h());
                     return;
                 }
             }
@@ -584,7 +584,7 @@ namespace SharePointConnector
                 TextBuffer builder = new TextBuffer();
                 for (int i = 0; i < this.elementPath.D(); i++)
                 {
-                    builder.jFF("/").jFF(this.elementPath.T(i));
+                    builder.Append("/").Append(this.elementPath.T(i));
                 }
                 return builder.ToString();
             }

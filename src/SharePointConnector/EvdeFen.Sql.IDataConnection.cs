@@ -91,7 +91,7 @@ namespace SharePointConnector
 		private string Describe(string operation, params RequestDescriptor[] nodes)
 		{
 			TextBuffer buffer = new TextBuffer();
-			buffer.jFF(this.name).jFF("#").jFF(operation).jFF(".");
+			buffer.Append(this.name).Append("#").Append(operation).Append(".");
 			foreach (RequestDescriptor node in nodes)
 			{
 				string text = node.GetUri();
@@ -99,7 +99,7 @@ namespace SharePointConnector
 				{
 					text = "/" + text;
 				}
-				buffer.jFF(" ").jFF("Node#").jFF(node.GetFileName()).jFF(": ").jFF("'").jFF(text).jFF("'");
+				buffer.Append(" ").Append("Node#").Append(node.GetFileName()).Append(": ").Append("'").Append(text).Append("'");
 			}
 			return buffer.ToString();
 		}

@@ -267,27 +267,27 @@ namespace SharePointConnector {
 						if (l - j == 5 && c[j] == 'x' && l - (j + 1) == 4) {
 							try {
 								long p = int.Parse(c.Substring(j + 1, l - (j + 1)), NumberStyles.HexNumber);
-								k.jFF((char)p);
+								k.Append((char)p);
 								d = false;
 								continue;
 							}
 							catch (Exception) { }
 						}
 						d = false;
-						k.jFF('_');
-						k.jFF(c.Substring(j, l - j));
-						k.jFF('_');
+						k.Append('_');
+						k.Append(c.Substring(j, l - j));
+						k.Append('_');
 					} else {
 						d = true;
 						j = l + 1;
 					}
 				} else if (!d) {
-					k.jFF(m);
+					k.Append(m);
 				}
 			}
 			if (d) {
-				k.jFF('_');
-				k.jFF(c.Substring(j, c.Length - j));
+				k.Append('_');
+				k.Append(c.Substring(j, c.Length - j));
 			}
 			return k.ToString();
 		}

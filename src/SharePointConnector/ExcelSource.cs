@@ -259,19 +259,19 @@ public string BuildXml()
 TextBuffer a = new TextBuffer();
 // The namespace prefixes declared here are the ones that preserved fragments and the shape markup
 // from NoteShape.ToXml use (o:, v:, x:); dropping one leaves those prefixes unbound.
-a.jFF("<xml xmlns:o=\"urn:schemas-microsoft-com:office:office\" xmlns:v=\"urn:schemas-microsoft-com:vml\" xmlns:x=\"urn:schemas-microsoft-com:office:excel\">");
+a.Append("<xml xmlns:o=\"urn:schemas-microsoft-com:office:office\" xmlns:v=\"urn:schemas-microsoft-com:vml\" xmlns:x=\"urn:schemas-microsoft-com:office:excel\">");
 // shapelayout and shapetype are written back exactly as read. Shapes are not, because the sheet
 // rebuilds them from its own comments.
 if (!AttributeMatcher.IsNullOrEmpty(this.shapeLayoutXml))
 {
-a.jFF(this.shapeLayoutXml);
+a.Append(this.shapeLayoutXml);
 }
 if (!AttributeMatcher.IsNullOrEmpty(this.shapeTypeXml))
 {
-a.jFF(this.shapeTypeXml);
+a.Append(this.shapeTypeXml);
 }
-a.jFF(this.sheet.GetCommentsXml());
-a.jFF("</xml>");
+a.Append(this.sheet.GetCommentsXml());
+a.Append("</xml>");
 return a.ToString();
 }
 public sealed class NoteShape
@@ -398,62 +398,62 @@ this.anchor = CellRange2.Empty;
 public string ToXml()
 {
 TextBuffer c = new TextBuffer();
-c.jFF("<v:shape");
+c.Append("<v:shape");
 if (!AttributeMatcher.IsNullOrEmpty(this.fillColor))
 {
-c.jFF(SpreadsheetHelpers.FormatWith(" fillcolor=\"{0}\"",new string[]{this.fillColor}));
+c.Append(SpreadsheetHelpers.FormatWith(" fillcolor=\"{0}\"",new string[]{this.fillColor}));
 }
 if (!AttributeMatcher.IsNullOrEmpty(this.id))
 {
-c.jFF(SpreadsheetHelpers.FormatWith(" id=\"{0}\"",new string[]{this.id}));
+c.Append(SpreadsheetHelpers.FormatWith(" id=\"{0}\"",new string[]{this.id}));
 }
 if (!AttributeMatcher.IsNullOrEmpty(this.insetMode))
 {
-c.jFF(SpreadsheetHelpers.FormatWith(" o:insetmode=\"{0}\"",new string[]{this.insetMode}));
+c.Append(SpreadsheetHelpers.FormatWith(" o:insetmode=\"{0}\"",new string[]{this.insetMode}));
 }
 if (!AttributeMatcher.IsNullOrEmpty(this.style))
 {
-c.jFF(SpreadsheetHelpers.FormatWith(" style=\"{0}\"",new string[]{this.style}));
+c.Append(SpreadsheetHelpers.FormatWith(" style=\"{0}\"",new string[]{this.style}));
 }
 if (!AttributeMatcher.IsNullOrEmpty(this.type))
 {
-c.jFF(SpreadsheetHelpers.FormatWith(" type=\"{0}\"",new string[]{this.type}));
+c.Append(SpreadsheetHelpers.FormatWith(" type=\"{0}\"",new string[]{this.type}));
 }
-c.jFF(">");
+c.Append(">");
 if (!AttributeMatcher.IsNullOrEmpty(this.fillXml))
 {
-c.jFF(this.fillXml);
+c.Append(this.fillXml);
 }
 if (!AttributeMatcher.IsNullOrEmpty(this.shadowXml))
 {
-c.jFF(this.shadowXml);
+c.Append(this.shadowXml);
 }
 if (!AttributeMatcher.IsNullOrEmpty(this.pathXml))
 {
-c.jFF(this.pathXml);
+c.Append(this.pathXml);
 }
 if (!AttributeMatcher.IsNullOrEmpty(this.textboxXml))
 {
-c.jFF(this.textboxXml);
+c.Append(this.textboxXml);
 }
-c.jFF("<x:ClientData ObjectType=\"Note\">");
+c.Append("<x:ClientData ObjectType=\"Note\">");
 // An anchor is written only when both ranges were read. Row and Column are always written,
 // including -1 when they were never set.
 if (!this.anchor.IsUnset() && !this.anchorEnd.IsUnset())
 {
-c.jFF("<x:Anchor>");
-c.jFF((object)this.anchor.firstColumn).jFF(", ").jFF((object)this.anchorEnd.firstColumn).jFF(", ").jFF((object)this.anchor.firstRow).jFF(", ").jFF((object)this.anchorEnd.firstRow).jFF(", ");
-c.jFF((object)this.anchor.lastColumn).jFF(", ").jFF((object)this.anchorEnd.lastColumn).jFF(", ").jFF((object)this.anchor.lastRow).jFF(", ").jFF((object)this.anchorEnd.lastRow);
-c.jFF("</x:Anchor>");
+c.Append("<x:Anchor>");
+c.Append((object)this.anchor.firstColumn).Append(", ").Append((object)this.anchorEnd.firstColumn).Append(", ").Append((object)this.anchor.firstRow).Append(", ").Append((object)this.anchorEnd.firstRow).Append(", ");
+c.Append((object)this.anchor.lastColumn).Append(", ").Append((object)this.anchorEnd.lastColumn).Append(", ").Append((object)this.anchor.lastRow).Append(", ").Append((object)this.anchorEnd.lastRow);
+c.Append("</x:Anchor>");
 }
 if (!AttributeMatcher.IsNullOrEmpty(this.autoFillXml))
 {
-c.jFF(this.autoFillXml);
+c.Append(this.autoFillXml);
 }
-c.jFF("<x:Row>").jFF((object)this.row).jFF("</x:Row>");
-c.jFF("<x:Column>").jFF((object)this.column).jFF("</x:Column>");
-c.jFF("</x:ClientData>");
-c.jFF("</v:shape>");
+c.Append("<x:Row>").Append((object)this.row).Append("</x:Row>");
+c.Append("<x:Column>").Append((object)this.column).Append("</x:Column>");
+c.Append("</x:ClientData>");
+c.Append("</v:shape>");
 return c.ToString();
 }
 /// <summary>
@@ -593,7 +593,7 @@ TextBuffer a = new TextBuffer();
 for (int b = 0; b < this.fonts.o(); ++b)
 {
 FontInfo c = (FontInfo)this.fonts.T(b);
-a.jFF("<font>");
+a.Append("<font>");
 string d = "";
 if (!c.VerticalAlign.Equals(""))
 {
@@ -616,17 +616,17 @@ g = "<i />";
 }
 if (!c.Underline.Equals("none"))
 {
-a.jFF("<u val=\"" + c.Underline + "\" />");
+a.Append("<u val=\"" + c.Underline + "\" />");
 }
-a.jFF(d + e + f + g);
-a.jFF(SpreadsheetHelpers.FormatWith("<sz val=\"{0}\" /> <name val=\"{1}\" />",new string[]{c.Size,c.Name}));
+a.Append(d + e + f + g);
+a.Append(SpreadsheetHelpers.FormatWith("<sz val=\"{0}\" /> <name val=\"{1}\" />",new string[]{c.Size,c.Name}));
 // This sentinel with every part empty means no color, and the color element is left out.
 if (!c.Color.Equals("auto=;indexed=;rgb=;tint=;theme="))
 {
-a.jFF(SpreadsheetHelpers.BuildStyleXml("color",c.Color));
+a.Append(SpreadsheetHelpers.BuildStyleXml("color",c.Color));
 }
-a.jFF(c.Scheme);
-a.jFF("</font>");
+a.Append(c.Scheme);
+a.Append("</font>");
 }
 return a.ToString();
 }
@@ -698,13 +698,13 @@ TextBuffer a = new TextBuffer();
 for (int b = 0; b < this.fills.o(); ++b)
 {
 FillInfo c = (FillInfo)this.fills.T(b);
-a.jFF("<fill>");
-a.jFF(SpreadsheetHelpers.FormatWith(" <patternFill patternType=\"{0}\">",new string[]{c.PatternType}));
-a.jFF(SpreadsheetHelpers.BuildStyleXml("fgColor",c.ForegroundColor));
-a.jFF(SpreadsheetHelpers.BuildStyleXml("bgColor",c.BackgroundColor));
-a.jFF("</patternFill>");
-a.jFF(c.ExtraXml);
-a.jFF("</fill>");
+a.Append("<fill>");
+a.Append(SpreadsheetHelpers.FormatWith(" <patternFill patternType=\"{0}\">",new string[]{c.PatternType}));
+a.Append(SpreadsheetHelpers.BuildStyleXml("fgColor",c.ForegroundColor));
+a.Append(SpreadsheetHelpers.BuildStyleXml("bgColor",c.BackgroundColor));
+a.Append("</patternFill>");
+a.Append(c.ExtraXml);
+a.Append("</fill>");
 }
 return a.ToString();
 }
@@ -734,9 +734,9 @@ this.borders = new MessageList();
 private string BuildSideXml(string a,string b,string c)
 {
 TextBuffer d = new TextBuffer();
-d.jFF(SpreadsheetHelpers.FormatWith("<{0} style=\"{1}\">",new string[]{a,b}));
-d.jFF(SpreadsheetHelpers.BuildStyleXml("color",c));
-d.jFF("</" + a + ">");
+d.Append(SpreadsheetHelpers.FormatWith("<{0} style=\"{1}\">",new string[]{a,b}));
+d.Append(SpreadsheetHelpers.BuildStyleXml("color",c));
+d.Append("</" + a + ">");
 return d.ToString();
 }
 public void AddBorder(BorderInfo a)
@@ -776,26 +776,26 @@ TextBuffer a = new TextBuffer();
 for (int b = 0; b < this.borders.o(); ++b)
 {
 BorderInfo c = (BorderInfo)this.borders.T(b);
-a.jFF("<border");
+a.Append("<border");
 if (c.DiagonalDown)
 {
-a.jFF(" diagonalDown=\"1\"");
+a.Append(" diagonalDown=\"1\"");
 }
 if (c.DiagonalUp)
 {
-a.jFF(" diagonalUp=\"1\"");
+a.Append(" diagonalUp=\"1\"");
 }
 if (c.Outline)
 {
-a.jFF(" outline=\"1\"");
+a.Append(" outline=\"1\"");
 }
-a.jFF(">");
-a.jFF(this.BuildSideXml("left",c.Left.Style,c.Left.Color));
-a.jFF(this.BuildSideXml("right",c.Right.Style,c.Right.Color));
-a.jFF(this.BuildSideXml("top",c.Top.Style,c.Top.Color));
-a.jFF(this.BuildSideXml("bottom",c.Bottom.Style,c.Bottom.Color));
-a.jFF(c.ExtraXml);
-a.jFF("</border>");
+a.Append(">");
+a.Append(this.BuildSideXml("left",c.Left.Style,c.Left.Color));
+a.Append(this.BuildSideXml("right",c.Right.Style,c.Right.Color));
+a.Append(this.BuildSideXml("top",c.Top.Style,c.Top.Color));
+a.Append(this.BuildSideXml("bottom",c.Bottom.Style,c.Bottom.Color));
+a.Append(c.ExtraXml);
+a.Append("</border>");
 }
 return a.ToString();
 }
@@ -934,79 +934,79 @@ return this.NumFmtId.Equals(a.NumFmtId) && this.FontId.Equals(a.FontId) && this.
 }
 public void WriteXml(TextBuffer a)
 {
-a.jFF("<xf");
+a.Append("<xf");
 if (this.ApplyNumberFormat)
 {
-a.jFF(" applyNumberFormat=\"1\"");
+a.Append(" applyNumberFormat=\"1\"");
 }
 if (this.ApplyFont)
 {
-a.jFF(" applyFont=\"1\"");
+a.Append(" applyFont=\"1\"");
 }
 if (this.ApplyFill)
 {
-a.jFF(" applyFill=\"1\"");
+a.Append(" applyFill=\"1\"");
 }
 if (this.ApplyBorder)
 {
-a.jFF(" applyBorder=\"1\"");
+a.Append(" applyBorder=\"1\"");
 }
 if (this.ApplyAlignment)
 {
-a.jFF(" applyAlignment=\"1\"");
+a.Append(" applyAlignment=\"1\"");
 }
-a.jFF(SpreadsheetHelpers.FormatWith(" fontId=\"{0}\" fillId=\"{1}\" borderId=\"{2}\" numFmtId=\"{3}\"",new string[]{this.FontId,this.FillId,this.BorderId,this.NumFmtId}));
+a.Append(SpreadsheetHelpers.FormatWith(" fontId=\"{0}\" fillId=\"{1}\" borderId=\"{2}\" numFmtId=\"{3}\"",new string[]{this.FontId,this.FillId,this.BorderId,this.NumFmtId}));
 if (!this.XfId.Equals(""))
 {
-a.jFF(" xfId=\"" + this.XfId + "\"");
+a.Append(" xfId=\"" + this.XfId + "\"");
 }
-a.jFF(">");
+a.Append(">");
 // Alignment attributes are written only when ApplyAlignment is set. Otherwise they are dropped
 // even if present.
 if (this.ApplyAlignment)
 {
-a.jFF("<alignment ");
+a.Append("<alignment ");
 if (!this.HorizontalAlign.Equals(""))
 {
-a.jFF(" horizontal=\"" + this.HorizontalAlign + "\"");
+a.Append(" horizontal=\"" + this.HorizontalAlign + "\"");
 }
 if (!this.VerticalAlign.Equals(""))
 {
-a.jFF(" vertical=\"" + this.VerticalAlign + "\"");
+a.Append(" vertical=\"" + this.VerticalAlign + "\"");
 }
 if (!this.TextRotation.Equals(""))
 {
-a.jFF(" textRotation=\"" + this.TextRotation + "\"");
+a.Append(" textRotation=\"" + this.TextRotation + "\"");
 }
 if (this.WrapText)
 {
-a.jFF(" wrapText=\"1\"");
+a.Append(" wrapText=\"1\"");
 }
 if (!this.Indent.Equals(""))
 {
-a.jFF(" indent=\"" + this.Indent + "\"");
+a.Append(" indent=\"" + this.Indent + "\"");
 }
 if (!this.RelativeIndent.Equals(""))
 {
-a.jFF(" relativeIndent=\"" + this.RelativeIndent + "\"");
+a.Append(" relativeIndent=\"" + this.RelativeIndent + "\"");
 }
 if (this.JustifyLastLine)
 {
-a.jFF(" justifyLastLine=\"1\"");
+a.Append(" justifyLastLine=\"1\"");
 }
 if (this.ShrinkToFit)
 {
-a.jFF(" shrinkToFit=\"1\"");
+a.Append(" shrinkToFit=\"1\"");
 }
 if (!this.ReadingOrder.Equals(""))
 {
-a.jFF(" readingOrder=\"" + this.ReadingOrder + "\"");
+a.Append(" readingOrder=\"" + this.ReadingOrder + "\"");
 }
-a.jFF("/>");
+a.Append("/>");
 }
-a.jFF(this.ProtectionXml);
-a.jFF(this.ExtraXml);
-a.jFF(" </xf>");
+a.Append(this.ProtectionXml);
+a.Append(this.ExtraXml);
+a.Append(" </xf>");
 }
 }
 internal sealed class NumberFormatTable
@@ -1110,7 +1110,7 @@ TextBuffer a = new TextBuffer();
 for (int b = 0; b < this.formats.o(); ++b)
 {
 NumberFormatInfo2 c = (NumberFormatInfo2)this.formats.T(b);
-a.jFF(SpreadsheetHelpers.FormatWith("<numFmt numFmtId=\"{0}\" formatCode=\"{1}\" />",new string[]{c.Id,c.Code}));
+a.Append(SpreadsheetHelpers.FormatWith("<numFmt numFmtId=\"{0}\" formatCode=\"{1}\" />",new string[]{c.Id,c.Code}));
 }
 return a.ToString();
 }

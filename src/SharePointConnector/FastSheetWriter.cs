@@ -437,7 +437,7 @@ namespace SharePointConnector
         protected string BuildRowXml(ItemList<string> values, ItemList<string> formats)
         {
             TextBuffer builder = new TextBuffer();
-            builder.jFF("<row>");
+            builder.Append("<row>");
             for (int column = 0; column <= this.maxColumn; column++)
             {
                 string cellType = "inlineStr";
@@ -449,28 +449,28 @@ namespace SharePointConnector
                     cellType = FastSheetWriter.GetCellType(AttributeMatcher.ParseInt(formats.T(this.columnMap.D(column)), -99));
                     value = AttributeMatcher.Dh(values.T(this.columnMap.D(column)));
                 }
-                builder.jFF("<c t = \"").jFF(cellType).jFF("\">");
+                builder.Append("<c t = \"").Append(cellType).Append("\">");
                 if (AttributeMatcher.EqualsIgnoreCase(cellType, "inlineStr"))
                 {
                     if (FastSheetWriter.IsEmptyValue(value))
                     {
-                        builder.jFF("<is></is></c>");
+                        builder.Append("<is></is></c>");
                     }
                     else
                     {
-                        builder.jFF("<is><t>").jFF(SecurityElement.Escape(value)).jFF("</t></is></c>");
+                        builder.Append("<is><t>").Append(SecurityElement.Escape(value)).Append("</t></is></c>");
                     }
                 }
                 else if (FastSheetWriter.IsEmptyValue(value))
                 {
-                    builder.jFF("<v></v></c>");
+                    builder.Append("<v></v></c>");
                 }
                 else
                 {
-                    builder.jFF("<v>").jFF(SecurityElement.Escape(value)).jFF("</v></c>");
+                    builder.Append("<v>").Append(SecurityElement.Escape(value)).Append("</v></c>");
                 }
             }
-            builder.jFF("</row>");
+            builder.Append("</row>");
             return builder.ToString();
         }
         /// <summary>
@@ -562,7 +562,7 @@ namespace SharePointConnector
             TextBuffer builder = new TextBuffer();
             if (bounds != null && bounds.Length == 4)
             {
-                builder.jFF(ExcelHelper.IndexToColumnName(bounds[0])).jFF(AttributeMatcher.Df(bounds[2])).jFF(":").jFF(ExcelHelper.IndexToColumnName(bounds[1])).jFF(AttributeMatcher.Df(bounds[3]));
+                builder.Append(ExcelHelper.IndexToColumnName(bounds[0])).Append(AttributeMatcher.Df(bounds[2])).Append(":").Append(ExcelHelper.IndexToColumnName(bounds[1])).Append(AttributeMatcher.Df(bounds[3]));
             }
             return builder.ToString();
         }

@@ -20,37 +20,37 @@ namespace SharePointConnector {
             now = now.D(5);
             string expires = now.jSI(format);
             TextBuffer envelope = new TextBuffer();
-            envelope.jFF("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-            envelope.jFF("\r\n<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\" xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\">");
-            envelope.jFF("\r\n  <s:Header>");
-            envelope.jFF("\r\n    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue</a:Action>");
-            envelope.jFF("\r\n    <a:ReplyTo>");
-            envelope.jFF("\r\n      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>");
-            envelope.jFF("\r\n    </a:ReplyTo>");
-            envelope.jFF("\r\n    <a:To s:mustUnderstand=\"1\">").jFF(stsUrl).jFF("</a:To>");
-            envelope.jFF("\r\n    <o:Security s:mustUnderstand=\"1\" xmlns:o=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">");
-            envelope.jFF("\r\n      <u:Timestamp Id=\"Timestamp\">");
-            envelope.jFF("\r\n        <u:Created>").jFF(created).jFF("</u:Created>");
-            envelope.jFF("\r\n        <u:Expires>").jFF(expires).jFF("</u:Expires>");
-            envelope.jFF("\r\n      </u:Timestamp>");
-            envelope.jFF("\r\n      <o:UsernameToken>");
-            envelope.jFF("\r\n        <o:Username>").jFF(AttributeMatcher.Dh(userName)).jFF("</o:Username>");
-            envelope.jFF("\r\n        <o:Password>").jFF(AttributeMatcher.Dh(password)).jFF("</o:Password>");
-            envelope.jFF("\r\n      </o:UsernameToken>");
-            envelope.jFF("\r\n    </o:Security>");
-            envelope.jFF("\r\n  </s:Header>");
-            envelope.jFF("\r\n  <s:Body>");
-            envelope.jFF("\r\n    <t:RequestSecurityToken xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">");
-            envelope.jFF("\r\n      <wsp:AppliesTo xmlns:wsp=\"http://schemas.xmlsoap.org/ws/2004/09/policy\">");
-            envelope.jFF("\r\n        <a:EndpointReference>");
-            envelope.jFF("\r\n          <a:Address>").jFF(realm).jFF("</a:Address>");
-            envelope.jFF("\r\n        </a:EndpointReference>");
-            envelope.jFF("\r\n      </wsp:AppliesTo>");
-            envelope.jFF("\r\n      <t:KeyType>http://schemas.xmlsoap.org/ws/2005/05/identity/NoProofKey</t:KeyType>");
-            envelope.jFF("\r\n      <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue</t:RequestType>");
-            envelope.jFF("\r\n    </t:RequestSecurityToken>");
-            envelope.jFF("\r\n  </s:Body>");
-            envelope.jFF("\r\n</s:Envelope>");
+            envelope.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
+            envelope.Append("\r\n<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\" xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\">");
+            envelope.Append("\r\n  <s:Header>");
+            envelope.Append("\r\n    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue</a:Action>");
+            envelope.Append("\r\n    <a:ReplyTo>");
+            envelope.Append("\r\n      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>");
+            envelope.Append("\r\n    </a:ReplyTo>");
+            envelope.Append("\r\n    <a:To s:mustUnderstand=\"1\">").Append(stsUrl).Append("</a:To>");
+            envelope.Append("\r\n    <o:Security s:mustUnderstand=\"1\" xmlns:o=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">");
+            envelope.Append("\r\n      <u:Timestamp Id=\"Timestamp\">");
+            envelope.Append("\r\n        <u:Created>").Append(created).Append("</u:Created>");
+            envelope.Append("\r\n        <u:Expires>").Append(expires).Append("</u:Expires>");
+            envelope.Append("\r\n      </u:Timestamp>");
+            envelope.Append("\r\n      <o:UsernameToken>");
+            envelope.Append("\r\n        <o:Username>").Append(AttributeMatcher.Dh(userName)).Append("</o:Username>");
+            envelope.Append("\r\n        <o:Password>").Append(AttributeMatcher.Dh(password)).Append("</o:Password>");
+            envelope.Append("\r\n      </o:UsernameToken>");
+            envelope.Append("\r\n    </o:Security>");
+            envelope.Append("\r\n  </s:Header>");
+            envelope.Append("\r\n  <s:Body>");
+            envelope.Append("\r\n    <t:RequestSecurityToken xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">");
+            envelope.Append("\r\n      <wsp:AppliesTo xmlns:wsp=\"http://schemas.xmlsoap.org/ws/2004/09/policy\">");
+            envelope.Append("\r\n        <a:EndpointReference>");
+            envelope.Append("\r\n          <a:Address>").Append(realm).Append("</a:Address>");
+            envelope.Append("\r\n        </a:EndpointReference>");
+            envelope.Append("\r\n      </wsp:AppliesTo>");
+            envelope.Append("\r\n      <t:KeyType>http://schemas.xmlsoap.org/ws/2005/05/identity/NoProofKey</t:KeyType>");
+            envelope.Append("\r\n      <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue</t:RequestType>");
+            envelope.Append("\r\n    </t:RequestSecurityToken>");
+            envelope.Append("\r\n  </s:Body>");
+            envelope.Append("\r\n</s:Envelope>");
             HttpCall call = new HttpCall(request);
             call.n(envelope.ToString());
             request.SetUrl(stsUrl);
@@ -114,12 +114,12 @@ namespace SharePointConnector {
             {
                 if (count > 0)
                 {
-                    cookies.jFF(";");
+                    cookies.Append(";");
                 }
 
                 string name = AttributeMatcher.Np((string) names.GetValue());
                 string value = AttributeMatcher.Np((string) headers.G(name));
-                cookies = cookies.jFF(name).jFF("=").jFF(value);
+                cookies = cookies.Append(name).Append("=").Append(value);
                 count++;
             }
 

@@ -132,7 +132,7 @@ internal class FixedWidthParser : IStreamListener
 					WriteEmptyField(); //Process a zero-length field
 					if (fieldIndex < widths.Length)
 					{
-						buffer.jFF(a);
+						buffer.Append(a);
 					}
 				}
 				else
@@ -141,7 +141,7 @@ internal class FixedWidthParser : IStreamListener
 					// in a row is emitted only at the line break or FinishRecord.
 					if (buffer.m() < widths[fieldIndex])
 					{
-						buffer.jFF(a);
+						buffer.Append(a);
 					}
 					else
 					{
@@ -150,7 +150,7 @@ internal class FixedWidthParser : IStreamListener
 						// Don't forget to process the current char
 						if (fieldIndex < widths.Length)
 						{
-							buffer.jFF(a);
+							buffer.Append(a);
 						}
 					}
 				}

@@ -125,7 +125,7 @@ namespace SharePointConnector
 				ch = Advance();
 				if (ch == '\"')
 					break;
-				sb.jFF(ch);
+				sb.Append(ch);
 			}
 
 			if (sb.m() <= 0)
@@ -143,7 +143,7 @@ namespace SharePointConnector
 				ch = Advance();
 				if (ch == ']')
 					break;
-				sb.jFF(ch);
+				sb.Append(ch);
 			}
 
 			if (sb.m() <= 0)
@@ -159,7 +159,7 @@ namespace SharePointConnector
 			{
 				char ch = Advance();
 				if (System.Char.IsDigit(ch))
-					sb.jFF(ch);
+					sb.Append(ch);
 				else
 				{
 					// Steps back over the non-digit so the next call reads it.

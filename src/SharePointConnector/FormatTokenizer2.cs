@@ -72,7 +72,7 @@ namespace SharePointConnector {
                 // Reading stops at the closing quote or at the end of text. An empty result gives
                 // Empty.
                 if (c == '"') break;
-                buffer.jFF(c);
+                buffer.Append(c);
             }
             if (buffer.m() > 0) return new FormatToken(2, buffer.ToString());
             return FormatToken.Empty;
@@ -83,7 +83,7 @@ namespace SharePointConnector {
             while (!this.AtEnd()) {
                 char c = this.ReadChar();
                 if (c == ']') break;
-                buffer.jFF(c);
+                buffer.Append(c);
             }
             if (buffer.m() > 0) return new FormatToken(1, buffer.ToString());
             return FormatToken.Empty;
@@ -98,7 +98,7 @@ namespace SharePointConnector {
                     this.StepBack();
                     break;
                 }
-                buffer.jFF(c);
+                buffer.Append(c);
             }
             if (buffer.m() > 0) return new FormatToken(3, buffer.ToString());
             return FormatToken.Empty;

@@ -292,7 +292,7 @@ namespace SharePointConnector
 			TextBuffer t=new TextBuffer(ppath2);
 			foreach(string i in dirs)
 			{
-				String ppathx=t.jFF("/").jFF(i).ToString();
+				String ppathx=t.Append("/").Append(i).ToString();
 				connection.Z (ppathx);
 			}
 		}

@@ -55,17 +55,17 @@ namespace SharePointConnector
 		{
 			TextBuffer strbuf = new TextBuffer();
 			
-			strbuf.jFF(op.GetSymbol());
+			strbuf.Append(op.GetSymbol());
 			
-			strbuf.jFF("(");
+			strbuf.Append("(");
 			for (int i = 0; i < operands.Length; i++)
 			{
 				if (i > 0)
-					strbuf.jFF(",");
-				strbuf.jFF(operands[i].ToFormula(row, column, sheet));
+					strbuf.Append(",");
+				strbuf.Append(operands[i].ToFormula(row, column, sheet));
 			}
 
-			strbuf.jFF(")");
+			strbuf.Append(")");
 			
 			return strbuf.ToString();
 		}

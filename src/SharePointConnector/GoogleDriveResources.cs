@@ -307,9 +307,9 @@ namespace SharePointConnector {
 							// batch holding only the marker produces no query.
 							if (!AttributeMatcher.EqualsIgnoreCase(parentIds.Get(index), "SharedWithMe")) {
 								if (condition.m() > 0) {
-									condition.jFF(" or ");
+									condition.Append(" or ");
 								}
-								condition.jFF("'").jFF(parentIds.Get(index)).jFF("' in parents");
+								condition.Append("'").Append(parentIds.Get(index)).Append("' in parents");
 							}
 						}
 						if (condition.m() > 0) {

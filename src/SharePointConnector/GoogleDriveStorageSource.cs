@@ -155,11 +155,11 @@ namespace SharePointConnector {
 					string body = "{\"parents\":[\"" + folderId + "\"]}";
 					// Each part is a complete HTTP request with its own Authorization header.
 					// content-id numbers the parts from 1.
-					batch.jFF("--batch_").jFF(boundary).jFF("\r\n").jFF("Content-Type: application/http\r\nContent-Transfer-Encoding: binary\r\ncontent-id: ").jFF((contentId++).ToString()).jFF("\r\n\r\n").jFF("POST https://www.googleapis.com/drive/v3/files/").jFF(file.GetHeader("GoogleDriveInternalId")).jFF("/copy?supportsAllDrives=true\r\n").jFF("Authorization: Bearer ").jFF(token).jFF("\r\n").jFF("Content-Length: ").jFF(AttributeMatcher.fA(body).Length.ToString()).jFF("\r\n").jFF("Content-Type: application/json; charset=UTF-8\r\n\r\n").jFF(body).jFF("\r\n");
+					batch.Append("--batch_").Append(boundary).Append("\r\n").Append("Content-Type: application/http\r\nContent-Transfer-Encoding: binary\r\ncontent-id: ").Append((contentId++).ToString()).Append("\r\n\r\n").Append("POST https://www.googleapis.com/drive/v3/files/").Append(file.GetHeader("GoogleDriveInternalId")).Append("/copy?supportsAllDrives=true\r\n").Append("Authorization: Bearer ").Append(token).Append("\r\n").Append("Content-Length: ").Append(AttributeMatcher.fA(body).Length.ToString()).Append("\r\n").Append("Content-Type: application/json; charset=UTF-8\r\n\r\n").Append(body).Append("\r\n");
 				}
 			}
 			// A boundary followed by "--" closes the multipart body.
-			batch.jFF("--batch_").jFF(boundary).jFF("--\r\n");
+			batch.Append("--batch_").Append(boundary).Append("--\r\n");
 			HttpCall call = new HttpCall(request);
 			call.n(batch.ToString());
 			string response = new HttpResponseReader().h(call);

@@ -135,7 +135,7 @@ using EvdeFen.Sql;
 			
 			if (AttributeMatcher.IsNullOrEmpty(data)) {
 				if (! AttributeMatcher.IsNullOrEmpty(settings.GetProperty("customurlparams"))) {
-					parameters.jFF(settings.GetProperty("customurlparams"));
+					parameters.Append(settings.GetProperty("customurlparams"));
 				}
 				
 				if (settings.GetPropertyCount("paramname") > 0) {
@@ -151,16 +151,16 @@ using EvdeFen.Sql;
 						string value = settings.GetIndexedProperty("paramvalue", k);
 						
 						if (parameters.m() > 0) {
-							parameters.jFF("&");
+							parameters.Append("&");
 						}
 						
-						parameters.jFF(name);
-						parameters.jFF("=");
+						parameters.Append(name);
+						parameters.Append("=");
 						
 						if ((!AttributeMatcher.IsNullOrEmpty(version)) && (version.Equals("1.0"))) {
-							parameters.jFF(AttributeMatcher.DB(value));
+							parameters.Append(AttributeMatcher.DB(value));
 						} else {
-							parameters.jFF(AttributeMatcher.DS(value));
+							parameters.Append(AttributeMatcher.DS(value));
 						}
 					}
 				}
@@ -188,12 +188,12 @@ using EvdeFen.Sql;
 				if (! AttributeMatcher.IsNullOrEmpty(data)) {
 					if (encodePostData && contentType.Equals("application/x-www-form-urlencoded")) {
 						if ((! AttributeMatcher.IsNullOrEmpty(version)) && (version.Equals("1.0"))) {
-							parameters.jFF(AttributeMatcher.DB(data));
+							parameters.Append(AttributeMatcher.DB(data));
 						} else {
-							parameters.jFF(AttributeMatcher.DS(data));
+							parameters.Append(AttributeMatcher.DS(data));
 						}
 					} else {
-						parameters.jFF(data);
+						parameters.Append(data);
 					}
 				}
 				

@@ -36,7 +36,7 @@ namespace SharePointConnector
         public void p(string name, string value)
         {
             Key(name);
-            json.jFF(value == null ? "null" : IsLiteral(value) ? value : Quote(value));
+            json.Append(value == null ? "null" : IsLiteral(value) ? value : Quote(value));
         }
 
         public bool b() { return active && objects.Count == 0 && json.m() > 0; }
@@ -59,7 +59,7 @@ namespace SharePointConnector
         private void Open(string name, bool isObject)
         {
             Key(name);
-            json.jFF(isObject ? '{' : '[');
+            json.Append(isObject ? '{' : '[');
             objects.Add(isObject);
             empty.Add(true);
         }
@@ -67,7 +67,7 @@ namespace SharePointConnector
         private void Close(char bracket)
         {
             if (objects.Count == 0) return;
-            json.jFF(bracket);
+            json.Append(bracket);
             objects.RemoveAt(objects.Count - 1);
             empty.RemoveAt(empty.Count - 1);
         }
@@ -76,10 +76,10 @@ namespace SharePointConnector
         {
             int top = objects.Count - 1;
             if (top < 0) return;
-            if (!empty[top]) json.jFF(',');
+            if (!empty[top]) json.Append(',');
             empty[top] = false;
-            if (objects[top]) json.jFF(Quote(name ?? ""));
-            if (objects[top]) json.jFF(':');
+            if (objects[top]) json.Append(Quote(name ?? ""));
+            if (objects[top]) json.Append(':');
         }
 
         private static bool IsLiteral(string value)

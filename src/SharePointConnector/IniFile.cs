@@ -193,49 +193,49 @@ internal class IniFile
 				case '=':
 				case '\\':
 				{
-					c.jFF(f);
+					c.Append(f);
 					d++;
 					continue;
 				}
 
 				case 'b':
 				{
-					c.jFF('\b');
+					c.Append('\b');
 					d++;
 					continue;
 				}
 
 				case 'f':
 				{
-					c.jFF('\f');
+					c.Append('\f');
 					d++;
 					continue;
 				}
 
 				case 'n':
 				{
-					c.jFF('\n');
+					c.Append('\n');
 					d++;
 					continue;
 				}
 
 				case 'r':
 				{
-					c.jFF('\r');
+					c.Append('\r');
 					d++;
 					continue;
 				}
 
 				case 't':
 				{
-					c.jFF('\t');
+					c.Append('\t');
 					d++;
 					continue;
 				}
 
 				case '0':
 				{
-					c.jFF((char)0);
+					c.Append((char)0);
 					d++;
 					continue;
 				}
@@ -253,7 +253,7 @@ internal class IniFile
 						if (IniFile.IsHexDigit(g) && IniFile.IsHexDigit(h) && IniFile.IsHexDigit(i) && IniFile.IsHexDigit(j))
 						{
 							char k = (char)(((IniFile.HexValue(g) << 12) + (IniFile.HexValue(h) << 8) + (IniFile.HexValue(i) << 4) + IniFile.HexValue(j)));
-							c.jFF(k);
+							c.Append(k);
 							d += 5;
 							continue;
 						}
@@ -264,7 +264,7 @@ internal class IniFile
 				}
 			}
 
-			c.jFF(e);
+			c.Append(e);
 		}
 
 		return c.ToString();

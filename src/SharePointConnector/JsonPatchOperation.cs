@@ -56,7 +56,7 @@ namespace SharePointConnector
             string inner = compact ? "" : indent + "  ";
             if (kind == JsonPatchOperation.imi)
             {
-                buffer.jFF('[');
+                buffer.Append('[');
                 for (int index = 0; index < children.o(); index++)
                 {
                     Separate(buffer, index, inner, compact);
@@ -67,7 +67,7 @@ namespace SharePointConnector
             }
             if (children.o() > 0 || kind == JsonPatchOperation.y)
             {
-                buffer.jFF('{');
+                buffer.Append('{');
                 int written = 0;
                 bool named = AttributeMatcher.IsNullOrEmpty(value);
                 for (int index = 0; index < children.o(); index++)
@@ -75,35 +75,35 @@ namespace SharePointConnector
                     JsonPatchOperation child = D(index);
                     named = named || child.h() == value;
                     Separate(buffer, written++, inner, compact);
-                    buffer.jFF(Quote(child.h())).jFF(compact ? ":" : ": ");
+                    buffer.Append(Quote(child.h())).Append(compact ? ":" : ": ");
                     child.L(inner, buffer, compact);
                 }
                 if (!named)
                 {
                     Separate(buffer, written++, inner, compact);
-                    buffer.jFF(Quote(value)).jFF(compact ? ":{}" : ": {}");
+                    buffer.Append(Quote(value)).Append(compact ? ":{}" : ": {}");
                 }
                 Close(buffer, '}', indent, compact, written > 0);
                 return;
             }
             if (kind == JsonPatchOperation.N)
             {
-                buffer.jFF(AttributeMatcher.IsNullOrEmpty(value) ? "null" : value);
+                buffer.Append(AttributeMatcher.IsNullOrEmpty(value) ? "null" : value);
                 return;
             }
-            buffer.jFF(value == null ? "null" : Quote(value));
+            buffer.Append(value == null ? "null" : Quote(value));
         }
 
         private static void Separate(TextBuffer buffer, int index, string inner, bool compact)
         {
-            if (index > 0) buffer.jFF(',');
-            if (!compact) buffer.jFF('\n').jFF(inner);
+            if (index > 0) buffer.Append(',');
+            if (!compact) buffer.Append('\n').Append(inner);
         }
 
         private static void Close(TextBuffer buffer, char bracket, string indent, bool compact, bool any)
         {
-            if (!compact && any) buffer.jFF('\n').jFF(indent);
-            buffer.jFF(bracket);
+            if (!compact && any) buffer.Append('\n').Append(indent);
+            buffer.Append(bracket);
         }
 
         private static string Quote(string text)

@@ -404,7 +404,7 @@ namespace SharePointConnector {
             for (int i = 0; i < parser.CountNames(); i++) {
               string f = GetPathAt(i, parser.f(i));
               if (!f.Equals("[") && !f.Equals("{")) {
-                to.jFF("/").jFF(f);
+                to.Append("/").Append(f);
               }
             }
             elementState.D(t + "[_repeatpath]", "_repeatpath", to.ToString());

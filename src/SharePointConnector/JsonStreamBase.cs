@@ -102,7 +102,7 @@ namespace SharePointConnector {
             }
             else if (current_char == '/' || current_char == '.') { } else {
               state = 2;// capturing element name
-              temp_buf.jFF(current_char);
+              temp_buf.Append(current_char);
             }
             break;
           case 2:
@@ -112,10 +112,10 @@ namespace SharePointConnector {
             }
             else if (current_char == '/' || current_char == '.') {
               state = 1;
-              temp_buf.jFF('/');
+              temp_buf.Append('/');
             }
             else {
-              temp_buf.jFF(current_char);
+              temp_buf.Append(current_char);
             }
             break;
           case 4:
@@ -127,11 +127,11 @@ namespace SharePointConnector {
                 // With escaping on, backslash, slash and "[" inside bracket keys are escaped so
                 // they stay in one path segment.
                 if (current_char == '\\' || current_char == '/' || current_char == '[') {
-                  temp_buf.jFF("\\").jFF(current_char);
+                  temp_buf.Append("\\").Append(current_char);
                   break;
                 }
               }
-              temp_buf.jFF(current_char);
+              temp_buf.Append(current_char);
             }
             break;
           case 5:
@@ -142,22 +142,22 @@ namespace SharePointConnector {
             else {
               if (isJsonElement) {
                 if (current_char == '\\' || current_char == '/' || current_char == '[') {
-                  temp_buf.jFF("\\").jFF(current_char);
+                  temp_buf.Append("\\").Append(current_char);
                   break;
                 }
               }
-              temp_buf.jFF(current_char);
+              temp_buf.Append(current_char);
             }
             break;
           case 6:
             if (current_char == '[') {
               state = 3;
               preEscapedData = temp_buf.m(); //Save position in buffer where escaped data could have been added
-              temp_buf.jFF('[');
+              temp_buf.Append('[');
             }
             else if (current_char == '/' || current_char == '.' || current_char == '\\') {
               state = 1;
-              temp_buf.jFF("/");
+              temp_buf.Append("/");
             }
             else if (isJsonElement && preEscapedData != -1) {
               // A name continuing right after a literal index means the bracket was part of the
@@ -165,28 +165,28 @@ namespace SharePointConnector {
               temp_buf.Mu(preEscapedData, "\\");
               preEscapedData = -1;
               state = 2;
-              temp_buf.jFF(current_char);
+              temp_buf.Append(current_char);
             }
             else {
               state = 2; // add
-              temp_buf.jFF(current_char);
+              temp_buf.Append(current_char);
             }
             break;
           case 3:
             if (current_char == ']') {
               state = 6;
-              temp_buf.jFF(']');
+              temp_buf.Append(']');
               break;
             }
 
-            temp_buf.jFF((current_char));
+            temp_buf.Append((current_char));
             break;
         }
 
       }
 
       if (state == 3) {
-        temp_buf.jFF("]");
+        temp_buf.Append("]");
       }
 
       inElementPathName = temp_buf.ToString();
@@ -246,18 +246,18 @@ namespace SharePointConnector {
               // bracket or quote at the end is closed.
               if (process_array && next_char_exists && current_char == '[' && next_char == '\'') {
                 state = 5;
-                temp_buf.jFF("['");
+                temp_buf.Append("['");
                 c++;//skip quote
               }
               else if (process_array && current_char == '[') {
                 state = 4;// capturing array
-                temp_buf.jFF("[");
+                temp_buf.Append("[");
               }
               else if (current_char == '.') {
                 //DO nothing, skip
               } else {
                 state = 2;// capturing element name
-                temp_buf.jFF(current_char);
+                temp_buf.Append(current_char);
               }
               break;
             case 2:
@@ -267,44 +267,44 @@ namespace SharePointConnector {
               }
               else if (current_char == '.') {
                 state = 1;
-                temp_buf.jFF('/');
+                temp_buf.Append('/');
               }
               else {
-                temp_buf.jFF(current_char);
+                temp_buf.Append(current_char);
               }
               break;
             case 3:
             case 4:
               if (current_char == ']') {
                 state = 6;
-                temp_buf.jFF(']');
+                temp_buf.Append(']');
                 break;
               }
 
-              temp_buf.jFF(current_char);
+              temp_buf.Append(current_char);
               break;
             case 5:
               if (next_char_exists && current_char == '\'' && next_char == ']') {
                 state = 6;
                 c++;//skip quote
-                temp_buf.jFF("']");
+                temp_buf.Append("']");
               }
               else {
-                temp_buf.jFF(current_char);
+                temp_buf.Append(current_char);
               }
               break;
             case 6:
               if (current_char == '[') {
                 state = 3;
-                temp_buf.jFF('[');
+                temp_buf.Append('[');
               }
               else if (current_char == '.') {
                 state = 1;
-                temp_buf.jFF("/");
+                temp_buf.Append("/");
               }
               else {
                 state = 2; // add
-                temp_buf.jFF((current_char));
+                temp_buf.Append((current_char));
               }
               break;
           }
@@ -312,10 +312,10 @@ namespace SharePointConnector {
         }
 
         if (state == 3 || state == 4) {
-          temp_buf.jFF("]");
+          temp_buf.Append("]");
         }
         else if (state == 5) {
-          temp_buf.jFF("']");
+          temp_buf.Append("']");
         }
 
         return temp_buf.ToString();

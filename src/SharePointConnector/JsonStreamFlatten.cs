@@ -24,7 +24,7 @@ namespace SharePointConnector {
       base.OnValue(c);
       try {
         if (!flattenTracker.h()) {
-          valueBuffer.jFF(c);
+          valueBuffer.Append(c);
         }
       }
       catch (System.Exception ex) {

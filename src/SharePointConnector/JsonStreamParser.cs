@@ -70,7 +70,7 @@ namespace SharePointConnector
 			if (base.Error != null) return;
 			try
 			{
-				CharBuffer.jFF(a);
+				CharBuffer.Append(a);
 			}
 			catch (System.Exception b)
 			{

@@ -432,9 +432,9 @@ namespace SharePointConnector
                 TextBuffer headers = new TextBuffer(e());
                 if (headers.m() > 0)
                 {
-                    headers.jFF("\r\n");
+                    headers.Append("\r\n");
                 }
-                headers.jFF(name).jFF(": ").jFF(value);
+                headers.Append(name).Append(": ").Append(value);
                 gy(headers.ToString());
             }
         }
@@ -1018,15 +1018,15 @@ namespace SharePointConnector
 
         public FilteredFileList ListChildren(string path)
         {
-            TextBuffer url = new TextBuffer().jFF(GetBaseResourceUrl(path));
+            TextBuffer url = new TextBuffer().Append(GetBaseResourceUrl(path));
             string relativePath = new SharePointGraphStorage.PathSplitter(path, usesCustomDrive).Split().GetRelativePath();
             if (!AttributeMatcher.IsNullOrEmpty(relativePath) && !IsDocumentsRoot(relativePath))
             {
-                url.jFF(BuildItemPath(relativePath)).jFF(":/children");
+                url.Append(BuildItemPath(relativePath)).Append(":/children");
             }
             else
             {
-                url.jFF("root/children");
+                url.Append("root/children");
             }
             SharePointGraphStorage.ChildListCollector collector = new SharePointGraphStorage.ChildListCollector(path, this.settings);
             string next = url.ToString();
@@ -1045,7 +1045,7 @@ namespace SharePointConnector
 
         private string BuildItemPath(string path)
         {
-            TextBuffer builder = new TextBuffer().jFF("root:");
+            TextBuffer builder = new TextBuffer().Append("root:");
             string[] parts = AttributeMatcher.Split(path.ToLower(), "/");
             for (int index = 0; index < parts.Length; index++)
             {
@@ -1053,7 +1053,7 @@ namespace SharePointConnector
                 {
                     if (index != 0 || !parts[0].Equals("documents"))
                     {
-                        builder.jFF("/").jFF(AttributeMatcher.DV(parts[index]));
+                        builder.Append("/").Append(AttributeMatcher.DV(parts[index]));
                     }
                 }
             }

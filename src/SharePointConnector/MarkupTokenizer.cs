@@ -78,7 +78,7 @@ namespace SharePointConnector
             {
                 if (this.valueStart < this.valueEnd)
                 {
-                    this.valueBuilder.jFF(this.Buffer.ToString(this.valueStart, this.valueEnd - this.valueStart));
+                    this.valueBuilder.Append(this.Buffer.ToString(this.valueStart, this.valueEnd - this.valueStart));
                 }
                 return this.valueBuilder.ToString();
             }
@@ -325,27 +325,27 @@ namespace SharePointConnector
             int num = end - start;
             if (num == 2 && source[start] == 'l' && source[start + 1] == 't')
             {
-                target.jFF('<');
+                target.Append('<');
                 return;
             }
             if (num == 2 && source[start] == 'g' && source[start + 1] == 't')
             {
-                target.jFF('>');
+                target.Append('>');
                 return;
             }
             if (num == 3 && source[start] == 'a' && source[start + 1] == 'm' && source[start + 2] == 'p')
             {
-                target.jFF('&');
+                target.Append('&');
                 return;
             }
             if (num == 4 && source[start] == 'a' && source[start + 1] == 'p' && source[start + 2] == 'o' && source[start + 3] == 's')
             {
-                target.jFF('\'');
+                target.Append('\'');
                 return;
             }
             if (num == 4 && source[start] == 'q' && source[start + 1] == 'u' && source[start + 2] == 'o' && source[start + 3] == 't')
             {
-                target.jFF('"');
+                target.Append('"');
                 return;
             }
             // "#x41" is parsed as hex and "#65" as decimal. The value is cast to char, so code
@@ -359,12 +359,12 @@ namespace SharePointConnector
                         // The hex digits begin after "#x", hence the offset of 2.
                         string s = source.ToString(start + 2, end - (start + 2));
                         long num2 = int.Parse(s, System.Globalization.NumberStyles.HexNumber);
-                        target.jFF((char)num2);
+                        target.Append((char)num2);
                     }
                     else
                     {
                         string s2 = source.ToString(start + 1, end - (start + 1));
-                        target.jFF((char)int.Parse(s2));
+                        target.Append((char)int.Parse(s2));
                     }
                 }
                 catch (Exception)
@@ -388,11 +388,11 @@ namespace SharePointConnector
             if (builder.m() == 0)
             {
                 string value = this.GetBufferRange(this.entityStart, this.entityEnd);
-                builder.jFF('&');
-                builder.jFF(value);
+                builder.Append('&');
+                builder.Append(value);
                 if (terminator == ';')
                 {
-                    builder.jFF(terminator);
+                    builder.Append(terminator);
                 }
             }
             // When resolution is enabled, the handler sees the entity name and may replace the
@@ -417,7 +417,7 @@ namespace SharePointConnector
                 {
                     string s = source.ToString(start + 1, end - (start + 1));
                     long num = int.Parse(s, System.Globalization.NumberStyles.HexNumber);
-                    target.jFF((char)num);
+                    target.Append((char)num);
                 }
                 catch (Exception)
                 {
@@ -440,11 +440,11 @@ namespace SharePointConnector
             if (builder.m() == 0)
             {
                 string value = this.GetBufferRange(this.entityStart, this.entityEnd);
-                builder.jFF('_');
-                builder.jFF(value);
+                builder.Append('_');
+                builder.Append(value);
                 if (terminator == '_')
                 {
-                    builder.jFF(terminator);
+                    builder.Append(terminator);
                 }
             }
             if (!this.skipEntityResolution)
@@ -1092,9 +1092,9 @@ namespace SharePointConnector
                             // so the value keeps its order.
                             if (this.valueEnd > this.valueStart)
                             {
-                                this.valueBuilder.jFF(this.GetBufferRange(this.valueStart, this.valueEnd));
+                                this.valueBuilder.Append(this.GetBufferRange(this.valueStart, this.valueEnd));
                             }
-                            this.valueBuilder.jFF(text);
+                            this.valueBuilder.Append(text);
                             this.state = 7;
                             if (ch != ';')
                             {
@@ -1111,8 +1111,8 @@ namespace SharePointConnector
                             this.mark = this.position;
                             this.entityEnd = this.position - 1;
                             string text = this.ReadEntityReference(ch);
-                            this.valueBuilder.jFF(this.GetBufferRange(this.valueStart, this.valueEnd));
-                            this.valueBuilder.jFF(text);
+                            this.valueBuilder.Append(this.GetBufferRange(this.valueStart, this.valueEnd));
+                            this.valueBuilder.Append(text);
                             this.state = 11;
                             if (ch != ';')
                             {
@@ -1127,8 +1127,8 @@ namespace SharePointConnector
                             this.mark = this.position;
                             this.entityEnd = this.position - 1;
                             string text = this.ReadEntityReference(ch);
-                            this.valueBuilder.jFF(this.GetBufferRange(this.valueStart, this.valueEnd));
-                            this.valueBuilder.jFF(text);
+                            this.valueBuilder.Append(this.GetBufferRange(this.valueStart, this.valueEnd));
+                            this.valueBuilder.Append(text);
                             this.state = 12;
                             if (ch != ';')
                             {
@@ -1368,7 +1368,7 @@ namespace SharePointConnector
                 };
                 this.handler.S(name, array);
                 value.K(0);
-                value.jFF(array[0]);
+                value.Append(array[0]);
             }
         }
 

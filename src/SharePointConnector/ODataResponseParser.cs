@@ -254,7 +254,7 @@ internal class ODataResponseParser {
 		}
 
 		public void OnText(string text) {
-			owner.textBuffer.jFF(text);
+			owner.textBuffer.Append(text);
 		}
 
 		public void OnEndElement(string name) {

@@ -259,11 +259,11 @@ namespace SharePointConnector
 		
 		private static string BuildRootPath(string path)
 		{
-			TextBuffer buffer = new TextBuffer().jFF("root:");
+			TextBuffer buffer = new TextBuffer().Append("root:");
 			
 			foreach (string str in AttributeMatcher.Split(path.ToLower(), "/")) {
 				if (! AttributeMatcher.IsNullOrEmpty(str)) {
-					buffer.jFF("/").jFF(AttributeMatcher.DV(str));
+					buffer.Append("/").Append(AttributeMatcher.DV(str));
 				}
 			}
 			

@@ -133,7 +133,7 @@ namespace SharePointConnector
                     }
 
                     tokenizer.NextToken();
-                    buffer.jFF(token);
+                    buffer.Append(token);
                 }
 
                 // Consumes the closing quote that the peek above found.
@@ -226,7 +226,7 @@ namespace SharePointConnector
                         {
                             // A symbol is never merged into a word. For example, "A=1" is returned
                             // as "A", "=" and "1".
-                            this.token.jFF(ch);
+                            this.token.Append(ch);
                             ++this.position;
                         }
 
@@ -236,7 +236,7 @@ namespace SharePointConnector
                     else
                     {
                         // Add any non-whitespace, non-symbol character to the current token
-                        this.token.jFF(ch);
+                        this.token.Append(ch);
                         ++this.position;
                     }
                 }

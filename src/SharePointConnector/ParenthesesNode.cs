@@ -25,9 +25,9 @@ namespace SharePointConnector
 		public override System.String ToFormula(int row, int column, int sheet)
 		{
 			TextBuffer strbuf = new TextBuffer();
-			strbuf.jFF("(");
-			strbuf.jFF(inner.ToFormula(row, column, sheet));
-			strbuf.jFF(")");
+			strbuf.Append("(");
+			strbuf.Append(inner.ToFormula(row, column, sheet));
+			strbuf.Append(")");
 			return strbuf.ToString();
 		}
 		

@@ -83,13 +83,13 @@ namespace SharePointConnector
             while (starts.Count > 0 && starts[starts.Count - 1] >= last) starts.RemoveAt(starts.Count - 1);
             starts.Add(last);
             text.K(0);
-            text.jFF(pattern);
+            text.Append(pattern);
         }
 
         private void Push(string piece)
         {
             starts.Add(text.m());
-            text.jFF(piece);
+            text.Append(piece);
         }
 
         /// <summary>True when both paths are the same (null counts as "").</summary>

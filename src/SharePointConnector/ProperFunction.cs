@@ -43,14 +43,14 @@ namespace SharePointConnector
 				end--;
 			}
 			// Leading and trailing spaces are copied unchanged around the converted middle.
-			buffer.jFF(StringHelper.f(text, 0, start));
+			buffer.Append(StringHelper.f(text, 0, start));
 			bool flag = true;
 			for (int i = start; i < end; i++)
 			{
 				char chr = text[i];
 				if (chr == ' ')
 				{
-					buffer.jFF(chr);
+					buffer.Append(chr);
 					flag = true;
 				}
 				else
@@ -72,10 +72,10 @@ namespace SharePointConnector
 						}
 						flag = false;
 					}
-					buffer.jFF(chr);
+					buffer.Append(chr);
 				}
 			}
-			buffer.jFF(StringHelper.f(text, end));
+			buffer.Append(StringHelper.f(text, end));
 			return buffer.ToString();
 		}
 

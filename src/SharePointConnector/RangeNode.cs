@@ -156,10 +156,10 @@ namespace SharePointConnector
 				PriorityItem colEnd = (colStart == y1.GetColumnRange()?y2.GetColumnRange():y1.GetColumnRange());
 				
 				TextBuffer strbuf = new TextBuffer();
-				strbuf.jFF(CellReference.BuildReferenceText(rowStart, colStart, row, column, y1.GetSheetIndex(), sheet, Context));
-				strbuf.jFF(":");
+				strbuf.Append(CellReference.BuildReferenceText(rowStart, colStart, row, column, y1.GetSheetIndex(), sheet, Context));
+				strbuf.Append(":");
 				// Passes -1 as the sheet so the sheet prefix is written only before the start.
-				strbuf.jFF(CellReference.BuildReferenceText(rowEnd, colEnd, row, column, - 1, sheet, Context));
+				strbuf.Append(CellReference.BuildReferenceText(rowEnd, colEnd, row, column, - 1, sheet, Context));
 				
 				return strbuf.ToString();
 			}

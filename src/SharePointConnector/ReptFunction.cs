@@ -28,7 +28,7 @@ namespace SharePointConnector
 			TextBuffer buffer = new TextBuffer();
 			for (int i = 0; i < num; i++)
 			{
-				buffer.jFF(str);
+				buffer.Append(str);
 			}
 			return buffer.ToString();
 		}

@@ -159,11 +159,11 @@ namespace SharePointConnector
                     if (body.m() > 0) {
                         char last = body.U(body.m() - 1);
                         if (char.IsLetter(last) || char.IsDigit(last)) {
-                            body.jFF(" ");
+                            body.Append(" ");
                         }
                     }
                     else {
-                        body.jFF(" ");
+                        body.Append(" ");
                     }
                     // A run with no charset uses the document code page; otherwise its charset is
                     // mapped back to a code page.
@@ -186,16 +186,16 @@ namespace SharePointConnector
             closers.Add(closer);
         }
         private void AppendControl(TextBuffer buffer, string control) {
-            buffer.jFF("\\").jFF(control);
+            buffer.Append("\\").Append(control);
         }
         private void AppendText(TextBuffer buffer, string text) {
-            buffer.jFF(text);
+            buffer.Append(text);
         }
         private void OpenGroup(TextBuffer buffer) {
-            buffer.jFF("{");
+            buffer.Append("{");
         }
         private void CloseGroup(TextBuffer buffer) {
-            buffer.jFF("}");
+            buffer.Append("}");
         }
         protected internal string EscapeText(string text, int textCodePage) {
             if (text == null) {
@@ -205,7 +205,7 @@ namespace SharePointConnector
             int position = 0;
             int length = text.Length;
             if (textCodePage == 0) {
-                result.jFF("\\uc0");
+                result.Append("\\uc0");
             }
             while (position <= length - 1) {
                 char ch = text[position];
@@ -213,34 +213,34 @@ namespace SharePointConnector
                 if ((ch < ' ' && ch >= '\0') || (ch <= 255 && ch >= 128 && textCodePage == 1252)) {
                     // For code page 1252, characters 128 to 255 are written by their code value,
                     // not encoded through the code page.
-                    result.jFF("\\'" + this.ToHex((byte)ch));
+                    result.Append("\\'" + this.ToHex((byte)ch));
                 }
                 else if (ch < 128 && ch >= ' ') {
                     if (ch == '\\') {
-                        result.jFF("\\'5c");
+                        result.Append("\\'5c");
                     }
                     else if (ch == '{') {
-                        result.jFF("\\'7b");
+                        result.Append("\\'7b");
                     }
                     else if (ch == '}') {
-                        result.jFF("\\'7d");
+                        result.Append("\\'7d");
                     }
                     else {
-                        result.jFF(ch);
+                        result.Append(ch);
                     }
                 }
                 else if (textCodePage == 0) {
-                    result.jFF("\\u" + (int)(short)ch + " ");
+                    result.Append("\\u" + (int)(short)ch + " ");
                 } else {
                     // Encoding.GetEncoding may throw for code pages the platform does not provide.
                     byte[] bytes = Encoding.GetEncoding(textCodePage).GetBytes(ch.ToString() ?? "");
                     for (int index = 0; index < bytes.Length; index++) {
-                        result.jFF("\\'" + this.ToHex(bytes[index]));
+                        result.Append("\\'" + this.ToHex(bytes[index]));
                     }
                 }
             }
             if (textCodePage == 0) {
-                result.jFF("\\ud");
+                result.Append("\\ud");
             }
             return result.ToString();
         }

@@ -98,23 +98,23 @@ namespace SharePointConnector
 			TextBuffer tempBuilder=new TextBuffer();
 			
 			//sst start
-			tempBuilder.jFF("<sst xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"");
+			tempBuilder.Append("<sst xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"");
 			// uniqueCount is the number of items, so duplicate strings added twice are counted
 			// twice.
-			tempBuilder.jFF(SpreadsheetHelpers.FormatWith(" uniqueCount=\"{0}\">",new string[]{SpreadsheetHelpers.IntToText(items.o())}));
+			tempBuilder.Append(SpreadsheetHelpers.FormatWith(" uniqueCount=\"{0}\">",new string[]{SpreadsheetHelpers.IntToText(items.o())}));
 			
 			for(int m=0;m<items.o();m++)
 			{
-				tempBuilder.jFF("<si><t>");
+				tempBuilder.Append("<si><t>");
 				RtfDocument row=(RtfDocument)items.T(m);
 				// Only the plain text is written; run formatting kept in properties is not written
 				// back.
-				tempBuilder.jFF(SpreadsheetHelpers.EscapeXml(row.text));
-				tempBuilder.jFF("</t></si>");
+				tempBuilder.Append(SpreadsheetHelpers.EscapeXml(row.text));
+				tempBuilder.Append("</t></si>");
 			}
 			
 			//sst end
-			tempBuilder.jFF("</sst>");
+			tempBuilder.Append("</sst>");
 			return tempBuilder.ToString();
 		}
 

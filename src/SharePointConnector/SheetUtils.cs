@@ -333,7 +333,7 @@ namespace SharePointConnector
                             // a single quote.
                             if (pendingQuote)
                             {
-                                builder.jFF(c);
+                                builder.Append(c);
                                 pendingQuote = false;
                             }
                             else
@@ -351,7 +351,7 @@ namespace SharePointConnector
                                 name
                             }));
                         }
-                        builder.jFF(c);
+                        builder.Append(c);
                     }
                 }
                 if (quoted)
@@ -376,17 +376,17 @@ namespace SharePointConnector
             {
                 TextBuffer builder = new TextBuffer();
                 char[] chars = name.ToCharArray();
-                builder.jFF('\'');
+                builder.Append('\'');
                 for (int i = 0; i < chars.Length; i++)
                 {
                     char c = chars[i];
                     if (c == '\'')
                     {
-                        builder.jFF('\'');
+                        builder.Append('\'');
                     }
-                    builder.jFF(c);
+                    builder.Append(c);
                 }
-                builder.jFF('\'');
+                builder.Append('\'');
                 result = builder.ToString();
             }
             return result;
@@ -417,9 +417,9 @@ namespace SharePointConnector
         public static string FormatRange(SheetDimension dimension)
         {
             TextBuffer builder = new TextBuffer();
-            builder.jFF(SheetUtils.ToColumnLetters(dimension.minColumn)).jFF(AttributeMatcher.Df(dimension.rowIndex));
-            builder.jFF(":");
-            builder.jFF(SheetUtils.ToColumnLetters(dimension.maxColumn)).jFF(AttributeMatcher.Df(dimension.offset));
+            builder.Append(SheetUtils.ToColumnLetters(dimension.minColumn)).Append(AttributeMatcher.Df(dimension.rowIndex));
+            builder.Append(":");
+            builder.Append(SheetUtils.ToColumnLetters(dimension.maxColumn)).Append(AttributeMatcher.Df(dimension.offset));
             return builder.ToString();
         }
         private static bool ContainsToken(string token, string[] markers)

@@ -586,15 +586,15 @@ namespace SharePointConnector
 					ConnectionTypeRegistry.ValidateUriPrefix(type, cur);
 					if (start.m() > 0)
 					{
-						start.jFF(uriseparator);
+						start.Append(uriseparator);
 					}
 					if (bd == StorageKind.EXWebhdfss)
 					{
 						string ext = ConnectionStringParser2.NormalizePathSeparators(cur);
-						start.jFF(ext);
+						start.Append(ext);
 						if (!(AttributeMatcher.IsNullOrEmpty(ext) || ext.IndexOf('.') >= 0 || ext.EndsWith(ConfigFile.e()) || ext.EndsWith(ConfigFile.e() + "*")))
 						{
-							start.jFF(AttributeMatcher.gZ(ext) ? ConfigFile.e() : "");
+							start.Append(AttributeMatcher.gZ(ext) ? ConfigFile.e() : "");
 						}
 					}
 					else
@@ -614,10 +614,10 @@ namespace SharePointConnector
 							{
 							}
 						}
-						start.jFF(cur);
+						start.Append(cur);
 						if (!AttributeMatcher.IsNullOrEmpty(cur) && !bfile && !cur.EndsWith("/") && !cur.EndsWith("/*") && IsDirectoryPath(cur, op, p))
 						{
-							start.jFF("/");
+							start.Append("/");
 						}
 					}
 				}

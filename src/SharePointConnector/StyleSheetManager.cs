@@ -1223,41 +1223,41 @@ namespace SharePointConnector
 		public string BuildStyleSheetXml()
 		{
 			TextBuffer xml = new TextBuffer();
-			xml.jFF("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\r\n");
-			xml.jFF("<styleSheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\" xmlns:mc=\"http://schemas.openxmlformats.org/markup-compatibility/2006\" mc:Ignorable=\"x14ac x16r2 xr\" xmlns:x14ac=\"http://schemas.microsoft.com/office/spreadsheetml/2009/9/ac\" xmlns:x16r2=\"http://schemas.microsoft.com/office/spreadsheetml/2015/02/main\" xmlns:xr=\"http://schemas.microsoft.com/office/spreadsheetml/2014/revision\">");
-			xml.jFF(SpreadsheetHelpers.FormatWith("<numFmts count=\"{0}\">", new string[]
+			xml.Append("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\r\n");
+			xml.Append("<styleSheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\" xmlns:mc=\"http://schemas.openxmlformats.org/markup-compatibility/2006\" mc:Ignorable=\"x14ac x16r2 xr\" xmlns:x14ac=\"http://schemas.microsoft.com/office/spreadsheetml/2009/9/ac\" xmlns:x16r2=\"http://schemas.microsoft.com/office/spreadsheetml/2015/02/main\" xmlns:xr=\"http://schemas.microsoft.com/office/spreadsheetml/2014/revision\">");
+			xml.Append(SpreadsheetHelpers.FormatWith("<numFmts count=\"{0}\">", new string[]
 			{
 				SpreadsheetHelpers.IntToText(this.numberFormats.Count())
 			}));
-			xml.jFF(this.numberFormats.ToXml());
-			xml.jFF("</numFmts>");
-			xml.jFF(SpreadsheetHelpers.FormatWith("<fonts count=\"{0}\">", new string[]
+			xml.Append(this.numberFormats.ToXml());
+			xml.Append("</numFmts>");
+			xml.Append(SpreadsheetHelpers.FormatWith("<fonts count=\"{0}\">", new string[]
 			{
 				SpreadsheetHelpers.IntToText(this.fonts.Count())
 			}));
-			xml.jFF(this.fonts.ToXml());
-			xml.jFF("</fonts>");
-			xml.jFF(SpreadsheetHelpers.FormatWith("<fills count=\"{0}\">", new string[]
+			xml.Append(this.fonts.ToXml());
+			xml.Append("</fonts>");
+			xml.Append(SpreadsheetHelpers.FormatWith("<fills count=\"{0}\">", new string[]
 			{
 				SpreadsheetHelpers.IntToText(this.fills.Count())
 			}));
-			xml.jFF(this.fills.ToXml());
-			xml.jFF("</fills>");
-			xml.jFF(SpreadsheetHelpers.FormatWith("<borders count=\"{0}\">", new string[]
+			xml.Append(this.fills.ToXml());
+			xml.Append("</fills>");
+			xml.Append(SpreadsheetHelpers.FormatWith("<borders count=\"{0}\">", new string[]
 			{
 				SpreadsheetHelpers.IntToText(this.borders.Count())
 			}));
-			xml.jFF(this.borders.ToXml());
-			xml.jFF("</borders>");
+			xml.Append(this.borders.ToXml());
+			xml.Append("</borders>");
 			if (this.cellStyleFormats.o() == 0)
 			{
 				// With no style formats, one all-zero xf is written so that the xfId 0 used by
 				// cellStyles still exists.
-				xml.jFF("  <cellStyleXfs count=\"1\"> <xf numFmtId=\"0\" fontId=\"0\" fillId=\"0\" borderId=\"0\" /></cellStyleXfs>");
+				xml.Append("  <cellStyleXfs count=\"1\"> <xf numFmtId=\"0\" fontId=\"0\" fillId=\"0\" borderId=\"0\" /></cellStyleXfs>");
 			}
 			else
 			{
-				xml.jFF(SpreadsheetHelpers.FormatWith("<cellStyleXfs count=\"{0}\">", new string[]
+				xml.Append(SpreadsheetHelpers.FormatWith("<cellStyleXfs count=\"{0}\">", new string[]
 				{
 					SpreadsheetHelpers.IntToText(this.cellStyleFormats.o())
 				}));
@@ -1265,47 +1265,47 @@ namespace SharePointConnector
 				{
 					((CellFormatInfo)this.cellStyleFormats.T(index)).WriteXml(xml);
 				}
-				xml.jFF("</cellStyleXfs>");
+				xml.Append("</cellStyleXfs>");
 			}
-			xml.jFF(SpreadsheetHelpers.FormatWith("<cellXfs count=\"{0}\">", new string[]
+			xml.Append(SpreadsheetHelpers.FormatWith("<cellXfs count=\"{0}\">", new string[]
 			{
 				SpreadsheetHelpers.IntToText(this.cellFormats.Count())
 			}));
-			xml.jFF(this.cellFormats.ToXml());
-			xml.jFF("</cellXfs>");
+			xml.Append(this.cellFormats.ToXml());
+			xml.Append("</cellXfs>");
 			if (this.cellStylesXml == null)
 			{
-				xml.jFF(" <cellStyles count=\"1\"><cellStyle name=\"Normal\" xfId=\"0\" builtinId=\"0\" /></cellStyles>");
+				xml.Append(" <cellStyles count=\"1\"><cellStyle name=\"Normal\" xfId=\"0\" builtinId=\"0\" /></cellStyles>");
 			}
 			else
 			{
-				xml.jFF(this.cellStylesXml);
+				xml.Append(this.cellStylesXml);
 			}
 			if (this.dxfsXml == null)
 			{
-				xml.jFF("<dxfs count=\"0\" />");
+				xml.Append("<dxfs count=\"0\" />");
 			}
 			else
 			{
-				xml.jFF(this.dxfsXml);
+				xml.Append(this.dxfsXml);
 			}
 			if (this.tableStylesXml == null)
 			{
-				xml.jFF("<tableStyles count=\"0\" defaultTableStyle=\"TableStyleMedium9\" defaultPivotStyle=\"PivotStyleLight16\" />");
+				xml.Append("<tableStyles count=\"0\" defaultTableStyle=\"TableStyleMedium9\" defaultPivotStyle=\"PivotStyleLight16\" />");
 			}
 			else
 			{
-				xml.jFF(this.tableStylesXml);
+				xml.Append(this.tableStylesXml);
 			}
 			if (this.colorsXml != null)
 			{
-				xml.jFF(this.colorsXml);
+				xml.Append(this.colorsXml);
 			}
 			if (this.extLstXml != null)
 			{
-				xml.jFF(this.extLstXml);
+				xml.Append(this.extLstXml);
 			}
-			xml.jFF("</styleSheet>");
+			xml.Append("</styleSheet>");
 			return xml.ToString();
 		}
 

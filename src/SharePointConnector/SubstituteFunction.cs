@@ -51,9 +51,9 @@ namespace SharePointConnector
 				num = index + oldText.Length;
 			}
 			TextBuffer buffer = new TextBuffer();
-			buffer.jFF(StringHelper.f(text, 0, num - oldText.Length));
-			buffer.jFF(newText);
-			buffer.jFF(StringHelper.f(text, num));
+			buffer.Append(StringHelper.f(text, 0, num - oldText.Length));
+			buffer.Append(newText);
+			buffer.Append(StringHelper.f(text, num));
 			return buffer.ToString();
 		}
 

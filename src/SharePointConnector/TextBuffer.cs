@@ -13,17 +13,14 @@ namespace SharePointConnector {
     public TextBuffer(int capacity) { sb = new StringBuilder(Math.Max(capacity, 0)); }
     public TextBuffer(string text) { sb = new StringBuilder(text ?? ""); }
 
-    public TextBuffer jFF(string s) { sb.Append(s); return this; }
-    public TextBuffer jFF(char c) { sb.Append(c); return this; }
-    public TextBuffer jFF(int v) { sb.Append(v.ToString(CultureInfo.InvariantCulture)); return this; }
-    public TextBuffer jFF(long v) { sb.Append(v.ToString(CultureInfo.InvariantCulture)); return this; }
-    public TextBuffer jFF(double v) { sb.Append(v.ToString("R", CultureInfo.InvariantCulture)); return this; }
-    public TextBuffer jFF(bool v) { sb.Append(v ? "true" : "false"); return this; }
-    public TextBuffer jFF(object o) { sb.Append(o == null ? "null" : Convert.ToString(o, CultureInfo.InvariantCulture)); return this; }
-    public TextBuffer jFF(char[] chars) { sb.Append(chars); return this; }
-    public TextBuffer Append(string s) { return jFF(s); }
-    public TextBuffer Append(char c) { return jFF(c); }
-    public TextBuffer Append(object o) { return jFF(o); }
+    public TextBuffer Append(string s) { sb.Append(s); return this; }
+    public TextBuffer Append(char c) { sb.Append(c); return this; }
+    public TextBuffer Append(int v) { sb.Append(v.ToString(CultureInfo.InvariantCulture)); return this; }
+    public TextBuffer Append(long v) { sb.Append(v.ToString(CultureInfo.InvariantCulture)); return this; }
+    public TextBuffer Append(double v) { sb.Append(v.ToString("R", CultureInfo.InvariantCulture)); return this; }
+    public TextBuffer Append(bool v) { sb.Append(v ? "true" : "false"); return this; }
+    public TextBuffer Append(object o) { sb.Append(o == null ? "null" : Convert.ToString(o, CultureInfo.InvariantCulture)); return this; }
+    public TextBuffer Append(char[] chars) { sb.Append(chars); return this; }
     /// <summary>Appends count characters of chars from offset.</summary>
     public TextBuffer Oc(char[] chars, int offset, int count) { sb.Append(chars, offset, count); return this; }
 

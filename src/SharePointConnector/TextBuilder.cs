@@ -13,7 +13,7 @@ internal class TextBuilder{
 		public void Set(string s){
 			wbBuffer.K(0);
 			if (!AttributeMatcher.IsNullOrEmpty(s))
-				wbBuffer.jFF(s);
+				wbBuffer.Append(s);
 		}//Set
 
 		public void CopyFrom(TextBuilder gsb){
@@ -80,15 +80,15 @@ internal class TextBuilder{
 		}//TrimChar
 
 		public void AppendText(string s){
-			wbBuffer.jFF(s);
+			wbBuffer.Append(s);
 		} //AppendText
 
 		public void AppendInt(int i){
-				wbBuffer.jFF(""+i);
+				wbBuffer.Append(""+i);
 		} //AppendInt
 
 		public void AppendLong(long l){
-			wbBuffer.jFF(""+l);
+			wbBuffer.Append(""+l);
 		} //AppendLong
 
 		public char CharAt(int i)
@@ -98,7 +98,7 @@ internal class TextBuilder{
 
 		public void AppendChar(char c)
 		{
-			wbBuffer.jFF(c);
+			wbBuffer.Append(c);
 		} //AppendChar
 
 		public void KeepLeft(int i)

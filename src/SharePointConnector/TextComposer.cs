@@ -42,7 +42,7 @@ namespace SharePointConnector
 
         public void Append(string a)
         {
-            this.body.jFF(a);
+            this.body.Append(a);
         }
 
         public void SetHeader(string a)

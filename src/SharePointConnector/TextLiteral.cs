@@ -18,10 +18,10 @@ namespace SharePointConnector
 		public override string ToFormula(int row, int column, int sheet)
 		{
 			TextBuffer buffer = new TextBuffer();
-			buffer.jFF("\"");
+			buffer.Append("\"");
 			// Embedded quotes are doubled: a"b prints as "a""b".
-			buffer.jFF(this.text.Replace("\"", "\"\""));
-			buffer.jFF("\"");
+			buffer.Append(this.text.Replace("\"", "\"\""));
+			buffer.Append("\"");
 			return buffer.ToString();
 		}
 

@@ -25,7 +25,7 @@ namespace SharePointConnector
             TextBuffer builder = new TextBuffer();
             for (int i = this.Items.o(); i > 0; i--)
             {
-                builder.jFF(this.Items.T(this.Items.o() - i));
+                builder.Append(this.Items.T(this.Items.o() - i));
             }
             return builder.ToString();
         }

@@ -38,7 +38,7 @@ namespace SharePointConnector
 				char chr = text[i];
 				if (!FormulaHelpers.IsWhitespaceChar(chr) || i + 1 >= text.Length || !FormulaHelpers.IsWhitespaceChar(text[i + 1]))
 				{
-					buffer.jFF(chr);
+					buffer.Append(chr);
 				}
 			}
 			return buffer.ToString();

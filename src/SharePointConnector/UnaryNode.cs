@@ -40,13 +40,13 @@ namespace SharePointConnector
 			// yields an empty string.
 			if (op is PercentOperator)
 			{
-				strbuf.jFF(operand.ToFormula(row, column, sheet));
-				strbuf.jFF(op.GetSymbol());
+				strbuf.Append(operand.ToFormula(row, column, sheet));
+				strbuf.Append(op.GetSymbol());
 			}
 			else if (op is UnaryPlusOperator || op is UnaryMinusOperator)
 			{
-				strbuf.jFF(op.GetSymbol());
-				strbuf.jFF(operand.ToFormula(row, column, sheet));
+				strbuf.Append(op.GetSymbol());
+				strbuf.Append(operand.ToFormula(row, column, sheet));
 			}
 			return strbuf.ToString();
 		}

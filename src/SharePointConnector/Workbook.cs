@@ -734,7 +734,7 @@ namespace SharePointConnector {
 			MessageList sheetNum = new MessageList();
 			this.engine.CollectReferences(name, range, sheetNum, forUpdate, false);
 			if (!name.v()) {
-				sb.jFF("<definedNames>");
+				sb.Append("<definedNames>");
 				{
 					System.Int32 ai = 0;
 					for (; (ai < name.o()); ai++) {
@@ -745,11 +745,11 @@ namespace SharePointConnector {
 						// Name and formula text are XML-escaped, since either may hold &, < or
 						// quotes. localSheetId is written only when the engine gives a sheet value
 						// for the name.
-						sb.jFF(((((("<definedName " + s) + "name=\"") + SpreadsheetHelpers.EscapeXml(((System.String)name.T(ai)))) + "\">"
+						sb.Append(((((("<definedName " + s) + "name=\"") + SpreadsheetHelpers.EscapeXml(((System.String)name.T(ai)))) + "\">"
 							 + SpreadsheetHelpers.EscapeXml(((System.String)range.T(ai)))) + "</definedName>"));
 					}
 				}
-				sb.jFF("</definedNames>");
+				sb.Append("</definedNames>");
 			}
 		}
 
@@ -819,18 +819,18 @@ namespace SharePointConnector {
 			TextBuffer sb = new TextBuffer();
 			System.Int32 cacheCount = this.pivotCaches.o();
 			if (cacheCount > 0) {
-				sb.jFF("<pivotCaches>");
+				sb.Append("<pivotCaches>");
 				System.Int32 sheetCount = this.sheets.o();
 				{
 					System.Int32 ai = 0;
 					for (; (ai < cacheCount); ai++) {
 						// The r:id is position + 1 + sheet count, matching the numbering in
 						// BuildRelationshipEntries. With 2 sheets the first cache gets rId3.
-						sb.jFF(SpreadsheetHelpers.FormatWith("<pivotCache cacheId=\"{0}\" r:id=\"rId{1}\"/>", new System.String[] {SpreadsheetHelpers.EscapeXml(((ReportState)this.pivotCaches.T(ai)).GetName()), SpreadsheetHelpers.IntToText(((ai + 1) + sheetCount)
+						sb.Append(SpreadsheetHelpers.FormatWith("<pivotCache cacheId=\"{0}\" r:id=\"rId{1}\"/>", new System.String[] {SpreadsheetHelpers.EscapeXml(((ReportState)this.pivotCaches.T(ai)).GetName()), SpreadsheetHelpers.IntToText(((ai + 1) + sheetCount)
 						)}));
 					}
 				}
-				sb.jFF("</pivotCaches>");
+				sb.Append("</pivotCaches>");
 			}
 			return sb.ToString();
 		}
@@ -915,20 +915,20 @@ namespace SharePointConnector {
 			TextBuffer sb = new TextBuffer();
 			System.Int32 rCount = 0;
 			for (; (rCount < this.sheets.o()); rCount++) {
-				sb.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/worksheet\" Target=\"worksheets/sheet{0}.xml\"/>", new System.String[] {SpreadsheetHelpers.IntToText((rCount + 1))}));
+				sb.Append(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/worksheet\" Target=\"worksheets/sheet{0}.xml\"/>", new System.String[] {SpreadsheetHelpers.IntToText((rCount + 1))}));
 			}
 			{
 				System.Int32 py = 0;
 				for (; (py < this.pivotCaches.o()); py++, rCount++) {
 					ReportState pivotCache = (ReportState)this.pivotCaches.T(py);
-					sb.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotCacheDefinition\" Target=\"pivotCache/{1}\"/>", new System.String[] {SpreadsheetHelpers.IntToText((rCount + 1)), SpreadsheetHelpers.EscapeXml(pivotCache.GetPath())}));
+					sb.Append(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotCacheDefinition\" Target=\"pivotCache/{1}\"/>", new System.String[] {SpreadsheetHelpers.IntToText((rCount + 1)), SpreadsheetHelpers.EscapeXml(pivotCache.GetPath())}));
 				}
 			}
-			sb.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/styles\" Target=\"styles.xml\" />", new System.String[] {SpreadsheetHelpers.IntToText((rCount + 1))}));
+			sb.Append(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/styles\" Target=\"styles.xml\" />", new System.String[] {SpreadsheetHelpers.IntToText((rCount + 1))}));
 			rCount++;
-			sb.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/theme\" Target=\"theme/theme1.xml\" />", new System.String[] {SpreadsheetHelpers.IntToText((rCount + 1))}));
+			sb.Append(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/theme\" Target=\"theme/theme1.xml\" />", new System.String[] {SpreadsheetHelpers.IntToText((rCount + 1))}));
 			rCount++;
-			sb.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/sharedStrings\" Target=\"sharedStrings.xml\" />", new System.String[] {SpreadsheetHelpers.IntToText((rCount + 1))}));
+			sb.Append(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/sharedStrings\" Target=\"sharedStrings.xml\" />", new System.String[] {SpreadsheetHelpers.IntToText((rCount + 1))}));
 			return sb.ToString();
 		}
 
@@ -1503,15 +1503,15 @@ namespace SharePointConnector {
 					if (!AttributeMatcher.IsNullOrEmpty(((System.String)sheetNum.T(ai)))) {
 						System.String t = this.GetSheetName(SpreadsheetHelpers.ParseIntOrDefault(((System.String)sheetNum.T(ai)), 0));
 						if (!AttributeMatcher.IsNullOrEmpty(t)) {
-							sb.jFF(t);
-							sb.jFF("!");
+							sb.Append(t);
+							sb.Append("!");
 						}
 					}
-					sb.jFF(((System.String)name.T(ai)));
-					sb.jFF("=");
-					sb.jFF(((System.String)range.T(ai)));
+					sb.Append(((System.String)name.T(ai)));
+					sb.Append("=");
+					sb.Append(((System.String)range.T(ai)));
 					if ((ai != name.o() - 1)) {
-						sb.jFF(";");
+						sb.Append(";");
 					}
 				}
 			}
@@ -1738,19 +1738,19 @@ namespace SharePointConnector {
 			/// </summary>
 			public System.String BuildXml() {
 				TextBuffer sbWorkbook = new TextBuffer();
-				sbWorkbook.jFF("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>");
-				sbWorkbook.jFF(workbook.workbookElement);
+				sbWorkbook.Append("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>");
+				sbWorkbook.Append(workbook.workbookElement);
 				{
 					System.Int32 u = 0;
 					for (; (u < this.elementNames.o()); u++) {
 						if (this.elementNames.T(u).Equals("definedNames")) {
 							workbook.WriteDefinedNames(sbWorkbook, true);
 						} else {
-							sbWorkbook.jFF(((System.String)elementXml.T(u)));
+							sbWorkbook.Append(((System.String)elementXml.T(u)));
 						}
 					}
 				}
-				sbWorkbook.jFF("</workbook>");
+				sbWorkbook.Append("</workbook>");
 				return sbWorkbook.ToString();
 			}
 		}

@@ -282,12 +282,12 @@ namespace SharePointConnector
          int count = entries.GetCount();
          if (count > 0)
          {
-            output.jFF("<dataValidations count=\"" + count + "\">");
+            output.Append("<dataValidations count=\"" + count + "\">");
             for (int k = 0; k < count; k++)
             {
-               output.jFF(entries.Get(k).GetXml());
+               output.Append(entries.Get(k).GetXml());
             }
-            output.jFF("</dataValidations>");
+            output.Append("</dataValidations>");
          }
          return output.ToString();
       }
@@ -1224,29 +1224,29 @@ namespace SharePointConnector
       {
          TextBuffer relationshipsXml = new TextBuffer();
          int relationId = 1;
-         relationshipsXml.jFF("<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">");
+         relationshipsXml.Append("<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">");
          try
          {
             if (this.printerSettings.GetPosition() > 0)
             {
                this.xmlHandler.SetPageSetupRelId("rId" + relationId);
                package.AddEntry(SpreadsheetHelpers.FormatWith("xl/printerSettings/printerSettings{0}.bin", new string[] { SpreadsheetHelpers.IntToText(sheetNumber) }), this.printerSettings.ToArray());
-               relationshipsXml.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Target=\"../printerSettings/printerSettings{1}.bin\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/printerSettings\"/>", new string[] { SpreadsheetHelpers.IntToText(relationId), SpreadsheetHelpers.IntToText(sheetNumber) }));
+               relationshipsXml.Append(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Target=\"../printerSettings/printerSettings{1}.bin\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/printerSettings\"/>", new string[] { SpreadsheetHelpers.IntToText(relationId), SpreadsheetHelpers.IntToText(sheetNumber) }));
                relationId++;
             }
             if (this.comments.GetCurrentText() > 0)
             {
-               relationshipsXml.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Target=\"../drawings/vmlDrawing{1}.vml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/vmlDrawing\"/>", new string[] { SpreadsheetHelpers.IntToText(relationId), SpreadsheetHelpers.IntToText(sheetNumber) }));
+               relationshipsXml.Append(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Target=\"../drawings/vmlDrawing{1}.vml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/vmlDrawing\"/>", new string[] { SpreadsheetHelpers.IntToText(relationId), SpreadsheetHelpers.IntToText(sheetNumber) }));
                this.legacyDrawingId = ("rId" + relationId);
                relationId++;
-               relationshipsXml.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Target=\"../comments{1}.xml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/comments\"/>", new string[] { SpreadsheetHelpers.IntToText(relationId), SpreadsheetHelpers.IntToText(sheetNumber) }));
+               relationshipsXml.Append(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Target=\"../comments{1}.xml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/comments\"/>", new string[] { SpreadsheetHelpers.IntToText(relationId), SpreadsheetHelpers.IntToText(sheetNumber) }));
                relationId++;
                package.AddEntry(SpreadsheetHelpers.FormatWith("xl/comments{0}.xml", new string[] { SpreadsheetHelpers.IntToText(sheetNumber) }), AttributeMatcher.fA(this.comments.GetWriter()));
                package.AddEntry(SpreadsheetHelpers.FormatWith("xl/drawings/vmlDrawing{0}.vml", new string[] { SpreadsheetHelpers.IntToText(sheetNumber) }), AttributeMatcher.fA(this.vmlDrawing.BuildXml()));
             }
             if (this.drawing.HasContent())
             {
-               relationshipsXml.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Target=\"../drawings/drawing{1}.xml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/drawing\"/>", new string[] { SpreadsheetHelpers.IntToText(relationId), SpreadsheetHelpers.IntToText(sheetNumber) }));
+               relationshipsXml.Append(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Target=\"../drawings/drawing{1}.xml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/drawing\"/>", new string[] { SpreadsheetHelpers.IntToText(relationId), SpreadsheetHelpers.IntToText(sheetNumber) }));
                this.drawingId = ("rId" + relationId);
                package.AddEntry(SpreadsheetHelpers.FormatWith("xl/drawings/drawing{0}.xml", new string[] { SpreadsheetHelpers.IntToText(sheetNumber) }), AttributeMatcher.fA(this.drawing.GetCurrentRawText()));
                package.AddEntry(SpreadsheetHelpers.FormatWith("xl/drawings/_rels/drawing{0}.xml.rels", new string[] { SpreadsheetHelpers.IntToText(sheetNumber) }), AttributeMatcher.fA(this.drawing.BuildRelationshipsXml()));
@@ -1265,7 +1265,7 @@ namespace SharePointConnector
                {
                   int tableId = this.tables.GetTableId(i);
                   this.tables.SetTag(i, "rId" + relationId);
-                  relationshipsXml.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Target=\"../tables/table{1}.xml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/table\"/>", new string[] { SpreadsheetHelpers.IntToText(relationId), SpreadsheetHelpers.IntToText(tableId) }));
+                  relationshipsXml.Append(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Target=\"../tables/table{1}.xml\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/table\"/>", new string[] { SpreadsheetHelpers.IntToText(relationId), SpreadsheetHelpers.IntToText(tableId) }));
                   package.AddEntry(SpreadsheetHelpers.FormatWith("xl/tables/table{0}.xml", new string[] { SpreadsheetHelpers.IntToText(tableId) }), AttributeMatcher.fA(this.tables.GetTableName(i)));
                   relationId++;
                }
@@ -1273,12 +1273,12 @@ namespace SharePointConnector
             for (int i = 0; i < this.pivotTables.o(); i++)
             {
                StyleSlotPair pivotTable = (StyleSlotPair) this.pivotTables.T(i);
-               relationshipsXml.jFF(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Target=\"../pivotTables/{1}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotTable\"/>", new string[] { SpreadsheetHelpers.IntToText(relationId), pivotTable.GetPrimaryName() }));
+               relationshipsXml.Append(SpreadsheetHelpers.FormatWith("<Relationship Id=\"rId{0}\" Target=\"../pivotTables/{1}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotTable\"/>", new string[] { SpreadsheetHelpers.IntToText(relationId), pivotTable.GetPrimaryName() }));
                package.AddEntry("xl/pivotTables/" + pivotTable.GetPrimaryName(), AttributeMatcher.fA(pivotTable.Primary.Concatenate()));
                package.AddEntry("xl/pivotTables/_rels/" + pivotTable.GetSecondaryName(), AttributeMatcher.fA(pivotTable.Secondary.Concatenate()));
                relationId++;
             }
-            relationshipsXml.jFF("</Relationships>");
+            relationshipsXml.Append("</Relationships>");
             package.AddEntry(SpreadsheetHelpers.FormatWith("xl/worksheets/_rels/sheet{0}.xml.rels", new string[] { SpreadsheetHelpers.IntToText(sheetNumber) }), AttributeMatcher.fA(relationshipsXml.ToString()));
          }
          catch (Exception ex)
@@ -2200,7 +2200,7 @@ namespace SharePointConnector
             string sheetData = this.BuildSheetData(dimension);
             string dimensionXml = "  <dimension ref=\"" + dimension[0] + "\" />";
             string mergeCellsXml = this.BuildMergeCellsXml();
-            output.jFF("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\r\n");
+            output.Append("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\r\n");
             if ((preserveLayout) && (this.elements.o() > 0))
             {
                for (int j = 0; j < this.elements.o(); j++)
@@ -2209,69 +2209,69 @@ namespace SharePointConnector
                   string name = element.GetName();
                   if (name.Equals("sheetData"))
                   {
-                     output.jFF(sheetData);
+                     output.Append(sheetData);
                   }
                   else if (name.Equals("dimension"))
                   {
-                     output.jFF(dimensionXml);
+                     output.Append(dimensionXml);
                   }
                   else if (name.Equals("mergeCells"))
                   {
-                     output.jFF(mergeCellsXml);
+                     output.Append(mergeCellsXml);
                   }
                   else
                   {
-                     output.jFF(element.GetText());
+                     output.Append(element.GetText());
                   }
                }
             }
             else
             {
-               output.jFF(this.worksheetStartTag);
-               output.jFF(this.GetElementXml("sheetPr"));
-               output.jFF(dimensionXml);
+               output.Append(this.worksheetStartTag);
+               output.Append(this.GetElementXml("sheetPr"));
+               output.Append(dimensionXml);
                this.WriteSheetViews(output);
                this.WriteSheetFormat(output);
-               output.jFF(this.BuildColumnsXml());
-               output.jFF(sheetData);
-               output.jFF(this.GetElementXml("sheetProtection"));
-               output.jFF(mergeCellsXml);
-               output.jFF(this.GetElementXml("printOptions"));
+               output.Append(this.BuildColumnsXml());
+               output.Append(sheetData);
+               output.Append(this.GetElementXml("sheetProtection"));
+               output.Append(mergeCellsXml);
+               output.Append(this.GetElementXml("printOptions"));
                if (this.sheet.IsExtraContentEnabled())
                {
-                  output.jFF(this.sheet.GetDataValidationsXml());
+                  output.Append(this.sheet.GetDataValidationsXml());
                }
                string pageMargins = this.GetElementXml("pageMargins");
                if (AttributeMatcher.IsNullOrEmpty(pageMargins))
                {
-                  output.jFF("  <pageMargins left=\"0.7\" right=\"0.7\" top=\"0.75\" bottom=\"0.75\" header=\"0.3\" footer=\"0.3\" />");
+                  output.Append("  <pageMargins left=\"0.7\" right=\"0.7\" top=\"0.75\" bottom=\"0.75\" header=\"0.3\" footer=\"0.3\" />");
                }
                else
                {
-                  output.jFF(pageMargins);
+                  output.Append(pageMargins);
                }
-               output.jFF(this.GetCurrentRawText());
-               output.jFF(this.GetElementXml("headerFooter"));
+               output.Append(this.GetCurrentRawText());
+               output.Append(this.GetElementXml("headerFooter"));
                if (this.sheet.HasDrawing())
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith("<drawing r:id=\"{0}\"/>", new string[] { this.sheet.GetDrawingId() }));
+                  output.Append(SpreadsheetHelpers.FormatWith("<drawing r:id=\"{0}\"/>", new string[] { this.sheet.GetDrawingId() }));
                }
                if (this.sheet.GetCommentCount() > 0)
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith("<legacyDrawing r:id=\"{0}\"/>", new string[] { this.sheet.GetLegacyDrawingId() }));
+                  output.Append(SpreadsheetHelpers.FormatWith("<legacyDrawing r:id=\"{0}\"/>", new string[] { this.sheet.GetLegacyDrawingId() }));
                }
                int tableCount = this.sheet.GetTableCount();
                if (tableCount > 0)
                {
-                  output.jFF("<tableParts count=\"").jFF(tableCount).jFF("\">");
+                  output.Append("<tableParts count=\"").Append(tableCount).Append("\">");
                   for (int k = 0; k < tableCount; k++)
                   {
-                     output.jFF("<tablePart r:id=\"").jFF(this.sheet.tables.GetTag(k)).jFF("\"/>");
+                     output.Append("<tablePart r:id=\"").Append(this.sheet.tables.GetTag(k)).Append("\"/>");
                   }
-                  output.jFF("</tableParts>");
+                  output.Append("</tableParts>");
                }
             }
-            output.jFF("</worksheet>");
+            output.Append("</worksheet>");
          }
 
          public void CopyStateTo(Worksheet.SheetXmlHandler target)
@@ -2310,7 +2310,7 @@ namespace SharePointConnector
          private string BuildSheetData(string[] dimension)
          {
             TextBuffer output = new TextBuffer();
-            output.jFF("  <sheetData>");
+            output.Append("  <sheetData>");
             object[] cellType = new object[1];
             int[] rowIndex = new int[1];
             int[] columnIndex = new int[1];
@@ -2337,9 +2337,9 @@ namespace SharePointConnector
                   rowNumber = (rowIndex[0] + 1) + "";
                   if (lastRow >= 0)
                   {
-                     output.jFF("</row>");
+                     output.Append("</row>");
                   }
-                  output.jFF("<row r=\"").jFF(rowNumber).jFF("\"");
+                  output.Append("<row r=\"").Append(rowNumber).Append("\"");
                   CellFormat2 rowStyle = this.sheet.rowColumnStore.GetRowStyle(rowIndex[0]);
                   double height = this.sheet.rowColumnStore.GetRowHeight(rowIndex[0]);
                   bool hidden = false;
@@ -2351,17 +2351,17 @@ namespace SharePointConnector
                   }
                   if (rowStyle != null)
                   {
-                     output.jFF(SpreadsheetHelpers.FormatWith(" s=\"{0}\"  customFormat=\"1\"", new string[] { SpreadsheetHelpers.IntToText(this.styles.AddCellFormat(rowStyle)) }));
+                     output.Append(SpreadsheetHelpers.FormatWith(" s=\"{0}\"  customFormat=\"1\"", new string[] { SpreadsheetHelpers.IntToText(this.styles.AddCellFormat(rowStyle)) }));
                   }
                   if (height +  1.0 !=  0.0)
                   {
-                     output.jFF(SpreadsheetHelpers.FormatWith(" ht=\"{0}\"  customHeight=\"1\"", new string[] { SpreadsheetHelpers.DoubleToText(height) }));
+                     output.Append(SpreadsheetHelpers.FormatWith(" ht=\"{0}\"  customHeight=\"1\"", new string[] { SpreadsheetHelpers.DoubleToText(height) }));
                   }
                   if (hidden)
                   {
-                     output.jFF(" hidden=\"1\"");
+                     output.Append(" hidden=\"1\"");
                   }
-                  output.jFF(">");
+                  output.Append(">");
                   lastRow = rowIndex[0];
                }
                string value = (string) this.sheet.values.GetValueAt(rowIndex[0], columnIndex[0]);
@@ -2377,13 +2377,13 @@ namespace SharePointConnector
                string formula = formulaEngine.GetCellFormula(this.sheet.sheetIndex, rowIndex[0], columnIndex[0]);
                if ((value != null) || (style != null) || (formula != null))
                {
-                  output.jFF("<c r=\"").jFF(columnNames.T(columnIndex[0])).jFF(rowNumber).jFF("\"");
+                  output.Append("<c r=\"").Append(columnNames.T(columnIndex[0])).Append(rowNumber).Append("\"");
                   if (style != null)
                   {
                      int styleIndex = this.styles.AddCellFormat(style);
                      if (styleIndex > 0)
                      {
-                        output.jFF(" s=\"").jFF(styleIndex).jFF("\"");
+                        output.Append(" s=\"").Append(styleIndex).Append("\"");
                      }
                   }
                   if ((value != null) || (formula != null))
@@ -2391,18 +2391,18 @@ namespace SharePointConnector
                      int type = (int) cellType[0];
                      if (type !=  1)
                      {
-                        output.jFF(" t=\"").jFF(SpreadsheetHelpers.CellTypeName(type)).jFF("\">");
+                        output.Append(" t=\"").Append(SpreadsheetHelpers.CellTypeName(type)).Append("\">");
                      }
                      else
                      {
-                        output.jFF(">");
+                        output.Append(">");
                      }
                      if (formula != null)
                      {
-                        output.jFF(" <f>").jFF(SpreadsheetHelpers.EscapeXml(formula)).jFF("</f>");
+                        output.Append(" <f>").Append(SpreadsheetHelpers.EscapeXml(formula)).Append("</f>");
                         if (value == null)
                         {
-                           output.jFF("<v/>");
+                           output.Append("<v/>");
                         }
                      }
                      if (value != null)
@@ -2414,18 +2414,18 @@ namespace SharePointConnector
                         }
                         if (type !=  5)
                         {
-                           output.jFF("<v>").jFF(SpreadsheetHelpers.EscapeXml(storedValue)).jFF("</v>");
+                           output.Append("<v>").Append(SpreadsheetHelpers.EscapeXml(storedValue)).Append("</v>");
                         }
                         else
                         {
-                           output.jFF("<is><t>").jFF(SpreadsheetHelpers.EscapeXml(value)).jFF("</t></is>");
+                           output.Append("<is><t>").Append(SpreadsheetHelpers.EscapeXml(value)).Append("</t></is>");
                         }
                      }
-                     output.jFF("</c>");
+                     output.Append("</c>");
                   }
                   else
                   {
-                     output.jFF("/>");
+                     output.Append("/>");
                   }
                }
                if (rowIndex[0] < minRow)
@@ -2448,7 +2448,7 @@ namespace SharePointConnector
             }
             if (lastRow >= 0)
             {
-               output.jFF("</row>");
+               output.Append("</row>");
             }
             if ((maxRow < 0) || (maxColumn < 0))
             {
@@ -2458,7 +2458,7 @@ namespace SharePointConnector
             {
                dimension[0] = SpreadsheetHelpers.ToRangeReference(minRow, minColumn, maxRow, maxColumn);
             }
-            output.jFF("  </sheetData>");
+            output.Append("  </sheetData>");
             return output.ToString();
          }
 
@@ -2507,7 +2507,7 @@ namespace SharePointConnector
                attributes = " width=\"" + SpreadsheetHelpers.DoubleToText(width) + "\"" + styleAttribute + hiddenAttribute + customWidthAttribute;
                if ((!attributes.Equals(previousAttributes)) && (!previousAttributes.Equals("")))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith("<col min=\"{0}\" max=\"{1}\"" + previousAttributes + " />", new string[] { SpreadsheetHelpers.IntToText(firstColumn), SpreadsheetHelpers.IntToText(columnIndex[0]) }));
+                  output.Append(SpreadsheetHelpers.FormatWith("<col min=\"{0}\" max=\"{1}\"" + previousAttributes + " />", new string[] { SpreadsheetHelpers.IntToText(firstColumn), SpreadsheetHelpers.IntToText(columnIndex[0]) }));
                   firstColumn = columnIndex[0] + 1;
                   previousAttributes = attributes;
                }
@@ -2519,7 +2519,7 @@ namespace SharePointConnector
             }
             if (!previousAttributes.Equals(""))
             {
-               output.jFF(SpreadsheetHelpers.FormatWith("<col min=\"{0}\" max=\"{1}\"" + previousAttributes + " />", new string[] { SpreadsheetHelpers.IntToText(firstColumn), SpreadsheetHelpers.IntToText(columnIndex[0] + 1) }));
+               output.Append(SpreadsheetHelpers.FormatWith("<col min=\"{0}\" max=\"{1}\"" + previousAttributes + " />", new string[] { SpreadsheetHelpers.IntToText(firstColumn), SpreadsheetHelpers.IntToText(columnIndex[0] + 1) }));
             }
             if (!output.ToString().Equals(""))
             {
@@ -2534,12 +2534,12 @@ namespace SharePointConnector
             int count = this.sheet.mergedRanges.Count();
             if (count > 0)
             {
-               output.jFF("<mergeCells count=\"" + count + "\">");
+               output.Append("<mergeCells count=\"" + count + "\">");
                for (int j = 0; j < count; j++)
                {
-                  output.jFF("<mergeCell ref=\"" + this.sheet.mergedRanges.GetRange(j).ToReference() + "\" />");
+                  output.Append("<mergeCell ref=\"" + this.sheet.mergedRanges.GetRange(j).ToReference() + "\" />");
                }
-               output.jFF("</mergeCells>");
+               output.Append("</mergeCells>");
             }
             return output.ToString();
          }
@@ -2549,97 +2549,97 @@ namespace SharePointConnector
             TextBuffer output = new TextBuffer();
             if (this.GetElementXml("pageSetup").Length > 0)
             {
-               output.jFF("<pageSetup");
+               output.Append("<pageSetup");
                if (!AttributeMatcher.IsNullOrEmpty(this.blackAndWhite))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" blackAndWhite=\"{0}\"", new string[] { this.blackAndWhite }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" blackAndWhite=\"{0}\"", new string[] { this.blackAndWhite }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.cellComments))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" cellComments=\"{0}\"", new string[] { this.cellComments }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" cellComments=\"{0}\"", new string[] { this.cellComments }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.copies))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" copies=\"{0}\"", new string[] { this.copies }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" copies=\"{0}\"", new string[] { this.copies }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.draft))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" draft=\"{0}\"", new string[] { this.draft }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" draft=\"{0}\"", new string[] { this.draft }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.errors))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" errors=\"{0}\"", new string[] { this.errors }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" errors=\"{0}\"", new string[] { this.errors }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.firstPageNumber))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" firstPageNumber=\"{0}\"", new string[] { this.firstPageNumber }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" firstPageNumber=\"{0}\"", new string[] { this.firstPageNumber }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.fitToHeight))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" fitToHeight=\"{0}\"", new string[] { this.fitToHeight }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" fitToHeight=\"{0}\"", new string[] { this.fitToHeight }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.fitToWidth))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" fitToWidth=\"{0}\"", new string[] { this.fitToWidth }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" fitToWidth=\"{0}\"", new string[] { this.fitToWidth }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.horizontalDpi))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" horizontalDpi=\"{0}\"", new string[] { this.horizontalDpi }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" horizontalDpi=\"{0}\"", new string[] { this.horizontalDpi }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.pageSetupRelId))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" r:id=\"{0}\"", new string[] { this.pageSetupRelId }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" r:id=\"{0}\"", new string[] { this.pageSetupRelId }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.orientation))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" orientation=\"{0}\"", new string[] { this.orientation }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" orientation=\"{0}\"", new string[] { this.orientation }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.pageOrder))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" pageOrder=\"{0}\"", new string[] { this.pageOrder }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" pageOrder=\"{0}\"", new string[] { this.pageOrder }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.paperHeight))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" paperHeight=\"{0}\"", new string[] { this.paperHeight }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" paperHeight=\"{0}\"", new string[] { this.paperHeight }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.paperSize))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" paperSize=\"{0}\"", new string[] { this.paperSize }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" paperSize=\"{0}\"", new string[] { this.paperSize }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.paperWidth))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" paperWidth=\"{0}\"", new string[] { this.paperWidth }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" paperWidth=\"{0}\"", new string[] { this.paperWidth }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.scale))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" scale=\"{0}\"", new string[] { this.scale }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" scale=\"{0}\"", new string[] { this.scale }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.useFirstPageNumber))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" useFirstPageNumber=\"{0}\"", new string[] { this.useFirstPageNumber }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" useFirstPageNumber=\"{0}\"", new string[] { this.useFirstPageNumber }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.usePrinterDefaults))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" usePrinterDefaults=\"{0}\"", new string[] { this.usePrinterDefaults }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" usePrinterDefaults=\"{0}\"", new string[] { this.usePrinterDefaults }));
                }
                if (!AttributeMatcher.IsNullOrEmpty(this.verticalDpi))
                {
-                  output.jFF(SpreadsheetHelpers.FormatWith(" verticalDpi=\"{0}\"", new string[] { this.verticalDpi }));
+                  output.Append(SpreadsheetHelpers.FormatWith(" verticalDpi=\"{0}\"", new string[] { this.verticalDpi }));
                }
-               output.jFF("/>");
+               output.Append("/>");
             }
             return output.ToString();
          }
 
          private void WriteSheetViews(TextBuffer output)
          {
-            output.jFF("  <sheetViews>");
-            output.jFF("<sheetView");
+            output.Append("  <sheetViews>");
+            output.Append("<sheetView");
             if (!this.showGridLines)
             {
-               output.jFF(" showGridLines=\"0\"");
+               output.Append(" showGridLines=\"0\"");
             }
-            output.jFF(" workbookViewId=\"0\">");
+            output.Append(" workbookViewId=\"0\">");
             string xSplit = "";
             string ySplit = "";
             if (this.sheet.frozenPane.firstColumn > 0)
@@ -2652,18 +2652,18 @@ namespace SharePointConnector
             }
             if (!this.sheet.frozenPane.IsUnset())
             {
-               output.jFF(SpreadsheetHelpers.FormatWith("<pane " + xSplit + ySplit + " topLeftCell=\"{0}\" state=\"frozen\"/>", new string[] { this.sheet.frozenPane.ToReference() }));
+               output.Append(SpreadsheetHelpers.FormatWith("<pane " + xSplit + ySplit + " topLeftCell=\"{0}\" state=\"frozen\"/>", new string[] { this.sheet.frozenPane.ToReference() }));
             }
-            output.jFF("</sheetView>");
-            output.jFF("  </sheetViews>");
+            output.Append("</sheetView>");
+            output.Append("  </sheetViews>");
          }
 
          private void WriteSheetFormat(TextBuffer output)
          {
-            output.jFF("  <sheetFormatPr ");
-            output.jFF(" defaultColWidth=\"" + SpreadsheetHelpers.DoubleToText(this.sheet.defaultColumnWidth) + "\"");
-            output.jFF(" defaultRowHeight=\"" + SpreadsheetHelpers.DoubleToText(this.sheet.defaultRowHeight) + "\"");
-            output.jFF("/>");
+            output.Append("  <sheetFormatPr ");
+            output.Append(" defaultColWidth=\"" + SpreadsheetHelpers.DoubleToText(this.sheet.defaultColumnWidth) + "\"");
+            output.Append(" defaultRowHeight=\"" + SpreadsheetHelpers.DoubleToText(this.sheet.defaultRowHeight) + "\"");
+            output.Append("/>");
          }
 
          public string GetElementXml(string name)
@@ -2798,7 +2798,7 @@ namespace SharePointConnector
             for (int i = 0; i < ranges.Count(); i++)
             {
                CellRange2 range = ranges.GetRange(i);
-               output.jFF(range.ToReference()).jFF(' ');
+               output.Append(range.ToReference()).Append(' ');
             }
             if (output.m() > 0)
             {

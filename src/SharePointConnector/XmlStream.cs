@@ -251,7 +251,7 @@ namespace SharePointConnector
 			}
 			try
 			{
-				this.ValueText2.jFF(text);
+				this.ValueText2.Append(text);
 			}
 			catch (global::System.Exception ex)
 			{
@@ -337,7 +337,7 @@ namespace SharePointConnector
 							TextBuffer repeatPath = new TextBuffer();
 							for (int i = 0; i < this.PathSegments.Depth(); i++)
 							{
-								repeatPath.jFF("/").jFF(this.PathSegments.GetSegment(i));
+								repeatPath.Append("/").Append(this.PathSegments.GetSegment(i));
 							}
 							this.Writer.D(wildcardPath + "[_repeatpath]", "_repeatpath", repeatPath.ToString());
 							this.Writer.D(wildcardPath + "[_wildcardrepeatpath]", "_wildcardrepeatpath", AttributeMatcher.Replace(wildcardPath, "%", "*"));
@@ -509,7 +509,7 @@ namespace SharePointConnector
 			// this child still counts toward the parent.
 			if (this.PendingText != null)
 			{
-				this.ValueText2.jFF(this.PendingText);
+				this.ValueText2.Append(this.PendingText);
 				this.PendingText = null;
 			}
 			this.PathSegments.Pop();
@@ -526,7 +526,7 @@ namespace SharePointConnector
 			{
 				return;
 			}
-			this.ValueText2.jFF(value);
+			this.ValueText2.Append(value);
 		}
 
 		public void OnComment(string text)

@@ -303,16 +303,16 @@ namespace SharePointConnector
 				bool flag = !AttributeMatcher.IsNullOrEmpty(this.wrapperElement);
 				if (flag)
 				{
-					buffer.jFF("<").jFF(this.wrapperElement).jFF(">");
+					buffer.Append("<").Append(this.wrapperElement).Append(">");
 				}
 				string columnName;
 				foreach (string current in values)
 				{
-					buffer.jFF(current);
+					buffer.Append(current);
 				}
 				if (flag)
 				{
-					buffer.jFF("</").jFF(this.wrapperElement).jFF(">");
+					buffer.Append("</").Append(this.wrapperElement).Append(">");
 				}
 				columnName = null;
 				// The aggregate map's column name is used only when preferAggregatePaths is set.
@@ -408,7 +408,7 @@ namespace SharePointConnector
 					TextBuffer buffer = new TextBuffer();
 					foreach (string current in values)
 					{
-						buffer.jFF(current);
+						buffer.Append(current);
 					}
 					this.Writer.D(this.currentSection.D(), (string)base.PathLookup.G(this.currentSection.D()), buffer.ToString());
 					this.aggregatedValues.L(this.currentSection.D());

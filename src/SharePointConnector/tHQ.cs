@@ -142,7 +142,7 @@ namespace SharePointConnector {
         {
             if (this.captureText)
             {
-                this.textBuffer.jFF(text);
+                this.textBuffer.Append(text);
             }
         }
 
@@ -150,7 +150,7 @@ namespace SharePointConnector {
         {
             if (this.captureText)
             {
-                this.textBuffer.jFF(text);
+                this.textBuffer.Append(text);
             }
         }
 
@@ -332,12 +332,12 @@ namespace SharePointConnector {
                     {
                         if (AttributeMatcher.IsNullOrEmpty(info.localSheetId))
                         {
-                            key.jFF(info.name);
+                            key.Append(info.name);
                         }
                         else
                         {
                             int sheetId = AttributeMatcher.NJ(info.localSheetId) + 1;
-                            key.jFF(this.FindSheetNameById(AttributeMatcher.Df(sheetId))).jFF("!").jFF(info.name);
+                            key.Append(this.FindSheetNameById(AttributeMatcher.Df(sheetId))).Append("!").Append(info.name);
                         }
 
                         names.MI(AttributeMatcher.DA(key.ToString()), info.reference);
@@ -450,7 +450,7 @@ namespace SharePointConnector {
         {
             if (this.currentElement != null && this.currentElement.Equals("t"))
             {
-                this.currentText.jFF(text);
+                this.currentText.Append(text);
             }
         }
 
@@ -493,7 +493,7 @@ namespace SharePointConnector {
             {
                 if (this.runState == 0 || this.runState == 2)
                 {
-                    this.currentString.jFF(AttributeMatcher.DJ(this.currentText.ToString()));
+                    this.currentString.Append(AttributeMatcher.DJ(this.currentText.ToString()));
                 }
             }
         }
@@ -522,7 +522,7 @@ namespace SharePointConnector {
                     text = AttributeMatcher.Replace(text, "\r\n", "\n");
                 }
 
-                this.currentText.jFF(text);
+                this.currentText.Append(text);
             }
         }
 
@@ -946,7 +946,7 @@ namespace SharePointConnector {
                 {
                     if (this.pendingText != null)
                     {
-                        this.builder.jFF(this.pendingText);
+                        this.builder.Append(this.pendingText);
                         this.pendingText = null;
                     }
 
@@ -967,7 +967,7 @@ namespace SharePointConnector {
             {
                 if (this.builder != null)
                 {
-                    this.builder.jFF(text);
+                    this.builder.Append(text);
                 }
                 else if (this.pendingText == null)
                 {
@@ -976,7 +976,7 @@ namespace SharePointConnector {
                 else
                 {
                     this.builder = new TextBuffer(this.pendingText.Length + text.Length);
-                    this.builder.jFF(this.pendingText).jFF(text);
+                    this.builder.Append(this.pendingText).Append(text);
                     this.pendingText = null;
                 }
             }
