@@ -166,7 +166,7 @@ using System;namespace SharePointConnector{
             else if (name.Equals("c"))
             {
                 // Clears text left from the previous cell so values never run into each other.
-                this.buffer.K(0);
+                this.buffer.SetLength(0);
                 this.currentColumn = SpreadsheetHelpers.ColumnNameToIndex(this.settings.GetAttribute("r"));
                 this.cellType = this.settings.GetAttribute("t");
                 if (AttributeMatcher.IsNullOrEmpty(this.cellType))
@@ -231,7 +231,7 @@ using System;namespace SharePointConnector{
             else if (name.Equals("c"))
             {
                 // Cells with no captured text, such as styled blanks, are not emitted.
-                if (this.buffer.m() > 0)
+                if (this.buffer.Length() > 0)
                 {
                     WorksheetReader2.CellData cell = new WorksheetReader2.CellData();
                     cell.Row = this.currentRow;

@@ -1217,7 +1217,7 @@ namespace SharePointConnector
                 digit = digit == 0 ? 26 : digit;
                 index = ( index - digit ) / 26;
                 // Digits come out least significant first, so index 27 yields B, then A, for "AB".
-                buffer.Mu ( 0 , ( ( char ) ( 'A' + digit - 1 ) ).ToString ( ) );
+                buffer.Insert ( 0 , ( ( char ) ( 'A' + digit - 1 ) ).ToString ( ) );
             }
 
             return buffer.ToString ( );

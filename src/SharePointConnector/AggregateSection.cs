@@ -67,7 +67,7 @@ namespace SharePointConnector
 
         public void T()
         {
-            text.K(0);
+            text.SetLength(0);
             open.Clear();
             tagOpen = false;
         }

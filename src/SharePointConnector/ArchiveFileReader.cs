@@ -104,7 +104,7 @@ namespace SharePointConnector
 				{
 					while (index < segments.Length)
 					{
-						if (entryPath.m() > 0)
+						if (entryPath.Length() > 0)
 						{
 							entryPath.Append(ConfigFile.e());
 						}

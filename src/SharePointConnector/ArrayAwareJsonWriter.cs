@@ -116,7 +116,7 @@ namespace SharePointConnector
 				{
 					// Text gathered at row depth re-registers the entry under its local name with
 					// any namespace prefix removed, e.g. "d:Title" becomes "Title".
-					if (ValueText2.m() > 0 && CurrentPath.y() == Writer.D().Length)
+					if (ValueText2.Length() > 0 && CurrentPath.y() == Writer.D().Length)
 					{
 						CurrentNode.y(CurrentPath.ToString(), c.IndexOf(':') > 0 ? StringHelper.f(c, c.IndexOf(':') + 1) : c);
 					}
@@ -252,7 +252,7 @@ namespace SharePointConnector
 				TextBuffer ab = f.D(a);
 				// With newline separation on, the second and later values for the same path are
 				// joined with CRLF, e.g. "a" and "b" become "a\r\nb".
-				if (separateWithNewLines && ab.m() > 0)
+				if (separateWithNewLines && ab.Length() > 0)
 				{
 					ab.Append("\r\n");
 				}

@@ -337,7 +337,7 @@ namespace SharePointConnector
                 string k = (string)keys.GetValue();
                 // Names are collected as the loop runs and it stops on a match, so the full comma
                 // list reaches the error message only when nothing matched.
-                if (sb.m() > 0)
+                if (sb.Length() > 0)
                     sb.Append(",");
                 sb.Append(k);
                 if (lowered.Equals(k.ToLower()))
@@ -459,7 +459,7 @@ namespace SharePointConnector
             TextBuffer sb = new TextBuffer();
             foreach (string name in AttributeMatcher.go(headers))
             {
-                if (sb.m() > 0)
+                if (sb.Length() > 0)
                     sb.Append(";");
                 sb.Append(name.ToLower());
             }

@@ -337,7 +337,7 @@ internal class ConnectionStringParser2
 				char ch = filter[i];
 				if (ch == separator && !inParentheses)
 				{
-					if (current.m() > 0)
+					if (current.Length() > 0)
 					{
 						items.Add(current.ToString());
 					}

@@ -158,7 +158,7 @@ namespace SharePointConnector
 		{
 			// The comparison uses the current length, so a field never holds more than
 			// MaxFieldLength characters.
-			if (MaxFieldLength == -1 || fieldBuffer.m() < MaxFieldLength)
+			if (MaxFieldLength == -1 || fieldBuffer.Length() < MaxFieldLength)
 			{
 				fieldBuffer.Append(c);
 			}
@@ -294,7 +294,7 @@ namespace SharePointConnector
 
 		private void ClearField()
 		{
-			fieldBuffer.K(0);
+			fieldBuffer.SetLength(0);
 			trimIndex = 0;
 			fieldDelimiterMatched = 0;
 			rowDelimiterMatched = 0;
@@ -334,7 +334,7 @@ namespace SharePointConnector
 				if (c)
 				{
 					// We're going to trim special
-					int trimindex = Math.Min(trimIndex, fieldBuffer.m());
+					int trimindex = Math.Min(trimIndex, fieldBuffer.Length());
 					if (trimindex > 0)
 					{
 						astring = StringHelper.y(fieldBuffer, 0, trimindex);
@@ -467,7 +467,7 @@ namespace SharePointConnector
 					this.AppendChar(c);
 					if (!IsTrimmable(c))
 					{
-						trimIndex = fieldBuffer.m();
+						trimIndex = fieldBuffer.Length();
 					}
 				}
 				break;

@@ -36,7 +36,7 @@ namespace SharePointConnector {
 				j = j == 0 ? 26 : j;
 				c = (c - j) / 26;
 				// Inserts at position 0 because the digits come out lowest first.
-				d.Mu(0, ((char)('A' + j - 1)).ToString()??"");
+				d.Insert(0, ((char)('A' + j - 1)).ToString()??"");
 			}
 			return d.ToString();
 		}

@@ -45,7 +45,7 @@ internal class FixedWidthParser : IStreamListener
 	/// </summary>
 	public void ResetState()
 	{
-		buffer.K(0);
+		buffer.SetLength(0);
 		fieldIndex = 0;
 		rowEnded = false;
 	}
@@ -56,7 +56,7 @@ internal class FixedWidthParser : IStreamListener
 	/// </summary>
 	public void FinishRecord()
 	{
-		if (buffer.m() > 0)
+		if (buffer.Length() > 0)
 		{
 			FlushField();
 		}
@@ -78,7 +78,7 @@ internal class FixedWidthParser : IStreamListener
 			a = a.Trim();
 		}
 		sink.AddField(a);
-		buffer.K(0);
+		buffer.SetLength(0);
 		fieldIndex++;
 	}
 
@@ -139,7 +139,7 @@ internal class FixedWidthParser : IStreamListener
 				{
 					// When a field is full it is flushed on the next character, so the last field
 					// in a row is emitted only at the line break or FinishRecord.
-					if (buffer.m() < widths[fieldIndex])
+					if (buffer.Length() < widths[fieldIndex])
 					{
 						buffer.Append(a);
 					}

@@ -128,7 +128,7 @@ namespace SharePointConnector
 				sb.Append(ch);
 			}
 
-			if (sb.m() <= 0)
+			if (sb.Length() <= 0)
 				return Token.Empty;
 
 			return new Token(2, sb.ToString());
@@ -146,7 +146,7 @@ namespace SharePointConnector
 				sb.Append(ch);
 			}
 
-			if (sb.m() <= 0)
+			if (sb.Length() <= 0)
 				return Token.Empty;
 
 			return new Token(1, sb.ToString());
@@ -168,7 +168,7 @@ namespace SharePointConnector
 				}
 			}
 
-			if (sb.m() <= 0)
+			if (sb.Length() <= 0)
 				return Token.Empty;
 
 			return new Token(3, sb.ToString());

@@ -74,7 +74,7 @@ namespace SharePointConnector {
                 if (c == '"') break;
                 buffer.Append(c);
             }
-            if (buffer.m() > 0) return new FormatToken(2, buffer.ToString());
+            if (buffer.Length() > 0) return new FormatToken(2, buffer.ToString());
             return FormatToken.Empty;
         }
         
@@ -85,7 +85,7 @@ namespace SharePointConnector {
                 if (c == ']') break;
                 buffer.Append(c);
             }
-            if (buffer.m() > 0) return new FormatToken(1, buffer.ToString());
+            if (buffer.Length() > 0) return new FormatToken(1, buffer.ToString());
             return FormatToken.Empty;
         }
         
@@ -100,7 +100,7 @@ namespace SharePointConnector {
                 }
                 buffer.Append(c);
             }
-            if (buffer.m() > 0) return new FormatToken(3, buffer.ToString());
+            if (buffer.Length() > 0) return new FormatToken(3, buffer.ToString());
             return FormatToken.Empty;
         }
         

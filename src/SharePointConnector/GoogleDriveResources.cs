@@ -306,13 +306,13 @@ namespace SharePointConnector {
 							// The SharedWithMe marker is not a Drive id, so it is left out. A
 							// batch holding only the marker produces no query.
 							if (!AttributeMatcher.EqualsIgnoreCase(parentIds.Get(index), "SharedWithMe")) {
-								if (condition.m() > 0) {
+								if (condition.Length() > 0) {
 									condition.Append(" or ");
 								}
 								condition.Append("'").Append(parentIds.Get(index)).Append("' in parents");
 							}
 						}
-						if (condition.m() > 0) {
+						if (condition.Length() > 0) {
 							// Folders are excluded because the folder query has already supplied
 							// them.
 							string query = "trashed=false AND mimeType!='application/vnd.google-apps.folder' AND (" + condition + ")";

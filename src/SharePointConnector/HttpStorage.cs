@@ -150,7 +150,7 @@ using EvdeFen.Sql;
 						string name = settings.GetIndexedProperty("paramname", k);
 						string value = settings.GetIndexedProperty("paramvalue", k);
 						
-						if (parameters.m() > 0) {
+						if (parameters.Length() > 0) {
 							parameters.Append("&");
 						}
 						
@@ -167,7 +167,7 @@ using EvdeFen.Sql;
 			}
 			
 			if (method.Equals("GET") || method.Equals("DELETE")) {
-				if (parameters.m() > 0) {
+				if (parameters.Length() > 0) {
 					if (url.IndexOf('?') > 0) {
 						url = url + "&" + parameters.ToString();
 					} else {
@@ -213,7 +213,7 @@ using EvdeFen.Sql;
 						signer.dp(AttributeMatcher.Coalesce(settings.GetProperty("sign_method"), "HMAC-SHA1"));
 						signer.dZ(contentType);
 						
-						if (parameters.m() > 0) {
+						if (parameters.Length() > 0) {
 							signer.dh(body);
 						}
 						

@@ -39,7 +39,7 @@ namespace SharePointConnector
             json.Append(value == null ? "null" : IsLiteral(value) ? value : Quote(value));
         }
 
-        public bool b() { return active && objects.Count == 0 && json.m() > 0; }
+        public bool b() { return active && objects.Count == 0 && json.Length() > 0; }
 
         public string p() { return path; }
 
@@ -51,7 +51,7 @@ namespace SharePointConnector
         {
             active = false;
             path = "";
-            json.K(0);
+            json.SetLength(0);
             objects.Clear();
             empty.Clear();
         }

@@ -152,7 +152,7 @@ namespace SharePointConnector {
           case 6:
             if (current_char == '[') {
               state = 3;
-              preEscapedData = temp_buf.m(); //Save position in buffer where escaped data could have been added
+              preEscapedData = temp_buf.Length(); //Save position in buffer where escaped data could have been added
               temp_buf.Append('[');
             }
             else if (current_char == '/' || current_char == '.' || current_char == '\\') {
@@ -162,7 +162,7 @@ namespace SharePointConnector {
             else if (isJsonElement && preEscapedData != -1) {
               // A name continuing right after a literal index means the bracket was part of the
               // name, so a backslash is inserted before the saved "[".
-              temp_buf.Mu(preEscapedData, "\\");
+              temp_buf.Insert(preEscapedData, "\\");
               preEscapedData = -1;
               state = 2;
               temp_buf.Append(current_char);

@@ -194,7 +194,7 @@ namespace SharePointConnector {
       }
       finally {
         // The value buffer is cleared after every end event, even when it fails.
-        valueBuffer.K(0);
+        valueBuffer.SetLength(0);
       }
     }
 

@@ -115,7 +115,7 @@ namespace SharePointConnector
 		{
 			if (base.Error != null) return;
 			// Text is reset per element so a child never inherits its parent's characters.
-			CharBuffer.K(0);
+			CharBuffer.SetLength(0);
 			IsEmptyElement = d;
 			try
 			{
@@ -230,7 +230,7 @@ namespace SharePointConnector
 					}
 				}
 				IsEmptyElement = false;
-				CharBuffer.K(0);
+				CharBuffer.SetLength(0);
 				ElementPathBuilder.i();
 			}
 			catch (System.Exception m)

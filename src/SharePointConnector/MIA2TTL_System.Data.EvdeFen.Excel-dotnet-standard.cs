@@ -430,7 +430,7 @@ namespace SharePointConnector
             if (!AttributeMatcher.IsNullOrEmpty(value))
             {
                 TextBuffer headers = new TextBuffer(e());
-                if (headers.m() > 0)
+                if (headers.Length() > 0)
                 {
                     headers.Append("\r\n");
                 }

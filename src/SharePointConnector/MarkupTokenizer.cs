@@ -385,7 +385,7 @@ namespace SharePointConnector
             {
                 this.DecodeXmlEntity(this.Buffer, this.entityStart, this.entityEnd, builder);
             }
-            if (builder.m() == 0)
+            if (builder.Length() == 0)
             {
                 string value = this.GetBufferRange(this.entityStart, this.entityEnd);
                 builder.Append('&');
@@ -437,7 +437,7 @@ namespace SharePointConnector
             {
                 this.DecodeEscapedChar(this.Buffer, this.entityStart, this.entityEnd, builder);
             }
-            if (builder.m() == 0)
+            if (builder.Length() == 0)
             {
                 string value = this.GetBufferRange(this.entityStart, this.entityEnd);
                 builder.Append('_');
@@ -926,7 +926,7 @@ namespace SharePointConnector
                             this.state = 15;
                             this.entityStart = this.position;
                             this.hasPendingValue = true;
-                            this.valueBuilder.K(0);
+                            this.valueBuilder.SetLength(0);
                         }
                         else
                         {
@@ -943,7 +943,7 @@ namespace SharePointConnector
                                 if (!this.hasPendingValue)
                                 {
                                     this.hasPendingValue = true;
-                                    this.valueBuilder.K(0);
+                                    this.valueBuilder.SetLength(0);
                                 }
                                 this.valueEnd = this.position - 1;
                                 this.state = 15;
@@ -1003,7 +1003,7 @@ namespace SharePointConnector
                                 if (!this.hasPendingValue)
                                 {
                                     this.hasPendingValue = true;
-                                    this.valueBuilder.K(0);
+                                    this.valueBuilder.SetLength(0);
                                 }
                                 this.valueEnd = this.position - 1;
                                 this.entityStart = this.position;
@@ -1031,7 +1031,7 @@ namespace SharePointConnector
                                 if (!this.hasPendingValue)
                                 {
                                     this.hasPendingValue = true;
-                                    this.valueBuilder.K(0);
+                                    this.valueBuilder.SetLength(0);
                                 }
                                 this.valueEnd = this.position - 1;
                                 this.entityStart = this.position;
@@ -1367,7 +1367,7 @@ namespace SharePointConnector
                     value.ToString()
                 };
                 this.handler.S(name, array);
-                value.K(0);
+                value.SetLength(0);
                 value.Append(array[0]);
             }
         }

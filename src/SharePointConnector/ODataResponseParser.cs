@@ -267,7 +267,7 @@ internal class ODataResponseParser {
 					owner.errorMessage = AttributeMatcher.DX("The XML could not be parsed: {0}", AttributeMatcher.GetMessage(parseError));
 				}
 			}
-			owner.textBuffer.K(0);
+			owner.textBuffer.SetLength(0);
 		}
 
 		public void OnAttribute(int index, string qname) { }

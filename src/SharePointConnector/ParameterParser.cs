@@ -222,7 +222,7 @@ namespace SharePointConnector
                     else if (ch == '=' || ch == '(' || ch == ')' || ch == '"')
                     {
                         // If we're at the beginning of the current token, this is a valid symbol
-                        if (this.token.m() == 0)
+                        if (this.token.Length() == 0)
                         {
                             // A symbol is never merged into a word. For example, "A=1" is returned
                             // as "A", "=" and "1".
@@ -242,7 +242,7 @@ namespace SharePointConnector
                 }
 
                 var result = this.token.ToString();
-                this.token.K(0);
+                this.token.SetLength(0);
                 return result;
             }
 

@@ -44,19 +44,19 @@ namespace SharePointConnector
         public void i()
         {
             if (starts.Count == 0) return;
-            text.K(starts[starts.Count - 1]);
+            text.SetLength(starts[starts.Count - 1]);
             starts.RemoveAt(starts.Count - 1);
         }
 
         /// <summary>Clears the path.</summary>
         public void f()
         {
-            text.K(0);
+            text.SetLength(0);
             starts.Clear();
         }
 
         /// <summary>The length of the path.</summary>
-        public int y() { return text.m(); }
+        public int y() { return text.Length(); }
 
         /// <summary>The number of pieces.</summary>
         public int s() { return starts.Count; }
@@ -82,13 +82,13 @@ namespace SharePointConnector
             if (last < 0) last = 0;
             while (starts.Count > 0 && starts[starts.Count - 1] >= last) starts.RemoveAt(starts.Count - 1);
             starts.Add(last);
-            text.K(0);
+            text.SetLength(0);
             text.Append(pattern);
         }
 
         private void Push(string piece)
         {
-            starts.Add(text.m());
+            starts.Add(text.Length());
             text.Append(piece);
         }
 

@@ -156,8 +156,8 @@ namespace SharePointConnector
                     }
                     // A space ends the last control word so the text is not read as part of it;
                     // after a symbol none is needed, but an empty body still gets one.
-                    if (body.m() > 0) {
-                        char last = body.U(body.m() - 1);
+                    if (body.Length() > 0) {
+                        char last = body.CharAt(body.Length() - 1);
                         if (char.IsLetter(last) || char.IsDigit(last)) {
                             body.Append(" ");
                         }

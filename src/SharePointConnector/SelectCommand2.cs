@@ -133,7 +133,7 @@ namespace SharePointConnector
 
                 // The separator goes before every item except the first; for two columns the
                 // result is "a;b".
-                if (internalColumnsSb.m() != 0)
+                if (internalColumnsSb.Length() != 0)
                 {
                     internalColumnsSb.Append(";");
                     columnTypesSb.Append(";");
@@ -198,7 +198,7 @@ namespace SharePointConnector
                 "The '" + sqlColumn.GetColumnName() + "' is not supported.");
             }
 
-            if (internalNamesSb.m() > 0)
+            if (internalNamesSb.Length() > 0)
             {
                 wTable.Put("RTFColumns", "" + internalNamesSb);
 

@@ -35,7 +35,7 @@ namespace SharePointConnector{
             this.table.SetAttributeSource(this.settings);
             this.table.OnEndElement(name, this.buffer.ToString());
             this.capturing = false;
-            this.buffer.K(0);
+            this.buffer.SetLength(0);
         }
     }
 }

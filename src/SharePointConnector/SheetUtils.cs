@@ -237,7 +237,7 @@ namespace SharePointConnector
                 int letter = column % 26;
                 letter = ((letter == 0) ? 26 : letter);
                 column = (column - letter) / 26;
-                builder.Mu(0, ((char)(65 + letter - 1)).ToString() ?? "");
+                builder.Insert(0, ((char)(65 + letter - 1)).ToString() ?? "");
             }
             return builder.ToString();
         }

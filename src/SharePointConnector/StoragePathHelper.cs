@@ -584,7 +584,7 @@ namespace SharePointConnector
 				{
 					string cur = uripart[i];
 					ConnectionTypeRegistry.ValidateUriPrefix(type, cur);
-					if (start.m() > 0)
+					if (start.Length() > 0)
 					{
 						start.Append(uriseparator);
 					}

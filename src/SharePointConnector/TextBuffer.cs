@@ -22,25 +22,22 @@ namespace SharePointConnector {
     public TextBuffer Append(object o) { sb.Append(o == null ? "null" : Convert.ToString(o, CultureInfo.InvariantCulture)); return this; }
     public TextBuffer Append(char[] chars) { sb.Append(chars); return this; }
     /// <summary>Appends count characters of chars from offset.</summary>
-    public TextBuffer Oc(char[] chars, int offset, int count) { sb.Append(chars, offset, count); return this; }
+    public TextBuffer Append(char[] chars, int offset, int count) { sb.Append(chars, offset, count); return this; }
 
     /// <summary>Inserts text at index.</summary>
-    public TextBuffer Mu(int index, string s) { sb.Insert(index, s); return this; }
+    public TextBuffer Insert(int index, string s) { sb.Insert(index, s); return this; }
     /// <summary>Replaces the characters from start to end (exclusive) with s.</summary>
-    public TextBuffer x(int start, int end, string s) { sb.Remove(start, Math.Min(end, sb.Length) - start).Insert(start, s); return this; }
+    public TextBuffer Replace(int start, int end, string s) { sb.Remove(start, Math.Min(end, sb.Length) - start).Insert(start, s); return this; }
     /// <summary>Sets the length (cuts or pads with NUL).</summary>
-    public void K(int length) { sb.Length = length; }
+    public void SetLength(int length) { sb.Length = length; }
 
-    public int m() { return sb.Length; }
     public int Length() { return sb.Length; }
     public int GetLength() { return sb.Length; }
     public char CharAt(int i) { return sb[i]; }
-    public char U(int i) { return sb[i]; }
-    public char p(int i) { return sb[i]; }
 
-    public int m(string s) { return sb.ToString().IndexOf(s, StringComparison.Ordinal); }
-    public int r(string s, int from) { return sb.ToString().IndexOf(s, from, StringComparison.Ordinal); }
-    public int o(string s) { return sb.ToString().LastIndexOf(s, StringComparison.Ordinal); }
+    public int IndexOf(string s) { return sb.ToString().IndexOf(s, StringComparison.Ordinal); }
+    public int IndexOf(string s, int from) { return sb.ToString().IndexOf(s, from, StringComparison.Ordinal); }
+    public int LastIndexOf(string s) { return sb.ToString().LastIndexOf(s, StringComparison.Ordinal); }
 
     public string ToString(int start, int length) { return sb.ToString(start, length); }
     public override string ToString() { return sb.ToString(); }

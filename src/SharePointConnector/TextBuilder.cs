@@ -11,7 +11,7 @@ internal class TextBuilder{
 		}//TextBuilder
 
 		public void Set(string s){
-			wbBuffer.K(0);
+			wbBuffer.SetLength(0);
 			if (!AttributeMatcher.IsNullOrEmpty(s))
 				wbBuffer.Append(s);
 		}//Set
@@ -21,7 +21,7 @@ internal class TextBuilder{
 		}//CopyFrom
 
 		public void Clear(){
-			wbBuffer.K(0);
+			wbBuffer.SetLength(0);
 		}//Clear
 
 		public string GetText(){
@@ -38,15 +38,15 @@ internal class TextBuilder{
 
 		public int GetLength()
 		{
-			return wbBuffer.m();
+			return wbBuffer.Length();
 		}//GetLength
 
 		public bool StartsWith(string s)
 		{
-			if (s.Length > wbBuffer.m()) return false;
+			if (s.Length > wbBuffer.Length()) return false;
 			for (int i = 0; i < s.Length; i++)
 			{
-				if (s[i] != wbBuffer.U(i))
+				if (s[i] != wbBuffer.CharAt(i))
 					return false;
 			}
 			return true;
@@ -54,11 +54,11 @@ internal class TextBuilder{
 
 		public bool EndsWith(string s)
 		{
-			if (s.Length > wbBuffer.m()) return false;
-			int start = wbBuffer.m()-s.Length;
-			for (int i = start; i < wbBuffer.m(); i++)
+			if (s.Length > wbBuffer.Length()) return false;
+			int start = wbBuffer.Length()-s.Length;
+			for (int i = start; i < wbBuffer.Length(); i++)
 			{
-				if (s[i-start] != wbBuffer.U(i))
+				if (s[i-start] != wbBuffer.CharAt(i))
 					return false;
 			}
 			return true;
@@ -93,7 +93,7 @@ internal class TextBuilder{
 
 		public char CharAt(int i)
 		{
-			return wbBuffer.U(i);
+			return wbBuffer.CharAt(i);
 		} //CharAt
 
 		public void AppendChar(char c)
@@ -123,27 +123,27 @@ internal class TextBuilder{
 
 		public int IndexOf(string s)
 		{
-			return wbBuffer.m(s);
+			return wbBuffer.IndexOf(s);
 		} //IndexOf
 
 		public int IndexOfFrom(string s, int i)
 		{
-			return wbBuffer.r(s,i);
+			return wbBuffer.IndexOf(s,i);
 		} //IndexOfFrom
 
 		public int IndexOfCharFrom(char c, int i)
 		{
-			return wbBuffer.r(""+c, i);
+			return wbBuffer.IndexOf(""+c, i);
 		} //IndexOfCharFrom
 
 		public int LastIndexOf(string s)
 		{
-			return wbBuffer.o(s);
+			return wbBuffer.LastIndexOf(s);
 		} //LastIndexOf
 
 		public int LastIndexOfChar(char c)
 		{
-			return wbBuffer.o(""+c);
+			return wbBuffer.LastIndexOf(""+c);
 		} //LastIndexOfChar
 
 		public string ToUpperText()
@@ -153,9 +153,9 @@ internal class TextBuilder{
 
 		public void ReplaceFirst(string s1, string s2)
 		{
-			int i = wbBuffer.m(s1);
+			int i = wbBuffer.IndexOf(s1);
 
-			wbBuffer.x(i,i+s1.Length,s2);
+			wbBuffer.Replace(i,i+s1.Length,s2);
 		} //ReplaceFirst
 
 		public void SetLength(int i){

@@ -85,7 +85,7 @@ namespace SharePointConnector{
                     this.engine.DefineName(SpreadsheetHelpers.UnescapeXml(this.definedName), SpreadsheetHelpers.UnescapeXml(this.buffer.ToString()), true, this.definedNameSheetId);
                 }
                 this.capturing = false;
-                this.buffer.K(0);
+                this.buffer.SetLength(0);
             }
         }
         public string ResolveDefinedName(string name)

@@ -2800,9 +2800,9 @@ namespace SharePointConnector
                CellRange2 range = ranges.GetRange(i);
                output.Append(range.ToReference()).Append(' ');
             }
-            if (output.m() > 0)
+            if (output.Length() > 0)
             {
-               output.K(output.m() - 1);
+               output.SetLength(output.Length() - 1);
             }
             return output.ToString();
          }

@@ -267,10 +267,10 @@ namespace SharePointConnector
 			}
 			// Text collected before a child element starts belongs to the parent, so it is stashed
 			// in PendingText and restored when this child ends.
-			if (this.ValueText2.m() > 0)
+			if (this.ValueText2.Length() > 0)
 			{
 				this.PendingText = this.ValueText2.ToString();
-				this.ValueText2.K(0);
+				this.ValueText2.SetLength(0);
 				this.IsEmptyElement = false;
 			}
 			this.IsEmptyElement = isEmpty;
@@ -440,7 +440,7 @@ namespace SharePointConnector
 						this.FlushPending();
 					}
 					this.IsEmptyElement = false;
-					this.ValueText2.K(0);
+					this.ValueText2.SetLength(0);
 					this.PathSegments.Pop();
 					if (this.HasAttributePaths && this.AttributePaths.ContainsKey(text))
 					{
@@ -476,7 +476,7 @@ namespace SharePointConnector
 			{
 				// An opened path that has no text is a container and produces no value. If it does
 				// have text, it stops counting as opened and is written below like a leaf.
-				if (this.ValueText2.m() != 0)
+				if (this.ValueText2.Length() != 0)
 				{
 					this.OpenedPaths.Remove(text);
 				}
@@ -504,7 +504,7 @@ namespace SharePointConnector
 				this.Error = ex;
 			}
 			this.IsEmptyElement = false;
-			this.ValueText2.K(0);
+			this.ValueText2.SetLength(0);
 			// Restores the parent text that StartElement stashed, so text that continues after
 			// this child still counts toward the parent.
 			if (this.PendingText != null)

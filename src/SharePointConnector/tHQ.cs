@@ -278,7 +278,7 @@ namespace SharePointConnector {
                     this.definedNames.Add(info);
                 }
 
-                this.textBuffer.K(0);
+                this.textBuffer.SetLength(0);
             }
         }
 
@@ -459,7 +459,7 @@ namespace SharePointConnector {
             this.currentElement = name;
             if (name.Equals("si"))
             {
-                this.currentString.K(0);
+                this.currentString.SetLength(0);
                 this.runState = 0;
             }
             else if (name.Equals("rPh"))
@@ -472,7 +472,7 @@ namespace SharePointConnector {
             }
             else if (name.Equals("t"))
             {
-                this.currentText.K(0);
+                this.currentText.SetLength(0);
             }
 
             this.captureText = true;
@@ -950,7 +950,7 @@ namespace SharePointConnector {
                         this.pendingText = null;
                     }
 
-                    if (this.builder.m() != 0)
+                    if (this.builder.Length() != 0)
                     {
                         return this.builder.ToString();
                     }
