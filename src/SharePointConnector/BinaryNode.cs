@@ -27,7 +27,7 @@ namespace SharePointConnector
 			// value.
 			if (left == null || right == null)
 			{
-				Context.SetPendingError(new FormulaException(ErrorKind.D, "Argument is null."));
+				Context.SetPendingError(new FormulaException(ErrorKind.NullArgument, "Argument is null."));
 				return ErrorValue.Empty;
 			}
 			

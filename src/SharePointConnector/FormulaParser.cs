@@ -68,7 +68,7 @@ namespace SharePointConnector
                     // A parenthesis right after an operand, as in "A1(", has no meaning here
                     // because function calls are pushed on the function-name path instead.
                     if (this.HasState(4)) {
-                        return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.y, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                        return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperand, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                     }
                     operatorStack.Add(FormulaToken.OpenParen);
                     state = 1;
@@ -100,7 +100,7 @@ namespace SharePointConnector
                         // Rejects a close right after an operator, as in "(1+)", unless a function
                         // is on top, which covers an empty call.
                         if (this.HasState(2) && operatorStack.o() > 0 && !(operatorStack.w() is FunctionBase)) {
-                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.I, string.Concat("Unexpected closing parenthesis encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedClosingParenthesis, string.Concat("Unexpected closing parenthesis encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                         }
                         // Reduces every pending operator down to the open parenthesis or comma;
                         // CloseParen itself is never pushed.
@@ -125,7 +125,7 @@ namespace SharePointConnector
                         // Several comma-separated values inside parentheses are only valid as
                         // function arguments.
                         if (argumentCount > 1 && operatorStack.Count > 0 && !(operatorStack.w() is FunctionBase)) {
-                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.o, string.Concat("Missing function name. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.MissingFunctionName, string.Concat("Missing function name. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                         }
                         if (operatorStack.Count > 0 && operatorStack.w() is FunctionBase)
                         {
@@ -133,10 +133,10 @@ namespace SharePointConnector
                             // the open parenthesis of a call is never pushed.
                             FunctionBase function = (FunctionBase)Pop(operatorStack);
                             if (arguments.Length > function.MaxArgs()) {
-                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.g, string.Concat("Too much arguments. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.TooManyArguments, string.Concat("Too much arguments. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                             }
                             if (arguments.Length < function.MinArgs()) {
-                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.N, string.Concat("Missing arguments. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.MissingArguments, string.Concat("Missing arguments. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                             }
                             FunctionCallNode call;
                             operandStack.y(call = new FunctionCallNode(function, arguments, engine));
@@ -145,7 +145,7 @@ namespace SharePointConnector
                             // A plain parenthesis group needs its open parenthesis on top and
                             // exactly one inner value; "()" with no function fails here.
                             if (operatorStack.o() == 0 || (operatorStack.Count > 0 && !(operatorStack.w() is OpenParenToken) || arguments.Length == 0)) {
-                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.I, string.Concat("Unexpected closing parentheses. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedClosingParenthesis, string.Concat("Unexpected closing parentheses. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                             }
                             operatorStack.h(operatorStack.o() - 1);
                             operandStack.y(new ParenthesesNode(arguments[0], engine));
@@ -163,7 +163,7 @@ namespace SharePointConnector
                             }
                         }
                         if (this.HasState(2)) {
-                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.T, string.Concat("Unexpected comma encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedComma, string.Concat("Unexpected comma encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                         }
                         // Reducing first makes the comma finish the preceding argument expression
                         // before the separator is stacked.
@@ -176,7 +176,7 @@ namespace SharePointConnector
                         // Array constant: all its items are read here in a nested loop, so the
                         // main loop sees it as one operand.
                         if (this.HasState(4)) {
-                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.y, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperand, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                         }
                         int rowCount = 0;
                         int columnCount = 0;
@@ -187,14 +187,14 @@ namespace SharePointConnector
                         while (true)
                         {
                             if ((token = tokenizer.NextToken()) == null) {
-                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.em, string.Concat("Missing closing bracket for array constant. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.MalformedArrayConstant, string.Concat("Missing closing bracket for array constant. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                             }
                             FormulaToken sign;
                             // An optional leading sign is read with the unary-operator lookup;
                             // only a minus has effect, and only on numbers.
                             if ((sign = FormulaHelpers.FindToken(token, 1)) != null) {
                                 if ((token = tokenizer.NextToken()) == null) {
-                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.em, string.Concat("Missing closing bracket for array constant. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.MalformedArrayConstant, string.Concat("Missing closing bracket for array constant. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                                 }
                             }
                             ErrorValue errorValue;
@@ -212,20 +212,20 @@ namespace SharePointConnector
                             } else if (token.ToUpper().Equals("FALSE")) {
                                 operatorStack.y(false);
                             } else {
-                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.em, string.Concat("Invalid token encountered in array constant. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.MalformedArrayConstant, string.Concat("Invalid token encountered in array constant. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                             }
                             if (sign == OperatorToken.UnaryMinus) {
                                 Object value = this.Pop(operatorStack);
                                 // A minus before text, an error or a boolean inside an array
                                 // constant is rejected.
                                 if (!(value is double)) {
-                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.em, string.Concat("Invalid token encountered in array constant. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.MalformedArrayConstant, string.Concat("Invalid token encountered in array constant. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                                 }
                                 double negated = (double)value;
                                 operatorStack.y(negated * -1.0);
                             }
                             if ((token = tokenizer.NextToken()) == null) {
-                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.em, string.Concat("Invalid token encountered in array constant. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.MalformedArrayConstant, string.Concat("Invalid token encountered in array constant. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                             }
                             // A comma ends an item in the current row; a semicolon ends the row.
                             // Any other token is not checked here.
@@ -241,7 +241,7 @@ namespace SharePointConnector
                                     columnCount = itemCount;
                                 }
                                 else if (itemCount != columnCount) {
-                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.V, string.Concat("The number of items in the rows of the array constant are not consistent. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnevenArrayRows, string.Concat("The number of items in the rows of the array constant are not consistent. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                                 }
                                 itemCount = 0;
                             }
@@ -257,7 +257,7 @@ namespace SharePointConnector
                             columnCount = itemCount;
                         }
                         else if (itemCount != columnCount) {
-                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.V, string.Concat("The number of items in the rows of the array constant are not consistent. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnevenArrayRows, string.Concat("The number of items in the rows of the array constant are not consistent. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                         }
                         items = new Object[rowCount][];
                         // Pops from the last row and column backwards because the last item read
@@ -274,7 +274,7 @@ namespace SharePointConnector
                     else if (FormulaHelpers.IsNumberText(token)) {
                         // Two operands in a row, as in "1 2", are a syntax error.
                         if (this.HasState(4)) {
-                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.y, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperand, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                         }
                         double[] numberValue = new double[1];
                         SpreadsheetHelpers.TryParseDouble(token, numberValue);
@@ -283,7 +283,7 @@ namespace SharePointConnector
                     }
                     else if ((error = ErrorValue.Parse(token)) != null) {
                         if (this.HasState(4)) {
-                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.y, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperand, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                         }
                         operandStack.y(new ErrorNode(error, engine));
                         state = 4;
@@ -296,7 +296,7 @@ namespace SharePointConnector
                         {
                             if ((node = engine.FindNamedFormula(token, sheet)) != null) {
                                 if (this.HasState(4)) {
-                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.y, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperand, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                                 }
                                 operandStack.y(node);
                                 state = 4;
@@ -306,7 +306,7 @@ namespace SharePointConnector
                         if (FormulaHelpers.IsQuotedText(token))
                         {
                             if (this.HasState(4)) {
-                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.y, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperand, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                             }
                             // This path keeps the outer quotes, unlike the earlier quoted-text
                             // branch, which already catches quoted tokens first.
@@ -331,21 +331,21 @@ namespace SharePointConnector
                             // postfix operators.
                             if ((op = FormulaHelpers.FindToken(token, 2)) != null) {
                                 if (!this.HasState(4)) {
-                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.f, string.Concat("Unexpected operator encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperator, string.Concat("Unexpected operator encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                                 }
                                 this.PushOperator(op, true);
                                 state = 4;
                             }
                             else if ((op = FormulaHelpers.FindToken(token, 3)) != null) {
                                 if (!this.HasState(4)) {
-                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.f, string.Concat("Unexpected operator encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperator, string.Concat("Unexpected operator encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                                 }
                                 this.PushOperator(op, true);
                                 state = 2;
                             }
                             else if ((node = this.ParseRangeReference(token, sheet, row, column)) != null) {
                                 if (this.HasState(4)) {
-                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.y, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                    return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperand, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                                 }
                                 operandStack.y(node);
                                 state = 4;
@@ -357,7 +357,7 @@ namespace SharePointConnector
                                 op = functionToken = engine.GetMessenger().GetFunction(token);
                                 if (functionToken != null) {
                                     if (this.HasState(4)) {
-                                        return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.y, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                        return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperand, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                                     }
                                     string nextToken = tokenizer.NextToken();
                                     // A known function name only counts as a call when "(" follows
@@ -372,7 +372,7 @@ namespace SharePointConnector
                                     tokenizer.ClearToken();
                                     state = 4;
                                 }
-                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.f, string.Concat("Unexpected token encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperator, string.Concat("Unexpected token encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                             }
                         }
                     }
@@ -380,24 +380,24 @@ namespace SharePointConnector
             }
             // A formula that ends on an operator, as in "1+", is incomplete.
             if (this.HasState(2)) {
-                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.f, string.Concat("Unexpected operator encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperator, string.Concat("Unexpected operator encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
             }
             // Precedence 0 pops every remaining operator; an open parenthesis or function left
             // behind means an unclosed group.
             this.ReduceOperators(0);
             if (operatorStack.Count > 0) {
-                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.f, string.Concat("Unexpected operator encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperator, string.Concat("Unexpected operator encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
             }
             // Exactly one operand must remain; two or more mean values with no operator between
             // them.
             if (operandStack.Count > 1) {
-                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.y, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
+                return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperand, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
             }
             if (operandStack.Count > 0) {
                 node = (ExpressionNode)this.Pop(operandStack);
                 return node;
             }
-            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.R, "Unrecognized formula.", formula, diagnosticSink);
+            return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnrecognizedFormula, "Unrecognized formula.", formula, diagnosticSink);
         }
         /// <summary> Evaluates a given token to determine if it is a reference 
         /// to a single cell. </summary>
