@@ -32,8 +32,8 @@ using System;namespace SharePointConnector{
             long address;
             if ((colon = CellRange2.IndexOfColon(reference)) != -1)
             {
-                string start = StringHelper.f(reference, 0, colon);
-                end = StringHelper.f(reference, colon + 1);
+                string start = StringHelper.Substring(reference, 0, colon);
+                end = StringHelper.Substring(reference, colon + 1);
                 if (AttributeMatcher.IsNullOrEmpty(start) || AttributeMatcher.IsNullOrEmpty(end))
                 {
                     throw new EngineException(502, "Invalid cell name: " + reference + ".");

@@ -1730,7 +1730,7 @@ namespace SharePointConnector
 
             if ( op != CriteriaOperator.None )
             {
-                text = StringHelper.f ( text , op.GetSymbol ( ).Length );
+                text = StringHelper.Substring ( text , op.GetSymbol ( ).Length );
             }
 
             bool [ ] logical = new bool [ 1 ];
@@ -2016,7 +2016,7 @@ namespace SharePointConnector
             int index = name.IndexOf ( ":" );
             if ( index >= 0 )
             {
-                name = StringHelper.f ( name , index + 1 );
+                name = StringHelper.Substring ( name , index + 1 );
             }
 
             SetFlag ( name , flag );
@@ -2027,7 +2027,7 @@ namespace SharePointConnector
             int index = name.IndexOf ( ":" );
             if ( index >= 0 )
             {
-                name = StringHelper.f ( name , index + 1 );
+                name = StringHelper.Substring ( name , index + 1 );
             }
 
             ClearFlag ( name , flag );

@@ -10,7 +10,7 @@ namespace SharePointConnector
 		{
 			if (p_path.EndsWith("/") || p_path.EndsWith("\\"))
 			{
-				return StringHelper.f(p_path, 0, p_path.Length - 1);
+				return StringHelper.Substring(p_path, 0, p_path.Length - 1);
 			}
 
 			return p_path;

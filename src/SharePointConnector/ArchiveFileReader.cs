@@ -152,8 +152,8 @@ namespace SharePointConnector
 			AttributeMatcher.gp(path);
 			// Finds the first folder under the temp root that holds the file, so the whole
 			// extracted tree is removed.
-			string relative = StringHelper.f(path, AttributeMatcher.D().Length);
-			string topFolder = relative.Contains(ConfigFile.e()) ? StringHelper.f(relative, 0, relative.IndexOf(ConfigFile.e())) : relative;
+			string relative = StringHelper.Substring(path, AttributeMatcher.D().Length);
+			string topFolder = relative.Contains(ConfigFile.e()) ? StringHelper.Substring(relative, 0, relative.IndexOf(ConfigFile.e())) : relative;
 			if (!AttributeMatcher.IsNullOrEmpty(topFolder))
 			{
 				string folder = AttributeMatcher.h(AttributeMatcher.D(), topFolder);

@@ -107,7 +107,7 @@ namespace SharePointConnector
 		{
 			if (entry.StartsWith(this.PathSeparator))
 			{
-				entry = StringHelper.f(entry, 1);
+				entry = StringHelper.Substring(entry, 1);
 			}
 			if (this.IsRemote)
 			{

@@ -118,7 +118,7 @@ namespace SharePointConnector
 					// any namespace prefix removed, e.g. "d:Title" becomes "Title".
 					if (ValueText2.Length() > 0 && CurrentPath.y() == Writer.D().Length)
 					{
-						CurrentNode.y(CurrentPath.ToString(), c.IndexOf(':') > 0 ? StringHelper.f(c, c.IndexOf(':') + 1) : c);
+						CurrentNode.y(CurrentPath.ToString(), c.IndexOf(':') > 0 ? StringHelper.Substring(c, c.IndexOf(':') + 1) : c);
 					}
 					if (!e || AttributeMatcher.IsNullOrEmpty(base.PendingText))
 					{

@@ -251,7 +251,7 @@ namespace SharePointConnector
 			if (connectionProperty.EndsWith("/"))
 			{
 				// Only one trailing slash is removed; "a//" becomes "a/".
-				return StringHelper.f(connectionProperty, 0, connectionProperty.Length - 1);
+				return StringHelper.Substring(connectionProperty, 0, connectionProperty.Length - 1);
 			}
 			return connectionProperty;
 		}

@@ -404,14 +404,14 @@ namespace SharePointConnector
             // A trailing "?" with nothing after it is left as part of the path.
             if (queryIndex != -1 && queryIndex + 1 < path.Length)
             {
-                query = AwsRegionMapper.CanonicalizeQuery(StringHelper.f(path, queryIndex + 1));
-                path = StringHelper.f(path, 0, queryIndex);
+                query = AwsRegionMapper.CanonicalizeQuery(StringHelper.Substring(path, queryIndex + 1));
+                path = StringHelper.Substring(path, 0, queryIndex);
             }
             // A leading slash is stripped here and added back below, so the path always starts
             // with exactly one "/".
             if (path.IndexOf('/') == 0)
             {
-                path = StringHelper.f(path, 1);
+                path = StringHelper.Substring(path, 1);
             }
             sb.Append("/").Append(path).Append("\n");
             sb.Append(query).Append("\n");
@@ -521,8 +521,8 @@ namespace SharePointConnector
             {
                 if (pair.IndexOf('=') > 0)
                 {
-                    string name = StringHelper.f(pair, 0, pair.IndexOf('='));
-                    string value = AttributeMatcher.Ny(AttributeMatcher.Dl(StringHelper.f(pair, pair.IndexOf('=') + 1)), true);
+                    string name = StringHelper.Substring(pair, 0, pair.IndexOf('='));
+                    string value = AttributeMatcher.Ny(AttributeMatcher.Dl(StringHelper.Substring(pair, pair.IndexOf('=') + 1)), true);
                     i = 0;
                     for (; i < sorted.D(); i++)
                     {
@@ -614,7 +614,7 @@ namespace SharePointConnector
                 // The host is split on dots after the scheme. "dynamodb.us-east-1.amazonaws.com"
                 // gives service "dynamodb" and region "us-east-1". With a ".com.cn" suffix,
                 // amazonaws is third from the end instead.
-                string hostPart = StringHelper.f(url, offset);
+                string hostPart = StringHelper.Substring(url, offset);
                 int hostEnd = hostPart.IndexOfAny(new char[] { '/', '?' });
                 string[] parts = AttributeMatcher.Split(hostEnd == -1 ? hostPart : hostPart.Substring(0, hostEnd), ".");
                 if (parts.Length < 4)

@@ -24,7 +24,7 @@ namespace SharePointConnector
 				throw new ProviderException("Could not find Azure file share!");
 			}
 			// Resource path will be the portion of the string after the share name
-			String resourcePath = AttributeMatcher.DQ(StringHelper.f(commandPath, fileShareName.Length), '/');
+			String resourcePath = AttributeMatcher.DQ(StringHelper.Substring(commandPath, fileShareName.Length), '/');
 
 			if (AttributeMatcher.IsNullOrEmpty(resourcePath))
 			{
@@ -45,7 +45,7 @@ namespace SharePointConnector
 				throw new ProviderException("Could not find Azure file share!");
 			}
 			// Resource path will be the portion of the string after the share name
-			String resourcePath = AttributeMatcher.DQ(StringHelper.f(commandPath, fileShareName.Length), '/');
+			String resourcePath = AttributeMatcher.DQ(StringHelper.Substring(commandPath, fileShareName.Length), '/');
 
 			api.J(fileShareName);
 

@@ -43,7 +43,7 @@ AuthValidator.q(sharedAccessSignature, "AzureSharedAccessSignature");
 // A leading "?" is stripped so the signature can be appended after either "?" or "&" without
 // doubling it.
 if(sharedAccessSignature.StartsWith("?")) {
-sharedAccessSignature = StringHelper.f(sharedAccessSignature, 1);
+sharedAccessSignature = StringHelper.Substring(sharedAccessSignature, 1);
 }
 // Joins onto an existing query string with "&", otherwise starts one with "?".
 if(AttributeMatcher.Ia(url, "?", true)) {
@@ -127,7 +127,7 @@ AppendHeader(buffer, canonicalHeaders.Current.Name, canonicalHeaders.Current.Val
 String path = new UriParts(url).GetLocalPath();
 // The leading slash is dropped so the path is not doubled after "/account/".
 if(!AttributeMatcher.IsNullOrEmpty(path) && path.StartsWith("/")) {
-path = StringHelper.f(path, 1);
+path = StringHelper.Substring(path, 1);
 }
 buffer.Append("/").Append(account);
 if(!AttributeMatcher.IsNullOrEmpty(path)) {
@@ -155,7 +155,7 @@ return parameters;
 }
 int queryStart = url.IndexOf('?');
 if(queryStart > -1) {
-url = StringHelper.f(url, queryStart + 1);
+url = StringHelper.Substring(url, queryStart + 1);
 foreach (String pair in AttributeMatcher.Split(url, true, '&')) {
 if(pair.IndexOf('=') > -1) {
 String[] parts = AttributeMatcher.Split(pair, true, '=');

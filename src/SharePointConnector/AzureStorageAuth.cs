@@ -44,7 +44,7 @@ namespace SharePointConnector
 				string signature = Connection.GetConnectionProperty("SharedAccessSignature");
 				if (signature.StartsWith("?"))
 				{
-					signature = StringHelper.f(signature, 1);
+					signature = StringHelper.Substring(signature, 1);
 				}
 				Parameters.cB("SharedAccessSignature", signature);
 			}

@@ -53,8 +53,8 @@ namespace SharePointConnector
 
       if ((colon = FindColon(text)) != -1)
       {
-        var first = StringHelper.f(text, 0, colon);
-        var second = StringHelper.f(text, colon + 1);
+        var first = StringHelper.Substring(text, 0, colon);
+        var second = StringHelper.Substring(text, colon + 1);
         reference = ExcelHelper.ParseCellReference(first);
         var firstColumn = (int)reference;
         // ParseCellReference packs the column in the low 32 bits and the row in the high 32 bits.

@@ -448,8 +448,8 @@ namespace SharePointConnector
 			{
 				string[] values = AttributeMatcher.Split(credsToken, true, ';');
 				foreach(var v in values){
-					string aKey = StringHelper.f(v, 0, v.IndexOf('='));
-					string aValue = StringHelper.f(v, v.IndexOf('=') + 1);
+					string aKey = StringHelper.Substring(v, 0, v.IndexOf('='));
+					string aValue = StringHelper.Substring(v, v.IndexOf('=') + 1);
 					if (AttributeMatcher.EqualsIgnoreCase(aKey, "_refreshToken"))
 					{
 						return aValue;

@@ -29,10 +29,10 @@ namespace SharePointConnector
 			}
 			else
 			{
-				_name = StringHelper.f(text, 0, i).Trim();
+				_name = StringHelper.Substring(text, 0, i).Trim();
 				// A trailing '=' leaves the value as an empty string.
 				if (i < text.Length - 1)
-					_value = StringHelper.f(text, i + 1).Trim();
+					_value = StringHelper.Substring(text, i + 1).Trim();
 
 
 				// Make sure we remove extra quotes or we don't get proper
@@ -45,7 +45,7 @@ namespace SharePointConnector
 					int n = _value.Length;
 					if (_value[n - 1] == '\"')
 						n -= 1;
-					_value = StringHelper.f(_value, 1, n);
+					_value = StringHelper.Substring(_value, 1, n);
 
 					if (resolve_escapes)
 					{
@@ -86,9 +86,9 @@ namespace SharePointConnector
 
 				if (j != i)
 				{
-					_idx = StringHelper.f(_name, i + 1, j).Trim();
+					_idx = StringHelper.Substring(_name, i + 1, j).Trim();
 				}
-				_name = StringHelper.f(_name, 0, i) + (j == _name.Length?"":StringHelper.f(_name, j + 1));
+				_name = StringHelper.Substring(_name, 0, i) + (j == _name.Length?"":StringHelper.Substring(_name, j + 1));
 			}
 		}
 
@@ -150,7 +150,7 @@ namespace SharePointConnector
 			{
 				// A "0x" prefix is read as hexadecimal; any parse failure throws code 202.
 				if (l.StartsWith("0x"))
-					return (int)AttributeMatcher.yg(StringHelper.f(l, 2));
+					return (int)AttributeMatcher.yg(StringHelper.Substring(l, 2));
 				else
 					return System.Int32.Parse(l);
 			}

@@ -137,8 +137,8 @@ namespace SharePointConnector
 			{
 				int pos = p_remote_path.LastIndexOf("/");
 
-				path = StringHelper.f(p_remote_path, 0, pos);
-				file = pos + 1 == p_remote_path.Length ? "" : StringHelper.f(p_remote_path, pos + 1);
+				path = StringHelper.Substring(p_remote_path, 0, pos);
+				file = pos + 1 == p_remote_path.Length ? "" : StringHelper.Substring(p_remote_path, pos + 1);
 			}
 
 			if (!path.StartsWith("/"))
@@ -442,7 +442,7 @@ namespace SharePointConnector
 		public static String StripTrailingSlash(String p_path)
 		{
 			if (p_path.EndsWith("/"))
-				return StringHelper.f(p_path, 0, p_path.Length - 1);
+				return StringHelper.Substring(p_path, 0, p_path.Length - 1);
 			return p_path;
 		}
 	}

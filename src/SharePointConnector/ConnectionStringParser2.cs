@@ -97,7 +97,7 @@ internal class ConnectionStringParser2
 		if (url != null)
 		{
             properties.MI("url", url);
-			path = StringHelper.f(path, url.Length + 1);
+			path = StringHelper.Substring(path, url.Length + 1);
 		}
 		string remotePath = null;
 		string remoteFile = null;
@@ -125,8 +125,8 @@ internal class ConnectionStringParser2
 		}
 		else
 		{
-			remotePath = StringHelper.f(path, 0, slashIndex + 1);
-			remoteFile = StringHelper.f(path, slashIndex + 1);
+			remotePath = StringHelper.Substring(path, 0, slashIndex + 1);
+			remoteFile = StringHelper.Substring(path, slashIndex + 1);
 		}
 		if (remotePath != null)
 		{
@@ -144,7 +144,7 @@ internal class ConnectionStringParser2
 		try
 		{
 			// The scheme is optional; without "://" the whole string is treated as path and query.
-			string text = connectionString.Contains("://") ? StringHelper.f(connectionString, connectionString.IndexOf("://") + 3) : connectionString;
+			string text = connectionString.Contains("://") ? StringHelper.Substring(connectionString, connectionString.IndexOf("://") + 3) : connectionString;
 			string[] parts = AttributeMatcher.Split(text, true, "?");
 			if (parts.Length != 0)
 			{
@@ -436,7 +436,7 @@ internal class ConnectionStringParser2
 			basePath = StoragePathHelper.GetWithTrailingSlash(basePath);
 		}
 		string uri = node.GetUri();
-		string relative = basePath.Length <= uri.Length ? StringHelper.f(uri, basePath.Length) : "";
+		string relative = basePath.Length <= uri.Length ? StringHelper.Substring(uri, basePath.Length) : "";
 		// When the uri is the base itself, the file name is measured instead, giving depth 0.
 		if (relative.Length == 0)
 		{

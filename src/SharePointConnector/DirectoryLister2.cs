@@ -216,7 +216,7 @@ namespace SharePointConnector
 						if (pastEnd || entryName.StartsWith(prefix.ToString()))
 						{
 							string entryUri = this.CombinePath(basePath, entryName);
-							int entryDepth = Math.Max(0, depth + AttributeMatcher.Split(StringHelper.f(entryName, prefix.Length()), true, ConfigFile.e()).Length - 1);
+							int entryDepth = Math.Max(0, depth + AttributeMatcher.Split(StringHelper.Substring(entryName, prefix.Length()), true, ConfigFile.e()).Length - 1);
 							if (this.maxDepth < 0 || entryDepth <= this.maxDepth)
 							{
 								ArchiveTraverser.ArchiveType entryType = ArchiveTraverser.GetArchiveType(entryName);

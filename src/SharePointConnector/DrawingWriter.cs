@@ -96,12 +96,12 @@ namespace SharePointConnector
                 string text = this.relationships.GetTargetAt(i, 9);
                 if (!AttributeMatcher.IsNullOrEmpty(text))
                 {
-                    text = "xl/charts" + StringHelper.f(text, text.LastIndexOf("/"));
+                    text = "xl/charts" + StringHelper.Substring(text, text.LastIndexOf("/"));
                     if (zip.ContainsEntry(text))
                     {
                         ChartPart chart = new ChartPart(engine);
                         chart.Initialize(zip.CreateEntryWriter(text));
-                        chart.SetLabel(StringHelper.f(text, text.LastIndexOf("/") + 1));
+                        chart.SetLabel(StringHelper.Substring(text, text.LastIndexOf("/") + 1));
                         chart.SetReference(this.relationships.GetIdAt(i));
                         this.charts.Add(chart);
                     }
@@ -111,7 +111,7 @@ namespace SharePointConnector
                     string text2 = this.relationships.GetTargetAt(i, 10);
                     if (!AttributeMatcher.IsNullOrEmpty(text2))
                     {
-                        text2 = "xl/media/" + StringHelper.f(text2, text2.LastIndexOf("/") + 1);
+                        text2 = "xl/media/" + StringHelper.Substring(text2, text2.LastIndexOf("/") + 1);
                         this.worksheet.GetWorkbook().GetExternalLinks().AddImage(zip, text2);
                     }
                 }

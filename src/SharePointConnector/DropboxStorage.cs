@@ -154,7 +154,7 @@ namespace SharePointConnector
                 if (!path.StartsWith("/"))
                     path = "/" + path;
                 if (path.EndsWith("/"))
-                    path = StringHelper.f(path, 0, path.Length - 1);
+                    path = StringHelper.Substring(path, 0, path.Length - 1);
             }
             return path;
         }

@@ -34,7 +34,7 @@ namespace SharePointConnector {
         /// </summary>
         public void AddImage(ZipArchiveWriter archive, string path) {
             // Strip path
-            string name = StringHelper.f(path, path.LastIndexOf("/") + 1);
+            string name = StringHelper.Substring(path, path.LastIndexOf("/") + 1);
 
             if (Contains(name)) {
                 return;

@@ -567,7 +567,7 @@ namespace SharePointConnector {
                 if (!AttributeMatcher.IsNullOrEmpty(obj.Get("chunk_size", 0))) {
                     if (this.url.Contains("stream_position=")) {
                         int start = this.url.IndexOf("stream_position=") + "stream_position=".Length;
-                        long position = long.Parse(StringHelper.f(this.url, start));
+                        long position = long.Parse(StringHelper.Substring(this.url, start));
                         this.url = AttributeMatcher.Replace(this.url, "stream_position=" + position, "stream_position=" + obj.Get("next_stream_position", 0));
                     } else {
                         this.url = this.url + "&stream_position=" + obj.Get("next_stream_position", 0);
@@ -579,7 +579,7 @@ namespace SharePointConnector {
                     if (this.url.Contains("offset=")) {
                         int start = this.url.IndexOf("offset=");
                         start = start + 7;
-                        int offset = int.Parse(StringHelper.f(this.url, start));
+                        int offset = int.Parse(StringHelper.Substring(this.url, start));
                         this.url = AttributeMatcher.Replace(this.url, "offset=" + offset, "offset=" + (offset + Math.Max(this.rowCount, 30)));
                     } else {
                         this.url = this.url + "&offset=" + (this.rowCount + this.resultsSoFar);
@@ -589,7 +589,7 @@ namespace SharePointConnector {
                     }
                 } else if (!AttributeMatcher.IsNullOrEmpty(nextMarker)) {
                     if (this.url.Contains("&marker=")) {
-                        string marker = StringHelper.f(this.url, this.url.IndexOf("&marker=") + 8);
+                        string marker = StringHelper.Substring(this.url, this.url.IndexOf("&marker=") + 8);
                         this.url = AttributeMatcher.Replace(this.url, "&marker=" + marker, "&marker=" + nextMarker);
                     } else {
                         this.url = this.url + "&marker=" + nextMarker;

@@ -349,8 +349,8 @@ namespace SharePointConnector
       // "'My Sheet'!$A$1".
       if ((position = name.IndexOf('#')) > -1)
       {
-        sheet = StringHelper.f(name, 0, position);
-        range = StringHelper.f(name, position + 1);
+        sheet = StringHelper.Substring(name, 0, position);
+        range = StringHelper.Substring(name, position + 1);
       }
       else
       {
@@ -363,9 +363,9 @@ namespace SharePointConnector
           // The '!' must come after the first character, and '$' signs are removed, giving "A1".
           if (position > 0)
           {
-            sheet = StringHelper.f(reference, 0, position);
+            sheet = StringHelper.Substring(reference, 0, position);
             sheet = SheetUtils.UnquoteSheetName(sheet);
-            range = AttributeMatcher.Replace(StringHelper.f(reference, position + 1), "$", "");
+            range = AttributeMatcher.Replace(StringHelper.Substring(reference, position + 1), "$", "");
           }
         }
       }

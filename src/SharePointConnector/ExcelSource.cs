@@ -79,7 +79,7 @@ int c = a.LastIndexOf('.');
 // index 15 and the dot.
 if (b < c && b > 0 && b + 6 < a.Length)
 {
-return int.Parse(StringHelper.f(a,b + 6,c));
+return int.Parse(StringHelper.Substring(a,b + 6,c));
 }
 return -1;
 }
@@ -527,7 +527,7 @@ public void ReadStartElement(string a,string b,string c,bool d)
 int e = b.IndexOf(":");
 if (e >= 0)
 {
-b = StringHelper.f(b,e + 1);
+b = StringHelper.Substring(b,e + 1);
 }
 if (b.Equals("table"))
 {

@@ -91,7 +91,7 @@ namespace SharePointConnector {
 				d = c.IndexOf("!");
 			}
 			if (d != -1) {
-				c = StringHelper.f(c, 0, d);
+				c = StringHelper.Substring(c, 0, d);
 			}
 			return c;
 		}

@@ -97,7 +97,7 @@ namespace SharePointConnector
 				if (path[0] != '/')
 					path = "/" + path;
 				if (path[path.Length - 1] == '/')
-                    path = StringHelper.f(path, 0, (path.Length - 1));
+                    path = StringHelper.Substring(path, 0, (path.Length - 1));
 			}
 			// The root is sent as an empty string, not "/", as Dropbox expects for the root
 			// folder.
@@ -106,7 +106,7 @@ namespace SharePointConnector
         private static string StripLeadingSlash(string path)
 		{
             if (path.StartsWith("/"))
-                path = StringHelper.f(path,1);
+                path = StringHelper.Substring(path,1);
 			return path;
 		}
 

@@ -96,7 +96,7 @@ namespace SharePointConnector
 			for (int i = 0; i < ampmMarkers.Length; i++)
 			{
 				System.String fs = ampmMarkers[i];
-				if (position < text.Length && StringHelper.f(text, position).StartsWith(fs))
+				if (position < text.Length && StringHelper.Substring(text, position).StartsWith(fs))
 				{
 					return new Token(3, fs);
 				}
@@ -104,7 +104,7 @@ namespace SharePointConnector
 			for (int i = 0; i < exponentMarkers.Length; i++)
 			{
 				System.String fs = exponentMarkers[i];
-				if (position < text.Length && StringHelper.f(text, position).StartsWith(fs))
+				if (position < text.Length && StringHelper.Substring(text, position).StartsWith(fs))
 				{
 					return new Token(3, fs);
 				}

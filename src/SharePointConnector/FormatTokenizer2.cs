@@ -56,11 +56,11 @@ namespace SharePointConnector {
             // the longest match wins.
             for (int i = 0; i < FormatTokenizer2.MeridiemMarkers.Length; i++) {
                 string marker = FormatTokenizer2.MeridiemMarkers[i];
-                if (position < text.Length && StringHelper.f(text, position).StartsWith(marker)) return new FormatToken(3, marker);
+                if (position < text.Length && StringHelper.Substring(text, position).StartsWith(marker)) return new FormatToken(3, marker);
             }
             for (int j = 0; j < FormatTokenizer2.ExponentMarkers.Length; j++) {
                 string marker = FormatTokenizer2.ExponentMarkers[j];
-                if (position < text.Length && StringHelper.f(text, position).StartsWith(marker)) return new FormatToken(3, marker);
+                if (position < text.Length && StringHelper.Substring(text, position).StartsWith(marker)) return new FormatToken(3, marker);
             }
             return FormatToken.Empty;
         }

@@ -86,7 +86,7 @@ namespace SharePointConnector
                         TextLiteral textLiteral;
                         // Strips the outer quotes and turns each doubled quote into one, so "say
                         // ""hi""" becomes say "hi".
-                        operandStack.Add(textLiteral = new TextLiteral(StringHelper.f(token, 1, token.Length - 1).Replace("\"\"", "\""), engine));
+                        operandStack.Add(textLiteral = new TextLiteral(StringHelper.Substring(token, 1, token.Length - 1).Replace("\"\"", "\""), engine));
                         state = 4;
                         continue;
                     } 
@@ -204,7 +204,7 @@ namespace SharePointConnector
                                 operatorStack.y(number[0]);
                             }
                             else if (FormulaHelpers.IsQuotedText(token)) {
-                                operatorStack.y(StringHelper.f(token, 1, token.Length - 1).Replace("\"\"", "\""));
+                                operatorStack.y(StringHelper.Substring(token, 1, token.Length - 1).Replace("\"\"", "\""));
                             } else if ((errorValue = ErrorValue.Parse(token)) != null) {
                                 operatorStack.y(errorValue);
                             } else if (token.ToUpper().Equals("TRUE")) {
@@ -428,9 +428,9 @@ namespace SharePointConnector
             position = 0;
             string sheetName = null;
             if ((position = token.IndexOf('!')) > -1) {
-                sheetName = StringHelper.f(token, 0, position);
+                sheetName = StringHelper.Substring(token, 0, position);
                 // A token ending in "!" leaves an empty address and is rejected below.
-                token = position + 1 < token.Length ? StringHelper.f(token, position + 1) : "";
+                token = position + 1 < token.Length ? StringHelper.Substring(token, position + 1) : "";
             }
             if (token.Length <= 0) {
                 return null;
@@ -451,7 +451,7 @@ namespace SharePointConnector
                 while (position < token.Length && FormulaHelpers.IsLetterChar(token[position])) {
                     position ++;
                 }
-                columnText = StringHelper.f(token, start, position);
+                columnText = StringHelper.Substring(token, start, position);
                 // Clears the flag so a "$" before the row is read as that row's own marker, not as
                 // a second column marker.
                 absolute = false;
@@ -477,7 +477,7 @@ namespace SharePointConnector
                 while (position < token.Length && FormulaHelpers.IsDigitChar(token[position])) {
                     position ++;
                 }
-                rowText = StringHelper.f(token, start, position);
+                rowText = StringHelper.Substring(token, start, position);
             }
             // Any trailing character makes the whole token not a reference.
             if (position != token.Length) {
@@ -559,8 +559,8 @@ namespace SharePointConnector
             position = 0;
             string sheetName = null;
             if ((position = token.IndexOf('!')) > -1) {
-                sheetName = StringHelper.f(token, 0, position);
-                token = position + 1 < token.Length ? StringHelper.f(token, position + 1) : "";
+                sheetName = StringHelper.Substring(token, 0, position);
+                token = position + 1 < token.Length ? StringHelper.Substring(token, position + 1) : "";
             }
             if (token.Length <= 0) {
                 return null;
@@ -591,7 +591,7 @@ namespace SharePointConnector
                         position ++;
                     }
                 }
-                rowText = StringHelper.f(token, start, position);
+                rowText = StringHelper.Substring(token, start, position);
                 if (position < token.Length && token[position] == ']' && inBracket)
                 {
                     position ++;
@@ -623,7 +623,7 @@ namespace SharePointConnector
                         position ++;
                     }
                 }
-                columnText = StringHelper.f(token, start, position);
+                columnText = StringHelper.Substring(token, start, position);
                 if (position < token.Length && token[position] == ']' && inBracket)
                 {
                     position ++;
@@ -726,8 +726,8 @@ namespace SharePointConnector
                 return this.ParseR1C1Reference(token, false);
             }
             // Only the first colon splits the token; spaces around each part are trimmed.
-            string first = StringHelper.f(token, 0, colon).Trim();
-            string second = StringHelper.f(token, colon + 1).Trim();
+            string first = StringHelper.Substring(token, 0, colon).Trim();
+            string second = StringHelper.Substring(token, colon + 1).Trim();
             if (first.Length <= 0 || second.Length <= 0) {
                 return null;
             }

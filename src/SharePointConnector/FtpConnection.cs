@@ -181,7 +181,7 @@ namespace SharePointConnector
 			{
 				string fullPath = file.GetUri ();
 				// Parent folders are created first; a path with no slash has the root as parent.
-				this.CreateDirectories(StringHelper.f(fullPath, 0, Math.Max(0, fullPath.LastIndexOf ("/"))));
+				this.CreateDirectories(StringHelper.Substring(fullPath, 0, Math.Max(0, fullPath.LastIndexOf ("/"))));
                 this.connection.SetRemoteFile(GetAbsolutePath(file));
 				this.connection.SetDownloadTarget(content);
 				this.connection.Upload();
@@ -242,10 +242,10 @@ namespace SharePointConnector
 			{	
 				file = this.ResolvePath(file);
 				int index = file.LastIndexOf ("/");
-				RequestDescriptor fi = new RequestDescriptor(StorageKind.FTP, StringHelper.f(file, 0, index));
+				RequestDescriptor fi = new RequestDescriptor(StorageKind.FTP, StringHelper.Substring(file, 0, index));
 				this.connection.SetRemoteFile("");
 				FilteredFileList flist = this.ListFiles(fi, true);
-				string fn = StringHelper.f(file, index+1);
+				string fn = StringHelper.Substring(file, index+1);
 				// An empty name means the path ends in "/", which is taken as existing.
 				if (AttributeMatcher.IsNullOrEmpty(fn))
 				{
@@ -304,7 +304,7 @@ namespace SharePointConnector
 			// Walks up one level per pass, issuing a listing each time, until an existing folder
 			// is found; returns "" if none exists.
 			do{
-				path = StringHelper.f (path,0,pathIndex);
+				path = StringHelper.Substring (path,0,pathIndex);
 				if (this.Exists(AttributeMatcher.IsNullOrEmpty(path)?"/":path))
 					return path;
 				k = path.LastIndexOf("/");

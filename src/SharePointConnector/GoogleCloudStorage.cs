@@ -104,7 +104,7 @@ namespace SharePointConnector {
 						// Only file entries are rewritten. Each object is copied by its full name,
 						// so folder placeholders are not needed.
 						if (item.IsCachingEnabled()) {
-							string relativePath = StringHelper.f(item.GetUri(), sourcePath.Length);
+							string relativePath = StringHelper.Substring(item.GetUri(), sourcePath.Length);
 							string targetPath = AttributeMatcher.Ie(targetFolder + relativePath, "\\/+", "/");
 							RewriteObject(item, new RequestDescriptor(StorageKind.GoogleCloudStorage, targetPath, item.GetFileName(), true));
 						}
@@ -206,7 +206,7 @@ namespace SharePointConnector {
 				// A name ending in "/" is a zero-byte folder placeholder, and it is treated as a
 				// folder.
 				bool isFile = ! name.EndsWith("/");
-				string fileName = slash != -1 ? StringHelper.f(name, slash + 1) : name;
+				string fileName = slash != -1 ? StringHelper.Substring(name, slash + 1) : name;
 				// -1 stands for a timestamp the API did not return.
 				long updated = ! AttributeMatcher.IsNullOrEmpty(values.jlu("updated")) ? DateTimeValue2.G(values.jlu("updated")).jv() : -1;
 				long created = ! AttributeMatcher.IsNullOrEmpty(values.jlu("timeCreated")) ? DateTimeValue2.G(values.jlu("timeCreated")).jv() : -1;

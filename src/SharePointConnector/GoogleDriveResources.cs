@@ -238,10 +238,10 @@ namespace SharePointConnector {
 		/// </summary>
 		private string GetParentPath(string path) {
 			if (path.EndsWith("/")) {
-				path = StringHelper.f(path, 0, path.Length - 1);
+				path = StringHelper.Substring(path, 0, path.Length - 1);
 			}
 			if (path.Contains("/")) {
-				path = StringHelper.f(path, 0, path.LastIndexOf("/"));
+				path = StringHelper.Substring(path, 0, path.LastIndexOf("/"));
 			} else {
 				path = "";
 			}
@@ -252,10 +252,10 @@ namespace SharePointConnector {
 		/// </summary>
 		private string TrimSlashes(string path) {
 			if (path.EndsWith("/")) {
-				path = StringHelper.f(path, 0, path.Length - 1);
+				path = StringHelper.Substring(path, 0, path.Length - 1);
 			}
 			if (path.StartsWith("/")) {
-				path = StringHelper.f(path, 1);
+				path = StringHelper.Substring(path, 1);
 			}
 			return path;
 		}

@@ -171,7 +171,7 @@ namespace SharePointConnector {
 				string part = parts.v(index);
 				// Each response part's JSON starts at its first "{". The first error found is
 				// thrown, and copies in earlier parts remain.
-				string json = StringHelper.f(part, part.IndexOf("{"));
+				string json = StringHelper.Substring(part, part.IndexOf("{"));
 				JsonParser reader = new JsonParser();
 				reader.L(true);
 				reader.SetText(json);

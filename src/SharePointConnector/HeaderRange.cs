@@ -131,7 +131,7 @@ namespace SharePointConnector {
 			if (!text.StartsWith("R")) {
 				throw ExcelMessages.CreateException("ExcelException", "Sheet is invalid: {0}", reference);
 			}
-			text = StringHelper.f(text, 1);
+			text = StringHelper.Substring(text, 1);
 			int num2 = AttributeMatcher.ParseInt(text, -1);
 			if (num2 == -1) {
 				throw ExcelMessages.CreateException("ExcelException", "Sheet is invalid: {0}", reference);

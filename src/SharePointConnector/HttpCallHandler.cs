@@ -226,10 +226,10 @@ namespace SharePointConnector
 				{
 					// The 8 skips the text "charset="; for "text/xml; charset=utf-8; x" the result
 					// is "utf-8".
-					string cCharset = StringHelper.f(value, value.ToLower().IndexOf("charset") + 8 /*charset=*/);
+					string cCharset = StringHelper.Substring(value, value.ToLower().IndexOf("charset") + 8 /*charset=*/);
 					if (cCharset.Contains(";"))
 					{
-						cCharset = StringHelper.f(cCharset, 0, cCharset.IndexOf(";"));
+						cCharset = StringHelper.Substring(cCharset, 0, cCharset.IndexOf(";"));
 					}
 					// windows-31j is mapped to shift_jis before the decoder is built.
 					if (AttributeMatcher.EqualsIgnoreCase(cCharset, "windows-31j"))

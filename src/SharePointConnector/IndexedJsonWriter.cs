@@ -35,8 +35,8 @@ namespace SharePointConnector
 					int f = d.IndexOf('@');
 					if (f > 0)
 					{
-						e = StringHelper.f(d, f);
-						d = StringHelper.f(d, 0, f);
+						e = StringHelper.Substring(d, f);
+						d = StringHelper.Substring(d, 0, f);
 					}
 					// A path ending in "]" means values must also be tried with the current
 					// position appended as "[n]".
@@ -59,7 +59,7 @@ namespace SharePointConnector
 							// "a/b[0]/c" elsewhere maps "a/b" to "a/b".
 							if (d.EndsWith("[0]"))
 							{
-								d = StringHelper.f(d, 0, d.Length - 3);
+								d = StringHelper.Substring(d, 0, d.Length - 3);
 							}
 							this.IndexRemap.MI(g + e, d + e);
 						}
@@ -225,7 +225,7 @@ namespace SharePointConnector
 			if (HasTrailingIndex)
 			{
 				string e = string.Concat(new object[]{
-					StringHelper.f(a, 0, a.LastIndexOf('@')),
+					StringHelper.Substring(a, 0, a.LastIndexOf('@')),
 					"[",
 					this.PathSegments.CurrentCount(),
 					"]@",

@@ -143,7 +143,7 @@ internal class IniFile
 			// example "[Main]" opens section "Main", stored under "main".
 			if (g.StartsWith("[") && g.EndsWith("]"))
 			{
-				string h = StringHelper.f(g, 1, g.Length - 1);
+				string h = StringHelper.Substring(g, 1, g.Length - 1);
 				e = new IniSection(h);
 				// A repeated header overwrites the index entry, so lookups reach only the last
 				// section with that name, while GetSectionNames still lists both.
@@ -174,7 +174,7 @@ internal class IniFile
 
 		if (a.Length > 1 && (a.StartsWith("\"") && a.EndsWith("\"") || a.StartsWith("'") && a.EndsWith("'")))
 		{
-			a = StringHelper.f(a, 1, a.Length - 1);
+			a = StringHelper.Substring(a, 1, a.Length - 1);
 		}
 
 		for (int d = 0; d < a.Length; d++)

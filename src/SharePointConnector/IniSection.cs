@@ -100,11 +100,11 @@ internal sealed class IniSection
 				}
 			}
 
-			b.Key = IniFile.Unescape(AttributeMatcher.Dc(StringHelper.f(a, 0, e)));
+			b.Key = IniFile.Unescape(AttributeMatcher.Dc(StringHelper.Substring(a, 0, e)));
 			// A line with no separator becomes a key whose Value stays null.
 			if (e < a.Length)
 			{
-				b.Value = IniFile.Unescape(AttributeMatcher.Dc(StringHelper.f(a, e + 1)));
+				b.Value = IniFile.Unescape(AttributeMatcher.Dc(StringHelper.Substring(a, e + 1)));
 			}
 
 			// A repeated key points the index at the later entry, so the last value wins.

@@ -96,7 +96,7 @@ namespace SharePointConnector
 					if (jsonParser.y("/json/InstanceProfileArn"))
 					{
 						iAMroles = AttributeMatcher.DecodeEscapes(jsonParser.p(), true);
-						iAMroles = StringHelper.f(iAMroles, iAMroles.LastIndexOf('/') + 1);
+						iAMroles = StringHelper.Substring(iAMroles, iAMroles.LastIndexOf('/') + 1);
 					}
 					else
 					{

@@ -196,7 +196,7 @@ namespace SharePointConnector {
         inElementPathName = "/json" + inElementPathName;
       }
       if (inElementPathName.EndsWith("/")) {
-        inElementPathName = StringHelper.f(inElementPathName, 0, inElementPathName.Length - 1);
+        inElementPathName = StringHelper.Substring(inElementPathName, 0, inElementPathName.Length - 1);
       }
       // Every "*" is replaced, including escaped ones inside keys, so a literal asterisk cannot be
       // matched.
@@ -232,7 +232,7 @@ namespace SharePointConnector {
 
     public static string ConvertDollarPath(string sql_path, bool process_array) {
       if (sql_path.IndexOf('$') == 0) {
-        sql_path = StringHelper.f(sql_path, 1);
+        sql_path = StringHelper.Substring(sql_path, 1);
         TextBuffer temp_buf = new TextBuffer("/");
         int state = 1;
         for (int c = 0; c < sql_path.Length; c++) {

@@ -90,7 +90,7 @@ namespace SharePointConnector
 			int b = a.IndexOf(':');
 			if (b > 0)
 			{
-				CurrentKey = StringHelper.f(a, b + 1);
+				CurrentKey = StringHelper.Substring(a, b + 1);
 				return;
 			}
 			CurrentKey = a;

@@ -63,10 +63,10 @@ namespace SharePointConnector
 				int length = text.Length;
 				// Example: RIGHT("hello",2) starts at index 3 and gives "lo".
 				start = System.Math.Max(0, length - num);
-				return StringHelper.f(text, start, length);
+				return StringHelper.Substring(text, start, length);
 			}
 			end = System.Math.Min(text.Length, start + num);
-			return StringHelper.f(text, start, end);
+			return StringHelper.Substring(text, start, end);
 		}
 
 		public override int MinArgs()

@@ -112,7 +112,7 @@ namespace SharePointConnector {
                      && ((i2 >= 0) 
                      && (i1 < i2)))) 
                      == true)) {
-            return StringHelper.f(t, (i1 + 1), i2);
+            return StringHelper.Substring(t, (i1 + 1), i2);
          }
          return t;
       }
@@ -121,7 +121,7 @@ namespace SharePointConnector {
          int index = -1;
          string name = key;
          if (name.StartsWith("OData_")) {
-            name = StringHelper.f(name, "OData_".Length, name.Length);
+            name = StringHelper.Substring(name, "OData_".Length, name.Length);
          }
          name = AttributeMatcher.DA(name);
          if (this._oDataValueTableIndexMap.ContainsKey(name)) {

@@ -658,11 +658,11 @@ namespace SharePointConnector
                 string name = connection.gD(index);
                 if (name.EndsWith("/"))
                 {
-                    name = StringHelper.f(name, 0, name.Length - 1);
+                    name = StringHelper.Substring(name, 0, name.Length - 1);
                 }
                 if (name.LastIndexOf('/') != -1)
                 {
-                    name = StringHelper.f(name, name.LastIndexOf('/') + 1);
+                    name = StringHelper.Substring(name, name.LastIndexOf('/') + 1);
                 }
                 long modified = (!AttributeMatcher.IsNullOrEmpty(connection.Z(index))) ? DateTimeValue2.G(connection.Z(index)).jv() : -1L;
                 files.Add(new RequestDescriptor(settings.GetStorageType(), connection.gD(index), name, !connection.gD(index).EndsWith("/"), modified));
@@ -1080,10 +1080,10 @@ namespace SharePointConnector
                 {
                     string template = "https://graph.microsoft.com/v1.0/sites/{0}:/{1}";
                     string host = AttributeMatcher.Nf(storageBaseUrl, false);
-                    string sitePath = StringHelper.f(storageBaseUrl, storageBaseUrl.IndexOf(host) + host.Length);
+                    string sitePath = StringHelper.Substring(storageBaseUrl, storageBaseUrl.IndexOf(host) + host.Length);
                     if (sitePath.StartsWith("/"))
                     {
-                        sitePath = StringHelper.f(sitePath, 1);
+                        sitePath = StringHelper.Substring(sitePath, 1);
                     }
                     string siteUrl = AttributeMatcher.DX(template, new string[]{host, sitePath});
                     SharePointGraphStorage.SiteIdReader siteReader = new SharePointGraphStorage.SiteIdReader();
@@ -1168,8 +1168,8 @@ namespace SharePointConnector
                 {
                     if (path.IndexOf(separator) != -1)
                     {
-                        siteId = StringHelper.f(path, 0, path.IndexOf(separator));
-                        relativePath = StringHelper.f(path, path.IndexOf(separator) + 1);
+                        siteId = StringHelper.Substring(path, 0, path.IndexOf(separator));
+                        relativePath = StringHelper.Substring(path, path.IndexOf(separator) + 1);
                     }
                     else
                     {
@@ -1454,8 +1454,8 @@ namespace SharePointConnector
                     path = "/" + path;
                 }
                 int separator = path.LastIndexOf("/");
-                string folder = StringHelper.f(path, 0, separator);
-                string name = (separator + 1 == path.Length) ? "" : StringHelper.f(path, separator + 1);
+                string folder = StringHelper.Substring(path, 0, separator);
+                string name = (separator + 1 == path.Length) ? "" : StringHelper.Substring(path, separator + 1);
                 session.SetRemoteDirectory(folder);
                 session.ExportFile(name);
                 return true;

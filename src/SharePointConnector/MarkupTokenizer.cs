@@ -549,7 +549,7 @@ namespace SharePointConnector
             int num = text.IndexOf(" ");
             if (num > -1)
             {
-                string attributes = StringHelper.f(text, num + 1);
+                string attributes = StringHelper.Substring(text, num + 1);
                 MatchEnumerator match = MarkupTokenizer.AttributePattern.Match(attributes);
                 if (match.HasCurrent())
                 {

@@ -41,7 +41,7 @@ namespace SharePointConnector
 			// A start past the end gives ""; the end is clamped, e.g. MID("abc",2,10) is "bc".
 			start = Math.Min(start, length);
 			int end = Math.Min(start + count, length);
-			return StringHelper.f(text, start, end);
+			return StringHelper.Substring(text, start, end);
 		}
 
 		public override int MaxArgs()

@@ -62,15 +62,15 @@ namespace SharePointConnector {
             int s = resourceUri.IndexOf('/', (i + 2));
             if ((p == -1)) {
                if ((s != -1)) {
-                  return StringHelper.f(resourceUri, (i + 2), s);
+                  return StringHelper.Substring(resourceUri, (i + 2), s);
                }
-               return StringHelper.f(resourceUri, (i + 2));
+               return StringHelper.Substring(resourceUri, (i + 2));
             }
             if (((s == -1) 
                         || (p < s))) {
-               return StringHelper.f(resourceUri, (i + 2), p);
+               return StringHelper.Substring(resourceUri, (i + 2), p);
             }
-            return StringHelper.f(resourceUri, (i + 2), s);
+            return StringHelper.Substring(resourceUri, (i + 2), s);
          }
          return null;
       }
@@ -104,9 +104,9 @@ namespace SharePointConnector {
                for (int i = 0; (i < parts.Length); i++) {
                   string part = parts[i];
                   if (part.StartsWith("Bearer realm=")) {
-                     realm = StringHelper.f(part, 13);
+                     realm = StringHelper.Substring(part, 13);
                      if (realm.StartsWith("\"")) {
-                        realm = StringHelper.f(realm, 1, (realm.Length - 1));
+                        realm = StringHelper.Substring(realm, 1, (realm.Length - 1));
                      }
                   }
                }

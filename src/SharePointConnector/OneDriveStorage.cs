@@ -272,7 +272,7 @@ namespace SharePointConnector
 		
 		private string StripFirstSegment(string path)
 		{
-			return StringHelper.f(path, path.IndexOf("/") + 1);
+			return StringHelper.Substring(path, path.IndexOf("/") + 1);
 		}
 		
 		private static readonly string MyDriveUrl = "https://graph.microsoft.com/v1.0/me/drive/";

@@ -865,7 +865,7 @@ namespace SharePointConnector
                 // tracking starts again from there; otherwise the rows count as matched.
                 if (!ObjectScope.K() && ColumnNames.D() == 0)
                 {
-                    RootPath = StringHelper.f(RootPath, 0, RootPath.LastIndexOf('/'));
+                    RootPath = StringHelper.Substring(RootPath, 0, RootPath.LastIndexOf('/'));
                     ObjectScope.h(RootPath);
                 }
                 else
@@ -1480,7 +1480,7 @@ namespace SharePointConnector
             string number = "0";
             if (open >= 0 && close >= 0)
             {
-                number = StringHelper.f(segment, open + 1, close);
+                number = StringHelper.Substring(segment, open + 1, close);
             }
             try
             {
@@ -1508,7 +1508,7 @@ namespace SharePointConnector
             int open = segment.IndexOf('[');
             if (open >= 0)
             {
-                return StringHelper.f(segment, 0, open);
+                return StringHelper.Substring(segment, 0, open);
             }
             return segment;
         }

@@ -43,7 +43,7 @@ namespace SharePointConnector
 				end--;
 			}
 			// Leading and trailing spaces are copied unchanged around the converted middle.
-			buffer.Append(StringHelper.f(text, 0, start));
+			buffer.Append(StringHelper.Substring(text, 0, start));
 			bool flag = true;
 			for (int i = start; i < end; i++)
 			{
@@ -75,7 +75,7 @@ namespace SharePointConnector
 					buffer.Append(chr);
 				}
 			}
-			buffer.Append(StringHelper.f(text, end));
+			buffer.Append(StringHelper.Substring(text, end));
 			return buffer.ToString();
 		}
 

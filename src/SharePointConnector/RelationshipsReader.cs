@@ -27,7 +27,7 @@ namespace SharePointConnector{
                 // dropped; other targets are relative to the xl folder.
                 if (target.StartsWith("/"))
                 {
-                    return StringHelper.f(target, 1);
+                    return StringHelper.Substring(target, 1);
                 }
                 return "xl/" + target;
             }

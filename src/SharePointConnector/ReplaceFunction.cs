@@ -41,10 +41,10 @@ namespace SharePointConnector
 			}
 			start = Math.Min(start, text.Length);
 			TextBuffer buffer = new TextBuffer();
-			buffer.Append(StringHelper.f(text, 0, start));
+			buffer.Append(StringHelper.Substring(text, 0, start));
 			buffer.Append(str);
 			start = Math.Min(start + count, text.Length);
-			buffer.Append(StringHelper.f(text, start));
+			buffer.Append(StringHelper.Substring(text, start));
 			return buffer.ToString();
 		}
 

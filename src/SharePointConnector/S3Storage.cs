@@ -211,7 +211,7 @@ namespace SharePointConnector
 				
 				string key = entry.jlu("key");
 				
-				string fileName = (key.LastIndexOf("/") != -1) ? StringHelper.f(key, key.LastIndexOf("/") + 1) : key;
+				string fileName = (key.LastIndexOf("/") != -1) ? StringHelper.Substring(key, key.LastIndexOf("/") + 1) : key;
 				
 				RequestDescriptor file = new RequestDescriptor(StorageKind.AmazonS3, key, fileName, true, modificationTime);
 				nextToken = file.GetHeader("rows@next");

@@ -68,7 +68,7 @@ namespace SharePointConnector {
 			while (num < mappings.o()) {
 				string text = (string) mappings.T(num);
 				string text2 = context.GetInput(text);
-				text = StringHelper.f(text, "map:".Length);
+				text = StringHelper.Substring(text, "map:".Length);
 				if (!AttributeMatcher.IsNullOrEmpty(text2)) {
 					if (text2.IndexOf(":") < 0) {
 						text2 = this.ResolveMapping(text2, session);
@@ -232,7 +232,7 @@ namespace SharePointConnector {
 			if (!AttributeMatcher.IsNullOrEmpty(text2)) {
 				num = text2.IndexOf("!");
 				if (num > 0) {
-					return AttributeMatcher.Replace(StringHelper.f(text2, num + 1), "$", "");
+					return AttributeMatcher.Replace(StringHelper.Substring(text2, num + 1), "$", "");
 				}
 			}
 			return text;

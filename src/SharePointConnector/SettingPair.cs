@@ -21,15 +21,15 @@ namespace SharePointConnector
 			}
 			else
 			{
-                this.name = StringHelper.f(s, 0, index).Trim();
+                this.name = StringHelper.Substring(s, 0, index).Trim();
 				if (index < s.Length - 1)
-                    this.value = StringHelper.f(s, index + 1).Trim();
+                    this.value = StringHelper.Substring(s, index + 1).Trim();
 				if (value.StartsWith("\""))
 				{
 					int end = this.value.Length;
 					if (this.value[end - 1] == '\"')
 						end--;
-                    this.value = StringHelper.f(this.value, 1,    end);
+                    this.value = StringHelper.Substring(this.value, 1,    end);
 					if (processesC)
 					{
 						StringBuilder sb = new StringBuilder();
@@ -62,8 +62,8 @@ namespace SharePointConnector
 				if (end<0)
 					end = name.Length;
 				if (end != index)
-					this.index = StringHelper.f(name, index + 1, end).Trim();
-				this.name = StringHelper.f(name, 0, index) + (end == name.Length ? "" : StringHelper.f(name, end + 1));
+					this.index = StringHelper.Substring(name, index + 1, end).Trim();
+				this.name = StringHelper.Substring(name, 0, index) + (end == name.Length ? "" : StringHelper.Substring(name, end + 1));
 			}
 		} //SettingPair
 

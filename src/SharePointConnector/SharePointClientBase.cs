@@ -46,7 +46,7 @@ internal class SharePointClientBase : FileSource, IClientListener {
 
 	public void SetSiteUrl(string url) {
 		if (!AttributeMatcher.IsNullOrEmpty(url) && url.EndsWith("/")) {
-			siteUrl = StringHelper.f(url, 0, url.Length - 1);
+			siteUrl = StringHelper.Substring(url, 0, url.Length - 1);
 		} else {
 			siteUrl = url;
 		}

@@ -129,7 +129,7 @@ namespace SharePointConnector
 			string library = session.libraryName;
 			if (path.StartsWith("/"))
 			{
-				path = StringHelper.f(path, 1);
+				path = StringHelper.Substring(path, 1);
 			}
 			library = path;
 			if (path.Contains("/"))
@@ -137,11 +137,11 @@ namespace SharePointConnector
 				int index = path.IndexOf("/");
 				if (index != -1)
 				{
-					library = StringHelper.f(path, 0, index);
+					library = StringHelper.Substring(path, 0, index);
 				}
 				if (stripLibrary)
 				{
-					path = StringHelper.f(path, index + 1);
+					path = StringHelper.Substring(path, index + 1);
 				}
 			}
 			else if (stripLibrary)
@@ -793,15 +793,15 @@ namespace SharePointConnector
 						string encoding;
 						if (semicolon > 0 && (space < 0 || semicolon < space))
 						{
-							encoding = StringHelper.f(value, start, semicolon);
+							encoding = StringHelper.Substring(value, start, semicolon);
 						}
 						else if (space > 0)
 						{
-							encoding = StringHelper.f(value, start, space);
+							encoding = StringHelper.Substring(value, start, space);
 						}
 						else
 						{
-							encoding = StringHelper.f(value, start).Trim();
+							encoding = StringHelper.Substring(value, start).Trim();
 						}
 						decoder = new StreamingDecoder(encoding, this);
 					}
@@ -1434,20 +1434,20 @@ namespace SharePointConnector
 			{
 				string root = StoragePathHelper.GetRootPrefix(uriText);
 				string prefix = ConnectionTypeRegistry.UriPrefixOf(kind);
-				string bucket = StringHelper.f(root, prefix.Length);
+				string bucket = StringHelper.Substring(root, prefix.Length);
 				if (AttributeMatcher.IsNullOrEmpty(bucket))
 				{
 					throw new ProviderException("The bucket name is required for connecting to storage.");
 				}
 				if (bucket.EndsWith("/"))
 				{
-					bucket = StringHelper.f(bucket, 0, bucket.Length - 1);
+					bucket = StringHelper.Substring(bucket, 0, bucket.Length - 1);
 				}
 				pathParts.MI("BucketName", bucket);
 				string path = "";
 				if (root.Length <= uriText.Length)
 				{
-					path = StringHelper.f(uriText, root.Length);
+					path = StringHelper.Substring(uriText, root.Length);
 				}
 				pathParts.MI("remotepath", path);
 			}
@@ -1466,7 +1466,7 @@ namespace SharePointConnector
 			leadingSeparator = StoragePathHelper.HasLeadingSeparator(remotePath);
 			if ((kind != StorageKind.FILE && !ConnectionTypeRegistry.ContainsKnownType(kind)) & leadingSeparator)
 			{
-				remotePath = StringHelper.f(remotePath, 1);
+				remotePath = StringHelper.Substring(remotePath, 1);
 			}
 		}
 

@@ -799,7 +799,7 @@ namespace SharePointConnector {
                 string fileRef = item.jlu("ows_FileRef");
                 // Strips a "N;#" lookup prefix from the file reference.
                 if (AttributeMatcher.Ia(fileRef, ";#", false)) {
-                    fileRef = StringHelper.f(fileRef, fileRef.IndexOf(";#") + 2);
+                    fileRef = StringHelper.Substring(fileRef, fileRef.IndexOf(";#") + 2);
                 }
                 result.MI("FileRef", fileRef);
                 metaInfo.Set(item.jlu("ows_MetaInfo"));

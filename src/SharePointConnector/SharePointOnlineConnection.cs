@@ -825,7 +825,7 @@ namespace SharePointConnector {
 				string cc = (string) av.GetValue();
 				string cd = (string) au.G(cc);
 				if (cd.IndexOf(";") > 0) {
-					cd = StringHelper.f(cd,0,cd.IndexOf(";"));
+					cd = StringHelper.Substring(cd,0,cd.IndexOf(";"));
 				}
 				if (SecurityCookies.GetLength() > 0) {
 					SecurityCookies.AppendText(";");
@@ -1104,7 +1104,7 @@ namespace SharePointConnector {
 				foreach (string m in AttributeMatcher.Split(k.GetValueString(),";")) {
 					int t = m.IndexOf('=');
 					if (t > 0) {
-						base.request.L(StringHelper.f(m,0,t),StringHelper.f(m,t + 1));	
+						base.request.L(StringHelper.Substring(m,0,t),StringHelper.Substring(m,t + 1));	
 					}
 				}
 			}

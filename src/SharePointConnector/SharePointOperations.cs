@@ -296,7 +296,7 @@ namespace SharePointConnector
             int i2 = value.IndexOf(";#");
             if (i2 >= 0)
             {
-                value = StringHelper.f(value, i2 + 2);
+                value = StringHelper.Substring(value, i2 + 2);
             }
             return value;
         }

@@ -35,8 +35,8 @@ namespace SharePointConnector
                 {
                     separator = text.IndexOf("!");
                 }
-                string sheetName = SheetUtils.UnquoteSheetName(StringHelper.f(text, 0, separator));
-                string[] parts = AttributeMatcher.Split(StringHelper.f(text, separator + 1), ":");
+                string sheetName = SheetUtils.UnquoteSheetName(StringHelper.Substring(text, 0, separator));
+                string[] parts = AttributeMatcher.Split(StringHelper.Substring(text, separator + 1), ":");
                 int[] start = new int[2];
                 int startPart = 0;
                 int endPart = 1;

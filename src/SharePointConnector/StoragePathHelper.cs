@@ -150,7 +150,7 @@ namespace SharePointConnector
         public static string GetRelativePath(string uri)
 		{
 			string rootPrefix = GetRootPrefix(uri);
-			return StringHelper.f(uri, rootPrefix.Length);
+			return StringHelper.Substring(uri, rootPrefix.Length);
 		}
 
         public static string GetRootPrefix(string uri)
@@ -243,14 +243,14 @@ namespace SharePointConnector
 			int dsnLength = DSN.Length;
 			if (!AttributeMatcher.IsNullOrEmpty(DSN) && AttributeMatcher.StartsWith(fileDSN, DSN, true))
 			{
-				uri = StringHelper.f(uri, dsnLength);
+				uri = StringHelper.Substring(uri, dsnLength);
 			}
 			int fsIndex = uri.IndexOf("/");
 			if (fsIndex == -1)
 			{
 				return uri;
 			}
-			return StringHelper.f(uri, 0, fsIndex);
+			return StringHelper.Substring(uri, 0, fsIndex);
 		}
 
         public static bool IsRemoteLocation(string U)
@@ -459,14 +459,14 @@ namespace SharePointConnector
 				string path = p.GetRemotePath();
 				bool bdir = path.EndsWith("/") || (ConnectionStringParser2.IsRemoteConnectionType(p.GetStorageType()) && path.Length == 0);
 				int i = path.LastIndexOf("/");
-				if (i != -1 && (i + 1) < path.Length && StringHelper.f(path, i + 1)[0] == fileSep)
+				if (i != -1 && (i + 1) < path.Length && StringHelper.Substring(path, i + 1)[0] == fileSep)
 				{
-					if (StringHelper.f(path, i + 1).EndsWith(fileSep + ""))
+					if (StringHelper.Substring(path, i + 1).EndsWith(fileSep + ""))
 					{
 						include += "," + fileSep;
 					}
 					bdir = true;
-					path = StringHelper.f(path, 0, i + 1);
+					path = StringHelper.Substring(path, 0, i + 1);
 				}
 				if (bdir)
 				{
@@ -659,8 +659,8 @@ namespace SharePointConnector
 				{
 					return true;
 				}
-				string condRoot = StringHelper.f(p, 0, p.LastIndexOf("/") + 1);
-				string fragment = StringHelper.f(p, condRoot.Length);
+				string condRoot = StringHelper.Substring(p, 0, p.LastIndexOf("/") + 1);
+				string fragment = StringHelper.Substring(p, condRoot.Length);
 				ConnectionSettings3 context = new ConnectionSettings3(t, connectionProperties, condRoot);
 				client = ConnectionFactory.GetInstance().CreateConnection(context);
 				using (ItemEnumerator<RequestDescriptor> n = client.ListChildren(new RequestDescriptor(context.GetStorageType(), context.GetRemotePath())).v())

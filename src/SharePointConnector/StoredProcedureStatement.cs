@@ -646,7 +646,7 @@ namespace SharePointConnector
 		if (AttributeMatcher.IL(name, ".rsb", true))
 		{
 		  // Removes the four-character ".rsb" suffix, matched case-insensitively.
-		  return StringHelper.f(name, 0, name.Length - 4);
+		  return StringHelper.Substring(name, 0, name.Length - 4);
 		}
 		else
 		{
@@ -669,7 +669,7 @@ namespace SharePointConnector
 			string _key = _paramName.ToLower();
 			if (_key.StartsWith("@"))
 			{
-			  _key = StringHelper.f(_key, 1);
+			  _key = StringHelper.Substring(_key, 1);
 			}
 			paramsByName.MI(_key, new SqlValueExpression(_paramName));
 		  }
@@ -706,7 +706,7 @@ namespace SharePointConnector
 		  string _paramName = col.GetColumnName().ToLower();
 		  if (_paramName.StartsWith("@"))
 		  {
-			_paramName = StringHelper.f(_paramName, 1);
+			_paramName = StringHelper.Substring(_paramName, 1);
 		  }
 		  SqlValueExpression sve = (SqlValueExpression) col.GetValueExpr();
 		  paramsByName.MI(_paramName, sve);

@@ -6,15 +6,13 @@ namespace SharePointConnector {
   /// StringSlicer by some callers).
   /// </summary>
   internal static class StringHelper {
-    public static string f(string s, int begin) { return s.Substring(begin); }
-    public static string f(string s, int begin, int end) { return s.Substring(begin, end - begin); }
-    public static string Substring(string s, int begin) { return f(s, begin); }
-    public static string Substring(string s, int begin, int end) { return f(s, begin, end); }
-    public static string Slice(string s, int begin) { return f(s, begin); }
-    public static string Slice(string s, int begin, int end) { return f(s, begin, end); }
-    public static string Slice(TextBuffer b, int begin, int end) { return f(b.ToString(), begin, end); }
-    public static string y(TextBuffer b, int begin) { return f(b.ToString(), begin); }
-    public static string y(TextBuffer b, int begin, int end) { return f(b.ToString(), begin, end); }
+    public static string Substring(string s, int begin) { return s.Substring(begin); }
+    public static string Substring(string s, int begin, int end) { return s.Substring(begin, end - begin); }
+    public static string Slice(string s, int begin) { return Substring(s, begin); }
+    public static string Slice(string s, int begin, int end) { return Substring(s, begin, end); }
+    public static string Slice(TextBuffer b, int begin, int end) { return Substring(b.ToString(), begin, end); }
+    public static string y(TextBuffer b, int begin) { return Substring(b.ToString(), begin); }
+    public static string y(TextBuffer b, int begin, int end) { return Substring(b.ToString(), begin, end); }
 
     public static bool o(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
     public static bool AreEqual(string a, string b) { return o(a, b); }

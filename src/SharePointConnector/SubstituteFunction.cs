@@ -51,9 +51,9 @@ namespace SharePointConnector
 				num = index + oldText.Length;
 			}
 			TextBuffer buffer = new TextBuffer();
-			buffer.Append(StringHelper.f(text, 0, num - oldText.Length));
+			buffer.Append(StringHelper.Substring(text, 0, num - oldText.Length));
 			buffer.Append(newText);
-			buffer.Append(StringHelper.f(text, num));
+			buffer.Append(StringHelper.Substring(text, num));
 			return buffer.ToString();
 		}
 

@@ -107,7 +107,7 @@ namespace SharePointConnector
 				string errorString;
 				// A known prefix or error prefix found at this position is taken whole as one
 				// token.
-				if((errorString=FormulaHelpers.FindPrefix(StringHelper.f(expression,position))).Length>0 || (errorString=FormulaHelpers.FindErrorPrefix(StringHelper.f(expression,position))).Length>0)
+				if((errorString=FormulaHelpers.FindPrefix(StringHelper.Substring(expression,position))).Length>0 || (errorString=FormulaHelpers.FindErrorPrefix(StringHelper.Substring(expression,position))).Length>0)
 				{
 					tokenLength=errorString.Length;
 				}
@@ -132,7 +132,7 @@ namespace SharePointConnector
 						{
 							tokenLength++;
 							while(position+tokenLength<expression.Length && 
-								FormulaHelpers.FindPrefix(StringHelper.f(expression,position+tokenLength)).Length<=0 &&
+								FormulaHelpers.FindPrefix(StringHelper.Substring(expression,position+tokenLength)).Length<=0 &&
 								!IsSeparator(expression[position+tokenLength]))//below is the end of the range.
 							{
 								tokenLength++;
@@ -221,7 +221,7 @@ namespace SharePointConnector
 							tokenLength++;
 						}
 						while(position+tokenLength<expression.Length && 
-							FormulaHelpers.FindPrefix(StringHelper.f(expression,position+tokenLength)).Length<=0 &&
+							FormulaHelpers.FindPrefix(StringHelper.Substring(expression,position+tokenLength)).Length<=0 &&
 							FormulaHelpers.IsSpaceChar(expression[position+tokenLength]) && !IsSeparator(expression[position+tokenLength]))
 						{
 							tokenLength++;
@@ -254,7 +254,7 @@ namespace SharePointConnector
 			}
 			// Returns an empty string if nothing matched, which differs from null at the end of
 			// input.
-			return StringHelper.f(expression,position,position+tokenLength);
+			return StringHelper.Substring(expression,position,position+tokenLength);
 		}
 		
 		#endregion NextToken()
@@ -268,7 +268,7 @@ namespace SharePointConnector
 		private void ScanName()
 		{
 			while(position+tokenLength<expression.Length && 
-				FormulaHelpers.FindPrefix(StringHelper.f(expression,position+tokenLength)).Length<=0 && 
+				FormulaHelpers.FindPrefix(StringHelper.Substring(expression,position+tokenLength)).Length<=0 && 
 				!IsSeparator(expression[position+tokenLength]))
 			{
 				tokenLength++;

@@ -510,7 +510,7 @@ namespace SharePointConnector {
 					System.String mpp = this.relationships.GetTargetById(mo.GetDescription());
 					// The part name starts after the last '/' of the relationship target. A target
 					// without '/' gives LastIndexOf -1, so the offset is 0.
-					System.String mr = StringHelper.f(mpp, ((mpp.LastIndexOf('/')) + 1));
+					System.String mr = StringHelper.Substring(mpp, ((mpp.LastIndexOf('/')) + 1));
 					mo.SetPath(mr);
 					mo.NameSlot.Accept(this.archive.CreateEntryWriter(("xl/pivotCache/" + mr)));
 					System.String mq = (mr + ".rels");
@@ -534,14 +534,14 @@ namespace SharePointConnector {
 					// to the xl/ folder, hence the prefix. UpdatePackageInPlace resolves targets
 					// the same way and must stay in step.
 					if (g.StartsWith("/")) {
-						g = StringHelper.f(g, 1);
+						g = StringHelper.Substring(g, 1);
 					} else {
 						g = ("xl/" + g);
 					}
 					sheet.ReadSheet(this.archive.CreateEntryWriter(g));
 					// The rels part is always looked up under xl/worksheets/_rels/, named from the
 					// sheet part's file name plus .rels, whatever folder the sheet part sits in.
-					System.String v = (("xl/worksheets/_rels/" + StringHelper.f(g, ((g.LastIndexOf('/')) + 1))
+					System.String v = (("xl/worksheets/_rels/" + StringHelper.Substring(g, ((g.LastIndexOf('/')) + 1))
 						 + ".rels"));
 					sheet.LoadParts(this.archive, v);
 				}
@@ -556,11 +556,11 @@ namespace SharePointConnector {
 					// Targets resolve exactly as in LoadSheet; only the relationship parts are
 					// read here.
 					if (j.StartsWith("/")) {
-						j = StringHelper.f(j, 1);
+						j = StringHelper.Substring(j, 1);
 					} else {
 						j = ("xl/" + j);
 					}
-					System.String k = (("xl/worksheets/_rels/" + StringHelper.f(j, ((j.LastIndexOf('/')) + 1))
+					System.String k = (("xl/worksheets/_rels/" + StringHelper.Substring(j, ((j.LastIndexOf('/')) + 1))
 						 + ".rels"));
 					sheet.LoadParts(this.archive, k);
 				}
@@ -1235,7 +1235,7 @@ namespace SharePointConnector {
 							wksht.WriteSheetXml(sb, true);
 							System.String ss = this.relationships.GetTargetById(wksht.GetCodeName());
 							if (ss.StartsWith("/")) {
-								ss = StringHelper.f(ss, 1);
+								ss = StringHelper.Substring(ss, 1);
 							} else {
 								ss = ("xl/" + ss);
 							}

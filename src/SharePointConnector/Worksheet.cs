@@ -1028,7 +1028,7 @@ namespace SharePointConnector
          string commentsPath = this.relationships.GetTargetByType( 4);
          if (!AttributeMatcher.IsNullOrEmpty(commentsPath))
          {
-            commentsPath = "xl" + StringHelper.f(commentsPath, commentsPath.LastIndexOf("/"));
+            commentsPath = "xl" + StringHelper.Substring(commentsPath, commentsPath.LastIndexOf("/"));
             if (package.ContainsEntry(commentsPath))
             {
                this.comments.Initialize(package.CreateEntryWriter(commentsPath));
@@ -1037,7 +1037,7 @@ namespace SharePointConnector
          string vmlPath = this.relationships.GetTargetByType( 6);
          if (!AttributeMatcher.IsNullOrEmpty(vmlPath))
          {
-            vmlPath = "xl/drawings" + StringHelper.f(vmlPath, vmlPath.LastIndexOf("/"));
+            vmlPath = "xl/drawings" + StringHelper.Substring(vmlPath, vmlPath.LastIndexOf("/"));
             if (package.ContainsEntry(vmlPath))
             {
                this.vmlDrawing.Initialize(package.CreateEntryWriter(vmlPath));
@@ -1046,7 +1046,7 @@ namespace SharePointConnector
          string printerPath = this.relationships.GetTargetByType( 7);
          if (!AttributeMatcher.IsNullOrEmpty(printerPath))
          {
-            printerPath = "xl/printerSettings" + StringHelper.f(printerPath, printerPath.LastIndexOf("/"));
+            printerPath = "xl/printerSettings" + StringHelper.Substring(printerPath, printerPath.LastIndexOf("/"));
             if (package.ContainsEntry(printerPath))
             {
                StreamPartWriter partReader = new StreamPartWriter(package.CreateEntryWriter(printerPath).Session);
@@ -1066,12 +1066,12 @@ namespace SharePointConnector
          string drawingPath = this.relationships.GetTargetByType( 8);
          if (!AttributeMatcher.IsNullOrEmpty(drawingPath))
          {
-            drawingPath = "xl/drawings" + StringHelper.f(drawingPath, drawingPath.LastIndexOf("/"));
+            drawingPath = "xl/drawings" + StringHelper.Substring(drawingPath, drawingPath.LastIndexOf("/"));
             if (package.ContainsEntry(drawingPath))
             {
                this.drawing.Initialize(package.CreateEntryWriter(drawingPath));
             }
-            string drawingRelsPath = "xl/drawings/_rels/" + StringHelper.f(drawingPath, drawingPath.LastIndexOf("/") + 1) + ".rels";
+            string drawingRelsPath = "xl/drawings/_rels/" + StringHelper.Substring(drawingPath, drawingPath.LastIndexOf("/") + 1) + ".rels";
             if (package.ContainsEntry(drawingRelsPath))
             {
                this.drawing.LoadPackageParts(package, drawingRelsPath);
@@ -1084,7 +1084,7 @@ namespace SharePointConnector
             for (int i = 0; i < tableCount; i++)
             {
                string tablePath = (string) tableTargets.T(i);
-               tablePath = "xl/tables" + StringHelper.f(tablePath, tablePath.LastIndexOf("/"));
+               tablePath = "xl/tables" + StringHelper.Substring(tablePath, tablePath.LastIndexOf("/"));
                if (package.ContainsEntry(tablePath))
                {
                   this.tables.AddTable(tablePath, package.CreateEntryWriter(tablePath));
@@ -1097,7 +1097,7 @@ namespace SharePointConnector
          {
             StyleSlotPair pivotTable = new StyleSlotPair();
             string fileName = (string) pivotTargets.T(i);
-            fileName = StringHelper.f(fileName, fileName.LastIndexOf("/") + 1);
+            fileName = StringHelper.Substring(fileName, fileName.LastIndexOf("/") + 1);
             pivotTable.SetPrimaryName(fileName);
             if (package.ContainsEntry("xl/pivotTables/" + fileName))
             {
@@ -2765,7 +2765,7 @@ namespace SharePointConnector
             int position = this.xml.IndexOf(this.originalReference[0]);
             if (position > 0)
             {
-               return StringHelper.f(this.xml, 0, position) + currentReference + StringHelper.f(this.xml, position + this.originalReference[0].Length);
+               return StringHelper.Substring(this.xml, 0, position) + currentReference + StringHelper.Substring(this.xml, position + this.originalReference[0].Length);
             }
             return this.xml;
          }

@@ -202,7 +202,7 @@ namespace SharePointConnector
 						int num = text.LastIndexOf('/');
 						// predicateStart is measured from the last "/". Requiring it to be above 0
 						// keeps only predicates that follow an element name in the final segment.
-						int predicateStart = StringHelper.f(text, num).IndexOf("[@");
+						int predicateStart = StringHelper.Substring(text, num).IndexOf("[@");
 						if (predicateStart > 0)
 						{
 							this.HasAttributePaths = true;
@@ -210,7 +210,7 @@ namespace SharePointConnector
 							{
 								this.AttributePaths = new PropertyDictionary();
 							}
-							this.AttributePaths.J(StringHelper.f(text, 0, num + predicateStart), "");
+							this.AttributePaths.J(StringHelper.Substring(text, 0, num + predicateStart), "");
 						}
 					}
 				}
@@ -280,7 +280,7 @@ namespace SharePointConnector
 				int num = name.IndexOf(':');
 				if (num > 0)
 				{
-					this.LocalName = StringHelper.f(name, num + 1);
+					this.LocalName = StringHelper.Substring(name, num + 1);
 				}
 				else
 				{
@@ -302,7 +302,7 @@ namespace SharePointConnector
 					// name.
 					if (this.HasRepeatPaths && PathBuilder.o(this.Writer.D(), this.CurrentFullPath) && PathBuilder.f(this.CurrentFullPath, false))
 					{
-						text = StringHelper.f(this.CurrentFullPath, 0, this.CurrentFullPath.Length - 1) + this.RepeatName;
+						text = StringHelper.Substring(this.CurrentFullPath, 0, this.CurrentFullPath.Length - 1) + this.RepeatName;
 						this.OpenedPaths.J(text, "");
 					}
 				}
@@ -395,7 +395,7 @@ namespace SharePointConnector
 			}
 			if (name.IndexOf(':') > 0)
 			{
-				this.LocalName = StringHelper.f(name, name.IndexOf(':') + 1);
+				this.LocalName = StringHelper.Substring(name, name.IndexOf(':') + 1);
 			}
 			else
 			{

@@ -86,8 +86,8 @@ namespace SharePointConnector
 					int num = text.IndexOf('@');
 					if (num > 0)
 					{
-						attributePart = StringHelper.f(text, num);
-						text = StringHelper.f(text, 0, num);
+						attributePart = StringHelper.Substring(text, num);
+						text = StringHelper.Substring(text, 0, num);
 					}
 					if (!this.EndsWithIndex && text.EndsWith("]"))
 					{
@@ -105,7 +105,7 @@ namespace SharePointConnector
 							string unindexed = AttributeMatcher.Replace(text, "[0]", "");
 							if (text.EndsWith("[0]"))
 							{
-								text = StringHelper.f(text, 0, text.Length - 3);
+								text = StringHelper.Substring(text, 0, text.Length - 3);
 							}
 							base.IndexRemap.MI(unindexed + attributePart, text + attributePart);
 						}
@@ -437,7 +437,7 @@ namespace SharePointConnector
 							if (this.valueStack.q() || !this.valueStack.J(base.CurrentName))
 							{
 								this.valueStack.p(base.CurrentName);
-								this.valueStack.s(StringHelper.f(base.CurrentName, base.CurrentName.LastIndexOf('/') + 1), this.valueStack.f() - 1);
+								this.valueStack.s(StringHelper.Substring(base.CurrentName, base.CurrentName.LastIndexOf('/') + 1), this.valueStack.f() - 1);
 								if (this.attributeNames.D() > 0)
 								{
 									for (int j = 0; j < this.attributeNames.D(); j++)
@@ -458,7 +458,7 @@ namespace SharePointConnector
 							if (base.PathLookup.ContainsKey(previousPath) && (this.valueStack.q() || !this.valueStack.J(previousPath)))
 							{
 								this.valueStack.p(previousPath);
-								this.valueStack.s(StringHelper.f(base.CurrentName, base.CurrentName.LastIndexOf('/') + 1), this.valueStack.f() - 1);
+								this.valueStack.s(StringHelper.Substring(base.CurrentName, base.CurrentName.LastIndexOf('/') + 1), this.valueStack.f() - 1);
 								if (this.attributeNames.D() > 0)
 								{
 									for (int j = 0; j < this.attributeNames.D(); j++)
@@ -481,7 +481,7 @@ namespace SharePointConnector
 								if (base.PathLookup.ContainsKey(hashKey) && (this.valueStack.q() || !this.valueStack.J(hashKey)))
 								{
 									this.valueStack.p(hashKey);
-									this.valueStack.s(StringHelper.f(base.CurrentName, base.CurrentName.LastIndexOf('/') + 1), this.valueStack.f() - 1);
+									this.valueStack.s(StringHelper.Substring(base.CurrentName, base.CurrentName.LastIndexOf('/') + 1), this.valueStack.f() - 1);
 									if (this.attributeNames.D() > 0)
 									{
 										for (int j = 0; j < this.attributeNames.D(); j++)

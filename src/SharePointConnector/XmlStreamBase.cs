@@ -48,7 +48,7 @@ namespace SharePointConnector
 				{
 					return path;
 				}
-				path = StringHelper.f(path, 0, path.Length - 1);
+				path = StringHelper.Substring(path, 0, path.Length - 1);
 			}
 			if (removeZeroIndex)
 			{
@@ -65,13 +65,13 @@ namespace SharePointConnector
 					if (i == array.Length - 1 && array[i].IndexOf('[') > 0)
 					{
 						int bracket = array[i].IndexOf('[');
-						path = path + "/" + StringHelper.f(str, str.IndexOf(':', 0, bracket) + 1, bracket);
-						string predicate = AttributeMatcher.Ie(StringHelper.f(str, bracket), "\\s+|&quot;", "");
+						path = path + "/" + StringHelper.Substring(str, str.IndexOf(':', 0, bracket) + 1, bracket);
+						string predicate = AttributeMatcher.Ie(StringHelper.Substring(str, bracket), "\\s+|&quot;", "");
 						path += predicate;
 					}
 					else
 					{
-						path = path + "/" + StringHelper.f(str, num + 1, str.Length);
+						path = path + "/" + StringHelper.Substring(str, num + 1, str.Length);
 					}
 				}
 			}

@@ -127,7 +127,7 @@ namespace SharePointConnector {
             int pos = qName.IndexOf(":");
 
             if (pos >= 0) {
-                qName = StringHelper.f(qName, pos + 1);
+                qName = StringHelper.Substring(qName, pos + 1);
             }
 
             if (this.elements.o() > 0) {
@@ -160,7 +160,7 @@ namespace SharePointConnector {
             int pos = qName.IndexOf(":");
 
             if (pos >= 0) {
-                qName = StringHelper.f(qName, pos + 1);
+                qName = StringHelper.Substring(qName, pos + 1);
             }
 
             TextComposer element = (TextComposer) this.elements.T(this.elements.o() - 1);

@@ -431,7 +431,7 @@ namespace SharePointConnector {
 			if (text.Equals("")) {
 				result = 0;
 			} else if (text.Length > 2 && text[0] == '"' && text[text.Length - 1] == '"') {
-				result = StringHelper.f(text, 1, text.Length - 1);
+				result = StringHelper.Substring(text, 1, text.Length - 1);
 			}
 
 			return result;

@@ -112,7 +112,7 @@ namespace SharePointConnector {
         {
             if (name.StartsWith("x:"))
             {
-                name = StringHelper.f(name, "x:".Length);
+                name = StringHelper.Substring(name, "x:".Length);
                 if (this.elementPrefix == null)
                 {
                     this.elementPrefix = "x:";
@@ -126,7 +126,7 @@ namespace SharePointConnector {
         {
             if (name.StartsWith("x:"))
             {
-                name = StringHelper.f(name, "x:".Length);
+                name = StringHelper.Substring(name, "x:".Length);
                 this.elementPrefix = "x:";
             }
 
@@ -369,13 +369,13 @@ namespace SharePointConnector {
             {
                 if (separator != -1 && !reference.Contains("#REF!"))
                 {
-                    string sheetName = SheetUtils.UnquoteSheetName(StringHelper.f(reference, 0, separator));
+                    string sheetName = SheetUtils.UnquoteSheetName(StringHelper.Substring(reference, 0, separator));
                     if (!AttributeMatcher.IsNullOrEmpty(localSheetId) && !AttributeMatcher.EqualsIgnoreCase(sheetName, this.sheets.Get(AttributeMatcher.NJ(localSheetId)).name))
                     {
                         return false;
                     }
 
-                    string[] cells = AttributeMatcher.Split(StringHelper.f(reference, separator + 1), ":");
+                    string[] cells = AttributeMatcher.Split(StringHelper.Substring(reference, separator + 1), ":");
                     if (cells.Length == 2)
                     {
                         SheetUtils.ParseCellRef(cells[0]);
@@ -563,7 +563,7 @@ namespace SharePointConnector {
                 string target = (string) this.relationships.G(id.ToUpper());
                 if (target.StartsWith("/"))
                 {
-                    return StringHelper.f(target, 1);
+                    return StringHelper.Substring(target, 1);
                 }
 
                 return "xl/" + target;
@@ -707,7 +707,7 @@ namespace SharePointConnector {
         {
             if (this.prefix != null)
             {
-                name = StringHelper.f(name, this.prefix.Length);
+                name = StringHelper.Substring(name, this.prefix.Length);
             }
 
             switch (name.Length)
@@ -761,7 +761,7 @@ namespace SharePointConnector {
         {
             if (this.prefix != null)
             {
-                name = StringHelper.f(name, this.prefix.Length);
+                name = StringHelper.Substring(name, this.prefix.Length);
             }
 
             if (this.parseState == 3 && name.Equals("c"))
