@@ -332,9 +332,9 @@ namespace SharePointConnector
                     ((IDisposable)keys).Dispose();
                 }
             }
-            this.ND(config.GetIntProperty("Timeout", 60));
+            this.SetTimeout(config.GetIntProperty("Timeout", 60));
             this.y(config.GetProperty("AccessKey"));
-            gp(config.GetProperty("SecretKey"));
+            SetSecretKey(config.GetProperty("SecretKey"));
             this.o(config.GetPathPart("BucketName"));
             CopySetting("Region", "Region");
             CopySetting("SecurityToken", "SessionToken");
@@ -346,7 +346,7 @@ namespace SharePointConnector
             }
             if (!AttributeMatcher.IsNullOrEmpty(config.GetProperty("EncryptionPassword")))
             {
-                K(config.GetProperty("EncryptionPassword"));
+                SetEncryptionPassword(config.GetProperty("EncryptionPassword"));
             }
             S3RequestHelper.ApplyAccessPolicy(config.GetContext(), this);
             ConnectionConfigurator.ApplySecurityOptions((ConnectionConfigurator.IOptionSink)this, config);
@@ -381,7 +381,7 @@ namespace SharePointConnector
             string url = AttributeMatcher.Coalesce(config.GetProperty("StorageBaseURL"), config.GetProperty("CustomURL"));
             if (config.GetStorageType() == StorageKind.Awsstorage)
             {
-                gU(0);
+                SetServiceProvider(0);
                 if (!AttributeMatcher.IsNullOrEmpty(url))
                 {
                     this.AddOption("URL=" + url);
@@ -392,26 +392,26 @@ namespace SharePointConnector
             {
                 if (config.GetStorageType() == StorageKind.S3compatiblestorage)
                 {
-                    gU(255);
+                    SetServiceProvider(255);
                     this.AddOption("URL=" + url);
-                    this.Ny(url.StartsWith("https://"));
+                    this.SetUseSsl(url.StartsWith("https://"));
                     this.AddOption("AutoDetectSigningRegion=" + AttributeMatcher.IsNullOrEmpty(config.GetConnectionProperty("region")));
                     return;
                 }
                 if (config.GetStorageType() == StorageKind.Digitalocean)
                 {
-                    gU(3);
+                    SetServiceProvider(3);
                     return;
                 }
                 if (config.GetStorageType() == StorageKind.OracleObjectStorage)
                 {
-                    gU(8);
+                    SetServiceProvider(8);
                     this.AddOption("OracleNamespace=" + config.GetProperty("OracleNamespace"));
                     return;
                 }
                 if (config.GetStorageType() == StorageKind.OracleObjectStorageS3compatible)
                 {
-                    gU(7);
+                    SetServiceProvider(7);
                 }
             }
         }
@@ -435,7 +435,7 @@ namespace SharePointConnector
                     headers.Append("\r\n");
                 }
                 headers.Append(name).Append(": ").Append(value);
-                gy(headers.ToString());
+                SetOtherHeaders(headers.ToString());
             }
         }
 
@@ -462,7 +462,7 @@ namespace SharePointConnector
             }
             int chunkSize = chunkSizeMb * 1024 * 1024;
             S3Connection connection = new S3Connection(settings, true);
-            string uploadId = connection.NJ(key);
+            string uploadId = connection.StartMultipartUpload(key);
             int partCount = 0;
             PartJobListener listener = new PartJobListener();
             ConcurrentTransferQueue queue = new ConcurrentTransferQueue(listener, AttributeMatcher.ParseInt(settings.GetConnectionProperty("MaxThreads"), 5));
@@ -622,7 +622,7 @@ namespace SharePointConnector
                 }
                 if (!AttributeMatcher.IsNullOrEmpty(settings.GetProperty("Range")))
                 {
-                    connection.gJ(settings.GetProperty("Range"));
+                    connection.SetRange(settings.GetProperty("Range"));
                 }
                 connection.AddOption("TransferredDataLimit=10000000");
                 connection.AddOption("AllowTransferEventOnly=true");
@@ -630,7 +630,7 @@ namespace SharePointConnector
                 string uri = descriptor.GetUri();
                 if (uri != null)
                 {
-                    connection.NK(uri);
+                    connection.GetObject(uri);
                     return;
                 }
             }
@@ -651,11 +651,11 @@ namespace SharePointConnector
             FilteredFileList files = ConnectionStringParser2.BuildFileFilter(settings);
             do
             {
-                connection.vf();
-            } while (!AttributeMatcher.IsNullOrEmpty(connection.G()));
+                connection.ListObjects();
+            } while (!AttributeMatcher.IsNullOrEmpty(connection.GetMarker()));
             for (int index = 0; index < connection.r(); index++)
             {
-                string name = connection.gD(index);
+                string name = connection.GetObjectName(index);
                 if (name.EndsWith("/"))
                 {
                     name = StringHelper.Substring(name, 0, name.Length - 1);
@@ -665,7 +665,7 @@ namespace SharePointConnector
                     name = StringHelper.Substring(name, name.LastIndexOf('/') + 1);
                 }
                 long modified = (!AttributeMatcher.IsNullOrEmpty(connection.Z(index))) ? DateTimeValue2.G(connection.Z(index)).jv() : -1L;
-                files.Add(new RequestDescriptor(settings.GetStorageType(), connection.gD(index), name, !connection.gD(index).EndsWith("/"), modified));
+                files.Add(new RequestDescriptor(settings.GetStorageType(), connection.GetObjectName(index), name, !connection.GetObjectName(index).EndsWith("/"), modified));
             }
             return files;
         }
@@ -676,7 +676,7 @@ namespace SharePointConnector
             {
                 responseHandler.Abort();
             }
-            connection.vP();
+            connection.InterruptTransfer();
         }
 
         public bool DeleteNode(RequestDescriptor descriptor)
@@ -686,7 +686,7 @@ namespace SharePointConnector
                 string uri = descriptor.GetUri();
                 if (uri != null)
                 {
-                    connection.NT(uri);
+                    connection.DeleteObject(uri);
                     return true;
                 }
                 return false;
@@ -715,7 +715,7 @@ namespace SharePointConnector
             if (chunkSize == -1)
             {
                 S3Connection upload = new S3Connection(settings, true);
-                upload.Nh(new BufferedStream((Stream)source));
+                upload.SetObjectStream(new BufferedStream((Stream)source));
                 upload.T(S3RequestHelper.GetContentType(path, settings.GetProperty("ExtensionMap")));
                 upload.No(path);
                 return;

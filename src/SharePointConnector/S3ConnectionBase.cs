@@ -55,7 +55,7 @@ namespace SharePointConnector
             accessKey = value;
         }
 
-        public void gp(string value)
+        public void SetSecretKey(string value)
         {
             secretKey = value;
         }
@@ -65,27 +65,27 @@ namespace SharePointConnector
             bucket = value;
         }
 
-        public void gU(int provider)
+        public void SetServiceProvider(int provider)
         {
             serviceProvider = provider;
         }
 
-        public void Ny(bool value)
+        public void SetUseSsl(bool value)
         {
             useSsl = value;
         }
 
-        public void Nf(bool value)
+        public void SetVirtualHosting(bool value)
         {
             virtualHosting = value;
         }
 
-        public void ge(string region)
+        public void SetRegion(string region)
         {
             AddOption("Region=" + region);
         }
 
-        public void K(string password)
+        public void SetEncryptionPassword(string password)
         {
             encryptionPassword = password;
         }
@@ -103,17 +103,17 @@ namespace SharePointConnector
             localHost = address;
         }
 
-        public void gy(string headers)
+        public void SetOtherHeaders(string headers)
         {
             otherHeaders = headers ?? "";
         }
 
-        public void ND(int seconds)
+        public void SetTimeout(int seconds)
         {
             timeoutSeconds = seconds;
         }
 
-        public void gJ(string value)
+        public void SetRange(string value)
         {
             range = value;
         }
@@ -137,7 +137,7 @@ namespace SharePointConnector
             objectStream = null;
         }
 
-        public void Nh(Stream stream)
+        public void SetObjectStream(Stream stream)
         {
             objectStream = stream;
             objectData = null;
@@ -211,7 +211,7 @@ namespace SharePointConnector
         /// <summary>
         /// Downloads an object; its data goes to the listener.
         /// </summary>
-        public void NK(string key)
+        public void GetObject(string key)
         {
             PropertyDictionary headers = new PropertyDictionary();
             if (!AttributeMatcher.IsNullOrEmpty(range))
@@ -222,9 +222,9 @@ namespace SharePointConnector
         }
 
         /// <summary>
-        /// Lists the next page of the objects under the prefix; G() is empty after the last page.
+        /// Lists the next page of the objects under the prefix; GetMarker() is empty after the last page.
         /// </summary>
-        public void vf()
+        public void ListObjects()
         {
             string query = "prefix=" + Encode(prefix, false) + (AttributeMatcher.IsNullOrEmpty(marker) ? "" : "&marker=" + Encode(marker, false));
             XmlDocument reply = Xml(Send("GET", "", query, new PropertyDictionary(), null, null));
@@ -242,7 +242,7 @@ namespace SharePointConnector
             marker = truncated != null && truncated.InnerText.Equals("true") ? (next != null ? next.InnerText : last) : "";
         }
 
-        public string G()
+        public string GetMarker()
         {
             return marker;
         }
@@ -252,7 +252,7 @@ namespace SharePointConnector
             return objectNames.GetCount();
         }
 
-        public string gD(int index)
+        public string GetObjectName(int index)
         {
             return objectNames.Get(index);
         }
@@ -262,7 +262,7 @@ namespace SharePointConnector
             return objectModified.Get(index);
         }
 
-        public void NT(string key)
+        public void DeleteObject(string key)
         {
             Send("DELETE", key, "", new PropertyDictionary(), null, null);
         }
@@ -288,7 +288,7 @@ namespace SharePointConnector
             Send("PUT", key, "", ContentHeaders(), Content(), null);
         }
 
-        public string NJ(string key)
+        public string StartMultipartUpload(string key)
         {
             XmlDocument reply = Xml(Send("POST", key, "uploads", ContentHeaders(), new byte[0], null));
             return reply.SelectSingleNode("/s3:InitiateMultipartUploadResult/s3:UploadId", Names(reply)).InnerText;
@@ -341,14 +341,14 @@ namespace SharePointConnector
         /// <summary>
         /// Interrupts the transfer in progress.
         /// </summary>
-        public void vP()
+        public void InterruptTransfer()
         {
             Interrupt();
         }
 
         public virtual void Dispose()
         {
-            vP();
+            InterruptTransfer();
             objectData = null;
             objectStream = null;
         }

@@ -27,7 +27,7 @@ namespace SharePointConnector
 				anAWSContext.RB("SessionToken=" + aSettings.jlu("securitytoken"));
 			}
 			//Always pass the accesskey and the secretkey
-			anAWSContext.gp(aSettings.jlu("secretkey"));
+			anAWSContext.SetSecretKey(aSettings.jlu("secretkey"));
 			anAWSContext.y(aSettings.jlu("accesskey"));
 
 			//Compression is accepted on all requests / responses
@@ -121,7 +121,7 @@ namespace SharePointConnector
 			}
 
 			bool useVirtualHosting = AttributeMatcher.ToBoolean(aSettings.jlu("usevirtualhosting"), true);
-			anAWSContext.Nf(useVirtualHosting);
+			anAWSContext.SetVirtualHosting(useVirtualHosting);
 
 			if (AttributeMatcher.IsNullOrEmpty(aSettings.jlu("proxy_ssltype")))
 			{
@@ -164,13 +164,13 @@ namespace SharePointConnector
 
 			if (serviceProvider != 0)
 			{
-				anAWSContext.gU(serviceProvider);
+				anAWSContext.SetServiceProvider(serviceProvider);
 			}
 
 			string region = aSettings.jlu("Region");
 			if (!AttributeMatcher.IsNullOrEmpty(region))
 			{
-				anAWSContext.ge(region);
+				anAWSContext.SetRegion(region);
 			}
 
 			String c = aSettings.jlu("url");
@@ -181,7 +181,7 @@ namespace SharePointConnector
 
 			if (AttributeMatcher.IC(c, "", true))
 			{
-				anAWSContext.Ny(false);
+				anAWSContext.SetUseSsl(false);
 			}
 
 			string ka = aSettings.jlu("UseHTTPKeepAlive");
