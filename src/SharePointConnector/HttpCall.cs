@@ -448,7 +448,7 @@ namespace SharePointConnector
             }
             else if (listener is IClientListener)
             {
-                ((IClientListener) listener).WP(encoded, subject, issuer, status, accept);
+                ((IClientListener) listener).OnServerCertificate(encoded, subject, issuer, status, accept);
             }
             return accept[0];
         }
@@ -528,7 +528,7 @@ namespace SharePointConnector
             }
             else if (listener is IClientListener)
             {
-                ((IClientListener) listener).FA(version, statusCode, statusDescription);
+                ((IClientListener) listener).OnStatus(version, statusCode, statusDescription);
             }
             StringBuilder headerLog = new StringBuilder();
             foreach (string name in response.Headers.AllKeys)
@@ -542,7 +542,7 @@ namespace SharePointConnector
                 }
                 else if (listener is IClientListener)
                 {
-                    ((IClientListener) listener).Xt(name, value);
+                    ((IClientListener) listener).OnHeader(name, value);
                 }
             }
             Log(3, headerLog.ToString(), "ResponseHeaders");
@@ -576,7 +576,7 @@ namespace SharePointConnector
                     }
                     else if (listener is IClientListener)
                     {
-                        ((IClientListener) listener).uP(1, total, percent, chunk);
+                        ((IClientListener) listener).OnTransfer(1, total, percent, chunk);
                     }
                 }
             }
@@ -599,7 +599,7 @@ namespace SharePointConnector
             }
             else if (listener is IClientListener)
             {
-                ((IClientListener) listener).Rd(1);
+                ((IClientListener) listener).OnStartTransfer(1);
             }
         }
 
@@ -611,7 +611,7 @@ namespace SharePointConnector
             }
             else if (listener is IClientListener)
             {
-                ((IClientListener) listener).Rk(1);
+                ((IClientListener) listener).OnEndTransfer(1);
             }
         }
 
@@ -707,7 +707,7 @@ namespace SharePointConnector
             }
             else if (listener is IClientListener)
             {
-                ((IClientListener) listener).FF(level, message, type);
+                ((IClientListener) listener).OnLog(level, message, type);
             }
         }
     }

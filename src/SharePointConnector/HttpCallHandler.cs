@@ -189,23 +189,23 @@ namespace SharePointConnector
 			Request.n(name);
 		}
 
-		public void XM(int count, string scheme)
+		public void OnConnected(int count, string scheme)
 		{
 		}
 
-		public void FO(string authscheme, int status, string statusline)
+		public void OnConnectionStatus(string authscheme, int status, string statusline)
 		{
 		}
 
-		public void XY(int index, string url)
+		public void OnDisconnected(int index, string url)
 		{
 		}
 
-		public void Rk(int retrycount)
+		public void OnEndTransfer(int retrycount)
 		{
 		}
 
-		public void Xc(int index, string url)
+		public void OnError(int index, string url)
 		{
 		}
 
@@ -213,7 +213,7 @@ namespace SharePointConnector
 		/// Updates the character decoder according to the response header's Content-Type field. </summary>
 		/// <param name="name"> Header field name. </param>
 		/// <param name="value"> Header field value. </param>
-		public virtual void Xt(string name, string value)
+		public virtual void OnHeader(string name, string value)
 		{
 			if (AttributeMatcher.EqualsIgnoreCase(name, "Content-Type"))
 			{
@@ -249,23 +249,23 @@ namespace SharePointConnector
 			}
 		}
 
-		public void FF(int status, string statusline, string statustext)
+		public void OnLog(int status, string statusline, string statustext)
 		{
 		}
 
-		public void XP(string name, bool[] allow)
+		public void OnRedirect(string name, bool[] allow)
 		{
 		}
 
-		public void jP(string cScheme, string cHost, string cRealm, string cUsername, string cPassword, bool cResult)
+		public void OnCookie(string cScheme, string cHost, string cRealm, string cUsername, string cPassword, bool cResult)
 		{
 		}
 
-		public void FA(string messageline, int timeout, string result)
+		public void OnStatus(string messageline, int timeout, string result)
 		{
 		}
 
-		public void uP(int cPacketType, long cDataReceivedTime, int cSeq, byte[] cData)
+		public void OnTransfer(int cPacketType, long cDataReceivedTime, int cSeq, byte[] cData)
 		{
 			// Only packets of type 1 are handled as body data; all other packet types are ignored.
 			if (cPacketType == 1)
@@ -293,15 +293,15 @@ namespace SharePointConnector
 			}
 		}
 
-		public void Rd(int retcode)
+		public void OnStartTransfer(int retcode)
 		{
 		}
 
-		public void RF(string cMessage)
+		public void OnTlsStatus(string cMessage)
 		{
 		}
 
-		public void WP(byte[] cDigest, string cContentMd5, string cUri, string cEntityTag, bool[] cResult)
+		public void OnServerCertificate(byte[] cDigest, string cContentMd5, string cUri, string cEntityTag, bool[] cResult)
 		{
 		}
 

@@ -75,7 +75,7 @@ namespace SharePointConnector
         {
         }
 
-        void IClientListener.Xt(string field, string value)
+        void IClientListener.OnHeader(string field, string value)
         {
             if (AttributeMatcher.EqualsIgnoreCase(field, "Content-Type"))
             {
@@ -88,7 +88,7 @@ namespace SharePointConnector
             OnHeaderReceived(field, value);
         }
 
-        void IClientListener.uP(int direction, long bytesTransferred, int percentDone, byte[] text)
+        void IClientListener.OnTransfer(int direction, long bytesTransferred, int percentDone, byte[] text)
         {
             if (direction == 1)
             {
@@ -96,51 +96,51 @@ namespace SharePointConnector
             }
         }
 
-        void IClientListener.XM(int statusCode, string description)
+        void IClientListener.OnConnected(int statusCode, string description)
         {
         }
 
-        void IClientListener.FO(string connectionEvent, int statusCode, string description)
+        void IClientListener.OnConnectionStatus(string connectionEvent, int statusCode, string description)
         {
         }
 
-        void IClientListener.XY(int statusCode, string description)
+        void IClientListener.OnDisconnected(int statusCode, string description)
         {
         }
 
-        void IClientListener.Rk(int direction)
+        void IClientListener.OnEndTransfer(int direction)
         {
         }
 
-        void IClientListener.Xc(int errorCode, string description)
+        void IClientListener.OnError(int errorCode, string description)
         {
         }
 
-        void IClientListener.FF(int logLevel, string message, string logType)
+        void IClientListener.OnLog(int logLevel, string message, string logType)
         {
         }
 
-        void IClientListener.XP(string location, bool[] accept)
+        void IClientListener.OnRedirect(string location, bool[] accept)
         {
         }
 
-        void IClientListener.WP(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+        void IClientListener.OnServerCertificate(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
         {
         }
 
-        void IClientListener.RF(string message)
+        void IClientListener.OnTlsStatus(string message)
         {
         }
 
-        void IClientListener.jP(string name, string value, string expires, string domain, string path, bool secure)
+        void IClientListener.OnCookie(string name, string value, string expires, string domain, string path, bool secure)
         {
         }
 
-        void IClientListener.Rd(int direction)
+        void IClientListener.OnStartTransfer(int direction)
         {
         }
 
-        void IClientListener.FA(string httpVersion, int statusCode, string description)
+        void IClientListener.OnStatus(string httpVersion, int statusCode, string description)
         {
         }
     }

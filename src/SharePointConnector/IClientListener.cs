@@ -7,19 +7,19 @@ namespace SharePointConnector
     /// </summary>
     internal interface IClientListener
     {
-        void XM(int statusCode, string description);
-        void FO(string connectionEvent, int statusCode, string description);
-        void XY(int statusCode, string description);
-        void Rk(int direction);
-        void Xc(int errorCode, string description);
-        void Xt(string field, string value);
-        void FF(int logLevel, string message, string logType);
-        void XP(string location, bool[] accept);
-        void WP(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept);
-        void RF(string message);
-        void jP(string name, string value, string expires, string domain, string path, bool secure);
-        void Rd(int direction);
-        void FA(string httpVersion, int statusCode, string description);
-        void uP(int direction, long bytesTransferred, int percentDone, byte[] text);
+        void OnConnected(int statusCode, string description);
+        void OnConnectionStatus(string connectionEvent, int statusCode, string description);
+        void OnDisconnected(int statusCode, string description);
+        void OnEndTransfer(int direction);
+        void OnError(int errorCode, string description);
+        void OnHeader(string field, string value);
+        void OnLog(int logLevel, string message, string logType);
+        void OnRedirect(string location, bool[] accept);
+        void OnServerCertificate(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept);
+        void OnTlsStatus(string message);
+        void OnCookie(string name, string value, string expires, string domain, string path, bool secure);
+        void OnStartTransfer(int direction);
+        void OnStatus(string httpVersion, int statusCode, string description);
+        void OnTransfer(int direction, long bytesTransferred, int percentDone, byte[] text);
     }
 }

@@ -206,59 +206,59 @@ internal class SharePointClientBase : FileSource, IClientListener {
 		}
 	}
 
-	void IClientListener.XM(int index, string name) {
+	void IClientListener.OnConnected(int index, string name) {
 		OnListOpened(index, name);
 	}
 
-	void IClientListener.FO(string name, int index, string value) {
+	void IClientListener.OnConnectionStatus(string name, int index, string value) {
 		OnFieldReferenced(name, index, value);
 	}
 
-	void IClientListener.XY(int index, string text) {
+	void IClientListener.OnDisconnected(int index, string text) {
 		OnStringPart(index, text);
 	}
 
-	void IClientListener.Rk(int code) {
+	void IClientListener.OnEndTransfer(int code) {
 		OnCodeReceived(code);
 	}
 
-	void IClientListener.Xc(int index, string header) {
+	void IClientListener.OnError(int index, string header) {
 		OnHeaderReceived(index, header);
 	}
 
-	void IClientListener.Xt(string name, string value) {
+	void IClientListener.OnHeader(string name, string value) {
 		OnPropertySet(name, value);
 	}
 
-	void IClientListener.FF(int index, string name, string value) {
+	void IClientListener.OnLog(int index, string name, string value) {
 		OnRecordAdded(index, name, value);
 	}
 
-	void IClientListener.XP(string name, bool[] flags) {
+	void IClientListener.OnRedirect(string name, bool[] flags) {
 		OnFlagsRead(name, flags);
 	}
 
-	void IClientListener.WP(byte[] data, string name, string type, string encoding, bool[] flags) {
+	void IClientListener.OnServerCertificate(byte[] data, string name, string type, string encoding, bool[] flags) {
 		OnBinaryRead(data, name, type, encoding, flags);
 	}
 
-	void IClientListener.RF(string message) {
+	void IClientListener.OnTlsStatus(string message) {
 		OnErrorReported(message);
 	}
 
-	void IClientListener.jP(string method, string url, string headers, string encoding, string name, bool completed) {
+	void IClientListener.OnCookie(string method, string url, string headers, string encoding, string name, bool completed) {
 		OnRequestSent(method, url, headers, encoding, name, completed);
 	}
 
-	void IClientListener.Rd(int status) {
+	void IClientListener.OnStartTransfer(int status) {
 		OnStatusChanged(status);
 	}
 
-	void IClientListener.FA(string key, int index, string value) {
+	void IClientListener.OnStatus(string key, int index, string value) {
 		OnValueRecorded(key, index, value);
 	}
 
-	void IClientListener.uP(int kind, long offset, int length, byte[] data) {
+	void IClientListener.OnTransfer(int kind, long offset, int length, byte[] data) {
 		OnDataReceived(kind, offset, length, data);
 	}
 }
