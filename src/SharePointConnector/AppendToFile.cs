@@ -163,7 +163,7 @@ namespace SharePointConnector
 				}
 			}
 
-			PropertyDictionary headers = request.transport.G();
+			PropertyDictionary headers = request.transport.GetHeaders();
 			bool toContinue = headers.ContainsKey("location");
 
 			// if a 307 has been returned, get the location header so that we can send a new request to append data.

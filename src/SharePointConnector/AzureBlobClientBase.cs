@@ -413,7 +413,7 @@ namespace SharePointConnector
             Relay relay = new Relay(toListener ? listener as IChunkSink : null, UploadData, WriteLog, ReportStatus, line => RB("StatusLine=" + line));
             HttpCall call = new HttpCall(request);
             Run(call, relay, method, body);
-            replyHeaders = call.G();
+            replyHeaders = call.GetHeaders();
             byte[] reply = relay.Reply.ToArray();
             if (call.Z() >= 300)
             {

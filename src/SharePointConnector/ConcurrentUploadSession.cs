@@ -183,7 +183,7 @@ namespace SharePointConnector
 			try
 			{
                 httpMethod.T(this.data);
-                httpMethod.K();
+                httpMethod.Post();
 			}
 			finally
 			{

@@ -65,7 +65,7 @@ namespace SharePointConnector
 				}
 			}
 
-			PropertyDictionary headers = request.transport.G();
+			PropertyDictionary headers = request.transport.GetHeaders();
 			bool toContinue = headers.ContainsKey("location");
 
 			// if we cant continue, still need to provide some content for the initial request

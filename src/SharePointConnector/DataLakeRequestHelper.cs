@@ -54,7 +54,7 @@ namespace SharePointConnector
         public PropertyDictionary GetHeaders()
         {
             if (conn != null)
-                return conn.G();
+                return conn.GetHeaders();
 
             return null;
         }

@@ -86,7 +86,7 @@ namespace SharePointConnector
 			this.call = new HttpCall(m);
 			this.call.n("{\"from_path\": \"" + NormalizePath(source.GetUri()) +
 			         "\",\"to_path\": \"" + NormalizePath(target.GetUri() + "/" + source.GetFileName()) + "\"}");
-			this.call.K();
+			this.call.Post();
 		}
 		public void MoveNode(RequestDescriptor source, RequestDescriptor target)
 		{
@@ -95,7 +95,7 @@ namespace SharePointConnector
 			this.call =new HttpCall(m);
 			this.call.n("{\"from_path\": \"" + NormalizePath(source.GetUri()) +
 			         "\",\"to_path\": \"" + NormalizePath(target.GetUri()+"/"+source.GetFileName()) + "\"}");
-			this.call.K();
+			this.call.Post();
 		}
 		public void UploadNode(RequestDescriptor file, ByteSource2 content)
 		{
@@ -116,7 +116,7 @@ namespace SharePointConnector
                 this.call =new HttpCall(m);
                 // The single-request path reads the whole content into memory first.
                 this.call.T(AttributeMatcher.T(content));
-                this.call.K();
+                this.call.Post();
             } else
             {
                 var method = new ConcurrentUploadSession(settings);

@@ -172,7 +172,7 @@ namespace SharePointConnector {
             connection.f(response);
             connection.n(reqJson.ToString());
             try {
-                connection.K();
+                connection.Post();
             } finally {
                 connection.o();
             }
@@ -260,7 +260,7 @@ namespace SharePointConnector {
             connection.f(response);
             connection.n(reqJson.ToString());
             try {
-                connection.K();
+                connection.Post();
             } finally {
                 connection.o();
             }
@@ -449,7 +449,7 @@ namespace SharePointConnector {
                         throw new ParseException("", "The file name '" + filenameToSave + "' does not resolve to a location inside DownloadTo.");
                     }
                     this.stream = ((ByteSource2)(FileSaver.h(this.context, PathName, 2)));
-                    this.connection.yf(this.stream);
+                    this.connection.SetOutputStream(this.stream);
                 }
                 catch (ParseException exc) {
                     this.error = exc;

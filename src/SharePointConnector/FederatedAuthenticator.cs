@@ -96,7 +96,7 @@ namespace SharePointConnector {
             call.D("wa", "wsignin1.0");
             try
             {
-                call.K();
+                call.Post();
             }
             catch (System.Exception)
             {

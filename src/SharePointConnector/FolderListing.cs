@@ -50,7 +50,7 @@ namespace SharePointConnector
 				method.o(json.ToString());
 				try
 				{
-					method.K();
+					method.Post();
 				}
 				catch (ParseException e)
 				{

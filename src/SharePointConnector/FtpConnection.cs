@@ -445,10 +445,10 @@ namespace SharePointConnector
                     }
                 }
 				httpPost.n(json.ToString());
-				httpPost.K();
+				httpPost.Post();
 				// The resumable session URL comes back in the Location header, and every chunk is
 				// sent to it.
-				return httpPost.G().G("location").ToString();
+				return httpPost.GetHeaders().G("location").ToString();
 			}
 			finally
 			{

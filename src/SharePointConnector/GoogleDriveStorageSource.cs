@@ -135,7 +135,7 @@ namespace SharePointConnector {
 			HttpCall call = new HttpCall(CreateRequest(settings.GetConnection(), path, settings.GetProperties()));
 			// Setting parents puts the copy in the target folder. The name is not sent.
 			call.n("{\"parents\":[\"" + targetId + "\"]}");
-			call.K();
+			call.Post();
 		}
 		private void CopyFilesInBatch(RequestDescriptor folder, ItemList<RequestDescriptor> files) {
 			// The boundary is fixed when an HTTP test file setting is present, so that the request

@@ -57,7 +57,7 @@ namespace SharePointConnector
         }
 
         /// <summary>The stream the reply body goes to; a listener may set it when the headers arrive.</summary>
-        public void yf(ByteSource2 stream)
+        public void SetOutputStream(ByteSource2 stream)
         {
             request.SetOutputStream(stream);
         }
@@ -110,7 +110,7 @@ namespace SharePointConnector
             y("GET");
         }
 
-        public void K()
+        public void Post()
         {
             y("POST");
         }
@@ -155,7 +155,7 @@ namespace SharePointConnector
             return statusCode;
         }
 
-        public PropertyDictionary G()
+        public PropertyDictionary GetHeaders()
         {
             return responseHeaders;
         }
@@ -173,7 +173,7 @@ namespace SharePointConnector
         /// <summary>
         /// The body of the last reply as text, in the request's charset.
         /// </summary>
-        public string Dj()
+        public string GetResponseText()
         {
             Encoding encoding = Encoding.UTF8;
             try
@@ -184,11 +184,6 @@ namespace SharePointConnector
             {
             }
             return encoding.GetString(replyBody.ToArray());
-        }
-
-        public void DD()
-        {
-            Close();
         }
 
         public string GetContentType()

@@ -78,7 +78,7 @@ namespace SharePointConnector
 
 		/// <summary>
 		/// Perform HTTP POST request. </summary>
-		public void K()
+		public void Post()
 		{
 			Invoke("POST");
 		}

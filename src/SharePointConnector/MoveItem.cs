@@ -45,7 +45,7 @@ namespace SharePointConnector {
 			// The call is released in the finally block even when the send throws, and response
 			// errors are checked only after that.
 			try {
-				call.K();
+				call.Post();
 			} finally {
 				call.o();
 			}

@@ -87,7 +87,7 @@ namespace SharePointConnector {
          }
          catch (System.Exception ) {
          }
-         PropertyDictionary headers = headReq.G();
+         PropertyDictionary headers = headReq.GetHeaders();
          IDataValueProvider headersKeys = headers.K();
          string wwwAuthenticate = null;
          string realm = null;

@@ -107,7 +107,7 @@ namespace SharePointConnector
 			
 			call = new HttpCall(request);
 			call.n(body.ToString());
-			call.K();
+			call.Post();
 		}
 		
 		public void MoveNode(RequestDescriptor source, RequestDescriptor target)

@@ -472,7 +472,7 @@ namespace SharePointConnector
             Relay relay = new Relay(target as IChunkSink, WriteData, WriteMessage);
             HttpCall call = new HttpCall(request, followRedirects != 0 || AttributeMatcher.ParseInt(Option("FollowRedirects"), 0) != 0);
             Run(call, relay, method, body);
-            replyHeaders = call.G();
+            replyHeaders = call.GetHeaders();
             byte[] reply = relay.Reply.ToArray();
             if (call.Z() >= 300)
             {

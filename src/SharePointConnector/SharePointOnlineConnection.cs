@@ -509,7 +509,7 @@ namespace SharePointConnector {
 			catch(Exception ce) {
 				ak = ce;
 			}
-			string al = (string) m.G().G("www-authenticate");
+			string al = (string) m.GetHeaders().G("www-authenticate");
 			StringList am = new StringList();
 			SplitTokens(al,",",am);
 			if (am.Count() > 0) {

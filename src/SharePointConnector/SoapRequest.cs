@@ -294,7 +294,7 @@ namespace SharePointConnector
 
 		protected internal string ReadResponseText()
 		{
-			return connection.Dj();
+			return connection.GetResponseText();
 		}//ReadResponseText
 
 		protected internal void SetInnerHandler(object o)
@@ -458,7 +458,7 @@ namespace SharePointConnector
 		public void Dispose()
 		{
 			if (connection != null)
-				connection.DD();
+				connection.Close();
 		}//Dispose
 
 		public void SetSslVersion (int aNetworkState)
