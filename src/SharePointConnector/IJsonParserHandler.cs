@@ -6,20 +6,20 @@ namespace SharePointConnector
     internal interface IJsonParserHandler
     {
         /// <summary>A value's text.</summary>
-        void kg(string text);
+        void OnValue(string text);
         /// <summary>The end of an entry (a member name, "}", "]", or "" after a value in an array).</summary>
-        void kR(string name);
+        void OnEnd(string name);
         /// <summary>A namespace or attribute by position (not raised for JSON).</summary>
-        void WA(int index, string qname);
+        void OnNamespace(int index, string qname);
         /// <summary>A comment.</summary>
-        void El(string text);
+        void OnComment(string text);
         /// <summary>A declaration.</summary>
-        void Ej(string text);
+        void OnDeclaration(string text);
         /// <summary>The start of the document.</summary>
-        void FI();
+        void OnDocumentStart();
         /// <summary>The end of the document.</summary>
-        void Fu();
+        void OnDocumentEnd();
         /// <summary>The start of an entry (a member name, "{", "[").</summary>
-        void kz(string name);
+        void OnStart(string name);
     }
 }

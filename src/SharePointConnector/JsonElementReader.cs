@@ -38,44 +38,44 @@ namespace SharePointConnector
             return tokenizer.CountNames() > 1 ? tokenizer.f(tokenizer.CountNames() - 2) : "";
         }
 
-        void IJsonParserHandler.kz(string name)
+        void IJsonParserHandler.OnStart(string name)
         {
             if (name == "{")
             {
-                if (Parent() == "[") handler.kz("");
+                if (Parent() == "[") handler.OnStart("");
             }
             else if (name != "[")
             {
-                handler.kz(name);
+                handler.OnStart(name);
             }
         }
 
-        void IJsonParserHandler.kg(string value)
+        void IJsonParserHandler.OnValue(string value)
         {
-            if (tokenizer.CountNames() > 0 && tokenizer.f(tokenizer.CountNames() - 1) == "[") handler.kz("");
-            handler.kg(value);
+            if (tokenizer.CountNames() > 0 && tokenizer.f(tokenizer.CountNames() - 1) == "[") handler.OnStart("");
+            handler.OnValue(value);
         }
 
-        void IJsonParserHandler.kR(string name)
+        void IJsonParserHandler.OnEnd(string name)
         {
             if (name == "}")
             {
-                if (Parent() == "[") handler.kR("");
+                if (Parent() == "[") handler.OnEnd("");
             }
             else if (name != "]")
             {
-                handler.kR(name);
+                handler.OnEnd(name);
             }
         }
 
-        void IJsonParserHandler.WA(int index, string qname) { handler.WA(index, qname); }
+        void IJsonParserHandler.OnNamespace(int index, string qname) { handler.OnNamespace(index, qname); }
 
-        void IJsonParserHandler.El(string text) { handler.El(text); }
+        void IJsonParserHandler.OnComment(string text) { handler.OnComment(text); }
 
-        void IJsonParserHandler.Ej(string text) { handler.Ej(text); }
+        void IJsonParserHandler.OnDeclaration(string text) { handler.OnDeclaration(text); }
 
-        void IJsonParserHandler.FI() { handler.FI(); }
+        void IJsonParserHandler.OnDocumentStart() { handler.OnDocumentStart(); }
 
-        void IJsonParserHandler.Fu() { handler.Fu(); }
+        void IJsonParserHandler.OnDocumentEnd() { handler.OnDocumentEnd(); }
     }
 }

@@ -10,7 +10,7 @@ namespace SharePointConnector
     /// (w); p() is the node's JSON text as written (strings keep their quotes), o() its name,
     /// T() its number of children; a() and y() tell whether a path exists.
     /// Made with a handler it is a streaming tokenizer instead: text fed through p (or SetText and U)
-    /// raises kz/kg/kR events as each part is complete; see the streaming members below.
+    /// raises OnStart/OnValue/OnEnd events as each part is complete; see the streaming members below.
     /// </summary>
     internal class JsonParser : IDisposable
     {
@@ -230,9 +230,9 @@ namespace SharePointConnector
         // ---- streaming: the document is a root entry "json" holding the value; every named
         // member, every "{" and "[" is an entry of the name stack (CountNames entries, f(i) the name, o(i)
         // for a "[" the position of its current element, otherwise the entry's position in its
-        // array). kz(name) fires after an entry is pushed, kR(name) before it is popped; a value
-        // is reported by kg(text) (strings without their quotes, escapes kept) and, in an array,
-        // followed by kR("") with the "[" on top. y() is the kind of the value an event is about:
+        // array). OnStart(name) fires after an entry is pushed, OnEnd(name) before it is popped; a value
+        // is reported by OnValue(text) (strings without their quotes, escapes kept) and, in an array,
+        // followed by OnEnd("") with the "[" on top. y() is the kind of the value an event is about:
         // 0 object, 1 array, 2 string, 3 number, 4 true/false, 5 null.
 
         private readonly IJsonParserHandler handler;
@@ -305,7 +305,7 @@ namespace SharePointConnector
                 if (!started)
                 {
                     started = true;
-                    handler.FI();
+                    handler.OnDocumentStart();
                     Push("json");
                 }
                 char c = text[pos];
@@ -375,10 +375,10 @@ namespace SharePointConnector
                 pos = valueEnd;
                 StartValue();
                 kind = valueKind;
-                handler.kg(value);
+                handler.OnValue(value);
                 if (container == "[")
                 {
-                    handler.kR("");
+                    handler.OnEnd("");
                 }
                 else
                 {
@@ -417,18 +417,18 @@ namespace SharePointConnector
             kinds.Add(0);
             positions.Add(name == "[" ? -1 : top >= 0 && names[top] == "[" ? positions[top] : 0);
             if (name != "[" && name != "{") kind = 0;
-            handler.kz(name);
+            handler.OnStart(name);
         }
 
         private void Pop()
         {
             int top = names.Count - 1;
             string name = names[top];
-            handler.kR(name == "{" ? "}" : name == "[" ? "]" : name);
+            handler.OnEnd(name == "{" ? "}" : name == "[" ? "]" : name);
             names.RemoveAt(top);
             kinds.RemoveAt(top);
             positions.RemoveAt(top);
-            if (names.Count == 0) handler.Fu();
+            if (names.Count == 0) handler.OnDocumentEnd();
         }
 
         /// <summary>The index after the closing quote of the string starting at start, or -1.</summary>

@@ -574,14 +574,14 @@ namespace SharePointConnector {
       FinishInput();
     }
 
-    void IJsonParserHandler.kg(string text) { OnValue(text); }
-    void IJsonParserHandler.kR(string name) { OnEnd(name); }
-    void IJsonParserHandler.WA(int index, string qname) { OnNamespace(index, qname); }
-    void IJsonParserHandler.El(string text) { OnComment(text); }
-    void IJsonParserHandler.Ej(string text) { OnEvdeFen(text); }
-    void IJsonParserHandler.FI() { OnDocumentStart(); }
-    void IJsonParserHandler.Fu() { OnDocumentEnd(); }
-    void IJsonParserHandler.kz(string name) { OnStart(name); }
+    void IJsonParserHandler.OnValue(string text) { OnValue(text); }
+    void IJsonParserHandler.OnEnd(string name) { OnEnd(name); }
+    void IJsonParserHandler.OnNamespace(int index, string qname) { OnNamespace(index, qname); }
+    void IJsonParserHandler.OnComment(string text) { OnComment(text); }
+    void IJsonParserHandler.OnDeclaration(string text) { OnEvdeFen(text); }
+    void IJsonParserHandler.OnDocumentStart() { OnDocumentStart(); }
+    void IJsonParserHandler.OnDocumentEnd() { OnDocumentEnd(); }
+    void IJsonParserHandler.OnStart(string name) { OnStart(name); }
 
     public static int InitialDepth = ElementState.ipj;
 

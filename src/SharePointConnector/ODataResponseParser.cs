@@ -293,35 +293,35 @@ internal class ODataResponseParser {
 			}
 		}
 
-		void IJsonParserHandler.kg(string text) {
+		void IJsonParserHandler.OnValue(string text) {
 			OnText(text);
 		}
 
-		void IJsonParserHandler.kR(string name) {
+		void IJsonParserHandler.OnEnd(string name) {
 			OnEndElement(name);
 		}
 
-		void IJsonParserHandler.WA(int index, string qname) {
+		void IJsonParserHandler.OnNamespace(int index, string qname) {
 			OnAttribute(index, qname);
 		}
 
-		void IJsonParserHandler.El(string text) {
+		void IJsonParserHandler.OnComment(string text) {
 			OnComment(text);
 		}
 
-		void IJsonParserHandler.Ej(string text) {
+		void IJsonParserHandler.OnDeclaration(string text) {
 			OnDoctype(text);
 		}
 
-		void IJsonParserHandler.FI() {
+		void IJsonParserHandler.OnDocumentStart() {
 			OnStartDocument();
 		}
 
-		void IJsonParserHandler.Fu() {
+		void IJsonParserHandler.OnDocumentEnd() {
 			OnEndDocument();
 		}
 
-		void IJsonParserHandler.kz(string name) {
+		void IJsonParserHandler.OnStart(string name) {
 			OnStartElement(name);
 		}
 	}

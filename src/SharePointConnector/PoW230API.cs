@@ -1071,14 +1071,14 @@ namespace SharePointConnector
         {
             Finish();
         }
-        void IJsonParserHandler.kg(string text) { ApplyStringValue(text); }
-        void IJsonParserHandler.kR(string name) { CloseToken(name); }
-        void IJsonParserHandler.WA(int index, string qname) { OnErrorCode(index, qname); }
-        void IJsonParserHandler.El(string text) { OnComment(text); }
-        void IJsonParserHandler.Ej(string text) { OnDirective(text); }
-        void IJsonParserHandler.FI() { OnDocumentStart(); }
-        void IJsonParserHandler.Fu() { OnDocumentEnd(); }
-        void IJsonParserHandler.kz(string name) { OpenToken(name); }
+        void IJsonParserHandler.OnValue(string text) { ApplyStringValue(text); }
+        void IJsonParserHandler.OnEnd(string name) { CloseToken(name); }
+        void IJsonParserHandler.OnNamespace(int index, string qname) { OnErrorCode(index, qname); }
+        void IJsonParserHandler.OnComment(string text) { OnComment(text); }
+        void IJsonParserHandler.OnDeclaration(string text) { OnDirective(text); }
+        void IJsonParserHandler.OnDocumentStart() { OnDocumentStart(); }
+        void IJsonParserHandler.OnDocumentEnd() { OnDocumentEnd(); }
+        void IJsonParserHandler.OnStart(string name) { OpenToken(name); }
         public static string ColumnNameKey = "columnname";
         public static int ModeNone = 0;
         public static int ModeColumns = 1;
