@@ -35,7 +35,7 @@ namespace HubSpotConnector
 
         public string D() => name;
         public void e(string value) => name = value;
-        public void D(string attribute, string value) => attributes.a(attribute, value);
+        public void D(string attribute, string value) => attributes.Set(attribute, value);
         public string L() => table;
         public void W(string value) => table = value;
         public string i() => schema;
@@ -54,12 +54,12 @@ namespace HubSpotConnector
         public bool W() => filterable;
         public void G(bool value) => filterable = value;
         public string n() => dgp;
-        public string t() => (string)attributes.f("other:aggregate");
+        public string t() => (string)attributes.Get("other:aggregate");
         public string rq() => dgt;
         public void H(string value) => dgt = value;
-        public string q() => (string)attributes.f("Values");
+        public string q() => (string)attributes.Get("Values");
         public string e() => h;
-        public int rr() => StringUtil.ParseInt((string)attributes.f("ColumnSize"), -1);
+        public int rr() => StringUtil.ParseInt((string)attributes.Get("ColumnSize"), -1);
         public FormParameters rB() => attributes;
     }
 }

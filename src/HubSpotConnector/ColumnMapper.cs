@@ -65,7 +65,7 @@ namespace HubSpotConnector
             {
                 ColumnInfo column = columns.i(i);
                 string field = StringUtil.Coalesce(column.GetExtraInfo(extraInfoName), column.GetExtraInfo("other:internalname"));
-                if (!StringUtil.IsNullOrEmpty(field) && names.ContainsKey(field) && !map.ContainsKey(field)) map.a(field, column.GetColumnName());
+                if (!StringUtil.IsNullOrEmpty(field) && names.ContainsKey(field) && !map.ContainsKey(field)) map.Set(field, column.GetColumnName());
             }
         }
 
@@ -75,9 +75,9 @@ namespace HubSpotConnector
             if (map == null) return;
             foreach (DictionaryEntry entry in map)
             {
-                object position = names.f(entry.Key);
+                object position = names.Get(entry.Key);
                 string column = (string)entry.Value;
-                if (position != null && !names.ContainsKey(column)) names.a(column, position);
+                if (position != null && !names.ContainsKey(column)) names.Set(column, position);
             }
         }
 
@@ -144,7 +144,7 @@ namespace HubSpotConnector
             foreach (string name in staticPaths.Keys())
             {
                 string alias = staticPaths.Get(name).Trim('/').Replace('/', '_');
-                if (!positions.ContainsKey(name) && positions.ContainsKey(alias)) positions.a(name, positions.f(alias));
+                if (!positions.ContainsKey(name) && positions.ContainsKey(alias)) positions.Set(name, positions.Get(alias));
             }
         }
 

@@ -157,7 +157,7 @@ namespace HubSpotConnector
         {
             FormParameters labels = j(column.GetExtraInfo("other:optionvalues"));
             string[] parts = multiple ? StringUtil.Split(value, ';') : new[] { value };
-            return string.Join(";", parts.Select(part => (string)labels.f(part) ?? part));
+            return string.Join(";", parts.Select(part => (string)labels.Get(part) ?? part));
         }
 
         /// <summary>Writes the values of the row as an output row.</summary>
@@ -213,7 +213,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>A table as "key=value" pairs joined by commas.</summary>
-        public static string C(FormParameters map) => string.Join(",", StringUtil.GetKeys(map, true).Select(key => key + "=" + map.f(key)));
+        public static string C(FormParameters map) => string.Join(",", StringUtil.GetKeys(map, true).Select(key => key + "=" + map.Get(key)));
 
         /// <summary>Name pairs as "name=value" joined by commas.</summary>
         public static string n(SchemaList<string[]> pairs) => string.Join(",", pairs.Select(pair => pair[0] + "=" + pair[1]));
@@ -225,7 +225,7 @@ namespace HubSpotConnector
             foreach (string pair in StringUtil.SplitList(text, true, ','))
             {
                 int at = pair.IndexOf('=');
-                if (at > 0) map.a(pair.Substring(0, at), pair.Substring(at + 1));
+                if (at > 0) map.Set(pair.Substring(0, at), pair.Substring(at + 1));
             }
             return map;
         }

@@ -61,7 +61,7 @@ namespace HubSpotConnector
 			ColumnInfo[] columns = ColumnMapper.q(iDataConnection, sqlQueryStatement.GetTableName());
 			for (int i = 0; i < columns.Length; i++) {
 				 string columnLower = columns[i].GetColumnName().ToLower();
-				 columnIndexes.a(columnLower, (object)i);
+				 columnIndexes.Set(columnLower, (object)i);
 				 bool isagg = StringUtil.ParseBool(columns[i].GetExtraInfo("other:isaggregate"), false);
 				 if (isagg) {
 				 	bool flag = (this.engineKind == EndpointCatalog.EndpointKind.Delta);
@@ -77,7 +77,7 @@ namespace HubSpotConnector
 			 			alias = alias.Replace("/", "_");
 						bool isKeyAlias = StringUtil.EqualsIgnoreCase(columnLower, alias) || columnIndexes.ContainsKey(alias);
                 		if (!isKeyAlias) {
-                  	 		columnIndexes.a(alias, (object)i);
+                  	 		columnIndexes.Set(alias, (object)i);
                 		}
             		}
 				 }
@@ -322,22 +322,22 @@ namespace HubSpotConnector
 				response.SetValue("LastUpdatedTime", this.timestamps.hB(0));
 			}
 			FormParameters envHashTable = (FormParameters)response.GetNames();
-			IKeyEnumerator keys = envHashTable.n();
+			IKeyEnumerator keys = envHashTable.GetKeyEnumerator();
 			ValueList alEnv = (ValueList)response.GetValues();
 			ValueList alData = null;
 			// For the non-Delta engines, response values are placed into a row laid out by
 			// columnIndexes, and unmapped columns stay null. For Delta, the response layout is
 			// used as it comes.
 			if (engineKind != EndpointCatalog.EndpointKind.Delta) {
-				alData = new ValueList(columnIndexes.W());
-				for (int i = 0; i < columnIndexes.W(); ++i) {
+				alData = new ValueList(columnIndexes.GetCount());
+				for (int i = 0; i < columnIndexes.GetCount(); ++i) {
 					alData.Add(null);
 				}
 				while (keys.wI()) {
 					Object key = keys.wc();
 					if (columnIndexes.ContainsKey(key)) {
-						int temp = (int)envHashTable.f(key);
-						int index = (int)columnIndexes.f(key);
+						int temp = (int)envHashTable.Get(key);
+						int index = (int)columnIndexes.Get(key);
 						alData.D(index, alEnv.a(temp));
 					}
 				}

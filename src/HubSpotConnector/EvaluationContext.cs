@@ -98,7 +98,7 @@ namespace HubSpotConnector
                 return;
             }
             criteria.L(name, rhs.Values.FirstOrDefault());
-            criteriaMap.a(name, rhs.Values.FirstOrDefault());
+            criteriaMap.Set(name, rhs.Values.FirstOrDefault());
             if (lhs.Column.GetIsKey()) ids.f(rhs.Values);
             if (op == ComparisonType.IN && !lhs.Column.GetIsKey()) allPushed = false;
         }

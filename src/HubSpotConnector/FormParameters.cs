@@ -10,14 +10,14 @@ namespace HubSpotConnector {
         public FormParameters() : base(StringComparer.OrdinalIgnoreCase) {
         }
 
-        public void a(object key, object value) => this[key] = value;
+        public void Set(object key, object value) => this[key] = value;
 
-        public object f(object key) => this[key];
+        public object Get(object key) => this[key];
 
-        public int W() => Count;
+        public int GetCount() => Count;
 
         /// <summary>An enumerator over the keys.</summary>
-        public IKeyEnumerator n() => new KeyEnumerator(Keys);
+        public IKeyEnumerator GetKeyEnumerator() => new KeyEnumerator(Keys);
 
         private sealed class KeyEnumerator : IKeyEnumerator {
             private readonly IEnumerator keys;

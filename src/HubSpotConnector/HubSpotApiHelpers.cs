@@ -152,8 +152,8 @@ namespace HubSpotConnector
 			}
 
 			// OAuth expects space-separated scope lists.
-			request.eW().a("scope", requiredScopes);
-			request.eW().a("optional_scope", optionalScopes);
+			request.eW().Set("scope", requiredScopes);
+			request.eW().Set("optional_scope", optionalScopes);
 		}
 
 		/// <summary>

@@ -64,27 +64,27 @@ namespace HubSpotConnector
             // Paging values from the different response shapes all map to the same "offset",
             // "total" and "has-more" names, which PushNextPageOffset reads later.
             FormParameters @paths = new FormParameters();
-            @paths.a("/json/paging/next/after", "offset");
-            @paths.a("/json/offset", "offset");
-            @paths.a("/json/vid-offset", "offset");
-            @paths.a("/json/vidOffset", "offset");
-            @paths.a("/json/time-offset", "offset");
-            @paths.a("/json/total_count", "total");
-            @paths.a("/json/total", "total");
-            @paths.a("/json/has-more", "has-more");
-            @paths.a("/json/hasMore", "has-more");
+            @paths.Set("/json/paging/next/after", "offset");
+            @paths.Set("/json/offset", "offset");
+            @paths.Set("/json/vid-offset", "offset");
+            @paths.Set("/json/vidOffset", "offset");
+            @paths.Set("/json/time-offset", "offset");
+            @paths.Set("/json/total_count", "total");
+            @paths.Set("/json/total", "total");
+            @paths.Set("/json/has-more", "has-more");
+            @paths.Set("/json/hasMore", "has-more");
             for (int @i = 0; (@i < res.GetPropertyCount("staticxpaths")); @i++)
             {
-                @paths.a(res.GetProperty("staticxpaths", @i), res.GetProperty("staticnames", @i));
+                @paths.Set(res.GetProperty("staticxpaths", @i), res.GetProperty("staticnames", @i));
             }
             for (int @i = 0; (@i < res.GetPropertyCount("elementmap:path")); @i++)
             {
-                @paths.a(res.GetProperty("elementmap:path", @i), res.GetProperty("elementmap:name", @i));
+                @paths.Set(res.GetProperty("elementmap:path", @i), res.GetProperty("elementmap:name", @i));
             }
             FormParameters @metaPaths = new FormParameters();
             for (int @i = 0; (@i < res.GetPropertyCount("aggregatexpaths")); @i++)
             {
-                @metaPaths.a(res.GetProperty("aggregatexpaths", @i), res.GetProperty("aggregatenames", @i));
+                @metaPaths.Set(res.GetProperty("aggregatexpaths", @i), res.GetProperty("aggregatenames", @i));
             }
             // The row builder is created here and read by the data callbacks and SendRequest, so
             // it must be set before the request is sent.
@@ -467,12 +467,12 @@ namespace HubSpotConnector
             /// </summary>
             private void AddColumnValue(ValueList ssqs, string column, string val)
             {
-                object col = aqm.f(column);
+                object col = aqm.Get(column);
                 int index;
                 if ((col == null))
                 {
-                    index = aqm.W();
-                    aqm.a(column, index);
+                    index = aqm.GetCount();
+                    aqm.Set(column, index);
                 }
                 else
                 {

@@ -117,7 +117,7 @@ namespace HubSpotConnector
 				{
 					EvdeFen.Sql.TableInfo table = tables[index];
 
-					sharedColumns.a(table.GetTableName().ToLower(), "SharedColumnsInternal.rsd");
+					sharedColumns.Set(table.GetTableName().ToLower(), "SharedColumnsInternal.rsd");
 				}
 			}
 
@@ -180,11 +180,11 @@ namespace HubSpotConnector
 						base.Context.SetColumnValue("ColumnSize", "" + column.rr());
 					}
 
-					IKeyEnumerator keys = column.rB().n();
+					IKeyEnumerator keys = column.rB().GetKeyEnumerator();
 					while (keys.wI())
 					{
 						string key = (string)keys.wc();
-						base.Context.SetColumnValue(key, (string)column.rB().f(key));
+						base.Context.SetColumnValue(key, (string)column.rB().Get(key));
 					}
 
 					base.Context.WriteRow();

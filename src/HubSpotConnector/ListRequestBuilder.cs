@@ -201,7 +201,7 @@ namespace HubSpotConnector
                         {
                             PlanUrl = BuildAnalyticsUrl(E, PlanUrl);
                         }
-                        string extraUrlParameters = (string)Plan.sm().f("ExtraUrlParameters");
+                        string extraUrlParameters = (string)Plan.sm().Get("ExtraUrlParameters");
                         if (!StringUtil.IsNullOrEmpty(extraUrlParameters))
                         {
                             extraValues.L("ExtraUrlParameters", extraUrlParameters);
@@ -262,34 +262,34 @@ namespace HubSpotConnector
                         }
                         if (endpoint == EndpointCatalog.EndpointKind.ContactsInList)
                         {
-                            extraValues.L("listid", (string)Plan.sm().f("listid"));
+                            extraValues.L("listid", (string)Plan.sm().Get("listid"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.FormSubmissions)
                         {
-                            extraValues.L("formguid", (string)Plan.sm().f("formguid"));
+                            extraValues.L("formguid", (string)Plan.sm().Get("formguid"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.FormFields)
                         {
-                            extraValues.L("formguid", (string)Plan.sm().f("formguid"));
+                            extraValues.L("formguid", (string)Plan.sm().Get("formguid"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.CompanyContacts)
                         {
-                            string companyIdKey = !StringUtil.IsNullOrEmpty((string)Plan.sm().f("associated company id")) ? "associated company id" : "associatedcompanyid";
-                            extraValues.L(companyIdKey, (string)Plan.sm().f(companyIdKey));
+                            string companyIdKey = !StringUtil.IsNullOrEmpty((string)Plan.sm().Get("associated company id")) ? "associated company id" : "associatedcompanyid";
+                            extraValues.L(companyIdKey, (string)Plan.sm().Get(companyIdKey));
                             base.Parameters.SetValue("setUseSink", "true");
                             base.Parameters.SetValue("matchProperties", "true");
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.EmailSubscriptions)
                         {
-                            extraValues.L("email", (string)Plan.sm().f("email"));
+                            extraValues.L("email", (string)Plan.sm().Get("email"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.ContactSearch)
                         {
-                            extraValues.L("searchterms", (string)Plan.sm().f("searchterms"));
+                            extraValues.L("searchterms", (string)Plan.sm().Get("searchterms"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.Owners)
                         {
-                            extraValues.L("includeinactive", StringUtil.Coalesce((string)Plan.sm().f("includeinactive"), "false"));
+                            extraValues.L("includeinactive", StringUtil.Coalesce((string)Plan.sm().Get("includeinactive"), "false"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.CrmAssociations)
                         {
@@ -572,7 +572,7 @@ namespace HubSpotConnector
                             pathKey = pathKey.Replace("/", "_");
                             if (!StringUtil.EqualsIgnoreCase(columnName, pathKey) && rowColumns.ContainsKey(pathKey))
                             {
-                                rowColumns.a(columnName, rowColumns.f(pathKey));
+                                rowColumns.Set(columnName, rowColumns.Get(pathKey));
                             }
                         }
                     }
@@ -616,7 +616,7 @@ namespace HubSpotConnector
             }
             else if (StringUtil.EqualsIgnoreCase(A, "EcommerceSyncErrors"))
             {
-                string appId = (string)Plan.sm().f("appid");
+                string appId = (string)Plan.sm().Get("appid");
                 if (!StringUtil.IsNullOrEmpty(appId))
                 {
                     base.Context.SetColumnValue("AppId", appId);
@@ -726,7 +726,7 @@ namespace HubSpotConnector
             ValueList values = (ValueList)row.GetValues();
             if (rowColumns.ContainsKey("propertyname"))
             {
-                int index = (int)rowColumns.f("propertyname");
+                int index = (int)rowColumns.Get("propertyname");
                 if (values.U() > index)
                 {
                     string propertyName = (string)values.a(index);

@@ -16,7 +16,7 @@ namespace HubSpotConnector
         {
             ConnectionSettings connection = (ConnectionSettings)d.GetObject("connection");
             HttpClientRequest request = new HttpClientRequest();
-            request.eW().a("client_id", StringUtil.Coalesce(d.GetProperty("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
+            request.eW().Set("client_id", StringUtil.Coalesce(d.GetProperty("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
             BuildAuthorizationParams(d, request);
             string baseUrl = connection.GetConnectionProperty("URL");
             string page = (StringUtil.IsNullOrEmpty(baseUrl) ? "https://app.hubspot.com" : baseUrl.TrimEnd('/')) + "/oauth/authorize";

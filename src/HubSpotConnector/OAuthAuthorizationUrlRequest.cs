@@ -19,11 +19,11 @@ namespace HubSpotConnector
             HubSpotApiHelpers.ApplyOAuthScopes(c, d);
 
             if (!StringUtil.IsNullOrEmpty(c.GetProperty("State")))
-                formParams.a("state", c.GetProperty("State"));
+                formParams.Set("state", c.GetProperty("State"));
 
             // The callback URL is skipped when IsEvdeFenOAuth is true, even when it is set.
             if (!StringUtil.ParseBool(c.GetProperty("IsEvdeFenOAuth"), false) && !StringUtil.IsNullOrEmpty(c.GetProperty("CallbackUrl")))
-                formParams.a("redirect_uri", c.GetProperty("CallbackUrl"));
+                formParams.Set("redirect_uri", c.GetProperty("CallbackUrl"));
         }
     }
 }

@@ -11,9 +11,9 @@ namespace HubSpotConnector
         {
             ConnectionSettings connection = (ConnectionSettings)c.GetObject("connection");
             FormParameters form = d.eW();
-            form.a("grant_type", "refresh_token");
+            form.Set("grant_type", "refresh_token");
             form.Remove("code");
-            form.a("refresh_token", StringUtil.Coalesce(c.GetProperty("OAuthRefreshToken"), connection.GetConnectionProperty("OAuthRefreshToken")));
+            form.Set("refresh_token", StringUtil.Coalesce(c.GetProperty("OAuthRefreshToken"), connection.GetConnectionProperty("OAuthRefreshToken")));
             ClearStateProperty(c, d);
         }
 

@@ -15,11 +15,11 @@ namespace HubSpotConnector
             HubSpotApiHelpers.ApplyOAuthScopes(c, d);
 
             if (!StringUtil.IsNullOrEmpty(c.GetProperty("State")))
-                formParams.a("state", c.GetProperty("State"));
+                formParams.Set("state", c.GetProperty("State"));
 
             // redirect_uri is sent only when IsEvdeFenOAuth is false and a callback URL is given.
             if (!StringUtil.ParseBool(c.GetProperty("IsEvdeFenOAuth"), false) && !StringUtil.IsNullOrEmpty(c.GetProperty("CallbackUrl")))
-                formParams.a("redirect_uri", c.GetProperty("CallbackUrl"));
+                formParams.Set("redirect_uri", c.GetProperty("CallbackUrl"));
         }
     }
 }

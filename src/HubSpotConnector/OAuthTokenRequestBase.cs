@@ -19,10 +19,10 @@ namespace HubSpotConnector
             ConnectionSettings connection = (ConnectionSettings)d.GetObject("connection");
             HttpClientRequest request = new HttpClientRequest();
             FormParameters form = request.eW();
-            form.a("grant_type", "authorization_code");
-            form.a("client_id", StringUtil.Coalesce(d.GetProperty("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
-            form.a("client_secret", StringUtil.Coalesce(d.GetProperty("OAuthClientSecret"), connection.GetConnectionProperty("OAuthClientSecret")));
-            form.a("code", StringUtil.Coalesce(d.GetProperty("Verifier"), connection.GetConnectionProperty("OAuthVerifier")));
+            form.Set("grant_type", "authorization_code");
+            form.Set("client_id", StringUtil.Coalesce(d.GetProperty("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
+            form.Set("client_secret", StringUtil.Coalesce(d.GetProperty("OAuthClientSecret"), connection.GetConnectionProperty("OAuthClientSecret")));
+            form.Set("code", StringUtil.Coalesce(d.GetProperty("Verifier"), connection.GetConnectionProperty("OAuthVerifier")));
             BuildTokenParams(d, request);
             string answer = new HttpRequest2(d, false).Send("POST", "https://api.hubapi.com/oauth/v1/token", Encoding.UTF8.GetBytes(Encode(form)), "application/x-www-form-urlencoded");
             k reader = new k();
@@ -36,6 +36,6 @@ namespace HubSpotConnector
 
         /// <summary>The fields (without empty values) as an encoded query string, sorted by name.</summary>
         internal static string Encode(FormParameters form) =>
-            string.Join("&", StringUtil.GetKeys(form, true).Where(key => !StringUtil.IsNullOrEmpty((string)form.f(key))).Select(key => StringUtil.UrlEncode(key) + "=" + StringUtil.UrlEncode((string)form.f(key))));
+            string.Join("&", StringUtil.GetKeys(form, true).Where(key => !StringUtil.IsNullOrEmpty((string)form.Get(key))).Select(key => StringUtil.UrlEncode(key) + "=" + StringUtil.UrlEncode((string)form.Get(key))));
     }
 }

@@ -22,10 +22,10 @@ namespace HubSpotConnector
                 AddValue(name.Substring(0, name.Length - 1), value);
                 return;
             }
-            object index = names.f(name);
+            object index = names.Get(name);
             if (index == null)
             {
-                names.a(name, values.Count);
+                names.Set(name, values.Count);
                 values.Add(value);
             }
             else
@@ -43,8 +43,8 @@ namespace HubSpotConnector
                 SetValue(name, value);
                 return;
             }
-            if (names.f(name) == null) SetValue(name, null);
-            int position = (int)names.f(name);
+            if (names.Get(name) == null) SetValue(name, null);
+            int position = (int)names.Get(name);
             ValueList slot = values.a(position) as ValueList;
             if (slot == null)
             {
@@ -57,7 +57,7 @@ namespace HubSpotConnector
 
         public string GetIndexedValue(string name, int index)
         {
-            object position = names.f(name);
+            object position = names.Get(name);
             if (position == null) return null;
             object value = values.a((int)position);
             ValueList slot = value as ValueList;
@@ -67,7 +67,7 @@ namespace HubSpotConnector
 
         public int GetValueCount(string name)
         {
-            object position = names.f(name);
+            object position = names.Get(name);
             if (position == null) return 0;
             object value = values.a((int)position);
             ValueList slot = value as ValueList;
@@ -76,7 +76,7 @@ namespace HubSpotConnector
 
         public void ClearValue(string name)
         {
-            object position = names.f(name);
+            object position = names.Get(name);
             if (position != null) values.D((int)position, null);
         }
 
@@ -96,7 +96,7 @@ namespace HubSpotConnector
             if (names == null)
             {
                 names = new FormParameters();
-                foreach (DictionaryEntry entry in table) names.a(entry.Key, entry.Value);
+                foreach (DictionaryEntry entry in table) names.Set(entry.Key, entry.Value);
             }
         }
 

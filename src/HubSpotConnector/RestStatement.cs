@@ -748,7 +748,7 @@ namespace HubSpotConnector
             bool value = (associationNames == null ? false : associationNames.ContainsKey(str1));
             if (value)
             {
-                str1 = (string)associationNames.f(str1);
+                str1 = (string)associationNames.Get(str1);
             }
             return str1;
         }

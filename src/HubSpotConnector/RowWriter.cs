@@ -232,11 +232,11 @@ namespace HubSpotConnector
         protected void T(string value)
         {
             if (StringUtil.IsNullOrEmpty(current)) return;
-            object position = aqm.f(current);
+            object position = aqm.Get(current);
             if (position == null)
             {
-                position = aqm.W();
-                aqm.a(current, position);
+                position = aqm.GetCount();
+                aqm.Set(current, position);
             }
             int index = (int)position;
             if (index >= H.U()) H.H(index + 1);

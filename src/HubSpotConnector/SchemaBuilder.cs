@@ -24,19 +24,19 @@ namespace HubSpotConnector
 		public FormParameters BuildObjectMap()
 		{
 			FormParameters v = new FormParameters();
-			v.a("contacts", new ObjectTableInfo("contacts", "contacts", "Contact", "0-1", new string[] { "companies", "tickets", "deals", "quotes", "tasks", "notes", "meetings", "emails", "calls" }, "static"));
-			v.a("companies", new ObjectTableInfo("companies", "companies", "Company", "0-2", new string[] { "contacts", "tickets", "deals", "quotes", "tasks", "notes", "meetings", "emails", "calls" }, "static"));
-			v.a("tickets", new ObjectTableInfo("tickets", "tickets", "Ticket", "0-5", new string[] { "contacts", "companies", "deals" }, "static"));
-			v.a("deals", new ObjectTableInfo("deals", "deals", "Deal", "0-3", new string[] { "contacts", "companies", "tickets", "quotes", "line_items", "tasks", "notes", "meetings", "emails", "calls" }, "static"));
-			v.a("quotes", new ObjectTableInfo("quotes", "quotes", "Quote", "0-14", new string[] { "contacts", "companies", "deals", "line_items" }, "static"));
-			v.a("products", new ObjectTableInfo("products", "products", "Product", "0-7", null, "static"));
-			v.a("line_items", new ObjectTableInfo("lineitems", "line_items", "Line_item", "0-8", new string[] { "deals", "quotes" }, "static"));
-			v.a("feedback_submissions", new ObjectTableInfo("feedbacksubmissions", "feedback_submissions", "FeedbackSubmission", "0-19", new string[] { "contacts", "tickets" }, "static"));
-			v.a("tasks", new ObjectTableInfo("tasks", "tasks", "Tasks", "0-27", null, "static", "EngagementsTasks"));
-			v.a("emails", new ObjectTableInfo("emails", "emails", "Email", "0-49", null, "static", "EngagementsEmails"));
-			v.a("meetings", new ObjectTableInfo("meetings", "meetings", "Meeting", "0-47", null, "static", "EngagementsMeetings"));
-			v.a("calls", new ObjectTableInfo("calls", "calls", "Call", "0-48", null, "static", "EngagementsCalls"));
-			v.a("notes", new ObjectTableInfo("notes", "notes", "Note", "0-46", null, "static", "EngagementsNotes"));
+			v.Set("contacts", new ObjectTableInfo("contacts", "contacts", "Contact", "0-1", new string[] { "companies", "tickets", "deals", "quotes", "tasks", "notes", "meetings", "emails", "calls" }, "static"));
+			v.Set("companies", new ObjectTableInfo("companies", "companies", "Company", "0-2", new string[] { "contacts", "tickets", "deals", "quotes", "tasks", "notes", "meetings", "emails", "calls" }, "static"));
+			v.Set("tickets", new ObjectTableInfo("tickets", "tickets", "Ticket", "0-5", new string[] { "contacts", "companies", "deals" }, "static"));
+			v.Set("deals", new ObjectTableInfo("deals", "deals", "Deal", "0-3", new string[] { "contacts", "companies", "tickets", "quotes", "line_items", "tasks", "notes", "meetings", "emails", "calls" }, "static"));
+			v.Set("quotes", new ObjectTableInfo("quotes", "quotes", "Quote", "0-14", new string[] { "contacts", "companies", "deals", "line_items" }, "static"));
+			v.Set("products", new ObjectTableInfo("products", "products", "Product", "0-7", null, "static"));
+			v.Set("line_items", new ObjectTableInfo("lineitems", "line_items", "Line_item", "0-8", new string[] { "deals", "quotes" }, "static"));
+			v.Set("feedback_submissions", new ObjectTableInfo("feedbacksubmissions", "feedback_submissions", "FeedbackSubmission", "0-19", new string[] { "contacts", "tickets" }, "static"));
+			v.Set("tasks", new ObjectTableInfo("tasks", "tasks", "Tasks", "0-27", null, "static", "EngagementsTasks"));
+			v.Set("emails", new ObjectTableInfo("emails", "emails", "Email", "0-49", null, "static", "EngagementsEmails"));
+			v.Set("meetings", new ObjectTableInfo("meetings", "meetings", "Meeting", "0-47", null, "static", "EngagementsMeetings"));
+			v.Set("calls", new ObjectTableInfo("calls", "calls", "Call", "0-48", null, "static", "EngagementsCalls"));
+			v.Set("notes", new ObjectTableInfo("notes", "notes", "Note", "0-46", null, "static", "EngagementsNotes"));
 			standardNames.f(StringUtil.ToSchemaList(HubSpotApiHelpers.StandardObjectNames));
 			return v;
 		}
@@ -75,7 +75,7 @@ namespace HubSpotConnector
 			for (int n = 0; n < keys.Length; n++)
 			{
 				key = keys[n];
-				table = (ObjectTableInfo)this.tables.f(key);
+				table = (ObjectTableInfo)this.tables.Get(key);
 				singularNames.Add(new string[] { (StringUtil.EqualsIgnoreCase("line_items", table.ApiName) ? "line items" : table.ApiName), table.SingularName });
 			}
 		}
@@ -93,7 +93,7 @@ namespace HubSpotConnector
 			while (i < keys.Length)
 			{
 				key = keys[i];
-				table = (ObjectTableInfo)definitions.f(key);
+				table = (ObjectTableInfo)definitions.Get(key);
 				table.ApplyNameFormatting(standardNames, useSimpleNames);
 
 				RegisterTable(d, StringUtil.Coalesce(table.ModuleName, table.PluralLabel), schemaName, catalogName, "/objects/" + table.ApiName, "/json/properties/", "/objects/" + table.ApiName + "/{Id}", "/objects/" + table.ApiName + "/{Id}", "/objects/" + table.ApiName + "/batch/", "/json/results, /json/results/properties", true, true, "=, !=, >, <, >=, <=", "Retrieve the available " + table.PluralLabel + " in HubSpot.", true, table.ObjectKind, "", table.SingularName, table.ApiName, "", true);
@@ -108,14 +108,14 @@ namespace HubSpotConnector
 							while (generator.MoveNext())
 							{
 								associatedKey = generator.Current;
-								associated = (ObjectTableInfo)tables.f(associatedKey);
+								associated = (ObjectTableInfo)tables.Get(associatedKey);
 								associated.ApplyNameFormatting(standardNames, useSimpleNames);
 								pairNames = new string[] { table.SingularName.ToLower() + "_to_" + associated.SingularName.ToLower(), associated.SingularName.ToLower() + "_to_" + table.SingularName.ToLower()};
 								if (registeredAssociations.Contains(pairNames[0]) == false && registeredAssociations.Contains(pairNames[1]) == false)
 								{
 									registeredAssociations.Add(pairNames[0]);
 									tableName = StringUtil.Replace(table.PluralLabel, "__c", "") + "To" + StringUtil.Replace(associated.PluralLabel, "__c", "") + "Associations";
-									internalName = associationNameMap.ContainsKey(pairNames[0]) ? (string)associationNameMap.f(pairNames[0]) : pairNames[0];
+									internalName = associationNameMap.ContainsKey(pairNames[0]) ? (string)associationNameMap.Get(pairNames[0]) : pairNames[0];
 									WriteAssociationSettings(d, associatedKey);
 									RegisterTable(d, tableName, schemaName, catalogName, "/associations/" + table.ApiName + "/" + associated.ApiName + "/batch/create", "/json/", "", "/associations/" + table.ApiName + "/" + associated.ApiName + "/batch/archive", "", "/json, /json/results, /json/results/associations", false, false, "", "Retrieve the IDs of all the " + associated.PluralLabel + " objects associated to specific " + table.PluralLabel + " objects in HubSpot.", false, "associations", table.ApiName, table.SingularName, internalName, table.GetAssociationLabel() + "|" + associated.GetAssociationLabel(), false);
 								}
@@ -184,7 +184,7 @@ namespace HubSpotConnector
 		{
 			string tableName = (useDisplayNames == true ? row.GetValue("labels.plural") : row.GetValue("name")).ToLower();
 			string fqn = row.GetValue("fullyQualifiedName");
-			tables.a(fqn, new ObjectTableInfo(tableName, fqn, fqn, row.GetValue("objectTypeId"), null, "custom"));
+			tables.Set(fqn, new ObjectTableInfo(tableName, fqn, fqn, row.GetValue("objectTypeId"), null, "custom"));
 			//Gather association information
 			ReadAssociations(row);
 		}
@@ -196,7 +196,7 @@ namespace HubSpotConnector
 				string name = row.GetValue("associations." + i + ".name");
 				if (!associationDefinitions.ContainsKey(name))
 				{
-					associationDefinitions.a(name, new string[] { row.GetValue("associations." + i + ".fromobjecttypeid"), row.GetValue("associations." + i + ".toobjecttypeid")});
+					associationDefinitions.Set(name, new string[] { row.GetValue("associations." + i + ".fromobjecttypeid"), row.GetValue("associations." + i + ".toobjecttypeid")});
 				}
 
 				i = i + 1;
@@ -211,7 +211,7 @@ namespace HubSpotConnector
 			for (int v = 0, loopTo = keys.Length; v < loopTo; v++)
 			{
 				var key = keys[v];
-				string[] typeIds = (string[])associationDefinitions.f(key);
+				string[] typeIds = (string[])associationDefinitions.Get(key);
 				ObjectTableInfo[] pair = FindTables(typeIds[0], typeIds[1]);
 				if (pair == null)
 				{
@@ -221,14 +221,14 @@ namespace HubSpotConnector
 				if (StringUtil.EqualsIgnoreCase(from.PluralLabel, to.PluralLabel))
 				{
 					from.AddAssociationName(from.ApiName);
-					associationNameMap.a((from.SingularName.ToLower() + "_to_" + from.SingularName.ToLower()), key);
+					associationNameMap.Set((from.SingularName.ToLower() + "_to_" + from.SingularName.ToLower()), key);
 				}
 				else
 				{
 					to.AddAssociationName(from.ApiName);
 					from.AddAssociationName(to.ApiName);
-					associationNameMap.a((from.SingularName.ToLower() + "_to_" + to.SingularName.ToLower()), key);
-					associationNameMap.a((to.SingularName.ToLower() + "_to_" + from.SingularName.ToLower()), key);
+					associationNameMap.Set((from.SingularName.ToLower() + "_to_" + to.SingularName.ToLower()), key);
+					associationNameMap.Set((to.SingularName.ToLower() + "_to_" + from.SingularName.ToLower()), key);
 				}
 			}
 		}
@@ -238,11 +238,11 @@ namespace HubSpotConnector
 		/// </summary>
 		private ObjectTableInfo[] FindTables(string fromTypeId, string toTypeId)
 		{
-			IKeyEnumerator e = tables.n();
+			IKeyEnumerator e = tables.GetKeyEnumerator();
 			ObjectTableInfo from = null, to = null;
 			while (e.wI())
 			{
-				var table = (ObjectTableInfo)tables.f(e.wc());
+				var table = (ObjectTableInfo)tables.Get(e.wc());
 				if (StringUtil.EqualsIgnoreCase(table.ObjectTypeId, fromTypeId) == true)
 				{
 					from = table;

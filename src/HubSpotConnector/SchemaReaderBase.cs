@@ -72,7 +72,7 @@ namespace HubSpotConnector
         /// <summary>Adds the columns of the shared-columns resource named for the table.</summary>
         private void AddSharedColumns()
         {
-            string resource = (string)GetSharedColumns().f((TableName ?? "").ToLower());
+            string resource = (string)GetSharedColumns().Get((TableName ?? "").ToLower());
             string text = StringUtil.IsNullOrEmpty(resource) ? null : ResourceLoader.Text(resource);
             if (text == null) return;
             XmlDocument document = new XmlDocument();
