@@ -333,8 +333,8 @@ namespace HubSpotConnector
 				for (int i = 0; i < columnIndexes.GetCount(); ++i) {
 					alData.Add(null);
 				}
-				while (keys.wI()) {
-					Object key = keys.wc();
+				while (keys.HasMoreElements()) {
+					Object key = keys.NextElement();
 					if (columnIndexes.ContainsKey(key)) {
 						int temp = (int)envHashTable.Get(key);
 						int index = (int)columnIndexes.Get(key);

@@ -27,20 +27,16 @@ namespace HubSpotConnector {
                 this.keys = new ArrayList(keys).GetEnumerator();
             }
 
-            public bool wI() {
+            public bool HasMoreElements() {
                 if (pending == null) pending = keys.MoveNext();
                 return pending.Value;
             }
 
-            public object wc() {
-                if (!wI()) throw new InvalidOperationException("No more keys.");
+            public object NextElement() {
+                if (!HasMoreElements()) throw new InvalidOperationException("No more keys.");
                 pending = null;
                 return keys.Current;
             }
-
-            public bool HasMoreElements() => wI();
-
-            public object NextElement() => wc();
         }
     }
 }

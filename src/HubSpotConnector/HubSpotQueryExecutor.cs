@@ -268,9 +268,9 @@ namespace HubSpotConnector
 				{
 					LookupTable<object, ResultStatus> bindings = ((RestStatement)this.B).GetBindings();
 					IKeyEnumerator keys;
-					for (keys = bindings.n(); keys.wI(); )
+					for (keys = bindings.n(); keys.HasMoreElements(); )
 					{
-						object key = keys.wc();
+						object key = keys.NextElement();
 						this.k(key, bindings.i(key));
 					}
 				}

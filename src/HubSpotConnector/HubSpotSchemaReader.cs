@@ -181,9 +181,9 @@ namespace HubSpotConnector
 					}
 
 					IKeyEnumerator keys = column.rB().GetKeyEnumerator();
-					while (keys.wI())
+					while (keys.HasMoreElements())
 					{
-						string key = (string)keys.wc();
+						string key = (string)keys.NextElement();
 						base.Context.SetColumnValue(key, (string)column.rB().Get(key));
 					}
 

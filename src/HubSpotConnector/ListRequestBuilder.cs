@@ -840,9 +840,9 @@ namespace HubSpotConnector
             LookupTable<string, string> criteria = Plan.sc();
             SchemaList<string> criteriaNames = new SchemaList<string>();
             IKeyEnumerator keys = criteria.n();
-            while (keys.wI())
+            while (keys.HasMoreElements())
             {
-                criteriaNames.Add(keys.wc().ToString());
+                criteriaNames.Add(keys.NextElement().ToString());
             }
             if (!StringUtil.EqualsIgnoreCase(granularity, "total"))
             {
@@ -964,9 +964,9 @@ namespace HubSpotConnector
         private void WriteExtraValues()
         {
             IKeyEnumerator keys = extraValues.n();
-            while (keys.wI())
+            while (keys.HasMoreElements())
             {
-                string key = (string)keys.wc();
+                string key = (string)keys.NextElement();
                 base.Context.SetColumnValue(key, extraValues.i(key));
             }
         }

@@ -42,13 +42,9 @@ namespace HubSpotConnector {
                 this.keys = keys;
             }
 
-            public bool wI() => next < keys.Count;
+            public bool HasMoreElements() => next < keys.Count;
 
-            public object wc() => keys[next++];
-
-            public bool HasMoreElements() => wI();
-
-            public object NextElement() => wc();
+            public object NextElement() => keys[next++];
 
             public IEnumerator<TKey> GetEnumerator() => keys.GetEnumerator();
 

@@ -96,7 +96,7 @@ namespace HubSpotConnector
         {
             if (!formatParameters) return;
             IKeyEnumerator keys = dgi.n();
-            while (keys.wI()) FormatParameter(dgi.i((string)keys.wc()));
+            while (keys.HasMoreElements()) FormatParameter(dgi.i((string)keys.NextElement()));
         }
 
         public virtual void FormatParameter(PropertyValue value)

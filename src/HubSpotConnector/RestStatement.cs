@@ -852,9 +852,9 @@ namespace HubSpotConnector
             string[] strArray = new string[colVals.f()];
             IKeyEnumerator keys = colVals.n();
             int num = 0;
-            while (keys.wI())
+            while (keys.HasMoreElements())
             {
-                string key = (string)keys.wc();
+                string key = (string)keys.NextElement();
                 strArray[num++] = key;
             }
             string[] strArrays = StringUtil.SortIgnoreCase(strArray);

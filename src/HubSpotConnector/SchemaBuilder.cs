@@ -240,9 +240,9 @@ namespace HubSpotConnector
 		{
 			IKeyEnumerator e = tables.GetKeyEnumerator();
 			ObjectTableInfo from = null, to = null;
-			while (e.wI())
+			while (e.HasMoreElements())
 			{
-				var table = (ObjectTableInfo)tables.Get(e.wc());
+				var table = (ObjectTableInfo)tables.Get(e.NextElement());
 				if (StringUtil.EqualsIgnoreCase(table.ObjectTypeId, fromTypeId) == true)
 				{
 					from = table;
@@ -442,9 +442,9 @@ namespace HubSpotConnector
 
 			LookupTable<string, PropertyValue> filters = ((CommandContext)this).Builder.L();
 			IKeyEnumerator keys = filters.n();
-			while (keys.wI())
+			while (keys.HasMoreElements())
 			{
-				var filter = filters.i((string)(keys.wc()));
+				var filter = filters.i((string)(keys.NextElement()));
 				string internalPropName = filter.j().GetExtraInfo("other:internalname");
 				string filterVal = PagedObjectQuery.ConvertPropertyValue(filter.S(), ((CommandContext)this).Columns.f(filter.v()).GetDataType());
 				if (StringUtil.EqualsIgnoreCase(internalPropName, "ObjectProperty"))
