@@ -73,7 +73,7 @@ namespace HubSpotConnector
 				 	bool relexistx =  StringUtil.IsNullOrEmpty(columns[i].GetExtraInfo("other:relativexpath"));
 				 	if (!relexistx)  {
 				 		string alias = columns[i].GetExtraInfo("other:relativexpath").ToLower();
-            			alias = TextHelper.v(alias, 1);
+            			alias = TextHelper.Substring(alias, 1);
 			 			alias = alias.Replace("/", "_");
 						bool isKeyAlias = StringUtil.EqualsIgnoreCase(columnLower, alias) || columnIndexes.ContainsKey(alias);
                 		if (!isKeyAlias) {
@@ -106,7 +106,7 @@ namespace HubSpotConnector
 				// For the Delta table the ids come from the query string of the built URL: the
 				// text after '?' with every '&' removed is split on "vid=", so "?vid=1&vid=2"
 				// gives the ids 1 and 2.
-				string limitstr = TextHelper.v(restUrl, restUrl.IndexOf('?') + 1).Replace("&", "");
+				string limitstr = TextHelper.Substring(restUrl, restUrl.IndexOf('?') + 1).Replace("&", "");
 				this.idList = StringUtil.ToSchemaList(StringUtil.SplitList(limitstr, true, "vid="));
 			} else if (StringUtil.IsNullOrEmpty(this.nextRows)) {
 
@@ -154,17 +154,17 @@ namespace HubSpotConnector
 					// A resume token has the form "NextPage=<offset>;IdList=...". The offset sits
 					// between the 9-character prefix and the first ';', and the rest is kept as
 					// the id list to resume.
-					cont = TextHelper.v(this.nextRows, 9, this.nextRows.IndexOf(';'));
-					nextRows = TextHelper.v(this.nextRows, this.nextRows.IndexOf(';') + 1);
+					cont = TextHelper.Substring(this.nextRows, 9, this.nextRows.IndexOf(';'));
+					nextRows = TextHelper.Substring(this.nextRows, this.nextRows.IndexOf(';') + 1);
 				}
 				
 				// This drops the 7-character "IdList=" prefix. An optional ";TimestampList=a,b"
 				// tail is split off, and 15 skips ";TimestampList" plus the '='.
-				string funcCont = TextHelper.v(this.nextRows, 7);
+				string funcCont = TextHelper.Substring(this.nextRows, 7);
 				if (funcCont.IndexOf(";TimestampList=")>0) {
-					string[] ts = StringUtil.SplitList(TextHelper.v(funcCont, funcCont.IndexOf(";TimestampList")+15), true, ',');
+					string[] ts = StringUtil.SplitList(TextHelper.Substring(funcCont, funcCont.IndexOf(";TimestampList")+15), true, ',');
 					this.timestamps = StringUtil.ToSchemaList(ts);
-					funcCont = TextHelper.v(funcCont, 0, funcCont.IndexOf(";TimestampList"));
+					funcCont = TextHelper.Substring(funcCont, 0, funcCont.IndexOf(";TimestampList"));
 				}
 				string[] idlist = StringUtil.SplitList(funcCont, true, ',');
 				idList = StringUtil.ToSchemaList(idlist);
@@ -487,7 +487,7 @@ namespace HubSpotConnector
 		        
 		        // Paging ends on an empty page, a missing or false has-more flag, or once the
 		        // LIMIT has been reached.
-		        bool flag3 = rows.Length == 0 || StringUtil.IsNullOrEmpty(hasm) || TextHelper.i(hasm, "false") || (this.limit > 0 && this.rowCount >= this.limit);
+		        bool flag3 = rows.Length == 0 || StringUtil.IsNullOrEmpty(hasm) || TextHelper.EqualsIgnoreCase(hasm, "false") || (this.limit > 0 && this.rowCount >= this.limit);
 		        if (flag3) {
 		            this.hasMoreIds = false;
 		        } else {

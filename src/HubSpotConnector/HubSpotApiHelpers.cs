@@ -98,19 +98,19 @@ namespace HubSpotConnector
 				// table name; with none, only the column name counts.
 				if (!StringUtil.IsNullOrEmpty(tableName))
 				{
-					bool aliasMatches = StringUtil.IsNullOrEmpty(column.GetTableAlias()) || TextHelper.i(tableName, column.GetTableAlias());
+					bool aliasMatches = StringUtil.IsNullOrEmpty(column.GetTableAlias()) || TextHelper.EqualsIgnoreCase(tableName, column.GetTableAlias());
 					if (!aliasMatches)
 					{
 						continue;
 					}
-					bool tableMatches = TextHelper.i(tableName, column.GetTableName());
+					bool tableMatches = TextHelper.EqualsIgnoreCase(tableName, column.GetTableName());
 					if (!tableMatches)
 					{
 						continue;
 					}
 				}
 
-				bool columnMatches = columnName != null && TextHelper.i(columnName, column.GetColumnName());
+				bool columnMatches = columnName != null && TextHelper.EqualsIgnoreCase(columnName, column.GetColumnName());
 				if (columnMatches)
 				{
 					return column;

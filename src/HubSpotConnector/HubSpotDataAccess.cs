@@ -29,20 +29,20 @@ namespace HubSpotConnector
 			SchemaList<SqlDataAccess.ColumnLink> result = new SchemaList<SqlDataAccess.ColumnLink>();
 			// EmailSubscriptions joins on Contacts.Email, so the Contacts properties must include
 			// Email.
-			if (TextHelper.i(tableName, "EmailSubscriptions")) {
+			if (TextHelper.EqualsIgnoreCase(tableName, "EmailSubscriptions")) {
 				if (HasEmailProperty()) {
 					result.Add(new SqlDataAccess.ColumnLink("Email", "Contacts", "Email"));
 				} else {
 					pendingError = new ConnectorException("Error", "Email property in Contacts table is required to get EmailSubscriptions! Make sure it is listed in Contacts properties file.");
 				}
 			}
-			if (TextHelper.i(tableName, "ContactsInList")) {
+			if (TextHelper.EqualsIgnoreCase(tableName, "ContactsInList")) {
 				result.Add(new SqlDataAccess.ColumnLink("ListId", "ContactLists", "ListId"));
 			}
-			if (TextHelper.i(tableName, "FormFields")) {
+			if (TextHelper.EqualsIgnoreCase(tableName, "FormFields")) {
 				result.Add(new SqlDataAccess.ColumnLink("FormGuid", "Forms", "GUID"));
 			}
-			if (TextHelper.i(tableName, "FormSubmissions")) {
+			if (TextHelper.EqualsIgnoreCase(tableName, "FormSubmissions")) {
 				result.Add(new SqlDataAccess.ColumnLink("FormGuid", "Forms", "GUID"));
 			}
 			return result;
@@ -51,7 +51,7 @@ namespace HubSpotConnector
 		public bool HasEmailProperty() {
 			bool ret = true;
 			// With no properties file configured, Email is assumed present. Otherwise the file's
-			// comma-separated list must contain "email", compared through TextHelper.i, and a load
+			// comma-separated list must contain "email", compared through TextHelper.EqualsIgnoreCase, and a load
 			// error is kept for ExecuteQuery to raise.
 			String properties = this.connection.GetConnectionProperty("ContactPropertiesFile");
 			if (!StringUtil.IsNullOrEmpty(properties)) {
@@ -66,7 +66,7 @@ namespace HubSpotConnector
 				string[] array2 = array;
 				for (int i = 0; i < array2.Length; i++) {
 					string text2 = array2[i];
-					if (TextHelper.i(text2, "email")) {
+					if (TextHelper.EqualsIgnoreCase(text2, "email")) {
 						ret = true;
 						break;
 					}

@@ -141,7 +141,7 @@ namespace HubSpotConnector
 			if (hasMissing)
 			{
 				// Removes the trailing ", " left after the last name.
-				string names = TextHelper.v(missing.ToString(), 0, missing.ToString().Length - 2);
+				string names = TextHelper.Substring(missing.ToString(), 0, missing.ToString().Length - 2);
 				throw ErrorFactory.j("500", "The following columns are required when inserting into {0} table, but were not found: {1}.", new string[]
 				{
 					this.TableName,

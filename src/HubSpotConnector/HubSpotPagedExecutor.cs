@@ -50,7 +50,7 @@ namespace HubSpotConnector
             // is sent as "a".
             if ((this.url.EndsWith("?") || this.url.EndsWith("&")))
             {
-                this.url = TextHelper.v(this.url, 0, (this.url.Length - 1));
+                this.url = TextHelper.Substring(this.url, 0, (this.url.Length - 1));
             }
             HttpClientRequest @info = HttpClientRequest.pC(res.GetRequestOptions());
             @info.o("2.0");
@@ -260,7 +260,7 @@ namespace HubSpotConnector
                     {
                         if ((@response.IndexOf("does not have proper permissions!") > -1))
                         {
-                            @response = TextHelper.v(@response, @response.IndexOf("does not have proper permissions!"));
+                            @response = TextHelper.Substring(@response, @response.IndexOf("does not have proper permissions!"));
                             @response = ("The authorized token " + @response);
                         }
                         throw new ConnectorException2(@response);
@@ -437,7 +437,7 @@ namespace HubSpotConnector
                             path = StringUtil.Replace(path, "/json", "");
                             // A vid is kept as the row id only when the parent path is empty,
                             // contains "contacts", or passes StringUtil.IsRootPath.
-                            if (StringUtil.IsNullOrEmpty(path) || TextHelper.i(@path, "contacts") || StringUtil.IsRootPath(path)) {
+                            if (StringUtil.IsNullOrEmpty(path) || TextHelper.EqualsIgnoreCase(@path, "contacts") || StringUtil.IsRootPath(path)) {
                                 id = aqq.ToString();
                             }
                         } else if (!are) {
@@ -499,7 +499,7 @@ namespace HubSpotConnector
             private string GetPropertyName(string path) {
                 int start = path.IndexOf("/properties/") >= 0 ? path.IndexOf("/properties/") + 12 : 0;
                 int end = path.IndexOf("/versions") >= 0 ? path.IndexOf("/versions") :  path.Length - 1;
-                path = TextHelper.v(path, start, end);
+                path = TextHelper.Substring(path, start, end);
                 return path;
             }
             /// <summary>

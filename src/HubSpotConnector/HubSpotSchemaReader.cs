@@ -230,15 +230,15 @@ namespace HubSpotConnector
 			var dataType = property.GetValue("type");
 			// Only string, datetime and date pass through as they are; number takes the set mode,
 			// bool becomes boolean, and every other type becomes string.
-			if (TextHelper.i(dataType, "number"))
+			if (TextHelper.EqualsIgnoreCase(dataType, "number"))
 			{
 				dataType = numberColumnType;
 			}
-			else if (TextHelper.i(dataType, "bool"))
+			else if (TextHelper.EqualsIgnoreCase(dataType, "bool"))
 			{
 				dataType = "boolean";
 			}
-			else if (!TextHelper.i(dataType, "string") && !TextHelper.i(dataType, "datetime") && !TextHelper.i(dataType, "date"))
+			else if (!TextHelper.EqualsIgnoreCase(dataType, "string") && !TextHelper.EqualsIgnoreCase(dataType, "datetime") && !TextHelper.EqualsIgnoreCase(dataType, "date"))
 			{
 				dataType = "string";
 			}

@@ -48,7 +48,7 @@ namespace HubSpotConnector
                         AddFormSubmissionMode(A, DataConnection, base.Parameters, Plan.D());
                         string repeatElement = EndpointCatalog.GetRowElement(endpoint);
                         selectedColumns = Plan.sX();
-                        if (TextHelper.i(A, "ContactPropertiesHistory") || TextHelper.i(A, "dealpropertieshistory") || TextHelper.i(A, "companypropertieshistory"))
+                        if (TextHelper.EqualsIgnoreCase(A, "ContactPropertiesHistory") || TextHelper.EqualsIgnoreCase(A, "dealpropertieshistory") || TextHelper.EqualsIgnoreCase(A, "companypropertieshistory"))
                         {
                             AddPropertyHistoryElements(repeatElement);
                             if (base.Parameters.GetValueCount("propertyrepeatelement") == 0)
@@ -178,12 +178,12 @@ namespace HubSpotConnector
                                     string staticXpath = column.GetExtraInfo("other:staticxpath");
                                     if (endpoint == EndpointCatalog.EndpointKind.ContactProfiles && staticXpath.StartsWith("/json/contacts"))
                                     {
-                                        staticXpath = "/json" + TextHelper.v(staticXpath, 14);
+                                        staticXpath = "/json" + TextHelper.Substring(staticXpath, 14);
                                     }
                                     if (staticXpath.Contains("/properties"))
                                     {
                                         base.Parameters.SetValue("paramnames#", "property");
-                                        base.Parameters.SetValue("paramvalues#", TextHelper.v(staticXpath, staticXpath.IndexOf("/properties") + 12, staticXpath.LastIndexOf('/')));
+                                        base.Parameters.SetValue("paramvalues#", TextHelper.Substring(staticXpath, staticXpath.IndexOf("/properties") + 12, staticXpath.LastIndexOf('/')));
                                     }
                                 }
                             }
@@ -213,8 +213,8 @@ namespace HubSpotConnector
                                 {
                                     throw ErrorMessageCatalog.CreateError("HubSpotSelect", "The input for ExtraUrlParameters is incorrect. The input '{0}' is not a valid name=value pair.", new object[] { pair });
                                 }
-                                string name = TextHelper.v(pair, 0, separator);
-                                string value = TextHelper.v(pair, separator + 1, pair.Length);
+                                string name = TextHelper.Substring(pair, 0, separator);
+                                string value = TextHelper.Substring(pair, separator + 1, pair.Length);
                                 base.Parameters.SetValue("paramnames#", StringUtil.UrlEncode(name));
                                 base.Parameters.SetValue("paramvalues#", StringUtil.UrlEncode(value));
                             }
@@ -247,7 +247,7 @@ namespace HubSpotConnector
                         {
                             base.Parameters.SetValue("paramnames#", EndpointCatalog.GetPageSizeParameter(endpoint));
                             int requestSize = pageSize;
-                            if (!TextHelper.i(A, "DealAssociations"))
+                            if (!TextHelper.EqualsIgnoreCase(A, "DealAssociations"))
                             {
                                 if (rowLimit > 0 && rowLimit < pageSize)
                                 {
@@ -310,7 +310,7 @@ namespace HubSpotConnector
                         {
                             base.Parameters.SetValue("subrepeatpath", "/json/results");
                         }
-                        if (TextHelper.i(A, "EcommerceSettings"))
+                        if (TextHelper.EqualsIgnoreCase(A, "EcommerceSettings"))
                         {
                             base.Parameters.SetIndexedValue("subrepeatpath", repeatElement + "/productSyncSettings/properties", 0);
                             base.Parameters.SetIndexedValue("subrepeatpath", repeatElement + "/lineItemSyncSettings/properties", 1);
@@ -361,7 +361,7 @@ namespace HubSpotConnector
                 string repeatElement = "";
                 string url = "";
                 EndpointCatalog.EndpointKind kind = EndpointCatalog.EndpointKind.None;
-                if (TextHelper.i(tableName, "ContactStatistics"))
+                if (TextHelper.EqualsIgnoreCase(tableName, "ContactStatistics"))
                 {
                     kind = EndpointCatalog.EndpointKind.ContactStatistics;
                     url = EndpointCatalog.GetReadUrl(kind);
@@ -568,7 +568,7 @@ namespace HubSpotConnector
                         {
                             string columnName = column.GetColumnName().ToLower();
                             string pathKey = xpath.ToLower();
-                            pathKey = TextHelper.v(pathKey, 1);
+                            pathKey = TextHelper.Substring(pathKey, 1);
                             pathKey = pathKey.Replace("/", "_");
                             if (!StringUtil.EqualsIgnoreCase(columnName, pathKey) && rowColumns.ContainsKey(pathKey))
                             {
@@ -579,17 +579,17 @@ namespace HubSpotConnector
                 }
                 isFirstRow = false;
             }
-            if (TextHelper.i(A, "DealAssociations"))
+            if (TextHelper.EqualsIgnoreCase(A, "DealAssociations"))
             {
                 WriteDealAssociations(row);
                 return;
             }
-            if (TextHelper.i(A, "EcommerceSettings"))
+            if (TextHelper.EqualsIgnoreCase(A, "EcommerceSettings"))
             {
                 P(row, base.Context);
                 return;
             }
-            if (TextHelper.i(A, "ContactPropertiesHistory") || TextHelper.i(A, "dealpropertieshistory"))
+            if (TextHelper.EqualsIgnoreCase(A, "ContactPropertiesHistory") || TextHelper.EqualsIgnoreCase(A, "dealpropertieshistory"))
             {
                 if (!StringUtil.IsNullOrEmpty(row.GetValue("dealId")))
                 {
@@ -598,7 +598,7 @@ namespace HubSpotConnector
                 row.SetValue("dealId", lastDealId);
                 MergePropertyValue(row, sharedParams);
             }
-            else if (TextHelper.i(A, "CompanyPropertiesHistory"))
+            else if (TextHelper.EqualsIgnoreCase(A, "CompanyPropertiesHistory"))
             {
                 if (!StringUtil.IsNullOrEmpty(row.GetValue("companyId")))
                 {
@@ -622,7 +622,7 @@ namespace HubSpotConnector
                     base.Context.SetColumnValue("AppId", appId);
                 }
             }
-            else if (TextHelper.i(A, "CrmAssociations"))
+            else if (TextHelper.EqualsIgnoreCase(A, "CrmAssociations"))
             {
                 WriteAssociationResults(row);
                 bool associationsHaveMore = StringUtil.ParseBool(row.GetValue("has-more"), false);
@@ -749,9 +749,9 @@ namespace HubSpotConnector
         }
         public static void AddFormSubmissionMode(string table, ConnectionSettings connection, IResponse request, bool includeSubmissions)
         {
-            if (!TextHelper.i(table, "Contacts") && !TextHelper.i(table, "ContactsInList"))
+            if (!TextHelper.EqualsIgnoreCase(table, "Contacts") && !TextHelper.EqualsIgnoreCase(table, "ContactsInList"))
             {
-                if (!TextHelper.i(table, "ContactFormSubmissions"))
+                if (!TextHelper.EqualsIgnoreCase(table, "ContactFormSubmissions"))
                     return;
                 string mode = connection.GetConnectionProperty("FormSubmissionMode");
                 if (StringUtil.IsNullOrEmpty(mode))
@@ -850,9 +850,9 @@ namespace HubSpotConnector
                 base.Parameters.SetValue("repeatelement", "/json/*");
                 base.Parameters.SetValue("pushrepeatelementname", isSummary ? "breakdown" : "breakdowndate");
             }
-            if (TextHelper.i(A, "AnalyticsContents") || TextHelper.i(A, "AnalyticsBreakdowns"))
+            if (TextHelper.EqualsIgnoreCase(A, "AnalyticsContents") || TextHelper.EqualsIgnoreCase(A, "AnalyticsBreakdowns"))
             {
-                if (TextHelper.i(A, "AnalyticsBreakdowns"))
+                if (TextHelper.EqualsIgnoreCase(A, "AnalyticsBreakdowns"))
                 {
                     dimensionIndex = 1;
                     if (dimensionCount != 0 && !hasWildcard)
@@ -871,25 +871,25 @@ namespace HubSpotConnector
                     }
                 }
             }
-            else if (TextHelper.i(A, "AnalyticsSessions"))
+            else if (TextHelper.EqualsIgnoreCase(A, "AnalyticsSessions"))
             {
                 dimensionIndex = 2;
                 dimension = "sessions";
                 dimensionColumn = "Sessions";
             }
-            else if (TextHelper.i(A, "AnalyticsEventCompletions"))
+            else if (TextHelper.EqualsIgnoreCase(A, "AnalyticsEventCompletions"))
             {
                 dimensionIndex = 3;
                 dimension = "event-completions";
                 dimensionColumn = "EventCompletions";
             }
-            else if (TextHelper.i(A, "AnalyticsForms"))
+            else if (TextHelper.EqualsIgnoreCase(A, "AnalyticsForms"))
             {
                 dimensionIndex = 4;
                 dimension = "forms";
                 dimensionColumn = "Forms";
             }
-            else if (TextHelper.i(A, "AnalyticsSocialAssists"))
+            else if (TextHelper.EqualsIgnoreCase(A, "AnalyticsSocialAssists"))
             {
                 dimensionIndex = 5;
                 dimension = "social-assists";

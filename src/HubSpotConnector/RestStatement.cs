@@ -632,7 +632,7 @@ namespace HubSpotConnector
                         }
                     }
                     string str = column.GetExtraInfo("other:internalname");
-                    var str1 = (customAssociations ? TextHelper.v(str, str.LastIndexOf(".") + 1) : StringUtil.Replace(str, ".", "/"));
+                    var str1 = (customAssociations ? TextHelper.Substring(str, str.LastIndexOf(".") + 1) : StringUtil.Replace(str, ".", "/"));
                     builder.k(insertXPath + str1, val, valueKind);
                 }
             }
