@@ -54,7 +54,7 @@ namespace HubSpotConnector
         /// <summary>Sends the payload to RequestUrl with method HttpMethod, hands the answer rows to the handler and starts a new payload.</summary>
         protected void Qs(PayloadBuilder payload, IPageConsumer handler)
         {
-            RequestOptions.y(payload.ToString());
+            RequestOptions.SetBody(payload.ToString());
             Parameters.SetValue("postdata", RequestOptions.Body);
             Send(handler);
             payload.t(true);

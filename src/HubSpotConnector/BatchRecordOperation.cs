@@ -35,7 +35,7 @@ namespace HubSpotConnector
 
             if (isAssociation)
             {
-                RequestOptions.y(((RestStatement)this.Builder).BuildRequestBody());
+                RequestOptions.SetBody(((RestStatement)this.Builder).BuildRequestBody());
             }
         }
 

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace HubSpotConnector
 {
     /// <summary>
-    /// The options of a request: eW its form fields, yW its URL, n its method, y its body, a the
-    /// paths of the answer that give rows, q the source of a column (a field of the row, or a
+    /// The options of a request: GetForm its form fields, SetUrl its URL, SetMethod its method, SetBody its body, AddRowPath the
+    /// paths of the answer that give rows, AddSource the source of a column (a field of the row, or a
     /// "/json/..." path of the whole answer).
     /// </summary>
     internal class HttpClientRequest
@@ -13,10 +13,10 @@ namespace HubSpotConnector
         private readonly List<string> paths = new List<string>();
         private readonly List<KeyValuePair<string, string>> sources = new List<KeyValuePair<string, string>>();
 
-        public FormParameters eW() => form;
+        public FormParameters GetForm() => form;
 
         /// <summary>The options given as "opsettings", else new ones for the connection.</summary>
-        public static HttpClientRequest pC(object opsettings) => opsettings as HttpClientRequest ?? new HttpClientRequest();
+        public static HttpClientRequest FromOptions(object opsettings) => opsettings as HttpClientRequest ?? new HttpClientRequest();
 
         /// <summary>The connection whose token and URL the request uses (set for the default options).</summary>
         internal EvdeFen.Sql.IDataConnection Connection { get; set; }
@@ -24,7 +24,7 @@ namespace HubSpotConnector
         /// <summary>The OAuth version the request signs with ("2.0": a bearer token).</summary>
         internal string OAuthVersion { get; private set; }
 
-        public void o(string version) => OAuthVersion = version;
+        public void SetOAuthVersion(string version) => OAuthVersion = version;
 
         public string Url { get; private set; }
 
@@ -32,18 +32,18 @@ namespace HubSpotConnector
 
         public string Body { get; private set; }
 
-        public void yW(string url) => Url = url;
+        public void SetUrl(string url) => Url = url;
 
-        public void n(string method) => Method = method;
+        public void SetMethod(string method) => Method = method;
 
-        public void y(string body) => Body = body;
+        public void SetBody(string body) => Body = body;
 
-        public void a(string path)
+        public void AddRowPath(string path)
         {
             if (!paths.Contains(path)) paths.Add(path);
         }
 
-        public void q(string column, string source) => sources.Add(new KeyValuePair<string, string>(column, source));
+        public void AddSource(string column, string source) => sources.Add(new KeyValuePair<string, string>(column, source));
 
         /// <summary>The row paths joined by commas, the first being the repeated element; null when none is set.</summary>
         internal string RepeatPath() => paths.Count == 0 ? null : string.Join(",", paths);

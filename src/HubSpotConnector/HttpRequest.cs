@@ -10,7 +10,7 @@ namespace HubSpotConnector
     {
         public HttpRequest(object opsettings)
         {
-            Options = HttpClientRequest.pC(opsettings);
+            Options = HttpClientRequest.FromOptions(opsettings);
         }
 
         internal HttpClientRequest Options { get; }

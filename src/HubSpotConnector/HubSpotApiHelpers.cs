@@ -152,8 +152,8 @@ namespace HubSpotConnector
 			}
 
 			// OAuth expects space-separated scope lists.
-			request.eW().Set("scope", requiredScopes);
-			request.eW().Set("optional_scope", optionalScopes);
+			request.GetForm().Set("scope", requiredScopes);
+			request.GetForm().Set("optional_scope", optionalScopes);
 		}
 
 		/// <summary>

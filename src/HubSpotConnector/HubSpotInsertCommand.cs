@@ -34,7 +34,7 @@ namespace HubSpotConnector
 			((CommandContext)this).Builder.m();
 			this.RequestUrl = ((CommandContext)this).Builder.k();
 
-			this.RequestOptions.y(((RestStatement)((CommandContext)this).Builder).BuildRequestBody());
+			this.RequestOptions.SetBody(((RestStatement)((CommandContext)this).Builder).BuildRequestBody());
 			((CommandContext)this).RowsPath = this.isAssociationTable ? "/json/results" : "/json/";
 		}
 		/// <summary>
@@ -75,7 +75,7 @@ namespace HubSpotConnector
 			this.Parameters.SetValue("url", this.RequestUrl);
 			this.Parameters.SetValue("requestType", this.HttpMethod);
 
-			this.RequestOptions.a("/json/results");
+			this.RequestOptions.AddRowPath("/json/results");
 
 			// Runs the batch through t; Executor is cleared afterward.
 			this.t(batch, reader, payload, this);

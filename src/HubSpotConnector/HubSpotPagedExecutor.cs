@@ -52,8 +52,8 @@ namespace HubSpotConnector
             {
                 this.url = TextHelper.Substring(this.url, 0, (this.url.Length - 1));
             }
-            HttpClientRequest @info = HttpClientRequest.pC(res.GetRequestOptions());
-            @info.o("2.0");
+            HttpClientRequest @info = HttpClientRequest.FromOptions(res.GetRequestOptions());
+            @info.SetOAuthVersion("2.0");
             // The token is requested by default; only an explicit false for requireaccesstoken
             // sends the request without it.
             if (StringUtil.ParseBool(res.GetProperty("requireaccesstoken"), true))

@@ -70,7 +70,7 @@ namespace HubSpotConnector
 			{
 				string internalName = this.H.GetExtraInfo("InternalTableName");
 				this.RequestUrl = "https://api.hubapi.com/crm/v3/properties/" + (StringUtil.IsNullOrEmpty(internalName) ? this.H.GetTableName().ToLower() : internalName);
-				this.RequestOptions.a("/json/results");
+				this.RequestOptions.AddRowPath("/json/results");
 
 				this.useDisplayNames = this.DataConnection.GetBoolProperty("UseDisplayNames", false);
 				this.useSimpleNames = this.DataConnection.GetBoolProperty("UseSimpleNames", false);

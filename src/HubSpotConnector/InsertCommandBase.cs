@@ -57,7 +57,7 @@ namespace HubSpotConnector
         {
             int index = 0;
             while (batch.YR()) WriteInput(payload, reader, index++);
-            RequestOptions.y(payload.ToString());
+            RequestOptions.SetBody(payload.ToString());
             Send(handler);
         }
     }

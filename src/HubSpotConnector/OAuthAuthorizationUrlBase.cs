@@ -16,11 +16,11 @@ namespace HubSpotConnector
         {
             ConnectionSettings connection = (ConnectionSettings)d.GetObject("connection");
             HttpClientRequest request = new HttpClientRequest();
-            request.eW().Set("client_id", StringUtil.Coalesce(d.GetProperty("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
+            request.GetForm().Set("client_id", StringUtil.Coalesce(d.GetProperty("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
             BuildAuthorizationParams(d, request);
             string baseUrl = connection.GetConnectionProperty("URL");
             string page = (StringUtil.IsNullOrEmpty(baseUrl) ? "https://app.hubspot.com" : baseUrl.TrimEnd('/')) + "/oauth/authorize";
-            d.SetColumnValue("URL", page + "?" + OAuthTokenRequestBase.Encode(request.eW()));
+            d.SetColumnValue("URL", page + "?" + OAuthTokenRequestBase.Encode(request.GetForm()));
             d.WriteRow();
         }
     }

@@ -12,7 +12,7 @@ namespace HubSpotConnector
         /// <param name="d">Current instance of the HttpClientRequest Class.</param>
         public override void BuildAuthorizationParams(IConnectionSettings c, HttpClientRequest d)
         {
-            FormParameters formParams = d.eW();
+            FormParameters formParams = d.GetForm();
 
             // Builds the same parameters as the token request: scopes, optional state, then
             // redirect_uri.

@@ -10,7 +10,7 @@ namespace HubSpotConnector
         public override void BuildTokenParams(IConnectionSettings c, HttpClientRequest d)
         {
             ConnectionSettings connection = (ConnectionSettings)c.GetObject("connection");
-            FormParameters form = d.eW();
+            FormParameters form = d.GetForm();
             form.Set("grant_type", "refresh_token");
             form.Remove("code");
             form.Set("refresh_token", StringUtil.Coalesce(c.GetProperty("OAuthRefreshToken"), connection.GetConnectionProperty("OAuthRefreshToken")));

@@ -9,7 +9,7 @@ namespace HubSpotConnector
         /// <param name="d">Current instance of the HttpClientRequest Class.</param>
         public override void BuildTokenParams(IConnectionSettings c, HttpClientRequest d)
         {
-            FormParameters formParams = d.eW();
+            FormParameters formParams = d.GetForm();
 
             // Scopes are applied before state and redirect parameters are added.
             HubSpotApiHelpers.ApplyOAuthScopes(c, d);

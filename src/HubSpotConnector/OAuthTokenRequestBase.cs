@@ -18,7 +18,7 @@ namespace HubSpotConnector
         {
             ConnectionSettings connection = (ConnectionSettings)d.GetObject("connection");
             HttpClientRequest request = new HttpClientRequest();
-            FormParameters form = request.eW();
+            FormParameters form = request.GetForm();
             form.Set("grant_type", "authorization_code");
             form.Set("client_id", StringUtil.Coalesce(d.GetProperty("OAuthClientId"), connection.GetConnectionProperty("OAuthClientId")));
             form.Set("client_secret", StringUtil.Coalesce(d.GetProperty("OAuthClientSecret"), connection.GetConnectionProperty("OAuthClientSecret")));

@@ -59,7 +59,7 @@ namespace HubSpotConnector
 
         public virtual void AddColumnParameter(ColumnInfo column)
         {
-            RequestOptions.q(column.GetColumnName(), column.GetColumnName());
+            RequestOptions.AddSource(column.GetColumnName(), column.GetColumnName());
         }
 
         /// <summary>

@@ -325,7 +325,7 @@ namespace HubSpotConnector
 	{
 		public override void ClearStateProperty(IConnectionSettings settings, HttpClientRequest request)
 		{
-			request.eW().Remove("state");
+			request.GetForm().Remove("state");
 		}
 	}
 	/// <summary>
@@ -375,7 +375,7 @@ namespace HubSpotConnector
 			{
 				((CommandContext)this).HttpMethod = "post";
 				string body = statement.BuildSelectBody(Query, false);
-				RequestOptions.y(body);
+				RequestOptions.SetBody(body);
 			}
 			else
 			{
@@ -390,7 +390,7 @@ namespace HubSpotConnector
 			}
 
 			//Request for next page if there's more data
-			RequestOptions.q("NextOffset", "/json/paging/next/after");
+			RequestOptions.AddSource("NextOffset", "/json/paging/next/after");
 			WaitForRequestSlot();
 			lastRequestTime = ClockSource.x();
 		}
@@ -404,20 +404,20 @@ namespace HubSpotConnector
 				Parameters.SetValue("generalAssociationsSelectID", statement.GetIdFilterValue());
 				parts = StringUtil.Split(base.Table.GetExtraInfo("other:associatedTable"), "|");
 				Parameters.SetValue("generalAssociationsSelectType", (parts.Length == 2 ? parts[1] : statement.GetTypeFilterValue()));
-				RequestOptions.a("/json");
+				RequestOptions.AddRowPath("/json");
 			}
 			else
 			{
 				string[] paths = statement.GetSelectPaths();
 				for (int b = 0, loopTo = paths.Length; b < loopTo; b++)
 				{
-					RequestOptions.a(paths[b]);
+					RequestOptions.AddRowPath(paths[b]);
 				}
 
 				if (statement.GetRequiresPostFilter() == true)
 				{
-					RequestOptions.a("/json");
-					RequestOptions.a("/json/properties");
+					RequestOptions.AddRowPath("/json");
+					RequestOptions.AddRowPath("/json/properties");
 				}
 
 			}
@@ -434,7 +434,7 @@ namespace HubSpotConnector
 		}
 		public override void AddColumnParameter(EvdeFen.Sql.ColumnInfo column)
 		{
-			RequestOptions.q(column.GetColumnName(), StringUtil.Coalesce(column.GetExtraInfo("other:internalname"), StringUtil.Coalesce(column.GetExtraInfo("other:insertXPath"), "").Trim('/').Replace('/', '.')));
+			RequestOptions.AddSource(column.GetColumnName(), StringUtil.Coalesce(column.GetExtraInfo("other:internalname"), StringUtil.Coalesce(column.GetExtraInfo("other:insertXPath"), "").Trim('/').Replace('/', '.')));
 		}
 		private void AddUrlFilters()
 		{
@@ -551,7 +551,7 @@ namespace HubSpotConnector
 			SetUpBuilder();
 			Builder.m();
 			((CommandContext)this).RequestUrl = Builder.k();
-			RequestOptions.y(((RestStatement)(object)Builder).BuildRequestBody());
+			RequestOptions.SetBody(((RestStatement)(object)Builder).BuildRequestBody());
 		}
 		public override void SendBatch(IResultSet2 batch)
 		{
@@ -561,10 +561,10 @@ namespace HubSpotConnector
 			((CommandContext)this).RequestUrl = Builder.k();
 			HttpMethod = "POST";
 			((CommandContext)this).RowsPath = "/json/results";
-			RequestOptions.yW(((CommandContext)this).RequestUrl);
-			RequestOptions.n(HttpMethod);
-			RequestOptions.a("/json");
-			RequestOptions.a(((CommandContext)this).RowsPath);
+			RequestOptions.SetUrl(((CommandContext)this).RequestUrl);
+			RequestOptions.SetMethod(HttpMethod);
+			RequestOptions.AddRowPath("/json");
+			RequestOptions.AddRowPath(((CommandContext)this).RowsPath);
 			ResultSetReader reader = new ResultSetReader(batch, Query, (EvdeFen.Sql.IDataConnection)DataConnection);
 			t(batch, reader, payload, this);
 			Executor = null;

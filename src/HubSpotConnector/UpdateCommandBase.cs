@@ -43,8 +43,8 @@ namespace HubSpotConnector
         {
             int index = 0;
             while (batch.YR()) WriteInput(payload, reader, index++);
-            RequestOptions.y(payload.ToString());
-            RequestOptions.q("status", "/json/status");
+            RequestOptions.SetBody(payload.ToString());
+            RequestOptions.AddSource("status", "/json/status");
             Send(handler);
         }
     }
