@@ -48,7 +48,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>True when the comma-separated operator list ("=, !=, >") has the operator.</summary>
-        public static bool IC(string supported, ComparisonType op)
+        public static bool SupportsOperator(string supported, ComparisonType op)
         {
             string symbol;
             return Symbols.TryGetValue(op, out symbol) && StringUtil.SplitList(supported, true, ',').Any(s => StringUtil.EqualsIgnoreCase(s, symbol));
@@ -58,7 +58,7 @@ namespace HubSpotConnector
         /// Fills map with answer field to column name, for each column whose internal name (or the
         /// field named by the extra info) the answer has.
         /// </summary>
-        public static void R(FormParameters names, ColumnCollection columns, SqlStatement statement, FormParameters map, string extraInfoName)
+        public static void MapFields(FormParameters names, ColumnCollection columns, SqlStatement statement, FormParameters map, string extraInfoName)
         {
             if (columns == null || map == null) return;
             for (int i = 0; i < columns.v(); i++)
@@ -70,7 +70,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>Gives each mapped answer field its column name as well, pointing at the same value.</summary>
-        public static void k(FormParameters names, ValueList values, FormParameters map)
+        public static void AliasMappedFields(FormParameters names, ValueList values, FormParameters map)
         {
             if (map == null) return;
             foreach (DictionaryEntry entry in map)
@@ -82,7 +82,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>True when the tables asked for are in the schema of the connection.</summary>
-        public static bool hO(IConnectionSettings d)
+        public static bool IsConnectionSchema(IConnectionSettings d)
         {
             string wanted = d.GetProperty("schemaname");
             IDataConnection connection = d.GetObject("connection") as IDataConnection;
@@ -90,7 +90,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>The table's metadata as the connection lists it; with required set a missing table is an error.</summary>
-        public static TableInfo j(IDataConnection conn, string catalog, string schema, string table, bool required, bool refresh)
+        public static TableInfo FindTable(IDataConnection conn, string catalog, string schema, string table, bool required, bool refresh)
         {
             TableInfo found = conn.GetTables(catalog, schema, table).FirstOrDefault(t => StringUtil.EqualsIgnoreCase(t.GetTableName(), table));
             if (found == null && required) throw new ConnectorException("500", "The table " + table + " was not found.");
@@ -98,10 +98,10 @@ namespace HubSpotConnector
         }
 
         /// <summary>The table's columns as the connection lists them.</summary>
-        public static ColumnCollection k(IDataConnection conn, string catalog, string schema, string table) => new ColumnCollection(conn.GetColumns(catalog, schema, table));
+        public static ColumnCollection GetTableColumns(IDataConnection conn, string catalog, string schema, string table) => new ColumnCollection(conn.GetColumns(catalog, schema, table));
 
         /// <summary>Settings for running on the connection outside a request (reading its files).</summary>
-        public static IConnectionSettings hK(ConnectionSettings conn)
+        public static IConnectionSettings CreateContext(ConnectionSettings conn)
         {
             System.Collections.Hashtable objects = new System.Collections.Hashtable();
             objects["connection"] = conn;
@@ -111,26 +111,26 @@ namespace HubSpotConnector
         private static IDataConnection Connection(IConnectionSettings d) => (IDataConnection)d.GetObject("connection");
 
         /// <summary>The table of the operation's connection.</summary>
-        public static TableInfo P(IConnectionSettings d, string table, bool required)
+        public static TableInfo FindTable(IConnectionSettings d, string table, bool required)
         {
             IDataConnection conn = Connection(d);
-            return j(conn, conn.GetCatalogName(), conn.GetSchemaName(), table, required, false);
+            return FindTable(conn, conn.GetCatalogName(), conn.GetSchemaName(), table, required, false);
         }
 
         /// <summary>The columns of the table of the operation's connection.</summary>
-        public static ColumnCollection Z(IConnectionSettings d, string table) => IO(Connection(d), table);
+        public static ColumnCollection GetColumnCollection(IConnectionSettings d, string table) => GetTableColumns(Connection(d), table);
 
-        public static ColumnInfo[] e(IConnectionSettings d, string table) => Z(d, table).i();
+        public static ColumnInfo[] GetColumns(IConnectionSettings d, string table) => GetColumnCollection(d, table).i();
 
-        public static ColumnCollection IO(IDataConnection conn, string table) => k(conn, conn.GetCatalogName(), conn.GetSchemaName(), table);
+        public static ColumnCollection GetTableColumns(IDataConnection conn, string table) => GetTableColumns(conn, conn.GetCatalogName(), conn.GetSchemaName(), table);
 
-        public static ColumnInfo[] q(IDataConnection conn, string table) => IO(conn, table).i();
+        public static ColumnInfo[] GetTableColumnArray(IDataConnection conn, string table) => GetTableColumns(conn, table).i();
 
         /// <summary>The value the criteria compare the column with ("column = value", joined by AND), else null.</summary>
-        public static string IW(SqlExpression criteria, string column)
+        public static string FindCriteriaValue(SqlExpression criteria, string column)
         {
             SqlCondition condition = criteria as SqlCondition;
-            if (condition != null) return condition.GetLogicOp() == SqlLogicalOperator.And ? IW(condition.GetLeft(), column) ?? IW(condition.GetRight(), column) : null;
+            if (condition != null) return condition.GetLogicOp() == SqlLogicalOperator.And ? FindCriteriaValue(condition.GetLeft(), column) ?? FindCriteriaValue(condition.GetRight(), column) : null;
             SqlCriteria comparison = criteria as SqlCriteria;
             if (comparison == null || comparison.GetOperator() != ComparisonType.EQUAL) return null;
             SqlColumn left = comparison.GetLeft() as SqlColumn;
@@ -139,7 +139,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>Gives each static name the position of the column its path (as "a_b") has, where it has none.</summary>
-        public static void Iu(FormParameters positions, LookupTable<string, string> staticPaths)
+        public static void AddStaticPositions(FormParameters positions, LookupTable<string, string> staticPaths)
         {
             foreach (string name in staticPaths.Keys())
             {
@@ -147,10 +147,6 @@ namespace HubSpotConnector
                 if (!positions.ContainsKey(name) && positions.ContainsKey(alias)) positions.Set(name, positions.Get(alias));
             }
         }
-
-        public static ColumnInfo[] GetColumns(IConnectionSettings d, string table) => e(d, table);
-
-        public static ColumnCollection GetColumnCollection(IConnectionSettings d, string table) => Z(d, table);
 
         /// <summary>Keeps in each result only the named values (all when no names are given).</summary>
         public static void MapResults(string[] names, HubSpotConnection source, SchemaList<IResponse> results)

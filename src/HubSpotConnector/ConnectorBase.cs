@@ -32,8 +32,8 @@ namespace HubSpotConnector
 
         protected void t()
         {
-            g = ColumnMapper.j(DataConnection, DataConnection.GetCatalogName(), DataConnection.GetSchemaName(), TableName, false, false);
-            dkx = g == null ? new ColumnCollection() : ColumnMapper.IO(DataConnection, TableName);
+            g = ColumnMapper.FindTable(DataConnection, DataConnection.GetCatalogName(), DataConnection.GetSchemaName(), TableName, false, false);
+            dkx = g == null ? new ColumnCollection() : ColumnMapper.GetTableColumns(DataConnection, TableName);
         }
 
         protected void b()
@@ -84,7 +84,7 @@ namespace HubSpotConnector
 
         protected string BuildJsonBody(PayloadBuilder body)
         {
-            ColumnCollection columns = ColumnMapper.Z(Context, TableName);
+            ColumnCollection columns = ColumnMapper.GetColumnCollection(Context, TableName);
             foreach (EvdeFen.Sql.SqlColumn column in InsertStatement.GetColumns())
             {
                 EvdeFen.Sql.ColumnInfo info = columns.f(column.GetColumnName());
@@ -101,7 +101,7 @@ namespace HubSpotConnector
         /// <summary>[{name: property, value: value}, ...] of the INSERT's values, the property being the column's other:selectname (else its name); with named set only the columns the table has.</summary>
         protected string BuildPropertyArrayBody(string table, string nameKey, string valueKey, bool named)
         {
-            ColumnCollection columns = ColumnMapper.Z(Context, table);
+            ColumnCollection columns = ColumnMapper.GetColumnCollection(Context, table);
             PayloadBuilder body = new PayloadBuilder();
             int index = 0;
             foreach (EvdeFen.Sql.SqlColumn column in InsertStatement.GetColumns())

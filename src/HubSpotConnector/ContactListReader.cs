@@ -58,7 +58,7 @@ namespace HubSpotConnector
 				requestRow.ClearValue("aggregatenames");
 			}
 
-			ColumnInfo[] columns = ColumnMapper.q(iDataConnection, sqlQueryStatement.GetTableName());
+			ColumnInfo[] columns = ColumnMapper.GetTableColumnArray(iDataConnection, sqlQueryStatement.GetTableName());
 			for (int i = 0; i < columns.Length; i++) {
 				 string columnLower = columns[i].GetColumnName().ToLower();
 				 columnIndexes.Set(columnLower, (object)i);
@@ -88,7 +88,7 @@ namespace HubSpotConnector
         	string cont = "";
 			EvaluationContext agoHelper = new EvaluationContext();
 			SqlParser queryParser = (SqlParser)settings.GetObject("query");
-			var tableMeta = ColumnMapper.Z(settings, queryParser.GetStatement().GetTableName());
+			var tableMeta = ColumnMapper.GetColumnCollection(settings, queryParser.GetStatement().GetTableName());
 			agoHelper.i(tableMeta);
 			bool showlistmetasetting = ((ConnectionSettings)iDataConnection).GetBoolProperty("ShowListMemberships", true);
 			agoHelper.D(showlistmetasetting);
@@ -188,7 +188,7 @@ namespace HubSpotConnector
 				request.SetValue("paramvalues#", "true");
 			}
 
-			this.AddStaticColumns(prefix, ColumnMapper.q(iDataConnection, tableName));
+			this.AddStaticColumns(prefix, ColumnMapper.GetTableColumnArray(iDataConnection, tableName));
 
 			this.offsetParamName = EndpointCatalog.GetPagingParameter(engineKind);
 			request.SetValue("repeatelement", prefix);
@@ -416,7 +416,7 @@ namespace HubSpotConnector
 					val = StringUtil.Replace(val, "/json/*/", "");
 					staticPaths.L(key.ToLower(), val.ToLower());
 				}
-				ColumnMapper.Iu(columnIndexes, staticPaths);
+				ColumnMapper.AddStaticPositions(columnIndexes, staticPaths);
 			}
 			ListRequestBuilder.MergePropertyValue(response, outputMap);	
 		}

@@ -58,7 +58,7 @@ namespace HubSpotConnector
 				ret = false;
 				string csv = null;
 				try {
-					csv = ResourceLoader.o(ColumnMapper.hK((ConnectionSettings)this.connection), properties, 2);
+					csv = ResourceLoader.o(ColumnMapper.CreateContext((ConnectionSettings)this.connection), properties, 2);
 				} catch (ConnectorException error) {
 					pendingError = error;
 				}

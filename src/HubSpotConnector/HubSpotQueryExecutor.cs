@@ -53,7 +53,7 @@ namespace HubSpotConnector
 			}
 
 			request.t(base.j);
-			request.n(ColumnMapper.j(this.l, this.l.GetCatalogName(), this.l.GetSchemaName(), statement.GetTableName(), true, false));
+			request.n(ColumnMapper.FindTable(this.l, this.l.GetCatalogName(), this.l.GetSchemaName(), statement.GetTableName(), true, false));
 			((RestStatement)request).SetFiltersDisabled(this.hasJoins);
 			// When archived rows are requested, filters are skipped, so pushdown is turned off
 			// below.
@@ -94,7 +94,7 @@ namespace HubSpotConnector
 				bool isNestedQuery = table.IsNestedQueryTable();
 				if (!isNestedQuery)
 				{
-					tableInfo = ColumnMapper.j(this.l, this.l.GetCatalogName(), this.l.GetSchemaName(), table.GetName(), true, false);
+					tableInfo = ColumnMapper.FindTable(this.l, this.l.GetCatalogName(), this.l.GetSchemaName(), table.GetName(), true, false);
 
 					// Once true, further tables are not checked; one objects-API table anywhere in
 					// the join marks the whole query.
@@ -109,7 +109,7 @@ namespace HubSpotConnector
 					// already set by ConfigureRequest.
 					if (!isMainTable)
 					{
-						base.j.i(ColumnMapper.k(this.l, this.l.GetCatalogName(), this.l.GetSchemaName(), table.GetName()));
+						base.j.i(ColumnMapper.GetTableColumns(this.l, this.l.GetCatalogName(), this.l.GetSchemaName(), table.GetName()));
 					}
 
 					this.tables.Add(table);

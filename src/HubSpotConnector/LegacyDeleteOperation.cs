@@ -11,8 +11,8 @@ namespace HubSpotConnector
         public void Execute(IConnectionSettings d)
         {
             LoadSettings(d);
-            ColumnInfo key = System.Array.Find(ColumnMapper.q(DataConnection, TableName), c => c.GetIsKey());
-            string id = key == null ? null : ColumnMapper.IW(Query.GetStatement().GetCriteria(), key.GetColumnName());
+            ColumnInfo key = System.Array.Find(ColumnMapper.GetTableColumnArray(DataConnection, TableName), c => c.GetIsKey());
+            string id = key == null ? null : ColumnMapper.FindCriteriaValue(Query.GetStatement().GetCriteria(), key.GetColumnName());
             StringUtil.RequireValue(id, "The key of the record to delete must be given as " + (key == null ? "its key" : key.GetColumnName()) + " = value.");
             Parameters.SetValue("url", LegacyDeleteOperation.Url(DataConnection, TableName) + "/" + StringUtil.UrlEncode(id));
             Parameters.SetValue("requesttype", "DELETE");
@@ -25,7 +25,7 @@ namespace HubSpotConnector
         /// <summary>The write URL of the table's endpoint (its columns' other:endpoint, else its name).</summary>
         internal static string Url(IDataConnection conn, string table)
         {
-            ColumnInfo[] columns = ColumnMapper.q(conn, table);
+            ColumnInfo[] columns = ColumnMapper.GetTableColumnArray(conn, table);
             string endpoint = StringUtil.Coalesce(columns.Length > 0 ? columns[0].GetExtraInfo("other:endpoint") : null, table);
             EndpointCatalog.EndpointKind kind;
             string url = System.Enum.TryParse(endpoint, true, out kind) ? EndpointCatalog.GetUrl(kind) : null;

@@ -58,7 +58,7 @@ namespace HubSpotConnector
                         {
                             base.Parameters.SetValue("repeatelement", repeatElement);
                         }
-                        columns = ColumnMapper.e(settings, A);
+                        columns = ColumnMapper.GetColumns(settings, A);
                         using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.L())
                         {
                             while (enumerator.MoveNext())
@@ -408,8 +408,8 @@ namespace HubSpotConnector
         private void AddPropertyHistoryElements(string repeatElement)
         {
             ColumnCollection parentColumns;
-            TableInfo table = ColumnMapper.P(base.Context, A, true);
-            parentColumns = ColumnMapper.Z(base.Context, table.GetExtraInfo("other:parent"));
+            TableInfo table = ColumnMapper.FindTable(base.Context, A, true);
+            parentColumns = ColumnMapper.GetColumnCollection(base.Context, table.GetExtraInfo("other:parent"));
             base.Parameters.SetValue("setUseSink", "true");
             base.Parameters.SetValue("paramnames#", "propertyMode");
             base.Parameters.SetValue("paramvalues#", "value_and_history");
@@ -809,7 +809,7 @@ namespace HubSpotConnector
         {
             string dimension = "";
             int dimensionIndex = -1;
-            ColumnCollection tableColumns = ColumnMapper.Z(base.Context, A);
+            ColumnCollection tableColumns = ColumnMapper.GetColumnCollection(base.Context, A);
             bool hasWildcard = false;
             int dimensionCount = 0;
             foreach (SqlColumn column in parser.GetSelect().GetColumns())
@@ -832,7 +832,7 @@ namespace HubSpotConnector
                     }
                 }
             }
-            string granularity = ColumnMapper.IW(parser.GetStatement().GetCriteria(), "granularity");
+            string granularity = ColumnMapper.FindCriteriaValue(parser.GetStatement().GetCriteria(), "granularity");
             if (StringUtil.IsNullOrEmpty(granularity))
             {
                 granularity = "total";

@@ -31,7 +31,7 @@ namespace HubSpotConnector
             {
                 this.statement = p;
                 this.context = new EvaluationContext();
-                this.columns = ColumnMapper.IO(base.d, this.statement.GetTableName());
+                this.columns = ColumnMapper.GetTableColumns(base.d, this.statement.GetTableName());
                 this.context.i(this.columns);
                 bool flag = ((ConnectionSettings)base.d).GetBoolProperty("ShowListMemberships", true);
                 this.context.D(flag);
@@ -156,7 +156,7 @@ namespace HubSpotConnector
             flag1 = false;
             try
             {
-                tableInfo = ColumnMapper.j(base.d, null, null, this.statement.GetTableName(), true, false);
+                tableInfo = ColumnMapper.FindTable(base.d, null, null, this.statement.GetTableName(), true, false);
                 // Child tables never take a pushed-down limit, and neither does a table whose
                 // metadata cannot be loaded.
                 if (StringUtil.ParseBool(tableInfo.GetExtraInfo("other:childtable"), false))

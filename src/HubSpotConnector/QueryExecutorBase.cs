@@ -44,7 +44,7 @@ namespace HubSpotConnector
             RefuseEngineSteps(statement);
             try
             {
-                j = ColumnMapper.k(l, l.GetCatalogName(), l.GetSchemaName(), statement.GetTableName());
+                j = ColumnMapper.GetTableColumns(l, l.GetCatalogName(), l.GetSchemaName(), statement.GetTableName());
                 Execute();
             }
             catch (ConnectorException e)

@@ -12,9 +12,9 @@ namespace HubSpotConnector
         public void Execute(IConnectionSettings d)
         {
             LoadSettings(d);
-            ColumnCollection columns = ColumnMapper.IO(DataConnection, TableName);
+            ColumnCollection columns = ColumnMapper.GetTableColumns(DataConnection, TableName);
             ColumnInfo key = System.Array.Find(columns.i(), c => c.GetIsKey());
-            string id = key == null ? null : ColumnMapper.IW(Query.GetStatement().GetCriteria(), key.GetColumnName());
+            string id = key == null ? null : ColumnMapper.FindCriteriaValue(Query.GetStatement().GetCriteria(), key.GetColumnName());
             StringUtil.RequireValue(id, "The key of the record to update must be given as " + (key == null ? "its key" : key.GetColumnName()) + " = value.");
             bool contacts = StringUtil.EqualsIgnoreCase(TableName, "Contacts");
             PayloadBuilder body = new PayloadBuilder();

@@ -519,7 +519,7 @@ namespace HubSpotConnector
                 {
                     string str = StringUtil.Coalesce(lhs.Column.GetExtraInfo("other:supportedoperators"), null);
                     string str1 = StringUtil.Coalesce(dgg.GetExtraInfo("other:supportedoperators"), null);
-                    var supported = ((!StringUtil.IsNullOrEmpty(str) && ColumnMapper.IC(str, @operator)) || (StringUtil.IsNullOrEmpty(str) && !StringUtil.IsNullOrEmpty(str1) && ColumnMapper.IC(str1, @operator)));
+                    var supported = ((!StringUtil.IsNullOrEmpty(str) && ColumnMapper.SupportsOperator(str, @operator)) || (StringUtil.IsNullOrEmpty(str) && !StringUtil.IsNullOrEmpty(str1) && ColumnMapper.SupportsOperator(str1, @operator)));
                     var isKeyEquals = (lhs.Column.GetIsKey() ? @operator == EvdeFen.Sql.ComparisonType.EQUAL : false);
                     if (supported)
                     {

@@ -47,7 +47,7 @@ namespace HubSpotConnector
 		public void Execute(IConnectionSettings d)
 		{
 			bool includeCustomTables;
-			if (ColumnMapper.hO(d) == false)
+			if (ColumnMapper.IsConnectionSchema(d) == false)
 				return;
 			LoadSettings(d);
 			schemaName = base.DataConnection.GetSchemaName();
@@ -468,8 +468,8 @@ namespace HubSpotConnector
 		public override void ProcessRecord(IResponse row)
 		{
 			if (BuiltFieldMap == null)
-				ColumnMapper.R((FormParameters)(object)row.GetNames(), ((CommandContext)this).Columns, Query.GetStatement(), FieldMap, "other:mirrortooutput");
-			ColumnMapper.k((FormParameters)(object)row.GetNames(), (ValueList)(object)row.GetValues(), FieldMap);
+				ColumnMapper.MapFields((FormParameters)(object)row.GetNames(), ((CommandContext)this).Columns, Query.GetStatement(), FieldMap, "other:mirrortooutput");
+			ColumnMapper.AliasMappedFields((FormParameters)(object)row.GetNames(), (ValueList)(object)row.GetValues(), FieldMap);
 			base.ProcessRecord(row);
 		}
 
