@@ -45,7 +45,7 @@ namespace HubSpotConnector
         {
             for (int c = 0; c < reader.n.Size(); c++)
             {
-                EvdeFen.Sql.ColumnInfo column = Columns.f(reader.n.Get(c).GetColumnName());
+                EvdeFen.Sql.ColumnInfo column = Columns.Find(reader.n.Get(c).GetColumnName());
                 if (column != null && column.GetIsKey())
                     payload.k("/json/inputs[" + index + "]/id", reader.Value(column.GetColumnName()), ParamSource<ValueKind>.W);
             }

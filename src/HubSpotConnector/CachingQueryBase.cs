@@ -209,7 +209,7 @@ namespace HubSpotConnector
 
 							for (int srsColIndex = 0; srsColIndex < srsColCount; srsColIndex++)
 							{
-								ColumnInfo srsCol = ((IndexedColumns<ColumnInfo>)srsc).P(srsColIndex);
+								ColumnInfo srsCol = ((IndexedColumns<ColumnInfo>)srsc).Get(srsColIndex);
 								// Each source column gets a cache alias; passing the map already
 								// built lets kQ.j see the aliases handed out so far for earlier
 								// tables.

@@ -4,8 +4,8 @@ using EvdeFen.Sql;
 namespace HubSpotConnector
 {
     /// <summary>
-    /// The columns of one or more tables: f finds one by name (without regard to case), i gives
-    /// one by position or all of them, v is the count and i(columns) adds more.
+    /// The columns of one or more tables: Find finds one by name (without regard to case), Get gives
+    /// one by position and ToArray all of them, GetCount is the count and AddRange adds more.
     /// </summary>
     internal class ColumnCollection : IndexedColumns<ColumnInfo>
     {
@@ -17,34 +17,30 @@ namespace HubSpotConnector
 
         public ColumnCollection(ColumnInfo[] columns)
         {
-            i(columns);
+            AddRange(columns);
         }
 
-        public ColumnInfo f(string name)
+        public ColumnInfo Find(string name)
         {
             foreach (ColumnInfo column in columns)
                 if (StringUtil.EqualsIgnoreCase(column.GetColumnName(), name)) return column;
             return null;
         }
 
-        public ColumnInfo Find(string name) => f(name);
+        public ColumnInfo Get(int index) => columns[index];
 
-        public ColumnInfo i(int index) => columns[index];
+        public ColumnInfo[] ToArray() => columns.ToArray();
 
-        public ColumnInfo P(int index) => i(index);
-
-        public ColumnInfo[] i() => columns.ToArray();
-
-        public void i(ColumnInfo[] more)
+        public void AddRange(ColumnInfo[] more)
         {
             if (more != null) columns.AddRange(more);
         }
 
-        public void i(ColumnCollection more) => i(more.i());
+        public void AddRange(ColumnCollection more) => AddRange(more.ToArray());
 
         /// <summary>An attribute of the named column (null when there is no such column).</summary>
-        public string MB(string name, string attribute) => f(name)?.GetExtraInfo(attribute);
+        public string GetAttribute(string name, string attribute) => Find(name)?.GetExtraInfo(attribute);
 
-        public int v() => columns.Count;
+        public int GetCount() => columns.Count;
     }
 }

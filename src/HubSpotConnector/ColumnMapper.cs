@@ -33,7 +33,7 @@ namespace HubSpotConnector
             SqlColumn sqlColumn = column as SqlColumn;
             if (sqlColumn == null || sqlColumn is SqlFormulaColumn || columns == null) return false;
             lhs.Text = sqlColumn.GetColumnName();
-            lhs.Column = columns.f(lhs.Text);
+            lhs.Column = columns.Find(lhs.Text);
             if (lhs.Column == null) return false;
             if (value is SqlValueExpression)
             {
@@ -61,9 +61,9 @@ namespace HubSpotConnector
         public static void MapFields(FormParameters names, ColumnCollection columns, SqlStatement statement, FormParameters map, string extraInfoName)
         {
             if (columns == null || map == null) return;
-            for (int i = 0; i < columns.v(); i++)
+            for (int i = 0; i < columns.GetCount(); i++)
             {
-                ColumnInfo column = columns.i(i);
+                ColumnInfo column = columns.Get(i);
                 string field = StringUtil.Coalesce(column.GetExtraInfo(extraInfoName), column.GetExtraInfo("other:internalname"));
                 if (!StringUtil.IsNullOrEmpty(field) && names.ContainsKey(field) && !map.ContainsKey(field)) map.Set(field, column.GetColumnName());
             }
@@ -120,11 +120,11 @@ namespace HubSpotConnector
         /// <summary>The columns of the table of the operation's connection.</summary>
         public static ColumnCollection GetColumnCollection(IConnectionSettings d, string table) => GetTableColumns(Connection(d), table);
 
-        public static ColumnInfo[] GetColumns(IConnectionSettings d, string table) => GetColumnCollection(d, table).i();
+        public static ColumnInfo[] GetColumns(IConnectionSettings d, string table) => GetColumnCollection(d, table).ToArray();
 
         public static ColumnCollection GetTableColumns(IDataConnection conn, string table) => GetTableColumns(conn, conn.GetCatalogName(), conn.GetSchemaName(), table);
 
-        public static ColumnInfo[] GetTableColumnArray(IDataConnection conn, string table) => GetTableColumns(conn, table).i();
+        public static ColumnInfo[] GetTableColumnArray(IDataConnection conn, string table) => GetTableColumns(conn, table).ToArray();
 
         /// <summary>The value the criteria compare the column with ("column = value", joined by AND), else null.</summary>
         public static string FindCriteriaValue(SqlExpression criteria, string column)

@@ -44,7 +44,7 @@ namespace HubSpotConnector
             for (int i = 0; i < columns.Size(); i++)
             {
                 string name = columns.Get(i).GetColumnName();
-                if (tableColumns.f(name) == null) throw new ConnectorException("500", "The column " + name + " was not found in the table " + TableName + ".");
+                if (tableColumns.Find(name) == null) throw new ConnectorException("500", "The column " + name + " was not found in the table " + TableName + ".");
             }
         }
 
@@ -87,7 +87,7 @@ namespace HubSpotConnector
             for (int c = 0; c < reader.n.Size(); c++)
             {
                 string name = reader.n.Get(c).GetColumnName();
-                ColumnInfo column = Columns.f(name);
+                ColumnInfo column = Columns.Find(name);
                 string value = reader.Value(name);
                 if (column != null && column.GetIsKey())
                     payload.k("/json/inputs[" + index + "]/id", value, ParamSource<ValueKind>.W);

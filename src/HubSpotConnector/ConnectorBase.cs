@@ -87,7 +87,7 @@ namespace HubSpotConnector
             ColumnCollection columns = ColumnMapper.GetColumnCollection(Context, TableName);
             foreach (EvdeFen.Sql.SqlColumn column in InsertStatement.GetColumns())
             {
-                EvdeFen.Sql.ColumnInfo info = columns.f(column.GetColumnName());
+                EvdeFen.Sql.ColumnInfo info = columns.Find(column.GetColumnName());
                 string value = GetInsertValue(column.GetColumnName());
                 if (value == null) continue;
                 body.Set("/json/" + StringUtil.Coalesce(info?.GetExtraInfo("other:xpath"), column.GetColumnName()).TrimStart('/'), value, Kind(info));
@@ -106,7 +106,7 @@ namespace HubSpotConnector
             int index = 0;
             foreach (EvdeFen.Sql.SqlColumn column in InsertStatement.GetColumns())
             {
-                EvdeFen.Sql.ColumnInfo info = columns.f(column.GetColumnName());
+                EvdeFen.Sql.ColumnInfo info = columns.Find(column.GetColumnName());
                 if (named && info == null) continue;
                 body.Set("/json/p[" + index + "]/" + nameKey, StringUtil.Coalesce(info?.GetExtraInfo("other:selectname"), column.GetColumnName()), ParamSource<ValueKind>.W);
                 body.Set("/json/p[" + index + "]/" + valueKey, GetInsertValue(column.GetColumnName()), ParamSource<ValueKind>.W);

@@ -50,14 +50,14 @@ namespace HubSpotConnector
             ids = new SchemaList<string>();
             allPushed = true;
             since = 0;
-            string endpoint = columns.v() > 0 ? columns.i(0).GetExtraInfo("other:endpoint") : null;
+            string endpoint = columns.GetCount() > 0 ? columns.Get(0).GetExtraInfo("other:endpoint") : null;
             if (!System.Enum.TryParse(StringUtil.Coalesce(endpoint, statement.GetTableName()), true, out kind)) kind = EndpointCatalog.EndpointKind.None;
             Read(statement.GetCriteria());
             selected = new SchemaList<ColumnInfo>();
             foreach (SqlColumn column in statement.GetColumns())
             {
-                if (column is SqlWildcardColumn) { selected = new SchemaList<ColumnInfo>(); selected.f(columns.i()); break; }
-                ColumnInfo info = columns.f(column.GetColumnName());
+                if (column is SqlWildcardColumn) { selected = new SchemaList<ColumnInfo>(); selected.f(columns.ToArray()); break; }
+                ColumnInfo info = columns.Find(column.GetColumnName());
                 if (info != null && !selected.Contains(info)) selected.Add(info);
             }
             url = EndpointCatalog.GetReadUrl(kind);
@@ -141,7 +141,7 @@ namespace HubSpotConnector
             SchemaList<string> names = new SchemaList<string>();
             SchemaList<string> named = i();
             if (named.Count == 0) return names;
-            foreach (ColumnInfo column in columns.i()) if (!named.Contains(column.GetColumnName())) names.Add(column.GetColumnName());
+            foreach (ColumnInfo column in columns.ToArray()) if (!named.Contains(column.GetColumnName())) names.Add(column.GetColumnName());
             return names;
         }
 

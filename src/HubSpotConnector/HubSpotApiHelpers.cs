@@ -90,9 +90,9 @@ namespace HubSpotConnector
 
 		public static EvdeFen.Sql.ColumnInfo FindColumn(ColumnCollection columns, string tableName, string columnName)
 		{
-			for (int index = 0; index < columns.v(); index++)
+			for (int index = 0; index < columns.GetCount(); index++)
 			{
-				EvdeFen.Sql.ColumnInfo column = ((IndexedColumns<EvdeFen.Sql.ColumnInfo>)columns).P(index);
+				EvdeFen.Sql.ColumnInfo column = ((IndexedColumns<EvdeFen.Sql.ColumnInfo>)columns).Get(index);
 
 				// With a table name, a column must match both the alias (or have none) and the
 				// table name; with none, only the column name counts.
@@ -118,7 +118,7 @@ namespace HubSpotConnector
 			}
 
 			// When nothing matches, falls back to a lookup by column name alone.
-			return columns.f(columnName);
+			return columns.Find(columnName);
 		}
 
 		public static void ApplyOAuthScopes(IConnectionSettings settings, HttpClientRequest request)
@@ -323,7 +323,7 @@ namespace HubSpotConnector
 							// is added, so duplicates are caught only where they match.
 							if (!properties.Contains(columnName.ToLower()))
 							{
-								properties.Add(columns.f(columnName).GetExtraInfo("other:internalname"));
+								properties.Add(columns.Find(columnName).GetExtraInfo("other:internalname"));
 							}
 						}
 					}

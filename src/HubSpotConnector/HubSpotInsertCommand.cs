@@ -111,9 +111,9 @@ namespace HubSpotConnector
 		{
 			UrlBuilder missing = new UrlBuilder();
 
-			for (int index = 0; index < columns.v(); index++)
+			for (int index = 0; index < columns.GetCount(); index++)
 			{
-				EvdeFen.Sql.ColumnInfo column = columns.i(index);
+				EvdeFen.Sql.ColumnInfo column = columns.Get(index);
 
 				bool required = StringUtil.ParseBool(column.GetExtraInfo("other:insertRequired"), false);
 				if (required)

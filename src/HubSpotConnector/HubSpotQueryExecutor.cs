@@ -109,7 +109,7 @@ namespace HubSpotConnector
 					// already set by ConfigureRequest.
 					if (!isMainTable)
 					{
-						base.j.i(ColumnMapper.GetTableColumns(this.l, this.l.GetCatalogName(), this.l.GetSchemaName(), table.GetName()));
+						base.j.AddRange(ColumnMapper.GetTableColumns(this.l, this.l.GetCatalogName(), this.l.GetSchemaName(), table.GetName()));
 					}
 
 					this.tables.Add(table);
@@ -410,7 +410,7 @@ namespace HubSpotConnector
 			try
 			{
 				keyColumns = new SchemaList<string>();
-				EvdeFen.Sql.ColumnInfo[] columns = base.j.i();
+				EvdeFen.Sql.ColumnInfo[] columns = base.j.ToArray();
 				for (int index = 0; index < columns.Length; index++)
 				{
 					EvdeFen.Sql.ColumnInfo column = columns[index];

@@ -1,10 +1,10 @@
 namespace HubSpotConnector
 {
     /// <summary>
-    /// Columns by position: P gives the one at the index.
+    /// Columns by position: Get gives the one at the index.
     /// </summary>
     internal interface IndexedColumns<T>
     {
-        T P(int index);
+        T Get(int index);
     }
 }

@@ -415,7 +415,7 @@ namespace HubSpotConnector
             base.Parameters.SetValue("paramvalues#", "value_and_history");
             SchemaList<string> excludedColumns = Plan.b();
             SchemaList<string> includedColumns = Plan.i();
-            foreach (ColumnInfo column in parentColumns.i())
+            foreach (ColumnInfo column in parentColumns.ToArray())
             {
                 string xpath = column.GetExtraInfo("other:relativexpath");
                 string selectName = column.GetExtraInfo("other:selectname");
@@ -819,7 +819,7 @@ namespace HubSpotConnector
                     hasWildcard = true;
                     break;
                 }
-                else if (StringUtil.ParseBool(tableColumns.MB(column.GetColumnName(), "other:isdimension"), false))
+                else if (StringUtil.ParseBool(tableColumns.GetAttribute(column.GetColumnName(), "other:isdimension"), false))
                 {
                     if (dimensionCount++ > 0)
                     {
@@ -828,7 +828,7 @@ namespace HubSpotConnector
                     else
                     {
                         dimensionColumn = column.GetColumnName();
-                        dimension = tableColumns.MB(column.GetColumnName(), "other:dimensionname");
+                        dimension = tableColumns.GetAttribute(column.GetColumnName(), "other:dimensionname");
                     }
                 }
             }
@@ -909,7 +909,7 @@ namespace HubSpotConnector
             {
                 base.Parameters.SetValue("paramnames#", "sort");
                 SqlOrderSpec sortSpec = orderBy.Get(0);
-                base.Parameters.SetValue("paramvalues#", tableColumns.MB(sortSpec.GetResolvedColumnName(), "other:relativexpath").Replace("/", ""));
+                base.Parameters.SetValue("paramvalues#", tableColumns.GetAttribute(sortSpec.GetResolvedColumnName(), "other:relativexpath").Replace("/", ""));
                 base.Parameters.SetValue("paramnames#", "sortDir");
                 base.Parameters.SetValue("paramvalues#", sortSpec.GetOrder() == 0 ? "ASC" : "DESC");
             }

@@ -37,7 +37,7 @@ namespace HubSpotConnector
                 if (base.Builder != null) base.Builder.W(PageToken);
                 RequestOptions.Reset();
                 PrepareRequest();
-                for (int i = 0; i < Columns.v(); i++) AddColumnParameter(Columns.i(i));
+                for (int i = 0; i < Columns.GetCount(); i++) AddColumnParameter(Columns.Get(i));
                 Send(this);
                 if (last != null) ReadPage(last);
                 string next = NextPage.Take();
@@ -85,9 +85,9 @@ namespace HubSpotConnector
         /// <summary>Writes the values of the table's columns from the row into the output row.</summary>
         public virtual void ProcessRecord(IResponse row)
         {
-            for (int i = 0; i < Columns.v(); i++)
+            for (int i = 0; i < Columns.GetCount(); i++)
             {
-                string name = Columns.i(i).GetColumnName();
+                string name = Columns.Get(i).GetColumnName();
                 string value = row.GetNames().ContainsKey(name) ? row.GetValue(name) : row.GetValue(StringUtil.Coalesce(RequestOptions.Source(name), name));
                 base.Context.SetColumnValue(name, value);
             }

@@ -79,7 +79,7 @@ namespace HubSpotConnector
                     // pseudocolumns and dimension columns are excluded.
                     if (StringUtil.IsNullOrEmpty(str) || !StringUtil.StartsWith(str, "summarize/", true))
                     {
-                        flag = (StringUtil.ParseBool(this.columns.MB(p.GetResolvedColumnName(), "ISPSEUDOCOLUMN"), false) ? false : !StringUtil.ParseBool(this.columns.MB(p.GetResolvedColumnName(), "other:isdimension"), false));
+                        flag = (StringUtil.ParseBool(this.columns.GetAttribute(p.GetResolvedColumnName(), "ISPSEUDOCOLUMN"), false) ? false : !StringUtil.ParseBool(this.columns.GetAttribute(p.GetResolvedColumnName(), "other:isdimension"), false));
                     }
                     else
                     {

@@ -13,7 +13,7 @@ namespace HubSpotConnector
         {
             LoadSettings(d);
             ColumnCollection columns = ColumnMapper.GetTableColumns(DataConnection, TableName);
-            ColumnInfo key = System.Array.Find(columns.i(), c => c.GetIsKey());
+            ColumnInfo key = System.Array.Find(columns.ToArray(), c => c.GetIsKey());
             string id = key == null ? null : ColumnMapper.FindCriteriaValue(Query.GetStatement().GetCriteria(), key.GetColumnName());
             StringUtil.RequireValue(id, "The key of the record to update must be given as " + (key == null ? "its key" : key.GetColumnName()) + " = value.");
             bool contacts = StringUtil.EqualsIgnoreCase(TableName, "Contacts");
@@ -21,7 +21,7 @@ namespace HubSpotConnector
             int index = 0;
             foreach (SqlColumn column in Query.GetStatement().GetColumns())
             {
-                ColumnInfo info = columns.f(column.GetColumnName());
+                ColumnInfo info = columns.Find(column.GetColumnName());
                 SqlValue value = column.GetValueExpr() == null ? null : column.GetValueExpr().Evaluate();
                 body.t("/json/properties[" + index + "]/" + (contacts ? "property" : "name"), StringUtil.Coalesce(info?.GetExtraInfo("other:selectname"), column.GetColumnName()));
                 body.t("/json/properties[" + index + "]/value", value == null || value.IsNull() ? null : value.GetValueAsString(null));

@@ -86,7 +86,7 @@ namespace HubSpotConnector
         /// <summary>Sets a column's value as a parameter.</summary>
         internal void SetValue(string columnName, SqlExpression value)
         {
-            ColumnInfo column = dge.f(columnName);
+            ColumnInfo column = dge.Find(columnName);
             SqlValue evaluated = value == null ? null : value.Evaluate();
             string text = evaluated == null || evaluated.IsNull() ? null : evaluated.GetValueAsString(null);
             dgi.L(columnName.ToLower(), new PropertyValue(columnName, text, ComparisonType.EQUAL, column));

@@ -320,7 +320,7 @@ namespace HubSpotConnector
                     var isGeneralColumn = current.GetLeft() is EvdeFen.Sql.SqlGeneralColumn;
                     if (isGeneralColumn)
                     {
-                        EvdeFen.Sql.ColumnInfo column = dge.f(lhs.GetColumn().GetColumnName());
+                        EvdeFen.Sql.ColumnInfo column = dge.Find(lhs.GetColumn().GetColumnName());
                         var idByName = !insertMode && StringUtil.EqualsIgnoreCase(column.GetColumnName(), "id");
                         var idByPath = insertMode && StringUtil.EqualsIgnoreCase(column.GetExtraInfo("other:insertXPath"), "/from/id");
                         var isId = idByName || idByPath;
@@ -683,7 +683,7 @@ namespace HubSpotConnector
                 rightVal = ((EvdeFen.Sql.SqlValueExpression)criteria.GetLeft()).GetParameterValueAsString();
             }
             string str = GetOperatorName(criteria.GetOperator());
-            EvdeFen.Sql.ColumnInfo column = dge.f(leftName);
+            EvdeFen.Sql.ColumnInfo column = dge.Find(leftName);
             var value = (column.GetDataType() == 6 ? true : column.GetDataType() == 5 ? true : column.GetDataType() == 17);
             if (value)
             {
@@ -701,7 +701,7 @@ namespace HubSpotConnector
             if (!flag)
             {
                 var value = (int)sort.GetOrder() == 0 ? "ASCENDING" : "DESCENDING";
-                EvdeFen.Sql.ColumnInfo column = dge.f(sort.GetResolvedColumnName());
+                EvdeFen.Sql.ColumnInfo column = dge.Find(sort.GetResolvedColumnName());
                 builder.k("/json/sorts[0]", null, ParamSource<ValueKind>.u);
                 builder.k("/json/sorts[0]/propertyName", column.GetExtraInfo("other:internalname"), ParamSource<ValueKind>.W);
                 builder.k("/json/sorts[0]/direction", value, ParamSource<ValueKind>.W);
@@ -725,7 +725,7 @@ namespace HubSpotConnector
                     bool flag = added.Contains(columnName.ToLower());
                     if (!flag)
                     {
-                        EvdeFen.Sql.ColumnInfo column = dge.f(colls.Get(i)
+                        EvdeFen.Sql.ColumnInfo column = dge.Find(colls.Get(i)
                                                                  .GetColumnName());
                         builder.k("/json/properties[" + i + "]", column.GetExtraInfo("other:internalname"), ParamSource<ValueKind>.W);
                         added.Add(columnName.ToLower());

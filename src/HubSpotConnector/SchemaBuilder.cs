@@ -446,7 +446,7 @@ namespace HubSpotConnector
 			{
 				var filter = filters.i((string)(keys.NextElement()));
 				string internalPropName = filter.j().GetExtraInfo("other:internalname");
-				string filterVal = PagedObjectQuery.ConvertPropertyValue(filter.S(), ((CommandContext)this).Columns.f(filter.v()).GetDataType());
+				string filterVal = PagedObjectQuery.ConvertPropertyValue(filter.S(), ((CommandContext)this).Columns.Find(filter.v()).GetDataType());
 				if (StringUtil.EqualsIgnoreCase(internalPropName, "ObjectProperty"))
 				{
 					string[] vals = StringUtil.Split(filterVal, "=");
