@@ -4,7 +4,7 @@ namespace MongoDriver
 {
     internal sealed class CountedDeleteExecutor : StatementHandler
     {
-        private readonly UNU emptyData = new UNU(new EvdeFen.Sql.ColumnInfo[0]);
+        private readonly MemoryResult emptyData = new MemoryResult(new EvdeFen.Sql.ColumnInfo[0]);
 
         protected internal CountedDeleteExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.QueryParameterCollection parameters)
             : base(connection, session, statement, parameters)
@@ -34,7 +34,7 @@ namespace MongoDriver
 
             reader.Dt();
             
-            EvdeFen.Sql.IResultSet result = new UNe(emptyData);
+            EvdeFen.Sql.IResultSet result = new MemoryResultSet(emptyData);
             return result;
         }
     }

@@ -34,9 +34,9 @@ namespace MongoDriver
                 row.Set(name, Convert.ToString(values[index], System.Globalization.CultureInfo.InvariantCulture));
             }
 
-            UNU data = new UNU(columns);
+            MemoryResult data = new MemoryResult(columns);
             data.s.Add(row);
-            EvdeFen.Sql.IResultSet result = new UNe(data);
+            EvdeFen.Sql.IResultSet result = new MemoryResultSet(data);
             return result;
         }
 

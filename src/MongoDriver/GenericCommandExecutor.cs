@@ -25,8 +25,8 @@ namespace MongoDriver
             reader.Dt();
 
             // Return Empty RSD
-            UNU emptyData = new UNU(new EvdeFen.Sql.ColumnInfo[0]);
-            EvdeFen.Sql.IResultSet result = new UNe(emptyData);
+            MemoryResult emptyData = new MemoryResult(new EvdeFen.Sql.ColumnInfo[0]);
+            EvdeFen.Sql.IResultSet result = new MemoryResultSet(emptyData);
 
             return result;
         }

@@ -4,7 +4,7 @@ namespace MongoDriver
 {
     internal sealed class SchemaCommandExecutor : StatementHandler
     {
-        private readonly UNU emptyData = new UNU(new EvdeFen.Sql.ColumnInfo[0]);
+        private readonly MemoryResult emptyData = new MemoryResult(new EvdeFen.Sql.ColumnInfo[0]);
 
         protected internal SchemaCommandExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement)
             : base(connection, session, statement, new EvdeFen.Sql.QueryParameterCollection())
@@ -25,7 +25,7 @@ namespace MongoDriver
             reader.DP();
             reader.Dt();
 
-            EvdeFen.Sql.IResultSet result = new UNe(emptyData);
+            EvdeFen.Sql.IResultSet result = new MemoryResultSet(emptyData);
             return result;
         }
     }

@@ -5,7 +5,7 @@ namespace MongoDriver
     internal sealed class UpdateExecutor : StatementHandler
     {
         private readonly mo resultUtil;
-        private readonly UNU emptyData = new UNU(new EvdeFen.Sql.ColumnInfo[0]);
+        private readonly MemoryResult emptyData = new MemoryResult(new EvdeFen.Sql.ColumnInfo[0]);
 
         protected internal UpdateExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement)
             : base(connection, session, statement, new EvdeFen.Sql.QueryParameterCollection())
@@ -34,7 +34,7 @@ namespace MongoDriver
 
             UUL.C(resultUtil, columnInfos, new ItemList<NamedRow>());
 
-            EvdeFen.Sql.IResultSet result = new UNe(emptyData);
+            EvdeFen.Sql.IResultSet result = new MemoryResultSet(emptyData);
             return result;
         }
     }

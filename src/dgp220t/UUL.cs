@@ -21,9 +21,9 @@ namespace dgp220t
 					continue;
 				}
 				NamedRow error = kie.s();
-				error.Set(UNe.c, Convert.ToString(reader.Dx(0), CultureInfo.InvariantCulture));
-				error.Set(UNe.w, Convert.ToString(reader.Dx(1), CultureInfo.InvariantCulture));
-				error.Set(UNe.R, Convert.ToString(reader.Dx(2), CultureInfo.InvariantCulture));
+				error.Set(MemoryResultSet.c, Convert.ToString(reader.Dx(0), CultureInfo.InvariantCulture));
+				error.Set(MemoryResultSet.w, Convert.ToString(reader.Dx(1), CultureInfo.InvariantCulture));
+				error.Set(MemoryResultSet.R, Convert.ToString(reader.Dx(2), CultureInfo.InvariantCulture));
 				errors.Add(error);
 				session.ih(ErrorFormatter.n("Write error {0} at row {1}: {2}", reader.Dx(1), reader.Dx(0), reader.Dx(2)), 1);
 			}
@@ -42,10 +42,10 @@ namespace dgp220t
 				row.Set("_id", records[i].Get("_id"));
 				foreach (NamedRow error in errors)
 				{
-					if (error.Get(UNe.c) == i.ToString(CultureInfo.InvariantCulture))
+					if (error.Get(MemoryResultSet.c) == i.ToString(CultureInfo.InvariantCulture))
 					{
-						row.Set(UNe.w, error.Get(UNe.w));
-						row.Set(UNe.R, error.Get(UNe.R));
+						row.Set(MemoryResultSet.w, error.Get(MemoryResultSet.w));
+						row.Set(MemoryResultSet.R, error.Get(MemoryResultSet.R));
 					}
 				}
 				store.O("LastResultInfo", row);
@@ -64,9 +64,9 @@ namespace dgp220t
 			}
 			foreach (NamedRow error in errors ?? new ItemList<NamedRow>())
 			{
-				int index = int.Parse(error.Get(UNe.c), CultureInfo.InvariantCulture);
+				int index = int.Parse(error.Get(MemoryResultSet.c), CultureInfo.InvariantCulture);
 				counts[index] = 0;
-				failures[index] = ErrorFormatter.R(null, "Error code: [{0}] - \"{1}\".", error.Get(UNe.w), error.Get(UNe.R));
+				failures[index] = ErrorFormatter.R(null, "Error code: [{0}] - \"{1}\".", error.Get(MemoryResultSet.w), error.Get(MemoryResultSet.R));
 			}
 		}
 	}

@@ -385,9 +385,9 @@ internal sealed class UeL : StatementHandler {
         // For count(), min(), max(), sum() etc.
         if(0 == reader.Dv() && UUW.R((SqlQueryStatement) this.b, UUW.E) &&
            0 == ((SqlQueryStatement) this.b).GetGroupBy().Size()) {
-          UNU rows = new UNU(columns);
+          MemoryResult rows = new MemoryResult(columns);
           rows.s.Add(kie.s());
-          result = new UNe(rows);
+          result = new MemoryResultSet(rows);
         } else {
           if(useCursor) {
             result = new Uxb(columns, (UtL) reader, StatusFields.Length, a);
@@ -554,11 +554,11 @@ internal sealed class UeL : StatementHandler {
          true, false, false, null,
          null, null);
 
-      UNU rows = new UNU(new MetaInfo[]{info});
+      MemoryResult rows = new MemoryResult(new MetaInfo[]{info});
       NamedRow row = kie.s();
       row.Set(info.GetColumnName(), count);
       rows.s.Add(row);
-      IResultSet result = new UNe(rows, true);
+      IResultSet result = new MemoryResultSet(rows, true);
       return result;
     }
   }
@@ -719,8 +719,8 @@ internal sealed class UeL : StatementHandler {
       IdColumnMeta = new SqlColumnMeta(IdColumn);
     }
 
-    private readonly UNU rows =
-      new UNU(new ColumnInfo[]{new ColumnInfo(0, new ColumnInfo
+    private readonly MemoryResult rows =
+      new MemoryResult(new ColumnInfo[]{new ColumnInfo(0, new ColumnInfo
                                               ("_id",
                                                16,
                                                2000))});
@@ -800,7 +800,7 @@ internal sealed class UeL : StatementHandler {
         cache.R(x, cache.lZ(), this.rows.s, this.rows.s.Mx());
       }
 
-      IResultSet reply = new UNe(this.rows);
+      IResultSet reply = new MemoryResultSet(this.rows);
       IResultSet result = reply;
       return result;
     }
@@ -808,7 +808,7 @@ internal sealed class UeL : StatementHandler {
 
   // Runs a write command and returns an empty result.
   internal sealed class UeV : StatementHandler {
-    private readonly UNU emptyResult = new UNU(new ColumnInfo[0]);
+    private readonly MemoryResult emptyResult = new MemoryResult(new ColumnInfo[0]);
 
     protected internal UeV(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
       base(connection, context, statement, parameters) { }
@@ -831,7 +831,7 @@ internal sealed class UeL : StatementHandler {
       // emptyResult is an instance field, so each call adds another empty row.
       this.emptyResult.s.Add(kie.s());
 
-      IResultSet reply = new UNe(this.emptyResult);
+      IResultSet reply = new MemoryResultSet(this.emptyResult);
       IResultSet result = reply;
       return result;
     }
@@ -840,7 +840,7 @@ internal sealed class UeL : StatementHandler {
   // Inserts the rows of the last result and collects the write errors.
   internal sealed class Ueo : StatementHandler {
     private readonly mo resultStore;
-    private readonly UNU emptyResult = new UNU(new EvdeFen.Sql.MetaInfo[0]);
+    private readonly MemoryResult emptyResult = new MemoryResult(new EvdeFen.Sql.MetaInfo[0]);
     private static readonly UNA WriteErrorsQuery = UNA.k(SqlParser.Parse
                                  ("SELECT index, code, errmsg FROM " +
                                   "[$cmd.writeErrors]").GetStatement());
@@ -862,7 +862,7 @@ internal sealed class UeL : StatementHandler {
       resultStore.j("LastResultInfo");
       NamedRow[] records = Where(resultStore.s(tableName), insert.GetSelect().GetCriteria());
       if(records.Length == 0) {
-        return new UNe(emptyResult);
+        return new MemoryResultSet(emptyResult);
       }
 
       if(a.l) {
@@ -911,12 +911,12 @@ internal sealed class UeL : StatementHandler {
       // The rows written: all but the refused ones; an ordered insert stops at the first refusal.
       int written = records.Length - writeErrors.Count;
       if(!a.cpy && writeErrors.Count > 0) {
-        written = int.Parse(writeErrors[0].Get(UNe.c));
+        written = int.Parse(writeErrors[0].Get(MemoryResultSet.c));
       }
       for(int index = 0; index < written; ++ index) {
         emptyResult.s.Add(kie.s());
       }
-      IResultSet reply = new UNe(emptyResult);
+      IResultSet reply = new MemoryResultSet(emptyResult);
       IResultSet result = reply;
       return result;
     }

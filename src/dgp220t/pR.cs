@@ -250,9 +250,9 @@ namespace dgp220t
 				row.Set(column.GetColumnName(), column.GetValueExpr().Evaluate().GetValueAsString(null));
 			}
 			results.O(insert.GetTableName(), row);
-			UNU kept = new UNU(new ColumnInfo[0]);
+			MemoryResult kept = new MemoryResult(new ColumnInfo[0]);
 			kept.s.Add(row);
-			return new UNe(kept);
+			return new MemoryResultSet(kept);
 		}
 
 		/// <summary>

@@ -5,14 +5,14 @@ namespace dgp220t
 	/// <summary>
 	/// In-memory result: column metadata and rows, one row per entry in s.
 	/// </summary>
-	internal sealed class UNU
+	internal sealed class MemoryResult
 	{
-		public readonly ColumnInfo[] F;
+		public readonly ColumnInfo[] Columns;
 		public ItemList<NamedRow> s = new ItemList<NamedRow>();
 
-		protected internal UNU(ColumnInfo[] meta)
+		protected internal MemoryResult(ColumnInfo[] meta)
 		{
-			F = meta;
+			Columns = meta;
 		}
 	}
 }

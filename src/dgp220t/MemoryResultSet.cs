@@ -5,10 +5,10 @@ namespace dgp220t
 	/// <summary>
 	/// Forward-only result set over in-memory rows; it can't move back or jump to a row.
 	/// </summary>
-	internal sealed class UNe : IResultSet
+	internal sealed class MemoryResultSet : IResultSet
 	{
-		private readonly UNU mResult;
-		public UNe(UNU rslt) : this(rslt, false)
+		private readonly MemoryResult mResult;
+		public MemoryResultSet(MemoryResult rslt) : this(rslt, false)
 		{
 		}
 
@@ -16,7 +16,7 @@ namespace dgp220t
 		private int mRowIndex = -1;
 		private bool mChangeReport = false;
 
-		public UNe(UNU rslt, bool changeReport)
+		public MemoryResultSet(MemoryResult rslt, bool changeReport)
 		{
 			mResult = rslt;
 			// The count is fixed when the set is built; rows added after that don't change it.
@@ -57,13 +57,13 @@ namespace dgp220t
 
 		public ColumnInfo[] GetMetadata()
 		{
-			ColumnInfo[] cols = mResult.F;
+			ColumnInfo[] cols = mResult.Columns;
 			return cols;
 		}
 
 		public object GetValue(int c)
 		{
-			ColumnInfo col = mResult.F[c];
+			ColumnInfo col = mResult.Columns[c];
 			object rc = GetValue(c, col.GetDataType());
 			return rc;
 		}
@@ -71,7 +71,7 @@ namespace dgp220t
 		public object GetValue(int c, int vt)
 		{
 			NamedRow lst = mResult.s.lb(mRowIndex);
-			ColumnInfo col = mResult.F[c];
+			ColumnInfo col = mResult.Columns[c];
 			// Values are looked up by the column name as transformed by pd, then converted to the
 			// requested type.
 			string fld = StringUtil.pd(col.GetColumnName());
@@ -82,7 +82,7 @@ namespace dgp220t
 
 		public int GetColumnCount()
 		{
-			int rc = mResult.F.Length;
+			int rc = mResult.Columns.Length;
 			return rc;
 		}
 
