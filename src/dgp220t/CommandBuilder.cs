@@ -29,9 +29,9 @@ namespace dgp220t
 		/// </summary>
 		protected internal readonly EngineSettings O;
 
-		protected internal readonly WF g;
+		protected internal readonly ValueConverter g;
 
-		protected internal readonly WF y;
+		protected internal readonly ValueConverter y;
 
 		protected internal bool u = false;
 
@@ -64,11 +64,11 @@ namespace dgp220t
 			O = properties;
 			bool b;
 			// Only a pR connection supplies its own g and y values; every other connection gets
-			// WF.bdk for both.
+			// ValueConverter.Default for both.
 			b = !(connection is pR);
 			if (b) {
-				g = WF.bdk;
-				y = WF.bdk;
+				g = ValueConverter.Default;
+				y = ValueConverter.Default;
 			}
 			else {
 				g = ((pR) connection).hh();

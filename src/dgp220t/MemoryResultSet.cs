@@ -76,7 +76,7 @@ namespace dgp220t
 			// requested type.
 			string fld = StringUtil.pd(col.GetColumnName());
 			string str = lst.Get(fld);
-			object rc = WF.bdk.Et(str, vt, 255);
+			object rc = ValueConverter.Default.ConvertTo(str, vt, 255);
 			return rc;
 		}
 

@@ -66,7 +66,7 @@ namespace dgp220t
 
 		public object GetValue(int index, int dataType)
 		{
-			return WF.bdk.Et(cursor.Dx(index + offset), dataType, columns[index].GetColumnSize());
+			return ValueConverter.Default.ConvertTo(cursor.Dx(index + offset), dataType, columns[index].GetColumnSize());
 		}
 
 		public int GetColumnCount()

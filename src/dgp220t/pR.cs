@@ -155,14 +155,14 @@ namespace dgp220t
 			return written;
 		}
 
-		public WF hh()
+		public ValueConverter hh()
 		{
-			return WF.bdk;
+			return ValueConverter.Default;
 		}
 
-		public WF hw()
+		public ValueConverter hw()
 		{
-			return WF.bdk;
+			return ValueConverter.Default;
 		}
 
 		/// <summary>

@@ -7,14 +7,14 @@ namespace dgp220t
 	/// Converts values read from documents (text, numbers, dates as milliseconds since 1970) to
 	/// the .NET value of a SQL data type.
 	/// </summary>
-	internal sealed class WF
+	internal sealed class ValueConverter
 	{
-		public static readonly WF bdk = new WF();
+		public static readonly ValueConverter Default = new ValueConverter();
 
 		/// <summary>
 		/// Converts to the data type; the width is the column's display width and cuts nothing.
 		/// </summary>
-		public object Et(object value, int dataType, int width)
+		public object ConvertTo(object value, int dataType, int width)
 		{
 			if (value == null)
 			{
