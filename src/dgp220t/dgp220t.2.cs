@@ -4,11 +4,11 @@ using EvdeFen.Sql;
 
 namespace dgp220t
 {
-    internal sealed class UbS : kN, Ubq
+    internal sealed class UbS : ISocketEvents, Ubq
     {
         public UbS(string host, int port)
         {
-            client = new z(this);
+            client = new SocketClient(this);
             client.L("MaxLineLength=65536");
             client.L("InBufferSize=0x40000");
             bool isIPv4 = host == null || !(host.IndexOf(":") > -1);
@@ -455,8 +455,8 @@ namespace dgp220t
         private UxG streamHandler;
         private string logPrefix;
         private string connectionName;
-        private kN listener;
-        private readonly z client;
+        private ISocketEvents listener;
+        private readonly SocketClient client;
         private xL lastError;
         private EvdeFen.Sql.ILogger logger = null;
     }

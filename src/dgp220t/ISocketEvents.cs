@@ -1,10 +1,10 @@
 namespace dgp220t
 {
 	/// <summary>
-	/// Events of the socket client z: connected (o), the server's TLS certificate to accept or
+	/// Events of the socket client SocketClient: connected (o), the server's TLS certificate to accept or
 	/// refuse (w), data in (x), disconnected (a), a socket error (r), TLS status (P).
 	/// </summary>
-	internal interface kN
+	internal interface ISocketEvents
 	{
 		void o(int code, string description);
 

@@ -13,14 +13,14 @@ namespace dgp220t
 	/// <summary>
 	/// TCP client with TLS, on the framework's Socket and SslStream: C and V name the server, I
 	/// connects (with TLS at once when s(true) and the start mode B is not explicit), e starts
-	/// TLS, F sends, and a reader thread raises kN.x with each chunk received (R gives its
+	/// TLS, F sends, and a reader thread raises ISocketEvents.x with each chunk received (R gives its
 	/// length). The server's certificate passes when the system trusts it, when it is the one h
-	/// or q gave (any for "*"), or when it chains to a certificate of the SSLServerCACerts setting; kN.w may
+	/// or q gave (any for "*"), or when it chains to a certificate of the SSLServerCACerts setting; ISocketEvents.w may
 	/// still accept or refuse it. L reads ("Name") and sets ("Name=Value") settings.
 	/// </summary>
-	internal sealed class z : IDisposable
+	internal sealed class SocketClient : IDisposable
 	{
-		private readonly kN events;
+		private readonly ISocketEvents events;
 
 		private readonly Dictionary<string, string> settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
@@ -56,7 +56,7 @@ namespace dgp220t
 
 		private int received;
 
-		public z(kN events)
+		public SocketClient(ISocketEvents events)
 		{
 			this.events = events;
 		}
