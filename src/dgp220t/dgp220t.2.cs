@@ -881,12 +881,12 @@ namespace dgp220t
         private bool logSslPackets;
         private int sslProtocols = 4032;
         private Ubd.PX tlsTunnel;
-        private sealed class PX : UbV
+        private sealed class PX : ITlsEvents
         {
             public PX(Ubd owner)
             {
                 this.owner = owner;
-                tls = new xCJ(this, this);
+                tls = new TlsClient(this, this);
                 tls.X(true);
                 tls.R(owner.sslProtocols);
                 tls.Q("*");
@@ -1016,7 +1016,7 @@ namespace dgp220t
                     owner.logger.Log(3, "fireSSLStatus:" + status, "");
                 }
             }
-            private readonly xCJ tls;
+            private readonly TlsClient tls;
             private Ubd owner;
         }
     }

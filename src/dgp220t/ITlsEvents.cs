@@ -1,10 +1,10 @@
 namespace dgp220t
 {
 	/// <summary>
-	/// Events of the TLS engine xCJ: plain data in (hx), encrypted data to send (ha), the
+	/// Events of the TLS engine TlsClient: plain data in (hx), encrypted data to send (ha), the
 	/// server's certificate to accept or refuse (G), an error (ib), status (oE).
 	/// </summary>
-	internal interface UbV
+	internal interface ITlsEvents
 	{
 		void hx(byte[] data, int offset, int length);
 

@@ -11,14 +11,14 @@ namespace dgp220t
 	/// <summary>
 	/// TLS client over a byte channel the caller carries, on the framework's SslStream: V runs
 	/// the handshake, f(data, ...) encrypts and sends, k takes what the channel received.
-	/// Encrypted bytes to send go out through UbV.ha, decrypted ones come in through UbV.hx.
+	/// Encrypted bytes to send go out through ITlsEvents.ha, decrypted ones come in through ITlsEvents.hx.
 	/// The server's certificate passes when the system trusts it or, with Q("*"), whatever
-	/// name it carries, when it chains to a certificate of the SSLServerCACerts setting; UbV.G
+	/// name it carries, when it chains to a certificate of the SSLServerCACerts setting; ITlsEvents.G
 	/// may still accept or refuse it.
 	/// </summary>
-	internal sealed class xCJ
+	internal sealed class TlsClient
 	{
-		private readonly UbV events;
+		private readonly ITlsEvents events;
 
 		private readonly Channel channel;
 
@@ -34,7 +34,7 @@ namespace dgp220t
 
 		private SslStream tls;
 
-		public xCJ(UbV events, UbV output)
+		public TlsClient(ITlsEvents events, ITlsEvents output)
 		{
 			this.events = events;
 			channel = new Channel(output);
@@ -150,11 +150,11 @@ namespace dgp220t
 		}
 
 		/// <summary>
-		/// The encrypted side: writes go to UbV.ha, reads wait for what k added.
+		/// The encrypted side: writes go to ITlsEvents.ha, reads wait for what k added.
 		/// </summary>
 		private sealed class Channel : Stream
 		{
-			private readonly UbV output;
+			private readonly ITlsEvents output;
 
 			private readonly Queue<byte[]> incoming = new Queue<byte[]>();
 
@@ -162,7 +162,7 @@ namespace dgp220t
 
 			private int position;
 
-			public Channel(UbV output)
+			public Channel(ITlsEvents output)
 			{
 				this.output = output;
 			}
