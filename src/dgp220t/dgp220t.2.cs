@@ -460,11 +460,11 @@ namespace dgp220t
         private xL lastError;
         private EvdeFen.Sql.ILogger logger = null;
     }
-    internal sealed class Ubd : UbF, Ubq
+    internal sealed class Ubd : ISshEvents, Ubq
     {
         public Ubd()
         {
-            sshClient = new xCm(this);
+            sshClient = new SshTunnelClient(this);
         }
         public void W(string value)
         {
@@ -863,7 +863,7 @@ namespace dgp220t
                 logger.Log(3, logPrefix, "SSHStatus: " + status, "TCP", "");
             }
         }
-        private readonly xCm sshClient;
+        private readonly SshTunnelClient sshClient;
         private Ubo packetHandler;
         private UxG streamHandler;
         private ILogger logger;

@@ -13,13 +13,13 @@ namespace dgp220t
 	/// SSH client on SSH.NET: O, A, yM and d (or a key from m) name the server and the user, H
 	/// signs in, e(host, port, ...) opens a channel to host:port through the server (a
 	/// direct-tcpip forward of SSH.NET, reached on a loopback port), f and R(channel, data) send
-	/// on it and UbF.iN gives what comes back. The server's host key is offered to UbF.w with
+	/// on it and ISshEvents.iN gives what comes back. The server's host key is offered to ISshEvents.w with
 	/// its MD5 fingerprint; it passes when the events accept it. yT reads ("Name") and sets
 	/// ("Name=Value") settings.
 	/// </summary>
-	internal sealed class xCm : IDisposable
+	internal sealed class SshTunnelClient : IDisposable
 	{
-		private readonly UbF events;
+		private readonly ISshEvents events;
 
 		private readonly Dictionary<string, string> settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
@@ -47,7 +47,7 @@ namespace dgp220t
 
 		private SshClient client;
 
-		public xCm(UbF events)
+		public SshTunnelClient(ISshEvents events)
 		{
 			this.events = events;
 		}

@@ -1,11 +1,11 @@
 namespace dgp220t
 {
 	/// <summary>
-	/// Events of the SSH client xCm: connected (il), disconnected (iM), an error (ii), a channel
+	/// Events of the SSH client SshTunnelClient: connected (il), disconnected (iM), an error (ii), a channel
 	/// opened (Kc), closed (KS) or at its end (KG), channel data (iN), the server's host key to
 	/// accept or refuse (w), status (oy).
 	/// </summary>
-	internal interface UbF
+	internal interface ISshEvents
 	{
 		void il(int code, string description);
 
