@@ -134,7 +134,7 @@ namespace dgp220t
 		public void Kerberos(KerberosAuthenticator authenticator)
 		{
 			byte[] ticket = authenticator.Authenticate();
-			xCi kerberos = authenticator.GetClient();
+			KerberosClient kerberos = authenticator.GetClient();
 			try
 			{
 				BsonNode reply = Command("$external", Sasl("GSSAPI", ticket, -1), true);

@@ -8,17 +8,17 @@ namespace MongoDBDataProvider.Kerberos
     /// Drives one Kerberos sign-in for a connection. Authenticate reads the settings, Configure
     /// pushes them into kerberos, and RequestTicket returns the service ticket bytes.
     /// </summary>
-    internal class KerberosAuthenticator : UbY
+    internal class KerberosAuthenticator : IKerberosEvents
     {
         private ILogger logger;
-        private xCi kerberos;
+        private KerberosClient kerberos;
         private KerberosSettings settings;
         private IDataConnection connection;
 
         public KerberosAuthenticator(IDataConnection connection)
         {
             settings = null;
-            kerberos = new xCi();
+            kerberos = new KerberosClient();
             this.connection = connection;
             logger = connection.GetLogger();
         }
@@ -38,7 +38,7 @@ namespace MongoDBDataProvider.Kerberos
             return settings;
         }
 
-        public xCi GetClient()
+        public KerberosClient GetClient()
         {
             return kerberos;
         }

@@ -4,7 +4,7 @@ namespace dgp220t
 	/// Events of the Kerberos client: an error (iF), a log line with its kind (hv), a debug line
 	/// (iJ).
 	/// </summary>
-	internal interface UbY
+	internal interface IKerberosEvents
 	{
 		void iF(int code, string message);
 

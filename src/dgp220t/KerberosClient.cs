@@ -13,7 +13,7 @@ namespace dgp220t
 	/// stays open for the rest of a SASL exchange (Continue, Unwrap, Wrap) until Release. U
 	/// reads ("Name") and sets ("Name=Value") settings.
 	/// </summary>
-	internal sealed class xCi
+	internal sealed class KerberosClient
 	{
 		private const string Library = "libgssapi_krb5.so.2";
 
@@ -25,7 +25,7 @@ namespace dgp220t
 
 		private readonly Dictionary<string, string> settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-		private UbY events;
+		private IKerberosEvents events;
 
 		private string password;
 
@@ -47,7 +47,7 @@ namespace dgp220t
 
 		private IntPtr serviceName = IntPtr.Zero;
 
-		public void L(UbY sink)
+		public void L(IKerberosEvents sink)
 		{
 			events = sink;
 		}
