@@ -4,9 +4,9 @@ using EvdeFen.Sql;
 
 namespace dgp220t
 {
-    internal sealed class UbS : ISocketEvents, Ubq
+    internal sealed class SocketTransport : ISocketEvents, ITransport
     {
-        public UbS(string host, int port)
+        public SocketTransport(string host, int port)
         {
             client = new SocketClient(this);
             client.L("MaxLineLength=65536");
@@ -460,9 +460,9 @@ namespace dgp220t
         private xL lastError;
         private EvdeFen.Sql.ILogger logger = null;
     }
-    internal sealed class Ubd : ISshEvents, Ubq
+    internal sealed class SshTransport : ISshEvents, ITransport
     {
-        public Ubd()
+        public SshTransport()
         {
             sshClient = new SshTunnelClient(this);
         }
@@ -569,7 +569,7 @@ namespace dgp220t
             bool exists = !(tlsTunnel == null);
             if (!exists)
             {
-                tlsTunnel = new Ubd.PX(this);
+                tlsTunnel = new SshTransport.PX(this);
             }
             tlsTunnel.k();
         }
@@ -880,10 +880,10 @@ namespace dgp220t
         private string serverCert;
         private bool logSslPackets;
         private int sslProtocols = 4032;
-        private Ubd.PX tlsTunnel;
+        private SshTransport.PX tlsTunnel;
         private sealed class PX : ITlsEvents
         {
-            public PX(Ubd owner)
+            public PX(SshTransport owner)
             {
                 this.owner = owner;
                 tls = new TlsClient(this, this);
@@ -1017,7 +1017,7 @@ namespace dgp220t
                 }
             }
             private readonly TlsClient tls;
-            private Ubd owner;
+            private SshTransport owner;
         }
     }
     internal abstract class Uik : System.Security.Cryptography.SymmetricAlgorithm

@@ -9,7 +9,7 @@ namespace MongoDBDataProvider.Kerberos
     /// </summary>
     internal class SecureTransport
     {
-        private Ubq client;
+        private ITransport client;
         private string host;
         private int port;
 
@@ -17,7 +17,7 @@ namespace MongoDBDataProvider.Kerberos
         {
             this.host = host;
             this.port = port;
-            client = new UbS(host, port);
+            client = new SocketTransport(host, port);
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace MongoDBDataProvider.Kerberos
         {
             if (enabled)
             {
-                client = new Ubd();
+                client = new SshTransport();
                 client.Kr(host);
                 client.Ku(port);
             }
@@ -78,41 +78,41 @@ namespace MongoDBDataProvider.Kerberos
         /// </summary>
         public void SetTunnelHost(string value)
         {
-            if (client is Ubd)
+            if (client is SshTransport)
             {
-                ((Ubd)client).W(value);
+                ((SshTransport)client).W(value);
             }
         }
 
         public void SetTunnelPort(int value)
         {
-            if (client is Ubd)
+            if (client is SshTransport)
             {
-                ((Ubd)client).V(value);
+                ((SshTransport)client).V(value);
             }
         }
 
         public void SetTunnelUser(string value)
         {
-            if (client is Ubd)
+            if (client is SshTransport)
             {
-                ((Ubd)client).f(value);
+                ((SshTransport)client).f(value);
             }
         }
 
         public void SetTunnelPassword(string value)
         {
-            if (client is Ubd)
+            if (client is SshTransport)
             {
-                ((Ubd)client).T(value);
+                ((SshTransport)client).T(value);
             }
         }
 
         public void SetTunnelServerFingerprint(string value)
         {
-            if (client is Ubd)
+            if (client is SshTransport)
             {
-                ((Ubd)client).d(value);
+                ((SshTransport)client).d(value);
             }
         }
 
@@ -138,17 +138,17 @@ namespace MongoDBDataProvider.Kerberos
 
         public void SetTunnelCertificate(int storeType, string store, string password, string subject)
         {
-            if (client is Ubd)
+            if (client is SshTransport)
             {
-                ((Ubd)client).O(storeType, store, password, subject);
+                ((SshTransport)client).O(storeType, store, password, subject);
             }
         }
 
         public void SetTunnelAcceptServerHostKey(string value)
         {
-            if (client is Ubd)
+            if (client is SshTransport)
             {
-                ((Ubd)client).L(value);
+                ((SshTransport)client).L(value);
             }
         }
 

@@ -3,11 +3,11 @@ using EvdeFen.Sql;
 namespace dgp220t
 {
 	/// <summary>
-	/// A connection's transport: straight TCP or TLS (UbS), or through an SSH tunnel (Ubd).
+	/// A connection's transport: straight TCP or TLS (SocketTransport), or through an SSH tunnel (SshTransport).
 	/// KM connects, Kv opens the tunnel's channel, KP starts TLS, KD closes; KP(byte[]) sends
 	/// and received bytes go to the UxG set by Kb.
 	/// </summary>
-	internal interface Ubq
+	internal interface ITransport
 	{
 		string Kh(string setting);
 
