@@ -123,7 +123,7 @@ namespace SharePointConnector
 
 		public long GetValueAsLong()
 		{
-			return AttributeMatcher.gT(this.value.ToLower().Trim(),0);
+			return AttributeMatcher.ParseInt(this.value.ToLower().Trim(),0);
 		} //GetValueAsLong
 		private bool isOption;
 		private string name = "";
