@@ -2008,7 +2008,7 @@ namespace SharePointConnector
         }
 
         /// <summary>
-        /// prefix and value are not used. A name containing ':' is passed to StringHelper.f with
+        /// prefix and value are not used. A name containing ':' is passed to StringHelper.Substring with
         /// the position just after its first colon before SetFlag.
         /// </summary>
         public void ApplyFlagWithPrefix ( String prefix , String name , String value , bool flag )
