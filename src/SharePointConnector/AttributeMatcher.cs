@@ -445,7 +445,7 @@ namespace SharePointConnector {
       return string.Equals(a.Substring(aStart), b.Substring(bStart), StringComparison.OrdinalIgnoreCase);
     }
     /// <summary>A whole number, or def when the text is none.</summary>
-    public static long gT(string s, long def) { long v; return long.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out v) ? v : def; }
+    public static long ParseLong(string s, long def) { long v; return long.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out v) ? v : def; }
     /// <summary>Splits s at sep; trim trims the parts, dropEmpty leaves empty parts out.</summary>
     public static string[] h(string s, bool trim, string sep, bool dropEmpty) {
       if (s == null) return new string[0];

@@ -37,7 +37,7 @@ namespace SharePointConnector
 			
 			string path = this.basePath + pathSuffix;
 			
-			files.Add(new RequestDescriptor(StorageKind.WebHdfs, path, pathSuffix, isFile, AttributeMatcher.gT(entry.jlu("modificationtime"), -1L)));
+			files.Add(new RequestDescriptor(StorageKind.WebHdfs, path, pathSuffix, isFile, AttributeMatcher.ParseLong(entry.jlu("modificationtime"), -1L)));
 		}
 		
 	}
