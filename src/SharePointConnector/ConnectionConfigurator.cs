@@ -172,19 +172,19 @@ namespace SharePointConnector
 					p_api.SetFirewallPassword(firewall_password);
 				}
 
-				if (StringHelper.o(firewall_type, "none"))
+				if (StringHelper.EqualsIgnoreCase(firewall_type, "none"))
 				{
 					p_api.SetFirewallType(0);
 				}
-				else if (StringHelper.o(firewall_type, "tunnel"))
+				else if (StringHelper.EqualsIgnoreCase(firewall_type, "tunnel"))
 				{
 					p_api.SetFirewallType(1);
 				}
-				else if (StringHelper.o(firewall_type, "socks4"))
+				else if (StringHelper.EqualsIgnoreCase(firewall_type, "socks4"))
 				{
 					p_api.SetFirewallType(2);
 				}
-				else if (StringHelper.o(firewall_type, "socks5"))
+				else if (StringHelper.EqualsIgnoreCase(firewall_type, "socks5"))
 				{
 					p_api.SetFirewallType(3);
 				}

@@ -235,7 +235,7 @@ namespace SharePointConnector
 									reader.SelectEntry(entryName);
 									this.ListArchivePath(entryType, archivePath, segments, (index < segments.Length) ? index : (index + 1), results, entryUri, entryDepth);
 								}
-								else if (!StringHelper.o(entryName, prefix.ToString()))
+								else if (!StringHelper.EqualsIgnoreCase(entryName, prefix.ToString()))
 								{
 									results.Add(new RequestDescriptor(this.Settings.GetStorageType(), entryUri, fileName, !entryName.EndsWith(ConfigFile.e())));
 								}

@@ -534,7 +534,7 @@ namespace SharePointConnector
     {
       if (!AttributeMatcher.IsNullOrEmpty(name))
       {
-        if (StringHelper.o(name, "Current"))
+        if (StringHelper.EqualsIgnoreCase(name, "Current"))
         {
           return System.Globalization.CultureInfo.CurrentCulture;
         }

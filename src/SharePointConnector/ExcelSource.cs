@@ -213,7 +213,7 @@ this.state = 3;
 // Anchor holds eight comma-separated numbers. Start and end go into separate ranges, and
 // NoteShape.ToXml writes the fields back in the same positions, so the list round-trips in its
 // original order.
-string[] e = StringHelper.D(this.GetCurrentRawText(),",");
+string[] e = StringHelper.Split(this.GetCurrentRawText(),",");
 // A short or non-numeric list is ignored here, which leaves both anchors Empty. ToXml then omits
 // the Anchor element instead of the whole shape failing.
 try

@@ -559,7 +559,7 @@ namespace SharePointConnector
                         // Group 3 is the value without its quotes, and group 1 is the attribute
                         // name.
                         string value = match.GroupValue(3);
-                        if (StringHelper.o(name, "encoding"))
+                        if (StringHelper.EqualsIgnoreCase(name, "encoding"))
                         {
                             this.encoding = value;
                         }

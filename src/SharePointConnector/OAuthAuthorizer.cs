@@ -98,7 +98,7 @@ namespace SharePointConnector {
             }
          }
          if ((AttributeMatcher.IsNullOrEmpty(wwwAuthenticate) == false)) {
-            string[] parts = StringHelper.D(wwwAuthenticate, ",");
+            string[] parts = StringHelper.Split(wwwAuthenticate, ",");
             if (((parts != null) 
                         && (0 < parts.Length))) {
                for (int i = 0; (i < parts.Length); i++) {

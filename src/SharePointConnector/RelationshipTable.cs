@@ -49,7 +49,7 @@ namespace SharePointConnector
             for (int i = 0; i < this.ids.o(); i++)
             {
                 string str = (string) this.ids.T(i);
-                if (StringHelper.o(a, str))
+                if (StringHelper.EqualsIgnoreCase(a, str))
                 {
                     return (string) this.targets.T(i);
                 }
@@ -66,7 +66,7 @@ namespace SharePointConnector
             for (int i = 0; i < this.ids.o(); i++)
             {
                 string str = (string) this.ids.T(i);
-                if (StringHelper.o(a, str))
+                if (StringHelper.EqualsIgnoreCase(a, str))
                 {
                     return (string) this.types.T(i);
                 }

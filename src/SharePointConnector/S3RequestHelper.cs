@@ -263,7 +263,7 @@ namespace SharePointConnector
 			{
 				foreach (string aString in AttributeMatcher.Split(aContentTypesString, false, ","))
 				{
-					string[] tokens = StringHelper.D(aString, "=");
+					string[] tokens = StringHelper.Split(aString, "=");
 					if (tokens.Length >= 2)
 					{
 						if (extension.Equals(tokens[0].ToUpper()) || tokens[0].Equals("*") || tokens[0].Equals(".*"))

@@ -14,12 +14,10 @@ namespace SharePointConnector {
     public static string y(TextBuffer b, int begin) { return Substring(b.ToString(), begin); }
     public static string y(TextBuffer b, int begin, int end) { return Substring(b.ToString(), begin, end); }
 
-    public static bool o(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
-    public static bool AreEqual(string a, string b) { return o(a, b); }
-    public static bool EqualsIgnoreCase(string a, string b) { return o(a, b); }
+    public static bool EqualsIgnoreCase(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
+    public static bool AreEqual(string a, string b) { return EqualsIgnoreCase(a, b); }
     public static int T(string a, string b) { return string.CompareOrdinal(a, b); }
 
-    public static string[] D(string s, string separator) { return s.Split(new string[] { separator }, StringSplitOptions.None); }
-    public static string[] Split(string s, string separator) { return D(s, separator); }
+    public static string[] Split(string s, string separator) { return s.Split(new string[] { separator }, StringSplitOptions.None); }
   }
 }

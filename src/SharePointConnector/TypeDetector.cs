@@ -51,7 +51,7 @@ namespace SharePointConnector {
                                 {
                                     // A single t or f counts as a boolean; a longer value must be
                                     // "true" or "false" as matched by o.
-                                    if (value.Length > 1 && !(StringHelper.o(value, "true") || StringHelper.o(value, "false")))
+                                    if (value.Length > 1 && !(StringHelper.EqualsIgnoreCase(value, "true") || StringHelper.EqualsIgnoreCase(value, "false")))
                                     {
                                         isBoolean = false;
                                     }
@@ -566,7 +566,7 @@ namespace SharePointConnector {
             if (!AttributeMatcher.IsNullOrEmpty(cultureName)) {
                 // "Current" selects the current culture and "invariant" the invariant culture; any
                 // other name must be a valid culture name.
-                if (StringHelper.o(cultureName, "Current")) {
+                if (StringHelper.EqualsIgnoreCase(cultureName, "Current")) {
                     return CultureInfo.CurrentCulture;
                 }
                 if (cultureName.ToLowerInvariant().Equals("invariant")) {

@@ -89,7 +89,7 @@ namespace SharePointConnector
 							if (j != i && col2.GetAlias() != null)
 							{
 								bool match = false;
-								if (StringHelper.o(name, col2.GetAlias()))
+								if (StringHelper.EqualsIgnoreCase(name, col2.GetAlias()))
 								{
 									// Two aliases collide only when their tables also match; a
 									// side with no table is compared against the FROM table's
@@ -98,7 +98,7 @@ namespace SharePointConnector
 									{
 										string tableName2 = col2.GetTable().GetAlias();
 										string tableName1 = column.GetTable().GetAlias();
-										if (StringHelper.o(tableName2, tableName1))
+										if (StringHelper.EqualsIgnoreCase(tableName2, tableName1))
 										{
 											match = true;
 										}
@@ -107,7 +107,7 @@ namespace SharePointConnector
 									{
 										string tableName2 = col2.GetTable().GetAlias();
 										string tableName1 = table.GetAlias();
-										if (StringHelper.o(tableName2, tableName1))
+										if (StringHelper.EqualsIgnoreCase(tableName2, tableName1))
 										{
 											match = true;
 										}
@@ -116,7 +116,7 @@ namespace SharePointConnector
 									{
 										string tableName2 = column.GetTable().GetAlias();
 										string tableName1 = table.GetAlias();
-										if (StringHelper.o(tableName2, tableName1))
+										if (StringHelper.EqualsIgnoreCase(tableName2, tableName1))
 										{
 											match = true;
 										}

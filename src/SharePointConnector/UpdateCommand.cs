@@ -69,7 +69,7 @@ namespace SharePointConnector
 
 				// This holds the lower-cased column names produced by ColumnBuilder from the
 				// statement.
-				ItemList<string> cValueLists = AttributeMatcher.yJ(StringHelper.D(this.ColumnBuilder.m(Parser.GetStatement()).ToLower(), ","));
+				ItemList<string> cValueLists = AttributeMatcher.yJ(StringHelper.Split(this.ColumnBuilder.m(Parser.GetStatement()).ToLower(), ","));
 
 				try
 				{

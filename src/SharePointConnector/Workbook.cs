@@ -140,7 +140,7 @@ namespace SharePointConnector {
 			{
 				System.Int32 f = 0;
 				for (; (f < this.GetSheetCount()); f++) {
-					if (StringHelper.o(name, this.GetSheetAt(f).GetSheetName())) {
+					if (StringHelper.EqualsIgnoreCase(name, this.GetSheetAt(f).GetSheetName())) {
 						return this.GetSheetAt(f).GetSheetId();
 					}
 				}
@@ -716,7 +716,7 @@ namespace SharePointConnector {
 			}
 			// Input that does not give exactly two parts around '!' is ignored. So are an unknown
 			// sheet name and a reference that is not a single cell.
-			System.String[] str = StringHelper.D(name, "!");
+			System.String[] str = StringHelper.Split(name, "!");
 			if (str.Length != 2) {
 				return;
 			}
@@ -1436,7 +1436,7 @@ namespace SharePointConnector {
 						{
 							System.Int32 j = 0;
 							for (; (j < sheet.GetTableCount()); j++) {
-								if (StringHelper.o(sheet.GetTableName(j), name)) {
+								if (StringHelper.EqualsIgnoreCase(sheet.GetTableName(j), name)) {
 									s = sheet.GetTableReference(j);
 									break;
 								}
@@ -1476,7 +1476,7 @@ namespace SharePointConnector {
 			}
 			// The expected form is name=formula. Null or empty input, and anything that does not
 			// give exactly two parts around '=', is ignored.
-			System.String[] name = StringHelper.D(definedName, "=");
+			System.String[] name = StringHelper.Split(definedName, "=");
 			if (name.Length == 2) {
 				this.engine.DefineName(name[0], name[1], true, null);
 			}
@@ -1678,7 +1678,7 @@ namespace SharePointConnector {
 					}
 				} else if (localName.Equals("workbookPr")) {
 					System.Boolean is1904 = false;
-					if (StringHelper.o(this.GetOptionValue("date1904"), "1")) {
+					if (StringHelper.EqualsIgnoreCase(this.GetOptionValue("date1904"), "1")) {
 						is1904 = true;
 					}
 					workbook.engine.isInitialized = is1904;

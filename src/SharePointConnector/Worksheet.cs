@@ -591,7 +591,7 @@ namespace SharePointConnector
          }
          if (cellType ==  2)
          {
-            if ((text.Equals("0")) || (StringHelper.o(text, "false")))
+            if ((text.Equals("0")) || (StringHelper.EqualsIgnoreCase(text, "false")))
             {
                this.values.SetCell(row, column, "0");
                return;
@@ -670,7 +670,7 @@ namespace SharePointConnector
                }
                if (type ==  2)
                {
-                  if ((text.Equals("0")) || (StringHelper.o(text, "false")))
+                  if ((text.Equals("0")) || (StringHelper.EqualsIgnoreCase(text, "false")))
                   {
                      this.values.SetCell(row, column, "0");
                   }

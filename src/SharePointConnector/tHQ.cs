@@ -288,7 +288,7 @@ namespace SharePointConnector {
             string localName = name;
             if (name.Contains("!"))
             {
-                string[] parts = StringHelper.D(name, "!");
+                string[] parts = StringHelper.Split(name, "!");
                 if (parts != null && parts.Length == 2)
                 {
                     sheetName = parts[0];
