@@ -5,7 +5,7 @@ namespace SharePointActions
     /// <summary>
     /// Runs an action in a ConnectionContext, the context the provider's operations run in:
     /// inputs come from the context's input record, the connection's settings from its ConnProps,
-    /// and each output row goes out through the context's RF. The row being built is kept here
+    /// and each output row goes out through the context's PushRecord. The row being built is kept here
     /// until the action completes it or the action ends.
     /// </summary>
     internal class ContextProcedure : IDataProcedure, IProcedureExecutor, IFileService

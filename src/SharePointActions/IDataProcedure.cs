@@ -3,7 +3,7 @@ namespace SharePointActions
     /// <summary>
     /// The procedure an action runs in: named (possibly multi-valued) inputs, the output row being
     /// built, logging and services. SharePointConnector.ActionContext is this contract under its
-    /// obfuscated names (zH, cO, Ru, RF, cA, zg).
+    /// own names (GetInput, SetOutput, GetOutput, PushRecord, AddMessage, GetObject).
     /// </summary>
     internal interface IDataProcedure
     {
