@@ -106,7 +106,7 @@ namespace SharePointConnector
 					{
 						if (entryPath.Length() > 0)
 						{
-							entryPath.Append(ConfigFile.e());
+							entryPath.Append(LocalFile.Separator());
 						}
 						entryPath.Append(segments[index]);
 						innerType = ArchiveTraverser.GetArchiveType(segments[index]);
@@ -153,7 +153,7 @@ namespace SharePointConnector
 			// Finds the first folder under the temp root that holds the file, so the whole
 			// extracted tree is removed.
 			string relative = StringHelper.Substring(path, AttributeMatcher.D().Length);
-			string topFolder = relative.Contains(ConfigFile.e()) ? StringHelper.Substring(relative, 0, relative.IndexOf(ConfigFile.e())) : relative;
+			string topFolder = relative.Contains(LocalFile.Separator()) ? StringHelper.Substring(relative, 0, relative.IndexOf(LocalFile.Separator())) : relative;
 			if (!AttributeMatcher.IsNullOrEmpty(topFolder))
 			{
 				string folder = AttributeMatcher.h(AttributeMatcher.D(), topFolder);

@@ -13,7 +13,7 @@ namespace SharePointConnector
 			this.Settings = settings;
 			this.Session = session;
 			this.IsRemote = (this.Settings.GetStorageType() != StorageKind.LOCAL && this.Settings.GetStorageType() != StorageKind.OTHER);
-			this.PathSeparator = (this.IsRemote ? "/" : ConfigFile.e());
+			this.PathSeparator = (this.IsRemote ? "/" : LocalFile.Separator());
 		}
 		/// <summary>
 		/// Walks the request path until the first segment that names an archive. If none is found,
@@ -111,7 +111,7 @@ namespace SharePointConnector
 			}
 			if (this.IsRemote)
 			{
-				entry = AttributeMatcher.Replace(entry, ConfigFile.e(), "/");
+				entry = AttributeMatcher.Replace(entry, LocalFile.Separator(), "/");
 			}
 			if (!basePath.EndsWith(this.PathSeparator))
 			{

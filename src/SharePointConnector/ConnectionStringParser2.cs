@@ -176,7 +176,7 @@ internal class ConnectionStringParser2
 	}
 	public static string NormalizePathSeparators(string path)
 	{
-		if ("\\".Equals(ConfigFile.e()))
+		if ("\\".Equals(LocalFile.Separator()))
 		{
 			return path.Replace("/", "\\");
 		}
@@ -442,7 +442,7 @@ internal class ConnectionStringParser2
 		{
 			relative = node.GetFileName();
 		}
-		string separator = (node.GetStorageType() == StorageKind.LOCAL) ? ConfigFile.e() : "/";
+		string separator = (node.GetStorageType() == StorageKind.LOCAL) ? LocalFile.Separator() : "/";
 		string[] segments = AttributeMatcher.Split(relative, !isKnownType, separator);
 		int depth = segments.Length - 1;
 		// A trailing separator on a folder uri would count one level too many.

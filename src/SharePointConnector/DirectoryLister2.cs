@@ -117,11 +117,11 @@ namespace SharePointConnector
 					string entryUri = this.CombinePath(parentUri, entryName);
 					// Depth grows by one for each separator in the entry name, e.g. "a\b\c.csv"
 					// adds 2.
-					int entryDepth = depth + AttributeMatcher.Split(entryName, true, ConfigFile.e()).Length - 1;
+					int entryDepth = depth + AttributeMatcher.Split(entryName, true, LocalFile.Separator()).Length - 1;
 					if (this.maxDepth < 0 || entryDepth <= this.maxDepth)
 					{
 						ArchiveTraverser.ArchiveType entryType = ArchiveTraverser.GetArchiveType(entryName);
-						string fileName = DirectoryLister2.LastSegment(entryName, ConfigFile.e());
+						string fileName = DirectoryLister2.LastSegment(entryName, LocalFile.Separator());
 						if (entryType != ArchiveTraverser.ArchiveType.NOT_SET)
 						{
 							archivePath = DirectoryLister2.ResolveEntryPath(tempFolder, entryName);
@@ -135,13 +135,13 @@ namespace SharePointConnector
 							}
 							else
 							{
-								results.Add(new RequestDescriptor(this.Settings.GetStorageType(), entryUri, fileName, !entryName.EndsWith(ConfigFile.e())));
+								results.Add(new RequestDescriptor(this.Settings.GetStorageType(), entryUri, fileName, !entryName.EndsWith(LocalFile.Separator())));
 							}
 							this.ListArchive(entryUri, entryType, archivePath, results, (archiveType == ArchiveTraverser.ArchiveType.GZIP) ? entryDepth : (entryDepth + 1));
 						}
 						else if (archiveType != ArchiveTraverser.ArchiveType.GZIP)
 						{
-							results.Add(new RequestDescriptor(this.Settings.GetStorageType(), entryUri, fileName, !entryName.EndsWith(ConfigFile.e())));
+							results.Add(new RequestDescriptor(this.Settings.GetStorageType(), entryUri, fileName, !entryName.EndsWith(LocalFile.Separator())));
 						}
 					}
 				}
@@ -182,7 +182,7 @@ namespace SharePointConnector
 					}
 					else if (pastEnd)
 					{
-						results.Add(new RequestDescriptor(this.Settings.GetStorageType(), basePath, DirectoryLister2.LastSegment(basePath, this.IsRemote ? "/" : ConfigFile.e()), true));
+						results.Add(new RequestDescriptor(this.Settings.GetStorageType(), basePath, DirectoryLister2.LastSegment(basePath, this.IsRemote ? "/" : LocalFile.Separator()), true));
 					}
 				}
 				else
@@ -193,7 +193,7 @@ namespace SharePointConnector
 					{
 						if (prefix.Length() > 0)
 						{
-							prefix.Append(ConfigFile.e());
+							prefix.Append(LocalFile.Separator());
 						}
 						prefix.Append(segments[index]);
 						if (ArchiveTraverser.GetArchiveType(segments[index]) != ArchiveTraverser.ArchiveType.NOT_SET)
@@ -208,7 +208,7 @@ namespace SharePointConnector
 					{
 						// A trailing separator makes the prefix match only entries inside that
 						// folder, not siblings with a longer name.
-						prefix.Append(ConfigFile.e());
+						prefix.Append(LocalFile.Separator());
 					}
 					for (int i = 0; i < reader.GetEntryCount(); i++)
 					{
@@ -216,7 +216,7 @@ namespace SharePointConnector
 						if (pastEnd || entryName.StartsWith(prefix.ToString()))
 						{
 							string entryUri = this.CombinePath(basePath, entryName);
-							int entryDepth = Math.Max(0, depth + AttributeMatcher.Split(StringHelper.Substring(entryName, prefix.Length()), true, ConfigFile.e()).Length - 1);
+							int entryDepth = Math.Max(0, depth + AttributeMatcher.Split(StringHelper.Substring(entryName, prefix.Length()), true, LocalFile.Separator()).Length - 1);
 							if (this.maxDepth < 0 || entryDepth <= this.maxDepth)
 							{
 								ArchiveTraverser.ArchiveType entryType = ArchiveTraverser.GetArchiveType(entryName);
@@ -227,7 +227,7 @@ namespace SharePointConnector
 									// node before its own contents, one level deeper.
 									if (index >= segments.Length && !foundArchive && entryType != ArchiveTraverser.ArchiveType.GZIP)
 									{
-										results.Add(new RequestDescriptor(this.Settings.GetStorageType(), entryUri, fileName, !entryName.EndsWith(ConfigFile.e())));
+										results.Add(new RequestDescriptor(this.Settings.GetStorageType(), entryUri, fileName, !entryName.EndsWith(LocalFile.Separator())));
 										entryDepth++;
 									}
 									archivePath = DirectoryLister2.ResolveEntryPath(tempFolder, entryName);
@@ -237,7 +237,7 @@ namespace SharePointConnector
 								}
 								else if (!StringHelper.EqualsIgnoreCase(entryName, prefix.ToString()))
 								{
-									results.Add(new RequestDescriptor(this.Settings.GetStorageType(), entryUri, fileName, !entryName.EndsWith(ConfigFile.e())));
+									results.Add(new RequestDescriptor(this.Settings.GetStorageType(), entryUri, fileName, !entryName.EndsWith(LocalFile.Separator())));
 								}
 							}
 						}
@@ -256,7 +256,7 @@ namespace SharePointConnector
 		}
 		private static string LastSegment(string path)
 		{
-			return DirectoryLister2.LastSegment(path, ConfigFile.e());
+			return DirectoryLister2.LastSegment(path, LocalFile.Separator());
 		}
 		/// <summary>
 		/// Returns the last non-empty segment; a path made only of separators would make this index

@@ -85,8 +85,8 @@ namespace SharePointConnector
         /// </summary>
         public void BeginWriting()
         {
-            ConfigFile tempFile = ConfigFile.y("evdefen", ".xml");
-            this.tempFilePath = tempFile.gD();
+            LocalFile tempFile = LocalFile.CreateTempFile("evdefen", ".xml");
+            this.tempFilePath = tempFile.GetFullPath();
             this.writer = new FileStreamWriter(tempFile);
             this.extractor.Open(this.GetSheetPartPath(this.sheetName));
             this.CopyHeader(this.writer);

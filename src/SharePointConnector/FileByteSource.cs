@@ -11,7 +11,7 @@ namespace SharePointConnector
         {
         }
 
-        public FileByteSource(ConfigFile file) : this(file.ToString())
+        public FileByteSource(LocalFile file) : this(file.ToString())
         {
         }
     }

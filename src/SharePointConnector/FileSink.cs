@@ -13,13 +13,13 @@ namespace SharePointConnector
 		{
 			path = target;
 
-			ConfigFile b = new ConfigFile(path);
+			LocalFile b = new LocalFile(path);
 
-			if (!b.o())
+			if (!b.Exists())
 			{
 				try
 				{
-					b.p();
+					b.CreateNewFile();
 				}
 				catch (System.IO.IOException e)
 				{
@@ -37,7 +37,7 @@ namespace SharePointConnector
 			if (text == null || text.Length <= 0)
 				return ;
 
-			ConfigFile b = new ConfigFile(path);
+			LocalFile b = new LocalFile(path);
 			try
 			{
 				// Opens in append mode, so each call adds to the end of the file.

@@ -5,8 +5,8 @@ namespace SharePointConnector {
   /// Writes bytes into a file, replacing it or appending to it.
   /// </summary>
   internal class FileStreamWriter : ByteSource2 {
-    public FileStreamWriter(ConfigFile file) : this(file, false) { }
-    public FileStreamWriter(ConfigFile file, bool append)
-      : base(new FileStream(file.gD(), append ? FileMode.Append : FileMode.Create, FileAccess.Write)) { }
+    public FileStreamWriter(LocalFile file) : this(file, false) { }
+    public FileStreamWriter(LocalFile file, bool append)
+      : base(new FileStream(file.GetFullPath(), append ? FileMode.Append : FileMode.Create, FileAccess.Write)) { }
   }
 }

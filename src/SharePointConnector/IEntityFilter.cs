@@ -5,6 +5,6 @@ namespace SharePointConnector
     /// </summary>
     internal interface IEntityFilter
     {
-        bool MatchEntity(ConfigFile file, string name);
+        bool MatchEntity(LocalFile file, string name);
     }
 }

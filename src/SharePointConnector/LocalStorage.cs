@@ -23,8 +23,8 @@ using EvdeFen.Sql;
 			try {
 				string folderPath = node.GetUri();
 				
-				if (! folderPath.EndsWith(ConfigFile.e())) {
-					folderPath += ConfigFile.e();
+				if (! folderPath.EndsWith(LocalFile.Separator())) {
+					folderPath += LocalFile.Separator();
 				}
 				
 				FilteredFileList list = ConnectionStringParser2.BuildFileFilter(settings);
@@ -38,15 +38,15 @@ using EvdeFen.Sql;
 				string folder = AttributeMatcher.f(folderPath);
 				
 				foreach (string s in names) {
-					ConfigFile entry = new ConfigFile(folder, s);
+					LocalFile entry = new LocalFile(folder, s);
 					
 					string path = folderPath + s;
 					
-					if (entry.gy()) {
-						path += ConfigFile.e();
+					if (entry.IsDirectory()) {
+						path += LocalFile.Separator();
 					}
 					
-					list.Add(new RequestDescriptor(settings.GetStorageType(), path, s, entry.gf(), entry.h()));
+					list.Add(new RequestDescriptor(settings.GetStorageType(), path, s, entry.IsFile(), entry.LastModified()));
 				}
 				
 				return list;
@@ -63,7 +63,7 @@ using EvdeFen.Sql;
 			ParseException error = null;
 			
 			try { 
-				result = (new ConfigFile(path)).gK();
+				result = (new LocalFile(path)).List();
 			} catch (Exception ex) {
 				error = new ParseException("", AttributeMatcher.GetMessage(ex), ex);
 			}

@@ -49,8 +49,8 @@ namespace SharePointConnector
 					}
 					finally
 					{
-						ConfigFile tempEntry = new ConfigFile(tempFile);
-						if (tempEntry.o()) AttributeMatcher.gp(tempFile);
+						LocalFile tempEntry = new LocalFile(tempFile);
+						if (tempEntry.Exists()) AttributeMatcher.gp(tempFile);
 					}
 				}
 				ActionHelper.y(context, client);

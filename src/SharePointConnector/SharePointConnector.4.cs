@@ -373,7 +373,7 @@ namespace SharePointConnector
 			{
 				return "/";
 			}
-			return ConfigFile.e();
+			return LocalFile.Separator();
 		}
 
 		public long GetContentLength()

@@ -333,9 +333,9 @@ namespace SharePointConnector {
 
 		protected internal void CopyFileToStream(string k, ByteBufferHolder m) {
 			try {
-				ConfigFile aa = new ConfigFile(k);
+				LocalFile aa = new LocalFile(k);
 				FileByteSource t = new FileByteSource(aa);
-				long z = aa.K();
+				long z = aa.Length();
 				byte[] ab = null;
 				while (z > 0) {
 					int ac = ((

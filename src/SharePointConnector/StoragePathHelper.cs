@@ -570,7 +570,7 @@ namespace SharePointConnector
 		public static void BuildUriList(ConnectionContext op, JsonNodeBuilder p, StorageKind bd)
 		{
 			string uriseparator = p.jlu("uriseparator");
-			string path = AttributeMatcher.Replace(p.jlu("URI"), ConfigFile.e(), "/");
+			string path = AttributeMatcher.Replace(p.jlu("URI"), LocalFile.Separator(), "/");
 			string[] uripart = (!AttributeMatcher.IsNullOrEmpty(uriseparator)) ? AttributeMatcher.Split(path, uriseparator) : new string[1]
 			{
 				path
@@ -592,9 +592,9 @@ namespace SharePointConnector
 					{
 						string ext = ConnectionStringParser2.NormalizePathSeparators(cur);
 						start.Append(ext);
-						if (!(AttributeMatcher.IsNullOrEmpty(ext) || ext.IndexOf('.') >= 0 || ext.EndsWith(ConfigFile.e()) || ext.EndsWith(ConfigFile.e() + "*")))
+						if (!(AttributeMatcher.IsNullOrEmpty(ext) || ext.IndexOf('.') >= 0 || ext.EndsWith(LocalFile.Separator()) || ext.EndsWith(LocalFile.Separator() + "*")))
 						{
-							start.Append(AttributeMatcher.gZ(ext) ? ConfigFile.e() : "");
+							start.Append(AttributeMatcher.gZ(ext) ? LocalFile.Separator() : "");
 						}
 					}
 					else
@@ -700,7 +700,7 @@ namespace SharePointConnector
 			{
 				return false;
 			}
-			return AttributeMatcher.IL(uri, "/", false) || AttributeMatcher.IL(uri, ConfigFile.e(), false);
+			return AttributeMatcher.IL(uri, "/", false) || AttributeMatcher.IL(uri, LocalFile.Separator(), false);
 		}
 
 		public static bool HasLeadingSeparator(string uri)
@@ -709,7 +709,7 @@ namespace SharePointConnector
 			{
 				return false;
 			}
-			return AttributeMatcher.StartsWith(uri, "/", false) || AttributeMatcher.StartsWith(uri, ConfigFile.e(), false);
+			return AttributeMatcher.StartsWith(uri, "/", false) || AttributeMatcher.StartsWith(uri, LocalFile.Separator(), false);
 		}
 
 		public static string GetWithTrailingSlash(string uri)

@@ -53,7 +53,7 @@ namespace SharePointConnector {
 				}
 				if (AttributeMatcher.IsNullOrEmpty(fileName) && !AttributeMatcher.IsNullOrEmpty(filePath)) {
 					// When FileName is empty, the name is taken from the local path.
-					fileName = new ConfigFile(filePath).y();
+					fileName = new LocalFile(filePath).GetName();
 				}
 				// ParentId defaults to "0" when it is not supplied.
 				string parentId = AttributeMatcher.Coalesce(context.GetInput("ParentId"), "0");

@@ -604,7 +604,7 @@ namespace SharePointConnector {
 			}
 			// The existence check applies only when a file name is given. With Overwrite false, an
 			// existing file raises 514 before anything is written.
-			if ((fileName != null) && (fileName.Length > 0) && (new ConfigFile(fileName).o() && !this.overwrite)) {
+			if ((fileName != null) && (fileName.Length > 0) && (new LocalFile(fileName).Exists() && !this.overwrite)) {
 				throw new EngineException(514, "The specified file exists and Overwrite is set to False.");
 			}
 			this.archive.Finish();
