@@ -719,11 +719,11 @@ namespace SharePointConnector
 			// spaces.
 			return char.IsWhiteSpace(c);
 		}
-		public void dO(char[] c, int d, int g)
+		public void Write(char[] c, int d, int g)
 		{
 			ProcessBlock(c, d, g);
 		}
 		void ICharSink.WriteChars(char[] c, int d, int g) { ProcessBlock(c, d, g); }
-		void IStreamListener.jlz() { FinishRecord(); }
+		void IStreamListener.End() { FinishRecord(); }
 	}
 }

@@ -12,7 +12,7 @@ namespace SharePointConnector
 	/// Every row is kept (L()) and handed to the observer (ga, v): a ResultReceiver gets the context
 	/// with the row as its output, an IConnectionCommand the row. Without an observer the rows of a
 	/// reply fed with o(text) or given with D(text, path)/J(xml) are pushed on the context; a(text)
-	/// and the stream feed only keep them. D(), w() and jlz() end a reply fed in pieces.
+	/// and the stream feed only keep them. D(), w() and End() end a reply fed in pieces.
 	/// </summary>
 	internal class ErrorHandler : IStreamListener, IConnectionCommand
 	{
@@ -235,12 +235,12 @@ namespace SharePointConnector
 			Feed(text.ToCharArray(), 0, text.Length);
 		}
 
-		public void dO(char[] buffer, int offset, int count)
+		public void Write(char[] buffer, int offset, int count)
 		{
 			Feed(buffer, offset, count);
 		}
 
-		public void jlz()
+		public void End()
 		{
 			Finish();
 		}
@@ -371,7 +371,7 @@ namespace SharePointConnector
 			}
 			else if (json != null)
 			{
-				json.jlz();
+				json.End();
 				AddOuterValues();
 			}
 			xml = null;

@@ -36,8 +36,8 @@ internal class FixedWidthParser : IStreamListener
 			ProcessChar(a[d]);
 		}
 	}
-	void IStreamListener.dO(char[] a, int b, int c) { ProcessBlock(a, b, c); }
-	void IStreamListener.jlz() { FinishRecord(); }
+	void IStreamListener.Write(char[] a, int b, int c) { ProcessBlock(a, b, c); }
+	void IStreamListener.End() { FinishRecord(); }
 
 	/// <summary>
 	/// Begins a new record, clears the internal buffer, and resets all 'private'

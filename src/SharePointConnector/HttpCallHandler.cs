@@ -315,7 +315,7 @@ namespace SharePointConnector
 		{
 			if (Writer != null)
 			{
-				Writer.dO(chars, offset, count);
+				Writer.Write(chars, offset, count);
 			}
 		}
 

@@ -562,7 +562,7 @@ namespace SharePointConnector {
       ParseChars(c, 0, c.Length);
     }
 
-    public void dO(char[] c, int k, int t) {
+    public void Write(char[] c, int k, int t) {
       ParseChars(c, k, t);
     }
 
@@ -570,7 +570,7 @@ namespace SharePointConnector {
       ResetStream();
     }
 
-    public void jlz() {
+    public void End() {
       FinishInput();
     }
 

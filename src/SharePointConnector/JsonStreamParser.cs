@@ -353,14 +353,14 @@ namespace SharePointConnector
 		{
 			WriteChars(a, 0, a.Length);
 		}
-		public void dO(char[] a, int b, int c)
+		public void Write(char[] a, int b, int c)
 		{
 			WriteChars(a, b, c);
 		}
 		public void OnFinish()
 		{
 		}
-		public void jlz()
+		public void End()
 		{
 			EndDocument();
 		}

@@ -1061,13 +1061,13 @@ namespace SharePointConnector
         {
             ParseChars(buffer, 0, buffer.Length);
         }
-        public void dO(char[] buffer, int offset, int count)
+        public void Write(char[] buffer, int offset, int count)
         {
             ParseChars(buffer, offset, count);
         }
         public void OnFlushed()
         {}
-        public void jlz()
+        public void End()
         {
             Finish();
         }

@@ -414,7 +414,7 @@ error = caught is ParseException ? (ParseException) caught : new ProviderExcepti
 }
 }
 public void WriteChars(char[] buffer, int offset, int count) {
-listener.dO(buffer, offset, count);
+listener.Write(buffer, offset, count);
 }
 }
 

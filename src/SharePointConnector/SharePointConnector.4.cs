@@ -686,7 +686,7 @@ namespace SharePointConnector
 				{
 					if (listener != null)
 					{
-						listener.jlz();
+						listener.End();
 					}
 				}
 				catch (Exception)
@@ -841,7 +841,7 @@ namespace SharePointConnector
 		{
 			if (acceptData && !IsClosed)
 			{
-				listener.dO(chars, offset, count);
+				listener.Write(chars, offset, count);
 				CaptureText(chars);
 			}
 		}

@@ -743,7 +743,7 @@ namespace SharePointConnector
 		public void WriteChars(char[] c, int idxStart, int l)
 		{
 			if (bodyWriter != null)
-				bodyWriter.dO(c, idxStart, l);
+				bodyWriter.Write(c, idxStart, l);
 		}//WriteChars
 
 		public void OnElementStart(int d1, string tag)

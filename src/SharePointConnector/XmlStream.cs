@@ -791,7 +791,7 @@ namespace SharePointConnector
 			this.ParseChars(buffer, 0, buffer.Length);
 		}
 
-		public void dO(char[] buffer, int offset, int count)
+		public void Write(char[] buffer, int offset, int count)
 		{
 			this.ParseChars(buffer, offset, count);
 		}
@@ -801,7 +801,7 @@ namespace SharePointConnector
 			this.FlushStream();
 		}
 
-		public void jlz()
+		public void End()
 		{
 			this.CloseDocument();
 		}

@@ -20,9 +20,9 @@ namespace Providers.Tests.Streams
             char[] chars = json.ToCharArray();
             for (int i = 0; i < chars.Length; i += piece)
             {
-                stream.dO(chars, i, System.Math.Min(piece, chars.Length - i));
+                stream.Write(chars, i, System.Math.Min(piece, chars.Length - i));
             }
-            stream.jlz();
+            stream.End();
         }
 
         [Fact]
@@ -79,7 +79,7 @@ namespace Providers.Tests.Streams
         {
             JsonStream stream = new JsonStream(new ConnectionContext(new JsonNodeBuilder()));
             stream.ReadPathInput("value");
-            ParseException error = Assert.Throws<ParseException>(() => stream.dO("{\"value\":[1,}".ToCharArray(), 0, 13));
+            ParseException error = Assert.Throws<ParseException>(() => stream.Write("{\"value\":[1,}".ToCharArray(), 0, 13));
             Assert.Contains("Expected json", error.Message);
         }
     }

@@ -19,9 +19,9 @@ namespace Providers.Tests.Streams
             char[] chars = xml.ToCharArray();
             for (int i = 0; i < chars.Length; i += piece)
             {
-                stream.dO(chars, i, System.Math.Min(piece, chars.Length - i));
+                stream.Write(chars, i, System.Math.Min(piece, chars.Length - i));
             }
-            stream.jlz();
+            stream.End();
         }
 
         [Fact]
@@ -75,7 +75,7 @@ namespace Providers.Tests.Streams
             XmlStreamAggregate stream = new XmlStreamAggregate(context);
             stream.Initialize("/Envelope/Body/data/*/");
             char[] xml = "<Envelope><Body><data><row a=\"1\"/><row a=\"2\"/></data></Body></Envelope>".ToCharArray();
-            stream.dO(xml, 0, xml.Length);
+            stream.Write(xml, 0, xml.Length);
 
             Assert.Equal(2, context.GetRecords().Count);
             Assert.Equal("2", context.GetRecords()[1].GetValue("a"));
@@ -111,7 +111,7 @@ namespace Providers.Tests.Streams
             XmlStream stream = new XmlStream(new ConnectionContext(new JsonNodeBuilder()));
             stream.Initialize("/a");
             stream.SetXml("application/json");
-            ParseException error = Assert.Throws<ParseException>(() => stream.dO("<a/>".ToCharArray(), 0, 4));
+            ParseException error = Assert.Throws<ParseException>(() => stream.Write("<a/>".ToCharArray(), 0, 4));
             Assert.Contains("Expected xml", error.Message);
         }
     }
