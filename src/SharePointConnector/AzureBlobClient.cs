@@ -26,9 +26,9 @@ namespace SharePointConnector
 
             sensitiveParams = ConnectionConfigurator.GetSensitiveUrlParams(connProps);
 
-            RB("FollowRedirects=1");
-            RB("KeepAlive=" + AttributeMatcher.Dy(AttributeMatcher.ToBoolean(connProps.GetConnectionProperty("UseHTTPKeepAlive"), true)));
-            RB("SimpleUploadLimit=-1");
+            Config("FollowRedirects=1");
+            Config("KeepAlive=" + AttributeMatcher.Dy(AttributeMatcher.ToBoolean(connProps.GetConnectionProperty("UseHTTPKeepAlive"), true)));
+            Config("SimpleUploadLimit=-1");
             using (ItemEnumerator<string> enumerator = connProps.GetPathKeys().v())
             {
                 while (enumerator.MoveNext())
@@ -36,13 +36,13 @@ namespace SharePointConnector
                     string key = enumerator.Current;
                     if (IsForwardedProperty(key))
                     {
-                        RB(key + "=" + connProps.GetPropertyOrDefault(key, ""));
+                        Config(key + "=" + connProps.GetPropertyOrDefault(key, ""));
                     }
                 }
             }
             Z(connProps.GetIntProperty("Timeout", 60));
 
-            RB("TransferredDataLimit=10000000");
+            Config("TransferredDataLimit=10000000");
 
             ApplyEndpoint(this, connProps);
             ApplyAuthentication(this, connProps);
@@ -83,7 +83,7 @@ namespace SharePointConnector
             {
                 if (statusListener != null)
                 {
-                    string statusLine = RB("StatusLine");
+                    string statusLine = Config("StatusLine");
                     if (!AttributeMatcher.IsNullOrEmpty(statusLine))
                     {
                         string[] a = AttributeMatcher.J(statusLine, false, ' ', false);
@@ -135,7 +135,7 @@ namespace SharePointConnector
             else if (AuthValidator.K(useStdAuth, "AzureStorageSAS", authScheme, sToken))
             {
                 AuthValidator.q(sToken, "SharedAccessSignature");
-                conn.RB("SharedAccessSignature=" + sToken);
+                conn.Config("SharedAccessSignature=" + sToken);
             }
             else if (AuthValidator.x(useStdAuth, new string[] { "AzureAD", "AzureServicePrincipal", "AzureServicePrincipalCert" }, authScheme, oAuthToken))
             {
@@ -168,7 +168,7 @@ namespace SharePointConnector
             {
                 endpoint = ".core.chinacloudapi.cn";
             }
-            conn.RB("Endpoint=" + endpoint);
+            conn.Config("Endpoint=" + endpoint);
         }
 
         private bool IsForwardedProperty(string key)

@@ -39,7 +39,7 @@ namespace SharePointConnector
         /// Sets "Name=Value" or, given a name alone, returns its value; "PrefixCount" and
         /// "Prefix[i]" return the prefixes of the last listing, "StatusLine" the last status line.
         /// </summary>
-        public override string RB(string setting)
+        public override string Config(string setting)
         {
             if (setting.IndexOf('=') < 0)
             {
@@ -53,7 +53,7 @@ namespace SharePointConnector
                     return prefixes.Get(int.Parse(name.Substring(7, name.Length - 8), CultureInfo.InvariantCulture));
                 }
             }
-            return base.RB(setting);
+            return base.Config(setting);
         }
 
         public void Z(int seconds)
@@ -410,7 +410,7 @@ namespace SharePointConnector
             }
             HttpRequest request = NewRequest(url, headers);
             request.SetServerCert(AttributeMatcher.ToBoolean(Option("AcceptAnyServerCert"), false) ? "*" : serverCert);
-            Relay relay = new Relay(toListener ? listener as IChunkSink : null, UploadData, WriteLog, ReportStatus, line => RB("StatusLine=" + line));
+            Relay relay = new Relay(toListener ? listener as IChunkSink : null, UploadData, WriteLog, ReportStatus, line => Config("StatusLine=" + line));
             HttpCall call = new HttpCall(request);
             Run(call, relay, method, body);
             replyHeaders = call.GetHeaders();

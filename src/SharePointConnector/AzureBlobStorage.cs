@@ -98,7 +98,7 @@ namespace SharePointConnector
             client.h(container);
             client.m(objectKey);
             client.p("/");
-            client.RB("StorePrefixList=true");
+            client.Config("StorePrefixList=true");
 
             FilteredFileList fileList = ConnectionStringParser2.BuildFileFilter(props);
 
@@ -108,7 +108,7 @@ namespace SharePointConnector
                 {
                     client.w();
                     int objectCount = client.s();
-                    int prefixCount = AttributeMatcher.ParseInt(client.RB("PrefixCount"), 0);
+                    int prefixCount = AttributeMatcher.ParseInt(client.Config("PrefixCount"), 0);
 
                     // Single file object - if the prefix equals the path of a file, do not list out prefixes
                     if (objectCount == 1 && prefixCount == 0 && objectKey != null && (client.s(0).Equals(objectKey) || (client.s(0) + "/").Equals(objectKey)))
@@ -133,7 +133,7 @@ namespace SharePointConnector
 
                     for (int i = 0; i < prefixCount; i++)
                     {
-                        string prefix = client.RB("Prefix[" + i + "]");
+                        string prefix = client.Config("Prefix[" + i + "]");
                         string prefixRelKey = objectKey != null ? prefix.Substring(objectKey.Length) : prefix;
 
                         if (AttributeMatcher.IsNullOrEmpty(prefixRelKey))
@@ -146,7 +146,7 @@ namespace SharePointConnector
             }
             finally
             {
-                client.RB("StorePrefixList=false");
+                client.Config("StorePrefixList=false");
             }
 
             return fileList;

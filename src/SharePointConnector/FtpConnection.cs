@@ -45,7 +45,7 @@ namespace SharePointConnector
 				this.h(sslMode);
 				ConnectionConfigurator.ApplySslSettings(this, session);
 			}
-			this.RB("MaskSensitive=true");
+			this.Config("MaskSensitive=true");
 			ConnectionConfigurator.ApplySecurityOptions(this, session);
 			ConnectionConfigurator.ApplyFirewall(this, session);
 		}

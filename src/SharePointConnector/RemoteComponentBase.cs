@@ -26,10 +26,10 @@ namespace SharePointConnector
         /// </summary>
         public string AddOption(string setting)
         {
-            return RB(setting);
+            return Config(setting);
         }
 
-        public virtual string RB(string setting)
+        public virtual string Config(string setting)
         {
             int equals = setting.IndexOf('=');
             if (equals < 0)

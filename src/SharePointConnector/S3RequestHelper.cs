@@ -24,19 +24,19 @@ namespace SharePointConnector
 			//If the user has specified a security token, pass it as the session token.
 			if (aSettings.jlu("securitytoken") != null)
 			{
-				anAWSContext.RB("SessionToken=" + aSettings.jlu("securitytoken"));
+				anAWSContext.Config("SessionToken=" + aSettings.jlu("securitytoken"));
 			}
 			//Always pass the accesskey and the secretkey
 			anAWSContext.SetSecretKey(aSettings.jlu("secretkey"));
 			anAWSContext.y(aSettings.jlu("accesskey"));
 
 			//Compression is accepted on all requests / responses
-			anAWSContext.RB("UserAgent=EvdeFen Data Provider Engine - www.evdefen.com - Accepts: gzip");
+			anAWSContext.Config("UserAgent=EvdeFen Data Provider Engine - www.evdefen.com - Accepts: gzip");
 
 			string sul = aSettings.jlu("SimpleUploadLimit");
 			if (!AttributeMatcher.IsNullOrEmpty(sul))
 			{
-				anAWSContext.RB("SimpleUploadLimit=" + sul);
+				anAWSContext.Config("SimpleUploadLimit=" + sul);
 			}
 
 			string firewallHost = aSettings.jlu("firewall_server");
@@ -105,7 +105,7 @@ namespace SharePointConnector
 				string proxyExceptions = aSettings.jlu("proxy_exceptions");
 				if (!AttributeMatcher.IsNullOrEmpty(proxyExceptions))
 				{
-					anAWSContext.RB("ProxyExceptionsList=" + proxyExceptions);
+					anAWSContext.Config("ProxyExceptionsList=" + proxyExceptions);
 				}
 
 				string proxyPassword = aSettings.jlu("proxy_password");
@@ -116,7 +116,7 @@ namespace SharePointConnector
 				string proxyAuth = aSettings.jlu("proxy_auth");
 				if (!AttributeMatcher.IsNullOrEmpty(proxyAuth))
 				{
-					anAWSContext.RB("ProxyAuthorization=" + proxyAuth);
+					anAWSContext.Config("ProxyAuthorization=" + proxyAuth);
 				}
 			}
 
@@ -137,7 +137,7 @@ namespace SharePointConnector
 			{
 				if (sslServerCert.Equals("*"))
 				{
-					anAWSContext.RB("AcceptAnyServerCert=true");
+					anAWSContext.Config("AcceptAnyServerCert=true");
 				}
 				else if (AttributeMatcher.Z(sslServerCert))
 				{
@@ -151,7 +151,7 @@ namespace SharePointConnector
 
 			if (AttributeMatcher.ToBoolean(aSettings.jlu("forcefipscompliance"), false))
 			{
-				anAWSContext.RB("UseFipsCompliantAPI=true");
+				anAWSContext.Config("UseFipsCompliantAPI=true");
 			}
 
 			string url = aSettings.jlu("localhost");
@@ -176,7 +176,7 @@ namespace SharePointConnector
 			String c = aSettings.jlu("url");
 			if (serviceProvider == 255 /* HTTP */)
 			{
-				anAWSContext.RB("Url=" + c);
+				anAWSContext.Config("Url=" + c);
 			}
 
 			if (AttributeMatcher.IC(c, "", true))
@@ -187,18 +187,18 @@ namespace SharePointConnector
 			string ka = aSettings.jlu("UseHTTPKeepAlive");
 			if (AttributeMatcher.ToBoolean(ka, false))
 			{
-				anAWSContext.RB("KeepAlive=True");
+				anAWSContext.Config("KeepAlive=True");
 			}
 
 			anAWSContext.J(AttributeMatcher.ParseInt(aSettings.jlu("FollowRedirects"), 0));
 
 			if (useManagedSecurityAPI)
 			{
-				anAWSContext.RB("UseManagedSecurityAPI=true");
+				anAWSContext.Config("UseManagedSecurityAPI=true");
 			}
 			else
 			{
-				anAWSContext.RB("UseManagedSecurityAPI=false");
+				anAWSContext.Config("UseManagedSecurityAPI=false");
 			}
 		}
 
