@@ -89,7 +89,7 @@ namespace SharePointConnector
             return entries.GetCount();
         }
 
-        public string K(int index)
+        public string GetEntryName(int index)
         {
             return entries.Get(index)[0];
         }
@@ -118,14 +118,14 @@ namespace SharePointConnector
         /// <summary>
         /// Interrupts the transfer in progress.
         /// </summary>
-        public void K()
+        public void InterruptTransfer()
         {
             Interrupt();
         }
 
         public virtual void Dispose()
         {
-            K();
+            InterruptTransfer();
         }
 
         private byte[] Send(string method, string path, string query, bool toListener)

@@ -65,7 +65,7 @@ namespace SharePointConnector
 
 					for (var i = 0; i < api.L(); i++)
 					{
-						String name = api.K(i);
+						String name = api.GetEntryName(i);
 						
 						if (!AttributeMatcher.IsNullOrEmpty(name))
 						{
@@ -98,7 +98,7 @@ namespace SharePointConnector
 				m_worker.Abort();
 			}
 
-			api.K();
+			api.InterruptTransfer();
 		}
 
 		public bool DeleteNode(RequestDescriptor node)

@@ -745,7 +745,7 @@ namespace SharePointConnector
             logFile = config.GetProperty("Logfile");
             f(true);
             this.o(config.GetPropertyOrDefault("host", ""));
-            K(int.Parse(config.GetPropertyOrDefault("port", "22")));
+            SetPort(int.Parse(config.GetPropertyOrDefault("port", "22")));
             h(AttributeMatcher.Coalesce(AttributeMatcher.Coalesce(config.GetConnectionProperty("user"), config.GetConnectionProperty("SSHUser")), "anonymous"));
             string authMode = config.GetConnectionProperty("SSHAuthMode");
             if (!AttributeMatcher.EqualsIgnoreCase(authMode, "None"))
@@ -763,7 +763,7 @@ namespace SharePointConnector
                         config.GetConnection().f(LogLevel.F, "ReadFromLocalFile");
                     }
                     string certPassword = AttributeMatcher.Coalesce(config.GetConnectionProperty("SSHClientCertPassword"), "");
-                    kk(certType, cert, certPassword, "*");
+                    SetPrivateKey(certType, cert, certPassword, "*");
                 }
                 T(AttributeMatcher.Coalesce(AttributeMatcher.Coalesce(config.GetConnectionProperty("password"), config.GetConnectionProperty("SSHPassword")), "anonymous"));
             }

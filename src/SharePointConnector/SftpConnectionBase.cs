@@ -29,7 +29,7 @@ namespace SharePointConnector
             host = value ?? "";
         }
 
-        public void K(int value)
+        public void SetPort(int value)
         {
             port = value;
         }
@@ -47,7 +47,7 @@ namespace SharePointConnector
         /// <summary>
         /// The private key (a key file, or the key's text) and its passphrase.
         /// </summary>
-        public void kk(int storeType, string store, string storePassword, string subject)
+        public void SetPrivateKey(int storeType, string store, string storePassword, string subject)
         {
             keyFile = store;
             keyPassword = storePassword;
