@@ -60,7 +60,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
                                 fieldValue = AttributeMatcher.ToBoolean(fieldValue, false) ? "1" : "0";
                             }
                         }
-                        batchClient.K(i, fieldValue);
+                        batchClient.SetFieldValue(i, fieldValue);
                     }
                 }
             } else {
@@ -69,12 +69,12 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
                 batchClient.f(i, valueCount + 1);
                 batchClient.o(i, 0);
                 batchClient.T(i, "ID");
-                batchClient.K(i, context.GetInput("itemid"));
+                batchClient.SetFieldValue(i, context.GetInput("itemid"));
                 for (int k = 0; k < valueCount; k++) {
                     string value = ActionHelper.o(context.cd("value", k), AttributeMatcher.Coalesce(context.cd("format", k), "String"));
                     batchClient.o(i, k + 1);
                     batchClient.T(i, context.cd("name", k));
-                    batchClient.K(i, value);
+                    batchClient.SetFieldValue(i, value);
                 }
             }
             batchClient.SetFallbackSink(this);

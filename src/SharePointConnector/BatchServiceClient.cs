@@ -7,8 +7,8 @@ namespace SharePointConnector
     /// shaped by the settings ViewId, QueryOptions, Subfolder, ExpandRecurrence, RowLimit, Scope,
     /// IncludedFields, the query q and the paging position SetMethodName); each row goes to the
     /// fallback sink. A batch of methods (y adds one, f(i, n) sizes its fields, o selects a field,
-    /// T names it, K gives its value) is sent by UpdateListItems: J() updates the items, o()
-    /// adds them, K() deletes them, e() moves or renames them (Moved); the Result of each method goes to the
+    /// T names it, SetFieldValue gives its value) is sent by UpdateListItems: J() updates the items, o()
+    /// adds them, DeleteItems() deletes them, e() moves or renames them (Moved); the Result of each method goes to the
     /// fallback sink. e and ApplySiteRoot
     /// get or set a setting ("Name=Value" sets, "Name" gets); y, f and T(url) give the user,
     /// password and site.
@@ -80,11 +80,6 @@ namespace SharePointConnector
         public void q(string camlQuery)
         {
             this.query = camlQuery ?? "";
-        }
-
-        public void TV(ResultReceiver sink)
-        {
-            this.SetFallbackSink(sink);
         }
 
         public new void GetSiteUrl()
@@ -159,7 +154,7 @@ namespace SharePointConnector
             this.methodFields[method][this.selectedField] = name;
         }
 
-        public void K(int method, string value)
+        public void SetFieldValue(int method, string value)
         {
             this.methodValues[method][this.selectedField] = value;
         }
@@ -179,7 +174,7 @@ namespace SharePointConnector
             this.UpdateListItems("Moved");
         }
 
-        public void K()
+        public void DeleteItems()
         {
             this.UpdateListItems("Delete");
         }

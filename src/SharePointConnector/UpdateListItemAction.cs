@@ -42,7 +42,7 @@ namespace SharePointConnector
 								fieldName = "attr_" + fieldName;
 							}
 							string fieldValue = context.cd(fieldName, item);
-							client.K(item, fieldValue);
+							client.SetFieldValue(item, fieldValue);
 						}
 					}
 				}
@@ -53,18 +53,18 @@ namespace SharePointConnector
 					client.f(item, 1);
 					client.o(item, 0);
 					client.T(item, "ID");
-					client.K(item, context.GetInput("itemid"));
+					client.SetFieldValue(item, context.GetInput("itemid"));
 					if (!AttributeMatcher.IsNullOrEmpty(context.GetInput("fileref")))
 					{
 						client.f(item, 2);
 						client.o(item, 1);
 						client.T(item, "FileRef");
-						client.K(item, context.GetInput("fileref"));
+						client.SetFieldValue(item, context.GetInput("fileref"));
 					}
 				}
 				client.SetFallbackSink(this);
 				client.AddPath("/soap:Envelope/soap:Body/UpdateListItemsResponse/UpdateListItemsResult/Results/Result");
-				client.K();
+				client.DeleteItems();
 			}
 			catch (SoapException e)
 			{

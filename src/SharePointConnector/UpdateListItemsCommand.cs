@@ -49,7 +49,7 @@ if((context.GetInput().GetNames("attr_" + fieldName)).Length != 0) {
 fieldName = "attr_" + fieldName;
 }
 System.String value = ((System.String) ActionHelper.o(((System.String) context.cd(fieldName, item)), AttributeMatcher.Coalesce(((System.String) context.cd("format", field)), (System.String) "String")));
-client.K(item, value);
+client.SetFieldValue(item, value);
 }
 }
 }else{
@@ -60,11 +60,11 @@ for(int i = 0; i < valueCount; i++) {
 System.String value = ((System.String) ActionHelper.o(((System.String) context.cd("value", i)), ((System.String) context.cd("format", i))));
 client.o(item, i);
 client.T(item, ((System.String) context.cd("name", i)));
-client.K(item, value);
+client.SetFieldValue(item, value);
 }
 }
 client.e("ReturnItems=True");
-client.TV(this);
+client.SetFallbackSink(this);
 client.o();
 } catch(SoapException ex) {
 ActionHelper.D(context, client, ex);
