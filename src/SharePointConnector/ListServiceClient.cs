@@ -2,7 +2,7 @@ namespace SharePointConnector
 {
     /// <summary>
     /// Users, groups and roles over SOAP (UserGroup.asmx). Each call hands one record per role or
-    /// user to the fallback sink: gh(user) and gJ(group) the roles of a user or a group,
+    /// user to the fallback sink: GetUserRoles(user) and GetGroupRoles(group) the roles of a user or a group,
     /// ApplyCredentials the roles of the site, w() the users of the group or role set by the
     /// settings UserGroup / UserRole, else of the site.
     /// </summary>
@@ -25,12 +25,12 @@ namespace SharePointConnector
             this.InitializeEndpoints();
         }
 
-        public void gh(string userName)
+        public void GetUserRoles(string userName)
         {
             this.Call("GetRoleCollectionFromUser", "userLoginName", userName, "/Roles/*/");
         }
 
-        public void gJ(string groupName)
+        public void GetGroupRoles(string groupName)
         {
             this.Call("GetRoleCollectionFromGroup", "groupName", groupName, "/Roles/*/");
         }

@@ -686,11 +686,11 @@ namespace SharePointConnector
                 // the whole site are requested.
                 if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("username")))
                 {
-                    client.gh(result.GetInput("username"));
+                    client.GetUserRoles(result.GetInput("username"));
                 }
                 else if (!AttributeMatcher.IsNullOrEmpty(result.GetInput("groupname")))
                 {
-                    client.gJ(result.GetInput("groupname"));
+                    client.GetGroupRoles(result.GetInput("groupname"));
                 }
                 else
                 {
