@@ -112,11 +112,11 @@ namespace SharePointConnector
 			m.SetUrl("https://content.dropboxapi.com/2/files/upload_session/finish");
 			JsonBodyBuilder json = new JsonBodyBuilder();
 			json.p(false);
-            json.h("/json/cursor/session_id", session_id, JsonValueWriters<JsonConstants>.imo);
+            json.h("/json/cursor/session_id", session_id, JsonValueWriters<JsonConstants>.String);
             json.h("/json/cursor/offset", AttributeMatcher.DR(file_pos), JsonValueWriters<JsonConstants>.R);
-            json.h("/json/commit/path", path, JsonValueWriters<JsonConstants>.imo);
+            json.h("/json/commit/path", path, JsonValueWriters<JsonConstants>.String);
 			// Overwrite mode replaces an existing file at the target path.
-			json.h("/json/commit/mode", "overwrite", JsonValueWriters<JsonConstants>.imo);
+			json.h("/json/commit/mode", "overwrite", JsonValueWriters<JsonConstants>.String);
 			m.AddHeader("Dropbox-API-Arg", json.ToString());
 			HttpClient restAPI = new HttpClient();
 			restAPI.h(new HttpCall(m));
@@ -170,13 +170,13 @@ namespace SharePointConnector
             m.SetContentType("application/octet-stream");
             JsonBodyBuilder json = new JsonBodyBuilder();
             json.p(false);
-            json.h("/json/cursor/session_id", this.sessionId, JsonValueWriters<JsonConstants>.imo);
+            json.h("/json/cursor/session_id", this.sessionId, JsonValueWriters<JsonConstants>.String);
             json.h("/json/cursor/offset", AttributeMatcher.DR(this.offset), JsonValueWriters<JsonConstants>.R);
             // The close flag is sent only on the short last chunk; an upload whose size is an
             // exact multiple of the chunk size never sets it.
             if (close)
             {
-                json.h("/json/close", AttributeMatcher.Dy(close), JsonValueWriters<JsonConstants>.imp);
+                json.h("/json/close", AttributeMatcher.Dy(close), JsonValueWriters<JsonConstants>.Boolean);
             }
             m.AddHeader("Dropbox-API-Arg", json.ToString());
             HttpCall httpMethod = new HttpCall(m);

@@ -64,8 +64,8 @@ namespace SharePointConnector
 		private string GetSsoToken()
 		{
 			var body = new JsonBodyBuilder();
-			body.h("/json/username", this.properties.jlu("SSOUser"), JsonValueWriters<JsonConstants>.imo);
-			body.h("/json/password", this.properties.jlu("SSOPassword"), JsonValueWriters<JsonConstants>.imo);
+			body.h("/json/username", this.properties.jlu("SSOUser"), JsonValueWriters<JsonConstants>.String);
+			body.h("/json/password", this.properties.jlu("SSOPassword"), JsonValueWriters<JsonConstants>.String);
 			this.request.SetUrl(CrowdAuthenticator.GetBaseUrl(this.properties.jlu("SSOLoginUrl")) + "/crowd/rest/usermanagement/1/session");
 			this.request.s("Basic: " + AttributeMatcher.yR(AttributeMatcher.Coalesce(this.properties.jlu("AppName"), this.connection.GetConnectionProperty("SSOAppName")) + ":" + AttributeMatcher.Coalesce(this.properties.jlu("AppPassword"), this.connection.GetConnectionProperty("SSOAppPassword"))));
 			var call = new HttpCall(this.request);

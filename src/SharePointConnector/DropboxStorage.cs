@@ -110,8 +110,8 @@ namespace SharePointConnector
                 m.SetContentType("application/octet-stream");
                 JsonBodyBuilder json = new JsonBodyBuilder();
                 json.p(false);
-                json.h("/json/path", NormalizePath(file.GetUri()), JsonValueWriters<JsonConstants>.imo);
-				json.h("/json/mode", "overwrite", JsonValueWriters<JsonConstants>.imo);
+                json.h("/json/path", NormalizePath(file.GetUri()), JsonValueWriters<JsonConstants>.String);
+				json.h("/json/mode", "overwrite", JsonValueWriters<JsonConstants>.String);
                 m.AddHeader("Dropbox-API-Arg", json.ToString());
                 this.call =new HttpCall(m);
                 // The single-request path reads the whole content into memory first.

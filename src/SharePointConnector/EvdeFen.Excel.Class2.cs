@@ -183,12 +183,12 @@ namespace SharePointConnector {
             bool preventDownload = AttributeMatcher.ToBoolean(request.GetInput("PreventDownload"), false);
 
             JsonBodyBuilder request2 = new JsonBodyBuilder();
-            request2.h("/json/lock/type", "lock", JsonValueWriters<JsonConstants>.imo);
+            request2.h("/json/lock/type", "lock", JsonValueWriters<JsonConstants>.String);
             if (!AttributeMatcher.IsNullOrEmpty(expiresAt)) {
                 string expiresAt2 = DateTimeValue2.G(expiresAt).jjN().jSI(("yyyy-MM-dd\'T\'HH:mm:ssZ"));
-                request2.h("/json/lock/expires_at", expiresAt2, JsonValueWriters<JsonConstants>.imo);
+                request2.h("/json/lock/expires_at", expiresAt2, JsonValueWriters<JsonConstants>.String);
             }
-            request2.h("/json/lock/is_download_prevented", AttributeMatcher.Dy(preventDownload).ToLower(), JsonValueWriters<JsonConstants>.imp);
+            request2.h("/json/lock/is_download_prevented", AttributeMatcher.Dy(preventDownload).ToLower(), JsonValueWriters<JsonConstants>.Boolean);
 
             LockFileAction.SendLockRequest(request2.ToString(), request, fileId);
         }

@@ -33,11 +33,11 @@ namespace SharePointConnector
 				if (this.cursor != null)
 				{
 					url += "/continue";
-                    json.h("/json/cursor", cursor, JsonValueWriters<JsonConstants>.imo);
+                    json.h("/json/cursor", cursor, JsonValueWriters<JsonConstants>.String);
 				} else
 				{
-                    json.h("/json/path", targetPath, JsonValueWriters<JsonConstants>.imo);
-                    json.h("/json/recursive", AttributeMatcher.Dy(includeSubFolders).ToLower(), JsonValueWriters<JsonConstants>.imp);
+                    json.h("/json/path", targetPath, JsonValueWriters<JsonConstants>.String);
+                    json.h("/json/recursive", AttributeMatcher.Dy(includeSubFolders).ToLower(), JsonValueWriters<JsonConstants>.Boolean);
 				}
 				m.SetUrl(url);
 				JsonStream stream = new JsonStream(session.GetContext());

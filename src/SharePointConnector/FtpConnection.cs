@@ -431,8 +431,8 @@ namespace SharePointConnector
 			{
 				JsonBodyBuilder json = new JsonBodyBuilder();
 				json.p(false);
-                json.h("/json/temporaryHold", "false", JsonValueWriters<JsonConstants>.imp);
-				json.h("/json/eventBasedHold", "false", JsonValueWriters<JsonConstants>.imp);//for now hardcoded values not specified
+                json.h("/json/temporaryHold", "false", JsonValueWriters<JsonConstants>.Boolean);
+				json.h("/json/eventBasedHold", "false", JsonValueWriters<JsonConstants>.Boolean);//for now hardcoded values not specified
                 IDataValueProvider itr = AttributeMatcher.fB(attributes);
                 while (itr.HasValue())
                 {
@@ -441,7 +441,7 @@ namespace SharePointConnector
                     {
                         string val = (string)attributes.G(key);
                         if (AttributeMatcher.IsNullOrEmpty(val)==false)
-							json.h("/json/" + key, val, JsonValueWriters<JsonConstants>.imo);
+							json.h("/json/" + key, val, JsonValueWriters<JsonConstants>.String);
                     }
                 }
 				httpPost.n(json.ToString());

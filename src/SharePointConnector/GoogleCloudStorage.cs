@@ -146,8 +146,8 @@ namespace SharePointConnector {
 			JsonBodyBuilder body = new JsonBodyBuilder();
 			// The body is metadata for the new object. Both holds are set false so the copy is
 			// written without them.
-			body.h("/json/temporaryHold", "false", JsonValueWriters<JsonConstants>.imp);
-			body.h("/json/eventBasedHold", "false", JsonValueWriters<JsonConstants>.imp);
+			body.h("/json/temporaryHold", "false", JsonValueWriters<JsonConstants>.Boolean);
+			body.h("/json/eventBasedHold", "false", JsonValueWriters<JsonConstants>.Boolean);
 			httpCall.n(body.ToString());
 			string rewriteToken = null;
 			bool done;

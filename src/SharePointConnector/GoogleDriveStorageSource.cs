@@ -113,9 +113,9 @@ namespace SharePointConnector {
 		private RequestDescriptor CreateFolder(string name, string parentId) {
 			HttpCall call = new HttpCall(CreateRequest(settings.GetConnection(), "/files?supportsAllDrives=true", settings.GetProperties()));
 			JsonBodyBuilder body = new JsonBodyBuilder();
-			body.h("json/name", name, JsonValueWriters<JsonConstants>.imo);
-			body.h("json/mimeType", "application/vnd.google-apps.folder", JsonValueWriters<JsonConstants>.imo);
-			body.h("json/parents[0]", parentId, JsonValueWriters<JsonConstants>.imo);
+			body.h("json/name", name, JsonValueWriters<JsonConstants>.String);
+			body.h("json/mimeType", "application/vnd.google-apps.folder", JsonValueWriters<JsonConstants>.String);
+			body.h("json/parents[0]", parentId, JsonValueWriters<JsonConstants>.String);
 			call.n(body.ToString());
 			string response = new HttpResponseReader().h(call);
 			JsonParser reader = new JsonParser();

@@ -45,7 +45,7 @@ namespace SharePointConnector
         /// </summary>
         public void Set(string path, string json)
         {
-            h(path, json, JsonValueWriters<JsonConstants>.g);
+            h(path, json, JsonValueWriters<JsonConstants>.Raw);
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace SharePointConnector
         /// </summary>
         public void y(string path, string value)
         {
-            h(path, value, JsonValueWriters<JsonConstants>.imo);
+            h(path, value, JsonValueWriters<JsonConstants>.String);
         }
 
         public void p(bool value)
@@ -103,11 +103,11 @@ namespace SharePointConnector
 
         private static void WriteValue(StringBuilder json, Node node)
         {
-            if (node.Kind == JsonValueWriters<JsonConstants>.imn || node.Value == null)
+            if (node.Kind == JsonValueWriters<JsonConstants>.Null || node.Value == null)
             {
                 json.Append("null");
             }
-            else if (node.Kind == JsonValueWriters<JsonConstants>.imo)
+            else if (node.Kind == JsonValueWriters<JsonConstants>.String)
             {
                 json.Append(Quote(node.Value));
             }

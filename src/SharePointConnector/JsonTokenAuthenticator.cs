@@ -60,10 +60,10 @@ namespace SharePointConnector
 			{
 				var body = new JsonBodyBuilder();
 				body.p(false);
-				body.h("/json/username_or_email", this.user, JsonValueWriters<JsonConstants>.imo);
-				body.h("/json/password", this.password, JsonValueWriters<JsonConstants>.imo);
-				body.h("/json/app_id", this.appId, JsonValueWriters<JsonConstants>.imo);
-				body.h("/json/subdomain", this.subdomain, JsonValueWriters<JsonConstants>.imo);
+				body.h("/json/username_or_email", this.user, JsonValueWriters<JsonConstants>.String);
+				body.h("/json/password", this.password, JsonValueWriters<JsonConstants>.String);
+				body.h("/json/app_id", this.appId, JsonValueWriters<JsonConstants>.String);
+				body.h("/json/subdomain", this.subdomain, JsonValueWriters<JsonConstants>.String);
 				call.n(body.ToString());
 				var text = new HttpResponseReader().h(call);
 				var reader = new JsonParser();

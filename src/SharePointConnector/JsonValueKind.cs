@@ -5,6 +5,6 @@ namespace SharePointConnector
     /// </summary>
     internal class JsonValueKind
     {
-        public const int String = JsonValueWriters<JsonConstants>.imo;
+        public const int String = JsonValueWriters<JsonConstants>.String;
     }
 }

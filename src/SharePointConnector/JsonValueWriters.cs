@@ -1,17 +1,15 @@
 namespace SharePointConnector
 {
     /// <summary>
-    /// How a value is written into a JSON body: quoted as a string (imo, String), as a number (R),
-    /// as a boolean literal (imp), as null (imn) or as JSON text taken as it is (g, Raw).
+    /// How a value is written into a JSON body: quoted as a string (String), as a number (R),
+    /// as a boolean literal (Boolean), as null (Null) or as JSON text taken as it is (Raw).
     /// </summary>
     internal class JsonValueWriters<T>
     {
-        public const int imn = 0;
-        public const int imo = 1;
-        public const int String = imo;
+        public const int Null = 0;
+        public const int String = 1;
         public const int R = 2;
-        public const int imp = 3;
-        public const int g = 4;
-        public const int Raw = g;
+        public const int Boolean = 3;
+        public const int Raw = 4;
     }
 }

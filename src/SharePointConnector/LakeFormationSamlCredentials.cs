@@ -39,9 +39,9 @@ namespace SharePointConnector
 
 			JsonBodyBuilder jsonBody = new JsonBodyBuilder();
 			jsonBody.p(true);
-			jsonBody.h("/json/RoleArn", aRoleArn, JsonValueWriters<JsonConstants>.imo);
-			jsonBody.h("/json/PrincipalArn", aPrincipleArn, JsonValueWriters<JsonConstants>.imo);
-			jsonBody.h("/json/SAMLAssertion", anAssertion, JsonValueWriters<JsonConstants>.imo);
+			jsonBody.h("/json/RoleArn", aRoleArn, JsonValueWriters<JsonConstants>.String);
+			jsonBody.h("/json/PrincipalArn", aPrincipleArn, JsonValueWriters<JsonConstants>.String);
+			jsonBody.h("/json/SAMLAssertion", anAssertion, JsonValueWriters<JsonConstants>.String);
 
 			HttpCall request = new HttpCall(connectionSettings);
 			try

@@ -143,13 +143,13 @@ namespace SharePointConnector
 		{
 			var body = new JsonBodyBuilder();
 			body.p(false);
-			body.h("/json/username", this.user, JsonValueWriters<JsonConstants>.imo);
-			body.h("/json/password", this.password, JsonValueWriters<JsonConstants>.imo);
-			body.h("/json/options/multiOptionalFactorEnroll", "true", JsonValueWriters<JsonConstants>.imp);
-			body.h("/json/options/warnBeforePasswordExpired", "true", JsonValueWriters<JsonConstants>.imp);
+			body.h("/json/username", this.user, JsonValueWriters<JsonConstants>.String);
+			body.h("/json/password", this.password, JsonValueWriters<JsonConstants>.String);
+			body.h("/json/options/multiOptionalFactorEnroll", "true", JsonValueWriters<JsonConstants>.Boolean);
+			body.h("/json/options/warnBeforePasswordExpired", "true", JsonValueWriters<JsonConstants>.Boolean);
 			if (this.rememberDevice)
 			{
-				body.h("/json/context/deviceToken", this.GetDeviceToken(), JsonValueWriters<JsonConstants>.imo);
+				body.h("/json/context/deviceToken", this.GetDeviceToken(), JsonValueWriters<JsonConstants>.String);
 			}
 
 			return body.ToString();
@@ -292,8 +292,8 @@ namespace SharePointConnector
 		{
 			var body = new JsonBodyBuilder();
 			body.p(false);
-			body.h("/json/stateToken", state.stateToken, JsonValueWriters<JsonConstants>.imo);
-			body.h("/json/passCode", code, JsonValueWriters<JsonConstants>.imo);
+			body.h("/json/stateToken", state.stateToken, JsonValueWriters<JsonConstants>.String);
+			body.h("/json/passCode", code, JsonValueWriters<JsonConstants>.String);
 			return body.ToString();
 		}
 

@@ -102,8 +102,8 @@ namespace SharePointConnector
 			
 			JsonBodyBuilder body = new JsonBodyBuilder();
 			
-			body.h("/json/parentReference/path", (AttributeMatcher.IsNullOrEmpty(target.GetUri())) ? "/" : target.GetUri(), JsonValueWriters<JsonConstants>.imo);
-			body.h("/json/name", source.GetFileName(), JsonValueWriters<JsonConstants>.imo);
+			body.h("/json/parentReference/path", (AttributeMatcher.IsNullOrEmpty(target.GetUri())) ? "/" : target.GetUri(), JsonValueWriters<JsonConstants>.String);
+			body.h("/json/name", source.GetFileName(), JsonValueWriters<JsonConstants>.String);
 			
 			call = new HttpCall(request);
 			call.n(body.ToString());
@@ -119,8 +119,8 @@ namespace SharePointConnector
 			
 			JsonBodyBuilder body = new JsonBodyBuilder();
 			
-			body.h("/json/parentReference/path", (AttributeMatcher.IsNullOrEmpty(target.GetUri())) ? "/" : target.GetUri(), JsonValueWriters<JsonConstants>.imo);
-			body.h("/json/name", source.GetFileName(), JsonValueWriters<JsonConstants>.imo);
+			body.h("/json/parentReference/path", (AttributeMatcher.IsNullOrEmpty(target.GetUri())) ? "/" : target.GetUri(), JsonValueWriters<JsonConstants>.String);
+			body.h("/json/name", source.GetFileName(), JsonValueWriters<JsonConstants>.String);
 			
 			call = new HttpCall(request);
 			call.n(body.ToString());
