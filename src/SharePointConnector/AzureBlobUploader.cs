@@ -88,7 +88,7 @@ namespace SharePointConnector
             }
             finally
             {
-                asyncMgr.G();
+                asyncMgr.WaitForAll();
             }
         }
     }

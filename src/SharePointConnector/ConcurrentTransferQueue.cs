@@ -46,7 +46,7 @@ namespace SharePointConnector
         /// <summary>
         /// Waits until every job added has run, then stops the threads.
         /// </summary>
-        public void G()
+        public void WaitForAll()
         {
             lock (pending)
             {

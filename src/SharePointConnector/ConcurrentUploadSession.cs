@@ -102,7 +102,7 @@ namespace SharePointConnector
             } finally
             {
                 // Shuts the queue down on success and on failure alike.
-                queue.G();
+                queue.WaitForAll();
 
             }
         }

@@ -90,7 +90,7 @@ namespace SharePointConnector
                 }
             } finally
             {
-                mgr.G();
+                mgr.WaitForAll();
             }
         }
     }

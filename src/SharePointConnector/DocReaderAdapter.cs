@@ -173,7 +173,7 @@ namespace SharePointConnector
         }
         else if (position == Found)
         {
-          value = session.K();
+          value = session.GetRange();
         }
 
         if (value == null)

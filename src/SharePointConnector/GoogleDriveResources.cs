@@ -344,7 +344,7 @@ namespace SharePointConnector {
 					}
 				} finally {
 					// The queue is released whether the queries succeed or throw.
-					queue.G();
+					queue.WaitForAll();
 				}
 				return results;
 			}

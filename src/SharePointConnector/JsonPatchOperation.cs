@@ -46,7 +46,7 @@ namespace SharePointConnector
         public void p(string value) { this.value = value; }
         public int b() { return kind; }
         public void a(int kind) { this.kind = kind; }
-        public MessageList K() { return children; }
+        public MessageList GetChildren() { return children; }
         public JsonPatchOperation D(int index) { return (JsonPatchOperation)children.o(index); }
         public void i(JsonPatchOperation child) { children.Add(child); }
         public void e() { children = new MessageList(); }

@@ -512,7 +512,7 @@ namespace SharePointConnector
             }
             finally
             {
-                queue.G();
+                queue.WaitForAll();
             }
         }
         private static object SyncRoot = new object();

@@ -285,7 +285,7 @@ internal class ODataResponseParser {
 				owner.currentName = name;
 				int state = owner.ResolveNextState(owner.stateStack.a() == 0 ? 0 : (int) owner.stateStack.v(), owner.currentName);
 				owner.OnStateChanged(state, owner.currentName);
-				owner.stateStack.G(state);
+				owner.stateStack.Push(state);
 			} catch (ConnectorException parseError) {
 				if (AttributeMatcher.IsNullOrEmpty(owner.errorMessage)) {
 					owner.errorMessage = AttributeMatcher.DX("The XML could not be parsed: {0}", AttributeMatcher.GetMessage(parseError));

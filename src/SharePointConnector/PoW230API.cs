@@ -1204,7 +1204,7 @@ namespace SharePointConnector
                             else if (kind == JsonPatchOperation.imi && position > 0)
                             {
                                 JsonPatchOperation item = new JsonPatchOperation("", text);
-                                if (this.current.K().o() > 0 && this.current.D(0).h().Equals("Row"))
+                                if (this.current.GetChildren().o() > 0 && this.current.D(0).h().Equals("Row"))
                                 {
                                     JsonPatchOperation rowNode = new JsonPatchOperation("Row", "", JsonPatchOperation.imi);
                                     rowNode.i(item);
@@ -1228,7 +1228,7 @@ namespace SharePointConnector
                             bool found = false;
                             int matchCount = - 1;
                             int matchIndex = - 1;
-                            for (int child = 0; matchCount < position && child < this.current.K().o(); child++)
+                            for (int child = 0; matchCount < position && child < this.current.GetChildren().o(); child++)
                             {
                                 if (this.current.D(child).h().Equals(name))
                                 {
@@ -1242,7 +1242,7 @@ namespace SharePointConnector
                                         // sibling nodes.
                                         if (kind == JsonPatchOperation.imi && !name.Equals("Row") || this.ExpandRows && this.current.D(child).b() == JsonPatchOperation.imi)
                                         {
-                                            matchCount = this.current.D(child).K().o() - 1;
+                                            matchCount = this.current.D(child).GetChildren().o() - 1;
                                             continue;
                                         }
                                     }
@@ -1273,12 +1273,12 @@ namespace SharePointConnector
                                         this.current = this.current.D(matchIndex);
                                     }
                                 }
-                                else if (matchIndex >= 0 && matchIndex < this.current.K().o())
+                                else if (matchIndex >= 0 && matchIndex < this.current.GetChildren().o())
                                 {
                                     JsonPatchOperation existing = this.current.D(matchIndex);
                                     if (isLast)
                                     {
-                                        if (existing.K().o() == 0 && existing.b() != JsonPatchOperation.imi)
+                                        if (existing.GetChildren().o() == 0 && existing.b() != JsonPatchOperation.imi)
                                         {
                                             JsonPatchOperation moved = new JsonPatchOperation("", existing.L(), existing.b());
                                             existing.p("");
@@ -1306,7 +1306,7 @@ namespace SharePointConnector
                                         // Existing children are moved under a first "Row" wrapper
                                         // and a second empty "Row" is added as the new current
                                         // node, so both repeats sit side by side as rows.
-                                        JsonPatchOperation wrapped = new JsonPatchOperation("Row", JsonPatchOperation.y, new MessageList(existing.K()));
+                                        JsonPatchOperation wrapped = new JsonPatchOperation("Row", JsonPatchOperation.y, new MessageList(existing.GetChildren()));
                                         existing.e();
                                         existing.a(JsonPatchOperation.imi);
                                         existing.i(wrapped);
@@ -1314,7 +1314,7 @@ namespace SharePointConnector
                                         existing.i(wrapped);
                                         this.current = wrapped;
                                     }
-                                    else if (position == existing.K().o())
+                                    else if (position == existing.GetChildren().o())
                                     {
                                         JsonPatchOperation nextRow = new JsonPatchOperation("Row", "", JsonPatchOperation.imi);
                                         existing.i(nextRow);
@@ -1322,7 +1322,7 @@ namespace SharePointConnector
                                     }
                                     else
                                     {
-                                        this.current = existing.D(existing.K().o() - 1);
+                                        this.current = existing.D(existing.GetChildren().o() - 1);
                                     }
                                 }
                                 else
@@ -1355,7 +1355,7 @@ namespace SharePointConnector
                                     // Before adding a "Row" child, every non-Row sibling is
                                     // renamed to "Row" and its old content moved into a copy
                                     // beneath it, so all children of the parent are rows.
-                                    for (int sibling = 0; sibling < this.current.K().o(); sibling++)
+                                    for (int sibling = 0; sibling < this.current.GetChildren().o(); sibling++)
                                     {
                                         if (!this.current.D(sibling).h().Equals("Row"))
                                         {
@@ -1421,7 +1421,7 @@ namespace SharePointConnector
                                 else if (isLast && kind == JsonPatchOperation.imi)
                                 {
                                     created = this.current.D(matchIndex);
-                                    if (created.K().o() > 0 && created.D(0).h().Equals("Row"))
+                                    if (created.GetChildren().o() > 0 && created.D(0).h().Equals("Row"))
                                     {
                                         created = new JsonPatchOperation("Row", "", JsonPatchOperation.imi);
                                         created.i(new JsonPatchOperation("", text));
@@ -1432,7 +1432,7 @@ namespace SharePointConnector
                                     }
                                     this.current.D(matchIndex).i(created);
                                 }
-                                else if (isLast && existing.K().o() == 0 && existing.b() != JsonPatchOperation.imi)
+                                else if (isLast && existing.GetChildren().o() == 0 && existing.b() != JsonPatchOperation.imi)
                                 {
                                     JsonPatchOperation moved = new JsonPatchOperation("", existing.L(), existing.b());
                                     existing.p("");

@@ -76,7 +76,7 @@ namespace SharePointConnector {
     public int f() { return position >= 0 && position < cells.Count ? cells[position][1] : -1; }
 
     public string y() { return book.GetRange(); }
-    public string K() { return book.GetRange(); }
+    public string GetRange() { return book.GetRange(); }
     /// <summary>The type of the current cell ("date", "n", "b", "e" or "s").</summary>
     public string D() { return TypeName(book.GetCount()); }
     /// <summary>The type the format of a column gives its cells.</summary>

@@ -4,13 +4,13 @@ using System.Collections.Generic;
 namespace SharePointConnector
 {
 	/// <summary>
-	/// Stack of parser states, one per open XML element: G pushes, v peeks, J pops, a counts.
+	/// Stack of parser states, one per open XML element: Push pushes, v peeks, J pops, a counts.
 	/// </summary>
 	internal class XmlStateReader
 	{
 		private readonly List<int> states = new List<int>();
 
-		public void G(int state)
+		public void Push(int state)
 		{
 			states.Add(state);
 		}
