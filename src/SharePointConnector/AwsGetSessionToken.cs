@@ -11,7 +11,7 @@ namespace SharePointConnector
             return "";
         }
         public void Execute(ConnectionContext a) {
-            HttpRequest request = new HttpRequest(a.GetInput(), DataTypeConverter.oL(a));
+            HttpRequest request = new HttpRequest(a.GetInput(), DataTypeConverter.GetLogger(a));
             HttpCall call = new HttpCall(request);
             JsonNodeBuilder settings = a.CreateInput();
             AttributeMatcher.JT(settings, AmazonErrorPaths.ErrorMessageXPaths, AmazonErrorPaths.ErrorCodeXPaths);

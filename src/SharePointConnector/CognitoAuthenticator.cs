@@ -67,7 +67,7 @@ namespace SharePointConnector
 				//Compute concatenated data
 				byte[] concatenatedData = AttributeMatcher.DW(settings.jlu("user") + settings.jlu("AwsUserPoolClientAppId"), "utf-8");
 
-				settings.cB("SecretHashBase64Encoded", AttributeMatcher.yI(DataTypeConverter.f("HmacSHA256", AttributeMatcher.DW(userPoolClientAppSecret, "utf-8"), concatenatedData)));
+				settings.cB("SecretHashBase64Encoded", AttributeMatcher.yI(DataTypeConverter.ComputeHmac("HmacSHA256", AttributeMatcher.DW(userPoolClientAppSecret, "utf-8"), concatenatedData)));
 			}
 		}
 
@@ -227,7 +227,7 @@ namespace SharePointConnector
 			//Compute SRP_A
 			//The a value is suppose to be <= N (Large prime number) - https://tools.ietf.org/html/rfc2945
 			//There's a very very small chance that this will break. We will check for it nonetheless
-			LargeInteger a = new LargeInteger(1, DataTypeConverter.um(numBits)).Mod(LargePrime);
+			LargeInteger a = new LargeInteger(1, DataTypeConverter.RandomBytes(numBits)).Mod(LargePrime);
 			LargeInteger A = Generator.ModPow(a, LargePrime);
 			if (A.Mod(LargePrime).Equals(LargeInteger.Zero))
 			{
@@ -257,7 +257,7 @@ namespace SharePointConnector
 					AttributeMatcher.DW(timestamp, "utf-8")
 				};
 
-			byte[] signature = DataTypeConverter.f("HmacSHA256", key, AttributeMatcher.ge(concatenateByteArray));
+			byte[] signature = DataTypeConverter.ComputeHmac("HmacSHA256", key, AttributeMatcher.ge(concatenateByteArray));
 
 			//Build out our request in JSON format
 			JsonBodyBuilder jsonBody = new JsonBodyBuilder();
@@ -404,7 +404,7 @@ namespace SharePointConnector
 		{
 			//Assumes a 128 bit key
 			int hkdfLength = 16;
-			byte[] prk = DataTypeConverter.f("HmacSHA256", aKey, anInfo);
+			byte[] prk = DataTypeConverter.ComputeHmac("HmacSHA256", aKey, anInfo);
 			byte[] hkdf = new byte[hkdfLength];
 			byte[] previous = new byte[0];
 			for (int i = 0, countByte = 1; i < hkdfLength; countByte++)
@@ -419,7 +419,7 @@ namespace SharePointConnector
 					new byte[]{(byte)countByte}
 				};
 
-				previous = DataTypeConverter.f("HmacSHA256", prk, AttributeMatcher.ge(concatenateByteArray));
+				previous = DataTypeConverter.ComputeHmac("HmacSHA256", prk, AttributeMatcher.ge(concatenateByteArray));
 
 				for (int j = 0; j < previous.Length && i < hkdfLength; i++, j++)
 				{

@@ -33,7 +33,7 @@ namespace SharePointConnector {
 			// The shared_link object is created first so that an empty input still sends a
 			// shared_link node.
 			body.AddPath("/json", "shared_link", JsonPatchOperation.y);
-			HttpRequest request = new HttpRequest(input, DataTypeConverter.oL(context));
+			HttpRequest request = new HttpRequest(input, DataTypeConverter.GetLogger(context));
 			request.s("Bearer " + input.jlu("accesstoken"));
 			string itemId = context.GetOutput().jlu("ItemId");
 			string asUserId = context.GetInput("AsUserId");

@@ -8,10 +8,10 @@ namespace SharePointConnector {
   /// </summary>
   internal static class DataTypeConverter {
     /// <summary>The logger of a context: its "logger" object when that is an ILogger, otherwise null (no logging).</summary>
-    public static ILogger oL(ConnectionContext context) { return context == null ? null : context.GetObject("logger") as ILogger; }
+    public static ILogger GetLogger(ConnectionContext context) { return context == null ? null : context.GetObject("logger") as ILogger; }
 
     /// <summary>True when the context runs an offline test (input "offlinetest" true): fixed timestamps and ids.</summary>
-    public static bool uw(ConnectionContext context) { return context != null && AttributeMatcher.ToBoolean(context.GetInput("offlinetest"), false); }
+    public static bool IsOfflineTest(ConnectionContext context) { return context != null && AttributeMatcher.ToBoolean(context.GetInput("offlinetest"), false); }
 
     /// <summary>The behaviour flags as the statement takes them.</summary>
     public static int b(CommandBehavior behavior) { return (int)behavior; }
@@ -107,13 +107,13 @@ namespace SharePointConnector {
       return new HttpRequest(settings, conn.GetLogger());
     }
     /// <summary>bits / 8 cryptographically random bytes.</summary>
-    public static byte[] um(int bits) {
+    public static byte[] RandomBytes(int bits) {
       byte[] bytes = new byte[bits / 8];
       using (System.Security.Cryptography.RandomNumberGenerator random = System.Security.Cryptography.RandomNumberGenerator.Create()) random.GetBytes(bytes);
       return bytes;
     }
     /// <summary>True when the context's session passes queries through as written (QueryPassthrough): rows are not transformed.</summary>
-    public static bool ub(ConnectionContext context) {
+    public static bool IsQueryPassthrough(ConnectionContext context) {
       ConnectionContext2 conn = context.GetObject("connection") as ConnectionContext2;
       return conn != null && conn.HJ();
     }
@@ -156,14 +156,14 @@ namespace SharePointConnector {
     public static void J(JsonNodeBuilder settings, IDataConnection conn) {
       foreach (string name in conn.ListConnectionPropertyNames()) settings.SetAttribute(name, conn.GetConnectionProperty(name));
     }
-    /// <summary>The logger of a context (as oL).</summary>
-    public static ILogger Create(ConnectionContext context) { return oL(context); }
+    /// <summary>The logger of a context (as GetLogger).</summary>
+    public static ILogger Create(ConnectionContext context) { return GetLogger(context); }
     /// <summary>The hash of data with an algorithm named as .NET names it ("SHA256", "MD5", ...).</summary>
     public static byte[] db(string algorithm, byte[] data) {
       using (System.Security.Cryptography.HashAlgorithm h = System.Security.Cryptography.HashAlgorithm.Create(algorithm)) return h.ComputeHash(data);
     }
     /// <summary>The HMAC of data with a key ("HmacSHA256", "HmacSHA1", ...).</summary>
-    public static byte[] f(string algorithm, byte[] key, byte[] data) {
+    public static byte[] ComputeHmac(string algorithm, byte[] key, byte[] data) {
       using (System.Security.Cryptography.KeyedHashAlgorithm h = System.Security.Cryptography.KeyedHashAlgorithm.Create(algorithm.Replace("Hmac", "HMAC"))) {
         h.Key = key;
         return h.ComputeHash(data);

@@ -127,7 +127,7 @@ namespace SharePointConnector {
             AttributeMatcher.JT(record, ResponseErrorPaths, ResponseStatusPaths);
             ErrorHandler resp = new ErrorHandler(request);
             resp.ga(this);
-            HttpRequest client = new HttpRequest(record, DataTypeConverter.oL(request));
+            HttpRequest client = new HttpRequest(record, DataTypeConverter.GetLogger(request));
             client.s(("Bearer " + record.jlu("accesstoken")));
             client.f("*/*");
             client.AddHeader("Expect", "100-Continue");
@@ -221,7 +221,7 @@ namespace SharePointConnector {
             AttributeMatcher.JT(record, ResponseErrorPaths, ResponseStatusPaths);
             ErrorHandler resp = new ErrorHandler(request);
             resp.ga(this);
-            HttpRequest client = new HttpRequest(record, DataTypeConverter.oL(request));
+            HttpRequest client = new HttpRequest(record, DataTypeConverter.GetLogger(request));
             client.s(("Bearer " + record.jlu("accesstoken")));
             client.f("*/*");
             client.AddHeader("Expect", "100-Continue");
@@ -364,7 +364,7 @@ namespace SharePointConnector {
                 record,
                 false);
             AttributeMatcher.JT(record, ResponseMessagePaths, ResponseStatusPaths);
-            HttpRequest client = new HttpRequest(record, DataTypeConverter.oL(request));
+            HttpRequest client = new HttpRequest(record, DataTypeConverter.GetLogger(request));
             client.s(("Bearer " + record.jlu("accesstoken")));
             client.f("*/*");
             client.AddHeader("Expect", "100-Continue");
@@ -622,7 +622,7 @@ namespace SharePointConnector {
             this.responseHandler.v(true);
             this.responseHandler.y(ErrorHandler.ijg);
 
-            HttpRequest client = new HttpRequest(request.GetInput(), DataTypeConverter.oL(request));
+            HttpRequest client = new HttpRequest(request.GetInput(), DataTypeConverter.GetLogger(request));
             client.f(SearchAction.JsonContentType);
             client.s(("Bearer " + request.GetInput("accesstoken")));
             string asUserId = request.GetInput("AsUserId");
@@ -904,7 +904,7 @@ namespace SharePointConnector {
             // Removes the item from the trash
             string permRemovalUrl = AttributeMatcher.EqualsIgnoreCase(type, "file") ? "https://api.box.com/2.0/files/{0}/trash" : (AttributeMatcher.EqualsIgnoreCase(type, "folder") ? "https://api.box.com/2.0/folders/{0}/trash" : "https://api.box.com/2.0/web_links/{0}/trash");
 
-            HttpRequest client = new HttpRequest(request.GetInput(), DataTypeConverter.oL(request));
+            HttpRequest client = new HttpRequest(request.GetInput(), DataTypeConverter.GetLogger(request));
             client.s(("Bearer " + request.GetInput("accesstoken")));
             string asUserId = request.GetInput("AsUserId");
             if (!AttributeMatcher.IsNullOrEmpty(asUserId)) {

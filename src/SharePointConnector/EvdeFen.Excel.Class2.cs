@@ -196,7 +196,7 @@ namespace SharePointConnector {
         public static void SendLockRequest(string reqJson, ConnectionContext request, string fileId) {
             string thisFileUrl = "https://api.box.com/2.0/files/" + fileId;
 
-            HttpRequest client = new HttpRequest(request.GetInput(), DataTypeConverter.oL(request));
+            HttpRequest client = new HttpRequest(request.GetInput(), DataTypeConverter.GetLogger(request));
             client.f("application/json");
             client.s(("Bearer " + request.GetInput("accesstoken")));
             string asUserId = request.GetInput("AsUserId");

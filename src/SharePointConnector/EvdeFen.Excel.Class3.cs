@@ -16,7 +16,7 @@ namespace SharePointConnector {
                             + (clientId
                             + ("&client_secret=" + clientSecret))));
 
-            HttpRequest httpRequest = new HttpRequest(request.GetInput(), DataTypeConverter.oL(request));
+            HttpRequest httpRequest = new HttpRequest(request.GetInput(), DataTypeConverter.GetLogger(request));
             httpRequest.GetSensitiveInputs().Add("client_id");
             httpRequest.GetSensitiveInputs().Add("client_secret");
             httpRequest.GetSensitiveInputs().Add("refresh_token");
@@ -96,7 +96,7 @@ namespace SharePointConnector {
         }
 
         public void Send() {
-            HttpRequest client = new HttpRequest(record, DataTypeConverter.oL(context));
+            HttpRequest client = new HttpRequest(record, DataTypeConverter.GetLogger(context));
             client.s(("Bearer " + record.jlu("accesstoken")));
             client.f("*/*");
             client.AddHeader("Expect", "100-Continue");

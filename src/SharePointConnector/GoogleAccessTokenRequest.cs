@@ -103,7 +103,7 @@ namespace SharePointConnector
 				// returns without touching the OAuth driver.
 				if (AttributeMatcher.EqualsIgnoreCase(authScheme, "GCPInstanceAccount"))
 				{
-					HttpRequest driver = new HttpRequest(context.GetInput(), DataTypeConverter.oL(context));
+					HttpRequest driver = new HttpRequest(context.GetInput(), DataTypeConverter.GetLogger(context));
 					driver.SetUrl("http://metadata.google.internal/computeMetadata/v1/instance/service-accounts/default/token");
 					driver.SetContentType("application/json");
 					driver.f("application/json");

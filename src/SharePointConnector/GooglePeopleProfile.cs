@@ -20,7 +20,7 @@ namespace SharePointConnector
 		public void Execute(ConnectionContext context)
 		{
 			// Create an HTTP request with the connection settings
-			HttpRequest domTreeDriver = new HttpRequest(context.GetInput(), DataTypeConverter.oL(context));
+			HttpRequest domTreeDriver = new HttpRequest(context.GetInput(), DataTypeConverter.GetLogger(context));
 
 			// Set the authorization and the content type
 			domTreeDriver.s("Bearer " + context.GetInput("token"));

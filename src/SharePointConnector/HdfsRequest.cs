@@ -78,7 +78,7 @@ namespace SharePointConnector
 			}
 			// A new RequestSettings object is created only when none exists yet, so values set
 			// earlier, such as the redirect limit, are kept.
-			settings.D(base.context.GetInput(), DataTypeConverter.oL(base.context));
+			settings.D(base.context.GetInput(), DataTypeConverter.GetLogger(base.context));
 
 			settings.SetUrl(url);
 

@@ -30,7 +30,7 @@ namespace SharePointConnector
             requestParams.SetPath(wSo.GetUri());
             requestParams.AddParams(new string[0], new string[0]);
 
-            HttpRequest request = new HttpRequest(props.GetProperties(), DataTypeConverter.oL(props.GetContext()));
+            HttpRequest request = new HttpRequest(props.GetProperties(), DataTypeConverter.GetLogger(props.GetContext()));
             request.SetUrl(requestParams.BuildUrl());
             request.SetContentType(null);
             request.SetTimeoutMillis(10000000);

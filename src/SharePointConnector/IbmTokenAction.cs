@@ -7,7 +7,7 @@ namespace SharePointConnector
   {
     public void Execute(ConnectionContext context)
     {
-        HttpRequest request = new HttpRequest(context.GetInput(), DataTypeConverter.oL(context));
+        HttpRequest request = new HttpRequest(context.GetInput(), DataTypeConverter.GetLogger(context));
         request.SetUrl("https://iam.bluemix.net/identity/token");
         request.s("Basic " + AttributeMatcher.yR(""));
         request.SetContentType("application/x-www-form-urlencoded");

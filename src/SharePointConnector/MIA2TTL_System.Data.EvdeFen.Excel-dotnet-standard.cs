@@ -173,7 +173,7 @@ namespace SharePointConnector
             settings = config;
             connection = config.GetConnection();
             responseHandler = handler;
-            skipDelay = DataTypeConverter.uw(config.GetContext());
+            skipDelay = DataTypeConverter.IsOfflineTest(config.GetContext());
         }
 
         private void ResetRetryState()

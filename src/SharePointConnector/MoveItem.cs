@@ -34,7 +34,7 @@ namespace SharePointConnector {
 				throw SearchErrorFactory.CreateError("500", "Column {0} is required", new object[]{"ItemId"});
 			}
 			string url = "https://api.box.com/2.0/" + itemType.ToLower() + "/" + itemId;
-			HttpRequest request = new HttpRequest(input, DataTypeConverter.oL(context));
+			HttpRequest request = new HttpRequest(input, DataTypeConverter.GetLogger(context));
 			request.s("Bearer " + input.jlu("accesstoken"));
 			request.SetUrl(url);
 			request.f("*/*");

@@ -78,7 +78,7 @@ namespace SharePointConnector {
       protected internal static string RetrieveRealm(ConnectionContext command, string siteUrl) {
          JsonNodeBuilder commonInfo = command.CreateInput();
          AttributeMatcher.CopyAttributes(command.GetInput(), commonInfo, false);
-         HttpRequest http = new HttpRequest(commonInfo, DataTypeConverter.oL(command));
+         HttpRequest http = new HttpRequest(commonInfo, DataTypeConverter.GetLogger(command));
          HttpCall headReq = new HttpCall(http);
          try {
             http.s("Bearer");

@@ -81,7 +81,7 @@ namespace SharePointConnector {
 			copyToOutput = AttributeMatcher.ToBoolean(context.GetInput("copyitemtooutputitem"), false);
 		}
 		private bool IsAllowed(QueryKind kind) {
-			return !kind.Equals((object)QueryKind.Select) || !DataTypeConverter.ub(context);
+			return !kind.Equals((object)QueryKind.Select) || !DataTypeConverter.IsQueryPassthrough(context);
 		}
 		/// <summary>
 		/// Determines the type of query that is being executed.

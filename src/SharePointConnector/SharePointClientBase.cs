@@ -119,7 +119,7 @@ internal class SharePointClientBase : FileSource, IClientListener {
 	}
 
 	private HttpRequest CreateRequest(ConnectionContext requestContext, String url) {
-		HttpRequest request = new HttpRequest(requestContext.GetInput(), DataTypeConverter.oL(requestContext));
+		HttpRequest request = new HttpRequest(requestContext.GetInput(), DataTypeConverter.GetLogger(requestContext));
         request.AddOption("SSLIncludeCertChain=True");
 		String authScheme = !AttributeMatcher.IsNullOrEmpty(requestContext.GetInput("")) ? requestContext.GetInput("").ToLower() : "none";
 		if (authScheme.Equals("negotiate")) {

@@ -98,7 +98,7 @@ public virtual void SetRequestBody(string url) {
 if (settings == null) {
 settings = new RequestSettings();
 }
-settings.Configure(context.GetInput(), DataTypeConverter.oL(context));
+settings.Configure(context.GetInput(), DataTypeConverter.GetLogger(context));
 settings.SetUrl(url);
 settings.SetActive(true);
 ApplyContentType();

@@ -130,7 +130,7 @@ namespace SharePointConnector {
             throw new ParseException("SharePoint Exception", "The RelyingParty must be specified to use SharePoint premise ADFS Authentication.");
          }
          return FederatedAuthenticator.FetchSecurityTokens(user, password, siteURL, commonInfo, loginUrl, 
-                  relyingParty, DataTypeConverter.oL(command));
+                  relyingParty, DataTypeConverter.GetLogger(command));
       }
       
       private void WriteCookie(ConnectionContext command, string cookie, string expires) {

@@ -464,7 +464,7 @@ namespace SharePointConnector {
 		}
 
 		private void GetTimestamps(TextBuilder k,TextBuilder m) {
-			if (DataTypeConverter.uw(context)) {
+			if (DataTypeConverter.IsOfflineTest(context)) {
 				k.Set("");
 				m.Set("");
 			}
@@ -478,7 +478,7 @@ namespace SharePointConnector {
 		}
 
 		private string NewMessageId() {
-			if (DataTypeConverter.uw(context)) {
+			if (DataTypeConverter.IsOfflineTest(context)) {
 				return "XXXXXXXX-XXXX-XXXX-XXXX-XXXXXXXXXXXX";
 			}
 			else {

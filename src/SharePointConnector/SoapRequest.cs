@@ -428,7 +428,7 @@ namespace SharePointConnector
 		public HttpRequest CreateRequest()
 		{
 			HttpRequest soap = new HttpRequest();
-			soap.D(context.GetInput(), DataTypeConverter.oL(this.context));
+			soap.D(context.GetInput(), DataTypeConverter.GetLogger(this.context));
 			soap.SetContentType(GetContentType());
 			soap.AddErrorPaths(GetFaultCodeAndMessagePath());
 			return soap;

@@ -68,7 +68,7 @@ namespace SharePointConnector {
 			if (modifiedAt != null) {
 				attributes.AddPath("/json/content_modified_at", modifiedAt.T((string)null, true), JsonPatchOperation.A);
 			}
-			request = new HttpRequest(input, DataTypeConverter.oL(context));
+			request = new HttpRequest(input, DataTypeConverter.GetLogger(context));
 			request.SetUrl(url);
 			request.s("Bearer " + input.jlu("accesstoken"));
 			request.f("*/*");
