@@ -36,7 +36,7 @@ namespace SharePointConnector
 				PropertyDictionary customerProperties = requestHelper.GetHeaders();
 				if (customerProperties != null && customerProperties.ContainsKey("x-ms-continuation"))
 				{
-					continuation = (string)customerProperties.G("x-ms-continuation");
+					continuation = (string)customerProperties.Get("x-ms-continuation");
 				}
 
 				JsonStream json = new JsonStream(connection.GetContext());

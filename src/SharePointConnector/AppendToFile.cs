@@ -169,7 +169,7 @@ namespace SharePointConnector
 			// if a 307 has been returned, get the location header so that we can send a new request to append data.
 			if (toContinue)
 			{
-				string location = (string)headers.G("location");
+				string location = (string)headers.Get("location");
 				request = new HdfsRequest(context);
 				request.ApplySettings("", location);
 

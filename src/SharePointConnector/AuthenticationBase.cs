@@ -118,13 +118,13 @@ namespace SharePointConnector
 			try
 			{
 				PropertyDictionary prop = DataTypeConverter.r(Connection.GetConnectionProperty("SSOProperties"));
-				IDataValueProvider e = prop.K();
+				IDataValueProvider e = prop.GetKeys();
 				// Each SSOProperties entry is copied into Parameters as it stands. A parse failure
 				// is swallowed, leaving the properties copied so far.
 				while (e.HasValue())
 				{
 					string key = (string)e.GetValue();
-					string value = (string)prop.G(key);
+					string value = (string)prop.Get(key);
 					Parameters.cB(key, value);
 				}
 			}

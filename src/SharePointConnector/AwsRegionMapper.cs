@@ -423,7 +423,7 @@ namespace SharePointConnector
                 string name = AwsRegionMapper.UrlEncode(k, true);
                 // The value is looked up by the encoded name. A header name that encoding changes
                 // may not be found under that key.
-                string value = (string)signedHeaders.G(name);
+                string value = (string)signedHeaders.Get(name);
                 value = value.Trim();
                 sendbuffer.Append(name.ToLower()).Append(":").Append(value).Append("\n");
             }
@@ -639,11 +639,11 @@ namespace SharePointConnector
                 // The header dictionary here holds only x-amz-date; the signing helpers work on
                 // copies, so only that header is added to the request.
                 request.s(AwsRegionMapper.BuildAuthorizationHeader(service, accessKey, secretKey, now, region, method, url, payload, headers));
-                IDataValueProvider names = headers.K();
+                IDataValueProvider names = headers.GetKeys();
                 while (names.HasValue())
                 {
                     string name = (string)names.GetValue();
-                    request.AddHeader(name, (string)headers.G(name));
+                    request.AddHeader(name, (string)headers.Get(name));
                 }
             }
         }

@@ -226,7 +226,7 @@ namespace SharePointConnector
 
         private string lastHeaders(string name)
         {
-            return (string) replyHeaders.G(name);
+            return (string) replyHeaders.Get(name);
         }
 
         /// <summary>
@@ -417,7 +417,7 @@ namespace SharePointConnector
             byte[] reply = relay.Reply.ToArray();
             if (call.Z() >= 300)
             {
-                string code = AttributeMatcher.Coalesce((string) replyHeaders.G("x-ms-error-code"), call.Z().ToString(CultureInfo.InvariantCulture));
+                string code = AttributeMatcher.Coalesce((string) replyHeaders.Get("x-ms-error-code"), call.Z().ToString(CultureInfo.InvariantCulture));
                 string message = "HTTP protocol error. " + call.Z();
                 try
                 {
@@ -452,13 +452,13 @@ namespace SharePointConnector
             text.Append(Header(headers, "If-Unmodified-Since")).Append('\n');
             text.Append(Header(headers, "Range")).Append('\n');
             System.Collections.Generic.SortedDictionary<string, string> msHeaders = new System.Collections.Generic.SortedDictionary<string, string>(StringComparer.Ordinal);
-            IDataValueProvider names = headers.K();
+            IDataValueProvider names = headers.GetKeys();
             while (names.HasValue())
             {
                 string name = (string) names.GetValue();
                 if (name.StartsWith("x-ms-", StringComparison.OrdinalIgnoreCase))
                 {
-                    msHeaders[name.ToLowerInvariant()] = ((string) headers.G(name)).Trim();
+                    msHeaders[name.ToLowerInvariant()] = ((string) headers.Get(name)).Trim();
                 }
             }
             foreach (System.Collections.Generic.KeyValuePair<string, string> header in msHeaders)
@@ -486,13 +486,13 @@ namespace SharePointConnector
 
         private static string Header(PropertyDictionary headers, string name)
         {
-            IDataValueProvider names = headers.K();
+            IDataValueProvider names = headers.GetKeys();
             while (names.HasValue())
             {
                 string candidate = (string) names.GetValue();
                 if (AttributeMatcher.EqualsIgnoreCase(candidate, name))
                 {
-                    return (string) headers.G(candidate);
+                    return (string) headers.Get(candidate);
                 }
             }
             return "";

@@ -148,7 +148,7 @@ namespace SharePointConnector
             byte[] reply = relay.Reply.ToArray();
             if (call.Z() >= 300)
             {
-                string code = AttributeMatcher.Coalesce((string) call.GetHeaders().G("x-ms-error-code"), call.Z().ToString(CultureInfo.InvariantCulture));
+                string code = AttributeMatcher.Coalesce((string) call.GetHeaders().Get("x-ms-error-code"), call.Z().ToString(CultureInfo.InvariantCulture));
                 throw new ConnectorException(code, "HTTP protocol error. " + call.Z() + " - " + code);
             }
             return reply;

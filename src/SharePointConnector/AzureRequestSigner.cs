@@ -61,7 +61,7 @@ if(headers != null) {
 IDataValueProvider headerNames = AttributeMatcher.fB(headers);
 while(headerNames.HasValue()) {
 String headerName = (System.String) headerNames.GetValue();
-request.AddHeader(headerName, (String) headers.G(headerName));
+request.AddHeader(headerName, (String) headers.Get(headerName));
 }
 }
 return request;
@@ -114,7 +114,7 @@ ItemList<NameValuePair2> canonical = new ItemList<NameValuePair2>();
 foreach (String headerName in AttributeMatcher.gK(headers)) {
 String name = headerName.ToLowerInvariant();
 if(name.StartsWith("x-ms-", StringComparison.Ordinal)) {
-canonical.Add(new NameValuePair2(name, (String) headers.G(headerName)));
+canonical.Add(new NameValuePair2(name, (String) headers.Get(headerName)));
 }
 }
 AttributeMatcher.DJ<NameValuePair2>(canonical, new AzureRequestSigner.QueryParamComparer());

@@ -212,7 +212,7 @@ namespace SharePointConnector
 						while (entries.MoveNext())
 						{
 							RequestDescriptor current = entries.Current;
-							ItemList<PathEntry> last = (ItemList<PathEntry>)current.GetHeaders().G("PathCollectionEntries");
+							ItemList<PathEntry> last = (ItemList<PathEntry>)current.GetHeaders().Get("PathCollectionEntries");
 
 							PathEntry rootItem = new PathEntry(parentFolderID);
 							int rootIndex = last.IndexOf(rootItem);

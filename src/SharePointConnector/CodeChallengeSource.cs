@@ -441,12 +441,12 @@ namespace SharePointConnector
                 oauth.Put("oauth_signature", Convert.ToBase64String(hmac.ComputeHash(Encoding.ASCII.GetBytes(baseString))));
             }
             StringBuilder header = new StringBuilder("OAuth ");
-            IDataValueProvider names = oauth.K();
+            IDataValueProvider names = oauth.GetKeys();
             bool first = true;
             while (names.HasValue())
             {
                 string name = (string) names.GetValue();
-                header.Append(first ? "" : ", ").Append(name).Append("=\"").Append(Encode((string) oauth.G(name))).Append('"');
+                header.Append(first ? "" : ", ").Append(name).Append("=\"").Append(Encode((string) oauth.Get(name))).Append('"');
                 first = false;
             }
             return header.ToString();
@@ -454,11 +454,11 @@ namespace SharePointConnector
 
         private static void AddPairs(System.Collections.Generic.List<string> pairs, PropertyDictionary values)
         {
-            IDataValueProvider names = values.K();
+            IDataValueProvider names = values.GetKeys();
             while (names.HasValue())
             {
                 string name = (string) names.GetValue();
-                pairs.Add(Encode(name) + "=" + Encode((string) values.G(name)));
+                pairs.Add(Encode(name) + "=" + Encode((string) values.Get(name)));
             }
         }
 
@@ -727,11 +727,11 @@ namespace SharePointConnector
             {
                 return;
             }
-            IDataValueProvider names = values.K();
+            IDataValueProvider names = values.GetKeys();
             while (names.HasValue())
             {
                 string name = (string) names.GetValue();
-                json.Append(',').Append(Quote(name)).Append(':').Append(Quote(Convert.ToString(values.G(name))));
+                json.Append(',').Append(Quote(name)).Append(':').Append(Quote(Convert.ToString(values.Get(name))));
             }
         }
 
@@ -754,9 +754,9 @@ namespace SharePointConnector
         {
             response = reply;
             parameters.PutAll(reply);
-            accessToken = (string) reply.G("access_token") ?? accessToken;
-            refreshToken = (string) reply.G("refresh_token") ?? refreshToken;
-            expiresIn = (string) reply.G("expires_in") ?? expiresIn;
+            accessToken = (string) reply.Get("access_token") ?? accessToken;
+            refreshToken = (string) reply.Get("refresh_token") ?? refreshToken;
+            expiresIn = (string) reply.Get("expires_in") ?? expiresIn;
         }
 
         public void SetResponse(PropertyDictionary reply)

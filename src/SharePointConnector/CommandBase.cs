@@ -177,7 +177,7 @@ namespace SharePointConnector
 						for (int num = 0; num < aZq3.GetNames("*").Length; num++)
 						{
 							string text3 = aZq3.GetNames("*")[num].ToString().ToLower();
-							ColumnDescriptor val = (ColumnDescriptor)iHByte.G(text3);
+							ColumnDescriptor val = (ColumnDescriptor)iHByte.Get(text3);
 							if (val == null)
 							{
 							throw new ProviderException("The '" + text3 + "' column is not found in table.");

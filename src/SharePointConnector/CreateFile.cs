@@ -119,7 +119,7 @@ namespace SharePointConnector
 			// create a new request that contains the data at the location specified in the first response.
 			if (toContinue)
 			{
-				string location = (string)headers.G("location");
+				string location = (string)headers.Get("location");
 				request = new HdfsRequest(context);
 				request.ApplySettings("", location);
 				request.transport.T(content);

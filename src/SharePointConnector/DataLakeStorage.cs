@@ -69,7 +69,7 @@ namespace SharePointConnector
                     // Check if there is a continuation
                     PropertyDictionary resHeaders = util.GetHeaders();
                     if (resHeaders != null && resHeaders.ContainsKey("x-ms-continuation")) {
-                        continuation = (string) resHeaders.G("x-ms-continuation");
+                        continuation = (string) resHeaders.Get("x-ms-continuation");
                         targetEndpoint += "&continuation=" + continuation;
                     }
 

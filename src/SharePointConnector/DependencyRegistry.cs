@@ -26,7 +26,7 @@ namespace SharePointConnector
             }
             ItemList<CellRange> ranges;
             if (registrations.ContainsKey(cell)) {
-                ranges = (ItemList<CellRange>)registrations.G(cell);
+                ranges = (ItemList<CellRange>)registrations.Get(cell);
             }
             else {
                 ranges = new System.Collections.Generic.List<CellRange>();
@@ -52,10 +52,10 @@ namespace SharePointConnector
                 return null;
             }
             ItemList<SheetEngine.Cell> matches = new System.Collections.Generic.List<SheetEngine.Cell>();
-            IDataValueProvider keys = registrations.K();
+            IDataValueProvider keys = registrations.GetKeys();
             while (keys.HasValue()) {
                 var cell = (SheetEngine.Cell)keys.GetValue();
-                using (var ranges = ((ItemList<CellRange>)registrations.G(cell)).v()) {
+                using (var ranges = ((ItemList<CellRange>)registrations.Get(cell)).v()) {
                     while (ranges.MoveNext()) {
                         // A cell is added once for each of its ranges that contains the position,
                         // so one cell can appear more than once.

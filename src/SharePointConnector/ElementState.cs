@@ -90,9 +90,9 @@ namespace SharePointConnector
         public void J(string path)
         {
             string name = ColumnName(path);
-            if (open && columns.ContainsKey(name) && (int)columns.G(name) < row.o())
+            if (open && columns.ContainsKey(name) && (int)columns.Get(name) < row.o())
             {
-                row.f((int)columns.G(name), null);
+                row.f((int)columns.Get(name), null);
             }
         }
 
@@ -141,7 +141,7 @@ namespace SharePointConnector
             {
                 columns.J(name, columns.D());
             }
-            target.f((int)columns.G(name), value);
+            target.f((int)columns.Get(name), value);
         }
 
         private string ColumnName(string path)

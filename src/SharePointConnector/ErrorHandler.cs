@@ -387,7 +387,7 @@ namespace SharePointConnector
 		private void AddOuterValues()
 		{
 			List<string> outerPaths = new List<string>();
-			IDataValueProvider paths = elementMap.K();
+			IDataValueProvider paths = elementMap.GetKeys();
 			while (paths.HasValue())
 			{
 				string path = (string) paths.GetValue();
@@ -418,9 +418,9 @@ namespace SharePointConnector
 					}
 					foreach (JsonNodeBuilder row in rows)
 					{
-						if (AttributeMatcher.IsNullOrEmpty(row.jlu((string) elementMap.G(path))))
+						if (AttributeMatcher.IsNullOrEmpty(row.jlu((string) elementMap.Get(path))))
 						{
-							row.cB((string) elementMap.G(path), value);
+							row.cB((string) elementMap.Get(path), value);
 						}
 					}
 				}

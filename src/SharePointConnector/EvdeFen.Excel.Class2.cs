@@ -8,11 +8,11 @@ namespace SharePointConnector {
         public static void WriteTokenOutputs(ConnectionContext request, CodeChallengeSource OAuthInfo, bool useJwt) {
             request.SetOutput("OAuthAccessToken",
                 OAuthInfo.v());
-            string expSec = OAuthInfo.ua().G("expires_in").ToString();
+            string expSec = OAuthInfo.ua().Get("expires_in").ToString();
             request.SetOutput("ExpiresIn", (expSec ?? ""));
             if (!useJwt) {
                 request.SetOutput("OAuthRefreshToken",
-                    OAuthInfo.ua().G("refresh_token").ToString());
+                    OAuthInfo.ua().Get("refresh_token").ToString());
             }
 
             // Indicate we're done

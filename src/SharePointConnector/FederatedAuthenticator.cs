@@ -108,7 +108,7 @@ namespace SharePointConnector {
 
             TextBuffer cookies = new TextBuffer();
             PropertyDictionary headers = call.i();
-            IDataValueProvider names = headers.K();
+            IDataValueProvider names = headers.GetKeys();
             int count = 0;
             while (names.HasValue())
             {
@@ -118,7 +118,7 @@ namespace SharePointConnector {
                 }
 
                 string name = AttributeMatcher.Np((string) names.GetValue());
-                string value = AttributeMatcher.Np((string) headers.G(name));
+                string value = AttributeMatcher.Np((string) headers.Get(name));
                 cookies = cookies.Append(name).Append("=").Append(value);
                 count++;
             }

@@ -439,7 +439,7 @@ namespace SharePointConnector
                     string key = (string)itr.GetValue();
                     if (AttributeMatcher.Iw(allowedAttributes, key, false))
                     {
-                        string val = (string)attributes.G(key);
+                        string val = (string)attributes.Get(key);
                         if (AttributeMatcher.IsNullOrEmpty(val)==false)
 							json.h("/json/" + key, val, JsonValueWriters<JsonConstants>.String);
                     }
@@ -448,7 +448,7 @@ namespace SharePointConnector
 				httpPost.Post();
 				// The resumable session URL comes back in the Location header, and every chunk is
 				// sent to it.
-				return httpPost.GetHeaders().G("location").ToString();
+				return httpPost.GetHeaders().Get("location").ToString();
 			}
 			finally
 			{

@@ -206,7 +206,7 @@ namespace SharePointConnector
 			array = domTreeDriver.ua();
 			if (array != null && array.D() > 0)
 			{
-				IDataValueProvider iterator = array.K();
+				IDataValueProvider iterator = array.GetKeys();
 				while (iterator.HasValue())
 				{
 					string key;
@@ -216,12 +216,12 @@ namespace SharePointConnector
 					key = key.ToLower();
 					if (key.Equals("refresh_token"))
 					{
-						context.SetOutput("refresh_token", (string)array.G(key));
+						context.SetOutput("refresh_token", (string)array.Get(key));
 					}
 
 					if (key.Equals("expires_in"))
 					{
-						context.SetOutput("expires_in", (string)array.G(key));
+						context.SetOutput("expires_in", (string)array.Get(key));
 					}
 				}
 			}

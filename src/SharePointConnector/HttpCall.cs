@@ -311,18 +311,18 @@ namespace SharePointConnector
                     web.Credentials = new CredentialCache { { new Uri(request.GetUrl()), scheme, new NetworkCredential(request.GetUser(), request.GetPassword()) } };
                 }
             }
-            IDataValueProvider names = request.GetHeaders().K();
+            IDataValueProvider names = request.GetHeaders().GetKeys();
             while (names.HasValue())
             {
                 string name = (string) names.GetValue();
-                SetHeader(web, name, (string) request.GetHeaders().G(name));
+                SetHeader(web, name, (string) request.GetHeaders().Get(name));
             }
             StringBuilder cookieHeader = new StringBuilder();
-            IDataValueProvider cookieNames = request.GetCookies().K();
+            IDataValueProvider cookieNames = request.GetCookies().GetKeys();
             while (cookieNames.HasValue())
             {
                 string name = (string) cookieNames.GetValue();
-                cookieHeader.Append(cookieHeader.Length > 0 ? "; " : "").Append(name).Append('=').Append(request.GetCookies().G(name));
+                cookieHeader.Append(cookieHeader.Length > 0 ? "; " : "").Append(name).Append('=').Append(request.GetCookies().Get(name));
             }
             if (cookieHeader.Length > 0)
             {

@@ -75,17 +75,17 @@ namespace SharePointConnector
                 request.SetFirewallPort(firewallPort);
                 request.SetFirewallType("tunnel");
             }
-            IDataValueProvider names = headers.K();
+            IDataValueProvider names = headers.GetKeys();
             while (names.HasValue())
             {
                 string name = (string) names.GetValue();
                 if (AttributeMatcher.EqualsIgnoreCase(name, "Content-Type"))
                 {
-                    request.SetContentType((string) headers.G(name));
+                    request.SetContentType((string) headers.Get(name));
                 }
                 else
                 {
-                    request.AddHeader(name, (string) headers.G(name));
+                    request.AddHeader(name, (string) headers.Get(name));
                 }
             }
             return request;

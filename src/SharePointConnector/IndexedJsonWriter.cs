@@ -25,7 +25,7 @@ namespace SharePointConnector
 			LoadPathMap(a, false);
 			if (HasPathMap)
 			{
-				IDataValueProvider c = base.PathLookup.K();
+				IDataValueProvider c = base.PathLookup.GetKeys();
 				while (c.HasValue())
 				{
 					string d = (string)c.GetValue();
@@ -180,7 +180,7 @@ namespace SharePointConnector
 				});
 				if (base.PathLookup.ContainsKey((object)e))
 				{
-					Writer.D(e, (string)base.PathLookup.G(e), IsEmptyElement ? null : ValueText2.ToString());
+					Writer.D(e, (string)base.PathLookup.Get(e), IsEmptyElement ? null : ValueText2.ToString());
 				}
 			}
 			// Second-pass calls, with c true, only try the trailing-index column and go no
@@ -188,7 +188,7 @@ namespace SharePointConnector
 			if (c) return;
 			if (this.HasIndexedArray && base.PathLookup.ContainsKey((object)d))
 			{
-				Writer.D(d, (string)base.PathLookup.G(d), IsEmptyElement ? null : ValueText2.ToString());
+				Writer.D(d, (string)base.PathLookup.Get(d), IsEmptyElement ? null : ValueText2.ToString());
 				if (d.IndexOf('[') > 0)
 				{
 					base.ProcessValue(a, true);
@@ -233,12 +233,12 @@ namespace SharePointConnector
 				});
 				if (base.PathLookup.ContainsKey((object)e))
 				{
-					Writer.D(e, (string)base.PathLookup.G(e), d);
+					Writer.D(e, (string)base.PathLookup.Get(e), d);
 				}
 			}
 			if (this.HasIndexedArray && base.PathLookup.ContainsKey((object)a))
 			{
-				Writer.D(a, (string)base.PathLookup.G(a), d);
+				Writer.D(a, (string)base.PathLookup.Get(a), d);
 				if (a.IndexOf("[") > 0)
 				{
 					CurrentPath.a(c);

@@ -423,7 +423,7 @@ namespace SharePointConnector {
               j--;
               n = GetPathAt(j, null);
             }
-            elementState.D(t + "[nameElement]", (String)NameElementMap.G(t), n);
+            elementState.D(t + "[nameElement]", (String)NameElementMap.Get(t), n);
           }
           return true;
         }
@@ -440,7 +440,7 @@ namespace SharePointConnector {
           elementState.h(k);
         }
         if (hasNameElementMap && NameElementMap.ContainsKey((Object)k)) {
-          elementState.D(k, (String)NameElementMap.G(k), c);
+          elementState.D(k, (String)NameElementMap.Get(k), c);
         }
         return true;
       }
@@ -458,7 +458,7 @@ namespace SharePointConnector {
         result = currentValue;
       }
       if (hasElementMap && ElementMap.ContainsKey((Object)t)) {
-        elementState.D(t, (String)ElementMap.G(t), currentValue);
+        elementState.D(t, (String)ElementMap.Get(t), currentValue);
         return;
       }
       // For a record path whose children are mapped by wildcard, each child's name and value go
@@ -470,9 +470,9 @@ namespace SharePointConnector {
           elementState.h(t);
           v = true;
         }
-        elementState.D(t + "[nameElement]", (String)NameElementMap.G(t), c);
+        elementState.D(t + "[nameElement]", (String)NameElementMap.Get(t), c);
         if (ElementMap != null && ElementMap.ContainsKey((Object)t)) {
-          elementState.D(t, (String)ElementMap.G(t), currentValue);
+          elementState.D(t, (String)ElementMap.Get(t), currentValue);
         }
         if (v) {
           elementState.h();
@@ -542,7 +542,7 @@ namespace SharePointConnector {
       // Match results are cached per concrete path; a path that matched nothing is not cached and
       // is tested against every pattern again.
       if (nameCache.ContainsKey((Object)c)) {
-        return (String)nameCache.G(c);
+        return (String)nameCache.Get(c);
       }
       for (int k = 0; k < repeatPathList.D(); k++) {
         if (AttributeMatcher.Jq((String)repeatPathList.D(k), c, true)) {

@@ -219,10 +219,10 @@ namespace SharePointConnector {
       }
 
       PropertyDictionary elementMap = new PropertyDictionary(size);
-      IDataValueProvider keys = map.K();
+      IDataValueProvider keys = map.GetKeys();
       while (keys.HasValue()) {
         string name = (string)keys.GetValue();
-        string value = (string)map.G(name);
+        string value = (string)map.Get(name);
         string newName = JsonStreamBase.ToJsonPath(name, isJsonElement);
         // Only values are lower-cased; keys keep their case after being converted to path form.
         elementMap.J(newName, toLower ? value.ToLower() : value);

@@ -31,7 +31,7 @@ namespace SharePointConnector {
         // Every mapped column starts as not yet seen; StoreElement removes entries as they are
         // filled and stops tracking once all are found.
         remainingElements = new PropertyDictionary(ElementMap.D());
-        IDataValueProvider t = ElementMap.K();
+        IDataValueProvider t = ElementMap.GetKeys();
         while (t.HasValue())
         {
           remainingElements.J((String)t.GetValue(), "");
@@ -164,7 +164,7 @@ namespace SharePointConnector {
               }
               else
               {
-                elementState.D(indexTracker.p(), (String)ElementMap.G(indexTracker.p()), indexTracker.L());
+                elementState.D(indexTracker.p(), (String)ElementMap.Get(indexTracker.p()), indexTracker.L());
               }
               indexTracker.m();
               arrayOpened = false;
@@ -182,7 +182,7 @@ namespace SharePointConnector {
               }
               else
               {
-                elementState.D(indexTracker.p(), (String)ElementMap.G(indexTracker.p()), indexTracker.L());
+                elementState.D(indexTracker.p(), (String)ElementMap.Get(indexTracker.p()), indexTracker.L());
               }
               indexTracker.m();
             }
@@ -229,7 +229,7 @@ namespace SharePointConnector {
           this.PrimaryPath.i();
           if (ElementMap.ContainsKey((Object)v))
           {
-            elementState.D(v, (String)ElementMap.G(v), currentValue);
+            elementState.D(v, (String)ElementMap.Get(v), currentValue);
           }
           t = parser.CountNames() - 1;
           this.SecondaryPath.p(parser.o(t));
@@ -237,7 +237,7 @@ namespace SharePointConnector {
           this.SecondaryPath.i();
           if (ElementMap.ContainsKey((Object)z))
           {
-            elementState.D(z, (String)ElementMap.G(z), currentValue);
+            elementState.D(z, (String)ElementMap.Get(z), currentValue);
             return;
           }
         }

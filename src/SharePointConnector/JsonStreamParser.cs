@@ -282,7 +282,7 @@ namespace SharePointConnector
 		{
 			if (HasAttributeMap && AttributeValues.ContainsKey((object)a))
 			{
-				JsonOutput.D(a, (string)AttributeValues.G(a), b);
+				JsonOutput.D(a, (string)AttributeValues.Get(a), b);
 				return;
 			}
 			if (JsonOutput.K())
@@ -335,7 +335,7 @@ namespace SharePointConnector
 			// they are re-checked each time.
 			if (PathCache.ContainsKey((object)a))
 			{
-				return (string)PathCache.G(a);
+				return (string)PathCache.Get(a);
 			}
 			if (AttributeMatcher.Jq(this.TargetPath, a, true))
 			{

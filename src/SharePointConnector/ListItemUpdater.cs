@@ -125,7 +125,7 @@ namespace SharePointConnector {
          }
          name = AttributeMatcher.DA(name);
          if (this._oDataValueTableIndexMap.ContainsKey(name)) {
-            index = ((int)(this._oDataValueTableIndexMap.G(name)));
+            index = ((int)(this._oDataValueTableIndexMap.Get(name)));
          }
          return index;
       }

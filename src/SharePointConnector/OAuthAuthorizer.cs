@@ -23,8 +23,8 @@ namespace SharePointConnector {
       
       public static void StoreAccessToken(ConnectionContext command, CodeChallengeSource http) {
          command.SetOutput("OAuthAccessToken", http.v());
-         command.SetOutput("OAuthRefreshToken", ((string)http.ua().G("refresh_token")));
-         command.SetOutput("ExpiresIn", ((string)http.ua().G("expires_in")));
+         command.SetOutput("OAuthRefreshToken", ((string)http.ua().Get("refresh_token")));
+         command.SetOutput("ExpiresIn", ((string)http.ua().Get("expires_in")));
          command.PushRecord();
       }
       
@@ -88,13 +88,13 @@ namespace SharePointConnector {
          catch (System.Exception ) {
          }
          PropertyDictionary headers = headReq.GetHeaders();
-         IDataValueProvider headersKeys = headers.K();
+         IDataValueProvider headersKeys = headers.GetKeys();
          string wwwAuthenticate = null;
          string realm = null;
          while (headersKeys.HasValue()) {
             string key = ((string)(headersKeys.GetValue()));
             if (AttributeMatcher.EqualsIgnoreCase("www-authenticate", key)) {
-               wwwAuthenticate = ((string)(headers.G(key)));
+               wwwAuthenticate = ((string)(headers.Get(key)));
             }
          }
          if ((AttributeMatcher.IsNullOrEmpty(wwwAuthenticate) == false)) {

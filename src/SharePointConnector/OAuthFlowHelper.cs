@@ -34,11 +34,11 @@ namespace SharePointConnector
                 query.Put("code_challenge_method", source.ui() == 1 ? "S256" : "plain");
             }
             char separator = source.GetAuthorizationUrl().IndexOf('?') < 0 ? '?' : '&';
-            IDataValueProvider names = query.K();
+            IDataValueProvider names = query.GetKeys();
             while (names.HasValue())
             {
                 string name = (string) names.GetValue();
-                url.Append(separator).Append(CodeChallengeSource.Encode(name)).Append('=').Append(CodeChallengeSource.Encode(Convert.ToString(query.G(name))));
+                url.Append(separator).Append(CodeChallengeSource.Encode(name)).Append('=').Append(CodeChallengeSource.Encode(Convert.ToString(query.Get(name))));
                 separator = '&';
             }
             return url.ToString();
@@ -146,13 +146,13 @@ namespace SharePointConnector
             {
                 form.Put("client_secret", source.GetClientSecret());
             }
-            IDataValueProvider extra = source.ua().K();
+            IDataValueProvider extra = source.ua().GetKeys();
             while (extra.HasValue())
             {
                 string name = (string) extra.GetValue();
                 if (!form.ContainsKey(name) && !name.Equals("scope"))
                 {
-                    form.Put(name, Convert.ToString(source.ua().G(name)));
+                    form.Put(name, Convert.ToString(source.ua().Get(name)));
                 }
             }
             HttpRequest request = source.GetRequest();
@@ -167,20 +167,20 @@ namespace SharePointConnector
             request.GetSensitiveInputs().Add("password");
             request.GetSensitiveInputs().Add("assertion");
             HttpCall call = new HttpCall(request);
-            IDataValueProvider names = form.K();
+            IDataValueProvider names = form.GetKeys();
             while (names.HasValue())
             {
                 string name = (string) names.GetValue();
-                call.D(name, (string) form.G(name));
+                call.D(name, (string) form.Get(name));
             }
             string text = new HttpResponseReader().h(call);
             PropertyDictionary reply = ParseReply(text);
             source.ReplyText = text;
             source.SetResponse(reply);
-            string error = (string) reply.G("error");
-            if (call.Z() >= 400 || !AttributeMatcher.IsNullOrEmpty(error) || AttributeMatcher.IsNullOrEmpty((string) reply.G("access_token")))
+            string error = (string) reply.Get("error");
+            if (call.Z() >= 400 || !AttributeMatcher.IsNullOrEmpty(error) || AttributeMatcher.IsNullOrEmpty((string) reply.Get("access_token")))
             {
-                string description = (string) reply.G("error_description");
+                string description = (string) reply.Get("error_description");
                 string message = AttributeMatcher.IsNullOrEmpty(error) ? "No access token was returned (HTTP " + call.Z() + ")." : error + (AttributeMatcher.IsNullOrEmpty(description) ? "" : " : " + description);
                 throw new ParseException(call.Z().ToString(), message);
             }
@@ -276,14 +276,14 @@ namespace SharePointConnector
                     }
                 }
                 source.SetResponse(reply);
-                source.f((string) reply.G("code"));
+                source.f((string) reply.Get("code"));
                 byte[] page = Encoding.UTF8.GetBytes(source.GetPageText(!AttributeMatcher.IsNullOrEmpty(source.GetAuthCode())));
                 callbackContext.Response.ContentType = "text/plain; charset=utf-8";
                 callbackContext.Response.OutputStream.Write(page, 0, page.Length);
                 callbackContext.Response.Close();
                 if (AttributeMatcher.IsNullOrEmpty(source.GetAuthCode()))
                 {
-                    throw new ParseException("500", AttributeMatcher.Coalesce((string) reply.G("error"), "No authorization code was returned."));
+                    throw new ParseException("500", AttributeMatcher.Coalesce((string) reply.Get("error"), "No authorization code was returned."));
                 }
             }
             finally

@@ -15,7 +15,7 @@ namespace SharePointConnector
             base.SetElementMap(map);
             if (hasElementMap)
             {
-                IDataValueProvider keys = ElementMap.K();
+                IDataValueProvider keys = ElementMap.GetKeys();
                 while (keys.HasValue())
                 {
                     string key = (string) keys.GetValue();
@@ -126,7 +126,7 @@ namespace SharePointConnector
                 this.PrimaryPath.i();
                 if (ElementMap.ContainsKey(indexedKey))
                 {
-                    elementState.D(indexedKey, (string) ElementMap.G(indexedKey), base.currentValue);
+                    elementState.D(indexedKey, (string) ElementMap.Get(indexedKey), base.currentValue);
                 }
                 if (UseSecondary)
                 {
@@ -135,7 +135,7 @@ namespace SharePointConnector
                     this.SecondaryPath.i();
                     if (ElementMap.ContainsKey(indexedSecondaryKey))
                     {
-                        elementState.D(indexedSecondaryKey, (string) ElementMap.G(indexedSecondaryKey), base.currentValue);
+                        elementState.D(indexedSecondaryKey, (string) ElementMap.Get(indexedSecondaryKey), base.currentValue);
                     }
                 }
             }
@@ -144,7 +144,7 @@ namespace SharePointConnector
                 string mappedKey = this.PrimaryPath.ToString();
                 if (ElementMap.ContainsKey(mappedKey))
                 {
-                    elementState.D(mappedKey, (string) ElementMap.G(mappedKey), base.currentValue);
+                    elementState.D(mappedKey, (string) ElementMap.Get(mappedKey), base.currentValue);
                     // When the mapped key is shorter or longer than the current stack path the
                     // value is also stored under its plain path, so both column forms get it.
                     if (this.PrimaryPath.p() && mappedKey.Length != base.pathStack.y())
@@ -159,7 +159,7 @@ namespace SharePointConnector
                     string mappedSecondaryKey = this.SecondaryPath.ToString();
                     if (ElementMap.ContainsKey(mappedSecondaryKey))
                     {
-                        elementState.D(mappedSecondaryKey, (string) ElementMap.G(mappedSecondaryKey), base.currentValue);
+                        elementState.D(mappedSecondaryKey, (string) ElementMap.Get(mappedSecondaryKey), base.currentValue);
                         if (this.SecondaryPath.p() && mappedSecondaryKey.Length != base.pathStack.y())
                         {
                             base.StoreValue(value, true);
@@ -231,7 +231,7 @@ namespace SharePointConnector
                     int outerIndex;
                     if (columns.ContainsKey("@isoutervalue"))
                     {
-                        outerIndex = (int) columns.G("@isoutervalue");
+                        outerIndex = (int) columns.Get("@isoutervalue");
                     }
                     else
                     {
@@ -364,7 +364,7 @@ namespace SharePointConnector
                                 path.i();
                                 if (ElementMap.ContainsKey(prefixKey))
                                 {
-                                    elementState.D(prefixKey, (string) ElementMap.G(prefixKey), AttributeMatcher.Df(counters[0]));
+                                    elementState.D(prefixKey, (string) ElementMap.Get(prefixKey), AttributeMatcher.Df(counters[0]));
                                 }
                                 else
                                 {
@@ -377,14 +377,14 @@ namespace SharePointConnector
                             path.i();
                             if (ElementMap.ContainsKey(idKey))
                             {
-                                string columnName = (string) ElementMap.G(idKey);
+                                string columnName = (string) ElementMap.Get(idKey);
                                 elementState.D(idKey, columnName, AttributeMatcher.Df(counters[1]));
                                 // The index of the id column is recorded once, at the first row
                                 // that has it, and EmitResults uses it to find rows with an empty
                                 // id.
                                 if (idColumnIndex < 0 && elementState.y().ContainsKey(columnName))
                                 {
-                                    idColumnIndex = (int) elementState.y().G(columnName);
+                                    idColumnIndex = (int) elementState.y().Get(columnName);
                                     return;
                                 }
                             }
@@ -393,7 +393,7 @@ namespace SharePointConnector
                                 elementState.D(idKey, IdSuffix, AttributeMatcher.Df(counters[1]));
                                 if (idColumnIndex < 0 && elementState.y().ContainsKey(IdSuffix))
                                 {
-                                    idColumnIndex = (int) elementState.y().G(IdSuffix);
+                                    idColumnIndex = (int) elementState.y().Get(IdSuffix);
                                     return;
                                 }
                             }
@@ -411,7 +411,7 @@ namespace SharePointConnector
                                     string prefixPath = elementState.D() + "/" + PathBuilder.D(idPrefix + IdSuffix, escapePaths);
                                     if (ElementMap.ContainsKey(prefixPath))
                                     {
-                                        elementState.D(prefixPath, (string) ElementMap.G(prefixPath), AttributeMatcher.Df(counters[0]));
+                                        elementState.D(prefixPath, (string) ElementMap.Get(prefixPath), AttributeMatcher.Df(counters[0]));
                                     }
                                     else
                                     {
@@ -422,11 +422,11 @@ namespace SharePointConnector
                                 idPath = parentPath + "/" + PathBuilder.D(IdSuffix, escapePaths);
                                 if (ElementMap.ContainsKey(idPath))
                                 {
-                                    string mappedName = (string) ElementMap.G(idPath);
+                                    string mappedName = (string) ElementMap.Get(idPath);
                                     elementState.D(idPath, mappedName, AttributeMatcher.Df(counters[1]));
                                     if (idColumnIndex < 0 && elementState.y().ContainsKey(mappedName))
                                     {
-                                        idColumnIndex = (int) elementState.y().G(mappedName);
+                                        idColumnIndex = (int) elementState.y().Get(mappedName);
                                         return;
                                     }
                                 }
@@ -435,7 +435,7 @@ namespace SharePointConnector
                                     elementState.D(idPath, IdSuffix, AttributeMatcher.Df(counters[1]));
                                     if (idColumnIndex < 0 && elementState.y().ContainsKey(IdSuffix))
                                     {
-                                        idColumnIndex = (int) elementState.y().G(IdSuffix);
+                                        idColumnIndex = (int) elementState.y().Get(IdSuffix);
                                         return;
                                     }
                                 }
@@ -492,7 +492,7 @@ namespace SharePointConnector
                     }
                     if (ElementMap.ContainsKey(counterKey))
                     {
-                        elementState.D(counterKey, (string) ElementMap.G(counterKey), AttributeMatcher.Df(counters[slot]));
+                        elementState.D(counterKey, (string) ElementMap.Get(counterKey), AttributeMatcher.Df(counters[slot]));
                         return;
                     }
                     elementState.D(counterKey, columnNames[slot], AttributeMatcher.Df(counters[slot]));
@@ -926,7 +926,7 @@ namespace SharePointConnector
                     // is applied.
                     if (UseColumnAliases && ColumnAliasMap.ContainsKey(name))
                     {
-                        name = (string) ColumnAliasMap.G(name);
+                        name = (string) ColumnAliasMap.Get(name);
                     }
                     else if (!AttributeMatcher.IsNullOrEmpty(this.namespacePrefix))
                     {
@@ -941,7 +941,7 @@ namespace SharePointConnector
             }
             if (HasRowData && ColumnMap.ContainsKey(path))
             {
-                this.RowScope.D(path, (string) ColumnMap.G(path), value);
+                this.RowScope.D(path, (string) ColumnMap.Get(path), value);
                 return true;
             }
             if (this.RowScope.K())
@@ -1013,14 +1013,14 @@ namespace SharePointConnector
                         }
                         if (HasRowData && this.RowScope.y().D() > ColumnNames.D())
                         {
-                            IDataValueProvider keys = ColumnMap.K();
+                            IDataValueProvider keys = ColumnMap.GetKeys();
                             while (keys.HasValue())
                             {
                                 string key = (string) keys.GetValue();
-                                string column = lowerCase ? ((string) ColumnMap.G(key)).ToLower() : (string) ColumnMap.G(key);
+                                string column = lowerCase ? ((string) ColumnMap.Get(key)).ToLower() : (string) ColumnMap.Get(key);
                                 if (this.RowScope.y().ContainsKey(column))
                                 {
-                                    columns.J(column, (int) this.RowScope.y().G(column));
+                                    columns.J(column, (int) this.RowScope.y().Get(column));
                                 }
                             }
                         }
@@ -1045,7 +1045,7 @@ namespace SharePointConnector
             // to an empty string.
             if (ResolvedNames.ContainsKey(path))
             {
-                return (string) ResolvedNames.G(path);
+                return (string) ResolvedNames.Get(path);
             }
             if (AttributeMatcher.Jq(RowPath, path, true))
             {

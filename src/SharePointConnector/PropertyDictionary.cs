@@ -24,7 +24,6 @@ namespace SharePointConnector {
     public void PutAll(PropertyDictionary other) { foreach (object k in other.order) Put(k, other.map[k]); }
 
     public object Get(object key) { object v; return key != null && map.TryGetValue(key, out v) ? v : null; }
-    public object G(object key) { return Get(key); }
     public bool ContainsKey(object key) { return key != null && map.ContainsKey(key); }
     public bool Contains(object key) { return ContainsKey(key); }
     public object Remove(object key) {
@@ -40,7 +39,6 @@ namespace SharePointConnector {
 
     /// <summary>Iterates the keys in insertion order.</summary>
     public IDataValueProvider GetKeys() { return new Cursor(order.ToArray()); }
-    public IDataValueProvider K() { return GetKeys(); }
     /// <summary>The values, in the order their keys were first put.</summary>
     public object[] L() { object[] v = new object[order.Count]; for (int i = 0; i < v.Length; i++) v[i] = map[order[i]]; return v; }
     public PropertyDictionary Clone() { return new PropertyDictionary(this); }

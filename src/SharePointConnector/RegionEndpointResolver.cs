@@ -87,7 +87,7 @@ namespace SharePointConnector
 
     internal static string ResolveHostName(string region)
     {
-      string host = (string) RegionEndpointResolver.RegionHosts.G(region);
+      string host = (string) RegionEndpointResolver.RegionHosts.Get(region);
       if (host != null)
         host += ".cloud-object-storage.appdomain.cloud";
       return host;

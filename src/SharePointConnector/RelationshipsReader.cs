@@ -22,7 +22,7 @@ namespace SharePointConnector{
         {
             if (this.targets.ContainsKey(relationId.ToUpper()))
             {
-                string target = (string)this.targets.G(relationId.ToUpper());
+                string target = (string)this.targets.Get(relationId.ToUpper());
                 // A leading slash marks a path from the package root, so only the slash is
                 // dropped; other targets are relative to the xl folder.
                 if (target.StartsWith("/"))

@@ -42,7 +42,7 @@ namespace SharePointConnector
 
         protected string Option(string name)
         {
-            return (string) options.G(name.ToLowerInvariant());
+            return (string) options.Get(name.ToLowerInvariant());
         }
 
         // TLS.

@@ -19,7 +19,7 @@ namespace SharePointConnector {
             if (rtfCache == null && properties != null) {
                 int count = -1;
                 if (properties.ContainsKey("count")) {
-                    count = ParseInt((string)properties.G("count"), -1);
+                    count = ParseInt((string)properties.Get("count"), -1);
                 }
                 // The count entry holds the last run index, since the loop includes it. With count
                 // 2, runs 0, 1 and 2 are written. No count entry means null is returned.
@@ -58,7 +58,7 @@ namespace SharePointConnector {
         private int codePage;
         private string GetValue(PropertyDictionary values, string key, string defaultValue) {
             if (values.ContainsKey(key)) {
-                return (string)values.G(key);
+                return (string)values.Get(key);
             }
             return defaultValue;
         }

@@ -303,7 +303,7 @@ namespace SharePointConnector
                 {
                     uploadedParts[uploadId] = new System.Collections.Generic.SortedDictionary<int, string>();
                 }
-                uploadedParts[uploadId][partNumber] = (string) replyHeaders.G("etag");
+                uploadedParts[uploadId][partNumber] = (string) replyHeaders.Get("etag");
             }
         }
 
@@ -510,14 +510,14 @@ namespace SharePointConnector
             }
             System.Collections.Generic.SortedDictionary<string, string> canonical = new System.Collections.Generic.SortedDictionary<string, string>(StringComparer.Ordinal);
             canonical["host"] = uri.IsDefaultPort ? uri.Host : uri.Host + ":" + uri.Port;
-            IDataValueProvider names = headers.K();
+            IDataValueProvider names = headers.GetKeys();
             while (names.HasValue())
             {
                 string name = (string) names.GetValue();
                 string lower = name.ToLowerInvariant();
                 if (lower.StartsWith("x-amz-") || lower.Equals("content-type") || lower.Equals("range"))
                 {
-                    canonical[lower] = ((string) headers.G(name)).Trim();
+                    canonical[lower] = ((string) headers.Get(name)).Trim();
                 }
             }
             StringBuilder headerText = new StringBuilder();

@@ -351,7 +351,7 @@ namespace SharePointConnector
 				while (names.HasValue())
 				{
 					string name = (string) names.GetValue();
-					string value = (string) headers.G(name);
+					string value = (string) headers.Get(name);
 					SetHeader(name, value);
 				}
 			}
@@ -398,7 +398,7 @@ namespace SharePointConnector
 
 		public string GetHeader(string name)
 		{
-			return (string) headers.G(name.ToLower());
+			return (string) headers.Get(name.ToLower());
 		}
 
 		public PropertyDictionary GetHeaders()

@@ -509,7 +509,7 @@ namespace SharePointConnector {
 			catch(Exception ce) {
 				ak = ce;
 			}
-			string al = (string) m.GetHeaders().G("www-authenticate");
+			string al = (string) m.GetHeaders().Get("www-authenticate");
 			StringList am = new StringList();
 			SplitTokens(al,",",am);
 			if (am.Count() > 0) {
@@ -820,10 +820,10 @@ namespace SharePointConnector {
 			catch(Exception) {
 			}
 			PropertyDictionary au = m.i();
-			IDataValueProvider av = au.K();
+			IDataValueProvider av = au.GetKeys();
 			while (av.HasValue()) {
 				string cc = (string) av.GetValue();
-				string cd = (string) au.G(cc);
+				string cd = (string) au.Get(cc);
 				if (cd.IndexOf(";") > 0) {
 					cd = StringHelper.Substring(cd,0,cd.IndexOf(";"));
 				}
@@ -938,11 +938,11 @@ namespace SharePointConnector {
 			}
 			ab.Substring(ac + "<CookieName>".Length, af);
 			PropertyDictionary aj = k.i();
-			IDataValueProvider ak = aj.K();
+			IDataValueProvider ak = aj.GetKeys();
 			while (ak.HasValue()) {
 				string al = (string) ak.GetValue();
 				if (ab.EqualsIgnoreCase(al)) {
-					object am = aj.G(al);
+					object am = aj.Get(al);
 					string an;
 					if (am is MessageList) {
 						an = (string) ((MessageList) am).T(0);

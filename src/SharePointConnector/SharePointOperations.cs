@@ -265,7 +265,7 @@ namespace SharePointConnector
                     string column = "ows_" + context.cd("internalname", j);
                     if (!AttributeMatcher.IsNullOrEmpty(context.cd("internalname", j)) && fieldMap.ContainsKey(column.ToLower()))
                     {
-                        fieldMap.J(context.cd("internalname", j).ToLower(), fieldMap.G(column.ToLower()));
+                        fieldMap.J(context.cd("internalname", j).ToLower(), fieldMap.Get(column.ToLower()));
                     }
                 }
             }

@@ -907,7 +907,7 @@ namespace SharePointConnector {
 
             // Every cell in the dependency registry is also made stale, since any of them may
             // refer to the shifted area.
-            IDataValueProvider registered = this.cellIndex.GetRegistrations().K();
+            IDataValueProvider registered = this.cellIndex.GetRegistrations().GetKeys();
 
             while (registered.HasValue()) {
                 Cell cell = (Cell)registered.GetValue();

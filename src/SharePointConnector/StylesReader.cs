@@ -61,7 +61,7 @@ namespace SharePointConnector
             // formats.
             if (this.numberFormats.ContainsKey(formatId))
             {
-                return (string)this.numberFormats.G(formatId);
+                return (string)this.numberFormats.Get(formatId);
             }
             return StyleSheetManager.FindBuiltInFormat(formatId);
         }

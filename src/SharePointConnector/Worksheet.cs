@@ -2115,7 +2115,7 @@ namespace SharePointConnector
                      }
                      else
                      {
-                        ExpressionNode expression = (ExpressionNode) this.sharedFormulas.G(this.sharedFormulaIndex);
+                        ExpressionNode expression = (ExpressionNode) this.sharedFormulas.Get(this.sharedFormulaIndex);
                         if (expression != null)
                         {
                            this.sheet.engine.SetCellFormula(this.sheet.sheetIndex, this.currentRow, this.currentColumn, expression);

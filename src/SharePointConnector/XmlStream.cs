@@ -193,7 +193,7 @@ namespace SharePointConnector
 			this.HasPathMap = (map != null && map.D() > 0);
 			if (this.HasPathMap)
 			{
-				IDataValueProvider keys = this.PathLookup.K();
+				IDataValueProvider keys = this.PathLookup.GetKeys();
 				while (keys.HasValue())
 				{
 					string text = (string)keys.GetValue();
@@ -618,7 +618,7 @@ namespace SharePointConnector
 			}
 			if (this.HasPathMap && this.PathLookup.ContainsKey(text))
 			{
-				this.Writer.D(text, (string)this.PathLookup.G(text), this.IsEmptyElement ? null : this.ValueText2.ToString());
+				this.Writer.D(text, (string)this.PathLookup.Get(text), this.IsEmptyElement ? null : this.ValueText2.ToString());
 				return;
 			}
 			// Unmapped values are recorded only inside an open row and only when skipUnmapped is
@@ -643,7 +643,7 @@ namespace SharePointConnector
 			string text = null;
 			if (this.HasPathMap && this.PathLookup.ContainsKey(path))
 			{
-				this.Writer.D(path, (string)this.PathLookup.G(path), value);
+				this.Writer.D(path, (string)this.PathLookup.Get(path), value);
 				return;
 			}
 			if (this.RecordValues && !mappedOnly && this.Writer.K())
@@ -725,7 +725,7 @@ namespace SharePointConnector
 		{
 			if (this.ResolvedPaths.ContainsKey(path))
 			{
-				return (string)this.ResolvedPaths.G(path);
+				return (string)this.ResolvedPaths.Get(path);
 			}
 			for (int i = 0; i < this.WildcardPaths.D(); i++)
 			{
@@ -781,7 +781,7 @@ namespace SharePointConnector
 				string text = predicatePaths[i];
 				if (this.PathLookup.ContainsKey(text))
 				{
-					this.Writer.D(text, (string)this.PathLookup.G(text), this.IsEmptyElement ? null : this.ValueText2.ToString());
+					this.Writer.D(text, (string)this.PathLookup.Get(text), this.IsEmptyElement ? null : this.ValueText2.ToString());
 				}
 			}
 		}

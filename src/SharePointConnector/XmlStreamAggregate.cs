@@ -59,7 +59,7 @@ namespace SharePointConnector
 			if (base.HasPathMap)
 			{
 				this.pendingPaths = new PropertyDictionary(base.PathLookup.D());
-				IDataValueProvider keys = base.PathLookup.K();
+				IDataValueProvider keys = base.PathLookup.GetKeys();
 				while (keys.HasValue())
 				{
 					this.pendingPaths.J((string)keys.GetValue(), "");
@@ -76,7 +76,7 @@ namespace SharePointConnector
 			this.hasAggregatePaths = (this.aggregatePaths != null && this.aggregatePaths.D() > 0);
 			if (this.hasAggregatePaths)
 			{
-				IDataValueProvider keys = this.aggregatePaths.K();
+				IDataValueProvider keys = this.aggregatePaths.GetKeys();
 				while (keys.HasValue())
 				{
 					string text = (string)keys.GetValue();
@@ -319,11 +319,11 @@ namespace SharePointConnector
 				// Otherwise the name comes from PathLookup.
 				if (this.preferAggregatePaths && this.aggregatePaths.ContainsKey(text))
 				{
-					columnName = (string)this.aggregatePaths.G(text);
+					columnName = (string)this.aggregatePaths.Get(text);
 				}
 				else
 				{
-					columnName = (string)base.PathLookup.G(text);
+					columnName = (string)base.PathLookup.Get(text);
 				}
 				this.Writer.D(text, columnName, buffer.ToString());
 			}
@@ -410,7 +410,7 @@ namespace SharePointConnector
 					{
 						buffer.Append(current);
 					}
-					this.Writer.D(this.currentSection.D(), (string)base.PathLookup.G(this.currentSection.D()), buffer.ToString());
+					this.Writer.D(this.currentSection.D(), (string)base.PathLookup.Get(this.currentSection.D()), buffer.ToString());
 					this.aggregatedValues.L(this.currentSection.D());
 					this.currentSection.T();
 					this.currentSection = null;

@@ -104,11 +104,11 @@ namespace SharePointConnector
 				}
 			}
 			PropertyDictionary result = new PropertyDictionary(num);
-			IDataValueProvider keys = map.K();
+			IDataValueProvider keys = map.GetKeys();
 			while (keys.HasValue())
 			{
 				string text = (string)keys.GetValue();
-				string mapped = (string)map.G(text);
+				string mapped = (string)map.Get(text);
 				string value = XmlStreamBase.NormalizePathSegments(text, removeZeroIndex);
 				result.J(value, lowerCase ? mapped.ToLower() : mapped);
 			}

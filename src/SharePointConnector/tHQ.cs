@@ -560,7 +560,7 @@ namespace SharePointConnector {
         {
             if (this.relationships.ContainsKey((object) id.ToUpper()))
             {
-                string target = (string) this.relationships.G(id.ToUpper());
+                string target = (string) this.relationships.Get(id.ToUpper());
                 if (target.StartsWith("/"))
                 {
                     return StringHelper.Substring(target, 1);
@@ -638,7 +638,7 @@ namespace SharePointConnector {
 
             if (this.numberFormats.ContainsKey((object) formatId))
             {
-                return (string) this.numberFormats.G(formatId);
+                return (string) this.numberFormats.Get(formatId);
             }
 
             return NumberFormatTables.GetFormatCode(formatId);
