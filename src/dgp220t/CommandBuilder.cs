@@ -185,9 +185,9 @@ namespace dgp220t
 			// Column metadata wins; without it the type is looked up from the collection through
 			// the connection.
 			if(sqlColumn.GetMetadata() != null){
-				columnType = UNi.k(sqlColumn.GetMetadata().GetInfo());
+				columnType = CommandBuilderUtil.k(sqlColumn.GetMetadata().GetInfo());
 			}else{
-				columnType = UNi.R(q, fullName, collection, sqlColumn.GetColumnName(), type);
+				columnType = CommandBuilderUtil.R(q, fullName, collection, sqlColumn.GetColumnName(), type);
 			}
 			
 			b = criteria.GetOperator() == ComparisonType.BIGGER || criteria.GetOperator() == ComparisonType.BIGGER_EQUAL || criteria.GetOperator() == ComparisonType.SMALLER || criteria.GetOperator() == ComparisonType.SMALLER_EQUAL;
@@ -208,10 +208,10 @@ namespace dgp220t
 			b = columnType == 7;
 			if (b) {
 				SqlValue value = right.Evaluate();
-				columnType = UNi.X(columnType, value, O.cqj);
+				columnType = CommandBuilderUtil.X(columnType, value, O.cqj);
 			}
 			
-			UNi.K(FieldPathNode.B(fieldPath, "."), criteria.GetOperator(), right, columnType, writer, O);
+			CommandBuilderUtil.K(FieldPathNode.B(fieldPath, "."), criteria.GetOperator(), right, columnType, writer, O);
 		}
 
 		/// <summary>
@@ -285,7 +285,7 @@ namespace dgp220t
 				}else{
 					b = O.cqo != Uek.MULTIPLE;
 					if (!b) {
-						type = UNi.R(null, fullName, p.GetName(), column.GetColumnName(), value.GetDataType());
+						type = CommandBuilderUtil.R(null, fullName, p.GetName(), column.GetColumnName(), value.GetDataType());
 						// With MULTIPLE mode, a string "_id" that parses as an object id is
 						// written as type 7.
 						b = StringUtil.wQ("_id", column.GetColumnName()) && type == 2;
@@ -297,16 +297,16 @@ namespace dgp220t
 							}
 						}
 					}else{
-						type = UNi.R(q, fullName, p.GetName(), column.GetColumnName(), value.GetDataType());
+						type = CommandBuilderUtil.R(q, fullName, p.GetName(), column.GetColumnName(), value.GetDataType());
 					}
 				}
 			}
 			b = type == 7 && (O.cqo == Uek.SINGLE);
 			if (b) {
-				type = UNi.X(type, value, O.cqj);
+				type = CommandBuilderUtil.X(type, value, O.cqj);
 			}
 			FieldPathNode cur = FieldPathNode.e(column.GetColumnName(), column.GetColumnName(), ",", dotted ? '\0' : O.cpx[0]);
-			string str = UNi.Q(value, type, false);
+			string str = CommandBuilderUtil.Q(value, type, false);
 			UUF.R(cur, writer, type, str);
 		}
 
@@ -337,7 +337,7 @@ namespace dgp220t
 			string name;
 			if (c) {
 				cnd = (SqlCondition) expression;
-				name = UNi.I(cnd.GetLogicOp());
+				name = CommandBuilderUtil.I(cnd.GetLogicOp());
 				// Each AND or OR has exactly two sides, written as array elements "0" and "1". NOT
 				// is written as $nor with one element, which matches documents that do not match
 				// it.

@@ -32,7 +32,7 @@ namespace dgp220t
 			}
 			for (int i = 0; i < node.ChildCount(); i++)
 			{
-				UNi.R(node.R(i), writer);
+				CommandBuilderUtil.R(node.R(i), writer);
 			}
 			if (own)
 			{

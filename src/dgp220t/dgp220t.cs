@@ -156,8 +156,8 @@ namespace dgp220t
 							SqlColumn sqlColumn = eNum.Current;
 							System.String value = (rows[i].Get((System.String)(sqlColumn.GetColumnName())));
 							SqlValueExpression sqlValueExpression2 = ((SqlValueExpression)(sqlColumn.GetValueExpr()));
-							// Values that UNi.s flags are sent as null rather than as strings.
-							if (UNi.s(value))
+							// Values that CommandBuilderUtil.s flags are sent as null rather than as strings.
+							if (CommandBuilderUtil.s(value))
 							{
 								sqlValueExpression2.UpdateValue(SqlValue.GetNullValueInstance());
 							}
@@ -177,7 +177,7 @@ namespace dgp220t
 					if (sqlValueExpression != null)
 					{
 						System.String id = (rows[i].Get((System.String)("_id")));
-						if (UNi.s(id))
+						if (CommandBuilderUtil.s(id))
 						{
 							sqlValueExpression.UpdateValue(SqlValue.GetNullValueInstance());
 						}
@@ -246,7 +246,7 @@ namespace dgp220t
 					((System.IDisposable) eNum).Dispose();
 				}
 			}
-			UNi.R(setItem, writer);
+			CommandBuilderUtil.R(setItem, writer);
 		}
 	}
 
@@ -370,7 +370,7 @@ namespace dgp220t
 							System.String fieldName = StringUtil.pd(field.GetColumnName());
 							System.String value = (rows[i].Get((System.String)(fieldName)));
 							SqlValue sqlValue = null;
-							if (UNi.s(value))
+							if (CommandBuilderUtil.s(value))
 							{
 								sqlValue = SqlValue.GetNullValueInstance();
 							}
@@ -472,7 +472,7 @@ namespace dgp220t
 			{
 				addToSet.AddChild(target);
 			}
-			UNi.R(addToSet, writer);
+			CommandBuilderUtil.R(addToSet, writer);
 		}
 	}
 
@@ -629,7 +629,7 @@ namespace dgp220t
 			}
 			// The projection is always written, even when no filter or sort is present.
 			@out.BeginElement("projection", 3);
-			UNi.f(@out, DD(o));
+			CommandBuilderUtil.f(@out, DD(o));
 			@out.EndElement();
 			// Skip and limit are written only when greater than zero, so zero means no skip and no
 			// limit.
@@ -850,10 +850,10 @@ namespace dgp220t
 			N.BeginElement("q", 3);
 			// The _id type is resolved from the column metadata, so the column must carry metadata
 			// or this throws.
-			int type = UNi.R(S, Y, statement.GetTable().GetName(), "_id", column.GetMetadata().GetInfo().GetDataType());
+			int type = CommandBuilderUtil.R(S, Y, statement.GetTable().GetName(), "_id", column.GetMetadata().GetInfo().GetDataType());
 			if (expr.IsEvaluatable())
 			{
-				UNi.K("_id", ComparisonType.EQUAL, expr, type, N, y);
+				CommandBuilderUtil.K("_id", ComparisonType.EQUAL, expr, type, N, y);
 			}
 			else
 			{
@@ -868,7 +868,7 @@ namespace dgp220t
 						sqlValue = new SqlValue(SqlValueType.STRING, par.GetOriginalValue().ToString());
 					}
 				}
-				UNi.W("_id", sqlValue, type, false, N);
+				CommandBuilderUtil.W("_id", sqlValue, type, false, N);
 			}
 			N.EndElement();
 		}

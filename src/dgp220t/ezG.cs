@@ -99,10 +99,10 @@ namespace dgp220t {
 			if (column.GetMetadata () != null) {
 				dataType = ColumnReader.V (column.GetMetadata ().GetInfo ().GetDataType ());
 			} else {
-				dataType = UNi.R (q, schema, tableName, column.GetColumnName (), valueType);
+				dataType = CommandBuilderUtil.R (q, schema, tableName, column.GetColumnName (), valueType);
 			}
 			writer.BeginElement("$elemMatch", 3);
-			UNi.K(column.GetColumnName(), criteria.GetOperator(), right, dataType, writer, O);
+			CommandBuilderUtil.K(column.GetColumnName(), criteria.GetOperator(), right, dataType, writer, O);
 			// Closes $elemMatch first, then the array path.
 			writer.EndElement();
 			writer.EndElement();

@@ -65,14 +65,14 @@ namespace dgp220t {
 					int position = positions[columnIndex];
 					String text = (String)values [position]; 
 					SqlValue value;
-					if (false == UNi.s ( text)) {
+					if (false == CommandBuilderUtil.s ( text)) {
 						value = new SqlValue(SqlValueType.STRING, text);
 					} else {
 						value = SqlValue.GetNullValueInstance();
 					}
 					AppendValue (document, column, value, paths [columnIndex]);
 				}
-				UNi.R (document, commandWriter);
+				CommandBuilderUtil.R (document, commandWriter);
 			}
 			commandWriter.EndElement();
 			if (O.cpy) {
@@ -101,17 +101,17 @@ namespace dgp220t {
 				if (column.GetMetadata() != null) {
 					dataType = ColumnReader.V( column.GetMetadata().GetInfo().GetDataType());
 				} else {
-					dataType = UNi.R (q, schema, p.GetName (), column.GetColumnName (), value.GetDataType ());
+					dataType = CommandBuilderUtil.R (q, schema, p.GetName (), column.GetColumnName (), value.GetDataType ());
 				}
 				if (dataType == 10) {
-					dataType = UNi.R ((IDataConnection)null, schema, p.GetName (), column.GetColumnName (), value.GetDataType ());
+					dataType = CommandBuilderUtil.R ((IDataConnection)null, schema, p.GetName (), column.GetColumnName (), value.GetDataType ());
 				}
 			}
-			// Type code 7 gets a second pass through UNi.X using option O.cqj.
+			// Type code 7 gets a second pass through CommandBuilderUtil.X using option O.cqj.
 			if (dataType == 7) {
-				dataType = UNi.X (dataType, value, O.cqj);
+				dataType = CommandBuilderUtil.X (dataType, value, O.cqj);
 			}
-			String text = UNi.Q (value, dataType, false);
+			String text = CommandBuilderUtil.Q (value, dataType, false);
 			UUF.R (path, document, dataType, text);
 		}
 	}

@@ -64,7 +64,7 @@ namespace dgp220t {
 			BsonWriter writer = new BsonWriter(null);
 			writer.R();
 			ItemList<ezx> fields = DD(o);
-			UNi.f(writer, fields);
+			CommandBuilderUtil.f(writer, fields);
 			writer.d();
 			byte[] result = writer.ToArray();
 			return result;

@@ -49,7 +49,7 @@ namespace dgp220t {
 							SqlValue value;
 							// Null or empty text becomes a null value; anything else is sent as a
 							// string and converted by s.
-							if (false == UNi.s (text)) {
+							if (false == CommandBuilderUtil.s (text)) {
 								value = new SqlValue(SqlValueType.STRING, text);
 							} else {
 								value = SqlValue.GetNullValueInstance();
@@ -62,7 +62,7 @@ namespace dgp220t {
 							columns.Dispose();
 						}
 					}
-					UNi.R (document, writer);
+					CommandBuilderUtil.R (document, writer);
 				}
 			} else {
 				//single document insert and could contain formula/functions in the select fields
@@ -84,7 +84,7 @@ namespace dgp220t {
 						U(document, column, ((SqlExpressionList)valueExpr).GetExprList());
 					}
 				}
-				UNi.R (document, writer);
+				CommandBuilderUtil.R (document, writer);
 			}
 			writer.EndElement();
 			// "ordered" is written as false only when O.cpy is set; otherwise the server default

@@ -58,7 +58,7 @@ namespace dgp220t {
 					return;
 				}
 				SqlColumn selected;
-				selected = UNi.s (o, (SqlColumn)left);
+				selected = CommandBuilderUtil.s (o, (SqlColumn)left);
 				if (null != selected) {
 					int index = o.IndexOf(selected);
 					// The third selected column (index 2) becomes "g2", the name used by the group
@@ -90,7 +90,7 @@ namespace dgp220t {
 			// When "_id" is not selected, the group key is hidden with a null value instead of
 			// leaking into the rows.
 			if (idColumns.Size() == 0) {
-				UNi.f(writer, "_id", (String)null);
+				CommandBuilderUtil.f(writer, "_id", (String)null);
 			}
 			for (int i = 0; i < columns.Size(); i++) {
 				SqlColumn column = columns.Get(i);
@@ -100,7 +100,7 @@ namespace dgp220t {
 
 					if (true == StringUtil.wQ("count_distinct",formula.GetColumnName())) {
 						//count distinct
-						UNi.H (writer, column.GetAlias(), String.Concat( "$g",(object)i ) );
+						CommandBuilderUtil.H (writer, column.GetAlias(), String.Concat( "$g",(object)i ) );
 						continue;
 					}
 					if ( true == StringUtil.wQ("count",formula.GetColumnName()) && !(parameter is SqlWildcardColumn)) {
@@ -116,23 +116,23 @@ namespace dgp220t {
 								break;
 							}
 						}
-						// A count of a column that is not grouped is written with UNi.H and the
+						// A count of a column that is not grouped is written with CommandBuilderUtil.H and the
 						// false flag; a count of a grouped column falls through to a plain
 						// mapping.
 						if (!grouped) {
 							//count of a column that is not in the group by
-							UNi.H (writer, false, column.GetAlias(), String.Concat( "$g",(object)i ) );
+							CommandBuilderUtil.H (writer, false, column.GetAlias(), String.Concat( "$g",(object)i ) );
 							continue;
 						}
 					}
 				}
 				if (column.HasAlias()) {
-					UNi.f(writer, column.GetAlias(), String.Concat( "$g",(object)i));
+					CommandBuilderUtil.f(writer, column.GetAlias(), String.Concat( "$g",(object)i));
 				} else {
 					// Without an alias, a dotted name such as "a.b" turns into the output field
 					// "a_b".
 					FieldPathNode path = FieldPathNode.e (column.GetAlias(), column.GetColumnName(), ",", O.cpx [0]);
-					UNi.f(writer, FieldPathNode.B (path, "_"), String.Concat( "$g",(object)i));
+					CommandBuilderUtil.f(writer, FieldPathNode.B (path, "_"), String.Concat( "$g",(object)i));
 				}
 			}
 			writer.EndElement();
@@ -158,7 +158,7 @@ i++) {
 					SqlGeneralColumn groupColumn = (SqlGeneralColumn)item;
 
 					SqlColumn column;
-					column = UNi.s(o, (SqlColumn)groupColumn);
+					column = CommandBuilderUtil.s(o, (SqlColumn)groupColumn);
 					if(null == column) {
 						column = groupColumn;
 					}
@@ -198,7 +198,7 @@ i++) {
 
 				if (column is SqlFormulaColumn) {
 					SqlFormulaColumn formula = (SqlFormulaColumn)column;
-					String accumulator = UNi.Q (formula.GetColumnName());
+					String accumulator = CommandBuilderUtil.Q (formula.GetColumnName());
 					SqlExpression parameter = formula.GetParameters().Get(0);//"count", etc., only expecting one here
 					// A formula whose first parameter is not a column gets no field.
 					if (!(parameter is SqlColumn)) {
@@ -208,7 +208,7 @@ i++) {
 					if (true == StringUtil.wQ("count",formula.GetColumnName())) {
 						// COUNT(*) and COUNT of a grouped column both sum 1 for each document.
 						if (parameter is SqlWildcardColumn) {
-							UNi.f(writer, fieldName, @"$sum", 16, "1");
+							CommandBuilderUtil.f(writer, fieldName, @"$sum", 16, "1");
 							continue;
 						}
 						bool grouped = false;
@@ -225,18 +225,18 @@ i++) {
 							}
 						}
 						if (grouped) {
-							UNi.f(writer, fieldName, @"$sum", 16, "1");
+							CommandBuilderUtil.f(writer, fieldName, @"$sum", 16, "1");
 							continue;
 						}
 					}
-					UNi.R (writer, fieldName, accumulator, source);
+					CommandBuilderUtil.R (writer, fieldName, accumulator, source);
 					continue;
 				}
 				String first = @"$first";
 				FieldPathNode columnPath = FieldPathNode.e (column.GetColumnName(), column.GetColumnName(), ",", O.cpx[0]);
 				String firstSource = String.Concat(@"$", FieldPathNode.B (columnPath, @"."));
 
-				UNi.R (writer, fieldName, first, firstSource);
+				CommandBuilderUtil.R (writer, fieldName, first, firstSource);
 			}
 			writer.EndElement();
 		}
@@ -253,7 +253,7 @@ i++) {
         /// </summary>
         protected internal override void iw (BsonWriter writer, SqlCollection<SqlOrderSpec> orderBy) {
 			foreach (SqlOrderSpec order in orderBy) {
-				SqlColumn selected = UNi.s (o, (SqlColumn)order.GetExpr());
+				SqlColumn selected = CommandBuilderUtil.s (o, (SqlColumn)order.GetExpr());
 				String fieldName = order.GetResolvedColumnName();
 				if (null != selected) {
 					int index = o.IndexOf(selected);

@@ -9,7 +9,7 @@ namespace dgp220t
 	/// Type choice and BSON writing shared by the command builders: filters, projections, group
 	/// accumulators and values.
 	/// </summary>
-	internal static class UNi
+	internal static class CommandBuilderUtil
 	{
 		/// <summary>
 		/// True for a row value that stands for null.
