@@ -28,7 +28,7 @@ namespace MongoDriver
                 FieldPathNode path = FieldPathNode.e(column.GetColumnName(), column.GetColumnName(), ",", a.cpx[0]);
                 path.ColumnIndex = index;
 
-                UUS.R(values, document, path, a.cpw, a.cqi, a.cqs);
+                FieldPathReader.R(values, document, path, a.cpw, a.cqi, a.cqs);
 
                 string name = StringUtil.CamelToLower(column.GetColumnName());
                 row.Set(name, Convert.ToString(values[index], System.Globalization.CultureInfo.InvariantCulture));
@@ -88,14 +88,14 @@ namespace MongoDriver
 
                 // check eval result
                 BsonNode reply = collector.Di().lb(0);
-                BsonNode ok = UUS.f(reply, FieldPathNode.g("ok", "ok"));
+                BsonNode ok = FieldPathReader.f(reply, FieldPathNode.g("ok", "ok"));
                 if (double.Parse("" + ok.Value) == 0)
                 {
-                    BsonNode errorMessage = UUS.f(reply, FieldPathNode.g("errmsg", "errmsg"));
+                    BsonNode errorMessage = FieldPathReader.f(reply, FieldPathNode.g("errmsg", "errmsg"));
                     throw new xL("EvalSimpleRS", "" + errorMessage.Value);
                 }
 
-                BsonNode returnValue = UUS.f(reply, FieldPathNode.g("retval", "retval"));
+                BsonNode returnValue = FieldPathReader.f(reply, FieldPathNode.g("retval", "retval"));
                 if (returnValue.n == 3)
                 {
                     returnValue.o = null;

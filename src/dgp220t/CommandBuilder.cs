@@ -307,7 +307,7 @@ namespace dgp220t
 			}
 			FieldPathNode cur = FieldPathNode.e(column.GetColumnName(), column.GetColumnName(), ",", dotted ? '\0' : O.cpx[0]);
 			string str = CommandBuilderUtil.Q(value, type, false);
-			UUF.R(cur, writer, type, str);
+			FieldPathWriter.R(cur, writer, type, str);
 		}
 
 		private void SetColumns(SqlCollection<SqlColumn> columns)
@@ -400,7 +400,7 @@ namespace dgp220t
 			} else {
 				// An empty list writes an empty array (type 4).
 				FieldPathNode cur = FieldPathNode.e(column.GetColumnName(), column.GetColumnName(), ",", O.cpx[0]);
-				UUF.R(cur, writer, 4, new object[0]);
+				FieldPathWriter.R(cur, writer, 4, new object[0]);
 			}
 		}
 		

@@ -54,7 +54,7 @@ namespace dgp220t
 			// The document just closed is the last one the parser holds.
 			int count = parser.Di().Mx();
 			BsonNode document = parser.Di().lb(count - 1);
-			BsonNode array = UUS.f(document, arrayPath);
+			BsonNode array = FieldPathReader.f(document, arrayPath);
 			if (null != array)
 			{
 				// Parent values are filled once per document and then copied into each element's
@@ -84,7 +84,7 @@ namespace dgp220t
 			}
 			for (int i = 0; i < columns.Length; i++)
 			{
-				UUS.R(values, node, columns[i], base.B.cpw, base.B.cqi, base.B.cqs);
+				FieldPathReader.R(values, node, columns[i], base.B.cpw, base.B.cqi, base.B.cqs);
 			}
 		}
 
@@ -118,7 +118,7 @@ namespace dgp220t
 			}
 			for (int i = 0; i < columns.Length; i++)
 			{
-				UUS.R(row, item, columns[i], base.B.cpw, base.B.cqi, base.B.cqs);
+				FieldPathReader.R(row, item, columns[i], base.B.cpw, base.B.cqi, base.B.cqs);
 			}
 			sink.AddRow(row);
 		}

@@ -48,8 +48,8 @@ namespace dgp220t
 			BsonTreeReader parser = new BsonTreeReader(null);
 			U(response, parser);
 			K.R(reply.U().m());
-			BsonNode firstBatch = UUS.f(parser.Di().lb(0), dgp220t.UNm.o);
-			BsonNode cursorId = UUS.f(parser.Di().lb(0), dgp220t.UNm.W);
+			BsonNode firstBatch = FieldPathReader.f(parser.Di().lb(0), dgp220t.UNm.o);
+			BsonNode cursorId = FieldPathReader.f(parser.Di().lb(0), dgp220t.UNm.W);
 			// Without a firstBatch no getMore is sent and the list comes back empty.
 			if (null != firstBatch)
 			{
@@ -90,8 +90,8 @@ namespace dgp220t
 					parser = new BsonTreeReader(null);
 					U(response, parser);
 					K.R(reply.U().m());
-					BsonNode nextBatch = UUS.f(parser.Di().lb(0), dgp220t.UNm.R);
-					cursorId = UUS.f(parser.Di().lb(0), dgp220t.UNm.W);
+					BsonNode nextBatch = FieldPathReader.f(parser.Di().lb(0), dgp220t.UNm.R);
+					cursorId = FieldPathReader.f(parser.Di().lb(0), dgp220t.UNm.W);
 					if (null == nextBatch)
 					{
 						break;

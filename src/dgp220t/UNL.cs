@@ -95,7 +95,7 @@ namespace dgp220t
 						object[] row = new object[childColumns.Length + parentColumns.Length];
 						for (int k = 0; k < parentColumns.Length; k++)
 						{
-							UUS.R(row, currentDocument, parentColumns[k], base.B.cpw, base.B.cqi, base.B.cqs);
+							FieldPathReader.R(row, currentDocument, parentColumns[k], base.B.cpw, base.B.cqi, base.B.cqs);
 						}
 						indexNode.Value = nextIndex++;
 						item.AddChild(indexNode);
@@ -119,7 +119,7 @@ namespace dgp220t
 						{
 							for (int k = 0; k < childColumns.Length; k++)
 							{
-								UUS.R(row, item, childColumns[k], base.B.cpw, base.B.cqi, base.B.cqs);
+								FieldPathReader.R(row, item, childColumns[k], base.B.cpw, base.B.cqi, base.B.cqs);
 							}
 						}
 						base.n.AddRow(row);

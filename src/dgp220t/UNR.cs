@@ -44,12 +44,12 @@ namespace dgp220t
 		/// </summary>
 		protected internal override IEnumerable<BsonNode> Documents(BsonNode document)
 		{
-			BsonNode id = UUS.f(document, FieldPathNode.e("_id", "_id", ",", '.'));
+			BsonNode id = FieldPathReader.f(document, FieldPathNode.e("_id", "_id", ",", '.'));
 			if (id != null)
 			{
 				idType = id.n;
 			}
-			BsonNode array = UUS.f(document, FieldPathNode.e(path, path, ",", Y.cpx[0]));
+			BsonNode array = FieldPathReader.f(document, FieldPathNode.e(path, path, ",", Y.cpx[0]));
 			for (int i = 0; array != null && array.n == 4 && i < array.ChildCount(); i++)
 			{
 				BsonNode element = array.R(i);

@@ -84,8 +84,8 @@ namespace dgp220t
 			U(response, parser);
 			K.R(reply.U().m());
 			// Only the first parsed document is read; it holds the batch and the cursor id.
-			BsonNode firstBatch = UUS.f(parser.Di().lb(0), o);
-			BsonNode cursorId = UUS.f(parser.Di().lb(0), W);
+			BsonNode firstBatch = FieldPathReader.f(parser.Di().lb(0), o);
+			BsonNode cursorId = FieldPathReader.f(parser.Di().lb(0), W);
 			ItemList<BsonNode> documents = new ItemList<BsonNode>();
 			if (firstBatch != null)
 			{
@@ -124,8 +124,8 @@ namespace dgp220t
 				parser = new BsonTreeReader(null);
 				U(response, parser);
 				K.R(reply.U().m());
-				BsonNode nextBatch = UUS.f(parser.Di().lb(0), R);
-				cursorId = UUS.f(parser.Di().lb(0), W);
+				BsonNode nextBatch = FieldPathReader.f(parser.Di().lb(0), R);
+				cursorId = FieldPathReader.f(parser.Di().lb(0), W);
 				// A reply without nextBatch also ends the loop, even if the cursor id is nonzero.
 				if (nextBatch == null)
 				{

@@ -37,7 +37,7 @@ namespace dgp220t
 		{
 			C(item, itemColumns, rowValues);
 			eLA.L(parentValues, 0, rowValues, 0, parentValues.Length);
-			BsonNode nested = dgp220t.UUS.f(item, nestedPath);
+			BsonNode nested = dgp220t.FieldPathReader.f(item, nestedPath);
 			// An outer item without the inner array produces no rows.
 			if (null == nested)
 			{

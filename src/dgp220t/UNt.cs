@@ -40,7 +40,7 @@ namespace dgp220t
 			Object[] elements = new Object[mSubProjects.Length];
 			foreach (FieldPathNode m in mSubProjects)
 			{
-				UUS.R(elements, lst, m, B.cpw, B.cqi, B.cqs);
+				FieldPathReader.R(elements, lst, m, B.cpw, B.cqi, B.cqs);
 			}
 
 			n.AddRow(elements);

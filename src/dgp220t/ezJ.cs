@@ -112,7 +112,7 @@ namespace dgp220t {
 				dataType = CommandBuilderUtil.X (dataType, value, O.cqj);
 			}
 			String text = CommandBuilderUtil.Q (value, dataType, false);
-			UUF.R (path, document, dataType, text);
+			FieldPathWriter.R (path, document, dataType, text);
 		}
 	}
 }

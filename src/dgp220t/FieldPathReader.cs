@@ -3,7 +3,7 @@ namespace dgp220t
 	/// <summary>
 	/// Finds values in node trees by field path and copies them into rows.
 	/// </summary>
-	internal static class UUS
+	internal static class FieldPathReader
 	{
 		/// <summary>
 		/// The node the path names below the node, the node itself for "$ROOT", or null; an empty

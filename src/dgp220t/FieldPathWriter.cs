@@ -7,7 +7,7 @@ namespace dgp220t
 	/// Puts a value into a node tree at a field path, creating the documents on the way and
 	/// replacing a value already there.
 	/// </summary>
-	internal static class UUF
+	internal static class FieldPathWriter
 	{
 		public static void R(FieldPathNode path, BsonNode document, int type, object value)
 		{
