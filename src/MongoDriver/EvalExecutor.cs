@@ -80,7 +80,7 @@ namespace MongoDriver
                 }
 
                 // read response.
-                Uxt header = Uxt.e(waiter, requestId);
+                ReplyHeader header = ReplyHeader.e(waiter, requestId);
                 BsonTreeReader collector = new BsonTreeReader(null);
                 ReplyReader.ReadDocuments(waiter, collector, buffer);
                 ReplyReader.Complete(collector);

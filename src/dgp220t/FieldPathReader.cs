@@ -46,7 +46,7 @@ namespace dgp220t
 			if (value.n == 3 || value.n == 4)
 			{
 				TextBuffer json = new TextBuffer();
-				Write(json, value, new Utd(extended, dateFormat, zone));
+				Write(json, value, new JsonValueWriter(extended, dateFormat, zone));
 				row[column.ColumnIndex] = json.ToString();
 			}
 			else
@@ -55,7 +55,7 @@ namespace dgp220t
 			}
 		}
 
-		private static void Write(TextBuffer json, BsonNode node, Utd formatter)
+		private static void Write(TextBuffer json, BsonNode node, JsonValueWriter formatter)
 		{
 			if (node.n != 3 && node.n != 4)
 			{

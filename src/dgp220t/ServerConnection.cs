@@ -266,7 +266,7 @@ namespace dgp220t
 			ReplyReceiver reply = ReplyReceiver.X(1, this);
 			dispatcher.s(id, reply);
 			X(request);
-			Uxt.e(reply, id);
+			ReplyHeader.e(reply, id);
 			BsonTreeReader parser = new BsonTreeReader(null);
 			byte[] buffer = new byte[4096];
 			int read;

@@ -44,7 +44,7 @@ namespace dgp220t
 				J.i(requestId, E, crj, this.b.y, 0, -1);
 			}
 			ItemList<BsonNode> documents = new ItemList<BsonNode>();
-			Uxt reply = Uxt.e(response, requestId);
+			ReplyHeader reply = ReplyHeader.e(response, requestId);
 			BsonTreeReader parser = new BsonTreeReader(null);
 			U(response, parser);
 			K.R(reply.U().m());
@@ -86,7 +86,7 @@ namespace dgp220t
 					{
 						J.a(requestId, E, crj, cursor, 0);
 					}
-					reply = Uxt.e(response, requestId);
+					reply = ReplyHeader.e(response, requestId);
 					parser = new BsonTreeReader(null);
 					U(response, parser);
 					K.R(reply.U().m());

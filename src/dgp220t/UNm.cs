@@ -79,7 +79,7 @@ namespace dgp220t
 			{
 				J.i(requestId, E, crj, this.b.y, 0, -1);
 			}
-			Uxt reply = Uxt.e(response, requestId);
+			ReplyHeader reply = ReplyHeader.e(response, requestId);
 			BsonTreeReader parser = new BsonTreeReader(null);
 			U(response, parser);
 			K.R(reply.U().m());
@@ -120,7 +120,7 @@ namespace dgp220t
 				{
 					J.a(requestId, E, crj, cursor, 0);
 				}
-				reply = Uxt.e(response, requestId);
+				reply = ReplyHeader.e(response, requestId);
 				parser = new BsonTreeReader(null);
 				U(response, parser);
 				K.R(reply.U().m());

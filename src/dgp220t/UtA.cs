@@ -49,7 +49,7 @@ namespace dgp220t
 			{
 				this.connection.i(requestId, this.query.o, this.query.x, request.R, request.l, request.j);
 			}
-			Uxt header = Uxt.e(reply, requestId);
+			ReplyHeader header = ReplyHeader.e(reply, requestId);
 			this.R(reply, header);
 			this.page = new UtC();
 			this.page.a = new MemoryRowTable();

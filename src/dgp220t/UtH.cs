@@ -21,7 +21,7 @@ namespace dgp220t
 
 		private readonly FieldPathNode rootColumn;
 
-		private readonly Utd formatter;
+		private readonly JsonValueWriter formatter;
 
 		private readonly TextBuffer jsonBuilder = new TextBuffer();
 
@@ -33,7 +33,7 @@ namespace dgp220t
 			this.columns = root.R();
 			this.reader = new BsonEventReader(this, options);
 			this.rootColumn = root;
-			this.formatter = new Utd(this.B.cpw, this.B.cqi, this.B.cqs);
+			this.formatter = new JsonValueWriter(this.B.cpw, this.B.cqi, this.B.cqs);
 		}
 
 		public override void hM(byte[] buffer, int offset, int count)
@@ -51,7 +51,7 @@ namespace dgp220t
 			// Object ids are reformatted when the setting asks for it.
 			if (this.reader.B() == 7 && this.B.cqj == UeU.M)
 			{
-				this.value = Utd.d(Utd.F, text, true);
+				this.value = JsonValueWriter.d(JsonValueWriter.F, text, true);
 			}
 			if (this.capturing)
 			{

@@ -52,11 +52,11 @@ namespace dgp220t
 			// type.
 			if (this.B.cpw)
 			{
-				Utd.L(builder, (string)value);
+				JsonValueWriter.L(builder, (string)value);
 			}
 			else
 			{
-				Utd.g(builder, Utd.F, value, true);
+				JsonValueWriter.g(builder, JsonValueWriter.F, value, true);
 			}
 		}
 
@@ -64,11 +64,11 @@ namespace dgp220t
 		{
 			if (this.B.cpw)
 			{
-				Utd.f(builder, (long)value);
+				JsonValueWriter.f(builder, (long)value);
 			}
 			else
 			{
-				Utd.g(builder, Utd.M, value, true);
+				JsonValueWriter.g(builder, JsonValueWriter.M, value, true);
 			}
 		}
 
@@ -76,11 +76,11 @@ namespace dgp220t
 		{
 			if (this.B.cpw)
 			{
-				Utd.R(builder, value);
+				JsonValueWriter.R(builder, value);
 			}
 			else
 			{
-				Utd.g(builder, Utd.A, value, true);
+				JsonValueWriter.g(builder, JsonValueWriter.A, value, true);
 			}
 		}
 
@@ -88,14 +88,14 @@ namespace dgp220t
 		{
 			if (this.B.cpw)
 			{
-				Utd.C(builder, value);
+				JsonValueWriter.C(builder, value);
 			}
 			else
 			{
 				try
 				{
 					string text = eoq.e((long)value, this.dateSettings);
-					Utd.g(builder, Utd.x, text, true);
+					JsonValueWriter.g(builder, JsonValueWriter.x, text, true);
 				}
 				catch (Exception ex)
 				{
@@ -108,14 +108,14 @@ namespace dgp220t
 		private void AppendTimestamp(object value, TextBuffer builder)
 		{
 			// A timestamp splits into two integers written as a pair.
-			int[] array = Utd.B((long)value);
+			int[] array = JsonValueWriter.B((long)value);
 			if (this.B.cpw)
 			{
-				Utd.g(builder, array[0], array[1]);
+				JsonValueWriter.g(builder, array[0], array[1]);
 			}
 			else
 			{
-				Utd.g(builder, Utd.k, array[0] + ", " + array[1], false);
+				JsonValueWriter.g(builder, JsonValueWriter.k, array[0] + ", " + array[1], false);
 			}
 		}
 
@@ -125,11 +125,11 @@ namespace dgp220t
 			string text = (string)value;
 			if (this.B.cpw)
 			{
-				Utd.U(builder, text, binarySubtype);
+				JsonValueWriter.U(builder, text, binarySubtype);
 			}
 			else
 			{
-				Utd.g(builder, Utd.cpf, binarySubtype + ", \"" + text + "\"", false);
+				JsonValueWriter.g(builder, JsonValueWriter.cpf, binarySubtype + ", \"" + text + "\"", false);
 			}
 		}
 

@@ -69,7 +69,7 @@ namespace dgp220t
 			{
 				this.connection.i(requestId, this.query.o, this.query.x, request.R, request.l, request.j);
 			}
-			Uxt header = Uxt.e(reply, requestId);
+			ReplyHeader header = ReplyHeader.e(reply, requestId);
 			this.R(reply, header);
 			this.rows = new MemoryRowTable();
 			ReplyParser parser = this.firstBatchParserFactory.Dc(this.rows);
@@ -112,7 +112,7 @@ namespace dgp220t
 			}
 			IRowTable batch = new MemoryRowTable();
 			ReplyParser parser = this.nextBatchParserFactory.Dc(batch);
-			Uxt header = Uxt.e(reply, requestId);
+			ReplyHeader header = ReplyHeader.e(reply, requestId);
 			this.R(reply, header);
 			this.hM(reply, parser, header);
 			if (batch.RowCount() > 0)

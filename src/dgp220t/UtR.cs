@@ -170,7 +170,7 @@ namespace dgp220t
 			{
 				this.connection.i(requestId, this.query.o, this.query.x, this.query.R, this.query.l, this.query.j);
 			}
-			Uxt header = Uxt.e(reply, requestId);
+			ReplyHeader header = ReplyHeader.e(reply, requestId);
 			this.R(reply, header);
 			// Remaining is only decremented for limited queries so that 0 keeps meaning unlimited.
 			if (this.query.j != 0)
@@ -213,7 +213,7 @@ namespace dgp220t
 
 		private void ReadPage(UtC page)
 		{
-			Uxt header = Uxt.e(page.t, page.R);
+			ReplyHeader header = ReplyHeader.e(page.t, page.R);
 			if (this.connection.Y().WireVersion >= 3)
 			{
 				this.connection.Ec(header.U().g(), header.U().m(), header.DZ(), header.Dq());

@@ -22,7 +22,7 @@ namespace dgp220t
 			this.settings = settings;
 		}
 
-		protected internal void hM(ReplyReceiver reply, ReplyParser parser, Uxt header)
+		protected internal void hM(ReplyReceiver reply, ReplyParser parser, ReplyHeader header)
 		{
 			int read;
 			// Reads until the reply signals -1; a zero read is skipped rather than ending the
@@ -56,7 +56,7 @@ namespace dgp220t
 		/// Parses the reply once for error fields, then rewinds to the saved position so the normal
 		/// parser reads the same documents again.
 		/// </summary>
-		protected internal void R(ReplyReceiver reply, Uxt header)
+		protected internal void R(ReplyReceiver reply, ReplyHeader header)
 		{
 			IRowTable errors = new MemoryRowTable();
 			FieldPathNode[] columns = FieldPathNode.k("code, $err, errmsg", "code, $err, errmsg");

@@ -19,7 +19,7 @@ namespace dgp220t
 		}
 
 		private readonly byte[] mBuffer = new byte[4096];
-		private Uxt mResponse = null;
+		private ReplyHeader mResponse = null;
 		private ReplyReceiver mReceiver = null;
 
 		public UxF(ServerConnection docCn, string dbName, string colName, SqlCollection<SqlColumn> retCols)
@@ -66,7 +66,7 @@ namespace dgp220t
 					this.mDocConnection.i(requestID, mDbName, mColName, this.mDocConnection.Y().y, 0, 0);
 				}
 
-				mResponse = Uxt.e(mReceiver, requestID);
+				mResponse = ReplyHeader.e(mReceiver, requestID);
 			}
 
 			ReadAll(mReceiver);
@@ -93,7 +93,7 @@ namespace dgp220t
 				this.mDocConnection.a(responseTo, mDbName, mColName, mResponse.DZ(), 0);
 			}
 
-			mResponse = Uxt.e(mReceiver, responseTo);
+			mResponse = ReplyHeader.e(mReceiver, responseTo);
 			ReadAll(mReceiver);
 
 			return mReader.R();

@@ -242,7 +242,7 @@ namespace dgp220t
 				mDocDb.i(requestID, mDocCommand.o, mDocCommand.x, mDocCommand.R, mDocCommand.l, mDocCommand.j);
 			}
 
-			Uxt serverResponse = Uxt.e(queryFuture, requestID);
+			ReplyHeader serverResponse = ReplyHeader.e(queryFuture, requestID);
 			R(queryFuture, serverResponse);
 
 			if (0 != mDocCommand.j)
@@ -320,7 +320,7 @@ namespace dgp220t
 		/// </summary>
 		private void AddGetMoreRequest(BatchInfo ptInfo)
 		{
-			Uxt serverResponse = Uxt.e(ptInfo.mStream, ptInfo.mRequestID);
+			ReplyHeader serverResponse = ReplyHeader.e(ptInfo.mStream, ptInfo.mRequestID);
 			if (mDocDb.Y().WireVersion >= 3)
 			{
 				mDocDb.Ec(serverResponse.U().g(), serverResponse.U().m(), serverResponse.DZ(), serverResponse.Dq());

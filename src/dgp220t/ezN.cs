@@ -54,10 +54,10 @@ namespace dgp220t
 		public string B(UeU mode)
 		{
 			bool b = UeU.ARRAY == mode;
-			// In ARRAY mode the value is passed through Utd.d with Utd.F; in other modes the bare
+			// In ARRAY mode the value is passed through JsonValueWriter.d with JsonValueWriter.F; in other modes the bare
 			// value is returned.
 			if (b) {
-				return Utd.d(Utd.F, value, true);
+				return JsonValueWriter.d(JsonValueWriter.F, value, true);
 			} else {
 				return value;
 			}

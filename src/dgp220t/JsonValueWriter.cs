@@ -7,7 +7,7 @@ namespace dgp220t
 	/// Writes BSON values as JSON text, either in extended JSON ({"$oid": ...}) when the first
 	/// setting is on, or in shell form (ObjectId("...")).
 	/// </summary>
-	internal sealed class Utd
+	internal sealed class JsonValueWriter
 	{
 		public static readonly string F = "ObjectId";
 
@@ -27,7 +27,7 @@ namespace dgp220t
 
 		private readonly kqi zone;
 
-		public Utd(bool extended, string dateFormat, kqi zone)
+		public JsonValueWriter(bool extended, string dateFormat, kqi zone)
 		{
 			this.extended = extended;
 			this.dateFormat = dateFormat;

@@ -6,7 +6,7 @@ namespace dgp220t
 	/// Reads the head of a reply: the message header, then for OP_REPLY the flags, cursor id,
 	/// start and document count, for OP_MSG the flags and the section kind.
 	/// </summary>
-	internal sealed class Uxt
+	internal sealed class ReplyHeader
 	{
 		private MessageHeader header;
 
@@ -14,9 +14,9 @@ namespace dgp220t
 
 		private int count = 1;
 
-		public static Uxt e(ReplyReceiver reply, int requestId)
+		public static ReplyHeader e(ReplyReceiver reply, int requestId)
 		{
-			Uxt result = new Uxt();
+			ReplyHeader result = new ReplyHeader();
 			result.header = new MessageHeader(Read(reply, 16), 0);
 			if (result.header.OpCode == 1)
 			{
