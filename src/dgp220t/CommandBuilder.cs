@@ -176,9 +176,9 @@ namespace dgp220t
 			
 			string fullName;
 			if (sqlColumn.GetTable() != null){
-				fullName = UUW.T(sqlColumn.GetTable(), O);
+				fullName = StatementUtil.T(sqlColumn.GetTable(), O);
 			}else{
-				fullName = UUW.T(p, O);
+				fullName = StatementUtil.T(p, O);
 			}			
 			string collection = sqlColumn.GetTable() != null ? sqlColumn.GetTable().GetName() : p.GetValidName();
 			int columnType = 2;
@@ -271,7 +271,7 @@ namespace dgp220t
 		/// </summary>
 		protected internal void s(BsonNode writer, SqlColumn column, SqlValue value, bool dotted = false)
 		{
-			string fullName = UUW.T(p, O);
+			string fullName = StatementUtil.T(p, O);
 			int type;
 			bool b;
 			// Null values always get type 10, whatever the column metadata says.

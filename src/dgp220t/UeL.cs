@@ -44,7 +44,7 @@ internal sealed class UeL : StatementHandler {
 
       // When this test passes, the projection decides the reader. Otherwise the selected columns
       // are mapped to fields, split on the first path separator character.
-      if(UUW.R(query, UUW.cqy) || !UUW.f(query)) {
+      if(StatementUtil.R(query, StatementUtil.cqy) || !StatementUtil.f(query)) {
         UNk projection = UNk.H(query, a);
 
         // A single selected column is read as the whole document. Several columns are read through
@@ -383,7 +383,7 @@ internal sealed class UeL : StatementHandler {
         }
 
         // For count(), min(), max(), sum() etc.
-        if(0 == reader.Dv() && UUW.R((SqlQueryStatement) this.b, UUW.E) &&
+        if(0 == reader.Dv() && StatementUtil.R((SqlQueryStatement) this.b, StatementUtil.E) &&
            0 == ((SqlQueryStatement) this.b).GetGroupBy().Size()) {
           MemoryResult rows = new MemoryResult(columns);
           rows.s.Add(kie.s());
@@ -742,7 +742,7 @@ internal sealed class UeL : StatementHandler {
       // When the column list has no _id and the setting is on, an _id is generated and appended.
       // The caller can then be given the inserted id.
       if(!hasId && a.l) {
-        String id = UUW.U();
+        String id = StatementUtil.U();
         idColumn = new SqlGeneralColumn
           ("_id", new SqlValueExpression(new SqlValue
                                           (SqlValueType.STRING, id)));
@@ -880,7 +880,7 @@ internal sealed class UeL : StatementHandler {
         if(!hasId) {
           for(int index = 0; index < records.Length; ++ index) {
             NamedRow record = records[index];
-            record.Set("_id", UUW.U());
+            record.Set("_id", StatementUtil.U());
           }
 
           SqlColumn idColumn = new SqlGeneralColumn("_id");

@@ -24,7 +24,7 @@ namespace dgp220t
 			// append entries.
 			if (this.N == null)
 			{
-				this.Y = UUW.T(parser.GetDelete().GetTable(), this.y);
+				this.Y = StatementUtil.T(parser.GetDelete().GetTable(), this.y);
 				this.N = new BsonWriter(this);
 				this.N.R();
 				this.N.BeginElement("delete", 2);

@@ -274,7 +274,7 @@ namespace dgp220t
 			@out.WriteValue(source.s);
 			@out.EndElement();
 			@out.BeginElement("updates", 4);
-			System.String schema = UUW.T(p, O);
+			System.String schema = StatementUtil.T(p, O);
 			// Column metadata is looked up so that row values can be converted to the column's
 			// declared type instead of plain strings.
 			qW tableColumns = mC.g(q, null, schema, p.GetName());

@@ -53,7 +53,7 @@ namespace dgp220t {
 					SqlColumn idColumn = new SqlGeneralColumn("_id");
 					SqlColumnMeta idMeta = null;
 					try {
-						String tableSchema = UUW.T (p, O);
+						String tableSchema = StatementUtil.T (p, O);
 						qW tableInfo = mC.g (q, (String)null, tableSchema, p.GetName());
 						ColumnInfo idInfo = tableInfo.A("P_id");
 						idMeta = new SqlColumnMeta(idInfo);
@@ -90,9 +90,9 @@ namespace dgp220t {
 			}
 			String schema;
 			if (column.GetTable () != null) {
-				schema = UUW.T (column.GetTable (), O);
+				schema = StatementUtil.T (column.GetTable (), O);
 			} else {
-				schema = UUW.T (p, O);
+				schema = StatementUtil.T (p, O);
 			}
 			String tableName = column.GetTable () != null ? column.GetTable ().GetName () : p.GetValidName ();
 			int dataType;

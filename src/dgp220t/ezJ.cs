@@ -91,7 +91,7 @@ namespace dgp220t {
 		}
 
 		private void AppendValue (BsonNode document, SqlColumn column, SqlValue value, FieldPathNode path) {
-			String schema = UUW.T (p, O);
+			String schema = StatementUtil.T (p, O);
 			int dataType;
 			// Null values always use type code 10. Metadata wins next, then the schema lookup with
 			// the connection, then a lookup without it.

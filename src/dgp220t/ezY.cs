@@ -31,9 +31,9 @@ namespace dgp220t {
 
         protected internal override ItemList<ezx> DD (SqlCollection<SqlColumn> columns) {
 			if ((v is SqlQueryStatement)) {
-				// When UUW.R matches the cqy flag, the projection is built from an empty column
+				// When StatementUtil.R matches the cqy flag, the projection is built from an empty column
 				// set.
-				if (true == UUW.R ((SqlQueryStatement)v, UUW.cqy)) {
+				if (true == StatementUtil.R ((SqlQueryStatement)v, StatementUtil.cqy)) {
 					return base.DD (new SqlCollection<SqlColumn>());
 				}
 			}

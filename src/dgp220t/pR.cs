@@ -286,16 +286,16 @@ namespace dgp220t
 				{
 					return new Uem(this, session, select, parameters);
 				}
-				if (select.GetGroupBy().Size() > 0 || UUW.R(select, UUW.E))
+				if (select.GetGroupBy().Size() > 0 || StatementUtil.R(select, StatementUtil.E))
 				{
 					return select.GetColumns().Size() == 1 && StringUtil.wQ("COUNT", select.GetColumns().Get(0).GetColumnName()) && select.GetGroupBy().Size() == 0 && select.GetHavingClause() == null
 						? (StatementHandler)new Ueq(this, session, select, parameters) : new UeJ(this, session, select, parameters);
 				}
-				if (UUW.R(select, UUW.cqy))
+				if (StatementUtil.R(select, StatementUtil.cqy))
 				{
 					return new Uep(this, session, select);
 				}
-				if (!UUW.f(select))
+				if (!StatementUtil.f(select))
 				{
 					SqlSelectStatement fields = (SqlSelectStatement)select.Clone();
 					fields.SetColumns(MongoDriver.FunctionSelectExecutor.Fields(select.GetColumns(), new SqlCollection<SqlColumn>()));

@@ -7,7 +7,7 @@ namespace dgp220t
 	/// <summary>
 	/// Statement tests and naming helpers of the handlers.
 	/// </summary>
-	internal static class UUW
+	internal static class StatementUtil
 	{
 		/// <summary>Aggregate functions.</summary>
 		public static readonly string[] E = { "COUNT", "COUNT_DISTINCT", "COUNT_BIG", "SUM", "MIN", "MAX", "AVG" };
