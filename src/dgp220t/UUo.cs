@@ -8,7 +8,7 @@ namespace dgp220t
 	/// </summary>
 	internal sealed class UUo : ISqlQueryVisitor
 	{
-		private readonly qW columns;
+		private readonly ColumnFinder columns;
 
 		public UUo(IDataConnection connection, string schema, string table)
 		{

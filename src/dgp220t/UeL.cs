@@ -431,7 +431,7 @@ internal sealed class UeL : StatementHandler {
         typeMapper = new LY(null);
       }
 
-      qW lookup = new qW(connection.GetColumns(null, schemaName, query.GetTable().GetName()));
+      ColumnFinder lookup = new ColumnFinder(connection.GetColumns(null, schemaName, query.GetTable().GetName()));
 
       // Set metadata information.
       SqlCollection<SqlColumn> queryColumns = query.GetColumns();
@@ -454,7 +454,7 @@ internal sealed class UeL : StatementHandler {
     }
 
     private ColumnInfo FormulaColumnInfo(SqlFormulaColumn column, int index, LC typeMapper,
-                         qW lookup) {
+                         ColumnFinder lookup) {
       // -99 stays when the function is not one of the known aggregates.
       int dataType = -99;
 
@@ -497,7 +497,7 @@ internal sealed class UeL : StatementHandler {
       return info;
     }
 
-    private ColumnInfo PlainColumnInfo(SqlColumn column, int index, qW lookup) {
+    private ColumnInfo PlainColumnInfo(SqlColumn column, int index, ColumnFinder lookup) {
       // Metadata already attached to the column takes precedence over the looked-up column.
       if(null != column.GetMetadata()) {
         return column.GetMetadata().GetInfo();

@@ -11,9 +11,9 @@ namespace dgp220t
 	internal sealed class UxS : SqlModifier
 	{
 		private readonly string mTableName;
-		private readonly qW mTableInfo;
+		private readonly ColumnFinder mTableInfo;
 
-		protected internal UxS(qW tableInfo, string tbl)
+		protected internal UxS(ColumnFinder tableInfo, string tbl)
 		{
 			mTableName = tbl;
 			mTableInfo = tableInfo;

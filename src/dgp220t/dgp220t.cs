@@ -277,7 +277,7 @@ namespace dgp220t
 			System.String schema = StatementUtil.T(p, O);
 			// Column metadata is looked up so that row values can be converted to the column's
 			// declared type instead of plain strings.
-			qW tableColumns = mC.g(q, null, schema, p.GetName());
+			ColumnFinder tableColumns = mC.g(q, null, schema, p.GetName());
 			SqlCollection<SqlColumn> sqlColumns = new SqlCollection<SqlColumn>();
 			SqlCriteria sqlCriteria = null;
 			kzL<System.String, SqlValueExpression> map = new kzL<System.String, SqlValueExpression>();

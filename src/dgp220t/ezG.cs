@@ -54,7 +54,7 @@ namespace dgp220t {
 					SqlColumnMeta idMeta = null;
 					try {
 						String tableSchema = StatementUtil.T (p, O);
-						qW tableInfo = mC.g (q, (String)null, tableSchema, p.GetName());
+						ColumnFinder tableInfo = mC.g (q, (String)null, tableSchema, p.GetName());
 						ColumnInfo idInfo = tableInfo.A("P_id");
 						idMeta = new SqlColumnMeta(idInfo);
 					} catch (Exception) {

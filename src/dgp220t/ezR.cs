@@ -24,7 +24,7 @@ namespace dgp220t
 		{
 			SqlStatement statement = (SqlStatement)query;
 			ColumnInfo[] all = iy(database, statement.GetTableName());
-			qW lookup = new qW(all);
+			ColumnFinder lookup = new ColumnFinder(all);
 			ItemList<ColumnInfo> columns = new ItemList<ColumnInfo>();
 			foreach (SqlColumn column in statement.GetColumns())
 			{

@@ -10,9 +10,9 @@ namespace dgp220t
 		/// <summary>
 		/// The columns of a table, as the connection discovers them.
 		/// </summary>
-		public static qW g(IDataConnection connection, string catalog, string schema, string table)
+		public static ColumnFinder g(IDataConnection connection, string catalog, string schema, string table)
 		{
-			return new qW(connection == null ? null : connection.GetColumns(catalog, schema, table));
+			return new ColumnFinder(connection == null ? null : connection.GetColumns(catalog, schema, table));
 		}
 
 		/// <summary>

@@ -5,11 +5,11 @@ namespace dgp220t
 	/// <summary>
 	/// Finds a table's columns by name, in any case.
 	/// </summary>
-	internal sealed class qW
+	internal sealed class ColumnFinder
 	{
 		private readonly ColumnInfo[] columns;
 
-		public qW(ColumnInfo[] columns)
+		public ColumnFinder(ColumnInfo[] columns)
 		{
 			this.columns = columns ?? new ColumnInfo[0];
 		}
