@@ -33,7 +33,7 @@ internal class BatchItemOperation : ICommand, ResultReceiver {
         int nameCount = context.GetCount("name");
         int valueCount = context.GetCount("value");
         if (nameCount != valueCount) {
-            throw ErrorMessages3.CreateException("SharePoint Exception", "Your parameter names and values must contain the same number of entries.");
+            throw SharePointErrorMessages.CreateException("SharePoint Exception", "Your parameter names and values must contain the same number of entries.");
         }
         try {
             int i;

@@ -154,7 +154,7 @@ namespace SharePointConnector
 					}
 					catch (Exception ex5)
 					{
-						throw ErrorMessages3.CreateException("SharePoint Exception", ExceptionHelper.L(ex5));
+						throw SharePointErrorMessages.CreateException("SharePoint Exception", ExceptionHelper.L(ex5));
 					}
 
 					// set list
@@ -273,7 +273,7 @@ namespace SharePointConnector
 			}
 			catch (Exception ex)
 			{
-				throw ErrorMessages3.CreateException("SharePoint Exception", ExceptionHelper.L(ex));
+				throw SharePointErrorMessages.CreateException("SharePoint Exception", ExceptionHelper.L(ex));
 			}
 		}
 

@@ -24,7 +24,7 @@ namespace SharePointConnector
 
 			if (cList == null)
 			{
-				throw ErrorMessages3.CreateException("Delete", "The list must be specified.");
+				throw SharePointErrorMessages.CreateException("Delete", "The list must be specified.");
 			}
 
 			// The single-row path runs only when no bulk statement applies.
@@ -46,7 +46,7 @@ namespace SharePointConnector
 				}
 				catch (System.Exception ex3)
 				{
-					throw ErrorMessages3.CreateException("SharePoint Exception", ExceptionHelper.L(ex3));
+					throw SharePointErrorMessages.CreateException("SharePoint Exception", ExceptionHelper.L(ex3));
 				}
 
 				try
@@ -64,13 +64,13 @@ namespace SharePointConnector
 								cValue = Request.jlu(columnName);
 								break;
 							}
-						throw ErrorMessages3.CreateException("SharePoint Exception", "Specify the {0} to delete data from {1}.", columnName, cList);
+						throw SharePointErrorMessages.CreateException("SharePoint Exception", "Specify the {0} to delete data from {1}.", columnName, cList);
 						}
 					}
 				}
 				catch (System.Exception ex4)
 				{
-					throw ErrorMessages3.CreateException("SharePoint Exception", ExceptionHelper.L(ex4));
+					throw SharePointErrorMessages.CreateException("SharePoint Exception", ExceptionHelper.L(ex4));
 				}
 
 				// Internal Name

@@ -14,7 +14,7 @@ namespace SharePointConnector
 			ActionHelper.D(context, client);
 			if (AttributeMatcher.f())
 			{
-				throw ErrorMessages3.CreateException("SharePoint Exception", "This operation is not supported in the GAE platform.");
+				throw SharePointErrorMessages.CreateException("SharePoint Exception", "This operation is not supported in the GAE platform.");
 			}
 			ActionHelper.h("library", context);
 			string localFile = context.GetInput("localfile");
@@ -24,7 +24,7 @@ namespace SharePointConnector
 			if (AttributeMatcher.IsNullOrEmpty(document.Value))
 			{
 				// The remotefile is missing.
-				throw ErrorMessages3.CreateException("SharePoint Exception", "The remote file must be specified.");
+				throw SharePointErrorMessages.CreateException("SharePoint Exception", "The remote file must be specified.");
 			}
 			if (!AttributeMatcher.IsNullOrEmpty(localFile))
 			{

@@ -27,7 +27,7 @@ namespace SharePointConnector
 
 			if (cList == null)
 			{
-			throw ErrorMessages3.CreateException("Insert", "The list in which the item is to be inserted must be specified.");
+			throw SharePointErrorMessages.CreateException("Insert", "The list in which the item is to be inserted must be specified.");
 			}
 
 			if (!ExecuteBulk(canonicalPart, this))
@@ -46,7 +46,7 @@ namespace SharePointConnector
 				}
 				catch (System.Exception ex)
 				{
-					throw ErrorMessages3.CreateException("SharePoint Exception", ExceptionHelper.L(ex));
+					throw SharePointErrorMessages.CreateException("SharePoint Exception", ExceptionHelper.L(ex));
 				}
 
 				// Internal Name
@@ -102,7 +102,7 @@ namespace SharePointConnector
 				}
 				catch (System.Exception ex2)
 				{
-				throw ErrorMessages3.CreateException("SharePoint Exception", ExceptionHelper.L(ex2));
+				throw SharePointErrorMessages.CreateException("SharePoint Exception", ExceptionHelper.L(ex2));
 				}
 
 				// Exec

@@ -16,11 +16,11 @@ namespace SharePointConnector {
          commonSharePoint.Initialize();
          string listName = command.GetInput("originaltablename");
          if (AttributeMatcher.IsNullOrEmpty(listName)) {
-            throw ErrorMessages3.CreateException("SharePointException", "A list name must be specified.");
+            throw SharePointErrorMessages.CreateException("SharePointException", "A list name must be specified.");
          }
          string itemId = command.GetInput("itemid");
          if (AttributeMatcher.IsNullOrEmpty(itemId)) {
-            throw ErrorMessages3.CreateException("SharePointException", "A item id must be specified.");
+            throw SharePointErrorMessages.CreateException("SharePointException", "A item id must be specified.");
          }
          this._oDataValueTableIndexMap = new PropertyDictionary();
          int numCols;

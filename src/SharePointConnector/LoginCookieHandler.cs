@@ -55,7 +55,7 @@ namespace SharePointConnector
 			}
 			catch (Exception)
 			{
-				throw ErrorMessages3.CreateException("SharePoint Exception", "Connection set property failed.");
+				throw SharePointErrorMessages.CreateException("SharePoint Exception", "Connection set property failed.");
 			}
 
 			// The rows are cleared so a later Authenticate never reads a stale response.

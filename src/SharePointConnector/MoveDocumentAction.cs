@@ -10,7 +10,7 @@ namespace SharePointConnector
 			SharePointDocumentClient client;
 			client = new SharePointDocumentClient(this);
 			ActionHelper.D(context, client);
-			if (AttributeMatcher.f()) throw ErrorMessages3.CreateException("SharePointException", "This operation is not supported in the GAE platform.");
+			if (AttributeMatcher.f()) throw SharePointErrorMessages.CreateException("SharePointException", "This operation is not supported in the GAE platform.");
 			ActionHelper.h("DocumentLibrary", context);
 			ActionHelper.h("NewDocumentLibrary", context);
 			try

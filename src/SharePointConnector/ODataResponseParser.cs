@@ -31,7 +31,7 @@ internal class ODataResponseParser {
 
 	public ConnectorException GetError() {
 		if (!AttributeMatcher.IsNullOrEmpty(errorCode) || !AttributeMatcher.IsNullOrEmpty(errorMessage)) {
-			return ErrorMessages3.CreateException(errorCode, errorMessage);
+			return SharePointErrorMessages.CreateException(errorCode, errorMessage);
 		}
 		return null;
 	}

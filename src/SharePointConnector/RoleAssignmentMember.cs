@@ -18,10 +18,10 @@ namespace SharePointConnector {
             string itemId = command.GetInput("itemid");
             string principalId = command.GetInput("principalId");
             if (AttributeMatcher.IsNullOrEmpty(listName)) {
-               throw ErrorMessages3.CreateException("SharePointException", "An list name must be specified.");
+               throw SharePointErrorMessages.CreateException("SharePointException", "An list name must be specified.");
             }
             if (AttributeMatcher.IsNullOrEmpty(principalId)) {
-               throw ErrorMessages3.CreateException("SharePointException", "An RoleAssignment principal id must be specified.");
+               throw SharePointErrorMessages.CreateException("SharePointException", "An RoleAssignment principal id must be specified.");
             }
             if (AttributeMatcher.IsNullOrEmpty(itemId)) {
                commandString = AttributeMatcher.DX((commonSharePoint.GetWebApiUrl() 

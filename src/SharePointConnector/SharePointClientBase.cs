@@ -22,17 +22,17 @@ internal class SharePointClientBase : FileSource, IClientListener {
 	public void Initialize() {
 		String siteUrlValue = context.GetInput("SiteURL");
 		if (AttributeMatcher.IsNullOrEmpty(siteUrlValue)) {
-			throw ErrorMessages3.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
+			throw SharePointErrorMessages.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
 		}
 		SetSiteUrl(siteUrlValue);
 		String userValue = context.GetInput("user");
 		if (AttributeMatcher.IsNullOrEmpty(userValue)) {
-			throw ErrorMessages3.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
+			throw SharePointErrorMessages.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
 		}
 		SetUserName(userValue);
 		String passwordValue = context.GetInput("password");
 		if (AttributeMatcher.IsNullOrEmpty(passwordValue)) {
-			throw ErrorMessages3.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
+			throw SharePointErrorMessages.CreateException("SharePointBase", "The user, password, or site URL cannot be empty.");
 		}
 		SetPassword(passwordValue);
 		String domain = context.GetInput("SSODomain");
@@ -90,7 +90,7 @@ internal class SharePointClientBase : FileSource, IClientListener {
 				call.n(body);
 				call.y("POST");
 			} else {
-				ErrorMessages3.CreateException("SharePoint Exception", "The " + method + " method is not supported.");
+				SharePointErrorMessages.CreateException("SharePoint Exception", "The " + method + " method is not supported.");
 			}
 		}
 		catch (ConnectorException error) {

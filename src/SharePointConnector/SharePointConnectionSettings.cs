@@ -24,7 +24,7 @@ namespace SharePointConnector
 			}
 			else
 			{
-				throw ErrorMessages3.CreateException("SharePoint Exception", "The site URL cannot be empty.");
+				throw SharePointErrorMessages.CreateException("SharePoint Exception", "The site URL cannot be empty.");
 			}
 			if (AttributeMatcher.IsNullOrEmpty(settings.jlu("stsurl")) && !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("stsurl")))
 			{
@@ -45,7 +45,7 @@ namespace SharePointConnector
 				string authScheme = connection.GetConnectionProperty("authscheme").ToUpper();
 				if (authScheme.Equals("OAUTH"))
 				{
-					throw ErrorMessages3.CreateException("SharePoint Exception", "AuthScheme=OAuth is only supported on Sharepoint Online and when Schema=REST.");
+					throw SharePointErrorMessages.CreateException("SharePoint Exception", "AuthScheme=OAuth is only supported on Sharepoint Online and when Schema=REST.");
 				}
 				if (authScheme.Equals("KERBEROSDELEGATION"))
 				{
@@ -139,7 +139,7 @@ namespace SharePointConnector
 					{
 						if (!useSso && (AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("user")) || !hasPassword))
 						{
-							throw ErrorMessages3.CreateException("SharePoint Exception", "You must either set an auth cookie or specify a username and password to connect to SharePoint Online.");
+							throw SharePointErrorMessages.CreateException("SharePoint Exception", "You must either set an auth cookie or specify a username and password to connect to SharePoint Online.");
 						}
 						settings.cB("SSOLoginUrl", connection.GetConnectionProperty("SSOLoginUrl"));
 						settings.cB("SSOProperties", connection.GetConnectionProperty("SSOProperties"));
@@ -168,7 +168,7 @@ namespace SharePointConnector
 				}
 				catch (Exception)
 				{
-					throw ErrorMessages3.CreateException("SharePoint Exception", "Connection set property error, Property: {0} , Value: {1}", new object[]{"_persist_authcookie", handler.Cookie});
+					throw SharePointErrorMessages.CreateException("SharePoint Exception", "Connection set property error, Property: {0} , Value: {1}", new object[]{"_persist_authcookie", handler.Cookie});
 				}
 				try
 				{
@@ -177,7 +177,7 @@ namespace SharePointConnector
 				}
 				catch (Exception)
 				{
-					throw ErrorMessages3.CreateException("SharePoint Exception", "Connection set property error, Property: {0} , Value: {1}", new object[]{"_persist_expires", handler.Expires});
+					throw SharePointErrorMessages.CreateException("SharePoint Exception", "Connection set property error, Property: {0} , Value: {1}", new object[]{"_persist_expires", handler.Expires});
 				}
 			}
 			else

@@ -29,12 +29,12 @@ namespace SharePointConnector {
             if (((AttributeMatcher.IsNullOrEmpty(user) 
                         || (AttributeMatcher.IsNullOrEmpty(password) 
                         || AttributeMatcher.IsNullOrEmpty(siteURL))))) {
-               throw ErrorMessages3.CreateException("SharePoint Exception", "The user, password, or site URL cannot be empty.");
+               throw SharePointErrorMessages.CreateException("SharePoint Exception", "The user, password, or site URL cannot be empty.");
             }
          }
          if (((useSSO == true) 
                      && AttributeMatcher.IsNullOrEmpty(siteURL))) {
-            throw ErrorMessages3.CreateException("SharePoint Exception", "The site URL cannot be empty.");
+            throw SharePointErrorMessages.CreateException("SharePoint Exception", "The site URL cannot be empty.");
          }
          string[] authInfo = null;
          try {

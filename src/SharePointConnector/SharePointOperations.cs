@@ -14,7 +14,7 @@ namespace SharePointConnector
             string listStr = result.GetInput("list");
             if (AttributeMatcher.IsNullOrEmpty(listStr))
             {
-                throw ErrorMessages3.CreateException("SharePointException", "A list name must be specified.");
+                throw SharePointErrorMessages.CreateException("SharePointException", "A list name must be specified.");
             }
             // The list title goes through EncodeUrlParts before it is placed inside
             // getbytitle('{0}'). A title containing a quote or a slash would otherwise break the
@@ -444,7 +444,7 @@ namespace SharePointConnector
 
             if (AttributeMatcher.IsNullOrEmpty(listname))
             {
-                throw ErrorMessages3.CreateException("SharePointException", "An list name must be specified.");
+                throw SharePointErrorMessages.CreateException("SharePointException", "An list name must be specified.");
             }
             string relativeUrl;
 
@@ -517,7 +517,7 @@ namespace SharePointConnector
             }
             if (AttributeMatcher.IsNullOrEmpty(objectName) && AttributeMatcher.EqualsIgnoreCase("list", objectType))
             {
-                throw ErrorMessages3.CreateException("SharePointException", "An ObjectName must be specified when the ObjectType is list.");
+                throw SharePointErrorMessages.CreateException("SharePointException", "An ObjectName must be specified when the ObjectType is list.");
             }
 
             permissionClient = new PermissionClient(this);
@@ -599,11 +599,11 @@ namespace SharePointConnector
 
                 if (AttributeMatcher.IsNullOrEmpty(listname))
                 {
-                    throw ErrorMessages3.CreateException("SharePointException", "An list name must be specified.");
+                    throw SharePointErrorMessages.CreateException("SharePointException", "An list name must be specified.");
                 }
                 if (AttributeMatcher.IsNullOrEmpty(principalId))
                 {
-                    throw ErrorMessages3.CreateException("SharePointException", "An RoleAssignment principal id must be specified.");
+                    throw SharePointErrorMessages.CreateException("SharePointException", "An RoleAssignment principal id must be specified.");
                 }
 
                 // The item path is used only when itemid is given. Otherwise the bindings are
@@ -914,7 +914,7 @@ namespace SharePointConnector
             // others, which switch on the platform HTTP client.
             if (AttributeMatcher.f())
             {
-                throw ErrorMessages3.CreateException("SharePoint Exception", "This operation is not supported in the GAE platform.");
+                throw SharePointErrorMessages.CreateException("SharePoint Exception", "This operation is not supported in the GAE platform.");
             }
             // The library defaults to "Shared Documents" when not given.
             string library = AttributeMatcher.Coalesce(result.GetInput("library"), "Shared Documents");
@@ -983,7 +983,7 @@ namespace SharePointConnector
             string viewid = result.GetInput("viewid");
             if (AttributeMatcher.IsNullOrEmpty(listName))
             {
-                throw new SharePointException("07007", "SharePointException", ErrorMessages3.Format("The List must be specified to return Views."));
+                throw new SharePointException("07007", "SharePointException", SharePointErrorMessages.Format("The List must be specified to return Views."));
             }
             ViewOperationRequest so = new ViewOperationRequest(this);
             ActionHelper.D(result, so);
@@ -1129,7 +1129,7 @@ namespace SharePointConnector
         public void ThrowServerError(ConnectionContext result)
         {
             string errorMessage = result.GetOutput().jlu("message");
-            throw ErrorMessages3.CreateException("500", errorMessage);
+            throw SharePointErrorMessages.CreateException("500", errorMessage);
         }
         public void OnRecordsComplete(ItemList<JsonNodeBuilder> response)
         {

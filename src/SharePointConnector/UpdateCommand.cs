@@ -29,7 +29,7 @@ namespace SharePointConnector
 
 			if (cList == null)
 			{
-				throw ErrorMessages3.CreateException("Update", "The list must be specified.");
+				throw SharePointErrorMessages.CreateException("Update", "The list must be specified.");
 			}
 
 			// The SET clause may only contain plain columns with values that can be evaluated;
@@ -37,7 +37,7 @@ namespace SharePointConnector
 			if (!ValidateStatement(Parser.GetStatement()))
 			{
 				string format = "The {0} query is invalid. Error: {1}";
-				throw ErrorMessages3.CreateException("SharePointException", format, Parser.GetOriginal(), errorMessage);
+				throw SharePointErrorMessages.CreateException("SharePointException", format, Parser.GetOriginal(), errorMessage);
 			}
 
 			if (!ExecuteBulk(canonicalPart, this))
@@ -61,7 +61,7 @@ namespace SharePointConnector
 				}
 				catch (System.Exception ex2)
 				{
-					throw ErrorMessages3.CreateException("SharePoint Exception", ExceptionHelper.L(ex2));
+					throw SharePointErrorMessages.CreateException("SharePoint Exception", ExceptionHelper.L(ex2));
 				}
 
 				// Internal Name
@@ -117,14 +117,14 @@ namespace SharePointConnector
 							}
 							else
 							{
-						throw ErrorMessages3.CreateException("Update", "Specify the {0} column  to update data in the {1} table.", s, cList);
+						throw SharePointErrorMessages.CreateException("Update", "Specify the {0} column  to update data in the {1} table.", s, cList);
 							}
 						}
 					}
 				}
 				catch (System.Exception ex3)
 				{
-					throw ErrorMessages3.CreateException("SharePoint Exception", ExceptionHelper.L(ex3));
+					throw SharePointErrorMessages.CreateException("SharePoint Exception", ExceptionHelper.L(ex3));
 				}
 
 				// Internal Name
@@ -173,18 +173,18 @@ namespace SharePointConnector
 					{
 						if (column.GetValueExpr() != null && !column.GetValueExpr().IsEvaluatable())
 						{
-							errorMessage = ResourceHelper.D(ErrorMessages3.Instance, "The value in set clause could not be evaluated.");
+							errorMessage = ResourceHelper.D(SharePointErrorMessages.Instance, "The value in set clause could not be evaluated.");
 							return false;
 						}
 						continue;
 					}
-					errorMessage = ResourceHelper.D(ErrorMessages3.Instance, "The column in set clause MUST be the general column.");
+					errorMessage = ResourceHelper.D(SharePointErrorMessages.Instance, "The column in set clause MUST be the general column.");
 					return false;
 				}
 			}
 			else
 			{
-				errorMessage = ResourceHelper.D(ErrorMessages3.Instance, "The statement is not an UPDATE statement.");
+				errorMessage = ResourceHelper.D(SharePointErrorMessages.Instance, "The statement is not an UPDATE statement.");
 				return false;
 			}
 

@@ -28,7 +28,7 @@ int nameCount = ((context.GetCount("name")));
 int valueCount = ((context.GetCount("value")));
 // Names and values pair by index, so unequal counts are rejected before any request is built.
 if(nameCount != valueCount) {
-throw ErrorMessages3.CreateException((System.String) "SharePoint Exception", (System.String) "Your parameter names and values must contain the same number of entries.");
+throw SharePointErrorMessages.CreateException((System.String) "SharePoint Exception", (System.String) "Your parameter names and values must contain the same number of entries.");
 }
 try {
 if(!AttributeMatcher.IsNullOrEmpty(((System.String) context.GetInput("subfolder")))) {

@@ -6,15 +6,15 @@ namespace SharePointConnector
     /// Japanese translations keyed by the exact English message text. A message is translated only
     /// when it matches a key character for character, including the "{0}" placeholders.
     /// </summary>
-    internal class ErrorMessages3 : ErrorBase
+    internal class SharePointErrorMessages : ErrorBase
     {
         /// <summary>
         /// Shared instance passed to ErrorFactory by Format and CreateException, so every message
         /// from this file goes through Localize.
         /// </summary>
-        public static ErrorMessages3 Instance = new ErrorMessages3();
+        public static SharePointErrorMessages Instance = new SharePointErrorMessages();
         private LookupTable<string, string> translations;
-        protected internal ErrorMessages3() : base()
+        protected internal SharePointErrorMessages() : base()
         {
             translations = new LookupTable<string, string>();
             translations.MI("URL is null or empty.", "URL が null または空です。");
