@@ -27,7 +27,7 @@ namespace SharePointConnector
 
             int id = 0;
 
-            UploadJobListener2 monitor = new UploadJobListener2();
+            BlobUploadJobListener monitor = new BlobUploadJobListener();
             ConcurrentTransferQueue asyncMgr = new ConcurrentTransferQueue(monitor, AttributeMatcher.ParseInt(props.GetConnectionProperty("MaxThreads"), 5));
             try
             {

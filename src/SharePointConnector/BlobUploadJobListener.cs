@@ -6,7 +6,7 @@ namespace SharePointConnector
     /// <summary>
     /// Register the success/failed status of a part.
     /// </summary>
-    internal sealed class UploadJobListener2 : IJobListener
+    internal sealed class BlobUploadJobListener : IJobListener
     {
         private Exception error;
         private int completedCount;
