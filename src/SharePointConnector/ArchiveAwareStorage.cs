@@ -21,7 +21,7 @@ namespace SharePointConnector
 		}
 		public FilteredFileList ListChildren(RequestDescriptor node)
 		{
-			DirectoryLister2 lister = new DirectoryLister2(this.inner, this.settings, this.session);
+			NestedArchiveLister lister = new NestedArchiveLister(this.inner, this.settings, this.session);
 			lister.ProcessRequest(node);
 			return lister.GetResults();
 		}

@@ -7,11 +7,11 @@ namespace SharePointConnector
 	/// <summary>
 	/// Lists a folder or archive contents, expanding nested archives up to the configured depth.
 	/// </summary>
-	internal sealed class DirectoryLister2 : ArchiveTraverser
+	internal sealed class NestedArchiveLister : ArchiveTraverser
 	{
 		private FilteredFileList files;
 		private readonly int maxDepth;
-		public DirectoryLister2(IDocumentEditor source, ConnectionSettings3 settings, ResponseHandler session) : base(source, settings, session)
+		public NestedArchiveLister(IDocumentEditor source, ConnectionSettings3 settings, ResponseHandler session) : base(source, settings, session)
 		{
 			this.files = ConnectionStringParser2.BuildFileFilter(settings);
 			bool includeSubdirectories = AttributeMatcher.ToBoolean(settings.GetProperty("IncludeSubdirectories"), false);
@@ -121,10 +121,10 @@ namespace SharePointConnector
 					if (this.maxDepth < 0 || entryDepth <= this.maxDepth)
 					{
 						ArchiveTraverser.ArchiveType entryType = ArchiveTraverser.GetArchiveType(entryName);
-						string fileName = DirectoryLister2.LastSegment(entryName, LocalFile.Separator());
+						string fileName = NestedArchiveLister.LastSegment(entryName, LocalFile.Separator());
 						if (entryType != ArchiveTraverser.ArchiveType.NOT_SET)
 						{
-							archivePath = DirectoryLister2.ResolveEntryPath(tempFolder, entryName);
+							archivePath = NestedArchiveLister.ResolveEntryPath(tempFolder, entryName);
 							reader.SetExtractFolder(tempFolder);
 							reader.SelectEntry(entryName);
 							if (archiveType == ArchiveTraverser.ArchiveType.GZIP)
@@ -175,14 +175,14 @@ namespace SharePointConnector
 					ArchiveTraverser.ArchiveType innerType = ArchiveTraverser.GetArchiveType(entryName);
 					if (innerType != ArchiveTraverser.ArchiveType.NOT_SET)
 					{
-						archivePath = DirectoryLister2.ResolveEntryPath(tempFolder, entryName);
+						archivePath = NestedArchiveLister.ResolveEntryPath(tempFolder, entryName);
 						reader.SetExtractFolder(tempFolder);
 						reader.SelectEntry(entryName);
 						this.ListArchivePath(innerType, archivePath, segments, index, results, basePath, depth);
 					}
 					else if (pastEnd)
 					{
-						results.Add(new RequestDescriptor(this.Settings.GetStorageType(), basePath, DirectoryLister2.LastSegment(basePath, this.IsRemote ? "/" : LocalFile.Separator()), true));
+						results.Add(new RequestDescriptor(this.Settings.GetStorageType(), basePath, NestedArchiveLister.LastSegment(basePath, this.IsRemote ? "/" : LocalFile.Separator()), true));
 					}
 				}
 				else
@@ -220,7 +220,7 @@ namespace SharePointConnector
 							if (this.maxDepth < 0 || entryDepth <= this.maxDepth)
 							{
 								ArchiveTraverser.ArchiveType entryType = ArchiveTraverser.GetArchiveType(entryName);
-								string fileName = DirectoryLister2.LastSegment(entryName);
+								string fileName = NestedArchiveLister.LastSegment(entryName);
 								if (entryType != ArchiveTraverser.ArchiveType.NOT_SET)
 								{
 									// An archive found below the requested path is listed as a
@@ -230,7 +230,7 @@ namespace SharePointConnector
 										results.Add(new RequestDescriptor(this.Settings.GetStorageType(), entryUri, fileName, !entryName.EndsWith(LocalFile.Separator())));
 										entryDepth++;
 									}
-									archivePath = DirectoryLister2.ResolveEntryPath(tempFolder, entryName);
+									archivePath = NestedArchiveLister.ResolveEntryPath(tempFolder, entryName);
 									reader.SetExtractFolder(tempFolder);
 									reader.SelectEntry(entryName);
 									this.ListArchivePath(entryType, archivePath, segments, (index < segments.Length) ? index : (index + 1), results, entryUri, entryDepth);
@@ -256,7 +256,7 @@ namespace SharePointConnector
 		}
 		private static string LastSegment(string path)
 		{
-			return DirectoryLister2.LastSegment(path, LocalFile.Separator());
+			return NestedArchiveLister.LastSegment(path, LocalFile.Separator());
 		}
 		/// <summary>
 		/// Returns the last non-empty segment; a path made only of separators would make this index
