@@ -21,7 +21,7 @@ namespace SharePointConnector
 		{
 			Connection = (ConnectionContext2)cStatement.GetObject("connection");
 
-			((ContextWrapper)cStatement).ExecuteCommand(new SharePointConnector2(), cParam, this);
+			((ContextWrapper)cStatement).ExecuteCommand(new LoginCookieCommand(), cParam, this);
 
 			try
 			{

@@ -5,7 +5,7 @@ namespace SharePointConnector {
    
    
    
-   internal class SharePointConnector2 : ICommand, IRecordInserter {
+   internal class LoginCookieCommand : ICommand, IRecordInserter {
       
       private static readonly string _SSLHandshakeExceptionMessage = "Cannot conclude ssl handshake.";
       
@@ -46,7 +46,7 @@ namespace SharePointConnector {
             }
          }
          catch (ParseException ex) {
-            if (ex.J().Contains(SharePointConnector2._SSLHandshakeExceptionMessage)) {
+            if (ex.J().Contains(LoginCookieCommand._SSLHandshakeExceptionMessage)) {
                throw new HttpStatusException(ex);
             }
             throw;
