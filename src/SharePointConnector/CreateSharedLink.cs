@@ -20,11 +20,11 @@ namespace SharePointConnector {
 				permission = "can_preview";
 			}
 			if (!AttributeMatcher.IsNullOrEmpty(permission)) {
-				builder.AddPath("/json/shared_link/permissions/" + permission, value, JsonPatchOperation.N);
+				builder.AddPath("/json/shared_link/permissions/" + permission, value, JsonTreeNode.N);
 				return;
 			}
 			// Any other non-empty field goes directly under /json/shared_link.
-			builder.AddPath(path, value, JsonPatchOperation.A);
+			builder.AddPath(path, value, JsonTreeNode.A);
 		}
 		public void Execute(ConnectionContext context) {
 			JsonNodeBuilder input = context.CreateInput();
@@ -32,7 +32,7 @@ namespace SharePointConnector {
 			JsonXPathBuilder body = new JsonXPathBuilder();
 			// The shared_link object is created first so that an empty input still sends a
 			// shared_link node.
-			body.AddPath("/json", "shared_link", JsonPatchOperation.y);
+			body.AddPath("/json", "shared_link", JsonTreeNode.y);
 			HttpRequest request = new HttpRequest(input, DataTypeConverter.GetLogger(context));
 			request.s("Bearer " + input.jlu("accesstoken"));
 			string itemId = context.GetOutput().jlu("ItemId");

@@ -149,19 +149,19 @@ namespace SharePointConnector {
             if (!AttributeMatcher.IsNullOrEmpty(destinationFolderId)) {
                 reqJson.AddPath("/json/parent/id",
                     destinationFolderId,
-                    JsonPatchOperation.A);
+                    JsonTreeNode.A);
             } else {
                 throw new ParseException("500", "DestinationFolderId input is required.");
             }
             if (!AttributeMatcher.IsNullOrEmpty(fileVersionID)) {
                 reqJson.AddPath("/json/version",
                     fileVersionID,
-                    JsonPatchOperation.A);
+                    JsonTreeNode.A);
             }
             if (!AttributeMatcher.IsNullOrEmpty(newName)) {
                 reqJson.AddPath("/json/name",
                     newName,
-                    JsonPatchOperation.A);
+                    JsonTreeNode.A);
             }
 
             string urlPath = "https://api.box.com/2.0/files/" + srcFileId + "/copy";
@@ -242,14 +242,14 @@ namespace SharePointConnector {
             if (!AttributeMatcher.IsNullOrEmpty(destinationFolderId)) {
                 reqJson.AddPath("/json/parent/id",
                     destinationFolderId,
-                    JsonPatchOperation.A);
+                    JsonTreeNode.A);
             } else {
                 throw new ParseException("500", "DestinationFolderId input is required.");
             }
             if (!AttributeMatcher.IsNullOrEmpty(newName)) {
                 reqJson.AddPath("/json/name",
                     newName,
-                    JsonPatchOperation.A);
+                    JsonTreeNode.A);
             }
 
             string urlPath = "https://api.box.com/2.0/folders/" + srcFolderId + "/copy";

@@ -1133,11 +1133,11 @@ namespace SharePointConnector
                 // Empty or null values skip both decoding and trimming.
                 if (!AttributeMatcher.IsNullOrEmpty(text))
                 {
-                    if (kind == JsonPatchOperation.imh)
+                    if (kind == JsonTreeNode.imh)
                     {
                         text = DecodeValue(value);
                     }
-                    else if (kind == JsonPatchOperation.y)
+                    else if (kind == JsonTreeNode.y)
                     {
                         text = text.Trim();
                     }
@@ -1162,20 +1162,20 @@ namespace SharePointConnector
                         {
                             foreach (object node in nodes)
                             {
-                                if (((JsonPatchOperation) node).h().Equals(name))
+                                if (((JsonTreeNode) node).h().Equals(name))
                                 {
-                                    this.current = (JsonPatchOperation) node;
+                                    this.current = (JsonTreeNode) node;
                                     break;
                                 }
                             }
                             if (this.current == null)
                             {
-                                this.current = new JsonPatchOperation(name, "");
+                                this.current = new JsonTreeNode(name, "");
                                 if (isLast)
                                 {
-                                    if (kind == JsonPatchOperation.imi && text != null)
+                                    if (kind == JsonTreeNode.imi && text != null)
                                     {
-                                        JsonPatchOperation leaf = new JsonPatchOperation("", text);
+                                        JsonTreeNode leaf = new JsonTreeNode("", text);
                                         this.current.i(leaf);
                                     }
                                     else
@@ -1184,7 +1184,7 @@ namespace SharePointConnector
                                     }
                                     this.current.a(kind);
                                 }
-                                else if (this.ExpandRows && kind <= JsonPatchOperation.imh)
+                                else if (this.ExpandRows && kind <= JsonTreeNode.imh)
                                 {
                                     // Looks ahead one segment: a following "Row" makes this top
                                     // node an array, anything else makes it an object. Safe
@@ -1192,21 +1192,21 @@ namespace SharePointConnector
                                     // last.
                                     if (StripIndex(segments[index + 1]).Equals("Row"))
                                     {
-                                        this.current.a(JsonPatchOperation.imi);
+                                        this.current.a(JsonTreeNode.imi);
                                     }
                                     else
                                     {
-                                        this.current.a(JsonPatchOperation.y);
+                                        this.current.a(JsonTreeNode.y);
                                     }
                                 }
                                 nodes.Add(this.current);
                             }
-                            else if (kind == JsonPatchOperation.imi && position > 0)
+                            else if (kind == JsonTreeNode.imi && position > 0)
                             {
-                                JsonPatchOperation item = new JsonPatchOperation("", text);
+                                JsonTreeNode item = new JsonTreeNode("", text);
                                 if (this.current.GetChildren().o() > 0 && this.current.D(0).h().Equals("Row"))
                                 {
-                                    JsonPatchOperation rowNode = new JsonPatchOperation("Row", "", JsonPatchOperation.imi);
+                                    JsonTreeNode rowNode = new JsonTreeNode("Row", "", JsonTreeNode.imi);
                                     rowNode.i(item);
                                     this.current.i(rowNode);
                                 }
@@ -1215,7 +1215,7 @@ namespace SharePointConnector
                                     this.current.i(item);
                                 }
                             }
-                            else if (isLast && kind > JsonPatchOperation.imh)
+                            else if (isLast && kind > JsonTreeNode.imh)
                             {
                                 this.current.a(kind);
                             }
@@ -1240,7 +1240,7 @@ namespace SharePointConnector
                                         // child, the count jumps to that child's own element count
                                         // so an index addresses items inside the array rather than
                                         // sibling nodes.
-                                        if (kind == JsonPatchOperation.imi && !name.Equals("Row") || this.ExpandRows && this.current.D(child).b() == JsonPatchOperation.imi)
+                                        if (kind == JsonTreeNode.imi && !name.Equals("Row") || this.ExpandRows && this.current.D(child).b() == JsonTreeNode.imi)
                                         {
                                             matchCount = this.current.D(child).GetChildren().o() - 1;
                                             continue;
@@ -1253,10 +1253,10 @@ namespace SharePointConnector
                             {
                                 if (!found)
                                 {
-                                    JsonPatchOperation added = new JsonPatchOperation(name, !isLast ? "" : text, kind);
+                                    JsonTreeNode added = new JsonTreeNode(name, !isLast ? "" : text, kind);
                                     if (this.current.h().Equals("Row"))
                                     {
-                                        this.current.a(JsonPatchOperation.y);
+                                        this.current.a(JsonTreeNode.y);
                                     }
                                     this.current.i(added);
                                     this.current = added;
@@ -1275,28 +1275,28 @@ namespace SharePointConnector
                                 }
                                 else if (matchIndex >= 0 && matchIndex < this.current.GetChildren().o())
                                 {
-                                    JsonPatchOperation existing = this.current.D(matchIndex);
+                                    JsonTreeNode existing = this.current.D(matchIndex);
                                     if (isLast)
                                     {
-                                        if (existing.GetChildren().o() == 0 && existing.b() != JsonPatchOperation.imi)
+                                        if (existing.GetChildren().o() == 0 && existing.b() != JsonTreeNode.imi)
                                         {
-                                            JsonPatchOperation moved = new JsonPatchOperation("", existing.L(), existing.b());
+                                            JsonTreeNode moved = new JsonTreeNode("", existing.L(), existing.b());
                                             existing.p("");
-                                            existing.a(JsonPatchOperation.imi);
+                                            existing.a(JsonTreeNode.imi);
                                             existing.i(moved);
                                         }
                                         if (!existing.D(0).h().Equals("Row"))
                                         {
-                                            JsonPatchOperation leaf = new JsonPatchOperation("", text, kind);
+                                            JsonTreeNode leaf = new JsonTreeNode("", text, kind);
                                             existing.i(leaf);
                                         }
                                     }
                                     else if (name.Equals("Row"))
                                     {
-                                        JsonPatchOperation row = new JsonPatchOperation("Row", "", kind < JsonPatchOperation.y ? JsonPatchOperation.y : kind);
+                                        JsonTreeNode row = new JsonTreeNode("Row", "", kind < JsonTreeNode.y ? JsonTreeNode.y : kind);
                                         if (isLast)
                                         {
-                                            row.i(new JsonPatchOperation("", text, kind));
+                                            row.i(new JsonTreeNode("", text, kind));
                                         }
                                         this.current.i(row);
                                         this.current = row;
@@ -1306,17 +1306,17 @@ namespace SharePointConnector
                                         // Existing children are moved under a first "Row" wrapper
                                         // and a second empty "Row" is added as the new current
                                         // node, so both repeats sit side by side as rows.
-                                        JsonPatchOperation wrapped = new JsonPatchOperation("Row", JsonPatchOperation.y, new MessageList(existing.GetChildren()));
+                                        JsonTreeNode wrapped = new JsonTreeNode("Row", JsonTreeNode.y, new MessageList(existing.GetChildren()));
                                         existing.e();
-                                        existing.a(JsonPatchOperation.imi);
+                                        existing.a(JsonTreeNode.imi);
                                         existing.i(wrapped);
-                                        wrapped = new JsonPatchOperation("Row", "", JsonPatchOperation.y);
+                                        wrapped = new JsonTreeNode("Row", "", JsonTreeNode.y);
                                         existing.i(wrapped);
                                         this.current = wrapped;
                                     }
                                     else if (position == existing.GetChildren().o())
                                     {
-                                        JsonPatchOperation nextRow = new JsonPatchOperation("Row", "", JsonPatchOperation.imi);
+                                        JsonTreeNode nextRow = new JsonTreeNode("Row", "", JsonTreeNode.imi);
                                         existing.i(nextRow);
                                         this.current = nextRow;
                                     }
@@ -1335,19 +1335,19 @@ namespace SharePointConnector
                             }
                             else if (!found)
                             {
-                                JsonPatchOperation created;
-                                if (isLast && kind == JsonPatchOperation.imi && text != null)
+                                JsonTreeNode created;
+                                if (isLast && kind == JsonTreeNode.imi && text != null)
                                 {
-                                    this.current.a(JsonPatchOperation.y);
+                                    this.current.a(JsonTreeNode.y);
                                     if (wrapValue || AttributeMatcher.IsNullOrEmpty(text))
                                     {
-                                        created = new JsonPatchOperation(name, "", kind);
-                                        JsonPatchOperation leaf = new JsonPatchOperation("", text);
+                                        created = new JsonTreeNode(name, "", kind);
+                                        JsonTreeNode leaf = new JsonTreeNode("", text);
                                         created.i(leaf);
                                     }
                                     else
                                     {
-                                        created = new JsonPatchOperation(name, text, kind);
+                                        created = new JsonTreeNode(name, text, kind);
                                     }
                                 }
                                 else if (name.Equals("Row"))
@@ -1360,34 +1360,34 @@ namespace SharePointConnector
                                         if (!this.current.D(sibling).h().Equals("Row"))
                                         {
                                             created = this.current.D(sibling);
-                                            JsonPatchOperation copy = new JsonPatchOperation(created.h(), created.L(), created.b());
+                                            JsonTreeNode copy = new JsonTreeNode(created.h(), created.L(), created.b());
                                             created.T("Row");
                                             created.p("");
-                                            created.a(JsonPatchOperation.imi);
+                                            created.a(JsonTreeNode.imi);
                                             created.i(copy);
                                         }
                                     }
-                                    if (this.current.b() == JsonPatchOperation.y)
+                                    if (this.current.b() == JsonTreeNode.y)
                                     {
-                                        this.current.a(JsonPatchOperation.imi);
+                                        this.current.a(JsonTreeNode.imi);
                                     }
-                                    created = new JsonPatchOperation(name, !isLast ? "" : text, kind < JsonPatchOperation.y ? JsonPatchOperation.y : kind);
+                                    created = new JsonTreeNode(name, !isLast ? "" : text, kind < JsonTreeNode.y ? JsonTreeNode.y : kind);
                                 }
                                 else if (!isLast)
                                 {
                                     if (this.current.h().Equals("Row"))
                                     {
-                                        this.current.a(JsonPatchOperation.y);
+                                        this.current.a(JsonTreeNode.y);
                                     }
-                                    created = new JsonPatchOperation(name, "", JsonPatchOperation.y);
+                                    created = new JsonTreeNode(name, "", JsonTreeNode.y);
                                 }
                                 else
                                 {
-                                    if (kind == JsonPatchOperation.imi)
+                                    if (kind == JsonTreeNode.imi)
                                     {
-                                        this.current.a(JsonPatchOperation.y);
+                                        this.current.a(JsonTreeNode.y);
                                     }
-                                    created = new JsonPatchOperation(name, text, kind);
+                                    created = new JsonTreeNode(name, text, kind);
                                 }
                                 this.current.i(created);
                                 this.current = created;
@@ -1406,44 +1406,44 @@ namespace SharePointConnector
                             }
                             else if (matchCount == position - 1)
                             {
-                                JsonPatchOperation existing = this.current.D(matchIndex);
-                                JsonPatchOperation created;
+                                JsonTreeNode existing = this.current.D(matchIndex);
+                                JsonTreeNode created;
                                 if (name.Equals("Row"))
                                 {
-                                    created = new JsonPatchOperation("Row", "", kind < JsonPatchOperation.y ? JsonPatchOperation.y : kind);
+                                    created = new JsonTreeNode("Row", "", kind < JsonTreeNode.y ? JsonTreeNode.y : kind);
                                     if (isLast)
                                     {
-                                        created.i(new JsonPatchOperation("", text, kind));
+                                        created.i(new JsonTreeNode("", text, kind));
                                     }
                                     this.current.i(created);
                                     this.current = created;
                                 }
-                                else if (isLast && kind == JsonPatchOperation.imi)
+                                else if (isLast && kind == JsonTreeNode.imi)
                                 {
                                     created = this.current.D(matchIndex);
                                     if (created.GetChildren().o() > 0 && created.D(0).h().Equals("Row"))
                                     {
-                                        created = new JsonPatchOperation("Row", "", JsonPatchOperation.imi);
-                                        created.i(new JsonPatchOperation("", text));
+                                        created = new JsonTreeNode("Row", "", JsonTreeNode.imi);
+                                        created.i(new JsonTreeNode("", text));
                                     }
                                     else
                                     {
-                                        created = new JsonPatchOperation("", text);
+                                        created = new JsonTreeNode("", text);
                                     }
                                     this.current.D(matchIndex).i(created);
                                 }
-                                else if (isLast && existing.GetChildren().o() == 0 && existing.b() != JsonPatchOperation.imi)
+                                else if (isLast && existing.GetChildren().o() == 0 && existing.b() != JsonTreeNode.imi)
                                 {
-                                    JsonPatchOperation moved = new JsonPatchOperation("", existing.L(), existing.b());
+                                    JsonTreeNode moved = new JsonTreeNode("", existing.L(), existing.b());
                                     existing.p("");
-                                    existing.a(JsonPatchOperation.imi);
+                                    existing.a(JsonTreeNode.imi);
                                     existing.i(moved);
-                                    created = new JsonPatchOperation("", text, kind);
+                                    created = new JsonTreeNode("", text, kind);
                                     existing.i(created);
                                 }
                                 else
                                 {
-                                    created = new JsonPatchOperation(name, text, kind);
+                                    created = new JsonTreeNode(name, text, kind);
                                     this.current.i(created);
                                     this.current = created;
                                 }
@@ -1517,7 +1517,7 @@ namespace SharePointConnector
             TextBuffer buffer = new TextBuffer();
             for (int index = 0; index < nodes.o(); index++)
             {
-                ((JsonPatchOperation) nodes.T(index)).L("", buffer, Compact);
+                ((JsonTreeNode) nodes.T(index)).L("", buffer, Compact);
             }
             // An output that is only an empty array or object is reported as an empty string.
             if (buffer.ToString().Equals("[]") || buffer.ToString().Equals("{}"))
@@ -1530,6 +1530,6 @@ namespace SharePointConnector
         protected internal bool ExpandRows;
         protected internal bool Compact = true;
         private MessageList nodes;
-        private JsonPatchOperation current;
+        private JsonTreeNode current;
     }
 }

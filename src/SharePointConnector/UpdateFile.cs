@@ -44,22 +44,22 @@ namespace SharePointConnector {
 			JsonBodyBuilder body = new JsonBodyBuilder();
 			if (!AttributeMatcher.IsNullOrEmpty(newName)) {
 				// Values are wrapped in quotes, with backslashes and double quotes escaped.
-				body.h("/json/name", "\"" + EscapeJson(newName) + "\"", JsonPatchOperation.A);
+				body.h("/json/name", "\"" + EscapeJson(newName) + "\"", JsonTreeNode.A);
 			}
 			if (!AttributeMatcher.IsNullOrEmpty(description)) {
-				body.h("/json/description", "\"" + EscapeJson(description) + "\"", JsonPatchOperation.A);
+				body.h("/json/description", "\"" + EscapeJson(description) + "\"", JsonTreeNode.A);
 			}
 			if (!AttributeMatcher.IsNullOrEmpty(parentId)) {
-				body.h("/json/parent/id", "\"" + parentId + "\"", JsonPatchOperation.A);
+				body.h("/json/parent/id", "\"" + parentId + "\"", JsonTreeNode.A);
 			}
 			if (!AttributeMatcher.IsNullOrEmpty(canDownload)) {
-				body.h("/json/permissions/can_download", "\"" + canDownload + "\"", JsonPatchOperation.A);
+				body.h("/json/permissions/can_download", "\"" + canDownload + "\"", JsonTreeNode.A);
 			}
 			if (tagList != null && tagList.Length != 0) {
 				int index = 0;
 				foreach (string tag in tagList) {
 					// For example tags "a,b" become /json/tags[0]="a" and /json/tags[1]="b".
-					body.h(string.Concat((object)"/json/tags[", (object)index, (object)"]"), "\"" + EscapeJson(tag) + "\"", JsonPatchOperation.A);
+					body.h(string.Concat((object)"/json/tags[", (object)index, (object)"]"), "\"" + EscapeJson(tag) + "\"", JsonTreeNode.A);
 					index++;
 				}
 			}

@@ -40,7 +40,7 @@ namespace SharePointConnector {
 				}
 				fileName = AttributeMatcher.Coalesce(context.GetInput("NewName"), "");
 				if (!AttributeMatcher.IsNullOrEmpty(fileName)) {
-					attributes.AddPath("/json/name", fileName, JsonPatchOperation.A);
+					attributes.AddPath("/json/name", fileName, JsonTreeNode.A);
 				}
 			} else {
 				fileName = AttributeMatcher.Coalesce(context.GetInput("FileName"), "");
@@ -58,15 +58,15 @@ namespace SharePointConnector {
 				// ParentId defaults to "0" when it is not supplied.
 				string parentId = AttributeMatcher.Coalesce(context.GetInput("ParentId"), "0");
 				DateTimeValue2 createdAt = DateTimeValue2.y(context.GetInput("CreatedAt"), null);
-				attributes.AddPath("/json/name", fileName, JsonPatchOperation.A);
-				attributes.AddPath("/json/parent/id", parentId, JsonPatchOperation.A);
+				attributes.AddPath("/json/name", fileName, JsonTreeNode.A);
+				attributes.AddPath("/json/parent/id", parentId, JsonTreeNode.A);
 				if (createdAt != null) {
-					attributes.AddPath("/json/content_created_at", createdAt.T((string)null, true), JsonPatchOperation.A);
+					attributes.AddPath("/json/content_created_at", createdAt.T((string)null, true), JsonTreeNode.A);
 				}
 			}
 			modifiedAt = DateTimeValue2.y(context.GetInput("ModifiedAt"), null);
 			if (modifiedAt != null) {
-				attributes.AddPath("/json/content_modified_at", modifiedAt.T((string)null, true), JsonPatchOperation.A);
+				attributes.AddPath("/json/content_modified_at", modifiedAt.T((string)null, true), JsonTreeNode.A);
 			}
 			request = new HttpRequest(input, DataTypeConverter.GetLogger(context));
 			request.SetUrl(url);

@@ -3,11 +3,11 @@ namespace SharePointConnector
     /// <summary>
     /// A node of the JSON document JsonXPathBuilder builds: a name (h), a value text (L) and a kind
     /// (b): a string (A), a raw number or boolean (N), a string that was decoded (imh), an object (y)
-    /// or an array (imi), with child nodes (K). L(indent, buffer, compact) writes the node's value as
+    /// or an array (imi), with child nodes (GetChildren). L(indent, buffer, compact) writes the node's value as
     /// JSON: an array its children, a node with children (or of kind y) an object of them, a leaf its
     /// text. An object whose own text names no child of it also gets that name as an empty object.
     /// </summary>
-    internal class JsonPatchOperation
+    internal class JsonTreeNode
     {
         public static int A { get { return 0; } }
         public static int N { get { return 1; } }
@@ -20,11 +20,11 @@ namespace SharePointConnector
         private int kind;
         private MessageList children;
 
-        public JsonPatchOperation(string name, string value) : this(name, value, JsonPatchOperation.A)
+        public JsonTreeNode(string name, string value) : this(name, value, JsonTreeNode.A)
         {
         }
 
-        public JsonPatchOperation(string name, string value, int kind)
+        public JsonTreeNode(string name, string value, int kind)
         {
             this.name = name;
             this.value = value;
@@ -32,7 +32,7 @@ namespace SharePointConnector
             this.children = new MessageList();
         }
 
-        public JsonPatchOperation(string name, int kind, MessageList children)
+        public JsonTreeNode(string name, int kind, MessageList children)
         {
             this.name = name;
             this.value = "";
@@ -47,14 +47,14 @@ namespace SharePointConnector
         public int b() { return kind; }
         public void a(int kind) { this.kind = kind; }
         public MessageList GetChildren() { return children; }
-        public JsonPatchOperation D(int index) { return (JsonPatchOperation)children.o(index); }
-        public void i(JsonPatchOperation child) { children.Add(child); }
+        public JsonTreeNode D(int index) { return (JsonTreeNode)children.o(index); }
+        public void i(JsonTreeNode child) { children.Add(child); }
         public void e() { children = new MessageList(); }
 
         public void L(string indent, TextBuffer buffer, bool compact)
         {
             string inner = compact ? "" : indent + "  ";
-            if (kind == JsonPatchOperation.imi)
+            if (kind == JsonTreeNode.imi)
             {
                 buffer.Append('[');
                 for (int index = 0; index < children.o(); index++)
@@ -65,14 +65,14 @@ namespace SharePointConnector
                 Close(buffer, ']', indent, compact, children.o() > 0);
                 return;
             }
-            if (children.o() > 0 || kind == JsonPatchOperation.y)
+            if (children.o() > 0 || kind == JsonTreeNode.y)
             {
                 buffer.Append('{');
                 int written = 0;
                 bool named = AttributeMatcher.IsNullOrEmpty(value);
                 for (int index = 0; index < children.o(); index++)
                 {
-                    JsonPatchOperation child = D(index);
+                    JsonTreeNode child = D(index);
                     named = named || child.h() == value;
                     Separate(buffer, written++, inner, compact);
                     buffer.Append(Quote(child.h())).Append(compact ? ":" : ": ");
@@ -86,7 +86,7 @@ namespace SharePointConnector
                 Close(buffer, '}', indent, compact, written > 0);
                 return;
             }
-            if (kind == JsonPatchOperation.N)
+            if (kind == JsonTreeNode.N)
             {
                 buffer.Append(AttributeMatcher.IsNullOrEmpty(value) ? "null" : value);
                 return;
