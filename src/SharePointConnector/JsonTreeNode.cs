@@ -2,8 +2,8 @@ namespace SharePointConnector
 {
     /// <summary>
     /// A node of the JSON document JsonXPathBuilder builds: a name (h), a value text (L) and a kind
-    /// (b): a string (A), a raw number or boolean (N), a string that was decoded (imh), an object (y)
-    /// or an array (imi), with child nodes (GetChildren). L(indent, buffer, compact) writes the node's value as
+    /// (b): a string (A), a raw number or boolean (N), a string that was decoded (DecodedString), an object (y)
+    /// or an array (Array), with child nodes (GetChildren). L(indent, buffer, compact) writes the node's value as
     /// JSON: an array its children, a node with children (or of kind y) an object of them, a leaf its
     /// text. An object whose own text names no child of it also gets that name as an empty object.
     /// </summary>
@@ -11,9 +11,9 @@ namespace SharePointConnector
     {
         public static int A { get { return 0; } }
         public static int N { get { return 1; } }
-        public static int imh { get { return 2; } }
+        public static int DecodedString { get { return 2; } }
         public static int y { get { return 3; } }
-        public static int imi { get { return 4; } }
+        public static int Array { get { return 4; } }
 
         private string name;
         private string value;
@@ -54,7 +54,7 @@ namespace SharePointConnector
         public void L(string indent, TextBuffer buffer, bool compact)
         {
             string inner = compact ? "" : indent + "  ";
-            if (kind == JsonTreeNode.imi)
+            if (kind == JsonTreeNode.Array)
             {
                 buffer.Append('[');
                 for (int index = 0; index < children.o(); index++)

@@ -1133,7 +1133,7 @@ namespace SharePointConnector
                 // Empty or null values skip both decoding and trimming.
                 if (!AttributeMatcher.IsNullOrEmpty(text))
                 {
-                    if (kind == JsonTreeNode.imh)
+                    if (kind == JsonTreeNode.DecodedString)
                     {
                         text = DecodeValue(value);
                     }
@@ -1173,7 +1173,7 @@ namespace SharePointConnector
                                 this.current = new JsonTreeNode(name, "");
                                 if (isLast)
                                 {
-                                    if (kind == JsonTreeNode.imi && text != null)
+                                    if (kind == JsonTreeNode.Array && text != null)
                                     {
                                         JsonTreeNode leaf = new JsonTreeNode("", text);
                                         this.current.i(leaf);
@@ -1184,7 +1184,7 @@ namespace SharePointConnector
                                     }
                                     this.current.a(kind);
                                 }
-                                else if (this.ExpandRows && kind <= JsonTreeNode.imh)
+                                else if (this.ExpandRows && kind <= JsonTreeNode.DecodedString)
                                 {
                                     // Looks ahead one segment: a following "Row" makes this top
                                     // node an array, anything else makes it an object. Safe
@@ -1192,7 +1192,7 @@ namespace SharePointConnector
                                     // last.
                                     if (StripIndex(segments[index + 1]).Equals("Row"))
                                     {
-                                        this.current.a(JsonTreeNode.imi);
+                                        this.current.a(JsonTreeNode.Array);
                                     }
                                     else
                                     {
@@ -1201,12 +1201,12 @@ namespace SharePointConnector
                                 }
                                 nodes.Add(this.current);
                             }
-                            else if (kind == JsonTreeNode.imi && position > 0)
+                            else if (kind == JsonTreeNode.Array && position > 0)
                             {
                                 JsonTreeNode item = new JsonTreeNode("", text);
                                 if (this.current.GetChildren().o() > 0 && this.current.D(0).h().Equals("Row"))
                                 {
-                                    JsonTreeNode rowNode = new JsonTreeNode("Row", "", JsonTreeNode.imi);
+                                    JsonTreeNode rowNode = new JsonTreeNode("Row", "", JsonTreeNode.Array);
                                     rowNode.i(item);
                                     this.current.i(rowNode);
                                 }
@@ -1215,7 +1215,7 @@ namespace SharePointConnector
                                     this.current.i(item);
                                 }
                             }
-                            else if (isLast && kind > JsonTreeNode.imh)
+                            else if (isLast && kind > JsonTreeNode.DecodedString)
                             {
                                 this.current.a(kind);
                             }
@@ -1240,7 +1240,7 @@ namespace SharePointConnector
                                         // child, the count jumps to that child's own element count
                                         // so an index addresses items inside the array rather than
                                         // sibling nodes.
-                                        if (kind == JsonTreeNode.imi && !name.Equals("Row") || this.ExpandRows && this.current.D(child).b() == JsonTreeNode.imi)
+                                        if (kind == JsonTreeNode.Array && !name.Equals("Row") || this.ExpandRows && this.current.D(child).b() == JsonTreeNode.Array)
                                         {
                                             matchCount = this.current.D(child).GetChildren().o() - 1;
                                             continue;
@@ -1278,11 +1278,11 @@ namespace SharePointConnector
                                     JsonTreeNode existing = this.current.D(matchIndex);
                                     if (isLast)
                                     {
-                                        if (existing.GetChildren().o() == 0 && existing.b() != JsonTreeNode.imi)
+                                        if (existing.GetChildren().o() == 0 && existing.b() != JsonTreeNode.Array)
                                         {
                                             JsonTreeNode moved = new JsonTreeNode("", existing.L(), existing.b());
                                             existing.p("");
-                                            existing.a(JsonTreeNode.imi);
+                                            existing.a(JsonTreeNode.Array);
                                             existing.i(moved);
                                         }
                                         if (!existing.D(0).h().Equals("Row"))
@@ -1308,7 +1308,7 @@ namespace SharePointConnector
                                         // node, so both repeats sit side by side as rows.
                                         JsonTreeNode wrapped = new JsonTreeNode("Row", JsonTreeNode.y, new MessageList(existing.GetChildren()));
                                         existing.e();
-                                        existing.a(JsonTreeNode.imi);
+                                        existing.a(JsonTreeNode.Array);
                                         existing.i(wrapped);
                                         wrapped = new JsonTreeNode("Row", "", JsonTreeNode.y);
                                         existing.i(wrapped);
@@ -1316,7 +1316,7 @@ namespace SharePointConnector
                                     }
                                     else if (position == existing.GetChildren().o())
                                     {
-                                        JsonTreeNode nextRow = new JsonTreeNode("Row", "", JsonTreeNode.imi);
+                                        JsonTreeNode nextRow = new JsonTreeNode("Row", "", JsonTreeNode.Array);
                                         existing.i(nextRow);
                                         this.current = nextRow;
                                     }
@@ -1336,7 +1336,7 @@ namespace SharePointConnector
                             else if (!found)
                             {
                                 JsonTreeNode created;
-                                if (isLast && kind == JsonTreeNode.imi && text != null)
+                                if (isLast && kind == JsonTreeNode.Array && text != null)
                                 {
                                     this.current.a(JsonTreeNode.y);
                                     if (wrapValue || AttributeMatcher.IsNullOrEmpty(text))
@@ -1363,13 +1363,13 @@ namespace SharePointConnector
                                             JsonTreeNode copy = new JsonTreeNode(created.h(), created.L(), created.b());
                                             created.T("Row");
                                             created.p("");
-                                            created.a(JsonTreeNode.imi);
+                                            created.a(JsonTreeNode.Array);
                                             created.i(copy);
                                         }
                                     }
                                     if (this.current.b() == JsonTreeNode.y)
                                     {
-                                        this.current.a(JsonTreeNode.imi);
+                                        this.current.a(JsonTreeNode.Array);
                                     }
                                     created = new JsonTreeNode(name, !isLast ? "" : text, kind < JsonTreeNode.y ? JsonTreeNode.y : kind);
                                 }
@@ -1383,7 +1383,7 @@ namespace SharePointConnector
                                 }
                                 else
                                 {
-                                    if (kind == JsonTreeNode.imi)
+                                    if (kind == JsonTreeNode.Array)
                                     {
                                         this.current.a(JsonTreeNode.y);
                                     }
@@ -1418,12 +1418,12 @@ namespace SharePointConnector
                                     this.current.i(created);
                                     this.current = created;
                                 }
-                                else if (isLast && kind == JsonTreeNode.imi)
+                                else if (isLast && kind == JsonTreeNode.Array)
                                 {
                                     created = this.current.D(matchIndex);
                                     if (created.GetChildren().o() > 0 && created.D(0).h().Equals("Row"))
                                     {
-                                        created = new JsonTreeNode("Row", "", JsonTreeNode.imi);
+                                        created = new JsonTreeNode("Row", "", JsonTreeNode.Array);
                                         created.i(new JsonTreeNode("", text));
                                     }
                                     else
@@ -1432,11 +1432,11 @@ namespace SharePointConnector
                                     }
                                     this.current.D(matchIndex).i(created);
                                 }
-                                else if (isLast && existing.GetChildren().o() == 0 && existing.b() != JsonTreeNode.imi)
+                                else if (isLast && existing.GetChildren().o() == 0 && existing.b() != JsonTreeNode.Array)
                                 {
                                     JsonTreeNode moved = new JsonTreeNode("", existing.L(), existing.b());
                                     existing.p("");
-                                    existing.a(JsonTreeNode.imi);
+                                    existing.a(JsonTreeNode.Array);
                                     existing.i(moved);
                                     created = new JsonTreeNode("", text, kind);
                                     existing.i(created);
