@@ -186,7 +186,7 @@ namespace dgp220t
 				return -1;
 			}
 
-			private kzL<string, string> seenAliases = new kzL<string, string>();
+			private ItemMap<string, string> seenAliases = new ItemMap<string, string>();
 		}
 	}
 }

@@ -8,7 +8,7 @@ namespace dgp220t
 	{
 		private int mRemaining;
 
-		private kzL<string, ReplyReceiver> mReceivers = new kzL<string, ReplyReceiver>();
+		private ItemMap<string, ReplyReceiver> mReceivers = new ItemMap<string, ReplyReceiver>();
 		private MessageHeader mHeader = null;
 		private epY mPending = new epY();
 

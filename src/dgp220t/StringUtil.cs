@@ -180,7 +180,7 @@ namespace dgp220t
 			return long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : fallback;
 		}
 
-		public static eLq dX<K, V>(kzL<K, V> map)
+		public static eLq dX<K, V>(ItemMap<K, V> map)
 		{
 			return new eLq(map.Keys);
 		}

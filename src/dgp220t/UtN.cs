@@ -38,7 +38,7 @@ namespace dgp220t
         /// </summary>
         public override TableInfo[] Db()
 		{
-			kzL<string, string> arrayTables = new kzL<string, string>();
+			ItemMap<string, string> arrayTables = new ItemMap<string, string>();
 			// The collection name list is loaded once and reused until it is empty.
 			if (tableNames == null || tableNames.Mx() == 0)
 			{
@@ -110,7 +110,7 @@ namespace dgp220t
 			return array;
 		}
 
-		private void ScanDocuments(kzL<string, string> arrayTables, IDocumentSource reader, epk<string> path)
+		private void ScanDocuments(ItemMap<string, string> arrayTables, IDocumentSource reader, epk<string> path)
 		{
 			while (reader.MoveNext())
 			{
@@ -123,7 +123,7 @@ namespace dgp220t
 		/// Walks one document tree and records a table name for each non-empty array, keyed by its
 		/// full path.
 		/// </summary>
-		private void CollectArrayTables(BsonNode node, kzL<string, string> arrayTables, epk<string> path)
+		private void CollectArrayTables(BsonNode node, ItemMap<string, string> arrayTables, epk<string> path)
 		{
 			if (node.n == 4)
 			{

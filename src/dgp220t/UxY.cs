@@ -49,7 +49,7 @@ namespace dgp220t
 		/// Maps a request ID, as a string, to its batch; a batch whose table is null has been
 		/// requested but not yet read.
 		/// </summary>
-		private kzL<string, BatchInfo> cursors = new kzL<string, BatchInfo>();
+		private ItemMap<string, BatchInfo> cursors = new ItemMap<string, BatchInfo>();
 
 		/// <summary>
 		/// Advances to the next row, loading the following batch when the current one is used up;

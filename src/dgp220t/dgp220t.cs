@@ -280,7 +280,7 @@ namespace dgp220t
 			ColumnFinder tableColumns = mC.g(q, null, schema, p.GetName());
 			SqlCollection<SqlColumn> sqlColumns = new SqlCollection<SqlColumn>();
 			SqlCriteria sqlCriteria = null;
-			kzL<System.String, SqlValueExpression> map = new kzL<System.String, SqlValueExpression>();
+			ItemMap<System.String, SqlValueExpression> map = new ItemMap<System.String, SqlValueExpression>();
 			SqlCollectionEnum<SqlColumn> eNum = o.GetEnumerator();
 			try
 			{

@@ -147,7 +147,7 @@ namespace dgp220t {
 				writer.EndElement();
 			} else {
 				writer.BeginElement("_id", 3);                          // _id
-				kzL<String,FieldPathNode> keys = new kzL<String,FieldPathNode>();
+				ItemMap<String,FieldPathNode> keys = new ItemMap<String,FieldPathNode>();
 				for (int i = 0; i < groupBy.Size();
 
 i++) {

@@ -24,13 +24,13 @@ namespace MongoDBDataProvider.Kerberos
     {
         private epk<string> keys;
         private epk<Krb5Section> sections;
-        private kzL<string, Krb5Section> rootSections;
+        private ItemMap<string, Krb5Section> rootSections;
 
         public Krb5ConfigHandler()
         {
             keys = new epk<string>();
             sections = new epk<Krb5Section>();
-            rootSections = new kzL<string, Krb5Section>();
+            rootSections = new ItemMap<string, Krb5Section>();
         }
 
         public void Dq(string name)

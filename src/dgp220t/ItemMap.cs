@@ -5,7 +5,7 @@ namespace dgp220t
 	/// <summary>
 	/// Key to value map; T gives the default value for a missing key.
 	/// </summary>
-	internal class kzL<K, TValue> : Dictionary<K, TValue>
+	internal class ItemMap<K, TValue> : Dictionary<K, TValue>
 	{
 		public void O(K key, TValue value)
 		{
