@@ -189,7 +189,7 @@ namespace MongoDriver
             {
                 string separator = StringUtil.GetPathSeparator(filePath);
                 int separatorIndex = filePath.LastIndexOf(separator);
-                string directory = epN.X(filePath, 0, separatorIndex);
+                string directory = SubstringUtil.X(filePath, 0, separatorIndex);
                 string targetPath = directory + separator + StringUtil.GetFileName(filePath);
                 if (!StringUtil.UU(targetPath))
                 {

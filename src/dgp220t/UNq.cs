@@ -203,9 +203,9 @@ namespace dgp220t {
 					if (isSpaceOrTabChar(_theCharacter)) {
 						String command = buffer.ToString();
 						buffer.n(0);
-						if (epN.A(command, "includedir")) {
+						if (SubstringUtil.A(command, "includedir")) {
 							state = 10;
-						} else if (epN.A(command, "include")) {
+						} else if (SubstringUtil.A(command, "include")) {
 							state = 9;
 						} else {
 							// An unknown command skips the rest of its line and goes on in field

@@ -32,7 +32,7 @@ namespace dgp220t
 			{
 				string que = (String)mInput;
 				// Any ".json()" suffix is removed before splitting on dots.
-				this.mTokens = new eLF(epN.X(que, 0, idx), ".");
+				this.mTokens = new eLF(SubstringUtil.X(que, 0, idx), ".");
 				isjson = true;
 			}
 			else
@@ -88,7 +88,7 @@ namespace dgp220t
 				throw new xL("ShellCmdParser", StringUtil.Re("The command '{0}' is missing closing symbol ')'.", comd));
 			}
 
-			mCommand = new Uxo(retVal, epN.X(comd, comd.IndexOf("(") + 1, comd.Length - 1), isjson);
+			mCommand = new Uxo(retVal, SubstringUtil.X(comd, comd.IndexOf("(") + 1, comd.Length - 1), isjson);
 		}
 
 		public UxV n()

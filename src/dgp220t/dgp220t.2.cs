@@ -633,7 +633,7 @@ namespace dgp220t
             {
                 try
                 {
-                    sslProtocols = StringUtil.ww(epN.T(setting, "SSLEnabledProtocols=".Length), sslProtocols);
+                    sslProtocols = StringUtil.ww(SubstringUtil.T(setting, "SSLEnabledProtocols=".Length), sslProtocols);
                 }
                 catch (xL)
                 {

@@ -995,7 +995,7 @@ namespace dgp220t
 					if (fullName.StartsWith(prefix))
 					{
 						// Strips everything up to the first dot, so "db.orders" becomes "orders".
-						names.Add(epN.T((System.String)(fullName), fullName.IndexOf(".") + 1));
+						names.Add(SubstringUtil.T((System.String)(fullName), fullName.IndexOf(".") + 1));
 					}
 				}
 				reader.Dt();

@@ -33,7 +33,7 @@ namespace dgp220t
 			// A wrapped ObjectId("...") form is accepted in any mode when the inside holds exactly
 			// 24 characters.
 			if (orgStr.StartsWith(prefix) && orgStr.EndsWith("\")")) {
-				orgStr = epN.X(text, prefix.Length, orgStr.Length - 2);
+				orgStr = SubstringUtil.X(text, prefix.Length, orgStr.Length - 2);
 				if (orgStr.Length == 24) {
 					return new ezN(orgStr);
 				}

@@ -139,7 +139,7 @@ namespace MongoDBDataProvider.Kerberos
             // The test is greater than zero, so an '@' in first position is left in place.
             if (spn.IndexOf('@') > 0)
             {
-                spn = epN.X(spn, 0, spn.IndexOf('@'));
+                spn = SubstringUtil.X(spn, 0, spn.IndexOf('@'));
             }
             kerberos.H(spn);
             kerberos.C(settings.GetUser());

@@ -321,7 +321,7 @@ namespace MongoDBDataProvider.Kerberos
                 string name;
                 if (result.IndexOf('@') > 0)
                 {
-                    name = epN.X(result, 0, result.IndexOf('@'));
+                    name = SubstringUtil.X(result, 0, result.IndexOf('@'));
                 }
                 else
                 {
@@ -331,8 +331,8 @@ namespace MongoDBDataProvider.Kerberos
                 int slash = name.IndexOf('/');
                 if (slash > 0)
                 {
-                    string service = epN.X(name, 0, slash);
-                    string host = epN.T(name, slash + 1);
+                    string service = SubstringUtil.X(name, 0, slash);
+                    string host = SubstringUtil.T(name, slash + 1);
                     if (host.Equals("_HOST"))
                     {
                         host = GetServerHostName();

@@ -3,7 +3,7 @@ namespace dgp220t
 	/// <summary>
 	/// Substring helpers taking start and end positions.
 	/// </summary>
-	internal static class epN
+	internal static class SubstringUtil
 	{
 		public static string X(string text, int start, int end)
 		{
