@@ -289,13 +289,13 @@ internal sealed class UeL : StatementHandler {
   }
 
   // Lists the databases.
-  internal sealed class UeJ : StatementHandler {
+  internal sealed class AggregateExecutor : StatementHandler {
     private static FieldPathNode[] StatusFields = FieldPathNode.k("ok, code, errmsg, cursor.id",
                                    "ok, code, errmsg, cursor.id");
     private static FieldPathNode FirstBatch = FieldPathNode.g("cursor.firstBatch", "cursor.firstBatch");
     private static FieldPathNode NextBatch = FieldPathNode.g("cursor.nextBatch", "cursor.nextBatch");
 
-    public UeJ(IDataConnection connection, ServerConnection context, SqlStatement statement,
+    public AggregateExecutor(IDataConnection connection, ServerConnection context, SqlStatement statement,
                QueryParameterCollection parameters):
       base(connection, context, statement, parameters) { }
 
@@ -519,8 +519,8 @@ internal sealed class UeL : StatementHandler {
   }
 
   // Counts documents with the count command; the reply is { n : 3, ok : 1 }.
-  internal sealed class Ueq : StatementHandler {
-    public Ueq(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
+  internal sealed class CountExecutor : StatementHandler {
+    public CountExecutor(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
       base(connection, context, statement, parameters) { }
 
     protected internal override IResultSet DG() {

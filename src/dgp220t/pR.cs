@@ -289,7 +289,7 @@ namespace dgp220t
 				if (select.GetGroupBy().Size() > 0 || StatementUtil.R(select, StatementUtil.E))
 				{
 					return select.GetColumns().Size() == 1 && StringUtil.wQ("COUNT", select.GetColumns().Get(0).GetColumnName()) && select.GetGroupBy().Size() == 0 && select.GetHavingClause() == null
-						? (StatementHandler)new Ueq(this, session, select, parameters) : new UeJ(this, session, select, parameters);
+						? (StatementHandler)new CountExecutor(this, session, select, parameters) : new AggregateExecutor(this, session, select, parameters);
 				}
 				if (StatementUtil.R(select, StatementUtil.cqy))
 				{
