@@ -700,11 +700,11 @@ internal sealed class UeL : StatementHandler {
   }
 
   // Inserts one document and returns its _id.
-  internal sealed class Ued : StatementHandler {
+  internal sealed class InsertExecutor : StatementHandler {
     private static ColumnInfo IdColumn = null;
     private static SqlColumnMeta IdColumnMeta = null;
 
-    static Ued() {
+    static InsertExecutor() {
       ItemList<string> typeInfo = new ItemList<string>();
       typeInfo.Add("SystemDataType");
       typeInfo.Add("bson:ObjectId");
@@ -724,7 +724,7 @@ internal sealed class UeL : StatementHandler {
                                               ("_id",
                                                16,
                                                2000))});
-    protected internal Ued(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
+    protected internal InsertExecutor(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
       base(connection, context, statement, parameters) { }
 
     protected internal override IResultSet DG() {
@@ -838,7 +838,7 @@ internal sealed class UeL : StatementHandler {
   }
 
   // Inserts the rows of the last result and collects the write errors.
-  internal sealed class Ueo : StatementHandler {
+  internal sealed class BatchInsertExecutor : StatementHandler {
     private readonly mo resultStore;
     private readonly MemoryResult emptyResult = new MemoryResult(new EvdeFen.Sql.MetaInfo[0]);
     private static readonly UNA WriteErrorsQuery = UNA.k(SqlParser.Parse
@@ -846,7 +846,7 @@ internal sealed class UeL : StatementHandler {
                                   "[$cmd.writeErrors]").GetStatement());
     private static readonly UNY WriteErrorsTable = UNY.B(new SqlTable("$cmd.writeErrors"));
 
-    public Ueo(IDataConnection connection, ServerConnection context, SqlStatement statement):
+    public BatchInsertExecutor(IDataConnection connection, ServerConnection context, SqlStatement statement):
       base(connection, context, statement, new QueryParameterCollection()) {
       resultStore = ((pR) L).hD();
     }

@@ -316,13 +316,13 @@ namespace dgp220t
 				SqlInsertStatement insert = (SqlInsertStatement)statement;
 				if (insert.GetSelect() != null)
 				{
-					return new Ueo(this, session, insert);
+					return new BatchInsertExecutor(this, session, insert);
 				}
 				if (insert.GetTableName().IndexOf(settings.cpx, StringComparison.Ordinal) > 0)
 				{
 					return new UeV(this, session, insert, parameters);
 				}
-				return new Ued(this, session, insert, parameters);
+				return new InsertExecutor(this, session, insert, parameters);
 			}
 			if (statement is SqlUpdateStatement)
 			{
