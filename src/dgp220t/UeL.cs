@@ -194,8 +194,8 @@ internal sealed class UeL : StatementHandler {
   }
 
   // Supports simple aggregations such as count(*).
-  internal sealed class Uem : StatementHandler {
-    public Uem(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
+  internal sealed class ArraySelectExecutor : StatementHandler {
+    public ArraySelectExecutor(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
       base(connection, context, statement, parameters) { }
 
     protected internal override IResultSet DG() {
@@ -807,10 +807,10 @@ internal sealed class UeL : StatementHandler {
   }
 
   // Runs a write command and returns an empty result.
-  internal sealed class UeV : StatementHandler {
+  internal sealed class ArrayInsertExecutor : StatementHandler {
     private readonly MemoryResult emptyResult = new MemoryResult(new ColumnInfo[0]);
 
-    protected internal UeV(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
+    protected internal ArrayInsertExecutor(IDataConnection connection, ServerConnection context, SqlStatement statement, QueryParameterCollection parameters):
       base(connection, context, statement, parameters) { }
 
     protected internal override IResultSet DG() {

@@ -284,7 +284,7 @@ namespace dgp220t
 				Rewrite(select);
 				if (select.GetTableName() != null && select.GetTableName().IndexOf(settings.cpx, StringComparison.Ordinal) > 0)
 				{
-					return new Uem(this, session, select, parameters);
+					return new ArraySelectExecutor(this, session, select, parameters);
 				}
 				if (select.GetGroupBy().Size() > 0 || StatementUtil.R(select, StatementUtil.E))
 				{
@@ -320,7 +320,7 @@ namespace dgp220t
 				}
 				if (insert.GetTableName().IndexOf(settings.cpx, StringComparison.Ordinal) > 0)
 				{
-					return new UeV(this, session, insert, parameters);
+					return new ArrayInsertExecutor(this, session, insert, parameters);
 				}
 				return new InsertExecutor(this, session, insert, parameters);
 			}
