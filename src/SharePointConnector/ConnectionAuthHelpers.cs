@@ -103,15 +103,15 @@ namespace SharePointConnector
         BoxConnectionBuilder.ApplyBoxSettings(context, settings);
       }
 
-      public static void RunRujRequest(ConnectionContext context, JsonNodeBuilder settings) {
+      public static void RunGetAuthorizeUrlAction(ConnectionContext context, JsonNodeBuilder settings) {
          context.Invoke(new GetAuthorizeUrlAction(), settings);
       }
 
-      public static void RunRvzRequest(ConnectionContext context, JsonNodeBuilder settings) {
+      public static void RunOAuthTokenAction(ConnectionContext context, JsonNodeBuilder settings) {
          context.Invoke(new OAuthTokenAction(), settings);
       }
 
-      public static void RunRuBRequest(ConnectionContext context, JsonNodeBuilder settings) {
+      public static void RunRefreshTokenAction(ConnectionContext context, JsonNodeBuilder settings) {
         context.Invoke(new RefreshTokenAction(), settings);
       }
 
@@ -123,11 +123,11 @@ namespace SharePointConnector
          DriveConnectionBuilder.ApplyDriveSettings(context, settings);
       }
 
-      public static void RunRtuRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+      public static void RunGoogleAuthorizationSetup(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
          context.ExecuteCommand(new GoogleAuthorizationSetup(), settings, command);
       }
       
-      public static void RunRttRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+      public static void RunGetOAuthAccessToken(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
          context.ExecuteCommand(new GetOAuthAccessToken(), settings, command);
       }
 
@@ -140,15 +140,15 @@ namespace SharePointConnector
          new DropboxAuth().Run(context, (EvdeFen.Sql.IDataConnection)context.GetObject("connection"), settings);
       }
 
-      public static void RunRtFRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+      public static void RunOfflineTokenConfig(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
          context.ExecuteCommand(new OfflineTokenConfig(), settings, command);
       }
 
-      public static void RunRtyRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+      public static void RunOfflineAccessTokenConfig(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
          context.ExecuteCommand(new OfflineAccessTokenConfig(), settings, command);
       }
 
-      public static void RunRVDRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+      public static void RunJsonRequestConfig(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
          context.ExecuteCommand(new JsonRequestConfig(), settings, command);
       }
 
@@ -181,11 +181,11 @@ namespace SharePointConnector
         settings.cB("AzureEnvironment", AttributeMatcher.Coalesce(connection.GetConnectionProperty("AzureEnvironment"), "GLOBAL"));
     }
 
-    public static void RunRPKRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+    public static void RunDataLakeAuthUrlProvider(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       context.ExecuteCommand(new DataLakeAuthUrlProvider(), settings, command);
     }
 	
-    public static void RunRPuRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+    public static void RunDataLakeTokenProvider(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
         context.ExecuteCommand((ICommand)new DataLakeTokenProvider(), settings, command);
     }
     
@@ -223,11 +223,11 @@ namespace SharePointConnector
       AttributeMatcher.CopyAttributes(oauthSettings, settings, false);
     }
 
-    public static void RunXoRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+    public static void RunItemPostAction(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       context.Invoke(new SharePointGraphStorage.ItemPostAction(), settings);
     }
 
-    public static void RunXcRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+    public static void RunItemGetAction(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       context.Invoke(new SharePointGraphStorage.ItemGetAction(), settings);
     }
 
@@ -238,24 +238,24 @@ namespace SharePointConnector
       AttributeMatcher.CopyAttributes(oauthSettings, settings, false);
     }
 
-    public static void RunRPLRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+    public static void RunGraphAuthUrlProvider(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       context.ExecuteCommand(new GraphAuthUrlProvider(), settings, command);
     }
 
-    public static void RunRPtRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+    public static void RunAccessTokenProvider(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       context.ExecuteCommand(new AccessTokenProvider(), settings, command);
     }
 
-    public static void ApplyRKZSettings(ConnectionContext context, JsonNodeBuilder settings) {
+    public static void ApplyOAuthConfiguratorSettings(ConnectionContext context, JsonNodeBuilder settings) {
       OAuthConfigurator.ApplyOAuthSettings(context, settings);
     }
 
-    public static void RunTyZRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+    public static void RunSharePointAuthUrlProvider(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       settings.cB("OAuthVersion", "2.0");
       context.ExecuteCommand(new SharePointAuthUrlProvider(), settings, command);
     }
     
-    public static void RunTyFRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+    public static void RunSharePointTokenProvider(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       settings.cB("OAuthVersion", "2.0");
       settings.cB("GrantType", AttributeMatcher.Coalesce(settings.jlu("GrantType"), settings.jlu("grant_type")));
       context.ExecuteCommand(new SharePointTokenProvider(true), settings, command);
@@ -267,18 +267,18 @@ namespace SharePointConnector
       settings.cB("GrantType", AttributeMatcher.Coalesce(settings.jlu("grant_type"), settings.jlu("oauthgranttype")));
     }
 
-    public static void RunRMFRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+    public static void RunAuthorizationCodeFlow(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       context.ExecuteCommand(new AuthorizationCodeFlow(), settings, command);
     }
     
-    public static void RunRMyRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+    public static void RunClientCredentialsFlow(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
       context.ExecuteCommand(new ClientCredentialsFlow(), settings, command);
     }
 
-    public static void ApplyRPASettings(ConnectionContext context, JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {
+    public static void ApplyIbmCloudAuthSettings(ConnectionContext context, JsonNodeBuilder settings, EvdeFen.Sql.IDataConnection connection) {
       new IbmCloudAuthSettings().Run(context, connection, settings);
   }
-  public static void RunRVuRequest(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
+  public static void RunIbmTokenAction(ConnectionContext context, JsonNodeBuilder settings, IConnectionCommand command) {
     context.ExecuteCommand(new IbmTokenAction(), settings, command);
   }
 	}

@@ -57,7 +57,7 @@ namespace SharePointConnector
 			}
 			else if (bt == StorageKind.EXGCS)
 			{
-				ConnectionAuthHelpers.ApplyRKZSettings(op, connectionProps);
+				ConnectionAuthHelpers.ApplyOAuthConfiguratorSettings(op, connectionProps);
 			}
 			else if (bt == StorageKind.EXDropbox)
 			{
@@ -81,7 +81,7 @@ namespace SharePointConnector
 			}
 			else if (bt == StorageKind.EXGoogleCloud)
 			{
-				ConnectionAuthHelpers.ApplyRPASettings(op, connectionProps, conn);
+				ConnectionAuthHelpers.ApplyIbmCloudAuthSettings(op, connectionProps, conn);
 			}
 			else if (!AttributeMatcher.IsNullOrEmpty(conn.GetConnectionProperty("SSOProperties")))
 			{
@@ -100,16 +100,16 @@ namespace SharePointConnector
 			{
 				if (bauth)
 				{
-					ConnectionAuthHelpers.RunRujRequest(op, connectionProps);
+					ConnectionAuthHelpers.RunGetAuthorizeUrlAction(op, connectionProps);
 				}
 				else if (!AttributeMatcher.IsNullOrEmpty(connectionProps.jlu("grant_type")) && connectionProps.jlu("grant_type").Equals("REFRESH"))
 				{
 					connectionProps.cB("refresh_token", connectionProps.jlu("oauthrefreshtoken"));
-					ConnectionAuthHelpers.RunRuBRequest(op, connectionProps);
+					ConnectionAuthHelpers.RunRefreshTokenAction(op, connectionProps);
 				}
 				else
 				{
-					ConnectionAuthHelpers.RunRvzRequest(op, connectionProps);
+					ConnectionAuthHelpers.RunOAuthTokenAction(op, connectionProps);
 				}
 			}
 			else if (bt == StorageKind.EXGCS || bt == StorageKind.EXAzureFilestorage)
@@ -118,88 +118,88 @@ namespace SharePointConnector
 				ApplyGoogleDefaults(connectionProps);
 				if (bauth)
 				{
-					ConnectionAuthHelpers.RunRtuRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunGoogleAuthorizationSetup(op, connectionProps, ua);
 				}
 				else
 				{
-					ConnectionAuthHelpers.RunRttRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunGetOAuthAccessToken(op, connectionProps, ua);
 				}
 			}
 			else if (bt == StorageKind.EXDropbox)
 			{
 				if (bauth)
 				{
-					ConnectionAuthHelpers.RunRtFRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunOfflineTokenConfig(op, connectionProps, ua);
 				}
 				else if (AttributeMatcher.EqualsIgnoreCase(operation, "RefreshOAuthAccessToken"))
 				{
-					ConnectionAuthHelpers.RunRVDRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunJsonRequestConfig(op, connectionProps, ua);
 				}
 				else
 				{
-					ConnectionAuthHelpers.RunRtyRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunOfflineAccessTokenConfig(op, connectionProps, ua);
 				}
 			}
 			else if (bt == StorageKind.EXSharepointLiveTenant)
 			{
 				if (bauth)
 				{
-					ConnectionAuthHelpers.RunXoRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunItemPostAction(op, connectionProps, ua);
 				}
 				else
 				{
-					ConnectionAuthHelpers.RunXcRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunItemGetAction(op, connectionProps, ua);
 				}
 			}
 			else if (bt == StorageKind.EXWasabi)
 			{
 				if (bauth)
 				{
-					ConnectionAuthHelpers.RunRPLRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunGraphAuthUrlProvider(op, connectionProps, ua);
 				}
 				else
 				{
-					ConnectionAuthHelpers.RunRPtRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunAccessTokenProvider(op, connectionProps, ua);
 				}
 			}
 			else if (bt == StorageKind.EXAzureBlobDataLake || bt == StorageKind.ABFSS || bt == StorageKind.EXAzureBlob)
 			{
 				if (bauth)
 				{
-					ConnectionAuthHelpers.RunRPKRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunDataLakeAuthUrlProvider(op, connectionProps, ua);
 				}
 				else
 				{
-					ConnectionAuthHelpers.RunRPuRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunDataLakeTokenProvider(op, connectionProps, ua);
 				}
 			}
 			else if (bt == StorageKind.EXSharepointREST)
 			{
 				if (bauth)
 				{
-					ConnectionAuthHelpers.RunTyZRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunSharePointAuthUrlProvider(op, connectionProps, ua);
 				}
 				else
 				{
-					ConnectionAuthHelpers.RunTyFRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunSharePointTokenProvider(op, connectionProps, ua);
 				}
 			}
 			else if (bt == StorageKind.EXGoogleDrive)
 			{
 				if (bauth)
 				{
-					ConnectionAuthHelpers.RunRMFRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunAuthorizationCodeFlow(op, connectionProps, ua);
 				}
 				else
 				{
-					ConnectionAuthHelpers.RunRMyRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunClientCredentialsFlow(op, connectionProps, ua);
 				}
 			}
 			else if (bt == StorageKind.EXGoogleCloud)
 			{
 				if (AttributeMatcher.EqualsIgnoreCase(operation, "GetOAuthAccessToken"))
 				{
-					ConnectionAuthHelpers.RunRVuRequest(op, connectionProps, ua);
+					ConnectionAuthHelpers.RunIbmTokenAction(op, connectionProps, ua);
 				}
 			}
 			else

@@ -404,7 +404,7 @@ namespace SharePointConnector
 			}
 			else if (bd == StorageKind.EXGCS)
 			{
-				ConnectionAuthHelpers.ApplyRKZSettings(op, p);
+				ConnectionAuthHelpers.ApplyOAuthConfiguratorSettings(op, p);
 			}
 			else if (bd == StorageKind.EXOSS || bd == StorageKind.EXOpenStack)
 			{
