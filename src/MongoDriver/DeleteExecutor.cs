@@ -4,7 +4,7 @@ namespace MongoDriver
 {
     internal sealed class DeleteExecutor : StatementHandler
     {
-        private readonly mo resultUtil;
+        private readonly ResultStore resultUtil;
         private readonly MemoryResult emptyData = new MemoryResult(new EvdeFen.Sql.ColumnInfo[0]);
 
         protected internal DeleteExecutor(EvdeFen.Sql.IDataConnection connection, ServerConnection session, EvdeFen.Sql.SqlStatement statement)

@@ -33,7 +33,7 @@ namespace dgp220t
 		/// Stores LastResultInfo: one row per written record with its error code and message, empty
 		/// when it was written.
 		/// </summary>
-		public static void C(mo store, NamedRow[] records, ItemList<NamedRow> errors)
+		public static void C(ResultStore store, NamedRow[] records, ItemList<NamedRow> errors)
 		{
 			store.j("LastResultInfo");
 			for (int i = 0; i < records.Length; i++)

@@ -839,7 +839,7 @@ internal sealed class UeL : StatementHandler {
 
   // Inserts the rows of the last result and collects the write errors.
   internal sealed class BatchInsertExecutor : StatementHandler {
-    private readonly mo resultStore;
+    private readonly ResultStore resultStore;
     private readonly MemoryResult emptyResult = new MemoryResult(new EvdeFen.Sql.MetaInfo[0]);
     private static readonly UNA WriteErrorsQuery = UNA.k(SqlParser.Parse
                                  ("SELECT index, code, errmsg FROM " +

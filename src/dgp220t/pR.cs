@@ -24,7 +24,7 @@ namespace dgp220t
 
 		private readonly EngineSettings settings = new EngineSettings();
 
-		private readonly mo results = new mo();
+		private readonly ResultStore results = new ResultStore();
 
 		private readonly zW written = new zW();
 
@@ -145,7 +145,7 @@ namespace dgp220t
 			return types;
 		}
 
-		public mo hD()
+		public ResultStore hD()
 		{
 			return results;
 		}

@@ -6,7 +6,7 @@ namespace dgp220t
 	/// Row sets a connection keeps by name: temporary tables (name#TEMP) filled by INSERT and read
 	/// by INSERT ... SELECT, and LastResultInfo, the outcome of the last batch write.
 	/// </summary>
-	internal sealed class mo
+	internal sealed class ResultStore
 	{
 		private readonly Dictionary<string, ItemList<NamedRow>> sets = new Dictionary<string, ItemList<NamedRow>>(System.StringComparer.OrdinalIgnoreCase);
 
