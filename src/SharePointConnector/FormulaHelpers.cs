@@ -1137,7 +1137,7 @@ namespace SharePointConnector
         ///  Reports a formula that could not be parsed.
         /// </summary>
 
-        public static ExpressionNode ReportParseError ( bool throwOnError , int position , String reason , String formula , CalcContext context )
+        public static ExpressionNode ReportParseError ( bool throwOnError , int errorKind , String reason , String formula , CalcContext context )
         {
             // The message goes to the context log when one is given. It is then thrown with code
             // 508, or, with throwOnError off, ExpressionNode.NullRef is returned.
