@@ -1109,11 +1109,11 @@ namespace dgp220t
         }
         public override void GenerateKey()
         {
-            oh(URN.gl(KeySizeValue / 8));
+            oh(RandomBytes.Generate(KeySizeValue / 8));
         }
         public override void GenerateIV()
         {
-            ow(URN.gl(BlockSizeValue / 8));
+            ow(RandomBytes.Generate(BlockSizeValue / 8));
         }
         public override System.Security.Cryptography.ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)
         {

@@ -5,9 +5,9 @@ namespace dgp220t
 	/// <summary>
 	/// Random bytes from the system's generator.
 	/// </summary>
-	internal static class URN
+	internal static class RandomBytes
 	{
-		public static byte[] gl(int count)
+		public static byte[] Generate(int count)
 		{
 			byte[] bytes = new byte[count];
 			using (RandomNumberGenerator random = RandomNumberGenerator.Create())
