@@ -10,7 +10,7 @@ namespace dgp220t
 	{
 		public virtual ResultDataType U(int dataType, int size, int precision, int scale)
 		{
-			int columnSize = size < 0 ? LJ.T(dataType) : size;
+			int columnSize = size < 0 ? DataTypeSizes.DisplaySize(dataType) : size;
 			int digits = precision < 0 ? (dataType == 7 || dataType == 8 || dataType == 11 || dataType == 12 ? columnSize : 0) : precision;
 			return new ResultDataType(dataType, columnSize, digits, scale < 0 ? (dataType == 7 ? 10 : 0) : scale);
 		}

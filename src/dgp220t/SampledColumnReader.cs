@@ -55,7 +55,7 @@ namespace dgp220t
 						found = info;
 					}
 				}
-				selected.Add(found ?? new ColumnInfo(selected.Count, l, database, statement.GetTableName(), column.GetColumnName(), 16, 0, LJ.T(16), 0, 0, false, false, false, true, false, false, false, null, null, null));
+				selected.Add(found ?? new ColumnInfo(selected.Count, l, database, statement.GetTableName(), column.GetColumnName(), 16, 0, DataTypeSizes.DisplaySize(16), 0, 0, false, false, false, true, false, false, false, null, null, null));
 			}
 			return selected.ToArray();
 		}
@@ -147,7 +147,7 @@ namespace dgp220t
 			extra.Add("__SOURCE_BSON_TYPE_NAME");
 			extra.Add("bson:" + BsonName(type[1]));
 			bool key = name == "_id";
-			return new ColumnInfo(index, l, database, table, name, dataType, 0, LJ.T(dataType), dataType == 7 ? 38 : 0, dataType == 7 ? 10 : 0, false, false, false, !key, false, key, false, null, null, extra);
+			return new ColumnInfo(index, l, database, table, name, dataType, 0, DataTypeSizes.DisplaySize(dataType), dataType == 7 ? 38 : 0, dataType == 7 ? 10 : 0, false, false, false, !key, false, key, false, null, null, extra);
 		}
 
 		private static string BsonName(int bsonType)

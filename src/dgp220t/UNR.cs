@@ -30,7 +30,7 @@ namespace dgp220t
 			ColumnInfo[] fields = base.iy(database, collection);
 			ColumnInfo[] columns = new ColumnInfo[fields.Length + 2];
 			columns[0] = Column(0, database, table, "P_id", new int[] { SqlType(idType), idType });
-			columns[1] = new ColumnInfo(1, l, database, table, "_index", 11, 0, LJ.T(11), 0, 0, false, false, false, false, true, true, false, null, null, null);
+			columns[1] = new ColumnInfo(1, l, database, table, "_index", 11, 0, DataTypeSizes.DisplaySize(11), 0, 0, false, false, false, false, true, true, false, null, null, null);
 			for (int i = 0; i < fields.Length; i++)
 			{
 				ColumnInfo field = fields[i];

@@ -548,7 +548,7 @@ internal sealed class UeL : StatementHandler {
         (-1, "", U, x.GetName(),
          x.GetAlias(), column.GetColumnName(),
          column.GetAlias(), 11,
-         0, LJ.T(11),
+         0, DataTypeSizes.DisplaySize(11),
          0, 0, false,
          false, false, true,
          true, false, false, null,

@@ -35,7 +35,7 @@ namespace dgp220t
 				}
 				if (column is SqlFormulaColumn)
 				{
-					columns.Add(new MetaInfo(columns.Count, l, database, statement.GetTableName(), null, column.GetColumnName(), column.GetAlias(), 16, 0, LJ.T(16), 0, 0, false, false, false, true, true, false, false, null, null, null));
+					columns.Add(new MetaInfo(columns.Count, l, database, statement.GetTableName(), null, column.GetColumnName(), column.GetAlias(), 16, 0, DataTypeSizes.DisplaySize(16), 0, 0, false, false, false, true, true, false, false, null, null, null));
 					continue;
 				}
 				ColumnInfo source = column.GetMetadata() != null ? column.GetMetadata().GetInfo() : lookup.A(column.GetColumnName());

@@ -3,12 +3,12 @@ namespace dgp220t
 	/// <summary>
 	/// Default sizes of the SQL data types.
 	/// </summary>
-	internal static class LJ
+	internal static class DataTypeSizes
 	{
 		/// <summary>
 		/// Display size of a type: digits for numbers, characters for text and dates.
 		/// </summary>
-		public static int T(int dataType)
+		public static int DisplaySize(int dataType)
 		{
 			switch (dataType)
 			{
