@@ -22,7 +22,7 @@ namespace dgp220t
 
 		private int rowIndex;
 
-		private UtC page;
+		private CursorPage page;
 
 		private INextPageWatcher pageWatcher;
 
@@ -51,7 +51,7 @@ namespace dgp220t
 			}
 			ReplyHeader header = ReplyHeader.e(reply, requestId);
 			this.R(reply, header);
-			this.page = new UtC();
+			this.page = new CursorPage();
 			this.page.a = new MemoryRowTable();
 			this.page.R = requestId;
 			ReplyParser parser = this.parserFactory.Dc(this.page.a);

@@ -17,7 +17,7 @@ namespace dgp220t
 
 		private int rowIndex;
 
-		private UtC currentPage;
+		private CursorPage currentPage;
 
 		private readonly ServerConnection connection;
 
@@ -177,7 +177,7 @@ namespace dgp220t
 			{
 				this.remaining -= header.Dq();
 			}
-			UtC page = new UtC();
+			CursorPage page = new CursorPage();
 			this.cursorId = header.DZ();
 			page.t = reply;
 			page.a = new MemoryRowTable();
@@ -204,14 +204,14 @@ namespace dgp220t
 			{
 				this.connection.a(requestId, this.query.o, this.query.x, cursor, batchSize);
 			}
-			UtC page = new UtC();
+			CursorPage page = new CursorPage();
 			page.t = reply;
 			page.a = null;
 			page.R = requestId;
 			this.currentPage = page;
 		}
 
-		private void ReadPage(UtC page)
+		private void ReadPage(CursorPage page)
 		{
 			ReplyHeader header = ReplyHeader.e(page.t, page.R);
 			if (this.connection.Y().WireVersion >= 3)

@@ -5,7 +5,7 @@ namespace dgp220t
 	/// <summary>
 	/// One page of cursor results: reply, parsed rows, request id and cursor id.
 	/// </summary>
-	internal sealed class UtC
+	internal sealed class CursorPage
 	{
 		public ReplyReceiver t;
 
