@@ -77,7 +77,7 @@ namespace dgp220t
 		/// <summary>
 		/// Type 7 stays only for text that is an object id; other text is a string (2).
 		/// </summary>
-		public static int X(int type, SqlValue value, UeU mode)
+		public static int X(int type, SqlValue value, ObjectIdFormat mode)
 		{
 			if (type == 7 && (value == null || value.IsNull() || null == ezN.Y(value.GetValueAsString(""), mode)))
 			{
@@ -101,7 +101,7 @@ namespace dgp220t
 			{
 			case 7:
 				ezN id = ezN.n(value.GetValueAsString(""));
-				return id == null ? value.GetValueAsString("") : id.B(UeU.NORMAL);
+				return id == null ? value.GetValueAsString("") : id.B(ObjectIdFormat.NORMAL);
 			case 8:
 				string flag = value.GetValueAsString("");
 				return (flag == "1" || StringUtil.wQ("true", flag)) ? "true" : "false";

@@ -49,7 +49,7 @@ namespace dgp220t
 		public kqi cqs = new kqi(System.TimeZoneInfo.Utc);
 
 		/// <summary>How object id text is written.</summary>
-		public UeU cqj = UeU.NORMAL;
+		public ObjectIdFormat cqj = ObjectIdFormat.NORMAL;
 
 		/// <summary>Whether column types come from one or several sampled values.</summary>
 		public Uek cqo = Uek.MULTIPLE;

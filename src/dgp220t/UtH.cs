@@ -49,7 +49,7 @@ namespace dgp220t
 		{
 			this.value = text;
 			// Object ids are reformatted when the setting asks for it.
-			if (this.reader.B() == 7 && this.B.cqj == UeU.M)
+			if (this.reader.B() == 7 && this.B.cqj == ObjectIdFormat.M)
 			{
 				this.value = JsonValueWriter.d(JsonValueWriter.F, text, true);
 			}

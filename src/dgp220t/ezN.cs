@@ -20,14 +20,14 @@ namespace dgp220t
 		/// Parse a string and then create an object by using it.
 		/// </summary>
 		public static ezN n(string text){
-			ezN ret = Y(text, UeU.NORMAL);
+			ezN ret = Y(text, ObjectIdFormat.NORMAL);
 			return ret;
 		}
 		
 		/// <summary>
 		/// Parse a string and then create an object by using it.
 		/// </summary>
-		public static ezN Y(string text, UeU mode)
+		public static ezN Y(string text, ObjectIdFormat mode)
 		{
 			string orgStr = StringUtil.UF(text);
 			// A wrapped ObjectId("...") form is accepted in any mode when the inside holds exactly
@@ -40,7 +40,7 @@ namespace dgp220t
 			}
 			// A bare 24-character string is accepted only in NORMAL mode; anything else returns
 			// null.
-			if (mode == UeU.NORMAL && orgStr.Length == 24) {
+			if (mode == ObjectIdFormat.NORMAL && orgStr.Length == 24) {
 				return new ezN(orgStr);
 			}
 			return null;
@@ -51,9 +51,9 @@ namespace dgp220t
 		/// </summary>
 		/// <returns>
 		///         the string to be used. </returns>
-		public string B(UeU mode)
+		public string B(ObjectIdFormat mode)
 		{
-			bool b = UeU.ARRAY == mode;
+			bool b = ObjectIdFormat.ARRAY == mode;
 			// In ARRAY mode the value is passed through JsonValueWriter.d with JsonValueWriter.F; in other modes the bare
 			// value is returned.
 			if (b) {
