@@ -283,7 +283,7 @@ namespace dgp220t
 				if (b){
 					type = ColumnReader.V(column.GetMetadata().GetInfo().GetDataType());
 				}else{
-					b = O.cqo != Uek.MULTIPLE;
+					b = O.cqo != TypeDetectionScheme.MULTIPLE;
 					if (!b) {
 						type = CommandBuilderUtil.R(null, fullName, p.GetName(), column.GetColumnName(), value.GetDataType());
 						// With MULTIPLE mode, a string "_id" that parses as an object id is
@@ -301,7 +301,7 @@ namespace dgp220t
 					}
 				}
 			}
-			b = type == 7 && (O.cqo == Uek.SINGLE);
+			b = type == 7 && (O.cqo == TypeDetectionScheme.SINGLE);
 			if (b) {
 				type = CommandBuilderUtil.X(type, value, O.cqj);
 			}

@@ -52,7 +52,7 @@ namespace dgp220t
 		public ObjectIdFormat cqj = ObjectIdFormat.NORMAL;
 
 		/// <summary>Whether column types come from one or several sampled values.</summary>
-		public Uek cqo = Uek.MULTIPLE;
+		public TypeDetectionScheme cqo = TypeDetectionScheme.MULTIPLE;
 
 		/// <summary>UPDATE changes every matching document.</summary>
 		public bool D = true;

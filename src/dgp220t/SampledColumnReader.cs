@@ -122,13 +122,13 @@ namespace dgp220t
 		/// The type of a column seen with both types: integers widen to longs and doubles; other
 		/// mixes become text. With SINGLE the first type seen is kept.
 		/// </summary>
-		private static int Join(int known, int seen, Uek mode)
+		private static int Join(int known, int seen, TypeDetectionScheme mode)
 		{
 			if (known == 0 || known == seen)
 			{
 				return seen == 0 ? known : seen;
 			}
-			if (seen == 0 || mode == Uek.SINGLE)
+			if (seen == 0 || mode == TypeDetectionScheme.SINGLE)
 			{
 				return known;
 			}

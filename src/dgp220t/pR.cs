@@ -67,7 +67,7 @@ namespace dgp220t
 			settings.x = StringUtil.ws(GetConnectionProperty("WriteConcernJournaled"), settings.x);
 			settings.cqr = StringUtil.ww(GetConnectionProperty("WriteConcernTimeout"), 0);
 			settings.cqj = StringUtil.wQ("IMPLICIT", GetConnectionProperty("ObjectIDFormat")) ? ObjectIdFormat.NORMAL : ObjectIdFormat.M;
-			settings.cqo = StringUtil.wQ("None", GetConnectionProperty("TypeDetectionScheme")) ? Uek.SINGLE : Uek.MULTIPLE;
+			settings.cqo = StringUtil.wQ("None", GetConnectionProperty("TypeDetectionScheme")) ? TypeDetectionScheme.SINGLE : TypeDetectionScheme.MULTIPLE;
 			ReplyReceiver.s = StringUtil.ww(GetConnectionProperty("Timeout"), 60) * 1000;
 		}
 
