@@ -290,7 +290,7 @@ namespace dgp220t
 						// written as type 7.
 						b = StringUtil.wQ("_id", column.GetColumnName()) && type == 2;
 						if (b) {
-							ezN instance = ezN.Y(value.GetValueAsString(""), O.cqj);
+							ObjectId instance = ObjectId.Parse(value.GetValueAsString(""), O.cqj);
 							b = null != instance;
 							if (b) {
 								type = 7;

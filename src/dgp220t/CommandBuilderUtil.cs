@@ -79,7 +79,7 @@ namespace dgp220t
 		/// </summary>
 		public static int X(int type, SqlValue value, ObjectIdFormat mode)
 		{
-			if (type == 7 && (value == null || value.IsNull() || null == ezN.Y(value.GetValueAsString(""), mode)))
+			if (type == 7 && (value == null || value.IsNull() || null == ObjectId.Parse(value.GetValueAsString(""), mode)))
 			{
 				return 2;
 			}
@@ -100,8 +100,8 @@ namespace dgp220t
 			switch (type)
 			{
 			case 7:
-				ezN id = ezN.n(value.GetValueAsString(""));
-				return id == null ? value.GetValueAsString("") : id.B(ObjectIdFormat.NORMAL);
+				ObjectId id = ObjectId.n(value.GetValueAsString(""));
+				return id == null ? value.GetValueAsString("") : id.Format(ObjectIdFormat.NORMAL);
 			case 8:
 				string flag = value.GetValueAsString("");
 				return (flag == "1" || StringUtil.wQ("true", flag)) ? "true" : "false";

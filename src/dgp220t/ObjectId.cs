@@ -7,27 +7,26 @@ namespace dgp220t
 	/// A data structure for object id class in MongoDB driver.
 	/// </para>
 	/// </summary>
-	sealed class ezN
+	sealed class ObjectId
 	{
 		private string value;
 		private static string prefix = StringUtil.UF("ObjectId(\"");
 
-		private ezN(string value){
+		private ObjectId(string value){
 			this.value = value;
 		}
 
 		/// <summary>
 		/// Parse a string and then create an object by using it.
 		/// </summary>
-		public static ezN n(string text){
-			ezN ret = Y(text, ObjectIdFormat.NORMAL);
-			return ret;
+		public static ObjectId n(string text){
+			return Parse(text, ObjectIdFormat.NORMAL);
 		}
 		
 		/// <summary>
 		/// Parse a string and then create an object by using it.
 		/// </summary>
-		public static ezN Y(string text, ObjectIdFormat mode)
+		public static ObjectId Parse(string text, ObjectIdFormat mode)
 		{
 			string orgStr = StringUtil.UF(text);
 			// A wrapped ObjectId("...") form is accepted in any mode when the inside holds exactly
@@ -35,13 +34,13 @@ namespace dgp220t
 			if (orgStr.StartsWith(prefix) && orgStr.EndsWith("\")")) {
 				orgStr = SubstringUtil.X(text, prefix.Length, orgStr.Length - 2);
 				if (orgStr.Length == 24) {
-					return new ezN(orgStr);
+					return new ObjectId(orgStr);
 				}
 			}
 			// A bare 24-character string is accepted only in NORMAL mode; anything else returns
 			// null.
 			if (mode == ObjectIdFormat.NORMAL && orgStr.Length == 24) {
-				return new ezN(orgStr);
+				return new ObjectId(orgStr);
 			}
 			return null;
 		}
@@ -51,7 +50,7 @@ namespace dgp220t
 		/// </summary>
 		/// <returns>
 		///         the string to be used. </returns>
-		public string B(ObjectIdFormat mode)
+		public string Format(ObjectIdFormat mode)
 		{
 			bool b = ObjectIdFormat.ARRAY == mode;
 			// In ARRAY mode the value is passed through JsonValueWriter.d with JsonValueWriter.F; in other modes the bare
