@@ -421,14 +421,14 @@ internal sealed class UeL : StatementHandler {
     protected internal override ColumnInfo[] iE(string catalog, object statement) {
       SqlQueryStatement query = (SqlQueryStatement) statement;
       ColumnInfo[] columns = new ColumnInfo[query.GetColumns().Size()];
-      LC typeMapper = null;
+      DataTypeMapper typeMapper = null;
 
       // The connection's own type mapper is used when it provides one. Otherwise a default mapper
       // is created.
       if(connection is pR) {
-        typeMapper = ((pR) connection).Bn();
+        typeMapper = ((pR) connection).GetTypeMapper();
       } else {
-        typeMapper = new LY(null);
+        typeMapper = new DelegatingDataTypeMapper(null);
       }
 
       ColumnFinder lookup = new ColumnFinder(connection.GetColumns(null, schemaName, query.GetTable().GetName()));
@@ -453,7 +453,7 @@ internal sealed class UeL : StatementHandler {
       return result;
     }
 
-    private ColumnInfo FormulaColumnInfo(SqlFormulaColumn column, int index, LC typeMapper,
+    private ColumnInfo FormulaColumnInfo(SqlFormulaColumn column, int index, DataTypeMapper typeMapper,
                          ColumnFinder lookup) {
       // -99 stays when the function is not one of the known aggregates.
       int dataType = -99;
@@ -485,7 +485,7 @@ internal sealed class UeL : StatementHandler {
         dataType = 8;
       }
 
-      ResultDataType resultType = typeMapper.U(dataType, -1, -1, -1);
+      ResultDataType resultType = typeMapper.Map(dataType, -1, -1, -1);
 
       ColumnInfo info = new MetaInfo
         (index, null, schemaName, null, null, column.GetColumnName(),

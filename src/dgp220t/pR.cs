@@ -28,7 +28,7 @@ namespace dgp220t
 
 		private readonly zW written = new zW();
 
-		private readonly LC types = new LY(null);
+		private readonly DataTypeMapper types = new DelegatingDataTypeMapper(null);
 
 		private ServerConnection session;
 
@@ -140,7 +140,7 @@ namespace dgp220t
 			return session;
 		}
 
-		public LC Bn()
+		public DataTypeMapper GetTypeMapper()
 		{
 			return types;
 		}

@@ -6,9 +6,9 @@ namespace dgp220t
 	/// Gives the size, precision and scale a column of a data type reports; -1 asks for the
 	/// type's default.
 	/// </summary>
-	internal abstract class LC
+	internal abstract class DataTypeMapper
 	{
-		public virtual ResultDataType U(int dataType, int size, int precision, int scale)
+		public virtual ResultDataType Map(int dataType, int size, int precision, int scale)
 		{
 			int columnSize = size < 0 ? DataTypeSizes.DisplaySize(dataType) : size;
 			int digits = precision < 0 ? (dataType == 7 || dataType == 8 || dataType == 11 || dataType == 12 ? columnSize : 0) : precision;
