@@ -91,11 +91,11 @@ namespace dgp220t
 					{
 						throw new xL("CursorPageResultSet", "NextPageWatcher is not specified.");
 					}
-					UtY utY = new UtY(this.page.n, 0, this.page.R);
-					utY.R(true);
+					PageToken pageToken = new PageToken(this.page.n, 0, this.page.R);
+					pageToken.R(true);
 					try
 					{
-						this.pageWatcher.OnPageEnd(new PageInfo(utY.ToString()));
+						this.pageWatcher.OnPageEnd(new PageInfo(pageToken.ToString()));
 					}
 					catch (Exception ex)
 					{

@@ -44,7 +44,7 @@ namespace dgp220t
         /// Without a token the first query is sent; with one the cursor is resumed from the token's
         /// id and remaining count.
         /// </summary>
-        public UtR(ServerConnection connection, QueryRequest query, ReplyParserFactory parserFactory, UtY token) : base(connection.Y())
+        public UtR(ServerConnection connection, QueryRequest query, ReplyParserFactory parserFactory, PageToken token) : base(connection.Y())
         {
             this.rowIndex = -1;
             this.currentPage = null;
@@ -60,9 +60,9 @@ namespace dgp220t
                 this.SendQuery(query.U, query.Q);
                 return;
             }
-            UtY pageToken = token;
-            this.cursorId = pageToken.F;
-            this.remaining = pageToken.L;
+            PageToken pageToken = token;
+            this.cursorId = pageToken.CursorId;
+            this.remaining = pageToken.Remaining;
             this.FetchNextPage();
         }
 
@@ -109,7 +109,7 @@ namespace dgp220t
 					{
 						throw new xL("BsonPageResultSet", "NextPageWatcher is not specified.");
 					}
-					UtY tokenObj = new UtY(this.cursorId, this.remaining, this.currentPage.R);
+					PageToken tokenObj = new PageToken(this.cursorId, this.remaining, this.currentPage.R);
 					try
 					{
 						this.pageWatcher.OnPageEnd(new PageInfo(tokenObj.ToString()));

@@ -6,23 +6,23 @@ namespace dgp220t
 	/// Page resume token serialized as "cursor:remaining:request", with ":CursorMode" appended when
 	/// the flag is set.
 	/// </summary>
-	internal sealed class UtY
+	internal sealed class PageToken
 	{
 		private static readonly string CursorModeSuffix = "CursorMode";
 
 		public bool t = false;
 
-		public readonly long F;
+		public readonly long CursorId;
 
-		public readonly int L;
+		public readonly int Remaining;
 
-		public readonly int m;
+		public readonly int RequestId;
 
-		public UtY(long cursorId, int remaining, int requestId)
+		public PageToken(long cursorId, int remaining, int requestId)
 		{
-			this.F = cursorId;
-			this.L = remaining;
-			this.m = requestId;
+			this.CursorId = cursorId;
+			this.Remaining = remaining;
+			this.RequestId = requestId;
 		}
 
 		public void R(bool cursorMode)
@@ -37,11 +37,11 @@ namespace dgp220t
 			{
 				// Example: cursor 42, remaining 0, request 7 in cursor mode gives
 				// "42:0:7:CursorMode".
-				result = this.F + ":" + this.L + ":" + this.m + ":" + UtY.CursorModeSuffix;
+				result = this.CursorId + ":" + this.Remaining + ":" + this.RequestId + ":" + PageToken.CursorModeSuffix;
 			}
 			else
 			{
-				result = this.F + ":" + this.L + ":" + this.m;
+				result = this.CursorId + ":" + this.Remaining + ":" + this.RequestId;
 			}
 			return result;
 		}
