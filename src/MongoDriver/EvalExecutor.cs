@@ -48,7 +48,7 @@ namespace MongoDriver
             private readonly CommandBuilder builder;
             private readonly string databaseName;
 
-            private UkW iterator;
+            private DocumentIterator iterator;
             private ItemList<BsonNode> values;
 
             private readonly byte[] buffer = new byte[4096];
@@ -123,7 +123,7 @@ namespace MongoDriver
             {
                 if (null == iterator)
                 {
-                    iterator = new UkW(GetValues());
+                    iterator = new DocumentIterator(GetValues());
                 }
 
                 return iterator.p();
@@ -131,7 +131,7 @@ namespace MongoDriver
 
             public BsonNode Current()
             {
-                return iterator.A();
+                return iterator.Current();
             }
         }
     }

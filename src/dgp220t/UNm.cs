@@ -26,7 +26,7 @@ namespace dgp220t
 
 		protected internal readonly EvdeFen.Sql.SqlCollection<SqlColumn> v;
 
-		private UkW batches;
+		private DocumentIterator batches;
 
 		public UNm(ServerConnection connection, string database, string collection) : this(connection, database, collection, new EvdeFen.Sql.SqlCollection<SqlColumn>())
 		{
@@ -174,14 +174,14 @@ namespace dgp220t
 		{
 			if (null == batches)
 			{
-				batches = new UkW(Ky());
+				batches = new DocumentIterator(Ky());
 			}
 			return batches.p();
 		}
 
 		public BsonNode Current()
 		{
-			return batches.A();
+			return batches.Current();
 		}
 
 		/// <summary>

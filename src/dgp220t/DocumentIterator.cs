@@ -1,15 +1,15 @@
 namespace dgp220t
 {
 	/// <summary>
-	/// Moves through a list of documents: p steps on, A gives the current one.
+	/// Moves through a list of documents: p steps on, Current gives the current one.
 	/// </summary>
-	internal sealed class UkW
+	internal sealed class DocumentIterator
 	{
 		private readonly ItemList<BsonNode> documents;
 
 		private int index = -1;
 
-		public UkW(ItemList<BsonNode> documents)
+		public DocumentIterator(ItemList<BsonNode> documents)
 		{
 			this.documents = documents;
 		}
@@ -24,7 +24,7 @@ namespace dgp220t
 			return false;
 		}
 
-		public BsonNode A()
+		public BsonNode Current()
 		{
 			return documents[index];
 		}
