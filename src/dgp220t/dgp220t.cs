@@ -523,8 +523,8 @@ namespace dgp220t
 			@out.BeginElement("0", 3);
 			BsonNode doc = null;
 			doc = BsonNode.U(par2.Evaluate().GetValueAsString(""));
-			UtV bo = new UtV(@out);
-			bo.DS(doc);
+			BsonNodeWriter bo = new BsonNodeWriter(@out);
+			bo.Write(doc);
 			@out.EndElement();
 			@out.EndElement();
 			U(@out);

@@ -45,8 +45,8 @@ namespace dgp220t {
 				writer.WriteValue((object)((UxV)json).W().lb(0));
 				writer.EndElement();
 				writer.BeginElement("filter", 3);
-				UtV converter = new UtV(writer);
-				converter.DS(filter);
+				BsonNodeWriter converter = new BsonNodeWriter(writer);
+				converter.Write(filter);
 				writer.EndElement();
 				// The projection goes in the command (DN, which logs text that fails to parse,
 				// serves the $query form).
@@ -57,14 +57,14 @@ namespace dgp220t {
 				}
 				if (null != fields && fields.ChildCount() > 0) {
 					writer.BeginElement("projection", 3);
-					new UtV(writer).DS(fields);
+					new BsonNodeWriter(writer).Write(fields);
 					writer.EndElement();
 				}
 				U(writer);
 			} else {
 				writer.BeginElement("$query", 3);
-				UtV converter = new UtV(writer);
-				converter.DS(filter);
+				BsonNodeWriter converter = new BsonNodeWriter(writer);
+				converter.Write(filter);
 				writer.EndElement();
 				if (false == StringUtil.pv (O.cpv)) {
 					V (writer, O.cpv);
@@ -91,9 +91,9 @@ namespace dgp220t {
 			if (null == projection) {
 				return coh;
 			}
-			UtV converter = new UtV();
-			converter.DS(projection);
-			return (byte[])converter.Du();
+			BsonNodeWriter converter = new BsonNodeWriter();
+			converter.Write(projection);
+			return (byte[])converter.ToBytes();
 		}
 	}
 }

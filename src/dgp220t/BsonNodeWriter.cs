@@ -2,21 +2,21 @@ namespace dgp220t
 {
 	/// <summary>
 	/// Writes a node tree as BSON: into an open document of a given writer, or as a document of
-	/// its own whose bytes Du gives.
+	/// its own whose bytes ToBytes gives.
 	/// </summary>
-	internal sealed class UtV
+	internal sealed class BsonNodeWriter
 	{
 		private readonly BsonWriter writer;
 
 		private readonly bool own;
 
-		public UtV()
+		public BsonNodeWriter()
 		{
 			writer = new BsonWriter(null);
 			own = true;
 		}
 
-		public UtV(BsonWriter writer)
+		public BsonNodeWriter(BsonWriter writer)
 		{
 			this.writer = writer;
 		}
@@ -24,7 +24,7 @@ namespace dgp220t
 		/// <summary>
 		/// Writes the node's elements.
 		/// </summary>
-		public void DS(BsonNode node)
+		public void Write(BsonNode node)
 		{
 			if (own)
 			{
@@ -40,7 +40,7 @@ namespace dgp220t
 			}
 		}
 
-		public object Du()
+		public object ToBytes()
 		{
 			return writer.ToArray();
 		}
