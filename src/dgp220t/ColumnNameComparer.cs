@@ -4,11 +4,11 @@ namespace dgp220t
 {
     /// <summary>
     /// Compares two NamedRow records by their "ColumnName" value and returns that value as the key from
-    /// hG.
+    /// SortKey.
     /// </summary>
-    internal class ColumnNameComparer : HC<NamedRow>
+    internal class ColumnNameComparer : KeyedComparer<NamedRow>
     {
-        public override int wv(NamedRow left, NamedRow right)
+        public override int CompareItems(NamedRow left, NamedRow right)
         {
             // If either side is null, the pair compares as equal, so null records neither sort
             // first nor throw.
@@ -40,7 +40,7 @@ namespace dgp220t
             }
             return 0;
         }
-        protected internal override string hG(NamedRow row)
+        protected internal override string SortKey(NamedRow row)
         {
             try
             {
