@@ -45,7 +45,7 @@ internal sealed class UeL : StatementHandler {
       // When this test passes, the projection decides the reader. Otherwise the selected columns
       // are mapped to fields, split on the first path separator character.
       if(StatementUtil.R(query, StatementUtil.cqy) || !StatementUtil.f(query)) {
-        UNk projection = UNk.H(query, a);
+        ColumnProjections projection = ColumnProjections.Build(query, a);
 
         // A single selected column is read as the whole document. Several columns are read through
         // the projection fields.
@@ -162,7 +162,7 @@ internal sealed class UeL : StatementHandler {
 
       P = new ezR(L, q, L.GetCatalogName());
 
-      UNk projection = UNk.H(query, a);
+      ColumnProjections projection = ColumnProjections.Build(query, a);
 
       if(1 == query.GetColumns().Size()) {
         cqu = new UxW(a);

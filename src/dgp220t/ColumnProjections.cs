@@ -5,16 +5,16 @@ namespace dgp220t
 	/// <summary>
 	/// Builds one projection per selected column, keeping each column's position.
 	/// </summary>
-	internal sealed class UNk
+	internal sealed class ColumnProjections
 	{
 		public readonly FieldPathNode[] E;
 
-		private UNk(FieldPathNode[] projects)
+		private ColumnProjections(FieldPathNode[] projects)
 		{
 			E = projects;
 		}
 
-		public static UNk H(SqlStatement sel, EngineSettings mDoc)
+		public static ColumnProjections Build(SqlStatement sel, EngineSettings mDoc)
 		{
 			FieldPathNode[] projects = new FieldPathNode[sel.GetColumns().Size()];
 			for (int i = 0; i < projects.Length; i++)
@@ -40,9 +40,7 @@ namespace dgp220t
 				projects[i] = projN;
 			}
 
-			UNk pg = new UNk(projects);
-
-			return pg;
+			return new ColumnProjections(projects);
 		}
 	}
 
