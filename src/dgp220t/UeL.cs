@@ -221,7 +221,7 @@ internal sealed class UeL : StatementHandler {
       } else {
         // Newer servers and command mode use the aggregate command with a
         // cursor; older servers read the result directly.
-        UNA fields = UNA.k(this.b);
+        ArrayTableFields fields = ArrayTableFields.k(this.b);
         u = new QueryRequest(U, table.s, a.y);
 
         // Aggregates go through the aggregate command with a cursor when in command mode or when
@@ -252,7 +252,7 @@ internal sealed class UeL : StatementHandler {
       return result;
     }
 
-    private IResultSet ReadWithAggregate(UNY table, UNA fields, ColumnInfo[] columns) {
+    private IResultSet ReadWithAggregate(UNY table, ArrayTableFields fields, ColumnInfo[] columns) {
       s = new ezo(L, a, table);
       s.Dt(this.b);
       u.U = s.Di();
@@ -344,7 +344,7 @@ internal sealed class UeL : StatementHandler {
 
       select.SetColumns(selectColumns);
       select.SetTable(b.GetTable());
-      UNA fields = UNA.k(select);
+      ArrayTableFields fields = ArrayTableFields.k(select);
       cqu = new UxH(a, table.y, fields.R, fields.u);
 
       // Errors are checked only after the write, because the writer only records them while it
@@ -688,7 +688,7 @@ internal sealed class UeL : StatementHandler {
       UNY tableInfo = UNY.B(table);
       command = new QueryRequest(U, tableInfo.s, a.y);
 
-      UNA fields = UNA.k(UeS.g(columns, table));
+      ArrayTableFields fields = ArrayTableFields.k(UeS.g(columns, table));
       cqu = new UxH(a, tableInfo.y, fields.R, fields.u);
 
       command.U = s.Di();
@@ -841,7 +841,7 @@ internal sealed class UeL : StatementHandler {
   internal sealed class BatchInsertExecutor : StatementHandler {
     private readonly ResultStore resultStore;
     private readonly MemoryResult emptyResult = new MemoryResult(new EvdeFen.Sql.MetaInfo[0]);
-    private static readonly UNA WriteErrorsQuery = UNA.k(SqlParser.Parse
+    private static readonly ArrayTableFields WriteErrorsQuery = ArrayTableFields.k(SqlParser.Parse
                                  ("SELECT index, code, errmsg FROM " +
                                   "[$cmd.writeErrors]").GetStatement());
     private static readonly UNY WriteErrorsTable = UNY.B(new SqlTable("$cmd.writeErrors"));

@@ -7,13 +7,13 @@ namespace dgp220t
 	/// the enclosing document (P_id, read from its _id). Each path is numbered by its position in
 	/// the select.
 	/// </summary>
-	internal sealed class UNA
+	internal sealed class ArrayTableFields
 	{
 		public FieldPathNode[] R;
 
 		public FieldPathNode[] u;
 
-		public static UNA k(SqlStatement statement)
+		public static ArrayTableFields k(SqlStatement statement)
 		{
 			ItemList<FieldPathNode> elementColumns = new ItemList<FieldPathNode>();
 			ItemList<FieldPathNode> documentColumns = new ItemList<FieldPathNode>();
@@ -34,7 +34,7 @@ namespace dgp220t
 				}
 				path.ColumnIndex = i;
 			}
-			UNA result = new UNA();
+			ArrayTableFields result = new ArrayTableFields();
 			result.R = elementColumns.ToArray();
 			result.u = documentColumns.ToArray();
 			return result;
