@@ -33,11 +33,11 @@ namespace MongoDriver
                 schemaName = a.u;
             }
 
-            UNY mapping = null;
+            ArrayTable mapping = null;
             bool isView = false;
             if (columns == null)
             {
-                mapping = UNY.R(new EvdeFen.Sql.SqlTable(L.GetCatalogName(), schemaName, collectionName), L);
+                mapping = ArrayTable.R(new EvdeFen.Sql.SqlTable(L.GetCatalogName(), schemaName, collectionName), L);
 
                 ColumnReader columnReader;
                 if (null != mapping)

@@ -200,12 +200,12 @@ internal sealed class UeL : StatementHandler {
 
     protected internal override IResultSet DG() {
       SqlQueryStatement query = (SqlQueryStatement) this.b;
-      UNY table = UNY.R(x, L);
+      ArrayTable table = ArrayTable.R(x, L);
       s = new ezG(L, a, table);
       ColumnInfo[] columns;
 
       // The table test decides which column reader describes the count.
-      if(table.j()) {
+      if(table.IsArrayOfArrays()) {
         P = new UNC(q, L.GetCatalogName());
       } else {
         P = new UNR(q, L.GetCatalogName());
@@ -252,7 +252,7 @@ internal sealed class UeL : StatementHandler {
       return result;
     }
 
-    private IResultSet ReadWithAggregate(UNY table, ArrayTableFields fields, ColumnInfo[] columns) {
+    private IResultSet ReadWithAggregate(ArrayTable table, ArrayTableFields fields, ColumnInfo[] columns) {
       s = new ezo(L, a, table);
       s.Dt(this.b);
       u.U = s.Di();
@@ -278,8 +278,8 @@ internal sealed class UeL : StatementHandler {
         field.ColumnIndex += status.Length;
       }
 
-      ReplyParserFactory firstReader = new Uxq(a, firstBatch, table.y, fields.R, fields.u, status);
-      ReplyParserFactory nextReader = new Uxq(a, nextBatch, table.y, fields.R, fields.u, status);
+      ReplyParserFactory firstReader = new Uxq(a, firstBatch, table.ArrayPath, fields.R, fields.u, status);
+      ReplyParserFactory nextReader = new Uxq(a, nextBatch, table.ArrayPath, fields.R, fields.u, status);
 
       IResultSet reader = new Uxb
         (columns, new UtL(q, u, firstReader, nextReader, status.Length - 1), status.Length, a);
@@ -307,16 +307,16 @@ internal sealed class UeL : StatementHandler {
       // Do not use any query.
       u.j = -1;
 
-      UNY table;
+      ArrayTable table;
       bool useCursor = false;
 
       // Version 3.5 or later, or any major version above 3, lists databases through a cursor
       // reply. Older versions read the "result" array instead.
       if(a.ServerVersion.Major == 3 && a.ServerVersion.Minor >= 5 || 3 < a.ServerVersion.Major) {
-        table = UNY.B(new SqlTable(WireMessageBuilder.cpr + ".cursor.firstBatch"));
+        table = ArrayTable.Parse(new SqlTable(WireMessageBuilder.cpr + ".cursor.firstBatch"));
         useCursor = true;
       } else {
-        table = UNY.B(new SqlTable(WireMessageBuilder.cpr + ".result"));
+        table = ArrayTable.Parse(new SqlTable(WireMessageBuilder.cpr + ".result"));
       }
 
       SqlSelectStatement select = new SqlSelectStatement(null);
@@ -345,7 +345,7 @@ internal sealed class UeL : StatementHandler {
       select.SetColumns(selectColumns);
       select.SetTable(b.GetTable());
       ArrayTableFields fields = ArrayTableFields.k(select);
-      cqu = new UxH(a, table.y, fields.R, fields.u);
+      cqu = new UxH(a, table.ArrayPath, fields.R, fields.u);
 
       // Errors are checked only after the write, because the writer only records them while it
       // runs.
@@ -685,11 +685,11 @@ internal sealed class UeL : StatementHandler {
       QueryRequest command;
 
       SqlTable table = UeS.I(view.W(), a.cpx);
-      UNY tableInfo = UNY.B(table);
+      ArrayTable tableInfo = ArrayTable.Parse(table);
       command = new QueryRequest(U, tableInfo.s, a.y);
 
       ArrayTableFields fields = ArrayTableFields.k(UeS.g(columns, table));
-      cqu = new UxH(a, tableInfo.y, fields.R, fields.u);
+      cqu = new UxH(a, tableInfo.ArrayPath, fields.R, fields.u);
 
       command.U = s.Di();
       command.Q = s.DN();
@@ -844,7 +844,7 @@ internal sealed class UeL : StatementHandler {
     private static readonly ArrayTableFields WriteErrorsQuery = ArrayTableFields.k(SqlParser.Parse
                                  ("SELECT index, code, errmsg FROM " +
                                   "[$cmd.writeErrors]").GetStatement());
-    private static readonly UNY WriteErrorsTable = UNY.B(new SqlTable("$cmd.writeErrors"));
+    private static readonly ArrayTable WriteErrorsTable = ArrayTable.Parse(new SqlTable("$cmd.writeErrors"));
 
     public BatchInsertExecutor(IDataConnection connection, ServerConnection context, SqlStatement statement):
       base(connection, context, statement, new QueryParameterCollection()) {
@@ -900,7 +900,7 @@ internal sealed class UeL : StatementHandler {
       command.h = documents;
       command.Q = s.DN();
 
-      ReplyParserFactory fieldReader = new UxH(a, WriteErrorsTable.y, WriteErrorsQuery.R, WriteErrorsQuery.u);
+      ReplyParserFactory fieldReader = new UxH(a, WriteErrorsTable.ArrayPath, WriteErrorsQuery.R, WriteErrorsQuery.u);
       UxY reader = new UxY(q, command, fieldReader);
       ItemList<NamedRow> writeErrors = new ItemList<NamedRow>();
       // The write errors are read from the reply and then matched against the source records.

@@ -11,9 +11,9 @@ namespace dgp220t
 		private readonly FieldPathNode[] mProjects;
 
 		private readonly FieldPathNode[] mSubProjects;
-		private readonly UNY mSchema;
+		private readonly ArrayTable mSchema;
 
-		private UxH(EngineSettings m, UNY memSchema, FieldPathNode qmd, FieldPathNode[] projects, FieldPathNode[] subprojects) : base()
+		private UxH(EngineSettings m, ArrayTable memSchema, FieldPathNode qmd, FieldPathNode[] projects, FieldPathNode[] subprojects) : base()
 		{
 			this.mSchema = memSchema;
 			c = m;
@@ -26,14 +26,14 @@ namespace dgp220t
 		{
 		}
 
-		public UxH(EngineSettings m, UNY memSchema, FieldPathNode[] projects, FieldPathNode[] subprojects) : this(m, memSchema, memSchema.y, projects, subprojects)
+		public UxH(EngineSettings m, ArrayTable memSchema, FieldPathNode[] projects, FieldPathNode[] subprojects) : this(m, memSchema, memSchema.ArrayPath, projects, subprojects)
 		{
 		}
 
 		internal override ReplyParser Dc(IRowTable fromRS)
 		{
 			ReplyParser stream;
-			if (!(this.mSchema == null || false == this.mSchema.j()))
+			if (!(this.mSchema == null || false == this.mSchema.IsArrayOfArrays()))
 			{
 				stream = new UNL(c, fromRS, mQueryMeta, mProjects, this.mSubProjects);
 			}

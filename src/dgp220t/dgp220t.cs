@@ -267,7 +267,7 @@ namespace dgp220t
 
 		protected internal override sealed byte[] Di()
 		{
-			UNY source = UNY.B(p);
+			ArrayTable source = ArrayTable.Parse(p);
 			BsonWriter @out = new BsonWriter(null);
 			@out.R();
 			@out.BeginElement("update", 2);
@@ -412,7 +412,7 @@ namespace dgp220t
 			return bytes;
 		}
 
-		private void WriteUpdate(BsonWriter writer, int index, SqlCriteria criteria, SqlCollection<SqlColumn> columns, UNY source)
+		private void WriteUpdate(BsonWriter writer, int index, SqlCriteria criteria, SqlCollection<SqlColumn> columns, ArrayTable source)
 		{
 			writer.BeginElement(index.ToString(), 3);
 			writer.BeginElement("q", 3);
@@ -431,7 +431,7 @@ namespace dgp220t
 			writer.EndElement();
 		}
 
-		private void WriteAddToSet(BsonWriter writer, SqlCollection<SqlColumn> columns, UNY source)
+		private void WriteAddToSet(BsonWriter writer, SqlCollection<SqlColumn> columns, ArrayTable source)
 		{
 			BsonNode addToSet = new BsonNode();
 			addToSet.n = 3;
@@ -665,9 +665,9 @@ namespace dgp220t
 	internal sealed class ezo : ezV
 	{
 
-		private readonly UNY source;
+		private readonly ArrayTable source;
 
-		public ezo(IDataConnection connection, EngineSettings settings, UNY source) : base(connection, settings)
+		public ezo(IDataConnection connection, EngineSettings settings, ArrayTable source) : base(connection, settings)
 		{
 			this.source = source;
 		}

@@ -7,11 +7,11 @@ namespace dgp220t {
 	internal sealed class ezG : ezY {
 		// Fields
 
-		private readonly UNY nestedTable;
+		private readonly ArrayTable nestedTable;
 
 		// Constructors
 
-		public ezG (IDataConnection connection, EngineSettings statement, UNY table) : base(connection, statement, new TextBuffer()) {
+		public ezG (IDataConnection connection, EngineSettings statement, ArrayTable table) : base(connection, statement, new TextBuffer()) {
 			nestedTable = table;
 		}
 
@@ -69,7 +69,7 @@ namespace dgp220t {
 				}
 				return;
 			}
-			UNY childTable = UNY.R (column.GetTable (), q);
+			ArrayTable childTable = ArrayTable.R (column.GetTable (), q);
 			if (null == childTable) {
 				base.MZ (writer, criteria);
 				return;

@@ -4,13 +4,13 @@ namespace dgp220t
 {
 	/// <summary>
 	/// A table read from an array inside a collection: "orders.items" is the items array of the
-	/// orders collection. s is the collection, y the array's field path.
+	/// orders collection. s is the collection, ArrayPath the array's field path.
 	/// </summary>
-	internal sealed class UNY
+	internal sealed class ArrayTable
 	{
 		public string s;
 
-		public FieldPathNode y;
+		public FieldPathNode ArrayPath;
 
 		private string path;
 
@@ -19,14 +19,14 @@ namespace dgp220t
 		/// <summary>
 		/// Splits the table name at its first dot into collection and array path.
 		/// </summary>
-		public static UNY B(SqlTable table)
+		public static ArrayTable Parse(SqlTable table)
 		{
-			UNY result = new UNY();
+			ArrayTable result = new ArrayTable();
 			string name = table.GetName();
 			int dot = name.IndexOf('.');
 			result.s = dot < 0 ? name : name.Substring(0, dot);
 			result.path = dot < 0 ? "" : name.Substring(dot + 1);
-			result.y = FieldPathNode.g(result.path, result.path);
+			result.ArrayPath = FieldPathNode.g(result.path, result.path);
 			return result;
 		}
 
@@ -34,13 +34,13 @@ namespace dgp220t
 		/// The array table behind a table of the connection, or null for a plain collection. A
 		/// table whose listing marks it as an array of arrays reads its elements as rows too.
 		/// </summary>
-		public static UNY R(SqlTable table, IDataConnection connection)
+		public static ArrayTable R(SqlTable table, IDataConnection connection)
 		{
 			if (table == null || table.GetName() == null || table.GetName().IndexOf('.') < 0)
 			{
 				return null;
 			}
-			UNY result = B(table);
+			ArrayTable result = Parse(table);
 			TableInfo[] tables = connection == null ? new TableInfo[0] : connection.GetTables(null, table.GetSchema(), table.GetName());
 			foreach (TableInfo info in tables)
 			{
@@ -52,7 +52,7 @@ namespace dgp220t
 			return result;
 		}
 
-		public bool j()
+		public bool IsArrayOfArrays()
 		{
 			return arrayOfArrays;
 		}
