@@ -30,8 +30,7 @@ namespace dgp220t
 
 		public bool Previous()
 		{
-			bool bRet = false;
-			return bRet;
+			return false;
 		}
 
 		public bool Next()
@@ -47,8 +46,7 @@ namespace dgp220t
 
 		public bool Absolute(int row)
 		{
-			bool bRet = false;
-			return bRet;
+			return false;
 		}
 
 		public void Close()
@@ -57,15 +55,13 @@ namespace dgp220t
 
 		public ColumnInfo[] GetMetadata()
 		{
-			ColumnInfo[] cols = mResult.Columns;
-			return cols;
+			return mResult.Columns;
 		}
 
 		public object GetValue(int c)
 		{
 			ColumnInfo col = mResult.Columns[c];
-			object rc = GetValue(c, col.GetDataType());
-			return rc;
+			return GetValue(c, col.GetDataType());
 		}
 
 		public object GetValue(int c, int vt)
@@ -76,14 +72,12 @@ namespace dgp220t
 			// requested type.
 			string fld = StringUtil.pd(col.GetColumnName());
 			string str = lst.Get(fld);
-			object rc = ValueConverter.Default.ConvertTo(str, vt, 255);
-			return rc;
+			return ValueConverter.Default.ConvertTo(str, vt, 255);
 		}
 
 		public int GetColumnCount()
 		{
-			int rc = mResult.Columns.Length;
-			return rc;
+			return mResult.Columns.Length;
 		}
 
 		public int GetRowsAffected()
