@@ -7,7 +7,7 @@ namespace dgp220t {
 	/// </summary>
 	internal sealed class UNq : Nb {
 		private int state;
-		private UNW callback;
+		private IConfigParserEvents callback;
 		private bA reader;
 		private TextBuffer buffer;
 		private int entityCount;
@@ -18,7 +18,7 @@ namespace dgp220t {
 		/// </summary>
 		private String tagName = "";
 
-		public UNq(UNW _cb) {
+		public UNq(IConfigParserEvents _cb) {
 			callback = _cb;
 			reader = new bA(1024, this);
 			state = 0;
@@ -257,26 +257,26 @@ namespace dgp220t {
 
 		private void callBackOnEntityBegin(String entityName) {
 			if (callback != null) {
-				callback.Dq(entityName);
+				callback.BeginSection(entityName);
 			}
 		}
 
 		private void callBackOnFieldEnd() {
 			if (callback != null) {
-				callback.KE();
+				callback.EndSection();
 			}
 		}
 
 		private void callBackOnFieldName(String fieldName) {
 			if (callback != null) {
-				callback.DZ(fieldName);
+				callback.SetKey(fieldName);
 				tagName = fieldName;
 			}
 		}
 
 		private void callBackOnFieldDef(String value) {
 			if (callback != null) {
-				callback.Ky(value);
+				callback.SetValue(value);
 			}
 		}
 

@@ -17,10 +17,10 @@ namespace MongoDBDataProvider.Kerberos
     }
 
     /// <summary>
-    /// Builds the section tree from parser callbacks: Dq opens a section, KE closes one, DZ
-    /// supplies a key and Ky its value.
+    /// Builds the section tree from parser callbacks: BeginSection opens a section, EndSection closes one, SetKey
+    /// supplies a key and SetValue its value.
     /// </summary>
-    internal sealed class Krb5ConfigHandler : UNW
+    internal sealed class Krb5ConfigHandler : IConfigParserEvents
     {
         private epk<string> keys;
         private epk<Krb5Section> sections;
@@ -33,7 +33,7 @@ namespace MongoDBDataProvider.Kerberos
             rootSections = new ItemMap<string, Krb5Section>();
         }
 
-        public void Dq(string name)
+        public void BeginSection(string name)
         {
             // A null name takes the pending key as the section name, as for a "REALM = {" block
             // inside [realms].
@@ -50,7 +50,7 @@ namespace MongoDBDataProvider.Kerberos
             }
         }
 
-        public void KE()
+        public void EndSection()
         {
             int depth = sections.O();
             // A section closed at depth one becomes a root, looked up later by name. Deeper
@@ -68,16 +68,16 @@ namespace MongoDBDataProvider.Kerberos
             }
         }
 
-        public void DZ(string key)
+        public void SetKey(string key)
         {
             keys.p(key);
         }
 
         /// <summary>
-        /// A value is stored under the most recent key in the innermost open section, so DZ must
-        /// come before each Ky.
+        /// A value is stored under the most recent key in the innermost open section, so SetKey must
+        /// come before each SetValue.
         /// </summary>
-        public void Ky(string value)
+        public void SetValue(string value)
         {
             string key = keys.d();
             Krb5Section section = sections.Y();
