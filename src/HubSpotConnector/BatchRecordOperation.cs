@@ -48,7 +48,7 @@ namespace HubSpotConnector
             // Association tables are rejected here because they cannot be sent in batches.
             if (AssociationReader.IsAssociationTable(Table))
             {
-                throw ErrorFactory.j("500", "Table [{0}] does not support batch operations.", new string[] { TableName });
+                throw ErrorFactory.CreateFormatted("500", "Table [{0}] does not support batch operations.", new string[] { TableName });
             }
 
             SetUpBuilder();

@@ -184,7 +184,7 @@ namespace HubSpotConnector
 						bool hasObjectTypes = parameters.i("fromobjecttype") != null && parameters.i("toobjecttype") != null && !StringUtil.IsNullOrEmpty(parameters.i("fromobjecttype").S()) && !StringUtil.IsNullOrEmpty(parameters.i("toobjecttype").S());
 						if (!hasObjectTypes)
 						{
-							throw ErrorFactory.m("", "FromObjectType and ToObjectType must be specified to retrieve association types.");
+							throw ErrorFactory.Create("", "FromObjectType and ToObjectType must be specified to retrieve association types.");
 						}
 
 						url = baseUrl + "/associations/" + parameters.i("fromobjecttype").S() + "/" + parameters.i("toobjecttype").S() + "/types";
@@ -210,7 +210,7 @@ namespace HubSpotConnector
 
 						if (StringUtil.IsNullOrEmpty(endpoint))
 						{
-							throw ErrorFactory.j("", "The endpoint for the '{0}' table could not be determined. Please check the selected schema, and use the fully qualified name (including the schema) when specifying tables/views or if writing a query.", new string[]
+							throw ErrorFactory.CreateFormatted("", "The endpoint for the '{0}' table could not be determined. Please check the selected schema, and use the fully qualified name (including the schema) when specifying tables/views or if writing a query.", new string[]
 							{
 								table.GetTableName()
 							});

@@ -142,7 +142,7 @@ namespace HubSpotConnector
 			{
 				// Removes the trailing ", " left after the last name.
 				string names = TextHelper.Substring(missing.ToString(), 0, missing.ToString().Length - 2);
-				throw ErrorFactory.j("500", "The following columns are required when inserting into {0} table, but were not found: {1}.", new string[]
+				throw ErrorFactory.CreateFormatted("500", "The following columns are required when inserting into {0} table, but were not found: {1}.", new string[]
 				{
 					this.TableName,
 					names

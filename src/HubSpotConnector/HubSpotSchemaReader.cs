@@ -91,7 +91,7 @@ namespace HubSpotConnector
 					bool missingEndpoint = this.s && StringUtil.IsNullOrEmpty(this.RequestUrl);
 					if (missingEndpoint)
 					{
-						throw ErrorFactory.j("", "The endpoint for the '{0}' table could not be determined. Please check the selected schema, and use the fully qualified name (including the schema) when specifying tables/views or if writing a query.", new string[]
+						throw ErrorFactory.CreateFormatted("", "The endpoint for the '{0}' table could not be determined. Please check the selected schema, and use the fully qualified name (including the schema) when specifying tables/views or if writing a query.", new string[]
 						{
 							this.TableName
 						});

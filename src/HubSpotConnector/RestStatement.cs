@@ -85,7 +85,7 @@ namespace HubSpotConnector
                             }
                             else
                             {
-                                throw ErrorFactory.m("500", "Operation is not supported.");
+                                throw ErrorFactory.Create("500", "Operation is not supported.");
                             }
                         }
                     }

@@ -452,7 +452,7 @@ namespace HubSpotConnector
 					string[] vals = StringUtil.Split(filterVal, "=");
 					if (vals.Length != 2)
 					{
-						throw ErrorFactory.m("500", "Please specify the value of ObjectProperty column in the correct format : 'propertyName=propertyValue'");
+						throw ErrorFactory.Create("500", "Please specify the value of ObjectProperty column in the correct format : 'propertyName=propertyValue'");
 					}
 
 					RequestUrl += (RequestUrl.Contains("?") ? "&" : "?") + StringUtil.UrlEncode((internalPropName + "." + vals[0])) + "=" + StringUtil.UrlEncode(vals[1]);
