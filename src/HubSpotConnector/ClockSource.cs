@@ -7,6 +7,6 @@ namespace HubSpotConnector
     /// </summary>
     internal static class ClockSource
     {
-        public static long x() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        public static long NowMilliseconds() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
     }
 }

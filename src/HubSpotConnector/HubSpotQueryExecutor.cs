@@ -180,7 +180,7 @@ namespace HubSpotConnector
 			IResponse[] rows = ApiRequester.D("EXEC [hubspotv3].[GetTotalCountForQuery] EndpointUrl='" + EscapeLiteral(url) + "', RequestBody = '" + EscapeLiteral(body) + "'", (ConnectionSettings)this.l);
 
 			// Records the send time, as a request was just made.
-			this.l.SetConnectionProperty("_timeSentLastRequest", "" + ClockSource.x());
+			this.l.SetConnectionProperty("_timeSentLastRequest", "" + ClockSource.NowMilliseconds());
 
 			// An empty result or a missing count reads as 0, so it is not over the limit.
 			return (rows.Length > 0 && StringUtil.ParseInt(rows[0].GetValue("totalcount"), 0) > 10000);

@@ -392,7 +392,7 @@ namespace HubSpotConnector
 			//Request for next page if there's more data
 			RequestOptions.AddSource("NextOffset", "/json/paging/next/after");
 			WaitForRequestSlot();
-			lastRequestTime = ClockSource.x();
+			lastRequestTime = ClockSource.NowMilliseconds();
 		}
 		private long lastRequestTime = 0L;
 		private void AddSelectPaths(RestStatement statement)
@@ -485,11 +485,11 @@ namespace HubSpotConnector
 			}
 			else
 			{ //Delay in order not to exceed the allowed req/sec rate
-				long now = ClockSource.x();
+				long now = ClockSource.NowMilliseconds();
 				if (now - lastRequestTime > 1000)
 				{
 					NextPage.SetNext(string.Concat(int.Parse(PageToken) + PageSize));
-					lastRequestTime = ClockSource.x();
+					lastRequestTime = ClockSource.NowMilliseconds();
 				}
 				else
 				{
@@ -515,7 +515,7 @@ namespace HubSpotConnector
 			string lastSent = DataConnection.GetConnectionProperty("_timeSentLastRequest");
 			if (!StringUtil.IsNullOrEmpty(lastSent))
 			{
-				long now = ClockSource.x(), sent = StringUtil.ParseLong(lastSent, now - 1000L);
+				long now = ClockSource.NowMilliseconds(), sent = StringUtil.ParseLong(lastSent, now - 1000L);
 				if (now - sent <= 1000)
 				{
 					//Wait and retry            
