@@ -154,7 +154,7 @@ namespace HubSpotConnector
                 case DataType.BIT: return StringUtil.ParseBool(text, false);
                 case DataType.DATE:
                 case DataType.TIMESTAMP:
-                    try { return DateTimeParser.i(text).Value; } catch (FormatException) { return text; }
+                    try { return DateTimeParser.Parse(text).Value; } catch (FormatException) { return text; }
                 default: return text;
             }
         }

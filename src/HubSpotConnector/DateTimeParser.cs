@@ -17,7 +17,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>Moves the time by the days.</summary>
-        public void f(int days) => value = value.AddDays(days);
+        public void AddDays(int days) => value = value.AddDays(days);
 
         private DateTimeParser(DateTime value)
         {
@@ -26,10 +26,10 @@ namespace HubSpotConnector
 
         internal DateTime Value => value;
 
-        public static DateTimeParser i(string text) => n(text, false, true);
+        public static DateTimeParser Parse(string text) => Parse(text, false, true);
 
         /// <summary>Reads the text; with endOfDay set a date without a time moves to the day's last millisecond.</summary>
-        public static DateTimeParser n(string text, bool endOfDay, bool utc)
+        public static DateTimeParser Parse(string text, bool endOfDay, bool utc)
         {
             long ms;
             if (long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out ms))
@@ -40,21 +40,17 @@ namespace HubSpotConnector
             return new DateTimeParser(parsed);
         }
 
-        public static DateTimeParser Parse(string text, bool endOfDay, bool utc) => n(text, endOfDay, utc);
-
         /// <summary>The value in the format, or in ISO 8601 with milliseconds when the format is empty.</summary>
-        public string VT(string format) => value.ToString(string.IsNullOrEmpty(format) ? "yyyy-MM-dd'T'HH:mm:ss.fff'Z'" : format, CultureInfo.InvariantCulture);
+        public string ToString(string format) => value.ToString(string.IsNullOrEmpty(format) ? "yyyy-MM-dd'T'HH:mm:ss.fff'Z'" : format, CultureInfo.InvariantCulture);
 
         /// <summary>The value in the format; with utc set it is turned to UTC first.</summary>
-        public string y(string format, bool utc) => new DateTimeParser(utc ? value.ToUniversalTime() : value).VT(format);
+        public string ToString(string format, bool utc) => new DateTimeParser(utc ? value.ToUniversalTime() : value).ToString(format);
 
         /// <summary>Milliseconds since the Unix epoch.</summary>
-        public long tm() => ToEpochMilliseconds();
-
         public long ToEpochMilliseconds() => new DateTimeOffset(DateTime.SpecifyKind(value.ToUniversalTime(), DateTimeKind.Utc)).ToUnixTimeMilliseconds();
 
         public long ToEpochSeconds() => ToEpochMilliseconds() / 1000L;
 
-        public override string ToString() => VT("");
+        public override string ToString() => ToString("");
     }
 }

@@ -87,7 +87,7 @@ namespace HubSpotConnector
             ComparisonType op = comparison.GetOperator();
             if ((op == ComparisonType.BIGGER || op == ComparisonType.BIGGER_EQUAL) && StringUtil.StartsWith(name, "last", true) && name.Contains("modified"))
             {
-                DateTimeParser time = DateTimeParser.i(rhs.Text);
+                DateTimeParser time = DateTimeParser.Parse(rhs.Text);
                 since = time == null ? 0 : (long)(time.Value.ToUniversalTime() - new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).TotalMilliseconds;
                 allPushed = false;
                 return;

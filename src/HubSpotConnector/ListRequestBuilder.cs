@@ -926,22 +926,22 @@ namespace HubSpotConnector
                 }
                 else
                 {
-                    start = DateTimeParser.n(endDate, false, true);
+                    start = DateTimeParser.Parse(endDate, false, true);
                 }
-                start.f(-1);
-                startDate = DateTimeParser.n(start.ToString(), false, true).VT("yyyyMMdd");
+                start.AddDays(-1);
+                startDate = DateTimeParser.Parse(start.ToString(), false, true).ToString("yyyyMMdd");
                 base.Parameters.SetValue("paramnames#", "start");
                 base.Parameters.SetValue("paramvalues#", startDate);
             }
             else
             {
-                start = DateTimeParser.n(startDate, false, true);
+                start = DateTimeParser.Parse(startDate, false, true);
             }
             if (noEndDate)
             {
-                DateTimeParser end = DateTimeParser.n(start.ToString(), false, true);
-                end.f(1);
-                endDate = DateTimeParser.n(end.ToString(), true, true).VT("yyyyMMdd");
+                DateTimeParser end = DateTimeParser.Parse(start.ToString(), false, true);
+                end.AddDays(1);
+                endDate = DateTimeParser.Parse(end.ToString(), true, true).ToString("yyyyMMdd");
                 base.Parameters.SetValue("paramnames#", "end");
                 base.Parameters.SetValue("paramvalues#", endDate);
             }

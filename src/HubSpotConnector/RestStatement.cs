@@ -112,8 +112,8 @@ namespace HubSpotConnector
             var skip = str == null || (dataType != 5 && dataType != 6);
             if (!skip)
             {
-                str = DateTimeParser.n(str, false, true)
-                          .VT("");
+                str = DateTimeParser.Parse(str, false, true)
+                          .ToString("");
             }
             value.C(str);
         }
@@ -621,8 +621,8 @@ namespace HubSpotConnector
                             var isDate = dataType == 6 || dataType == 5 || dataType == 17;
                             if (isDate)
                             {
-                                val = DateTimeParser.i(val)
-                                          .tm() + "";
+                                val = DateTimeParser.Parse(val)
+                                          .ToEpochMilliseconds() + "";
                                 valueKind = ParamSource<ValueKind>.W;
                             }
                             else
@@ -687,8 +687,8 @@ namespace HubSpotConnector
             var value = (column.GetDataType() == 6 ? true : column.GetDataType() == 5 ? true : column.GetDataType() == 17);
             if (value)
             {
-                rightVal = DateTimeParser.i(rightVal)
-                              .tm() + "";
+                rightVal = DateTimeParser.Parse(rightVal)
+                              .ToEpochMilliseconds() + "";
             }
             builder.k(string.Concat("/json/filterGroups[", filterGroupIndex, "]/filters[", filterIndex, "]/propertyName"), column.GetExtraInfo("other:internalname"), ParamSource<ValueKind>.W);
             builder.k(string.Concat("/json/filterGroups[", filterGroupIndex, "]/filters[", filterIndex, "]/operator"), str, ParamSource<ValueKind>.W);

@@ -427,7 +427,7 @@ namespace HubSpotConnector
 		{
 			if (dataType == 6)
 			{
-				return DateTimeParser.i(value).y("", true);
+				return DateTimeParser.Parse(value).ToString("", true);
 			}
 
 			return value;
