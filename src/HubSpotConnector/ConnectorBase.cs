@@ -23,20 +23,20 @@ namespace HubSpotConnector
         protected internal HttpClientRequest RequestOptions = new HttpClientRequest();
         protected internal RequestExecutor Executor;
 
-        // For the legacy handlers (ListRequestBuilder): t reads the table (g) and
-        // its columns (dkx; none for a stored procedure), b starts the plan of the statement (Plan), PlanUrl is its URL.
-        protected internal EvdeFen.Sql.TableInfo g;
-        protected internal ColumnCollection dkx;
+        // For the legacy handlers (ListRequestBuilder): LoadTable reads the table (TableDefinition) and
+        // its columns (TableColumns; none for a stored procedure), StartPlan starts the plan of the statement (Plan), PlanUrl is its URL.
+        protected internal EvdeFen.Sql.TableInfo TableDefinition;
+        protected internal ColumnCollection TableColumns;
         protected internal EvaluationContext Plan;
         protected internal string PlanUrl;
 
-        protected void t()
+        protected void LoadTable()
         {
-            g = ColumnMapper.FindTable(DataConnection, DataConnection.GetCatalogName(), DataConnection.GetSchemaName(), TableName, false, false);
-            dkx = g == null ? new ColumnCollection() : ColumnMapper.GetTableColumns(DataConnection, TableName);
+            TableDefinition = ColumnMapper.FindTable(DataConnection, DataConnection.GetCatalogName(), DataConnection.GetSchemaName(), TableName, false, false);
+            TableColumns = TableDefinition == null ? new ColumnCollection() : ColumnMapper.GetTableColumns(DataConnection, TableName);
         }
 
-        protected void b()
+        protected void StartPlan()
         {
             Plan = new EvaluationContext();
             Plan.statement = Query.GetSelect();

@@ -17,16 +17,16 @@ namespace HubSpotConnector
         public void Execute(IConnectionSettings settings)
         {
             LoadSettings(settings);
-            this.t();
+            this.LoadTable();
             pageProvider = (PageProvider)settings.GetObject("pageprovider");
             if (E.GetStatementType() == StatementType.SELECT)
             {
-                b();
+                StartPlan();
                 if (!StringUtil.IsNullOrEmpty(settings.GetProperty("rows@next")))
                 {
                     Plan.G(settings.GetProperty("rows@next"));
                 }
-                Plan.j(dkx);
+                Plan.j(TableColumns);
                 bool showListMemberships = DataConnection.GetBoolProperty("ShowListMemberships", true);
                 Plan.D(showListMemberships);
                 Plan.n();
@@ -220,7 +220,7 @@ namespace HubSpotConnector
                             }
                         }
                         string pageValue = Plan.L();
-                        if (Plan.G() && E.GetSelect().GetLimit() > 0 && !StringUtil.ParseBool(base.g.GetExtraInfo("other:childtable"), false))
+                        if (Plan.G() && E.GetSelect().GetLimit() > 0 && !StringUtil.ParseBool(base.TableDefinition.GetExtraInfo("other:childtable"), false))
                         {
                             rowLimit = E.GetSelect().GetLimit();
                         }
