@@ -26,7 +26,7 @@ namespace HubSpotConnector
             if (isAssociation)
             {
                 ((RestStatement)this.Builder).SetInsertMode(DataConnection.GetBoolProperty("ExpandAssociations", false));
-                ((RestStatement)this.Builder).SetAssociationNames(ConnectorBase.j(Parameters.GetValue("customAssociationNameMaps")));
+                ((RestStatement)this.Builder).SetAssociationNames(ConnectorBase.ParsePairs(Parameters.GetValue("customAssociationNameMaps")));
                 HttpMethod = "post";
             }
 

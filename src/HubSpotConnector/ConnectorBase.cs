@@ -132,8 +132,6 @@ namespace HubSpotConnector
             }
         }
 
-        protected string FormatDate(string unixMillis) => n(unixMillis);
-
         private static int Kind(EvdeFen.Sql.ColumnInfo column)
         {
             if (column == null) return ParamSource<ValueKind>.W;
@@ -146,22 +144,22 @@ namespace HubSpotConnector
         }
 
         /// <summary>A time given in Unix milliseconds as a date-time text (others as they are).</summary>
-        protected string n(string unixMillis)
+        protected string FormatDate(string unixMillis)
         {
             long ms;
             return long.TryParse(unixMillis, out ms) ? System.DateTimeOffset.FromUnixTimeMilliseconds(ms).UtcDateTime.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) : unixMillis;
         }
 
         /// <summary>The labels of the values ("value=label" pairs of other:optionvalues, comma separated; with multiple set a value is a ";" list).</summary>
-        protected string S(string value, EvdeFen.Sql.ColumnInfo column, bool multiple)
+        protected string OptionLabels(string value, EvdeFen.Sql.ColumnInfo column, bool multiple)
         {
-            FormParameters labels = j(column.GetExtraInfo("other:optionvalues"));
+            FormParameters labels = ParsePairs(column.GetExtraInfo("other:optionvalues"));
             string[] parts = multiple ? StringUtil.Split(value, ';') : new[] { value };
             return string.Join(";", parts.Select(part => (string)labels.Get(part) ?? part));
         }
 
         /// <summary>Writes the values of the row as an output row.</summary>
-        protected void P(IResponse row, IConnectionSettings output)
+        protected void WriteOutputRow(IResponse row, IConnectionSettings output)
         {
             foreach (DictionaryEntry entry in row.GetNames()) output.SetColumnValue((string)entry.Key, row.GetValue((string)entry.Key));
             output.WriteRow();
@@ -190,7 +188,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>The object an operation addresses: ObjectFullyQualifiedName, else TableName.</summary>
-        public static string P(IConnectionSettings d)
+        public static string RequireObjectName(IConnectionSettings d)
         {
             string name = StringUtil.Coalesce(d.GetProperty("ObjectFullyQualifiedName"), d.GetProperty("TableName"));
             if (StringUtil.IsNullOrEmpty(name)) throw new ConnectorException("500", "ObjectFullyQualifiedName or TableName is required for this operation.");
@@ -198,7 +196,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>The property of the object an operation addresses.</summary>
-        public static string QM(IConnectionSettings d, string objectName)
+        public static string RequirePropertyName(IConnectionSettings d, string objectName)
         {
             string name = d.GetProperty("PropertyName");
             if (StringUtil.IsNullOrEmpty(name)) throw new ConnectorException("500", "PropertyName is required to change a property of " + objectName + ".");
@@ -206,20 +204,20 @@ namespace HubSpotConnector
         }
 
         /// <summary>Trims the value of the name at the index.</summary>
-        public static void q(string name, IResponse row, int index)
+        public static void TrimValue(string name, IResponse row, int index)
         {
             string value = row.GetIndexedValue(name, index);
             if (value != null) row.SetIndexedValue(name, value.Trim(), index);
         }
 
         /// <summary>A table as "key=value" pairs joined by commas.</summary>
-        public static string C(FormParameters map) => string.Join(",", StringUtil.GetKeys(map, true).Select(key => key + "=" + map.Get(key)));
+        public static string JoinPairs(FormParameters map) => string.Join(",", StringUtil.GetKeys(map, true).Select(key => key + "=" + map.Get(key)));
 
         /// <summary>Name pairs as "name=value" joined by commas.</summary>
-        public static string n(SchemaList<string[]> pairs) => string.Join(",", pairs.Select(pair => pair[0] + "=" + pair[1]));
+        public static string JoinNamePairs(SchemaList<string[]> pairs) => string.Join(",", pairs.Select(pair => pair[0] + "=" + pair[1]));
 
         /// <summary>Reads "key=value" pairs joined by commas back into a table.</summary>
-        public static FormParameters j(string text)
+        public static FormParameters ParsePairs(string text)
         {
             FormParameters map = new FormParameters();
             foreach (string pair in StringUtil.SplitList(text, true, ','))
@@ -231,7 +229,7 @@ namespace HubSpotConnector
         }
 
         /// <summary>A display label: with title set its first letter is upper case; a custom object's label ends in "__c".</summary>
-        public static string D(string label, bool title, bool custom)
+        public static string DisplayLabel(string label, bool title, bool custom)
         {
             label = (label ?? "").Trim();
             if (title && label.Length > 0) label = char.ToUpperInvariant(label[0]) + label.Substring(1);

@@ -32,7 +32,7 @@ namespace HubSpotConnector
             {
                 // Only update and delete address an existing schema, so create leaves the
                 // identifier empty and posts to the collection URL.
-                f = ConnectorBase.P(d);
+                f = ConnectorBase.RequireObjectName(d);
             }
             PayloadBuilder r = new PayloadBuilder();
 
@@ -135,7 +135,7 @@ namespace HubSpotConnector
 
             for (int aq = 0; aq < Parameters.GetValueCount(f); aq++)
             {
-                ConnectorBase.q(f, Parameters, aq);
+                ConnectorBase.TrimValue(f, Parameters, aq);
                 // Empty rows are skipped, so indexes in the JSON can have gaps where rows were
                 // blank.
                 if (StringUtil.IsNullOrEmpty(Parameters.GetIndexedValue(f, aq)))

@@ -28,13 +28,13 @@ namespace HubSpotConnector
             PayloadBuilder f = new PayloadBuilder();
 
             // The object identifier is needed for every mode because it is part of the URL path.
-            string r = ConnectorBase.P(d);
+            string r = ConnectorBase.RequireObjectName(d);
             string w = "";
             if (isUpdate || isDelete)
             {
                 // Update and delete address one property by name, appended to the URL; create
                 // sends the name in the body instead.
-                w = ConnectorBase.QM(d, r);
+                w = ConnectorBase.RequirePropertyName(d, r);
             }
             else
             {
@@ -126,7 +126,7 @@ namespace HubSpotConnector
 
             for (int aq = 0; aq < Parameters.GetValueCount(f); aq++)
             {
-                ConnectorBase.q(f, Parameters, aq);
+                ConnectorBase.TrimValue(f, Parameters, aq);
                 if (!StringUtil.IsNullOrEmpty(Parameters.GetIndexedValue(f, aq)))
                 {
                     r.k("/json" + StringUtil.Format(d, aq.ToString()), y ? Parameters.GetIndexedValue(f, aq).ToLower() : Parameters.GetIndexedValue(f, aq), ParamSource<ValueKind>.W);

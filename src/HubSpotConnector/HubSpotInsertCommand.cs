@@ -28,7 +28,7 @@ namespace HubSpotConnector
 			if (this.isAssociationTable)
 			{
 				((RestStatement)((CommandContext)this).Builder).SetInsertMode(this.DataConnection.GetBoolProperty("ExpandAssociations", false));
-				((RestStatement)((CommandContext)this).Builder).SetAssociationNames(ConnectorBase.j(this.Parameters.GetValue("customAssociationNameMaps")));
+				((RestStatement)((CommandContext)this).Builder).SetAssociationNames(ConnectorBase.ParsePairs(this.Parameters.GetValue("customAssociationNameMaps")));
 			}
 
 			((CommandContext)this).Builder.m();

@@ -219,7 +219,7 @@ namespace HubSpotConnector
 
 				// Display names are passed through ConnectorBase.D; a missing label falls back to
 				// the internal name.
-				columnName = ConnectorBase.D(label, false, false);
+				columnName = ConnectorBase.DisplayLabel(label, false, false);
 			}
 			if (this.useSimpleNames)
 			{

@@ -377,7 +377,7 @@ namespace HubSpotConnector
                 if (kind == EndpointCatalog.EndpointKind.ContactStatistics && results.Length > 0)
                 {
                     IResponse statistics = results[0];
-                    base.Context.SetColumnValue("lastnewcontactat", this.n(statistics.GetValue("lastnewcontactat")));
+                    base.Context.SetColumnValue("lastnewcontactat", this.FormatDate(statistics.GetValue("lastnewcontactat")));
                     base.Context.SetColumnValue("contacts", statistics.GetValue("contacts"));
                     base.Context.WriteRow();
                 }
@@ -586,7 +586,7 @@ namespace HubSpotConnector
             }
             if (TextHelper.EqualsIgnoreCase(A, "EcommerceSettings"))
             {
-                P(row, base.Context);
+                WriteOutputRow(row, base.Context);
                 return;
             }
             if (TextHelper.EqualsIgnoreCase(A, "ContactPropertiesHistory") || TextHelper.EqualsIgnoreCase(A, "dealpropertieshistory"))
@@ -647,7 +647,7 @@ namespace HubSpotConnector
                         string columnKey = StringUtil.ToLower(column.GetColumnName());
                         if (!StringUtil.IsNullOrEmpty(row.GetValue(columnKey)) && !StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:optionvalues")))
                         {
-                            base.Context.SetColumnValue(columnKey, this.S(row.GetValue(columnKey), column, true));
+                            base.Context.SetColumnValue(columnKey, this.OptionLabels(row.GetValue(columnKey), column, true));
                         }
                     }
                 }

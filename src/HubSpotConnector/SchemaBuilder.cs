@@ -141,8 +141,8 @@ namespace HubSpotConnector
 		}
 		private void WriteAssociationSettings(IConnectionSettings d, string associations)
 		{
-			d.SetColumnValue("other:customAssociationNameMaps", ConnectorBase.C(associationNameMap));
-			d.SetColumnValue("other:objectTypeSingularMap", ConnectorBase.n(singularNames));
+			d.SetColumnValue("other:customAssociationNameMaps", ConnectorBase.JoinPairs(associationNameMap));
+			d.SetColumnValue("other:objectTypeSingularMap", ConnectorBase.JoinNamePairs(singularNames));
 			d.SetColumnValue("other:associations", associations);
 		}
 		private void RegisterTable(IConnectionSettings tblDef, string TableName, string BaseSchemaName, string BaseCatalogName, string InsertEndpoint, string InsertXPath, string UpdateEndpoint, string DeleteEndpoint, string BatchEndpoint, string SelectXPaths, bool SupportsFilters, bool SupportsSorting, string SupportedOperators, string Description, bool IsObjectsApiTable, string HubSpotTableType, string ObjectType, string ObjectTypeSingular, string InternalTableName, string AssociatedTable, bool SupportsProjection)
@@ -311,7 +311,7 @@ namespace HubSpotConnector
 					PluralLabel = StringUtil.UniqueName(reservedNames, simplify ? StringUtil.NormalizeName(PluralLabel) : PluralLabel, true);
 				}
 
-				PluralLabel = ConnectorBase.D(PluralLabel, true, IsCustom);
+				PluralLabel = ConnectorBase.DisplayLabel(PluralLabel, true, IsCustom);
 				formatted = true;
 			}
 		}
