@@ -89,11 +89,11 @@ namespace HubSpotConnector
 			EvaluationContext agoHelper = new EvaluationContext();
 			SqlParser queryParser = (SqlParser)settings.GetObject("query");
 			var tableMeta = ColumnMapper.GetColumnCollection(settings, queryParser.GetStatement().GetTableName());
-			agoHelper.i(tableMeta);
+			agoHelper.SetColumns(tableMeta);
 			bool showlistmetasetting = ((ConnectionSettings)iDataConnection).GetBoolProperty("ShowListMemberships", true);
-			agoHelper.D(showlistmetasetting);
-			agoHelper.m(queryParser.GetSelect());
-			string restUrl = agoHelper.e();//the URL this statement will call
+			agoHelper.SetShowListMemberships(showlistmetasetting);
+			agoHelper.SetStatement(queryParser.GetSelect());
+			string restUrl = agoHelper.GetUrl();//the URL this statement will call
 
 			if (this.tableKind == EndpointCatalog.EndpointKind.ListMemberships) {
 				request.SetValue("setusesink", "false");
@@ -180,9 +180,9 @@ namespace HubSpotConnector
 				throw ErrorMessageCatalog.CreateError("Delete", "All queries against HubSpot must be authenticated. Please consult the help for information on how to authenticate to HubSpot.", new object[0]);
 			}
 			
-			ListRequestBuilder.AddFormSubmissionMode(tableName, (ConnectionSettings)iDataConnection, request, agoHelper.D());
+			ListRequestBuilder.AddFormSubmissionMode(tableName, (ConnectionSettings)iDataConnection, request, agoHelper.ReadsFormSubmissions());
 
-			bool showlistmembership = agoHelper.j();
+			bool showlistmembership = agoHelper.ReadsListMemberships();
 			if (showlistmembership) {
 				request.SetValue("paramnames#", "showListMemberships");
 				request.SetValue("paramvalues#", "true");

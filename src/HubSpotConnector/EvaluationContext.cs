@@ -4,15 +4,15 @@ using EvdeFen.Sql;
 namespace HubSpotConnector
 {
     /// <summary>
-    /// Plans a legacy SELECT: with the table's columns (i or j) and the statement (m, or n for the
-    /// one given before) it finds the endpoint kind (ss: the columns' other:endpoint, else the
-    /// table's name), the criteria values (sc, sm: "column = value" and "column IN (...)" joined
-    /// by AND, names lower case), the ids asked for on the key column (m()), the URL (e: the
+    /// Plans a legacy SELECT: with the table's columns (SetColumns) and the statement (SetStatement, or Evaluate for the
+    /// one given before) it finds the endpoint kind (GetEndpointKind: the columns' other:endpoint, else the
+    /// table's name), the criteria values (GetCriteria, GetCriteriaMap: "column = value" and "column IN (...)" joined
+    /// by AND, names lower case), the ids asked for on the key column (GetIds), the URL (GetUrl: the
     /// kind's URL, each "{name}" filled from the criteria) and whether the URL does all the
-    /// filtering (G). sX gives the selected columns, i()/b() the columns named in / excluded
-    /// from the select list, j() whether list memberships are read (D(bool): the setting), D()
-    /// whether form submissions are, sQ the time of a "modified &gt; value" criterion, L the
-    /// "offset" criterion, sp the resume token G(string) set, sn the body of a search.
+    /// filtering (UrlFiltersAll). GetSelectedColumns gives the selected columns, GetSelectedNames/GetExcludedNames the columns named in / excluded
+    /// from the select list, ReadsListMemberships whether list memberships are read (SetShowListMemberships: the setting), ReadsFormSubmissions
+    /// whether form submissions are, GetModifiedSince the time of a "modified &gt; value" criterion, GetOffset the
+    /// "offset" criterion, GetResumeToken the resume token SetResumeToken set, GetSearchBody the body of a search.
     /// </summary>
     internal class EvaluationContext
     {
@@ -29,21 +29,19 @@ namespace HubSpotConnector
         private long since;
         private string url = "";
 
-        public void i(ColumnCollection tableColumns) => columns = tableColumns ?? new ColumnCollection();
+        public void SetColumns(ColumnCollection tableColumns) => columns = tableColumns ?? new ColumnCollection();
 
-        public void j(ColumnCollection tableColumns) => i(tableColumns);
+        public void SetShowListMemberships(bool show) => showListMemberships = show;
 
-        public void D(bool show) => showListMemberships = show;
+        public void SetResumeToken(string token) => next = token ?? "";
 
-        public void G(string token) => next = token ?? "";
-
-        public void m(SqlQueryStatement query)
+        public void SetStatement(SqlQueryStatement query)
         {
             statement = query;
-            n();
+            Evaluate();
         }
 
-        public void n()
+        public void Evaluate()
         {
             criteria = new LookupTable<string, string>();
             criteriaMap = new FormParameters();
@@ -103,32 +101,32 @@ namespace HubSpotConnector
             if (op == ComparisonType.IN && !lhs.Column.GetIsKey()) allPushed = false;
         }
 
-        public string e() => url;
+        public string GetUrl() => url;
 
-        public EndpointCatalog.EndpointKind ss() => kind;
+        public EndpointCatalog.EndpointKind GetEndpointKind() => kind;
 
-        public bool G() => allPushed;
+        public bool UrlFiltersAll() => allPushed;
 
-        public LookupTable<string, string> sc() => criteria;
+        public LookupTable<string, string> GetCriteria() => criteria;
 
-        public FormParameters sm() => criteriaMap;
+        public FormParameters GetCriteriaMap() => criteriaMap;
 
-        public SchemaList<ColumnInfo> sX() => selected;
+        public SchemaList<ColumnInfo> GetSelectedColumns() => selected;
 
-        public SchemaList<string> m() => ids;
+        public SchemaList<string> GetIds() => ids;
 
-        public long sQ() => since;
+        public long GetModifiedSince() => since;
 
-        public string sp() => next;
+        public string GetResumeToken() => next;
 
-        public string L() => StringUtil.Coalesce(criteria.i("offset"), "");
+        public string GetOffset() => StringUtil.Coalesce(criteria.i("offset"), "");
 
-        public bool j() => showListMemberships && selected.Any(c => StringUtil.StartsWith(c.GetExtraInfo("other:relativexpath"), "/list-memberships", true));
+        public bool ReadsListMemberships() => showListMemberships && selected.Any(c => StringUtil.StartsWith(c.GetExtraInfo("other:relativexpath"), "/list-memberships", true));
 
-        public bool D() => selected.Any(c => StringUtil.StartsWith(c.GetExtraInfo("other:relativexpath"), "/form-submissions", true));
+        public bool ReadsFormSubmissions() => selected.Any(c => StringUtil.StartsWith(c.GetExtraInfo("other:relativexpath"), "/form-submissions", true));
 
         /// <summary>The names of the selected columns.</summary>
-        public SchemaList<string> i()
+        public SchemaList<string> GetSelectedNames()
         {
             SchemaList<string> names = new SchemaList<string>();
             foreach (SqlColumn column in statement.GetColumns()) if (!(column is SqlWildcardColumn)) names.Add(column.GetColumnName());
@@ -136,17 +134,17 @@ namespace HubSpotConnector
         }
 
         /// <summary>The table's columns the select list leaves out (none for "*").</summary>
-        public SchemaList<string> b()
+        public SchemaList<string> GetExcludedNames()
         {
             SchemaList<string> names = new SchemaList<string>();
-            SchemaList<string> named = i();
+            SchemaList<string> named = GetSelectedNames();
             if (named.Count == 0) return names;
             foreach (ColumnInfo column in columns.ToArray()) if (!named.Contains(column.GetColumnName())) names.Add(column.GetColumnName());
             return names;
         }
 
         /// <summary>The body of a search: the criteria as filters.</summary>
-        public string sn()
+        public string GetSearchBody()
         {
             PayloadBuilder body = new PayloadBuilder();
             int index = 1;

@@ -24,14 +24,14 @@ namespace HubSpotConnector
                 StartPlan();
                 if (!StringUtil.IsNullOrEmpty(settings.GetProperty("rows@next")))
                 {
-                    Plan.G(settings.GetProperty("rows@next"));
+                    Plan.SetResumeToken(settings.GetProperty("rows@next"));
                 }
-                Plan.j(TableColumns);
+                Plan.SetColumns(TableColumns);
                 bool showListMemberships = DataConnection.GetBoolProperty("ShowListMemberships", true);
-                Plan.D(showListMemberships);
-                Plan.n();
-                PlanUrl = Plan.e();
-                endpoint = Plan.ss();
+                Plan.SetShowListMemberships(showListMemberships);
+                Plan.Evaluate();
+                PlanUrl = Plan.GetUrl();
+                endpoint = Plan.GetEndpointKind();
                 string contactPropertiesFile = DataConnection.GetConnectionProperty("ContactPropertiesFile");
                 string dealPropertiesFile = DataConnection.GetConnectionProperty("DealPropertiesFile");
                 string companyPropertiesFile = DataConnection.GetConnectionProperty("CompanyPropertiesFile");
@@ -40,14 +40,14 @@ namespace HubSpotConnector
                 {
                     if (IsIdOnlyQuery(endpoint, PlanUrl, E.GetStatement()))
                     {
-                        new ContactListReader().RunListQuery(endpoint, base.Context, base.Parameters, A, Plan.sQ());
+                        new ContactListReader().RunListQuery(endpoint, base.Context, base.Parameters, A, Plan.GetModifiedSince());
                     }
                     else
                     {
                         string pagingParam = EndpointCatalog.GetPagingParameter(endpoint);
-                        AddFormSubmissionMode(A, DataConnection, base.Parameters, Plan.D());
+                        AddFormSubmissionMode(A, DataConnection, base.Parameters, Plan.ReadsFormSubmissions());
                         string repeatElement = EndpointCatalog.GetRowElement(endpoint);
-                        selectedColumns = Plan.sX();
+                        selectedColumns = Plan.GetSelectedColumns();
                         if (TextHelper.EqualsIgnoreCase(A, "ContactPropertiesHistory") || TextHelper.EqualsIgnoreCase(A, "dealpropertieshistory") || TextHelper.EqualsIgnoreCase(A, "companypropertieshistory"))
                         {
                             AddPropertyHistoryElements(repeatElement);
@@ -97,7 +97,7 @@ namespace HubSpotConnector
                             {
                                 propertyParam = "propertiesWithHistory";
                             }
-                            if (Plan.j())
+                            if (Plan.ReadsListMemberships())
                             {
                                 base.Parameters.SetValue("paramnames#", "showListMemberships");
                                 base.Parameters.SetValue("paramvalues#", "true");
@@ -161,7 +161,7 @@ namespace HubSpotConnector
                                     }
                                     else
                                     {
-                                        new ContactListReader().RunWithSink(endpoint, base.Context, base.Parameters, A, Plan.sQ(), sharedParams);
+                                        new ContactListReader().RunWithSink(endpoint, base.Context, base.Parameters, A, Plan.GetModifiedSince(), sharedParams);
                                     }
                                     return;
                                 }
@@ -201,7 +201,7 @@ namespace HubSpotConnector
                         {
                             PlanUrl = BuildAnalyticsUrl(E, PlanUrl);
                         }
-                        string extraUrlParameters = (string)Plan.sm().Get("ExtraUrlParameters");
+                        string extraUrlParameters = (string)Plan.GetCriteriaMap().Get("ExtraUrlParameters");
                         if (!StringUtil.IsNullOrEmpty(extraUrlParameters))
                         {
                             extraValues.L("ExtraUrlParameters", extraUrlParameters);
@@ -219,8 +219,8 @@ namespace HubSpotConnector
                                 base.Parameters.SetValue("paramvalues#", StringUtil.UrlEncode(value));
                             }
                         }
-                        string pageValue = Plan.L();
-                        if (Plan.G() && E.GetSelect().GetLimit() > 0 && !StringUtil.ParseBool(base.TableDefinition.GetExtraInfo("other:childtable"), false))
+                        string pageValue = Plan.GetOffset();
+                        if (Plan.UrlFiltersAll() && E.GetSelect().GetLimit() > 0 && !StringUtil.ParseBool(base.TableDefinition.GetExtraInfo("other:childtable"), false))
                         {
                             rowLimit = E.GetSelect().GetLimit();
                         }
@@ -262,39 +262,39 @@ namespace HubSpotConnector
                         }
                         if (endpoint == EndpointCatalog.EndpointKind.ContactsInList)
                         {
-                            extraValues.L("listid", (string)Plan.sm().Get("listid"));
+                            extraValues.L("listid", (string)Plan.GetCriteriaMap().Get("listid"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.FormSubmissions)
                         {
-                            extraValues.L("formguid", (string)Plan.sm().Get("formguid"));
+                            extraValues.L("formguid", (string)Plan.GetCriteriaMap().Get("formguid"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.FormFields)
                         {
-                            extraValues.L("formguid", (string)Plan.sm().Get("formguid"));
+                            extraValues.L("formguid", (string)Plan.GetCriteriaMap().Get("formguid"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.CompanyContacts)
                         {
-                            string companyIdKey = !StringUtil.IsNullOrEmpty((string)Plan.sm().Get("associated company id")) ? "associated company id" : "associatedcompanyid";
-                            extraValues.L(companyIdKey, (string)Plan.sm().Get(companyIdKey));
+                            string companyIdKey = !StringUtil.IsNullOrEmpty((string)Plan.GetCriteriaMap().Get("associated company id")) ? "associated company id" : "associatedcompanyid";
+                            extraValues.L(companyIdKey, (string)Plan.GetCriteriaMap().Get(companyIdKey));
                             base.Parameters.SetValue("setUseSink", "true");
                             base.Parameters.SetValue("matchProperties", "true");
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.EmailSubscriptions)
                         {
-                            extraValues.L("email", (string)Plan.sm().Get("email"));
+                            extraValues.L("email", (string)Plan.GetCriteriaMap().Get("email"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.ContactSearch)
                         {
-                            extraValues.L("searchterms", (string)Plan.sm().Get("searchterms"));
+                            extraValues.L("searchterms", (string)Plan.GetCriteriaMap().Get("searchterms"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.Owners)
                         {
-                            extraValues.L("includeinactive", StringUtil.Coalesce((string)Plan.sm().Get("includeinactive"), "false"));
+                            extraValues.L("includeinactive", StringUtil.Coalesce((string)Plan.GetCriteriaMap().Get("includeinactive"), "false"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.CrmAssociations)
                         {
-                            extraValues.L("DefinitionId", Plan.sc().i("definitionid"));
-                            extraValues.L("FromObjectId", Plan.sc().i("fromobjectid"));
+                            extraValues.L("DefinitionId", Plan.GetCriteria().i("definitionid"));
+                            extraValues.L("FromObjectId", Plan.GetCriteria().i("fromobjectid"));
                         }
                         base.Parameters.SetValue("url", PlanUrl);
                         if (!StringUtil.IsNullOrEmpty(settings.GetProperty("subrepeatpath")))
@@ -320,7 +320,7 @@ namespace HubSpotConnector
                         if (endpoint == EndpointCatalog.EndpointKind.DealSearch)
                         {
                             base.Parameters.SetValue("requesttype", "POST");
-                            base.Parameters.SetValue("postdata", Plan.sn());
+                            base.Parameters.SetValue("postdata", Plan.GetSearchBody());
                         }
                         settings.ExecuteRequest(new HubSpotPagedExecutor(), base.Parameters, this, settings.NewRow());
                         string previousToken = null;
@@ -386,7 +386,7 @@ namespace HubSpotConnector
         private void QueueSplitRequests(IConnectionSettings settings, string baseUrl, SchemaList<ColumnInfo> namedColumns, string propertyParam)
         {
             string url = baseUrl;
-            if (!StringUtil.IsNullOrEmpty(Plan.sp()))
+            if (!StringUtil.IsNullOrEmpty(Plan.GetResumeToken()))
             {
                 string[] nextParts = StringUtil.Split(settings.GetProperty("rows@next"), "|");
                 url = nextParts[0];
@@ -413,8 +413,8 @@ namespace HubSpotConnector
             base.Parameters.SetValue("setUseSink", "true");
             base.Parameters.SetValue("paramnames#", "propertyMode");
             base.Parameters.SetValue("paramvalues#", "value_and_history");
-            SchemaList<string> excludedColumns = Plan.b();
-            SchemaList<string> includedColumns = Plan.i();
+            SchemaList<string> excludedColumns = Plan.GetExcludedNames();
+            SchemaList<string> includedColumns = Plan.GetSelectedNames();
             foreach (ColumnInfo column in parentColumns.ToArray())
             {
                 string xpath = column.GetExtraInfo("other:relativexpath");
@@ -433,7 +433,7 @@ namespace HubSpotConnector
                     base.Parameters.SetValue("propertyrepeatelement#", xpath);
                 }
             }
-            SchemaList<string> ids = Plan.m();
+            SchemaList<string> ids = Plan.GetIds();
             using (ColumnEnumerator<string> enumerator = ids.L())
             {
                 while (enumerator.MoveNext())
@@ -616,7 +616,7 @@ namespace HubSpotConnector
             }
             else if (StringUtil.EqualsIgnoreCase(A, "EcommerceSyncErrors"))
             {
-                string appId = (string)Plan.sm().Get("appid");
+                string appId = (string)Plan.GetCriteriaMap().Get("appid");
                 if (!StringUtil.IsNullOrEmpty(appId))
                 {
                     base.Context.SetColumnValue("AppId", appId);
@@ -654,7 +654,7 @@ namespace HubSpotConnector
             }
             if (dimensionColumn != null)
             {
-                LookupTable<string, string> criteria = Plan.sc();
+                LookupTable<string, string> criteria = Plan.GetCriteria();
                 string breakdown = row.GetValue("breakdown");
                 base.Context.SetColumnValue(dimensionColumn, breakdown);
                 if (isSummary)
@@ -837,7 +837,7 @@ namespace HubSpotConnector
             {
                 granularity = "total";
             }
-            LookupTable<string, string> criteria = Plan.sc();
+            LookupTable<string, string> criteria = Plan.GetCriteria();
             SchemaList<string> criteriaNames = new SchemaList<string>();
             IKeyEnumerator keys = criteria.n();
             while (keys.HasMoreElements())

@@ -32,10 +32,10 @@ namespace HubSpotConnector
                 this.statement = p;
                 this.context = new EvaluationContext();
                 this.columns = ColumnMapper.GetTableColumns(base.d, this.statement.GetTableName());
-                this.context.i(this.columns);
+                this.context.SetColumns(this.columns);
                 bool flag = ((ConnectionSettings)base.d).GetBoolProperty("ShowListMemberships", true);
-                this.context.D(flag);
-                this.context.m(this.statement);
+                this.context.SetShowListMemberships(flag);
+                this.context.SetStatement(this.statement);
             }
             catch (Exception exception)
             {
@@ -68,7 +68,7 @@ namespace HubSpotConnector
                         }
                         flag1 = true;
                     }
-                    str = this.context.sc().i("granularity");
+                    str = this.context.GetCriteria().i("granularity");
                     if (!flag1)
                     {
                         flag = false;
@@ -102,13 +102,13 @@ namespace HubSpotConnector
             String endpointUrl;
             try
             {
-                kind = this.context.ss();
-                this.pushdownAllowed = this.context.G();
+                kind = this.context.GetEndpointKind();
+                this.pushdownAllowed = this.context.UrlFiltersAll();
                 // For these endpoint kinds the count depends on whether the recent-total lookup
                 // stays within its limit.
                 if (kind == (EndpointCatalog.EndpointKind)58 || kind == (EndpointCatalog.EndpointKind)56 || kind == (EndpointCatalog.EndpointKind)59 || kind == (EndpointCatalog.EndpointKind)57 || kind == (EndpointCatalog.EndpointKind)55)
                 {
-                    endpointUrl = this.context.e();
+                    endpointUrl = this.context.GetUrl();
                     // Single quotes in the URL are doubled so the value stays inside the quoted
                     // literal of the EXEC text.
                     this.useRecentTotal = ListRequestBuilder.TryGetTotalWithinLimit(String.Concat("EXEC GetTotalCountFromRecent EndpointUrl = '", (endpointUrl ?? String.Empty).Replace("'", "''"), "'"), (ConnectionSettings)base.d);
@@ -146,13 +146,13 @@ namespace HubSpotConnector
             {
                 try
                 {
-                    this.context.m(this.statement);
+                    this.context.SetStatement(this.statement);
                 }
                 catch (Exception exception)
                 {
                 }
             }
-            kind = this.context.ss();
+            kind = this.context.GetEndpointKind();
             flag1 = false;
             try
             {
@@ -170,7 +170,7 @@ namespace HubSpotConnector
                 flag = false;
                 return flag;
             }
-            if (ListRequestBuilder.IsIdOnlyQuery(kind, this.context.e(), this.statement))
+            if (ListRequestBuilder.IsIdOnlyQuery(kind, this.context.GetUrl(), this.statement))
             {
                 flag1 = true;
             }
@@ -184,7 +184,7 @@ namespace HubSpotConnector
                 if (StringUtil.IsNullOrEmpty(contactPropertiesFile) && StringUtil.IsNullOrEmpty(dealPropertiesFile) && StringUtil.IsNullOrEmpty(companyPropertiesFile) && (kind == (EndpointCatalog.EndpointKind)71 || kind == (EndpointCatalog.EndpointKind)54 || kind == (EndpointCatalog.EndpointKind)103 || kind == (EndpointCatalog.EndpointKind)101 || kind == (EndpointCatalog.EndpointKind)111 || kind == (EndpointCatalog.EndpointKind)112 || kind == (EndpointCatalog.EndpointKind)75 || kind == (EndpointCatalog.EndpointKind)62 || kind == (EndpointCatalog.EndpointKind)147 || kind == (EndpointCatalog.EndpointKind)148 || kind == (EndpointCatalog.EndpointKind)113 || kind == (EndpointCatalog.EndpointKind)90))
                 {
                     urlBuilder = new UrlBuilder();
-                    selectColumns = this.context.sX();
+                    selectColumns = this.context.GetSelectedColumns();
                     using (ColumnEnumerator<ColumnInfo> enumerator = selectColumns.L())
                     {
                         while (enumerator.MoveNext())
