@@ -30,8 +30,8 @@ namespace HubSpotConnector
                 HttpMethod = "post";
             }
 
-            this.Builder.m();
-            RequestUrl = this.Builder.k();
+            this.Builder.ProcessStatement();
+            RequestUrl = this.Builder.GetRequestUrl();
 
             if (isAssociation)
             {
@@ -55,8 +55,8 @@ namespace HubSpotConnector
 
             PayloadBuilder requestReader = new PayloadBuilder();
             ((RestStatement)this.Builder).SetBatch(true);
-            this.Builder.m();
-            RequestUrl = this.Builder.k();
+            this.Builder.ProcessStatement();
+            RequestUrl = this.Builder.GetRequestUrl();
 
             HttpMethod = "POST";
             this.Parameters.SetValue("url", RequestUrl);

@@ -31,11 +31,11 @@ namespace HubSpotConnector
         public void SetUpBuilder()
         {
             if (Builder == null) return;
-            Builder.C(Query.GetStatementType());
-            Builder.y(TableName);
-            Builder.D(Query.GetStatement());
-            Builder.n(Table);
-            Builder.t(Columns);
+            Builder.SetStatementType(Query.GetStatementType());
+            Builder.SetTableName(TableName);
+            Builder.SetStatement(Query.GetStatement());
+            Builder.SetTable(Table);
+            Builder.SetColumns(Columns);
         }
 
         /// <summary>Checks that every column of the statement is a column of the table.</summary>

@@ -52,7 +52,7 @@ namespace HubSpotConnector
 		{
 			string endpoint = table.GetExtraInfo("other:updateEndpoint");
 
-			string url = HubSpotApiHelpers.GetBaseUrl(useCustomBaseUrl) + RequestBuilder.x(parameters, new string[]
+			string url = HubSpotApiHelpers.GetBaseUrl(useCustomBaseUrl) + RequestBuilder.FillEndpoints(parameters, new string[]
 				{
 					endpoint
 				}, true, false, false, true);
@@ -79,7 +79,7 @@ namespace HubSpotConnector
 			}
 			else
 			{
-				url = HubSpotApiHelpers.GetBaseUrl(useCustomBaseUrl) + RequestBuilder.b(parameters, new string[]
+				url = HubSpotApiHelpers.GetBaseUrl(useCustomBaseUrl) + RequestBuilder.FillEndpoints(parameters, new string[]
 							{
 								endpoint
 							}, true, false);
@@ -230,7 +230,7 @@ namespace HubSpotConnector
 					// POST searches use the metadata search endpoint, or
 					// "/objects/{InternalTableName}/search" when none is set.
 					string searchEndpoint = StringUtil.Coalesce(table.GetExtraInfo("other:selectEndpointPost"), "/objects/" + table.GetExtraInfo("InternalTableName") + "/search");
-					url = baseUrl + RequestBuilder.b(parameters, new string[]
+					url = baseUrl + RequestBuilder.FillEndpoints(parameters, new string[]
 					{
 						searchEndpoint
 					}, true, false);

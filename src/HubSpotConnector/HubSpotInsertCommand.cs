@@ -31,8 +31,8 @@ namespace HubSpotConnector
 				((RestStatement)((CommandContext)this).Builder).SetAssociationNames(ConnectorBase.ParsePairs(this.Parameters.GetValue("customAssociationNameMaps")));
 			}
 
-			((CommandContext)this).Builder.m();
-			this.RequestUrl = ((CommandContext)this).Builder.k();
+			((CommandContext)this).Builder.ProcessStatement();
+			this.RequestUrl = ((CommandContext)this).Builder.GetRequestUrl();
 
 			this.RequestOptions.SetBody(((RestStatement)((CommandContext)this).Builder).BuildRequestBody());
 			((CommandContext)this).RowsPath = this.isAssociationTable ? "/json/results" : "/json/";
@@ -67,9 +67,9 @@ namespace HubSpotConnector
 			payload = new PayloadBuilder();
 
 			((RestStatement)((CommandContext)this).Builder).SetBatch(true);
-			((CommandContext)this).Builder.m();
+			((CommandContext)this).Builder.ProcessStatement();
 
-			this.RequestUrl = ((CommandContext)this).Builder.k();
+			this.RequestUrl = ((CommandContext)this).Builder.GetRequestUrl();
 
 			this.HttpMethod = "POST";
 			this.Parameters.SetValue("url", this.RequestUrl);

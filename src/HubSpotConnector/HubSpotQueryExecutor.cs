@@ -52,8 +52,8 @@ namespace HubSpotConnector
 				this.AddTables(statement.GetTable(), true);
 			}
 
-			request.t(base.j);
-			request.n(ColumnMapper.FindTable(this.l, this.l.GetCatalogName(), this.l.GetSchemaName(), statement.GetTableName(), true, false));
+			request.SetColumns(base.j);
+			request.SetTable(ColumnMapper.FindTable(this.l, this.l.GetCatalogName(), this.l.GetSchemaName(), statement.GetTableName(), true, false));
 			((RestStatement)request).SetFiltersDisabled(this.hasJoins);
 			// When archived rows are requested, filters are skipped, so pushdown is turned off
 			// below.
@@ -155,16 +155,16 @@ namespace HubSpotConnector
 			RestStatement request = new RestStatement();
 			EvdeFen.Sql.SqlStatement statement = QueryContext.GetQuery().GetStatement();
 
-			((RequestBuilder)request).C(EvdeFen.Sql.StatementType.SELECT);
-			request.y(statement.GetTableName());
-			request.D(statement);
+			((RequestBuilder)request).SetStatementType(EvdeFen.Sql.StatementType.SELECT);
+			request.SetTableName(statement.GetTableName());
+			request.SetStatement(statement);
 			// addTables is false so the table list and join flag are not built a second time.
 			this.ConfigureRequest(request, false);
 
-			((RequestBuilder)request).a(1);
-			request.W("0");
+			((RequestBuilder)request).SetPageSize(1);
+			request.SetPageToken("0");
 
-			((RequestBuilder)request).m();
+			((RequestBuilder)request).ProcessStatement();
 
 			// When the request cannot be pushed down or needs local filtering, the count is not
 			// asked for and the limit counts as not exceeded.
@@ -174,7 +174,7 @@ namespace HubSpotConnector
 				return false;
 			}
 
-			string url = request.k();
+			string url = request.GetRequestUrl();
 			string body = request.BuildSelectBody(QueryContext.GetQuery(), true);
 			// Both values go into single-quoted literals, so quotes are doubled first.
 			IResponse[] rows = ApiRequester.D("EXEC [hubspotv3].[GetTotalCountForQuery] EndpointUrl='" + EscapeLiteral(url) + "', RequestBody = '" + EscapeLiteral(body) + "'", (ConnectionSettings)this.l);
@@ -196,7 +196,7 @@ namespace HubSpotConnector
 		{
 			try
 			{
-				return this.B.EA(expression);
+				return this.B.PushWhere(expression);
 			}
 			catch (ConnectorException)
 			{
@@ -211,7 +211,7 @@ namespace HubSpotConnector
 
 			try
 			{
-				pushed = this.B.Eg(orderSpec);
+				pushed = this.B.ApplyOrderSpec(orderSpec);
 
 				bool handled = pushed;
 				if (!handled)

@@ -27,14 +27,14 @@ namespace HubSpotConnector
             SetUpBuilder();
             RequestedPageSize = PageSize = StringUtil.ParseInt(DataConnection == null ? null : DataConnection.GetConnectionProperty("Pagesize"), 100);
             ApplyQueryOptions();
-            if (base.Builder != null) base.Builder.m();
+            if (base.Builder != null) base.Builder.ProcessStatement();
             needed = RowsNeeded();
             while (true)
             {
                 string current = PageToken;
                 PageRowCount = 0;
                 last = null;
-                if (base.Builder != null) base.Builder.W(PageToken);
+                if (base.Builder != null) base.Builder.SetPageToken(PageToken);
                 RequestOptions.Reset();
                 PrepareRequest();
                 for (int i = 0; i < Columns.GetCount(); i++) AddColumnParameter(Columns.Get(i));
@@ -49,12 +49,12 @@ namespace HubSpotConnector
 
         protected internal virtual void ApplyQueryOptions()
         {
-            if (base.Builder != null) base.Builder.a(PageSize);
+            if (base.Builder != null) base.Builder.SetPageSize(PageSize);
         }
 
         public virtual void PrepareRequest()
         {
-            RequestUrl = base.Builder?.k();
+            RequestUrl = base.Builder?.GetRequestUrl();
         }
 
         public virtual void AddColumnParameter(ColumnInfo column)
@@ -69,7 +69,7 @@ namespace HubSpotConnector
         private int RowsNeeded()
         {
             SqlQueryStatement select = Query == null ? null : Query.GetSelect();
-            if (select == null || select.GetLimit() <= 0 || base.Builder == null || base.Builder.dgl.RK() > 0) return 0;
+            if (select == null || select.GetLimit() <= 0 || base.Builder == null || base.Builder.PendingOperations.RK() > 0) return 0;
             return select.GetLimit() + System.Math.Max(select.GetOffset(), 0);
         }
 

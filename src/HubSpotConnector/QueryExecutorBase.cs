@@ -58,9 +58,9 @@ namespace HubSpotConnector
                 Refuse(OperationRank.OrderBy, null);
                 return this;
             }
-            B.C(StatementType.SELECT);
-            B.y(statement.GetTableName());
-            B.D(statement);
+            B.SetStatementType(StatementType.SELECT);
+            B.SetTableName(statement.GetTableName());
+            B.SetStatement(statement);
             if (statement.GetCriteria() != null && !PushExpression(statement.GetCriteria())) Refuse(OperationRank.Where, statement.GetCriteria());
             foreach (SqlOrderSpec order in statement.GetOrderBy())
                 if (!CanPushOrder(order)) Refuse(OperationRank.OrderBy, order);

@@ -6,79 +6,77 @@ namespace HubSpotConnector
 {
     /// <summary>
     /// Turns one statement on one table into the parts of a REST request. It is set up with
-    /// C (statement type), y (table name), D (statement), n (table), t (columns), a (page size)
-    /// and W (page token); m walks the statement: SELECT columns and ORDER BY are offered through
+    /// SetStatementType, SetTableName, SetStatement, SetTable, SetColumns, SetPageSize
+    /// and SetPageToken; ProcessStatement walks the statement: SELECT columns and ORDER BY are offered through
     /// ApplyProjection and ApplyOrderSpec, WHERE through TryPushWhere, INSERT and UPDATE values
-    /// become parameters (dgi). What is not pushed is kept in dgl for the engine to apply.
-    /// k gives the URL (GetRequestUrl).
+    /// become parameters (Parameters). What is not pushed is kept in PendingOperations for the engine to apply.
+    /// GetRequestUrl gives the URL.
     /// </summary>
     internal abstract class RequestBuilder
     {
-        protected internal StatementType f;
-        protected internal string M;
-        protected internal ColumnCollection dge = new ColumnCollection();
-        protected internal SqlStatement dgf;
-        protected internal TableInfo dgg;
-        protected internal string dgh;
-        protected internal LookupTable<string, PropertyValue> dgi = new LookupTable<string, PropertyValue>();
-        protected internal int dgk = 100;
-        protected internal SchemaList<PendingOperation> dgl = new SchemaList<PendingOperation>();
+        protected internal StatementType StatementKind;
+        protected internal string PageToken;
+        protected internal ColumnCollection Columns = new ColumnCollection();
+        protected internal SqlStatement Statement;
+        protected internal TableInfo Table;
+        protected internal string TableName;
+        protected internal LookupTable<string, PropertyValue> Parameters = new LookupTable<string, PropertyValue>();
+        protected internal int PageSize = 100;
+        protected internal SchemaList<PendingOperation> PendingOperations = new SchemaList<PendingOperation>();
         private bool formatParameters;
 
         public abstract string GetRequestUrl();
 
-        public void C(StatementType type) => f = type;
+        public void SetStatementType(StatementType type) => StatementKind = type;
 
-        public void y(string tableName) => dgh = tableName;
+        public void SetTableName(string tableName) => TableName = tableName;
 
-        public void D(SqlStatement statement) => dgf = statement;
+        public void SetStatement(SqlStatement statement) => Statement = statement;
 
-        public void n(TableInfo table) => dgg = table;
+        public void SetTable(TableInfo table) => Table = table;
 
-        public void t(ColumnCollection columns) => dge = columns;
+        public void SetColumns(ColumnCollection columns) => Columns = columns;
 
-        public void a(int pageSize) => dgk = pageSize;
+        public void SetPageSize(int pageSize) => PageSize = pageSize;
 
-        public void W(string token) => M = token;
-
-        public string k() => GetRequestUrl();
+        public void SetPageToken(string token) => PageToken = token;
 
         /// <summary>The parameters the statement gave.</summary>
-        public LookupTable<string, PropertyValue> L() => dgi;
+        public LookupTable<string, PropertyValue> GetParameters() => Parameters;
 
         /// <summary>With format set, PrepareExecution passes every parameter through FormatParameter.</summary>
-        public void U(bool format) => formatParameters = format;
+        public void SetFormatParameters(bool format) => formatParameters = format;
 
         /// <summary>Walks the statement into parameters, pushed parts and parts left to the engine.</summary>
-        public void m()
+        public void ProcessStatement()
         {
-            dgi = new LookupTable<string, PropertyValue>();
-            dgl = new SchemaList<PendingOperation>();
-            if (f == StatementType.SELECT)
+            Parameters = new LookupTable<string, PropertyValue>();
+            PendingOperations = new SchemaList<PendingOperation>();
+            if (StatementKind == StatementType.SELECT)
             {
-                SqlQueryStatement query = dgf as SqlQueryStatement;
-                ApplyProjection(dgf.GetColumns());
-                EA(dgf.GetCriteria());
+                SqlQueryStatement query = Statement as SqlQueryStatement;
+                ApplyProjection(Statement.GetColumns());
+                PushWhere(Statement.GetCriteria());
                 if (query != null)
                 {
                     foreach (SqlOrderSpec order in query.GetOrderBy())
-                        if (!Eg(order)) dgl.Add(new PendingOperation(order.GetExpr(), OperationRank.OrderBy));
+                        if (!ApplyOrderSpec(order)) PendingOperations.Add(new PendingOperation(order.GetExpr(), OperationRank.OrderBy));
                 }
             }
-            else if (f == StatementType.INSERT || f == StatementType.UPDATE)
+            else if (StatementKind == StatementType.INSERT || StatementKind == StatementType.UPDATE)
             {
-                SqlInsertStatement insert = dgf as SqlInsertStatement;
-                SqlCollection<SqlColumn> columns = dgf.GetColumns();
+                SqlInsertStatement insert = Statement as SqlInsertStatement;
+                SqlCollection<SqlColumn> columns = Statement.GetColumns();
                 for (int i = 0; i < columns.Size(); i++)
                 {
                     SqlExpression value = insert != null && insert.GetValues().Size() > 0 ? insert.GetValues().Get(0)[i] : columns.Get(i).GetValueExpr();
                     SetValue(columns.Get(i).GetColumnName(), value);
                 }
-                EA(dgf.GetCriteria());
+                PushWhere(Statement.GetCriteria());
             }
             else
             {
-                EA(dgf.GetCriteria());
+                PushWhere(Statement.GetCriteria());
             }
             PrepareExecution();
         }
@@ -86,17 +84,17 @@ namespace HubSpotConnector
         /// <summary>Sets a column's value as a parameter.</summary>
         internal void SetValue(string columnName, SqlExpression value)
         {
-            ColumnInfo column = dge.Find(columnName);
+            ColumnInfo column = Columns.Find(columnName);
             SqlValue evaluated = value == null ? null : value.Evaluate();
             string text = evaluated == null || evaluated.IsNull() ? null : evaluated.GetValueAsString(null);
-            dgi.L(columnName.ToLower(), new PropertyValue(columnName, text, ComparisonType.EQUAL, column));
+            Parameters.L(columnName.ToLower(), new PropertyValue(columnName, text, ComparisonType.EQUAL, column));
         }
 
         public virtual void PrepareExecution()
         {
             if (!formatParameters) return;
-            IKeyEnumerator keys = dgi.n();
-            while (keys.HasMoreElements()) FormatParameter(dgi.i((string)keys.NextElement()));
+            IKeyEnumerator keys = Parameters.n();
+            while (keys.HasMoreElements()) FormatParameter(Parameters.i((string)keys.NextElement()));
         }
 
         public virtual void FormatParameter(PropertyValue value)
@@ -125,10 +123,10 @@ namespace HubSpotConnector
         {
             SqlCriteria criteria = expr as SqlCriteria;
             ComparisonSide lhs = new ComparisonSide(), rhs = new ComparisonSide();
-            if (criteria != null && ColumnMapper.ResolveComparison(criteria, lhs, rhs, dge, criteria.GetOperator(), "other:internalname")
-                && i(criteria.GetOperator(), lhs, rhs, supportsUrlParams, criteria))
+            if (criteria != null && ColumnMapper.ResolveComparison(criteria, lhs, rhs, Columns, criteria.GetOperator(), "other:internalname")
+                && TryPushComparison(criteria.GetOperator(), lhs, rhs, supportsUrlParams, criteria))
                 return true;
-            dgl.Add(new PendingOperation(expr, OperationRank.Where));
+            PendingOperations.Add(new PendingOperation(expr, OperationRank.Where));
             return false;
         }
 
@@ -136,26 +134,24 @@ namespace HubSpotConnector
         public virtual bool TryPushComparison(ComparisonType op, ComparisonSide lhs, ComparisonSide rhs, bool canAddToUrl)
         {
             if (op != ComparisonType.EQUAL || lhs.Column == null) return false;
-            dgi.L(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, op, lhs.Column));
+            Parameters.L(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, op, lhs.Column));
             return true;
         }
 
-        public bool i(ComparisonType op, ComparisonSide lhs, ComparisonSide rhs, bool canAddToUrl, SqlCriteria criteria) => TryPushComparison(op, lhs, rhs, canAddToUrl);
+        public bool TryPushComparison(ComparisonType op, ComparisonSide lhs, ComparisonSide rhs, bool canAddToUrl, SqlCriteria criteria) => TryPushComparison(op, lhs, rhs, canAddToUrl);
 
         /// <summary>Offers a WHERE expression; true when all of it was pushed.</summary>
-        public bool EA(SqlExpression expression)
+        public bool PushWhere(SqlExpression expression)
         {
             if (expression == null) return true;
-            return TryPushWhere(expression, new SchemaList<PropertyValue>(), StringUtil.ParseBool(dgg?.GetExtraInfo("other:supportsUrlParameters"), false));
+            return TryPushWhere(expression, new SchemaList<PropertyValue>(), StringUtil.ParseBool(Table?.GetExtraInfo("other:supportsUrlParameters"), false));
         }
 
-        public bool Eg(SqlOrderSpec order) => ApplyOrderSpec(order);
-
         /// <summary>The endpoints joined, each "{Name}" replaced by the parameter of that name (encoded when asked).</summary>
-        public static string b(LookupTable<string, PropertyValue> parameters, string[] endpoints, bool encode, bool keepMissing) => x(parameters, endpoints, encode, keepMissing, false, false);
+        public static string FillEndpoints(LookupTable<string, PropertyValue> parameters, string[] endpoints, bool encode, bool keepMissing) => FillEndpoints(parameters, endpoints, encode, keepMissing, false, false);
 
-        /// <summary>As b; with lower set the values are lower case, with required set a missing parameter is an error.</summary>
-        public static string x(LookupTable<string, PropertyValue> parameters, string[] endpoints, bool encode, bool keepMissing, bool lower, bool required)
+        /// <summary>As FillEndpoints above; with lower set the values are lower case, with required set a missing parameter is an error.</summary>
+        public static string FillEndpoints(LookupTable<string, PropertyValue> parameters, string[] endpoints, bool encode, bool keepMissing, bool lower, bool required)
         {
             StringBuilder url = new StringBuilder();
             foreach (string endpoint in endpoints)

@@ -52,36 +52,36 @@ namespace HubSpotConnector
         public override string GetRequestUrl()
         {
             string url = "";
-            bool useCustomBaseUrl = StringUtil.ParseBool(dgg.GetExtraInfo("other:useCustomBaseURL"), false);
+            bool useCustomBaseUrl = StringUtil.ParseBool(Table.GetExtraInfo("other:useCustomBaseURL"), false);
             var check = !isBatch;
             if (check)
             {
-                check = base.f == EvdeFen.Sql.StatementType.UPDATE;
+                check = base.StatementKind == EvdeFen.Sql.StatementType.UPDATE;
                 if (check)
                 {
-                    url = HubSpotApiHelpers.GetUpdateUrl(dgg, dgi, useCustomBaseUrl);
+                    url = HubSpotApiHelpers.GetUpdateUrl(Table, Parameters, useCustomBaseUrl);
                 }
                 else
                 {
-                    check = base.f == EvdeFen.Sql.StatementType.SELECT;
+                    check = base.StatementKind == EvdeFen.Sql.StatementType.SELECT;
                     if (check)
                     {
                         ResolveAfterUrl();
-                        url = HubSpotApiHelpers.BuildSelectUrl(this, dgg, dgi, canPushdown, useCustomBaseUrl, dgk, base.M, skipFilters, dgf, dge, keyValue, insertMode, idFilterValue, typeFilterValue);
+                        url = HubSpotApiHelpers.BuildSelectUrl(this, Table, Parameters, canPushdown, useCustomBaseUrl, PageSize, base.PageToken, skipFilters, Statement, Columns, keyValue, insertMode, idFilterValue, typeFilterValue);
                     }
                     else
                     {
-                        check = base.f == EvdeFen.Sql.StatementType.INSERT;
+                        check = base.StatementKind == EvdeFen.Sql.StatementType.INSERT;
                         if (check)
                         {
-                            url = HubSpotApiHelpers.GetEndpointUrl(dgg, dgi, "insert", useCustomBaseUrl, insertMode);
+                            url = HubSpotApiHelpers.GetEndpointUrl(Table, Parameters, "insert", useCustomBaseUrl, insertMode);
                         }
                         else
                         {
-                            check = base.f == EvdeFen.Sql.StatementType.DELETE;
+                            check = base.StatementKind == EvdeFen.Sql.StatementType.DELETE;
                             if (check)
                             {
-                                url = HubSpotApiHelpers.GetEndpointUrl(dgg, dgi, "delete", useCustomBaseUrl, insertMode);
+                                url = HubSpotApiHelpers.GetEndpointUrl(Table, Parameters, "delete", useCustomBaseUrl, insertMode);
                             }
                             else
                             {
@@ -93,7 +93,7 @@ namespace HubSpotConnector
             }
             else
             {
-                url = HubSpotApiHelpers.GetBaseUrl(useCustomBaseUrl) + dgg.GetExtraInfo("other:commonBatchEndpoint") + GetBatchAction();
+                url = HubSpotApiHelpers.GetBaseUrl(useCustomBaseUrl) + Table.GetExtraInfo("other:commonBatchEndpoint") + GetBatchAction();
             }
 
             return url;
@@ -101,7 +101,7 @@ namespace HubSpotConnector
 
         public override void PrepareExecution()
         {
-            U(true);
+            SetFormatParameters(true);
             base.PrepareExecution();
         }
 
@@ -120,7 +120,7 @@ namespace HubSpotConnector
 
         public override void ApplyProjection(EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> cols)
         {
-            var unsupported = !StringUtil.ParseBool(dgg.GetExtraInfo("other:supportsProjection"), true);
+            var unsupported = !StringUtil.ParseBool(Table.GetExtraInfo("other:supportsProjection"), true);
             if (!unsupported)
             {
                 base.ApplyProjection(cols);
@@ -130,7 +130,7 @@ namespace HubSpotConnector
         public override bool ApplyOrderSpec(EvdeFen.Sql.SqlOrderSpec order)
         {
             bool flag;
-            bool flag1 = (!canPushdown ? false : StringUtil.ParseBool(dgg.GetExtraInfo("other:supportsSorting"), true));
+            bool flag1 = (!canPushdown ? false : StringUtil.ParseBool(Table.GetExtraInfo("other:supportsSorting"), true));
             if (flag1)
             {
                 sortCount++;
@@ -174,7 +174,7 @@ namespace HubSpotConnector
             }
             requiresPostFilter = (!StringUtil.IsNullOrEmpty(keyValue) && filterGroups.RK() == 1 && filterGroups.hB(0).RK() == 1);
             canPushdown = ((canPushdown && result != false) && !requiresPostFilter);
-            bool value = (dgl.RK() == 0);
+            bool value = (PendingOperations.RK() == 0);
             return value;
         }
 
@@ -244,7 +244,7 @@ namespace HubSpotConnector
                         EvdeFen.Sql.ComparisonType @operator = sqlCriteria.GetOperator();
                         ComparisonSide lhs = new ComparisonSide();
                         ComparisonSide rhs = new ComparisonSide();
-                        bool deferred = (base.f == EvdeFen.Sql.StatementType.SELECT && isMultiTable ? (@operator == EvdeFen.Sql.ComparisonType.EQUAL ? true : @operator == EvdeFen.Sql.ComparisonType.IN) : false);
+                        bool deferred = (base.StatementKind == EvdeFen.Sql.StatementType.SELECT && isMultiTable ? (@operator == EvdeFen.Sql.ComparisonType.EQUAL ? true : @operator == EvdeFen.Sql.ComparisonType.IN) : false);
                         if (deferred)
                         {
                             deferredCriteria.Add(sqlCriteria);
@@ -253,7 +253,7 @@ namespace HubSpotConnector
                         }
                         else
                         {
-                            var pushable = (canAddToUrl && @operator != EvdeFen.Sql.ComparisonType.CUSTOM ? ColumnMapper.ResolveComparison(sqlCriteria, lhs, rhs, dge, @operator, "other:internalname") : false);
+                            var pushable = (canAddToUrl && @operator != EvdeFen.Sql.ComparisonType.CUSTOM ? ColumnMapper.ResolveComparison(sqlCriteria, lhs, rhs, Columns, @operator, "other:internalname") : false);
                             if (pushable)
                             {
                                 bool groupFull = !HasGroupCapacity(replaceGroupIndex) && mainGroup;
@@ -265,7 +265,7 @@ namespace HubSpotConnector
                                 }
                                 else
                                 {
-                                    bool pushed = i(@operator, lhs, rhs, false, sqlCriteria);
+                                    bool pushed = TryPushComparison(@operator, lhs, rhs, false, sqlCriteria);
                                     if (pushed)
                                     {
                                         if (mainGroup)
@@ -316,11 +316,11 @@ namespace HubSpotConnector
                     ComparisonSide lhs = new ComparisonSide();
                     EvdeFen.Sql.ComparisonType @operator = current.GetOperator();
                     ComparisonSide rhs = new ComparisonSide();
-                    ColumnMapper.ResolveComparison(current, lhs, rhs, dge, @operator, "other:internalname");
+                    ColumnMapper.ResolveComparison(current, lhs, rhs, Columns, @operator, "other:internalname");
                     var isGeneralColumn = current.GetLeft() is EvdeFen.Sql.SqlGeneralColumn;
                     if (isGeneralColumn)
                     {
-                        EvdeFen.Sql.ColumnInfo column = dge.Find(lhs.GetColumn().GetColumnName());
+                        EvdeFen.Sql.ColumnInfo column = Columns.Find(lhs.GetColumn().GetColumnName());
                         var idByName = !insertMode && StringUtil.EqualsIgnoreCase(column.GetColumnName(), "id");
                         var idByPath = insertMode && StringUtil.EqualsIgnoreCase(column.GetExtraInfo("other:insertXPath"), "/from/id");
                         var isId = idByName || idByPath;
@@ -442,7 +442,7 @@ namespace HubSpotConnector
                 while (enumerator.MoveNext())
                 {
                     EvdeFen.Sql.SqlCriteria current1 = enumerator.Current;
-                    dgl.Add(new PendingOperation(current1, EvdeFen.Sql.OperationRank.Where));
+                    PendingOperations.Add(new PendingOperation(current1, EvdeFen.Sql.OperationRank.Where));
                 }
             }
             finally
@@ -494,12 +494,12 @@ namespace HubSpotConnector
             bool value;
             bool flag2;
             bool flag3;
-            bool flag1 = ((base.f != EvdeFen.Sql.StatementType.UPDATE && base.f != EvdeFen.Sql.StatementType.DELETE && base.f != EvdeFen.Sql.StatementType.INSERT || !StringUtil.ParseBool(lhs.Column.GetExtraInfo("other:isPathParameter"), false)) && (!StringUtil.ParseBool(dgg.GetExtraInfo("other:supportsUrlParameters"), false) || !StringUtil.ParseBool(lhs.GetColumn().GetExtraInfo("other:isURLParameter"), false)));
+            bool flag1 = ((base.StatementKind != EvdeFen.Sql.StatementType.UPDATE && base.StatementKind != EvdeFen.Sql.StatementType.DELETE && base.StatementKind != EvdeFen.Sql.StatementType.INSERT || !StringUtil.ParseBool(lhs.Column.GetExtraInfo("other:isPathParameter"), false)) && (!StringUtil.ParseBool(Table.GetExtraInfo("other:supportsUrlParameters"), false) || !StringUtil.ParseBool(lhs.GetColumn().GetExtraInfo("other:isURLParameter"), false)));
             if (!flag1)
             {
                 if (@operator == EvdeFen.Sql.ComparisonType.EQUAL)
                 {
-                    dgi.L(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, @operator, lhs.Column));
+                    Parameters.L(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, @operator, lhs.Column));
                     flag3 = true;
                 }
                 else
@@ -518,12 +518,12 @@ namespace HubSpotConnector
                 else
                 {
                     string str = StringUtil.Coalesce(lhs.Column.GetExtraInfo("other:supportedoperators"), null);
-                    string str1 = StringUtil.Coalesce(dgg.GetExtraInfo("other:supportedoperators"), null);
+                    string str1 = StringUtil.Coalesce(Table.GetExtraInfo("other:supportedoperators"), null);
                     var supported = ((!StringUtil.IsNullOrEmpty(str) && ColumnMapper.SupportsOperator(str, @operator)) || (StringUtil.IsNullOrEmpty(str) && !StringUtil.IsNullOrEmpty(str1) && ColumnMapper.SupportsOperator(str1, @operator)));
                     var isKeyEquals = (lhs.Column.GetIsKey() ? @operator == EvdeFen.Sql.ComparisonType.EQUAL : false);
                     if (supported)
                     {
-                        dgi.L(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, @operator, lhs.Column));
+                        Parameters.L(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, @operator, lhs.Column));
                     }
                     if (isKeyEquals)
                     {
@@ -557,43 +557,43 @@ namespace HubSpotConnector
             bool flag = (!mainGroup ? false : true);
             if (flag)
             {
-                dgl.Add(sqlOp);
+                PendingOperations.Add(sqlOp);
             }
         }
 
         protected internal string BuildRequestBody()
         {
             PayloadBuilder builder = new PayloadBuilder();
-            var isAssociation = AssociationReader.IsAssociationTable(dgg);
+            var isAssociation = AssociationReader.IsAssociationTable(Table);
             if (isAssociation)
             {
                 var insert = insertMode;
                 if (insert)
                 {
-                    foreach (string colName in GetSortedKeys(dgi))
+                    foreach (string colName in GetSortedKeys(Parameters))
                     {
-                        builder.k("/json/inputs[0]" + dgi.i(colName)
+                        builder.k("/json/inputs[0]" + Parameters.i(colName)
                                                     .j()
-                                                    .GetExtraInfo("other:insertXPath"), dgi.i(colName).S(), ParamSource<ValueKind>.W);
+                                                    .GetExtraInfo("other:insertXPath"), Parameters.i(colName).S(), ParamSource<ValueKind>.W);
                     }
-                    builder.k("/json/inputs[0]/type", dgg.GetExtraInfo("InternalTableName"), ParamSource<ValueKind>.W);
+                    builder.k("/json/inputs[0]/type", Table.GetExtraInfo("InternalTableName"), ParamSource<ValueKind>.W);
                 }
                 else
                 {
-                    builder.k("/json/inputs[0]/from/id", dgi.i("id").S(), ParamSource<ValueKind>.W);
-                    builder.k("/json/inputs[0]/to/id", dgi.i("associationid").S(), ParamSource<ValueKind>.W);
-                    builder.k("/json/inputs[0]/type", GetAssociationType(dgg, dgi.i("type").S()), ParamSource<ValueKind>.W);
+                    builder.k("/json/inputs[0]/from/id", Parameters.i("id").S(), ParamSource<ValueKind>.W);
+                    builder.k("/json/inputs[0]/to/id", Parameters.i("associationid").S(), ParamSource<ValueKind>.W);
+                    builder.k("/json/inputs[0]/type", GetAssociationType(Table, Parameters.i("type").S()), ParamSource<ValueKind>.W);
                 }
             }
             else
             {
-                var customAssociations = StringUtil.EqualsIgnoreCase(dgh, "CustomObjectAssociations");
-                string insertXPath = dgg.GetExtraInfo("other:insertXPath");
-                string[] colNames = GetSortedKeys(dgi);
+                var customAssociations = StringUtil.EqualsIgnoreCase(TableName, "CustomObjectAssociations");
+                string insertXPath = Table.GetExtraInfo("other:insertXPath");
+                string[] colNames = GetSortedKeys(Parameters);
                 for (int i = 0; i < colNames.Length; i++)
                 {
                     string colName = colNames[i];
-                    PropertyValue colValue = dgi.i(colName);
+                    PropertyValue colValue = Parameters.i(colName);
                     ColumnInfo column = colValue.j();
                     var isPathParameter = customAssociations && StringUtil.ParseBool(column.GetExtraInfo("other:isPathParameter"), false);
                     if (isPathParameter)
@@ -643,7 +643,7 @@ namespace HubSpotConnector
         protected internal string BuildSelectBody(EvdeFen.Sql.SqlParser sqlCmd, bool requestIDColOnly)
         {
             PayloadBuilder builder = new PayloadBuilder();
-            WritePaging(builder, dgk, base.M);
+            WritePaging(builder, PageSize, base.PageToken);
             WriteSort(builder, orderSpec);
             WriteFilterGroups(builder, filterGroups);
             WriteProperties(builder, sqlCmd.GetSelect().GetColumns(), requestIDColOnly);
@@ -683,7 +683,7 @@ namespace HubSpotConnector
                 rightVal = ((EvdeFen.Sql.SqlValueExpression)criteria.GetLeft()).GetParameterValueAsString();
             }
             string str = GetOperatorName(criteria.GetOperator());
-            EvdeFen.Sql.ColumnInfo column = dge.Find(leftName);
+            EvdeFen.Sql.ColumnInfo column = Columns.Find(leftName);
             var value = (column.GetDataType() == 6 ? true : column.GetDataType() == 5 ? true : column.GetDataType() == 17);
             if (value)
             {
@@ -701,7 +701,7 @@ namespace HubSpotConnector
             if (!flag)
             {
                 var value = (int)sort.GetOrder() == 0 ? "ASCENDING" : "DESCENDING";
-                EvdeFen.Sql.ColumnInfo column = dge.Find(sort.GetResolvedColumnName());
+                EvdeFen.Sql.ColumnInfo column = Columns.Find(sort.GetResolvedColumnName());
                 builder.k("/json/sorts[0]", null, ParamSource<ValueKind>.u);
                 builder.k("/json/sorts[0]/propertyName", column.GetExtraInfo("other:internalname"), ParamSource<ValueKind>.W);
                 builder.k("/json/sorts[0]/direction", value, ParamSource<ValueKind>.W);
@@ -725,7 +725,7 @@ namespace HubSpotConnector
                     bool flag = added.Contains(columnName.ToLower());
                     if (!flag)
                     {
-                        EvdeFen.Sql.ColumnInfo column = dge.Find(colls.Get(i)
+                        EvdeFen.Sql.ColumnInfo column = Columns.Find(colls.Get(i)
                                                                  .GetColumnName());
                         builder.k("/json/properties[" + i + "]", column.GetExtraInfo("other:internalname"), ParamSource<ValueKind>.W);
                         added.Add(columnName.ToLower());
@@ -811,28 +811,28 @@ namespace HubSpotConnector
         private string GetBatchAction()
         {
             string str;
-            var value = base.f == EvdeFen.Sql.StatementType.SELECT;
+            var value = base.StatementKind == EvdeFen.Sql.StatementType.SELECT;
             if (value)
             {
                 str = "read";
             }
             else
             {
-                var value1 = base.f == EvdeFen.Sql.StatementType.INSERT;
+                var value1 = base.StatementKind == EvdeFen.Sql.StatementType.INSERT;
                 if (value1)
                 {
                     str = "create";
                 }
                 else
                 {
-                    var value2 = base.f == EvdeFen.Sql.StatementType.UPDATE;
+                    var value2 = base.StatementKind == EvdeFen.Sql.StatementType.UPDATE;
                     if (value2)
                     {
                         str = "update";
                     }
                     else
                     {
-                        var value3 = base.f == EvdeFen.Sql.StatementType.DELETE;
+                        var value3 = base.StatementKind == EvdeFen.Sql.StatementType.DELETE;
                         if (value3)
                         {
                             str = "archive";
@@ -875,7 +875,7 @@ namespace HubSpotConnector
             {
                 string lower = column.GetColumnName()
                                      .ToLower();
-                string str = StringUtil.Coalesce(column.GetTableName(), dgh)
+                string str = StringUtil.Coalesce(column.GetTableName(), TableName)
                                .ToLower();
                 var known = columnsByTable.ContainsKey(str);
                 if (known)
@@ -937,7 +937,7 @@ namespace HubSpotConnector
         protected internal LookupTable<object, ResultStatus> GetBindings()
         {
             LookupTable<object, ResultStatus> bindings = new LookupTable<object, ResultStatus>();
-            var value = AssociationReader.IsAssociationTable(dgg);
+            var value = AssociationReader.IsAssociationTable(Table);
             if (value)
             {
                 bool flag = idListCriteria != null;
@@ -982,7 +982,7 @@ namespace HubSpotConnector
             }
             else
             {
-                strArray = StringUtil.Split(dgg.GetExtraInfo("other:selectXPaths"), ",");
+                strArray = StringUtil.Split(Table.GetExtraInfo("other:selectXPaths"), ",");
             }
             string[] strArrays = strArray;
             return strArrays;
@@ -1017,7 +1017,7 @@ namespace HubSpotConnector
 
         protected internal EvdeFen.Sql.TableInfo GetTable()
         {
-            EvdeFen.Sql.TableInfo table = dgg;
+            EvdeFen.Sql.TableInfo table = Table;
             return table;
         }
 
@@ -1050,17 +1050,17 @@ namespace HubSpotConnector
         private string GetCriteriaValue(EvdeFen.Sql.SqlCriteria criteria)
         {
             ComparisonSide rhs = new ComparisonSide();
-            ColumnMapper.ResolveComparison(criteria, new ComparisonSide(), rhs, dge, EvdeFen.Sql.ComparisonType.IN, "other:internalname");
+            ColumnMapper.ResolveComparison(criteria, new ComparisonSide(), rhs, Columns, EvdeFen.Sql.ComparisonType.IN, "other:internalname");
             string str = (StringUtil.IsNullOrEmpty(rhs.Text) ? StringUtil.JoinItems(",", rhs.Values) : rhs.Text);
             return str;
         }
 
         private void ResolveAfterUrl()
         {
-            var value = (!AssociationReader.IsAssociationTable(dgg) ? false : StringUtil.Contains(base.M, HubSpotApiHelpers.GetBaseUrl(false), true));
+            var value = (!AssociationReader.IsAssociationTable(Table) ? false : StringUtil.Contains(base.PageToken, HubSpotApiHelpers.GetBaseUrl(false), true));
             if (value)
             {
-                base.M = StringUtil.Split(base.M, "|")[0];
+                base.PageToken = StringUtil.Split(base.PageToken, "|")[0];
                 useRootSelectPath = true;
             }
         }

@@ -365,7 +365,7 @@ namespace HubSpotConnector
 		public override void PrepareRequest()
 		{
 			RestStatement statement = (RestStatement)(object)((CommandContext)this).Builder;
-			RequestUrl = statement.k();
+			RequestUrl = statement.GetRequestUrl();
 			((CommandContext)this).RowsPath = null;
 			//Restriction definition
 			AddSelectPaths(statement);
@@ -440,7 +440,7 @@ namespace HubSpotConnector
 		{
 			//Filtering (usually specific properties) 
 
-			LookupTable<string, PropertyValue> filters = ((CommandContext)this).Builder.L();
+			LookupTable<string, PropertyValue> filters = ((CommandContext)this).Builder.GetParameters();
 			IKeyEnumerator keys = filters.n();
 			while (keys.HasMoreElements())
 			{
@@ -549,16 +549,16 @@ namespace HubSpotConnector
 		public override void PrepareBatch()
 		{
 			SetUpBuilder();
-			Builder.m();
-			((CommandContext)this).RequestUrl = Builder.k();
+			Builder.ProcessStatement();
+			((CommandContext)this).RequestUrl = Builder.GetRequestUrl();
 			RequestOptions.SetBody(((RestStatement)(object)Builder).BuildRequestBody());
 		}
 		public override void SendBatch(IResultSet2 batch)
 		{
 			PayloadBuilder payload = new PayloadBuilder();
 			((RestStatement)(object)Builder).SetBatch(true);
-			Builder.m();
-			((CommandContext)this).RequestUrl = Builder.k();
+			Builder.ProcessStatement();
+			((CommandContext)this).RequestUrl = Builder.GetRequestUrl();
 			HttpMethod = "POST";
 			((CommandContext)this).RowsPath = "/json/results";
 			RequestOptions.SetUrl(((CommandContext)this).RequestUrl);
