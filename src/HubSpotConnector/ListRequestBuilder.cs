@@ -12,14 +12,12 @@ namespace HubSpotConnector
         private PageProvider pageProvider;
         private string lastDealId;
         private string lastCompanyId;
-        private SqlParser E => Query;
-        private string A => TableName;
         public void Execute(IConnectionSettings settings)
         {
             LoadSettings(settings);
             this.LoadTable();
             pageProvider = (PageProvider)settings.GetObject("pageprovider");
-            if (E.GetStatementType() == StatementType.SELECT)
+            if (Query.GetStatementType() == StatementType.SELECT)
             {
                 StartPlan();
                 if (!StringUtil.IsNullOrEmpty(settings.GetProperty("rows@next")))
@@ -38,17 +36,17 @@ namespace HubSpotConnector
                 string ticketPropertiesFile = DataConnection.GetConnectionProperty("TicketPropertiesFile");
                 if (!endpoint.Equals(EndpointCatalog.EndpointKind.None))
                 {
-                    if (IsIdOnlyQuery(endpoint, PlanUrl, E.GetStatement()))
+                    if (IsIdOnlyQuery(endpoint, PlanUrl, Query.GetStatement()))
                     {
-                        new ContactListReader().RunListQuery(endpoint, base.Context, base.Parameters, A, Plan.GetModifiedSince());
+                        new ContactListReader().RunListQuery(endpoint, base.Context, base.Parameters, TableName, Plan.GetModifiedSince());
                     }
                     else
                     {
                         string pagingParam = EndpointCatalog.GetPagingParameter(endpoint);
-                        AddFormSubmissionMode(A, DataConnection, base.Parameters, Plan.ReadsFormSubmissions());
+                        AddFormSubmissionMode(TableName, DataConnection, base.Parameters, Plan.ReadsFormSubmissions());
                         string repeatElement = EndpointCatalog.GetRowElement(endpoint);
                         selectedColumns = Plan.GetSelectedColumns();
-                        if (TextHelper.EqualsIgnoreCase(A, "ContactPropertiesHistory") || TextHelper.EqualsIgnoreCase(A, "dealpropertieshistory") || TextHelper.EqualsIgnoreCase(A, "companypropertieshistory"))
+                        if (TextHelper.EqualsIgnoreCase(TableName, "ContactPropertiesHistory") || TextHelper.EqualsIgnoreCase(TableName, "dealpropertieshistory") || TextHelper.EqualsIgnoreCase(TableName, "companypropertieshistory"))
                         {
                             AddPropertyHistoryElements(repeatElement);
                             if (base.Parameters.GetValueCount("propertyrepeatelement") == 0)
@@ -58,7 +56,7 @@ namespace HubSpotConnector
                         {
                             base.Parameters.SetValue("repeatelement", repeatElement);
                         }
-                        columns = ColumnMapper.GetColumns(settings, A);
+                        columns = ColumnMapper.GetColumns(settings, TableName);
                         using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.L())
                         {
                             while (enumerator.MoveNext())
@@ -72,7 +70,7 @@ namespace HubSpotConnector
                                 }
                             }
                         }
-                        if (StringUtil.EqualsIgnoreCase(A, "DealStages"))
+                        if (StringUtil.EqualsIgnoreCase(TableName, "DealStages"))
                         {
                             base.Parameters.SetValue("paramnames#", "includeAssociations");
                             base.Parameters.SetValue("paramvalues#", "false");
@@ -155,13 +153,13 @@ namespace HubSpotConnector
                                 }
                                 else
                                 {
-                                    if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") || StringUtil.EqualsIgnoreCase(A, "CompanyPropertiesHistory"))
+                                    if (StringUtil.EqualsIgnoreCase(TableName, "DealPropertiesHistory") || StringUtil.EqualsIgnoreCase(TableName, "CompanyPropertiesHistory"))
                                     {
                                         QueueSplitRequests(settings, PlanUrl, namedColumns, propertyParam);
                                     }
                                     else
                                     {
-                                        new ContactListReader().RunWithSink(endpoint, base.Context, base.Parameters, A, Plan.GetModifiedSince(), sharedParams);
+                                        new ContactListReader().RunWithSink(endpoint, base.Context, base.Parameters, TableName, Plan.GetModifiedSince(), sharedParams);
                                     }
                                     return;
                                 }
@@ -199,7 +197,7 @@ namespace HubSpotConnector
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.Analytics)
                         {
-                            PlanUrl = BuildAnalyticsUrl(E, PlanUrl);
+                            PlanUrl = BuildAnalyticsUrl(Query, PlanUrl);
                         }
                         string extraUrlParameters = (string)Plan.GetCriteriaMap().Get("ExtraUrlParameters");
                         if (!StringUtil.IsNullOrEmpty(extraUrlParameters))
@@ -220,18 +218,18 @@ namespace HubSpotConnector
                             }
                         }
                         string pageValue = Plan.GetOffset();
-                        if (Plan.UrlFiltersAll() && E.GetSelect().GetLimit() > 0 && !StringUtil.ParseBool(base.TableDefinition.GetExtraInfo("other:childtable"), false))
+                        if (Plan.UrlFiltersAll() && Query.GetSelect().GetLimit() > 0 && !StringUtil.ParseBool(base.TableDefinition.GetExtraInfo("other:childtable"), false))
                         {
-                            rowLimit = E.GetSelect().GetLimit();
+                            rowLimit = Query.GetSelect().GetLimit();
                         }
-                        if (E.GetSelect().GetOffset() > 0 && pagingParam.Equals("offset"))
+                        if (Query.GetSelect().GetOffset() > 0 && pagingParam.Equals("offset"))
                         {
-                            pageValue = "" + E.GetSelect().GetOffset();
+                            pageValue = "" + Query.GetSelect().GetOffset();
                         }
                         if (!StringUtil.IsNullOrEmpty(settings.GetProperty("rows@next")))
                         {
                             string[] nextParts = StringUtil.Split(settings.GetProperty("rows@next"), "|");
-                            if (!StringUtil.EqualsIgnoreCase(A, "dealpropertieshistory") && !StringUtil.EqualsIgnoreCase(A, "companypropertieshistory"))
+                            if (!StringUtil.EqualsIgnoreCase(TableName, "dealpropertieshistory") && !StringUtil.EqualsIgnoreCase(TableName, "companypropertieshistory"))
                             {
                                 rowCount = StringUtil.ParseInt(nextParts[0]);
                             }
@@ -247,7 +245,7 @@ namespace HubSpotConnector
                         {
                             base.Parameters.SetValue("paramnames#", EndpointCatalog.GetPageSizeParameter(endpoint));
                             int requestSize = pageSize;
-                            if (!TextHelper.EqualsIgnoreCase(A, "DealAssociations"))
+                            if (!TextHelper.EqualsIgnoreCase(TableName, "DealAssociations"))
                             {
                                 if (rowLimit > 0 && rowLimit < pageSize)
                                 {
@@ -306,11 +304,11 @@ namespace HubSpotConnector
                         {
                             base.Parameters.SetValue("subrepeatpath", repeatElement + subRepeatPath);
                         }
-                        if (StringUtil.EqualsIgnoreCase(A, "FormSubmissions"))
+                        if (StringUtil.EqualsIgnoreCase(TableName, "FormSubmissions"))
                         {
                             base.Parameters.SetValue("subrepeatpath", "/json/results");
                         }
-                        if (TextHelper.EqualsIgnoreCase(A, "EcommerceSettings"))
+                        if (TextHelper.EqualsIgnoreCase(TableName, "EcommerceSettings"))
                         {
                             base.Parameters.SetIndexedValue("subrepeatpath", repeatElement + "/productSyncSettings/properties", 0);
                             base.Parameters.SetIndexedValue("subrepeatpath", repeatElement + "/lineItemSyncSettings/properties", 1);
@@ -350,13 +348,13 @@ namespace HubSpotConnector
                     }
                 }
             }
-            else if (E.IsStoredProcedure())
+            else if (Query.IsStoredProcedure())
             {
                 base.Parameters.SetValue("subrepeatpath", settings.GetProperty("subrepeatpath"));
                 string tableName = settings.GetProperty("tablename");
                 if (StringUtil.IsNullOrEmpty(tableName))
                 {
-                    throw ErrorMessageCatalog.CreateError("Select", "There is a problem with the stored procedure. Expected a table name to be specified but instead found none for stored procedure [{0}].", new object[] { E.GetOriginal() });
+                    throw ErrorMessageCatalog.CreateError("Select", "There is a problem with the stored procedure. Expected a table name to be specified but instead found none for stored procedure [{0}].", new object[] { Query.GetOriginal() });
                 }
                 string repeatElement = "";
                 string url = "";
@@ -368,7 +366,7 @@ namespace HubSpotConnector
                 }
                 if (kind == EndpointCatalog.EndpointKind.None)
                 {
-                    throw ErrorMessageCatalog.CreateError("Select", "Unable to execute the stored procedure {0}. There is a problem with the defined table name.", new object[] { E.GetOriginal() });
+                    throw ErrorMessageCatalog.CreateError("Select", "Unable to execute the stored procedure {0}. There is a problem with the defined table name.", new object[] { Query.GetOriginal() });
                 }
                 repeatElement = EndpointCatalog.GetRowElement(kind);
                 base.Parameters.SetValue("url", url);
@@ -408,7 +406,7 @@ namespace HubSpotConnector
         private void AddPropertyHistoryElements(string repeatElement)
         {
             ColumnCollection parentColumns;
-            TableInfo table = ColumnMapper.FindTable(base.Context, A, true);
+            TableInfo table = ColumnMapper.FindTable(base.Context, TableName, true);
             parentColumns = ColumnMapper.GetColumnCollection(base.Context, table.GetExtraInfo("other:parent"));
             base.Parameters.SetValue("setUseSink", "true");
             base.Parameters.SetValue("paramnames#", "propertyMode");
@@ -579,17 +577,17 @@ namespace HubSpotConnector
                 }
                 isFirstRow = false;
             }
-            if (TextHelper.EqualsIgnoreCase(A, "DealAssociations"))
+            if (TextHelper.EqualsIgnoreCase(TableName, "DealAssociations"))
             {
                 WriteDealAssociations(row);
                 return;
             }
-            if (TextHelper.EqualsIgnoreCase(A, "EcommerceSettings"))
+            if (TextHelper.EqualsIgnoreCase(TableName, "EcommerceSettings"))
             {
                 WriteOutputRow(row, base.Context);
                 return;
             }
-            if (TextHelper.EqualsIgnoreCase(A, "ContactPropertiesHistory") || TextHelper.EqualsIgnoreCase(A, "dealpropertieshistory"))
+            if (TextHelper.EqualsIgnoreCase(TableName, "ContactPropertiesHistory") || TextHelper.EqualsIgnoreCase(TableName, "dealpropertieshistory"))
             {
                 if (!StringUtil.IsNullOrEmpty(row.GetValue("dealId")))
                 {
@@ -598,7 +596,7 @@ namespace HubSpotConnector
                 row.SetValue("dealId", lastDealId);
                 MergePropertyValue(row, sharedParams);
             }
-            else if (TextHelper.EqualsIgnoreCase(A, "CompanyPropertiesHistory"))
+            else if (TextHelper.EqualsIgnoreCase(TableName, "CompanyPropertiesHistory"))
             {
                 if (!StringUtil.IsNullOrEmpty(row.GetValue("companyId")))
                 {
@@ -610,11 +608,11 @@ namespace HubSpotConnector
             base.Context.GetRow().SetMarked(true);
             base.Context.GetRow().SetValues(row.GetValues());
             base.Context.GetRow().SetNames(row.GetNames());
-            if (StringUtil.EqualsIgnoreCase(A, "Pages") && "0".Equals(row.GetValue("DeletedAt")))
+            if (StringUtil.EqualsIgnoreCase(TableName, "Pages") && "0".Equals(row.GetValue("DeletedAt")))
             {
                 base.Context.SetColumnValue("DeletedAt", null);
             }
-            else if (StringUtil.EqualsIgnoreCase(A, "EcommerceSyncErrors"))
+            else if (StringUtil.EqualsIgnoreCase(TableName, "EcommerceSyncErrors"))
             {
                 string appId = (string)Plan.GetCriteriaMap().Get("appid");
                 if (!StringUtil.IsNullOrEmpty(appId))
@@ -622,7 +620,7 @@ namespace HubSpotConnector
                     base.Context.SetColumnValue("AppId", appId);
                 }
             }
-            else if (TextHelper.EqualsIgnoreCase(A, "CrmAssociations"))
+            else if (TextHelper.EqualsIgnoreCase(TableName, "CrmAssociations"))
             {
                 WriteAssociationResults(row);
                 bool associationsHaveMore = StringUtil.ParseBool(row.GetValue("has-more"), false);
@@ -638,7 +636,7 @@ namespace HubSpotConnector
                 if (!listId.Equals(rowListId))
                     return;
             }
-            if (StringUtil.EqualsIgnoreCase(A, "Contacts") || StringUtil.EqualsIgnoreCase(A, "ContactsInList"))
+            if (StringUtil.EqualsIgnoreCase(TableName, "Contacts") || StringUtil.EqualsIgnoreCase(TableName, "ContactsInList"))
             {
                 if (columns != null)
                 {
@@ -676,7 +674,7 @@ namespace HubSpotConnector
             {
                 if (!StringUtil.IsNullOrEmpty(row.GetValue("offset")))
                 {
-                    if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") || StringUtil.EqualsIgnoreCase(A, "CompanyPropertiesHistory"))
+                    if (StringUtil.EqualsIgnoreCase(TableName, "DealPropertiesHistory") || StringUtil.EqualsIgnoreCase(TableName, "CompanyPropertiesHistory"))
                     {
                         pageProvider.SetNext(base.Parameters.GetValue("url") + "|" + row.GetValue("offset"));
                     }
@@ -695,7 +693,7 @@ namespace HubSpotConnector
             }
             else
             {
-                if (StringUtil.EqualsIgnoreCase(A, "SocialMediaMessages") && endpoint == EndpointCatalog.EndpointKind.SocialMediaMessages && rowCount % EndpointCatalog.GetPageSize(endpoint) == 0)
+                if (StringUtil.EqualsIgnoreCase(TableName, "SocialMediaMessages") && endpoint == EndpointCatalog.EndpointKind.SocialMediaMessages && rowCount % EndpointCatalog.GetPageSize(endpoint) == 0)
                 {
                     int messagePageSize = EndpointCatalog.GetPageSize(endpoint);
                     int nextOffset = 100;
@@ -706,15 +704,15 @@ namespace HubSpotConnector
                     base.Context.SetColumnValue("rows@next", messagePageSize + "|" + nextOffset);
                 }
             }
-            if (StringUtil.EqualsIgnoreCase(A, "FormSubmissions") && !StringUtil.IsNullOrEmpty(row.GetValue("offset")))
+            if (StringUtil.EqualsIgnoreCase(TableName, "FormSubmissions") && !StringUtil.IsNullOrEmpty(row.GetValue("offset")))
             {
                 base.Context.SetColumnValue("rows@next", rowCount + "|" + row.GetValue("offset"));
             }
-            if (StringUtil.EqualsIgnoreCase(A, "Tasks") && (rowCount == rowLimit || rowCount == EndpointCatalog.GetPageSize(endpoint)))
+            if (StringUtil.EqualsIgnoreCase(TableName, "Tasks") && (rowCount == rowLimit || rowCount == EndpointCatalog.GetPageSize(endpoint)))
             {
                 base.Context.SetColumnValue("rows@next", string.Concat(rowCount, "|", StringUtil.ParseLong(row.GetValue("eventDate"), 0L) + 1, "|false"));
             }
-            if (StringUtil.EqualsIgnoreCase(A, "DealPropertiesHistory") && StringUtil.EqualsIgnoreCase(row.GetValue("propertyname"), "DealID") && StringUtil.IsNullOrEmpty(row.GetValue("timestamp")))
+            if (StringUtil.EqualsIgnoreCase(TableName, "DealPropertiesHistory") && StringUtil.EqualsIgnoreCase(row.GetValue("propertyname"), "DealID") && StringUtil.IsNullOrEmpty(row.GetValue("timestamp")))
                 return;
             if (rowCount > rowLimit && rowLimit > 0)
                 return;
@@ -809,7 +807,7 @@ namespace HubSpotConnector
         {
             string dimension = "";
             int dimensionIndex = -1;
-            ColumnCollection tableColumns = ColumnMapper.GetColumnCollection(base.Context, A);
+            ColumnCollection tableColumns = ColumnMapper.GetColumnCollection(base.Context, TableName);
             bool hasWildcard = false;
             int dimensionCount = 0;
             foreach (SqlColumn column in parser.GetSelect().GetColumns())
@@ -850,9 +848,9 @@ namespace HubSpotConnector
                 base.Parameters.SetValue("repeatelement", "/json/*");
                 base.Parameters.SetValue("pushrepeatelementname", isSummary ? "breakdown" : "breakdowndate");
             }
-            if (TextHelper.EqualsIgnoreCase(A, "AnalyticsContents") || TextHelper.EqualsIgnoreCase(A, "AnalyticsBreakdowns"))
+            if (TextHelper.EqualsIgnoreCase(TableName, "AnalyticsContents") || TextHelper.EqualsIgnoreCase(TableName, "AnalyticsBreakdowns"))
             {
-                if (TextHelper.EqualsIgnoreCase(A, "AnalyticsBreakdowns"))
+                if (TextHelper.EqualsIgnoreCase(TableName, "AnalyticsBreakdowns"))
                 {
                     dimensionIndex = 1;
                     if (dimensionCount != 0 && !hasWildcard)
@@ -871,25 +869,25 @@ namespace HubSpotConnector
                     }
                 }
             }
-            else if (TextHelper.EqualsIgnoreCase(A, "AnalyticsSessions"))
+            else if (TextHelper.EqualsIgnoreCase(TableName, "AnalyticsSessions"))
             {
                 dimensionIndex = 2;
                 dimension = "sessions";
                 dimensionColumn = "Sessions";
             }
-            else if (TextHelper.EqualsIgnoreCase(A, "AnalyticsEventCompletions"))
+            else if (TextHelper.EqualsIgnoreCase(TableName, "AnalyticsEventCompletions"))
             {
                 dimensionIndex = 3;
                 dimension = "event-completions";
                 dimensionColumn = "EventCompletions";
             }
-            else if (TextHelper.EqualsIgnoreCase(A, "AnalyticsForms"))
+            else if (TextHelper.EqualsIgnoreCase(TableName, "AnalyticsForms"))
             {
                 dimensionIndex = 4;
                 dimension = "forms";
                 dimensionColumn = "Forms";
             }
-            else if (TextHelper.EqualsIgnoreCase(A, "AnalyticsSocialAssists"))
+            else if (TextHelper.EqualsIgnoreCase(TableName, "AnalyticsSocialAssists"))
             {
                 dimensionIndex = 5;
                 dimension = "social-assists";
