@@ -205,7 +205,7 @@ namespace HubSpotConnector
 				context.ExecuteRequest((ConnectorBase2)new HubSpotPagedExecutor(), request, (IPageConsumer)this);
 			} else {
 				bool leftover = true;
-				while (leftover && this.idList.RK() != 0) {
+				while (leftover && this.idList.Size() != 0) {
 					this.mode = "getbyid";
 					try {
 						fetcher.Xg();
@@ -215,7 +215,7 @@ namespace HubSpotConnector
 						bool flag2 = nextToken.Equals("");
 						if (flag2) {
 							RemoveProcessedIds();
-							bool flag3 = this.timestamps.RK() > 0;
+							bool flag3 = this.timestamps.Size() > 0;
 							if (flag3) {
 								this.timestamps.RemoveAt(0);
 							}
@@ -279,22 +279,22 @@ namespace HubSpotConnector
 		        || kind == EndpointCatalog.EndpointKind.SubscriptionById
 		        || kind == EndpointCatalog.EndpointKind.SubscriptionTimelineById;
 		    if (flag7) {
-		        result = EndpointCatalog.GetReadUrl(kind) + "/" + ids.hB(0) + "?";
+		        result = EndpointCatalog.GetReadUrl(kind) + "/" + ids.Get(0) + "?";
 		    } else if (kind == EndpointCatalog.EndpointKind.Delta) {
 				this.urlBuilder.SetLength(0);
-				for (int i = 0; i < ids.RK() && i<batchSize; i++) {
+				for (int i = 0; i < ids.Size() && i<batchSize; i++) {
 					bool num = this.urlBuilder.GetLength() == 0;
 					if (num) {
 					    this.urlBuilder.Append(EndpointCatalog.GetReadUrl(kind)).Append("?");
 					} else {
 					    this.urlBuilder.Append("&");
 					}
-					this.urlBuilder.Append("vid=" + ids.hB(i));
+					this.urlBuilder.Append("vid=" + ids.Get(i));
 					// This check compares tableKind, while the enclosing branch depends on the
 					// engine kind passed in.
 					bool bln = this.tableKind == EndpointCatalog.EndpointKind.ListMemberships;
 					if (bln) {
-						request.SetValue("idlist#", ids.hB(i));
+						request.SetValue("idlist#", ids.Get(i));
 					}
 				}
 				result = this.urlBuilder.ToString();
@@ -308,8 +308,8 @@ namespace HubSpotConnector
 		/// </summary>
 		private string JoinFrom(int start, SchemaList<string> ids) {
 			UrlBuilder builder = new UrlBuilder();
-			while (start < ids.RK()) {
-				builder.Append((builder.GetLength() > 0 ? "," : "") + ids.hB(start));
+			while (start < ids.Size()) {
+				builder.Append((builder.GetLength() > 0 ? "," : "") + ids.Get(start));
 			    start++;
 			}
 			return builder.ToString();
@@ -317,9 +317,9 @@ namespace HubSpotConnector
 		
 		public void HandleResponse(IResponse response) {
 			context.GetRow().SetMarked(true);
-			bool hasTimestamp = this.timestamps.RK() > 0;
+			bool hasTimestamp = this.timestamps.Size() > 0;
 			if (hasTimestamp) {
-				response.SetValue("LastUpdatedTime", this.timestamps.hB(0));
+				response.SetValue("LastUpdatedTime", this.timestamps.Get(0));
 			}
 			FormParameters envHashTable = (FormParameters)response.GetNames();
 			IKeyEnumerator keys = envHashTable.GetKeyEnumerator();
@@ -379,14 +379,14 @@ namespace HubSpotConnector
 					}
 				} else {
 					bool flag6 = (this.rowCount != pageRowLimit || this.engineKind == EndpointCatalog.EndpointKind.Delta) 
-					&& (this.rowCount != this.batchSize || this.engineKind != EndpointCatalog.EndpointKind.Delta || this.idList.RK()<=0);
+					&& (this.rowCount != this.batchSize || this.engineKind != EndpointCatalog.EndpointKind.Delta || this.idList.Size()<=0);
 					if (!flag6) {
 						RemoveProcessedIds();
-						bool max = (this.timestamps.RK() > 0);
+						bool max = (this.timestamps.Size() > 0);
 						if (max) {
 							this.timestamps.RemoveAt(0);
 						}
-						this.nextToken = "IdList=" + JoinFrom(0, idList) + (this.timestamps.RK()>0 ? ";TimestampList=" + JoinFrom(0, this.timestamps) : "");
+						this.nextToken = "IdList=" + JoinFrom(0, idList) + (this.timestamps.Size()>0 ? ";TimestampList=" + JoinFrom(0, this.timestamps) : "");
 					}
 				}
 			}
@@ -429,7 +429,7 @@ namespace HubSpotConnector
          if (!flag)
          {
             int num = 0;
-            while (this.idList.RK() > 0 && num < this.batchSize)
+            while (this.idList.Size() > 0 && num < this.batchSize)
             {
                this.idList.RemoveAt(0);
                num++;

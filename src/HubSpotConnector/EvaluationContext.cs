@@ -54,7 +54,7 @@ namespace HubSpotConnector
             selected = new SchemaList<ColumnInfo>();
             foreach (SqlColumn column in statement.GetColumns())
             {
-                if (column is SqlWildcardColumn) { selected = new SchemaList<ColumnInfo>(); selected.f(columns.ToArray()); break; }
+                if (column is SqlWildcardColumn) { selected = new SchemaList<ColumnInfo>(); selected.AddAll(columns.ToArray()); break; }
                 ColumnInfo info = columns.Find(column.GetColumnName());
                 if (info != null && !selected.Contains(info)) selected.Add(info);
             }
@@ -97,7 +97,7 @@ namespace HubSpotConnector
             }
             criteria.L(name, rhs.Values.FirstOrDefault());
             criteriaMap.Set(name, rhs.Values.FirstOrDefault());
-            if (lhs.Column.GetIsKey()) ids.f(rhs.Values);
+            if (lhs.Column.GetIsKey()) ids.AddAll(rhs.Values);
             if (op == ComparisonType.IN && !lhs.Column.GetIsKey()) allPushed = false;
         }
 

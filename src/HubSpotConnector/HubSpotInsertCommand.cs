@@ -86,7 +86,7 @@ namespace HubSpotConnector
 		public override void CollectRow(IResponse row)
 		{
 			// For association tables only the first response row is kept.
-			bool skip = this.isAssociationTable && this.Rows.RK() != 0;
+			bool skip = this.isAssociationTable && this.Rows.Size() != 0;
 			if (!skip)
 			{
 				this.Rows.Add(row);

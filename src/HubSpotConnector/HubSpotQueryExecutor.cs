@@ -243,9 +243,9 @@ namespace HubSpotConnector
 			bool skip = this.canPushdown;
 			if (!skip)
 			{
-				for (index = 0; index < this.tables.RK(); index++)
+				for (index = 0; index < this.tables.Size(); index++)
 				{
-					EvdeFen.Sql.SqlTable table = this.tables.hB(index);
+					EvdeFen.Sql.SqlTable table = this.tables.Get(index);
 
 					if (table.HasJoin())
 					{
@@ -259,9 +259,9 @@ namespace HubSpotConnector
 					}
 				}
 
-				for (index = 0; index < this.orderColumns.RK(); index++)
+				for (index = 0; index < this.orderColumns.Size(); index++)
 				{
-					((RestStatement)this.B).RegisterColumn(this.orderColumns.hB(index));
+					((RestStatement)this.B).RegisterColumn(this.orderColumns.Get(index));
 				}
 
 				if (this.B != null)
@@ -285,9 +285,9 @@ namespace HubSpotConnector
 		/// </summary>
 		private void SetPartialRowCounts()
 		{
-			for (int index = 0; index < this.tables.RK(); index++)
+			for (int index = 0; index < this.tables.Size(); index++)
 			{
-				EvdeFen.Sql.SqlTable table = this.tables.hB(index);
+				EvdeFen.Sql.SqlTable table = this.tables.Get(index);
 
 				bool skip = !this.IsObjectsApiTable(table.GetName()) || this.canPushdown;
 				if (!skip)
@@ -335,9 +335,9 @@ namespace HubSpotConnector
 				int count = 0;
 				try
 				{
-					for (int index = 0; index < columns.RK(); index++)
+					for (int index = 0; index < columns.Size(); index++)
 					{
-						string columnName = columns.hB(index);
+						string columnName = columns.Get(index);
 						EvdeFen.Sql.ColumnInfo column = HubSpotApiHelpers.FindColumn(base.j, tableName, columnName);
 						// Key columns add nothing; others add a comma plus the internal name, or
 						// the column name when none is set.

@@ -126,7 +126,7 @@ namespace HubSpotConnector
 
 		public override void WriteColumnMetadata()
 		{
-			ColumnEnumerator<ColumnDefinition> columns = this.l.L();
+			ColumnEnumerator<ColumnDefinition> columns = this.l.Elements();
 			try
 			{
 				while (columns.MoveNext())

@@ -57,7 +57,7 @@ namespace HubSpotConnector
                             base.Parameters.SetValue("repeatelement", repeatElement);
                         }
                         columns = ColumnMapper.GetColumns(settings, TableName);
-                        using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.L())
+                        using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.Elements())
                         {
                             while (enumerator.MoveNext())
                             {
@@ -124,7 +124,7 @@ namespace HubSpotConnector
                                 }
                                 UrlBuilder selectParams = new UrlBuilder();
                                 SchemaList<ColumnInfo> namedColumns = new SchemaList<ColumnInfo>();
-                                using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.L())
+                                using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.Elements())
                                 {
                                     while (enumerator.MoveNext())
                                     {
@@ -136,9 +136,9 @@ namespace HubSpotConnector
                                         }
                                     }
                                 }
-                                if (selectParams.GetLength() < maxUrlLength && selectedColumns.RK() <= maxSelectColumns)
+                                if (selectParams.GetLength() < maxUrlLength && selectedColumns.Size() <= maxSelectColumns)
                                 {
-                                    using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.L())
+                                    using (ColumnEnumerator<ColumnInfo> enumerator = selectedColumns.Elements())
                                     {
                                         while (enumerator.MoveNext())
                                         {
@@ -420,7 +420,7 @@ namespace HubSpotConnector
                 string columnName = column.GetColumnName();
                 if (!StringUtil.IsNullOrEmpty(xpath) && xpath.StartsWith("/properties/"))
                 {
-                    if (excludedColumns.Contains(columnName) || (includedColumns.RK() > 0 && !includedColumns.Contains(columnName)))
+                    if (excludedColumns.Contains(columnName) || (includedColumns.Size() > 0 && !includedColumns.Contains(columnName)))
                         continue;
                     if (!StringUtil.IsNullOrEmpty(selectName))
                     {
@@ -432,7 +432,7 @@ namespace HubSpotConnector
                 }
             }
             SchemaList<string> ids = Plan.GetIds();
-            using (ColumnEnumerator<string> enumerator = ids.L())
+            using (ColumnEnumerator<string> enumerator = ids.Elements())
             {
                 while (enumerator.MoveNext())
                 {
@@ -784,9 +784,9 @@ namespace HubSpotConnector
             string parameter = "";
             UrlBuilder chunk = new UrlBuilder(urlPrefix);
             int chunkColumns = 0;
-            for (int index = 0; index < namedColumns.RK(); index++)
+            for (int index = 0; index < namedColumns.Size(); index++)
             {
-                ColumnInfo column = namedColumns.hB(index);
+                ColumnInfo column = namedColumns.Get(index);
                 parameter = "&" + propertyParam + "=" + column.GetExtraInfo("other:selectname");
                 if (chunkColumns > maxColumns || (chunk + parameter).Length > maxLength)
                 {

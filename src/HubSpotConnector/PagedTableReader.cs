@@ -69,7 +69,7 @@ namespace HubSpotConnector
         private int RowsNeeded()
         {
             SqlQueryStatement select = Query == null ? null : Query.GetSelect();
-            if (select == null || select.GetLimit() <= 0 || base.Builder == null || base.Builder.PendingOperations.RK() > 0) return 0;
+            if (select == null || select.GetLimit() <= 0 || base.Builder == null || base.Builder.PendingOperations.Size() > 0) return 0;
             return select.GetLimit() + System.Math.Max(select.GetOffset(), 0);
         }
 

@@ -185,7 +185,7 @@ namespace HubSpotConnector
                 {
                     urlBuilder = new UrlBuilder();
                     selectColumns = this.context.GetSelectedColumns();
-                    using (ColumnEnumerator<ColumnInfo> enumerator = selectColumns.L())
+                    using (ColumnEnumerator<ColumnInfo> enumerator = selectColumns.Elements())
                     {
                         while (enumerator.MoveNext())
                         {
@@ -198,7 +198,7 @@ namespace HubSpotConnector
                     }
                     // Past 7500 characters of property parameters or 250 selected columns, a
                     // filtered or sorted query is treated like an id-only one.
-                    if (urlBuilder.GetLength() > 7500 || selectColumns.RK() > 250)
+                    if (urlBuilder.GetLength() > 7500 || selectColumns.Size() > 250)
                     {
                         if (this.statement.GetCriteria() != null || !(this.statement.GetOrderBy().Size() <= 0))
                         {

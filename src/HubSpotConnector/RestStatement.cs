@@ -172,9 +172,9 @@ namespace HubSpotConnector
             {
                 ResolveIdTypeFilters();
             }
-            requiresPostFilter = (!StringUtil.IsNullOrEmpty(keyValue) && filterGroups.RK() == 1 && filterGroups.hB(0).RK() == 1);
+            requiresPostFilter = (!StringUtil.IsNullOrEmpty(keyValue) && filterGroups.Size() == 1 && filterGroups.Get(0).Size() == 1);
             canPushdown = ((canPushdown && result != false) && !requiresPostFilter);
-            bool value = (PendingOperations.RK() == 0);
+            bool value = (PendingOperations.Size() == 0);
             return value;
         }
 
@@ -191,13 +191,13 @@ namespace HubSpotConnector
                 var isOr = logicOp == EvdeFen.Sql.SqlLogicalOperator.Or;
                 if (isOr)
                 {
-                    bool flag3 = PushCriteria(sqlCondition.GetLeft(), filterGroups.RK(), canAddToUrl, mainGroup, false);
-                    bool flag4 = PushCriteria(sqlCondition.GetRight(), filterGroups.RK(), canAddToUrl, mainGroup, false);
+                    bool flag3 = PushCriteria(sqlCondition.GetLeft(), filterGroups.Size(), canAddToUrl, mainGroup, false);
+                    bool flag4 = PushCriteria(sqlCondition.GetRight(), filterGroups.Size(), canAddToUrl, mainGroup, false);
                     flag2 = (flag4 && flag3);
                     if (ignoreMergingORConstraints)
                     {
                         EvdeFen.Sql.SqlExpression left = sqlCondition.GetLeft();
-                        int leftGroup = filterGroups.RK();
+                        int leftGroup = filterGroups.Size();
                         bool flag5 = false;
                         bool flag6 = false;
                         if (flag2)
@@ -206,7 +206,7 @@ namespace HubSpotConnector
                         }
                         PushCriteria(left, leftGroup, flag5, false, true);
                         EvdeFen.Sql.SqlExpression right = sqlCondition.GetRight();
-                        int rightGroup = filterGroups.RK();
+                        int rightGroup = filterGroups.Size();
                         if (flag2)
                         {
                             flag6 = canAddToUrl;
@@ -307,7 +307,7 @@ namespace HubSpotConnector
             EvdeFen.Sql.SqlCriteria idList = null;
             EvdeFen.Sql.SqlCriteria typeList = null;
             bool flag;
-            ColumnEnumerator<EvdeFen.Sql.SqlCriteria> enumerator = deferredCriteria.L();
+            ColumnEnumerator<EvdeFen.Sql.SqlCriteria> enumerator = deferredCriteria.Elements();
             try
             {
                 while (enumerator.MoveNext())
@@ -436,7 +436,7 @@ namespace HubSpotConnector
                     }
                 }
             }
-            enumerator = deferredCriteria.L();
+            enumerator = deferredCriteria.Elements();
             try
             {
                 while (enumerator.MoveNext())
@@ -459,15 +459,15 @@ namespace HubSpotConnector
         {
             SchemaList<EvdeFen.Sql.SqlCriteria> group;
             bool flag;
-            bool flag1 = groupIndex < filterGroups.RK();
+            bool flag1 = groupIndex < filterGroups.Size();
             if (!flag1)
             {
                 flag = groupIndex <= 2;
             }
             else
             {
-                group = filterGroups.hB(groupIndex);
-                flag = group.RK() < 3;
+                group = filterGroups.Get(groupIndex);
+                flag = group.Size() < 3;
             }
             return flag;
         }
@@ -475,7 +475,7 @@ namespace HubSpotConnector
         private void AddToFilterGroup(EvdeFen.Sql.SqlCriteria criteria, int replaceGroupIndex)
         {
             SchemaList<EvdeFen.Sql.SqlCriteria> group;
-            bool flag = replaceGroupIndex < filterGroups.RK();
+            bool flag = replaceGroupIndex < filterGroups.Size();
             if (!flag)
             {
                 group = new SchemaList<EvdeFen.Sql.SqlCriteria>();
@@ -484,7 +484,7 @@ namespace HubSpotConnector
             }
             else
             {
-                group = filterGroups.hB(replaceGroupIndex);
+                group = filterGroups.Get(replaceGroupIndex);
                 group.Add(criteria);
             }
         }
@@ -659,12 +659,12 @@ namespace HubSpotConnector
 
         private void WriteFilterGroups(PayloadBuilder builder, SchemaList<SchemaList<EvdeFen.Sql.SqlCriteria>> where)
         {
-            for (int i = 0; i < where.RK() && where.hB(i) != null; i++)
+            for (int i = 0; i < where.Size() && where.Get(i) != null; i++)
             {
-                SchemaList<EvdeFen.Sql.SqlCriteria> group = where.hB(i);
-                for (int j = 0; j < group.RK() && group.hB(j) != null; j++)
+                SchemaList<EvdeFen.Sql.SqlCriteria> group = where.Get(i);
+                for (int j = 0; j < group.Size() && group.Get(j) != null; j++)
                 {
-                    WriteFilter(builder, group.hB(j), i, j);
+                    WriteFilter(builder, group.Get(j), i, j);
                 }
             }
         }

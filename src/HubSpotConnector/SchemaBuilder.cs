@@ -37,7 +37,7 @@ namespace HubSpotConnector
 			v.Set("meetings", new ObjectTableInfo("meetings", "meetings", "Meeting", "0-47", null, "static", "EngagementsMeetings"));
 			v.Set("calls", new ObjectTableInfo("calls", "calls", "Call", "0-48", null, "static", "EngagementsCalls"));
 			v.Set("notes", new ObjectTableInfo("notes", "notes", "Note", "0-46", null, "static", "EngagementsNotes"));
-			standardNames.f(StringUtil.ToSchemaList(HubSpotApiHelpers.StandardObjectNames));
+			standardNames.AddAll(StringUtil.ToSchemaList(HubSpotApiHelpers.StandardObjectNames));
 			return v;
 		}
 		/// <summary>
@@ -98,11 +98,11 @@ namespace HubSpotConnector
 
 				RegisterTable(d, StringUtil.Coalesce(table.ModuleName, table.PluralLabel), schemaName, catalogName, "/objects/" + table.ApiName, "/json/properties/", "/objects/" + table.ApiName + "/{Id}", "/objects/" + table.ApiName + "/{Id}", "/objects/" + table.ApiName + "/batch/", "/json/results, /json/results/properties", true, true, "=, !=, >, <, >=, <=", "Retrieve the available " + table.PluralLabel + " in HubSpot.", true, table.ObjectKind, "", table.SingularName, table.ApiName, "", true);
 				//Associations
-				if ((table.AssociatedNames.RK() > 0))
+				if ((table.AssociatedNames.Size() > 0))
 				{
 					if (expandAssociations)
 					{
-						ColumnEnumerator<string> generator = table.AssociatedNames.L();
+						ColumnEnumerator<string> generator = table.AssociatedNames.Elements();
 						try
 						{
 							while (generator.MoveNext())

@@ -3,19 +3,17 @@ using System.Collections.Generic;
 
 namespace HubSpotConnector {
     /// <summary>
-    /// Ordered list of schema items: RK() is the count, hB(i) the item at i.
+    /// Ordered list of schema items: Size() is the count, Get(i) the item at i.
     /// </summary>
     public class SchemaList<T> : List<T> {
-        public int RK() => Count;
-
         public int Size() => Count;
 
-        public T hB(int index) => this[index];
+        public T Get(int index) => this[index];
 
         /// <summary>An enumerator over the items.</summary>
-        public ColumnEnumerator<T> L() => new ColumnEnumerator<T>(this);
+        public ColumnEnumerator<T> Elements() => new ColumnEnumerator<T>(this);
 
         /// <summary>Adds all the given items.</summary>
-        public void f(IEnumerable<T> items) => AddRange(items);
+        public void AddAll(IEnumerable<T> items) => AddRange(items);
     }
 }
