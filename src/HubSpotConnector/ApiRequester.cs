@@ -46,7 +46,7 @@ namespace HubSpotConnector
         /// <summary>Runs the operation's handler with the input values and named objects; returns the rows it wrote.</summary>
         internal virtual List<IResponse> Run(string operation, SqlParser query, IResponse input, Hashtable objects)
         {
-            Type type = operations.i(prefix + operation);
+            Type type = operations.Get(prefix + operation);
             if (type == null) throw new ConnectorException("500", "The operation " + operation + " is not supported.");
             ConnectorBase2 handler = (ConnectorBase2)Activator.CreateInstance(type, true);
             objects = objects ?? new Hashtable();

@@ -414,7 +414,7 @@ namespace HubSpotConnector
 					key = request.GetIndexedValue("staticnames", i);
 					val = request.GetIndexedValue("staticxpaths", i);
 					val = StringUtil.Replace(val, "/json/*/", "");
-					staticPaths.L(key.ToLower(), val.ToLower());
+					staticPaths.Put(key.ToLower(), val.ToLower());
 				}
 				ColumnMapper.AddStaticPositions(columnIndexes, staticPaths);
 			}

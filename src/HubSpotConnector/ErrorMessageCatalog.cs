@@ -26,45 +26,45 @@ namespace HubSpotConnector
 
             // Each key is the text that callers pass in. Most entries map a key to the same text,
             // so a changed key simply has no match and its message is shown unchanged.
-            this.messages.L("The number of input parameter names must match the number of parameter values.", "The number of input parameter names must match the number of parameter values.");
-            this.messages.L("A value is required for {0}.", "A value is required for {0}.");
-            this.messages.L("All queries against HubSpot must be authenticated.", "All queries against HubSpot must be authenticated.");
-            this.messages.L("The HubId must be specified to retrieve an access token.", "The HubId must be specified to retrieve an access token.");
-            this.messages.L("Joins are not currently supported.", "Joins are not currently supported.");
-            this.messages.L("GROUP BY is not currently supported.", "GROUP BY is not currently supported.");
+            this.messages.Put("The number of input parameter names must match the number of parameter values.", "The number of input parameter names must match the number of parameter values.");
+            this.messages.Put("A value is required for {0}.", "A value is required for {0}.");
+            this.messages.Put("All queries against HubSpot must be authenticated.", "All queries against HubSpot must be authenticated.");
+            this.messages.Put("The HubId must be specified to retrieve an access token.", "The HubId must be specified to retrieve an access token.");
+            this.messages.Put("Joins are not currently supported.", "Joins are not currently supported.");
+            this.messages.Put("GROUP BY is not currently supported.", "GROUP BY is not currently supported.");
             // This key maps to different wording than the key itself, so callers must keep passing
             // the exact key text.
-            this.messages.L("The WHERE and ORDER BY clauses cannot both be used in the same statement when querying data from HubSpot.", "Only a WHERE clause or the ORDER BY clause, can be used when querying data from HubSpot. Both clauses cannot be used at the same time.");
-            this.messages.L("Only one ORDER BY statement can be specified when selecting data from HubSpot.", "Only one ORDER BY statement can be specified when selecting data from HubSpot.");
-            this.messages.L("When querying Contacts, only LastModifiedDate DESC and CreatedDate DESC can be used in the ORDER BY.", "When querying Contacts, only LastModifiedDate DESC and CreatedDate DESC can be used in the ORDER BY.");
-            this.messages.L("ORDER BY is not supported for the {0} table.", "ORDER BY is not supported for the {0} table.");
-            this.messages.L("When querying EmailCampaigns, data can only be filtered by Id.", "When querying EmailCampaigns, data can only be filtered by Id.");
-            this.messages.L("Invalid query. See the help for more information on the supported queries.", "Invalid query. See the help for more information on the supported queries.");
-            this.messages.L("When querying Contacts, data can be filtered by VID, Email, UserToken, ListId, or AssociatedCompanyId.", "When querying Contacts, data can be filtered by VID, Email, UserToken, ListId, or AssociatedCompanyId.");
-            this.messages.L("When querying CompanyProperties, data can only be filtered by Name.", "When querying CompanyProperties, data can only be filtered by Name.");
-            this.messages.L("When querying ContactProperties, data can only be filtered by GroupName or Name.", "When querying ContactProperties, data can only be filtered by GroupName or Name.");
-            this.messages.L("When querying CompanyPropertyGroups, data can only be filtered by Name.", "When querying CompanyPropertyGroups, data can only be filtered by Name.");
-            this.messages.L("When querying ContactPropertyGroups, data can only be filtered by Name.", "When querying ContactPropertyGroups, data can only be filtered by Name.");
-            this.messages.L("When querying ContactsInList, data can only be filtered by ListId.", "When querying ContactsInList, data can only be filtered by ListId.");
-            this.messages.L("When querying ContactLists, data can be filtered by ListId or IsDynamic.", "When querying ContactLists, data can be filtered by ListId or IsDynamic.");
-            this.messages.L("When querying EmailSubscriptions, data can only be filtered by Email.", "When querying EmailSubscriptions, data can only be filtered by Email.");
-            this.messages.L("When querying Forms, data can be filtered by Id.", "When querying Forms, data can be filtered by Id.");
-            this.messages.L("When querying Forms, data can only be filtered by City, Country, or Region.", "When querying Forms, data can only be filtered by City, Country, or Region.");
-            this.messages.L("When querying Companies, data can only be filtered by Id.", "When querying Companies, data can only be filtered by Id.");
-            this.messages.L("When querying ProspectActivity, data can only be filtered by Slug.", "When querying ProspectActivity, data can only be filtered by Slug.");
-            this.messages.L("When querying SocialMediaChannels, data can only be filtered by ChannelGuid.", "When querying SocialMediaChannels, data can only be filtered by ChannelGuid.");
-            this.messages.L("When querying SocialMediaMessages, data can only be filtered by MessageGuid, Status, CreatedAt, or ChannelGuid.", "When querying SocialMediaMessages, data can only be filtered by MessageGuid, Status, CreatedAt, or ChannelGuid.");
-            this.messages.L("When querying Workflows, data can only be filtered by Id.", "When querying Workflows, data can only be filtered by Id.");
-            this.messages.L("No filters can be used with {0} in the HubSpot API.", "No filters can be used with {0} in the HubSpot API.");
-            this.messages.L("The property Name must begin with a lowercase character and can only contain lowercase characters and digits in the name.", "The property Name must begin with a lowercase character and can only contain lowercase characters and digits in the name.");
+            this.messages.Put("The WHERE and ORDER BY clauses cannot both be used in the same statement when querying data from HubSpot.", "Only a WHERE clause or the ORDER BY clause, can be used when querying data from HubSpot. Both clauses cannot be used at the same time.");
+            this.messages.Put("Only one ORDER BY statement can be specified when selecting data from HubSpot.", "Only one ORDER BY statement can be specified when selecting data from HubSpot.");
+            this.messages.Put("When querying Contacts, only LastModifiedDate DESC and CreatedDate DESC can be used in the ORDER BY.", "When querying Contacts, only LastModifiedDate DESC and CreatedDate DESC can be used in the ORDER BY.");
+            this.messages.Put("ORDER BY is not supported for the {0} table.", "ORDER BY is not supported for the {0} table.");
+            this.messages.Put("When querying EmailCampaigns, data can only be filtered by Id.", "When querying EmailCampaigns, data can only be filtered by Id.");
+            this.messages.Put("Invalid query. See the help for more information on the supported queries.", "Invalid query. See the help for more information on the supported queries.");
+            this.messages.Put("When querying Contacts, data can be filtered by VID, Email, UserToken, ListId, or AssociatedCompanyId.", "When querying Contacts, data can be filtered by VID, Email, UserToken, ListId, or AssociatedCompanyId.");
+            this.messages.Put("When querying CompanyProperties, data can only be filtered by Name.", "When querying CompanyProperties, data can only be filtered by Name.");
+            this.messages.Put("When querying ContactProperties, data can only be filtered by GroupName or Name.", "When querying ContactProperties, data can only be filtered by GroupName or Name.");
+            this.messages.Put("When querying CompanyPropertyGroups, data can only be filtered by Name.", "When querying CompanyPropertyGroups, data can only be filtered by Name.");
+            this.messages.Put("When querying ContactPropertyGroups, data can only be filtered by Name.", "When querying ContactPropertyGroups, data can only be filtered by Name.");
+            this.messages.Put("When querying ContactsInList, data can only be filtered by ListId.", "When querying ContactsInList, data can only be filtered by ListId.");
+            this.messages.Put("When querying ContactLists, data can be filtered by ListId or IsDynamic.", "When querying ContactLists, data can be filtered by ListId or IsDynamic.");
+            this.messages.Put("When querying EmailSubscriptions, data can only be filtered by Email.", "When querying EmailSubscriptions, data can only be filtered by Email.");
+            this.messages.Put("When querying Forms, data can be filtered by Id.", "When querying Forms, data can be filtered by Id.");
+            this.messages.Put("When querying Forms, data can only be filtered by City, Country, or Region.", "When querying Forms, data can only be filtered by City, Country, or Region.");
+            this.messages.Put("When querying Companies, data can only be filtered by Id.", "When querying Companies, data can only be filtered by Id.");
+            this.messages.Put("When querying ProspectActivity, data can only be filtered by Slug.", "When querying ProspectActivity, data can only be filtered by Slug.");
+            this.messages.Put("When querying SocialMediaChannels, data can only be filtered by ChannelGuid.", "When querying SocialMediaChannels, data can only be filtered by ChannelGuid.");
+            this.messages.Put("When querying SocialMediaMessages, data can only be filtered by MessageGuid, Status, CreatedAt, or ChannelGuid.", "When querying SocialMediaMessages, data can only be filtered by MessageGuid, Status, CreatedAt, or ChannelGuid.");
+            this.messages.Put("When querying Workflows, data can only be filtered by Id.", "When querying Workflows, data can only be filtered by Id.");
+            this.messages.Put("No filters can be used with {0} in the HubSpot API.", "No filters can be used with {0} in the HubSpot API.");
+            this.messages.Put("The property Name must begin with a lowercase character and can only contain lowercase characters and digits in the name.", "The property Name must begin with a lowercase character and can only contain lowercase characters and digits in the name.");
             // The stored text adds an opening sentence to the key, and the {0} placeholder is kept
             // for the format values.
-            this.messages.L("A table name was not specified for the stored procedure {0}.", "There is a problem with the stored procedure. A table name was not specified for the stored procedure {0}.");
-            this.messages.L("The stored procedure {0} could not be executed with the defined table name.", "The stored procedure {0} could not be executed with the defined table name.");
+            this.messages.Put("A table name was not specified for the stored procedure {0}.", "There is a problem with the stored procedure. A table name was not specified for the stored procedure {0}.");
+            this.messages.Put("The stored procedure {0} could not be executed with the defined table name.", "The stored procedure {0} could not be executed with the defined table name.");
             
-            this.messages.L("The service specified in the Test Connection Service property is not supported. You can select Contacts, Events, Prospects, or Settings.", "The service specified in the Test Connection Service property is not supported. Select Contacts, Events, Prospects, or Settings.");
-            this.messages.L("A Name must be specified in order to insert a new Setting.", "A Name must be specified in order to insert a new Setting.");
-            this.messages.L("Contacts cannot be updated from the ContactsInList table. Use the Contacts table to update Contacts.", "Contacts cannot be updated from the ContactsInList table. Use the Contacts table to update Contacts.");
+            this.messages.Put("The service specified in the Test Connection Service property is not supported. You can select Contacts, Events, Prospects, or Settings.", "The service specified in the Test Connection Service property is not supported. Select Contacts, Events, Prospects, or Settings.");
+            this.messages.Put("A Name must be specified in order to insert a new Setting.", "A Name must be specified in order to insert a new Setting.");
+            this.messages.Put("Contacts cannot be updated from the ContactsInList table. Use the Contacts table to update Contacts.", "Contacts cannot be updated from the ContactsInList table. Use the Contacts table to update Contacts.");
         }
 
         #endregion
@@ -80,7 +80,7 @@ namespace HubSpotConnector
             string @errMessage = @message;
             if ((providerName.Equals(CatalogErrorFactory.ProviderName)))
             {
-                string @newMessage = this.messages.i(message);
+                string @newMessage = this.messages.Get(message);
                 if ((!StringUtil.IsNullOrEmpty(newMessage)))
                 {
                     @errMessage = newMessage;

@@ -95,7 +95,7 @@ namespace HubSpotConnector
                 allPushed = false;
                 return;
             }
-            criteria.L(name, rhs.Values.FirstOrDefault());
+            criteria.Put(name, rhs.Values.FirstOrDefault());
             criteriaMap.Set(name, rhs.Values.FirstOrDefault());
             if (lhs.Column.GetIsKey()) ids.AddAll(rhs.Values);
             if (op == ComparisonType.IN && !lhs.Column.GetIsKey()) allPushed = false;
@@ -119,7 +119,7 @@ namespace HubSpotConnector
 
         public string GetResumeToken() => next;
 
-        public string GetOffset() => StringUtil.Coalesce(criteria.i("offset"), "");
+        public string GetOffset() => StringUtil.Coalesce(criteria.Get("offset"), "");
 
         public bool ReadsListMemberships() => showListMemberships && selected.Any(c => StringUtil.StartsWith(c.GetExtraInfo("other:relativexpath"), "/list-memberships", true));
 

@@ -10,11 +10,11 @@ namespace HubSpotConnector
         /// </summary>
         public override void Populate()
         {
-            this.s.L("emailsubscriptions", new String[] { "Email" });
-            this.s.L("contactsinlist", new String[] { "ListId" });
-            this.s.L("formfields", new String[] { "FormGuid" });
-            this.s.L("formsubmissions", new String[] { "FormGuid" });
-            this.s.L("crmassociations", new String[] { "FromObjectId" });
+            this.s.Put("emailsubscriptions", new String[] { "Email" });
+            this.s.Put("contactsinlist", new String[] { "ListId" });
+            this.s.Put("formfields", new String[] { "FormGuid" });
+            this.s.Put("formsubmissions", new String[] { "FormGuid" });
+            this.s.Put("crmassociations", new String[] { "FromObjectId" });
         }
     }
 }

@@ -72,7 +72,7 @@ namespace HubSpotConnector
 					endpoint = StringUtil.Replace(endpoint, "{fromObjectType}", table.GetExtraInfo("other:objectType"));
 					// Throws if the "type" parameter is missing, since S() is called on the lookup
 					// result.
-					endpoint = StringUtil.Replace(endpoint, "{toObjectType}", parameters.i("type").S().ToLower());
+					endpoint = StringUtil.Replace(endpoint, "{toObjectType}", parameters.Get("type").S().ToLower());
 				}
 
 				url = HubSpotApiHelpers.GetBaseUrl(useCustomBaseUrl) + endpoint;
@@ -181,13 +181,13 @@ namespace HubSpotConnector
 					{
 						// Both object types must be present and non-empty before the types URL is
 						// built.
-						bool hasObjectTypes = parameters.i("fromobjecttype") != null && parameters.i("toobjecttype") != null && !StringUtil.IsNullOrEmpty(parameters.i("fromobjecttype").S()) && !StringUtil.IsNullOrEmpty(parameters.i("toobjecttype").S());
+						bool hasObjectTypes = parameters.Get("fromobjecttype") != null && parameters.Get("toobjecttype") != null && !StringUtil.IsNullOrEmpty(parameters.Get("fromobjecttype").S()) && !StringUtil.IsNullOrEmpty(parameters.Get("toobjecttype").S());
 						if (!hasObjectTypes)
 						{
 							throw ErrorFactory.Create("", "FromObjectType and ToObjectType must be specified to retrieve association types.");
 						}
 
-						url = baseUrl + "/associations/" + parameters.i("fromobjecttype").S() + "/" + parameters.i("toobjecttype").S() + "/types";
+						url = baseUrl + "/associations/" + parameters.Get("fromobjecttype").S() + "/" + parameters.Get("toobjecttype").S() + "/types";
 					}
 					else
 					{

@@ -108,23 +108,23 @@ namespace HubSpotConnector {
             }
             // Each API version has its own name prefix, so both versions' handlers are listed side
             // by side.
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.SELECT", typeof(ListRequestBuilder));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.INSERT", typeof(ObjectImportRequestBuilder));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.UPDATE", typeof(RecordUpdater));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.DELETE", typeof(LegacyDeleteOperation));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.EXECUTEOPERATION", typeof(LegacyOperationDispatcher));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.TESTCONNECTION", typeof(TestConnection));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.LISTCOLUMNS", typeof(LegacyColumnLister));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTADOOPS.LISTTABLES", typeof(LegacyTableLister));
-            HubSpotDataAccessFactory.OperationTypes.L("COREOPS.CREATESCHEMA", typeof(CreateSchemaOperation));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTV3ADOOPS.EXECUTEOPERATION", typeof(OperationDispatcher));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTV3ADOOPS.SELECT", typeof(PagedObjectQuery));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTV3ADOOPS.INSERT", typeof(HubSpotInsertCommand));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTV3ADOOPS.UPDATE", typeof(BatchWriteRequest));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTV3ADOOPS.DELETE", typeof(BatchRecordOperation));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTV3ADOOPS.TESTCONNECTION", typeof(ConnectionTestRequest));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTV3ADOOPS.LISTCOLUMNS", typeof(HubSpotSchemaReader));
-            HubSpotDataAccessFactory.OperationTypes.L("MELMETRO.HUBSPOTV3ADOOPS.LISTTABLES", typeof(SchemaBuilder));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTADOOPS.SELECT", typeof(ListRequestBuilder));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTADOOPS.INSERT", typeof(ObjectImportRequestBuilder));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTADOOPS.UPDATE", typeof(RecordUpdater));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTADOOPS.DELETE", typeof(LegacyDeleteOperation));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTADOOPS.EXECUTEOPERATION", typeof(LegacyOperationDispatcher));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTADOOPS.TESTCONNECTION", typeof(TestConnection));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTADOOPS.LISTCOLUMNS", typeof(LegacyColumnLister));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTADOOPS.LISTTABLES", typeof(LegacyTableLister));
+            HubSpotDataAccessFactory.OperationTypes.Put("COREOPS.CREATESCHEMA", typeof(CreateSchemaOperation));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTV3ADOOPS.EXECUTEOPERATION", typeof(OperationDispatcher));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTV3ADOOPS.SELECT", typeof(PagedObjectQuery));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTV3ADOOPS.INSERT", typeof(HubSpotInsertCommand));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTV3ADOOPS.UPDATE", typeof(BatchWriteRequest));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTV3ADOOPS.DELETE", typeof(BatchRecordOperation));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTV3ADOOPS.TESTCONNECTION", typeof(ConnectionTestRequest));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTV3ADOOPS.LISTCOLUMNS", typeof(HubSpotSchemaReader));
+            HubSpotDataAccessFactory.OperationTypes.Put("MELMETRO.HUBSPOTV3ADOOPS.LISTTABLES", typeof(SchemaBuilder));
         }
         public static IDataAccess CreateDataAccess(IDataConnection @conn, DataAccessOptions @opts) {
             {

@@ -199,11 +199,11 @@ namespace HubSpotConnector
         /// <param name="inputVariable">The name of the offset value.</param>
         private static void PushNextPageOffset(HubSpotPagedExecutor.PropertyRowBuilder @ph, IConnectionSettings @command, String inputVariable)
         {
-            if ((!((ph.J() != 0) || ((!ph.l().ContainsKey(inputVariable)) || (StringUtil.IsNullOrEmpty(ph.l().i(inputVariable).e(0)) || (StringUtil.EqualsIgnoreCase(ph.l().i(inputVariable).e(0), "0") || ((!ph.l().Contains("has-more")) || (!StringUtil.ParseBool(ph.l().i("has-more").e(0), false)))))))))
+            if ((!((ph.J() != 0) || ((!ph.l().ContainsKey(inputVariable)) || (StringUtil.IsNullOrEmpty(ph.l().Get(inputVariable).e(0)) || (StringUtil.EqualsIgnoreCase(ph.l().Get(inputVariable).e(0), "0") || ((!ph.l().Contains("has-more")) || (!StringUtil.ParseBool(ph.l().Get("has-more").e(0), false)))))))))
             {
                 // Storing the offset as childpagingrow and calling WriteRow makes the next page be
                 // requested with this value.
-                @command.SetColumnValue("childpagingrow", ph.l().i(inputVariable).e(0));
+                @command.SetColumnValue("childpagingrow", ph.l().Get(inputVariable).e(0));
                 @command.WriteRow();
             }
         }

@@ -268,10 +268,10 @@ namespace HubSpotConnector
 				{
 					LookupTable<object, ResultStatus> bindings = ((RestStatement)this.B).GetBindings();
 					IKeyEnumerator keys;
-					for (keys = bindings.n(); keys.HasMoreElements(); )
+					for (keys = bindings.GetKeyEnumerator(); keys.HasMoreElements(); )
 					{
 						object key = keys.NextElement();
-						this.k(key, bindings.i(key));
+						this.k(key, bindings.Get(key));
 					}
 				}
 

@@ -202,7 +202,7 @@ namespace HubSpotConnector
                         string extraUrlParameters = (string)Plan.GetCriteriaMap().Get("ExtraUrlParameters");
                         if (!StringUtil.IsNullOrEmpty(extraUrlParameters))
                         {
-                            extraValues.L("ExtraUrlParameters", extraUrlParameters);
+                            extraValues.Put("ExtraUrlParameters", extraUrlParameters);
                             string[] pairs = StringUtil.Split(extraUrlParameters, ',');
                             foreach (string pair in pairs)
                             {
@@ -260,39 +260,39 @@ namespace HubSpotConnector
                         }
                         if (endpoint == EndpointCatalog.EndpointKind.ContactsInList)
                         {
-                            extraValues.L("listid", (string)Plan.GetCriteriaMap().Get("listid"));
+                            extraValues.Put("listid", (string)Plan.GetCriteriaMap().Get("listid"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.FormSubmissions)
                         {
-                            extraValues.L("formguid", (string)Plan.GetCriteriaMap().Get("formguid"));
+                            extraValues.Put("formguid", (string)Plan.GetCriteriaMap().Get("formguid"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.FormFields)
                         {
-                            extraValues.L("formguid", (string)Plan.GetCriteriaMap().Get("formguid"));
+                            extraValues.Put("formguid", (string)Plan.GetCriteriaMap().Get("formguid"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.CompanyContacts)
                         {
                             string companyIdKey = !StringUtil.IsNullOrEmpty((string)Plan.GetCriteriaMap().Get("associated company id")) ? "associated company id" : "associatedcompanyid";
-                            extraValues.L(companyIdKey, (string)Plan.GetCriteriaMap().Get(companyIdKey));
+                            extraValues.Put(companyIdKey, (string)Plan.GetCriteriaMap().Get(companyIdKey));
                             base.Parameters.SetValue("setUseSink", "true");
                             base.Parameters.SetValue("matchProperties", "true");
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.EmailSubscriptions)
                         {
-                            extraValues.L("email", (string)Plan.GetCriteriaMap().Get("email"));
+                            extraValues.Put("email", (string)Plan.GetCriteriaMap().Get("email"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.ContactSearch)
                         {
-                            extraValues.L("searchterms", (string)Plan.GetCriteriaMap().Get("searchterms"));
+                            extraValues.Put("searchterms", (string)Plan.GetCriteriaMap().Get("searchterms"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.Owners)
                         {
-                            extraValues.L("includeinactive", StringUtil.Coalesce((string)Plan.GetCriteriaMap().Get("includeinactive"), "false"));
+                            extraValues.Put("includeinactive", StringUtil.Coalesce((string)Plan.GetCriteriaMap().Get("includeinactive"), "false"));
                         }
                         else if (endpoint == EndpointCatalog.EndpointKind.CrmAssociations)
                         {
-                            extraValues.L("DefinitionId", Plan.GetCriteria().i("definitionid"));
-                            extraValues.L("FromObjectId", Plan.GetCriteria().i("fromobjectid"));
+                            extraValues.Put("DefinitionId", Plan.GetCriteria().Get("definitionid"));
+                            extraValues.Put("FromObjectId", Plan.GetCriteria().Get("fromobjectid"));
                         }
                         base.Parameters.SetValue("url", PlanUrl);
                         if (!StringUtil.IsNullOrEmpty(settings.GetProperty("subrepeatpath")))
@@ -424,7 +424,7 @@ namespace HubSpotConnector
                         continue;
                     if (!StringUtil.IsNullOrEmpty(selectName))
                     {
-                        sharedParams.L(selectName, columnName);
+                        sharedParams.Put(selectName, columnName);
                     }
                     xpath = repeatElement + StringUtil.Replace(xpath, "/value", "/versions");
                     selectedColumns.Add(column);
@@ -659,8 +659,8 @@ namespace HubSpotConnector
                 {
                     base.Context.SetColumnValue("breakdowndate", breakdown);
                 }
-                base.Context.SetColumnValue("FirstDrilldown", criteria.i(""));
-                base.Context.SetColumnValue("SecondDrilldown", criteria.i("seconddrilldown"));
+                base.Context.SetColumnValue("FirstDrilldown", criteria.Get(""));
+                base.Context.SetColumnValue("SecondDrilldown", criteria.Get("seconddrilldown"));
             }
             WriteExtraValues();
             pageRowCount++;
@@ -730,7 +730,7 @@ namespace HubSpotConnector
                     string propertyName = (string)values.a(index);
                     if (!StringUtil.IsNullOrEmpty(propertyName) && propertyNames.ContainsKey(propertyName))
                     {
-                        values.D(index, propertyNames.i(propertyName));
+                        values.D(index, propertyNames.Get(propertyName));
                     }
                 }
             }
@@ -837,7 +837,7 @@ namespace HubSpotConnector
             }
             LookupTable<string, string> criteria = Plan.GetCriteria();
             SchemaList<string> criteriaNames = new SchemaList<string>();
-            IKeyEnumerator keys = criteria.n();
+            IKeyEnumerator keys = criteria.GetKeyEnumerator();
             while (keys.HasMoreElements())
             {
                 criteriaNames.Add(keys.NextElement().ToString());
@@ -911,8 +911,8 @@ namespace HubSpotConnector
                 base.Parameters.SetValue("paramnames#", "sortDir");
                 base.Parameters.SetValue("paramvalues#", sortSpec.GetOrder() == 0 ? "ASC" : "DESC");
             }
-            string startDate = criteria.i("startdate");
-            string endDate = criteria.i("enddate");
+            string startDate = criteria.Get("startdate");
+            string endDate = criteria.Get("enddate");
             bool noStartDate = StringUtil.IsNullOrEmpty(startDate);
             bool noEndDate = StringUtil.IsNullOrEmpty(endDate);
             DateTimeParser start = null;
@@ -961,11 +961,11 @@ namespace HubSpotConnector
         }
         private void WriteExtraValues()
         {
-            IKeyEnumerator keys = extraValues.n();
+            IKeyEnumerator keys = extraValues.GetKeyEnumerator();
             while (keys.HasMoreElements())
             {
                 string key = (string)keys.NextElement();
-                base.Context.SetColumnValue(key, extraValues.i(key));
+                base.Context.SetColumnValue(key, extraValues.Get(key));
             }
         }
         private LookupTable<string, string> extraValues = new LookupTable<string, string>();

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace HubSpotConnector {
     /// <summary>
-    /// Keyed table: Get and i return the value or default when the key is absent; Put and L set it.
+    /// Keyed table: Get returns the value or default when the key is absent; Put sets it.
     /// </summary>
     public class LookupTable<TKey, TValue> {
         private Dictionary<TKey, TValue> items = new Dictionary<TKey, TValue>();
@@ -17,20 +17,16 @@ namespace HubSpotConnector {
             return items.TryGetValue(key, out value) ? value : default(TValue);
         }
 
-        public TValue i(TKey key) => Get(key);
-
         public void Put(TKey key, TValue value) => items[key] = value;
-
-        public void L(TKey key, TValue value) => Put(key, value);
 
         /// <summary>The keys, to enumerate either way.</summary>
         public KeyList Keys() => new KeyList(new List<TKey>(items.Keys));
 
         /// <summary>The number of keys.</summary>
-        public int f() => items.Count;
+        public int Count() => items.Count;
 
         /// <summary>An enumerator over the keys.</summary>
-        public IKeyEnumerator n() {
+        public IKeyEnumerator GetKeyEnumerator() {
             return new KeyList(new List<TKey>(items.Keys));
         }
 

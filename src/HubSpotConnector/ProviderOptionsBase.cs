@@ -13,7 +13,7 @@ namespace HubSpotConnector
 
         public abstract void Initialize();
 
-        protected internal void i(string name, DbOptionBuilder options) => sets.L(name, options);
+        protected internal void i(string name, DbOptionBuilder options) => sets.Put(name, options);
 
         protected internal abstract string GetSchemaName();
 

@@ -36,19 +36,19 @@ namespace HubSpotConnector
         protected void RefuseEngineSteps(SqlQueryStatement statement)
         {
             info = ResultInfo.Partial;
-            unsupported.L(OperationRank.SelectListItem, new SchemaList<object>());
+            unsupported.Put(OperationRank.SelectListItem, new SchemaList<object>());
             bool formula = false;
             foreach (SqlColumn column in statement.GetColumns()) formula |= column is SqlFormulaColumn;
             if (!formula && !statement.IsDistinct() && statement.GetGroupBy().Size() == 0 && statement.GetOffset() <= 0) return;
             foreach (OperationRank rank in new[] { OperationRank.Grouping, OperationRank.Limit, OperationRank.Offset })
-                unsupported.L(rank, new SchemaList<object>());
+                unsupported.Put(rank, new SchemaList<object>());
         }
 
         protected void Refuse(OperationRank rank, object element)
         {
             if (info == ResultInfo.Complete) info = ResultInfo.Partial;
             foreach (OperationRank part in new[] { rank, OperationRank.Limit, OperationRank.Offset })
-                if (!unsupported.ContainsKey(part)) unsupported.L(part, new SchemaList<object>());
+                if (!unsupported.ContainsKey(part)) unsupported.Put(part, new SchemaList<object>());
             unsupported.Get(rank).Add(element);
         }
 

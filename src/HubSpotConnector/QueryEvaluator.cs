@@ -68,7 +68,7 @@ namespace HubSpotConnector
                         }
                         flag1 = true;
                     }
-                    str = this.context.GetCriteria().i("granularity");
+                    str = this.context.GetCriteria().Get("granularity");
                     if (!flag1)
                     {
                         flag = false;

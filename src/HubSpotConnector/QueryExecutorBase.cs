@@ -30,7 +30,7 @@ namespace HubSpotConnector
         {
         }
 
-        protected internal void k(object key, ResultStatus status) => tips.L(key, status);
+        protected internal void k(object key, ResultStatus status) => tips.Put(key, status);
 
         protected internal void v(ResultInfo result) => info = result;
 

@@ -50,7 +50,7 @@ namespace HubSpotConnector
             if (type == null || StringUtil.IsNullOrEmpty(table)) return null;
             FieldMapBase map = (FieldMapBase)Activator.CreateInstance(type, true);
             map.Populate();
-            string[] keys = map.s.i(table.ToLower());
+            string[] keys = map.s.Get(table.ToLower());
             return keys == null || keys.Length == 0 ? null : keys[0];
         }
 

@@ -87,14 +87,14 @@ namespace HubSpotConnector
             ColumnInfo column = Columns.Find(columnName);
             SqlValue evaluated = value == null ? null : value.Evaluate();
             string text = evaluated == null || evaluated.IsNull() ? null : evaluated.GetValueAsString(null);
-            Parameters.L(columnName.ToLower(), new PropertyValue(columnName, text, ComparisonType.EQUAL, column));
+            Parameters.Put(columnName.ToLower(), new PropertyValue(columnName, text, ComparisonType.EQUAL, column));
         }
 
         public virtual void PrepareExecution()
         {
             if (!formatParameters) return;
-            IKeyEnumerator keys = Parameters.n();
-            while (keys.HasMoreElements()) FormatParameter(Parameters.i((string)keys.NextElement()));
+            IKeyEnumerator keys = Parameters.GetKeyEnumerator();
+            while (keys.HasMoreElements()) FormatParameter(Parameters.Get((string)keys.NextElement()));
         }
 
         public virtual void FormatParameter(PropertyValue value)
@@ -134,7 +134,7 @@ namespace HubSpotConnector
         public virtual bool TryPushComparison(ComparisonType op, ComparisonSide lhs, ComparisonSide rhs, bool canAddToUrl)
         {
             if (op != ComparisonType.EQUAL || lhs.Column == null) return false;
-            Parameters.L(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, op, lhs.Column));
+            Parameters.Put(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, op, lhs.Column));
             return true;
         }
 
@@ -163,7 +163,7 @@ namespace HubSpotConnector
                     int close = text.IndexOf('}', open);
                     if (close < 0) break;
                     string name = text.Substring(open + 1, close - open - 1);
-                    PropertyValue value = parameters.i(name.ToLower());
+                    PropertyValue value = parameters.Get(name.ToLower());
                     string replacement = value == null ? null : value.S();
                     if (replacement == null)
                     {

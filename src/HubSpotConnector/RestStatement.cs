@@ -499,7 +499,7 @@ namespace HubSpotConnector
             {
                 if (@operator == EvdeFen.Sql.ComparisonType.EQUAL)
                 {
-                    Parameters.L(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, @operator, lhs.Column));
+                    Parameters.Put(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, @operator, lhs.Column));
                     flag3 = true;
                 }
                 else
@@ -523,7 +523,7 @@ namespace HubSpotConnector
                     var isKeyEquals = (lhs.Column.GetIsKey() ? @operator == EvdeFen.Sql.ComparisonType.EQUAL : false);
                     if (supported)
                     {
-                        Parameters.L(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, @operator, lhs.Column));
+                        Parameters.Put(lhs.Column.GetColumnName().ToLower(), new PropertyValue(lhs.Text, rhs.Text, @operator, lhs.Column));
                     }
                     if (isKeyEquals)
                     {
@@ -572,17 +572,17 @@ namespace HubSpotConnector
                 {
                     foreach (string colName in GetSortedKeys(Parameters))
                     {
-                        builder.k("/json/inputs[0]" + Parameters.i(colName)
+                        builder.k("/json/inputs[0]" + Parameters.Get(colName)
                                                     .j()
-                                                    .GetExtraInfo("other:insertXPath"), Parameters.i(colName).S(), ParamSource<ValueKind>.W);
+                                                    .GetExtraInfo("other:insertXPath"), Parameters.Get(colName).S(), ParamSource<ValueKind>.W);
                     }
                     builder.k("/json/inputs[0]/type", Table.GetExtraInfo("InternalTableName"), ParamSource<ValueKind>.W);
                 }
                 else
                 {
-                    builder.k("/json/inputs[0]/from/id", Parameters.i("id").S(), ParamSource<ValueKind>.W);
-                    builder.k("/json/inputs[0]/to/id", Parameters.i("associationid").S(), ParamSource<ValueKind>.W);
-                    builder.k("/json/inputs[0]/type", GetAssociationType(Table, Parameters.i("type").S()), ParamSource<ValueKind>.W);
+                    builder.k("/json/inputs[0]/from/id", Parameters.Get("id").S(), ParamSource<ValueKind>.W);
+                    builder.k("/json/inputs[0]/to/id", Parameters.Get("associationid").S(), ParamSource<ValueKind>.W);
+                    builder.k("/json/inputs[0]/type", GetAssociationType(Table, Parameters.Get("type").S()), ParamSource<ValueKind>.W);
                 }
             }
             else
@@ -593,7 +593,7 @@ namespace HubSpotConnector
                 for (int i = 0; i < colNames.Length; i++)
                 {
                     string colName = colNames[i];
-                    PropertyValue colValue = Parameters.i(colName);
+                    PropertyValue colValue = Parameters.Get(colName);
                     ColumnInfo column = colValue.j();
                     var isPathParameter = customAssociations && StringUtil.ParseBool(column.GetExtraInfo("other:isPathParameter"), false);
                     if (isPathParameter)
@@ -849,8 +849,8 @@ namespace HubSpotConnector
 
         private string[] GetSortedKeys(LookupTable<string, PropertyValue> colVals)
         {
-            string[] strArray = new string[colVals.f()];
-            IKeyEnumerator keys = colVals.n();
+            string[] strArray = new string[colVals.Count()];
+            IKeyEnumerator keys = colVals.GetKeyEnumerator();
             int num = 0;
             while (keys.HasMoreElements())
             {
@@ -880,7 +880,7 @@ namespace HubSpotConnector
                 var known = columnsByTable.ContainsKey(str);
                 if (known)
                 {
-                    SchemaList<string> columns = columnsByTable.i(str);
+                    SchemaList<string> columns = columnsByTable.Get(str);
                     var contains = columns.Contains(lower);
                     if (!contains)
                     {
@@ -891,7 +891,7 @@ namespace HubSpotConnector
                 {
                     SchemaList<string> columns1 = new SchemaList<string>();
                     columns1.Add(lower);
-                    columnsByTable.L(str, columns1);
+                    columnsByTable.Put(str, columns1);
                 }
             }
             else
@@ -943,12 +943,12 @@ namespace HubSpotConnector
                 bool flag = idListCriteria != null;
                 if (flag)
                 {
-                    bindings.L(idListCriteria, new ResultStatus(ResultStatus.Rp.Where, -1));
+                    bindings.Put(idListCriteria, new ResultStatus(ResultStatus.Rp.Where, -1));
                 }
                 bool flag1 = typeListCriteria != null;
                 if (flag1)
                 {
-                    bindings.L(typeListCriteria, new ResultStatus(ResultStatus.Rp.Where, -1));
+                    bindings.Put(typeListCriteria, new ResultStatus(ResultStatus.Rp.Where, -1));
                 }
             }
             LookupTable<object, ResultStatus> result = bindings;
@@ -1028,7 +1028,7 @@ namespace HubSpotConnector
             SchemaList<string> columns;
             if (value)
             {
-                columns = columnsByTable.i(colName);
+                columns = columnsByTable.Get(colName);
             }
             else
             {

@@ -48,7 +48,7 @@ namespace HubSpotConnector
         {
             if (column == null || sources.ContainsKey(column.GetColumnName().ToLower())) return;
             n.Add(column);
-            sources.L(column.GetColumnName().ToLower(), value);
+            sources.Put(column.GetColumnName().ToLower(), value);
         }
 
         private void AddCriteria(SqlExpression expression)
@@ -66,7 +66,7 @@ namespace HubSpotConnector
         /// <summary>The column's value in the current parameter set.</summary>
         internal string Value(string column)
         {
-            SqlValueExpression value = sources.i(column.ToLower()) as SqlValueExpression;
+            SqlValueExpression value = sources.Get(column.ToLower()) as SqlValueExpression;
             if (value == null) return null;
             if (value.IsParameter())
             {

@@ -118,7 +118,7 @@ namespace HubSpotConnector
             {
                 object node = k.Select(root, (string)entry.Key);
                 if (node == null || node is IList || node is k.JsonObject) continue;
-                if (!values.ContainsKey((string)entry.Value)) values.L((string)entry.Value, new ValueList());
+                if (!values.ContainsKey((string)entry.Value)) values.Put((string)entry.Value, new ValueList());
                 values.Get((string)entry.Value).Add(Text(node));
                 answerValues[entry.Key] = node;
             }

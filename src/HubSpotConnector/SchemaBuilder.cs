@@ -441,10 +441,10 @@ namespace HubSpotConnector
 			//Filtering (usually specific properties) 
 
 			LookupTable<string, PropertyValue> filters = ((CommandContext)this).Builder.GetParameters();
-			IKeyEnumerator keys = filters.n();
+			IKeyEnumerator keys = filters.GetKeyEnumerator();
 			while (keys.HasMoreElements())
 			{
-				var filter = filters.i((string)(keys.NextElement()));
+				var filter = filters.Get((string)(keys.NextElement()));
 				string internalPropName = filter.j().GetExtraInfo("other:internalname");
 				string filterVal = PagedObjectQuery.ConvertPropertyValue(filter.S(), ((CommandContext)this).Columns.Find(filter.v()).GetDataType());
 				if (StringUtil.EqualsIgnoreCase(internalPropName, "ObjectProperty"))
