@@ -92,7 +92,7 @@ namespace HubSpotConnector
 		{
 			for (int index = 0; index < columns.GetCount(); index++)
 			{
-				EvdeFen.Sql.ColumnInfo column = ((IndexedColumns<EvdeFen.Sql.ColumnInfo>)columns).Get(index);
+				EvdeFen.Sql.ColumnInfo column = columns.Get(index);
 
 				// With a table name, a column must match both the alias (or have none) and the
 				// table name; with none, only the column name counts.
