@@ -100,7 +100,7 @@ namespace dgp220t
 			switch (type)
 			{
 			case 7:
-				ObjectId id = ObjectId.n(value.GetValueAsString(""));
+				ObjectId id = ObjectId.Parse(value.GetValueAsString(""));
 				return id == null ? value.GetValueAsString("") : id.Format(ObjectIdFormat.NORMAL);
 			case 8:
 				string flag = value.GetValueAsString("");

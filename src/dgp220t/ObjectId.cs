@@ -19,7 +19,7 @@ namespace dgp220t
 		/// <summary>
 		/// Parse a string and then create an object by using it.
 		/// </summary>
-		public static ObjectId n(string text){
+		public static ObjectId Parse(string text){
 			return Parse(text, ObjectIdFormat.NORMAL);
 		}
 		
