@@ -52,8 +52,8 @@ namespace SharePointConnector
 							string to=reader.GetString(toColumn);
 							// Entries are numbered from 0 in row order, so entry i matches the
 							// i-th row read.
-							this.body.Set("/json/entries["+index+"]/from_path","\""+from+"\"");
-							this.body.Set("/json/entries["+index+"]/to_path","\""+to+"\"");
+							this.body.Set("/json/entries["+index+"]/from_path","\""+JsonEscaper.Escape(from)+"\"");
+							this.body.Set("/json/entries["+index+"]/to_path","\""+JsonEscaper.Escape(to)+"\"");
 							index++;
 						}
 					}
@@ -68,8 +68,8 @@ namespace SharePointConnector
 				return;
 			}
 			this.body.Set("/json/allow_ownership_transfer",AttributeMatcher.BoolToString(this.allowOwnershipTransfer).ToLower());
-			this.body.Set("/json/from_path","\""+this.fromPath+"\"");
-			this.body.Set("/json/to_path","\""+this.toPath+"\"");
+			this.body.Set("/json/from_path","\""+JsonEscaper.Escape(this.fromPath)+"\"");
+			this.body.Set("/json/to_path","\""+JsonEscaper.Escape(this.toPath)+"\"");
 			this.Send(this.body.ToString(),context,"https://api.dropboxapi.com/2/files/copy_v2");
 		}
 

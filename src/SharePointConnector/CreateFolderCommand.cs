@@ -52,7 +52,7 @@ namespace SharePointConnector
 						{
 							string folder=reader.GetString(pathColumn);
 							// Each path is quoted and placed at paths[i] in row order.
-							builder.Set("/json/paths["+index+"]",AttributeMatcher.Quote(folder));
+							builder.Set("/json/paths["+index+"]",AttributeMatcher.Quote(JsonEscaper.Escape(folder)));
 							index++;
 						}
 					}
@@ -65,8 +65,8 @@ namespace SharePointConnector
 			}
 			else
 			{
-				// The single-folder body is built by hand; the path is inserted without escaping.
-				this.body="{\n \"autorename\": "+AttributeMatcher.ToLower(AttributeMatcher.BoolToString(autorename))+",\n    \"path\": \""+path+"\"\n}";
+				// The single-folder body is built by hand.
+				this.body="{\n \"autorename\": "+AttributeMatcher.ToLower(AttributeMatcher.BoolToString(autorename))+",\n    \"path\": \""+JsonEscaper.Escape(path)+"\"\n}";
 			}
 			this.SendRequest();
 		}

@@ -43,7 +43,7 @@ namespace SharePointConnector
 						while(reader.Read())
 						{
 							string entry=reader.GetString(pathColumn);
-							this.body.Set("/json/entries["+index+"]/path","\""+entry+"\"");
+							this.body.Set("/json/entries["+index+"]/path","\""+JsonEscaper.Escape(entry)+"\"");
 							index++;
 						}
 					}
@@ -55,8 +55,7 @@ namespace SharePointConnector
 				this.Send(this.body.ToString(),context,"https://api.dropboxapi.com/2/files/delete_batch");
 				return;
 			}
-			// The single path is inserted into the JSON without escaping.
-			this.Send("{\"path\": \""+this.path+"\"}",context,"https://api.dropboxapi.com/2/files/delete_v2");
+			this.Send("{\"path\": \""+JsonEscaper.Escape(this.path)+"\"}",context,"https://api.dropboxapi.com/2/files/delete_v2");
 		}
 
 		private void Send(string content,ConnectionContext context,string url)

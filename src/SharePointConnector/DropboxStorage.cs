@@ -21,9 +21,7 @@ namespace SharePointConnector
 		public void OpenStream(RequestDescriptor parent)
 		{
             HttpRequest m = DropboxRequests.CreateRequest(this.settings, true);
-			// The path is spliced into the JSON unescaped, so a quote or backslash in it changes
-			// the request.
-			m.AddHeader("Dropbox-API-Arg", "{\"path\": \"" + NormalizePath(parent.GetUri()) + "\"}");
+			m.AddHeader("Dropbox-API-Arg", "{\"path\": \"" + JsonEscaper.Escape(NormalizePath(parent.GetUri())) + "\"}");
             this.call = new HttpCall(m);
 			this.call.f(notifier);
 			this.call.L();
@@ -56,7 +54,7 @@ namespace SharePointConnector
 				HttpRequest m = DropboxRequests.CreateRequest(this.settings, false);
 				m.SetUrl("https://api.dropboxapi.com/2/files/delete_v2");
 				this.call = new HttpCall(m);
-				this.call.n("{\"path\": \"" + NormalizePath(file.GetUri()) + "\"}");
+				this.call.n("{\"path\": \"" + JsonEscaper.Escape(NormalizePath(file.GetUri())) + "\"}");
 				HttpClient restAPI = new HttpClient();
 				string resp = restAPI.h(this.call);
 				// An empty response counts as failure.

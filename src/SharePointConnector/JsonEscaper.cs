@@ -8,7 +8,7 @@ namespace SharePointConnector
 		public static string Escape(string text)
 		{
 			TextBuffer builder=new TextBuffer();
-			for(int i = 0; i < text.Length; i = i + 1)
+			for(int i = 0; text != null && i < text.Length; i = i + 1)
 			{
 				char ch=text[i];
 				// Quotes and backslashes fall within this range, so they are written as

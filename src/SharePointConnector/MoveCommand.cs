@@ -51,8 +51,8 @@ namespace SharePointConnector
 							string from=reader.GetString(fromColumn);
 							string to=reader.GetString(toColumn);
 							// Entries are numbered from 0 in row order.
-							this.body.Set("/json/entries["+index+"]/from_path","\""+from+"\"");
-							this.body.Set("/json/entries["+index+"]/to_path","\""+to+"\"");
+							this.body.Set("/json/entries["+index+"]/from_path","\""+JsonEscaper.Escape(from)+"\"");
+							this.body.Set("/json/entries["+index+"]/to_path","\""+JsonEscaper.Escape(to)+"\"");
 							index++;
 						}
 					}
@@ -66,8 +66,8 @@ namespace SharePointConnector
 				this.Send(this.body.ToString(),context,"https://api.dropboxapi.com/2/files/move_batch_v2");
 				return;
 			}
-			this.body.Set("/json/from_path","\""+this.fromPath+"\"");
-			this.body.Set("/json/to_path","\""+this.toPath+"\"");
+			this.body.Set("/json/from_path","\""+JsonEscaper.Escape(this.fromPath)+"\"");
+			this.body.Set("/json/to_path","\""+JsonEscaper.Escape(this.toPath)+"\"");
 			this.Send(this.body.ToString(),context,"https://api.dropboxapi.com/2/files/move_v2");
 		}
 

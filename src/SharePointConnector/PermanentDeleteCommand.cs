@@ -80,7 +80,7 @@ namespace SharePointConnector
 		private void PermanentlyDelete(string path,ConnectionContext context)
 		{
 			DropboxRequest request=new DropboxRequest(context);
-			request.ApplySettings("{\"path\":\""+path+"\"}","https://api.dropboxapi.com/2/files/permanently_delete");
+			request.ApplySettings("{\"path\":\""+JsonEscaper.Escape(path)+"\"}","https://api.dropboxapi.com/2/files/permanently_delete");
 			request.dialect.RegisterObserver(this);
 			request.ExecuteWithHandling("post");
 			if(request.transport.GetStatusCode()==200)

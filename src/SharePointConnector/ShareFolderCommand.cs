@@ -22,23 +22,23 @@ namespace SharePointConnector
 			{
 				// Each optional policy adds a trailing comma, which force_async, always last,
 				// closes.
-				body.Append("{\"path\":\"").Append(path).Append("\",");
+				body.Append("{\"path\":\"").Append(JsonEscaper.Escape(path)).Append("\",");
 				if(aclUpdatePolicy!=null)
 				{
 					// Policies are normalized and lower-cased before sending.
-					body.Append("\"acl_update_policy\":\"").Append(AttributeMatcher.Normalize(aclUpdatePolicy).ToLower()).Append("\",");
+					body.Append("\"acl_update_policy\":\"").Append(JsonEscaper.Escape(AttributeMatcher.Normalize(aclUpdatePolicy).ToLower())).Append("\",");
 				}
 				if(memberPolicy!=null)
 				{
-					body.Append("\"member_policy\":\"").Append(AttributeMatcher.Normalize(memberPolicy).ToLower()).Append("\",");
+					body.Append("\"member_policy\":\"").Append(JsonEscaper.Escape(AttributeMatcher.Normalize(memberPolicy).ToLower())).Append("\",");
 				}
 				if(sharedLinkPolicy!=null)
 				{
-					body.Append("\"shared_link_policy\":\"").Append(AttributeMatcher.Normalize(sharedLinkPolicy).ToLower()).Append("\",");
+					body.Append("\"shared_link_policy\":\"").Append(JsonEscaper.Escape(AttributeMatcher.Normalize(sharedLinkPolicy).ToLower())).Append("\",");
 				}
 				if(viewerInfoPolicy!=null)
 				{
-					body.Append("\"viewer_info_policy\":\"").Append(AttributeMatcher.Normalize(viewerInfoPolicy).ToLower()).Append("\",");
+					body.Append("\"viewer_info_policy\":\"").Append(JsonEscaper.Escape(AttributeMatcher.Normalize(viewerInfoPolicy).ToLower())).Append("\",");
 				}
 				body.Append("\"force_async\":").Append(AttributeMatcher.BoolToString(forceAsync).ToLower()).Append("}");
 			}

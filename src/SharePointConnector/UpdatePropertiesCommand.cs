@@ -23,7 +23,7 @@ namespace SharePointConnector
 			this.templateId=context.GetAttribute("template_id");
 			this.connection=(ConnectionContext2)context.GetObject("connection");
 			this.body=new JsonBodyBuilder();
-			this.body.Set("/json/path","\""+this.path+"\"");
+			this.body.Set("/json/path","\""+JsonEscaper.Escape(this.path)+"\"");
 			// AddorUpdateFields and template_id are both required; they are checked after the path
 			// is added.
 			if(AttributeMatcher.IsNullOrEmpty(this.fields))
@@ -57,8 +57,8 @@ namespace SharePointConnector
 						string name=reader.GetString(nameColumn);
 						string value=reader.GetString(valueColumn);
 						// All fields go into property group 0, numbered in row order.
-						this.body.Set("/json/update_property_groups[0]/add_or_update_fields["+index+"]/name","\""+name+"\"");
-						this.body.Set("/json/update_property_groups[0]/add_or_update_fields["+index+"]/value","\""+value+"\"");
+						this.body.Set("/json/update_property_groups[0]/add_or_update_fields["+index+"]/name","\""+JsonEscaper.Escape(name)+"\"");
+						this.body.Set("/json/update_property_groups[0]/add_or_update_fields["+index+"]/value","\""+JsonEscaper.Escape(value)+"\"");
 						index++;
 					}
 				}
@@ -70,9 +70,9 @@ namespace SharePointConnector
 			if(!AttributeMatcher.IsNullOrEmpty(this.removeFields))
 			{
 				// remove_fields takes one name, quoted as a single entry.
-				this.body.Set("/json/update_property_groups[0]/remove_fields[0]","\""+this.removeFields+"\"");
+				this.body.Set("/json/update_property_groups[0]/remove_fields[0]","\""+JsonEscaper.Escape(this.removeFields)+"\"");
 			}
-			this.body.Set("/json/update_property_groups[0]/template_id","\""+this.templateId+"\"");
+			this.body.Set("/json/update_property_groups[0]/template_id","\""+JsonEscaper.Escape(this.templateId)+"\"");
 			this.Send(this.body.ToString(),context);
 		}
 

@@ -222,6 +222,15 @@ namespace Providers.Tests.Remote
         }
 
         [Fact]
+        public void DropboxPathIsSentEscaped()
+        {
+            byte[] content = Workbook();
+            string token = Token();
+            Seed("POST", "http://content.dropboxapi.com/2/files/upload", token, content, "Dropbox-API-Arg", "{\"path\":\"/books/Ums\\u00e4tze.xlsx\"}");
+            Assert.Equal(Rows, Select("dropbox://books/Ums\u00e4tze.xlsx", Cloud(token)));
+        }
+
+        [Fact]
         public void OneDriveUriIsQueried()
         {
             byte[] content = Workbook();
