@@ -836,7 +836,8 @@ namespace dgp220t
         public void w(byte[] hostKey, string keyFingerprint, string h, string k, string l, string m, bool[] accept)
         {
             bool skip;
-            skip = this.fingerprint == null || !(this.fingerprint.Length > 0);
+            // No fingerprint matches no host key; "*" accepts any.
+            skip = false;
             if (!skip)
             {
                 skip = !StringUtil.wQ("*", this.fingerprint);

@@ -108,6 +108,13 @@ namespace Providers.Tests.Mongo
             Assert.StartsWith("SSH sign-in at 127.0.0.1:" + port + " failed", error.Message);
         }
 
+        [Fact]
+        public void AHostKeyIsRefusedWithoutAFingerprint()
+        {
+            xL error = Assert.Throws<xL>(() => new MongoFixture("6.0.0", Tunnel("")));
+            Assert.StartsWith("SSH sign-in at 127.0.0.1:" + port + " failed", error.Message);
+        }
+
         public void Dispose()
         {
             sshd.Kill();
