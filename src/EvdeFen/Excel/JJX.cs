@@ -272,7 +272,7 @@ namespace EvdeFen.Excel {
 				string fileName = row.nk("name");
 				string driveId = WnC.Es(row.nk("parentReference.driveId"),row.nk("remoteItem.parentReference.driveId"));
 				string fileHierarchy = !WnC.Ep(_path, "/") ? _path + fileName : fileName;
-				bool isDir = WnC.mU(row.nk("folder.childCount"));
+				bool isDir = !WnC.mU(row.nk("folder.childCount"));
 
 				if (this._isShared && isDir) {
 					fileHierarchy = "SharedWithMe/" + fileHierarchy;
