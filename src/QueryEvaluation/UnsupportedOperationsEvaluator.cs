@@ -3,9 +3,9 @@ namespace QueryEvaluation
 	internal sealed class UnsupportedOperationsEvaluator : EvdeFen.Sql.IQueryEvaluationResult
 	{
 		/// <summary>
-		/// This starts as Partial, so a query with nothing unsupported still reports Partial.
+		/// This starts as Complete; each unsupported part moves it to Partial or None.
 		/// </summary>
-		private EvdeFen.Sql.ResultInfo resultInfo = EvdeFen.Sql.ResultInfo.Partial;
+		private EvdeFen.Sql.ResultInfo resultInfo = EvdeFen.Sql.ResultInfo.Complete;
 		internal JIR<EvdeFen.Sql.OperationRank, JIa<object>> unsupportedOperations = new JIR<EvdeFen.Sql.OperationRank, JIa<object>>();
 		public UnsupportedOperationsEvaluator(EvdeFen.Sql.SQLQuery query)
 		{
@@ -32,7 +32,7 @@ namespace QueryEvaluation
 			return unsupportedOperations;
 		}
 		/// <summary>
-		/// A null query, or one without a select, leaves the result Partial and the map empty.
+		/// A null query, or one without a select, leaves the result Complete and the map empty.
 		/// </summary>
 		private void Evaluate(EvdeFen.Sql.SQLQuery query)
 		{
