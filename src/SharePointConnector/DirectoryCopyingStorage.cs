@@ -98,7 +98,7 @@ namespace SharePointConnector
                 }
                 target += wSotarget.GetFileName();
 
-                inner.CopyNode(wSotarget, new RequestDescriptor(StorageKind.Blob, target, wSotarget.GetFileName(), wSotemp.IsCachingEnabled()));
+                inner.CopyNode(wSotarget, new RequestDescriptor(StorageKind.Blob, target, wSotarget.GetFileName(), wSotarget.IsCachingEnabled()));
             }
         }
 

@@ -100,7 +100,7 @@ namespace rxo220k
 
 				fileName += source.J();
 				
-				inner.hU(source, new JJz(JJv.Zma, fileName, source.J(), destination.a()));
+				inner.hU(source, new JJz(JJv.Zma, fileName, source.J(), source.a()));
 			}
 		}
 
