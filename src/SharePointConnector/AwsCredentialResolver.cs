@@ -45,7 +45,7 @@ namespace SharePointConnector {
       if(AttributeMatcher.EqualsIgnoreCase(authScheme, "AwsEC2Roles") || GetProfileBool(connection, profile, "UseEC2Roles", false)) {
        bool hasSessionToken = !AttributeMatcher.IsNullOrEmpty(connection.GetConnectionProperty("_sessiontoken"));
 
-        if (useOriginalCredentials || !hasSessionToken)
+        if (useOriginalCredentials || !hasSessionToken || !NeedsTemporaryCredentials(connection))
         {
           settings.cB("Ec2Credentials", "true");
           ApplyEc2Credentials(connection, settings);
