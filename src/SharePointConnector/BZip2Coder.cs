@@ -11,8 +11,7 @@ namespace SharePointConnector
         private bool isEncoder = true;
 
         /// <summary>
-        /// 262658 is the BZip2 id in MethodNames, even though the streams used here are the Lzma
-        /// encoder and decoder types.
+        /// 262658 is the BZip2 id in MethodNames.
         /// </summary>
         public BZip2Coder(bool p_encoder) : base(262658L)
         {
@@ -42,7 +41,7 @@ namespace SharePointConnector
 
         private void compress(IPackedSource inByCoderInstream, IOutSink outByCoderOutstream)
         {
-            LzmaEncoder bzipOutputStream = new LzmaEncoder(outByCoderOutstream.AsWriteStream(), iBlockSize, (EncoderProps)null);
+            BZip2Encoder bzipOutputStream = new BZip2Encoder(outByCoderOutstream.AsWriteStream(), iBlockSize, (EncoderProps)null);
             try
             {
                 byte[] b = new byte[4096];
@@ -61,7 +60,7 @@ namespace SharePointConnector
 
         private void decompress(IPackedSource inByCoderInstream, IOutSink outByCoderOutstream)
         {
-            LzmaDecoder bzipInputStream = new LzmaDecoder(inByCoderInstream.AsReadStream());
+            BZip2Decoder bzipInputStream = new BZip2Decoder(inByCoderInstream.AsReadStream());
             try
             {
                 // LoadStream is called before the first Read.
