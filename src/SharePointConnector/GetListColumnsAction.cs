@@ -112,7 +112,7 @@ namespace SharePointConnector
 			column.FieldType = result.jlu("Type");
 			if (AttributeMatcher.gh("calculated", result.jlu("type")) && !AttributeMatcher.DT(resultType))
 			{
-				column.ResultType = result.jlu("type") + "(" + resultType + ")";
+				column.ResultType = resultType;
 			}
 			else if (AttributeMatcher.gh("TaxonomyFieldType", result.jlu("type")))
 			{

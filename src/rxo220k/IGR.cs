@@ -148,7 +148,7 @@ namespace rxo220k
 			fd.h = xa.nk("Type");
 			if (WnC.Ep("calculated", xa.nk("type")) && (!WnC.mU(resultType)))
 			{
-				fd.u = xa.nk("type") + "(" + resultType + ")"; // appends the inner type
+				fd.u = resultType; // the inner type
 			}
 			else if (WnC.Ep("TaxonomyFieldType", xa.nk("type")))
 			{
