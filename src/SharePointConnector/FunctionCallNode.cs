@@ -30,12 +30,12 @@ namespace SharePointConnector
 			object[] vals = new object[operands.Length];
 			for (int i = 0; i < operands.Length; i++)
 			{
-				// vals[i] has not been assigned yet when this is checked, so the test reads the
-				// array's initial null.
-				if (vals[i] == ExpressionNode.UnresolvedRef && !op.IsRangeArgument(i))
+				// An omitted argument is the UnresolvedRef placeholder, which is never evaluated: it
+				// gives #N/A unless the function takes it as it is, as INDEX does.
+				if (operands[i] == ExpressionNode.UnresolvedRef && !op.IsRangeArgument(i))
 					return ErrorValue.NotAvailable;
 				
-				vals[i] = operands[i].EvaluateWith(row, column, sheet, flags); // use default context
+				vals[i] = operands[i] == ExpressionNode.UnresolvedRef ? operands[i] : operands[i].EvaluateWith(row, column, sheet, flags); // use default context
 				
 				// An argument error ends the call at once, unless the function returns a
 				// reference.

@@ -139,5 +139,13 @@ namespace Providers.Tests.Excel {
       string path = XlsxFixture.Write(("S", new[] { new[] { "=PROPER(\"  \")", "=LEN(A1)" } }));
       Assert.Equal("2", Cell(Open(path, 0), 0, 1));
     }
+
+    [Fact]
+    public void OmittedArgumentIsNotAvailableUnlessTheFunctionTakesIt() {
+      string path = XlsxFixture.Write(("S", new[] { new[] { "3", "=ROUND(1.5,)", "=SUM(INDEX(A1:A2,,1))" }, new[] { "4" } }));
+      var book = Open(path, 0);
+      Assert.Equal("#N/A", Cell(book, 0, 1));
+      Assert.Equal("7", Cell(book, 0, 2));
+    }
   }
 }
