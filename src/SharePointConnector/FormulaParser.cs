@@ -343,7 +343,7 @@ namespace SharePointConnector
                                 this.PushOperator(op, true);
                                 state = 2;
                             }
-                            else if ((node = this.ParseRangeReference(token, sheet, row, column)) != null) {
+                            else if ((node = this.ParseRangeReference(token, sheet, row, column)) != null && !this.IsFunctionCall(token)) {
                                 if (this.HasState(4)) {
                                     return FormulaHelpers.ReportParseError(reportErrors, ErrorKind.UnexpectedOperand, string.Concat("Unexpected operand encountered. Offset: ", tokenizer.GetPosition()), formula, diagnosticSink);
                                 }
@@ -783,6 +783,17 @@ namespace SharePointConnector
         private bool HasState(int flag) {
             // Tests a bit in state; state can hold more than one flag, such as 10 for 8 and 2.
             return (state & flag) != 0;
+        }
+        /// <summary> Returns whether the token names a known function and "(" follows it, as in
+        /// LOG10(100), whose name also reads as a cell reference. The next token is pushed
+        /// back. </summary>
+        private bool IsFunctionCall(string token) {
+            if (engine.GetMessenger().GetFunction(token) == null) {
+                return false;
+            }
+            bool call = "(".Equals(tokenizer.NextToken());
+            tokenizer.ClearToken();
+            return call;
         }
         /// <summary> Pushes an operator on the token stack. Before pushing the 
         /// operator on the stack, precedence checking will take place. </summary>

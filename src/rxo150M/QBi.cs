@@ -265,7 +265,7 @@ namespace rxo150M {
                     }
                     PushOperator(op, true);
                     state = 2;
-                } else if ((operand = M(token, row, column)) != null) {
+                } else if ((operand = M(token, row, column)) != null && !IsFunctionCall(token)) {
                     if (HasState(4)) {
                         return QYU.e(strict, QYe.L, "Unexpected operand encountered. Offset: " + tokenizer.T(), formula, log);
                     }
@@ -624,6 +624,18 @@ namespace rxo150M {
         }
 
         private bool HasState(int flags) { return (state & flags) != 0; }
+        /// <summary>
+        /// A known function name with "(" next is a call, even where the name also reads as a cell
+        /// reference, as LOG10 does. The next token is pushed back.
+        /// </summary>
+        private bool IsFunctionCall(string token) {
+            if (document.O().b(token) == null) {
+                return false;
+            }
+            bool call = "(".Equals(tokenizer.e());
+            tokenizer.r();
+            return call;
+        }
         /// <summary>
         /// Binary operators reduce first, so higher or equal precedence operators on the stack are
         /// applied before this one is pushed. This gives left-to-right order for equal precedence.

@@ -141,6 +141,12 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void FunctionNameThatReadsAsACellIsCalled() {
+      string path = XlsxFixture.Write(("S", new[] { new[] { "=LOG10(100)" } }));
+      Assert.Equal("2", Cell(Open(path, 0), 0, 0));
+    }
+
+    [Fact]
     public void OmittedArgumentIsNotAvailableUnlessTheFunctionTakesIt() {
       string path = XlsxFixture.Write(("S", new[] { new[] { "3", "=ROUND(1.5,)", "=SUM(INDEX(A1:A2,,1))" }, new[] { "4" } }));
       var book = Open(path, 0);
