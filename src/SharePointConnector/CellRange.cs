@@ -81,7 +81,7 @@ namespace SharePointConnector
                 return false;
             }
             CellRange other = (CellRange)obj;
-            return other.FirstRow() == this.firstRow && other.LastRow() == this.lastRow && other.FirstColumn() == this.firstColumn && other.LastColumn() == this.lastColumn;
+            return other.SheetIndex() == this.sheetIndex && other.FirstRow() == this.firstRow && other.LastRow() == this.lastRow && other.FirstColumn() == this.firstColumn && other.LastColumn() == this.lastColumn;
         }
 
         public override int GetHashCode()

@@ -153,5 +153,21 @@ namespace Providers.Tests.Excel {
       Assert.Equal("#N/A", Cell(book, 0, 1));
       Assert.Equal("7", Cell(book, 0, 2));
     }
+
+    [Fact]
+    public void SameRangeOnAnotherSheetIsRecalculated() {
+      string path = XlsxFixture.Write(("S", new[] { new[] { "1", "=SUM(A1:A2)+SUM(T!A1:A2)" }, new[] { "2" } }), ("T", new[] { new[] { "10" }, new[] { "20" } }));
+      var book = new WorkbookSettingsBridge(null, new object());
+      book.SetText(path);
+      book.SetLimit(0);
+      book.ResetFlag();
+      book.Configure("AutoRecalculate=true");
+      Assert.Equal("33", Cell(book, 0, 1));
+      book.SetLimit(1);
+      book.SetRegion(0, 0, 1, 1);
+      book.SetRange("100");
+      book.SetLimit(0);
+      Assert.Equal("123", Cell(book, 0, 1));
+    }
   }
 }
