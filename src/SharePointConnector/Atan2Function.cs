@@ -6,8 +6,8 @@ namespace SharePointConnector {
     /// </summary>
     internal sealed class Atan2Function : FunctionBase {
         /// <summary>
-        /// The first argument is passed to Math.Atan2 as its y and the second as its x, in that
-        /// order.
+        /// The first argument is the x coordinate and the second the y, so Math.Atan2 gets them
+        /// as y, x.
         /// </summary>
         public override object Evaluate(object[] args, bool strict) {
             double[] x = new double[1];
@@ -23,7 +23,7 @@ namespace SharePointConnector {
                 return ErrorValue.DivideByZero;
             }
 
-            return FormulaHelpers.ToValueOrError(Math.Atan2(x[0], y[0]));
+            return FormulaHelpers.ToValueOrError(Math.Atan2(y[0], x[0]));
         }
 
         public override int MaxArgs() {

@@ -141,6 +141,12 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void Atan2TakesTheXCoordinateFirst() {
+      string path = XlsxFixture.Write(("S", new[] { new[] { "=ATAN2(1,0)" } }));
+      Assert.Equal("0", Cell(Open(path, 0), 0, 0));
+    }
+
+    [Fact]
     public void FunctionNameThatReadsAsACellIsCalled() {
       string path = XlsxFixture.Write(("S", new[] { new[] { "=LOG10(100)" } }));
       Assert.Equal("2", Cell(Open(path, 0), 0, 0));
