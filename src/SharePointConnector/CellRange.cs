@@ -86,7 +86,7 @@ namespace SharePointConnector
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ((this.firstRow * 31 + this.lastRow) * 31 + this.firstColumn) * 31 + this.lastColumn;
         }
 
         public static CellRange Empty = new CellRange(-1, -1, -1, -1, -1);
