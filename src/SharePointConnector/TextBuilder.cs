@@ -72,7 +72,7 @@ internal class TextBuilder{
 		public void TrimChar(char c)
 		{
 			int x = 0;
-			while (CharAt(x) == c) {x++;}
+			while (x < GetLength() && CharAt(x) == c) {x++;}
 			KeepAtMost(x);
 			x = GetLength();
 			while (x > 0 && CharAt(x-1) == c) {x--;}

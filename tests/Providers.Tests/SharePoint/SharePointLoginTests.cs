@@ -1,3 +1,8 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Providers.Tests.Remote;
 using SharePointActions;
 using Xunit;
 
@@ -30,6 +35,41 @@ namespace Providers.Tests.SharePoint
             EvdeFenSharePointException error = Assert.Throws<EvdeFenSharePointException>(() => call.Run(new ClassAddView()));
 
             Assert.Equal(401, error.GetCode());
+        }
+
+        [Fact]
+        public void AnEmptyRealmInTheOnlineChallengeGivesTheIdcrlError()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/sites/test/";
+            free.Stop();
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add(url);
+                listener.Start();
+                Task.Run(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            HttpListenerContext context = listener.GetContext();
+                            context.Response.StatusCode = 401;
+                            context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"\"");
+                            context.Response.Close();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                });
+
+                Exception error = Assert.ThrowsAny<Exception>(() => ConnectionFactoryTests.Download("sp://Shared Documents/Orders.xlsx", "StorageBaseURL", url,
+                    "sharepointedition", "SharepointOnline", "User", "alice@contoso.onmicrosoft.com", "Password", "secret"));
+
+                Assert.Contains("Cannot extract required information from IDCRL header", error.ToString());
+            }
         }
     }
 }
