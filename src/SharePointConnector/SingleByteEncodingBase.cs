@@ -76,11 +76,11 @@ namespace SharePointConnector
 
         public override int GetChars(byte[] bytes, int bindex, int count, char[] chars, int cindex)
         {
-            if (count > chars.Length)
-                count = chars.Length;
+            if (count > chars.Length - cindex)
+                count = chars.Length - cindex;
 
             int i;
-            for (i = 0; i < count; i++)
+            for (i = cindex; i < cindex + count; i++)
             {
                 chars[i] = DecodeByte(bytes[bindex++]);
                 if (chars[i] == EncodingTables.kyp)

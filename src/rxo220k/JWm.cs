@@ -81,11 +81,11 @@ namespace rxo220k
 		{
             int count;
 			
-			if (byteCount > chars.Length)
+			if (byteCount > chars.Length - charIndex)
 			{
-				byteCount = chars.Length;
+				byteCount = chars.Length - charIndex;
 			}
-			for (count = 0; count < byteCount; count++)
+			for (count = charIndex; count < charIndex + byteCount; count++)
 			{
 				chars[count] = B(bytes[byteIndex++]);
 				if (chars[count] == JWQ.W)
