@@ -59,6 +59,11 @@ namespace SharePointConnector
                 {
                     if (EncodingTables.D(c) && cindex < endIndex && EncodingTables.L(chars[cindex]))
                         cindex++;
+                    if (ShiftState == 1)
+                    {
+                        ShiftState = 0;
+                        ci = SetByte(bytes, ci, 0x0F);
+                    }
                     ci = SetByte(bytes, ci, replacementBytes[0]);
                     if (replacementBytes.Length > 1)
                         ci = SetByte(bytes, ci, replacementBytes[1]);

@@ -65,6 +65,11 @@ namespace rxo220k
 					{
 						charIndex++;
 					}
+					if (N == 1)
+					{
+						N = 0;
+						PutByte(bytes, outIndex++, (byte) (0x000F));
+					}
 					PutByte(bytes, outIndex++, replacementBytes[0]);
 					
 					if (replacementBytes.Length > 1)
