@@ -99,7 +99,7 @@ namespace SharePointConnector
             129,
             4,
             0,
-            34
+            10
         };
 
         public static byte[] Secp384CurveOid = new byte[]
@@ -108,7 +108,7 @@ namespace SharePointConnector
             129,
             4,
             0,
-            35
+            34
         };
 
         public static byte[] Secp521CurveOid = new byte[]
@@ -117,7 +117,7 @@ namespace SharePointConnector
             129,
             4,
             0,
-            10
+            35
         };
 
         public static byte[] Ed25519CurveOid = new byte[]
