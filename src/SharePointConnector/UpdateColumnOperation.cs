@@ -8,6 +8,7 @@ internal class UpdateColumnOperation : ICommand, ResultReceiver {
     private bool findingList = true;
     private bool listFound;
     private bool findingColumn;
+    private bool resultWritten;
 
     public void ExecuteColumnUpdate(ConnectionContext context) {
         listClient = new ListWebClient(this);
@@ -62,8 +63,10 @@ internal class UpdateColumnOperation : ICommand, ResultReceiver {
             ActionHelper.D(context, listClient, error);
             throw;
         }
-        context.cO("Success", "true");
-        context.RF();
+        if (!resultWritten) {
+            context.cO("Success", "true");
+            context.RF();
+        }
     }
     
     public string GetOperationSuffix() {
@@ -82,6 +85,7 @@ internal class UpdateColumnOperation : ICommand, ResultReceiver {
                 columnFound = true;
             }
         } else {
+            resultWritten = true;
             columnFound = AttributeMatcher.Ia(row.jlu("method.errortext"), "failed", true);
             row.jlF("*");
             row.jlA(new HeaderCollection());

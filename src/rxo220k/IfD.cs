@@ -10,6 +10,7 @@ namespace rxo220k
 		private bool listFound = false;
 		private bool columnSearch = false;
 		private bool columnFound = false;
+		private bool resultWritten = false;
 		internal azI sClient;
 		private string TableName = "";
 		private string colName = "";
@@ -115,9 +116,12 @@ namespace rxo220k
 			}
 
             // 結果を設定
-            Conn.CO("Result", "Success");
-            // 行を書き込む
-            Conn.ns();
+            if (!resultWritten)
+            {
+                Conn.CO("Result", "Success");
+                // 行を書き込む
+                Conn.ns();
+            }
 		}
 		// 切断処理
 		public string FY()
@@ -147,6 +151,7 @@ namespace rxo220k
 			else
 			{
 				// 更新の結果を判定
+                resultWritten = true;
                 bool failed = WnC.iG(reader.nk("method.errortext"), "failed", true);
                 reader.nU("*");
                 reader.nE(new Jlz());
