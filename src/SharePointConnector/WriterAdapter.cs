@@ -47,7 +47,7 @@ namespace SharePointConnector
 		///</summary>
 		public override void RegisterObserver(object observer)
 		{
-			if (observer != null && observer is IBinaryStream)
+			if (observer != null && observer is ResultReceiver)
 			{
 				Output.SetHandler((ResultReceiver)observer);
 			}

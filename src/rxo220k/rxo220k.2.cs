@@ -656,7 +656,7 @@ namespace rxo220k {
 			}
 		}
 		public override void UU(object handler) {
-			if (handler != null && handler is aUP)
+			if (handler != null && handler is WBz)
 			{
 				u.c((WBz)handler);
 			}

@@ -114,5 +114,29 @@ namespace Providers.Tests.Streams
             ParseException error = Assert.Throws<ParseException>(() => stream.Write("<a/>".ToCharArray(), 0, 4));
             Assert.Contains("Expected xml", error.Message);
         }
+
+        private class RowReceiver : ResultReceiver
+        {
+            public readonly List<string> Names = new List<string>();
+            public void jjP(ConnectionContext record) { Names.Add(record.GetOutput().GetValue("name")); }
+        }
+
+        [Fact]
+        public void TheXmlDialectHandsItsRowsToTheRegisteredReceiver()
+        {
+            // RestRequestHandler (the bucket listings) registers itself, a ResultReceiver, on its XML dialect.
+            JsonNodeBuilder input = new JsonNodeBuilder();
+            input.cB("repeatelementxpath", "/items/item");
+            ConnectionContext context = new ConnectionContext(input);
+            WriterAdapter dialect = new WriterAdapter(context);
+            RowReceiver receiver = new RowReceiver();
+            dialect.RegisterObserver(receiver);
+            char[] xml = Items.ToCharArray();
+            dialect.WriteChars(xml, 0, xml.Length);
+            dialect.Finish();
+
+            Assert.Equal(new[] { "first", "second" }, receiver.Names);
+            Assert.Empty(context.GetRecords());
+        }
     }
 }
