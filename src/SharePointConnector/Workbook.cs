@@ -498,11 +498,6 @@ namespace SharePointConnector {
 					}
 				}
 			}
-			// The input package stays open in in-place mode, since UpdatePackageInPlace later
-			// writes its entries back into it.
-			if (this.fullSaveMode && this.persisting) {
-				this.archive.CloseInput();
-			}
 			{
 				System.Int32 ax = 0;
 				for (; (ax < this.pivotCaches.o()); ax++) {
@@ -522,6 +517,11 @@ namespace SharePointConnector {
 					mo.SetNotes(ms);
 					mo.DescriptionSlot.Accept(this.archive.CreateEntryWriter(("xl/pivotCache/" + ms)));
 				}
+			}
+			// The input package stays open in in-place mode, since UpdatePackageInPlace later
+			// writes its entries back into it.
+			if (this.fullSaveMode && this.persisting) {
+				this.archive.CloseInput();
 			}
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using SharePointConnector;
 using Xunit;
 
@@ -174,6 +175,28 @@ namespace Providers.Tests.Excel {
       book.SetRange("100");
       book.SetLimit(0);
       Assert.Equal("123", Cell(book, 0, 1));
+    }
+
+    [Fact]
+    public void PivotCachePartsAreReadFromAStreamBeforeItIsClosed() {
+      string path = XlsxFixture.Write(("S", new[] { new[] { "1" } }));
+      using (var zip = new ZipArchive(File.Open(path, FileMode.Open), ZipArchiveMode.Update)) {
+        Func<string, string> read = name => { using (var r = new System.IO.StreamReader(zip.GetEntry(name).Open())) return r.ReadToEnd(); };
+        Action<string, string> write = (name, text) => { zip.GetEntry(name)?.Delete(); using (var w = new StreamWriter(zip.CreateEntry(name).Open())) w.Write(text); };
+        write("xl/workbook.xml", read("xl/workbook.xml").Replace("</sheets>", "</sheets><pivotCaches><pivotCache cacheId=\"1\" r:id=\"rId9\"/></pivotCaches>"));
+        write("xl/_rels/workbook.xml.rels", read("xl/_rels/workbook.xml.rels").Replace("</Relationships>", "<Relationship Id=\"rId9\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotCacheDefinition\" Target=\"pivotCache/pivotCacheDefinition1.xml\"/></Relationships>"));
+        write("xl/pivotCache/pivotCacheDefinition1.xml", "<pivotCacheDefinition/>");
+        write("xl/pivotCache/_rels/pivotCacheDefinition1.xml.rels", "<Relationships/>");
+        write("xl/pivotCache/pivotCacheRecords1.xml", "<pivotCacheRecords/>");
+      }
+      var book = new WorkbookSettingsBridge(null, new object());
+      book.Apply(new ByteSource2(File.OpenRead(path)));
+      book.SetText("");
+      string copy = Path.Combine(Path.GetTempPath(), "xl-pivot-" + Guid.NewGuid().ToString("N") + ".xlsx");
+      book.SetDescription(copy);
+      using (var saved = new ZipArchive(File.OpenRead(copy)))
+      using (var r = new System.IO.StreamReader(saved.GetEntry("xl/pivotCache/pivotCacheDefinition1.xml").Open()))
+        Assert.Contains("pivotCacheDefinition", r.ReadToEnd());
     }
   }
 }
