@@ -29,15 +29,16 @@ namespace SharePointConnector {
             }
 
             // The base value from the shared instance is taken as the type 1 numbering, which
-            // types 1 and 11 return unchanged.
+            // type 1 returns unchanged.
             ExcelDate.Instance.SetDate(date[0]);
             int dow = ExcelDate.Instance.GetDayOfWeek();
 
             switch (returnType[0]) {
-                // Type 2 takes one off the base value and wraps values below 0 by adding 7.
+                // Types 2 and 11 take one off the base value and wrap 0 by adding 7.
                 case 2:
+                case 11:
                     dow--;
-                    if (dow < 0) dow += 7;
+                    if (dow <= 0) dow += 7;
                     break;
                 // Type 3 takes two off the base value and wraps values below 0, so it can return
                 // 0.
@@ -71,7 +72,6 @@ namespace SharePointConnector {
                     if (dow <= 0) dow += 7;
                     break;
                 case 1:
-                case 11:
                     break;
                 // Any other type is an invalid number error.
                 default:

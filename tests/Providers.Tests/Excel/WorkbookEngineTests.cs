@@ -198,5 +198,13 @@ namespace Providers.Tests.Excel {
       using (var r = new System.IO.StreamReader(saved.GetEntry("xl/pivotCache/pivotCacheDefinition1.xml").Open()))
         Assert.Contains("pivotCacheDefinition", r.ReadToEnd());
     }
+
+    [Fact]
+    public void WeekdayCountsSundayAsSevenWhenMondayIsOne() {
+      string path = XlsxFixture.Write(("S", new[] { new[] { "=WEEKDAY(DATE(2024,1,7),2)", "=WEEKDAY(DATE(2024,1,7),11)" } }));
+      var book = Open(path, 0);
+      Assert.Equal("7", Cell(book, 0, 0));
+      Assert.Equal("7", Cell(book, 0, 1));
+    }
   }
 }
