@@ -90,6 +90,7 @@ namespace SharePointConnector
       }
 
       this.driver.SetFormat(name);
+      this.sheets = null;
     }
 
     public void DeleteSheet(String name)
@@ -97,11 +98,12 @@ namespace SharePointConnector
       this.EnsureWritable();
       this.SelectSheet(name);
       this.driver.ApplyOrdinal();
+      this.sheets = null;
     }
 
     public SheetInfo[] GetSheets()
     {
-      // Sheet list cached on first call; later sheet adds or deletes are not seen.
+      // Sheet list cached on first call; CreateSheet and DeleteSheet drop it.
       if (this.sheets == null)
       {
         int count = this.driver.GetOffset();

@@ -1094,6 +1094,7 @@ internal class IyH : ISC, IQI
       workbook.y(0);
     }
     workbook.c(sheetName);
+    sheets = null;
   }
 
   public void FR(string sheetName)
@@ -1101,10 +1102,11 @@ internal class IyH : ISC, IQI
     EnsureWritable();
     Fb(sheetName);
     workbook.M();
+    sheets = null;
   }
 
   /// <summary>
-  /// Sheet info is built once and cached, so sheets added or removed later are not reflected.
+  /// Sheet info is built once and cached; FA and FR drop it, as they add or remove a sheet.
   /// </summary>
   public ISH[] Fs()
   {

@@ -136,5 +136,18 @@ namespace Providers.Tests.Excel {
       string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item" } }));
       Assert.ThrowsAny<Exception>(() => Run(new SelectCommand(), "file", path));
     }
+
+    [Fact]
+    public void SheetAfterADeletedOneIsSelectedByItsName() {
+      string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item" } }), ("Old", new[] { new[] { "x" } }), ("Stock", new[] { new[] { "Sku" } }));
+      string handle = Run(new OpenCommand(), "file", path)[0].jlu("handle");
+      try {
+        Run(new AddSheetCommand(), "file", path, "sheet", "Old", "overwrite", "true", "handle", handle);
+        Assert.Equal("Sku", Run(new SelectCommand(), "file", path, "sheet", "Stock", "handle", handle)[0].jlu("A"));
+        Assert.ThrowsAny<Exception>(() => Run(new SelectCommand(), "file", path, "sheet", "Old", "handle", handle));
+      } finally {
+        Run(new CloseCommand(), "file", path, "handle", handle);
+      }
+    }
   }
 }
