@@ -18,9 +18,9 @@ namespace SharePointConnector{
         {
             return this.table.GetEntry(index).BuildRtf();
         }
-        public void RemoveAt(int index)
+        public void SetDefaultFontId(int fontId)
         {
-            this.table.SetDefaultFontId(index);
+            this.table.SetDefaultFontId(fontId);
         }
         public override void SetFlag(string name, bool selfClosing)
         {
