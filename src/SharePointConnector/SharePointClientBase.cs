@@ -100,6 +100,9 @@ internal class SharePointClientBase : FileSource, IClientListener {
 				}
 				throw;
 			}
+			if (parser == null || parser.GetError() == null) {
+				throw;
+			}
 		}
 		finally {
 			if (call != null) {

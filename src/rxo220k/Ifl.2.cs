@@ -737,6 +737,10 @@ namespace rxo220k
 					}
 					throw ex;
 				}
+				if (this.g == null || this.g.t() == null)
+				{
+					throw ex;
+				}
 			}
 			finally
 			{

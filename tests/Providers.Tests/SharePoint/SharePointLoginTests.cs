@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using Providers.Tests.Remote;
 using SharePointActions;
+using SharePointConnector;
 using Xunit;
 
 namespace Providers.Tests.SharePoint
@@ -70,6 +71,20 @@ namespace Providers.Tests.SharePoint
 
                 Assert.Contains("Cannot extract required information from IDCRL header", error.ToString());
             }
+        }
+
+        [Fact]
+        public void AWrongPasswordFailsTheRestOperationWithTheStatus()
+        {
+            JsonNodeBuilder input = new JsonNodeBuilder();
+            input.Put("SiteURL", site.Url);
+            input.Put("user", "alice");
+            input.Put("password", "wrong");
+            input.Put("list", "Tasks");
+
+            ConnectorException error = Assert.Throws<ConnectorException>(() => new GetListFieldsOperation().Execute(new ConnectionContext(input)));
+
+            Assert.Contains("401", error.Message);
         }
     }
 }
