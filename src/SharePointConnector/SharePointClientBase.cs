@@ -90,7 +90,7 @@ internal class SharePointClientBase : FileSource, IClientListener {
 				call.n(body);
 				call.y("POST");
 			} else {
-				SharePointErrorMessages.CreateException("SharePoint Exception", "The " + method + " method is not supported.");
+				throw SharePointErrorMessages.CreateException("SharePoint Exception", "The " + method + " method is not supported.");
 			}
 		}
 		catch (ConnectorException error) {

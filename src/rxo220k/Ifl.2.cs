@@ -724,7 +724,7 @@ namespace rxo220k
 				}
 				else
 				{
-					IfK.M("SharePoint Exception", "The " + c + " method is not supported.");
+					throw IfK.M("SharePoint Exception", "The " + c + " method is not supported.");
 				}
 			}
 			catch (IDH ex)

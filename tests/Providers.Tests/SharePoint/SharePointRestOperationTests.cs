@@ -52,5 +52,19 @@ namespace Providers.Tests.SharePoint
             Exception error = Assert.ThrowsAny<Exception>(() => Fields("NoSuchList"));
             Assert.Contains("List 'NoSuchList' does not exist", error.Message);
         }
+
+        [Fact]
+        public void AMethodOtherThanGetOrPostIsRefused()
+        {
+            JsonNodeBuilder input = new JsonNodeBuilder();
+            input.Put("SiteURL", site.Url);
+            ConnectionContext context = new ConnectionContext(input);
+            SharePointClientBase client = new SharePointClientBase(context, new ODataResponseParser(null, false));
+            client.SetSiteUrl(site.Url);
+
+            ConnectorException error = Assert.Throws<ConnectorException>(() => client.ExecuteRequest(context, client.GetWebApiUrl() + "/lists", "DELETE", null));
+
+            Assert.Contains("The DELETE method is not supported.", error.Message);
+        }
     }
 }
