@@ -284,7 +284,7 @@ namespace SharePointConnector {
       // colon. If neither matches, the input passes through unchanged.
       if (decodeTransferEncoding) {
         if (headers.ToLower(CultureInfo.InvariantCulture).Contains("content-transfer-encoding: base64")) {
-          input = new Base64EncodeStream(input);
+          input = new Base64DecodeStream(input);
         } else if (headers.ToLower(CultureInfo.InvariantCulture).Contains("content-transfer-encoding: quoted-printable")) {
           input = new QuotedPrintableStream(input);
         }
