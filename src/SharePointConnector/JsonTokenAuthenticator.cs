@@ -83,7 +83,7 @@ namespace SharePointConnector
 
 		private string GetAccessToken(HttpRequest request)
 		{
-			request.s("Basic: " + AttributeMatcher.yR(this.clientId + ":" + this.clientSecret));
+			request.s("Basic " + AttributeMatcher.yR(this.clientId + ":" + this.clientSecret));
 			request.SetContentType("application/json");
 			request.f("application/json");
 			request.SetUrl(this.tokenUrl);
