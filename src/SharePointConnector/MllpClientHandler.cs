@@ -119,7 +119,7 @@ internal sealed class MllpClientHandler : ClientSessionBase
 				    }
 				    else
 				    {
-					    server.NotifyEndBlock(p());
+					    server.NotifyStartBlock(p());
 					    if (GetOutputFileName().Length > 0)
 						    outputFile = new WritableFile(GetOutputFileName());
 				        offset++;
@@ -167,9 +167,9 @@ internal sealed class MllpClientHandler : ClientSessionBase
 			            offset++;
 			        }
 
-			        // NotifyStartBlock is called after the block is complete, and NotifyEndBlock
+			        // NotifyEndBlock is called after the block is complete, and NotifyStartBlock
 			        // (state 1) is called when payload starts.
-			        server.NotifyStartBlock(p());
+			        server.NotifyEndBlock(p());
 
 			        if (server.UsesCommitProtocol())
 			        {
