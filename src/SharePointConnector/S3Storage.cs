@@ -214,7 +214,7 @@ namespace SharePointConnector
 				string fileName = (key.LastIndexOf("/") != -1) ? StringHelper.Substring(key, key.LastIndexOf("/") + 1) : key;
 				
 				RequestDescriptor file = new RequestDescriptor(StorageKind.AmazonS3, key, fileName, true, modificationTime);
-				nextToken = file.GetHeader("rows@next");
+				nextToken = entry.jlu("rows@next");
 				
 				files.Add(file);
 			}

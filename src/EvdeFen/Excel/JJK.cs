@@ -204,7 +204,7 @@ namespace EvdeFen.Excel {
 				string fileName = rowChannel.nk("key");
 				string path = fileName.LastIndexOf("/") != -1 ? JIt.K(fileName, fileName.LastIndexOf("/") + 1) : fileName;
 				JJz node = new JJz(JJv.BlobStorage,fileName,path,true,lastModified);
-				_nextToken = node.u("rows@next");
+				_nextToken = rowChannel.nk("rows@next");
 				_results.Add(node);
 			}
 
