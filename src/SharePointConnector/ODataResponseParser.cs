@@ -105,6 +105,9 @@ internal class ODataResponseParser {
 					nestedEntry.IsCollection = true;
 					nextState = 85;
 				} else {
+					if (nestedEntry == null) {
+						nestedEntry = new ResultEntry();
+					}
 					nextState = 83;
 				}
 				break;

@@ -371,6 +371,10 @@ namespace rxo220k
 					}
 					else
 					{
+						if (this.currentProperty == null)
+						{
+							this.currentProperty = new IfH();
+						}
 						state = 83;
 					}
 					break;

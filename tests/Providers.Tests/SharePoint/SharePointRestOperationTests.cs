@@ -66,5 +66,23 @@ namespace Providers.Tests.SharePoint
 
             Assert.Contains("The DELETE method is not supported.", error.Message);
         }
+
+        private sealed class Entries : IRequestOperation
+        {
+            public readonly System.Collections.Generic.List<ResultEntry> Read = new System.Collections.Generic.List<ResultEntry>();
+
+            public void ParseResponse(ResultEntry entry) => Read.Add(entry);
+        }
+
+        [Fact]
+        public void AnObjectValueWithoutMetadataIsReadAsANestedEntry()
+        {
+            Entries entries = new Entries();
+            new ODataResponseParser(entries, false).FeedChunk("{\"d\":{\"results\":[{\"__metadata\":{\"type\":\"SP.Field\"},\"Title\":\"Code\",\"Author\":{\"Name\":\"alice\"}}]}}");
+            Assert.Single(entries.Read);
+            ResultEntry author = (ResultEntry)entries.Read[0].Values.T(1);
+            Assert.Equal("Name", author.Names.T(0));
+            Assert.Equal("alice", author.Values.T(0));
+        }
     }
 }
