@@ -179,8 +179,8 @@ namespace SharePointConnector
       if (this.pageWindow != null && this.pageIndex < this.pageWindow.GetPageCount())
       {
         state = this.pageWindow.GetPage(this.pageIndex);
-        current.RestoreState(state);
         this.rowOffset += current.RowCount();
+        current.RestoreState(state);
         return this._innerRS.Next();
       }
       object source = this.RequestNextPage();
