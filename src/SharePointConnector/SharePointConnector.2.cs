@@ -872,7 +872,7 @@ aggregateMap.Put(source.Get("aggregatepath", index), source.Get("aggregatename",
 }
 if (delimitedMap.Size() == 0) {
 for (int index = 0; index < source.Count("delimitedpath"); index++) {
-delimitedMap.Put(source.Get("delimitedname", index), source.Get("delimitedpath", index));
+delimitedMap.Put(source.Get("delimitedpath", index), source.Get("delimitedname", index));
 }
 }
 }

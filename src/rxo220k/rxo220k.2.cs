@@ -90,7 +90,7 @@ namespace rxo220k {
 			{
 				for (int index = 0; index < settings.nn("delimitedpath"); index++)
 				{
-					delimitedPaths.hn(settings.CA("delimitedname", index), settings.CA("delimitedpath", index));
+					delimitedPaths.hn(settings.CA("delimitedpath", index), settings.CA("delimitedname", index));
 				}
 			}
 		}

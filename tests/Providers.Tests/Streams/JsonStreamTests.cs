@@ -82,5 +82,27 @@ namespace Providers.Tests.Streams
             ParseException error = Assert.Throws<ParseException>(() => stream.Write("{\"value\":[1,}".ToCharArray(), 0, 13));
             Assert.Contains("Expected json", error.Message);
         }
+
+        [Fact]
+        public void DelimitedPathsOfTheOperationSettingsNameTheirColumns()
+        {
+            JsonNodeBuilder input = new JsonNodeBuilder();
+            input.cB("repeatelementxpath", "/json/value");
+            input.cB("delimitedpath", "/json/value/name");
+            input.cB("delimitedname", "FileName");
+            ConnectionContext context = new ConnectionContext(input);
+            RequestSettings settings = new RequestSettings();
+            settings.LoadFrom(input);
+            context.SetObject("OpSettings", settings);
+            ElementDialect dialect = new ElementDialect(context);
+            dialect.SetContentType("application/json");
+            char[] chars = Drive.ToCharArray();
+            dialect.WriteChars(chars, 0, chars.Length);
+            dialect.Finish();
+
+            List<JsonNodeBuilder> rows = context.GetRecords();
+            Assert.Equal(2, rows.Count);
+            Assert.Equal("Book1.xlsx", rows[0].GetValue("filename"));
+        }
     }
 }
