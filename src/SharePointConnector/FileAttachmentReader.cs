@@ -14,6 +14,7 @@ namespace SharePointConnector {
       }
       
       public override void MapItemFields(ConnectionContext command) {
+         AutoFlush = false;
          base.MapItemFields(command);
          
          

@@ -120,5 +120,17 @@ namespace Providers.Tests.SharePoint
             ConnectorException error = Assert.Throws<ConnectorException>(() => new RefreshTokenOperation().Execute(new ConnectionContext(input)));
             Assert.Equal("Retrieving SharePoint realm failed.", error.Message);
         }
+
+        [Fact]
+        public void FilesOfALibraryWithCheckoutAreOneRecordEach()
+        {
+            string library = "Lib" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            new ActionCall(site.Url).With("list", library).With("template", "Document Library").With("description", "docs").Run(new ClassCreateList());
+            string file = System.IO.Path.GetTempFileName();
+            new ActionCall(site.Url).With("library", library).With("file", file).With("name", "a.txt").Run(new ClassUploadDocument());
+            new ActionCall(site.Url).With("library", library).With("file", file).With("name", "b.txt").Run(new ClassUploadDocument());
+            ConnectionContext result = site.Run(new FileAttachmentReader(), "library", library);
+            Assert.Equal(new[] { "a.txt", "b.txt" }, result.GetRecords().ConvertAll(r => r.GetValue("filename")));
+        }
     }
 }
