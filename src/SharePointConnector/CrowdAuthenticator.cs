@@ -67,7 +67,7 @@ namespace SharePointConnector
 			body.h("/json/username", this.properties.jlu("SSOUser"), JsonValueWriters<JsonConstants>.String);
 			body.h("/json/password", this.properties.jlu("SSOPassword"), JsonValueWriters<JsonConstants>.String);
 			this.request.SetUrl(CrowdAuthenticator.GetBaseUrl(this.properties.jlu("SSOLoginUrl")) + "/crowd/rest/usermanagement/1/session");
-			this.request.s("Basic: " + AttributeMatcher.yR(AttributeMatcher.Coalesce(this.properties.jlu("AppName"), this.connection.GetConnectionProperty("SSOAppName")) + ":" + AttributeMatcher.Coalesce(this.properties.jlu("AppPassword"), this.connection.GetConnectionProperty("SSOAppPassword"))));
+			this.request.s("Basic " + AttributeMatcher.yR(AttributeMatcher.Coalesce(this.properties.jlu("AppName"), this.connection.GetConnectionProperty("SSOAppName")) + ":" + AttributeMatcher.Coalesce(this.properties.jlu("AppPassword"), this.connection.GetConnectionProperty("SSOAppPassword"))));
 			var call = new HttpCall(this.request);
 			call.n(body.ToString());
 			var response = new HttpClient().h(call);
@@ -94,7 +94,7 @@ namespace SharePointConnector
 			}
 
 			this.request.SetUrl(CrowdAuthenticator.GetBaseUrl(this.properties.jlu("SSOLoginUrl")) + "/crowd/rest/usermanagement/1/config/cookie");
-			this.request.s("Basic: " + AttributeMatcher.yR(text + ":" + text2));
+			this.request.s("Basic " + AttributeMatcher.yR(text + ":" + text2));
 			var call = new HttpCall(this.request);
 			var text3 = new HttpClient().n(call);
 			return this.ReadJsonValue(text3, "name");
