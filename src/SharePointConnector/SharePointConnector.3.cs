@@ -115,8 +115,6 @@ namespace SharePointConnector
             if (other is Duration)
             {
                 int mine = totalSeconds;
-                // The other value is cast to Duration here, so this branch relies on the
-                // PreciseDuration check also holding for Duration.
                 int theirs = ((Duration)other).totalSeconds;
                 if (mine > theirs)
                 {
