@@ -98,14 +98,20 @@ namespace Providers.Tests.SharePoint
             Assert.Contains("List does not exist.", error.Message);
         }
 
-        [Fact]
-        public void FilesOfALibraryAreOneRecordEach()
+        private string LibraryOfTwoFiles()
         {
             string library = "Lib" + Guid.NewGuid().ToString("N").Substring(0, 8);
             new ActionCall(site.Url).With("list", library).With("template", "Document Library").With("description", "docs").Run(new ClassCreateList());
             string file = System.IO.Path.GetTempFileName();
             new ActionCall(site.Url).With("library", library).With("file", file).With("name", "a.txt").Run(new ClassUploadDocument());
             new ActionCall(site.Url).With("library", library).With("file", file).With("name", "b.txt").Run(new ClassUploadDocument());
+            return library;
+        }
+
+        [Fact]
+        public void FilesOfALibraryAreOneRecordEach()
+        {
+            string library = LibraryOfTwoFiles();
             ConnectionContext result = site.Run(new GetLibraryFilesOperation(), "library", library);
             Assert.Equal(new[] { "a.txt", "b.txt" }, result.GetRecords().ConvertAll(r => r.GetValue("ows_FileLeafRef")));
         }
@@ -124,11 +130,7 @@ namespace Providers.Tests.SharePoint
         [Fact]
         public void FilesOfALibraryWithCheckoutAreOneRecordEach()
         {
-            string library = "Lib" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            new ActionCall(site.Url).With("list", library).With("template", "Document Library").With("description", "docs").Run(new ClassCreateList());
-            string file = System.IO.Path.GetTempFileName();
-            new ActionCall(site.Url).With("library", library).With("file", file).With("name", "a.txt").Run(new ClassUploadDocument());
-            new ActionCall(site.Url).With("library", library).With("file", file).With("name", "b.txt").Run(new ClassUploadDocument());
+            string library = LibraryOfTwoFiles();
             ConnectionContext result = site.Run(new FileAttachmentReader(), "library", library);
             Assert.Equal(new[] { "a.txt", "b.txt" }, result.GetRecords().ConvertAll(r => r.GetValue("filename")));
         }
