@@ -709,6 +709,10 @@ namespace rxo150M
             dxfsXml = null;
             tableStylesXml = null;
             extensionsXml = null;
+            cachedStyleIndex = -1;
+            cachedStyle = null;
+            lastFormatIndex = -1;
+            lastFormatStyle = null;
             bqr = 200;
         }
 
@@ -834,7 +838,7 @@ namespace rxo150M
             ApplyAlignment(style, format);
             cachedStyleIndex = index;
             cachedStyle = style;
-            return style;
+            return style.bs();
         }
 
         public int XB(QYz style)
@@ -884,7 +888,7 @@ namespace rxo150M
                 format.u = Qaf.A(style.i());
                 format.bqu = format.x || !format.l.Equals("") || !format.u.Equals("") || !format.V.Equals("");
             }
-            lastFormatStyle = style;
+            lastFormatStyle = style.bs();
             lastFormatIndex = cellFormats.J(format);
             return lastFormatIndex;
         }
