@@ -56,9 +56,8 @@ namespace SharePointConnector
                     path = path.Substring(0, path.Length - 1);
                 }
 
-                string continuation;
+                string continuation = null;
                 do {
-                    continuation = null;
                     string urlAdl = AdlsUrlHelper.BuildPath(props.GetPathPart("ADLGen2FileSystem"), path, false);
                     string targetEndpoint = props.GetPathPart("ADLGen2Domain") + urlAdl + "?recursive=true";
                     if (!AttributeMatcher.IsNullOrEmpty(props.GetProperty("Timeout")))
@@ -66,14 +65,18 @@ namespace SharePointConnector
                         targetEndpoint += "&timeout=" + props.GetProperty("Timeout");
                     }
 
-                    // Check if there is a continuation
-                    PropertyDictionary resHeaders = util.GetHeaders();
-                    if (resHeaders != null && resHeaders.ContainsKey("x-ms-continuation")) {
-                        continuation = (string) resHeaders.Get("x-ms-continuation");
+                    if (continuation != null) {
                         targetEndpoint += "&continuation=" + continuation;
                     }
 
                     util.SendRequest(props.GetConnection(), props.GetProperties(), targetEndpoint, props.GetPathPart("ADLGen2Account"), "DELETE", null);
+
+                    // Check if there is a continuation
+                    continuation = null;
+                    PropertyDictionary resHeaders = util.GetHeaders();
+                    if (resHeaders != null && resHeaders.ContainsKey("x-ms-continuation")) {
+                        continuation = (string) resHeaders.Get("x-ms-continuation");
+                    }
                 } while (continuation != null);
 
                 return true;

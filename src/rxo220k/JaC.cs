@@ -55,7 +55,7 @@ namespace rxo220k
 		{
 			try
 			{
-				string continuation;
+				string continuation = null;
 				string target = path.g();
 				if (target.EndsWith("/"))
 				{
@@ -64,8 +64,6 @@ namespace rxo220k
 
 				do
 				{
-					continuation = null;
-
 					string pathWithoutHost = JaB.M(context.zT("ADLGen2FileSystem"), target, false);
 					string uri = context.zT("ADLGen2Domain") + pathWithoutHost + "?recursive=true";
 					if (!WnC.mU(context.zD("Timeout")))
@@ -73,14 +71,19 @@ namespace rxo220k
 						uri = uri + "&timeout=" + context.zD("Timeout");
 					}
 
-					Jlz headers = client.e();
-					if (headers != null && headers.ContainsKey("x-ms-continuation"))
+					if (continuation != null)
 					{
-						continuation = (string) headers.J("x-ms-continuation");
 						uri = uri + "&continuation=" + continuation;
 					}
 
 					client.H(context.u(), uri, context.zT("ADLGen2Account"), "DELETE", null);
+
+					continuation = null;
+					Jlz headers = client.e();
+					if (headers != null && headers.ContainsKey("x-ms-continuation"))
+					{
+						continuation = (string) headers.J("x-ms-continuation");
+					}
 				}
 				while (continuation != null);
 				return true;

@@ -20,7 +20,8 @@ connection then sets SSLServerCert=*). Each request is routed by its host name:
     alt=media download, delete, folder creation, copy (also in a /batch/drive/v3 batch), parents change
     (PATCH), multipart upload.
   - Azure Data Lake Storage Gen2 (ACCOUNT.dfs.core.windows.net): filesystem creation, path listing
-    (directory, recursive), file read, create + append + flush, delete.
+    (directory, recursive), file read, create + append + flush, delete (recursive: 100 paths a call, then
+    x-ms-continuation).
   - Box API 2.0 (api.box.com, upload.box.com): folders and their items (marker paging), files and
     their content, search by name, delete, folder creation, upload.
   - Microsoft Graph OneDrive (graph.microsoft.com/v1.0/me/drive, /drives/ID/items/ID): upload
@@ -429,9 +430,15 @@ class Handler(BaseHTTPRequestHandler):
                 entry["modified"] = self.date_header()
                 return self.reply(200, "", "text/plain")
             if self.command == "DELETE":
-                for p in [p for p in paths if p == path or p.startswith(path + "/")]:
+                # A recursive delete removes at most 100 paths a call, the deepest first, and hands back
+                # x-ms-continuation while any are left; the client sends it on its next call.
+                doomed = sorted([p for p in paths if p == path or p.startswith(path + "/")], key=lambda p: -p.count("/"))
+                if (query.get("recursive") or ["false"])[0] == "true":
+                    doomed = doomed[:100]
+                for p in doomed:
                     del paths[p]
-                return self.reply(200, "", "text/plain")
+                left = [p for p in paths if p == path or p.startswith(path + "/")]
+                return self.reply(200, "", "text/plain", {"x-ms-continuation": str(len(left))} if left else None)
             if entry["data"] is None:
                 return self.reply(400, {"error": {"code": "InvalidFlushOperation", "message": "The path is a directory."}})
             return self.reply(200, entry["data"], "application/octet-stream")

@@ -371,6 +371,21 @@ namespace Providers.Tests.Remote
         }
 
         [Fact]
+        public void DataLakeFolderIsDeletedOverTheServicesContinuations()
+        {
+            string token = Token();
+            string host = "http://" + RemoteServers.AzureAccount + ".dfs.core.windows.net/lakedeletes";
+            Seed("PUT", host + "?resource=filesystem", token, new byte[0], null, null);
+            for (int index = 0; index < 150; index++)
+            {
+                Seed("PUT", host + "/old/" + index + ".xlsx?resource=file", token, new byte[0], null, null);
+            }
+            ConnectionSettings3 settings = Settings("abfss://lakedeletes/old/0.xlsx", Azure());
+            Assert.True(ConnectionFactory.GetInstance().CreateConnection(settings).DeleteNode(new RequestDescriptor(settings.GetStorageType(), "old")));
+            Assert.Equal("{\"paths\": []}", CloudClient(token).DownloadString(host + "?resource=filesystem&recursive=true"));
+        }
+
+        [Fact]
         public void MissingObjectGivesTheServersError()
         {
             Exception error = Assert.ThrowsAny<Exception>(() => Download("http://127.0.0.1:" + servers.HttpPort + "/None.xlsx"));
