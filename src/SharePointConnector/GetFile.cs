@@ -42,8 +42,8 @@ namespace SharePointConnector
 				{
 					try
 					{
-						// The file is opened again on every call that has WriteToFile set, which
-						// replaces any stream kept from an earlier call.
+						// The file is opened again on every call that has WriteToFile set, and closed
+						// again when that call's transfer ends.
 						outputStream = StreamFactory.n(parameters.GetWriteToFile(), true);
 					}
 					catch (System.Exception e)
@@ -73,7 +73,18 @@ namespace SharePointConnector
 
 			if (httpRequest)
 			{
-				request.ExecuteWithHandling("get");
+				try
+				{
+					request.ExecuteWithHandling("get");
+				}
+				finally
+				{
+					if (!AttributeMatcher.IsNullOrEmpty(parameters.GetWriteToFile()))
+					{
+						outputStream.CloseStream();
+						outputStream = null;
+					}
+				}
 			}
 			else
 			{

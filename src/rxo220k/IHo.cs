@@ -37,7 +37,18 @@ namespace rxo220k
 				}
 				if (toStream)
 				{
-					request.o("get");
+					try
+					{
+						request.o("get");
+					}
+					finally
+					{
+						if (!WnC.mU(this.options.iQ()))
+						{
+							this.outputStream.UL();
+							this.outputStream = null;
+						}
+					}
 				}
 				else
 				{

@@ -185,6 +185,21 @@ namespace Providers.Tests.Remote
             Assert.Equal(Rows, Select("webhdfs://127.0.0.1:" + servers.ProxyPort + "/hdfsone/Hdfs.xlsx"));
         }
 
+        [Fact]
+        public void WebHdfsOpenWritesTheWholeFileToWriteToFile()
+        {
+            new WebClient().UploadString("http://127.0.0.1:" + servers.ProxyPort + "/webhdfs/v1/hdfsone/Notes.txt?op=CREATE", "PUT", "a short note");
+            string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+            JsonNodeBuilder input = new JsonNodeBuilder();
+            input.cB("baseurl", "http://127.0.0.1:" + servers.ProxyPort + "/webhdfs/v1");
+            input.cB("Path", "/hdfsone/Notes.txt");
+            input.cB("WriteToFile", target);
+            ConnectionContext context = new ConnectionContext(input);
+            context.SetObject("connection", new ConnectionContext2());
+            new GetFile().Execute(context);
+            Assert.Equal("a short note", File.ReadAllText(target));
+        }
+
         /// <summary>A token of the stand-in's client-credentials grant.</summary>
         private string Token()
         {
