@@ -116,7 +116,7 @@ namespace rxo220k
 		{
 			string container = e(path.g(), true);
 			string blobPath = e(path.g(), false);
-			if (blobPath.EndsWith("/"))
+			if (blobPath != null && blobPath.EndsWith("/"))
 			{
 				blobPath = JIt.o(blobPath, 0, blobPath.Length - 1);
 			}
