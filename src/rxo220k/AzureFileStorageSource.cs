@@ -223,7 +223,7 @@ namespace rxo220k
         /// <returns> The name of the share</returns>
         private static string getShareName(string absolutePath, bool isShareName)
         {
-            string containerName = null;
+            string containerName = isShareName ? absolutePath : null;
             int index = absolutePath.IndexOf("/");
             if (index != -1)
             {
