@@ -321,10 +321,9 @@ namespace SharePointConnector {
             object result;
             try {
                 double num = double.Parse((string)value, NumberFormatInfo.InvariantInfo);
-                // With ReadHeaders set, whole numbers become int, for example "42" gives 42 while
-                // "42.5" stays a double. A whole value too large for an int makes int.Parse throw,
-                // and the raw text is kept.
-                if (this.options != null && this.options.ReadHeaders && num % 1.0 == 0.0) result = int.Parse((string)value);
+                // With ReadHeaders set, whole numbers within an int's range become int, for example
+                // "42" gives 42 while "42.5" and "3000000000" stay doubles.
+                if (this.options != null && this.options.ReadHeaders && num % 1.0 == 0.0 && num >= int.MinValue && num <= int.MaxValue) result = int.Parse((string)value);
                 else result = num;
             }
             catch (Exception) {

@@ -381,7 +381,7 @@ namespace rxo220k {
      try {
       double number = Double.Parse ( (String) value ,
        NumberFormatInfo.InvariantInfo ) ;
-      if ( options != null && options.e && number % 1.0 == 0 ) {
+      if ( options != null && options.e && number % 1.0 == 0 && number >= Int32.MinValue && number <= Int32.MaxValue ) {
        cell = Int32.Parse ( (String) value ) ;
       } else {
        cell = number ;

@@ -141,6 +141,16 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void ColumnStyleKeepsWholeNumbersBeyondAnIntAsNumbers() {
+      string path = XlsxFixture.Write(("Stock", new[] { new[] { "Sku", "Amount" }, new[] { "S-1", "3000000000" }, new[] { "S-2", "20000000000" } }));
+      var session = new DefaultConnectionHandle("test");
+      session.SetConnectionProperty("ExcelFile", path);
+      session.SetConnectionProperty("TypeDetectionScheme", "ColumnStyle");
+      session.Open();
+      Assert.Equal(new[] { "S-1", "S-2" }, Rows(session, "SELECT Sku FROM Stock ORDER BY Amount"));
+    }
+
+    [Fact]
     public void TextBeyondADoubleInANumberColumnKeepsItsText() {
       string path = XlsxFixture.Write(("Stock", new[] { new[] { "Sku", "Amount" }, new[] { "S-1", "10" }, new[] { "S-2", "1e999" } }));
       var session = new DefaultConnectionHandle("test");
