@@ -96,7 +96,7 @@ namespace rxo220k
 		public void N(char c)
 		{
 		int startIndex = 0;
-		for (;M(startIndex) == c; startIndex++)
+		for (;startIndex < w() && M(startIndex) == c; startIndex++)
 		{
 		}
 		this.lH(startIndex);
