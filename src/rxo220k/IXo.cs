@@ -31,9 +31,9 @@ namespace rxo220k {
         }
         public void nP(IDt arguments) {
             string sheet = arguments.nk("sheet");
-            arguments.CR("tablename", sheet);
-            arguments.CR("TableType", "TABLE");
-            arguments.CR("ishidden", "" + WnC.Ef(arguments.nk("ishidden"), false));
+            V.CO("tablename", sheet);
+            V.CO("TableType", "TABLE");
+            V.CO("ishidden", "" + WnC.Ef(arguments.nk("ishidden"), false));
             string range = arguments.nk("value");
             if (WnC.mU(range)) {
                 V.CO("description", "Retrieve data from the \"" + sheet + "\" sheet. ");
