@@ -14,6 +14,7 @@ namespace rxo220k {
   private JRK.EL scanResult = null ;
   private int maxColumn = 0 ;
   private int rowIndex = 0 ;
+  private int rowsWritten = 0 ;
   private String dimension = null ;
   private readonly Object syncRoot = new Object () ;
   private String sheetName = "" ;
@@ -373,6 +374,7 @@ namespace rxo220k {
     JlH < string > types ) {
    JWR row = new JWR () ;
    row.zj ( "<row>" ) ;
+   rowsWritten++ ;
    for ( int column = 0 ; column <= maxColumn ; column++ ) {
     String cellType = "inlineStr" ;
     String text = "" ;
@@ -385,7 +387,7 @@ namespace rxo220k {
     row.zj ( "<c r=\"" ) ;
     row.zj ( Iyo.H ( column ) ) ;
     row.zj (
-     ( rowIndex + 1 ).ToString () ) ;
+     ( p () + rowsWritten ).ToString () ) ;
     row.zj ( "\" t=\"" ) ;
     row.zj ( cellType ) ;
     row.zj ( "\">" ) ;
