@@ -18,6 +18,7 @@ InitializeDecoder();
 }
 public RequestExecutor(ConnectionContext requestContext) {
 context = requestContext;
+settings = new RequestSettings();
 dialect = CreateDialect();
 InitializeDecoder();
 }

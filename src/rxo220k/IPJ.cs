@@ -25,6 +25,7 @@ namespace rxo220k
 		public IPJ(IDn a)
 		{
 			L = a;
+			I = new IPH();
 			q = UO();
 			ResetDecoder();
 		}
