@@ -54,7 +54,7 @@ qid = (String)rr.nj("queryid");
 parser = (EvdeFen.Sql.SqlParser)rr.nj("query");
 limit = -1;
 try {
-if (parser.GetSelect().GetCriteria() == null) {
+if (parser.GetSelect().GetCriteria() == null && parser.GetSelect().GetOrderBy().Size() == 0) {
 limit = parser.GetSelect().GetLimit();
 }
 if (parser.GetSelect().GetOffset() != -1) {
