@@ -241,7 +241,6 @@ namespace HubSpotConnector
 				}
 			} else if (executor.GetStatusCode() == 204) {
 				Context.GetRow().SetValue("@affectedrows", "1");
-				Context.WriteRow();
 				IKeyEnumerator keys = this.columnsByPath.Keys();
 				while (keys.HasMoreElements()) {
 					string key = (string) keys.NextElement();

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Data.CData.HubSpot;
+using System.Net;
+using System.Threading.Tasks;
 using EvdeFen.Sql;
 using Xunit;
 
@@ -20,9 +22,9 @@ namespace Providers.Tests.Crm
             this.api = api;
         }
 
-        private HubSpotConnection Open()
+        private HubSpotConnection Open(string url = null)
         {
-            HubSpotConnection connection = new HubSpotConnection("Schema=HubSpot;URL=" + api.Url + ";OAuthAccessToken=" + CrmStandIn.Token);
+            HubSpotConnection connection = new HubSpotConnection("Schema=HubSpot;URL=" + (url ?? api.Url) + ";OAuthAccessToken=" + CrmStandIn.Token);
             connection.Initialize();
             connection.DataConnection.Open();
             return connection;
@@ -100,6 +102,25 @@ namespace Providers.Tests.Crm
             Assert.Equal(1, Open().CreateStatement((int)CommandType.Text, "INSERT INTO Companies (Name, Domain) VALUES ('Legacy Co', 'lc.example')").Execute(new QueryParameterCollection()).GetRowsAffected());
             Assert.Contains("{\\\"name\\\":\\\"name\\\",\\\"value\\\":\\\"Legacy Co\\\"}", api.State());
             Assert.Contains("\"name\": \"Legacy Co\", \"domain\": \"lc.example\"", api.State());
+        }
+
+        [Fact]
+        public void InsertAnsweredWithNoContentGivesOneRow()
+        {
+            string url = "http://127.0.0.1:" + StandInProcess.FreePort() + "/";
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            Task.Run(() =>
+            {
+                HttpListenerContext call = server.GetContext();
+                call.Request.InputStream.CopyTo(System.IO.Stream.Null);
+                call.Response.StatusCode = 204;
+                call.Response.Close();
+            });
+            IResultSet result = Open(url).CreateStatement((int)CommandType.Text, "INSERT INTO Companies (Name) VALUES ('Quiet Co')").Execute(new QueryParameterCollection());
+            server.Stop();
+            Assert.Equal(1, result.GetRowsAffected());
         }
 
         [Fact]
