@@ -19,8 +19,9 @@ namespace HubSpotConnector
             {
                 return new SchemaList<string>();
             }
-            // The cast throws InvalidCastException if ListSchemas returns any other list type.
-            return (SchemaList<string>)_schemaDefinition.ListSchemas();
+            SchemaList<string> names = new SchemaList<string>();
+            names.AddAll(_schemaDefinition.ListSchemas());
+            return names;
         }
 
         public string FindSchema(string name)

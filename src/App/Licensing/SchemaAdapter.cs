@@ -17,9 +17,9 @@ namespace App.Licensing {
 			if (schemaDefinition == null) {
 				return new ObjectList<string>();
 			} else {
-				// The cast throws if ListSchemas returns anything other than an
-				// ObjectList<string>.
-				return (ObjectList<string>)schemaDefinition.ListSchemas();
+				ObjectList<string> names = new ObjectList<string>();
+				names.AddRange(schemaDefinition.ListSchemas());
+				return names;
 			}
 		}
 

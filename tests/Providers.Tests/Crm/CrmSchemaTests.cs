@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using EvdeFen.Sql;
 using HubSpotConnector;
@@ -35,6 +36,19 @@ namespace Providers.Tests.Crm
             Assert.True(id.GetIsKey());
             Assert.Equal((int)DataType.BIGINT, id.GetDataType());
             Assert.Equal("email", columns.Single(c => c.GetColumnName() == "email").GetExtraInfo("other:internalname"));
+        }
+
+        [Fact]
+        public void SchemaNamesOfAPlainList()
+        {
+            Assert.Equal(new[] { "Boats" }, new SchemaProvider(new Definitions()).ListSchemaNames());
+        }
+
+        private sealed class Definitions : System.Data.CData.HubSpot.ISchemaDefinition
+        {
+            public List<string> ListSchemas() => new List<string> { "Boats" };
+
+            public string GetSchema(string name) => null;
         }
 
         [Fact]

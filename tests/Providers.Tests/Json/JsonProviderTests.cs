@@ -354,5 +354,16 @@ namespace Providers.Tests.Json
 
 			Assert.Contains("Invalid JSONPath 'people.name'", error.Message);
 		}
+
+		[Fact]
+		public void SchemaNamesOfAPlainList() {
+			Assert.Equal(new[] { "people" }, new App.Licensing.SchemaAdapter(new Definitions()).GetSchemaList());
+		}
+
+		private sealed class Definitions : ISchemaDefinition {
+			public List<string> ListSchemas() => new List<string> { "people" };
+
+			public string GetSchema(string name) => null;
+		}
 	}
 }
