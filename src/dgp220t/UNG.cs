@@ -65,11 +65,11 @@ namespace dgp220t
 					BsonNode item = array.R(i);
 					r(item, i, base.n, childColumns, rowValues);
 				}
-				// Releasing and removing the finished document keeps the parser's list from
-				// growing across the whole result.
-				document.g();
-				parser.Di().Remove(document);
 			}
+			// Releasing and removing the finished document keeps the parser's list from
+			// growing across the whole result.
+			document.g();
+			parser.Di().Remove(document);
 		}
 
 		/// <summary>
