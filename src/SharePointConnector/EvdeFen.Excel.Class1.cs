@@ -747,6 +747,9 @@ namespace SharePointConnector {
                     true);
                 try {
                     connection.y(requestType);
+                    if (this.streamError != null) {
+                        throw this.streamError;
+                    }
                 }
                 catch (ParseException exc) {
                     this.HandleError(exc,
