@@ -24,9 +24,7 @@ if((context.zV("loginname")) > i) {
 client.gX(i, (System.String) context.cd("loginname", i));
 }
 if((context.zV((System.String) "name")) > i) {
-// A "name" value goes through the same setter as loginname, so when both are given the name
-// overwrites it.
-client.gX(i, (System.String) context.cd((System.String) "name", i));
+client.q(i, (System.String) context.cd((System.String) "name", i));
 }
 if((context.zV((System.String) "email")) > i) {
 client.gg(i, (System.String) context.cd((System.String) "email", i));
