@@ -230,17 +230,17 @@ internal class QUm : Ui, QL
 	if(!Wo.sE(formulaExtension)) {
 	parameters.vh("FormulaExtension", formulaExtension);
 	}
-	// The header location uses the raw Orientation setting, not the "Vertical" default. So an
-	// unset Orientation gives LEFT or NONEVERTICAL.
-	bool hasHeader = icm.x(connection.vu("Header"));
+	// The header location follows the Header and Orientation sent above, their defaults included,
+	// so unset ones give TOP.
+	bool hasHeader = icm.x(parameters.vu("Header"));
 	if(hasHeader) {
-	if(rU.i(orientation, "vertical")) {
+	if(rU.i(parameters.vu("Orientation"), "vertical")) {
 	parameters.vh("HeaderLocation", "TOP");
 	} else {
 	parameters.vh("HeaderLocation", "LEFT");
 	}
 	} else {
-	if(rU.i(orientation, "vertical")) {
+	if(rU.i(parameters.vu("Orientation"), "vertical")) {
 	parameters.vh("HeaderLocation", "NONE");
 	} else {
 	parameters.vh("HeaderLocation", "NONEVERTICAL");
