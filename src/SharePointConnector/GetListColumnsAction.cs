@@ -133,7 +133,7 @@ namespace SharePointConnector
 			column.IsReadOnly = AttributeMatcher.gS(result.jlu("readonly"), false);
 			column.IsFromBaseType = AttributeMatcher.gS(result.jlu("frombasetype"), false);
 			column.ColumnSize = AttributeMatcher.go(result.jlu("maxlength"), 0);
-			column.IsFilterable = AttributeMatcher.gS(result.jlu("frombasetype"), true);
+			column.IsFilterable = AttributeMatcher.gS(result.jlu("filterable"), true);
 			this.columns.Add(column);
 		}
 		public GetListColumnsAction(){}

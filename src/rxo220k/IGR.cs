@@ -170,7 +170,7 @@ namespace rxo220k
 			fd.t = WnC.Ef(xa.nk("readonly"), false);
 			fd.e = WnC.Ef(xa.nk("frombasetype"), false);
 			fd.U = WnC.EC(xa.nk("maxlength"), 0);
-			fd.b = WnC.Ef(xa.nk("frombasetype"), true);
+			fd.b = WnC.Ef(xa.nk("filterable"), true);
 
 			columns.Add(fd);
 		}
