@@ -31,7 +31,7 @@ namespace SharePointConnector
 		// <returns>Encoded SAML response from CROWD IdP.</returns>
 		private string RequestSamlResponse(string cookieName, string token)
 		{
-			var text = "<samlp:AuthnRequest xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" Version=\"2.0\" IssueInstant=\"{1}\" Destination=\"{2}\" ProtocolBinding=\"urn:oasis:names:tc:SAML:2.0:bindings:HTTP-POST\" AssertionConsumerServiceURL=\"{3}\"><saml:Issuer>{4}</saml:Issuer></samlp:AuthnRequest>";
+			var text = "<samlp:AuthnRequest xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_{0}\" Version=\"2.0\" IssueInstant=\"{1}\" Destination=\"{2}\" ProtocolBinding=\"urn:oasis:names:tc:SAML:2.0:bindings:HTTP-POST\" AssertionConsumerServiceURL=\"{3}\"><saml:Issuer>{4}</saml:Issuer></samlp:AuthnRequest>";
 			var text2 = DateTimeValue2.D().jSI("yyyy-MM-dd'T'HH:mm:ssZ");
 			text2 = AttributeMatcher.Coalesce(this.properties.jlu("SamlInstant"), text2);
 			var text3 = AttributeMatcher.DX(text, new string[]
