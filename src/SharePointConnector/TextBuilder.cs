@@ -155,7 +155,8 @@ internal class TextBuilder{
 		{
 			int i = wbBuffer.IndexOf(s1);
 
-			wbBuffer.Replace(i,i+s1.Length,s2);
+			if (i > -1)
+				wbBuffer.Replace(i,i+s1.Length,s2);
 		} //ReplaceFirst
 
 		public void SetLength(int i){

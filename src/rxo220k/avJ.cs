@@ -190,7 +190,10 @@ namespace rxo220k
 		public void i(string find, string replace)
 		{
 		int idx = this.buffer.N(find);
-		this.buffer.r(idx, idx + find.Length, replace);
+		if (idx > -1)
+		{
+			this.buffer.r(idx, idx + find.Length, replace);
+		}
 		}
 
 		public void lO(int length)
