@@ -226,7 +226,9 @@ namespace SharePointConnector
 			
 			public string GetNextToken()
 			{
-				return nextToken;
+				string token = nextToken;
+				nextToken = null;
+				return token;
 			}
 		}
 		

@@ -215,7 +215,9 @@ namespace EvdeFen.Excel {
 
 			public string u()
 			{
-				return _nextToken;
+				string token = _nextToken;
+				_nextToken = null;
+				return token;
 			}
 		}
 	}
