@@ -44,7 +44,7 @@ namespace SharePointConnector
 			if (!AttributeMatcher.IsNullOrEmpty(firewallHost))
 			{
 				anAWSContext.ClearFirewall();
-				string firewallType = aSettings.jlu("firewall_type").ToLower();
+				string firewallType = AttributeMatcher.Coalesce(aSettings.jlu("firewall_type"), "").ToLower();
 				if (firewallType.Equals("tunnel"))
 				{
 					anAWSContext.SetFirewallType(1);

@@ -28,7 +28,7 @@ namespace rxo220k {
 			if (!WnC.mU(firewallServer))
 			{
 				client.nm();
-				string firewallType = settings.nk("firewall_type").ToLower();
+				string firewallType = WnC.Es(settings.nk("firewall_type"), "").ToLower();
 				if (firewallType.Equals("tunnel"))
 				{
 					client.Rz(1);

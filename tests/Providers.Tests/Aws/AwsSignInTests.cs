@@ -61,6 +61,18 @@ namespace Providers.Tests.Aws
         }
 
         [Fact]
+        public void FirewallServerWithoutATypeGoesToTheS3ClientAsNoFirewall()
+        {
+            JsonNodeBuilder settings = new JsonNodeBuilder();
+            settings.cB("accesskey", AccessKey);
+            settings.cB("secretkey", SecretKey);
+            settings.cB("firewall_server", "127.0.0.1");
+            S3ConnectionBase client = new S3ConnectionBase();
+            S3RequestHelper.ApplyRequestOptions(settings, client, false);
+            Assert.Equal(0, client.v());
+        }
+
+        [Fact]
         public void ProfileOfTheCredentialsFileGivesTheKeys()
         {
             string file = Path.GetTempFileName();
