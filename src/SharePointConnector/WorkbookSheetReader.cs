@@ -575,7 +575,7 @@ namespace SharePointConnector {
         public ItemList<string> GetAllTargets()
         {
             ItemList<string> targets = new ItemList<string>();
-            foreach (object key in this.relationships.L())
+            foreach (object key in this.relationships)
             {
                 targets.Add(string.Concat(key));
             }

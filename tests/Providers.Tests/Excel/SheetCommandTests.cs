@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using SharePointConnector;
 using Xunit;
 
@@ -28,6 +30,19 @@ namespace Providers.Tests.Excel {
       var records = Run(new ListSheetsCommand(), "file", path);
       Assert.Equal(new[] { "Orders", "Stock" }, new[] { records[0].jlu("sheet"), records[1].jlu("sheet") });
       Assert.Equal("TABLE", records[0].jlu("TableType"));
+    }
+
+    [Fact]
+    public void SheetListGivesTheTableOfASheet() {
+      string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item" }, new[] { "apple" } }));
+      using (var zip = new ZipArchive(File.Open(path, FileMode.Open), ZipArchiveMode.Update)) {
+        using (var w = new StreamWriter(zip.CreateEntry("xl/worksheets/_rels/sheet1.xml.rels").Open()))
+          w.Write("<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/table\" Target=\"../tables/table1.xml\"/></Relationships>");
+        using (var w = new StreamWriter(zip.CreateEntry("xl/tables/table1.xml").Open()))
+          w.Write("<table xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\" id=\"1\" name=\"Items\" displayName=\"Items\" ref=\"A1:A2\"/>");
+      }
+      var records = Run(new SheetListReader(), "MetadataFile", path, "includecustomnames", "true");
+      Assert.Equal(new[] { "Orders", "Items" }, records.ConvertAll(r => r.jlu("sheet")).ToArray());
     }
 
     [Fact]
