@@ -13,7 +13,7 @@ namespace SharePointConnector {
 		}
 
 		/// <summary>
-		/// Each sheet is emitted, followed by the table references, then the defined names when
+		/// Every sheet is emitted, then the table references once, then the defined names when
 		/// includecustomnames is on. Every entry is reported as TABLE.
 		/// </summary>
 		public void Execute(ConnectionContext c) {
@@ -29,17 +29,15 @@ namespace SharePointConnector {
 					context.SetOutput("ishidden", AttributeMatcher.Dy(g[h].IsHidden));
 					context.SetOutput("TableType", "TABLE");
 					context.PushRecord();
-					// The table references are emitted again for every sheet, so with several
-					// sheets they show up more than once.
-					ValueMap<string,string> k = d.GetTableRefs();
-					IDataValueProvider l = k.f();
-					while (l.HasValue()) {
-						string m = (string)l.GetValue();
-						context.SetOutput("sheet", m);
-						context.SetOutput("value", k.D(m));
-						context.SetOutput("TableType", "TABLE");
-						context.PushRecord();
-					}
+				}
+				ValueMap<string,string> k = d.GetTableRefs();
+				IDataValueProvider l = k.f();
+				while (l.HasValue()) {
+					string m = (string)l.GetValue();
+					context.SetOutput("sheet", m);
+					context.SetOutput("value", k.D(m));
+					context.SetOutput("TableType", "TABLE");
+					context.PushRecord();
 				}
 				if (e) {
 					ValueMap<string, string> p = d.GetDefinedNames();

@@ -10,8 +10,8 @@ public string FY() {
 return "";
 }
 /// <summary>
-/// Emits one row per sheet, and after each sheet every entry of Doc.o(); custom names follow once
-/// at the end when requested.
+/// Emits one row per sheet, then every entry of Doc.o() once; custom names follow once at the end
+/// when requested.
 /// </summary>
 public void FI(IDn req) {
 this.request = req;
@@ -26,16 +26,15 @@ this.request.CO("sheet", Sheets[Counter].Q);
 this.request.CO("ishidden", WnC.mH(Sheets[Counter].j));
 this.request.CO("TableType", "TABLE");
 this.request.ns();
-// This inner list is emitted again after every sheet, so its entries repeat once per sheet.
-var names = Doc.o();
-var iter = names.x();
-while (iter.PmQ()) {
-var sheet = (String)iter.PmP();
+}
+var tables = Doc.o();
+var tableIter = tables.x();
+while (tableIter.PmQ()) {
+var sheet = (String)tableIter.PmP();
 this.request.CO("sheet", sheet);
-this.request.CO("value", names.q(sheet));
+this.request.CO("value", tables.q(sheet));
 this.request.CO("TableType", "TABLE");
 this.request.ns();
-}
 }
 if (includeCustomNames) {
 var names = Doc.r();

@@ -33,8 +33,8 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
-    public void SheetListGivesTheTableOfASheet() {
-      string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item" }, new[] { "apple" } }));
+    public void SheetListGivesEachTableOnce() {
+      string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item" }, new[] { "apple" } }), ("Stock", new[] { new[] { "Sku" } }));
       using (var zip = new ZipArchive(File.Open(path, FileMode.Open), ZipArchiveMode.Update)) {
         using (var w = new StreamWriter(zip.CreateEntry("xl/worksheets/_rels/sheet1.xml.rels").Open()))
           w.Write("<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/table\" Target=\"../tables/table1.xml\"/></Relationships>");
@@ -42,7 +42,7 @@ namespace Providers.Tests.Excel {
           w.Write("<table xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\" id=\"1\" name=\"Items\" displayName=\"Items\" ref=\"A1:A2\"/>");
       }
       var records = Run(new SheetListReader(), "MetadataFile", path, "includecustomnames", "true");
-      Assert.Equal(new[] { "Orders", "Items" }, records.ConvertAll(r => r.jlu("sheet")).ToArray());
+      Assert.Equal(new[] { "Orders", "Stock", "Items" }, records.ConvertAll(r => r.jlu("sheet")).ToArray());
     }
 
     [Fact]
