@@ -1018,8 +1018,8 @@ this.formats = new MessageList();
 }
 /// <summary>
 /// A format with no code takes the built-in code for its id when one exists. Every numeric id
-/// raises the shared MaxFormatCount, which is static and so spans all tables. A non-numeric id
-/// makes int.Parse throw.
+/// raises the shared MaxFormatCount past it, which is static and so spans all tables. A non-numeric
+/// id makes int.Parse throw.
 /// </summary>
 public void AddFormat(NumberFormatInfo2 a)
 {
@@ -1034,9 +1034,9 @@ a.Code = b;
 if (!a.Id.Equals(""))
 {
 int c = int.Parse(a.Id);
-if (c > StyleSheetManager.MaxFormatCount)
+if (c >= StyleSheetManager.MaxFormatCount)
 {
-StyleSheetManager.MaxFormatCount = c;
+StyleSheetManager.MaxFormatCount = c + 1;
 }
 }
 this.formats.Add(a);

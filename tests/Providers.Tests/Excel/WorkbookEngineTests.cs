@@ -200,6 +200,29 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void NewNumberFormatTakesAnIdAfterTheLoadedOnes() {
+      string path = XlsxFixture.Write(("S", new[] { new[] { "1", "2" } }));
+      using (var zip = new ZipArchive(File.Open(path, FileMode.Open), ZipArchiveMode.Update)) {
+        string styles;
+        using (var r = new System.IO.StreamReader(zip.GetEntry("xl/styles.xml").Open())) styles = r.ReadToEnd();
+        zip.GetEntry("xl/styles.xml").Delete();
+        using (var w = new StreamWriter(zip.CreateEntry("xl/styles.xml").Open()))
+          w.Write(styles.Replace("<fonts", "<numFmts count=\"1\"><numFmt numFmtId=\"300\" formatCode=\"0.000\"/></numFmts><fonts"));
+      }
+      var book = Open(path, 0);
+      book.Configure("LoadAllSheet=false");
+      book.SetCell(1, "0.0000");
+      string copy = Path.Combine(Path.GetTempPath(), "xl-numfmt-" + Guid.NewGuid().ToString("N") + ".xlsx");
+      book.SetDescription(copy);
+      using (var saved = new ZipArchive(File.OpenRead(copy)))
+      using (var r = new System.IO.StreamReader(saved.GetEntry("xl/styles.xml").Open())) {
+        var ids = System.Text.RegularExpressions.Regex.Matches(r.ReadToEnd(), "numFmtId=\"(\\d+)\" formatCode");
+        Assert.Equal(2, ids.Count);
+        Assert.NotEqual(ids[0].Groups[1].Value, ids[1].Groups[1].Value);
+      }
+    }
+
+    [Fact]
     public void WeekdayCountsSundayAsSevenWhenMondayIsOne() {
       string path = XlsxFixture.Write(("S", new[] { new[] { "=WEEKDAY(DATE(2024,1,7),2)", "=WEEKDAY(DATE(2024,1,7),11)" } }));
       var book = Open(path, 0);
