@@ -594,9 +594,9 @@ namespace rxo150M
             if (!format.R.Equals(""))
             {
                 int formatId = int.Parse(format.R);
-                if (formatId > QxU.bqr)
+                if (formatId >= QxU.bqr)
                 {
-                    QxU.bqr = formatId;
+                    QxU.bqr = formatId + 1;
                 }
             }
 
