@@ -50,11 +50,15 @@ namespace SharePointConnector
             {
                 if (criteria.Matches(oArray[n]))
                 {
-                    // A matching cell that cannot convert aborts the whole call with InvalidValue.
-                    // It is not skipped.
+                    // A matching cell that cannot convert is skipped, but an error value aborts
+                    // the whole call with InvalidValue.
                     if (!FormulaHelpers.TryConvertToDouble(oArray1[n], numArray, convertText))
                     {
-                        return ErrorValue.InvalidValue;
+                        if (oArray1[n] as ErrorValue != null)
+                        {
+                            return ErrorValue.InvalidValue;
+                        }
+                        continue;
                     }
                     num = num + numArray[0];
                 }

@@ -130,6 +130,12 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void SumIfSkipsAMatchingTextCell() {
+      string path = XlsxFixture.Write(("S", new[] { new[] { "a", "x", "=SUMIF(A1:A2,\"a\",B1:B2)" }, new[] { "a", "2" } }));
+      Assert.Equal("2", Cell(Open(path, 0), 0, 2));
+    }
+
+    [Fact]
     public void CountIfWildcardMustMatchTheWholeText() {
       string path = XlsxFixture.Write(("S", new[] { new[] { "ab", "=COUNTIF(A1:A2,\"a?\")" }, new[] { "abc" } }));
       Assert.Equal("1", Cell(Open(path, 0), 0, 1));
