@@ -336,8 +336,8 @@ namespace SharePointConnector {
                         }
                         else
                         {
-                            int sheetId = AttributeMatcher.NJ(info.localSheetId) + 1;
-                            key.Append(this.FindSheetNameById(AttributeMatcher.Df(sheetId))).Append("!").Append(info.name);
+                            int sheetIndex = AttributeMatcher.NJ(info.localSheetId);
+                            key.Append(this.sheets.Get(sheetIndex).name).Append("!").Append(info.name);
                         }
 
                         names.MI(AttributeMatcher.DA(key.ToString()), info.reference);

@@ -46,6 +46,20 @@ namespace Providers.Tests.Excel {
     }
 
     [Fact]
+    public void SheetScopedNameIsKeyedByItsSheetPosition() {
+      string path = XlsxFixture.Write(("Orders", new[] { new[] { "Item" } }), ("Stock", new[] { new[] { "Sku" } }));
+      using (var zip = new ZipArchive(File.Open(path, FileMode.Open), ZipArchiveMode.Update)) {
+        string wb;
+        using (var r = new System.IO.StreamReader(zip.GetEntry("xl/workbook.xml").Open())) wb = r.ReadToEnd();
+        zip.GetEntry("xl/workbook.xml").Delete();
+        using (var w = new StreamWriter(zip.CreateEntry("xl/workbook.xml").Open()))
+          w.Write(wb.Replace("sheetId=\"2\"", "sheetId=\"3\"").Replace("</sheets>", "</sheets><definedNames><definedName name=\"Pick\" localSheetId=\"1\">Stock!$A$1</definedName></definedNames>"));
+      }
+      var records = Run(new SheetListReader(), "MetadataFile", path, "includecustomnames", "true");
+      Assert.Equal("stock!pick", records[2].jlu("sheet"));
+    }
+
+    [Fact]
     public void SelectGivesTheRowsUnderTheHeader() {
       string path = XlsxFixture.Write(("Orders", new[] {
         new[] { "Item", "Qty" },
