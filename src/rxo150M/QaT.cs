@@ -2130,7 +2130,7 @@ namespace rxo150M
 								}
 								else
 								{
-									xml.Lu("<is><t>").Lu(value).Lu("</t></is>");
+									xml.Lu("<is><t>").Lu(Qaf.ff(value)).Lu("</t></is>");
 								}
 							}
 							xml.Lu("</c>");
